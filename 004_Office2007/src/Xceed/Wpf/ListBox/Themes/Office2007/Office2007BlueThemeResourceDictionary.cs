@@ -1,0 +1,40 @@
+using System;
+
+namespace Xceed.Wpf.ListBox.Themes.Office2007
+{
+  /// <summary>
+  /// Points the control at the bundled blue style sheet, choosing implicit or explicit styles from
+  /// StyleUsageMode.
+  /// </summary>
+  public class Office2007BlueThemeResourceDictionary : ThemeResourceDictionary
+  {
+    public Office2007BlueThemeResourceDictionary()
+    {
+      this.AssignSource();
+    }
+
+    /// <summary>
+    /// Runs again when the usage mode changes, so Source always matches the current mode.
+    /// </summary>
+    protected override void UpdateResources()
+    {
+      this.AssignSource();
+    }
+
+    private void AssignSource()
+    {
+      string str = "Xceed.Wpf.ListBox.Themes.Office2007";
+      // The assembly name carries a ".NET5" suffix; the pack path breaks if it differs from the
+      // built assembly name.
+      string text = str + ".NET5";
+      if( this.StyleUsageMode == StyleUsageMode.Implicit )
+      {
+        this.Source = new Uri( "/" + text + ";component/Office2007BlueTheme/Office2007BlueThemeImplicitStyles.xaml" , UriKind.Relative );
+      }
+      else
+      {
+        this.Source = new Uri( "/" + text + ";component/Office2007BlueTheme/Office2007BlueThemeExplicitStyles.xaml" , UriKind.Relative );
+      }
+    }
+  }
+}

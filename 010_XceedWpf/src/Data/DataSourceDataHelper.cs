@@ -1,0 +1,10 @@
+namespace Xceed.Wpf.Data
+{
+  internal sealed class DataSourceDataHelper : GroupParentDataHelper
+  {
+    internal DataSourceDataHelper( IGroupDataHelper childDataHelper )
+      : base( childDataHelper )
+    {
+    }
+  }
+}

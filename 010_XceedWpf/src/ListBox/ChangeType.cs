@@ -1,0 +1,12 @@
+namespace Xceed.Wpf.ListBox
+{
+  /// <summary>
+  /// Kind of change applied to an element in the list.
+  /// </summary>
+  internal enum ChangeType
+  {
+    ElementAdded,
+    ElementRemoved,
+    ElementChanged
+  }
+}

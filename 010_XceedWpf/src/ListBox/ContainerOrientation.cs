@@ -1,0 +1,11 @@
+namespace Xceed.Wpf.ListBox
+{
+  /// <summary>
+  /// OrientOnPath rotates each container to follow the layout path.
+  /// </summary>
+  public enum ContainerOrientation
+  {
+    None,
+    OrientOnPath
+  }
+}

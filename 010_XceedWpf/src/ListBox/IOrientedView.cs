@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+using Xceed.Utils.Wpf;
+
+namespace Xceed.Wpf.ListBox
+{
+  /// <summary>
+  /// Exposes layout orientation separately from the scrolling axis, which may differ.
+  /// </summary>
+  public interface IOrientedView
+  {
+    Orientation Orientation { get; }
+    Orientation ScrollOrientation { get; }
+  }
+}

@@ -1,0 +1,11 @@
+namespace Xceed.Wpf.ListBox
+{
+  /// <summary>
+  /// Deferred updates items after scrolling ends; Immediate updates them while scrolling.
+  /// </summary>
+  public enum ItemScrollingBehavior
+  {
+    Deferred,
+    Immediate
+  }
+}

@@ -1,0 +1,14 @@
+using MelraLin.MotionCatalyst.DomainModel.Analysis.Drawing;
+
+namespace TelnoRen.ViewModel.Interfaces
+{
+    /// <summary>
+    /// One selectable drawing tool with its display name and tooltip.
+    /// </summary>
+    public interface IDrawingToolVM
+    {
+        DrawingTool Tool { get; }
+        string Name { get; }
+        string Tooltip { get; }
+    }
+}

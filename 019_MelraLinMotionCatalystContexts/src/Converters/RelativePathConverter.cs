@@ -1,0 +1,59 @@
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+
+namespace MelraLin.MotionCatalyst.Contexts.Converters;
+
+/// <summary>
+/// Converts file paths to be relative when storing in the database.
+/// In-memory properties contain absolute paths; database stores paths relative to the application folder.
+/// </summary>
+public sealed class RelativePathConverter : ValueConverter<string, string>
+{
+    public RelativePathConverter(DirectoryInfo baseDir)
+        : base(
+            absolutePath => ToRelative(absolutePath, baseDir),
+            relativePath => ToAbsolute(relativePath, baseDir))
+    { }
+
+    /// <summary>
+    /// A path outside baseDir is stored as null, so the path is lost on save.
+    /// </summary>
+    private static string? ToRelative(string? absolutePath, DirectoryInfo baseDir)
+    {
+        if (absolutePath is null)
+        {
+            return null;
+        }
+
+        // Normalize both paths to handle trailing separators and other variations
+        var baseDirectoryPath = $"{Path.TrimEndingDirectorySeparator(baseDir.FullName)}{Path.DirectorySeparatorChar}";
+        // The match ignores case, so casing in the path does not change the result.
+        var normalizedAbsolutePath = Path.GetFullPath(absolutePath);
+
+        if (!normalizedAbsolutePath.StartsWith(baseDirectoryPath, StringComparison.OrdinalIgnoreCase))
+        {
+            return null;
+        }
+
+        return Path.GetRelativePath(baseDir.FullName, normalizedAbsolutePath);
+    }
+
+    /// <summary>
+    /// Relative values join onto baseDir: "takes/1.dat" under "C:\App" becomes
+    /// "C:\App\takes/1.dat".
+    /// </summary>
+    private static string? ToAbsolute(string? relativePath, DirectoryInfo baseDir)
+    {
+        if (relativePath is null)
+        {
+            return null;
+        }
+
+        // If already absolute (legacy data), return as-is
+        if (Path.IsPathRooted(relativePath))
+        {
+            return relativePath;
+        }
+
+        return Path.Combine(baseDir.FullName, relativePath);
+    }
+}

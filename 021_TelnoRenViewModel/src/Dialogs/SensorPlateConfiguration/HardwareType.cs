@@ -1,0 +1,9 @@
+namespace TelnoRen.ViewModel.Dialogs.SensorPlateConfiguration;
+
+/// <summary>
+/// Explicit value 1 leaves zero unused, so a default HardwareType matches no named kind.
+/// </summary>
+public enum HardwareType
+{
+    MotionPlate = 1,
+}

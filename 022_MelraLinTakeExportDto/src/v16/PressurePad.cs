@@ -1,0 +1,20 @@
+using System.Xml.Serialization;
+
+namespace MelraLin.Take.Export.Dto.v16;
+
+/// <summary>
+/// Reference to one pressure pad's data file and its device identifiers.
+/// </summary>
+[XmlRoot(ElementName = "PressurePad")]
+public class PressurePad
+{
+
+	[XmlElement(ElementName = "DataFileName")]
+	public string DataFileName { get; set; } = null!;
+
+	[XmlElement(ElementName = "LayoutDeviceId")]
+	public string LayoutDeviceId { get; set; } = null!;
+
+	[XmlElement(ElementName = "PressurePadId")]
+	public string PressurePadId { get; set; } = null!;
+}

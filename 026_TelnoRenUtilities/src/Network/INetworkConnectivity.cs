@@ -1,0 +1,10 @@
+namespace TelnoRen.Utilities.Network
+{
+    /// <summary>
+    /// Reports whether an internet connection is currently available.
+    /// </summary>
+    public interface INetworkConnectivity
+    {
+        bool IsConnectedToInternet();
+    }
+}

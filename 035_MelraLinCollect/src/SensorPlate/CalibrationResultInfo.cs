@@ -1,0 +1,22 @@
+using MelraLin.Collect.Core.Calibration;
+
+namespace MelraLin.Collect.SensorPlate
+{
+    /// <summary>
+    /// Only LoadIdentifiedAsConnected counts as success; every other type, including no load, is a
+    /// failure.
+    /// </summary>
+    public class CalibrationResultInfo<TZeroValue>
+    {
+        public readonly TZeroValue MeasuredZeroLevel;
+        public readonly bool Success;
+        public readonly ZeroSetResultType Type;
+
+        public CalibrationResultInfo(ZeroSetResultType type, TZeroValue measuredZeroLevel)
+        {
+            Success = type == ZeroSetResultType.LoadIdentifiedAsConnected;
+            Type = type;
+            MeasuredZeroLevel = measuredZeroLevel;
+        }
+    }
+}

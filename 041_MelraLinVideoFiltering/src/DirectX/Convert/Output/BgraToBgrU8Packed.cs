@@ -1,0 +1,179 @@
+using System.Text;
+using SharpDX.Direct3D11;
+using SharpDX.DXGI;
+using MelraLin.MotionCatalyst.DomainModel.Video;
+using MelraLin.Utils.Extensions;
+using MelraLin.Utils.Types;
+using SharpDX;
+using MelraLin.Video.Filtering.DirectX.EffectSystem;
+using MelraLin.Video.Filtering.DirectX.Extensions;
+using SharpDX.Mathematics.Interop;
+using TelnoRen.Utilities.Ref;
+using Size = MelraLin.Utils.Types.Size;
+using MelraLin.Video.Core;
+using static MelraLin.Video.Core.ImagePixelFormatEnum;
+
+namespace MelraLin.Video.Filtering.DirectX.Convert.Output;
+
+/// <summary>
+/// Stage that draws a BGRA texture into packed 8-bit BGR or RGB; input and output are full range
+/// with the Gbr color space.
+/// </summary>
+public sealed class BgraToBgrU8Packed : EffectSinglePassDxShader, IOutput
+{
+    private const string ResourceName = "DirectX.Convert.Output.BgraToBgrU8Packed.hlsl";
+
+    /// <summary>
+    /// Lists the output pixel formats, color spaces and ranges this stage claims to handle; its
+    /// factory throws NotSupportedException, so this stage is never built through it.
+    /// </summary>
+    public static readonly ConvertInfo ConvertInfo = new ConvertInfo(
+    [
+        ImagePixelFormatEnum.bgr,
+        ImagePixelFormatEnum.rgb,
+    ],
+    [
+        ColorSpace.Gbr,
+        ColorSpace.Ycgco
+    ],
+    [
+        ColorRange.Jpeg,
+        default(ColorRange),
+    ],
+    (device, outputMediaType, shaderCompiler) =>
+    {
+        throw new System.NotSupportedException();
+    });
+
+    /// <summary>
+    /// Constant buffer layout for the shader; two Vector2 fields make 16 bytes, one full
+    /// constant-buffer register.
+    /// </summary>
+    private struct SourceInfo : System.IEquatable<SourceInfo>
+    {
+        public Vector2 InputSize;
+        /// <summary>
+        /// Padding keeps the struct size a multiple of 16 bytes, which constant buffers need; it
+        /// carries no data.
+        /// </summary>
+        public Vector2 Padding;
+
+        #region Equality members
+
+        public override string ToString()
+        {
+            var builder = new StringBuilder();
+            builder.Append("SourceInfo");
+            builder.Append(" { ");
+            if (PrintMembers(builder))
+                builder.Append(' ');
+            builder.Append('}');
+            return builder.ToString();
+        }
+
+        private bool PrintMembers(StringBuilder builder)
+        {
+            builder.Append($"{nameof(InputSize)} = ");
+            builder.Append(InputSize.ToString());
+            builder.Append($@", {nameof(Padding)} = ");
+            builder.Append(Padding.ToString());
+            return true;
+        }
+
+        public static bool operator !=(SourceInfo left, SourceInfo right) => !(left == right);
+        public static bool operator ==(SourceInfo left, SourceInfo right) => left.Equals(right);
+
+        /// <summary>
+        /// Hash combines both fields with a fixed multiplier so that swapping InputSize and Padding
+        /// gives a different hash.
+        /// </summary>
+        public override int GetHashCode() =>
+            EqualityComparer<Vector2>.Default.GetHashCode(this.InputSize) * -1521134295 +
+            EqualityComparer<Vector2>.Default.GetHashCode(this.Padding);
+
+        public override bool Equals(object obj) => obj is SourceInfo other && this.Equals(other);
+
+
+        public readonly bool Equals(SourceInfo other) =>
+            EqualityComparer<Vector2>.Default.Equals(InputSize, other.InputSize) &&
+            EqualityComparer<Vector2>.Default.Equals(Padding, other.Padding);
+
+        #endregion
+    }
+
+    private readonly ShaderConstantBuffer<SourceInfo> _sourceInfo;
+    private readonly EffectTexture _texture;
+
+    private bool _isDisposed;
+    private ShaderResourceView[] _pixelShaderResources;
+
+    public IEffectPassDxShaderWithInputResources[] Passes { get; }
+    public override ImageFormat InputFormat => new(bgra, ColorRange.Jpeg, ColorSpace.Gbr);
+    public override ImageFormat OutputFormat => new(bgr, ColorRange.Jpeg, ColorSpace.Gbr);
+    public override SamplerState SamplerState { get; protected set; }
+    public override IShaderBuffer[] PixelShaderConstantBuffers { get; }
+    public override ShaderResourceView[] PixelShaderResources => this._pixelShaderResources;
+    public override RenderTargetView[] RenderTargets { get; }
+    public override IShaderBuffer[] VertexShaderConstantBuffers { get; }
+    public override ShaderResourceView[] VertexShaderResources => null;
+    public override IVertexSystem VertexSystem { get; }
+
+    /// <summary>
+    /// Safe to call more than once; a second call returns at once. base.Dispose runs even if one of
+    /// the releases above throws.
+    /// </summary>
+    public void Dispose()
+    {
+        if (_isDisposed)
+            return;
+        
+        try
+        {
+            _sourceInfo.Dispose();
+            _texture.Dispose();
+            VertexSystem.Dispose();
+            this.SamplerState?.Dispose();
+        }
+        finally
+        {
+            base.Dispose();
+
+            _isDisposed = true;
+        }
+    }
+
+    /// <summary>
+    /// Replaces any earlier input; the stage samples only the texture's shader resource view and
+    /// never owns or disposes it.
+    /// </summary>
+    public void SetInput(IEffectTexture srcTexture)
+    {
+        ArgumentNullException.ThrowIfNull(srcTexture, nameof(srcTexture));
+        
+        _pixelShaderResources = [srcTexture.ShaderResource];
+    }
+
+    /// <summary>
+    /// Keeps the given order, which decides the shader slot of each view; an empty array leaves the
+    /// pixel shader with no inputs.
+    /// </summary>
+    public void SetInput(params IEffectTexture[] srcTextures)
+    {
+        ArgumentNullException.ThrowIfNull(srcTextures, nameof(srcTextures));
+        
+        _pixelShaderResources = srcTextures.Select(v => v.ShaderResource).ToArray();
+    }
+   
+    /// <summary>
+    /// Any pixel format other than rgb or bgr throws ArgumentException.
+    /// </summary>
+    private static string SelectPixelShaderFunctionName(ImagePixelFormatEnum imageFormatPixelFormat)
+    {
+        return imageFormatPixelFormat switch
+        {
+            rgb => "PS_RGB",
+            bgr => "PS_BGR",
+            _ => throw new System.ArgumentException(nameof(imageFormatPixelFormat)),
+        };
+    }
+}

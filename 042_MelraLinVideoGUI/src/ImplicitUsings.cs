@@ -1,0 +1,2 @@
+global using global::MelraLin.Video.Common;
+global using global::System;

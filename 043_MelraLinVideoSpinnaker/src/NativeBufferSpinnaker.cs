@@ -1,0 +1,21 @@
+using MelraLin.MotionCatalyst.DomainModel;
+using TelnoRen.Utilities.Ref;
+using SpinnakerNET;
+
+namespace MelraLin.Video.Spinnaker
+{
+    /// <summary>
+    /// Exposes the image's native data pointer and buffer size as a NativeBuffer.
+    /// </summary>
+    internal sealed class NativeBufferSpinnaker : NativeBuffer
+    {
+        private readonly Ref<IManagedImage> _rawImage;
+
+        public NativeBufferSpinnaker(Ref<IManagedImage> rawImage) : base(rawImage.Value.DataPtr, (ulong)rawImage.Value.GetBufferSize(), true)
+        {
+            // The Ref is kept so the managed image stays referenced while the buffer points into
+            // its memory.
+            _rawImage = rawImage;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using MelraLin.Utils.NetFx;
+
+namespace MelraLin.Collect.Core
+{
+    /// <summary>
+    /// The StringValue attributes hold the display text, so renaming a member does not change what
+    /// users see.
+    /// </summary>
+    public enum DeviceType
+    {
+        [StringValue("Force plate")]
+        ForcePlate,
+        [StringValue("Launch monitor")]
+        LaunchMonitor,
+        [StringValue("Video devices")]
+        VideoCapture,
+        [StringValue("Pressure sensitive pad")]
+        PressurePad,
+    }
+}

@@ -1,0 +1,11 @@
+namespace MelraLin.Collect.Core.ForcePlate {
+    /// <summary>
+    /// OK is the default value and means no error.
+    /// </summary>
+    public enum ForcePlateErrorType {
+        OK,
+        Unknown,
+        DeviceLost,
+        ZeroSetFailed,
+    }
+}

@@ -1,0 +1,8 @@
+namespace MelraLin.Collect.Core {
+    /// <summary>
+    /// For components updated by an external poll loop.
+    /// </summary>
+    public interface IPollable {
+        void Update();
+    }
+}

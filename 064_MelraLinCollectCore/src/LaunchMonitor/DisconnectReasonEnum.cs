@@ -1,0 +1,10 @@
+namespace MelraLin.Collect.Core.LaunchMonitor {
+    /// <summary>
+    /// Unknown is the default when no reason was recorded.
+    /// </summary>
+    public enum DisconnectReasonEnum {
+        Unknown,
+        ConnectionLost,
+        DisconnectByUser
+    }
+}

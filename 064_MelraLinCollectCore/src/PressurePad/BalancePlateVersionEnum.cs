@@ -1,0 +1,20 @@
+namespace MelraLin.Collect.Core.PressurePad;
+
+/// <summary>
+/// Order fixes the underlying values, so append new versions instead of inserting.
+/// </summary>
+public enum BalancePlateVersionEnum
+{
+    Unknown,
+    BP2,
+    BP3,
+    BP3s,
+    BP3XL,
+
+    // Internal/Meteor4, pressure plate version 7 corresponds to two Meteor4 units put side by side. So the actual thing they sell is this one:
+    BP_Dual4951,
+
+    // Commercial name: Meteor5
+    BP_Dual5060,
+    BP_DualPressurePlate
+}

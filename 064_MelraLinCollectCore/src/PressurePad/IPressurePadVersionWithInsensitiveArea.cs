@@ -1,0 +1,10 @@
+namespace MelraLin.Collect.Core.PressurePad;
+
+public interface IPressurePadVersionWithInsensitiveArea
+{
+    (int leftMostColumn, int rightMostColumn) SensitiveAreaColumns { get; }
+    /// <summary>
+    /// Sensitive columns are a range within TotalColumns; columns outside it carry no readings.
+    /// </summary>
+    int TotalColumns { get; }
+}

@@ -1,0 +1,15 @@
+namespace MelraLin.Collect.Core.PressurePad;
+
+/// <summary>
+/// Order fixes the underlying values; ZeroSetting is separate from Measuring during baseline
+/// capture.
+/// </summary>
+public enum PPDeviceState
+{
+    NotInitialized,
+    Initializing,
+    Idle,
+    ZeroSetting,
+    Measuring,
+    Error
+}

@@ -1,0 +1,13 @@
+namespace MelraLin.Video.Core;
+
+/// <summary>
+/// Custom is last, after the presets.
+/// </summary>
+public enum ChromaDenoiseProfileEnum
+{
+	Light,
+	Normal,
+	Strong,
+	Extreme,
+	Custom,
+}

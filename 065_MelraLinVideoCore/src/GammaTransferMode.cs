@@ -1,0 +1,11 @@
+namespace MelraLin.Video.Core;
+
+/// <summary>
+/// Transfer curve family; presets above pick one.
+/// </summary>
+public enum GammaTransferMode
+{
+    Srgb,
+    Rec709,
+    PowerLaw
+}

@@ -1,0 +1,11 @@
+using TelnoRen.Utilities.Time;
+
+namespace MelraLin.Video.Core;
+
+/// <summary>
+/// Clock shared across one camera acquisition.
+/// </summary>
+public interface ICameraAcquisitionScope
+{
+    IPrecisionClock Clock { get; }
+}

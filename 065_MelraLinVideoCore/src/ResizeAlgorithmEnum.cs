@@ -1,0 +1,12 @@
+namespace MelraLin.Video.Core;
+
+public enum ResizeAlgorithmEnum
+{
+    Linear,
+    LinearCV2,
+    Cubic,
+    Area,
+    Neighbor,
+    Lanczos3,
+    Lanczos4
+}

@@ -1,0 +1,10 @@
+namespace MelraLin.Video.Core;
+
+/// <summary>
+/// Deinterlace algorithm choice.
+/// </summary>
+public enum VideoDeinterlaceAlgorithmEnum
+{
+	Yadif,
+	Bob,
+}

@@ -1,0 +1,12 @@
+namespace MelraLin.Video.Core;
+
+/// <summary>
+/// Field order; Auto and None join the two explicit orders.
+/// </summary>
+public enum VideoDeinterlaceFieldOrderEnum
+{
+	None,
+	Field1,
+	Field2,
+	Auto,
+}

@@ -1,0 +1,11 @@
+namespace MelraLin.Video.Core;
+
+/// <summary>
+/// DoubleFramerate yields one output frame per field.
+/// </summary>
+public enum VideoDeinterlaceOutputModeEnum
+{
+	None,
+	DoubleFramerate,
+	KeepFramerate,
+}

@@ -1,0 +1,37 @@
+namespace MelraLin.Video.Core
+{
+	public enum VideoErrorEnum
+	{
+		/// <summary>
+		/// Unknown is value 0, the value an unset ErrorType holds.
+		/// </summary>
+		Unknown,
+
+		NotEnoughSystemResources,
+
+		//couldn't connect to device, file, etc
+		CouldNotConnectToVideoSource,
+		CouldNotConnectToAudioSource,
+
+		//couldn't find the screen-cap module for some reason
+		CouldNotFindMediaLooksScreenCaptureFilter,
+		CouldNotFindADirectshowFilter,
+
+		//because of framerate variability (camera needs to do better job or we need buffers)
+		LargeFPSFluctuation,
+
+		OutOfMemory,
+
+		PointGreyMissingSDK,
+
+		DeviceLost,
+		DriverProblem,
+		DeviceNeedsUpdate,
+		FailedToReadParameterFromDevice,
+		FailedToWriteParameterToDevice,
+		/// <summary>
+		/// Values are implicit ordinals; inserting a member earlier renumbers every later one.
+		/// </summary>
+		FailedToRunCommandOnDevice,
+	}
+}

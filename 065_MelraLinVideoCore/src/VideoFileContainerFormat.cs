@@ -1,0 +1,13 @@
+namespace MelraLin.Video.Core;
+
+/// <summary>
+/// Output container formats.
+/// </summary>
+public enum VideoFileContainerFormat
+{
+    Avi,
+    Mp4,
+    Mkv,
+    Y4M,
+    Nut
+}

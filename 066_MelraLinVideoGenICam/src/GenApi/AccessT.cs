@@ -1,0 +1,20 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Xml.Serialization;
+
+namespace MelraLin.Video.GenICam.GenApi;
+
+[Serializable]
+[GeneratedCode("XmlSchemaClassGenerator", "2.1.1057.0")]
+[XmlType("Access_t", Namespace = "http://www.genicam.org/GenApi/Version_1_0")]
+public enum AccessT
+{
+    [XmlEnum("RO")]
+    Ro,
+
+    [XmlEnum("WO")]
+    Wo,
+
+    [XmlEnum("RW")]
+    Rw,
+}

@@ -1,0 +1,15 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Xml.Serialization;
+
+namespace MelraLin.Video.GenICam.GenApi;
+
+[Serializable]
+[GeneratedCode("XmlSchemaClassGenerator", "2.1.1057.0")]
+[XmlType("Endianess_t", Namespace = "http://www.genicam.org/GenApi/Version_1_0")]
+public enum EndianessT
+{
+    LittleEndian,
+
+    BigEndian,
+}

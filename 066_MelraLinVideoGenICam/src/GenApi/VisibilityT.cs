@@ -1,0 +1,19 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Xml.Serialization;
+
+namespace MelraLin.Video.GenICam.GenApi;
+
+[Serializable]
+[GeneratedCode("XmlSchemaClassGenerator", "2.1.1057.0")]
+[XmlType("Visibility_t", Namespace = "http://www.genicam.org/GenApi/Version_1_0")]
+public enum VisibilityT
+{
+    Beginner,
+
+    Expert,
+
+    Guru,
+
+    Invisible,
+}

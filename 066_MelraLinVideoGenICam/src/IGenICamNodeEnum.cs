@@ -1,0 +1,11 @@
+namespace MelraLin.Video.GenICam;
+
+/// <summary>
+/// An enumeration setting; Value is one of the entries in Entries.
+/// </summary>
+public interface IGenICamNodeEnum : IGenICamValueNode
+{
+    IGenICamNodeEnumEntry[] Entries { get; }
+
+    IGenICamNodeEnumEntry Value { get; set; }
+}

@@ -1,0 +1,13 @@
+namespace TelnoRen.Licensing.Core.FeatureFlags
+{
+    /// <summary>
+    /// Keys for the baseball activities a license can enable.
+    /// </summary>
+    public enum FlagBaseballActivityEnum
+    {
+        [Flag("ACTIVITY_BASEBALL_BATTING", "Allows user to use baseball batting activity.")]
+        BaseballBatting,
+        [Flag("ACTIVITY_BASEBALL_PITCHING", "Allows user to use the baseball pitching activity.")]
+        BaseballPitching
+    };
+}

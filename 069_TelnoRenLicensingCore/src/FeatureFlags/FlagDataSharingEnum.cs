@@ -1,0 +1,11 @@
+namespace TelnoRen.Licensing.Core.FeatureFlags
+{
+    /// <summary>
+    /// Key for the data sharing opt-in choice.
+    /// </summary>
+    public enum FlagDataSharingEnum
+    {
+        [Flag("DATA_SHARING_ENABLED", "Allows the user to choose whether to share data with Northwind Labs.")]
+        Enabled
+    };
+}

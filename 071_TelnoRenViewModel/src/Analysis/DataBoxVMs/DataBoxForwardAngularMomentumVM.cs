@@ -1,0 +1,50 @@
+using System;
+using ReactiveUI;
+using MelraLin.MotionCatalyst.DomainModel;
+using MelraLin.MotionCatalyst.DomainModel.Analysis.Metadata;
+using MelraLin.Utils.Extensions;
+using MotionCatalyst.Settings;
+using TelnoRen.Model.Analysis.Entries.CenterOfMass;
+using TelnoRen.Model.Gui;
+using TelnoRen.Model.Interfaces.Analysis;
+using TelnoRen.ViewModel.Analysis.UnitValue;
+using TelnoRen.ViewModel.Interfaces;
+using TelnoRen.Utilities;
+using TelnoRen.Utilities.Ref;
+using UnitsNet;
+using UnitsNet.Units;
+
+namespace TelnoRen.ViewModel.Analysis.DataBoxVMs;
+internal sealed class DataBoxForwardAngularMomentumVM : BaseDataBoxGraphVM,
+    IDataBoxForwardAngularMomentumVM
+{
+    public DataBoxForwardAngularMomentumVM(
+        Ref<IAnalysisEntryGraphAngMom> analysisEntry,
+        UnitValueVMFactory unitValueVMFactory, ISchedulers schedulers,
+        IObservable<DataBoxLayout> layoutObs, ISettingsModel settingsModel)
+        : base(schedulers, settingsModel, layoutObs, unitValueVMFactory, analysisEntry.Cast<IAnalysisEntryGraphBase>())
+    {
+    }
+
+    public override bool HasHelp => true;
+
+    /// <summary>
+    /// Reads key metric 1. If it is missing, it falls back to an empty value pair, so the binding
+    /// gets an empty value rather than throwing. The cast yields null if the stored percentage is
+    /// of another value type.
+    /// </summary>
+    public IUnitValueVM<TelnoRen.Model.Interfaces.Analysis.DataViews.AngularMomentum.AngularMomentumValue> Max =>
+        KeyMetrics
+            .GetOrDefault(1, new UnitValuePercentageAbsoluteVM(new UnitValueEmptyVM<TelnoRen.Model.Interfaces.Analysis.DataViews.AngularMomentum.AngularMomentumValue>(), new UnitValueEmptyVM<TelnoRen.Model.Interfaces.Analysis.DataViews.AngularMomentum.AngularMomentumValue>()))
+            .Percentage as IUnitValueVM<TelnoRen.Model.Interfaces.Analysis.DataViews.AngularMomentum.AngularMomentumValue>;
+    /// <summary>
+    /// Same pattern as Max, using key metric 2 for the timing of the peak. A type mismatch gives
+    /// null.
+    /// </summary>
+    public IUnitValueVM<TimeSpan> MaxTiming =>
+        KeyMetrics
+            .GetOrDefault(2,
+                new UnitValuePercentageAbsoluteVM(new UnitValueEmptyVM<TimeSpan>(),
+                    new UnitValueEmptyVM<TimeSpan>()))
+            .Percentage as IUnitValueVM<TimeSpan>;
+}

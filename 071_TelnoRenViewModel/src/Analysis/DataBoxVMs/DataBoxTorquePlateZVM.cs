@@ -1,0 +1,32 @@
+using TelnoRen.ViewModel.Analysis.UnitValue;
+using TelnoRen.ViewModel.Interfaces;
+using System;
+using MelraLin.Utils.Rx;
+using TelnoRen.Model.Interfaces.Analysis;
+using TelnoRen.Utilities.Ref;
+using MotionCatalyst.Settings;
+
+namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
+{
+	/// <summary>
+	/// Graph data box for plate torque about Z; all behaviour comes from BaseDataBoxGraphVM, this
+	/// type only fixes the entry type.
+	/// </summary>
+	sealed class DataBoxTorquePlateZVM : BaseDataBoxGraphVM, IDataBoxTorquePlateZVM
+	{
+		public DataBoxTorquePlateZVM(
+			Ref<IAnalysisEntryGraphTorquePlateZ> analysisEntry,
+			UnitValueVMFactory unitValueVMFactory,
+			ISchedulers schedulers,
+			IObservable<DataBoxLayout?> layoutObs,
+			ISettingsModel settingsModel) 
+			: base(
+				schedulers, 
+				settingsModel,
+				layoutObs,
+				unitValueVMFactory,
+				analysisEntry.Cast<IAnalysisEntryGraphBase>())
+		{
+		}
+	}
+}

@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Media.Media3D;
+using HelixToolkit.Wpf;
+using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture;
+using MelraLin.MotionCatalyst.DomainModel.Analysis.PersonPose;
+using MelraLin.MotionCatalyst.DomainModel.Analysis.Visuals;
+using MelraLin.MotionCatalyst.DomainModel.Extensions;
+using TelnoRen.ViewModel.Extensions;
+
+namespace TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture.Custom3DVisuals;
+
+/// <summary>
+/// Declares no members of its own and behaves as a plain ModelVisual3D.
+/// </summary>
+public sealed class SkeletonVisual3D : ModelVisual3D
+{
+}

@@ -1,0 +1,168 @@
+using DynamicData;
+using MelraLin.DomainModel.Core;
+using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
+using Splat;
+using TelnoRen.Model.DatabaseTools;
+using TelnoRen.Model.Interfaces;
+using TelnoRen.Model.Interfaces.Platform;
+using TelnoRen.Model.Persistence.Export;
+using TelnoRen.ViewModel.Interfaces;
+using System;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Reactive.Concurrency;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using MelraLin.WpfFramework.Interfaces;
+using MotionCatalyst.Logging;
+using MotionCatalyst.Utilities;
+using ReactiveUI;
+using TelnoRen.ViewModel.Interfaces.Windows;
+using TelnoRen.ViewModel.VmMessages;
+using TelnoRen.Utilities;
+using MelraLin.WpfFramework.VM;
+
+namespace TelnoRen.ViewModel.Library;
+
+public sealed class ExportPleaseWaitVM : ViewModelDialogBase, IProcessingPleaseWaitVM
+{
+    public string SummaryMessage { get; set; }
+    private readonly SourceList<IImportExportErrorVM> _failedItems;
+    private readonly ReadOnlyObservableCollection<IImportExportErrorVM> _failedItemsCollection;
+    private readonly DatabaseExportWorker _worker;
+    private readonly DisposableGroup _cds;
+    private readonly IMessageDialogService _messageDialogService;
+
+    private bool _canCancel;
+    private ICommand _cancelCommand;
+    private string _message;
+    private double _progress;
+    private double _totalItems;
+
+    public event Action<WaitDialogViewMode> StateChanged;
+
+    public double TotalItems
+    {
+        get => _totalItems;
+        set => this.RaiseAndSetIfChanged(ref _totalItems, value);
+    }
+
+    public bool Failed { get; private set; }
+    public bool IsIndeterminate { get; private set; }
+    public bool ShowErrorReport { get; set; }
+
+    public ReadOnlyObservableCollection<IImportExportErrorVM> FailedItems => _failedItemsCollection;
+
+    private void UpdateLocalizedStrings()
+    {
+        Message = Loc.Service.GetFormattedString("Dialog.Export.Message.Starting", (int)TotalItems);
+    }
+
+    private void WorkerOnFailed(Exception error)
+    {
+        try
+        {
+            // Rethrown only so the catch filters below can choose a message by exception type;
+            // clause order matters.
+            throw error;
+        }
+        catch (TakeExportFailedException ex) when (ex.InnerException is TakeExportDestinationInUseException)
+        {
+            Log.VM.Warn(ex, "Export failed: the existing file is in use by another program");
+            string title = Loc.Service.GetString("Dialog.Export.Title.Failed");
+            string message = Loc.Service.GetString("Error.Message.FileAlreadyInUse");
+            _messageDialogService.ShowErrorDialog(title, message);
+        }
+        catch (TakeExportFailedException ex) when (!IsDiskFull(ex))
+        {
+            Log.VM.Warn(ex, "Export failed: a recording file could not be read");
+            string title = Loc.Service.GetString("Dialog.Export.Title.Failed");
+            string message = Loc.Service.GetString("Dialog.Export.Message.SourceFileUnreadable");
+            _messageDialogService.ShowErrorDialog(title, message);
+        }
+        catch (Exception ex) when (IsDiskFull(ex))
+        {
+            Log.VM.Warn(ex, "Export failed: the destination disk is full");
+            string title = Loc.Service.GetString("Dialog.Export.Title.Failed");
+            string message = Loc.Service.GetString("Dialog.Export.Message.DiskError");
+            _messageDialogService.ShowErrorDialog(title, message);
+        }
+        catch (Exception ex)
+        {
+            Log.VM.Error(ex);
+            string title = Loc.Service.GetString("Dialog.Export.Title.Failed");
+            string message = Loc.Service.GetFormattedString("Dialog.Export.Message.UnknownError", ex.Message);
+            _messageDialogService.ShowErrorDialog(title, message);
+        }
+    }
+
+    private static bool IsDiskFull(Exception error)
+    {
+        // Take export failures carry the file error as their inner exception; other errors are
+        // checked as they are.
+        Exception fileError = error is TakeExportFailedException ? error.InnerException : error;
+
+        return fileError is IOException ioError && TakeExporter.IsDiskFull(ioError);
+    }
+
+    private void WorkerOnItemComplete(int completedItemCount, int itemCount, Take completedItem, UnitsNet.Ratio progress)
+    {
+        // Once progress reaches 100% nothing is left to cancel, so the Cancel button is disabled.
+        if (progress.DecimalFractions >= 1)
+        {
+            CanCancel = false;
+        }
+    }
+
+    private void WorkerOnItemStarted(int completedItems, int itemCount, UnitsNet.Ratio progress)
+    {
+        // The number shown is one-based: with 0 of 5 completed, the message reads item 1 of 5.
+        Message = Loc.Service.GetFormattedString("Dialog.Export.Message.Progress", completedItems + 1, itemCount);
+        Progress = progress.DecimalFractions;
+    }
+
+    public Task RunAsync()
+    {
+        return _worker.RunAsync();
+    }
+
+    public ICommand CancelCommand => _cancelCommand ?? (_cancelCommand = ReactiveCommand.Create(Cancel));
+
+    public bool CanCancel
+    {
+        get => _canCancel;
+        set => this.RaiseAndSetIfChanged(ref _canCancel, value);
+    }
+
+    public double Progress
+    {
+        get => _progress;
+        set => this.RaiseAndSetIfChanged(ref _progress, value);
+    }
+
+    public string Message
+    {
+        get => _message;
+        set => this.RaiseAndSetIfChanged(ref _message, value);
+    }
+
+    public void Dispose()
+    {
+        _cds.Dispose();
+        _failedItems.Dispose();
+        // The worker is cancelled on dispose so a running export does not outlive the dialog.
+        _worker.Cancel();
+    }
+
+    private void Cancel()
+    {
+        _worker.Cancel();
+        CanCancel = false;
+    }
+
+    private void Close()
+    {
+        CanCancel = false;
+        RaiseCloseDialog();
+    }
+}

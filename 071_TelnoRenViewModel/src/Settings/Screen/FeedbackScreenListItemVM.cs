@@ -1,0 +1,27 @@
+using System;
+using System.Windows.Input;
+using MelraLin.Win32.Windowing;
+using ReactiveUI;
+using TelnoRen.ViewModel.Interfaces.Settings.Screen;
+
+namespace TelnoRen.ViewModel.Settings.Screen;
+
+public sealed class FeedbackScreenListItemVM : IFeedbackScreenListItemVM
+{
+    public FeedbackScreenListItemVM(Monitor monitor, Action<IFeedbackScreenListItemVM> onClick)
+    {
+        Monitor = monitor;
+        // Monitor numbers start at zero, so the label is shifted by one: monitor 0 shows as
+        // "Display 1".
+        Name = $"Display {monitor.Number + 1}";
+        // The command hands back this item, so one shared handler can tell which display was
+        // clicked.
+        ClickCommand = ReactiveCommand.Create(() => onClick(this));
+    }
+
+    public string Name { get; }
+
+    public Monitor Monitor { get; }
+
+    public ICommand ClickCommand { get; }
+}

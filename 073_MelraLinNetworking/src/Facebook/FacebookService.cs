@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+
+namespace MelraLin.Networking.Facebook
+{
+    public static class FacebookService
+    {
+        /// <summary>
+        /// Returns null when the response status is not a success; a null argument throws before
+        /// any request is made.
+        /// </summary>
+        public static async Task<IFacebookOAuthCredentialsUser> GetUserCredentialsFromAuthCode(IFacebookOAuthCredentialsApp credentialsApp, string authCode, string redirectPath, IEnumerable<string> scopes, CancellationToken cancellationToken = default(CancellationToken))
+        {
+            //https://developers.facebook.com/docs/instagram-basic-display-api/guides/getting-access-tokens-and-permissions
+
+            if (credentialsApp == null)
+            {
+                throw new ArgumentNullException(nameof(credentialsApp));
+            }
+
+            if (redirectPath == null)
+            {
+                throw new ArgumentNullException(nameof(redirectPath));
+            }
+
+            if (scopes == null)
+            {
+                throw new ArgumentNullException(nameof(scopes));
+            }
+
+            // The verbatim literal keeps the line breaks and indentation inside the URI text.
+            using (var client = new HttpClient()) {
+                var uri = @"https://www.facebook.com/dialog/oauth?
+            client_id=" + credentialsApp.ClientID + @"
+            &redirect_uri=" + redirectPath +
+                        @"
+            &response_type=code";
+
+
+                // authCode and scopes are checked or accepted but not placed in the request.
+                using (var response = await client.GetAsync(uri, cancellationToken))
+                {
+                    if (response.IsSuccessStatusCode)
+                    {
+                        var responsePayload = await response.Content.ReadAsStringAsync();
+                        var parsed = JsonConvert.DeserializeObject<FacebookConfirmIdentityResponse>(responsePayload);
+
+                        // Adds ExpiresIn seconds to now, then subtracts the current time of day.
+                        // Now at 14:00 with 3600 seconds gives 15:00 minus 14:00, so 01:00 of the
+                        // same date.
+                        var expires = DateTime.Now.AddSeconds(parsed.ExpiresIn).Subtract(DateTime.Now.TimeOfDay);
+
+                        // TokenType is passed as the scope of the returned credentials.
+                        return new FacebookCredentialsUser(parsed.AccessToken, expires, parsed.TokenType);
+                    }
+                }
+            }
+
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// Maps the JSON fields access_token, token_type and expires_in.
+    /// </summary>
+    public class FacebookConfirmIdentityResponse
+    {
+        [JsonProperty("access_token")]
+        public string AccessToken { get; set; }
+        [JsonProperty("token_type")]
+        public string TokenType { get; set; }
+        [JsonProperty("expires_in")]
+        public int ExpiresIn { get; set; }
+    }
+}

@@ -1,0 +1,1 @@
+namespace TelnoRen.Model.Services.Email.Providers.Microsoft365;

@@ -1,0 +1,9 @@
+namespace TelnoRen.ViewModel.Interfaces.ContextMenu;
+
+/// <summary>
+/// Typed access to the item's tag.
+/// </summary>
+public interface IDelegatedMenuItem<TTag>
+{
+    TTag Tag { get; }
+}

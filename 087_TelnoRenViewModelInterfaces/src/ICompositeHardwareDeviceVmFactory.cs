@@ -1,0 +1,12 @@
+using TelnoRen.ViewModel.Interfaces.RealTimeDataCollection;
+
+namespace TelnoRen.ViewModel.Interfaces
+{
+    public interface ICompositeHardwareDeviceVmFactory
+    {
+        /// <summary>
+        /// Wraps the given force plate device under the given name and version number.
+        /// </summary>
+        ICompositeHardwareDeviceVM CreateCompositeDevice(IHardwareDeviceVM forceplateDeviceVM, string compositeDeviceName, int compositeDeviceVersion);
+    }
+}

@@ -1,0 +1,13 @@
+using ReactiveUI;
+
+namespace TelnoRen.ViewModel.Interfaces
+{
+
+    /// <summary>
+    /// Data box state that only carries an error message to show.
+    /// </summary>
+    public interface IDataBoxErrorVM : IReactiveObject
+    {
+        string ErrorMessage { get; }
+    }
+}

@@ -1,0 +1,15 @@
+using MelraLin.Win32.Windowing;
+using System.Windows.Input;
+
+namespace TelnoRen.ViewModel.Interfaces
+{
+    /// <summary>
+    /// An entry in the feedback screen list that pairs a display name with a monitor.
+    /// </summary>
+    public interface IFeedbackScreenListItemVM
+    {
+        string Name { get; }
+        Monitor Monitor { get; }
+        ICommand ClickCommand { get; }
+    }
+}

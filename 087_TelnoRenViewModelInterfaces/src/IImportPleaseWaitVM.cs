@@ -1,0 +1,13 @@
+using System.Threading.Tasks;
+using MelraLin.WPF.VM;
+
+namespace TelnoRen.ViewModel.Interfaces
+{
+    /// <summary>
+    /// Import progress dialog whose Result completes when the import ends.
+    /// </summary>
+    public interface IImportPleaseWaitVM : IProcessingPleaseWaitVM, IDialogVM
+    {
+        Task<ImportPleaseWaitResult> Result { get; }
+    }
+}

@@ -1,0 +1,41 @@
+using System.Windows;
+using MelraLin.Collect.Core.Video;
+using MelraLin.MotionCatalyst.DomainModel.Analysis;
+using MelraLin.WPF.Controls.Drawing;
+using MelraLin.WPF.VM;
+using ReactiveUI;
+using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals;
+
+namespace TelnoRen.ViewModel.Interfaces;
+
+/// <summary>
+/// A single video window with its own drawing, zoom and 3D overlay.
+/// </summary>
+public interface IViewPortWindowVM : IReactiveObject, IDisposable
+{
+    bool IsBusy { get; }
+    FrameworkElement VideoImageControl { get; }
+    DrawingController DrawingController { get; }
+    bool Enabled { get; set; }
+    VideoSource VideoSource { get; }
+    /// <summary>
+    /// Changed only through the rotate 90 degree commands; the flip and mirror flags are set
+    /// directly.
+    /// </summary>
+    double VideoRotateAngle { get; }
+    bool IsVideoFlipped { get; set; }
+    DelegateCommand Rotate90DegreesLeftCommand { get; }
+    DelegateCommand Rotate90DegreesRightCommand { get; }
+    bool IsVideoMirrored { get; set; }
+    /// <summary>
+    /// Raises PositionChanged so that listeners can resync with the playback position.
+    /// </summary>
+    void AlertPositionChanged();
+    event Action PositionChanged;
+    IZoomVM Zoom { get; }
+    ViewPort ViewPort { get; }
+    /// <summary>
+    /// The transform of this overlay must follow the rotate, flip and mirror state of this window.
+    /// </summary>
+    IDataVisualsViewPortVM DataVisualsViewPortVM { get; }
+}

@@ -1,0 +1,11 @@
+namespace TelnoRen.ViewModel.Interfaces;
+
+/// <summary>
+/// Values are fixed explicitly, so keep them stable if they are stored or compared as integers.
+/// </summary>
+public enum LaunchMonitorFilterType
+{
+    Carry = 0,
+    SpinRate = 1,
+    SmashFactor = 2,
+}

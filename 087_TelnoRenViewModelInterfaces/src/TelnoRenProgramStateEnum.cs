@@ -1,0 +1,13 @@
+namespace TelnoRen.ViewModel.Interfaces;
+
+/// <summary>
+/// Top-level program states; exactly one is active at a time.
+/// </summary>
+public enum TelnoRenProgramStateEnum
+{
+    Menu,
+    Analysis,
+    Assessment,
+    Help,
+    TestReportMode
+}

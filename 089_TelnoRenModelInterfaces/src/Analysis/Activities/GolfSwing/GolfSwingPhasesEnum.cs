@@ -1,0 +1,22 @@
+using System;
+
+namespace TelnoRen.Model.Interfaces.Analysis.Activities.GolfSwing;
+
+/// <summary>
+/// The phases follow the swing order starting at 0; the obsolete members keep the later numbers
+/// occupied.
+/// </summary>
+public enum GolfSwingPhasesEnum
+{
+	Address=0,
+	TakeAway,
+	DownSwing,
+	FollowThrough,
+	Relax,
+	[Obsolete("DO NOT USE")]
+	EntireSwing,
+	[Obsolete("DO NOT USE")]
+	EntireBackSwing,
+	[Obsolete("DO NOT USE")]
+	EntRefrontSwing
+}

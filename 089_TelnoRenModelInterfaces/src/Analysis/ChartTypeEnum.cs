@@ -1,0 +1,11 @@
+namespace TelnoRen.Model.Interfaces.Analysis;
+
+public enum ChartTypeEnum
+{
+    /// <summary>
+    /// None is the first member and means no chart.
+    /// </summary>
+    None,
+    Line,
+    Mountain
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace TelnoRen.Model.Interfaces.Analysis;
+
+/// <summary>
+/// Force samples aligned in time across plates.
+/// </summary>
+public interface ISynchronizedForcePlatesView
+{
+	IReadOnlyList<SynchronizedForceSamples> Samples { get; }
+}

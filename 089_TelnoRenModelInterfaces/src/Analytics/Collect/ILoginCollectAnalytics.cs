@@ -1,0 +1,17 @@
+using System.ComponentModel;
+
+namespace TelnoRen.Model.Interfaces.Analytics.Collect;
+
+public interface ILoginCollectAnalytics
+{
+    Task CollectMethodAsync(LoginCollectMethodEnum loginMethod);
+}
+
+/// <summary>
+/// Login method; the Description text is the readable label.
+/// </summary>
+public enum LoginCollectMethodEnum
+{
+    [Description("Built In")] BuiltIn,
+    [Description("Facebook")] Facebook
+}

@@ -1,0 +1,20 @@
+namespace TelnoRen.Model.Interfaces {
+    public enum ApplicationState {
+        Uninitialized,
+        Starting,
+        Started,
+        ExitRequested,
+        Exiting,
+        RequestsCloseMainWindow,
+        AppClosed,
+    }
+
+    /// <summary>
+    /// Flags, so a box can be marked for both live and playback at once (value 3).
+    /// </summary>
+    [Flags]
+    public enum DataBoxPresentationMode {
+        Live = 1 << 0,
+        Playback = 1 << 1
+    }
+}

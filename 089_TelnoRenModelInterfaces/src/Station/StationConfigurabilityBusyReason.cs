@@ -1,0 +1,11 @@
+namespace TelnoRen.Model.Interfaces.Station;
+
+/// <summary>
+/// None means not busy; the other values say which step blocks configuration.
+/// </summary>
+public enum StationConfigurabilityBusyReason
+{
+    None,
+    DetectionInProgress,
+    Committing,
+}

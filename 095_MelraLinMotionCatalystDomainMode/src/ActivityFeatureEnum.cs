@@ -1,0 +1,14 @@
+namespace MelraLin.MotionCatalyst.DomainModel;
+
+/// <summary>
+/// Values are single bits, so features combine with bitwise OR and None means no feature.
+/// </summary>
+[Flags]
+public enum ActivityFeatureEnum
+{
+    None = 0,
+    Listable = 1 << 0,
+    Sport = 1 << 1,
+    Assessment = 1 << 2,
+    Core = 1 << 3,
+}

@@ -1,0 +1,14 @@
+namespace MelraLin.MotionCatalyst.DomainModel.Analysis.FootPrints
+{
+    /// <summary>
+    /// NotAvailable is 0 and the default, so a stance with no computed orientation reads as
+    /// NotAvailable.
+    /// </summary>
+    public enum StanceOrientation
+    {
+        NotAvailable,
+        Neutral,
+        Closed,
+        Open
+    }
+}

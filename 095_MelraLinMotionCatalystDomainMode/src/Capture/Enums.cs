@@ -1,0 +1,32 @@
+using MelraLin.MotionCatalyst.DomainModel.Collect;
+
+namespace MelraLin.MotionCatalyst.DomainModel.Capture
+{    
+    /// <summary>
+    /// The possible state of the CaptureModel
+    /// Stopped       -> No capturing, no buffering devices should be prepared/stopped and not delivering data
+    /// Buffering     -> capturing devices should be prepared or started in being ready to capture state only delivering data to tell they are ready.
+    /// Capture       -> Starting Device capture -> Video should be captured, Devices should be capturing (not delivering any data)
+    /// </summary>
+    public enum CaptureModelState
+    {
+        Stopped,
+        Buffering_NotReadyToCapture,
+        Buffering_ReadyToCapture,
+        Capture
+    }
+
+    /// <summary>
+    /// Triggers that drive the CaptureModelState transitions.
+    /// </summary>
+    public enum CaptureModelTrigger
+    {
+        StopBuffering,
+        StartBuffering,
+        NotReadyToCapture,
+        ReadyToCapture,
+        StartCapture,
+        CaptureFinished,
+    }
+
+}

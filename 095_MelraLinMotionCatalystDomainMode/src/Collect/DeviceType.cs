@@ -1,0 +1,26 @@
+using MelraLin.MotionCatalyst.DomainModel.Text;
+using System.Text.Json.Serialization;
+
+namespace MelraLin.MotionCatalyst.DomainModel.Collect
+{
+    /// <summary>
+    /// StringValue gives the display text. Members have implicit values from ForcePlate = 0.
+    /// </summary>
+    public enum DeviceType
+    {
+        [StringValue("Force plate")]
+        ForcePlate,
+
+        [StringValue("Launch monitor")]
+        LaunchMonitor,
+
+        [StringValue("Video devices")]
+        VideoCapture,
+
+        [StringValue("Pressure sensitive pad")]
+        PressurePad,
+
+        [StringValue("Microphone")]
+        Microphone
+    }
+}

@@ -1,0 +1,11 @@
+namespace MelraLin.MotionCatalyst.DomainModel.DataSharing.Collect
+{
+    /// <summary>
+    /// Values start at 1, so 0 means neither stage.
+    /// </summary>
+    public enum StageEnum
+    {  
+        Exported = 1,
+        Uploaded = 2       
+    }
+}

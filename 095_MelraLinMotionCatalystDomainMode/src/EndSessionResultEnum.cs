@@ -1,0 +1,13 @@
+namespace MelraLin.MotionCatalyst.DomainModel;
+
+/// <summary>
+/// Cancel is listed as a session-end choice alongside the keep and delete options.
+/// </summary>
+public enum EndSessionResultEnum
+{
+    KeepAllSwings,
+    DeleteAllSwings,
+    KeepTouchedSwings,
+    KeepRatedSwings,
+    Cancel
+}

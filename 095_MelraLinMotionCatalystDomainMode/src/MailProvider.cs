@@ -1,0 +1,15 @@
+namespace MelraLin.MotionCatalyst.DomainModel
+{
+    /// <summary>
+    /// Mail provider a user can pick. Manual is not last, so ordinal order does not group the named
+    /// providers.
+    /// </summary>
+    public enum MailProvider
+    {
+        Outlook,
+        Gmail,
+        Aol,
+        Manual,
+        Office365
+    }
+}

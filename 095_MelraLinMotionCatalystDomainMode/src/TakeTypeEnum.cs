@@ -1,0 +1,15 @@
+namespace MelraLin.MotionCatalyst.DomainModel
+{
+    /// <summary>
+    /// Origin of a take. CreatedLocal is 0 and the default.
+    /// </summary>
+    public enum TakeTypeEnum
+    {
+        CreatedLocal,
+        ImportedFromTake,
+        ImportedVideo,
+        ImportedFromWebsite,
+        ImportedFromV1,
+        ImportedFromJC,
+    }
+}

@@ -1,0 +1,22 @@
+using UnitsNet;
+
+namespace MelraLin.MotionCatalyst.DomainModel.Types;
+
+public static class Length2dExtensions
+{
+    public static Length2d RotateAround(this Length2d pointToRotate, Length2d centerPoint, Angle angleCCW)
+    {
+        // The rotation applies angleCCW plus 180°. Example: 0° around the origin maps (1,0) to
+        // (-1,0).
+        var angleRad = (angleCCW + Angle.FromDegrees(180)).Radians;
+        var cosTheta = Math.Cos(angleRad);
+        var sinTheta = Math.Sin(angleRad);
+        var relative = pointToRotate - centerPoint;
+        var newX = cosTheta * relative.X - sinTheta * relative.Y;
+        var newY = sinTheta * relative.X + cosTheta * relative.Y;
+
+        // Rotates the offset from the centre, then moves it back, so the centre point itself does
+        // not move.
+        return new Length2d(newX, newY) + centerPoint;
+    }
+}

@@ -1,0 +1,11 @@
+namespace MelraLin.MotionCatalyst.DomainModel
+{
+    /// <summary>
+    /// Unit system used when formatting results. Imperial is value 0 and so is the default.
+    /// </summary>
+    public enum UnitSystemType
+    {
+        Imperial,
+        Metric
+    }
+}

@@ -1,0 +1,23 @@
+namespace MelraLin.MotionCatalyst.DomainModel.Video
+{
+    /// <summary>
+    /// Display gives the label. NotSet is 0, so an unset angle shows "Select angle".
+    /// </summary>
+    public enum CameraAngleEnum
+    {
+        [System.ComponentModel.DataAnnotations.Display(Name = "Select angle")]
+        NotSet,
+        [System.ComponentModel.DataAnnotations.Display(Name = "Unknown")]
+        Unknown,
+        [System.ComponentModel.DataAnnotations.Display(Name = "Down the line")]
+        DownTheLine,
+        [System.ComponentModel.DataAnnotations.Display(Name = "Top down")]
+        TopDown,
+        [System.ComponentModel.DataAnnotations.Display(Name = "Face on right")]
+        FaceOnRight,
+        [System.ComponentModel.DataAnnotations.Display(Name = "Face on left")]
+        FaceOnLeft,
+        [System.ComponentModel.DataAnnotations.Display(Name = "Freehand")]
+        Freehand
+    }
+}

@@ -1,0 +1,18 @@
+namespace MelraLin.MotionCatalyst.DomainModel.Video
+{
+    /// <summary>
+    /// https://www.ffmpeg.org/doxygen/4.3/pixfmt_8h.html
+    /// </summary>
+    public enum ColorRange
+    {
+        /// <summary>
+        /// Reduced and MPEG share 1, and Full and JPEG share 2. Either name parses to the same
+        /// value, so the name ToString returns for these values is not fixed.
+        /// </summary>
+        UNSPECIFIED = 0,
+        Reduced = 1, //MPEG
+        MPEG = 1,
+        Full = 2, // JPEG
+        JPEG = 2, 
+    }
+}

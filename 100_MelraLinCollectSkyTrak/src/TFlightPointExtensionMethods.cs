@@ -1,0 +1,17 @@
+using MelraLin.Collect.Core.LaunchMonitor;
+using SkyTrak.FlightModel;
+
+namespace MelraLin.Collect.SkyTrak;
+
+public static class TFlightPointExtensionMethods
+{
+    /// <summary>
+    /// Flight model x and y are swapped on output, and its z becomes the height.
+    /// </summary>
+    public static BallTrajectoryPoint ToBallTrajectoryPoint(this TFlightPoint flightPoint) =>
+        new(time: flightPoint.time,
+            height: flightPoint.location.z,
+            x: flightPoint.location.y,
+            y: flightPoint.location.x
+        );
+}

@@ -1,0 +1,42 @@
+using System;
+using System.IO;
+using ManyConsole;
+
+namespace DBTool
+{
+    public sealed class ImportDatabaseFileCommand : ConsoleCommand
+    {
+        /// <summary>
+        /// If s is omitted this placeholder stays, and its FullName resolves against the current
+        /// directory.
+        /// </summary>
+        FileInfo SourceDatabaseFile { get; set; } = new FileInfo("will_be_replaced");
+
+        FileInfo DestinationDatabaseFile { get; set; } = new FileInfo("will_be_replaced");
+
+        public ImportDatabaseFileCommand()
+        {
+            // Register the actual command with a simple (optional) description.
+            IsCommand("ImportTakesFromDatabaseFile", "Import takes of one database file into another");
+
+            // Another optional description, e.g. for help output.
+            HasLongDescription("Imports takes of one database file into another.");
+            HasRequiredOption("d|dest=", "Path to database file to import into.",path => DestinationDatabaseFile = new FileInfo(path));
+            HasOption("s|source=", "Path to database file to import from.", x => SourceDatabaseFile = new FileInfo(x));
+        }
+        public override int Run(string[] remainingArguments)
+        {
+            try
+            {
+                // Destination is passed first, then source.
+                DatabaseOperations.ImportDb(DestinationDatabaseFile.FullName, SourceDatabaseFile.FullName);
+                return 0;
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex);
+                return 1;
+            }
+        }
+    }
+}

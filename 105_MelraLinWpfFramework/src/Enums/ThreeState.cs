@@ -1,0 +1,11 @@
+namespace MelraLin.WpfFramework.Enums;
+
+/// <summary>
+/// Result with a middle level between success and failure.
+/// </summary>
+public enum ThreeState
+{
+    Success,
+    Warning,
+    Failure
+}

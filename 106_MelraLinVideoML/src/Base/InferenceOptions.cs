@@ -1,0 +1,11 @@
+using MelraLin.Video.Core.ML;
+
+namespace MelraLin.Video.ML.Base;
+
+public sealed record InferenceOptions(
+    IOnnxModelDefinition ModelDefinition,
+    ExecutionProviderConfig ExecutionProviderConfig,
+    int BatchSize,
+    bool HasAccessCoordinator,
+    bool EnableIOBinding = false,
+    nint CudaStream = default); // 0 = default stream

@@ -1,0 +1,40 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+
+namespace MotionCatalyst.Present.DebugView;
+
+public sealed class StressTestingDebugView : UserControl, IComponentConnector
+{
+
+	private bool _contentLoaded;
+
+	public StressTestingDebugView()
+	{
+		InitializeComponent();
+	}
+
+	[DebuggerNonUserCode]
+	[GeneratedCode("PresentationBuildTasks", "10.0.15.0")]
+	public void InitializeComponent()
+	{
+		if (!_contentLoaded)
+		{
+			_contentLoaded = true;
+			Uri resourceLocator = new Uri("/MotionCatalyst.Present;component/debugview/stresstestingdebugview.xaml", UriKind.Relative);
+			Application.LoadComponent(this, resourceLocator);
+		}
+	}
+
+	[DebuggerNonUserCode]
+	[GeneratedCode("PresentationBuildTasks", "10.0.15.0")]
+	[EditorBrowsableAttribute(EditorBrowsableState.Never)]
+	void IComponentConnector.Connect(int connectionId, object target)
+	{
+		_contentLoaded = true;
+	}
+}

@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using MelraLin.MotionCatalyst.DomainModel.Enums;
+using TelnoRen.ViewModel.Interfaces;
+
+namespace MotionCatalyst.Present.Dialogs;
+
+public sealed partial class MotionCaptureFilterUserControl : UserControl
+{
+	/// <summary>
+	/// All content is declared in XAML, and there is no code-behind logic.
+	/// </summary>
+	public MotionCaptureFilterUserControl()
+	{
+		InitializeComponent();
+	}
+}

@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+using TelnoRen.ViewModel.Interfaces;
+using MotionCatalyst.Settings.Application.Preferences;
+using MotionCatalyst.Settings.Application.Preferences.Resources;
+
+namespace MotionCatalyst.Present.Dialogs
+{
+    public sealed partial class SportFilterControl
+    {
+        /// <summary>
+        /// Only loads the XAML; sport selection comes from bindings.
+        /// </summary>
+        public SportFilterControl()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

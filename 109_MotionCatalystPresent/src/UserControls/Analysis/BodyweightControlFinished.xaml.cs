@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace MotionCatalyst.Present.UserControls.Analysis
+{
+    /// <summary>
+    /// Interaction logic for BodyweightControlFinished.xaml
+    /// </summary>
+    public sealed partial class BodyweightControlFinished : System.Windows.Controls.UserControl
+    {
+        /// <summary>
+        /// All the UI is defined in the XAML, and this constructor only loads it.
+        /// </summary>
+        public BodyweightControlFinished()
+        {
+            InitializeComponent();
+        }
+    }
+}

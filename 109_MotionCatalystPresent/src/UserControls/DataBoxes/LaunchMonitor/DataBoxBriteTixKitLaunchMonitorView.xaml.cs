@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace MotionCatalyst.Present.UserControls.DataBoxes.LaunchMonitor
+{
+    public sealed partial class DataBoxBriteTixKitLaunchMonitorView : UserControl
+    {
+        /// <summary>
+        /// All readouts of this view are defined in the XAML loaded here.
+        /// </summary>
+        public DataBoxBriteTixKitLaunchMonitorView()
+        {
+            InitializeComponent();
+        }
+    }
+}

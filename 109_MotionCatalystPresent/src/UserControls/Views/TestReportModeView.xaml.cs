@@ -1,0 +1,10 @@
+namespace MotionCatalyst.Present.UserControls.Views
+{
+    public partial class TestReportModeView
+    {
+        public TestReportModeView()
+        {
+            InitializeComponent();
+        }
+    }
+}

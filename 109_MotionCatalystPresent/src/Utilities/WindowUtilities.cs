@@ -1,0 +1,24 @@
+using MelraLin.WpfFramework.VM;
+using MotionCatalyst.Logging;
+using System.Windows.Input;
+
+namespace MotionCatalyst.Present.Utilities;
+
+public static class WindowUtilities
+{
+    private static ICommand _showHelp;
+    /// <summary>
+    /// Created on first use and shared by every binding.
+    /// </summary>
+    public static ICommand ShowHelp => _showHelp ??= new DelegateCommand(ShowOnlineSupportArticles);
+
+    private static void ShowOnlineSupportArticles()
+    {
+        var http = TelnoRen.Utilities.BrowserHelper.Browser;
+        if (!http.TryOpenUrl("http://support.product.example"))
+        {
+            // A failure is only logged; the user gets no message.
+            Log.App.Warn("Failed to open support articles");
+        }
+    }
+}

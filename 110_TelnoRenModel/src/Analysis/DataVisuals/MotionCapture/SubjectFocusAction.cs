@@ -1,0 +1,8 @@
+namespace TelnoRen.Model.Analysis.DataVisuals.MotionCapture;
+
+public enum SubjectFocusAction
+{
+    Hold,
+    Focus,
+    Clear
+}

@@ -1,0 +1,8 @@
+namespace TelnoRen.Model.Analysis.Entries;
+
+public enum AxisEnum
+{
+    X,
+    Y,
+    Z
+}

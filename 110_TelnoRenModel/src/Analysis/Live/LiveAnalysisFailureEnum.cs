@@ -1,0 +1,8 @@
+namespace TelnoRen.Model.Analysis.Live;
+
+public enum LiveAnalysisFailureEnum
+{
+    DeviceNotConnected,
+    DeviceLayoutConfigurationProblem,
+    SensorPlateNotReady
+}

@@ -1,0 +1,10 @@
+namespace TelnoRen.Model.Capture;
+
+public enum CaptureModelExceptionTypeEnum
+{
+    FailedToStartBuffering,
+    NotEnoughData,
+    NoDataSources,
+    ConfigurationError,
+    DeviceBusy
+}

@@ -1,0 +1,8 @@
+namespace TelnoRen.Model.Capture;
+
+enum TakeCaptureExceptionReasonEnum
+{
+    FailedToGatherData,
+    MissingDataAtStart,
+    TriggerCallbackTimeout
+}

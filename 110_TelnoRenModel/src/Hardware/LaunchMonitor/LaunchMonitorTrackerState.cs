@@ -1,0 +1,9 @@
+namespace TelnoRen.Model.Hardware.LaunchMonitor;
+
+public enum LaunchMonitorTrackerState
+{
+    Undefined,
+    Idle,
+    TrackConfirmed,
+    TrackComplete,
+}

@@ -1,0 +1,32 @@
+namespace TelnoRen.Model.Persistence.Export.Dto.v12
+{
+    using System.Xml.Serialization;
+
+    /// <summary>
+    /// Same shape as the v13 type. Valid is a plain bool, so a missing element reads as false.
+    /// </summary>
+    [XmlRoot(ElementName = "LandingFlatImpact")]
+    public class LandingFlatImpact
+    {
+        [XmlElement(ElementName = "Carry")]
+        public double? Carry { get; set; }
+
+        [XmlElement(ElementName = "HorizontalAngle")]
+        public double? HorizontalAngle { get; set; }
+
+        [XmlElement(ElementName = "Side")]
+        public double? Side { get; set; }
+
+        [XmlElement(ElementName = "Speed")]
+        public double? Speed { get; set; }
+
+        [XmlElement(ElementName = "Time")]
+        public double? Time { get; set; }
+
+        [XmlElement(ElementName = "Valid")]
+        public bool Valid { get; set; }
+
+        [XmlElement(ElementName = "VerticalAngle")]
+        public double? VerticalAngle { get; set; }
+    }
+}

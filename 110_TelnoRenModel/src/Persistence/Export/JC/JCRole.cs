@@ -1,0 +1,10 @@
+namespace TelnoRen.Model.Persistence.Export.JC;
+
+public enum JCRole
+{
+    Student,
+    Instructor,
+    Pro,
+    WomanExample,
+    Visitor
+}

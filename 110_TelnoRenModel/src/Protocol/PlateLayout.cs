@@ -1,0 +1,12 @@
+namespace TelnoRen.Model.Protocol
+{
+	/// <summary>
+	/// Has no members; any layout data must be added here.
+	/// </summary>
+	public class PlateLayout
+	{
+		public PlateLayout()
+		{
+		}
+	}
+}

@@ -1,0 +1,14 @@
+namespace TelnoRen.Common
+{
+	// IMPORTANT: UI order in MailSender view
+	public enum MailProvider
+	{
+		/// <summary>
+		/// Outlook is value 0, so an unset MailProvider reads as Outlook.
+		/// </summary>
+		Outlook,
+		Gmail,
+		Aol,
+		Manual
+	}
+}

@@ -1,0 +1,15 @@
+namespace MotionCatalyst.Settings.Gui
+{
+    public enum ViewMode
+    {
+        /// <summary>
+        /// Undefined is value 0 and is the default.
+        /// </summary>
+        Undefined,
+        SingleSwing, //Data centric view of a single swing
+        CompareTwoSwings, //Data centric, all data, specifically setup for comparing the data of two swings (same horizontal space, etc.)
+        DataCentric,
+        Overlay,
+        Detailed
+    }
+}

@@ -1,0 +1,12 @@
+namespace MotionCatalyst.Settings.Program
+{
+    public enum PlateSlotAssignmentConfidence
+    {
+        /// <summary>
+        /// Full is value 0 and is the default.
+        /// </summary>
+        Full,
+        StationOnly,
+        None
+    }
+}

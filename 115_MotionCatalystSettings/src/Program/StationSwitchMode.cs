@@ -1,0 +1,11 @@
+namespace MotionCatalyst.Settings.Program
+{
+    public enum StationSwitchMode
+    {
+        /// <summary>
+        /// The values are explicit, so stored numbers keep their meaning if members are reordered.
+        /// </summary>
+        Manual = 0,
+        Handedness = 1
+    }
+}

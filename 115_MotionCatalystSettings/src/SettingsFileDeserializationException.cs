@@ -1,0 +1,11 @@
+using System;
+
+namespace MotionCatalyst.Settings
+{
+	/// <summary>
+	/// Defines the <see cref="SettingsFileDeserializationException" />.
+	/// </summary>
+	public sealed class SettingsFileDeserializationException : Exception
+	{
+	}
+}

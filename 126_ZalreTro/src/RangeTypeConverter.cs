@@ -1,0 +1,33 @@
+using ZalreTro;
+using System;
+using System.ComponentModel;
+using System.Windows.Forms;
+
+internal sealed class RangeTypeConverter : ExpandableObjectConverter
+{
+    public RangeTypeConverter()
+    {
+    }
+
+    public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
+    {
+        MessageBox.Show(destinationType.ToString());
+        if (destinationType == typeof(Range))
+        {
+            return true;
+        }
+        return base.CanConvertTo(context, destinationType);
+    }
+
+    public override object ConvertTo(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destinationType)
+    {
+        if (destinationType == typeof(string) && value is Range)
+        {
+            Range range;
+
+            range = (Range)value;
+            return range.Threshold + ResourceStrings.LookupString(1965459504) + range.UpperThreshold;
+        }
+        return base.ConvertTo(context, culture, value, destinationType);
+    }
+}

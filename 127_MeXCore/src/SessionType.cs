@@ -1,0 +1,12 @@
+namespace MeXCore
+{
+  /// <summary>
+  /// Kinds of recorded session.
+  /// </summary>
+  public enum SessionType
+  {
+    Static,
+    Dynamic,
+    Average
+  }
+}

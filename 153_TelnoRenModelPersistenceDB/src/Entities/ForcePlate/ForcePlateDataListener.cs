@@ -1,0 +1,4 @@
+namespace TelnoRen.Model.Persistence.DB.Entities.ForcePlate
+{
+    public delegate void ForcePlateDataListener();
+}

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace TelnoRen.Present.GUI
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using System.Collections.ObjectModel;
+
+namespace Expression.Blend.SampleData.SampleDataSource
+{
+    /// <summary>
+    /// An observable list of sample items for design-time binding.
+    /// </summary>
+    public class ItemCollection : ObservableCollection<Item>
+    {
+        public ItemCollection()
+        {
+        }
+    }
+}

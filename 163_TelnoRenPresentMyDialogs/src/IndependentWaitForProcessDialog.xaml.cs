@@ -1,0 +1,18 @@
+using System.Windows;
+using TelnoRen.Present.Common;
+namespace TelnoRen.Present.MyDialogs
+{
+    /// <summary>
+    /// Interaction logic for IndependentWaitForProcessDialog.xaml
+    /// </summary>
+    public partial class IndependentWaitForProcessDialog
+    {
+        /// <summary>
+        /// This only loads the XAML; no view model is wired up in code here.
+        /// </summary>
+        public IndependentWaitForProcessDialog()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace TelnoRen.Present.Views.Wizards.ImportDV
+{
+    public partial class ImportDVStep4 : UserControl
+    {
+        /// <summary>
+        /// Step view with no code-behind logic; its content comes from markup.
+        /// </summary>
+        public ImportDVStep4()
+        {
+            InitializeComponent();
+        }
+    }
+}

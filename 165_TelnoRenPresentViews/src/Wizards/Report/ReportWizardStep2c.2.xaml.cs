@@ -1,0 +1,18 @@
+using TelnoRen.ViewModel.Wizards.Report;
+using System.Windows.Controls;
+
+
+namespace TelnoRen.Present.Views.Wizards.Report
+{
+
+    public partial class ReportWizardStep2c : UserControl
+    {
+        /// <summary>
+        /// Step view with no code-behind logic; its content comes from markup.
+        /// </summary>
+        public ReportWizardStep2c()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace TelnoRen.Video.DirectShow.Definitions.FFDShow
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class FFDShowFilters
+    {
+        public FFDShowFilters()
+        {
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Runtime.InteropServices;
+using MediaFoundation;
+
+namespace TelnoRen.Video.DirectShow.VideoAllocators.EVRPresenter
+{
+    public static class MFReplacements
+    {
+        /// <summary>
+        /// Casts punkObject straight to IMFGetService, so an object without it throws
+        /// InvalidCastException. A failed lookup comes back as an HRESULT instead.
+        /// </summary>
+        public static int MyGetService(object punkObject, Guid guidService, Guid riid, out object ppvObject)
+        {
+            IMFGetService pService = null;
+            try
+            {
+                pService = (IMFGetService)punkObject;
+                return pService.GetService(guidService, riid, out ppvObject);
+            }
+            finally
+            {
+                if (pService != null)
+                    Marshal.ReleaseComObject(pService);
+            }
+        }
+    }
+}

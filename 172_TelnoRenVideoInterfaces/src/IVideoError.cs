@@ -1,0 +1,51 @@
+using System;
+
+using TelnoRen.Utilities.Threads.CustomDispatcher;
+
+namespace TelnoRen.Video.Interfaces
+{
+    /// <summary>
+    /// Unknown is first, so a default error value is Unknown.
+    /// </summary>
+    public enum VideoErrorEnum
+    {
+        Unknown,
+        NotEnoughSystemResources,
+        CouldNotConnectToVideoSource,
+        CouldNotConnectToAudioSource,
+        CouldNotFindMediaLooksScreenCaptureFilter,
+        CouldNotFindADirectshowFilter,
+        LargeFPSFluctuation,
+        OutOfMemory,
+        DroppingFrames,
+        PointGreyMissingSDK,
+        DeviceLost,
+        DriverProblem
+    }
+
+    public interface IVideoError
+    {
+        VideoErrorEnum ErrorType { get; set; }
+        Exception Exception { get; set; }
+        string ToString();
+        string FriendlyExplanation { get; }
+    }
+
+    /// <summary>
+    /// Errors are raised on DispatcherThread, so handlers that touch the UI must marshal back.
+    /// </summary>
+    public interface IVideoErrorOwner
+        : IWindowMessageHandler
+    {
+        event Action<object,IVideoError> Error;
+
+        void FireError(IVideoError videoError);
+
+        System.Threading.Thread DispatcherThread { get; }
+    }
+
+    public interface IVideoErrorType
+    {
+        VideoErrorEnum ErrorType { get; }
+    }
+}
