@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// Simple GUID attribute declaration
 /// </summary>
-internal sealed class ClassIdAttribute : Attribute {
+internal class ClassIdAttribute : Attribute {
     private Guid guid;
 
     /// <summary>

@@ -27,7 +27,7 @@ internal sealed class FieldSerializer
     /// <returns>
     /// The type code that was encoded.
     /// </returns>
-    internal ZalreTro.SerializedType WriteField(IValueWriter entry, Stream stream)
+    internal ZalreTro.SerializedType WriteField(NamedValue2 entry, Stream stream)
     {
         SerializedType type = SerializationHelper.GetSerializedType(entry.Value);
         stream.WriteByte((byte)type);

@@ -7,6 +7,8 @@ internal interface IFrameProcessor
 {
     void Configure(SampleProvider provider, Size size);
 
+    bool IsConfigured();
+
     void Process(ZalreTro.IDataFrame frame);
 
     void ProcessAt(ZalreTro.IDataFrame frame, Point location);

@@ -11,4 +11,14 @@ internal interface IStateHandler {
     /// Called when the state is left.
     /// </summary>
     void OnExit();
+
+    /// <summary>
+    /// Sets the elapsed time back to zero.
+    /// </summary>
+    void ResetTimer();
+
+    /// <summary>
+    /// Milliseconds elapsed since the state was entered.
+    /// </summary>
+    long ElapsedMilliseconds { get; }
 }

@@ -130,6 +130,14 @@ internal sealed class LogDecayFilter : IFrameProcessor, IMxSerializable
         }
     }
 
+    /// <summary>
+    /// True once Configure has set the thresholds.
+    /// </summary>
+    public bool IsConfigured()
+    {
+        return this.thresholds_ != null;
+    }
+
     public void Configure(SampleProvider src, Size roiSize)
     {
         this.setModifying(true);

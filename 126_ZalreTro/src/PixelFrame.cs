@@ -549,7 +549,7 @@ internal class PixelFrame : IDataFrame, IMxSerializable
             }
         }
     }
-    public void ClipToRange(Range range)
+    public void ClipToRange(ZalreTro.Range range)
     {
         this.ClipToRange(range.Threshold, range.UpperThreshold);
     }

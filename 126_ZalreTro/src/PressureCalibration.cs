@@ -74,7 +74,7 @@ internal sealed class PressureCalibration : IBrisaVoCalibration, IMxSerializable
 		// converted are not converted twice.
 		foreach (ScaledDataFrame frame in this.frames)
 		{
-			if (frame.Units == BrisaVoDataUnits.Raw)
+			if (frame.Units == BrisaVoDataUnits.RAW)
 			{
 				this.GetBoxCalibration().calibrate(frame);
 			}

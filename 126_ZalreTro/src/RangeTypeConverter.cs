@@ -12,7 +12,7 @@ internal sealed class RangeTypeConverter : ExpandableObjectConverter
     public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
     {
         MessageBox.Show(destinationType.ToString());
-        if (destinationType == typeof(Range))
+        if (destinationType == typeof(ZalreTro.Range))
         {
             return true;
         }
@@ -21,11 +21,11 @@ internal sealed class RangeTypeConverter : ExpandableObjectConverter
 
     public override object ConvertTo(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destinationType)
     {
-        if (destinationType == typeof(string) && value is Range)
+        if (destinationType == typeof(string) && value is ZalreTro.Range)
         {
-            Range range;
+            ZalreTro.Range range;
 
-            range = (Range)value;
+            range = (ZalreTro.Range)value;
             return range.Threshold + ResourceStrings.LookupString(1965459504) + range.UpperThreshold;
         }
         return base.ConvertTo(context, culture, value, destinationType);

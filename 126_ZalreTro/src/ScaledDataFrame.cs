@@ -82,7 +82,7 @@ internal sealed class ScaledDataFrame : PixelFrame
 
     public override void SetUnits(BrisaVoDataUnits units)
     {
-        if (units != BrisaVoDataUnits.uS && units != BrisaVoDataUnits.US)
+        if (units != BrisaVoDataUnits.uS && units != BrisaVoDataUnits.uS)
         {
             throw new NotSupportedException(ResourceStrings.LookupString(1965464987));
         }

@@ -246,12 +246,12 @@ internal sealed class GuidObjectSerializer : XmlSerializerBase
 
 		MxSerializationInfo.ValueEnumerator values = info.GetEnumerator();
 		writer.WriteStartElement(ResourceStrings.LookupString(1965462109));
-		while(values.pe())
+		while(values.MoveNext())
 		{
 			IValueStore serializer;
-			KeyValuePair<string, object> entry = values.lr();
+			KeyValuePair<string, object> entry = values.GetCurrent();
 			serializer = SerializerFactory.CreateSerializer(entry.Value, writer);
-			serializer.StoreNamed(values.lr().Value, values.lr().Key);
+			serializer.StoreNamed(values.GetCurrent().Value, values.GetCurrent().Key);
 		}
 		writer.WriteEndElement();
 	}
@@ -374,12 +374,12 @@ internal sealed class MultiGuidObjectSerializer : XmlSerializerBase
 
 		MxSerializationInfo.ValueEnumerator values = info.GetEnumerator();
 		writer.WriteStartElement(ResourceStrings.LookupString(1965462109));
-		while(values.pe())
+		while(values.MoveNext())
 		{
 			IValueStore serializer;
-			KeyValuePair<string, object> entry = values.lr();
+			KeyValuePair<string, object> entry = values.GetCurrent();
 			serializer = SerializerFactory.CreateSerializer(entry.Value, writer);
-			serializer.StoreNamed(values.lr().Value, values.lr().Key);
+			serializer.StoreNamed(values.GetCurrent().Value, values.GetCurrent().Key);
 		}
 		writer.WriteEndElement();
 	}

@@ -640,7 +640,7 @@ namespace ZalreTro
                     SyncSystemTime = (uint)(this.getRunSettings().TimeControl == MexTimeControl.Multimedia ? (int)TickTimer.TimeGetTime() : Environment.TickCount);
                     returnTime = 0;
                     DateTime tempSync = this.SyncDateTime;
-                    sendTime = tempSync.AddMilliseconds(timeDLLWrapper.ResetTimer()).Ticks;
+                    sendTime = tempSync.AddMilliseconds(timeDLLWrapper.ElapsedMilliseconds).Ticks;
                     if(!this.writeCaptureByteCommand())
                     {
                         this._deviceState = AcquisitionDeviceState.Uninitialized;
@@ -726,7 +726,7 @@ namespace ZalreTro
                         bufferedProperly = true;
                     }
                 DateTime tempSend = this.SyncDateTime;
-                returnTime = (tempSend.AddMilliseconds(timeDLLWrapper.ResetTimer())).Ticks;
+                returnTime = (tempSend.AddMilliseconds(timeDLLWrapper.ElapsedMilliseconds)).Ticks;
                 if (bufferedProperly)
                 {
                     //discard and continue
@@ -1075,7 +1075,7 @@ namespace ZalreTro
                 return null;
             }
             DateTime sendTime = this.SyncDateTime;
-            long returnTime = sendTime.AddMilliseconds(timeDLLWrapper.ResetTimer()).Ticks;
+            long returnTime = sendTime.AddMilliseconds(timeDLLWrapper.ElapsedMilliseconds).Ticks;
             // Send and return time are the same, so a single frame gets one timestamp with no
             // spread.
             internalRespond(response, 0, totalBytesReceived, returnTime, returnTime);

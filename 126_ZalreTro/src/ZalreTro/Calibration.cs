@@ -14,7 +14,7 @@ namespace ZalreTro
     /// </summary>
     [ClassId("CB4A50AC-1AE4-4892-80AE-9A7FD5C8A3EA")]
     [SerializationVersion(1)]
-    public class Calibration : CalibrationBase, IBrisaVoCalibration, IMxSerializable
+    public class Calibration : IBrisaVoCalibration, IMxSerializable
     {
         /// <summary>
         /// Both stores are per sensel, indexed by y * width + x; a null entry means no component

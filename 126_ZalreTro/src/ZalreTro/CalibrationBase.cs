@@ -779,6 +779,39 @@ namespace ZalreTro {
             }
         }
 
+        /// <summary>
+        /// Calibrates a frame that sits at <paramref name="loc"/> on the calibrated sensor: each
+        /// sensel uses the lookup table of its position on the sensor.
+        /// </summary>
+        public virtual void calibrate(IDataFrame frm, Point loc) {
+            if (!isCalibrated){
+                initialize();
+            }
+            Frame f = (Frame)frm;
+            for (int y = 0; y < frm.Height; ++y){
+                for (int x = 0; x < frm.Width; ++x) {
+                    f.setData(x, y, getMeasurementForSensel(loc.X + x, loc.Y + y, f.getData(x, y)));
+                }
+            }
+            if (HealMask != null) {
+                f.heal(HealMask);
+            }
+            f.Scale = scale;
+            f.Units = ToDataUnits(CalibratedUnits);
+        }
+
+        /// <summary>
+        /// Copy with cloned calibration frames. Those frames are already box-calibrated, so the box
+        /// calibration is carried over without being applied again.
+        /// </summary>
+        public virtual IBrisaVoCalibration CloneCalibration() {
+            CalibrationBase copy = new CalibrationBase(copyCalibFrames());
+            copy.setBox(boxCal);
+            copy.name = name;
+            copy.scale = scale;
+            return copy;
+        }
+
         internal CalibrationFrame[] copyCalibFrames() {
             CalibrationFrame[] cs = new CalibrationFrame[calibFrames.Count];
             for (int i = 0; i < calibFrames.Count; ++i) {

@@ -125,7 +125,7 @@ namespace ZalreTro {
             set {
                 // Both uS and raw are accepted; any other unit throws, so a calibration frame is
                 // never relabelled as pressure.
-                if (value != BrisaVoDataUnits.uS && value != BrisaVoDataUnits.raw) { // it only works with raw units!
+                if (value != BrisaVoDataUnits.uS && value != BrisaVoDataUnits.RAW) { // it only works with raw units!
                     throw new NotSupportedException("Only Raw data units are supported in calibration frames");
                 }
                 base.Units = value;

@@ -662,6 +662,13 @@ namespace ZalreTro {
             return frm;
         }
 
+        /// <summary>
+        /// Rotated (0, 90, 180 or 270 degrees) and optionally mirrored copy, as PixelFrame does it.
+        /// </summary>
+        public IDataFrame transformFrame(int rotateDegree, bool flip) {
+            IDataFrame t = new PixelFrame(width, height, data, TimeStamp, Gain, Delay).transformFrame(rotateDegree, flip);
+            return new Frame(t.Width, t.Height, t.getData(), TimeStamp, Gain, Delay);
+        }
         public RealPoint getCenterOfGravity() {
             Rectangle r = new Rectangle(0, 0, Width, Height);
             return getCenterOfGravity(r);

@@ -81,39 +81,15 @@ namespace ZalreTro {
         /// <summary>
         /// Conductance in microsiemens (MapPlugin only).
         /// </summary>
-        uS
-    }
-
-    /// <summary>
-    /// Hardware version of sensor.
-    /// </summary>
-    [Serializable]
-    //DO NOT REMOVE EVEN IF DEPRECATED
-    public enum BrisaVoDeviceVersion : int {
+        uS,
         /// <summary>
-        /// Versioin 2 32x32 sensor.
+        /// Calibrated pressure, in the units of the calibration.
         /// </summary>
-        MeX32V2,
+        Calibrated,
         /// <summary>
-        /// Versioin 3 32x32 sensor,  with built in gain and offset control.
+        /// Conductance in microsiemens after correction, ready for box calibration.
         /// </summary>
-        MeX32V3,
-        /// <summary>
-        /// Version 4 32x32 sensor.
-        /// </summary>
-        MeX32V4,
-        /// <summary>
-        /// Version 4 64x64 sensor.
-        /// </summary>
-        MeX64V4,
-        /// <summary>
-        /// Device that appears to be compatible with BrisaVo.
-        /// </summary>
-        AnyCompatibleDevice,
-        /// <summary>
-        /// Device that is deemed incompatible with BrisaVo.
-        /// </summary>
-        IncompatibleDevice
+        CorrecteduS
     }
 
     /// <summary>
@@ -171,22 +147,5 @@ namespace ZalreTro {
         /// XML serialization.
         /// </summary>
         Xml
-    }
-
-    /// <summary>
-    /// Defines what environment time stamps are taken from
-    /// </summary>
-    public enum MexTimeControl : int {
-        /// <summary>
-        /// Standard currently utilizes System.DateTime which is optimized for precisison controlled
-        /// environments.
-        /// </summary>
-        Standard,
-        /// <summary>
-        /// Multimedia utilizes what a TimeKeeper class that is specifically meant to be synchronized
-        /// with another time generator such as a video timecode to allow for as close of a capture
-        /// time to the representative video image as possible.
-        /// </summary>
-        Multimedia
     }
 }

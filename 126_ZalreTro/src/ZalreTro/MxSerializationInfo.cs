@@ -59,7 +59,7 @@ namespace ZalreTro
         }
 
         /// <summary>
-        /// Wraps the dictionary enumerator; the struct exposes no members to move through it.
+        /// Wraps the dictionary enumerator; values come back in the order they were added.
         /// </summary>
         internal ValueEnumerator GetEnumerator()
         {
@@ -131,6 +131,16 @@ namespace ZalreTro
             internal ValueEnumerator(Dictionary<string, object>.Enumerator enumerator)
             {
                 this.enumerator = enumerator;
+            }
+
+            internal bool MoveNext()
+            {
+                return enumerator.MoveNext();
+            }
+
+            internal KeyValuePair<string, object> GetCurrent()
+            {
+                return enumerator.Current;
             }
         }
     }
