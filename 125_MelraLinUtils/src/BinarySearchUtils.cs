@@ -159,7 +159,7 @@ namespace MelraLin.Utils
         static int GetIndexOfNearestFromSearchResultBy<TItem, TValue>(IList<TItem> list, Func<TItem, TValue> selector, Func<TValue, TValue, TValue> distanceFunc, TValue targetValue, int notFoundIndex) where TValue : IComparable, IComparable<TValue>
         {
             var indexOf = ~notFoundIndex;
-            var prevIndex = Math.Max(0, indexOf - 1);
+            var prevIndex = System.Math.Max(0, indexOf - 1);
 
             // Insertion point 0 has no element before it, so the first index is returned.
             if (prevIndex >= indexOf) return indexOf;
@@ -192,7 +192,7 @@ namespace MelraLin.Utils
             where TValue : IComparable, IComparable<TValue>
         {
             var indexOf = ~notFoundIndex;
-            var prevIndex = Math.Max(0, indexOf - 1);
+            var prevIndex = System.Math.Max(0, indexOf - 1);
 
             if (prevIndex >= indexOf) return indexOf;
 
@@ -212,18 +212,18 @@ namespace MelraLin.Utils
 
         static uint UintDistance(uint a, uint b)
         {
-            var val = Math.Abs((int) a - (int) b);
+            var val = System.Math.Abs((int) a - (int) b);
             return (uint) val;
         }
 
         static int IntDistance(int a, int b)
         {
-            return Math.Abs(a - b);
+            return System.Math.Abs(a - b);
         }
 
         static long LongDistance(long a, long b)
         {
-            return Math.Abs(a - b);
+            return System.Math.Abs(a - b);
         }
     }
 }

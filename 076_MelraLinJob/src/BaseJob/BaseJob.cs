@@ -32,7 +32,7 @@ namespace MelraLin.Job.BaseJob
 			// The lock together with the state check lets a job run once; a second Start throws.
 			using (await _lock.LockAsync().ConfigureAwait(false))
 			{
-				if (State != JobState.Waiting)
+				if (State != JobState.NotStarted)
 				{
 					throw new Exception("Job already started");
 				}

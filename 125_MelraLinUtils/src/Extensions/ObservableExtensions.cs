@@ -133,8 +133,8 @@ namespace MelraLin.Utils.Extensions {
                 int l = -1;
                 int r = -1;
                 return
-                    leftSource.Select(Tuple.Create)
-                        .CombineLatest(rightSource.Select(Tuple.Create),
+                    leftSource.Select((x, i) => Tuple.Create(x, i))
+                        .CombineLatest(rightSource.Select((x, i) => Tuple.Create(x, i)),
                             (x, y) => new {x, y})
                         .Where(t => t.x.Item2 != l && t.y.Item2 != r)
                         .Do(t => {
@@ -163,7 +163,7 @@ namespace MelraLin.Utils.Extensions {
         /// <summary>
         /// Maps attempt n to n squared seconds: 1 gives 1 s, 2 gives 4 s, 3 gives 9 s.
         /// </summary>
-        public static readonly Func<int, TimeSpan> ExponentialBackoff =n => TimeSpan.FromSeconds(Math.Pow(n, 2));
+        public static readonly Func<int, TimeSpan> ExponentialBackoff =n => TimeSpan.FromSeconds(System.Math.Pow(n, 2));
         public static IObservable<T> WhereNotDefault<T>(this IObservable<T> source) {
             // For reference types a null item throws here when Equals is called on it.
             return source.Where(v => !v.Equals(default(T))).Select(v => v);

@@ -56,7 +56,7 @@ namespace MelraLin.Utils.Extensions {
 
             // The item lock is held while manyselector runs, so it cannot interleave with a
             // disposal done under the same lock.
-            return source.TransformMany(manyselector: v => {
+            return source.TransformMany(manySelector: v => {
                 lock (lockObjectFunc?.Invoke(v) ?? v) {
                     // An item that is an ICancelable and already disposed yields null instead of
                     // being passed to manyselector.
@@ -96,7 +96,7 @@ namespace MelraLin.Utils.Extensions {
             }
 
             // previous and idx are ignored; each item is transformed on its own under its lock.
-            return source.Transform(transformFactory: (v, previous, idx) => {
+            return source.Transform<TSource, TDestination>(transformFactory: (v, previous, idx) => {
                 lock (lockObjectFunc?.Invoke(v) ?? v) {
                     // An item already disposed through ICancelable maps to default(TDestination),
                     // so the downstream list can contain null or default entries.

@@ -19,12 +19,12 @@ public sealed record YawPitchRoll
     public static YawPitchRoll CreateFromQuaternion(Quaternion quaternion) =>
         new()
         {
-            Yaw = Math.Atan2(
+            Yaw = System.Math.Atan2(
                 2 * (quaternion.W * quaternion.Z + quaternion.X * quaternion.Y),
                 1 - 2 * (quaternion.Y * quaternion.Y + quaternion.Z * quaternion.Z)
             ),
-            Pitch = Math.Asin(2 * (quaternion.W * quaternion.Y - quaternion.Z * quaternion.X)),
-            Roll = Math.Atan2(
+            Pitch = System.Math.Asin(2 * (quaternion.W * quaternion.Y - quaternion.Z * quaternion.X)),
+            Roll = System.Math.Atan2(
                 2 * (quaternion.W * quaternion.X + quaternion.Y * quaternion.Z),
                 1 - 2 * (quaternion.X * quaternion.X + quaternion.Y * quaternion.Y)
             )

@@ -1,0 +1,14 @@
+using System;
+
+namespace MelraLin.Utils.Utils
+{
+    /// <summary>
+    /// Accepts each long that is strictly smaller than the last accepted one.
+    /// </summary>
+    public sealed class MonotonicCheckerDecreasingStrictLong : MonotonicChecker<long>
+    {
+        protected override bool IsInOrder(int comparison) => comparison < 0;
+
+        protected override string OrderDescription => "strictly decreasing";
+    }
+}
