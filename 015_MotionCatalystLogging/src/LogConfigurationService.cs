@@ -12,7 +12,7 @@ namespace MotionCatalyst.Logging;
 /// </summary>
 public sealed class LogConfigurationService : ILogConfigurationService
 {
-  public void ConfigureLog4Net(DirectoryInfo logsPath, DirectoryInfo settingsPath, bool isFirstInstance = true)
+  public void ConfigureLogging(DirectoryInfo logsPath, DirectoryInfo settingsPath, bool isFirstInstance = true)
   {
     // Set before any configure call so the config file can reference this property when it opens
     // appenders.
@@ -159,7 +159,7 @@ public sealed class LogConfigurationService : ILogConfigurationService
       // Store the change in global context
       GlobalContext.Properties["LogSuffix"] = "_secondary";
       
-      // Unlike ConfigureLog4Net, the default file is not rewritten here; an existing file is just
+      // Unlike ConfigureLogging, the default file is not rewritten here; an existing file is just
       // reloaded.
       var settingsLog4NetFile = new FileInfo(Path.Combine(settingsPath.FullName, "log4net.xml"));
       if (settingsLog4NetFile.Exists)

@@ -26,6 +26,23 @@ public sealed class LoggingService : ISCLoggerFactory
         Debug,
         Console,
         Window,
+
+        /// <summary>
+        /// For the start of the program, before the log folders are known: its loggers hand each
+        /// event to the Serilog logger that is current when the event is written, so loggers made
+        /// now write to the files that a later Serilog set-up opens (and nowhere before that).
+        /// </summary>
+        Broker,
+
+        /// <summary>
+        /// Console tools: every logger writes to standard output only.
+        /// </summary>
+        ConsoleOnly = Console,
+
+        /// <summary>
+        /// Serilog set up by the configuration service with the given log and settings folders.
+        /// </summary>
+        SerilogService = Serilog,
     }
 
     /*
@@ -35,6 +52,14 @@ public sealed class LoggingService : ISCLoggerFactory
      *
      * * * * * * * * * * * * * * * * * * * *
      */
+
+    /// <summary>
+    /// For the types that need no folders: Broker, ConsoleOnly (Console) and Debug.
+    /// </summary>
+    public LoggingService(LogServiceType logServiceType)
+    : this(logServiceType, null, null)
+    {
+    }
 
     public LoggingService(LogServiceType logServiceType, DirectoryInfo? logsPath, DirectoryInfo? settingsDirectoryInfo)
     : this(logServiceType, new SerilogConfigurationService(), logsPath, settingsDirectoryInfo)
@@ -75,6 +100,7 @@ public sealed class LoggingService : ISCLoggerFactory
         LogServiceType.Console => new ConsoleLogger(),
         LogServiceType.Debug => new DebugLogger(),
         LogServiceType.Serilog => new SerilogISCLogger(global::Serilog.Log.Logger, o.GetType().Name),
+        LogServiceType.Broker => new SerilogISCLogger(BrokerLogger, o.GetType().Name),
         LogServiceType.None or LogServiceType.Window => throw new NotImplementedException(),
         _ => throw new ArgumentOutOfRangeException(),
     };
@@ -88,6 +114,7 @@ public sealed class LoggingService : ISCLoggerFactory
         LogServiceType.Console => new ConsoleLogger(),
         LogServiceType.Debug => new DebugLogger(),
         LogServiceType.Serilog => new SerilogISCLogger(global::Serilog.Log.Logger, loggerName),
+        LogServiceType.Broker => new SerilogISCLogger(BrokerLogger, loggerName),
         LogServiceType.None or LogServiceType.Window => throw new NotImplementedException(),
         _ => throw new ArgumentException("Logger type not implemented!", nameof(loggerName)),
     };
@@ -115,6 +142,7 @@ public sealed class LoggingService : ISCLoggerFactory
             case LogServiceType.Debug:
             case LogServiceType.Console:
             case LogServiceType.Window:
+            case LogServiceType.Broker:
                 break;
             default:
                 throw new ArgumentOutOfRangeException(nameof(_logServiceType), _logServiceType.ToString());
@@ -131,4 +159,19 @@ public sealed class LoggingService : ISCLoggerFactory
 
     private readonly LogServiceType _logServiceType;
     private readonly ILogConfigurationService _logConfigurationService;
+
+    /// <summary>
+    /// The root of the Broker loggers: a Serilog logger that lets every level through to a sink
+    /// that passes the event on to the current global Serilog logger, whose own levels and
+    /// filters then apply.
+    /// </summary>
+    private static readonly global::Serilog.ILogger BrokerLogger = new global::Serilog.LoggerConfiguration()
+        .MinimumLevel.Verbose()
+        .WriteTo.Sink(new ForwardToCurrentLoggerSink())
+        .CreateLogger();
+
+    private sealed class ForwardToCurrentLoggerSink : global::Serilog.Core.ILogEventSink
+    {
+        public void Emit(global::Serilog.Events.LogEvent logEvent) => global::Serilog.Log.Logger.Write(logEvent);
+    }
 }

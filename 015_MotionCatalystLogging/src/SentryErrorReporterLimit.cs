@@ -6,7 +6,7 @@ using System.Threading;
 using System.Xml;
 using System.Xml.Serialization;
 using MelraLin.Logging;
-using Log = MelraLin.Logging.Log;
+using Log = MotionCatalyst.Logging.Log;
 
 namespace MotionCatalyst.Logging;
 

@@ -307,10 +307,10 @@ namespace EltaZa.LightingControl
       {
         this.Error(this,
           new LightingControlErrorEventArgs(
-            hasError: true,
-            comPort: this.ComPort,
+            isError: true,
+            portName: this.ComPort,
             errorMessage: errorMessage,
-            inner: e));
+            exception: e));
       }
       catch (Exception) { }
     }
@@ -321,10 +321,10 @@ namespace EltaZa.LightingControl
       {
         this.Error(this,
           new LightingControlErrorEventArgs(
-            hasError: false,
-            comPort: this.ComPort,
+            isError: false,
+            portName: this.ComPort,
             errorMessage: "No error.",
-            inner: null));
+            exception: null));
       }
       catch (Exception) { }
     }

@@ -1,7 +1,5 @@
 using System.Runtime.CompilerServices;
 using MelraLin.Logging;
-using MelraLin.Logging.NamingConventions;
-using SCCore.Runtime.Logging;
 using Serilog.Events;
 using ILogger = Serilog.ILogger;
 

@@ -1,5 +1,4 @@
 using MelraLin.Logging;
-using MelraLin.Logging.NamingConventions;
 using MelraLin.Logging.Simple;
 using Serilog;
 

@@ -52,17 +52,17 @@ namespace MotionCatalyst.Logging.log4net
                     case LogLevel.Info:
                         _log4netLogger.Info(exception!, message.ToString()!);
                         break;
-                    case LogLevel.Warning:
+                    case LogLevel.Warn:
                         _log4netLogger.Warn(exception!, message.ToString()!);
                         break;
                     case LogLevel.Error:
                         _log4netLogger.Error(exception!, message.ToString()!);
                         break;
-                    case LogLevel.Critical:
+                    case LogLevel.Fatal:
                         _log4netLogger.Fatal(exception!, message.ToString()!);
                         break;
-                    // None writes nothing. Values outside the enum throw below.
-                    case LogLevel.None:
+                    // Off writes nothing. Values outside the enum throw below.
+                    case LogLevel.Off:
                         break;
 
                     default:

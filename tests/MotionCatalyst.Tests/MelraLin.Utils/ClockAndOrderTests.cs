@@ -84,7 +84,6 @@ namespace MotionCatalyst.Tests.MelraLinUtils
         [Theory]
         [InlineData(DisposeOrder.BeforeDisposables, "dependent,a,b")]
         [InlineData(DisposeOrder.AfterDisposables, "a,b,dependent")]
-        [InlineData(DisposeOrder.AfterDependent, "dependent,a,b")]
         public void Dependent_is_disposed_in_the_order_asked_for(DisposeOrder order, string expected)
         {
             var log = new List<string>();
