@@ -106,7 +106,7 @@ public sealed class LoggingService : ISCLoggerFactory
     };
 
     /// <summary>
-    /// Only Console, Debug and Serilog produce a logger; the name is used only by the Serilog
+    /// Only Console, Debug, Serilog and Broker produce a logger; the name is used only by the Serilog
     /// logger.
     /// </summary>
     public ISCLogger CreateLogger(string loggerName) => _logServiceType switch

@@ -48,7 +48,7 @@ public static class SentrySdkHelper
         return env switch
                {
                    SentryEnvironmentEnum.Production => env.ToString(),
-                   SentryEnvironmentEnum.Staging    => env.ToString(),
+                   SentryEnvironmentEnum.Development => env.ToString(),
                    SentryEnvironmentEnum.UnitTest   => "NUnit - " + configuration,
                    _                                => throw new ArgumentOutOfRangeException(nameof(env), env, null)
                };

@@ -78,7 +78,7 @@ public sealed class SerilogConfigurationService : ILogConfigurationService
 
         // PerfProfile is set to Verbose so that perf events still pass the Debug minimum and reach
         // the perf log, whose filter matches any SourceContext containing "PerfProfile".
-        Log.Logger = new LoggerConfiguration()
+        global::Serilog.Log.Logger = new LoggerConfiguration()
            .MinimumLevel
            .Debug()
            .MinimumLevel
@@ -95,21 +95,21 @@ public sealed class SerilogConfigurationService : ILogConfigurationService
            .With<LevelShortEnricher>()
            .WriteTo
            .DailyRollingFile(
-                pathFormat: Path.Combine(logsPath.FullName, $"log{finalLogSuffix}.txt"),
+                path: Path.Combine(logsPath.FullName, $"log{finalLogSuffix}.txt"),
                 outputTemplate: MainOutputTemplate,
                 fileSizeLimitBytes: MainLogFileSizeBytes,
-                maxBackups: MainLogRetainedFiles)
+                retainedFileCountLimit: MainLogRetainedFiles)
            .WriteTo
            .Logger(lc =>
                        lc.Filter
                          .ByIncludingOnly(evt => evt.Level >= LogEventLevel.Error)
                          .WriteTo
                          .DailyRollingFile(
-                              pathFormat:
+                              path:
                               Path.Combine(logsPath.FullName, $"log_error{finalLogSuffix}.txt"),
                               outputTemplate: MainOutputTemplate,
                               fileSizeLimitBytes: OtherLogFileSizeBytes,
-                              maxBackups: OtherLogRetainedFiles))
+                              retainedFileCountLimit: OtherLogRetainedFiles))
            .WriteTo
            .Logger(lc =>
                        lc.Filter
@@ -121,13 +121,13 @@ public sealed class SerilogConfigurationService : ILogConfigurationService
                                                     .Contains("PerfProfile"))
                          .WriteTo
                          .DailyRollingFile(
-                              pathFormat:
+                              path:
                               Path.Combine(
                                   logsPath.FullName,
                                   $"log_perfprofile{finalLogSuffix}.txt"),
                               outputTemplate: MainOutputTemplate,
                               fileSizeLimitBytes: OtherLogFileSizeBytes,
-                              maxBackups: OtherLogRetainedFiles))
+                              retainedFileCountLimit: OtherLogRetainedFiles))
            .WriteTo
 #pragma warning disable CA1416
            .Console(
@@ -164,7 +164,7 @@ public sealed class SerilogConfigurationService : ILogConfigurationService
 
             // Unlike the first configuration, there is no perf log or console sink here, and
             // NHibernate output is limited to errors.
-            Log.Logger = new LoggerConfiguration()
+            global::Serilog.Log.Logger = new LoggerConfiguration()
                         .MinimumLevel
                         .Debug()
                         .MinimumLevel
@@ -185,13 +185,13 @@ public sealed class SerilogConfigurationService : ILogConfigurationService
                         .With<LevelShortEnricher>()
                         .WriteTo
                         .DailyRollingFile(
-                             pathFormat:
+                             path:
                              Path.Combine(
                                  logsPath.FullName,
                                  $"log{logSuffix}.txt"),
                              outputTemplate: MainOutputTemplate,
                              fileSizeLimitBytes: MainLogFileSizeBytes,
-                             maxBackups: MainLogRetainedFiles)
+                             retainedFileCountLimit: MainLogRetainedFiles)
                         .WriteTo
                         .Logger(lc =>
                                     lc.Filter
@@ -199,13 +199,13 @@ public sealed class SerilogConfigurationService : ILogConfigurationService
                                                            => evt.Level
                                                            >= LogEventLevel.Error)
                                       .WriteTo.DailyRollingFile(
-                                           pathFormat:
+                                           path:
                                            Path.Combine(
                                                logsPath.FullName,
                                                $"log_error{logSuffix}.txt"),
                                            outputTemplate: SecondaryOutputTemplate,
                                            fileSizeLimitBytes: OtherLogFileSizeBytes,
-                                           maxBackups: OtherLogRetainedFiles))
+                                           retainedFileCountLimit: OtherLogRetainedFiles))
                         .CreateLogger();
         }
         catch (Exception e)

@@ -41,7 +41,7 @@ public sealed class SharedLoggerFactoryAdapter : AbstractSimpleLoggerFactoryAdap
         {
             // Log.Logger is read once, at construction, so this logger keeps writing to whatever
             // logger was current at that moment, even after a later reconfiguration.
-            this._serilogLogger = new SerilogISCLogger(Log.Logger, name);
+            this._serilogLogger = new SerilogISCLogger(global::Serilog.Log.Logger, name);
         }
 
         protected override void WriteInternal(LogLevel level, object message, Exception exception)
