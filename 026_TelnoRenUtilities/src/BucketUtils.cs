@@ -35,7 +35,7 @@ public static class BucketUtils
     {
         // With bucketSize 10, 14 gives 1.4 and bucket 1, 15 gives bucket 2, and -15 gives bucket
         // -2, so bucket 1 holds 5 to 14.
-        bucketIndex = (int)Math.Round((double)value / bucketSize, MidpointRounding.AwayFromZero);
+        bucketIndex = (int)System.Math.Round((double)value / bucketSize, MidpointRounding.AwayFromZero);
     }
 
     public static void GetCenteredBucketRange(

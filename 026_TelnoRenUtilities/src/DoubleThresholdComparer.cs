@@ -14,7 +14,7 @@ public sealed class DoubleThresholdComparer : IEqualityComparer<double>
     /// </summary>
     public bool Equals(double x, double y)
     {
-        return Math.Abs(x - y) < _threshold;
+        return System.Math.Abs(x - y) < _threshold;
     }
 
     public int GetHashCode(double f)

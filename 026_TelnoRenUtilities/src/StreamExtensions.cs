@@ -28,7 +28,7 @@ public static class StreamExtensions
     public static async Task CopyToAsync(
         this Stream source,
         Stream destination,
-        int bufferSize,
+        int bufferSize = 81920,
         IProgress<long>? progress = null,
         CancellationToken cancellationToken = default)
     {

@@ -12,7 +12,7 @@ namespace TelnoRen.Utilities
 			return TryWaitThenAbortThread(thread, DefaultTimeout);
 		}
 
-		private static bool TryWaitThenAbortThread(Thread thread, TimeSpan timeout)
+		public static bool TryWaitThenAbortThread(Thread thread, TimeSpan timeout)
 		{
 			// A null or already finished thread counts as stopped.
 			if (thread == null || !thread.IsAlive)

@@ -1,11 +1,11 @@
 #region
 
+using Lock = System.Threading.Lock;
 using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using MelraLin.Logging;
-using MelraLin.TimeLine.New;
 using MelraLin.Utils;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Math;

@@ -2,9 +2,7 @@
 
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
-using MelraLin.TimeLine.New;
 using MelraLin.Utils;
-using MelraLin.Utils.Bcl;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Rx;
 using MelraLin.Utils.Types.Extensions;

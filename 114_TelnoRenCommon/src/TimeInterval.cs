@@ -200,7 +200,7 @@ namespace TelnoRen.Common
         /// Duration of 2.5s. Text without exactly two parts gives the zero interval, and a part
         /// that is not an integer makes long.Parse throw.
         /// </summary>
-        public object NullSafeGet(IDataReader rs, string[] names, object owner)
+        public object NullSafeGet(System.Data.Common.DbDataReader rs, string[] names, NHibernate.Engine.ISessionImplementor session, object owner)
         {
             if (names.Length != 1)
                 return null;
@@ -223,7 +223,7 @@ namespace TelnoRen.Common
             return default(TimeInterval);
         }
 
-        public void NullSafeSet(IDbCommand cmd, object value, int index)
+        public void NullSafeSet(System.Data.Common.DbCommand cmd, object value, int index, NHibernate.Engine.ISessionImplementor session)
         {
             if (value == null)
             {

@@ -14,12 +14,12 @@ public static class MD5Hash
     /// <returns>the md5 string.</returns>
     public static string FromString(string toEncode)
     {
-        return MD5.HashData(Encoding.ASCII.GetBytes(toEncode)).ToHexString();
+        return Convert.ToHexStringLower(MD5.HashData(Encoding.ASCII.GetBytes(toEncode)));
     }
 
     public static string FromStream(Stream stream)
     {
-        return MD5.HashData(stream).ToHexString();
+        return Convert.ToHexStringLower(MD5.HashData(stream));
     }
 
     public static string FromFile(FileInfo fileName)

@@ -1,5 +1,6 @@
 using System;
-using TelnoRen.Common;
+using MelraLin.Utils.Math;
+using MelraLin.Utils.Types;
 using TelnoRen.Utilities.Extensions;
 
 namespace TelnoRen.Utilities.Math

@@ -31,11 +31,11 @@ public class ProcessErrorException : Exception
 		WorkingDirectory = process.StartInfo.WorkingDirectory;
 		// Each detail also goes into Exception.Data, so loggers that dump Data see it without
 		// knowing this type.
-		this.AddData(StdErrFormatted);
-		this.AddData(ExitCode);
-		this.AddData(FileName);
-		this.AddData(Arguments);
-		this.AddData(WorkingDirectory);
+		this.AddData(StdErrFormatted, nameof(StdErrFormatted));
+		this.AddData(ExitCode, nameof(ExitCode));
+		this.AddData(FileName, nameof(FileName));
+		this.AddData(Arguments, nameof(Arguments));
+		this.AddData(WorkingDirectory, nameof(WorkingDirectory));
 	}
 
 	/// <summary>
@@ -49,11 +49,11 @@ public class ProcessErrorException : Exception
 		FileName = process?.StartInfo.FileName ?? throw new ArgumentNullException(nameof(process));
 		Arguments = process.StartInfo.Arguments;
 		WorkingDirectory = process.StartInfo.WorkingDirectory;
-		this.AddData(StdErrFormatted);
-		this.AddData(ExitCode);
-		this.AddData(FileName);
-		this.AddData(Arguments);
-		this.AddData(WorkingDirectory);
+		this.AddData(StdErrFormatted, nameof(StdErrFormatted));
+		this.AddData(ExitCode, nameof(ExitCode));
+		this.AddData(FileName, nameof(FileName));
+		this.AddData(Arguments, nameof(Arguments));
+		this.AddData(WorkingDirectory, nameof(WorkingDirectory));
 	}
 
 	public string Arguments { get; private set; }

@@ -36,8 +36,8 @@ internal sealed class ProcessStartException : Exception
 {
 	public ProcessStartException(ProcessStartInfo startInfo) : base("Unable to start process")
 	{
-		this.AddData(startInfo.FileName);
-		this.AddData(startInfo.Arguments);
-		this.AddData(startInfo.WorkingDirectory);
+		this.AddData(startInfo.FileName, nameof(startInfo.FileName));
+		this.AddData(startInfo.Arguments, nameof(startInfo.Arguments));
+		this.AddData(startInfo.WorkingDirectory, nameof(startInfo.WorkingDirectory));
 	}
 }

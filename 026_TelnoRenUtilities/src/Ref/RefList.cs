@@ -1,7 +1,6 @@
 namespace TelnoRen.Utilities.Ref;
 
 using System.Collections;
-using Ref;
 
 /// <summary>
 ///     <para>

@@ -99,7 +99,7 @@ public sealed class RefObjectPool<TObject, TObjectParameter>
                 ObjectPool<TObject, Allocator, TObjectParameter>>.Create(
                 capture, 
                 capturedPool.Value, 
-                (o, p) => p.ReleaseObject(o)), ownsWrappedObject: false);
+                (o, p) => p.ReleaseObject(o)), takeRef: false);
         }
 
         TObject obj2 = resource;
@@ -109,6 +109,6 @@ public sealed class RefObjectPool<TObject, TObjectParameter>
         // call.
         return new Ref<TObject>(obj2, 
             ReferenceCounterNonPoolingGeneric.Create<TObject, 
-            ObjectPool<TObject, Allocator, TObjectParameter>>(capture2, capturedPool2.Value, (o, p) => p.ReleaseObject(o)), ownsWrappedObject: false);
+            ObjectPool<TObject, Allocator, TObjectParameter>>(capture2, capturedPool2.Value, (o, p) => p.ReleaseObject(o)), takeRef: false);
     }
 }

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using TelnoRen.Utilities.Interop.Devices.DeviceClasses;
+using static TelnoRen.Utilities.Interop.Devices.DeviceClasses;
 
 namespace TelnoRen.Utilities.SystemEnvironment
 {

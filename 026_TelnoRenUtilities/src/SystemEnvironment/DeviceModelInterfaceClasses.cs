@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using TelnoRen.Utilities.Interop.Devices.DeviceClasses;
+using static TelnoRen.Utilities.Interop.Devices.DeviceClasses;
 
 namespace TelnoRen.Utilities.SystemEnvironment
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using MelraLin.Utils.Math;
 
 namespace TelnoRen.Utilities.Time;
+using Math = System.Math;
 
 /// <summary>
 /// Statistical outlier detection and analysis for clock synchronization data.

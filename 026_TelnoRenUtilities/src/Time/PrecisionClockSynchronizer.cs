@@ -6,6 +6,8 @@ using MotionCatalyst.Logging;
 
 namespace TelnoRen.Utilities.Time
 {
+    using Math = System.Math;
+
     /// <summary>
     /// Synchronizes two high precision clocks by continuously sampling, averaging, and syncing
     /// them with each other.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Interop;
-using TelnoRen.Utilities.Interop;
+using Win32 = TelnoRen.Utilities.Interop.Win32;
 using TelnoRen.Utilities.SystemEnvironment;
 using TelnoRen.Utilities.Math;
 using System.Windows.Media;

@@ -3,6 +3,8 @@ using MelraLin.Utils.Types;
 
 namespace TelnoRen.Utilities.Bvh.Types
 {
+    using Math = System.Math;
+
     public sealed record YawPitchRoll
     {
         /// <summary>

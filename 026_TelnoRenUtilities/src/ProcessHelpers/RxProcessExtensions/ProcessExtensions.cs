@@ -6,7 +6,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Runtime.InteropServices;
-using MelraLin.Utils.Extensions.Reactive;
 using JetBrains.Annotations;
 using TelnoRen.Services.Logging;
 

@@ -1,0 +1,11 @@
+namespace Xceed.Wpf.Data
+{
+  public enum DataSourceChangedAction
+  {
+    Add,
+    Remove,
+    Replace,
+    ItemChanged,
+    Reset
+  }
+}

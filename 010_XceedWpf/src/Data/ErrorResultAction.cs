@@ -1,0 +1,9 @@
+namespace Xceed.Wpf.Data
+{
+  public enum ErrorResultAction
+  {
+    ThrowException,
+    Retry,
+    Quit
+  }
+}

@@ -1,0 +1,10 @@
+namespace Xceed.Wpf.Data
+{
+  public enum ExpansionAction
+  {
+    Expand,
+    Collapse,
+    ExpandAll,
+    CollapseAll
+  }
+}

@@ -1,0 +1,16 @@
+namespace Xceed.Wpf.Data
+{
+  public enum FilterOperator
+  {
+    Equal,
+    NotEqual,
+    GreaterThan,
+    GreaterThanOrEqual,
+    LessThan,
+    LessThanOrEqual,
+    Contains,
+    StartsWith,
+    EndsWith,
+    ContainedIn
+  }
+}

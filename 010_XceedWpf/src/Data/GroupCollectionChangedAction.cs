@@ -1,0 +1,10 @@
+namespace Xceed.Wpf.Data
+{
+  public enum GroupCollectionChangedAction
+  {
+    Expand,
+    Collapse,
+    ExpandAll,
+    CollapseAll
+  }
+}

@@ -1,0 +1,8 @@
+namespace Xceed.Wpf.Data
+{
+  public enum GroupState
+  {
+    Expanded,
+    Collapsed
+  }
+}

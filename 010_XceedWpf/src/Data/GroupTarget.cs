@@ -1,0 +1,10 @@
+namespace Xceed.Wpf.Data
+{
+  public enum GroupTarget
+  {
+    Current,
+    Previous,
+    Next,
+    Both
+  }
+}

@@ -1,0 +1,8 @@
+namespace Xceed.Wpf.Data
+{
+  public enum HeaderFooterType
+  {
+    Header,
+    Footer
+  }
+}

@@ -1,0 +1,9 @@
+namespace Xceed.Wpf.Data
+{
+  public enum OperationCompletedAction
+  {
+    Fetch,
+    Items,
+    StatResult
+  }
+}

@@ -1,0 +1,9 @@
+namespace Xceed.Wpf.Data
+{
+  public enum PreProcessResult
+  {
+    TargetAll,
+    TargetNone,
+    TargetSome
+  }
+}
