@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using TelnoRen.Licensing.Core;
 using TelnoRen.Licensing.Core.Api.v3.Dto;
@@ -31,11 +32,11 @@ namespace TelnoRen.Licensing.Generator
       // Flag field example: launch monitor true, high speed false, 3 cameras gives "1030000000".
       var response = new List<string>() {
         productInfo.ProductVersion,
-        productInfo.UpdatesExpire.ToString("MM/dd/yyyy"),
+        productInfo.UpdatesExpire.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture),
         LicenseTypeToAddonFunctionString(productInfo.LicenseType),
         string.Format("{0}{1}{2}0000000", Convert.ToInt32(productInfo.LaunchMonitorSupport), Convert.ToInt32(productInfo.HighSpeedSupport), productInfo.CameraCount),
         productInfo.OwnerName,
-        (productInfo.LicenseExpires ?? LicenseProductInfoDecoder.InfiniteExpireDate).ToString("MM/dd/yyyy"),
+        (productInfo.LicenseExpires ?? LicenseProductInfoDecoder.InfiniteExpireDate).ToString("MM/dd/yyyy", CultureInfo.InvariantCulture),
       };
 
       response.Add(string.Format("{0}", (int)productInfo.Branding));

@@ -63,7 +63,7 @@ public sealed class SentryErrorReporter : IErrorReporting, IDisposable
                 case ThrottlingStateEnum.StartingToThrottle:
                     // Marks the last report that will get through for this pair, so the service
                     // shows where throttling began.
-                    customTags = customTags.Append(new KeyValuePair<string, string>("Throttling", "True"));
+                    customTags = Enumerable.Append(customTags, new KeyValuePair<string, string>("Throttling", "True"));
                     return true;
                 case ThrottlingStateEnum.Throttling:
                     return false;

@@ -4,7 +4,6 @@
 using System;
 using System.Xml.Serialization;
 using LiquidTechnologies.XmlObjects.Attribution;
-using LiquidTechnologies.XmlObjects.Runtime;
 
 namespace MelraLin.Video.GenICam
 {

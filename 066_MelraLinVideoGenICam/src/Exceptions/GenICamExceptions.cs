@@ -16,7 +16,7 @@ public abstract class GenICamNodeException : Exception
         // Records the node name, or the joined list of names, in the exception data so handlers
         // can tell which node failed without parsing the message text, the message staying the
         // same for every node of one kind.
-        this.AddData(nodeName, "nodeName");
+        this.AddData("nodeName", nodeName);
     }
 }
 /// <summary>

@@ -9,7 +9,7 @@ public static class EnumerableExtensions
         /// Depth-first, pre-order traversal; siblings come out in reverse order. Nodes reachable
         /// twice are yielded twice, and a cycle never ends.
         /// </summary>
-        public static IEnumerable<T> Traverse<T>(IEnumerable<T> items, Func<T, IEnumerable<T>> childSelector)
+        public static IEnumerable<T> Traverse<T>(this IEnumerable<T> items, Func<T, IEnumerable<T>> childSelector)
         {
             var stack = new Stack<T>(items);
             while (stack.Count != 0)

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Numerics;
 using MelraLin.Video.GenICam.GenApi;
 using LiquidTechnologies.XmlObjects.Attribution;
-using LiquidTechnologies.XmlObjects.Runtime;
 
 namespace MelraLin.Video.GenICam.GenApi1 ;
 

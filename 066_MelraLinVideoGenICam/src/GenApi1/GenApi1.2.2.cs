@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using LiquidTechnologies.XmlObjects.Attribution;
 using System.Diagnostics;
-using LiquidTechnologies.XmlObjects.Runtime;
 namespace MelraLin.Video.GenICam.GenApi1 {
     /// <summary>
     /// Maps the schema's GroupType. Every child list is created up front and has no setter, so each

@@ -33,18 +33,18 @@ namespace MelraLin.Video.GenICam.GenApi1
 		/// Optional element, but when present it needs at least one character, so leave it null to
 		/// omit it.
 		/// </summary>
-		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("Description", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Token, MinOccurs = (decimal)0L, MaxOccurs = (decimal)1L, MinLength = "1")]
+		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("Description", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Token, MinOccurs = 0, MaxOccurs = 1, MinLength = "1")]
 		public string Description { get; set; }
 		/// <summary>
 		/// Unlike the Version_1_1 SwissKnife DisplayName, this element has no minimum length.
 		/// </summary>
-		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("DisplayName", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Token, MinOccurs = (decimal)0L, MaxOccurs = (decimal)1L)]
+		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("DisplayName", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Token, MinOccurs = 0, MaxOccurs = 1)]
 		public string DisplayName { get; set; }
-		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("EventID", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Token, MinOccurs = (decimal)0L, MaxOccurs = (decimal)1L, Pattern = "([0-9A-Fa-f][0-9A-Fa-f])+")]
+		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("EventID", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Token, MinOccurs = 0, MaxOccurs = 1, Pattern = "([0-9A-Fa-f][0-9A-Fa-f])+")]
 		public string EventID { get; set; }
-		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementCtAttribute("Extension", "http://www.genicam.org/GenApi/Version_1_0", MinOccurs = (decimal)0L, MaxOccurs = (decimal)1L)]
+		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementCtAttribute("Extension", "http://www.genicam.org/GenApi/Version_1_0", MinOccurs = 0, MaxOccurs = 1)]
 		public ExtensionTypeCt Extension { get; set; }
-		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("ImposedAccessMode", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.Object, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Enumeration, MinOccurs = (decimal)0L, MaxOccurs = (decimal)1L, Default = "RW", WhiteSpace = global::LiquidTechnologies.XmlObjects.Attribution.WhiteSpaceType.Collapse)]
+		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("ImposedAccessMode", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.Object, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Enumeration, MinOccurs = 0, MaxOccurs = 1, Default = "RW", WhiteSpace = global::LiquidTechnologies.XmlObjects.Attribution.WhiteSpaceType.Collapse)]
 		public Access_TEnum? ImposedAccessMode { get; set; }
 		[global::LiquidTechnologies.XmlObjects.Attribution.LxAttributeAttribute("MergePriority", "", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.Object, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Enumeration)]
 		public MergePriority_T1Enum? MergePriority { get; set; }
@@ -54,38 +54,38 @@ namespace MelraLin.Video.GenICam.GenApi1
 		/// OffValue and OnValue are parsed as 32-bit XSD int values, so a number outside the int
 		/// range fails to read. Null omits the element.
 		/// </summary>
-		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("OffValue", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Int, MinOccurs = (decimal)0L, MaxOccurs = (decimal)1L)]
+		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("OffValue", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Int, MinOccurs = 0, MaxOccurs = 1)]
 		public int? OffValue { get; set; }
-		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("OnValue", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Int, MinOccurs = (decimal)0L, MaxOccurs = (decimal)1L)]
+		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("OnValue", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Int, MinOccurs = 0, MaxOccurs = 1)]
 		public int? OnValue { get; set; }
-		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("pAlias", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Token, MinOccurs = (decimal)0L, MaxOccurs = (decimal)1L, Pattern = "[A-Za-z][0-9A-Za-z_]*")]
+		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("pAlias", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Token, MinOccurs = 0, MaxOccurs = 1, Pattern = "[A-Za-z][0-9A-Za-z_]*")]
 		public string PAlias { get; set; }
-		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("pIsAvailable", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Token, MinOccurs = (decimal)0L, MaxOccurs = (decimal)1L, Pattern = "[A-Za-z][0-9A-Za-z_]*")]
+		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("pIsAvailable", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Token, MinOccurs = 0, MaxOccurs = 1, Pattern = "[A-Za-z][0-9A-Za-z_]*")]
 		public string PIsAvailable { get; set; }
-		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("pIsImplemented", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Token, MinOccurs = (decimal)0L, MaxOccurs = (decimal)1L, Pattern = "[A-Za-z][0-9A-Za-z_]*")]
+		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("pIsImplemented", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Token, MinOccurs = 0, MaxOccurs = 1, Pattern = "[A-Za-z][0-9A-Za-z_]*")]
 		public string PIsImplemented { get; set; }
-		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("pIsLocked", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Token, MinOccurs = (decimal)0L, MaxOccurs = (decimal)1L, Pattern = "[A-Za-z][0-9A-Za-z_]*")]
+		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("pIsLocked", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Token, MinOccurs = 0, MaxOccurs = 1, Pattern = "[A-Za-z][0-9A-Za-z_]*")]
 		public string PIsLocked { get; set; }
 		/// <summary>
 		/// Name of the node that holds the underlying value. Like the other references, it is a
 		/// name matching the identifier pattern rather than an inline value.
 		/// </summary>
-		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("pValue", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Token, MinOccurs = (decimal)0L, MaxOccurs = (decimal)1L, Pattern = "[A-Za-z][0-9A-Za-z_]*")]
+		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("pValue", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Token, MinOccurs = 0, MaxOccurs = 1, Pattern = "[A-Za-z][0-9A-Za-z_]*")]
 		public string PValue { get; set; }
-		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("Streamable", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.Object, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Enumeration, MinOccurs = (decimal)0L, MaxOccurs = (decimal)1L, Default = "No", WhiteSpace = global::LiquidTechnologies.XmlObjects.Attribution.WhiteSpaceType.Collapse)]
+		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("Streamable", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.Object, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Enumeration, MinOccurs = 0, MaxOccurs = 1, Default = "No", WhiteSpace = global::LiquidTechnologies.XmlObjects.Attribution.WhiteSpaceType.Collapse)]
 		public YesNo_TEnum? Streamable { get; set; }
-		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("ToolTip", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Token, MinOccurs = (decimal)0L, MaxOccurs = (decimal)1L, MinLength = "1")]
+		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("ToolTip", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Token, MinOccurs = 0, MaxOccurs = 1, MinLength = "1")]
 		public string ToolTip { get; set; }
 		/// <summary>
 		/// This maps to the XML element "Value"; the C# name is Value1. Null omits the element, and
 		/// the text is read as an XSD boolean.
 		/// </summary>
-		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("Value", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Boolean, MinOccurs = (decimal)0L, MaxOccurs = (decimal)1L)]
+		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("Value", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.String, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Boolean, MinOccurs = 0, MaxOccurs = 1)]
 		public bool? Value1 { get; set; }
 		/// <summary>
 		/// Null is left out and the schema default "Beginner" applies.
 		/// </summary>
-		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("Visibility", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.Object, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Enumeration, MinOccurs = (decimal)0L, MaxOccurs = (decimal)1L, Default = "Beginner", WhiteSpace = global::LiquidTechnologies.XmlObjects.Attribution.WhiteSpaceType.Collapse)]
+		[global::LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("Visibility", "http://www.genicam.org/GenApi/Version_1_0", global::LiquidTechnologies.XmlObjects.Attribution.LxValueType.Object, global::LiquidTechnologies.XmlObjects.Attribution.XsdType.Enumeration, MinOccurs = 0, MaxOccurs = 1, Default = "Beginner", WhiteSpace = global::LiquidTechnologies.XmlObjects.Attribution.WhiteSpaceType.Collapse)]
 		public Visibility_TEnum? Visibility { get; set; }
 		/// <summary>
 		/// Required attribute. The empty default does not match the pattern, so a name must be set

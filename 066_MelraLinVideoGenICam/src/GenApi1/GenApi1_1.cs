@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using LiquidTechnologies.XmlObjects;
 using System.Numerics;
-using LiquidTechnologies.XmlObjects.Xml;
 using System.Diagnostics;
 using MelraLin.Video.GenICam.GenApi;
 

@@ -7,9 +7,6 @@ using System.Runtime.Serialization.Formatters;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Schema;
 using LiquidTechnologies.XmlObjects.Attribution;
-using LiquidTechnologies.XmlObjects.Translation;
-using LiquidTechnologies.XmlObjects.Runtime.GeneratedCodeHelpers;
-using LiquidTechnologies.XmlObjects.Runtime;
 
 namespace MelraLin.Video.GenICam.GenApi1
 {	

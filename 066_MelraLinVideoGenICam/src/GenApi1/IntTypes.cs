@@ -1,7 +1,6 @@
 using Gen = MelraLin.Video.GenICam.GenApi;
 using System.Collections.Generic;
 using LiquidTechnologies.XmlObjects.Attribution;
-using LiquidTechnologies.XmlObjects.Runtime;
 #pragma warning disable CS1591
 
 

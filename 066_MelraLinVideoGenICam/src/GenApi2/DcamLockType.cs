@@ -23,7 +23,7 @@ namespace MelraLin.Video.GenICam.GenApi2{
 	[System.Xml.Serialization.XmlTypeAttribute("DcamLockType", Namespace="http://www.genicam.org/GenApi/Version_1_1")]
 	[Serializable()]
 	[Description("Gets the address of a DCAM smart feature")]
-	public class DcamLockType : IRegisterElementTemplate2 {
+	public class DcamLockType : IRegisterElementTemplate2, MelraLin.Video.GenICam.GenApi.INodeAttributeTemplate {
 	
 		[XmlIgnore()]
 		private AccessT _accessMode;

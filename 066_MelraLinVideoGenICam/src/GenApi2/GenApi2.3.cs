@@ -7,7 +7,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Xml.Schema;
 using LiquidTechnologies.XmlObjects.Attribution;
-using LiquidTechnologies.XmlObjects.Runtime;
 using MelraLin.Video.GenICam.GenApi;
 using MelraLin.Video.GenICam.GenApi1;
 using MelraLin.Video.GenICam.GenApi2;

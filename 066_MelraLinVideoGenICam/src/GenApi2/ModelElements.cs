@@ -1,6 +1,5 @@
 using LiquidTechnologies.XmlObjects;
 using LiquidTechnologies.XmlObjects.Attribution;
-using LiquidTechnologies.XmlObjects.Runtime;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;

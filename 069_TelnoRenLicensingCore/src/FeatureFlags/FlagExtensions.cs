@@ -1,4 +1,5 @@
 using System;
+using MelraLin.Utils.Extensions;
 
 namespace TelnoRen.Licensing.Core.FeatureFlags
 {

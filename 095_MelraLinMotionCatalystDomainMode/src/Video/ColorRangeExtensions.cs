@@ -3,7 +3,7 @@ namespace MelraLin.MotionCatalyst.DomainModel.Video;
 public static class ColorRangeExtensions
 {
     /// <summary>
-    /// Returns n only when v is the unspecified value; any value that was set explicitly is kept.
+    /// Returns n only when v is UNSPECIFIED; any value that was set explicitly is kept.
     /// </summary>
-    public static ColorRange IfUnspecified(this ColorRange v, ColorRange n) => v == ColorRange.unspecified ? n : v;
+    public static ColorRange IfUnspecified(this ColorRange v, ColorRange n) => v == ColorRange.UNSPECIFIED ? n : v;
 }

@@ -12,5 +12,17 @@ namespace MelraLin.Utils.Extensions
         {
             return str == null ? null : Regex.Replace(str, "\r\n|\n|\r", replacement);
         }
+
+        /// <summary>
+        /// Cuts str to at most maxLength characters, the suffix included; a shorter str is
+        /// returned as it is.
+        /// </summary>
+        public static string Truncate(this string str, int maxLength, string suffix = "…")
+        {
+            if (str == null || str.Length <= maxLength)
+                return str;
+            suffix ??= string.Empty;
+            return suffix.Length >= maxLength ? suffix.Substring(0, maxLength) : str.Substring(0, maxLength - suffix.Length) + suffix;
+        }
     }
 }

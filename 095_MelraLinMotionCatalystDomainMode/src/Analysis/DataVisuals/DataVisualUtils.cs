@@ -90,7 +90,7 @@ public static class DataVisualUtils
     /// x and swaps y and z. For example, (1, 2, 3) becomes (3, 2, 1) for DownTheLine and (-1, 3, 2)
     /// for TopDown.
     /// </summary>
-    public static Vector3 AdjustForCameraAngle(CameraAngleEnum angle, double x, double y, double z)
+    public static Vector3 AdjustForCameraAngle(CameraAngleEnum angle, double x, double y, double z = 0)
     {
         return angle switch
         {

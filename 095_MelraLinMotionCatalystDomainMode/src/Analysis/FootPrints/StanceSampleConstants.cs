@@ -1,4 +1,3 @@
-using MelraLin.MotionCatalyst.DomainModel.Analysis.Processing;
 using UnitsNet;
 
 namespace MelraLin.MotionCatalyst.DomainModel.Analysis.FootPrints;

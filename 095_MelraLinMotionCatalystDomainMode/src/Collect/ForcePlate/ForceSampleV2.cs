@@ -25,7 +25,7 @@ namespace MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate
         }
         public ForceSampleV2() { }
 
-        public readonly UnitsNet.Length2d CoP;
+        public readonly Length2d CoP;
         /// <summary>
         /// Magnetude of force along the X-axis. 
         /// </summary>
@@ -60,17 +60,12 @@ namespace MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate
             // newtons and moments in newton-metres, each narrowed to float.
             return new ForceSample
             (
-                ForcePlateDataChannels.V2Indices.AllChannels,
-                ForcePlateDataChannels.V2Indices.AllChannelsLookup,
-                new float[]
-                {
-                    (float)this.Fx.Newtons,
-                    (float)this.Fy.Newtons,
-                    (float)this.Fz.Newtons,
-                    (float)this.Mx.NewtonMeters,
-                    (float)this.My.NewtonMeters,
-                    (float)this.Mz.NewtonMeters
-                },
+                Force.FromNewtons((float)this.Fx.Newtons),
+                Force.FromNewtons((float)this.Fy.Newtons),
+                Force.FromNewtons((float)this.Fz.Newtons),
+                Torque.FromNewtonMeters((float)this.Mx.NewtonMeters),
+                Torque.FromNewtonMeters((float)this.My.NewtonMeters),
+                Torque.FromNewtonMeters((float)this.Mz.NewtonMeters),
                 this.Time
             );
         }

@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Xml.Serialization;
-using MotionCatalystLicense;
+using MelraLin.Utils.Extensions;
+using static TelnoRen.Licensing.Core.MotionCatalystLicense;
 using TelnoRen.Licensing.Core.Api.v2.Types;
+using TelnoRen.Licensing.Core.Api.v3.Dto;
 
 namespace TelnoRen.Licensing.Core.Api.v2.Dto
 {
@@ -60,6 +62,18 @@ namespace TelnoRen.Licensing.Core.Api.v2.Dto
         [XmlElement]
         public ProductsList Products { get; set; }
 
+        [XmlAttribute]
+        public string Name { get; set; }
+
+        [XmlAttribute]
+        public string Email { get; set; }
+
+        [XmlAttribute]
+        public string ReferenceId { get; set; }
+
+        [XmlElement]
+        public FeatureFlagsList FeatureFlags { get; set; }
+
         /// <summary>
         /// When no offset is written, the text is read as UTC; empty or invalid text gives null
         /// instead of throwing.
@@ -100,6 +114,16 @@ namespace TelnoRen.Licensing.Core.Api.v2.Dto
         {
             [XmlElement("Product")]
             public List<LicenseProducts> Products { get; set; }
+        }
+
+        /// <summary>
+        /// The feature flags the server grants, written as repeated Feature elements under a single
+        /// FeatureFlags element.
+        /// </summary>
+        public class FeatureFlagsList
+        {
+            [XmlElement("Feature")]
+            public List<FeatureFlagDto> Features { get; set; }
         }
     }
 }

@@ -33,6 +33,12 @@ namespace TelnoRen.Licensing.Core.Api.v2.Dto
 
         [XmlElement]
         public ResponseVersion LatestEligible { get; set; }
+
+        /// <summary>
+        /// The running version's own entry; the server sends it only when the licence covers that version.
+        /// </summary>
+        [XmlElement]
+        public ResponseVersion Current { get; set; }
     }
 
     public class ResponseVersion

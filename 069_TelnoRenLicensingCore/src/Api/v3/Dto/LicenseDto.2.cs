@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using MotionCatalystLicense;
+using static TelnoRen.Licensing.Core.MotionCatalystLicense;
 using TelnoRen.Licensing.Core.Api.v2.Types;
 
 namespace TelnoRen.Licensing.Core.Api.v3.Dto

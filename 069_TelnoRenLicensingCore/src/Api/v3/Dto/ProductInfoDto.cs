@@ -1,4 +1,4 @@
-using MotionCatalystLicense;
+using static TelnoRen.Licensing.Core.MotionCatalystLicense;
 using TelnoRen.Licensing.Core.Api.Enum;
 using System;
 

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
-using MotionCatalystLicense;
+using static TelnoRen.Licensing.Core.MotionCatalystLicense;
 
 namespace TelnoRen.Licensing.Core.Api.v3.Dto
 {

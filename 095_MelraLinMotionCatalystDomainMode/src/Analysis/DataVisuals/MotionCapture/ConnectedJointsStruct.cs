@@ -1,6 +1,7 @@
 namespace MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture;
 
 using PersonPose;
+using MelraLin.MotionCatalyst.DomainModel.Analysis.PersonPose;
 
 /// <summary>
 /// Pairs two keypoints that are joined by one bone of the skeleton.

@@ -2,6 +2,7 @@ namespace MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture
 
 using MelraLin.Utils.Types;
 using PersonPose;
+using MelraLin.MotionCatalyst.DomainModel.Analysis.PersonPose;
 
 public static class JointExtensions
 {

@@ -41,18 +41,18 @@ namespace MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture
         public static KeypointData? GetKeypointDataFromHalpe26(this IEnumerable<KeypointData> keypoints, Halpe26Keypoint halpe26Keypoint) =>
             keypoints.FirstOrDefault(v => v.Id == (int)halpe26Keypoint);
 
-        public static ImageSize ToImageSize(this Utils.Types.Size size) => new ImageSize
+        public static ImageSize ToImageSize(this MelraLin.Utils.Types.Size size) => new ImageSize
         {
             Width = size.Width,
             Height = size.Height
         };
 
-        public static Utils.Types.Size ToSize(this ImageSize imageSize) => new Utils.Types.Size(imageSize.Width, imageSize.Height);
+        public static MelraLin.Utils.Types.Size ToSize(this ImageSize imageSize) => new MelraLin.Utils.Types.Size(imageSize.Width, imageSize.Height);
 
         /// <summary>
         /// Normalizes the position based on the image size and camera angle.
         /// </summary>
-        public static Position NormalizePosition(this Position position, Utils.Types.Size imageSize, CameraAngleEnum angle)
+        public static Position NormalizePosition(this Position position, MelraLin.Utils.Types.Size imageSize, CameraAngleEnum angle)
         {
             // An all-zero point stays zero so it still reads as missing. This also means a zero
             // image size does not throw for such points.
@@ -72,7 +72,7 @@ namespace MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture
         /// <summary>
         /// Normalizes the position based on the image size and camera angle.
         /// </summary>
-        public static Vector3 NormalizePosition(this Vector3 vector, Utils.Types.Size imageSize, CameraAngleEnum angle)
+        public static Vector3 NormalizePosition(this Vector3 vector, MelraLin.Utils.Types.Size imageSize, CameraAngleEnum angle)
         {
             (double x, double y) = NormalizePosition(vector.X, vector.Y, imageSize);
             // Unlike the Position overload, this does not skip all-zero input, so the origin pixel
@@ -83,7 +83,7 @@ namespace MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture
         /// <summary>
         /// Normalizes the given pixel coordinates to a standard coordinate system based on the provided image dimensions.
         /// </summary>
-        private static (double xCoord, double yCoord) NormalizePosition(double x, double y, Utils.Types.Size imageSize)
+        private static (double xCoord, double yCoord) NormalizePosition(double x, double y, MelraLin.Utils.Types.Size imageSize)
         {
             // A zero dimension would divide by zero below.
             if (imageSize.Width == 0 || imageSize.Height == 0)

@@ -1,4 +1,3 @@
-using MelraLin.MotionCatalyst.DomainModel.Analysis.FileIO;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.PersonPose;
 using MelraLin.Utils.Types;
 

@@ -8,7 +8,7 @@ namespace MelraLin.MotionCatalyst.DomainModel.Analysis.KeyMetrics.Data;
 /// A metric result with its definition and status; State stays settable so status can change
 /// without rebuilding the record.
 /// </summary>
-public record BaseStatistic(IQuantity Result, IMetricDefinition Definition, MetricState State): IBaseStatistic
+public record BaseStatistic(IQuantity Result, IMetricDefinition Definition, MetricState State = default): IBaseStatistic
 {
 	public IQuantity Result { get; init; } = Result;
 	public IMetricDefinition Definition { get; } = Definition;
@@ -74,7 +74,7 @@ public record BaseStatistic(IQuantity Result, IMetricDefinition Definition, Metr
 			&& bodyWeight is {Kilograms: > 0})
 		{
 			//Normalize forces to body weight
-			if (Result is Force f)
+			if (Result is UnitsNet.Force f)
 			{
 				double kilogramsForce = f.KilogramsForce;
 				double bodyWeightKilograms = bodyWeight.Value.Kilograms;

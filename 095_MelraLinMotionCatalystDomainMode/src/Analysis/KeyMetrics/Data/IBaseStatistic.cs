@@ -4,16 +4,6 @@ using UnitsNet;
 
 namespace MelraLin.MotionCatalyst.DomainModel.Analysis.KeyMetrics.Data
 {
-    /// <summary>
-    /// NotInitialized is 0 and the default for a new statistic.
-    /// </summary>
-    public enum MetricStateEnum
-    {
-        NotInitialized,
-        Ready,
-        Error,
-        Warning
-    }
    
     /// <summary>
     /// One computed metric result. GetResult and TryGetResult are generic, so the caller chooses

@@ -45,5 +45,11 @@ public class BasicDataSource<TResult> : IMetricDataSource
 		}
 	}
 
+	public void UpdateDataSourceValue<TRes>(TRes value, string errorMessage = null)
+	{
+		// The value must be of this source's result type; a null message means no error.
+		_valueSubject.OnNext(new DataSourceValue<TResult>((TResult)(object)value, errorMessage ?? string.Empty));
+	}
+
 	public override string ToString() => $"{nameof(Name)}: {Name}, {nameof(Value)}: {Value}";
 }

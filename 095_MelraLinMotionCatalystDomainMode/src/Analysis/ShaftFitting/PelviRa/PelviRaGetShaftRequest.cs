@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using MelraLin.MotionCatalyst.DomainModel.Shot;
 
 namespace MelraLin.MotionCatalyst.DomainModel.Analysis.ShaftFitting.PelviRa;
 

@@ -1,6 +1,7 @@
 using MelraLin.MotionCatalyst.DomainModel.Analysis.PersonPose;
 using MelraLin.Utils.Types;
 using System.Drawing;
+using SizeF = System.Drawing.SizeF;
 using Size = MelraLin.Utils.Types.Size;
 
 namespace MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture.Person;
