@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
+using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
 using MelraLin.Common;
@@ -86,7 +87,7 @@ public class FileDownloadServiceHttpClientWin32
         // existing file is truncated at this point.
         await using var dstStream = dstFile.Open(fileMode);
 
-        using var internalProgress = new ObservableProgress<long>();
+        using var internalProgress = new ObservableProgress<long>(new Subject<long>());
 
         long lastBytesRead = 0;
 
@@ -114,8 +115,26 @@ public class FileDownloadServiceHttpClientWin32
         // Copies in 4096-byte chunks, pushing the running byte total into internalProgress.
         await httpStream.CopyToAsync(dstStream,
                                      internalProgress,
-                                     4096,
-                                     cancellationToken);
+                                     cancellationToken,
+                                     4096);
+    }
+
+    /// <summary>
+    /// The job factories hand over an IFile; its Path names the destination on disk, which is
+    /// created or overwritten.
+    /// </summary>
+    Task IFileDownloadService.DownloadFileAsync(System.Uri downloadUrl,
+                                                MelraLin.FileSystem.IFile fileDestinationPath,
+                                                Dictionary<string, string> customHeaders,
+                                                IProgress<IDataReceiveProgress> progress,
+                                                CancellationToken cancellationToken)
+    {
+        return DownloadFileAsync(downloadUrl,
+                                 fileDestinationPath == null ? null : new FileInfo(fileDestinationPath.Path),
+                                 customHeaders,
+                                 FileMode.Create,
+                                 progress,
+                                 cancellationToken);
     }
 
     private struct DataReceiveProgress : IDataReceiveProgress

@@ -104,6 +104,19 @@ public sealed class FileUploadServiceHttpClientWin32 : IFileUploadService
     }
 
     /// <summary>
+    /// The job factories hand over an IFile; its Path names the file on disk.
+    /// </summary>
+    Task IFileUploadService.UploadFileAsync(System.Uri uploadUrl,
+                                            MelraLin.FileSystem.IFile srcFile,
+                                            Dictionary<string, string> customHeaders,
+                                            string httpMethod,
+                                            IProgress<IDataSendProgress> progress,
+                                            CancellationToken cancellationToken)
+    {
+        return UploadFileAsync(uploadUrl, srcFile == null ? null : new FileInfo(srcFile.Path), customHeaders, httpMethod, progress, cancellationToken);
+    }
+
+    /// <summary>
     /// HttpContent whose body is produced by a callback writing to the transport stream, with a
     /// length fixed up front.
     /// </summary>

@@ -20,7 +20,7 @@ namespace MelraLin.Networking {
 			var pixels = pixelBounds.Width * pixelBounds.Height;
 
 			// Closest pixel count to the bounds, larger or smaller.
-			var best = thumbnails.MinBy(t => {
+			var best = EnumerableExtensions.MinBy(thumbnails, t => {
 				var w = t.Width;
 				var h = t.Height;
 				return Math.Abs(pixels - w * h);

@@ -45,6 +45,27 @@ namespace MelraLin.Networking.Extensions
         }
 
         /// <summary>
+        /// The same chunks and reports as the IFile overload, for a file on disk.
+        /// </summary>
+        public static async Task WriteFileToStreamWithProgress(this FileInfo file, Stream stream, IProgress<IDataSendProgress> progress, CancellationToken cancellationToken = default(CancellationToken))
+        {
+            using (var inputStream = file.OpenRead())
+            {
+                long lastPostionWithFlush = 0;
+                var buffer = new byte[64 * 1024];
+                int bytesRead;
+
+                while ((bytesRead = await inputStream.ReadAsync(buffer, 0, buffer.Length, cancellationToken)) != 0)
+                {
+                    await stream.WriteAsync(buffer, 0, bytesRead, cancellationToken);
+
+                    lastPostionWithFlush += bytesRead;
+                    progress?.Report(new DataSendProgress() { BytesSent = bytesRead, TotalBytesExpectedToSend = file.Length, TotalBytesSent = lastPostionWithFlush });
+                }
+            }
+        }
+
+        /// <summary>
         /// Reports positions from ProgressStream events; BytesSent is the change since the previous
         /// event, so lastPos must be updated after each report.
         /// </summary>

@@ -49,7 +49,7 @@ namespace MelraLin.Networking.Facebook
                 // string.
                 fragment = new Regex("#").Replace(fragment, "?", 1);
                 var accessTokenUri = Url.ParseQueryParams(fragment);
-                AccessToken = accessTokenUri["access_token"].ToString();
+                AccessToken = accessTokenUri.FirstOrDefault("access_token").ToString();
 
                 return BrowserNavigatedAction.Close;
             }

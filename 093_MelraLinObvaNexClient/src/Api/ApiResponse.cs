@@ -25,6 +25,22 @@ namespace MelraLin.ObvaNex.Client.Api
         }
 
         /// <summary>
+        /// A completed exchange with its deserialized body; the status follows the HTTP code.
+        /// </summary>
+        public ApiResponse(RequestResponseInfo info, T body) : this(body, new ApiResponse(info))
+        {
+        }
+
+        /// <summary>
+        /// A completed exchange without a body, e.g. a failed one; Data stays the default of T.
+        /// </summary>
+        public ApiResponse(RequestResponseInfo info, Exception errorException) : this(
+            default(T), StatusFromHttpCode(info.HttpStatusCode), info.HttpStatusCode, info,
+            MessageFromHttpCode(info.HttpStatusCode), errorException)
+        {
+        }
+
+        /// <summary>
         /// Result from the request when the request is successful.
         /// </summary>
         public T Data { get; }
@@ -63,6 +79,48 @@ namespace MelraLin.ObvaNex.Client.Api
             ErrorMessage = errorMessage;
             ErrorException = errorException;
             HttpStatusCode = httpStatusCode;
+        }
+
+        /// <summary>
+        /// A completed exchange: a 2xx code is Success, 404 Error_NotFound, 409 Conflict and any
+        /// other code Error.
+        /// </summary>
+        public ApiResponse(RequestResponseInfo info) : this(
+            StatusFromHttpCode(info.HttpStatusCode), info.HttpStatusCode, info, MessageFromHttpCode(info.HttpStatusCode))
+        {
+        }
+
+        /// <summary>
+        /// A request that failed without a usable reply; the request info is left empty.
+        /// </summary>
+        public ApiResponse(HttpStatusCode httpStatusCode, Exception errorException) : this(
+            ApiResponseStatus.Error, (int) httpStatusCode, new RequestResponseInfo(), errorException?.Message, errorException)
+        {
+        }
+
+        protected static ApiResponseStatus StatusFromHttpCode(int httpStatusCode)
+        {
+            if (httpStatusCode >= 200 && httpStatusCode < 300)
+            {
+                return ApiResponseStatus.Success;
+            }
+
+            switch ((HttpStatusCode) httpStatusCode)
+            {
+                case System.Net.HttpStatusCode.NotFound:
+                    return ApiResponseStatus.Error_NotFound;
+                case System.Net.HttpStatusCode.Conflict:
+                    return ApiResponseStatus.Conflict;
+                default:
+                    return ApiResponseStatus.Error;
+            }
+        }
+
+        protected static string MessageFromHttpCode(int httpStatusCode)
+        {
+            return StatusFromHttpCode(httpStatusCode) == ApiResponseStatus.Success
+                ? string.Empty
+                : $"HTTP {httpStatusCode} {(HttpStatusCode) httpStatusCode}";
         }
 
         /// <summary>

@@ -20,21 +20,21 @@ namespace MelraLin.ObvaNex.Client.Api
             : base(GenerateExceptionMessage(apiResponse, message), exception)
         {
             ApiResponse = apiResponse;
-            ErrorDto = new ErrorDto(ApiErrorCode.Unspecified);
+            ErrorDto = new ErrorDto(ApiErrorCode.Undefined);
         }
 
         public ApiResponseException(ApiResponse apiResponse, Exception exception)
             : base(GenerateExceptionMessage(apiResponse), exception)
         {
             ApiResponse = apiResponse;
-            ErrorDto = new ErrorDto(ApiErrorCode.Unspecified);
+            ErrorDto = new ErrorDto(ApiErrorCode.Undefined);
         }
 
         public ApiResponseException(ApiResponse apiResponse)
             : base(GenerateExceptionMessage(apiResponse))
         {
             ApiResponse = apiResponse;
-            ErrorDto = new ErrorDto(ApiErrorCode.Unspecified);
+            ErrorDto = new ErrorDto(ApiErrorCode.Undefined);
         }
 
         public ApiResponse ApiResponse { get; private set; }

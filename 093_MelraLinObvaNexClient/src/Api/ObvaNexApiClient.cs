@@ -420,7 +420,7 @@ namespace MelraLin.ObvaNex.Client.Api
         public Task<ApiResponse> AcceptRecordingShareRequest(int requestId, CancellationToken cancellationToken = default(CancellationToken))
         {
             // Accepting and declining post to the same resource. Only the status value differs,
-            // and it is the enum name, here "Approved".
+            // and it is the enum name, here "Accepted".
             return
                 this.RestApiService.PostAsync(
                     new RestRequest
@@ -430,7 +430,7 @@ namespace MelraLin.ObvaNex.Client.Api
                                 new Dictionary<string, string>
                                     {
                                         {
-                                            "status", RecordingShareRequestStatus.Approved.ToString()
+                                            "status", RecordingShareRequestStatus.Accepted.ToString()
                                         }
                                     }
                         },
@@ -445,7 +445,7 @@ namespace MelraLin.ObvaNex.Client.Api
         /// <returns>A task that can be awaited on.</returns>
         public Task<ApiResponse> DeclineRecordingShareRequest(int requestId, CancellationToken cancellationToken = default(CancellationToken))
         {
-            // The enum name "Denied" is sent as text, so renaming the enum member changes what the
+            // The enum name "Declined" is sent as text, so renaming the enum member changes what the
             // service receives.
             return
                 this.RestApiService.PostAsync(
@@ -456,7 +456,7 @@ namespace MelraLin.ObvaNex.Client.Api
                                 new Dictionary<string, string>
                                     {
                                         {
-                                            "status", RecordingShareRequestStatus.Denied.ToString()
+                                            "status", RecordingShareRequestStatus.Declined.ToString()
                                         }
                                     }
                         },
@@ -627,11 +627,6 @@ namespace MelraLin.ObvaNex.Client.Api
                 case ProductCategory.TourSwing:
                     categoryEndpoint = StoreTourSwingCategory;
                     break;
-                // GamingSwings resolves to the same tourswings endpoint as TourSwing, so both
-                // categories list the same products.
-                case ProductCategory.GamingSwings:
-                    categoryEndpoint = StoreTourSwingCategory;
-                    break;
                 // Any other category value throws ArgumentOutOfRangeException before a request is
                 // built, so an unmapped category never reaches the service.
                 default:
@@ -704,8 +699,6 @@ namespace MelraLin.ObvaNex.Client.Api
             switch (category)
             {
                 case ProductCategory.TourSwing:
-                    return StoreTourSwingCategory;
-                case ProductCategory.GamingSwings:
                     return StoreTourSwingCategory;
                 default:
                     // Throws rather than returning a default, so PurchaseProductAsync fails

@@ -33,8 +33,8 @@ namespace MelraLin.ObvaNex.Client.Api
             IFileUploadJobFactory fileUploadJobFactory,
             IRestApiServiceFactory restApiServiceFactory,
             INetworkActivityService networkActivityService,
-            IdServerTokenFactory idServerTokenFactory,
-            string apiUrl = DefaultApiUrl)
+            string apiUrl = DefaultApiUrl,
+            IdServerTokenFactory idServerTokenFactory = null)
         {
             _fileUploadJobFactory = fileUploadJobFactory;
             _restApiServiceFactory = restApiServiceFactory;

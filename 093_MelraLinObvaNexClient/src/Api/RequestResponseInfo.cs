@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
 
 namespace MelraLin.ObvaNex.Client.Api
 {
@@ -43,6 +45,60 @@ namespace MelraLin.ObvaNex.Client.Api
             RequestMethod = requestMethod;
             ResponseHeaders = responseHeaders;
         }
+
+        /// <summary>
+        /// Reads a finished HttpClient exchange: request line, both header sets, both bodies and
+        /// the status code.
+        /// </summary>
+        public static async Task<RequestResponseInfo> CreateAsync(HttpResponseMessage response)
+        {
+            var request = response.RequestMessage;
+
+            var requestHeaders = new Dictionary<string, object>();
+            string requestContent = null;
+            if (request != null)
+            {
+                foreach (var header in request.Headers)
+                {
+                    requestHeaders[header.Key] = string.Join(", ", header.Value);
+                }
+
+                if (request.Content != null)
+                {
+                    requestContent = await request.Content.ReadAsStringAsync().ConfigureAwait(false);
+                }
+            }
+
+            var responseHeaders = new Dictionary<string, object>();
+            foreach (var header in response.Headers)
+            {
+                responseHeaders[header.Key] = string.Join(", ", header.Value);
+            }
+
+            string responseContent = null;
+            if (response.Content != null)
+            {
+                foreach (var header in response.Content.Headers)
+                {
+                    responseHeaders[header.Key] = string.Join(", ", header.Value);
+                }
+
+                responseContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+            }
+
+            return new RequestResponseInfo(request?.RequestUri?.ToString(), requestHeaders, requestContent,
+                                           responseHeaders, responseContent, request?.Method.Method)
+            {
+                HttpStatusCode = (int) response.StatusCode
+            };
+        }
+
+        /// <summary>
+        /// The HTTP status of the reply; 0 when there was none.
+        /// </summary>
+        public int HttpStatusCode { get; private set; }
+
+        public bool IsSuccessStatusCode => HttpStatusCode >= 200 && HttpStatusCode < 300;
 
         public string RequestContent { get; }
         /// <summary>

@@ -1,6 +1,7 @@
 using System.Threading;
 using System.Threading.Tasks;
 using MelraLin.Logging;
+using MelraLin.ObvaNex.Client.Api;
 
 
 namespace MelraLin.ObvaNex.Client.IdServer

@@ -22,6 +22,6 @@ namespace MelraLin.ObvaNex.Client.Jobs
         /// clips and data files for one recording.
         /// </summary>
         RecordingDtoUploadJob CreateUploadPublishRecordingJob(PostRecordingDto recording, IFile recordingThumbnailFile,
-            List<VideoClipDtoHelper> videoClips, IProgress<IDataSendProgress> progress, List<(DataFileType fileType, IFile File)> dataFiles, CancellationToken cancellationToken = default(CancellationToken));
+            List<VideoClipDtoHelper> videoClips, IProgress<IDataSendProgress> progress, List<(DataFileType fileType, IFile file)> dataFiles, CancellationToken cancellationToken = default(CancellationToken));
     }
 }

@@ -159,7 +159,7 @@ namespace MelraLin.ObvaNex.Client.Jobs
             var updateDataFilesRecords = createdDataFiles.Select(d => new UpdateDataFileDto
             {
                 DataFileId = d.DataFileId,
-                UploadStatus = UploadStatus.UploadAndProcessCompleted
+                UploadStatus = UploadStatus.Done
             }).ToList();
 
             await onlineRepository.CreateApiClient().UpdateDataFileAsync(new PutUpdateDataFilesDto

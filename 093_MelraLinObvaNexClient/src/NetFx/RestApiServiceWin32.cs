@@ -1,4 +1,5 @@
 using MelraLin.Logging;
+using MelraLin.Networking;
 using MelraLin.ObvaNex.Client.Api;
 using Newtonsoft.Json;
 
@@ -17,7 +18,7 @@ namespace MelraLin.ObvaNex.Client.NetFx;
 
 public class RestApiServiceFactoryWin32 : IRestApiServiceFactory
 {
-    public IRestApiService Create(Uri baseUri, IOnlineCredentialsProvider onlineCredentialsProvider)
+    public IRestApiService Create(Uri baseUri, IOnlineCredentialsProvider onlineCredentialsProvider, INetworkActivityService networkActivityService = null)
     {
         return new RestApiServiceWin32(baseUri, onlineCredentialsProvider);
     }
@@ -78,6 +79,13 @@ public class RestApiServiceWin32 : IRestApiService
     public Task<ApiResponse> DeleteAsync(IRestApiRequest request, CancellationToken cancellationToken = default)
     {
         return RequestAsync(HttpMethod.Delete, request, cancellationToken);
+    }
+
+    public string UrlEncode(string data)
+    {
+        if (data == null) throw new ArgumentNullException(nameof(data));
+
+        return HttpUtility.UrlEncode(data);
     }
 
     public T DeserializeResponse<T>(string responseContent)

@@ -22,7 +22,7 @@ namespace MelraLin.ObvaNex.Client.NetFx
             if (client == null || request == null)
                 return new RequestResponseInfo();
 
-            var url = client.Options.BaseUrl.Append(request.Resource).ToString();
+            var url = client.BaseUrl.Append(request.Resource).ToString();
 
             var requestParams = request.Parameters
                     .Where(p => p.Type == ParameterType.HttpHeader)
@@ -48,7 +48,7 @@ namespace MelraLin.ObvaNex.Client.NetFx
             if (response == null)
                 return client.CreateRequestResponseInfoFromFailedRequest(request);
 
-            var url = client.Options.BaseUrl.Append(response.Request.Resource).ToString();
+            var url = client.BaseUrl.Append(response.Request.Resource).ToString();
 
             // Grouping case-insensitively and keeping the last value means repeated names, such as
             // two Set-Cookie headers or "Accept" and "accept", collapse to one entry instead of

@@ -19,7 +19,7 @@ namespace MelraLin.ObvaNex.Client.Repository
             // The cancellation token is not given to the factory, so cancelling only reaches the
             // request, not client creation.
             var client = await _clientFactory.CreateAsync();
-            var response = await client.GetStoreTourSwingsProductsAsync(cancellationToken);
+            var response = await client.GetStoreTourSwingProducts(cancellationToken);
 
             // The verified response is returned as is. An empty product list arrives as whatever
             // the response holds.
@@ -29,19 +29,9 @@ namespace MelraLin.ObvaNex.Client.Repository
         public async Task<StoreProductDto> GetStoreTourSwingsProductsByIdAsync(int id, CancellationToken cancellationToken = default)
         {
             var client = await _clientFactory.CreateAsync();
-            var response = await client.GetStoreTourSwingsProductsByIdAsync(id, cancellationToken);
+            var response = await client.GetStoreTourSwingProductsById(id, cancellationToken);
 
             return client.VerifyResponse(response, nameof(GetStoreTourSwingsProductsByIdAsync));
-        }
-
-        public async Task PurchaseProductAsync(IAPPurchaseDto dto, ProductCategory category, CancellationToken cancellationToken = default)
-        {
-            var client = await _clientFactory.CreateAsync();
-            var response = await client.PurchaseProductAsync(dto, category, cancellationToken);
-
-            // Nothing is returned here, so VerifyResponse is called only for its checks on the
-            // purchase response.
-            client.VerifyResponse(response, nameof(PurchaseProductAsync));
         }
 
         public async Task AcceptRecordingShareRequest(int recordingShareRequestID, CancellationToken cancellationToken = default)
@@ -53,34 +43,6 @@ namespace MelraLin.ObvaNex.Client.Repository
             // As in the other void members, only the check matters and the verified value is
             // dropped.
             client.VerifyResponse(response, nameof(AcceptRecordingShareRequest));
-        }
-
-        public async Task<GetRecordingShareRequestsResultDto> GetSinglePendingSharedRequestByIdForUser(int recipientId, int sharedRequestId, CancellationToken cancellationToken = default)
-        {
-            var client = await _clientFactory.CreateAsync();
-            var response = await client.GetSinglePendingSharedRequestByIdForUser(recipientId, sharedRequestId, cancellationToken);
-
-            return client.VerifyResponse(response, nameof(GetSinglePendingSharedRequestByIdForUser));
-        }
-
-        public async Task<SearchUsersResultDto> GetLatestShareRequestUsersBySender(int senderId, CancellationToken cancellationToken = default)
-        {
-            var client = await _clientFactory.CreateAsync();
-            var response = await client.GetLatestShareRequestUsersBySender(senderId, cancellationToken);
-
-            return client.VerifyResponse(response, nameof(GetLatestShareRequestUsersBySender));
-        }
-
-        /// <summary>
-        /// Paging arguments come as limit then offset here. GetRecordingDownloadInfo takes offset
-        /// then limit, so callers must watch the order.
-        /// </summary>
-        public async Task<SearchUsersResultDto> GetUsersForRecording(int onlineUserId, int recordingId, int limit, int offset, CancellationToken cancellationToken = default)
-        {
-            var client = await _clientFactory.CreateAsync();
-            var response = await client.GetUsersForRecording(onlineUserId, recordingId, limit, offset, cancellationToken);
-
-            return client.VerifyResponse(response, nameof(GetUsersForRecording));
         }
 
         public async Task<PostRecordingSuccessDto> CreateRecordingInApiAsync(PostRecordingDto dto, CancellationToken cancellationToken = default)
@@ -142,26 +104,14 @@ namespace MelraLin.ObvaNex.Client.Repository
         public async Task<RecordingMediaDto> GetShareDownloadRecordingDataAsync(int recordingID, CancellationToken cancellationToken = default)
         {
             // The value traced here is the recordingID argument, the same value sent to
-            // GetShareDownloadMediaAsync.
+            // GetRecordingMediaInfoAsync.
             _logger.TraceFormat("GetShareDownloadRecordingDataAsync(): recordingShareRequestId {0}", recordingID);
 
             var client = await _clientFactory.CreateAsync();
-            var response = await client.GetShareDownloadMediaAsync(recordingID, cancellationToken);
+            var response = await client.GetRecordingMediaInfoAsync(recordingID, cancellationToken);
 
             return client.VerifyResponse(response, nameof(GetShareDownloadRecordingDataAsync));
         }
 
-        /// <summary>
-        /// value is passed unchanged as the first argument of RegisterNotificationDeviceAsync,
-        /// ahead of the device data.
-        /// </summary>
-        public async Task RegisterDeviceToken(int value, RegisterNotificationDeviceDto dto, CancellationToken cancellationToken = default)
-        {
-            var client = await _clientFactory.CreateAsync();
-            var response = await client.RegisterNotificationDeviceAsync(value, dto, cancellationToken);
-            // The label is this member's name, not the client method's name, so reports name
-            // RegisterDeviceToken.
-            client.VerifyResponse(response, nameof(RegisterDeviceToken));
-        }
     }
 }

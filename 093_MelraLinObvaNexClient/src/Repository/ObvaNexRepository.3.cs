@@ -52,8 +52,7 @@ namespace MelraLin.ObvaNex.Client.Repository
             this._logger.Trace("GetUserProfileSummaryAsync()");
 
             var client = await this._clientFactory.CreateAsync();
-            // The summary request always sends true for its flag; callers cannot turn it off.
-            var response = await client.GetUserProfileSummaryAsync(userProfileID, true, token);
+            var response = await client.GetUserProfileSummaryFromIDAsync(userProfileID, token);
             return client.VerifyResponse(response, nameof(GetUserProfileSummaryAsync));
         }
 

@@ -91,14 +91,14 @@ namespace MelraLin.ObvaNex.Client.Repository
         }
 
         /// <summary>
-        /// Records a consumable in-app purchase; only the purchase data is sent to the server.
+        /// Records a consumable in-app purchase; the category picks the purchase endpoint.
         /// </summary>
         public async Task AddIComsumablePurchaseAsync(IAPPurchaseDto dto, ProductCategory category, CancellationToken cancellationToken)
         {
 
             _logger.TraceFormat("GetStoreItemsAsync()");
             var client = await _clientFactory.CreateAsync();
-            var response = await client.AddInAppPurchaseConsumable(dto, cancellationToken);
+            var response = await client.PurchaseProductAsync(dto, category, cancellationToken);
             // The verified result is discarded; the method completes once the response passes the
             // check.
             client.VerifyResponse(response, "AddInAppPurchaseConsumableAsync");

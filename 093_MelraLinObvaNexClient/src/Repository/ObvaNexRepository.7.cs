@@ -77,9 +77,9 @@ namespace MelraLin.ObvaNex.Client.Repository
                 }
                 catch (Exception)
                 {
-                    // If the error body can't be parsed, a fresh exception with UnknownError
+                    // If the error body can't be parsed, a fresh exception with Undefined
                     // replaces the server details. The parse exception itself is not kept.
-                    throw new ApiResponseException(response, apiResponseformattedMessage) { ErrorDto = new ErrorDto(ApiErrorCode.UnknownError, "Failed to deserialize error", null) };
+                    throw new ApiResponseException(response, apiResponseformattedMessage) { ErrorDto = new ErrorDto(ApiErrorCode.Undefined, "Failed to deserialize error", null) };
                 }
                 // This throw sits outside the try so that the catch below only handles
                 // deserialization errors and never swallows this exception.
@@ -107,7 +107,7 @@ namespace MelraLin.ObvaNex.Client.Repository
                 }
                 catch(Exception)
                 {
-                    throw new ApiResponseException(response, apiResponseformattedMessage) { ErrorDto = new ErrorDto(ApiErrorCode.UnknownError, "Failed to deserialize error", null) };
+                    throw new ApiResponseException(response, apiResponseformattedMessage) { ErrorDto = new ErrorDto(ApiErrorCode.Undefined, "Failed to deserialize error", null) };
                 }
                 throw apiResponseEx;
             }
