@@ -7,16 +7,6 @@ using System.Threading.Tasks;
 namespace MelraLin.Collect.Core.ForcePlate
 {
   /// <summary>
-  /// Opportunistic tares only when the chance is there right now; WaitAndPerform waits for a chance
-  /// and then tares.
-  /// </summary>
-  public enum QuickTareMode
-  {
-    Opportunistic,
-    WaitAndPerform
-  }
-
-  /// <summary>
   /// Outcomes of a quick tare request; only Succeeded means a tare was applied.
   /// </summary>
   public enum QuickTareResult

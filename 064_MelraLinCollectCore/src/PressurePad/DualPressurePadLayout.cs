@@ -64,9 +64,9 @@ public sealed class DualPressurePadLayout : PressurePadLayout, IDualPressurePadL
 
     public override int Columns { get; }
 
-    public int InternalPadColumns { get; }
+    public override int InternalPadColumns { get; }
 
-    public int InternalPadRows { get; }
+    public override int InternalPadRows { get; }
 
     public override InternalPadLayoutType LayoutType => InternalPadLayoutType.DualSideBySidePads;
 

@@ -37,9 +37,9 @@ public sealed class SinglePressurePadLayout : PressurePadLayout
 
     public override int Columns { get; }
 
-    public int InternalPadColumns { get; }
+    public override int InternalPadColumns { get; }
 
-    public int InternalPadRows { get; }
+    public override int InternalPadRows { get; }
 
     public override InternalPadLayoutType LayoutType
     {

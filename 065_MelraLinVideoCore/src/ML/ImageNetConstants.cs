@@ -1,3 +1,4 @@
+using System.Drawing;
 namespace MelraLin.Video.Core.ML;
 public static class ImageNetConstants
 {
