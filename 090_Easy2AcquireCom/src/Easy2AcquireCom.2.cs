@@ -357,6 +357,13 @@ namespace Easy2AcquireCom {
         public virtual extern double GetStartTimeHW();
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(7)]
         public virtual extern double GetStartTimeSW();
+        // Events (_ISenderEvents_Event)
+        public virtual extern event _ISenderEvents_OnStartEventHandler OnStart;
+        public virtual extern event _ISenderEvents_OnTransferEventHandler OnTransfer;
+        public virtual extern event _ISenderEvents_OnActivateEventHandler OnActivate;
+        public virtual extern event _ISenderEvents_OnDeactivateEventHandler OnDeactivate;
+        public virtual extern event _ISenderEvents_OnDisconnectEventHandler OnDisconnect;
+        public virtual extern event _ISenderEvents_OnStopEventHandler OnStop;
     }
 
     /// <summary>

@@ -6,21 +6,6 @@ namespace Easy2AcquireCom
     using System.Runtime.InteropServices.ComTypes;
     
     
-    public delegate void _ISenderEvents_OnStartEventHandler();
-    
-    /// <summary>
-    /// Carries a message together with the current and maximum counts of the transfer.
-    /// </summary>
-    public delegate void _ISenderEvents_OnTransferEventHandler(string bsMessage, int iCurr, int iMax);
-    
-    public delegate void _ISenderEvents_OnActivateEventHandler();
-    
-    public delegate void _ISenderEvents_OnDeactivateEventHandler();
-    
-    public delegate void _ISenderEvents_OnDisconnectEventHandler();
-    
-    public delegate void _ISenderEvents_OnStopEventHandler();
-
     /// <summary>
     ///Wrapper class for event _ISenderEvents
     ///</summary>
@@ -389,7 +374,7 @@ namespace Easy2AcquireCom
         
         public void Dispose()
         {
-            this.Finalize();
+            this.Release();
             GC.SuppressFinalize(this);
         }
     }

@@ -211,6 +211,7 @@ namespace MelraLin.Take.Export.Dto.v14
         public List<Clip> Clip { get; set; }
     }
 
+#if TAKE_V14_OLD_LAUNCHMONITORDATA // older copy; LaunchMonitordata.cs is built (see README "Left out of the build")
     /// <summary>
     /// This version carries only the landing figures; launch data, monitor type and trajectory file
     /// paths exist only in the newer version.
@@ -227,6 +228,7 @@ namespace MelraLin.Take.Export.Dto.v14
         [XmlElement(ElementName = "LandingTotal")]
         public LandingTotal LandingTotal { get; set; }
     }
+#endif
 
     [XmlRoot(ElementName = "Data")]
     public class Data

@@ -9,6 +9,7 @@ using System;
 
 namespace MelraLin.Take.Export.Dto.v15
 {
+#if TAKE2_V15_REPEATS // repeats of the v15 DTOs built from their own files (see README "Left out of the build"); Take and DataVisualsCalibrationHistory/ies below are built
     /// <summary>
     /// Serialized shape of the shaft fitting figures. Nullable measurements are left out of the XML
     /// when null, so a reader must treat a missing element as "not measured" rather than zero.
@@ -445,6 +446,7 @@ namespace MelraLin.Take.Export.Dto.v15
         [XmlElement(ElementName = "CenterOfMassZMm")]
         public int? CenterOfMassZMm { get; set; }
     }
+#endif
     
     /// <summary>
     /// Uses public fields rather than properties; XmlSerializer handles both the same way, so the
