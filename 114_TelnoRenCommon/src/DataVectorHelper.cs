@@ -19,7 +19,7 @@ namespace TelnoRen.Common
         public static DataVector ToDataVector(IEnumerable<Point> points, Interfaces.SIUnitTypes unit)
         {
             return
-                new DataVector(points.Select(p => new DataInfo(unit, p.Y, TimeSpan.FromSeconds(p.X))));
+                new DataVector(points.Select(p => new DataInfo(Units.SIUnits.GetAbbreviation(unit), p.Y, TimeSpan.FromSeconds(p.X))));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using MelraLin;
+using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.Utils.Extensions;
 using System.Windows;
 using UnitsNet;
@@ -305,23 +306,23 @@ namespace TelnoRen.Common
         /// <summary>
         /// Halfway up the left edge: (0,0)-(4,2) gives (0,1).
         /// </summary>
-        public UnitsNet.Length2d LeftMiddle => BottomLeft + new UnitsNet.Length2d(UnitsNet.Length.Zero, Height / 2.0);
+        public Length2d LeftMiddle => BottomLeft + new Length2d(UnitsNet.Length.Zero, Height / 2.0);
 
-        public UnitsNet.Length2d RightMiddle => TopRight + new UnitsNet.Length2d(UnitsNet.Length.Zero, -Height / 2.0);
+        public Length2d RightMiddle => TopRight + new Length2d(UnitsNet.Length.Zero, -Height / 2.0);
 
-        public UnitsNet.Length2d TopLeft => BottomLeft + new UnitsNet.Length2d(UnitsNet.Length.Zero, Height);
+        public Length2d TopLeft => BottomLeft + new Length2d(UnitsNet.Length.Zero, Height);
 
-        public UnitsNet.Length2d TopCenter => BottomLeft + new UnitsNet.Length2d(Width / 2.0, Height);
+        public Length2d TopCenter => BottomLeft + new Length2d(Width / 2.0, Height);
 
-        public UnitsNet.Length2d TopRight { get; }
+        public Length2d TopRight { get; }
 
-        public UnitsNet.Length2d BottomRight => TopRight - new UnitsNet.Length2d(UnitsNet.Length.Zero, Height);
+        public Length2d BottomRight => TopRight - new Length2d(UnitsNet.Length.Zero, Height);
 
-        public UnitsNet.Length2d BottomCenter => BottomLeft + new UnitsNet.Length2d(Width / 2.0, UnitsNet.Length.Zero);
+        public Length2d BottomCenter => BottomLeft + new Length2d(Width / 2.0, UnitsNet.Length.Zero);
 
-        public UnitsNet.Length2d BottomLeft { get; }
+        public Length2d BottomLeft { get; }
 
-        public UnitsNet.Length2d Dimensions => new UnitsNet.Length2d(Width, Height);
+        public Length2d Dimensions => new Length2d(Width, Height);
         public UnitsNet.Length Width => TopRight.X - BottomLeft.X;
 
         public UnitsNet.Length Height => TopRight.Y - BottomLeft.Y;
@@ -329,7 +330,7 @@ namespace TelnoRen.Common
         /// <summary>
         /// Midpoint of the stored corners, e.g. (0,0) and (4,2) give (2,1).
         /// </summary>
-        public UnitsNet.Length2d Center => BottomLeft + (TopRight - BottomLeft) / 2.0;
+        public Length2d Center => BottomLeft + (TopRight - BottomLeft) / 2.0;
 
         /// <summary>
         /// A degenerate rectangle with both corners at the origin.
@@ -348,26 +349,26 @@ namespace TelnoRen.Common
                 throw new ArgumentException("width must be positive");
             if (height < 0)
                 throw new ArgumentException("height must be positive");
-            var p1 = UnitsNet.Length2d.FromMeters(x, y);
-            var p2 = p1 + UnitsNet.Length2d.FromMeters(width, height);
+            var p1 = Length2d.FromMeters(x, y);
+            var p2 = p1 + Length2d.FromMeters(width, height);
             return new SIRectangle(p1, p2);
         }
         public static SIRectangle FromCentimeters(double x, double y, double width, double height)
         {
             return FromMeters(x / 100, y / 100, width / 100, height / 100);
         }
-        public SIRectangle(UnitsNet.Length2d p1, UnitsNet.Length width, UnitsNet.Length height) : this(p1, p1 + new UnitsNet.Length2d(width, height))
+        public SIRectangle(Length2d p1, UnitsNet.Length width, UnitsNet.Length height) : this(p1, p1 + new Length2d(width, height))
         {
         }
         /// <summary>
         /// Any two opposite corners may be passed in either order: each axis is sorted with
         /// Min/Max, so BottomLeft never exceeds TopRight and Width and Height are never negative.
         /// </summary>
-        public SIRectangle(UnitsNet.Length2d p1, UnitsNet.Length2d p2) : this()
+        public SIRectangle(Length2d p1, Length2d p2) : this()
         {
-            TopRight = new UnitsNet.Length2d(Math.Max(p1.X.Meters, p2.X.Meters),
+            TopRight = new Length2d(Math.Max(p1.X.Meters, p2.X.Meters),
                 Math.Max(p1.Y.Meters, p2.Y.Meters));
-            BottomLeft = new UnitsNet.Length2d(Math.Min(p1.X.Meters, p2.X.Meters),
+            BottomLeft = new Length2d(Math.Min(p1.X.Meters, p2.X.Meters),
                 Math.Min(p1.Y.Meters, p2.Y.Meters));
         }
 
@@ -382,21 +383,21 @@ namespace TelnoRen.Common
         public static SIRectangle Crop(SIRectangle r, SIMargins margins)
         {
             return new SIRectangle(
-               new UnitsNet.Length2d(r.Left + margins.Left, r.Bottom + margins.Bottom),
-               new UnitsNet.Length2d(r.Right - margins.Right, r.Top - margins.Top)
+               new Length2d(r.Left + margins.Left, r.Bottom + margins.Bottom),
+               new Length2d(r.Right - margins.Right, r.Top - margins.Top)
                );
         }
         /// <summary>
         /// Treats the size as a rectangle anchored at the origin before cropping.
         /// </summary>
-        public static SIRectangle Crop(UnitsNet.Length2d size, SIMargins margins)
+        public static SIRectangle Crop(Length2d size, SIMargins margins)
         {
-            return Crop(new SIRectangle(UnitsNet.Length2d.Zero, size), margins);
+            return Crop(new SIRectangle(Length2d.Zero, size), margins);
         }
         /// <summary>
         /// Inclusive on every edge, so points on the border count as inside.
         /// </summary>
-        public bool Spans(UnitsNet.Length2d v)
+        public bool Spans(Length2d v)
         {
             return v.X >= Left && v.X <= Right && v.Y >= Bottom && v.Y <= Top;
         }

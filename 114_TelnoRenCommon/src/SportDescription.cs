@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MelraLin.ObvaNex.Dto;
+using MelraLin.DomainModel.Core;
 
 namespace TelnoRen.Common
 {
@@ -126,7 +126,7 @@ namespace TelnoRen.Common
 				SportEnum.Cycling,
 				"Cycling"),
 			new SportDescription(
-				SportEnum.DanceArt,
+				SportEnum.DanceArtPerforming,
 				"Dance and performance arts"),
 			new SportDescription(
 				SportEnum.Dart,
