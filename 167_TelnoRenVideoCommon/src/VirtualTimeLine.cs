@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TelnoRen.Utilities.Extensions;
+using MelraLin.Utils.Types.Extensions;
 using TelnoRen.Utilities.Time;
 using TelnoRen.Video.Interfaces;
 using Timer = Sanford.Multimedia.Timers.Timer;

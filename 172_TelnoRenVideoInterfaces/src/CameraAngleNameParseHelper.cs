@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using TelnoRen.Common;
+using TelnoRen.Video.Common;
 using TelnoRen.Utilities.Extensions;
 
 namespace TelnoRen.Video.Interfaces

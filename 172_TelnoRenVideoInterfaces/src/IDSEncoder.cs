@@ -1,5 +1,5 @@
 using DirectShowLib;
-using TelnoRen.Utilities.Interop;
+using Win32 = TelnoRen.Utilities.Interop.Win32;
 
 namespace TelnoRen.Video.Interfaces
 {

@@ -158,10 +158,8 @@ namespace TelnoRen.Video.Interfaces
                     return null;
                 }
 
-                switch (AMMediaType.formatType)
+                if (AMMediaType.formatType == FormatType.VideoInfo || AMMediaType.formatType == FormatType.VideoInfo2)
                 {
-                    case FormatType.VideoInfo:
-                    case FormatType.VideoInfo2:
                         // The leading fields of a VideoInfo2 block, up to AvgTimePerFrame, share
                         // the VideoInfoHeader layout, so FrameRate reads either format through
                         // this view. The decoded header is cached on first read and not refreshed.
@@ -181,9 +179,8 @@ namespace TelnoRen.Video.Interfaces
                     return null;
                 }
 
-                switch (AMMediaType.formatType)
+                if (AMMediaType.formatType == FormatType.VideoInfo2)
                 {
-                    case FormatType.VideoInfo2:
                         return _videoInfoHeader2 ?? (_videoInfoHeader2 = InteropHelpers.PtrToStruct<VideoInfoHeader2>(AMMediaType.formatPtr));
                 }
 
