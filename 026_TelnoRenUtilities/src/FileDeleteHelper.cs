@@ -8,6 +8,7 @@ using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.Utils.Extensions;
 using MotionCatalyst.Logging;
 using Polly;
+using PrettyPrintNet;
 
 using MelraLin.Utils.Types.Extensions;
 using JetBrains.Annotations;

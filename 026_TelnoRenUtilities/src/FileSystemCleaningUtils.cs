@@ -42,7 +42,7 @@ public sealed class FileSystemCleaningUtils
 
 		// Budget is the smaller of the byte cap and a share of free space, e.g. cap 10 GB, 0.5 × 8
 		// GB free → 4 GB.
-		double byteMaxAsFractionOfTotal = Math.Min(maxBytesTotal, maxFractionOfFreeSpace * totalFreeSpace);
+		double byteMaxAsFractionOfTotal = System.Math.Min(maxBytesTotal, maxFractionOfFreeSpace * totalFreeSpace);
 
 		// Oldest first, so files past maxAge and the oldest young files go before newer ones.
 		List<FileInfo> fileInfos = directory
@@ -53,7 +53,7 @@ public sealed class FileSystemCleaningUtils
 		ulong totalByteSizeFilesBeforeDeletion = (ulong) fileInfos.Sum(f => f.Length);
 		// The subtraction is done in double, so a folder already under budget yields a negative
 		// value, clamped to 0.
-		ulong totalBytesToDelete = (ulong) Math.Max(0, totalByteSizeFilesBeforeDeletion - byteMaxAsFractionOfTotal);
+		ulong totalBytesToDelete = (ulong) System.Math.Max(0, totalByteSizeFilesBeforeDeletion - byteMaxAsFractionOfTotal);
 
 		if (totalBytesToDelete > 0)
 		{

@@ -79,12 +79,12 @@ public sealed class InstanceCommunicationService : MelraLin.Win32.IInstanceCommu
         {
             // Returning false tells the caller no running copy took the path, so it should open
             // the file itself.
-            Log.App.Debug<IOException>($"Could not connect to existing instance (likely no instance running): {ex.Message}");
+            Log.App.Debug($"Could not connect to existing instance (likely no instance running): {ex.Message}");
             return false;
         }
         catch (TimeoutException ex)
         {
-            Log.App.Debug<TimeoutException>($"Connection to existing instance timed out (likely no instance running): {ex.Message}");
+            Log.App.Debug($"Connection to existing instance timed out (likely no instance running): {ex.Message}");
             return false;
         }
         catch (Exception ex)

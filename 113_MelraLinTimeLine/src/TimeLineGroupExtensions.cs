@@ -1,7 +1,9 @@
-using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Types.Extensions;
 
 namespace MelraLin.TimeLine;
+
+// Inside the namespace, so its MinBy/MaxBy come before System.Linq's (implicit usings).
+using MelraLin.Utils.Extensions;
 
 public static class TimeLineGroupExtensions
 {

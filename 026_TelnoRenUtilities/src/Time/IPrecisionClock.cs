@@ -13,6 +13,14 @@ namespace TelnoRen.Utilities.Time
         FileTime,
         DateTime,
         UnixTime,
+        /// <summary>Time since the machine started (performance counter, tick count).</summary>
+        Uptime,
+        /// <summary>The system's wall clock, which can be set and so can jump.</summary>
+        WallClock,
+        /// <summary>The epoch of PrecisionDateTime.</summary>
+        C2000Epoch,
+        /// <summary>The DirectShow system reference clock.</summary>
+        System,
     }
 
     /// <summary>

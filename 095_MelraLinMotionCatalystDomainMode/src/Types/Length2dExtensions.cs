@@ -4,6 +4,16 @@ namespace MelraLin.MotionCatalyst.DomainModel.Types;
 
 public static class Length2dExtensions
 {
+    /// <summary>
+    /// Rotates the point counter-clockwise about the origin.
+    /// </summary>
+    public static Length2d Rotate(this Length2d point, Angle angleCCW)
+    {
+        var cosTheta = Math.Cos(angleCCW.Radians);
+        var sinTheta = Math.Sin(angleCCW.Radians);
+        return new Length2d(cosTheta * point.X - sinTheta * point.Y, sinTheta * point.X + cosTheta * point.Y);
+    }
+
     public static Length2d RotateAround(this Length2d pointToRotate, Length2d centerPoint, Angle angleCCW)
     {
         // The rotation applies angleCCW plus 180°. Example: 0° around the origin maps (1,0) to

@@ -6,6 +6,10 @@ namespace MelraLin.Utils.IO
 		/// The path stays relative and resolves against the current directory.
 		/// </summary>
 		RelativeLocal,
-		SystemTempFolder
+		SystemTempFolder,
+		/// <summary>
+		/// Under the user's local application data folder (%LOCALAPPDATA% on Windows).
+		/// </summary>
+		LocalAppData
 	}
 }

@@ -159,6 +159,7 @@ public sealed class TemporaryDirectory : IDisposable
         {
             FilePlacementEnum.RelativeLocal => subFoldersCombined,
             FilePlacementEnum.SystemTempFolder => Path.Combine(Path.GetTempPath(), subFoldersCombined),
+            FilePlacementEnum.LocalAppData => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), subFoldersCombined),
             _ => throw new NotImplementedException($"FilePlacementEnum: {placement}"),
         };
     }

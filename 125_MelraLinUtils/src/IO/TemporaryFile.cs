@@ -203,8 +203,10 @@ namespace MelraLin.Utils.IO
 					return relativeFilePath;
 				case FilePlacementEnum.SystemTempFolder:
 					return System.IO.Path.Combine(System.IO.Path.GetTempPath(), relativeFilePath);
+				case FilePlacementEnum.LocalAppData:
+					return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), relativeFilePath);
 				default:
-					// Reached by any value outside the two defined members.
+					// Reached by any value outside the defined members.
 					throw new NotImplementedException("FilePlacementEnum: " + placement);
 			}
 		}

@@ -17,6 +17,12 @@ namespace MelraLin.Utils.Rx {
         private readonly ISubject<T> _subject;
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="ObservableProgress`1" /> class over a new <see cref="Subject{T}" />.
+        /// </summary>
+        public ObservableProgress() : this( new Subject<T> () ) {
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="ObservableProgress`1" /> class.
         /// </summary>
         public ObservableProgress(ISubject<T> subject) {

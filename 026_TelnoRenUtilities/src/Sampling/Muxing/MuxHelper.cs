@@ -137,7 +137,7 @@ public static class MuxHelper<TSample> where TSample : ITimeSample
                 // later.
                 for (int j = startIdx; j < otherSamples.Count; j++)
                 {
-                    var deltaTicks = Math.Abs(otherSamples[j].Time.Ticks - anchorTicks);
+                    var deltaTicks = System.Math.Abs(otherSamples[j].Time.Ticks - anchorTicks);
                     if (deltaTicks > toleranceTicks) break;
 
                     if (deltaTicks < bestDelta)
