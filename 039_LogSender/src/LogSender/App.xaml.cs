@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using MelraLin.WpfFramework;
+using System.Reactive.Concurrency;
 using ReactiveUI;
 using ReactiveUI.Builder;
 using TelnoRen.Installation.Info;

@@ -8,7 +8,7 @@ using System.Threading;
 using Ionic.Zip;
 using Ionic.Zlib;
 using MelraLin.Utils.NetFx.Extensions;
-using MelraLin.Utils.NetFx.IO;
+using MelraLin.Utils.IO;
 using TelnoRen.Installation.Info;
 
 namespace LogSender
@@ -16,16 +16,18 @@ namespace LogSender
     public class LogCollectionService
     {
         private readonly Action<string> _log;
+        private readonly IApplicationPaths _appPaths;
         private readonly double _maxZipFileSizeMb;
         private static int _numLogSenderTempDirsGenerated;
 
-        public LogCollectionService(Action<string> log, double maxZipFileSizeMb = 1)
+        public LogCollectionService(Action<string> log, IApplicationPaths appPaths, double maxZipFileSizeMb = 1)
         {
             _log = log ?? throw new ArgumentNullException(nameof(log));
+            _appPaths = appPaths;
             _maxZipFileSizeMb = maxZipFileSizeMb;
         }
 
-        public LogCollectionResult CollectFilesIntoZip(FileInfo destZipFile, Process applicationProcess)
+        public LogCollectionResult CollectFilesIntoZip(FileInfo destZipFile, Process applicationProcess = null)
         {
             if (destZipFile == null)
             {
@@ -35,7 +37,7 @@ namespace LogSender
             var logCollectionZipFilePath = destZipFile.FullName;
             try
             {                
-                using (var appPaths = ApplicationPaths.FromRegistry())
+                var appPaths = _appPaths;
                 {
                     using (var tempDir = GetLogSenderTempDir())
                     {
@@ -121,7 +123,7 @@ namespace LogSender
             // e.g. "2024-01-05 101502-3".
             var tempIndex = Interlocked.Increment(ref _numLogSenderTempDirsGenerated);
             return TemporaryDirectory.WithName(
-                FilePlacementEnum.PlatformSpecificTemp, 
+                FilePlacementEnum.SystemTempFolder, 
                 "TelnoRen",
                 "LogSender",
                 "LogCollectionService",

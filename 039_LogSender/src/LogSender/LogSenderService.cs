@@ -4,8 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using MelraLin.Utils.IO;
 using TelnoRen.Installation.Info;
-using TelnoRen.Model;
-using VelsaNo.Installation.Windows;
+using MotionCatalyst.Installation.Windows;
 
 namespace LogSender;
 

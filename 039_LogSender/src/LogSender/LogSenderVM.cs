@@ -10,7 +10,7 @@ using Microsoft.Win32;
 using ReactiveUI;
 using TelnoRen.Installation.Info;
 using TelnoRen.Utilities;
-using Log = VelsaNo.Logging.Log;
+using Log = MotionCatalyst.Logging.Log;
 
 namespace LogSender;
 

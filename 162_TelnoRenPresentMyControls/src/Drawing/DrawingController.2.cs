@@ -11,6 +11,7 @@ namespace TelnoRen.Present.MyControls.Drawing
     using System.Windows.Media;
     using System.Windows.Shapes;
     using global::TelnoRen.Utilities.Math;
+    using IntersectionObject = global::MelraLin.Utils.Math.IntersectionObject;
 
     public class DrawingController
     {
@@ -1466,11 +1467,11 @@ namespace TelnoRen.Present.MyControls.Drawing
 
             // If either arm has no point on the radius-30 circle, same is set. No label or arc is
             // added, and the Angle is not recorded.
-            if (i1.points.Count > 0)
-                p1 = new Point(i1.points[0].X, i1.points[0].Y);
+            if (i1.Points.Count > 0)
+                p1 = new Point(i1.Points[0].X, i1.Points[0].Y);
             else same = true;
-            if (i2.points.Count > 0)
-                p2 = new Point(i2.points[0].X, i2.points[0].Y);
+            if (i2.Points.Count > 0)
+                p2 = new Point(i2.Points[0].X, i2.Points[0].Y);
             else same = true;
 
             var P = CreateArcPath(
@@ -1490,7 +1491,7 @@ namespace TelnoRen.Present.MyControls.Drawing
                 {
                     rd.IsHitTestVisible = false;
                     DrawingArea.Children.Add(rd);
-                    if (i2.points.Count > 0)
+                    if (i2.Points.Count > 0)
                         DrawingArea.Children.Add(P);
 
                     angle.Arc = P;
