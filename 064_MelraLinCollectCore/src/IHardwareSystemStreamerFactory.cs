@@ -6,6 +6,6 @@ namespace MelraLin.Collect.Core
     /// </summary>
     public interface IHardwareSystemStreamerFactory<in TDeviceIdentifier, out TDeviceStreamer>
     {
-        TDeviceStreamer CreateStreamer(TDeviceIdentifier identifier);
+        TDeviceStreamer TryCreateStreamer(TDeviceIdentifier identifier);
     }
 }

@@ -6,6 +6,6 @@ namespace MelraLin.Collect.Core
     /// </summary>
     public interface IStreamerFactory<in TIdentifier, out TStreamer>
     {
-        TStreamer CreateStreamer(TIdentifier value);
+        TStreamer TryCreateStreamer(TIdentifier value);
     }
 }

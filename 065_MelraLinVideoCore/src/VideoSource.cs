@@ -5,7 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
-using MelraLin.Collect.Core.Devices;
+using MelraLin.Collect.Core.Video;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using Nito.AsyncEx;

@@ -1,8 +1,6 @@
 using System;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
-using Collect.LowLevel;
-using Etier.IconHelper;
 using MelraLin.Collect.Core.Calibration;
 using MelraLin.Collect.Core.Common;
 using MelraLin.Collect.Core.Enums;

@@ -27,7 +27,7 @@ namespace MelraLin.Collect.Core.ForcePlate
         /// Each call builds a new streamer over the shared data. The identifier is passed through
         /// unchecked.
         /// </summary>
-        public IForcePlateStreamer CreateStreamer(ForcePlateIdentifier identifier)
+        public IForcePlateStreamer TryCreateStreamer(ForcePlateIdentifier identifier)
         {
             return new ForcePlateStreamerDataDriven(_deviceType, _dataVersion, _data, identifier, _clockFactory);
         }

@@ -3,6 +3,7 @@ using MelraLin.Collect.Core.Calibration;
 using MelraLin.MotionCatalyst.DomainModel.Collect;
 using MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate;
 using MelraLin.Utils.Time;
+using ReactiveUI;
 using TelnoRen.Collect.HardwareVersions;
 
 namespace MelraLin.Collect.Core.ForcePlate
@@ -45,9 +46,13 @@ namespace MelraLin.Collect.Core.ForcePlate
             _connectivityService = new HardwareSystemConnectivityServiceForcePlateFake(deviceType, connection);
         }
 
-        public IHardwareSystemConnectivityService<ForcePlateDeviceType, ForcePlateIdentifier> ConnectivityService => _connectivityService;
+        public IHardwareSystemConnectivityService<ForcePlateDeviceType, ForcePlateIdentifier, ForcePlateAddress> ConnectivityService => _connectivityService;
 
         public IHardwareSystemInitializer Initializer { get; }
+
+        public IObservable<bool> IsAvailable => Initializer.WhenAnyValue(x => x.Initialized);
+
+        public void StartInitialization() => Initializer.Initialize();
 
         public IHardwareSystemStreamerFactory<ForcePlateIdentifier, IForcePlateStreamer> StreamerFactory { get; }
 

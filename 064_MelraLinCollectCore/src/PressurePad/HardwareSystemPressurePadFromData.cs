@@ -3,6 +3,7 @@ using MelraLin.Collect.Core.PressurePad.Versions;
 using MelraLin.MotionCatalyst.DomainModel.Collect;
 using MelraLin.Utils;
 using MelraLin.Utils.Time;
+using ReactiveUI;
 using TelnoRen.Collect.HardwareVersions;
 using RandomM = MelraLin.Utils.ThreadSafeRandom;
 
@@ -59,12 +60,16 @@ namespace MelraLin.Collect.Core.PressurePad
             }
         }
 
-        public IHardwareSystemConnectivityService<PressurePadDeviceType, PressurePadIdentifier> ConnectivityService
+        public IHardwareSystemConnectivityService<PressurePadDeviceType, PressurePadIdentifier, PressurePadAddress> ConnectivityService
         {
             get { return _connectivityService; }
         }
 
         public IHardwareSystemInitializer Initializer { get; }
+
+        public IObservable<bool> IsAvailable => Initializer.WhenAnyValue(x => x.Initialized);
+
+        public void StartInitialization() => Initializer.Initialize();
 
         public IHardwareSystemStreamerFactory<PressurePadIdentifier, IPressurePadStreamer> StreamerFactory { get; }
 

@@ -22,7 +22,7 @@ namespace MelraLin.Collect.Core.PressurePad
             _clockFactory = clockFactory ?? throw new ArgumentNullException(nameof(clockFactory));
         }
 
-        public IPressurePadStreamer CreateStreamer(PressurePadIdentifier identifier)
+        public IPressurePadStreamer TryCreateStreamer(PressurePadIdentifier identifier)
         {
             return new PressurePadStreamerDataDriven(_deviceType, _data, identifier, _clockFactory);
         }

@@ -1,5 +1,6 @@
 using System;
 using MelraLin.Utils.Utils;
+using MelraLin.Video.Core;
 
 namespace MelraLin.Collect.Core.Video
 {

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using MelraLin.Video.Core;
 
 namespace MelraLin.Collect.Core.Video;
 
