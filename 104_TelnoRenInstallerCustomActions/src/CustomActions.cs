@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Microsoft.Deployment.WindowsInstaller;
-using TelnoRen.Installation;
+using MotionCatalyst.Installation.Windows;
 using TelnoRen.Installation.Info;
 using TelnoRen.Installation.DuplicatedDependencies;
 

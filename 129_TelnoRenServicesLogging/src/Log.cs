@@ -32,6 +32,7 @@ namespace TelnoRen.Services.Logging
         private static ISCLogger _interaction;
         private static ISCLogger _utilities;
         private static ISCLogger _ffmpeg;
+        private static ISCLogger _dalretix;
 
         public static bool IsInitialized { get; private set; }
 
@@ -81,6 +82,8 @@ namespace TelnoRen.Services.Logging
 
         public static ISCLogger FFmpeg => _ffmpeg ?? (_ffmpeg = CreateLogger("FFmpeg"));
 
+        public static ISCLogger DALRETIX => _dalretix ?? (_dalretix = CreateLogger("DALRETIX"));
+
         /// <summary>
         /// A second call is ignored unless force is set; forcing drops every cached logger so all
         /// areas pick up the new factory.
@@ -107,6 +110,7 @@ namespace TelnoRen.Services.Logging
             _vm = null;
             _video = null;
             _ffmpeg = null;
+            _dalretix = null;
             IsInitialized = true;
         }
 

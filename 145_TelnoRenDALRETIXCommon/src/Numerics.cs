@@ -6,7 +6,9 @@ using TelnoRen.Common;
 using TelnoRen.Common.Interfaces;
 using TelnoRen.Common.Units;
 using TelnoRen.Services.Logging;
-using TelnoRen.Utilities.Sampling;
+using MelraLin.Utils.Types;
+using Point = System.Windows.Point;
+using TimeInterval = TelnoRen.Common.TimeInterval;
 
 namespace TelnoRen.DALRETIX.Common
 {
@@ -122,7 +124,7 @@ namespace TelnoRen.DALRETIX.Common
                 // maxAmplitude].
                 if (peakAmplitRising >= minAmplitude && peakAmplitRising <= maxAmplitude && 
                     peakAmplitFalling >= minAmplitude && peakAmplitFalling <= maxAmplitude &&
-                    ReferenceEquals(peakTop.Element, localMax.Element)) // The peak top must be the highest point of the interval
+                    ReferenceEquals(peakTop, localMax)) // The peak top must be the highest point of the interval
                 {
                     Log.DALRETIX.Debug("Spin Kick take-away peak successfully found at " + peakTop.Time);
                     return true;  // Positive Peak was located that fulfulls criteria
@@ -320,7 +322,7 @@ namespace TelnoRen.DALRETIX.Common
             
             // Every smoothed sample takes the first element's unit, so the input is assumed to use
             // one unit throughout.
-            SIUnitTypes unit = source.Get(0).Unit;
+            string unit = source.Get(0).Unit;
 
             return new DataVector(smoothedList.Select(element => new DataInfo(unit, element.Data, element.Time)).ToList());
         }

@@ -8,7 +8,7 @@ namespace TelnoRen.Video.FFmpeg.Interop.avutil
     using System.Runtime.InteropServices;
     using System.Security;
     using TelnoRen.Utilities;
-    using interophelpers;
+    using static interophelpers;
     using TelnoRen.Services.Logging;
 
     public static unsafe class libavutil

@@ -12,7 +12,7 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.swscale
     /// Static P/Invoke wrapper for swscale-2.dll. The first use of any member runs the static
     /// constructor, which loads the library and checks its license.
     /// </summary>
-    public static class libswscale
+    public static partial class libswscale
     {
         /// <summary>
         /// These are bits to be OR-ed together, but the enum lacks [Flags], so ToString prints
