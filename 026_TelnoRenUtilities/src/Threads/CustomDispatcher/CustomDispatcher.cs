@@ -64,7 +64,11 @@ namespace TelnoRen.Utilities.Threads.CustomDispatcher
         /// </summary>
         public IAsyncResult BeginInvoke(Delegate method, params object[] args)
         {
-            var call = new QueuedCall(method, args);
+            return Enqueue(new QueuedCall(method, args));
+        }
+
+        private QueuedCall Enqueue(QueuedCall call)
+        {
             lock (_lock)
             {
                 if (_stopped)
@@ -100,9 +104,9 @@ namespace TelnoRen.Utilities.Threads.CustomDispatcher
                 return call.GetResult();
             }
 
-            var pending = (QueuedCall)BeginInvoke(method, args);
-            pending.ErrorHandled = true;
-            return pending.GetResult();
+            // Marked before it is queued: the caller gets the exception, HandleException never does.
+            var pending = new QueuedCall(method, args) { ErrorHandled = true };
+            return Enqueue(pending).GetResult();
         }
 
         #endregion
