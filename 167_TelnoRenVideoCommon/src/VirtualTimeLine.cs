@@ -636,6 +636,7 @@ namespace TelnoRen.Video.Common
                     if (Position + realtimeAddon != TimeSpan.Zero && Position + realtimeAddon >= Duration)
                     {
                         Stop(explicitStop: false);
+                        return;
                     }
                     Position += realtimeAddon;
                     Tick(Position);

@@ -74,6 +74,11 @@ namespace TelnoRen.Utilities.Time
             }
         }
 
+        public ClockEpoch Epoch
+        {
+            get { return ClockEpoch.System; }
+        }
+
         public long GetTime()
         {
             long time;

@@ -1,0 +1,40 @@
+// Stand-in for DirectShowLib (COM interop for DirectShow): the DirectShow system reference clock. It is a
+// plain object here that reads the machine's monotonic high-resolution counter, in 100 ns reference time.
+using System.Diagnostics;
+
+namespace DirectShowLib
+{
+    public class SystemClock : IReferenceClock, IReferenceClockTimerControl
+    {
+        private const int S_OK = 0;
+        private const long ReferenceTimeUnitsPerSecond = 10000000;
+
+        /// <summary>
+        /// The system clock asks for a 1 ms timer resolution (10,000 units) until told otherwise.
+        /// There is no system timer to tune here, so the request is only kept.
+        /// </summary>
+        private long _timerResolution = 10000;
+
+        public int GetTime(out long pTime)
+        {
+            long timestamp = Stopwatch.GetTimestamp();
+            long frequency = Stopwatch.Frequency;
+            // Whole seconds and the remainder are scaled apart so the product cannot overflow.
+            pTime = timestamp / frequency * ReferenceTimeUnitsPerSecond
+                    + timestamp % frequency * ReferenceTimeUnitsPerSecond / frequency;
+            return S_OK;
+        }
+
+        public int GetDefaultTimerResolution(out long pTimerResolution)
+        {
+            pTimerResolution = _timerResolution;
+            return S_OK;
+        }
+
+        public int SetDefaultTimerResolution(long timerResolution)
+        {
+            _timerResolution = timerResolution;
+            return S_OK;
+        }
+    }
+}
