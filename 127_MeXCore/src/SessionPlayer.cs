@@ -414,7 +414,7 @@ namespace MeXCore {
                 }
             } else {
                 if (Settings.UseFixedTime) {
-                    startPlayTime = now.Subtract(new TimeSpan((Session.FramesCount - CurrentPosition)*Settings.ReplayDelay*10000));
+                    startPlayTime = now.Subtract(new TimeSpan((Session.FramesCount - CurrentPosition - 1)*Settings.ReplayDelay*10000));
                 } else {
                     TimeSpan passed = Session.getTimestamp(Session.FramesCount - 1) - Session.getTimestamp(CurrentPosition);
                     startPlayTime = now.Subtract(passed);
