@@ -8,6 +8,7 @@ using MelraLin.Collect.Core.PressurePad.Versions;
 using MelraLin.Collect.Core.SensorPlate.Versions;
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using TelnoRen.Collect.HardwareVersions;
+using PressurePadVersion = MelraLin.Collect.Core.PressurePad.Versions.PressurePadVersion;
 
 namespace MelraLin.Collect.Core
 {

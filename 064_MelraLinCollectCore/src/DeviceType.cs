@@ -1,4 +1,4 @@
-using MelraLin.Utils.NetFx;
+using MelraLin.MotionCatalyst.DomainModel.Text;
 
 namespace MelraLin.Collect.Core
 {

@@ -85,7 +85,7 @@ public sealed class HardwareDataMonitor
                 // Prepending the previous batch's last timestamp also catches a repeat across the
                 // batch boundary. Distinct catches repeats anywhere in the batch, not only
                 // adjacent ones.
-                var timestampsWithPrev = timestamps.Prepend(lastTimestampInPrevBatch).ToList();
+                var timestampsWithPrev = Enumerable.Prepend(timestamps, lastTimestampInPrevBatch).ToList();
                 var hasDuplicate = timestampsWithPrev.Distinct().Count() != timestampsWithPrev.Count;
                 if (hasDuplicate)
                     DuplicateTimestampsDetected();

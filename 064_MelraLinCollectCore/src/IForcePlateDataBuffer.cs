@@ -7,6 +7,7 @@ using MelraLin.MotionCatalyst.DomainModel.Collect;
 using MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate;
 using TelnoRen.Utilities;
 using UnitsNet;
+using ForceSample = MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate.ForceSample;
 
 
 namespace MelraLin.Collect.Core {

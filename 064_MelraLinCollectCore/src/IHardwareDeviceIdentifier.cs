@@ -14,5 +14,10 @@ namespace MelraLin.Collect.Core
         /// </summary>
         TIdentifier Identifier { get; }
         THardwareType Type { get; }
+
+        /// <summary>
+        /// The identifier as one string, as stored in settings.
+        /// </summary>
+        string ToStringId();
     }
 }

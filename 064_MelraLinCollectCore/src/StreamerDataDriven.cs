@@ -3,6 +3,7 @@ using MelraLin.TimeLine;
 using MelraLin.Utils.Types.Extensions;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Time;
+using System.IO;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
@@ -43,10 +44,10 @@ public abstract class StreamerDataDriven<T> : IDisposable where T : ITimeSample<
 		if (_dataSource == null)
 			throw new InvalidOperationException("No data source set yet.");
 
-        var newClock = _clockFactory.CreateClock(autoStart: true);
-        // Averages TimeSinceStart of at most the first five samples; an empty list makes Average
+        var newClock = _clockFactory.CreateClock(true);
+        // Averages Time of at most the first five samples; an empty list makes Average
         // throw. Example: 0, 10, 20, 30, 40 ms gives 20 ms.
-        TimeSpan averageStreamingTime = TimeSpan.FromSeconds(_dataSource.Samples.Take(5).Select(x => x.TimeSinceStart.TotalSeconds).ToList().Average());
+        TimeSpan averageStreamingTime = TimeSpan.FromSeconds(_dataSource.Samples.Take(5).Select(x => x.Time.TotalSeconds).ToList().Average());
 
         if (averageStreamingTime <= TimeSpan.Zero)
             throw new InvalidDataException("Unable to determine average time period of samples.");
@@ -76,7 +77,7 @@ public abstract class StreamerDataDriven<T> : IDisposable where T : ITimeSample<
         if (!Measuring || clock == null)
             return;
 
-        TimeSpan averageStreamingTime = TimeSpan.FromSeconds(newSource.Samples.Take(5).Select(x => x.TimeSinceStart.TotalSeconds).ToList().Average());
+        TimeSpan averageStreamingTime = TimeSpan.FromSeconds(newSource.Samples.Take(5).Select(x => x.Time.TotalSeconds).ToList().Average());
 
         // A source without a positive average is skipped and the current emitter keeps playing.
         if (averageStreamingTime <= TimeSpan.Zero)

@@ -1,29 +1,29 @@
 namespace MelraLin.Video.Core;
 
 /// <summary>
-/// Preset numbers are given in each member comment; Custom means none of them apply.
+/// Preset values are set by VideoAdaptiveEdgeAwareSharpenFilterSettings.ApplyProfile; Custom means none of them apply.
 /// </summary>
 public enum AdaptiveEdgeAwareSharpenProfile
 {
     /// <summary>
-    /// Subtle halo control (Alpha 100, Strength 5, Threshold 110, Border 0).
+    /// Subtle sharpening (Radius 5, EdgeAdapt 1.5, Strength 1.0).
     /// </summary>
-    Light,
+    Natural,
 
     /// <summary>
-    /// Balanced sharpening (Alpha 92, Strength 24, Threshold 120, Border 2).
+    /// Balanced sharpening (Radius 5, EdgeAdapt 1.6, Strength 1.2).
     /// </summary>
-    Medium,
+    Standard,
 
     /// <summary>
-    /// Aggressive sharpening with halo control (Alpha 95, Strength 48, Threshold 160, Border 10).
+    /// Strong sharpening (Radius 5, EdgeAdapt 1.8, Strength 1.4).
     /// </summary>
     Strong,
 
     /// <summary>
-    /// Maximum bounded enhancement (Alpha 100, Strength 64, Threshold 180, Border 0).
+    /// Maximum sharpening (Radius 6, EdgeAdapt 2.0, Strength 2.0).
     /// </summary>
-    Maximum,
+    Punchy,
 
     /// <summary>
     /// Custom adjustments beyond preset parameters.

@@ -6,5 +6,6 @@ namespace MelraLin.Video.Core;
 public enum AdaptiveFilterMode
 {
     ABF,
-    AGF
+    AGF,
+    Gaussian,
 }

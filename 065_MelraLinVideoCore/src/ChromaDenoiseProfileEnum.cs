@@ -6,8 +6,8 @@ namespace MelraLin.Video.Core;
 public enum ChromaDenoiseProfileEnum
 {
 	Light,
-	Normal,
+	Standard,
 	Strong,
-	Extreme,
+	Heavy,
 	Custom,
 }

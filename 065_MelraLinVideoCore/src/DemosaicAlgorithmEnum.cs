@@ -12,7 +12,8 @@ public enum DemosaicAlgorithmEnum
     RCD_VNG,
     DLMMSE,
     MG,
-    DDFAPD
+    DDFAPD,
+    Bilinear,
 }
 
 public static class DemosaicAlgorithmDefaults

@@ -10,4 +10,8 @@ public enum DenoiseProfile
 	Strong,
 	MocapOptimized,
 	Custom = 99,
+	Safe,
+	Medium,
+	High,
+	CleanBayer,
 }

@@ -10,14 +10,21 @@ public enum WhiteBalanceMode
     ManualKelvinTint,
     Auto_GrayWorld,
     Auto_ShadesOfGray,
-    Auto_WhitePatchPercent
+    Auto_WhitePatchPercent,
+    Auto,
+    AutoRgb,
+    AutoKelvin,
+    WarmCool,
 }
 
 public enum WhiteBalanceAutoSamplingMode
 {
     Off,
     RunOnce,
-    Continuous
+    Continuous,
+    Manual,
+    FirstFrame,
+    EveryNthFrames,
 }
 
 public enum WhiteBalanceAdaptivePreset
@@ -25,5 +32,6 @@ public enum WhiteBalanceAdaptivePreset
     Off,
     Conservative,
     Balanced,
-    Aggressive
+    Aggressive,
+    Ode,
 }

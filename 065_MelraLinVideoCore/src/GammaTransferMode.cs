@@ -7,5 +7,7 @@ public enum GammaTransferMode
 {
     Srgb,
     Rec709,
-    PowerLaw
+    PowerLaw,
+    Linear,
+    GammaSrgb1of8,
 }

@@ -1,26 +1,26 @@
 namespace MelraLin.Video.Core;
 
 /// <summary>
-/// Radius, Eps and Detail all grow from Subtle to Maximum.
+/// Radius, Eps and Detail all grow from Light to Heavy (values: VideoGuidedDetailEnhanceFilterSettings.ApplyProfile).
 /// </summary>
 public enum GuidedDetailEnhanceProfile
 {
     /// <summary>
-    /// Subtle: Radius 8, Eps 0.02, Detail 0.3
+    /// Light preset.
     /// </summary>
-    Subtle,
+    Light,
     /// <summary>
-    /// Medium: Radius 12, Eps 0.05, Detail 0.5
+    /// Standard preset.
     /// </summary>
-    Medium,
+    Standard,
     /// <summary>
-    /// Strong: Radius 16, Eps 0.1, Detail 0.7
+    /// Strong preset.
     /// </summary>
     Strong,
     /// <summary>
-    /// Maximum: Radius 20, Eps 0.15, Detail 0.9
+    /// Heavy preset.
     /// </summary>
-    Maximum,
+    Heavy,
     /// <summary>
     /// Custom adjustments beyond preset parameters.
     /// </summary>

@@ -1,5 +1,4 @@
 using System.Buffers;
-using MelraLin.MotionCatalyst.DomainModel.NativeAVIO;
 using TelnoRen.Utilities;
 using MelraLin.Video.Core.Extensions;
 

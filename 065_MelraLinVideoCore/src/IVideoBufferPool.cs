@@ -6,15 +6,11 @@ using System.Reactive.Threading.Tasks;
 using System.Runtime.CompilerServices;
 using System.Text.Unicode;
 using System.Threading;
-using MelraLin.Utils.Logging;
 using MelraLin.Utils.Types;
-using MelraLin.Utils.Extensions.ObservableExtensions;
 using System.Threading.Tasks;
 using TelnoRen.Utilities.Ref;
 using MelraLin.Utils.Extensions;
-using MelraLin.Utils.Helpers;
 using MelraLin.MotionCatalyst.DomainModel.Utils;
-using MelraLin.Video.Core.Services;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Time;
 

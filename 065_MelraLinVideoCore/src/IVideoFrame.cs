@@ -1,5 +1,4 @@
 using System;
-using MelraLin.MotionCatalyst.DomainModel.NativeAVIO;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using TelnoRen.Utilities.Ref;
 

@@ -3,6 +3,7 @@ using MelraLin.Collect.Core;
 using MelraLin.Collect.Core.Video;
 using MelraLin.Utils.Types;
 using MelraLin.Utils.Utils;
+using TelnoRen.Utilities.Ref;
 
 namespace MelraLin.Video.Core;
 

@@ -8,7 +8,7 @@ public static class MediaTypeExtensions
     {
         var pixel = mediaType.ImageFormat.PixelFormat;
         // Packed RGB layouts always count as full range, whatever ColorRange says.
-        if (pixel is ImagePixelFormatEnum.RGB or ImagePixelFormatEnum.BGR or ImagePixelFormatEnum.BGRA or ImagePixelFormatEnum.RGBA)
+        if (pixel is ImagePixelFormatEnum.RGB24 or ImagePixelFormatEnum.BGR24 or ImagePixelFormatEnum.BGRA32 or ImagePixelFormatEnum.RGBA32)
         {
             return true;
         }

@@ -1,4 +1,5 @@
 using MelraLin.MotionCatalyst.DomainModel;
+using System.IO;
 using System.Reflection;
 using MelraLin.Utils;
 

@@ -6,7 +6,7 @@ namespace MelraLin.Video.Core;
 public enum VideoDeinterlaceFieldOrderEnum
 {
 	None,
-	Field1,
-	Field2,
+	Tff,
+	Bff,
 	Auto,
 }

@@ -8,4 +8,6 @@ public enum VideoDeinterlaceOutputModeEnum
 	None,
 	DoubleFramerate,
 	KeepFramerate,
+	Frame,
+	Continuous,
 }

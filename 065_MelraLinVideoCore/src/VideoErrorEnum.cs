@@ -33,5 +33,8 @@ namespace MelraLin.Video.Core
 		/// Values are implicit ordinals; inserting a member earlier renumbers every later one.
 		/// </summary>
 		FailedToRunCommandOnDevice,
+		None,
+		CameraControlledElsewhere,
+		CameraResetting,
 	}
 }

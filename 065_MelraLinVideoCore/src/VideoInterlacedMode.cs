@@ -14,5 +14,9 @@ public enum VideoInterlacedMode
     YesField1 = 1,
     
     [StringValue("Yes, (Field 2 First) (NTSC)")]
-    YesField2 = 2
+    YesField2 = 2,
+    [StringValue("Yes, (Top Field First)")]
+    TopFieldFirst = 3,
+    [StringValue("Yes, (Bottom Field First)")]
+    BottomFieldFirst = 4,
 }

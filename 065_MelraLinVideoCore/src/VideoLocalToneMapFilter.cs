@@ -20,7 +20,8 @@ public sealed record VideoLocalToneMapFilter
 		Disabled = 0,
 		LogBaseGaussian = 1,
 		GuidedBase = 2,
-		MultiScaleGaussian = 3
+		MultiScaleGaussian = 3,
+		BilateralRetinex = 4,
 	}
 
 	/// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Media;
+using MelraLin.Collect.Core.Video;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using ColorRange = MelraLin.MotionCatalyst.DomainModel.Video.ColorRange;
 

@@ -1,5 +1,3 @@
-using MelraLin.DomainModel.Types;
-
 namespace MelraLin.Video.Core;
 
 /// <summary>

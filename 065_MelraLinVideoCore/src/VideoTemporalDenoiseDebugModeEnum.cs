@@ -13,5 +13,6 @@ public enum VideoTemporalDenoiseDebugModeEnum
     BlendFactor,
     Heatmap,
     Gradient,
-    HistoryEnvelope
+    HistoryEnvelope,
+    None = Off,
 }

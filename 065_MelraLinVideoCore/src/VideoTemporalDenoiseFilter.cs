@@ -56,6 +56,7 @@ public sealed record VideoToneMapFilter
         GarageMixed,
         SoftDaylight,
         CinematicMatte,
+        Preset60fps,
     }
 
     public enum ToneMapMode

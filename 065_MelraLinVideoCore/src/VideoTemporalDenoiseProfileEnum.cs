@@ -9,5 +9,6 @@ public enum VideoTemporalDenoiseProfileEnum
     Balanced,
     Strong,
     Extreme,
-    Custom
+    Custom,
+    Soft,
 }

@@ -1,27 +1,27 @@
 namespace MelraLin.Video.Core;
 
 /// <summary>
-/// All presets use one 5x5 blur; threshold, residual and Sobel gain rise toward Extreme.
+/// All presets use 5x5 taps; sharpness rises toward Extreme (values: VideoUnsharpV2FilterSettings.ApplyProfile).
 /// </summary>
 public enum VideoUnsharpV2ProfileEnum
 {
     /// <summary>
-    /// Single 5x5 blur, RangeTHR=3, Residual=6, SobelGain=1 (minimal artifacts).
+    /// Light sharpening (Sharpness 0.75), minimal artifacts.
     /// </summary>
-    Light,
+    Soft,
 
     /// <summary>
-    /// Single 5x5 blur, RangeTHR=10, Residual=12, SobelGain=3 (balanced sharpening + artifact suppression).
+    /// Balanced sharpening (Sharpness 1.0) with artifact suppression.
     /// </summary>
-    Normal,
+    Balanced,
 
     /// <summary>
-    /// Single 5x5 blur, RangeTHR=10, Residual=24, SobelGain=5 (strong sharpening with artifact suppression).
+    /// Strong sharpening (Sharpness 1.5) with artifact suppression.
     /// </summary>
-    Strong,
+    Crisp,
 
     /// <summary>
-    /// Single 5x5 blur, RangeTHR=14, Residual=40, SobelGain=7 (maximum sharpening with artifact suppression).
+    /// Maximum sharpening (Sharpness 2.2) with artifact suppression.
     /// </summary>
     Extreme,
 

@@ -1,3 +1,4 @@
+using System.Drawing;
 using MelraLin.Utils.Types;
 using System.Numerics;
 using Size = MelraLin.Utils.Types.Size;

@@ -36,6 +36,12 @@ namespace TelnoRen.Collect.HardwareVersions
         [StringValue("National Instruments NI9237")]
         NI9237=3,
 
+        [StringValue("Torbetro")]
+        Torbetro = 4,
+
+        [StringValue("AxioForce")]
+        AxioForce = 5,
+
         /// <summary>
         /// Takes the number 1004 to match the motion plate test version number; None, TestDevice,
         /// Spider8 and NI9237 keep explicit values so stored settings still map to the same device.
@@ -71,6 +77,9 @@ namespace TelnoRen.Collect.HardwareVersions
         /// </summary>
         [StringValue("Zebris")]
         Zebris,
+
+        [StringValue("T7")]
+        T7,
 
         /// <summary>
         /// 1004 and 1005 match the motion plate test version numbers.

@@ -35,9 +35,7 @@ public abstract class CalibrationResultBase<TIdentifier, THardwareType> : ICalib
         DeviceId = deviceId;
         ResultType = resultType;
         DeviceGroup = deviceGroup;
-        // A partial success with bad channels still counts as success, so IsSuccess alone cannot
-        // show that some channels failed.
-        IsSuccess = ResultType == ZeroSetResultType.Success || ResultType == ZeroSetResultType.PartialSuccessBadChannels;        
+        IsSuccess = ResultType == ZeroSetResultType.OK;        
     }
 }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MelraLin.MotionCatalyst.DomainModel.Collect;
-using TelnoRen.Utilities.Maths;
 
 namespace MelraLin.Collect.Core.Calibration {
     /// <summary>

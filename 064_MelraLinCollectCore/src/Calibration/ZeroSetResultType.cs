@@ -20,6 +20,10 @@ namespace MelraLin.Collect.Core.Calibration
         FailedLoadDetectedByConstraints,
         Canceled,
         Skipped,
-        OK
+        OK,
+        /// <summary>
+        /// The device failed as a whole (see CalibrationResultDeviceError).
+        /// </summary>
+        Error
     }
 }

@@ -1,8 +1,6 @@
 namespace MelraLin.Collect.Core.ForcePlate;
 
 using MelraLin.Collect.Core.Calibration;
-using MelraLin.MotionCatalyst.DomainModel.Collect;
-using MelraLin.MotionCatalyst.DomainModel.Collect.Calibration;
 using TelnoRen.Collect.HardwareVersions;
 
 /// <summary>
@@ -27,7 +25,7 @@ public sealed class CalibrationResultForcePlate
     /// <param name="resultType">Type of the result.</param>
     /// <param name="measuredZeroLevel">The measured zero level.</param>
     public CalibrationResultForcePlate(ForcePlateIdentifier deviceId, ZeroSetResultType resultType, RawForceZeroFrame measuredZeroLevel)
-        : base(deviceId.Type.ToString(), deviceId, resultType, DeviceType.Generic)
+        : base(deviceId.Type.ToString(), deviceId, resultType, DeviceType.ForcePlate)
     {
         MeasuredZeroLevel = measuredZeroLevel;
     }

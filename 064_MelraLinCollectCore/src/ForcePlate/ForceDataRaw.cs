@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using TelnoRen.Common;
+using MelraLin.MotionCatalyst.DomainModel;
 
 namespace MelraLin.Collect.Core.ForcePlate
 {

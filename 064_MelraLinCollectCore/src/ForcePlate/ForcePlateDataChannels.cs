@@ -192,6 +192,12 @@ namespace MelraLin.Collect.Core.ForcePlate
 
             public static IReadOnlyList<int> AllChannels { get; } =
                 new List<int> { Fx, Fy, Fz, Mx, My, Mz }.AsReadOnly();
+
+            /// <summary>
+            /// Maps a channel number to its position in AllChannels; V2 channel numbers equal their
+            /// positions, so this is AllChannels itself.
+            /// </summary>
+            public static IReadOnlyList<int> AllChannelsLookup => AllChannels;
         }
     }
 }

@@ -94,7 +94,7 @@ public sealed class ForcePlateSimulatorStreamer : IForcePlateStreamer
     /// </summary>
     public IDisposable Start()
     {
-        IPrecisionClock clock = _clockFactory.CreateClock(startImmediately: true);
+        IPrecisionClock clock = _clockFactory.CreateClock(true);
         TimeSpan clockReadingAtStart = clock.GetTimeSpan();
 
         _simulationEpoch = SharedReferenceTime ?? clockReadingAtStart;

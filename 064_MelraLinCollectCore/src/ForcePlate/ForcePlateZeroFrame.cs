@@ -23,7 +23,7 @@ namespace MelraLin.Collect.Core.ForcePlate
         /// <summary>
         /// One 0f value per channel index, in the same order.
         /// </summary>
-        private ForcePlateZeroFrame(IReadOnlyList<int> channelIndices) : base(channelIndices, channelIndices.Select(_ => 0f).ToArray(), TimeSpan.Zero)
+        private ForcePlateZeroFrame(IReadOnlyList<int> channelIndices) : base(channelIndices, channelIndices.Select(_ => 0d).ToArray(), TimeSpan.Zero)
         {
         }
 
@@ -32,7 +32,7 @@ namespace MelraLin.Collect.Core.ForcePlate
         /// </summary>
         /// <param name="channelToSample">Channel index mapped to sampled force in {V}.</param>
         public ForcePlateZeroFrame(IDictionary<int, float> channelToSample)
-            : base(channelToSample.Keys.ToList().AsReadOnly(), channelToSample.Values.ToArray(), TimeSpan.Zero)
+            : base(channelToSample.Keys.ToList().AsReadOnly(), channelToSample.Values.Select(v => (double)v).ToArray(), TimeSpan.Zero)
         {
         }
 

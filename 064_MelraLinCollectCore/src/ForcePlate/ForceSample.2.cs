@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using DynamicData;
-using TelnoRen.Common;
+using MelraLin.MotionCatalyst.DomainModel;
 
 namespace MelraLin.Collect.Core.ForcePlate
 {

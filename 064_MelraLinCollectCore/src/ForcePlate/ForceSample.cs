@@ -71,7 +71,7 @@ namespace MelraLin.Collect.Core.ForcePlate
   public class ForceSampleList
   {
     public static ForceSampleList Empty { get; } =
-      new ForceSampleList(Array.Empty<ForceSample>(), ForceSample.Zero);
+      new ForceSampleList(Array.Empty<ForceSample>(), ForceSample.Empty);
 
     public ForceSampleList(IReadOnlyList<ForceSample> frames, ForceSample zero)
     {

@@ -89,7 +89,7 @@ namespace MelraLin.Collect.Core.ForcePlate
                 (float)MiddleY.KilogramsForce,
             };
 
-            return new ForceSample(ForcePlateDataChannels.V1Indices.AllChannels, values, Time);
+            return new ForceSample(ForcePlateDataChannels.V1Indices.AllChannels, Array.ConvertAll(values, v => (double)v), Time);
         }
 
         public bool Equals(ForceSampleV1 other)

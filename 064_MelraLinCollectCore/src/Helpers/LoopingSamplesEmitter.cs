@@ -52,7 +52,7 @@ public sealed class LoopingSamplesEmitter<TSample>
         }
 
         IEnumerable<TimeSpan> ts = buffer.Select(
-            patternSample => patternSample.SystemTime);
+            patternSample => patternSample.Time);
 
         // Equal or decreasing timestamps are rejected, so every sample has a distinct, ordered
         // time within a loop.
@@ -67,4 +67,54 @@ public sealed class LoopingSamplesEmitter<TSample>
     }
 
     private TimeSpan LoopWrapDuration { get; }
+
+    /// <summary>
+    /// Returns the samples whose place in the endless loop lies after the previous read and up to
+    /// the clock's current time, each given that place as its time. The loop starts at the shared
+    /// reference time when one was given, else at the first read; one pass lasts from the first to
+    /// the last sample plus the wrap duration back to the first.
+    /// </summary>
+    public IReadOnlyList<TSample> Read()
+    {
+        TimeSpan now = _clock.GetTimeSpan();
+
+        if (_firstSampleSystemTime is null)
+        {
+            _firstSampleSystemTime = _sharedReferenceTime ?? now;
+            _loopDuration = _buffer[_buffer.Count - 1].Time - _buffer[0].Time + LoopWrapDuration;
+        }
+
+        _readCount++;
+
+        TimeSpan start = _firstSampleSystemTime.Value;
+        // Nothing is due before the loop starts.
+        if (now < start)
+            return Empty;
+
+        // The first read also takes the sample at the start of the loop itself.
+        long fromOffset = _prevReadSystemTime == TimeSpan.MinValue
+            ? -1
+            : (_prevReadSystemTime - start).Ticks;
+        long toOffset = (now - start).Ticks;
+        _prevReadSystemTime = now;
+
+        long loopTicks = _loopDuration.Ticks;
+        TimeSpan origin = _buffer[0].Time;
+        var result = new List<TSample>();
+        for (long loop = Math.Max(0, fromOffset / loopTicks); loop <= toOffset / loopTicks; loop++)
+        {
+            foreach (TSample sample in _buffer)
+            {
+                long offset = loop * loopTicks + (sample.Time - origin).Ticks;
+                if (offset <= fromOffset)
+                    continue;
+                if (offset > toOffset)
+                    break;
+
+                result.Add(sample.WithTime(start + TimeSpan.FromTicks(offset)));
+            }
+        }
+
+        return result.Count == 0 ? Empty : result;
+    }
 }

@@ -1,6 +1,5 @@
 using System;
 using MelraLin.MotionCatalyst.DomainModel.Collect;
-using MelraLin.MotionCatalyst.DomainModel.Collect.SwingData;
 using System.Reactive.Linq;
 using DynamicData;
 using MelraLin.DomainModel.Collect.LaunchMonitor;

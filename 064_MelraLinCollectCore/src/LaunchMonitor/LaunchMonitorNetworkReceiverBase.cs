@@ -20,7 +20,7 @@ public abstract partial class LaunchMonitorNetworkReceiverBase : ILaunchMonitorR
     private readonly ILaunchMonitorNetworkClientConnectionFactory _connectionFactory;
     private readonly TimeProvider _timeProvider;
     private bool _isDisposed;
-    private readonly Lock _syncRoot = new();
+    private readonly System.Threading.Lock _syncRoot = new();
     private IValuedDisposable<TcpClient>? _tcpClient;
     private CancellationTokenSource? _cts;
     private Task? _dataTask;
@@ -293,6 +293,31 @@ public abstract partial class LaunchMonitorNetworkReceiverBase : ILaunchMonitorR
         return true;
     }
 
+    /// <summary>
+    /// Reads every byte already waiting on the stream and decodes them as one string; null when no
+    /// byte could be read.
+    /// </summary>
+    private static string? ReadStringOrDefault(NetworkStream stream, System.Text.Encoding encoding, CancellationToken token)
+    {
+        var buffer = new byte[4096];
+        using var received = new System.IO.MemoryStream();
+
+        while (!token.IsCancellationRequested && stream.DataAvailable)
+        {
+            int count = stream.Read(buffer, 0, buffer.Length);
+            if (count == 0)
+            {
+                break;
+            }
+
+            received.Write(buffer, 0, count);
+        }
+
+        return received.Length == 0
+            ? null
+            : encoding.GetString(received.GetBuffer(), 0, (int)received.Length);
+    }
+
     private async Task DataLoopAsync(TcpClient? tcpClient, CancellationToken token)
     {
         // Counted across the whole loop and never reset, so after two failed reconnects in total
@@ -415,10 +440,10 @@ public abstract partial class LaunchMonitorNetworkReceiverBase : ILaunchMonitorR
         {
             Log.Collect.Warn("Worker loop exiting.");
             // The reason depends on whether the stop was requested: a cancelled token counts as a
-            // user request, any other exit as an error.
+            // user request, any other exit as a lost connection.
             Disconnected?.Invoke(token.IsCancellationRequested
-                ? DisconnectReasonEnum.UserRequestedNewConnection
-                : DisconnectReasonEnum.Error);
+                ? DisconnectReasonEnum.DisconnectByUser
+                : DisconnectReasonEnum.ConnectionLost);
         }
 
 

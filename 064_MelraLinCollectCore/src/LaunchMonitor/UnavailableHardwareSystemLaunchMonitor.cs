@@ -95,7 +95,8 @@ public sealed class UnavailableHardwareSystemLaunchMonitor
     }
 
     private sealed class UnavailableConnectivityService
-        : IHardwareSystemConnectivityService<LaunchMonitorTypeEnum, LaunchMonitorIdentifier, LaunchMonitorAddress>
+        : IHardwareSystemConnectivityService<LaunchMonitorTypeEnum, LaunchMonitorIdentifier, LaunchMonitorAddress>,
+          IHardwareSystemReceiverFactory<LaunchMonitorIdentifier, ILaunchMonitorReceiver>
     {
         private readonly LaunchMonitorTypeEnum[] _types;
         /// <summary>

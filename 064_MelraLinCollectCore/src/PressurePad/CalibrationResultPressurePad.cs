@@ -1,6 +1,5 @@
 using MelraLin.Collect.Core.Calibration;
 using MelraLin.MotionCatalyst.DomainModel.Collect;
-using MelraLin.MotionCatalyst.DomainModel.Collect.Calibration;
 using TelnoRen.Collect.HardwareVersions;
 
 namespace MelraLin.Collect.Core.PressurePad;

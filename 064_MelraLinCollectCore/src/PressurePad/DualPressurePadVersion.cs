@@ -12,6 +12,6 @@ namespace MelraLin.Collect.Core.PressurePad
         /// <summary>
         /// Exposes the typed dual layout through the generic interface.
         /// </summary>
-        public override IPressurePadLayout GenericLayout => Layout;
+        public IPressurePadLayout GenericLayout => Layout;
     }
 }

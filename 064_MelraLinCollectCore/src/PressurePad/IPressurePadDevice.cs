@@ -1,7 +1,6 @@
 using MelraLin.MotionCatalyst.DomainModel.Collect;
 using System;
 using System.IO;
-using MelraLin.Utils.Patterns;
 
 namespace MelraLin.Collect.Core.PressurePad;
 

@@ -2,7 +2,7 @@ namespace MelraLin.Collect.Core.PressurePad;
 
 public interface IPressurePadVersionWithInsensitiveArea
 {
-    (int leftMostColumn, int rightMostColumn) SensitiveAreaColumns { get; }
+    (int start, int end) SensitiveAreaColumns { get; }
     /// <summary>
     /// Sensitive columns are a range within TotalColumns; columns outside it carry no readings.
     /// </summary>

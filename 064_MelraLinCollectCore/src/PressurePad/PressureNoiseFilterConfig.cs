@@ -1,6 +1,6 @@
 namespace MelraLin.Collect.Core.PressurePad;
 
-public sealed record PressureNoiseFilterConfig(PressureNoiseFilterTypeEnum FilterType, double[] FilterParameters)
+public sealed record PressureNoiseFilterConfig(PressureNoiseFilterTypeEnum FilterType, params double[] FilterParameters)
 {
     /// <summary>
     /// FilterParameters is null here, so code must check FilterType before reading the parameters.

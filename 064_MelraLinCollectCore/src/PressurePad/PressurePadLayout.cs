@@ -10,6 +10,14 @@ public abstract class PressurePadLayout : IPressurePadLayout
 {
     private SIRectangle[,] _cellBounds;
 
+    /// <summary>
+    /// The subclasses pass the grid size of the joined grid; they expose it through their own
+    /// Rows and Columns.
+    /// </summary>
+    protected PressurePadLayout(int rows, int columns)
+    {
+    }
+
     public abstract Length2d CellSpacing { get; }
     public abstract int Columns { get; }
     public abstract int InternalPadColumns { get; }

@@ -83,7 +83,7 @@ public abstract class PressurePadStreamerBase : IPressurePadStreamer
         }
         catch (Exception x)
         {
-            Log.Collect.Error(x, $@"Error firing Error event in {nameof(BrisaVoDevice2)}");
+            Log.Collect.Error(x, $@"Error firing Error event in {nameof(PressurePadStreamerBase)}");
         }
     }
 

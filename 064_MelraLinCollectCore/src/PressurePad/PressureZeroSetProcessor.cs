@@ -64,7 +64,7 @@ public sealed class PressureZeroSetProcessor
         switch (Config.Mode)
         {
             case BaselineCaptureMode.Manual:
-            case BaselineCaptureMode.Automatic:
+            case BaselineCaptureMode.Auto:
                 // Reset baseline capture state
                 _baselineStartTime = null;
                 _baselineSamples.Clear();
@@ -176,7 +176,7 @@ public sealed class PressureZeroSetProcessor
             {
                 case BaselineCaptureMode.None:
                     break;
-                case BaselineCaptureMode.Automatic:
+                case BaselineCaptureMode.Auto:
                     ProcessAutoBaseline(rawSample);
                     break;
                 case BaselineCaptureMode.Manual:
@@ -229,7 +229,7 @@ public sealed class PressureZeroSetProcessor
             {
                 case BaselineCaptureMode.None:
                     break;
-                case BaselineCaptureMode.Automatic:
+                case BaselineCaptureMode.Auto:
                     ProcessAutoBaseline(sample.Data, sample.Time);
                     break;
                 case BaselineCaptureMode.Manual:

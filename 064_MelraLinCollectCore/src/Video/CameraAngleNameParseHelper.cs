@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils.Extensions;
+using static TelnoRen.Utilities.Extensions.StringExtensions;
 
 namespace MelraLin.Collect.Core.Video;
 
@@ -22,9 +23,9 @@ public static class CameraAngleNameParseHelper
             { CameraAngleEnum.NotSet, ["not set"] },
             { CameraAngleEnum.Unknown, ["default angle", "other", "unknown", "default"] },
             { CameraAngleEnum.DownTheLine, ["down the line", "down line", "side"] },
-            { CameraAngleEnum.Top, ["top down", "topdown"] },
-            { CameraAngleEnum.Left, ["face on left", "left", "left face on"] },
-            { CameraAngleEnum.Right, ["front", "face on", "face on right", "right", "right face", "right face on"] },
+            { CameraAngleEnum.TopDown, ["top down", "topdown"] },
+            { CameraAngleEnum.FaceOnLeft, ["face on left", "left", "left face on"] },
+            { CameraAngleEnum.FaceOnRight, ["front", "face on", "face on right", "right", "right face", "right face on"] },
             { CameraAngleEnum.Freehand, ["freehand", "hand held"] }
         };
 

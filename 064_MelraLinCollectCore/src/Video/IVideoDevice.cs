@@ -3,6 +3,7 @@ using MelraLin.Utils;
 using MelraLin.Video.Core;
 using ReactiveUI;
 using Splat;
+using IVideoError = MelraLin.MotionCatalyst.DomainModel.Video.IVideoError;
 
 namespace MelraLin.Collect.Core.Video;
 

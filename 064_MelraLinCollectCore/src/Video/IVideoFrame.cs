@@ -1,5 +1,5 @@
 using System;
-using MelraLin.Utils.Core;
+using MelraLin.Video.Core;
 using MelraLin.Utils.Utils;
 
 namespace MelraLin.Collect.Core.Video

@@ -3,7 +3,6 @@ using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using MelraLin.Utils.Rx;
-using MelraLin.Utils.Task;
 using MelraLin.Utils.Types;
 using MelraLin.Utils.Utils;
 using TelnoRen.Services.Logging;

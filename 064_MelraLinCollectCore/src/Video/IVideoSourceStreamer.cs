@@ -1,8 +1,7 @@
 using MelraLin.Collect.Core.Video;
 using MelraLin.Utils;
 using MelraLin.Utils.Rx;
-using MelraLin.Utils.Times;
-using TelnoRen.Utilities.Matching;
+using MelraLin.MotionCatalyst.DomainModel.Video;
 using TelnoRen.Utilities.Ref;
 using TelnoRen.Utilities.Time;
 using MelraLin.Video.Core;

@@ -1,3 +1,5 @@
+using MelraLin.Video.Core;
+
 namespace MelraLin.Collect.Core.Video;
 
 /// <summary>

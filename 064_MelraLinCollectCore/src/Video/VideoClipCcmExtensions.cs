@@ -30,7 +30,7 @@ public static class VideoClipCcmExtensions
     /// <param name="videoClip">The video clip to configure CCM for.</param>
     /// <param name="settings">The CCM filter settings to configure.</param>
     /// <param name="useRetroactiveCcmCorrection">Whether to enable CCM for clips that don't have it set.</param>
-    /// <returns>The detected sensor type, or Default if detection failed.</returns>
+    /// <returns>The detected sensor type, or Unknown if detection failed.</returns>
     public static CameraSensorDatabase.SensorType ConfigurePlaybackCcm(
         this VideoClip videoClip,
         VideoColorCorrectionMatrixFilterSettings settings,
@@ -47,13 +47,13 @@ public static class VideoClipCcmExtensions
         if (string.IsNullOrWhiteSpace(cameraModel))
         {
             // No camera model found in filename, cannot auto-configure
-            return CameraSensorDatabase.SensorType.Default;
+            return CameraSensorDatabase.SensorType.Unknown;
         }
         
         // Look up sensor type from camera model
         var sensorType = CameraSensorDatabase.GetSensorType(cameraModel);
         
-        if (sensorType == CameraSensorDatabase.SensorType.Default)
+        if (sensorType == CameraSensorDatabase.SensorType.Unknown)
         {
             // Camera model not found in database, cannot auto-configure
             return sensorType;

@@ -38,7 +38,7 @@ public class VideoColorCorrectionMatrixFilterSettings
         Offset3 = null;
         ClampOutput = true;
         Mode = CcmMode.Auto;
-        SensorType = CameraSensorDatabase.SensorType.Default;
+        SensorType = CameraSensorDatabase.SensorType.Unknown;
     }
 
     /// <summary>
@@ -87,6 +87,6 @@ public class VideoColorCorrectionMatrixFilterSettings
         Offset3 = null;
         ClampOutput = true;
         Mode = CcmMode.Auto;
-        SensorType = CameraSensorDatabase.SensorType.Default;
+        SensorType = CameraSensorDatabase.SensorType.Unknown;
     }
 }

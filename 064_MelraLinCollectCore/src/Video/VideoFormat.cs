@@ -1,6 +1,7 @@
 using System;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils.Types;
+using static MelraLin.Video.Core.VideoPixelFormatExtensions;
 
 namespace MelraLin.Collect.Core.Video;
 
@@ -11,7 +12,7 @@ public readonly record struct VideoFormat {
 	/// <summary>
 	/// Pixel format Unknown with default range and space; IsDefault compares against this value.
 	/// </summary>
-	public static VideoFormat Unspecified = new VideoFormat(VideoPixelFormatEnum.Unknown, default, default);
+	public static VideoFormat Unspecified = new VideoFormat(VideoPixelFormatEnum.Unknown, default(ColorRange), default(ColorSpace));
 
 	private readonly ColorRange colorRange;
 	private readonly ColorSpace colorSpace;

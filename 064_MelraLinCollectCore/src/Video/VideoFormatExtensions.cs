@@ -25,9 +25,9 @@ public static class VideoFormatExtensions {
 
 	public static ColorSpace GuessColorSpace(this VideoPixelFormatEnum pixelFormat, Size size) {
 		if (IsRgb(pixelFormat)) return ColorSpace.Rgb;
-		// Any width above 1024 or height of 600 or more gives Srgb, e.g. 1280x720.
-		if (size.Width > 1024 || size.Height >= 600) return ColorSpace.Srgb;
-		if (size.Width <= 1024 || size.Height < 600) return ColorSpace.Yuv709;
+		// Any width above 1024 or height of 600 or more gives Yuv709 (HD), e.g. 1280x720; smaller sizes Yuv601 (SD).
+		if (size.Width > 1024 || size.Height >= 600) return ColorSpace.Yuv709;
+		if (size.Width <= 1024 || size.Height < 600) return ColorSpace.Yuv601;
 		return ColorSpace.Yuv;
 	}
 }

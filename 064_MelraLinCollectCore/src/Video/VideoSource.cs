@@ -393,8 +393,8 @@ namespace MelraLin.Collect.Core.Video
                 var ccmSettings = SettingsCommon.ColorCorrectionMatrixFilterSettings;
                 colorCorrectionFilter = new VideoColorCorrectionMatrixFilter
                 {
-                    Mode = ccmSettings.Mode == CcmMode.Modern3x3
-                        ? VideoColorCorrectionMatrixFilter.CcmMode.Preset
+                    Mode = ccmSettings.Mode == VideoColorCorrectionMatrixFilterSettings.CcmMode.Auto
+                        ? VideoColorCorrectionMatrixFilter.CcmMode.Auto
                         : VideoColorCorrectionMatrixFilter.CcmMode.Custom,
                     SensorType = ccmSettings.SensorType,
                     CustomMatrix3x3 = ccmSettings.Matrix3x3,

@@ -167,7 +167,7 @@ public static class VideoSourceDefaults
         // Chroma denoise is enabled after green-guided raw denoise, matching the Bayer-green then
         // chroma order.
         videoSource.SettingsCommon.DenoiseChromaGuidedFilterSettings.Enabled = true;
-        videoSource.SettingsCommon.DenoiseChromaGuidedFilterSettings.Profile = ChromaDenoiseProfileEnum.Balanced;
+        videoSource.SettingsCommon.DenoiseChromaGuidedFilterSettings.Profile = ChromaDenoiseProfileEnum.Standard;
         videoSource.SettingsCommon.DenoiseChromaGuidedFilterSettings.ApplyProfile();
 
         // Auto-select sensor type using CameraSensorDatabase lookup. Sets

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Xml.Serialization;
 using MelraLin.DomainModel.Video;
 using MelraLin.Video.Core;

@@ -6,7 +6,6 @@ using LiquidState;
 using LiquidState.Awaitable;
 using MotionCatalyst.Logging;
 using Nito.AsyncEx;
-using Splat.Logging;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Ref;
 using TelnoRen.Utilities.Time;

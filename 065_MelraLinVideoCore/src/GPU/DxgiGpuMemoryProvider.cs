@@ -87,11 +87,11 @@ public sealed class DxgiGpuMemoryProvider : IGpuMemoryProvider {
         try {
             // Get dedicated video memory (VRAM)
             var description = _adapter.Description1;
-            ulong dedicatedMemory = description.DedicatedVideoMemory;
+            ulong dedicatedMemory = (ulong)(long)description.DedicatedVideoMemory;
 
             // If dedicated memory is 0, use shared system memory
             if (dedicatedMemory == 0) {
-                dedicatedMemory = description.SharedSystemMemory;
+                dedicatedMemory = (ulong)(long)description.SharedSystemMemory;
             }
 
             // Query current memory usage via DXGI 1.4+ (Adapter3)
@@ -103,12 +103,12 @@ public sealed class DxgiGpuMemoryProvider : IGpuMemoryProvider {
                     var memInfo = adapter3.QueryVideoMemoryInfo(0, MemorySegmentGroup.Local);
 
                     // CurrentUsage is the actual current usage by processes
-                    usedMemory = memInfo.CurrentUsage;
+                    usedMemory = (ulong)memInfo.CurrentUsage;
 
                     // If local memory returns 0 (common with shared memory), check non-local
                     if (usedMemory == 0) {
                         var coherentInfo = adapter3.QueryVideoMemoryInfo(0, MemorySegmentGroup.NonLocal);
-                        usedMemory = coherentInfo.CurrentUsage;
+                        usedMemory = (ulong)coherentInfo.CurrentUsage;
                     }
                 } catch (Exception ex) {
                     // QueryVideoMemoryInfo failed (GPU doesn't support it or driver issue)

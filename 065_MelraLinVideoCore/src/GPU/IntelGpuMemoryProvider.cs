@@ -95,14 +95,14 @@ public sealed class IntelGpuMemoryProvider : IGpuMemoryProvider
 
 			// Intel integrated GPUs typically share system RAM
 			// DXGI provides Dedicated (local VRAM) and Shared (System) separately.
-			ulong totalMemory = (ulong)desc.DedicatedVideoMemory;
+			ulong totalMemory = (ulong)(long)desc.DedicatedVideoMemory;
 
 			// If dedicated is 0, the GPU is using shared system memory
 			if (totalMemory == 0)
 			{
 				// Falls back to shared system memory as the total when the adapter reports no
 				// dedicated memory.
-				totalMemory = (ulong)desc.SharedSystemMemory;
+				totalMemory = (ulong)(long)desc.SharedSystemMemory;
 			}
 
 			ulong usedMemory = GetMemoryUsageFromWmi();

@@ -1,5 +1,3 @@
-using MelraLin.MotionCatalyst.DomainModel.Analysis.Pose;
-using MelraLin.Utils.Trig;
 using Size = MelraLin.Utils.Types.Size;
 
 namespace MelraLin.Video.Core.ML;

@@ -1,7 +1,7 @@
 using MelraLin.TimeLine;
 using MelraLin.Utils.Types.Extensions;
 using MotionCatalyst.Logging;
-using Disposable = MelraLin.Utils.Disposable;
+using TimeSpanExtensions = MelraLin.Utils.Types.Extensions.TimeSpanExtensions;
 namespace MelraLin.Video.Core.Playback;
 
 public static class IPlaybackServiceExtensions

@@ -1,9 +1,6 @@
 using System.Runtime.InteropServices;
-using MelraLin.MotionCatalyst.DomainModel.Linq;
-using MelraLin.MotionCatalyst.DomainModel.Portable.SharpMtrx;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.TimeLine;
-using MelraLin.Utils.Logging;
 using MelraLin.Utils.Types;
 using MelraLin.Video.Core;
 using MotionCatalyst.Logging;

@@ -18,6 +18,14 @@ namespace MelraLin.MotionCatalyst.DomainModel.Video
         [System.ComponentModel.DataAnnotations.Display(Name = "Face on left")]
         FaceOnLeft,
         [System.ComponentModel.DataAnnotations.Display(Name = "Freehand")]
-        Freehand
+        Freehand,
+        [System.ComponentModel.DataAnnotations.Display(Name = "Face on")]
+        FaceOn,
+        [System.ComponentModel.DataAnnotations.Display(Name = "Up the line")]
+        UpTheLine,
+        [System.ComponentModel.DataAnnotations.Display(Name = "Straight on")]
+        StraightOn,
+        [System.ComponentModel.DataAnnotations.Display(Name = "Putting green")]
+        PuttingGreen
     }
 }

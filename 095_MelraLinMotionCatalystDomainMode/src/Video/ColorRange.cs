@@ -14,5 +14,13 @@ namespace MelraLin.MotionCatalyst.DomainModel.Video
         MPEG = 1,
         Full = 2, // JPEG
         JPEG = 2, 
+
+        // Other names the video code uses for the same values.
+        Unknown = UNSPECIFIED,
+        Undefined = UNSPECIFIED,
+        Limited = Reduced,
+        LimitedRange = Reduced,
+        Partial = Reduced,
+        FullRange = Full,
     }
 }

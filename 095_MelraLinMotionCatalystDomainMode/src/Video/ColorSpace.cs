@@ -22,5 +22,14 @@ namespace MelraLin.MotionCatalyst.DomainModel.Video
         YCOCG = 8, //Used by Dirac / VC-2 and H.264 FRext, see ITU - T SG16
         BT2020_NCL = 9, //ITU - R BT2020 non - constant luminance system
         BT2020_CL = 10, //ITU - R BT2020 constant luminance system
+
+        // Other names the video code uses for the same values.
+        Rgb = RGB,
+        Unspecified = UNSPECIFIED,
+        Yuv = UNSPECIFIED, // YUV with an unknown matrix
+        BT_709 = BT709,
+        Yuv709 = BT709,
+        BT_601 = SMPTE170M,
+        Yuv601 = SMPTE170M,
     }
 }

@@ -43,6 +43,7 @@ namespace MelraLin.MotionCatalyst.DomainModel.Video
         None,
         Absolute,
         Percentage,       
+        SpecificDimension,
     }
 }
 namespace MelraLin.MotionCatalyst.DomainModel.Workflow

@@ -8,6 +8,7 @@ namespace MelraLin.MotionCatalyst.DomainModel.Video
         Default,
         CustomIndex,
         Custom,
+        Automatic,
     }
 
     /// <summary>

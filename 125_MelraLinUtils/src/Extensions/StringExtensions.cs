@@ -24,5 +24,14 @@ namespace MelraLin.Utils.Extensions
             suffix ??= string.Empty;
             return suffix.Length >= maxLength ? suffix.Substring(0, maxLength) : str.Substring(0, maxLength - suffix.Length) + suffix;
         }
+
+        /// <summary>
+        /// Puts a tab after every line break, so a multi-line text nested under a label stays
+        /// indented below it.
+        /// </summary>
+        public static string IndentNewLines(this string str)
+        {
+            return str == null ? null : Regex.Replace(str, "\r\n|\n|\r", m => m.Value + "\t");
+        }
     }
 }

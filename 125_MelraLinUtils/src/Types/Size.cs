@@ -10,9 +10,9 @@ namespace MelraLin.Utils.Types {
             Height = height;
         }
 
-        public int Width { get; }
+        public int Width { get; init; }
 
-        public int Height { get; }
+        public int Height { get; init; }
 
         public static Size Empty => default;
 

@@ -10,7 +10,7 @@ namespace MelraLin.Collect.Core.ForcePlate.Versions;
 /// </summary>
 public sealed class ForcePlateVersion01_MelraLin_850By500 : ForcePlateVersion, IForcePlateVersion1Or2
 {
-    public ForcePlateVersion01_MelraLin_850By500() : base(1, ForcePlateDataVersion.Version01_MelraLin)
+    public ForcePlateVersion01_MelraLin_850By500() : base(1, ForcePlateDataVersion.V1)
     {
         MeasurementDeviceType = ForcePlateDeviceType.NI9237;
         MeasurementDeviceRevision = "1.0";

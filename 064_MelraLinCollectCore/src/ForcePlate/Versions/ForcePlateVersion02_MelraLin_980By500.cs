@@ -11,7 +11,7 @@ namespace MelraLin.Collect.Core.ForcePlate.Versions;
 public sealed class ForcePlateVersion02_MelraLin_980By500 : ForcePlateVersion, IForcePlateVersion1Or2
 {
     public ForcePlateVersion02_MelraLin_980By500() : base(2, 
-        ForcePlateDataVersion.Version01_MelraLin)
+        ForcePlateDataVersion.V1)
     {
         MeasurementDeviceType = ForcePlateDeviceType.NI9237;
         MeasurementDeviceRevision = "1.0";

@@ -9,7 +9,7 @@ namespace MelraLin.Collect.Core.ForcePlate.Versions;
 /// </summary>
 public sealed class ForcePlateVersion03_Torbetro_980By500 : ForcePlateVersion
 {
-    public ForcePlateVersion03_Torbetro_980By500() : base(3, ForcePlateDataVersion.Version02_Torbetro)
+    public ForcePlateVersion03_Torbetro_980By500() : base(3, ForcePlateDataVersion.V2)
     {
         MeasurementDeviceType = ForcePlateDeviceType.Torbetro;
         // The Torbetro models set an empty device revision.

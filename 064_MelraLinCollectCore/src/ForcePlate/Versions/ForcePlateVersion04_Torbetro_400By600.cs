@@ -8,7 +8,7 @@ namespace MelraLin.Collect.Core.ForcePlate.Versions;
 /// </summary>
 public sealed class ForcePlateVersion04_Torbetro_400By600 : ForcePlateVersion
 {
-    public ForcePlateVersion04_Torbetro_400By600() : base(4, ForcePlateDataVersion.Version02_Torbetro)
+    public ForcePlateVersion04_Torbetro_400By600() : base(4, ForcePlateDataVersion.V2)
     {
         MeasurementDeviceType = ForcePlateDeviceType.Torbetro;
         MeasurementDeviceRevision = "";

@@ -8,7 +8,7 @@ namespace MelraLin.Collect.Core.ForcePlate.Versions;
 /// </summary>
 public sealed class ForcePlateVersion05_Torbetro_600By900 : ForcePlateVersion
 {
-    public ForcePlateVersion05_Torbetro_600By900() : base(5, ForcePlateDataVersion.Version02_Torbetro)
+    public ForcePlateVersion05_Torbetro_600By900() : base(5, ForcePlateDataVersion.V2)
     {
         MeasurementDeviceType = ForcePlateDeviceType.Torbetro;
         MeasurementDeviceRevision = "";

@@ -8,7 +8,7 @@ namespace MelraLin.Collect.Core.ForcePlate.Versions;
 /// </summary>
 public sealed class ForcePlateVersion06_Torbetro_500By600 : ForcePlateVersion
 {
-    public ForcePlateVersion06_Torbetro_500By600() : base(6, ForcePlateDataVersion.Version02_Torbetro)
+    public ForcePlateVersion06_Torbetro_500By600() : base(6, ForcePlateDataVersion.V2)
     {
         MeasurementDeviceType = ForcePlateDeviceType.Torbetro;
         MeasurementDeviceRevision = "";

@@ -8,7 +8,7 @@ namespace MelraLin.Collect.Core.ForcePlate.Versions;
 /// </summary>
 public sealed class ForcePlateVersion07_Torbetro_520By500 : ForcePlateVersion
 {
-    public ForcePlateVersion07_Torbetro_520By500() : base(7, ForcePlateDataVersion.Version02_Torbetro)
+    public ForcePlateVersion07_Torbetro_520By500() : base(7, ForcePlateDataVersion.V2)
     {
         MeasurementDeviceType = ForcePlateDeviceType.Torbetro;
         MeasurementDeviceRevision = "";

@@ -8,7 +8,7 @@ namespace MelraLin.Collect.Core.ForcePlate.Versions;
 /// </summary>
 public sealed class ForcePlateVersion08_Torbetro_495By600 : ForcePlateVersion
 {
-    public ForcePlateVersion08_Torbetro_495By600() : base(8, ForcePlateDataVersion.Version02_Torbetro)
+    public ForcePlateVersion08_Torbetro_495By600() : base(8, ForcePlateDataVersion.V2)
     {
         MeasurementDeviceType = ForcePlateDeviceType.Torbetro;
         MeasurementDeviceRevision = "";

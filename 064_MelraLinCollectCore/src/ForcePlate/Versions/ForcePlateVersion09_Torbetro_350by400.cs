@@ -8,7 +8,7 @@ namespace MelraLin.Collect.Core.ForcePlate.Versions;
 /// </summary>
 public sealed class ForcePlateVersion09_Torbetro_350by400 : ForcePlateVersion
 {
-    public ForcePlateVersion09_Torbetro_350by400() : base(9, ForcePlateDataVersion.Version02_Torbetro)
+    public ForcePlateVersion09_Torbetro_350by400() : base(9, ForcePlateDataVersion.V2)
     {
         MeasurementDeviceType = ForcePlateDeviceType.Torbetro;
         MeasurementDeviceRevision = "";

@@ -9,7 +9,7 @@ namespace MelraLin.Collect.Core.ForcePlate.Versions;
 /// </summary>
 public sealed class ForcePlateVersion10_AxioForce_LaunchPad : ForcePlateVersion
 {
-    public ForcePlateVersion10_AxioForce_LaunchPad() : base(10, ForcePlateDataVersion.Version02_Torbetro)
+    public ForcePlateVersion10_AxioForce_LaunchPad() : base(10, ForcePlateDataVersion.V2)
     {
         MeasurementDeviceType = ForcePlateDeviceType.AxioForce;
         MeasurementDeviceRevision = "";

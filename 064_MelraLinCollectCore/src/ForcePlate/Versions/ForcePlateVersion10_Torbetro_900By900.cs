@@ -8,7 +8,7 @@ namespace MelraLin.Collect.Core.ForcePlate.Versions;
 /// </summary>
 public sealed class ForcePlateVersion10_Torbetro_900By900 : ForcePlateVersion
 {
-    public ForcePlateVersion10_Torbetro_900By900() : base(10, ForcePlateDataVersion.Version02_Torbetro)
+    public ForcePlateVersion10_Torbetro_900By900() : base(10, ForcePlateDataVersion.V2)
     {
         MeasurementDeviceType = ForcePlateDeviceType.Torbetro;
         MeasurementDeviceRevision = "";

@@ -9,7 +9,7 @@ namespace MelraLin.Collect.Core.ForcePlate.Versions;
 /// </summary>
 public sealed class ForcePlateVersion11_AxioForce_LaunchPad_Dual : ForcePlateVersion
 {
-    public ForcePlateVersion11_AxioForce_LaunchPad_Dual() : base(11, ForcePlateDataVersion.Version02_Torbetro)
+    public ForcePlateVersion11_AxioForce_LaunchPad_Dual() : base(11, ForcePlateDataVersion.V2)
     {
         MeasurementDeviceType = ForcePlateDeviceType.AxioForce;
         MeasurementDeviceRevision = "";

@@ -8,7 +8,7 @@ namespace MelraLin.Collect.Core.ForcePlate.Versions;
 /// </summary>
 public sealed class ForcePlateVersion12_AxioForce_LaunchPadLite : ForcePlateVersion
 {
-    public ForcePlateVersion12_AxioForce_LaunchPadLite() : base(12, ForcePlateDataVersion.Version02_Torbetro)
+    public ForcePlateVersion12_AxioForce_LaunchPadLite() : base(12, ForcePlateDataVersion.V2)
     {
         MeasurementDeviceType = ForcePlateDeviceType.AxioForce;
         MeasurementDeviceRevision = "";

@@ -9,7 +9,7 @@ namespace MelraLin.Collect.Core.ForcePlate.Versions;
 /// </summary>
 public sealed class ForcePlateVersion13_AxioForce_LaunchPadLite_Dual : ForcePlateVersion
 {
-    public ForcePlateVersion13_AxioForce_LaunchPadLite_Dual() : base(13, ForcePlateDataVersion.Version02_Torbetro)
+    public ForcePlateVersion13_AxioForce_LaunchPadLite_Dual() : base(13, ForcePlateDataVersion.V2)
     {
         MeasurementDeviceType = ForcePlateDeviceType.AxioForce;
         MeasurementDeviceRevision = "";

@@ -8,7 +8,7 @@ namespace MelraLin.Collect.Core.ForcePlate.Versions;
 /// </summary>
 public sealed class ForcePlateVersion14_AxioForce_LaunchPadXL : ForcePlateVersion
 {
-    public ForcePlateVersion14_AxioForce_LaunchPadXL() : base(14, ForcePlateDataVersion.Version02_Torbetro)
+    public ForcePlateVersion14_AxioForce_LaunchPadXL() : base(14, ForcePlateDataVersion.V2)
     {
         MeasurementDeviceType = ForcePlateDeviceType.AxioForce;
         MeasurementDeviceRevision = "";

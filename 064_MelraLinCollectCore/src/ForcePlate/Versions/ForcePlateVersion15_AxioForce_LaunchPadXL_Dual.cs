@@ -9,7 +9,7 @@ namespace MelraLin.Collect.Core.ForcePlate.Versions;
 /// </summary>
 public sealed class ForcePlateVersion15_AxioForce_LaunchPadXL_Dual : ForcePlateVersion
 {
-    public ForcePlateVersion15_AxioForce_LaunchPadXL_Dual() : base(15, ForcePlateDataVersion.Version02_Torbetro)
+    public ForcePlateVersion15_AxioForce_LaunchPadXL_Dual() : base(15, ForcePlateDataVersion.V2)
     {
         MeasurementDeviceType = ForcePlateDeviceType.AxioForce;
         MeasurementDeviceRevision = "";

@@ -1,4 +1,5 @@
 using MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate;
+using MelraLin.MotionCatalyst.DomainModel.Types;
 using TelnoRen.Collect.HardwareVersions;
 using TelnoRen.Common;
 using System;
@@ -44,7 +45,7 @@ namespace MelraLin.Collect.Core.ForcePlate.Versions
             }
             
             // These don't deal with rotation of the measurement device...
-            Dimensions = new Length2d(Width, Length);
+            TotalArea = new Length2d(Width, Length);
         }
 
         public Length Width { get; }
@@ -52,9 +53,9 @@ namespace MelraLin.Collect.Core.ForcePlate.Versions
         public Length Length { get; }
 
         /// <summary>
-        /// Built from the rotated Width and Length, not from the wrapped Dimensions.
+        /// Built from the rotated Width and Length, not from the wrapped TotalArea.
         /// </summary>
-        public Length2d Dimensions { get; }
+        public Length2d TotalArea { get; }
         
         public int Version { get { return _f.Version; } }
         

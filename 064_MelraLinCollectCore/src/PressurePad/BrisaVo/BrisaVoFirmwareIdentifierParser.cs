@@ -1,5 +1,6 @@
 using System.Globalization;
 using MelraLin.Utils.Extensions;
+using TelnoRen.Collect.HardwareVersions;
 
 namespace MelraLin.Collect.Core.PressurePad.BrisaVo;
 

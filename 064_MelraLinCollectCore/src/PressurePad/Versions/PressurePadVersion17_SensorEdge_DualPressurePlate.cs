@@ -60,7 +60,7 @@ public sealed class PressurePadVersion17_SensorEdge_DualPressurePlate : Pressure
     public override int InternalColumns { get; }
     public SIMargins LeftPadSensitiveAreaMargins { get; }
     public SIMargins RightPadSensitiveAreaMargins { get; }
-    public (int Start, int EndInclusive) SensitiveAreaColumns { get; }
+    public (int start, int end) SensitiveAreaColumns { get; }
     public int TotalColumns { get; }
 
     public Length MaximumGap { get; }

@@ -10,9 +10,9 @@ namespace MelraLin.Collect.Core.PressurePad.Versions;
 public static class SensorEdgePressureSensorDefaults
 {
     public static PressureFilterConfig FilterConfig { get; } = new PressureFilterConfig(
-        baseline: BaselineConfig.AutoDefault,
-        noise: PressureNoiseFilterConfig.None,
-        threshold: new PressureThresholdFilterConfig(
+        ZeroSetFilter: BaselineConfig.AutoDefault,
+        NoiseFilter: PressureNoiseFilterConfig.None,
+        ThresholdFilter: new PressureThresholdFilterConfig(
             PressureThresholdFilterTypeEnum.KilogramsForce,
             3));
 }

@@ -21,8 +21,8 @@ public abstract class DualForceSensorPlateVersion : MultiForceSensorPlateVersion
         Length2d virtualDimensions,
         IForcePlateVersion forcePlate = null, 
         PressurePadVersion pressurePad = null,
-        bool isAvailableToUser = true, bool obsolete = false) :
-            base(version, name, releaseDate, virtualDimensions, forcePlate, pressurePad, isAvailableToUser, obsolete)
+        bool isAvailableToUser = true, bool obsolete = false, bool hasLayout = false) :
+            base(version, name, releaseDate, virtualDimensions, forcePlate, pressurePad, isAvailableToUser, obsolete, hasLayout)
     {
         // Built once, on first access, and then cached. The overridden sizes and IDs are read only
         // at that point, so the list never reflects later changes.

@@ -25,8 +25,8 @@ public abstract class MultiForceSensorPlateVersion : SensorPlateVersion, IMultiF
     protected MultiForceSensorPlateVersion(int version, string name, DateTime releaseDate,
         Length2d virtualDimensions,
         IForcePlateVersion forcePlate = null, PressurePadVersion pressurePad = null,
-        bool isAvailableToUser = true, bool obsolete = false) :
-        base(version, name, releaseDate, virtualDimensions, forcePlate, pressurePad, isAvailableToUser, obsolete)
+        bool isAvailableToUser = true, bool obsolete = false, bool hasLayout = false) :
+        base(version, name, releaseDate, virtualDimensions, forcePlate, pressurePad, isAvailableToUser, obsolete, hasLayout)
     {
     }
 }

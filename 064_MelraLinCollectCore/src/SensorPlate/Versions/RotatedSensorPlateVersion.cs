@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Generic;
+using MelraLin.DomainModel.Core;
 using MelraLin.Collect.Core.ForcePlate.Versions;
 using MelraLin.Collect.Core.PressurePad.Versions;
 using MelraLin.MotionCatalyst.DomainModel.Collect.SensorPlate;
 using TelnoRen.Collect.HardwareVersions;
 using UnitsNet;
 using UnitsNet.Extensions.NumberToAngle;
+using Length2d = MelraLin.MotionCatalyst.DomainModel.Types.Length2d;
+using PressurePadVersion = MelraLin.Collect.Core.PressurePad.Versions.PressurePadVersion;
 
 namespace MelraLin.Collect.Core.SensorPlate.Versions
 {
@@ -53,7 +57,7 @@ namespace MelraLin.Collect.Core.SensorPlate.Versions
 
         public IForcePlateVersion ForcePlate { get; }
         public int NumForcePlates => _v.NumForcePlates;
-        public UnitsNet.Length2d VirtualDimensions { get; }
+        public Length2d VirtualDimensions { get; }
         public bool Obsolete { get; }
         public string Name => _v.Name;
         public DateTime ReleaseDate => _v.ReleaseDate;
@@ -61,6 +65,9 @@ namespace MelraLin.Collect.Core.SensorPlate.Versions
         public PressurePadVersion PressurePad => _v.PressurePad;
         public int NumPressurePads => _v.NumPressurePads;
         public bool IsAvailableToUser => _v.IsAvailableToUser;
+        public string LayoutIdSeed => _v.LayoutIdSeed;
+        public HashSet<ActivityEnum> UnsupportedActivities => _v.UnsupportedActivities;
+        public bool HasIndependentDeviceClocks => _v.HasIndependentDeviceClocks;
         public ISensorPlateVersion OriginalSensorPlateVersion => _v;
 
         private readonly ISensorPlateVersion _v;

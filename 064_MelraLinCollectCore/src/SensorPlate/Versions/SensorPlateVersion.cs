@@ -16,9 +16,10 @@ public abstract class SensorPlateVersion : ISensorPlateVersion
 {
     protected SensorPlateVersion(int version, string name, DateTime releaseDate, Length2d virtualDimensions,
         IForcePlateVersion forcePlate = null, PressurePadVersion pressurePad = null,
-        bool isAvailableToUser = true, bool obsolete = false)
+        bool isAvailableToUser = true, bool obsolete = false, bool hasLayout = false)
     {
         Version = version;
+        HasLayout = hasLayout;
         VirtualDimensions = virtualDimensions;
         Name = name;
         ReleaseDate = releaseDate;
@@ -59,6 +60,11 @@ public abstract class SensorPlateVersion : ISensorPlateVersion
     public DateTime ReleaseDate { get; }
 
     public bool Obsolete { get; }
+
+    /// <summary>
+    /// Set by the versions whose plates are placed through a device layout.
+    /// </summary>
+    public bool HasLayout { get; }
 
     public HashSet<ActivityEnum> UnsupportedActivities { get; }
 

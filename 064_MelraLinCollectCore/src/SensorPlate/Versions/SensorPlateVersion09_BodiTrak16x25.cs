@@ -12,14 +12,14 @@ public sealed class SensorPlateVersion09_BodiTrak16x25 : SensorPlateVersion
     /// by number.
     /// </summary>
     public SensorPlateVersion09_BodiTrak16x25() : base(
-        id: 9,
+        version: 9,
         name: "BodiTrak (16x25) (Centered Buttons)",
-        manufactured: new DateTime(2014, 12, 1),
-        sensorAreaDimensions: Length2d.FromCentimeters(71.0, 45.5),
-        overallDimensions: null,
-        pressurePadVersion: new PressurePad.Versions.PressurePadVersion08_BodiTrak_16By25(),
-        hasPlatformMotionSensor: true,
-        hasSoftware: false
+        releaseDate: new DateTime(2014, 12, 1),
+        virtualDimensions: Length2d.FromCentimeters(71.0, 45.5),
+        forcePlate: null,
+        pressurePad: new PressurePad.Versions.PressurePadVersion08_BodiTrak_16By25(),
+        isAvailableToUser: true,
+        obsolete: false
     )
     {
     }

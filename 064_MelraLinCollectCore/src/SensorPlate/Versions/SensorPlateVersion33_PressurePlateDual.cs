@@ -1,7 +1,5 @@
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.Collect.Core.PressurePad.Versions;
-using MelraLin.DomainModel.DomainModels;
-using MelraLin.DomainModel.Enumerations;
 using MelraLin.MotionCatalyst.DomainModel.Seed.Attributes;
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.Utils.Extensions;

@@ -39,12 +39,12 @@ namespace MelraLin.Collect.Core.SensorPlate.Versions
         /// The 150 cm bound is the 60 cm back plate plus the 90 cm front plate depth.
         /// </summary>
         public SensorPlateVersion37_Baseball90x90EmbeddedPitching() : base(
-            id: 37,
+            version: 37,
             name: "Baseball - Pitching - Embedded 90x90",
-            date: new DateTime(2026, 3, 5),
-            bounds: Length2d.FromCentimeters(90, 150),
-            forcePlateVersion: new ForcePlateVersion10_Torbetro_900By900(),
-            pressurePadVersion: null,
+            releaseDate: new DateTime(2026, 3, 5),
+            virtualDimensions: Length2d.FromCentimeters(90, 150),
+            forcePlate: new ForcePlateVersion10_Torbetro_900By900(),
+            pressurePad: null,
             hasLayout: true)
         {
         }

@@ -1,6 +1,6 @@
 using MelraLin.Collect.Core.ForcePlate.Versions;
 using MelraLin.DomainModel.Core;
-using MelraLin.DomainModel.Enumerations;
+using UnitsNet;
 using MelraLin.MotionCatalyst.DomainModel.Seed.Attributes;
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.Utils.Extensions;

@@ -10,11 +10,11 @@ public sealed class SensorPlateVersion40_AxioForceLaunchPadLite()
     : SensorPlateVersion(
         version: 40,
         name: "Force Plate Lite",
-        lastModified: new DateTime(2025, 1, 12),
-        totalPlateSize: MotionCatalyst.DomainModel.Types.Length2d.FromCentimeters(35.052, 40.132),
+        releaseDate: new DateTime(2025, 1, 12),
+        virtualDimensions: MotionCatalyst.DomainModel.Types.Length2d.FromCentimeters(35.052, 40.132),
         forcePlate: new ForcePlateVersion12_AxioForce_LaunchPadLite(),
         pressurePad: null,
-        isVisibleToUser: true
+        isAvailableToUser: true
     )
 {
     /// <summary>

@@ -16,11 +16,11 @@ public sealed class SensorPlateVersion41_AxioForceLaunchPadLiteDual : DualForceS
         : base(
             version: 41,
             name: "Dual Force Plates Lite",
-            lastModified: new DateTime(2025, 1, 12),
-            totalPlateSize: MotionCatalyst.DomainModel.Types.Length2d.FromCentimeters(70.104, 40.132),
+            releaseDate: new DateTime(2025, 1, 12),
+            virtualDimensions: MotionCatalyst.DomainModel.Types.Length2d.FromCentimeters(70.104, 40.132),
             forcePlate: new ForcePlateVersion13_AxioForce_LaunchPadLite_Dual(),
             pressurePad: null,
-            isVisibleToUser: true)
+            isAvailableToUser: true)
     {
         // Each plate is 35.052 cm wide, half of the 70.104 cm total, which matches an internal gap
         // of 0.

@@ -10,11 +10,11 @@ public sealed class SensorPlateVersion42_AxioForceLaunchPadXL()
     : SensorPlateVersion(
         version: 42,
         name: "Force Plate XL",
-        lastModified: new DateTime(2025, 1, 12),
-        totalPlateSize: MotionCatalyst.DomainModel.Types.Length2d.FromCentimeters(60.325, 65.405),
+        releaseDate: new DateTime(2025, 1, 12),
+        virtualDimensions: MotionCatalyst.DomainModel.Types.Length2d.FromCentimeters(60.325, 65.405),
         forcePlate: new ForcePlateVersion14_AxioForce_LaunchPadXL(),
         pressurePad: null,
-        isVisibleToUser: true
+        isAvailableToUser: true
     )
 {
     /// <summary>

@@ -16,11 +16,11 @@ public sealed class SensorPlateVersion43_AxioForceLaunchPadXLDual : DualForceSen
         : base(
             version: 43,
             name: "Dual Force Plates XL",
-            lastModified: new DateTime(2025, 1, 12),
-            totalPlateSize: MotionCatalyst.DomainModel.Types.Length2d.FromCentimeters(120.65, 65.405),
+            releaseDate: new DateTime(2025, 1, 12),
+            virtualDimensions: MotionCatalyst.DomainModel.Types.Length2d.FromCentimeters(120.65, 65.405),
             forcePlate: new ForcePlateVersion15_AxioForce_LaunchPadXL_Dual(),
             pressurePad: null,
-            isVisibleToUser: true)
+            isAvailableToUser: true)
     {
         // Each plate is 60.325 cm wide, half of the 120.65 cm total, which matches an internal gap
         // of 0.

@@ -15,11 +15,11 @@ public sealed class SensorPlateVersion44_ForcePlateDual9090
         : base(
             version: 44,
             name: "Dual Force Plates 9090",
-            lastModified: new DateTime(2026, 3, 5),
-            totalPlateSize: Length2d.FromCentimeters(181, 90),
+            releaseDate: new DateTime(2026, 3, 5),
+            virtualDimensions: Length2d.FromCentimeters(181, 90),
             forcePlate: new ForcePlateVersion10_Torbetro_900By900(),
             pressurePad: null,
-            isVisibleToUser: true)
+            isAvailableToUser: true)
     {
         // Both sizes are taken from the plate model's own area, so they follow it if it changes.
         FrontForcePlateSize = new OrientedSize(ForcePlate.TotalArea);

@@ -14,11 +14,11 @@ public sealed class SensorPlateVersion45_Baseball9090Embedded : MultiForceSensor
         : base(
             version: 45,
             name: "Baseball 9090 Embedded",
-            lastModified: new DateTime(2026, 4, 10),
-            totalPlateSize: Length2d.FromCentimeters(90, 180),
+            releaseDate: new DateTime(2026, 4, 10),
+            virtualDimensions: Length2d.FromCentimeters(90, 180),
             forcePlate: new ForcePlateVersion10_Torbetro_900By900(),
             pressurePad: null,
-            isVisibleToUser: true)
+            isAvailableToUser: true)
     {
     }
 

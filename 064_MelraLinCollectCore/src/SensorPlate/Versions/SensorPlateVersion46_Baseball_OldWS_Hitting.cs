@@ -15,11 +15,11 @@ public sealed class SensorPlateVersion46_Baseball_OldWS_Hitting
         : base(
             version: 46,
             name: "Baseball - Batting - Torbetro 90x60",
-            lastModified: new DateTime(2026, 4, 23),
-            totalPlateSize: Length2d.FromCentimeters(90, 150),
+            releaseDate: new DateTime(2026, 4, 23),
+            virtualDimensions: Length2d.FromCentimeters(90, 150),
             forcePlate: new ForcePlateVersion05_Torbetro_600By900(),
             pressurePad: null,
-            isVisibleToUser: true)
+            isAvailableToUser: true)
     {
     }
 

@@ -10,9 +10,9 @@ public sealed class SensorPlateVersion47_Unselected()
     : SensorPlateVersion(
         version: 47,
         name: "Unselected",
-        lastModified: new DateTime(2026, 5, 8),
-        totalPlateSize: MotionCatalyst.DomainModel.Types.Length2d.FromCentimeters(0, 0),
+        releaseDate: new DateTime(2026, 5, 8),
+        virtualDimensions: MotionCatalyst.DomainModel.Types.Length2d.FromCentimeters(0, 0),
         forcePlate: new ForcePlateVersion04_Torbetro_400By600(),
         pressurePad: null,
-        isVisibleToUser: false
+        isAvailableToUser: false
     );

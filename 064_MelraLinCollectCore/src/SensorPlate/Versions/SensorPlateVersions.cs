@@ -32,7 +32,7 @@ public static class SensorPlateVersions
     public static ISensorPlateVersion GetFromVersionNumber(int? version)
     {
         return TryGetFromVersionNumber(version)
-               ?? throw new SensorPlateDoesNotExistException().AddData(() => version);
+               ?? throw new SensorPlateDoesNotExistException().AddVar(() => version);
     }
 
     public static ISensorPlateVersion? TryGetFromVersionNumber(int? version)
