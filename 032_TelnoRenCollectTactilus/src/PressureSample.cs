@@ -30,5 +30,31 @@ namespace TelnoRen.Collect.Tactilus
             get;
             set;
         }
+
+        /// <summary>
+        /// Rows and columns of the grid: dimension 0 holds the rows, dimension 1 the columns.
+        /// </summary>
+        public int Rows
+        {
+            get { return Data.GetLength(0); }
+        }
+
+        public int Columns
+        {
+            get { return Data.GetLength(1); }
+        }
+
+        /// <summary>
+        /// The copy has its own grid array, so changing one sample does not change the other.
+        /// </summary>
+        public object Clone()
+        {
+            return new PressureSample
+            {
+                TimeStamp = TimeStamp,
+                Data = Data == null ? null : (int[,])Data.Clone(),
+                CellSpacing = CellSpacing
+            };
+        }
     }
 }

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using TelnoRen.Common;
+using TelnoRen.Services.Logging;
 
 namespace TelnoRen.Present.Dialogs
 {
@@ -194,7 +195,7 @@ namespace TelnoRen.Present.Dialogs
             }
             catch (Exception ex)
             {
-                Log.Debug("Failed to show error dialog: {0}", ex);
+                Log.Present.DebugFormat("Failed to show error dialog: {0}", ex);
             }
             return dialog.Result;
         }
@@ -257,7 +258,7 @@ namespace TelnoRen.Present.Dialogs
             }
             catch (Exception ex)
             {
-                Log.Debug("Failed to show info dialog: {0}", ex);
+                Log.Present.DebugFormat("Failed to show info dialog: {0}", ex);
             }
 
             return dialog.Result;
@@ -317,7 +318,7 @@ namespace TelnoRen.Present.Dialogs
             }
             catch (Exception ex)
             {
-                Log.Debug("Failed to show question dialog: {0}", ex);
+                Log.Present.DebugFormat("Failed to show question dialog: {0}", ex);
             }
 
             return dialog.Result;

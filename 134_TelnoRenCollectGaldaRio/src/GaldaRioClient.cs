@@ -42,12 +42,25 @@ namespace TelnoRen.Collect.GaldaRio
 
         public override LaunchMonitorType LaunchMonitorType
         {
-            get { return LaunchMonitorType.GaldaRioX2; }
+            get { return LaunchMonitorType.Galdario; }
         }
 
         public override bool IsAvailable()
         {
             return IsAvailableStatic();
+        }
+
+        /// <summary>
+        /// The data comes over a local TCP socket, so there is no driver or library to install.
+        /// </summary>
+        public override bool IsDriverInstalled
+        {
+            get { return true; }
+        }
+
+        public override bool IsLibraryInstalled
+        {
+            get { return true; }
         }
 
         /// <summary>
@@ -113,7 +126,7 @@ namespace TelnoRen.Collect.GaldaRio
             }
             catch (Exception ex)
             {
-                Log.Error(ex);
+                Log.Collect.Error(ex);
             }
         }
         

@@ -59,7 +59,7 @@ namespace TelnoRen.Collect.Galdario
             }
             catch (Exception ex)
             {
-                Log.Debug("Unable to parse sensor state: " + ex);
+                Log.Collect.Debug("Unable to parse sensor state: " + ex);
             }
 
             return state;
@@ -90,7 +90,7 @@ namespace TelnoRen.Collect.Galdario
             }
             catch (Exception ex)
             {
-                Log.Debug("Unable to parse tracker state: " + ex);
+                Log.Collect.Debug("Unable to parse tracker state: " + ex);
             }
 
             return state;
@@ -192,7 +192,7 @@ namespace TelnoRen.Collect.Galdario
             }
             catch (Exception ex)
             {
-                Log.Debug("Unable to parse stroke data: " + ex);
+                Log.Collect.Debug("Unable to parse stroke data: " + ex);
             }
 
             // for galdaRio we need only one stroke data report

@@ -1,4 +1,5 @@
 using System;
+using MelraLin.MotionCatalyst.DomainModel.Text;
 using TelnoRen.Common;
 using TelnoRen.Common.Interfaces;
 using TelnoRen.Services.Logging;
@@ -35,7 +36,7 @@ namespace TelnoRen.Collect.Interfaces
         {
             // DeviceTypeName reads the abstract DeviceType, so this runs before the derived
             // constructor body.
-            Log.Info("Creating device model for " + DeviceTypeName);
+            Log.Collect.Info("Creating device model for " + DeviceTypeName);
 
             // The timer is started here even though PollConnectivity is still false.
             _connectivityPollTimer = new TimerThread(DeviceTypeName + " model timer", _pollPeriod, ConnectivityPollTimerElapsed);
@@ -74,9 +75,9 @@ namespace TelnoRen.Collect.Interfaces
                         return;
 
                     if (value)
-                        Log.Debug("Enabling " + DeviceTypeName);
+                        Log.Collect.Debug("Enabling " + DeviceTypeName);
                     else
-                        Log.Debug("Disabling " + DeviceTypeName);
+                        Log.Collect.Debug("Disabling " + DeviceTypeName);
 
                     _isEnabled = value;
                     // EnabledChanged fires before the hardware call, so listeners see the new flag

@@ -328,7 +328,7 @@ namespace TelnoRen.Collect.Interfaces
         /// <summary>
         /// Lists the launch monitor types that can be found among the given USB devices.
         /// </summary>
-        IList<LaunchMonitorType> GetAvailableDevices(SystemEnvironment.UsbDeviceModel usbDeviceModel);
+        IList<LaunchMonitorType> GetAvailableDevices(TelnoRen.Utilities.SystemEnvironment.UsbDeviceModel usbDeviceModel);
 
         LaunchMonitorType LaunchMonitorType { get; set; }
 

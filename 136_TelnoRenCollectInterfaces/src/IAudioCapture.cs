@@ -1,5 +1,3 @@
-using Microsoft.DirectX.DirectSound;
-
 namespace TelnoRen.Collect.Interfaces
 {
     /// <summary>

@@ -20,7 +20,7 @@ namespace TelnoRen.Collect.Interfaces
     /// </summary>
     public enum PressurePadType
     {
-        [TelnoRen.Common.StringValue("Tactilus")]
+        [TelnoRen.Common.Interfaces.StringValue("Tactilus")]
         Tactilus,
     }
 }

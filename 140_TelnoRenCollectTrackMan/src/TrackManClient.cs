@@ -81,9 +81,22 @@ namespace TelnoRen.Collect.TrackMan
             return IsAvailableStatic();
         }
 
+        /// <summary>
+        /// The data comes over a local TCP socket, so there is no driver or library to install.
+        /// </summary>
+        public override bool IsDriverInstalled
+        {
+            get { return true; }
+        }
+
+        public override bool IsLibraryInstalled
+        {
+            get { return true; }
+        }
+
         public override LaunchMonitorType LaunchMonitorType
         {
-            get { return LaunchMonitorType.TrackMan; }
+            get { return LaunchMonitorType.Trackman; }
         }
 
         protected override void MessageReceived(ILaunchMonitorDataParser parser, string message)

@@ -255,7 +255,7 @@ namespace TelnoRen.Collect.TrackMan
             }
             catch (Exception ex)
             {
-                TelnoRen.Services.Logging.Log.Debug("Error parsing ball trajectory data: " + ex);
+                TelnoRen.Services.Logging.Log.Collect.Debug("Error parsing ball trajectory data: " + ex);
             }
 
             return points;
