@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 
 namespace Xceed.Wpf.Data
 {
@@ -26,5 +27,43 @@ namespace Xceed.Wpf.Data
     {
       return this.EndJumpMoveAndFetch( jumpMoveAndFetchAsyncResult );
     }
+
+    /// <summary>
+    /// Relays a change of the child enumerator's data to this enumerator's listeners; decorators
+    /// override it to translate the change first.
+    /// </summary>
+    protected virtual void ChildDataChanged( DataChangedEventArgs e )
+    {
+      this.RaiseDataChanged( e );
+    }
+
+    /// <summary>
+    /// Releases what the enumerator owns; runs once, when the enumerator is disposed.
+    /// </summary>
+    protected virtual void Close()
+    {
+      m_closed = true;
+    }
+
+    /// <summary>
+    /// Debug check that the enumerator is not used once closed.
+    /// </summary>
+    [Conditional( "DEBUG" )]
+    protected void AssertOpenedOrAllowClosed()
+    {
+      Debug.Assert( !m_closed, "The enumerator is used after it was closed." );
+    }
+
+    protected override void Dispose( bool disposing )
+    {
+      if( disposing && !m_closed )
+      {
+        this.Close();
+      }
+
+      base.Dispose( disposing );
+    }
+
+    private bool m_closed;
   }
 }

@@ -11,16 +11,17 @@ namespace Xceed.Wpf.Data
     /// </summary>
     private IAsyncEnumerator<T> m_childEnumerator;
 
+    /// <summary>
+    /// A null child is allowed when the derived class assigns ChildEnumerator once it has built it.
+    /// </summary>
     internal AsyncParentEnumerator( IAsyncEnumerator<T> childEnumerator )
     {
-      if( childEnumerator == null )
-      {
-        throw new ArgumentNullException( "childEnumerator" );
-      }
+      this.ChildEnumerator = childEnumerator;
+    }
 
-      m_childEnumerator = childEnumerator;
-      // The handler is never detached, so the child keeps this parent reachable while it is alive.
-      m_childEnumerator.DataChanged +=new DataChangedEventHandler( ChildDataChanged );
+    internal AsyncParentEnumerator( IAsyncEnumerator childEnumerator )
+      : this( ( IAsyncEnumerator<T> )childEnumerator )
+    {
     }
 
     internal IAsyncEnumerator<T> ChildEnumerator
@@ -30,6 +31,34 @@ namespace Xceed.Wpf.Data
         this.AssertOpenedOrAllowClosed();
         return m_childEnumerator;
       }
+      set
+      {
+        if( m_childEnumerator == value )
+          return;
+
+        if( m_childEnumerator != null )
+          m_childEnumerator.DataChanged -= this.OnChildEnumeratorDataChanged;
+
+        m_childEnumerator = value;
+
+        // The handler stays attached while this is the child, so the child keeps this parent
+        // reachable while it is alive.
+        if( m_childEnumerator != null )
+          m_childEnumerator.DataChanged += this.OnChildEnumeratorDataChanged;
+      }
+    }
+
+    internal IAsyncEnumerator<T> ChildEnumeratorTyped
+    {
+      get
+      {
+        return this.ChildEnumerator;
+      }
+    }
+
+    private void OnChildEnumeratorDataChanged( object sender, DataChangedEventArgs e )
+    {
+      this.ChildDataChanged( e );
     }
 
     public override bool IsFullySynchronized
@@ -125,6 +154,12 @@ namespace Xceed.Wpf.Data
     {
       this.AssertOpenedOrAllowClosed();
       return this.ChildEnumerator.EndJumpMoveAndFetch( jumpMoveAndFetchAsyncResult );
+    }
+
+    protected override System.Collections.Generic.IEnumerable<DataSourceChangedEventArgs> TransformDataSourceChangedEventArgs( DataSourceContext context, DataSourceChangedEventArgs e )
+    {
+      this.AssertOpenedOrAllowClosed();
+      return this.ChildEnumerator.TransformDataSourceChangedEventArgs( context, e );
     }
 
     public override bool ExpandGroups( DataSourceContext context )

@@ -195,7 +195,7 @@ namespace Xceed.Wpf.Data
                 // so the End call can tell this path apart from a stat call handed straight to
                 // BeginGetStatResult.
                 var result = new AsyncResult( ExecuteStatQueryCallId, callback, state );
-                result.Start( ( cb, st ) => this.BeginCount( filter, cb, st ) );
+                result.Start( ( cb, st ) => this.BeginCount( filter, cb, st ), null );
                 return result;
             }
 

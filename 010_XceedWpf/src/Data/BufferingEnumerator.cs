@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Windows.Threading;
-using Xceed.Utils.Math;
 using Xceed.Wpf.Data;
 
 namespace Xceed.Wpf.Data
@@ -87,7 +86,7 @@ namespace Xceed.Wpf.Data
 
         DataSourceContext context = this.GetCurrentContext();
         int cacheCount = this.CachedItems.Count;
-        int startIndex = this.FindIndex( context, m_centerOfGravity, 0L ).GetValueOrDefault( -1 );
+        int startIndex = this.FindIndex( context, m_centerOfGravity, 0L, 0 ).GetValueOrDefault( -1 );
 
         // Falls back to the base split when the center is not in the cache, or when the trim would
         // empty the cache.
@@ -351,7 +350,7 @@ namespace Xceed.Wpf.Data
         if( ( m_centerOfGravity == null ) || ( bufferSize < cacheCount ) || ( bufferSize < 3 ) || ( this.IsCacheAtStart && this.IsCacheAtEnd ) )
           return 0;
 
-        sourcePositionIndex = this.FindIndex( context, m_centerOfGravity, 0L ).GetValueOrDefault( -1 );
+        sourcePositionIndex = this.FindIndex( context, m_centerOfGravity, 0L, 0 ).GetValueOrDefault( -1 );
         if( ( sourcePositionIndex < 0 ) || ( sourcePositionIndex >= cacheCount ) )
           return 0; //There was an error looking for the center of gravity!?
 
@@ -834,7 +833,7 @@ namespace Xceed.Wpf.Data
         if( m_centerOfGravity != null )
         {
           int cacheCount = this.CachedItems.Count;
-          int startIndex = this.FindIndex( context, m_centerOfGravity, 0L ).GetValueOrDefault( -1 );
+          int startIndex = this.FindIndex( context, m_centerOfGravity, 0L, 0 ).GetValueOrDefault( -1 );
 
           if( ( startIndex >= 0 ) && ( startIndex < cacheCount ) )
           {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
-using Xceed.Utils.Data.Source;
 using Xceed.Wpf.Data.Collections;
 
 namespace Xceed.Wpf.Data
@@ -442,6 +441,14 @@ namespace Xceed.Wpf.Data
   [DebuggerNonUserCodeAttribute()]
   internal class DependentCallResult
   {
+    /// <summary>
+    /// A step that ends the chain with no result data.
+    /// </summary>
+    internal DependentCallResult()
+      : this( null )
+    {
+    }
+
     internal DependentCallResult( object data )
       : this( data, null, null )
     {

@@ -3,7 +3,7 @@ using System.Diagnostics;
 namespace Xceed.Wpf.Data
 {
   [DebuggerStepThrough]
-  internal sealed class DataPathDataHelper : ContextualParentDataHelper<DataPath, DataPath, RawDataItem>
+  internal sealed class DataPathDataHelper : ContextualParentDataHelper<DataPath, DataPath, RawDataItem>, IContextualDataHelper
   {
     internal DataPathDataHelper( DataPathDataHelper<object> childDataHelper )
       : base( childDataHelper )

@@ -702,7 +702,7 @@ namespace Xceed.Wpf.Data
           {
             // The remote filter predicate wasn't created, let's build one.
             var builder = new PredicateBuilder( m_context.FilterExpression );
-            remoteFilter = builder.ToPredicate<object>( m_context.UserObjectType );
+            remoteFilter = builder.ToPredicate( m_context.UserObjectType );
           }
 
           if( localFilter != null || remoteFilter != null )

@@ -1,6 +1,5 @@
 namespace Xceed.Wpf.Data
 {
-  using Stats = Xceed.Wpf.Data.Stats;
 
   using System.Collections.Generic;
 

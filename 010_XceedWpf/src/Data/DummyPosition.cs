@@ -14,7 +14,7 @@ namespace Xceed.Wpf.Data
 			if( position == null )
 				throw new ArgumentNullException( "position" );
 
-			if( position is ItemPosition && ! ( ( ItemPosition )position ).Item is T )
+			if( position is ItemPosition && !( ( ( ItemPosition )position ).Item is T ) )
 				throw new InvalidOperationException( "The ItemPosition must contain a valid item of the generic type." );
 
 			m_useBaseItem = false;

@@ -29,6 +29,11 @@ namespace Xceed.Wpf.Data
       private set;
     }
 
+    /// <summary>
+    /// No value (an unknown count).
+    /// </summary>
+    internal static readonly EstimateInt64 Null = null;
+
     public static implicit operator EstimateInt64( Int64 value )
     {
       return new EstimateInt64( value, false );

@@ -1050,7 +1050,7 @@ namespace Xceed.Wpf.Data
 
         // The offset is brought back by the part of the fetch that was not used, so that it points
         // at the end item itself. For example, offset 20 with 3 remaining becomes 17.
-        countData.EndPositionOffset = DataUtils.CalculateRelativeOffset( countData.EndPositionOffset, -remainingFetchCount.Value, calculateAbsoluteOffset: false );
+        countData.EndPositionOffset = DataUtils.CalculateRelativeOffset( countData.EndPositionOffset, -remainingFetchCount.Value, maxToZero: false );
 
         if( remainingFetchCount.IsEstimate )
           countData.EndPositionOffset = countData.EndPositionOffset.ToEstimate();
@@ -1335,7 +1335,7 @@ namespace Xceed.Wpf.Data
 
           // A group with no known state is skipped. The total is marked as an estimate because
           // that group's effect is unknown.
-          if( group.State == ExpansionState.None )
+          if( group.State == GroupState.None )
           {
             collapsedCountDiff = collapsedCountDiff.ToEstimate();
 
@@ -2246,7 +2246,7 @@ namespace Xceed.Wpf.Data
         oldDepth++;
       }
 
-      return new DataPath( oldItems, partialDepth: oldDepth );
+      return new DataPath( oldItems, length: oldDepth );
     }
 
     /// <summary>

@@ -3,6 +3,7 @@ namespace Xceed.Wpf.Data
   public enum GroupState
   {
     Expanded,
-    Collapsed
+    Collapsed,
+    None
   }
 }

@@ -3,6 +3,19 @@ using System;
 namespace Xceed.Wpf.Data
 {
   /// <summary>
+  /// An enumerator that keeps a cache of the items around its current position; the cache can be
+  /// resized, trimming from the top by a ratio or down to a given position.
+  /// </summary>
+  internal interface ICachingEnumerator
+  {
+    int CacheSize { get; }
+
+    void SetCacheSize( int size );
+    void SetCacheSize( int size, double topTrimRatio );
+    void SetCacheSize( int size, SourcePosition topTrimLimit );
+  }
+
+  /// <summary>
   /// Synchronous wrapper that forwards every cache call to the wrapped enumerator, so that
   /// enumerator must itself support caching.
   /// </summary>

@@ -279,5 +279,11 @@ namespace Xceed.Wpf.Data
       private string m_memberName;
     }
 
+    private readonly ReadOnlyCollection<SortDescription> m_sortOrder;
+    private readonly ReadOnlyCollection<IComparer> m_groupValueComparers;
+    private readonly IComparer<RawDataItem> m_itemComparer;
+    private readonly Predicate<object> m_filter;
+    private readonly FilterExpressionBase m_filterExpression;
+    private readonly Func<RawDataItem, bool> m_predicate;
   }
 }

@@ -1,9 +1,13 @@
 namespace Xceed.Wpf.Data
 {
+  /// <summary>
+  /// What an operation that completed in the background brought: the items of a fetch, or
+  /// statistics results.
+  /// </summary>
   public enum OperationCompletedAction
   {
-    Fetch,
     Items,
+    Fetch = Items,
     StatResult
   }
 }

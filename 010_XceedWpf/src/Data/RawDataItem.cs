@@ -9,19 +9,11 @@ namespace Xceed.Wpf.Data
   /// members by name (a dotted name follows a path of members).
   /// </summary>
   [DebuggerDisplay( "Data = {Data}" )]
-  public class RawDataItem
+  public class RawDataItem : DataItem
   {
     public RawDataItem( object data )
+      : base( data )
     {
-      m_data = data;
-    }
-
-    public object Data
-    {
-      get
-      {
-        return m_data;
-      }
     }
 
     internal bool IsDeleted
@@ -46,7 +38,7 @@ namespace Xceed.Wpf.Data
 
     protected virtual bool FindDataMemberValue( string memberName, out object value )
     {
-      value = m_data;
+      value = this.Data;
 
       if( string.IsNullOrEmpty( memberName ) )
         return true;
@@ -73,7 +65,5 @@ namespace Xceed.Wpf.Data
     {
       this.IsDeleted = true;
     }
-
-    private readonly object m_data;
   }
 }

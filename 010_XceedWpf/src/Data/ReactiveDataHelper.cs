@@ -8,7 +8,7 @@ namespace Xceed.Wpf.Data
   /// Adds placeholder handling on top of group conversion and builds its context from the group,
   /// sort and filter handlers it holds.
   /// </summary>
-  internal sealed class ReactiveDataHelper : ContextualGroupParentDataHelper, IGroupDataHelper
+  internal sealed class ReactiveDataHelper : ContextualGroupParentDataHelper, IGroupDataHelper, IContextHelper
   {
     private readonly GroupHandler m_groupHandler;
     private readonly SortingHandler m_sortHandler;

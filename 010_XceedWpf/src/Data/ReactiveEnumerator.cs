@@ -4,7 +4,6 @@ using System.Linq;
 
 using System.Windows.Threading;
 
-using Xceed.Utils.Collections;
 
 namespace Xceed.Wpf.Data
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
-using Xceed.Wpf.Data.Engine;
 
 namespace Xceed.Wpf.Data
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Xceed.Utils.Diagnostics;
-using Xceed.Wpf.Data.Engine;
 
 namespace Xceed.Wpf.Data
 {

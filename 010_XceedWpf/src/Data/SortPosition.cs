@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using Xceed.Wpf.Data.Engine;
 
 namespace Xceed.Wpf.Data
 {

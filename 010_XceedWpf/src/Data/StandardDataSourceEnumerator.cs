@@ -143,7 +143,7 @@ namespace Xceed.Wpf.Data
     /// </summary>
     private void OnOperationCompleted( object sender, OperationCompletedEventArgs<DataPath> e )
     {
-      if( e.Action == DataSourceAction.FetchGroup )
+      if( e.Action == OperationCompletedAction.Items )
       {
         OnItemsOperationCompleted( e );
       }
@@ -305,7 +305,7 @@ namespace Xceed.Wpf.Data
     {
       jumpMoveAndFetchAsyncResult.ValidateCallEnd( JumpMoveAndFetchCallId );
 
-      JumpMoveAndFetchResult<DataPath> result = base.EndJumpMoveAndFetch( jumpMoveAndFetchAsyncResult.GetLastAsyncResult() );
+      JumpMoveAndFetchResult<DataPath> result = base.EndJumpMoveAndFetch( jumpMoveAndFetchAsyncResult.GetLastAsyncResult<JumpMoveAndFetchAsyncResult>() );
 
       // We need to remove the result if the fetch count is 0.
       // This code makes the DataSourceEnumerator block the whole items when it tries to fetch an item

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Data.Services.Client;
 using System.Linq.Expressions;
 using System.ComponentModel;
+using Xceed.Wpf.Data.Internal;
 
 namespace Xceed.Wpf.Data
 {

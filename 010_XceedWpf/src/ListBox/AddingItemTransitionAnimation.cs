@@ -6,7 +6,6 @@ using System.Windows.Media.Animation;
 using System.Collections.Generic;
 using Xceed.Wpf.Controls;
 using Xceed.Wpf.Toolkit.Core;
-using Xceed.Wpf.Toolkit.Core.Utilities;
 
 namespace Xceed.Wpf.ListBox
 {

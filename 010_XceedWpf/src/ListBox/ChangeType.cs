@@ -7,6 +7,7 @@ namespace Xceed.Wpf.ListBox
   {
     ElementAdded,
     ElementRemoved,
-    ElementChanged
+    ElementChanged,
+    None
   }
 }

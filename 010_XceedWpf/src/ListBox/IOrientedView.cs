@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using Xceed.Utils.Wpf;
 
 namespace Xceed.Wpf.ListBox
 {

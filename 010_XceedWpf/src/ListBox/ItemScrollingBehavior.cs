@@ -6,6 +6,7 @@ namespace Xceed.Wpf.ListBox
   public enum ItemScrollingBehavior
   {
     Deferred,
-    Immediate
+    Immediate,
+    Pixel
   }
 }

@@ -2473,7 +2473,7 @@ namespace Xceed.Wpf.ListBox
       if(EnumeratorHelper.JumpMoveAndFetch(targetDataPath, pageSize))
       {
         dataPathToBringIntoView = this.EnumeratorHelper.CurrentDataPath;
-        var newScrollIndex = this.EnumeratorHelper.CurrentIndex;
+        double newScrollIndex = this.EnumeratorHelper.CurrentIndex;
 
         var positioningFunction = this.PositioningFunction;
 

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Xceed.Wpf.Controls;
-using Xceed.Wpf.Toolkit.Core.Utilities;
 
 namespace Xceed.Wpf.ListBox
 {
