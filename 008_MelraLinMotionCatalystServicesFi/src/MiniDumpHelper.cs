@@ -115,7 +115,7 @@ public sealed class MiniDumpHelper
         // GB is free on the drive.
         const double thresholdPercentOfSpaceUsed = 0.1;
 
-        decimal deleteUntilFreeBytesOnDriveReaches = FileSystemCleaningUtils.GigabytesToBytes(1);
+        ulong deleteUntilFreeBytesOnDriveReaches = FileSystemCleaningUtils.GigabytesToBytes(1);
 
         FileSystemCleaningUtils fileSystemCleaningUtils = new(
             new FileDeleteHelper(PendingDirectoriesListFilePath, PendingFilesListFilePath));

@@ -16,6 +16,7 @@ using MelraLin.MotionCatalyst.DomainModel.Entities.Videos;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces.FileStorage;
 using MelraLin.Utils.Extensions;
+using static MelraLin.Utils.NetFx.Extensions.StringExtensions;
 using MelraLin.Utils.Profiling;
 using MotionCatalyst.Logging;
 using MelraLin.MotionCatalyst.Services.Files.FileStorage;

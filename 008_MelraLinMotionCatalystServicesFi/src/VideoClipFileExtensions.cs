@@ -1,6 +1,7 @@
 using MelraLin.MotionCatalyst.DomainModel.Entities.Videos;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
+using MotionCatalyst.Logging;
 
 namespace MelraLin.MotionCatalyst.Services.Files;
 

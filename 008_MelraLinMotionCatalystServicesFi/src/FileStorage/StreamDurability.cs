@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using MotionCatalyst.Logging;
 
 namespace MelraLin.MotionCatalyst.Services.Files.FileStorage;
 
@@ -42,7 +43,7 @@ public static partial class StreamDurability
     /// Moves <paramref name="source"/> over <paramref name="destination"/> (overwriting it),
     /// then forces the file's data to physical disk.
     /// </summary>
-    public static void MoveAndFlushToDisk(FileInfo source, FileInfo destination)
+    public static void MoveAndFlushToDisk(this FileInfo source, FileInfo destination)
         => MoveAndFlushToDisk(source, destination, OpenForFlush);
 
     /// <summary>

@@ -10,7 +10,7 @@ public static class ProcessExtensions
 	/// Process.Start can return null without throwing. This turns that case into an exception that
 	/// carries the start info, so callers never get a null process.
 	/// </summary>
-	public static Process StartSafe(ProcessStartInfo startInfo)
+	public static Process StartSafe(this ProcessStartInfo startInfo)
 	{
 		var process = Process.Start(startInfo);
 		return process ?? throw new ProcessStartException(startInfo);

@@ -6,6 +6,8 @@ using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate;
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.MotionCatalyst.Services.Files.FileStorage.LegacyDeserializers;
+using ForcePlateDataChannels = MelraLin.Collect.Core.ForcePlate.ForcePlateDataChannels;
+using ForcePlateDataVersion = MelraLin.Collect.Core.ForcePlate.ForcePlateDataVersion;
 
 using MotionCatalyst.Logging;
 
@@ -41,8 +43,8 @@ public sealed class ForcePlateDataSerializer : IDisposable
     private static readonly Dictionary<ForcePlateDataChannels.V1, int> ChannelV1ToSerializedChannelIndex =
          new()
          {
-             { ForcePlateDataChannels.V1.Unused0, 0 },
-             { ForcePlateDataChannels.V1.Unused1, 1 },
+             { ForcePlateDataChannels.V1.Reserved, 0 },
+             { ForcePlateDataChannels.V1.Reserved2, 1 },
              { ForcePlateDataChannels.V1.BackLeftZ, 2 },
              { ForcePlateDataChannels.V1.BackRightZ, 3 },
              { ForcePlateDataChannels.V1.FrontLeftZ, 4 },
@@ -50,7 +52,7 @@ public sealed class ForcePlateDataSerializer : IDisposable
              { ForcePlateDataChannels.V1.FrontX, 6 },
              { ForcePlateDataChannels.V1.BackX, 7 },
              { ForcePlateDataChannels.V1.MiddleY, 8 },
-             { ForcePlateDataChannels.V1.Unused9, 9 }
+             { ForcePlateDataChannels.V1.Reserved3, 9 }
          };
 
     /// <summary>
@@ -252,14 +254,14 @@ public sealed class ForcePlateDataSerializer : IDisposable
         switch (fpData.Version)
         {
             // Both V1 classifications serialize through the same fixed-channel path.
-            case ForcePlateDataVersion.Version1_1_4_Valid:
+            case ForcePlateDataVersion.V1:
 #pragma warning disable CS0612 // Type or member is obsolete -> Just trying to classify with this enum.
-            case ForcePlateDataVersion.Version1_unknown:
+            case ForcePlateDataVersion.V0:
 #pragma warning restore CS0612
                 {
                     return ConvertToSerializationDataFromV1OrOlder(fpData.GetFrames(), fpData.Version, fpData.ForcePlateType, fpData.RotationCcw);
                 }
-            case ForcePlateDataVersion.Version2_One_Continuous_Stream_Of_Data:
+            case ForcePlateDataVersion.V2:
                 {
                     var frames = GetSerializationFramesV2(fpData.GetFrames()).ToList();
 
@@ -327,9 +329,9 @@ public sealed class ForcePlateDataSerializer : IDisposable
         return new ForcePlateSerializationData(
             frames.Count,
             (int)forcePlateDeviceType,
-            timeInterval: 0,
+            personWeight: 0,
             0,
-            (int)ForcePlateDataVersion.Version2_One_Continuous_Stream_Of_Data,
+            (int)ForcePlateDataVersion.V2,
             (int)rotationCcw.Degrees,
             samples,
             1
@@ -377,7 +379,7 @@ public sealed class ForcePlateDataSerializer : IDisposable
         return new ForcePlateSerializationData(
             rawForceSamples.Count,
             (int)forcePlateType,
-            timeInterval: 0,
+            personWeight: 0,
             unit: KilogramUnitEnumValue,
             (int)version,
             (int)rotationCcw.Degrees,
@@ -462,12 +464,12 @@ public sealed class ForcePlateDataSerializer : IDisposable
     {
         // Legacy files hold no rotation, so it is always 0.
         var rotationCcw = 0.Degrees();
-        var forcePlateType = data.ForcePlateType;
+        var forcePlateType = (ForcePlateDeviceType)data.ForcePlateType;
 
         List<RawForceSample> rawForceSamples = [];
         if (data.ChannelData != null)
         {
-            // Per-channel time series are combined into frames by time. With the Ignore strategy,
+            // Per-channel time series are combined into frames by time. With the Skip strategy,
             // incomplete frames are left to the muxer. A null ChannelData yields an empty
             // recording.
             SamplingMuxing.MultiChannelFrameMuxer<TimeSample<float>> muxer = new();
@@ -476,7 +478,7 @@ public sealed class ForcePlateDataSerializer : IDisposable
                 muxer.EnqueueChannelSamples(channelKeyValue.Key, channelKeyValue.Value.Select(dataInfo => new TimeSample<float>(dataInfo.Time, (float)dataInfo.Value)));
             }
 
-            var frames = muxer.Mux(missingFrameMuxStrategy: SamplingMuxing.MissingFrameMuxStrategy.Ignore);
+            var frames = muxer.Mux(missingFrameStrategy: SamplingMuxing.MissingFrameMuxStrategy.Skip);
             var rawForceFrames = frames.Select(s => new RawForceSample(
                     [.. s.ChannelIndices],
                     [.. s.ChannelSamples.Select(v => v.Data)],
@@ -489,6 +491,6 @@ public sealed class ForcePlateDataSerializer : IDisposable
 
         // Legacy recordings are always classified as Version1_unknown, so re-saving them writes
         // that version value.
-        return new ForceData(ForcePlateDataVersion.Version1_unknown, forcePlateType, rotationCcw, rawForceSamples);
+        return new ForceData(ForcePlateDataVersion.V0, forcePlateType, rotationCcw, rawForceSamples);
     }
 }

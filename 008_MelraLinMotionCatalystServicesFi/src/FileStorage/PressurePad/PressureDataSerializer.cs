@@ -6,6 +6,7 @@ using MelraLin.Utils.Profiling;
 using ProtoBuf;
 using System.Runtime.Serialization;
 using MelraLin.MotionCatalyst.DomainModel.Types;
+using MotionCatalyst.Logging;
 using UnitsNet.Units;
 
 namespace MelraLin.MotionCatalyst.Services.Files.FileStorage.PressurePad;
@@ -329,7 +330,7 @@ public static class PressureDataSerializer
         }
         
         var filterConfig = new PressureFilterConfig(
-            new PressureNoiseFilterConfig(loadData.FilterType, loadData.FilterParameters!));
+            new PressureNoiseFilterConfig((PressureNoiseFilterTypeEnum)loadData.FilterType, loadData.FilterParameters!));
         
         var data = new PressureData(
             samples,

@@ -22,7 +22,7 @@ public static class PressureDataSerializerConverter
     var list = new List<Func<PressureSample, PressureSample>>();
 
     // Order matters: delegates combined with + run in the order added, so for version 2 only the
-    // unit fix runs, and for versions 0 and 1 the Configurable-pad rewrite runs before the
+    // unit fix runs, and for versions 0 and 1 the BrisaVo-pad rewrite runs before the
     // left-handed flip.
     V2UnitFix(serializationVersion, list);
     V1BrisaVoUnitAndScaleCorrection(pressurePadIdentifier, serializationVersion, list);
@@ -63,8 +63,8 @@ public static class PressureDataSerializerConverter
     List<Func<PressureSample, PressureSample>> converters)
   {
     // A null identifier skips this correction rather than throwing. Versions 0 and 1 from
-    // Configurable pads are rewritten to psi with a fixed scale of 200.
-    if (pressurePadIdentifier != null && pressurePadIdentifier.Type == PressurePadDeviceType.Configurable &&
+    // BrisaVo pads are rewritten to psi with a fixed scale of 200.
+    if (pressurePadIdentifier != null && pressurePadIdentifier.Type == PressurePadDeviceType.BrisaVo &&
         serializationVersion < 2)
     {
       // Builds a new sample, so this result reaches the caller only when it is the last converter
