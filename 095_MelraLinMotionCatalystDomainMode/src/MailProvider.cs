@@ -10,6 +10,10 @@ namespace MelraLin.MotionCatalyst.DomainModel
         Gmail,
         Aol,
         Manual,
-        Office365
+        Office365,
+        /// <summary>
+        /// The mail application set up on the computer; needs no account details.
+        /// </summary>
+        AppDefault
     }
 }

@@ -1,15 +1,12 @@
 using System.Xml.Serialization;
-using MelraLin.Collect.Core.Stations;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.Calibration;
-using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.StationView;
 using MelraLin.MotionCatalyst.DomainModel.Protocol;
 using MelraLin.MotionCatalyst.DomainModel.Video;
-using MelraLin.MotionCatalyst.DomainModel.Video.Views;
 using TelnoRen.Collect.HardwareVersions;
 
-namespace MotionCatalyst.Settings;
+namespace MotionCatalyst.Settings.Program;
 
 public sealed class PressureDistributionSettings
 {
@@ -84,8 +81,8 @@ public class PressurePadSettings : DeviceSettings, IEquatable<PressurePadIdentif
         get => this;
         set
         {
-            // A null identifier clears IdentifierInternal and resets the type to Unknown.
-            DeviceType = value?.Type ?? PressurePadDeviceType.Unknown;
+            // A null identifier clears IdentifierInternal and resets the type to Undefined.
+            DeviceType = value?.Type ?? PressurePadDeviceType.Undefined;
             IdentifierInternal = value?.Identifier;
         }
     }

@@ -7,5 +7,8 @@ namespace MotionCatalyst.Settings
 	/// </summary>
 	public sealed class SettingsFileDeserializationException : Exception
 	{
+		public SettingsFileDeserializationException(string message) : base(message)
+		{
+		}
 	}
 }

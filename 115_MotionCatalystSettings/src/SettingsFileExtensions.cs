@@ -1,6 +1,5 @@
 using MotionCatalyst.Settings;
 using MotionCatalyst.Settings.ExpressionUtil;
-using TelnoRen.Utilities.FileIO.Settings;
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;

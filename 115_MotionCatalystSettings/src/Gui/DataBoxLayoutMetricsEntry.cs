@@ -5,7 +5,7 @@ using TelnoRen.Utilities;
 namespace MotionCatalyst.Settings.Gui;
 
 /// <summary>
-/// Metrics starts as an empty list. If it is set to null, Equals will depend on EqualsAll's null
+/// Metrics starts as an empty list. If it is set to null, Equals will depend on NullRespectingSequenceEqual's null
 /// handling.
 /// </summary>
 public sealed class DataBoxLayoutMetricsEntry : IEquatable<DataBoxLayoutMetricsEntry>
@@ -25,7 +25,7 @@ public sealed class DataBoxLayoutMetricsEntry : IEquatable<DataBoxLayoutMetricsE
             return false;
         }
 
-        return Activity == other.Activity && Metrics.EqualsAll(other.Metrics);
+        return Activity == other.Activity && Metrics.NullRespectingSequenceEqual(other.Metrics);
     }
 
     public override bool Equals(object obj)

@@ -41,7 +41,7 @@ public sealed class DataBoxLayoutPreferencesEntry : IEquatable<DataBoxLayoutPref
         }
 
         return SelectedSubView == other.SelectedSubView && SelectedMetricsCardsLayout == other.SelectedMetricsCardsLayout &&
-               SelectedMetrics.EqualsAll(other.SelectedMetrics) && SelectedFilters.EqualsAll(other.SelectedFilters);
+               SelectedMetrics.NullRespectingSequenceEqual(other.SelectedMetrics) && SelectedFilters.NullRespectingSequenceEqual(other.SelectedFilters);
     }
 
     public override bool Equals(object obj)

@@ -7,7 +7,7 @@ namespace MotionCatalyst.Settings.Gui
         /// </summary>
         Undefined,
         SingleSwing, //Data centric view of a single swing
-        CompareTwoSwings, //Data centric, all data, specifically setup for comparing the data of two swings (same horizontal space, etc.)
+        Compare, //Data centric, all data, specifically setup for comparing the data of two swings (same horizontal space, etc.)
         DataCentric,
         Overlay,
         Detailed

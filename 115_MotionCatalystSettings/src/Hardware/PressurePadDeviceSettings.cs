@@ -42,7 +42,7 @@ public sealed class PressurePadDeviceSettings : IEquatable<PressurePadIdentifier
     {
         SampleRate = 100;
         CustomFilterValueNoise = new AreaNoiseFilter2DParameters();
-        CustomFilterTypeNoise = PressureNoiseFilterTypeEnum.Area2DFilter;
+        CustomFilterTypeNoise = PressureNoiseFilterTypeEnum.AreaNoiseFilter2D;
         UseCustomFilterNoise = false;
         UseCalibration = true;
         UseInstalledTransformation = true;

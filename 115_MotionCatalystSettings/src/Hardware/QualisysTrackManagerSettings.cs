@@ -1,6 +1,5 @@
 using MotionCatalyst.Logging;
 using TelnoRen.Utilities.Crypto;
-using MelraLin.DomainModel.Collect.QualisysTrackManager;
 
 namespace MotionCatalyst.Settings.Hardware;
 

@@ -53,7 +53,7 @@ namespace MotionCatalyst.Settings.Program
 		/// <summary>
 		/// Compares with a zero tolerance, so the two angles must match exactly.
 		/// </summary>
-		public bool Equals(Angle other) => LinearQuantityExtensions.Equals(Value, other, Angle.Zero);
+		public bool Equals(Angle other) => Value.Equals(other, Angle.Zero);
 
 		public override string ToString() => Value.ToString();
 

@@ -1,6 +1,7 @@
 using MelraLin.Collect.Core.Video;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.MotionCatalyst.DomainModel.Video;
+using CameraAngleEnum = MelraLin.MotionCatalyst.DomainModel.Video.CameraAngleEnum;
 using MotionCatalyst.Settings.Gui;
 using System;
 using System.Collections.Generic;
@@ -39,7 +40,7 @@ namespace MotionCatalyst.Settings.Program
             ViewModeBuffering = ViewMode.SingleSwing;
             WeightShiftDataBox = new WeightShiftDataBoxSettings();
             Layout = new GuiLayout();
-            VideoZoomMode = VideoZoomModeEnum.Zoom;
+            VideoZoomMode = VideoZoomModeEnum.ZoomFit;
             PressureAndStanceStanceDetailsDisplayMode = StanceDetailsDisplayMode.LockToFirstPhase;
             MoCapJointTraceSpanMilliseconds = 1000;
             CaptureStateIndicatorExpanded = true;

@@ -28,8 +28,8 @@ public sealed class MotionCaptureSettings : SettingsFile<MotionCaptureSettings>
         TensorRTUseFP16              = false;
         PersonDetectModelSettings    = new();
         PoseModelSettings            = new();
-        PersonDetectModel            = PersonDetectModelEnum.RTMDet_Tiny;
-        PreprocessingStrategy        = PreprocessingStrategyEnum.None;
+        PersonDetectModel            = PersonDetectModelEnum.Nano;
+        PreprocessingStrategy        = PreprocessingStrategyEnum.Auto;
     }
 
     public int BatchSize { get; set; }

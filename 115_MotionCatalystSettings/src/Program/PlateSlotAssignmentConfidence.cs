@@ -7,6 +7,10 @@ namespace MotionCatalyst.Settings.Program
         /// </summary>
         Full,
         StationOnly,
-        None
+        None,
+        /// <summary>
+        /// Reported for a confidence that was never set; not written to the settings file.
+        /// </summary>
+        Unknown
     }
 }

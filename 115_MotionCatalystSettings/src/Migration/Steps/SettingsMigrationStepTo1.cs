@@ -74,12 +74,12 @@ public sealed class SettingsMigrationStepTo1 : SettingsMigrationStep
                 $"Invalid sensor plate version found [{currentVersion}], changing to [{defaultVersion}]."
             );
 
-            // storedValue null forces the write whatever value is currently stored.
+            // currentVersion differs from defaultVersion here, so the default comparison always writes.
             settingsModel.Hardware.UpdateAndSaveIfNeeded(
                 h => h.SensorPlateVersion,
                 defaultVersion,
                 // Whatever value might be stored, overwrite it
-                storedValue: null
+                comparer: null
             );
 
             // Log the fix
