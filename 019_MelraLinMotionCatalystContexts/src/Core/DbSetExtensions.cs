@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Linq.Expressions;
 using System.Reflection;
 using Microsoft.EntityFrameworkCore;
-using MelraLin.MotionCatalyst.DomainModel.Entities.LookupValues;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Students;
 
 namespace MelraLin.MotionCatalyst.Contexts.Core

@@ -1,7 +1,6 @@
 using System.Data.Common;
 using System.Linq;
 using System.Threading.Tasks;
-using MelraLin.MotionCatalyst.Contexts.EntityFramework;
 using MelraLin.MotionCatalyst.Contexts.Exceptions;
 using MelraLin.MotionCatalyst.Contexts.Persistence.Migrations;
 using MelraLin.MotionCatalyst.DomainModel;
@@ -306,7 +305,7 @@ namespace MelraLin.MotionCatalyst.Contexts.Persistence
 		/// Runs the legacy ADO.NET schema + EF migrations on an existing database file.
 		/// </summary>
 		/// <returns>True when orphaned-row cleanup was skipped because the database was locked.</returns>
-		public async Task<bool> VerifyDatabaseAsync(string dataSource, string filepath, TimeSpan? timeout)
+		public async Task<bool> VerifyDatabaseAsync(string dataSource, string filepath, TimeSpan? timeout = null)
 		{
 			if (!File.Exists(filepath))
 			{

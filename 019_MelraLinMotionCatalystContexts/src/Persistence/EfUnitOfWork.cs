@@ -245,7 +245,7 @@ public sealed class EfUnitOfWork : IUnitOfWork
     /// <param name="work">Synchronous work to execute</param>
     /// <param name="flushAction">Controls when SaveChanges is called</param>
     /// <param name="txIsolationLevel">Transaction isolation level</param>
-    public void Do(Action<IScDbContext> work, SessionFlushAction flushAction = SessionFlushAction.SaveOnSaveChangesTransaction, IsolationLevel txIsolationLevel = IsolationLevel.Unspecified)
+    public void Do(Action<IScDbContext> work, SessionFlushAction flushAction = SessionFlushAction.Auto, IsolationLevel txIsolationLevel = IsolationLevel.Unspecified)
     {
         // The original delegate is passed alongside the wrapper so the open-write registry records
         // the caller's own delegate rather than this adapter.
@@ -256,7 +256,7 @@ public sealed class EfUnitOfWork : IUnitOfWork
         }, flushAction, txIsolationLevel, true, work);
     }
 
-    public T Do<T>(Func<IScDbContext, T> work, SessionFlushAction flushAction = SessionFlushAction.SaveOnSaveChangesTransaction, IsolationLevel txIsolationLevel = IsolationLevel.Unspecified)
+    public T Do<T>(Func<IScDbContext, T> work, SessionFlushAction flushAction = SessionFlushAction.Auto, IsolationLevel txIsolationLevel = IsolationLevel.Unspecified)
     {
         return ExecuteSync(work, flushAction, txIsolationLevel, true, work);
     }
@@ -270,7 +270,7 @@ public sealed class EfUnitOfWork : IUnitOfWork
     {
         // Read-only work never begins a transaction and never saves. Nested inside a write, it
         // still joins that write's context.
-        return ExecuteSync(work, SessionFlushAction.NoFlushChangeTracker, IsolationLevel.Unspecified, false, work);
+        return ExecuteSync(work, SessionFlushAction.Never, IsolationLevel.Unspecified, false, work);
     }
 
     #endregion
@@ -282,12 +282,12 @@ public sealed class EfUnitOfWork : IUnitOfWork
     /// If called within an existing DoAsync/Do, joins that execution context.
     /// If controlled by app lifetime scope, also raises lifetime events.
     /// </summary>
-    public Task<T> DoAsync<T>(Func<IScDbContext, Task<T>> work, SessionFlushAction flushAction = SessionFlushAction.SaveOnSaveChangesTransaction, IsolationLevel txIsolationLevel = IsolationLevel.Unspecified)
+    public Task<T> DoAsync<T>(Func<IScDbContext, Task<T>> work, SessionFlushAction flushAction = SessionFlushAction.Auto, IsolationLevel txIsolationLevel = IsolationLevel.Unspecified)
     {
         return ExecuteAsync(work, flushAction, txIsolationLevel, true, work);
     }
 
-    public async Task<T> DoAsync<T>(Func<IScDbContext, T> work, SessionFlushAction flushAction = SessionFlushAction.SaveOnSaveChangesTransaction, IsolationLevel txIsolationLevel = IsolationLevel.Unspecified)
+    public async Task<T> DoAsync<T>(Func<IScDbContext, T> work, SessionFlushAction flushAction = SessionFlushAction.Auto, IsolationLevel txIsolationLevel = IsolationLevel.Unspecified)
     {
         return await ExecuteAsync(
             ctx => Task.FromResult(work(ctx)),
@@ -297,7 +297,7 @@ public sealed class EfUnitOfWork : IUnitOfWork
             work).ConfigureAwait(false);
     }
 
-    public Task DoAsync(Func<IScDbContext, Task> work, SessionFlushAction flushAction = SessionFlushAction.SaveOnSaveChangesTransaction, IsolationLevel txIsolationLevel = IsolationLevel.Unspecified)
+    public Task DoAsync(Func<IScDbContext, Task> work, SessionFlushAction flushAction = SessionFlushAction.Auto, IsolationLevel txIsolationLevel = IsolationLevel.Unspecified)
     {
         return ExecuteAsync(async ctx =>
         {
@@ -306,7 +306,7 @@ public sealed class EfUnitOfWork : IUnitOfWork
         }, flushAction, txIsolationLevel, true, work);
     }
 
-    public Task DoAsync(Action<IScDbContext> work, SessionFlushAction flushAction = SessionFlushAction.SaveOnSaveChangesTransaction, IsolationLevel txIsolationLevel = IsolationLevel.Unspecified)
+    public Task DoAsync(Action<IScDbContext> work, SessionFlushAction flushAction = SessionFlushAction.Auto, IsolationLevel txIsolationLevel = IsolationLevel.Unspecified)
     {
         return ExecuteAsync(ctx =>
         {
@@ -328,7 +328,7 @@ public sealed class EfUnitOfWork : IUnitOfWork
     {
         return ExecuteAsync(
             ctx => Task.FromResult(work(ctx)),
-            SessionFlushAction.NoFlushChangeTracker,
+            SessionFlushAction.Never,
             IsolationLevel.Unspecified,
             false,
             work);
@@ -559,7 +559,7 @@ public sealed class EfUnitOfWork : IUnitOfWork
                     using var transaction = context.Database.BeginTransaction(NormalizeSqliteIsolationLevel(isolation));
                     openWrite.Held();
                     result = InvokeWork(ambient, context, work);
-                    if (flushAction == SessionFlushAction.SaveOnSaveChangesTransaction)
+                    if (flushAction == SessionFlushAction.Auto)
                         context.SaveChanges();
                     transaction.Commit();
                     committed = true;
@@ -590,7 +590,7 @@ public sealed class EfUnitOfWork : IUnitOfWork
             try
             {
                 result = InvokeWork(ambient, context, work);
-                if (flushAction == SessionFlushAction.SaveOnSaveChangesTransaction)
+                if (flushAction == SessionFlushAction.Auto)
                     context.SaveChanges();
                 // A nested call without its own transaction leaves the deferred deletions buffered
                 // for the outer call that owns the commit to replay or discard.
@@ -689,7 +689,7 @@ public sealed class EfUnitOfWork : IUnitOfWork
                 try
                 {
                     result = await InvokeWorkAsync(ambient, context, work).ConfigureAwait(false);
-                    if (flushAction == SessionFlushAction.SaveOnSaveChangesTransaction)
+                    if (flushAction == SessionFlushAction.Auto)
                         await context.SaveChangesAsync().ConfigureAwait(false);
                     await transaction.CommitAsync().ConfigureAwait(false);
                     committed = true;
@@ -718,7 +718,7 @@ public sealed class EfUnitOfWork : IUnitOfWork
             try
             {
                 var result = await InvokeWorkAsync(ambient, context, work).ConfigureAwait(false);
-                if (flushAction == SessionFlushAction.SaveOnSaveChangesTransaction)
+                if (flushAction == SessionFlushAction.Auto)
                     await context.SaveChangesAsync().ConfigureAwait(false);
                 if (ownsCommitBoundary)
                     ReplayPendingFileDeletions(context);

@@ -3,6 +3,7 @@ using MelraLin.Utils.Types.Extensions;
 using System.Collections.Generic;
 using System.Linq;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using MelraLin.Utils.Math;
 using MotionCatalyst.Logging;
 

@@ -95,8 +95,8 @@ namespace MelraLin.MotionCatalyst.Contexts.Persistence.Migrations
                         hasForcePlate = true;
                     }
 
-                    //DLR has been verified to have gyro sensors
-                    var forcePlateDeviceType = ForcePlateDeviceType.DLRWithGyro;
+                    // Set from each ForcePlateData row's ForcePlateType below
+                    var forcePlateDeviceType = ForcePlateDeviceType.None;
 
                     var forceSamples = new List<RawForceSample>();
                     if(hasForcePlate == true) {
@@ -146,11 +146,11 @@ namespace MelraLin.MotionCatalyst.Contexts.Persistence.Migrations
                             table_ForceChannels.Dispose();
 
                             //Emit and convert
-                            var forceFrame = muxer.Mux(MissingFrameMuxStrategy.UseLastValue);
+                            var forceFrame = muxer.Mux(MissingFrameMuxStrategy.DuplicatePrevious);
                             var converted = forceFrame.Select(s => new RawForceSample(s.ChannelIndices.ToArray(), s.ChannelSamples.Select(v => v.Data).ToArray(), s.Time));
                             forceSamples.AddRange(converted);
                         }
-                        var forceData = new ForceData(ForcePlateDataVersion.DLRForcePlate, forcePlateDeviceType, aimAngle, forceSamples);
+                        var forceData = new ForceData(MelraLin.Collect.Core.ForcePlate.ForcePlateDataVersion.V0, forcePlateDeviceType, aimAngle, forceSamples);
 
                         //Save our processed force data
                         using var table_VideoClips = DB.GetDataTable("SELECT VideoFilePath FROM VideoClip WHERE HardwareDataID =" + hardwareKey + " AND IsPrimaryClip=1");

@@ -225,7 +225,7 @@ set ThumbnailFilename = replace(replace(ThumbnailFilename, '/', '\'), '{sqlPath}
 
         private void MoveDatabaseFilesAndDirs(DirectoryInfo dbDir, DirectoryInfo newDbDir)
         {
-            _migrationService.MoveFiles(dbDir, newDbDir, "*.s3db");
+            _migrationService.MoveFiles(dbDir, newDbDir, "*.s3db", false);
             _migrationService.MoveDirectoryContents(dbDir.Subdir("golfers"), newDbDir.Subdir("golfers"));
             _migrationService.MoveDirectoryContents(dbDir.Subdir("Lessons"), newDbDir.Subdir("Lessons"));
             _migrationService.MoveDirectoryContents(dbDir.Subdir("imports"), newDbDir.Subdir("imports"));

@@ -1,4 +1,3 @@
-using MelraLin.Collect.Core.ProgressEvents;
 using MelraLin.Utils.Extensions;
 using TelnoRen.Installation.Info;
 

@@ -1,5 +1,3 @@
-using MelraLin.Data;
-
 namespace MelraLin.MotionCatalyst.Contexts.Persistence.Migrations;
 
 internal sealed class MigrationStepTo76(NativeDB db) : MigrationSimpleStep(db, 75, Sql)

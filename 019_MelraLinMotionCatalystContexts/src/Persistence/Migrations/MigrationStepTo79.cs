@@ -1,5 +1,3 @@
-using MelraLin.Data;
-
 namespace MelraLin.MotionCatalyst.Contexts.Persistence.Migrations;
 
 /// <summary>
