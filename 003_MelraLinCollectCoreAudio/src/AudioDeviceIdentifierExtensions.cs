@@ -20,7 +20,7 @@ internal static class AudioDeviceIdentifierExtensions
         {
             case AudioDeviceTypeEnum.DirectSound: deviceGuid = new Guid(identifier.Identifier); 
                 break;
-            case AudioDeviceTypeEnum.Wasapi:
+            case AudioDeviceTypeEnum.CoreAudio:
                 using (var deviceEnumerator = ComReleaserFactory.Create((Vanara.PInvoke.CoreAudio.IMMDeviceEnumerator)new Vanara.PInvoke.CoreAudio.MMDeviceEnumerator()))
                 {
                     var device = (Vanara.PInvoke.CoreAudio.IMMDevice?)deviceEnumerator.Item.GetDevice(identifier.Identifier);

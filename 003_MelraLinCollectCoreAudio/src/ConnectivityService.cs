@@ -15,7 +15,7 @@ namespace MelraLin.Collect.CoreAudio;
 
 public sealed partial class ConnectivityService : IHardwareSystemConnectivityService<AudioDeviceTypeEnum, AudioDeviceIdentifier, AudioDeviceAddress>, IDisposable, Vanara.PInvoke.CoreAudio.IMMNotificationClient
 {
-    private const AudioDeviceTypeEnum Type = AudioDeviceTypeEnum.Wasapi;
+    private const AudioDeviceTypeEnum Type = AudioDeviceTypeEnum.CoreAudio;
     /// <summary>
     /// HRESULT for a service that does not exist, raised when the Windows Audio service is
     /// unavailable.
@@ -37,7 +37,7 @@ public sealed partial class ConnectivityService : IHardwareSystemConnectivitySer
 
     public IObservableList<AudioDeviceIdentifier> Devices { get; }
 
-    public AudioDeviceTypeEnum[] Types { get; } = [AudioDeviceTypeEnum.Wasapi];
+    public AudioDeviceTypeEnum[] Types { get; } = [AudioDeviceTypeEnum.CoreAudio];
 
     /// <summary>
     /// Finds the NAudio endpoint whose endpoint GUID equals a DirectSound id, ignoring case;
@@ -219,7 +219,7 @@ public sealed partial class ConnectivityService : IHardwareSystemConnectivitySer
         _devices.Edit(l =>
         {
             // AddIfNotExists keeps repeated Active notifications from adding duplicates.
-            l.AddIfNotExists([ToIdentifier(AudioDeviceTypeEnum.Wasapi, deviceId)]);
+            l.AddIfNotExists([ToIdentifier(AudioDeviceTypeEnum.CoreAudio, deviceId)]);
         });
     }
 
@@ -228,7 +228,7 @@ public sealed partial class ConnectivityService : IHardwareSystemConnectivitySer
     /// </summary>
     public Vanara.PInvoke.HRESULT OnDeviceRemoved(string deviceId)
     {
-        _devices.Remove(ToIdentifier(AudioDeviceTypeEnum.Wasapi, deviceId));
+        _devices.Remove(ToIdentifier(AudioDeviceTypeEnum.CoreAudio, deviceId));
         return HRESULT.S_OK;
     }
 
@@ -279,7 +279,7 @@ public sealed partial class ConnectivityService : IHardwareSystemConnectivitySer
                 var id = deviceId?.ToString();
                 if (id is not null)
                 {
-                    devices.Add(ToIdentifier(AudioDeviceTypeEnum.Wasapi, id));
+                    devices.Add(ToIdentifier(AudioDeviceTypeEnum.CoreAudio, id));
                 }
             }
 

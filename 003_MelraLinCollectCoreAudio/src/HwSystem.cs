@@ -3,7 +3,6 @@ using MelraLin.Collect.Core.Audio;
 using MelraLin.Utils.Rx;
 using MelraLin.Utils.Types.Extensions;
 using MelraLin.MotionCatalyst.DomainModel;
-using MelraLin.MotionCatalyst.DomainModel.Collect;
 using ReactiveUI;
 using TelnoRen.Utilities.Time;
 
@@ -27,7 +26,7 @@ public sealed class HwSystem :
     /// Uses the dummy initializer, so availability depends only on its Initialized value.
     /// </summary>
     public IHardwareSystemInitializer Initializer { get; } = new HardwareSystemInitializerDummy();
-    public AudioDeviceTypeEnum[] Types { get; } = [AudioDeviceTypeEnum.Wasapi];
+    public AudioDeviceTypeEnum[] Types { get; } = [AudioDeviceTypeEnum.CoreAudio];
 
     public HwSystem(ISchedulers schedulers, IPrecisionClockFactory clockFactory)
     {

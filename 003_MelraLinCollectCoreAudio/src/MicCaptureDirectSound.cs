@@ -46,7 +46,7 @@ public sealed class MicCaptureDirectSound : IAudioDeviceStreamer, IDisposable
         _clockFactory = clockFactory;
         Address = address;
 
-        if (identifier.Type != AudioDeviceTypeEnum.DirectSound && identifier.Type != AudioDeviceTypeEnum.Wasapi)
+        if (identifier.Type != AudioDeviceTypeEnum.DirectSound && identifier.Type != AudioDeviceTypeEnum.CoreAudio)
         {
             throw new ArgumentException("Audio device not supported");
         }

@@ -28,7 +28,7 @@ internal sealed class MicCaptureDirectSoundAcquisitionScope : IDisposable
     private readonly IPrecisionClockFactory _clockFactory;
     private readonly IDisposable _tickSub;
 
-    private readonly Lock _syncLock = new();
+    private readonly System.Threading.Lock _syncLock = new();
     private IPrecisionClock? _clock;
     private volatile bool _isDisposed;
     private bool _isFirstTick = true;
@@ -137,7 +137,7 @@ internal sealed class MicCaptureDirectSoundAcquisitionScope : IDisposable
                 {
                     // The clock starts on the first tick rather than in the constructor, so
                     // timestamps count from the first timer callback.
-                    _clock = _clockFactory.CreateClock(startAtCreation: true);
+                    _clock = _clockFactory.CreateClock(true);
                 }
 
                 _lastSampleTime = _clock.GetTimeSpan();

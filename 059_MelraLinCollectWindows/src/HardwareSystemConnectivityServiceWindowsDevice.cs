@@ -1,5 +1,6 @@
 using System;
 using System.Reactive;
+using System.Reactive.Linq;
 using DynamicData;
 using MelraLin.Collect.Core;
 using MelraLin.Win32.DeviceManagement;

@@ -6,5 +6,10 @@ namespace MelraLin.Video.Core;
 public enum VideoPlayerMode
 {
 	Main,
-	Preview
+	Preview,
+	// Modes the player owners pass: live continuous view, playback of a source, a take file, the default player.
+	Continues,
+	Playback,
+	TakeFile,
+	Player
 }

@@ -15,6 +15,21 @@ public sealed class PresentationMapper
 	public bool IsFrameDoubling => _isFrameDoubling;
 	public int FrameCount => _frameCount;
 
+	/// <summary>
+	/// The frame rate gives the source frame duration, rounded to whole ticks (25/1 gives 400,000
+	/// ticks); with frame doubling each source frame is shown as two output frames of half that
+	/// duration. A rate without a positive numerator and denominator gives zero durations.
+	/// </summary>
+	public PresentationMapper(Rational frameRate, int frameCount, bool isFrameDoubling)
+	{
+		_sourceFrameDuration = frameRate.Numerator > 0 && frameRate.Denominator > 0
+			? TimeSpan.FromTicks((TimeSpan.TicksPerSecond * frameRate.Denominator + frameRate.Numerator / 2) / frameRate.Numerator)
+			: TimeSpan.Zero;
+		_outputFrameDuration = isFrameDoubling ? TimeSpan.FromTicks(_sourceFrameDuration.Ticks / 2) : _sourceFrameDuration;
+		_isFrameDoubling = isFrameDoubling;
+		_frameCount = frameCount;
+	}
+
 	public void MapToSourceFrame(TimeSpan presentationTime, out int sourceFrameIndex, out int fieldParity)
 	{
 		if (_outputFrameDuration.Ticks <= 0)

@@ -40,7 +40,7 @@ internal sealed class VideoPlayerSettingsFromVideoSource : IVideoPlayerSettings
     public ImageProcessingTransforms? ImageSettingsTransforms => _videoSource.ImageSettingsTransforms;
 
     /// <inheritdoc />
-    public int FrameMultiplier => ImageSettingsTransforms?.DeinterlaceFilter?.OutputMode == VideoDeinterlaceOutputModeEnum.BufferBothFields ? 2 : 1;
+    public int FrameMultiplier => ImageSettingsTransforms?.DeinterlaceFilter?.OutputMode == VideoDeinterlaceOutputModeEnum.DoubleFramerate ? 2 : 1;
 
     /// <inheritdoc />
     public VideoPlayerMode PlayerMode { get; }

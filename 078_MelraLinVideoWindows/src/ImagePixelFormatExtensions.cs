@@ -15,12 +15,12 @@ public static class ImagePixelFormatExtensions
     /// </summary>
     private static readonly System.Collections.Generic.Dictionary<System.Windows.Media.PixelFormat, ImagePixelFormatEnum> PixelFormatMapping = new()
     {
-        {System.Windows.Media.PixelFormats.Bgr555, ImagePixelFormatEnum.IMAGE_PIX_FMT_RGB555LE},            
-        {System.Windows.Media.PixelFormats.Bgr565, ImagePixelFormatEnum.IMAGE_PIX_FMT_RGB565LE},
-        {System.Windows.Media.PixelFormats.Rgb24,  ImagePixelFormatEnum.IMAGE_PIX_FMT_RGB24},             
-        {System.Windows.Media.PixelFormats.Bgr24, ImagePixelFormatEnum.IMAGE_PIX_FMT_BGR24},
-        {System.Windows.Media.PixelFormats.Bgr32,  ImagePixelFormatEnum.IMAGE_PIX_FMT_BGRX32},   
-        {System.Windows.Media.PixelFormats.Bgra32,  ImagePixelFormatEnum.IMAGE_PIX_FMT_BGRA32},   
+        {System.Windows.Media.PixelFormats.Bgr555, ImagePixelFormatEnum.BGR16_555},            
+        {System.Windows.Media.PixelFormats.Bgr565, ImagePixelFormatEnum.BGR16_565},
+        {System.Windows.Media.PixelFormats.Rgb24,  ImagePixelFormatEnum.RGB24},             
+        {System.Windows.Media.PixelFormats.Bgr24, ImagePixelFormatEnum.BGR24},
+        {System.Windows.Media.PixelFormats.Bgr32,  ImagePixelFormatEnum.BGRX32},   
+        {System.Windows.Media.PixelFormats.Bgra32,  ImagePixelFormatEnum.BGRA32},   
     };
     
     /// <summary>
@@ -30,11 +30,11 @@ public static class ImagePixelFormatExtensions
     private static readonly System.Collections.Generic.Dictionary<PixelFormat, ImagePixelFormatEnum> BitmapPixelFormatMapping =
         new()
         {
-            {PixelFormat.Format16bppRgb555, ImagePixelFormatEnum.IMAGE_PIX_FMT_RGB555},
-            {PixelFormat.Format16bppRgb565, ImagePixelFormatEnum.IMAGE_PIX_FMT_RGB565},
-            {PixelFormat.Format24bppRgb, ImagePixelFormatEnum.IMAGE_PIX_FMT_BGR24},
-            {PixelFormat.Format32bppRgb, ImagePixelFormatEnum.IMAGE_PIX_FMT_BGRX32},
-            {PixelFormat.Format32bppArgb, ImagePixelFormatEnum.IMAGE_PIX_FMT_BGRA32},
+            {PixelFormat.Format16bppRgb555, ImagePixelFormatEnum.RGB16_555},
+            {PixelFormat.Format16bppRgb565, ImagePixelFormatEnum.RGB16_565},
+            {PixelFormat.Format24bppRgb, ImagePixelFormatEnum.BGR24},
+            {PixelFormat.Format32bppRgb, ImagePixelFormatEnum.BGRX32},
+            {PixelFormat.Format32bppArgb, ImagePixelFormatEnum.BGRA32},
         };
     
     /// <summary>
@@ -55,7 +55,7 @@ public static class ImagePixelFormatExtensions
     }
     
     /// <summary>
-    /// Same reverse search over the drawing-library map; the little-endian 555 and 565 pipeline
+    /// Same reverse search over the drawing-library map; the BGR16 555 and 565 pipeline
     /// values have no entry here and throw.
     /// </summary>
     public static PixelFormat GetImagingBitmapPixel(this ImagePixelFormatEnum pixelFormatEnum)

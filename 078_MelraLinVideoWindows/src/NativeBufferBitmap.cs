@@ -30,4 +30,12 @@ public sealed class NativeBufferBitmap : NativeBuffer
     }
 
     public BitmapData BitmapData { get; private set; }
+
+    protected override bool ReleaseHandle()
+    {
+        // Unlocks the bits locked in the constructor and drops this buffer's reference to the bitmap.
+        _bmp.Value.UnlockBits(BitmapData);
+        _bmp.Dispose();
+        return true;
+    }
 }

@@ -37,6 +37,27 @@ public sealed class NativeImageBitmap : NativeImage
     public override int Length => 1;
     public override NativeImageSize Size { get; }
 
+    /// <summary>
+    /// Dispose runs once: the buffer unlocks the bits, then the bitmap reference is dropped.
+    /// </summary>
+    public override void Dispose()
+    {
+        if (_isDisposed)
+        {
+            return;
+        }
+
+        try
+        {
+            _nativeBuffer.Dispose();
+            _bitmap.Dispose();
+        }
+        finally
+        {
+            _isDisposed = true;
+        }
+    }
+
     public override NativeBuffer GetBuffer(int index)
     {
         // Accepts 0 and 1 and returns the single plane for both.

@@ -24,5 +24,35 @@ namespace MelraLin.Utils.Extensions
                 collection.Add(item);
             }
         }
+
+        /// <summary>
+        /// Adds the item unless the collection already holds it (by the collection's Contains).
+        /// </summary>
+        public static void AddIfNotExists<T>(this ICollection<T> collection, T item)
+        {
+            if (collection == null)
+            {
+                throw new ArgumentNullException(nameof(collection));
+            }
+            if (!collection.Contains(item))
+            {
+                collection.Add(item);
+            }
+        }
+
+        /// <summary>
+        /// Adds, in their order, the items the collection does not hold yet.
+        /// </summary>
+        public static void AddIfNotExists<T>(this ICollection<T> collection, IEnumerable<T> items)
+        {
+            if (items == null)
+            {
+                throw new ArgumentNullException(nameof(items));
+            }
+            foreach (T item in items)
+            {
+                collection.AddIfNotExists(item);
+            }
+        }
     }
 }
