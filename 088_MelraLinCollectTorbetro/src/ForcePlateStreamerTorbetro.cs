@@ -14,6 +14,8 @@ using TelnoRen.Utilities;
 using UnitsNet;
 using UnitsNet.NumberExtensions.NumberToFrequency;
 using UnitsNet.Units;
+using ForcePlateDataVersion = MelraLin.Collect.Core.ForcePlate.ForcePlateDataVersion;
+using ForcePlateDataChannels = MelraLin.Collect.Core.ForcePlate.ForcePlateDataChannels;
 
 namespace MelraLin.Collect.Torbetro
 {
@@ -87,7 +89,12 @@ namespace MelraLin.Collect.Torbetro
 
         public bool Measuring => _state.IsInState(ForcePlateDeviceState.Measuring);
 
-        public ZeroLevelMethod ZeroLevelMethod => ZeroLevelMethod.UseValuesFromHardware;
+        /// <summary>
+        /// True once initialized (Stopped or Measuring); Initialize is only allowed otherwise.
+        /// </summary>
+        public bool Ready => _state.State is ForcePlateDeviceState.Stopped or ForcePlateDeviceState.Measuring;
+
+        public ZeroLevelMethod ZeroLevelMethod => ZeroLevelMethod.Normal;
 
         /// <summary>
         /// Disposing an active stream cancels its subscription without firing StopMeasuring, so the
@@ -153,6 +160,8 @@ namespace MelraLin.Collect.Torbetro
                     Array.Empty<RawForceSample>());
             }
         }
+
+        private static List<RawForceSample> CreateNewSamplesList() => new List<RawForceSample>();
 
         /// <summary>
         /// Runs on the scheduler once per buffer window; an empty window is skipped without taking

@@ -18,7 +18,7 @@ namespace MelraLin.Collect.Torbetro;
 /// Extends the behavior of HardwareSystemConnectivityServiceWindowsDevice to support
 /// device-specific initialization, connectivity monitoring, and connectivity updates.
 /// </summary>
-public sealed class HardwareSystemConnectivityServiceTorbetro : HardwareSystemConnectivityServiceWindowsDevice<ForcePlateDeviceType, ForcePlateIdentifier, ForcePlateAddress>, IForcePlateConnectivityService
+public sealed class HardwareSystemConnectivityServiceTorbetro : Windows.HardwareSystemConnectivityServiceWindowsDevice<ForcePlateDeviceType, ForcePlateIdentifier, ForcePlateAddress>, IForcePlateConnectivityService
 {
     private bool _isDisposed;
     private readonly ISchedulers _schedulers;
@@ -31,7 +31,7 @@ public sealed class HardwareSystemConnectivityServiceTorbetro : HardwareSystemCo
     /// specific implementations for Torbetro hardware system connectivity management.
     /// </summary>
     public HardwareSystemConnectivityServiceTorbetro(IWindowsDeviceModel windowsDeviceModel, ISchedulers schedulers)
-        : base(windowsDeviceModel, ForcePlateDeviceType.TorbetroSdk)
+        : base(windowsDeviceModel, ForcePlateDeviceType.Torbetro)
     {
         _schedulers = schedulers;
     }
@@ -50,8 +50,8 @@ public sealed class HardwareSystemConnectivityServiceTorbetro : HardwareSystemCo
         // adds a further subscription feeding the same list.
         IDisposable connectSdkDevices = sdkDevices.Connect()
             .ObserveOn(_schedulers.Default)
-            .OnItemRemoved(v => Log.Collect.Info($$"""Device removed S/N: [{{v.SerialNumber}}], Model Number: {{v.ModelNumber}}, Dimensions: {{v.Dimensions.Millimeters}}, Sampling rate: {{v.SamplingFreq}} Hz, Channels: [{{string.Join(", ", v.ChannelNames)}}]"""))
-            .OnItemAdded(v => Log.Collect.Info($$"""Device added S/N: [{{v.SerialNumber}}], Model Number: {{v.ModelNumber}}, Dimensions: {{v.Dimensions.Millimeters}}, Sampling rate: {{v.SamplingFreq}} Hz, Channels: [{{string.Join(", ", v.ChannelNames)}}]"""))
+            .OnItemRemoved(v => Log.Collect.Info($$"""Device removed S/N: [{{v.SerialNumber}}], Model Number: {{v.ModelNumber}}, Dimensions: {{v.Dimensions}}, Sampling rate: {{v.SamplingFreq}} Hz, Channels: [{{string.Join(", ", v.ChannelNames)}}]"""))
+            .OnItemAdded(v => Log.Collect.Info($$"""Device added S/N: [{{v.SerialNumber}}], Model Number: {{v.ModelNumber}}, Dimensions: {{v.Dimensions}}, Sampling rate: {{v.SamplingFreq}} Hz, Channels: [{{string.Join(", ", v.ChannelNames)}}]"""))
             .Catch((Exception _) =>
             {
                 // After any SDK error the stream is swapped for a single empty change set, so the
@@ -102,7 +102,7 @@ public sealed class HardwareSystemConnectivityServiceTorbetro : HardwareSystemCo
         // Every known plate gets the same address with an empty string, so this only reports
         // whether the identifier is currently in the list.
         return Devices.Items.Contains(identifier)
-            ? new ForcePlateAddress(string.Empty, ForcePlateDeviceType.TorbetroSdk)
+            ? new ForcePlateAddress(string.Empty, ForcePlateDeviceType.Torbetro)
             : null;
     }
 

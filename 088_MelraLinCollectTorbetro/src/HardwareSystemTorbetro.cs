@@ -79,7 +79,7 @@ namespace MelraLin.Collect.Torbetro
 
         public override IHardwareSystemInitializer Initializer { get; }
 
-        public IHardwareSystemStreamerFactory<ForcePlateIdentifier, IForcePlateStreamer> StreamerFactory { get; }
+        public Core.IHardwareSystemStreamerFactory<ForcePlateIdentifier, IForcePlateStreamer> StreamerFactory { get; }
 
         public override void Dispose()
         {

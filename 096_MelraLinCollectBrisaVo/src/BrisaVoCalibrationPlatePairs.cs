@@ -1,5 +1,6 @@
 using System.IO.Compression;
 using MelraLin.Collect.Core.PressurePad.BrisaVo;
+using MotionCatalyst.Logging;
 
 namespace MelraLin.Collect.BrisaVo;
 
@@ -42,6 +43,55 @@ public sealed class BrisaVoCalibrationPlatePairs : IBrisaVoPlatePairs
             Path.Combine(hardwareCalibrationDir.FullName, "BrisaVo")
         );
         _listZipFiles = listZipFiles;
+    }
+
+    /// <summary>
+    /// Reads the pairings from the names of the .mxd files inside the calibration zips. A missing
+    /// folder is an installation without calibration (<see cref="BrisaVoKnownPlatePairs.None"/>); a
+    /// folder or zip that cannot be read leaves the reading incomplete.
+    /// </summary>
+    public BrisaVoKnownPlatePairs GetKnownPairs()
+    {
+        List<FileInfo> zipFiles;
+        try
+        {
+            zipFiles = _listZipFiles(_brisaVoCalibrationDir).ToList();
+        }
+        catch (Exception ex) when (ex is
+            DirectoryNotFoundException or
+            IOException or
+            UnauthorizedAccessException
+        )
+        {
+            if (!_loggedFolderFailure)
+            {
+                _loggedFolderFailure = true;
+                Log.Collect.Info($"Could not list BrisaVo calibrations in {_brisaVoCalibrationDir.FullName}: {ex.Message}");
+            }
+
+            return ex is DirectoryNotFoundException
+                ? BrisaVoKnownPlatePairs.None
+                : BrisaVoKnownPlatePairs.Unknown;
+        }
+
+        var names = new List<string>();
+        var isComplete = true;
+        foreach (var zipFile in zipFiles)
+        {
+            if (!TryReadMxdName(zipFile, out var mxdName, out var error))
+            {
+                isComplete = false;
+                if (_loggedUnreadable.Add(zipFile.FullName))
+                    Log.Collect.Warn(error, $"Could not read BrisaVo calibration {zipFile.FullName}");
+                continue;
+            }
+
+            if (mxdName != null)
+                names.Add(mxdName);
+        }
+
+        var pairs = PairsFromCalibrationFileNames(names);
+        return isComplete ? pairs : new BrisaVoKnownPlatePairs(pairs.Pairs, isComplete: false);
     }
 
     /// <summary>

@@ -33,7 +33,7 @@ public sealed class BrisaVoIdentifierService : IBrisaVoIdentifierService
         // Example: ports "COM3" and "COM4" give the address "COM3|COM4", in input order.
         return new PressurePadAddress(
             string.Join(BrisaVoComPortSeparator, comPorts),
-            TelnoRen.Collect.HardwareVersions.PressurePadDeviceType.BrisaVo_BP
+            TelnoRen.Collect.HardwareVersions.PressurePadDeviceType.BrisaVo
         );
     }
 
@@ -65,7 +65,7 @@ public sealed class BrisaVoIdentifierService : IBrisaVoIdentifierService
     /// </summary>
     public static bool IsPartOfMultiPlate(
         PressurePadIdentifier v
-    ) => BrisaVoFirmwareIdentifierParser.ParseSerialAndFirmwareFromId(v).Version switch
+    ) => BrisaVoFirmwareIdentifierParser.ParseSerialAndFirmwareFromId(v).ProductId switch
     {
         6 or 11 or 12 or 16 or 19 => true,
         _ => false,
@@ -113,6 +113,6 @@ public sealed class BrisaVoIdentifierService : IBrisaVoIdentifierService
         // Version 6 is also one of the multi-plate versions, so every dual BP-4951 also counts as
         // multi-plate.
         var frmwr = BrisaVoFirmwareIdentifierParser.ParseSerialAndFirmwareFromId(v);
-        return frmwr.Version == 6;
+        return frmwr.ProductId == 6;
     }
 }

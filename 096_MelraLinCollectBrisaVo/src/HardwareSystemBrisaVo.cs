@@ -33,7 +33,7 @@ public sealed class HardwareSystemBrisaVo :
         IPrecisionClockFactory clockFactory,
         ISchedulers schedulerProvider,
         IBrisaVoPlatePairs platePairs = null
-    ) : base(TelnoRen.Collect.HardwareVersions.PressurePadDeviceType.BrisaVo_BP)
+    ) : base(TelnoRen.Collect.HardwareVersions.PressurePadDeviceType.BrisaVo)
     {
         ArgumentNullException.ThrowIfNull(windowsDeviceModel);
         ArgumentNullException.ThrowIfNull(clockFactory);
@@ -62,7 +62,7 @@ public sealed class HardwareSystemBrisaVo :
 
     public override IHardwareSystemInitializer Initializer { get; }
 
-    public IHardwareSystemStreamerFactory<
+    public Core.IHardwareSystemStreamerFactory<
         PressurePadIdentifier,
         IPressurePadStreamer
     > StreamerFactory { get; }

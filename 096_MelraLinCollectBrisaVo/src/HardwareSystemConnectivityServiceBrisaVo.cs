@@ -21,7 +21,7 @@ using TelnoRen.Collect.HardwareVersions;
 
 namespace MelraLin.Collect.BrisaVo;
 
-public sealed partial class HardwareSystemConnectivityServiceBrisaVo : HardwareSystemConnectivityServiceWindowsDevice<PressurePadDeviceType, PressurePadIdentifier, PressurePadAddress>, IPressurePadConnectivityService
+public sealed partial class HardwareSystemConnectivityServiceBrisaVo : Windows.HardwareSystemConnectivityServiceWindowsDevice<PressurePadDeviceType, PressurePadIdentifier, PressurePadAddress>, IPressurePadConnectivityService
 {
     private static readonly List<string> UsbDeviceNames = [
         "WizData",
@@ -71,7 +71,7 @@ public sealed partial class HardwareSystemConnectivityServiceBrisaVo : HardwareS
         ISchedulers schedulerProvider,
         IBrisaVoIdentifierService? identifierService,
         Func<DeviceInfo, string?> comPortLookup,
-        IBrisaVoPlatePairs? platePairs = null) : base(windowsDeviceModel, PressurePadDeviceType.USB)
+        IBrisaVoPlatePairs? platePairs = null) : base(windowsDeviceModel, PressurePadDeviceType.BrisaVo)
     {
         ArgumentNullException.ThrowIfNull(comPortLookup);
 
@@ -178,7 +178,7 @@ public sealed partial class HardwareSystemConnectivityServiceBrisaVo : HardwareS
                 return Observable.Return((new VirtualComPortDeviceInfo(deviceInfo, comPort), identifier));
             })
             .RetryWithBackoffStrategy(
-                maxAttempts: IdentifyAttempts,
+                retryCount: IdentifyAttempts,
                 strategy: n => {
                     // The delay is fixed rather than growing; n only counts the attempt in the
                     // log.
@@ -222,7 +222,7 @@ public sealed partial class HardwareSystemConnectivityServiceBrisaVo : HardwareS
             // In the fallback state the pairs read so far are treated as all there is, so the
             // halves that no pair names can still be grouped by firmware.
             if (_pairsFallback)
-                knownPairs = new BrisaVoKnownPlatePairs(knownPairs.Pairs, PairsKnown: true);
+                knownPairs = new BrisaVoKnownPlatePairs(knownPairs.Pairs, isComplete: true);
 
             // At most one rescan is pending; the fallback state polls every 30 seconds instead of
             // every 2.
@@ -270,13 +270,13 @@ public sealed partial class HardwareSystemConnectivityServiceBrisaVo : HardwareS
         var connected = multiPlateIds.Select(SerialOf).ToHashSet();
         var pairs = knownPairs.Pairs
             .Distinct()
-            .Where(p => connected.Contains(p.First) && connected.Contains(p.Second))
+            .Where(p => connected.Contains(p.Left) && connected.Contains(p.Right))
             .ToList();
 
         // A half whose file pairs it with no connected half is not used as evidence, even if it is itself
         // connected.
         var degree = pairs
-            .SelectMany(p => new[] { p.First, p.Second })
+            .SelectMany(p => new[] { p.Left, p.Right })
             .GroupBy(serial => serial)
             .ToDictionary(g => g.Key, g => g.Count());
 
@@ -430,7 +430,7 @@ public sealed partial class HardwareSystemConnectivityServiceBrisaVo : HardwareS
 
     public override PressurePadAddress? TryGetAddress(PressurePadIdentifier identifier)
     {
-        if (identifier is null || identifier.Type != PressurePadDeviceType.USB)
+        if (identifier is null || identifier.Type != PressurePadDeviceType.BrisaVo)
             return null;
 
         // A combined plate pad is not one of the devices; its address is built from the COM ports of its halves.

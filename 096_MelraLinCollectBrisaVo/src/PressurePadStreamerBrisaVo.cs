@@ -31,7 +31,7 @@ public sealed class PressurePadStreamerBrisaVo : PressurePadStreamerBase
         PressurePadAddress deviceAddress,
         IPrecisionClockFactory clockFactory,
         FileInfo driverFile = null)
-        : base(PressurePadDeviceType.Brisavo06)
+        : base(PressurePadDeviceType.BrisaVo)
     {
         _timeProvider = TimeProvider.System;
         this.Identifier = deviceId;
@@ -66,7 +66,7 @@ public sealed class PressurePadStreamerBrisaVo : PressurePadStreamerBase
         IPrecisionClockFactory clockFactory,
         IBrisaVoDevice device,
         TimeProvider timeProvider = null)
-        : base(PressurePadDeviceType.Brisavo06)
+        : base(PressurePadDeviceType.BrisaVo)
     {
         _timeProvider = timeProvider ?? TimeProvider.System;
         this.Identifier = deviceId;
@@ -234,7 +234,7 @@ public sealed class PressurePadStreamerBrisaVo : PressurePadStreamerBase
             _logger.Warn("Device is in uninitialized state. Trying to reconnect..");
             // A denied port is reported as an error and leaves the state unchanged.
             if (!ConnectOrThrow(_device, reportDeniedPort: true)) return;
-            State = PPDeviceState.Connected;
+            State = PPDeviceState.Idle;
         }
     }
 
@@ -294,7 +294,7 @@ public sealed class PressurePadStreamerBrisaVo : PressurePadStreamerBase
         {
             var portText = Address.Address ?? throw new ArgumentNullException(nameof(Address));
             FireError(
-                PressurePadErrorType.DeviceError,
+                PressurePadErrorType.CouldNotConnect,
                 $"Could not open the port of the pressure pad ({portText.Replace("|", ", ")}). " +
                 "Another program may be using it. Close that program and try again.",
                 device.LastError);
@@ -348,7 +348,7 @@ public sealed class PressurePadStreamerBrisaVo : PressurePadStreamerBase
         if (mismatch != null)
         {
             _logger.Warn(DescribeMismatch(calibrationFile.Name, mismatch));
-            return LoadDefinitionFileResult.WrongDefinitionFile;
+            return LoadDefinitionFileResult.DefinitionFileForOtherDevice;
         }
 
         // The serial comparison needs no device, so it runs without _syncState.
@@ -413,13 +413,13 @@ public sealed class PressurePadStreamerBrisaVo : PressurePadStreamerBase
             // device is created.
             _logger.Warn(ex, "Failed to stop. We can't safely create a new device instance at this point, " +
                              "because the old device might hold a connection still.");
-            return LoadDefinitionFileResult.DeviceBusy;
+            return LoadDefinitionFileResult.DeviceNotReady;
         }
 
         // The port must be released before a new device instance takes it.
         if (wasInitialized && !ReleasePort(_device))
         {
-            return LoadDefinitionFileResult.DeviceBusy;
+            return LoadDefinitionFileResult.DeviceNotReady;
         }
 
         // The new device gets a fresh read thread; retire the watch of the old one.
@@ -451,13 +451,13 @@ public sealed class PressurePadStreamerBrisaVo : PressurePadStreamerBase
 
                 _logger.Info($"Loaded driver file from file: {calibrationFile.Name}");
                 IsDefinitionFileLoaded = true;
-                return LoadDefinitionFileResult.Ok;
+                return LoadDefinitionFileResult.Success;
             }
 
             // Validate ZIP file magic bytes before attempting to open
             if (!IsZipFile(calibrationFile.FullName))
             {
-                return LoadDefinitionFileResult.InvalidFileFormat;
+                return LoadDefinitionFileResult.InvalidCalibrationFile;
             }
 
             try
@@ -494,7 +494,7 @@ public sealed class PressurePadStreamerBrisaVo : PressurePadStreamerBase
 
                                 _logger.Info("Loaded driver file inside .zip file: " + entry.Name);
                                 IsDefinitionFileLoaded = true;
-                                return LoadDefinitionFileResult.Ok;
+                                return LoadDefinitionFileResult.Success;
                             }
                         default:
                             {
@@ -504,7 +504,7 @@ public sealed class PressurePadStreamerBrisaVo : PressurePadStreamerBase
                                     _logger.Debug(entry.Name);
                                 }
 
-                                return LoadDefinitionFileResult.InvalidFileFormat;
+                                return LoadDefinitionFileResult.InvalidCalibrationFile;
                             }
                     }
                 }
@@ -512,19 +512,19 @@ public sealed class PressurePadStreamerBrisaVo : PressurePadStreamerBase
             catch (InvalidDataException)
             {
                 // The file exists but is not a valid ZIP archive despite the .zip extension
-                return LoadDefinitionFileResult.InvalidFileFormat;
+                return LoadDefinitionFileResult.InvalidCalibrationFile;
             }
         }
         catch (DefinitionFileForOtherDeviceException ex)
         {
             // The file names serials this device does not have.
             _logger.Warn(DescribeMismatch(calibrationFile.Name, ex.Mismatch));
-            return LoadDefinitionFileResult.WrongDefinitionFile;
+            return LoadDefinitionFileResult.DefinitionFileForOtherDevice;
         }
         catch (Exception ex)
         {
             _logger.Error(ex, "Failed");
-            return LoadDefinitionFileResult.FailWtihError;
+            return LoadDefinitionFileResult.UnknownError;
         }
     }
 
@@ -550,7 +550,7 @@ public sealed class PressurePadStreamerBrisaVo : PressurePadStreamerBase
                 if (watch.TryMarkReported())
                 {
                     FireError(
-                        PressurePadErrorType.DataDidNotArriveFromDevice,
+                        PressurePadErrorType.LostConnectionDuringRead,
                         "The BrisaVo read thread stopped: the serial read was cancelled, as when the plate is unplugged.",
                         stopCause);
                 }
@@ -685,14 +685,14 @@ public sealed class PressurePadStreamerBrisaVo : PressurePadStreamerBase
             {
                 var msg = "Read error due to device in wrong state: " + device.State;
                 _logger.Error(ex, "Failed");
-                FireError(PressurePadErrorType.DeviceError, msg, ex);
+                FireError(PressurePadErrorType.ErrorReadingData, msg, ex);
                 return Array.Empty<RawPressureSample>();
             }
             catch (Exception ex)
             {
                 var msg = $"Read error due to unknown error\n {ex}";
                 _logger.Error(ex, "Failed");
-                FireError(PressurePadErrorType.MeasurementFailed, msg, ex);
+                FireError(PressurePadErrorType.ErrorReadingData, msg, ex);
                 return Array.Empty<RawPressureSample>();
             }
         }
@@ -738,7 +738,7 @@ public sealed class PressurePadStreamerBrisaVo : PressurePadStreamerBase
                     _logger.Error(ex, "Error occurred.");
                 }
                 Measuring = false;
-                State = PPDeviceState.Failed;
+                State = PPDeviceState.Error;
                 // Stop releases the batch and clock of the failed start; it catches its own
                 // errors.
                 Stop();
@@ -768,14 +768,14 @@ public sealed class PressurePadStreamerBrisaVo : PressurePadStreamerBase
                 _sdkReadThreadWatch = null;
 
                 // Setting the state directly, because if the measurement of this single device fails, we just turn it off and turn it back on again.
-                State = PPDeviceState.Connected;
+                State = PPDeviceState.Idle;
                 _lastSampleTime = null;
                 ClearUnusableBatchTimingRun();
             }
             catch (Exception ex)
             {
                 _logger.Error(ex, "Error occurred.");
-                State = PPDeviceState.Failed;
+                State = PPDeviceState.Error;
             }
         }
     }
@@ -965,7 +965,7 @@ public sealed class PressurePadStreamerBrisaVo : PressurePadStreamerBase
 
         _unusableBatchTimingReported = true;
         FireError(
-            PressurePadErrorType.MeasurementFailed,
+            PressurePadErrorType.ErrorReadingData,
             $"The stance sensor reported frame timestamps we cannot use for {runDuration.TotalSeconds:0.#} seconds.");
     }
 
@@ -1060,7 +1060,7 @@ public sealed class PressurePadStreamerBrisaVo : PressurePadStreamerBase
                     _logger.Debug("Starting device...");
                     if (!device.StartBatch())
                     {
-                        FireError(PressurePadErrorType.MeasurementFailed, device.LastError.Message);
+                        FireError(PressurePadErrorType.ErrorReadingData, device.LastError.Message);
                         _logger.Warn(device.LastError, $"Failed to start device. Last error: [{device.LastError.Message}]");
                         throw device.LastError;
                     }
@@ -1074,7 +1074,7 @@ public sealed class PressurePadStreamerBrisaVo : PressurePadStreamerBase
                 ClearUnusableBatchTimingRun();
                 if (!device.StartBatch())
                 {
-                    FireError(PressurePadErrorType.MeasurementFailed, device.LastError.Message);
+                    FireError(PressurePadErrorType.ErrorReadingData, device.LastError.Message);
                     _logger.Warn(device.LastError, $"Failed to start device. Last error: [{device.LastError.Message}]");
                     throw device.LastError;
                 }
@@ -1154,7 +1154,7 @@ public sealed class PressurePadStreamerBrisaVo : PressurePadStreamerBase
             $"The device is still in its error state after {MaxRestartsWithoutData} restarts with no data. " +
             "Reporting a lost connection.");
         FireError(
-            PressurePadErrorType.DataDidNotArriveFromDevice,
+            PressurePadErrorType.LostConnectionDuringRead,
             lastError?.Message ?? string.Empty,
             lastError);
     }

@@ -44,7 +44,7 @@ public static class ZalreTro
 
         // A single frame from another assembly disqualifies the exception, so cancellations raised
         // through this code are not swallowed.
-        return frameAssemblyNames.OriginatesOnlyFrom(IsSdkAssembly);
+        return ExceptionExtensions.OriginatesOnlyFrom(frameAssemblyNames, IsSdkAssembly);
     }
 
     /// <summary>

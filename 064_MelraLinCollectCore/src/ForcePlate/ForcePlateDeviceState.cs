@@ -9,5 +9,7 @@ namespace MelraLin.Collect.Core.ForcePlate {
         Measuring,
         ZeroSetting,
         Error,
+        Stopped,
+        FatalError,
     }
 }

@@ -8,5 +8,9 @@ namespace MelraLin.Collect.Core.ForcePlate {
         Start,
         Stop,
         ErrorOccurred,
+        Initialized,
+        StartMeasuring,
+        StopMeasuring,
+        FatalError,
     }
 }

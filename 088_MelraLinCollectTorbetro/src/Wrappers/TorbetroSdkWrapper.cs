@@ -6,11 +6,9 @@ using DynamicData;
 using DynamicData.Binding;
 using MelraLin.Collect.Torbetro.Extensions;
 using MelraLin.Collect.Core.ForcePlate;
-using MelraLin.MotionCatalyst.DomainModel.Types.Mapping;
 using MelraLin.Utils;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Rx;
-using MelraLin.Utils.Types.Collections;
 using MelraLin.Utils.Types.Extensions;
 using MelraLin.Win32.DeviceManagement.DeviceClasses;
 using MelraLin.Win32.SystemEnvironment;
@@ -20,6 +18,7 @@ using TelnoRen.Utilities;
 using TelnoRen.Utilities.Time;
 using DeviceInfo = TelroDex.DeviceInfo;
 using UsbDeviceInfo = MelraLin.Win32.SystemEnvironment.DeviceInfo;
+using Lock = System.Threading.Lock;
 
 namespace MelraLin.Collect.Torbetro.Wrappers;
 

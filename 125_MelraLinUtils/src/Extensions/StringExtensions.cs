@@ -26,12 +26,33 @@ namespace MelraLin.Utils.Extensions
         }
 
         /// <summary>
+        /// True for a null, empty or all-white-space string; the extension form of string.IsNullOrWhiteSpace.
+        /// </summary>
+        public static bool IsNullOrWhiteSpace(this string str)
+        {
+            return string.IsNullOrWhiteSpace(str);
+        }
+
+        /// <summary>
         /// Puts a tab after every line break, so a multi-line text nested under a label stays
         /// indented below it.
         /// </summary>
         public static string IndentNewLines(this string str)
         {
             return str == null ? null : Regex.Replace(str, "\r\n|\n|\r", m => m.Value + "\t");
+        }
+
+        /// <summary>
+        /// True when the text is not empty and holds only letters and digits.
+        /// </summary>
+        public static bool IsAlphaNumeric(this string str)
+        {
+            if (string.IsNullOrEmpty(str)) return false;
+            foreach (var c in str)
+            {
+                if (!char.IsLetterOrDigit(c)) return false;
+            }
+            return true;
         }
     }
 }

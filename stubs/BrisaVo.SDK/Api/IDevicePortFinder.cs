@@ -8,7 +8,7 @@ namespace BrisaVo.SDK.Api
     {
         IEnumerable<DeviceLocation> Find();
 
-        IDeviceInfo CheckPort(string portName);
+        DeviceLocation CheckPort(string portName);
     }
 
     public interface IDevicePortFinderFactory

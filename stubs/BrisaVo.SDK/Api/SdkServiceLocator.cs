@@ -39,7 +39,7 @@ namespace BrisaVo.SDK.Api
         {
             public IEnumerable<DeviceLocation> Find() => new DeviceLocation[0];
 
-            public IDeviceInfo CheckPort(string portName) =>
+            public DeviceLocation CheckPort(string portName) =>
                 throw new MexException($"No device found on port '{portName}'.");
         }
 

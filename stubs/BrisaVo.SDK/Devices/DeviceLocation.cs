@@ -9,5 +9,7 @@ namespace BrisaVo.SDK.Devices
         public string FirmwareVersion { get; set; }
 
         public SerialNumber SerialNumber { get; set; }
+
+        public int ProductId { get; set; }
     }
 }
