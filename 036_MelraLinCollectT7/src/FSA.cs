@@ -43,6 +43,15 @@ public static class FSA
         }
     }
 
+    /// <summary>
+    /// The SDK's boolean results: functions report success as FSATRUE.
+    /// </summary>
+    public static class Ansi
+    {
+        public const int FSATRUE = 1;
+        public const int FSAFALSE = 0;
+    }
+
     #region STRUCT
 
     /// <summary>

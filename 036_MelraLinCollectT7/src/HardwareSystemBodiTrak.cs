@@ -26,7 +26,7 @@ public sealed class HardwareSystemBodiTrak : HardwareSystemBase<PressurePadDevic
         IPrecisionClockFactory clockFactory,
         HardwareSettings hardwareSettings,
         ISchedulers schedulerProvider)
-        : base(PressurePadDeviceType.BTSystem)
+        : base(PressurePadDeviceType.T7)
     {
         ArgumentNullException.ThrowIfNull(windowsDeviceModel);
 
@@ -42,7 +42,7 @@ public sealed class HardwareSystemBodiTrak : HardwareSystemBase<PressurePadDevic
 
     public override IHardwareSystemInitializer Initializer { get; }
 
-    public IHardwareSystemStreamerFactory<PressurePadIdentifier, IPressurePadStreamer> StreamerFactory { get; }
+    public Core.IHardwareSystemStreamerFactory<PressurePadIdentifier, IPressurePadStreamer> StreamerFactory { get; }
 
     public override void Dispose()
     {

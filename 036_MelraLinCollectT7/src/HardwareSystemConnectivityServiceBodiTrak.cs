@@ -6,6 +6,7 @@ using MelraLin.Win32.SystemEnvironment;
 using MotionCatalyst.Logging;
 using System.Reactive.Linq;
 using System.Text;
+using TelnoRen.Collect.HardwareVersions;
 
 namespace MelraLin.Collect.T7;
 
@@ -28,7 +29,7 @@ public sealed class HardwareSystemConnectivityServiceBodiTrak
     private readonly SdkInitializeScope _sdkInitializeScope = new();
 
     public HardwareSystemConnectivityServiceBodiTrak(IWindowsDeviceModel windowsDeviceModel, ISchedulers schedulerProvider)
-        : base(windowsDeviceModel, PressurePadDeviceType.BTSystem)
+        : base(windowsDeviceModel, PressurePadDeviceType.T7)
     {
         Devices = ObservableChangeSet.Create<PressurePadIdentifier>(o =>
         {

@@ -46,7 +46,7 @@ public sealed class PressurePadStreamerT7 : PressurePadStreamerBase
    private bool _isDisposed;
 
    public PressurePadStreamerT7(PressurePadIdentifier deviceId, PressurePadDeviceSettings pressurePadSettings, IPrecisionClockFactory clockFactory)
-      : base(TelnoRen.Collect.HardwareVersions.PressurePadDeviceType.BodiTrakF7)
+      : base(TelnoRen.Collect.HardwareVersions.PressurePadDeviceType.T7)
    {
       Identifier = deviceId;
       _sdkInitializeScope = new SdkInitializeScope();
@@ -111,12 +111,12 @@ public sealed class PressurePadStreamerT7 : PressurePadStreamerBase
                   using var connection = new FSA.Connection(fsaT7Id, false).Own();
                   if (connection.Value.IsInvalid)
                   {
-                     FireError(PressurePadErrorType.Though, "Could not connect to device.");
+                     FireError(PressurePadErrorType.CouldNotConnect, "Could not connect to device.");
                      // One unreachable device stops the whole search, even if the wanted pad comes
                      // later in the list.
                      return;
                   }
-                  var deviceId = connection.Value.ToIdentifier();
+                  var deviceId = HardwareSystemConnectivityServiceBodiTrak.ToIdentifier(connection.Value);
                   // With duplicate identifiers the last match wins, and any earlier
                   // T7DeviceConnection is replaced without being disposed.
                   if (deviceId.Equals(Identifier))
@@ -124,29 +124,29 @@ public sealed class PressurePadStreamerT7 : PressurePadStreamerBase
                }
                if (_t7DeviceConnection == null)
                {
-                  FireError(PressurePadErrorType.Though, "Could not find device.");
+                  FireError(PressurePadErrorType.CouldNotConnect, "Could not find device.");
                   return;
                }
             }
             catch (Exception ex)
             {
-               FireError(PressurePadErrorType.Fatal, "Device was not properly configured. Can't start measurement.", ex);
+               FireError(PressurePadErrorType.ConfigurationFailed, "Device was not properly configured. Can't start measurement.", ex);
                return;
             }
 
             _initialized = true;
-            State = PPDeviceState.Ready;
+            State = PPDeviceState.Idle;
          }
          catch (Exception e)
          {
             Log.Collect.Error(e);
-            FireError(PressurePadErrorType.Fatal, "An error occurred while initializing.", e);
+            FireError(PressurePadErrorType.ConfigurationFailed, "An error occurred while initializing.", e);
          }
       }
    }
 
    public override LoadDefinitionFileResult LoadDefinitionFile(System.IO.FileInfo calibrationFile) =>
-      LoadDefinitionFileResult.Unsupported;
+      LoadDefinitionFileResult.NotSupported;
 
    /// <summary>
    /// Drains the queue, so each sample is returned exactly once, and the returned samples are no
@@ -194,8 +194,8 @@ public sealed class PressurePadStreamerT7 : PressurePadStreamerBase
          }
          catch (Exception e)
          {
-            FireError(PressurePadErrorType.Measurement, "Error starting measurement.", e);
-            State = PPDeviceState.Errored;
+            FireError(PressurePadErrorType.ErrorReadingData, "Error starting measurement.", e);
+            State = PPDeviceState.Error;
             throw;
          }
       }
@@ -219,12 +219,12 @@ public sealed class PressurePadStreamerT7 : PressurePadStreamerBase
             _clock?.Dispose();
             _clock = null;
             Measuring = false;
-            State = PPDeviceState.Ready;
+            State = PPDeviceState.Idle;
          }
          catch (Exception e)
          {
-            FireError(PressurePadErrorType.Measurement, "Error stopping measurement.", e);
-            State = PPDeviceState.Errored;
+            FireError(PressurePadErrorType.ErrorReadingData, "Error stopping measurement.", e);
+            State = PPDeviceState.Error;
          }
       }
    }

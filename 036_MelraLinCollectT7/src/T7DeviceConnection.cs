@@ -4,7 +4,6 @@ using MelraLin.Collect.Core.PressurePad;
 using MotionCatalyst.Logging;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Math;
-using TelnoRen.Utilities.Math.Vectors;
 using TelnoRen.Utilities.Ref;
 using UnitsNet.Units;
 

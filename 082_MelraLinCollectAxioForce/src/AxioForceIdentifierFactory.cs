@@ -16,8 +16,8 @@ public static class AxioForceIdentifierFactory
     /// <returns>A <see cref="ForcePlateIdentifier" /> representing this force plate.</returns>
     public static ForcePlateIdentifier ToIdentifier(DeviceInfo deviceInfo)
         => new(
-            UniqueKey: deviceInfo.Id,
-            DeviceType: ForcePlateDeviceType.AxioForce_2_0_Single
+            identifier: deviceInfo.Id,
+            type: ForcePlateDeviceType.AxioForce
         );
 
     /// <summary>

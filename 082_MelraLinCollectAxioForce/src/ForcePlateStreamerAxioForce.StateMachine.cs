@@ -23,32 +23,32 @@ public sealed partial class ForcePlateStreamerAxioForce
         // Uninitialized
         state
             .Configure(ForcePlateDeviceState.Uninitialized)
-            .Permit(ForcePlateDeviceStateTrigger.Initialize, ForcePlateDeviceState.Initialized);
+            .Permit(ForcePlateDeviceStateTrigger.Initialize, ForcePlateDeviceState.Initializing);
 
-        // Initialized
+        // Initializing
         state
-            .Configure(ForcePlateDeviceState.Initialized)
+            .Configure(ForcePlateDeviceState.Initializing)
             .OnEntry(this.DoInitialize)
-            .Permit(ForcePlateDeviceStateTrigger.InitializeSucceeded, ForcePlateDeviceState.Paused)
-            .Permit(ForcePlateDeviceStateTrigger.FatalErrorOccured, ForcePlateDeviceState.ErrorState);
+            .Permit(ForcePlateDeviceStateTrigger.InitializeCompleted, ForcePlateDeviceState.Idle)
+            .Permit(ForcePlateDeviceStateTrigger.ErrorOccurred, ForcePlateDeviceState.Error);
 
-        // Paused
+        // Idle (paused)
         state
-            .Configure(ForcePlateDeviceState.Paused)
-            .Permit(ForcePlateDeviceStateTrigger.Start, ForcePlateDeviceState.Started)
+            .Configure(ForcePlateDeviceState.Idle)
+            .Permit(ForcePlateDeviceStateTrigger.Start, ForcePlateDeviceState.Measuring)
             .Ignore(ForcePlateDeviceStateTrigger.Stop);
 
-        // Started
+        // Measuring
         state
-            .Configure(ForcePlateDeviceState.Started)
+            .Configure(ForcePlateDeviceState.Measuring)
             .OnEntry(this.DoStart)
             .OnExit(this.DoStop)
-            .Permit(ForcePlateDeviceStateTrigger.Stop, ForcePlateDeviceState.Paused)
-            .Permit(ForcePlateDeviceStateTrigger.FatalErrorOccured, ForcePlateDeviceState.ErrorState);
+            .Permit(ForcePlateDeviceStateTrigger.Stop, ForcePlateDeviceState.Idle)
+            .Permit(ForcePlateDeviceStateTrigger.ErrorOccurred, ForcePlateDeviceState.Error);
 
         // Error state
         state
-            .Configure(ForcePlateDeviceState.ErrorState)
+            .Configure(ForcePlateDeviceState.Error)
             .OnEntry(
                 () => {
                     // The flag is cleared so the next Start issues a full StartDevice rather than
@@ -56,8 +56,8 @@ public sealed partial class ForcePlateStreamerAxioForce
                     this._deviceStarted = false; // Mark device as not started since we're in error state
                     Log.Collect.Error($"AxioForce device '{this._deviceName}' entered error state.");
                 })
-            .Permit(ForcePlateDeviceStateTrigger.Start, ForcePlateDeviceState.Started)
-            .Permit(ForcePlateDeviceStateTrigger.Initialize, ForcePlateDeviceState.Initialized)
+            .Permit(ForcePlateDeviceStateTrigger.Start, ForcePlateDeviceState.Measuring)
+            .Permit(ForcePlateDeviceStateTrigger.Initialize, ForcePlateDeviceState.Initializing)
             .Ignore(ForcePlateDeviceStateTrigger.Stop);
     }
 }

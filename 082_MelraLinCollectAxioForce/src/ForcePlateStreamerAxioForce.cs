@@ -9,6 +9,8 @@ using UnitsNet.NumberExtensions.NumberToFrequency;
 using UnitsNet;
 using MotionCatalyst.Logging;
 using MelraLin.Utils.Types.Extensions;
+using ForcePlateDataVersion = MelraLin.Collect.Core.ForcePlate.ForcePlateDataVersion;
+using ForcePlateDataChannels = MelraLin.Collect.Core.ForcePlate.ForcePlateDataChannels;
 
 namespace MelraLin.Collect.AxioForce;
 
@@ -98,15 +100,15 @@ public sealed partial class ForcePlateStreamerAxioForce : IForcePlateStreamer, I
 
     public ForcePlateAddress Address { get; }
 
-    public bool Measuring => this._state.IsInState(ForcePlateDeviceState.Started);
+    public bool Measuring => this._state.IsInState(ForcePlateDeviceState.Measuring);
 
-    public bool Ready => this._state.State is ForcePlateDeviceState.Started or ForcePlateDeviceState.Paused &&
-                         (this._state.State == ForcePlateDeviceState.Paused ||
+    public bool Ready => this._state.State is ForcePlateDeviceState.Measuring or ForcePlateDeviceState.Idle &&
+                         (this._state.State == ForcePlateDeviceState.Idle ||
                           this._nativeWrapper.IsDeviceReady(this._deviceName));
 
     public bool SupportsHardwareTare => true;
 
-    public ZeroLevelMethod ZeroLevelMethod => ZeroLevelMethod.NotApplicable;
+    public ZeroLevelMethod ZeroLevelMethod => ZeroLevelMethod.Normal;
 
     public void Dispose()
     {
@@ -117,9 +119,9 @@ public sealed partial class ForcePlateStreamerAxioForce : IForcePlateStreamer, I
 
         try
         {
-            // Only Started has an exit action that pauses the device. Stop fired from another
+            // Only Measuring has an exit action that pauses the device. Stop fired from another
             // state would do nothing or be ignored.
-            if (this._state.IsInState(ForcePlateDeviceState.Started) &&
+            if (this._state.IsInState(ForcePlateDeviceState.Measuring) &&
                 this._state.CanFire(ForcePlateDeviceStateTrigger.Stop))
             {
                 this._state.Fire(ForcePlateDeviceStateTrigger.Stop);
@@ -142,7 +144,7 @@ public sealed partial class ForcePlateStreamerAxioForce : IForcePlateStreamer, I
 
     public RawForceSampleList Read(TimeSpan timeout)
     {
-        if (!this._state.IsInState(ForcePlateDeviceState.Started))
+        if (!this._state.IsInState(ForcePlateDeviceState.Measuring))
         {
             // When not started, an empty list is returned rather than throwing, so a polling
             // caller can keep reading across pause and error.
@@ -217,14 +219,14 @@ public sealed partial class ForcePlateStreamerAxioForce : IForcePlateStreamer, I
     }
 
     public async Task<QuickTareResult> TryQuickTareAsync(
-        QuickTareMode mode = QuickTareMode.Exact,
+        QuickTareMode mode = QuickTareMode.Opportunistic,
         CancellationToken ct = default)
     {
-        if (!this._state.IsInState(ForcePlateDeviceState.Started) ||
+        if (!this._state.IsInState(ForcePlateDeviceState.Measuring) ||
             !this._nativeWrapper.IsDeviceReady(this._deviceName))
         {
             Log.Collect.Debug($"Quick tare skipped for '{this._deviceName}' — device is not streaming.");
-            return QuickTareResult.NotStreaming;
+            return QuickTareResult.DeviceNotReady;
         }
 
         using var recorder = new TareStreamRecorder(this._nativeWrapper.DataStream, this._deviceName, this._timeProvider);
@@ -239,23 +241,23 @@ public sealed partial class ForcePlateStreamerAxioForce : IForcePlateStreamer, I
         if (gateWindow.Length < QuickTareLoadGateWindow.TotalSeconds * EventRateHz / 2)
         {
             Log.Collect.Debug($"Quick tare skipped for '{this._deviceName}' — too few samples ({gateWindow.Length}) in gate window.");
-            return QuickTareResult.NotStreaming;
+            return QuickTareResult.DeviceNotReady;
         }
 
-        var busyReason = DescribeLoadOrInstability(gateWindow, biasRecovery: mode == QuickTareMode.SafeBiasRecovery);
+        var busyReason = DescribeLoadOrInstability(gateWindow, biasRecovery: mode == QuickTareMode.BiasRecovery);
         if (busyReason is not null)
         {
             Log.Collect.Debug($"Quick tare skipped for '{this._deviceName}' ({mode}) — {busyReason}");
-            return QuickTareResult.LoadDetected;
+            return QuickTareResult.StillLoaded;
         }
 
         // State is checked again after the gate delay, because the plate may have been stopped or
         // faulted during the 300 ms wait.
-        if (!this._state.IsInState(ForcePlateDeviceState.Started) ||
+        if (!this._state.IsInState(ForcePlateDeviceState.Measuring) ||
             !this._nativeWrapper.IsDeviceReady(this._deviceName))
         {
             Log.Collect.Debug($"Quick tare skipped for '{this._deviceName}' — device left streaming during the load gate.");
-            return QuickTareResult.NotStreaming;
+            return QuickTareResult.DeviceNotReady;
         }
 
         // Mark where to start looking for the zero after the tare callback.
@@ -275,7 +277,7 @@ public sealed partial class ForcePlateStreamerAxioForce : IForcePlateStreamer, I
         if (confirmationIndex < 0)
         {
             Log.Collect.Warn($"Quick tare for '{this._deviceName}' — tare did not complete (no output-suppression interval observed) within {QuickTareCompletionTimeout.TotalSeconds:0.#} s. The tare may still complete in the background.");
-            return QuickTareResult.ConfirmationFailed;
+            return QuickTareResult.IssuedButVerificationUncertain;
         }
 
         // Analyze the window right after the suppression interval: it must show no residual
@@ -292,7 +294,7 @@ public sealed partial class ForcePlateStreamerAxioForce : IForcePlateStreamer, I
             Log.Collect.Warn(
                 $"Quick tare for '{this._deviceName}' — only {postCallbackSamples} samples after the suppression " +
                 "interval, too few to trust the new zero.");
-            return QuickTareResult.ConfirmationFailed;
+            return QuickTareResult.IssuedButVerificationUncertain;
         }
 
         var residualProblem = DescribeResidualLoad(postCallback);
@@ -303,7 +305,7 @@ public sealed partial class ForcePlateStreamerAxioForce : IForcePlateStreamer, I
         }
 
         Log.Collect.Info($"Quick tare completed for '{this._deviceName}' ({mode}): SDK suppressed output for {gap.TotalMilliseconds:0} ms.");
-        return QuickTareResult.CompletedVerified;
+        return QuickTareResult.Succeeded;
     }
 
     /// <summary>
@@ -494,8 +496,10 @@ public sealed partial class ForcePlateStreamerAxioForce : IForcePlateStreamer, I
 
     private void DoInitialize()
     {
-        this._state.Fire(ForcePlateDeviceStateTrigger.InitializeSucceeded);
+        this._state.Fire(ForcePlateDeviceStateTrigger.InitializeCompleted);
     }
+
+    private static List<RawForceSample> CreateNewSamplesList() => new();
 
     private void DoStart()
     {
@@ -517,10 +521,10 @@ public sealed partial class ForcePlateStreamerAxioForce : IForcePlateStreamer, I
                         error => {
                             Log.Collect.Error(error, $"Data subscription error for AxioForce device '{this._deviceName}'");
                             // CanFire is checked because this callback can arrive after the state
-                            // has left Started. Firing there would hit the unhandled-trigger path.
-                            if (this._state.CanFire(ForcePlateDeviceStateTrigger.FatalErrorOccured))
+                            // has left Measuring. Firing there would hit the unhandled-trigger path.
+                            if (this._state.CanFire(ForcePlateDeviceStateTrigger.ErrorOccurred))
                             {
-                                this._state.Fire(ForcePlateDeviceStateTrigger.FatalErrorOccured);
+                                this._state.Fire(ForcePlateDeviceStateTrigger.ErrorOccurred);
                             }
                         },
                         () => {
@@ -558,7 +562,7 @@ public sealed partial class ForcePlateStreamerAxioForce : IForcePlateStreamer, I
             if (!success)
             {
                 Log.Collect.Error($"Failed to start AxioForce device: {this._deviceName}");
-                this._state.Fire(ForcePlateDeviceStateTrigger.FatalErrorOccured);
+                this._state.Fire(ForcePlateDeviceStateTrigger.ErrorOccurred);
                 return;
             }
 
@@ -567,7 +571,7 @@ public sealed partial class ForcePlateStreamerAxioForce : IForcePlateStreamer, I
         catch (Exception ex)
         {
             Log.Collect.Error(ex, $"Error starting AxioForce device: {this._deviceName}");
-            this._state.Fire(ForcePlateDeviceStateTrigger.FatalErrorOccured);
+            this._state.Fire(ForcePlateDeviceStateTrigger.ErrorOccurred);
         }
     }
 
@@ -593,7 +597,7 @@ public sealed partial class ForcePlateStreamerAxioForce : IForcePlateStreamer, I
         {
             this._deviceStarted = false;
             Log.Collect.Error(ex, $"Error pausing AxioForce device: {this._deviceName}");
-            this._state.Fire(ForcePlateDeviceStateTrigger.FatalErrorOccured);
+            this._state.Fire(ForcePlateDeviceStateTrigger.ErrorOccurred);
         }
     }
 
@@ -621,9 +625,9 @@ public sealed partial class ForcePlateStreamerAxioForce : IForcePlateStreamer, I
         catch (Exception ex)
         {
             Log.Collect.Error(ex, $"ProcessDataBatch error for AxioForce device '{this._deviceName}'");
-            if (this._state.CanFire(ForcePlateDeviceStateTrigger.FatalErrorOccured))
+            if (this._state.CanFire(ForcePlateDeviceStateTrigger.ErrorOccurred))
             {
-                this._state.Fire(ForcePlateDeviceStateTrigger.FatalErrorOccured);
+                this._state.Fire(ForcePlateDeviceStateTrigger.ErrorOccurred);
             }
         }
     }

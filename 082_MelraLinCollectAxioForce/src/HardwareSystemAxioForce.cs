@@ -105,7 +105,7 @@ public sealed class HardwareSystemAxioForce
         return WhenPlatePresent(
                 wrapper.UserWarnings,
                 platePresent,
-                warning => warning != AxioForceUserWarning.SdkTierFree ||
+                warning => warning != AxioForceUserWarning.LicenseInactive ||
                            wrapper.LicenseTier.GetValueOrDefault() != AxioForceLicenseTier.Licensed)
             .Subscribe(
                 _ => { },
@@ -123,7 +123,7 @@ public sealed class HardwareSystemAxioForce
             .Where(stillApplies)
             .Do(warning =>
             {
-                if (warning == AxioForceUserWarning.SdkTierFree)
+                if (warning == AxioForceUserWarning.LicenseInactive)
                 {
                     Log.Collect.Error(
                         "An AxioForce plate is connected while the SDK runs in the Free tier: force data is limited to 60 Hz block averages.");
@@ -167,7 +167,7 @@ public sealed class HardwareSystemAxioForce
 
     public override IHardwareSystemInitializer Initializer { get; }
 
-    public IHardwareSystemStreamerFactory<ForcePlateIdentifier, IForcePlateStreamer> StreamerFactory { get; }
+    public Core.IHardwareSystemStreamerFactory<ForcePlateIdentifier, IForcePlateStreamer> StreamerFactory { get; }
 
     /// <summary>
     /// Gets the native wrapper instance if available.

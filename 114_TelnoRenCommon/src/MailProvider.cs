@@ -9,6 +9,11 @@ namespace TelnoRen.Common
 		Outlook,
 		Gmail,
 		Aol,
-		Manual
+		Manual,
+		/// <summary>
+		/// Any mail service the computer offers: needs no account details, so mail settings without
+		/// an email and password still count as valid.
+		/// </summary>
+		AnyService
 	}
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using JetBrains.Annotations;
-using TelnoRen.Common.Media;
 using TelnoRen.Licensing.Core;
 using TelnoRen.Model.ProgramSettings.Capture;
 using TelnoRen.Model.ProgramSettings.Hardware;

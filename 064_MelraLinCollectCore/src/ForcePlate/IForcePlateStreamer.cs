@@ -16,7 +16,13 @@ namespace MelraLin.Collect.Core.ForcePlate
     NoStillWindow,
     StillLoaded,
     NotSupported,
-    DeviceNotReady
+    DeviceNotReady,
+    /// <summary>The device rejected the tare request.</summary>
+    RequestFailed,
+    /// <summary>The tare was issued, but its completion could not be confirmed.</summary>
+    IssuedButVerificationUncertain,
+    /// <summary>The tare left a load above the acceptance threshold; the existing zero is kept.</summary>
+    ResidualLoad
   }
 
   /// <summary>

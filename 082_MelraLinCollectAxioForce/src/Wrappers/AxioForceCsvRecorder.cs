@@ -4,7 +4,6 @@ using System.IO;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Text;
-using MelraLin.Collect.Hardware.Base;
 using MotionCatalyst.Logging;
 
 namespace MelraLin.Collect.AxioForce.Wrappers;

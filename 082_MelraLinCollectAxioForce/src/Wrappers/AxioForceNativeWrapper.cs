@@ -68,6 +68,8 @@ public sealed class AxioForceNativeWrapper : IDisposable
     internal const string FilterType = "gaussian";
     internal const int FilterWindow = 11;
     internal const int SampleRateHz = 1000;
+    // The symmetric filter delays its output by half its window: (11 - 1) / 2 samples at 1000 Hz = 5 ms.
+    internal static readonly TimeSpan FilterGroupDelay = TimeSpan.FromSeconds((FilterWindow - 1) / 2.0 / SampleRateHz);
 
     private long _transitDiagCount;
     private const double ArrivalNtpJumpThresholdMs = 3d;
@@ -189,7 +191,7 @@ public sealed class AxioForceNativeWrapper : IDisposable
             // while _isInitialized stays true.
             _isInitialized = true;
 
-            if (_clockFactory != null && _clockSyncMethod != ClockSyncMethod.Skip)
+            if (_clockFactory != null && _clockSyncMethod != ClockSyncMethod.None)
             {
                 // The receiver clock is owned by this wrapper and released with _disposables.
                 var receiverClock = _clockFactory.CreateClock(true);

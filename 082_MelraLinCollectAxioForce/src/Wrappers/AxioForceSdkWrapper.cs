@@ -7,7 +7,7 @@ using System.Threading.Channels;
 using DynamicData;
 using MelraLin.Collect.AxioForce.PInvoke;
 using MelraLin.Collect.AxioForce.Wrappers.ClockSync;
-using MelraLin.Utils.Time;
+using TelnoRen.Utilities.Time;
 using Log = MotionCatalyst.Logging.Log;
 
 namespace MelraLin.Collect.AxioForce.Wrappers;
@@ -170,8 +170,8 @@ public sealed class AxioForceSdkWrapper : IDisposable
             // the task starts.
             _dataConsumerTask = Task.Run(() => ConsumeDataEventsAsync(_dataConsumerCts.Token));
 
-            // Clock sync for NTP mode (Skip for SystemOffset)
-            if (_clockSyncMethod != ClockSyncMethod.SystemOffset)
+            // Clock sync for NTP mode (none for ArrivalTicks, which keeps the arrival time)
+            if (_clockSyncMethod != ClockSyncMethod.ArrivalTicks)
             {
                 _systemClock = _clockFactory.CreateClock(true);
                 _clockSync = new AxioForceClockSync(_systemClock, _clockSyncMethod, null);

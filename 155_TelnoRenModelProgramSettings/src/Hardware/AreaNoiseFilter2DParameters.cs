@@ -3,7 +3,7 @@ namespace TelnoRen.Model.ProgramSettings.Hardware
     public class AreaNoiseFilter2DParameters
     {
         /// <summary>
-        /// Positions of each setting in the flat array used by Params and the array constructor.
+        /// Positions of each setting in the flat array used by Parameters and the array constructor.
         /// </summary>
         public const int IndexT1 = 0;
         public const int IndexT2 = 1;
@@ -31,7 +31,7 @@ namespace TelnoRen.Model.ProgramSettings.Hardware
             T1 = values[IndexT1];
             T2 = values[IndexT2];
             // The fractional part is truncated toward zero by the cast, so 2.9 becomes 2 and -0.5
-            // becomes 0; a round trip through Params keeps the value because it is stored as a
+            // becomes 0; a round trip through Parameters keeps the value because it is stored as a
             // whole number.
             MinAboveThresholdCount = (int)values[IndexMinAboveThresholdCount];
             AreaSizeMeters = values[IndexAreaSizeMeters];
@@ -91,7 +91,7 @@ namespace TelnoRen.Model.ProgramSettings.Hardware
         /// <value>
         /// The parameters.
         /// </value>
-        public double[] Params
+        public double[] Parameters
         {
             get
             {

@@ -1,7 +1,6 @@
 using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.Collect.Core.PressurePad;
 
-using TelnoRen.Model.ProgramSettings.Device;
 using TelnoRen.Utilities.Math;
 
 using System;
@@ -199,14 +198,14 @@ namespace TelnoRen.Model.ProgramSettings.Hardware {
         public AreaNoiseFilter2DParameters AreaNoiseFilter2D { get; set; }
 
         /// <summary>
-        /// None returns null, and callers must handle that. Area2DNoiseFilter needs
+        /// None returns null, and callers must handle that. The AreaNoiseFilter2D filter needs
         /// AreaNoiseFilter2D to be non-null. Any other value throws, so each new filter type needs
         /// a case here.
         /// </summary>
         public double[] GetCustomFilterSettings(PressureDataFilterType filterType)
             => filterType switch {
                 PressureDataFilterType.None => null,
-                PressureDataFilterType.Area2DNoiseFilter => AreaNoiseFilter2D.Parameters,
+                PressureDataFilterType.AreaNoiseFilter2D => AreaNoiseFilter2D.Parameters,
                 _ => throw new NotImplementedException("filterType: " + filterType)
             };
 

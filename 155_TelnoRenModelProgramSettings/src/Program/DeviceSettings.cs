@@ -1,6 +1,6 @@
 using System;
 using System.Xml.Serialization;
-using MelraLin.VelsaNo.DomainModel.Types;
+using MelraLin.MotionCatalyst.DomainModel.Types;
 
 namespace TelnoRen.Model.ProgramSettings.Program
 {
@@ -20,8 +20,8 @@ namespace TelnoRen.Model.ProgramSettings.Program
          {
             // Only the meter components are stored, so the Length2d built by the getter is always
             // in meters.
-            AnchorX = value.Meters.X;
-            AnchorY = value.Meters.Y;
+            AnchorX = value.X.Meters;
+            AnchorY = value.Y.Meters;
          }
       }
 

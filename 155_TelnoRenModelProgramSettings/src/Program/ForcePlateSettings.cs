@@ -49,8 +49,8 @@ namespace TelnoRen.Model.ProgramSettings.Program
          get => (ForcePlateIdentifier) this;
          set
          {
-            // Assigning null resets DeviceType to Unknown and clears IdentifierInternal.
-            DeviceType = value?.Type ?? ForcePlateDeviceType.Unknown;
+            // Assigning null resets DeviceType to None and clears IdentifierInternal.
+            DeviceType = value?.Type ?? ForcePlateDeviceType.None;
             IdentifierInternal = value?.Identifier;
          }
       }

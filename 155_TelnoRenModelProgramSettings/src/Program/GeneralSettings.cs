@@ -21,7 +21,7 @@ namespace TelnoRen.Model.ProgramSettings.Program {
 
         public GeneralSettings() {
             RestoreSessionOnStartup = false;
-            Units = UnitSystemType.METRIC;
+            Units = UnitSystemType.Metric;
             LaunchMonitorSpeedUnit = LaunchMonitorSpeedUnit.KilometerPerHour;
             LaunchMonitorDistanceUnit = LaunchMonitorDistanceUnit.MeterOrCentimeter;
             UseSounds = true;
@@ -48,7 +48,7 @@ namespace TelnoRen.Model.ProgramSettings.Program {
             ObvaNexUsername = null;
             CustomObvaNexApiUrl = "https://settings-hub.example/api/v1";
             VideoPlayer = VideoPlayerType.FFSM2;
-            Sport = MelraLin.ObvaNex.Dto.SportEnum.GOLF;
+            Sport = MelraLin.ObvaNex.Dto.SportEnum.Golf;
 
             // Default sort is by first name, ascending. The title is display text, but it also
             // takes part in Equals and GetHashCode, so two sorts that differ only in title are not

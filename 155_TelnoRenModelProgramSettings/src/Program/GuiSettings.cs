@@ -1,6 +1,5 @@
 using MelraLin.Collect.Core.Video;
 
-using TelnoRen.Model.ProgramSettings.Device;
 using TelnoRen.Model.ProgramSettings.Gui;
 
 using System;

@@ -1,5 +1,4 @@
 using TelnoRen.Collect.HardwareVersions;
-using TelnoRen.Model.ProgramSettings.Device;
 
 using MelraLin.Collect.Core.PressurePad;
 

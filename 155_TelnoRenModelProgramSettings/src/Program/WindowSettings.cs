@@ -1,4 +1,4 @@
-using MelraLin.Win32.Interop;
+using Win32 = MelraLin.Win32.Interop.Win32;
 
 using System;
 

@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Serialization;
-using MelraLin.Video.Core;
-using MelraLin.Video.DirectShow;
+using MelraLin.Collect.Core.Video;
 
 namespace TelnoRen.Model.ProgramSettings.Video
 {

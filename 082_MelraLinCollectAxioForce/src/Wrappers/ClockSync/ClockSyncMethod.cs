@@ -19,6 +19,11 @@ public enum ClockSyncMethod
     /// Offset estimated using an NTP-style round trip.
     /// </summary>
     NtpSync,
+
+    /// <summary>
+    /// No clock sync: no strategy is created and timestamps are not converted.
+    /// </summary>
+    None,
 }
 
 /// <summary>

@@ -347,7 +347,7 @@ public sealed class NtpClockSyncStrategy : IClockSyncStrategy, IDisposable
 
         // At least 3 of the best samples are preferred, even when fewer than 6 samples succeeded.
         var preferBestCount = Math.Max(3, samples.Count / 2);
-        var bestOffsetSeconds = ClockSyncStatistics.EstimateOffset(statsSamples, preferBestCount, markerSigma: 3.0);
+        var bestOffsetSeconds = ClockSyncStatistics.EstimateOffset(statsSamples, preferBestCount, madThreshold: 3.0);
 
         var quality = ClockSyncStatistics.EvaluateQuality(statsSamples);
         // Override EstimatedOffset with our refined estimate.
