@@ -29,8 +29,8 @@ public sealed partial class NativeImageCompressedRefPool : IDisposable
         // image to the same pool.
         return RefPoolingConfiguration.IsEnabled
             ? new Ref<NativeImage>(pooledImage, ReferenceCounterPoolGeneric<NativeCompressedImage, ObjectPool<NativeCompressedImage, INativeCompressedImageAllocator, NativeCompressedImageDef>>.Create(pooledImage, _imagePool.Value,
-                (img, pool) => { pool.ReleaseObject(img); }))
+                (img, pool) => { pool.ReleaseObject(img); }), takeRef: false)
             : new Ref<NativeImage>(pooledImage, ReferenceCounterNonPoolingGeneric.Create(pooledImage, _imagePool.Value,
-                (img, pool) => { pool.ReleaseObject(img); }));
+                (img, pool) => { pool.ReleaseObject(img); }), takeRef: false);
     }
 }

@@ -32,7 +32,8 @@ public sealed partial class NativeImageRefPool : IDisposable
 
     /// <summary>
     /// The final release of the returned Ref hands the image back through pool.ReleaseObject. The
-    /// configuration flag only picks the counter type.
+    /// configuration flag only picks the counter type. A new counter already holds the returned
+    /// Ref's reference, so the Ref takes no other.
     /// </summary>
     public Ref<NativeImage> GetObject(NativeImageDef imageDef)
     {
@@ -44,13 +45,15 @@ public sealed partial class NativeImageRefPool : IDisposable
                 ReferenceCounterPoolGeneric<NativeImage, ObjectPool<NativeImage, INativeImageAllocator, NativeImageDef>>.Create(
                     pooledImage, 
                     _imagePool.Value,
-                    (img, pool) => { pool.ReleaseObject(img); }))
+                    (img, pool) => { pool.ReleaseObject(img); }),
+                takeRef: false)
             : new Ref<NativeImage>(
                 pooledImage, 
                 ReferenceCounterNonPoolingGeneric.Create(
                     pooledImage, 
                     _imagePool.Value,
-                    (img, pool) => { pool.ReleaseObject(img); }));
+                    (img, pool) => { pool.ReleaseObject(img); }),
+                takeRef: false);
     }
     /// <summary>
     /// The arguments are passed on in the opposite order, as definition then count.

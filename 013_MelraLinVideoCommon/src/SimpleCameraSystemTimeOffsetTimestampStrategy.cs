@@ -372,8 +372,8 @@ public abstract class SimpleCameraSystemTimeOffsetTimestampStrategy<T> : ITimeSt
     private ClockSyncQualityReport SynchronizeCameraClockAdaptive()
     {
         return _clockSynchronizer.SynchronizeAdaptive(
-          targetAccuracy: 0.0005,
+          targetBound: 0.0005,
           maxSamples: 5,
-          timeoutMilliseconds: 50);
+          timeout: TimeSpan.FromMilliseconds(50));
     }
 }

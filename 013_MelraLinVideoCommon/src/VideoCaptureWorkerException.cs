@@ -3,6 +3,7 @@ using MelraLin.Collect.Core.Video;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils.Extensions;
 using MelraLin.Video.Core;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 
 namespace MelraLin.Video.Common;
 

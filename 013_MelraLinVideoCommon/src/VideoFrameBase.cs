@@ -80,6 +80,16 @@ public class VideoFrameBase
         return $"VideoFrame(TimeStart {MediaTimeStart}, TimeEnd {MediaTimeEnd}, {MediaType})";
     }
 
+    /// <summary>
+    /// Releases this frame's reference to the image, once.
+    /// </summary>
+    public void Dispose()
+    {
+        if (_isDisposed) return;
+        _isDisposed = true;
+        _image.Dispose();
+    }
+
     bool _isDisposed;
     readonly Ref<NativeImage> _image;
 }

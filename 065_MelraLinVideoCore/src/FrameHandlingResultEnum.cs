@@ -6,5 +6,13 @@ namespace MelraLin.Video.Core;
 public enum FrameHandlingResultEnum
 {
     Enqueued,
-    DroppedFromBadTimestamp
+    DroppedFromBadTimestamp,
+
+    // The names the buffer pools and frame queues use: success is the zero value (a queue's
+    // Enqueued is the pools' None and their Processed); a frame not taken is Dropped (a queue
+    // rejects a frame not newer than its last one as a Duplicate).
+    None = Enqueued,
+    Processed = Enqueued,
+    Dropped = DroppedFromBadTimestamp,
+    Duplicate = DroppedFromBadTimestamp
 }

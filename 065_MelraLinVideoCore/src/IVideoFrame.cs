@@ -13,7 +13,7 @@ public interface IVideoFrame //immutable
 	  , IEquatable<IVideoFrame>
 {
 	NativeImage Image { get; }
-	InterlaceOptions? Interlaced { get; }
+	InterlaceOptions Interlaced { get; }
 	
 	ImageProcessingTransforms? ProcessingTransforms { get; }
 

@@ -1,4 +1,6 @@
 // Lifted unchanged from CaptureSources.cs, which is left out of the build (it also holds older copies of four interfaces of 064 src/Video).
+using TelnoRen.Utilities;
+
 namespace MelraLin.Video.Core;
 
 public interface NativeImageBaseAllocator : IObjectAllocator<NativeImageBase, NativeImageSize>

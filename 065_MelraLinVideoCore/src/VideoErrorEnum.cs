@@ -36,5 +36,13 @@ namespace MelraLin.Video.Core
 		None,
 		CameraControlledElsewhere,
 		CameraResetting,
+		/// <summary>
+		/// A video exception with no more specific reason (message only, or wrapping a non-video error).
+		/// </summary>
+		VideoError,
+		/// <summary>
+		/// The capture worker could not open or start the source.
+		/// </summary>
+		TriggerError,
 	}
 }

@@ -94,7 +94,7 @@ public abstract class VideoBufferPoolCopying : VideoBufferPoolBase, IVideoBuffer
         {
             // JPEG frames that carry a compressed image go to the compressed pool sized by the
             // compressed byte count; all others use the bitmap pool keyed by the source image.
-            if (videoFrame.Value.MediaType.ImageFormat.PixelFormat == ImagePixelFormatEnum.Jpeg &&
+            if (videoFrame.Value.MediaType.ImageFormat.PixelFormat == ImagePixelFormatEnum.MJPEG &&
                 videoFrame.Value.Image is NativeCompressedImage compressedImageFrame)
                 return _imagePoolCompressed.GetObject(new NativeCompressedImageDef(compressedImageFrame.MediaType, compressedImageFrame.CompressedSize));
             return _imagePoolBitmap.GetObject(videoFrame.Value.Image);

@@ -33,6 +33,31 @@ namespace MelraLin.MotionCatalyst.DomainModel.Video
         FailedToStopWhenIntervalFull,
         GigECameraPacketSizeTooLarge,
         CameraNeedsApplicationRestart,
+
+        // Reasons that only the video error messages (MelraLin.Video.Common.VideoError) name.
+        FailedToCreateVideoPipelineFilters,
+        CaptureInProgress,
+        WaitForVideoFramesTimeout,
+        MissingVideoCodec,
+        BadDotNetEnvironment,
+        MissingCaptureSdk,
+
+        // Other names the video error messages use for the reasons above.
+        UnknownError = Unknown,
+        NoConnectionWithVideoFeeder = DeviceLost,
+        FailedToConnect = FailedToOpenVideoSource,
+        FailedToStartCapture = FailedToStartVideoSource,
+        FailedToStopCapture = FailedToStopVideoSource,
+        FailedToClose = FailedToCloseVideoSource,
+        FailedToConnectNetwork = BadIpOrSubnetConfiguration,
+        MissingScreenCaptureFilter = CouldNotFindMediaLooksScreenCaptureFilter,
+        MissingDirectShowVideoFilter = CouldNotFindADirectshowFilter,
+        PointGreySDKnotInstalled = PointGreyMissingSDK,
+        CaptureDriverProblemError = DriverProblem,
+        SoftwareUpdateRequired = DeviceNeedsUpdate,
+        MissingDataAtStartOfCapture = MissingDataAtStart,
+        WaitForVideoFramesFailed = FailedToGatherData,
+        StopCaptureFailedIntervalFull = FailedToStopWhenIntervalFull,
     }
 
     /// <summary>

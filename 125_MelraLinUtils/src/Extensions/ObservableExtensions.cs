@@ -86,7 +86,7 @@ namespace MelraLin.Utils.Extensions {
                 });
         }
 
-        public static IObservable<(TSource, TSource)> PairWithPrevious<TSource>(this IObservable<TSource> source)
+        public static IObservable<(TSource previous, TSource current)> PairWithPrevious<TSource>(this IObservable<TSource> source)
         {
             // The first pair has default as its previous element, so for reference types Item1 is
             // null on the first item.

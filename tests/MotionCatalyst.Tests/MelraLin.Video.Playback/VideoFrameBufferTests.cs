@@ -32,7 +32,7 @@ namespace MotionCatalyst.Tests.Video.Playback
             public bool IsDisposed { get; private set; }
             public void Dispose() => IsDisposed = true;
             public NativeImage Image => throw new NotSupportedException();
-            public InterlaceOptions? Interlaced => null;
+            public InterlaceOptions Interlaced => default;
             public ImageProcessingTransforms? ProcessingTransforms => null;
             public IVideoFrame Clone(TimeSpan offset) => throw new NotSupportedException();
             public Ref<NativeImage> ShareImage() => throw new NotSupportedException();

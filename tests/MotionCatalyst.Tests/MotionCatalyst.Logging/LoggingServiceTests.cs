@@ -7,8 +7,11 @@ namespace MotionCatalyst.Tests.Logging
 {
     /// <summary>
     /// Set-up of the log service per service type. The service type decides global state (the
-    /// Serilog logger, the console), so these tests run one after another in this class.
+    /// Serilog logger, the console), so these tests run one after another, and apart from the
+    /// other test classes, which log through the same global logger.
     /// </summary>
+    [CollectionDefinition(nameof(LoggingServiceTests), DisableParallelization = true)]
+    [Collection(nameof(LoggingServiceTests))]
     public sealed class LoggingServiceTests : IDisposable
     {
         private readonly DirectoryInfo _dir = Directory.CreateTempSubdirectory("mc-logging-");

@@ -10,7 +10,7 @@ namespace MelraLin.Win32.Interop.Win32;
 /// <summary>
 /// Kernel32 functions and the safe wrappers built on them.
 /// </summary>
-public static class Kernel32
+public static partial class Kernel32
 {
     private const string Lib = "kernel32.dll";
 
