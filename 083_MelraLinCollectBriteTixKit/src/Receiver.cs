@@ -305,7 +305,7 @@ public sealed class Receiver :
             _wasDisconnectedByUser = false;
 
             // Auto-reconnect is off, so a dropped link reaches DeviceOnStateChanged as
-            // Disconnected and is reported as Lost.
+            // Disconnected and is reported as ConnectionLost.
             Task.Run(() => _device.Connect(autoReconnect: false, enableFailOver: false))
                 .GetAwaiter()
                 .GetResult();
@@ -612,10 +612,10 @@ public sealed class Receiver :
         }
 
         // A Disconnect call sets the flag first, so its own Disconnected state is reported as
-        // Requested. Connect clears the flag again.
+        // DisconnectByUser. Connect clears the flag again.
         var disconnectReason = _wasDisconnectedByUser
-            ? DisconnectReasonEnum.Requested
-            : DisconnectReasonEnum.Lost;
+            ? DisconnectReasonEnum.DisconnectByUser
+            : DisconnectReasonEnum.ConnectionLost;
 
         Disconnected?.Invoke(disconnectReason);
     }

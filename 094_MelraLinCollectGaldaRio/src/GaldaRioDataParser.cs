@@ -3,7 +3,7 @@ using System.Xml.XPath;
 using MelraLin.Collect.Core.LaunchMonitor;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Math;
-using MotionCatalyst.Logging.Extensions;
+using MotionCatalyst.Logging;
 
 namespace MelraLin.Collect.GaldaRio;
 

@@ -20,9 +20,9 @@ public sealed class HwSystem(
     /// The connectivity service acts as both the connectivity service and the receiver factory.
     /// </summary>
     readonly ConnectivityService _connectivityService = new(
-        hwSettings: hwSettings,
+        hardwareSettings: hwSettings,
         debugSettings: debugSettings,
-        shouldSearchForLaunchMonitorDevicesService: shouldSearchForLaunchMonitorDevices,
+        shouldSearchForLaunchMonitorDevices: shouldSearchForLaunchMonitorDevices,
         schedulers: schedulers);
 
     bool _isDisposed;

@@ -1,6 +1,6 @@
 using System.Xml.XPath;
 using MelraLin.Collect.Core.LaunchMonitor;
-using MotionCatalyst.Logging.Extensions;
+using MotionCatalyst.Logging;
 
 namespace MelraLin.Collect.GaldaRio;
 

@@ -1,6 +1,6 @@
 using MelraLin.Collect.Core.LaunchMonitor;
 using MelraLin.Collect.ForesightGC2.FlightEquationLib;
-using MelraLin.Collect.ForesightGC2.Sim.Receiver;
+using static MelraLin.Collect.ForesightGC2.Sim.Receiver;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Math;
 
@@ -339,7 +339,7 @@ public static class ForesightDataHelper
 		return ballPositions
 			.Select(p => new BallTrajectoryPoint(p.Time, p.Z, p.Y, p.X))
 			.TakeUntil(p => p.Y < 0)
-			.SkipLast(1) // Does not include landing point
+			.SkipLast(count: 1) // Does not include landing point
 			.ToList();
 	}
 
@@ -349,7 +349,7 @@ public static class ForesightDataHelper
 		return ballPositions
 			.Select(p => new BallTrajectoryPoint(p.Time, p.Z, p.Y, p.X))
 			.TakeUntil(p => p.Y < 0)
-			.SkipLast(1) // Does not include landing point
+			.SkipLast(count: 1) // Does not include landing point
 			.ToList();
 	}
 

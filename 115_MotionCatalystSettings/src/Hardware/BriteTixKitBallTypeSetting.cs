@@ -7,6 +7,10 @@ namespace MotionCatalyst.Settings.Hardware
         /// </summary>
         Range,
         Premium,
-        TitleistRct
+        TitleistRct,
+        // The device's own ball types, which the KIT receiver reads and writes one to one.
+        Rubber,
+        RcnBall,
+        Urethane
     }
 }

@@ -10,6 +10,13 @@ namespace MotionCatalyst.Settings.Hardware
         Simulator,
         OutdoorRange,
         IndoorRange,
-        Course
+        Course,
+        // The device's own placements, which the KIT receiver reads and writes one to one.
+        OutdoorLeftHand,
+        OutdoorRightHand,
+        IndoorLeftHand,
+        IndoorRightHand,
+        MonitorLeftHand,
+        MonitorRightHand
     }
 }

@@ -1,4 +1,4 @@
-using MelraLin.Collect.ForesightGC2.Sim.Receiver;
+using static MelraLin.Collect.ForesightGC2.Sim.Receiver;
 using MotionCatalyst.Logging;
 using System.Globalization;
 

@@ -46,38 +46,32 @@ namespace MelraLin.Collect.ForesightGC2.Sim
 			public double? VerticalPath;
 			public double? HorizontalPath;
 
-			public SimulatorShotFileData(int shotID, double azimuth, double backSpin, double ballSpeed, double carry,
-				double clubHeadSpeed, double descentAngle, double launchAngle, double offline, double peakheight,
-				double sideSpin,
-				double totalSpin, double totaldistance, double? verticalPath, double? horizontalPath, double? faceToPath, double? faceToTarget,
-				double? lie, double? loft, double? horizontalImpact, double? verticalImpact)
-			{
-				ShotID = shotID;
-				Azimuth = azimuth;
-				BackSpin = backSpin;
-				BallSpeed = ballSpeed;
-				Carry = carry;
-				ClubHeadSpeed = clubHeadSpeed;
-				DescentAngle = descentAngle;
-				LaunchAngle = launchAngle;
-				Offline = offline;
-				Peakheight = peakheight;
-				SideSpin = sideSpin;
-				TotalSpin = totalSpin;
-				Totaldistance = totaldistance;
-				VerticalPath = verticalPath;
-				HorizontalPath = horizontalPath;
-				FaceToTarget = faceToTarget;
-				Lie = lie;
-				Loft = loft;
-				HorizontalImpact = horizontalImpact;
-				VerticalImpact = verticalImpact;
-				FaceToPath = faceToPath;
-			}
-
 			public SimulatorShotFileData(int shotID)
 			{
 				ShotID = shotID;
+			}
+
+			/// <summary>
+			/// From one row of the simulator's LastShot.CSV: the values are kept as the file gives
+			/// them; the columns that have no field here (max speeds, times, roll, club height,
+			/// positions and angles of the later format) are not kept.
+			/// </summary>
+			public SimulatorShotFileData(int id, double ballSpeedMph, double maxBallSpeedMph, double launchAngleDegrees,
+				double spinRpm, double totalAggregateDistance, double launchAzimuthDegrees, double shotTime,
+				double maxHeightBall, double maxHeightClub, double totalCarryDistance, double totalRollDistance,
+				double totalHangTime, double? backSpinRpm, double? sideSpinRpm, double? xPositionMm, double? yPositionMm,
+				double? zPositionMm, double? azimuthXDeg, double? elevationYDeg, double? maxAggregateSpeedMph)
+				: this(id)
+			{
+				BallSpeed = ballSpeedMph;
+				LaunchAngle = launchAngleDegrees;
+				TotalSpin = spinRpm;
+				Totaldistance = totalAggregateDistance;
+				Azimuth = launchAzimuthDegrees;
+				Peakheight = maxHeightBall;
+				Carry = totalCarryDistance;
+				BackSpin = backSpinRpm.GetValueOrDefault();
+				SideSpin = sideSpinRpm.GetValueOrDefault();
 			}
 		}
 
@@ -217,7 +211,7 @@ namespace MelraLin.Collect.ForesightGC2.Sim
 				throw new ForesightSimException("Unable to disconnect from Foresight Simulator");
 			}
 
-			Disconnected?.Invoke(DisconnectReasonEnum.Normal);
+			Disconnected?.Invoke(DisconnectReasonEnum.DisconnectByUser);
 		}
 
 		public event Action<DisconnectReasonEnum> Disconnected;
@@ -303,7 +297,7 @@ namespace MelraLin.Collect.ForesightGC2.Sim
 				// nothing is read.
 				var file = _lastShotCsvFiles
 					.Where(x => x.Exists)
-					.MaxBy(x => x.LastWriteTimeUtc);
+					.MaxBy(keySelector: x => x.LastWriteTimeUtc);
 				if (file == null)
 				{
 					return;

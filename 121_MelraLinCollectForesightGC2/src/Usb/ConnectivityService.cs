@@ -23,7 +23,7 @@ public sealed class
     ConnectivityService
     : IHardwareSystemConnectivityService<LaunchMonitorTypeEnum,
         LaunchMonitorIdentifier,
-        LaunchMonitorAddress>
+        LaunchMonitorAddress>, IHardwareSystemReceiverFactory<LaunchMonitorIdentifier, ILaunchMonitorReceiver>
 {
 
     // Up to three GC2s can be connected at a time. 

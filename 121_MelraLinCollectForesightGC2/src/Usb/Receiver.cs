@@ -32,9 +32,9 @@ public sealed class Receiver : ILaunchMonitorReceiver
 
     // The "best known" state of the corresponding data.
 
-    private HeadMeasurementData _lastHmtData = new(-1);
-    private SpinData _lastSpinData = new (-1);
-    private ShotData _shotInProgress = new(-1);
+    private HeadMeasurementData _lastHmtData = new(-1, 0);
+    private SpinData _lastSpinData = new (-1, 0);
+    private ShotData _shotInProgress = new(-1, 0);
     private StrokeData? _strokeData;
     private TrackerState _trackerState = new();
 
@@ -267,7 +267,7 @@ public sealed class Receiver : ILaunchMonitorReceiver
             spinDataToUse,
             hmtDataToUse,
             trajectory,
-            simulatorShotDataToUse: null);
+            lastSimulatorShotFileData: null);
 
         // TrackComplete is set only after the stroke has been published.
         TrackerState = new TrackerState("TrackComplete");

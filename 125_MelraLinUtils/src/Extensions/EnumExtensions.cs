@@ -72,7 +72,7 @@ namespace MelraLin.Utils.Extensions
 
             FieldInfo field = typeof(T).GetTypeInfo().GetDeclaredField(name);
 
-            DescriptionAttribute attribute = field?.GetCustomAttribute<DescriptionAttribute>();
+            var attribute = field?.GetCustomAttribute<System.ComponentModel.DescriptionAttribute>();
 
             return attribute?.Description;
         }
