@@ -1,4 +1,5 @@
 using System;
+using MelraLin.Video.Common;
 using TelnoRen.Video.Common;
 using TelnoRen.Video.Interfaces;
 using TelnoRen.Video.Utilities.Interop;
@@ -20,7 +21,7 @@ namespace TelnoRen.Video.Utilities
 			{
 				// Only the BGGR pixel format is accepted here, even though the filter pattern is
 				// mapped from VideoColorFilter further down.
-				if (srcSample.MediaType.PixelFormat.PixelFormat != VideoPixelFormatEnum.BAYER_BGGR)
+				if (srcSample.MediaType.PixelFormat != VideoPixelFormat.Bayer8_BGGR)
 					throw new ArgumentException("can not convert from " + srcSample.MediaType.PixelFormat);
 
 				if (dstSample.MediaType.PixelFormat != VideoPixelFormat.Rgb24)
@@ -83,10 +84,10 @@ namespace TelnoRen.Video.Utilities
 			switch (videoColorFilterEnum)
 			{
 				case VideoColorFilterEnum.None: return dc1394color_filter_t.DC1394_COLOR_FILTER_NONE;
-				case VideoColorFilterEnum.BGGR: return dc1394color_filter_t.DC1394_COLOR_FILTER_BGGR;
-				case VideoColorFilterEnum.GBRG: return dc1394color_filter_t.DC1394_COLOR_FILTER_GBRG;
-				case VideoColorFilterEnum.GRBG: return dc1394color_filter_t.DC1394_COLOR_FILTER_GRBG;
-				case VideoColorFilterEnum.RGGB: return dc1394color_filter_t.DC1394_COLOR_FILTER_RGGB;
+				case VideoColorFilterEnum.Bayer_BGGR: return dc1394color_filter_t.DC1394_COLOR_FILTER_BGGR;
+				case VideoColorFilterEnum.Bayer_GBRG: return dc1394color_filter_t.DC1394_COLOR_FILTER_GBRG;
+				case VideoColorFilterEnum.Bayer_GRBG: return dc1394color_filter_t.DC1394_COLOR_FILTER_GRBG;
+				case VideoColorFilterEnum.Bayer_RGGB: return dc1394color_filter_t.DC1394_COLOR_FILTER_RGGB;
 			}
 			throw new ArgumentOutOfRangeException("Can not convert " + videoColorFilterEnum + " to dc1394color_filter_t");
 		}

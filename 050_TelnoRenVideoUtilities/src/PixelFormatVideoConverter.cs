@@ -24,14 +24,14 @@ namespace TelnoRen.Video.Utilities
             // HQLINEAR gives higher quality output. EDGESENSE is the filter used when highQuality
             // is false.
             var filterMethod = highQuality
-                                   ? BayerFilter.dc1394bayer_method_t.DC1394_BAYER_METHOD_HQLINEAR
-                                   : BayerFilter.dc1394bayer_method_t.DC1394_BAYER_METHOD_EDGESENSE;
+                                   ? Interop.BayerFilter.dc1394bayer_method_t.DC1394_BAYER_METHOD_HQLINEAR
+                                   : Interop.BayerFilter.dc1394bayer_method_t.DC1394_BAYER_METHOD_EDGESENSE;
             Convert(sourceSample, dstSample, filterMethod);
         }
 
         public unsafe void Convert(IVideoFrame srcSample, IVideoFrame dstSample,
-                                   BayerFilter.dc1394bayer_method_t filterMethod =
-                                       BayerFilter.dc1394bayer_method_t.DC1394_BAYER_METHOD_HQLINEAR)
+                                   Interop.BayerFilter.dc1394bayer_method_t filterMethod =
+                                       Interop.BayerFilter.dc1394bayer_method_t.DC1394_BAYER_METHOD_HQLINEAR)
         {
             if (SettingsModel.Instance.Debug.EnableDetailPixelFormatVideoConverterLogging)
             {

@@ -214,7 +214,7 @@ namespace TelnoRen.Video.GUI.WPF
             }
             catch (Exception e)
             {
-                Log.Video.Error("VideoElementD3DImage.SetBackBufferInternal(): ", e);
+                Log.Video.Error(e, "VideoElementD3DImage.SetBackBufferInternal(): ");
                 // Zeroing the pointer stops SourceInvalidate from adding dirty rects until a new
                 // surface is supplied.
                 _backBuffer = IntPtr.Zero;

@@ -51,7 +51,7 @@ namespace TelnoRen.Video.GUI.WPF
 					// The WritePixels buffer size is the bitmap's stride times its rows.
 					_wbmpBufferSize = (int)(_wbmp.BackBufferStride * PixelHeight);
 					RecreateBuffer = false;
-				    Source = BitmapSource;
+				    Source = _wbmp;
 				}
 			}
 		}
