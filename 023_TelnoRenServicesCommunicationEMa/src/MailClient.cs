@@ -125,7 +125,7 @@ namespace TelnoRen.Services.Communication.EMail
 
                 switch (settings.MailProvider)
                 {
-                    case MailProvider.Hotmail:
+                    case MailProvider.Outlook:
                         smtpClient.Host = "smtp.live.com";
                         break;
 
@@ -133,15 +133,11 @@ namespace TelnoRen.Services.Communication.EMail
                         smtpClient.Host = "smtp.gmail.com";
                         break;
 
-                    case MailProvider.Yahoo:
-                        smtpClient.Host = "smtp.mail.yahoo.com";
-                        break;
-
                     case MailProvider.Aol:
                         smtpClient.Host = "smtp.aol.com";
                         break;
 
-                    case MailProvider.Imap:
+                    case MailProvider.Manual:
                         smtpClient.Host = settings.SMTPAddress;
                         smtpClient.Port = settings.Port;
                         smtpClient.EnableSsl = settings.EnableSsl;
@@ -161,19 +157,16 @@ namespace TelnoRen.Services.Communication.EMail
 
         /// <summary>
         /// Credentials are chosen per provider: the full address for most, the part before "@" for
-        /// Aol, and the separate Username for Imap.
+        /// Aol, and the separate Username for Manual.
         /// </summary>
         private static NetworkCredential FormatCredentials(MailSettings settings)
         {
             switch (settings.MailProvider)
             {
-                case MailProvider.Hotmail:
+                case MailProvider.Outlook:
                     return new NetworkCredential(settings.Email, settings.GetDecryptedPassword());
 
                 case MailProvider.Gmail:
-                    return new NetworkCredential(settings.Email, settings.GetDecryptedPassword());
-
-                case MailProvider.Yahoo:
                     return new NetworkCredential(settings.Email, settings.GetDecryptedPassword());
 
                 case MailProvider.Aol:
@@ -181,7 +174,7 @@ namespace TelnoRen.Services.Communication.EMail
                     // CreateClient turns that into MailSettingsIncomplete.
                     return new NetworkCredential(settings.Email.Substring(0, settings.Email.IndexOf("@", StringComparison.Ordinal)), settings.GetDecryptedPassword());
 
-                case MailProvider.Imap:
+                case MailProvider.Manual:
                     return new NetworkCredential(settings.Username, settings.GetDecryptedPassword());
 
                 default:

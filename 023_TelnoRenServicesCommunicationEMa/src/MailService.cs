@@ -63,16 +63,12 @@ namespace TelnoRen.Services.Communication.EMail
 
                 switch (settings.MailProvider)
                 {
-                    case MailProvider.Hotmail:
+                    case MailProvider.Outlook:
                         _client.Host = "smtp.live.com";
                         break;
 
                     case MailProvider.Gmail:
                         _client.Host = "smtp.gmail.com";
-                        break;
-
-                    case MailProvider.Yahoo:
-                        _client.Host = "smtp.mail.yahoo.com";
                         break;
 
                     case MailProvider.Aol:
@@ -152,16 +148,12 @@ namespace TelnoRen.Services.Communication.EMail
 
                 switch (settings.MailProvider)
                 {
-                    case MailProvider.Hotmail:
+                    case MailProvider.Outlook:
                         _client.Host = "smtp.live.com";
                         break;
 
                     case MailProvider.Gmail:
                         _client.Host = "smtp.gmail.com";
-                        break;
-
-                    case MailProvider.Yahoo:
-                        _client.Host = "smtp.mail.yahoo.com";
                         break;
 
                     case MailProvider.Aol:

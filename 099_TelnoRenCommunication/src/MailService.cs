@@ -6,6 +6,7 @@ using System.Net;
 using System.ComponentModel;
 using TelnoRen.Common;
 using TelnoRen.Model.ProgramSettings;
+using Program = TelnoRen.Model.ProgramSettings.Program;
 using TelnoRen.Services.Logging;
 using TelnoRen.Utilities;
 using System.IO;
@@ -107,16 +108,13 @@ namespace TelnoRen.Communication
             
                 switch (settings.MailProvider)
                 {
-                    case MailProvider.Microsoft:
+                    case MailProvider.Outlook:
                         _client.Host = "smtp.live.com";
                         break;
-                    case MailProvider.Google:
+                    case MailProvider.Gmail:
                         _client.Host = "smtp.gmail.com";
                         break;
-                    case MailProvider.Yahoo:
-                        _client.Host = "smtp.mail.yahoo.com";
-                        break;
-                    case MailProvider.AOL:
+                    case MailProvider.Aol:
                         _client.Host = "smtp.aol.com";
                         // This provider signs in with the part of the address before "@"; an
                         // address without "@" makes IndexOf return -1 and Substring throw.
@@ -128,7 +126,7 @@ namespace TelnoRen.Communication
 
                 message.Subject = subject;
                 message.Body = body;
-                Log.Debug("Sending test mail to: " + message.To);
+                Log.General.Debug("Sending test mail to: " + message.To);
 
                 _clients.Enqueue(_client);
 
@@ -196,16 +194,13 @@ namespace TelnoRen.Communication
 
                 switch (settings.MailProvider)
                 {
-                    case MailProvider.Microsoft:
+                    case MailProvider.Outlook:
                         _client.Host = "smtp.live.com";
                         break;
-                    case MailProvider.Google:
+                    case MailProvider.Gmail:
                         _client.Host = "smtp.gmail.com";
                         break;
-                    case MailProvider.Yahoo:
-                        _client.Host = "smtp.mail.yahoo.com";
-                        break;
-                    case MailProvider.AOL:
+                    case MailProvider.Aol:
                         _client.Host = "smtp.aol.com";
                         _client.Credentials = new NetworkCredential(settings.Email.Substring(0, settings.Email.IndexOf("@")), settings.GetDecryptedPassword());
                         break;
@@ -216,7 +211,7 @@ namespace TelnoRen.Communication
                 message.Subject = subject;
                 message.Body = body;
                 
-                Log.Debug("Sending mail to: " + message.To);
+                Log.General.Debug("Sending mail to: " + message.To);
                 _clients.Enqueue(_client);
 
                 _client.SendCompleted += ClientSendCompleted;
@@ -256,15 +251,15 @@ namespace TelnoRen.Communication
                 // Cancellation is reported later through ClientSendCompleted with Cancelled set,
                 // not here.
                 message.Client.SendAsyncCancel();
-                Log.Debug("Cancelling: " + message.Message.Subject);
+                Log.General.Debug("Cancelling: " + message.Message.Subject);
             }
             catch (ObjectDisposedException ex)
             {
-                Log.Error("Cancellation of mail failed. Client was already disposed: " +ex);
+                Log.General.Error("Cancellation of mail failed. Client was already disposed: " +ex);
             }
             catch (System.Exception ex)
             {
-                Log.Error("Cancel email failed: " + ex);
+                Log.General.Error("Cancel email failed: " + ex);
             }
         }
 
@@ -292,7 +287,7 @@ namespace TelnoRen.Communication
             }
             catch (ObjectDisposedException ex)
             {
-                Log.Error("Cancellation of mail failed. Client was already disposed: " + ex);
+                Log.General.Error("Cancellation of mail failed. Client was already disposed: " + ex);
             }
             catch (Exception ex)
             {
@@ -307,7 +302,7 @@ namespace TelnoRen.Communication
             {
                 if(MailCancelled != null)
                     MailCancelled(message);
-                Log.Debug("Mail was cancelled");
+                Log.General.Debug("Mail was cancelled");
             }
             else if (e.Error != null)
             {
@@ -316,7 +311,7 @@ namespace TelnoRen.Communication
                 {
                     MailFailed(e.Error, message, ParseError(e.Error));
                 }
-                Log.Debug("Mail raised an exception: " + e.Error.Message);
+                Log.General.Debug("Mail raised an exception: " + e.Error.Message);
             }
             else
             {
@@ -325,7 +320,7 @@ namespace TelnoRen.Communication
 
                 DisposeMessage(message);
 
-                Log.Debug("Mail successfully sent to {0} in {1}", message.Message.To, DateTime.Now.Subtract(message.Time));
+                Log.General.Debug($"Mail successfully sent to {message.Message.To} in {DateTime.Now.Subtract(message.Time)}");
             }
 
             // Removes the oldest queued client whatever client actually finished, so with several
@@ -346,7 +341,7 @@ namespace TelnoRen.Communication
                 if (TestMailFailed != null)
                     TestMailFailed(e.Error, message, ParseError(e.Error));
     
-                Log.Debug("Mail raised an exception: " + e.Error.Message);
+                Log.General.Debug("Mail raised an exception: " + e.Error.Message);
             }
             else
             {
@@ -355,7 +350,7 @@ namespace TelnoRen.Communication
 
                 DisposeMessage(message);
                 
-                Log.Debug("Mail successfully sent to {0} in {1}", message.Message.To, DateTime.Now.Subtract(message.Time));
+                Log.General.Debug($"Mail successfully sent to {message.Message.To} in {DateTime.Now.Subtract(message.Time)}");
             }
 
             _clients.Dequeue();
@@ -367,7 +362,7 @@ namespace TelnoRen.Communication
         /// </summary>
         private static MailError ParseError(Exception error)
         {
-            Log.Debug("Mail error: " + error.Message);
+            Log.General.Debug("Mail error: " + error.Message);
 
             // 5.1.2 is tested here first, so the DNSError check below is never reached for that
             // code.

@@ -3,7 +3,7 @@ using System.Net;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Diagnostics;
-using TelnoRen.Present.MyDialogs;
+using TelnoRen.Present.Dialogs;
 using TelnoRen.Services.Logging;
 using TelnoRen.Utilities;
 
@@ -39,7 +39,7 @@ namespace TelnoRen.Communication.Versioning
         {
             try
             {
-                Log.Info("Checking for newer TelnoRen version.");
+                Log.General.Info("Checking for newer TelnoRen version.");
                 using (ProfilingHelper.Create(null, "CheckForNewVersionAsync send request"))
                 {
                     // The download starts on a pool task, so exceptions thrown by
@@ -49,7 +49,7 @@ namespace TelnoRen.Communication.Versioning
             }
             catch (System.Exception ex)
             {
-                Log.Error("Error starting WebClient to download version information.\n" + ex);
+                Log.General.Error("Error starting WebClient to download version information.\n" + ex);
             }
         }
 
@@ -66,12 +66,12 @@ namespace TelnoRen.Communication.Versioning
             {
                 string error = e.Error != null ? e.Error.ToString() : "No error occurred.";
 
-                Log.Info("Could not download the newest version info, probably due to missing Internet connection: " + error);
+                Log.General.Info("Could not download the newest version info, probably due to missing Internet connection: " + error);
                 return;
             }
 
             string downloadString = e.Result.Trim().Replace(Environment.NewLine, "");
-            Log.Info("Received information of newest TelnoRen version: {0}", downloadString);
+            Log.General.Info($"Received information of newest TelnoRen version: {downloadString}");
 
             try
             {
@@ -84,11 +84,11 @@ namespace TelnoRen.Communication.Versioning
                 if (newestVersion > _runningVersion)
                     NotifyNewerVersionIsAvailable(newestVersion);
                 else
-                    Log.Info("User was already running the most current version: " + _runningVersion);
+                    Log.General.Info("User was already running the most current version: " + _runningVersion);
             }
             catch (System.Exception ex)
             {
-                Log.Error("Error parsing the current version information: {0}.\n{1}", e.Result, ex);
+                Log.General.Error($"Error parsing the current version information: {e.Result}.\n{ex}");
             }
             finally
             {
@@ -104,7 +104,7 @@ namespace TelnoRen.Communication.Versioning
             var result = MessageBoxResult.None;
             try
             {
-                Log.Info("A newer version ({0}) was available and the user will be notified of this.", newerVersion);
+                Log.General.Info($"A newer version ({newerVersion}) was available and the user will be notified of this.");
                 // Listeners are told before the dialog opens, so they run even if the user then
                 // answers No.
                 NewVersionAvailable?.Invoke();
@@ -114,7 +114,7 @@ namespace TelnoRen.Communication.Versioning
             }
             catch (System.Exception ex)
             {
-                Log.Error("Error notifying user of new version.\n" + ex);
+                Log.General.Error("Error notifying user of new version.\n" + ex);
             }
 
             try
@@ -123,13 +123,13 @@ namespace TelnoRen.Communication.Versioning
                 // window stays open.
                 if (result == MessageBoxResult.Yes || result == MessageBoxResult.OK)
                 {
-                    Process.Start(DownloadPageURL);
+                    Process.Start(new ProcessStartInfo(DownloadPageURL) { UseShellExecute = true });
                     _mainWindow.Close();
                 }
             }
             catch (System.Exception ex)
             {
-                Log.Error("Error launching browser or exiting TelnoRen.\n" + ex);
+                Log.General.Error("Error launching browser or exiting TelnoRen.\n" + ex);
             }
         }
     }
