@@ -8,12 +8,13 @@ using FSS;
 using MelraLin.Collect.Core;
 using MelraLin.Collect.Core.LaunchMonitor;
 using MelraLin.DomainModel.Collect.LaunchMonitor;
+using MelraLin.MotionCatalyst.DomainModel.Collect;
 using MotionCatalyst.Logging;
 
 namespace MelraLin.Collect.Foresight;
 
 /// <summary>Устройства, которые появились в Foresight SDK.</summary>
-public sealed class ConnectivityService : IHardwareSystemConnectivityService<LaunchMonitorTypeEnum, LaunchMonitorIdentifier, LaunchMonitorAddress>
+public sealed class ConnectivityService : IHardwareSystemConnectivityService<LaunchMonitorTypeEnum, LaunchMonitorIdentifier, LaunchMonitorAddress>, IHardwareSystemReceiverFactory<LaunchMonitorIdentifier, ILaunchMonitorReceiver>, IPollable
 {
 	private DeviceAPI? _deviceApi;
 

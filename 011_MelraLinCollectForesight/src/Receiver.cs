@@ -19,6 +19,7 @@ using MotionCatalyst.Logging;
 
 using Path = System.IO.Path;
 using File = System.IO.File;
+using SpinData = FSS.SpinData;
 
 using TelnoRen.Utilities;
 using ObservableEx = TelnoRen.Utilities.ObservableExtensions;
@@ -106,7 +107,7 @@ public sealed class Receiver : ILaunchMonitorReceiver
 
     public event Action? OnTrackerStateChanged;
 
-    public LaunchMonitorAddress? Address { get; }
+    public LaunchMonitorAddress Address { get; }
     public LaunchMonitorMetadata? Metadata { get; }
 
     public void Arm()
@@ -367,9 +368,9 @@ public sealed class Receiver : ILaunchMonitorReceiver
             UnhookDevice(device);
         }
 
-        // This runs for every disconnect event while hooked. The reason is Manual only when
+        // This runs for every disconnect event while hooked. The reason is DisconnectByUser only when
         // Disconnect was called after the last Connect, which resets the flag.
-        Disconnected?.Invoke(_wasDisconnectedByUser ? DisconnectReasonEnum.Manual : DisconnectReasonEnum.Exception);
+        Disconnected?.Invoke(_wasDisconnectedByUser ? DisconnectReasonEnum.DisconnectByUser : DisconnectReasonEnum.ConnectionLost);
     }
 
     public void Dispose()

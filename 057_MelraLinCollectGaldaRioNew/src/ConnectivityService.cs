@@ -20,7 +20,8 @@ namespace MelraLin.Collect.GaldaRioNew
     /// keyed by its name, so two radars with the same name collapse into one entry.
     /// </summary>
     public sealed class ConnectivityService 
-        : IHardwareSystemConnectivityService<LaunchMonitorTypeEnum, LaunchMonitorIdentifier, LaunchMonitorAddress>
+        : IHardwareSystemConnectivityService<LaunchMonitorTypeEnum, LaunchMonitorIdentifier, LaunchMonitorAddress>,
+          IHardwareSystemReceiverFactory<LaunchMonitorIdentifier, ILaunchMonitorReceiver>, IPollable
     {
         private readonly SourceCache<GaldaRioDeviceInfo, LaunchMonitorIdentifier> _devices =
             new SourceCache<GaldaRioDeviceInfo, LaunchMonitorIdentifier>(DeviceToIdentifier);

@@ -24,7 +24,7 @@ public sealed class Initializer : HardwareSystemInitializerBase
         // fails to resolve them.
         LoadDependencies();
         GolfIntfManager = new GolfIntfManager(_dispatcher);
-        var success = GolfIntf.GolfIntfManager.LoadGolfLibrary();
+        var success = GolfIntfLib.GaldaRio.GolfIntf.GolfIntfManager.LoadGolfLibrary();
         // The license is set even when the library failed to load, so this call runs regardless of
         // the load result.
         GolfIntfManager.SetLicenseCompanyNameKey(CompanyName, LicenseKey);

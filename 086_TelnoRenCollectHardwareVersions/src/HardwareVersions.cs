@@ -82,6 +82,12 @@ namespace TelnoRen.Collect.HardwareVersions
         T7,
 
         /// <summary>
+        /// Motion analysis board; the sensor plate filters drop it as a pad that cannot be detected.
+        /// </summary>
+        [StringValue("Motion Analysis Board")]
+        MotionAnalysisBoard,
+
+        /// <summary>
         /// 1004 and 1005 match the motion plate test version numbers.
         /// </summary>
         [StringValue("Take driven PP device - Motion Plate 4")]

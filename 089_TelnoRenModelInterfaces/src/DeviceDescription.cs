@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using MelraLin.Collect.Core;
 using MelraLin.MotionCatalyst.DomainModel;
-using MelraLin.Collect.Core.Composite;
 using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.Collect.Core.SensorPlate.Versions;

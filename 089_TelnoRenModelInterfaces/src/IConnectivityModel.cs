@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using MelraLin.Collect.Core;
 using MelraLin.MotionCatalyst.DomainModel.Collect;
+using DeviceType = MelraLin.MotionCatalyst.DomainModel.Collect.DeviceType;
 
 namespace TelnoRen.Model.Interfaces
 {

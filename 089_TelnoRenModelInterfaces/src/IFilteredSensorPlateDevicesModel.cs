@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MelraLin.Collect.Core;
-using MelraLin.Collect.Core.Models;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.Utils.Rx;
 

@@ -1,6 +1,6 @@
 using MelraLin.Utils.Rx;
 using TelnoRen.Model.Interfaces.FeatureFlags;
-using TelnoRen.Licensing.Core.MotionCatalystLicense;
+using static TelnoRen.Licensing.Core.MotionCatalystLicense;
 using System.Reactive.Subjects;
 
 namespace TelnoRen.Model.Interfaces;

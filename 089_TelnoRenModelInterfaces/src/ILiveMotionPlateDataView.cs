@@ -2,6 +2,7 @@ using System;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.FootPrints;
+using MelraLin.MotionCatalyst.DomainModel.Types;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Analysis.DataViews;
 using UnitsNet;

@@ -1,6 +1,6 @@
 using System;
 using System.Reactive.Subjects;
-using TelnoRen.Licensing.Core.MotionCatalystLicense;
+using static TelnoRen.Licensing.Core.MotionCatalystLicense;
 
 namespace TelnoRen.Model.Interfaces;
 

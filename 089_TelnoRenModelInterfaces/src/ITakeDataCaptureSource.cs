@@ -1,6 +1,4 @@
 using MelraLin.MotionCatalyst.DomainModel;
-using MelraLin.MotionCatalyst.DomainModel.Analysis.Capture.Source;
-using MelraLin.MotionCatalyst.DomainModel.Core;
 using MelraLin.MotionCatalyst.DomainModel.Entities;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Sessions;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Students;

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using TelnoRen.Common;
+using TelnoRen.Common.Exceptions;
 using TelnoRen.Common.Interfaces;
 using TelnoRen.Common.Units;
 using TelnoRen.Services.Logging;
@@ -70,7 +71,7 @@ namespace TelnoRen.Model.Common
                 }
                 catch (InvalidCastException ex)
                 {
-                    Log.Debug("Value [" + Value + "] is not numeric. " + ex);
+                    Log.Model.Debug("Value [" + Value + "] is not numeric. " + ex);
                     return false;
                 }
             }
@@ -177,8 +178,8 @@ namespace TelnoRen.Model.Common
 
                 return tempData;
             } catch (InvalidCastException ex) {
-                Log.Debug("Could not cast value to double, so can't convert data [" + tempData.Value + "] to Unit [" + SIUnits.GetAbbreviation(newUnit) + "].");
-                Log.Debug("Error. " + ex);
+                Log.Model.Debug("Could not cast value to double, so can't convert data [" + tempData.Value + "] to Unit [" + SIUnits.GetAbbreviation(newUnit) + "].");
+                Log.Model.Debug("Error. " + ex);
             }
 
             // Callers can detect a failed conversion through IsNull.

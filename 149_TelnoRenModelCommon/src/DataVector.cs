@@ -10,6 +10,7 @@ using NHibernate;
 using NHibernate.UserTypes;
 
 using TelnoRen.Common;
+using TelnoRen.Common.Exceptions;
 using TelnoRen.Common.Interfaces;
 using TelnoRen.Common.Units;
 using TelnoRen.Services.Logging;
@@ -105,7 +106,7 @@ namespace TelnoRen.Model.Common
                 {
                     if (Count == 0)
                     {
-                        Log.Debug("Can't read LastElement when DataVector is empty!");
+                        Log.Model.Debug("Can't read LastElement when DataVector is empty!");
                         throw new Exception("Can't read LastElement when DataVector is empty!");
                     }
 
@@ -861,7 +862,7 @@ namespace TelnoRen.Model.Common
                 return Convert.ToDouble(valueText, new CultureInfo("en-US"));
             }
             catch (FormatException) {
-                Log.Debug("Could not parse value to double: " + dataText);
+                Log.Model.Debug("Could not parse value to double: " + dataText);
                 return double.NaN;
             }
         }
@@ -876,7 +877,7 @@ namespace TelnoRen.Model.Common
                 return TimeSpan.FromMilliseconds(Double.Parse(timeText));
             }
             catch (Exception) {
-                Log.Debug("Error parsing TimeSpan: " + timeText);
+                Log.Model.Debug("Error parsing TimeSpan: " + timeText);
                 return TimeSpan.Zero;
             }
         }
@@ -902,7 +903,7 @@ namespace TelnoRen.Model.Common
                 }
             }
             catch (Exception ex) {
-                Log.Debug("Could not parse data!\n" + ex);
+                Log.Model.Debug("Could not parse data!\n" + ex);
                 return null;
             }
             return vector;

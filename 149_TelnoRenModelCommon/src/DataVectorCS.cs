@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using TelnoRen.Common;
+using TelnoRen.Common.Exceptions;
 
 namespace TelnoRen.Model.Common
 {

@@ -21,7 +21,7 @@ namespace TelnoRen.Model.Common
         {
             // Channel numbers are the keys, so each channel holds one vector and later data for it
             // is appended rather than stored alongside.
-            ChannelData = new Dictionary<int, DataVector>();
+            ChannelData = new Dictionary<int, TelnoRen.Common.DataVector>();
         }
 
         #endregion
@@ -36,7 +36,7 @@ namespace TelnoRen.Model.Common
         /// Gets the channel data dictionary.
         /// </summary>
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
-        private IDictionary<int, DataVector> ChannelData { get; set; }
+        private IDictionary<int, TelnoRen.Common.DataVector> ChannelData { get; set; }
 
         /// <summary>
         /// Gets a lock object for thread safe operation of this instance.
@@ -94,7 +94,7 @@ namespace TelnoRen.Model.Common
         /// Builds a new container holding each channel cut to the interval, together with the id
         /// and the person weight.
         /// </summary>
-        public IForcePlateData GetInterval(TimeInterval interval)
+        public IForcePlateData GetInterval(TelnoRen.Common.TimeInterval interval)
         {
             ForcePlateData restrictedData;
             
@@ -171,7 +171,7 @@ namespace TelnoRen.Model.Common
         /// An indexed <see cref="DataVector" /> containing the data for the specified
         ///               channel.
         /// </returns>
-        public virtual IDataVector GetData(Int32 channel)
+        public virtual TelnoRen.Common.IDataVector GetData(Int32 channel)
         {
             lock (SyncRoot)
             {
@@ -182,7 +182,7 @@ namespace TelnoRen.Model.Common
 
                 // An unknown channel returns a fresh empty vector that is not stored, so anything
                 // written to it is lost.
-                return new DataVector();
+                return new TelnoRen.Common.DataVector();
             }
         }
 
@@ -191,7 +191,7 @@ namespace TelnoRen.Model.Common
         /// </summary>
         /// <param name="channel">The channel.</param>
         /// <param name="data">The data.</param>
-        public void AddData(Int32 channel, IDataVector data)
+        public void AddData(Int32 channel, TelnoRen.Common.IDataVector data)
         {
             if (data == null) throw new ArgumentNullException("data");
             if (channel < 0)
@@ -201,7 +201,7 @@ namespace TelnoRen.Model.Common
 
             lock (SyncRoot)
             {
-                DataVector vector = null;
+                TelnoRen.Common.DataVector vector = null;
 
                 if (ChannelData.ContainsKey(channel))
                 {
@@ -210,7 +210,7 @@ namespace TelnoRen.Model.Common
 
                 if (vector == null)
                 {
-                    vector = new DataVector();
+                    vector = new TelnoRen.Common.DataVector();
                     ChannelData[channel] = vector;
                 }
 
@@ -229,7 +229,7 @@ namespace TelnoRen.Model.Common
 /// <param name="channel">The channel.</param>
 /// <param name="index">The index.</param>
 /// <param name="element">The data.</param>
-        public void SetData(Int32 channel, Int32 index, DataInfo? element)
+        public void SetData(Int32 channel, Int32 index, TelnoRen.Common.DataInfo? element)
         {
             if (channel < 0) throw new ArgumentException("Must be positive channel value.", "channel");
             // The range check allows index equal to Count; an unknown channel has Count 0, so only

@@ -13,7 +13,7 @@ namespace TelnoRen.Model.Common
     /// </summary>
     public sealed class ForcePlateDataRingBuffer : IForcePlateData
     {
-        private IDictionary<int, RingDataVector> ChannelData { get; set; }
+        private IDictionary<int, TelnoRen.Common.RingDataVector> ChannelData { get; set; }
 
         private IForcePlateData _mostRecentUpdate;
 
@@ -23,7 +23,7 @@ namespace TelnoRen.Model.Common
         /// <param name="capacity">The capacity.</param>
         public ForcePlateDataRingBuffer(Int32 capacity)
         {
-            ChannelData = new Dictionary<int, RingDataVector>();
+            ChannelData = new Dictionary<int, TelnoRen.Common.RingDataVector>();
             // Capacity is the largest number of values each channel's ring vector keeps, and it
             // also caps Count.
             Capacity = Convert.ToInt32(capacity);
@@ -123,13 +123,13 @@ namespace TelnoRen.Model.Common
         /// <param name="channel">The channel.</param>
         /// <returns>An indexed <see cref="DataVector" /> containing the data for the specified
         /// channel.</returns>
-        public IDataVector GetData(Int32 channel)
+        public TelnoRen.Common.IDataVector GetData(Int32 channel)
         {
             lock (SyncRoot)
             {
                 if (ChannelData.ContainsKey(channel) == true)
                 {
-                    RingDataVector data = ChannelData[channel];
+                    TelnoRen.Common.RingDataVector data = ChannelData[channel];
                     return data.GetVector();
                 }
                 // Unlike ForcePlateData, an unknown channel returns null here, and callers that
@@ -157,7 +157,7 @@ namespace TelnoRen.Model.Common
                 
                 foreach (Int32 channel in Channels)
                 {
-                    IDataVector dataForChannel = GetData(channel);
+                    TelnoRen.Common.IDataVector dataForChannel = GetData(channel);
                     data.AddData(channel, dataForChannel);
                 }
 
@@ -173,7 +173,7 @@ namespace TelnoRen.Model.Common
         /// Gets the interval.
         /// </summary>
         /// <param name="interval">The interval.</param>
-        public IForcePlateData GetInterval(TimeInterval interval)
+        public IForcePlateData GetInterval(TelnoRen.Common.TimeInterval interval)
         {
             ForcePlateData restrictedData;
             
@@ -209,14 +209,14 @@ namespace TelnoRen.Model.Common
         /// <param name="data">The data.</param>
         /// <exception cref="ArgumentException">When channel is less than zero.</exception>
         /// <exception cref="ArgumentNullException">When data is null.</exception>
-        public void AddData(Int32 channel, IDataVector data)
+        public void AddData(Int32 channel, TelnoRen.Common.IDataVector data)
         {
             if (data == null) throw new ArgumentNullException("data");
             if (channel < 0) throw new ArgumentException("Channel must be non-negative", "channel");
 
             lock (SyncRoot)
             {
-                RingDataVector vector = null;
+                TelnoRen.Common.RingDataVector vector = null;
 
                 if (ChannelData.ContainsKey(channel))
                 {
@@ -225,7 +225,7 @@ namespace TelnoRen.Model.Common
 
                 if (vector == null)
                 {
-                    vector = new RingDataVector(Capacity);
+                    vector = new TelnoRen.Common.RingDataVector(Capacity);
                     ChannelData[channel] = vector;
                 }
 
@@ -263,7 +263,7 @@ namespace TelnoRen.Model.Common
         /// <exception cref="ArgumentException">When channel is less than zero.</exception>
         /// <exception cref="ArgumentException">When index is less than zero.</exception>
         /// <exception cref="ArgumentNullException">When element is null.</exception>
-        public void SetData(Int32 channel, Int32 index, DataInfo? element)
+        public void SetData(Int32 channel, Int32 index, TelnoRen.Common.DataInfo? element)
         {
             if (channel < 0) throw new ArgumentException("Must be positive channel value.", "channel");
             // An unknown channel makes GetData return null, so this check throws a

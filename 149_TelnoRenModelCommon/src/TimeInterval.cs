@@ -301,7 +301,7 @@ namespace TelnoRen.Model.Common
         /// duration of 2.5 s. A DB null gives null, and any other number of parts gives a zero
         /// interval.
         /// </summary>
-        public object NullSafeGet(IDataReader rs, string[] names, object owner)
+        public object NullSafeGet(System.Data.Common.DbDataReader rs, string[] names, NHibernate.Engine.ISessionImplementor session, object owner)
         {
             if (names.Length != 1)
                 return null;
@@ -322,7 +322,7 @@ namespace TelnoRen.Model.Common
             return new TimeInterval();
         }
 
-        public void NullSafeSet(IDbCommand cmd, object value, int index)
+        public void NullSafeSet(System.Data.Common.DbCommand cmd, object value, int index, NHibernate.Engine.ISessionImplementor session)
         {
             var parameter = (IDataParameter)cmd.Parameters[index];
 

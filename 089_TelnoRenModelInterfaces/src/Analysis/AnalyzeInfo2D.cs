@@ -80,7 +80,7 @@ public sealed record AnalyzeInfo2D {
         var acY = (se2Y - se1Y) / dtStd;
 
         _accelerationVector = new Xy<Acceleration>(acX, acY);
-        _acceleration = Acceleration.FromMetersPerSecondSquared(Sqrt(Pow(acX.MetersPerSecondSquared, 2) + Pow(acY.MetersPerSecondSquared, 2)));
+        _acceleration = UnitsNet.Acceleration.FromMetersPerSecondSquared(Sqrt(Pow(acX.MetersPerSecondSquared, 2) + Pow(acY.MetersPerSecondSquared, 2)));
     }
 
     public Speed? SpeedAbsolute => _speedAbsolute;

@@ -1,4 +1,3 @@
-using TelnoRen.Settings;
 
 namespace TelnoRen.Model.Interfaces.Messages;
 

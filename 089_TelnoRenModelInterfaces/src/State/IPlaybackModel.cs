@@ -6,6 +6,7 @@ using MelraLin.TimeLine;
 using MelraLin.Collect.Core.Video;
 using MelraLin.Video.Core;
 using MelraLin.Video.Core.Playback;
+using IVideoSink = MelraLin.Video.Core.IVideoSink;
 
 namespace TelnoRen.Model.Interfaces.State;
 

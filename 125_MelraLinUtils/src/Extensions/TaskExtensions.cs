@@ -22,5 +22,17 @@ namespace MelraLin.Utils.Extensions
 				onError?.Invoke(exception.InnerExceptions.Count == 1 ? exception.InnerException : exception);
 			}, TaskContinuationOptions.ExecuteSynchronously);
 		}
+
+		/// <summary>
+		/// Turns a task without a result into one with a result: it completes with the given result
+		/// once the task has completed, and faults or is canceled as the task is.
+		/// </summary>
+		public static async Task<T> WrapAsTask<T>(this Task task, T result = default)
+		{
+			if (task == null) throw new ArgumentNullException(nameof(task));
+
+			await task.ConfigureAwait(false);
+			return result;
+		}
 	}
 }

@@ -247,6 +247,19 @@ namespace MelraLin.Utils.Math {
             return System.Math.Floor(value / roundToMultipleOf) * roundToMultipleOf;
         }
 
+        /// <summary>
+        /// The largest multiple of divisor that is not above value; RoundDownToDivisibleBy(1003, 8)
+        /// gives 1000.
+        /// </summary>
+        public static int RoundDownToDivisibleBy(int value, int divisor) {
+            var remainder = value % divisor;
+            if (remainder < 0) {
+                remainder += System.Math.Abs(divisor);
+            }
+
+            return value - remainder;
+        }
+
         public static double RoundUpToNearest(double value, double roundToMultipleOf) {
             if (System.Math.Abs(roundToMultipleOf) < 0.000000001) {
                 return value;
@@ -256,7 +269,7 @@ namespace MelraLin.Utils.Math {
         }
 
 
-        public static double ToDegrees(double radians) {
+        public static double ToDegrees(this double radians) {
             return (radians / System.Math.PI) * 180;
         }
 

@@ -13,6 +13,8 @@ namespace MotionCatalyst.Tests.MeXCoreParts
     /// delay, and a space requests frames, answered as raw little-endian 16-bit sensors with no
     /// header or checksum.
     /// </summary>
+    // The simulated pad answers within the device's own read timeouts: these run apart from the other tests, so CPU load cannot starve them.
+    [Collection("SerialPorts")]
     public class BrisaVoSerialProtocolTests
     {
         [Fact]

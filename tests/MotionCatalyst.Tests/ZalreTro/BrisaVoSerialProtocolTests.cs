@@ -11,6 +11,8 @@ namespace MotionCatalyst.Tests.ZalreTro
     /// "script ver" is answered with the version/serial text, "HI" with one request's frames
     /// (FRAMERATE n frames of width*height little-endian 16-bit sensels).
     /// </summary>
+    // The simulated pad answers within the device's own read timeouts: these run apart from the other tests, so CPU load cannot starve them.
+    [Collection("SerialPorts")]
     public class BrisaVoSerialProtocolTests
     {
         [Theory]

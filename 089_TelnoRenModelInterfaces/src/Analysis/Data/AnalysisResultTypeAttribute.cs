@@ -4,7 +4,7 @@ using MelraLin.Utils.Attributes;
 namespace TelnoRen.Model.Interfaces.Analysis.Data;
 
 [AttributeUsageAttribute(AttributeTargets.All)]
-public sealed class AnalysisResultTypeAttribute : DescriptionAttribute
+public sealed class AnalysisResultTypeAttribute : System.ComponentModel.DescriptionAttribute
 {
     /// <summary>
     /// Attaches a description to a result type. The flags mark results needing two plates and

@@ -1,5 +1,3 @@
-using TelnoRen.Utilities.Analytics.AttributeExtensions;
-
 namespace TelnoRen.Model.Interfaces.Analysis.Data
 {
 	/// <summary>

@@ -1,11 +1,12 @@
 using System;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.FootPrints;
 using MelraLin.MotionCatalyst.DomainModel.Types;
-using MelraLin.Utils.Diagnostics;
 using UnitsNet;
 using UnitsNet.NumberExtensions.NumberToAngle;
 
 namespace TelnoRen.Model.Interfaces.Analysis.FootPrints;
+using StanceOrientation = MelraLin.MotionCatalyst.DomainModel.Analysis.FootPrints.StanceOrientation;
+using IStanceInfo = MelraLin.MotionCatalyst.DomainModel.Analysis.FootPrints.IStanceInfo;
 
 public sealed class StanceInfoForce : IStanceInfo
 {

@@ -1,16 +1,17 @@
 using System;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.FootPrints;
 using MelraLin.MotionCatalyst.DomainModel.Types;
-using MelraLin.Utils.Diagnostics;
 using UnitsNet;
 using UnitsNet.NumberExtensions.NumberToAngle;
 
 namespace TelnoRen.Model.Interfaces.Analysis.FootPrints;
+using StanceOrientation = MelraLin.MotionCatalyst.DomainModel.Analysis.FootPrints.StanceOrientation;
+using IStanceInfo = MelraLin.MotionCatalyst.DomainModel.Analysis.FootPrints.IStanceInfo;
 
 public sealed class StanceInfoPressure : IStanceInfo
 {
     /// <summary>
-    /// Both footprints and the stats are required, but either footprint's Analysis may be null.
+    /// Both footprints and the stats are required, but either footprint's OutlineAnalysis may be null.
     /// Stance measures need both analyses.
     /// </summary>
     public StanceInfoPressure(TimeSpan time, FootPrint leftFoot, FootPrint rightFoot, PressureStats pressureStats, bool isLeftHanded)
@@ -21,13 +22,13 @@ public sealed class StanceInfoPressure : IStanceInfo
         LeftFoot = leftFoot ?? throw new ArgumentNullException(nameof(leftFoot));
         RightFoot = rightFoot ?? throw new ArgumentNullException(nameof(rightFoot));
 
-        if (leftFoot.Analysis != null && rightFoot.Analysis != null)
+        if (leftFoot.OutlineAnalysis != null && rightFoot.OutlineAnalysis != null)
         {
             //
             // Use left/right tracker
             //
-            var xDelta = (leftFoot.Analysis.Center.X - rightFoot.Analysis.Center.X).Meters;
-            var yDelta = (leftFoot.Analysis.Center.Y - rightFoot.Analysis.Center.Y).Meters;
+            var xDelta = (leftFoot.OutlineAnalysis.Center.X - rightFoot.OutlineAnalysis.Center.X).Meters;
+            var yDelta = (leftFoot.OutlineAnalysis.Center.Y - rightFoot.OutlineAnalysis.Center.Y).Meters;
 
             var xDeltaAbs = Math.Abs(xDelta);
             var yDeltaAbs = Math.Abs(yDelta);
@@ -52,7 +53,7 @@ public sealed class StanceInfoPressure : IStanceInfo
             }
 
             // Midpoint of the two foot centers.
-            Center = (leftFoot.Analysis.Center + rightFoot.Analysis.Center) / 2;
+            Center = (leftFoot.OutlineAnalysis.Center + rightFoot.OutlineAnalysis.Center) / 2;
 
             // Depth is never negative here, so only the tolerance band decides between Neutral and
             // Open.
@@ -69,13 +70,13 @@ public sealed class StanceInfoPressure : IStanceInfo
                 Orientation = StanceOrientation.Neutral;
             }
         }
-        else if (leftFoot.Analysis != null)
+        else if (leftFoot.OutlineAnalysis != null)
         {
-            Center = leftFoot.Analysis.Center;
+            Center = leftFoot.OutlineAnalysis.Center;
         }
-        else if (rightFoot.Analysis != null)
+        else if (rightFoot.OutlineAnalysis != null)
         {
-            Center = rightFoot.Analysis.Center;
+            Center = rightFoot.OutlineAnalysis.Center;
         }
     }
 
@@ -84,14 +85,14 @@ public sealed class StanceInfoPressure : IStanceInfo
         get;
     }
 
-    public bool IsValid => LeftFoot.Analysis != null && RightFoot.Analysis != null;
+    public bool IsValid => LeftFoot.OutlineAnalysis != null && RightFoot.OutlineAnalysis != null;
 
     /// <summary>
     /// Null when that foot has no analysis.
     /// </summary>
-    public Length2d? LeftFootCenter => LeftFoot.Analysis?.Center;
+    public Length2d? LeftFootCenter => LeftFoot.OutlineAnalysis?.Center;
 
-    public Length2d? RightFootCenter => RightFoot.Analysis?.Center;
+    public Length2d? RightFootCenter => RightFoot.OutlineAnalysis?.Center;
 
     public FootPrint LeftFoot
     {

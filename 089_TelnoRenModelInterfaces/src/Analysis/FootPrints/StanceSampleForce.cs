@@ -5,6 +5,7 @@ using UnitsNet;
 using UnitsNet.NumberExtensions.NumberToAngle;
 
 namespace TelnoRen.Model.Interfaces.Analysis.FootPrints;
+using StanceOrientation = MelraLin.MotionCatalyst.DomainModel.Analysis.FootPrints.StanceOrientation;
 
 public sealed
     class StanceSampleForce : IStanceSample

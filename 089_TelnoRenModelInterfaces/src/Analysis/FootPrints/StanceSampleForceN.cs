@@ -5,6 +5,7 @@ using MelraLin.Utils;
 using UnitsNet;
 
 namespace TelnoRen.Model.Interfaces.Analysis.FootPrints;
+using StanceOrientation = MelraLin.MotionCatalyst.DomainModel.Analysis.FootPrints.StanceOrientation;
 
 /// <summary>
 /// Force plate stance that also keeps the center of pressure of each plate; all stance values come

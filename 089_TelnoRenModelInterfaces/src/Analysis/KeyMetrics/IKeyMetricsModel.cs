@@ -1,5 +1,5 @@
-using MelraLin.VelsaNo.DomainModel.Analysis.KeyMetrics;
-using MelraLin.VelsaNo.DomainModel.Analysis.KeyMetrics.Data;
+using MelraLin.MotionCatalyst.DomainModel.Analysis.KeyMetrics;
+using MelraLin.MotionCatalyst.DomainModel.Analysis.KeyMetrics.Data;
 
 using DynamicData;
 

@@ -2,6 +2,7 @@ using MelraLin.MotionCatalyst.DomainModel.Analysis.KeyMetrics;
 using MelraLin.Utils.Rx;
 using TelnoRen.Model.Interfaces.Analysis.ShaftFitting;
 using TelnoRen.Model.Interfaces.Analysis.Stance;
+using IPhaseStanceAnalysisPlayback = TelnoRen.Model.Interfaces.Analysis.Stance.IPhaseStanceAnalysisPlayback;
 
 namespace TelnoRen.Model.Interfaces.Analysis.KeyMetrics;
 

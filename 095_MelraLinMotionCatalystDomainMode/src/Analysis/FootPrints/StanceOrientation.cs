@@ -9,6 +9,10 @@ namespace MelraLin.MotionCatalyst.DomainModel.Analysis.FootPrints
         NotAvailable,
         Neutral,
         Closed,
-        Open
+        Open,
+        // Depth-based orientations the stance samples set: the front foot clearly ahead (Front) or
+        // behind (Back) beyond the neutral depth tolerance.
+        Back,
+        Front
     }
 }

@@ -1,6 +1,5 @@
 using System.Text;
 using MelraLin.Collect.GaldaRioNew.GolfIntfLib.GaldaRio.Sport;
-using MelraLin.Collect.GaldaRioNew.GolfIntfLib.GaldaRio.Native;
 
 namespace MelraLin.Collect.GaldaRioNew.GolfIntfLib.GaldaRio.Golf;
 

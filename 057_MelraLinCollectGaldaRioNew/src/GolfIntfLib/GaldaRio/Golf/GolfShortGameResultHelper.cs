@@ -59,7 +59,7 @@ namespace MelraLin.Collect.GaldaRioNew.GolfIntfLib.GaldaRio.Golf
             managed.LaunchAzimDegAvailable = (Boolean)native.LaunchAzimDegAvailable;
             managed.LaunchAzimDeg = (Single)native.LaunchAzimDeg;
 
-            managed.BounceCount = (UInt32)native.BounceCount;
+            managed.BounceCount = (Int32)native.BounceCount;
             managed.BounceDistances = new Single[8];
             // The native bounce array must hold at least 8 elements. All 8 are copied regardless
             // of BounceCount.
@@ -77,14 +77,14 @@ namespace MelraLin.Collect.GaldaRioNew.GolfIntfLib.GaldaRio.Golf
             managed.SmashAvailable = (Boolean)native.SmashAvailable;
             managed.Smash = (Single)native.Smash;
 
-            managed.NumBallSpeedProfilePoints = (UInt32)native.NumBallSpeedProfilePoints;
+            managed.NumBallSpeedProfilePoints = (Int32)native.NumBallSpeedProfilePoints;
             // The arrays are sized 1000 up front so managed always has fixed-length arrays that
             // match the native layout, even when the point counts are smaller.
             managed.BallSpeedProfileTime = new Single[1000];
             managed.BallSpeedProfileDist = new Single[1000];
             managed.BallSpeedProfileVel = new Single[1000];
 
-            managed.NumBallTrajectoryPoints = (UInt32)native.NumBallTrajectoryPoints;
+            managed.NumBallTrajectoryPoints = (Int32)native.NumBallTrajectoryPoints;
             managed.BallTrajectoryT = new Single[1000];
             managed.BallTrajectoryX = new Single[1000];
             managed.BallTrajectoryY = new Single[1000];

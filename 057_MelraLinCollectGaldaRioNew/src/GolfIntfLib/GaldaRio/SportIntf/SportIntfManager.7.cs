@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using MelraLin.Collect.GaldaRioNew.GolfIntfLib.GaldaRio.Sport;
 using MelraLin.Collect.GaldaRioNew.GolfIntfLib.GaldaRio.Golf;
 
 namespace MelraLin.Collect.GaldaRioNew.GolfIntfLib.GaldaRio.SportIntf;

@@ -1,7 +1,7 @@
 using MelraLin.MotionCatalyst.DomainModel.Entities.Bookmarks;
 using MelraLin.Utils.Types;
 using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
-using TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Golf;
+using static TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Golf;
 using System.Text;
 
 namespace TelnoRen.Model.Interfaces.Analysis.Activities.GolfSwing {

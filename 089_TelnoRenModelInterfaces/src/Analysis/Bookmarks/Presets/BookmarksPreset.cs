@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Bookmarks;
-using MelraLin.Job.Files.Catalogue.Model;
 using TelnoRen.Model.Interfaces.Entities.Extensions;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.KeyMetrics.Locations;
 
