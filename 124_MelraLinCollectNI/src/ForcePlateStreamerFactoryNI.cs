@@ -7,7 +7,7 @@ using System;
 namespace MelraLin.Collect.NI
 {
 
-    public class ForcePlateStreamerFactoryNI : IHardwareSystemStreamerFactory<ForcePlateIdentifier, IForcePlateStreamer>
+    public class ForcePlateStreamerFactoryNI : IForcePlateStreamerFactory
     {
         private readonly IPrecisionClockFactory _clockFactory;
         private readonly IForcePlateConnectivityService _connectivityService;

@@ -7,7 +7,6 @@ using System.Threading;
 using System.Timers;
 using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate;
-using MelraLin.MotionCatalyst.DomainModel.Measurement;
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Time;
@@ -22,6 +21,8 @@ using TelnoRen.Utilities.Sampling;
 using TelnoRen.Utilities.Sampling.Muxing;
 using TelnoRen.Utilities.Threads.Synchronizer;
 using Device = NationalInstruments.DAQmx.Device;
+using ForcePlateDataVersion = MelraLin.Collect.Core.ForcePlate.ForcePlateDataVersion;
+using ForcePlateDataChannels = MelraLin.Collect.Core.ForcePlate.ForcePlateDataChannels;
 using Task = NationalInstruments.DAQmx.Task;
 using Timer = System.Timers.Timer;
 
@@ -104,7 +105,7 @@ namespace MelraLin.Collect.NI
 				.ToList();
 			_muxer = new RingBufferedMultiChannelFrameMuxer<TimeSample<UnitsNet.Force>>(InternalBufferLength, channels);
 			_frameBuffer = new ThreadSafeRingQueue<FrameData<TimeSample<UnitsNet.Force>>>(InternalBufferLength);
-			State = ForcePlateDeviceState.Initialized;
+			State = ForcePlateDeviceState.Idle;
 		}
 
 		public event Action<NIDeviceError> Error;
@@ -376,7 +377,7 @@ namespace MelraLin.Collect.NI
 				{
 					// The clock is created lazily on the first tick after Start. Stop disposes it
 					// and sets it to null, so each run starts with a fresh clock.
-					_clock = _clockFactory.CreateClock(allowFastMode: true);
+					_clock = _clockFactory.CreateClock(highPrecision: true);
 				}
 
 				var verticalResult = ReadSamples(_verticalReader);
@@ -384,12 +385,12 @@ namespace MelraLin.Collect.NI
 
 				// If both tasks report the same force plate channel, DistinctBy keeps the vertical
 				// entry.
-				foreach (var kvp in verticalResult.Concat(horizontalResult).DistinctBy(x => x.Key).ToDictionary(x => x.Key, x => x.Value))
+				foreach (var kvp in Enumerable.DistinctBy(verticalResult.Concat(horizontalResult), x => x.Key).ToDictionary(x => x.Key, x => x.Value))
 				{
 					var channel = kvp.Key;
 					// Reduces the 2000 Hz stream to SampleRate before muxing. This is why
 					// SampleRate must stay below the internal rate.
-					var downsampledList = kvp.Value.DownSampleBySkip(SampleRate);
+					var downsampledList = TimeSampleUtils.DownSampleBySkip(kvp.Value, SampleRate);
 					_muxer.EnqueueChannelSamples(channel, downsampledList);
 				}
 
@@ -397,7 +398,7 @@ namespace MelraLin.Collect.NI
 				{
 					// Gaps in a channel are filled with that channel's last sample, so every frame
 					// carries all muxer channels.
-					var frames = _muxer.Mux(MissingFrameMuxStrategy.CarryForwardLastSample);
+					var frames = _muxer.Mux(MissingFrameMuxStrategy.DuplicatePrevious);
 					if (frames.Count > 0)
 					{
 						_frameBuffer.EnqueueRange(frames);
@@ -488,7 +489,7 @@ namespace MelraLin.Collect.NI
 				_verticalTask.Start();
 				_readSamplesTimer.Start();
 				Measuring = true;
-				State = ForcePlateDeviceState.Streaming;
+				State = ForcePlateDeviceState.Measuring;
 				return Disposable.Create(Stop);
 			}
 			catch (Exception e)
@@ -536,7 +537,7 @@ namespace MelraLin.Collect.NI
 				_clock?.Dispose();
 				_clock = null;
 				Measuring = false;
-				State = ForcePlateDeviceState.Initialized;
+				State = ForcePlateDeviceState.Idle;
 			}
 			catch (Exception e)
 			{
@@ -547,7 +548,7 @@ namespace MelraLin.Collect.NI
 
 		public ForcePlateDataVersion DataVersion => ForcePlateDataVersion.V1;
 
-		public Core.Calibration.ZeroLevelMethod ZeroLevelMethod => Core.Calibration.ZeroLevelMethod.None;
+		public Core.Calibration.ZeroLevelMethod ZeroLevelMethod => Core.Calibration.ZeroLevelMethod.Skip;
 
 		/// <summary>
 		/// Null unless both serial numbers are known. The format is "vertical,horizontal".
@@ -701,7 +702,7 @@ namespace MelraLin.Collect.NI
 				UpdateSerialNumbers(_forcePlateSetup);
 
 				Ready = true;
-				State = ForcePlateDeviceState.Initialized;
+				State = ForcePlateDeviceState.Idle;
 
 				HandleOnInitializeOk();
 
@@ -1088,7 +1089,7 @@ namespace MelraLin.Collect.NI
 			if (_synchronizer.InvokeRequired)
 			{
 				// ReSharper disable once PossibleNullReferenceException
-				return (IList<Device>)_synchronizer.Invoke(new Func<string[], IList<Device>>(GetDevices), serialNumbers);
+				return (IList<Device>)_synchronizer.Invoke(new Func<string[], IList<Device>>(GetDevices), new object[] { serialNumbers });
 			}
 			var result = new List<Device>();
 			foreach (var devName in GetAvailableDeviceNames())
@@ -1107,11 +1108,5 @@ namespace MelraLin.Collect.NI
 		}
 
 		private const int NumTestSetupSamples = 10;
-	}
-
-	internal enum NiForcePlateDaq
-	{
-		Vertical,
-		Horizontal,
 	}
 }

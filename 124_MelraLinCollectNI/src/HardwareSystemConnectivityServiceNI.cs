@@ -29,7 +29,7 @@ public sealed class HardwareSystemConnectivityServiceNI
     private bool _isDisposed;
 
     public HardwareSystemConnectivityServiceNI(IWindowsDeviceModel windowsDeviceModel)
-        : base(windowsDeviceModel, ForcePlateDeviceType.NI_USB_9237)
+        : base(windowsDeviceModel, ForcePlateDeviceType.NI9237)
     {
         _devices = new SourceList<ForcePlateIdentifier>();
         Log.Collect.Debug($"There are {WindowsDevices.Count} identified devices ");
@@ -44,7 +44,7 @@ public sealed class HardwareSystemConnectivityServiceNI
                 _devices.Edit(l =>
                 {
                     // Sorting makes the joined identifier the same whatever order the SDK lists
-                    // the modules in, so EditDiff sees an unchanged item instead of a new one.
+                    // the modules in, so the check below sees an unchanged item instead of a new one.
                     var serialNumbers = GetAvailableDeviceSerialNumbers().OrderBy(x => x).ToList();
                     // With any count other than two the list is emptied, so a single plate is only
                     // ever published for exactly two modules.
@@ -59,7 +59,12 @@ public sealed class HardwareSystemConnectivityServiceNI
 
                     Log.Collect.Info("Found 2 NI devices with serial numbers: " + string.Join(", ", serialNumbers));
                     var identifier = ToIdentifier(string.Join(",", serialNumbers));
-                    l.EditDiff(new[] { identifier });
+                    // The list holds at most this one item: it is replaced only when it differs.
+                    if (!l.SequenceEqual(new[] { identifier }))
+                    {
+                        l.Clear();
+                        l.Add(identifier);
+                    }
                 });
             })
             .OnItemRemoved(v =>

@@ -16,7 +16,7 @@ namespace MelraLin.Collect.NI;
 /// together.
 /// </summary>
 public sealed class HardwareSystemNI
-    : HardwareSystemBase<ForcePlateDeviceType, ForcePlateIdentifier>,
+    : HardwareSystemBase<ForcePlateDeviceType, ForcePlateIdentifier, ForcePlateAddress>,
         IHardwareSystemForcePlate
 {
     private bool _isDisposed;
@@ -27,7 +27,7 @@ public sealed class HardwareSystemNI
         HardwareSettings hardwareSettings,
         IPrecisionClockFactory clockFactory
     )
-        : base(ForcePlateDeviceType.NI_USB_9237)
+        : base(ForcePlateDeviceType.NI9237)
     {
         if (windowsDeviceModel == null)
             throw new ArgumentNullException(nameof(windowsDeviceModel));
@@ -47,11 +47,11 @@ public sealed class HardwareSystemNI
         );
     }
 
-    public override IHardwareSystemConnectivityService<ForcePlateDeviceType, ForcePlateIdentifier>
+    public override IHardwareSystemConnectivityService<ForcePlateDeviceType, ForcePlateIdentifier, ForcePlateAddress>
         ConnectivityService => _connectivityService;
 
     public override IHardwareSystemInitializer Initializer { get; }
-    public IHardwareSystemStreamerFactory<ForcePlateIdentifier, IForcePlateStreamer> StreamerFactory { get; }
+    public Core.IHardwareSystemStreamerFactory<ForcePlateIdentifier, IForcePlateStreamer> StreamerFactory { get; }
 
     /// <summary>
     /// Only the connectivity service is disposed here; the flag is set even if that throws.

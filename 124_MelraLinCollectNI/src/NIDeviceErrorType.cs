@@ -1,6 +1,5 @@
 using MelraLin.Collect.Core;
 using NationalInstruments.DAQmx;
-using TelnoRen.IO;
 using TelnoRen.Services.Logging;
 
 namespace MelraLin.Collect.NI;

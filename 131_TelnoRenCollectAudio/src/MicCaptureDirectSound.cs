@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using MelraLin.Utils;
 using SharpDX.DirectSound;
 using SharpDX.Multimedia;
 using Sanford.Multimedia.Timers;
@@ -225,7 +226,7 @@ namespace TelnoRen.Collect.Audio
             {
                 // The tick time is taken as the time of the last captured sample, and trigger
                 // start times are counted back from it.
-                _lastSampleTime = _audioClockSystemClock.GetTime();
+                _lastSampleTime = _audioClockSystemClock.GetTimeSpan().Ticks;
                 try
                 {
                     // Read captured samples

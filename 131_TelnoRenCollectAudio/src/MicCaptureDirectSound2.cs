@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using MelraLin.Utils;
+using MelraLin.Utils.Types.Extensions;
 using SlimDX.DirectSound;
 using SlimDX.Multimedia;
 using TelnoRen.Common;
@@ -188,7 +190,7 @@ namespace TelnoRen.Collect.Audio
 			}
 			catch (Exception ex)
 			{
-				Log.Error("MicCaptureDirectSound2.OnStart(): " + ex);
+				Log.Collect.Error("MicCaptureDirectSound2.OnStart(): " + ex);
 			}
 		}
 
@@ -203,12 +205,12 @@ namespace TelnoRen.Collect.Audio
 				bool taskTerminated = _task.Wait(1.s());
 				if (!taskTerminated)
 				{
-					Log.Warn("MicCaptureDirectSound2.OnStop(): Timed out waiting for worker thread to exit.");
+					Log.Collect.Warn("MicCaptureDirectSound2.OnStop(): Timed out waiting for worker thread to exit.");
 				}
 			}
 			catch (Exception ex)
 			{
-				Log.Error("MicCaptureDirectSound2.OnStop(): " + ex);
+				Log.Collect.Error("MicCaptureDirectSound2.OnStop(): " + ex);
 			}
 		}
 

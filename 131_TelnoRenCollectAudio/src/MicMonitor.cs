@@ -5,7 +5,9 @@ using System.Runtime.InteropServices;
 using Microsoft.DirectX.DirectSound;
 using DirectShowLib;
 using Sanford.Multimedia.Timers;
+using MelraLin.Utils;
 using TelnoRen.Common;
+using TelnoRen.Services.Logging;
 using TelnoRen.Utilities.Threads.Synchronizer;
 using TelnoRen.Collect.Interfaces;
 
@@ -143,7 +145,7 @@ namespace TelnoRen.Collect.Audio
             }
             catch (Exception)
             {
-                Log.Debug("Could not create buffer for audio input. Make sure the sound card is properly installed and has an audio input channel.\nAuto-trigger on impact won't work until this issue is fixed");
+                Log.Collect.Debug("Could not create buffer for audio input. Make sure the sound card is properly installed and has an audio input channel.\nAuto-trigger on impact won't work until this issue is fixed");
                 throw new Exception("Could not create buffer for audio input. Make sure the sound card is properly installed and has an audio input channel.\nAuto-trigger on impact won't work until this issue is fixed");
             }
         }
@@ -173,7 +175,7 @@ namespace TelnoRen.Collect.Audio
             catch(Exception ex)
             {
                 var msg = "Failed to start microphone: " + ex;
-                Log.Debug(msg);
+                Log.Collect.Debug(msg);
                 throw ex;
             }
         }
@@ -291,7 +293,7 @@ namespace TelnoRen.Collect.Audio
                     break;
                 }
             }
-            this.AudioEventEvent(this, AudioEventType.Level, maxDetected);
+            this.AudioEventEvent(this, AudioEventType.AudioValueChanged, maxDetected);
             // >= here but > in the loop: a peak exactly equal to the level triggers while
             // triggerSampleIndex stays -1, so the backdate counts from one past the block end.
             if (maxDetected >= this.AudioTriggerLevel)
@@ -309,7 +311,7 @@ namespace TelnoRen.Collect.Audio
                 if (!this.IsTriggered)
                 {
                     this.IsTriggered = true;
-                    this.AudioEventEvent(this, AudioEventType.Trigger, TriggerTimeSpan);
+                    this.AudioEventEvent(this, AudioEventType.AudioTriggered, TriggerTimeSpan);
                 }
             }
             else
@@ -317,7 +319,7 @@ namespace TelnoRen.Collect.Audio
                 //previously triggered, not triggered anymore
                 if (this.IsTriggered && this.AudioEventEvent != null)
                 {
-                    this.AudioEventEvent(this, AudioEventType.Reset, null);
+                    this.AudioEventEvent(this, AudioEventType.AudioUnTriggered, null);
                     this.IsTriggered = false;
                 }
             }

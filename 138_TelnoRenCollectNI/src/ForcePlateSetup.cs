@@ -78,7 +78,7 @@ namespace TelnoRen.Collect.NI
             MiddleY = new SensorSetup(ForcePlateHelper.Channels.MiddleY, hd + "/ai2", SensorOrientation.Horizontal, SensorModels.S2);
             // The fourth horizontal input has no force channel but still gets a setup so every
             // input on both devices is covered.
-            Reserved = new SensorSetup(ForcePlateHelper.Channels.None, hd + "/ai3", SensorOrientation.Horizontal, SensorModels.S2);
+            Reserved = new SensorSetup(ForcePlateHelper.Channels.Reserved, hd + "/ai3", SensorOrientation.Horizontal, SensorModels.S2);
             
             Sensors = new List<SensorSetup>
             {

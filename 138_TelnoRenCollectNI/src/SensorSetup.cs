@@ -5,6 +5,7 @@ namespace TelnoRen.Collect.NI
     using NationalInstruments.DAQmx;
     using Collect.Common;
     using global::TelnoRen.Common.Interfaces;
+    using MelraLin.MotionCatalyst.DomainModel.Text;
 
     /// <summary>
     /// NI Accustance Setup for a given channel

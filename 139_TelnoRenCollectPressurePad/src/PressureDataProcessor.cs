@@ -19,7 +19,7 @@ namespace TelnoRen.Collect.PressurePad
             {
                 _filter = null;
             }
-            else if (filterType == PressureDataFilterType.AreaNoiseFilter)
+            else if (filterType == PressureDataFilterType.AreaNoiseFilter2D)
             {
                 var AreaNoiseFilterParam = new Model.ProgramSettings.Hardware.AreaNoiseFilter2DParameters(filterParameters);
                 // takes sensel pitch X Y and calcs rows/cols
