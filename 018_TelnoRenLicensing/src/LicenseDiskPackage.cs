@@ -18,6 +18,22 @@ namespace TelnoRen.Licensing
         private const string PackagePassword = "LICENSE_PACKAGE_PASSWORD_PLACEHOLDER";
         private const string PackageFilename = "TelnoRen.licpackage";
 
+        /// <summary>
+        /// Names of the package entries that hold the offline-check state (see LicenseConstants).
+        /// </summary>
+        public static class Keys
+        {
+            public const string LastSuccessfulOnlineCheck = LicenseConstants.LastSuccessfulOnlineCheckKey;
+            public const string LastUsageTimestamp = LicenseConstants.LastUsageTimestampKey;
+            public const string RemainingOfflineUsages = LicenseConstants.RemainingOfflineUsagesKey;
+            public const string MachineId = LicenseConstants.MachineIdKey;
+            public const string LastOfflineUsageTimestamp = LicenseConstants.LastOfflineUsageTimestampKey;
+            public const string CurrentSessionId = LicenseConstants.CurrentSessionIdKey;
+            public const string ResponseTimestamp = LicenseConstants.ResponseTimestampKey;
+            public const string LastFailedCheckReason = LicenseConstants.LastFailedCheckReasonKey;
+            public const string LastFailedCheckTime = LicenseConstants.LastFailedCheckTimeKey;
+        }
+
         // Lock used only within this class for licensing package-access
         private static readonly Lock GlobalFileLock = new Lock();
 

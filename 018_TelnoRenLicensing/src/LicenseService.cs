@@ -19,12 +19,11 @@ using EncryptedLicense = TelnoRen.Licensing.Core.Infralution.EncryptedLicense;
 using EncryptedLicenseProvider = TelnoRen.Licensing.Core.Infralution.EncryptedLicenseProvider;
 using LicenseProductInfoDecoder = TelnoRen.Licensing.Core.LicenseProductInfoDecoder;
 using Response = TelnoRen.Licensing.Core.Api.v2.Dto.Response;
-using ResponseExtensions = TelnoRen.Licensing.Core.Api.v2.Dto.ResponseExtensions;
+using ResponseExtensions = TelnoRen.Licensing.ResponseExtensions;
 using ResponseLicense = TelnoRen.Licensing.Core.Api.v2.Dto.ResponseLicense;
 using ResponseVersions = TelnoRen.Licensing.Core.Api.v2.Dto.ResponseVersions;
 using OwnerType = TelnoRen.Licensing.Core.Api.v2.Types.OwnerType;
 using System.ComponentModel;
-using MelraLin.Utils.Security;
 using TelnoRen.Utilities.Network;
 
 namespace TelnoRen.Licensing
@@ -752,7 +751,7 @@ namespace TelnoRen.Licensing
 
             // An internal developer response with at least one activity skips the product, expiry
             // and version checks entirely.
-            if (RemoteCheckResponse?.License.OwnerType == OwnerType.InternalDeveloper && HasActivities())
+            if (RemoteCheckResponse?.License.OwnerType == OwnerType.Internal && HasActivities())
             {
                 return true;
             }
@@ -819,7 +818,7 @@ namespace TelnoRen.Licensing
 
                 var message =
                     $"Could not find current application version [{currentApplicationVersion}] in " +
-                    $"{nameof(ProductInformation)}.{nameof(ProductInformation.ProductionVersionReleaseDateHistory)}: {currentVersionInReleaseHistory}. " +
+                    $"{nameof(ProductInformation)}.{nameof(ProductInformation.ReleaseDateHistory)}: {currentVersionInReleaseHistory}. " +
                     $"Is the Update plan valid for this license: {updatePlanValid}. " +
                     $"Crashing application intentionally to make sure this doesn't pass testing before releasing a new version.";
 
@@ -1243,7 +1242,7 @@ namespace TelnoRen.Licensing
         /// </summary>
         public static LicenseInfoStatesEnum GetLicenseState(ILicenseService licenseService)
         {
-            if (licenseService.RemoteCheckResponse?.License.OwnerType == OwnerType.InternalDeveloper && licenseService.HasActivities())
+            if (licenseService.RemoteCheckResponse?.License.OwnerType == OwnerType.Internal && licenseService.HasActivities())
             {
                 Log.Licensing.Debug("Skip error handling for internal license.");
                 return LicenseInfoStatesEnum.NoWarning;

@@ -5,6 +5,7 @@ using TelnoRen.Services.Logging;
 using TelnoRen.Video.Common;
 using TelnoRen.Video.PointGrey.Error;
 using TelnoRen.Video.PointGrey.Interop;
+using VideoException = MelraLin.Video.Common.VideoException;
 
 namespace TelnoRen.Video.PointGrey
 {
@@ -23,7 +24,7 @@ namespace TelnoRen.Video.PointGrey
         {
             // The load is attempted at most once: after a success or a native DLL failure, later
             // calls only return the cached result.
-            if (SettingsModel.Instance.General.UsePointGreyCameras && _initialized == false && _failed == false)
+            if (SettingsModel.Instance.General.UsePointGreyCameras2 && _initialized == false && _failed == false)
             {
                 // Force load unamanged code loading process
                 try

@@ -5,6 +5,7 @@ using TelnoRen.Video.Interfaces;
 
 using TelnoRen.Video.PointGrey.Error;
 using TelnoRen.Video.PointGrey.Interop;
+using VideoException = MelraLin.Video.Common.VideoException;
 
 namespace TelnoRen.Video.PointGrey {
   /// <summary>

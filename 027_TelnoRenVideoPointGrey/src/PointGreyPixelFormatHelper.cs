@@ -16,16 +16,16 @@ namespace TelnoRen.Video.PointGrey
         public static readonly Dictionary<fc2PixelFormat, Interfaces.VideoPixelFormatEnum> PixelFormat_VideoPixelFormat = new Dictionary<fc2PixelFormat, Interfaces.VideoPixelFormatEnum>
                                                                                                                         {
                                                                                                                             // mono
-                                                                                                                            {fc2PixelFormat.FC2_PIXEL_FORMAT_RAW8,  Interfaces.VideoPixelFormatEnum.F7S_Bayer8},
-                                                                                                                            {fc2PixelFormat.FC2_PIXEL_FORMAT_RAW16, Interfaces.VideoPixelFormatEnum.F7S_Bayer16},
-                                                                                                                            {fc2PixelFormat.FC2_PIXEL_FORMAT_MONO8, Interfaces.VideoPixelFormatEnum.F7S_Mono8},
-                                                                                                                            {fc2PixelFormat.FC2_PIXEL_FORMAT_MONO16, Interfaces.VideoPixelFormatEnum.F7S_Mono16},
+                                                                                                                            {fc2PixelFormat.FC2_PIXEL_FORMAT_RAW8,  Interfaces.VideoPixelFormatEnum.Raw8},
+                                                                                                                            {fc2PixelFormat.FC2_PIXEL_FORMAT_RAW16, Interfaces.VideoPixelFormatEnum.Raw16},
+                                                                                                                            {fc2PixelFormat.FC2_PIXEL_FORMAT_MONO8, Interfaces.VideoPixelFormatEnum.Gray8},
+                                                                                                                            {fc2PixelFormat.FC2_PIXEL_FORMAT_MONO16, Interfaces.VideoPixelFormatEnum.Gray16LE},
 
                                                                                                                             // RGB
-                                                                                                                            {fc2PixelFormat.FC2_PIXEL_FORMAT_RGB8, Interfaces.VideoPixelFormatEnum.F7S_Rgb8},
-                                                                                                                            {fc2PixelFormat.FC2_PIXEL_FORMAT_BGR, Interfaces.VideoPixelFormatEnum.F7S_Bgr8},
-                                                                                                                            {fc2PixelFormat.FC2_PIXEL_FORMAT_RGBU, Interfaces.VideoPixelFormatEnum.F7S_Rgb8Packed},
-                                                                                                                            {fc2PixelFormat.FC2_PIXEL_FORMAT_BGRU, Interfaces.VideoPixelFormatEnum.F7S_Bgr8Packed},
+                                                                                                                            {fc2PixelFormat.FC2_PIXEL_FORMAT_RGB8, Interfaces.VideoPixelFormatEnum.RGB24},
+                                                                                                                            {fc2PixelFormat.FC2_PIXEL_FORMAT_BGR, Interfaces.VideoPixelFormatEnum.BGR24},
+                                                                                                                            {fc2PixelFormat.FC2_PIXEL_FORMAT_RGBU, Interfaces.VideoPixelFormatEnum.RGBA32},
+                                                                                                                            {fc2PixelFormat.FC2_PIXEL_FORMAT_BGRU, Interfaces.VideoPixelFormatEnum.BGRA32},
                                                                                                                         };
 
         /// <summary>
@@ -33,11 +33,11 @@ namespace TelnoRen.Video.PointGrey
         /// </summary>
         public static readonly Dictionary<fc2BayerTileFormat, Interfaces.VideoColorFilterEnum> BayerTileFormat_VideoPixelFormat = new Dictionary<fc2BayerTileFormat, Interfaces.VideoColorFilterEnum>
                                                                                                                             {
-                                                                                                                               {fc2BayerTileFormat.FC2_BT_NONE, Interfaces.VideoColorFilterEnum.FC2_BT_NONE},
-                                                                                                                               {fc2BayerTileFormat.FC2_BT_RGGB, Interfaces.VideoColorFilterEnum.FC2_BT_RGGB},
-                                                                                                                               {fc2BayerTileFormat.FC2_BT_GBRG, Interfaces.VideoColorFilterEnum.FC2_BT_GBRG},
-                                                                                                                               {fc2BayerTileFormat.FC2_BT_GRBG, Interfaces.VideoColorFilterEnum.FC2_BT_GRBG},
-                                                                                                                               {fc2BayerTileFormat.FC2_BT_BGGR, Interfaces.VideoColorFilterEnum.FC2_BT_BGGR}
+                                                                                                                               {fc2BayerTileFormat.FC2_BT_NONE, Interfaces.VideoColorFilterEnum.None},
+                                                                                                                               {fc2BayerTileFormat.FC2_BT_RGGB, Interfaces.VideoColorFilterEnum.Bayer_RGGB},
+                                                                                                                               {fc2BayerTileFormat.FC2_BT_GBRG, Interfaces.VideoColorFilterEnum.Bayer_GBRG},
+                                                                                                                               {fc2BayerTileFormat.FC2_BT_GRBG, Interfaces.VideoColorFilterEnum.Bayer_GRBG},
+                                                                                                                               {fc2BayerTileFormat.FC2_BT_BGGR, Interfaces.VideoColorFilterEnum.Bayer_BGGR}
                                                                                                                             };
 
         public static fc2PixelFormat GetProsilicaPixelFormat(this Interfaces.VideoPixelFormat format)

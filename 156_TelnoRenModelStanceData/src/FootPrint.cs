@@ -1,5 +1,6 @@
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Common.Units;
+using TelnoRen.Collect.Interfaces.Structures;
 
 namespace TelnoRen.Model.StanceData
 {
@@ -19,6 +20,24 @@ namespace TelnoRen.Model.StanceData
 
         public FootprintUnderlyingData Data { get; set; }
 
+        public IFootprintAnalysis Analysis { get; set; }
+
+        /// <summary>
+        /// False when there is no pressure island or it has no cells.
+        /// </summary>
+        public bool HasData
+        {
+            get
+            {
+                return PressureData != null && PressureData.Samples.Count > 0;
+            }
+        }
+
+        public IPressureIsland PressureData { get; set; }
+        public IPressureIsland AccumulatedOutlineIsland { get; set; }
+
+        public PressureStats PressureStats { get; set; }
+
         public IFootPrint Clone()
         {
             var footPrint = new FootPrint
@@ -27,6 +46,10 @@ namespace TelnoRen.Model.StanceData
                 Center = Center,
                 FootPressure = FootPressure,
                 Data = Data,
+                Analysis = Analysis,
+                PressureData = PressureData,
+                AccumulatedOutlineIsland = AccumulatedOutlineIsland,
+                PressureStats = PressureStats,
             };
             return footPrint;
         }

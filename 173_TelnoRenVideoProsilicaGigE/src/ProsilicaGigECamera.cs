@@ -329,7 +329,7 @@ namespace TelnoRen.Video.Prosilica.GigE
             // current width is clamped into that range at once.
             RegionWidth.OverrideMax = _sensorWidth - RegionX.Value;
             var widthRange = RegionWidth.MinMaxRange;
-            RegionWidth.Value = widthRange.Min.Clamp(RegionWidth.Value, widthRange.Max);
+            RegionWidth.Value = MathUtils.Clamp(widthRange.Min, RegionWidth.Value, widthRange.Max);
 
             var y = RegionY.Value;
             if (y % 16 != 0)
@@ -339,7 +339,7 @@ namespace TelnoRen.Video.Prosilica.GigE
 
             RegionHeight.OverrideMax = _sensorHeight - RegionY.Value;
             var heightRange = RegionHeight.MinMaxRange;
-            RegionHeight.Value = heightRange.Min.Clamp(RegionHeight.Value, heightRange.Max);
+            RegionHeight.Value = MathUtils.Clamp(heightRange.Min, RegionHeight.Value, heightRange.Max);
             UpdateFrameSize();
         }
 
@@ -513,7 +513,7 @@ namespace TelnoRen.Video.Prosilica.GigE
             }
             catch (Exception ex)
             {
-                _logger.Warn("ProsilicaGigECamera.UpdateSettingSafely(): ", ex);
+                _logger.Warn(ex, "ProsilicaGigECamera.UpdateSettingSafely(): ");
             }
         }
 
@@ -539,12 +539,12 @@ namespace TelnoRen.Video.Prosilica.GigE
                 {
                     var value = fallbackValue();
                     var valueRange = cameraSetting.MinMaxIncRange;
-                    cameraSetting.Value = valueRange.Min.Clamp(value, valueRange.Max);
+                    cameraSetting.Value = MathUtils.Clamp(valueRange.Min, value, valueRange.Max);
                 }
             }
             catch (Exception ex)
             {
-                _logger.Warn("ProsilicaGigECamera.UpdateSettingSafely(): ", ex);
+                _logger.Warn(ex, "ProsilicaGigECamera.UpdateSettingSafely(): ");
             }
         }
 
@@ -570,12 +570,12 @@ namespace TelnoRen.Video.Prosilica.GigE
                 {
                     var value = fallbackValue();
                     var valueRange = cameraSetting.MinMaxRange;
-                    cameraSetting.Value = valueRange.Min.Clamp(value, valueRange.Max);
+                    cameraSetting.Value = MathUtils.Clamp(valueRange.Min, value, valueRange.Max);
                 }
             }
             catch (Exception ex)
             {
-                _logger.Warn("ProsilicaGigECamera.UpdateSettingSafely(): ", ex);
+                _logger.Warn(ex, "ProsilicaGigECamera.UpdateSettingSafely(): ");
             }
         }
 
@@ -698,7 +698,7 @@ namespace TelnoRen.Video.Prosilica.GigE
                 // Set StreamBytesPerSecond to be 10% more than required, to account for Prosilica bandwidth overhead miscalculations
                 var bandwidth = (uint)Math.Ceiling(1.1 * FrameRate.MinMaxIncRange.Max * FrameSize);
                 var bandwidthRange = GetUIntAttributeRange("StreamBytesPerSecond");
-                bandwidth = bandwidthRange.Min.Clamp(bandwidth, bandwidthRange.Max);
+                bandwidth = MathUtils.Clamp(bandwidthRange.Min, bandwidth, bandwidthRange.Max);
                 SetUIntAttribute("StreamBytesPerSecond", bandwidth);
             }
             catch(Exception ex)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TelnoRen.Video.Interfaces;
 using TelnoRen.Video.Prosilica.GigE.Interop;
-using TelnoRen.Video.Prosilica.GigE.Interop.UniTransform;
+using static TelnoRen.Video.Prosilica.GigE.Interop.UniTransform;
 
 namespace TelnoRen.Video.Prosilica.GigE
 {
@@ -48,23 +48,23 @@ namespace TelnoRen.Video.Prosilica.GigE
         }
 
         /// <summary>
-        /// Both Bayer formats map to BayerBgr enums; the actual tile order travels separately as
+        /// Both Bayer formats map to the Raw enums; the actual tile order travels separately as
         /// the color filter from the frame's BayerPattern.
         /// </summary>
         public static readonly Dictionary<tImageFormat, VideoPixelFormatEnum> tImageFormat_VideoPixelFormat =
             new Dictionary<tImageFormat, VideoPixelFormatEnum>()
             {
-                {tImageFormat.eFmtBayer8, VideoPixelFormatEnum.BayerBgr24},
-                {tImageFormat.eFmtBayer16, VideoPixelFormatEnum.BayerBgr48},
+                {tImageFormat.eFmtBayer8, VideoPixelFormatEnum.Raw8},
+                {tImageFormat.eFmtBayer16, VideoPixelFormatEnum.Raw16},
                 {tImageFormat.eFmtMono8, VideoPixelFormatEnum.Gray8},
-                {tImageFormat.eFmtMono16, VideoPixelFormatEnum.Gray16},
-                {tImageFormat.eFmtRgb24, VideoPixelFormatEnum.Rgb24},
-                {tImageFormat.eFmtBgr24, VideoPixelFormatEnum.Bgr24},
-                {tImageFormat.eFmtRgba32, VideoPixelFormatEnum.Rgba32},
-                {tImageFormat.eFmtBgra32, VideoPixelFormatEnum.Bgra32},
-                {tImageFormat.eFmtYuv411, VideoPixelFormatEnum.Yuv411},
-                {tImageFormat.eFmtYuv422, VideoPixelFormatEnum.Yuv422},
-                {tImageFormat.eFmtYuv444, VideoPixelFormatEnum.Yuv444},
+                {tImageFormat.eFmtMono16, VideoPixelFormatEnum.Gray16LE},
+                {tImageFormat.eFmtRgb24, VideoPixelFormatEnum.RGB24},
+                {tImageFormat.eFmtBgr24, VideoPixelFormatEnum.BGR24},
+                {tImageFormat.eFmtRgba32, VideoPixelFormatEnum.RGBA32},
+                {tImageFormat.eFmtBgra32, VideoPixelFormatEnum.BGRA32},
+                {tImageFormat.eFmtYuv411, VideoPixelFormatEnum.YUV411},
+                {tImageFormat.eFmtYuv422, VideoPixelFormatEnum.YUV422},
+                {tImageFormat.eFmtYuv444, VideoPixelFormatEnum.YUV444},
             };
 
         public static VideoPixelFormat GetVideoPixelFormat(this tFrame frame)
@@ -84,10 +84,10 @@ namespace TelnoRen.Video.Prosilica.GigE
         public static readonly Dictionary<tBayerPattern, VideoColorFilterEnum> tBayerPattern_VideoColorFilter =
             new Dictionary<tBayerPattern, VideoColorFilterEnum>()
             {
-                {tBayerPattern.eBayerRGGB, VideoColorFilterEnum.RGGB},
-                {tBayerPattern.eBayerGBRG, VideoColorFilterEnum.GBRG},
-                {tBayerPattern.eBayerGRBG, VideoColorFilterEnum.GRBG},
-                {tBayerPattern.eBayerBGGR, VideoColorFilterEnum.BGGR},
+                {tBayerPattern.eBayerRGGB, VideoColorFilterEnum.Bayer_RGGB},
+                {tBayerPattern.eBayerGBRG, VideoColorFilterEnum.Bayer_GBRG},
+                {tBayerPattern.eBayerGRBG, VideoColorFilterEnum.Bayer_GRBG},
+                {tBayerPattern.eBayerBGGR, VideoColorFilterEnum.Bayer_BGGR},
             };
 
         /// <summary>
@@ -97,10 +97,10 @@ namespace TelnoRen.Video.Prosilica.GigE
         public static readonly Dictionary<E_UNI_BAYER_PATTERN, VideoColorFilterEnum> UniTransformBayerPattern_VideoColorFilter =
             new Dictionary<E_UNI_BAYER_PATTERN, VideoColorFilterEnum>()
             {
-                {E_UNI_BAYER_PATTERN.E_BP_RGGB, VideoColorFilterEnum.RGGB},
-                {E_UNI_BAYER_PATTERN.E_BP_GBRG, VideoColorFilterEnum.GBRG},
-                {E_UNI_BAYER_PATTERN.E_BP_GRBG, VideoColorFilterEnum.GRBG},
-                {E_UNI_BAYER_PATTERN.E_BP_BGGR, VideoColorFilterEnum.BGGR},
+                {E_UNI_BAYER_PATTERN.E_BP_RGGB, VideoColorFilterEnum.Bayer_RGGB},
+                {E_UNI_BAYER_PATTERN.E_BP_GBRG, VideoColorFilterEnum.Bayer_GBRG},
+                {E_UNI_BAYER_PATTERN.E_BP_GRBG, VideoColorFilterEnum.Bayer_GRBG},
+                {E_UNI_BAYER_PATTERN.E_BP_BGGR, VideoColorFilterEnum.Bayer_BGGR},
             };
 
         public static E_UNI_BAYER_PATTERN GetUniTransformBayerPattern(this VideoColorFilterEnum videoColorFilterEnum)

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
+using MelraLin.Utils;
 using TelnoRen.Services.Logging;
 using TelnoRen.Utilities;
 using TelnoRen.Video.Interfaces;

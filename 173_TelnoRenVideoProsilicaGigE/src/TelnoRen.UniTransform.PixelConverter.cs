@@ -2,6 +2,7 @@ using System;
 using TelnoRen.Video.Common;
 using TelnoRen.Video.Interfaces;
 using TelnoRen.Video.Prosilica.GigE.Interop;
+using VideoException = MelraLin.Video.Common.VideoException;
 
 namespace TelnoRen.Video.Prosilica.GigE
 {
@@ -63,13 +64,13 @@ namespace TelnoRen.Video.Prosilica.GigE
         {
             switch (videoColorFilterEnum)
             {
-                case VideoColorFilterEnum.BGGR:
+                case VideoColorFilterEnum.Bayer_BGGR:
                     return tBayerPattern.eBayerBGGR;
-                case VideoColorFilterEnum.GBRG:
+                case VideoColorFilterEnum.Bayer_GBRG:
                     return tBayerPattern.eBayerGBRG;
-                case VideoColorFilterEnum.GRBG:
+                case VideoColorFilterEnum.Bayer_GRBG:
                     return tBayerPattern.eBayerGRBG;
-                case VideoColorFilterEnum.RGGB:
+                case VideoColorFilterEnum.Bayer_RGGB:
                     return tBayerPattern.eBayerRGGB;
                 default:
                     throw new ArgumentOutOfRangeException("Can not convert " + videoColorFilterEnum + " to dc1394color_filter_t");

@@ -1,4 +1,5 @@
 using System;
+using MelraLin.Video.Common;
 using TelnoRen.Model.ProgramSettings;
 using TelnoRen.Services.Logging;
 using TelnoRen.Video.Common;

@@ -1,11 +1,14 @@
 using System;
 using System.Text;
 
+using MelraLin.Utils.Extensions;
 using TelnoRen.Utilities.Extensions;
 using TelnoRen.Video.Common;
 using TelnoRen.Video.Interfaces;
 
 using TelnoRen.Video.PointGrey.Interop;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
+using VideoException = MelraLin.Video.Common.VideoException;
 
 namespace TelnoRen.Video.PointGrey.Error {
   /// <summary>

@@ -1,10 +1,13 @@
 using System;
 using System.Diagnostics;
 using System.Text;
+using MelraLin.Utils.Extensions;
 using TelnoRen.Utilities.Extensions;
 using TelnoRen.Video.Common;
 using TelnoRen.Video.Interfaces;
 using TelnoRen.Video.Prosilica.GigE.Interop;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
+using VideoException = MelraLin.Video.Common.VideoException;
 
 namespace TelnoRen.Video.Prosilica.GigE.Error
 {

@@ -1,0 +1,10 @@
+namespace TelnoRen.Video.Prosilica.GigE
+{
+    /// <summary>
+    /// Camera settings held as a floating point value.
+    /// </summary>
+    public enum ProsilicaFloatValueSetting
+    {
+        FrameRate
+    }
+}

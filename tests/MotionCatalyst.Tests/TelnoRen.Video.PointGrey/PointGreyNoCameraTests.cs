@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using TelnoRen.Model.ProgramSettings;
+using TelnoRen.Services.Logging;
+using TelnoRen.Video.Common;
+using TelnoRen.Video.Interfaces;
+using TelnoRen.Video.PointGrey;
+using Xunit;
+using VideoException = MelraLin.Video.Common.VideoException;
+
+namespace MotionCatalyst.Tests.TelnoRenVideoPointGrey
+{
+    /// <summary>
+    /// With the camera switch on but no FlyCapture2 library, no camera is found and conversions refuse
+    /// before any SDK call.
+    /// </summary>
+    public class PointGreyNoCameraTests
+    {
+        public PointGreyNoCameraTests()
+        {
+            // The driver code logs through the static Log, which otherwise configures itself from the Windows registry.
+            var dir = new DirectoryInfo(Path.GetTempPath());
+            Log.Init(new LoggingService(LoggingService.LogServiceType.Debug, dir, dir));
+            SettingsModel.Instance.General.UsePointGreyCameras2 = true;
+        }
+
+        [Fact]
+        public void Without_the_sdk_the_connectivity_service_finds_no_camera()
+        {
+            Assert.False(PointGreyInitialize.Initialize());
+
+            using (var service = new PointGreyVideoSourceConnectivityService())
+            {
+                Assert.Empty(service.Cameras);
+            }
+        }
+
+        [Fact]
+        public void Conversion_without_the_sdk_fails_as_a_video_exception_naming_both_formats()
+        {
+            var frame = new MediaSample { MediaType = new MediaType(VideoPixelFormat.Bayer8_RGGB, false, 4, 4) };
+
+            var ex = Assert.Throws<VideoException>(() => PointGreyPixelConverter.Convert(frame, VideoPixelFormat.Bgr24, IntPtr.Zero, 0));
+
+            Assert.Equal("Failed to convert from " + VideoPixelFormat.Bayer8_RGGB + " to " + VideoPixelFormat.Bgr24, ex.Message);
+            Assert.Equal("PointGreyInitialize.Initialize", ex.InnerException.Message);
+        }
+    }
+}
