@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using TelnoRen.Model.ProgramSettings;
+using TelnoRen.Model.ProgramSettings.Program;
 using TelnoRen.Services.Logging;
 using TelnoRen.Video.Common;
 using TelnoRen.Video.PointGrey.Error;
@@ -16,6 +16,11 @@ namespace TelnoRen.Video.PointGrey
         private static bool _initialized;
         private static bool _failed;
 
+        /// <summary>
+        /// The general settings whose UsePointGreyCameras2 switch gates loading; defaults until the program hands in the loaded ones.
+        /// </summary>
+        public static GeneralSettings GeneralSettings { get; set; } = new GeneralSettings();
+
         #endregion
 
         #region Public methods
@@ -24,7 +29,7 @@ namespace TelnoRen.Video.PointGrey
         {
             // The load is attempted at most once: after a success or a native DLL failure, later
             // calls only return the cached result.
-            if (SettingsModel.Instance.General.UsePointGreyCameras2 && _initialized == false && _failed == false)
+            if (GeneralSettings.UsePointGreyCameras2 && _initialized == false && _failed == false)
             {
                 // Force load unamanged code loading process
                 try

@@ -37,12 +37,6 @@ namespace TelnoRen.Model.ProgramSettings
       /// No category has a file path here, so Save() writes nothing. It only raises Saved events
       /// and logs a warning unless that is disabled.
       /// </summary>
-      /// <summary>
-      /// The settings that the older classes read without having them handed in. Until the
-      /// program sets the loaded model, it is a model without files (defaults).
-      /// </summary>
-      public static SettingsModel Instance { get; set; } = new SettingsModel();
-
       public SettingsModel()
       {
          Debug = new DebugSettings();

@@ -1,5 +1,5 @@
 using System;
-using TelnoRen.Model.ProgramSettings;
+using TelnoRen.Model.ProgramSettings.Program;
 using TelnoRen.Services.Logging;
 using TelnoRen.Utilities;
 using TelnoRen.Video.Prosilica.GigE.Error;
@@ -18,12 +18,17 @@ namespace TelnoRen.Video.Prosilica.GigE
         private static bool _failed;
 
         /// <summary>
+        /// The general settings whose UseProsilicaGigECameras switch gates loading; defaults until the program hands in the loaded ones.
+        /// </summary>
+        public static GeneralSettings GeneralSettings { get; set; } = new GeneralSettings();
+
+        /// <summary>
         /// Returns true only after the DLL loaded and the driver initialized; errors are logged,
         /// never thrown. After a failed DLL load no later call tries again.
         /// </summary>
         public static bool Initialize()
         {
-            if (SettingsModel.Instance.General.UseProsilicaGigECameras && !_initialized && !_failed)
+            if (GeneralSettings.UseProsilicaGigECameras && !_initialized && !_failed)
             {
                 try
                 {

@@ -1,6 +1,6 @@
 using System;
 using MelraLin.Video.Common;
-using TelnoRen.Model.ProgramSettings;
+using TelnoRen.Model.ProgramSettings.Program;
 using TelnoRen.Services.Logging;
 using TelnoRen.Video.Common;
 using TelnoRen.Video.Ximea.Interop;
@@ -16,11 +16,16 @@ namespace TelnoRen.Video.Ximea
         private static bool _initialized = false;
         private static bool _failed;
 
+        /// <summary>
+        /// The general settings whose UseXimeaCameras switch gates loading; defaults until the program hands in the loaded ones.
+        /// </summary>
+        public static GeneralSettings GeneralSettings { get; set; } = new GeneralSettings();
+
         public static bool Initialize()
         {
             // While the setting is off, nothing is loaded and false is returned, even if a load
             // was attempted earlier.
-            if (SettingsModel.Instance.General.UseXimeaCameras)
+            if (GeneralSettings.UseXimeaCameras)
             {
                 if (!_initialized)
                 {

@@ -96,7 +96,7 @@ namespace TelnoRen.Present.ValueConverters
                     {
                         // Smash factor has no unit, so both unit systems give the same text,
                         // rounded to two decimals, for example 1.4823 gives "1.48".
-                        case UnitSystem.English:
+                        case UnitSystem.Imperial:
                         case UnitSystem.Metric:
                             return Math.Round(numericValue, 2).ToString();
 
@@ -155,7 +155,7 @@ namespace TelnoRen.Present.ValueConverters
                                        "{0} km/h", 
                                        Math.Round(numericValue * 3.6));
 
-                        case UnitSystem.English:
+                        case UnitSystem.Imperial:
                             // The factor 2.2371 turns metres per second into mph, so 45.2 m/s
                             // gives 101.117, shown as "101 mph".
                             return String.Format(
@@ -216,7 +216,7 @@ namespace TelnoRen.Present.ValueConverters
                                         "{0} m", 
                                         Math.Round(numericValue));
 
-                        case UnitSystem.English:
+                        case UnitSystem.Imperial:
                             // The factor 1.0936133 turns metres into yards, so 200 m gives 218.72,
                             // shown as "219 yds".
                             return String.Format(
@@ -274,7 +274,7 @@ namespace TelnoRen.Present.ValueConverters
                     {
                         // Degrees are the same in both unit systems; one decimal is kept, so 12.46
                         // gives "12.5 °".
-                        case UnitSystem.English:
+                        case UnitSystem.Imperial:
                         case UnitSystem.Metric:
                             return string.Format("{0} °", Math.Round(numericValue, 1));
 

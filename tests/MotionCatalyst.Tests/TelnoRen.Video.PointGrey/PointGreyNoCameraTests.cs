@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using TelnoRen.Model.ProgramSettings;
+using TelnoRen.Model.ProgramSettings.Program;
 using TelnoRen.Services.Logging;
 using TelnoRen.Video.Common;
 using TelnoRen.Video.Interfaces;
@@ -21,7 +21,7 @@ namespace MotionCatalyst.Tests.TelnoRenVideoPointGrey
             // The driver code logs through the static Log, which otherwise configures itself from the Windows registry.
             var dir = new DirectoryInfo(Path.GetTempPath());
             Log.Init(new LoggingService(LoggingService.LogServiceType.Debug, dir, dir));
-            SettingsModel.Instance.General.UsePointGreyCameras2 = true;
+            PointGreyInitialize.GeneralSettings = new GeneralSettings { UsePointGreyCameras2 = true };
         }
 
         [Fact]

@@ -104,7 +104,7 @@ namespace TelnoRen.Present.GUI.Resources.ValueConverters
                 {
                     switch (unitSystem)
                     {
-                        case UnitSystem.English:
+                        case UnitSystem.Imperial:
                         case UnitSystem.Metric:
                             // Same one-decimal degree text as the single-value angle converter.
                             return string.Format("{0} °", Math.Round(numericValue,1));
@@ -170,7 +170,7 @@ namespace TelnoRen.Present.GUI.Resources.ValueConverters
                         case UnitSystem.Metric:
                             return String.Format("{0} m", Math.Round(numericValue));
 
-                        case UnitSystem.English:
+                        case UnitSystem.Imperial:
                             return String.Format("{0} yds", Math.Round(numericValue * 1.0936133));
 
                         default:
@@ -230,7 +230,7 @@ namespace TelnoRen.Present.GUI.Resources.ValueConverters
                 {
                     switch (unitSystem)
                     {
-                        case UnitSystem.English:
+                        case UnitSystem.Imperial:
                         case UnitSystem.Metric:
                             return Math.Round(numericValue, 2).ToString();
 
@@ -296,7 +296,7 @@ namespace TelnoRen.Present.GUI.Resources.ValueConverters
                             // shot.
                             return String.Format("{0} km/h", Math.Round(numericValue * 3.6));
 
-                        case UnitSystem.English:
+                        case UnitSystem.Imperial:
                             return String.Format("{0} mph", Math.Round(numericValue * 2.2371));
 
                         default:
