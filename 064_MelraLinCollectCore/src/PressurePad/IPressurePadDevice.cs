@@ -8,7 +8,7 @@ namespace MelraLin.Collect.Core.PressurePad;
 /// Default TryStart variants all fall back to Start; implementations may override them to cancel or
 /// yield.
 /// </summary>
-public interface IPressurePadDevice : IHardwareDeviceBuffering<PressurePadIdentifier, PressurePadAddress, IPressureDataBuffer>
+public interface IPressurePadDevice : IHardwareDeviceBuffering<PressurePadIdentifier, PressurePadAddress, IPressureDataBuffer>, IDataDeviceModel
 {
     event Action<DefinitionFileInfo>? DefinitionFileChanged;
     event PressurePadErrorEventHandler ErrorChanged;
