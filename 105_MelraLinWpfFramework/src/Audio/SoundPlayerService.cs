@@ -71,7 +71,7 @@ public static class SoundPlayerService
                 return GetStreamByName(@"Audio.Resources.Error.wav");
             case SoundType.Success:
                 return GetStreamByName(@"Audio.Resources.Success.wav");
-            case SoundType.Ready:
+            case SoundType.CaptureReady:
                 return GetStreamByName(@"Audio.Resources.Ready.wav");
             case SoundType.Busy:
                 return GetStreamByName(@"Audio.Resources.Busy.wav");
@@ -81,17 +81,17 @@ public static class SoundPlayerService
                 return GetStreamByName(@"Audio.Resources.Question.wav");
             // These countdown names have no Audio.Resources prefix, so they are looked up
             // differently from the sounds above.
-            case SoundType.CountdownBeepCounting:
+            case SoundType.CaptureCountdownTimer:
                 return GetStreamByName(@"countdown-beep-when-counting.wav");
-            case SoundType.CountdownBeepFinish:
+            case SoundType.CaptureCountdownTimerDone:
                 return GetStreamByName(@"countdown-beep-when-done(final beep).wav");
-            case SoundType.BellCountdownCounting:
+            case SoundType.CaptureCountdownTimerBell:
                 return GetStreamByName(@"bell_countdown_counting.wav");
-            case SoundType.BellCountdownFinish:
+            case SoundType.CaptureCountdownTimerBellDone:
                 return GetStreamByName(@"bell_countdown_finished.wav");
-            case SoundType.XyloCountdownCounting:
+            case SoundType.CaptureCountdownTimerXylo:
                 return GetStreamByName(@"xylo_countdown_counting.wav");
-            case SoundType.XyloCountdownFinish:
+            case SoundType.CaptureCountdownTimerXyloDone:
                 return GetStreamByName(@"xylo_countdown_finished.wav");
             default:
                 throw new ArgumentOutOfRangeException(nameof(type));

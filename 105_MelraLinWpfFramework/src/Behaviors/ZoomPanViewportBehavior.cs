@@ -830,7 +830,7 @@ public sealed class ZoomPanViewportBehavior : Behavior<FrameworkElement>
             ? newAbsoluteScale / scaleToFitBoth
             : 1.0;
 
-        ZoomMode = MelraLin.MotionCatalyst.DomainModel.Analysis.VideoZoomModeEnum.Dynamic;
+        ZoomMode = MelraLin.MotionCatalyst.DomainModel.Analysis.VideoZoomModeEnum.ZoomFree;
         Zoom = newRelativeZoom;
     }
 

@@ -22,6 +22,7 @@ using static MotionCatalyst.Logging.Log;
 using static Vanara.PInvoke.User32;
 
 using Monitor = MelraLin.Win32.InteropHelpers.Monitor;
+using MouseButtonState = System.Windows.Input.MouseButtonState;
 using Window = System.Windows.Window;
 
 namespace MelraLin.WpfFramework.Controls;
@@ -643,7 +644,7 @@ public class CustomWindow : DpiAwareWindow
 
         // The window rectangle is in device pixels and is turned into logical units through the
         // composition target.
-        Point size = compositionTarget.TransformFromDevice.Transform(new(r.right - r.left, r.bottom - r.top));
+        Point size = compositionTarget.TransformFromDevice.Transform(new Point(r.right - r.left, r.bottom - r.top));
         return new(size.X, size.Y);
     }
     #region Instance Methods

@@ -13,7 +13,7 @@ namespace MelraLin.WpfFramework.Controls;
 /// Helper for supporting apps without ThreadDpiAwarenessContext.
 /// The apps should support per monitor v2 dpi awareness for its dpi aware windows.
 /// </summary>
-public class DpiAwareWindowHelpers
+public static class DpiAwareWindowHelpers
 {
     /// <summary>
     /// Read once per process, and every check below compares against this cached OS version.
@@ -52,7 +52,7 @@ public class DpiAwareWindowHelpers
     /// Gets whether the given window supports Per Monitor scaling.
     /// </summary>
     /// <param name="window">Window to check.</param>
-    public static bool IsPerMonitorScalingSupported(Window window)
+    public static bool IsPerMonitorScalingSupported(this Window window)
     {
         ArgumentNullException.ThrowIfNull(window);
 

@@ -16,10 +16,10 @@ namespace MelraLin.WpfFramework.Controls
     public sealed partial class StatusIndicator : UserControl
     {
         /// <summary>
-        /// Defaults to Normal, unlike SeverityBanner, which defaults to Info.
+        /// Defaults to Ready, unlike SeverityBanner, which defaults to Info.
         /// </summary>
         public static readonly DependencyProperty SeverityProperty =
-            For<StatusIndicator>.Register(c => c.Severity, StatusSeverity.Normal);
+            For<StatusIndicator>.Register(c => c.Severity, StatusSeverity.Ready);
 
         public static readonly DependencyProperty SizeProperty =
             For<StatusIndicator>.Register(c => c.Size, 8.0);

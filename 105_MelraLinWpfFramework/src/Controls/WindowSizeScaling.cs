@@ -2,8 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Threading;
-using MelraLin.MotionCatalyst.DomainModel.Settings;
-using MelraLin.WpfFramework.DisplayConfiguration;
 
 namespace MelraLin.WpfFramework.Controls;
 
@@ -83,7 +81,7 @@ internal sealed class WindowSizeScaling
         {
             if (BindingOperations.GetBindingExpressionBase(obj, prop) != null)
             {
-                MotionCatalyst.Logging.Log.Present.Trace(
+                global::MotionCatalyst.Logging.Log.Present.Trace(
                     (FormattableString)$"Skipping DPI rescale for {prop.Name} — active binding");
                 return;
             }

@@ -17,12 +17,12 @@ namespace MelraLin.WpfFramework.Converters
             // Presets without a display name fall back to the enum member name.
             return preset switch
             {
-                GammaPreset.sRGB                 => "sRGB",
+                GammaPreset.Srgb                 => "sRGB",
                 GammaPreset.Rec709               => "Rec.709",
-                GammaPreset.PowerLawF1_25        => "Power Law γ=1.25",
-                GammaPreset.PowerLawF1_6         => "Power Law γ=1.6",
-                GammaPreset.PowerLawF2_2         => "Power Law γ=2.2",
-                GammaPreset.PowerLawFCustom      => "Power Law γ=custom",
+                GammaPreset.PowerLaw125          => "Power Law γ=1.25",
+                GammaPreset.PowerLaw16           => "Power Law γ=1.6",
+                GammaPreset.PowerLaw22           => "Power Law γ=2.2",
+                GammaPreset.CustomPowerLaw       => "Power Law γ=custom",
                 _                                => preset.ToString()
             };
         }

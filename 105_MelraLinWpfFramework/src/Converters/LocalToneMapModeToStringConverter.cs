@@ -16,9 +16,9 @@ namespace MelraLin.WpfFramework.Converters
             return mode switch
             {
                 VideoLocalToneMapFilter.Mode.Disabled  => "Disabled",
-                VideoLocalToneMapFilter.Mode.Fast      => "Fast",
-                VideoLocalToneMapFilter.Mode.EdgeAware => "Edge-Aware",
-                VideoLocalToneMapFilter.Mode.MultiScale=> "Multi-Scale",
+                VideoLocalToneMapFilter.Mode.LogBaseGaussian => "Fast",
+                VideoLocalToneMapFilter.Mode.GuidedBase => "Edge-Aware",
+                VideoLocalToneMapFilter.Mode.MultiScaleGaussian => "Multi-Scale",
                 _                                      => mode.ToString()
             };
         }

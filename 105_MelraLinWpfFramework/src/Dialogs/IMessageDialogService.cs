@@ -32,7 +32,7 @@ public interface IMessageDialogService : TelnoRen.Model.Interfaces.Platform.IMes
     /// </summary>
     void ShowErrorDialogWithLinkQueued(string header, string content, string linkUrl);
     MessageBoxResult ShowErrorDialogWithLink(Window ownerWindow, string header, string content, string linkUrl);
-    MessageBoxResult ShowInfoDialog(Window ownerWindow, string header, string content, MessageBoxButton messageBoxButton = MessageBoxButton.Ok);
+    MessageBoxResult ShowInfoDialog(Window ownerWindow, string header, string content, MessageBoxButton messageBoxButton = MessageBoxButton.OK);
     MessageBoxResult ShowInfoDialog(string header, string content);
 
     MessageBoxResult ShowInfoDialog(Window ownerWindow, string header, string content, UserChoice checkboxChoice);
@@ -44,6 +44,6 @@ public interface IMessageDialogService : TelnoRen.Model.Interfaces.Platform.IMes
         string[] buttonTexts = null,
         bool showQuestionAsWarning = false,
         UserChoice checkboxChoice = null);
-    MessageBoxResult ShowWarningDialog(Window ownerWindow, string header, string content, MessageBoxButton messageBoxButton = MessageBoxButton.Ok, UserChoice checkboxChoice = null);
+    MessageBoxResult ShowWarningDialog(Window ownerWindow, string header, string content, MessageBoxButton messageBoxButton = MessageBoxButton.OK, UserChoice checkboxChoice = null);
     MessageBoxResult ShowWarningDialog(string header, string content);
 }

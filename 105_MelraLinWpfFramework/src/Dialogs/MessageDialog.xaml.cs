@@ -5,6 +5,8 @@ using MotionCatalyst.Logging;
 using TelnoRen.Utilities.Processes;
 using MelraLin.WpfFramework.Controls;
 using MelraLin.WpfFramework.Dialogs;
+using MessageBoxButton = TelnoRen.Model.Interfaces.Messages.MessageBoxButton;
+using MessageBoxResult = TelnoRen.Model.Interfaces.Messages.MessageBoxResult;
 
 namespace MelraLin.WpfFramework.Dialogs;
 
@@ -54,6 +56,22 @@ public sealed partial class MessageDialog : CustomWindow
     /// unless a caller set it.
     /// </summary>
     public MessageBoxResult Result { get; set; }
+
+    /// <summary>
+    /// Shows the icon of the message kind beside the text: the theme's brush keyed by the icon name
+    /// (e.g. "Warning"); no icon collapses the image.
+    /// </summary>
+    public void ShowDescriptionImage(MessageBoxImage icon)
+    {
+        if (icon == MessageBoxImage.None)
+        {
+            ImageRectangle.Visibility = Visibility.Collapsed;
+            return;
+        }
+
+        ImageRectangle.Fill = TryFindResource(icon.ToString()) as System.Windows.Media.Brush;
+        ImageRectangle.Visibility = Visibility.Visible;
+    }
 
     public void CollapseUnusedButtons(MessageBoxButton type)
     {

@@ -264,11 +264,11 @@ namespace MelraLin.WpfFramework.Dialogs
         /// </summary>
         private global::MotionCatalyst.Settings.Program.SoundType GetSoundByIcon(MessageBoxImage icon) => icon switch
         {
-            MessageBoxImage.None => global::MotionCatalyst.Settings.Program.SoundType.SystemAsterisk,
-            MessageBoxImage.Stop => global::MotionCatalyst.Settings.Program.SoundType.SystemHand,
-            MessageBoxImage.Question => global::MotionCatalyst.Settings.Program.SoundType.SystemQuestion,
-            MessageBoxImage.Information => global::MotionCatalyst.Settings.Program.SoundType.SystemAsterisk,
-            MessageBoxImage.Warning => global::MotionCatalyst.Settings.Program.SoundType.SystemExclamation,
+            MessageBoxImage.None => global::MotionCatalyst.Settings.Program.SoundType.Info,
+            MessageBoxImage.Stop => global::MotionCatalyst.Settings.Program.SoundType.Error,
+            MessageBoxImage.Question => global::MotionCatalyst.Settings.Program.SoundType.Question,
+            MessageBoxImage.Information => global::MotionCatalyst.Settings.Program.SoundType.Info,
+            MessageBoxImage.Warning => global::MotionCatalyst.Settings.Program.SoundType.Warning,
             _ => throw new NotImplementedException("MessageBoxImage: " + icon)
         };
 
@@ -383,7 +383,7 @@ namespace MelraLin.WpfFramework.Dialogs
 
             // The native box has no custom button texts, no checkbox and no owner, and it ignores
             // TopMost and ShowInTaskbar.
-            var result = System.Windows.MessageBox.Show(opts.Content, opts.Header, opts.Buttons, opts.Icon, opts.DefaultResult);
+            var result = (MessageBoxResult)System.Windows.MessageBox.Show(opts.Content, opts.Header, (System.Windows.MessageBoxButton)opts.Buttons, opts.Icon, (System.Windows.MessageBoxResult)opts.DefaultResult);
 
             if (opts.LinkUrl is not null)
             {

@@ -17,6 +17,12 @@ public static class For<TOwner> where TOwner : DependencyObject
         DependencyProperty.Register(GetPropertyName(propertyExpression), typeof(TProperty), typeof(TOwner), metadata);
 
     /// <summary>
+    /// Registers a dependency property whose default value is the default of its type.
+    /// </summary>
+    public static DependencyProperty Register<TProperty>(Expression<Func<TOwner, TProperty>> property) =>
+        Register(property, default(TProperty)!);
+
+    /// <summary>
     /// Registers a dependency property with the specified property name, property type, ownerType, and
     /// typed property metadata. 
     /// </summary>

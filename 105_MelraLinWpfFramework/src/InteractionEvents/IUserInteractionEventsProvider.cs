@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Input;
-using MelraLin.Win32.Automation;
 
 namespace MelraLin.WpfFramework.InteractionEvents;
 

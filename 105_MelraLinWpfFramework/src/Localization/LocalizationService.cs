@@ -13,7 +13,7 @@ namespace MelraLin.WpfFramework.Localization
     /// Handles all culture switching, string retrieval, formatting, and UI updates.
     /// Configures ResourceManagerLocalizationProvider as the WPF localization provider.
     /// </summary>
-    public sealed class LocalizationService : ILocalizationService, TelnoRen.Model.Interfaces.Platform.ILocalizationService
+    public sealed class LocalizationService : TelnoRen.Model.Interfaces.Platform.ILocalizationService
     {
         /// <summary>
         /// Provides the singleton instance of the LocalizationService.

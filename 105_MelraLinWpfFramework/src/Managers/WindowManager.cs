@@ -6,6 +6,8 @@ using System;
 using System.Windows;
 using System.Windows.Interop;
 using Vanara.PInvoke;
+using Window = System.Windows.Window;
+using Monitor = MelraLin.Win32.InteropHelpers.Monitor;
 
 namespace MelraLin.WpfFramework.Managers;
 

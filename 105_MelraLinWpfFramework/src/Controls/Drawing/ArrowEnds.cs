@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Transitionals.Controls;
 
 namespace MelraLin.WpfFramework.Controls.Drawing;
 

@@ -93,7 +93,7 @@ public sealed partial class DrawControl
     /// <summary>
     /// Initialises a new <see cref="DrawControl"/> with an empty name and metric units.
     /// </summary>
-    public DrawControl() : this("", UnitSystemType.METRIC)
+    public DrawControl() : this("", UnitSystemType.Metric)
     {
     }
 
@@ -131,7 +131,7 @@ public sealed partial class DrawControl
     /// <summary>
     /// Gets the prompt string for the measurement popup input field, based on the current unit system.
     /// </summary>
-    public string UnitText => "Set reference length(" + (_unitSetting == UnitSystemType.METRIC ? "cm" : "in") + "): ";
+    public string UnitText => "Set reference length(" + (_unitSetting == UnitSystemType.Metric ? "cm" : "in") + "): ";
 
     /// <summary>Gets the <see cref="System.Windows.Controls.InkCanvas"/> that hosts the drawn content.</summary>
     public InkCanvas InkCanvas => drawingArea;

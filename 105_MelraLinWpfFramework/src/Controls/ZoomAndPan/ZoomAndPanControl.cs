@@ -166,7 +166,7 @@ namespace MelraLin.WpfFramework.Controls.ZoomAndPan
 		public static readonly DependencyProperty VideoZoomModeProperty = For<ZoomAndPanControl>.Register
 															(
 																v => v.VideoZoomMode,
-																VideoZoomModeEnum.ZoomToMax,
+																VideoZoomModeEnum.ZoomFill,
 																ZoomModePropertyChanged
 															);
 
@@ -221,7 +221,7 @@ namespace MelraLin.WpfFramework.Controls.ZoomAndPan
 
 		public VideoZoomModeEnum VideoZoomMode
 		{
-			get { return (VideoZoomModeEnum) (GetValue(VideoZoomModeProperty) ?? VideoZoomModeEnum.ZoomToMax); }
+			get { return (VideoZoomModeEnum) (GetValue(VideoZoomModeProperty) ?? VideoZoomModeEnum.ZoomFill); }
 			set { SetValue(VideoZoomModeProperty, value); }
 		}
 
@@ -308,7 +308,7 @@ namespace MelraLin.WpfFramework.Controls.ZoomAndPan
 
         void UpdateContentScaleFromZoom(double zoomNewValue, VideoZoomModeEnum zoomMode)
         {
-            if (zoomMode == VideoZoomModeEnum.ManualZoom)
+            if (zoomMode == VideoZoomModeEnum.ZoomFree)
                 return;
             if (isAnimatingZoom)
                 return;
@@ -317,7 +317,7 @@ namespace MelraLin.WpfFramework.Controls.ZoomAndPan
             Point zoomFocus;
             // Zooms about the centre of the visible area, or about the centre of the whole content
             // when neither condition holds.
-            if (ZoomAboutViewportCenter || zoomMode == VideoZoomModeEnum.OneToOne)
+            if (ZoomAboutViewportCenter)
                 zoomFocus = new Point(ContentOffsetX + ContentViewportWidth / 2, ContentOffsetY + ContentViewportHeight / 2);
             else
                 zoomFocus = new Point(unScaledExtent.Width / 2, unScaledExtent.Height / 2);
@@ -841,7 +841,7 @@ namespace MelraLin.WpfFramework.Controls.ZoomAndPan
         public void ZoomTo(Rect contentRect)
         {
             // Only the rect's centre is used; the scale is always the fit scale at zoom 1.
-            var v = CalculateContentScaleFromZoom(1, VideoZoomModeEnum.ZoomToFit);
+            var v = CalculateContentScaleFromZoom(1, VideoZoomModeEnum.ZoomFit);
             var zoomPoint = new Point(contentRect.X + contentRect.Width / 2, contentRect.Y + contentRect.Height / 2);
             ZoomPointToViewportCenter(v, zoomPoint);
         }
@@ -849,7 +849,7 @@ namespace MelraLin.WpfFramework.Controls.ZoomAndPan
 
         public void ZoomToMax(Rect contentRect)
         {
-            var v = CalculateContentScaleFromZoom(1, VideoZoomModeEnum.ZoomToMax);
+            var v = CalculateContentScaleFromZoom(1, VideoZoomModeEnum.ZoomFill);
             ZoomPointToViewportCenter(v, new Point(contentRect.X + contentRect.Width / 2, contentRect.Y + contentRect.Height / 2));
         }
 
@@ -858,20 +858,17 @@ namespace MelraLin.WpfFramework.Controls.ZoomAndPan
             double defaultScale;
             switch (zoomMode)
             {
-                case VideoZoomModeEnum.ZoomToMax:
+                case VideoZoomModeEnum.ZoomFill:
                     // Fill uses the larger ratio and crops, fit the smaller. A viewport of 800x600
                     // with a 1920x1080 extent gives 0.556 for fill and 0.417 for fit. A zero
                     // extent gives infinity, which the zoom methods reject through their IsFinite
                     // checks.
                     defaultScale = Math.Max(ViewportWidth / unScaledExtent.Width, ViewportHeight / unScaledExtent.Height);
                     break;
-                case VideoZoomModeEnum.ZoomToFit:
-				case VideoZoomModeEnum.ManualZoom:
+                case VideoZoomModeEnum.ZoomFit:
+				case VideoZoomModeEnum.ZoomFree:
 				case VideoZoomModeEnum.SubjectFocus:
 					defaultScale = Math.Min(ViewportWidth / unScaledExtent.Width, ViewportHeight / unScaledExtent.Height);
-                    break;
-                case VideoZoomModeEnum.OneToOne:
-                    defaultScale = 1;
                     break;
                 default:
                     // Any mode not listed throws, so a new enum value must be added here.
@@ -1064,7 +1061,7 @@ namespace MelraLin.WpfFramework.Controls.ZoomAndPan
 					pendingZoomMode = null;
 					// Passing ZoomToFit as the old mode means a pending OneToOne or ManualZoom
 					// never triggers the Zoom reset that only follows ZoomToMax.
-					ApplyZoomMode(mode, VideoZoomModeEnum.ZoomToFit);
+					ApplyZoomMode(mode, VideoZoomModeEnum.ZoomFit);
 				}
             }
         }
@@ -1339,7 +1336,7 @@ namespace MelraLin.WpfFramework.Controls.ZoomAndPan
             {
                 // Switching to ManualZoom keeps the next arrange from re-applying fit or fill and
                 // undoing the pan.
-                VideoZoomMode = VideoZoomModeEnum.ManualZoom;
+                VideoZoomMode = VideoZoomModeEnum.ZoomFree;
 
                 // Both points are in content coordinates of the grabbed spot. Subtracting the
                 // difference keeps that spot under the cursor.
@@ -1367,7 +1364,7 @@ namespace MelraLin.WpfFramework.Controls.ZoomAndPan
 			// UpdateContentScaleFromZoom instead of re-centring. Each notch changes Zoom by 0.1
 			// times the fit scale. With a fit scale of 0.4167, going from Zoom 1 to 1.1 gives
 			// about 0.458.
-			VideoZoomMode = VideoZoomModeEnum.ManualZoom;
+			VideoZoomMode = VideoZoomModeEnum.ZoomFree;
             double zoom = CalculateContentScaleFromZoom(1, VideoZoomMode);
 
                 if (e.Delta > 0)
@@ -1392,7 +1389,7 @@ namespace MelraLin.WpfFramework.Controls.ZoomAndPan
         {
             if (e.Manipulators.ToList().Count > 1)
             {
-				VideoZoomMode = VideoZoomModeEnum.ManualZoom;
+				VideoZoomMode = VideoZoomModeEnum.ZoomFree;
 
                 var zoom = CalculateContentScaleFromZoom(1, VideoZoomMode);
                 // The larger axis of the pinch scale decides, so a one-axis pinch still zooms.
@@ -1672,17 +1669,16 @@ namespace MelraLin.WpfFramework.Controls.ZoomAndPan
 
             switch (newValue)
             {
-                case VideoZoomModeEnum.ZoomToMax: // zoom to fill
+                case VideoZoomModeEnum.ZoomFill: // zoom to fill
                     ScaleToFill();
                     break;
-                case VideoZoomModeEnum.ZoomToFit: // zoom to fit
+                case VideoZoomModeEnum.ZoomFit: // zoom to fit
                     ScaleToFit();
                     break;
-                case VideoZoomModeEnum.OneToOne:
-                case VideoZoomModeEnum.ManualZoom:
+                case VideoZoomModeEnum.ZoomFree:
                     // Only leaving fill mode resets Zoom; a Zoom set in the other modes carries
                     // over.
-                    if (oldValue == VideoZoomModeEnum.ZoomToMax)
+                    if (oldValue == VideoZoomModeEnum.ZoomFill)
                         Zoom = 1; // always start back at 1
                     break;
 				case VideoZoomModeEnum.SubjectFocus:
