@@ -35,7 +35,7 @@ public sealed class HardwareSystemConnectivityServiceZebris :
 
         : base(
             windowsDeviceModel,
-            MelraLin.Collect.Core.Constants.PressurePadDeviceType)
+            PressurePadDeviceType.Zebris)
     {
         // Wrap the windows connection service to provide the
         //  rest of the connection pipeline.

@@ -33,7 +33,7 @@ public sealed class HardwareSystemZebris :
         IPrecisionClockFactory clockFactory,
         IApplicationModel applicationModel,
         ISchedulers schedulerProvider)
-        : base(MelraLin.Collect.Core.Constants.PressurePadDeviceType)
+        : base(PressurePadDeviceType.Zebris)
     {
         Initializer = new HardwareSystemInitializerZebris();
 
@@ -87,7 +87,7 @@ public sealed class HardwareSystemZebris :
     public override IHardwareSystemInitializer Initializer { get; }
 
     public
-        MotionCatalyst.DomainModel.Collect.IHardwareSystemStreamerFactory<
+        Core.IHardwareSystemStreamerFactory<
             PressurePadIdentifier,
             IPressurePadStreamer>
         StreamerFactory

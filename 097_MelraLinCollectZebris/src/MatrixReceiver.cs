@@ -113,7 +113,7 @@ internal sealed partial class MatrixReceiver :
             throw new InvalidOperationException("Call Connect() successfully first.");
         }
 
-        Log.Collect.Debug();
+        Log.Collect.Debug(nameof(Start));
 
         // Optimally, all pressures for a given sample should have the same timestamp,
         //  because they came from the same zebris sensor. However, because we're
@@ -143,7 +143,7 @@ internal sealed partial class MatrixReceiver :
             throw new InvalidOperationException("Call Connect() successfully first.");
         }
 
-        Log.Collect.Debug();
+        Log.Collect.Debug(nameof(Stop));
 
         _clock?.Dispose();
         _clock = null;
@@ -258,27 +258,27 @@ internal sealed partial class MatrixReceiver :
 
     private void Sender_OnStop()
     {
-        Log.Collect.Info();
+        Log.Collect.Info(nameof(Sender_OnStop));
     }
 
     private void Sender_OnStart()
     {
-        Log.Collect.Info();
+        Log.Collect.Info(nameof(Sender_OnStart));
     }
 
     private void Sender_OnDisconnect()
     {
-        Log.Collect.Info();
+        Log.Collect.Info(nameof(Sender_OnDisconnect));
     }
 
     private void Sender_OnDeactivate()
     {
-        Log.Collect.Info();
+        Log.Collect.Info(nameof(Sender_OnDeactivate));
     }
 
     private void Sender_OnActivate()
     {
-        Log.Collect.Info();
+        Log.Collect.Info(nameof(Sender_OnActivate));
     }
 
     #endregion Methods

@@ -38,7 +38,7 @@ public sealed class PressurePadStreamerZebris : PressurePadStreamerBase
         PressurePadIdentifier deviceId,
         IApplicationModel applicationModel,
         IPrecisionClockFactory clockFactory) :
-        base(MelraLin.Collect.Core.Constants.PressurePadDeviceType)
+        base(TelnoRen.Collect.HardwareVersions.PressurePadDeviceType.Zebris)
     {
         Identifier = deviceId;
         _synchronizer = new Synchronizer("Zebris");
@@ -121,7 +121,7 @@ public sealed class PressurePadStreamerZebris : PressurePadStreamerBase
             if (result <= 0)
             {
                 FireError(
-                    PressurePadErrorType.TimedOut,
+                    PressurePadErrorType.ConfigurationFailed,
                     $"The configuration was cancelled by the user. This must be " +
                         $"completed in order to read pressure data.",
                     null);
@@ -138,7 +138,7 @@ public sealed class PressurePadStreamerZebris : PressurePadStreamerBase
                 if (!_matrixReceiver.Connect(_device, 100.0))
                 {
                     FireError(
-                        PressurePadErrorType.NotConnected,
+                        PressurePadErrorType.CouldNotConnect,
                         "Could not connect to device.",
                         null);
                     return;
@@ -147,7 +147,7 @@ public sealed class PressurePadStreamerZebris : PressurePadStreamerBase
             catch (Exception ex)
             {
                 FireError(
-                    PressurePadErrorType.TimedOut,
+                    PressurePadErrorType.ConfigurationFailed,
                     "Device was not properly configured. Can't start measurement.",
                     ex);
                 return;
@@ -156,13 +156,13 @@ public sealed class PressurePadStreamerZebris : PressurePadStreamerBase
             // This flag is set only after a successful connect, and Start, Stop and Dispose all
             // depend on it.
             _initialized = true;
-            State = PPDeviceState.Ready;
+            State = PPDeviceState.Idle;
         }
         catch (Exception e)
         {
             Log.Collect.Error(e);
             FireError(
-                PressurePadErrorType.TimedOut,
+                PressurePadErrorType.ConfigurationFailed,
                 "An error occurred while initializing.", e);
         }
     }
@@ -170,7 +170,7 @@ public sealed class PressurePadStreamerZebris : PressurePadStreamerBase
     public override LoadDefinitionFileResult LoadDefinitionFile(
         FileInfo calibrationFile)
     {
-        return LoadDefinitionFileResult.Unsupported;
+        return LoadDefinitionFileResult.NotSupported;
     }
 
     /// <summary>
@@ -225,7 +225,7 @@ public sealed class PressurePadStreamerZebris : PressurePadStreamerBase
         catch (Exception e)
         {
             FireError(
-                PressurePadErrorType.UnknownError,
+                PressurePadErrorType.Unknown,
                 $"Error starting measurement.", e);
             State = PPDeviceState.Error;
             // Errors are reported through the error event and also rethrown, so the caller sees
@@ -261,13 +261,13 @@ public sealed class PressurePadStreamerZebris : PressurePadStreamerBase
 
             Measuring = false;
 
-            // Move state to Ready (from Measuring).
-            State = PPDeviceState.Ready;
+            // Move state to Idle (from Measuring).
+            State = PPDeviceState.Idle;
         }
         catch (Exception e)
         {
             FireError(
-                PressurePadErrorType.UnknownError,
+                PressurePadErrorType.Unknown,
                 $"Error stopping measurement.", e);
             State = PPDeviceState.Error;
         }

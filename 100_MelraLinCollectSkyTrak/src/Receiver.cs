@@ -19,7 +19,7 @@ public sealed class Receiver : ILaunchMonitorReceiver, IHardwareWithLicenseState
     /// <summary>
     /// Starts as licensed so shots are accepted until MMS data has been read and says otherwise.
     /// </summary>
-    private readonly BehaviorSubject<bool> _isLicensed = new(initialValue: true);
+    private readonly BehaviorSubject<bool> _isLicensed = new(value: true);
     private readonly SkyTrakSw _sdk;
     private LaunchData? _launchData;
     private StrokeData? _strokeData;
@@ -187,8 +187,8 @@ public sealed class Receiver : ILaunchMonitorReceiver, IHardwareWithLicenseState
     {
         Log.Collect.Debug($"Connected change, there is no longer a device connected");
         Disconnected?.Invoke(_wasDisconnectedByUser
-            ? DisconnectReasonEnum.UserInitiated
-            : DisconnectReasonEnum.SudoClosed
+            ? DisconnectReasonEnum.DisconnectByUser
+            : DisconnectReasonEnum.ConnectionLost
         );
     }
 

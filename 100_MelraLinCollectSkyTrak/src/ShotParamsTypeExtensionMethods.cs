@@ -65,15 +65,15 @@ public static class ShotParamsTypeExtensionMethods
             : shotParameters.speedFlightParams.flightDuration.Sanitize();
 
         var landingDataFlatImpact = new LandingDataFlatImpact(
-            WasCalculationSuccessful: wasCalculationSuccessful,
-            FlightTime: flightTime,
-            Carry: shotParameters.speedFlightParams.carry.Sanitize(),
-            OffLine: shotParameters.speedFlightParams.side.Sanitize(),
-            LaunchHorizontalAngle: shotParameters.speedParams.horizontalAngleConfidence > 0
+            valid: wasCalculationSuccessful,
+            time: flightTime,
+            forwardDistance: shotParameters.speedFlightParams.carry.Sanitize(),
+            sideDistance: shotParameters.speedFlightParams.side.Sanitize(),
+            horizontalAngle: shotParameters.speedParams.horizontalAngleConfidence > 0
                 ? shotParameters.speedParams.horizontalAngle.Sanitize()
                 : null,
-            LaunchVerticalAngle: null,
-            BallSpeed: shotParameters.speedParams.totalSpeedConfidence > 0
+            verticalAngle: null,
+            speed: shotParameters.speedParams.totalSpeedConfidence > 0
                 ? shotParameters.speedParams.totalSpeed.Sanitize()
                 : null
         );

@@ -6,12 +6,12 @@ namespace MelraLin.Collect.SkyTrak;
 public static class TFlightPointExtensionMethods
 {
     /// <summary>
-    /// Flight model x and y are swapped on output, and its z becomes the height.
+    /// Flight model x and y are swapped on output, and its z becomes the height (Y).
     /// </summary>
     public static BallTrajectoryPoint ToBallTrajectoryPoint(this TFlightPoint flightPoint) =>
         new(time: flightPoint.time,
-            height: flightPoint.location.z,
+            y: flightPoint.location.z,
             x: flightPoint.location.y,
-            y: flightPoint.location.x
+            z: flightPoint.location.x
         );
 }

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using TelnoRen.Model.Interfaces;
-using TelnoRen.Model.Analysis;
 using TelnoRen.Present.Dalretix.Charting;
 
 namespace TelnoRen.Present.Dalretix

@@ -1,0 +1,76 @@
+// Stand-in for SciChart: chart axes as plain WPF controls holding their visible range.
+using System;
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+using SciChart.Data.Model;
+
+namespace SciChart.Charting.Visuals.Axes
+{
+    public enum AxisAlignment
+    {
+        Default,
+        Left,
+        Right,
+        Top,
+        Bottom,
+    }
+
+    public interface IAxis
+    {
+        IRange VisibleRange { get; set; }
+
+        IRange VisibleRangeLimit { get; set; }
+
+        void AnimateVisibleRangeTo(IRange range, TimeSpan duration);
+    }
+
+    public class AxisCollection : ObservableCollection<IAxis>
+    {
+    }
+
+    public abstract class AxisBase : Control, IAxis
+    {
+        public static readonly DependencyProperty VisibleRangeProperty = DependencyProperty.Register(
+            nameof(VisibleRange), typeof(IRange), typeof(AxisBase), new FrameworkPropertyMetadata(null));
+
+        public static readonly DependencyProperty VisibleRangeLimitProperty = DependencyProperty.Register(
+            nameof(VisibleRangeLimit), typeof(IRange), typeof(AxisBase), new FrameworkPropertyMetadata(null));
+
+        public static readonly DependencyProperty AxisAlignmentProperty = DependencyProperty.Register(
+            nameof(AxisAlignment), typeof(AxisAlignment), typeof(AxisBase), new FrameworkPropertyMetadata(AxisAlignment.Default));
+
+        public static readonly DependencyProperty IsCenterAxisProperty = DependencyProperty.Register(
+            nameof(IsCenterAxis), typeof(bool), typeof(AxisBase), new FrameworkPropertyMetadata(false));
+
+        public IRange VisibleRange
+        {
+            get => (IRange)GetValue(VisibleRangeProperty);
+            set => SetValue(VisibleRangeProperty, value);
+        }
+
+        public IRange VisibleRangeLimit
+        {
+            get => (IRange)GetValue(VisibleRangeLimitProperty);
+            set => SetValue(VisibleRangeLimitProperty, value);
+        }
+
+        public AxisAlignment AxisAlignment
+        {
+            get => (AxisAlignment)GetValue(AxisAlignmentProperty);
+            set => SetValue(AxisAlignmentProperty, value);
+        }
+
+        public bool IsCenterAxis
+        {
+            get => (bool)GetValue(IsCenterAxisProperty);
+            set => SetValue(IsCenterAxisProperty, value);
+        }
+
+        /// <summary>The stand-in does not animate: the range is set at once.</summary>
+        public void AnimateVisibleRangeTo(IRange range, TimeSpan duration)
+        {
+            SetCurrentValue(VisibleRangeProperty, range);
+        }
+    }
+}
