@@ -2,6 +2,7 @@ using MelraLin.Collect.Core.PressurePad;
 using MelraLin.Collect.Core.PressurePad.BrisaVo;
 using MelraLin.Collect.Core.PressurePad.Versions;
 using TelnoRen.Collect.HardwareVersions;
+using PressurePadVersion = MelraLin.Collect.Core.PressurePad.Versions.PressurePadVersion;
 
 namespace MelraLin.Collect;
 

@@ -2,6 +2,8 @@ using MelraLin.Collect.Core.PressurePad;
 using MelraLin.Collect.Core.PressurePad.BrisaVo;
 using MelraLin.Collect.Core.PressurePad.Versions;
 using TelnoRen.Collect.HardwareVersions;
+using PressurePadVersion = MelraLin.Collect.Core.PressurePad.Versions.PressurePadVersion;
+using IPressurePadLayout = MelraLin.Collect.Core.PressurePad.IPressurePadLayout;
 
 namespace MelraLin.Collect;
 

@@ -3,6 +3,7 @@ using System.Threading;
 using TelnoRen.Utilities;
 using MelraLin.Win32;
 using MotionCatalyst.Logging;
+using NativeLibLoader = MelraLin.Win32.NativeLibLoader;
 
 namespace MelraLin.Video.Filtering;
 

@@ -60,4 +60,31 @@ public sealed class DependencyOnlyReferenceCounter<TDep> : ReferenceCounterBase
         return true;
     }
   }
+
+  /// <summary>
+  /// The last release disposes the dependency, once; a release after that changes nothing.
+  /// </summary>
+  public override long Release()
+  {
+    var c = Interlocked.Decrement(ref _counter);
+    if (c < 0)
+    {
+      Interlocked.Exchange(ref _counter, 0);
+      return 0;
+    }
+
+    if (c == 0)
+    {
+      using (_disposeLock.EnterScope())
+      {
+        if (!_dependencyDisposed)
+        {
+          _dependencyDisposed = true;
+          _dependency.Dispose();
+        }
+      }
+    }
+
+    return c;
+  }
 }

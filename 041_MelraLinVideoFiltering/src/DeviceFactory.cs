@@ -88,7 +88,7 @@ public static class DeviceFactory
 
       // The adapter is kept alive only when this code resolved it itself.
       return new DeviceWithPools(key.DriverType, key.Flags, key.TryD3D12First, adapter,
-        keepAdapterAlive: adapter is not null);
+        adoptAdapter: adapter is not null);
     };
 
     if (TestRetryTimingOverride is { } timing)
@@ -121,14 +121,12 @@ public static class DeviceFactory
   private static readonly RefObjectPool<DeviceWithPools, DeviceWithPoolsKey> D3D12Pool = new(
     ResolveAndCreate,
     CanReuse,
-    reducedLatency: true,
-    tryAgainInterpreter: IsCreationFailureReportedByCaller);
+    isAllocationFailureReportedByCaller: IsCreationFailureReportedByCaller);
 
   private static readonly RefObjectPool<DeviceWithPools, DeviceWithPoolsKey> D3D11Pool = new(
     ResolveAndCreate,
     CanReuse,
-    reducedLatency: true,
-    tryAgainInterpreter: IsCreationFailureReportedByCaller);
+    isAllocationFailureReportedByCaller: IsCreationFailureReportedByCaller);
 
   /// <summary>
   /// Returns a ref-counted bundle holding the wrapped <see cref="Device"/> together with
@@ -168,7 +166,7 @@ public static class DeviceFactory
 
     // Pooled requests are keyed by adapter identity rather than the adapter object, so equal
     // adapters share a pool entry.
-    var identity = adapter is null ? (AdapterIdentity?)null : AdapterIdentity.FromAdapter(adapter);
+    var identity = adapter is null ? (AdapterIdentity?)null : AdapterIdentity.FromAdapter(adapter, -1);
     return CreateWithPools(driverType, flags, true, tryD3D12First, identity);
   }
 
@@ -198,7 +196,7 @@ public static class DeviceFactory
             Log.Video.Warn($"Adapter {id} no longer present — falling back to default");
         }
 
-        return new DeviceWithPools(driverType, flags, tryD3D12First, resolved, keepAdapterAlive: resolved is not null);
+        return new DeviceWithPools(driverType, flags, tryD3D12First, resolved, adoptAdapter: resolved is not null);
       }));
     }
 

@@ -13,6 +13,7 @@ using ResourceFlags = SharpDX.Direct3D12.ResourceFlags;
 using ResourceDimension = SharpDX.Direct3D12.ResourceDimension;
 using Fence = SharpDX.Direct3D12.Fence;
 using FenceFlags = SharpDX.Direct3D12.FenceFlags;
+using TextureLayout = SharpDX.Direct3D12.TextureLayout;
 
 namespace MelraLin.Video.Filtering
 {
@@ -140,7 +141,7 @@ namespace MelraLin.Video.Filtering
             PoolKey = BuildPoolKeyFromD3D12(sharedDevice12);
 
             // Wrap the D3D12 device with D3D11on12 on top of it.
-            var creationFlags = DeviceCreationFlags.PreventInternalThreadingOptimizations | DeviceCreationFlags.BgraSupport;
+            var creationFlags = DeviceCreationFlags.PreventThreadingOptimizations | DeviceCreationFlags.BgraSupport;
             // The caller's queue object is passed as the D3D11on12 queue, so D3D11 work goes onto
             // the same queue the caller submits to. Passing a null adapter lets D3D11on12 use the
             // adapter of the D3D12 device.
@@ -198,7 +199,7 @@ namespace MelraLin.Video.Filtering
             {
                 using var dxgiDev = device12.QueryInterface<SharpDX.DXGI.Device>();
                 using var adapter = dxgiDev.GetParent<Adapter>();
-                var identity = AdapterIdentity.FromAdapter(adapter);
+                var identity = AdapterIdentity.FromAdapter(adapter, -1);
                 // The requested-parameter fields are fixed values, Hardware with no flags and
                 // tryD3D12First true, so this key reads as a D3D12-first hardware device on that
                 // adapter.
@@ -231,10 +232,10 @@ namespace MelraLin.Video.Filtering
                 driverType,
                 flags,
                 tryD3D12First,
-                adapter is null ? (AdapterIdentity?)null : AdapterIdentity.FromAdapter(adapter));
+                adapter is null ? (AdapterIdentity?)null : AdapterIdentity.FromAdapter(adapter, -1));
 
             // Build effective flags
-            DeviceCreationFlags effectiveFlags = flags | DeviceCreationFlags.PreventInternalThreadingOptimizations;
+            DeviceCreationFlags effectiveFlags = flags | DeviceCreationFlags.PreventThreadingOptimizations;
 
             // Try D3D12 first (only for hardware devices)
             if (driverType == DriverType.Hardware && tryD3D12First)
@@ -414,7 +415,7 @@ namespace MelraLin.Video.Filtering
             {
                 using var dxgiDevice = device.QueryInterface<SharpDX.DXGI.Device>();
                 adapter = dxgiDevice.GetParent<Adapter>();
-                var identity = AdapterIdentity.FromAdapter(adapter);
+                var identity = AdapterIdentity.FromAdapter(adapter, -1);
                 // The key records tryD3D12First as false even when the wrapped device is
                 // D3D11on12, so it does not match keys from the D3D12 paths.
                 return new DeviceWithPoolsKey(

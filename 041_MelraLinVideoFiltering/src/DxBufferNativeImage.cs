@@ -7,6 +7,7 @@ using MelraLin.Video.Filtering;
 using MelraLin.Video.Filtering.DirectX;
 using MelraLin.Utils.Types;
 using TelnoRen.Utilities.Ref;
+using Buffer = SharpDX.Direct3D11.Buffer;
 
 namespace MelraLin.Video.Filtering;
 

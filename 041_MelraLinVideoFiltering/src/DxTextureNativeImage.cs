@@ -39,7 +39,7 @@ internal sealed class DxTextureNativeImage : NativeImage
         // Line size is the driver's row pitch, which can be larger than width times pixel size.
         _lineSizes = [databox.RowPitch];
 
-        Size = new NativeImageSize(mediaType.Size, mediaType.ImageFormat.PixelFormat, pitchAlignment: 32);
+        Size = new NativeImageSize(mediaType.Size, mediaType.ImageFormat.PixelFormat, Align: 32);
     }
 
     /// <summary>
@@ -71,7 +71,7 @@ internal sealed class DxTextureNativeImage : NativeImage
             _lineSizes[i] = databox.RowPitch;
         }
         
-        Size = new NativeImageSize(mediaType.Size, mediaType.ImageFormat.PixelFormat, pitchAlignment: 32);
+        Size = new NativeImageSize(mediaType.Size, mediaType.ImageFormat.PixelFormat, Align: 32);
     }
 
     /// <summary>

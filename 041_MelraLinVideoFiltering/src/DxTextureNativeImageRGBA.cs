@@ -30,7 +30,7 @@ public sealed class DxTextureNativeImageRGBA : NativeImage
         var size = new Utils.Types.Size(texRef.Value.Description.Width, texRef.Value.Description.Height);
         // Size comes from the texture description, not the media type. overrideImageFormat
         // replaces the format derived from the DXGI format.
-        Size = new NativeImageSize(size, overrideImageFormat ?? texRef.Value.Description.Format.GetImagePixelFormat(), pitchAlignment:32);
+        Size = new NativeImageSize(size, overrideImageFormat ?? texRef.Value.Description.Format.GetImagePixelFormat(), Align: 32);
     }
 
     public override ImageMediaType MediaType { get; }
@@ -59,5 +59,20 @@ public sealed class DxTextureNativeImageRGBA : NativeImage
 
         // The mapped row pitch can be larger than width times pixel size.
         return buffer.DataBox.RowPitch;
+    }
+
+    public override void Dispose()
+    {
+        if (_isDisposed)
+            return;
+        try
+        {
+            _mappedNativeBufferTexture.Dispose();
+            _texture.Dispose();
+        }
+        finally
+        {
+            _isDisposed = true;
+        }
     }
 }

@@ -33,8 +33,8 @@ public sealed class GpuCopyBackBGR : IGpuCopyBack
         var outputImageFormat = new ImageFormat(requestedOutputImageFormat.PixelFormat, inputMediaType.ImageFormat.ColorRange, inputMediaType.ImageFormat.ColorSpace);
             
         OutputMediaType =
-            ImageMediaType.Cache.CreateCached(outputImageFormat, inputMediaType.Size, PixelAspectIsIncorrect: false,
-                pixelAspectRatioOverride: inputMediaType.PixelAR);
+            ImageMediaType.Cache.CreateCached(outputImageFormat, inputMediaType.Size, isFlipped: false,
+                dar: inputMediaType.PixelAR);
 
         // Sharing the device keeps the DeviceWithPools alive for as long as the converter holds
         // it.
@@ -100,6 +100,24 @@ public sealed class GpuCopyBackBGR : IGpuCopyBack
             {
                 producedTextures.Dispose();
             }
+        }
+    }
+
+    public void Dispose()
+    {
+        if (_isDisposed)
+        {
+            return;
+        }
+
+        try
+        {
+            _gpuToCpu.Dispose();
+        }
+        finally
+        {
+            _deviceWithPools.Dispose();
+            _isDisposed = true;
         }
     }
 }

@@ -7,6 +7,7 @@ using MelraLin.Video.Windows;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using TelnoRen.Utilities.Ref;
+using MapFlags = SharpDX.Direct3D11.MapFlags;
 
 namespace MelraLin.Video.Filtering;
 
@@ -81,7 +82,7 @@ public sealed class GpuCopyBackBGRA : IGpuCopyBack
                     MapMode.Read,
                     MapFlags.None,
                     OutputMediaType.ImageFormat.PixelFormat)
-                .Own();
+                .Own<NativeImage>();
         }
     }
 
@@ -91,4 +92,15 @@ public sealed class GpuCopyBackBGRA : IGpuCopyBack
     public static IEnumerable<ImageFormat> FilterAcceptableFormats(IEnumerable<ImageFormat> outputFormats,
         VideoFormatComparer videoFormatComparer)
         => outputFormats.Intersect(AcceptedFormats, videoFormatComparer);
+
+    public void Dispose()
+    {
+        if (_isDisposed)
+        {
+            return;
+        }
+
+        _deviceWithPools.Dispose();
+        _isDisposed = true;
+    }
 }

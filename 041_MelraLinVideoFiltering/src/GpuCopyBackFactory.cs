@@ -4,7 +4,6 @@ using MelraLin.Video.Filtering.DirectX;
 using MelraLin.Video.Filtering.DirectX.Convert;
 using MelraLin.Utils.Extensions;
 using MelraLin.Video.Filtering.DirectX.Extensions;
-using MelraLin.Video.Filtering.DirectX.Factory;
 using MotionCatalyst.Logging;
 using TelnoRen.Utilities.Ref;
 

@@ -91,7 +91,7 @@ public sealed class GpuCopyBackGray : IGpuCopyBack
                 }
                 // The image receives its own share of the list, so disposing the local list in
                 // finally only drops this method's references.
-                return new DxTextureNativeImage(deviceContext, OutputMediaType, texturesWithRefs.Share()).Own();
+                return new DxTextureNativeImage(deviceContext, OutputMediaType, texturesWithRefs.Share()).Own<NativeImage>();
             }
         }
         finally
@@ -99,5 +99,22 @@ public sealed class GpuCopyBackGray : IGpuCopyBack
             texturesWithRefs.Dispose();
         }
     }
-    
+
+    public void Dispose()
+    {
+        if (_isDisposed)
+        {
+            return;
+        }
+
+        try
+        {
+            _gpuToCpu.Dispose();
+        }
+        finally
+        {
+            _deviceWithPools.Dispose();
+            _isDisposed = true;
+        }
+    }
 }

@@ -98,6 +98,24 @@ public sealed class GpuCopyBackTensor : IGpuCopyBack
         }
 
         // Ownership of the staging list passes to the image, so it is not disposed here.
-        return new DxTextureNativeImage(deviceContext, OutputMediaType, texturesWithRefs).Own();
+        return new DxTextureNativeImage(deviceContext, OutputMediaType, texturesWithRefs).Own<NativeImage>();
+    }
+
+    public void Dispose()
+    {
+        if (_isDisposed)
+        {
+            return;
+        }
+
+        try
+        {
+            _gpuToCpu.Dispose();
+        }
+        finally
+        {
+            _deviceWithPools.Dispose();
+            _isDisposed = true;
+        }
     }
 }

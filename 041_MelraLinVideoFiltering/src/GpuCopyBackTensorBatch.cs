@@ -8,6 +8,7 @@ using MelraLin.Video.Windows;
 using SharpDX;
 using SharpDX.Direct3D11;
 using TelnoRen.Utilities.Ref;
+using ConvertInfo = MelraLin.Video.Filtering.DirectX.Convert.ConvertInfo;
 
 namespace MelraLin.Video.Filtering;
 
@@ -18,17 +19,14 @@ namespace MelraLin.Video.Filtering;
 public sealed class GpuCopyBackTensorBatch : IDisposable, IGpuCopyBack
 {
     /// <summary>
-    /// The conversion delegate is never used; the info only lists accepted input and output formats
+    /// The conversion delegate is never used; the info only lists the accepted output formats
     /// for the filtering.
     /// </summary>
     public static readonly ConvertInfo ConvertInfo = new(
-        (_, _, _) => throw new NotSupportedException(),
-        [
-            new ImageFormat(ImagePixelFormatEnum.BGRA32, ColorRange.Full, ColorSpace.BT709)
-        ],
-        [
-            new ImageFormat(ImagePixelFormatEnum.BFLOAT16, ColorRange.Full, ColorSpace.BT709),
-        ]);
+        [ImagePixelFormatEnum.BFLOAT16],
+        [ColorSpace.BT709],
+        [ColorRange.Full],
+        (_, _, _) => throw new NotSupportedException());
 
     private readonly BgraToTensorCompute _compute;
 
@@ -161,7 +159,7 @@ public sealed class GpuCopyBackTensorBatch : IDisposable, IGpuCopyBack
             sourceSubresource: 0,
             sourceRegion: region,
             destination: bufferRef.Value,
-            destinationSubresource: 0,
+            0,
             dstX: 0,
             dstY: 0,
             dstZ: 0
@@ -175,6 +173,24 @@ public sealed class GpuCopyBackTensorBatch : IDisposable, IGpuCopyBack
                 _compute.OutputImageSize,
                 OutputMediaType.ImageFormat.PixelFormat,
                 bufferRef)
-            .OwnWithDep(_deviceWithPools);
+            .OwnWithDep<NativeImage, DeviceWithPools>(_deviceWithPools);
+    }
+
+    public void Dispose()
+    {
+        if (_isDisposed)
+        {
+            return;
+        }
+
+        try
+        {
+            _compute.Dispose();
+        }
+        finally
+        {
+            _deviceWithPools.Dispose();
+            _isDisposed = true;
+        }
     }
 }

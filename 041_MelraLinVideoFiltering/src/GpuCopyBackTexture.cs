@@ -3,8 +3,6 @@ using MelraLin.Utils.Extensions;
 using MelraLin.Video.Core;
 using MelraLin.Video.Filtering.DirectX;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
-using MelraLin.Video.Filtering.DirectX.EffectSystem.DirectX;
-using MelraLin.Video.Filtering.DirectX.EffectSystem.DirectX.Convert.Output;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using TelnoRen.Utilities.Ref;
@@ -96,7 +94,7 @@ internal sealed class GpuCopyBackTexture : IGpuCopyBack
             _pool = new RenderTargetBundlePool(
                 _deviceWithPools.Value.Value.Device,
                 _textureDesc,
-                poolCapacity: DefaultPoolCapacity);
+                maxCapacity: DefaultPoolCapacity);
         }
     }
 
@@ -211,7 +209,7 @@ internal sealed class GpuCopyBackTexture : IGpuCopyBack
         _pool = new RenderTargetBundlePool(
             _deviceWithPools.Value.Value.Device,
             _textureDesc,
-            poolCapacity: capacity);
+            maxCapacity: capacity);
     }
 
     public void Dispose()

@@ -4,9 +4,6 @@ using MelraLin.Video.Core.Extensions;
 using MelraLin.Video.Filtering.DirectX;
 using MelraLin.Video.Filtering.DirectX.Convert.Output;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
-using MelraLin.Video.Filtering.DirectX.EffectSystem.DirectX;
-using MelraLin.Video.Filtering.DirectX.EffectSystem.DirectX.Convert.Output;
-using MotionCatalyst.Logging.Custom;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using TelnoRen.Utilities.Ref;
@@ -129,6 +126,24 @@ internal sealed class GpuCopyBackYUV : IGpuCopyBack
             // disposing the local list when the method returns does not free them.
             var textureNativeImage = new DxTextureNativeImage(deviceContext, OutputMediaType, stagingTexturesRef.Share());
             return textureNativeImage.Own<NativeImage>();
+        }
+    }
+
+    public void Dispose()
+    {
+        if (_isDisposed)
+        {
+            return;
+        }
+
+        try
+        {
+            _gpuToCpuYuv.Dispose();
+        }
+        finally
+        {
+            _deviceWithPools.Dispose();
+            _isDisposed = true;
         }
     }
 }

@@ -5,8 +5,6 @@ using MelraLin.Video.Core;
 using MelraLin.Video.Filtering.DirectX;
 using MelraLin.Video.Filtering.DirectX.Convert.Output;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
-using MelraLin.Video.Utilities.SharpDXExtentions;
-using MelraLin.Video.Windows.Graphics.Direct3D11;
 using MotionCatalyst.Logging;
 using SharpDX;
 using SharpDX.D3DCompiler;

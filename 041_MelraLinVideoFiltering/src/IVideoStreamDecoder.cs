@@ -3,14 +3,11 @@ using FFmpeg.AutoGen.Bindings.DllImport;
 using System;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils.Extensions;
-using MelraLin.Utils.Interfaces;
 using MelraLin.Utils.Types;
 using MelraLin.Video.Core;
-using MelraLin.Video.Core.Cost;
 using MelraLin.Video.FFmpeg;
 using MelraLin.Video.FFmpeg.Encoder;
 using MelraLin.Video.Utilities;
-using MelraLin.Video.Utilities.Stopwatch;
 using TelnoRen.Utilities.Ref;
 
 namespace MelraLin.Video.Filtering;

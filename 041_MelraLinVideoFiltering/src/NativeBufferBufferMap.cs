@@ -2,6 +2,7 @@ using MelraLin.MotionCatalyst.DomainModel;
 using SharpDX.Direct3D11;
 using TelnoRen.Utilities.Ref;
 using DeviceContext = SharpDX.Direct3D11.DeviceContext;
+using DataBox = SharpDX.DataBox;
 
 namespace MelraLin.Video.Filtering
 {
@@ -22,6 +23,19 @@ namespace MelraLin.Video.Filtering
 			DataBox dataBox = _deviceContext.MapSubresource(_buffer.Value, 0, MapMode.Read, SharpDX.Direct3D11.MapFlags.None);
 			SetHandle(dataBox.DataPointer);
 			Size = (ulong)_buffer.Value.Description.SizeInBytes;
+		}
+
+		/// <summary>
+		/// Unmaps the buffer and releases the buffer reference the map held.
+		/// </summary>
+		protected override bool ReleaseHandle()
+		{
+			using (_syncRoot.EnterScope())
+			{
+				_deviceContext.UnmapSubresource(_buffer.Value, 0);
+				_buffer.Dispose();
+				return true;
+			}
 		}
 	}
 }

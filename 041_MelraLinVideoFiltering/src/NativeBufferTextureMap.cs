@@ -51,4 +51,22 @@ public sealed class NativeBufferTextureMap : NativeBuffer
     ///     The mapping information for the texture, including the data pointer and row pitch.
     /// </summary>
     public DataBox DataBox { get; }
+
+    /// <summary>
+    /// Unmaps the texture, under the same lock on the context as the map, and releases the texture
+    /// reference the map held.
+    /// </summary>
+    protected override bool ReleaseHandle()
+    {
+        using (_syncRoot.EnterScope())
+        {
+            lock (_deviceContext)
+            {
+                _deviceContext.UnmapSubresource(_texture.Value, 0);
+            }
+
+            _texture.Dispose();
+            return true;
+        }
+    }
 }

@@ -13,6 +13,7 @@ using SharpDX.DXGI;
 using TelnoRen.Utilities.Ref;
 using MotionCatalyst.Logging;
 using Device = SharpDX.Direct3D11.Device;
+using Rational = MelraLin.Utils.Types.Rational;
 
 namespace MelraLin.Video.Filtering;
 
@@ -94,10 +95,8 @@ public sealed partial class VideoFilterChainGpu : IVideoFilterChain
                 // chain affects every SharpDX object.
                 SharpDX.Configuration.EnableObjectTracking = true;
                 SharpDX.Configuration.UseThreadStaticObjectTracking = false;
-                SharpDX.ComObject.LogMemoryLeakWarning = s =>
-                {
-                    Log.Video.Debug(s);
-                };
+                // SharpDX 4.0.1 has no leak-warning callback (ComObject.LogMemoryLeakWarning came with 4.2);
+                // the tracked objects are listed by SharpDX.Diagnostics.ObjectTracker.
             }
 
             _deviceContext = new DeviceContext(_device.Value).Own();

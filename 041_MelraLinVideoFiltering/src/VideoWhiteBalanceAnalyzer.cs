@@ -7,6 +7,7 @@ using MelraLin.Utils.Types;
 using MelraLin.Video.Core;
 using MotionCatalyst.Logging;
 using TelnoRen.Utilities.Ref;
+using IVideoFrame = MelraLin.Video.Core.IVideoFrame;
 
 namespace MelraLin.Video.Filtering;
 

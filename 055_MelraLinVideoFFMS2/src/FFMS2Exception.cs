@@ -1,6 +1,6 @@
 using System;
 using MelraLin.Utils.Extensions;
-using MelraLin.Video.FFMS2.Interop.FFMS2;
+using static MelraLin.Video.FFMS2.Interop.FFMS2;
 
 namespace MelraLin.Video.FFMS2;
 

@@ -1,6 +1,6 @@
 using System;
 using MelraLin.MotionCatalyst.DomainModel.Video;
-using MelraLin.Video.FFMS2.Interop.FFMS2;
+using static MelraLin.Video.FFMS2.Interop.FFMS2;
 
 namespace MelraLin.Video.FFMS2;
 
@@ -17,11 +17,11 @@ public static class FFMS2Extensions
         switch (ffmsColorSpaces)
         {
             case FFMS_ColorRanges.FFMS_CR_UNSPECIFIED:
-                return ColorRange.Unspecified;
+                return ColorRange.UNSPECIFIED;
             case FFMS_ColorRanges.FFMS_CR_MPEG:
-                return ColorRange.Mpeg;
+                return ColorRange.MPEG;
             case FFMS_ColorRanges.FFMS_CR_JPEG:
-                return ColorRange.Jpeg;
+                return ColorRange.JPEG;
             default:
                 throw new ArgumentOutOfRangeException(nameof(ffmsColorSpaces));
         }
@@ -36,25 +36,25 @@ public static class FFMS2Extensions
         switch (ffmsColorSpaces)
         {
             case FFMS_ColorSpaces.FFMS_CS_RGB:
-                return ColorSpace.Srgb;
+                return ColorSpace.RGB;
             case FFMS_ColorSpaces.FFMS_CS_BT709:
                 return ColorSpace.Bt709;
             case FFMS_ColorSpaces.FFMS_CS_UNSPECIFIED:
                 return ColorSpace.Unspecified;
             case FFMS_ColorSpaces.FFMS_CS_FCC:
-                return ColorSpace.Fcc;
+                return ColorSpace.FCC;
             case FFMS_ColorSpaces.FFMS_CS_BT470BG:
-                return ColorSpace.Bt470Bg;
+                return ColorSpace.BT470BG;
             case FFMS_ColorSpaces.FFMS_CS_SMPTE170M:
-                return ColorSpace.Smpte170M;
+                return ColorSpace.SMPTE170M;
             case FFMS_ColorSpaces.FFMS_CS_SMPTE240M:
-                return ColorSpace.Smpte240M;
+                return ColorSpace.SMPTE240M;
             case FFMS_ColorSpaces.FFMS_CS_YCOCG:
-                return ColorSpace.YCoCg;
+                return ColorSpace.YCOCG;
             case FFMS_ColorSpaces.FFMS_CS_BT2020_NCL:
-                return ColorSpace.Bt2020Ncl;
+                return ColorSpace.BT2020_NCL;
             case FFMS_ColorSpaces.FFMS_CS_BT2020_CL:
-                return ColorSpace.Bt2020Cl;
+                return ColorSpace.BT2020_CL;
             default:
                 throw new ArgumentOutOfRangeException(nameof(ffmsColorSpaces));
         }

@@ -1,7 +1,6 @@
 using System.Diagnostics.Metrics;
 using System.IO;
 using MelraLin.MotionCatalyst.DomainModel;
-using MelraLin.MotionCatalyst.DomainModel.DomainService.Analysis;
 using MelraLin.MotionCatalyst.DomainModel.Utils;
 using MelraLin.Utils;
 using MelraLin.Utils.Types;
@@ -13,6 +12,8 @@ using TelnoRen.Utilities;
 namespace MelraLin.Video.FFMS2;
 
 using MelraLin.Video.FFMS2.Interop;
+using Lock = System.Threading.Lock;
+using BinarySearchUtils = MelraLin.MotionCatalyst.DomainModel.Utils.BinarySearchUtils;
 
 public sealed class VideoDecoderFFMS2 : IDisposable
 {
@@ -441,14 +442,14 @@ public sealed class VideoDecoderFFMS2 : IDisposable
 
                 using (var _ = swScope.Create("CreateVideoSource"))
                 {
-                    var trackNumber = FFMS2.FFMS_GetFirstTrackOfType(ind, FFMS2.FFMS_TrackType.TYPE_VIDEO, ref _ffmsErrorInfo);
+                    var trackNumber = FFMS2.FFMS_GetFirstTrackOfType(ind, (int)FFMS2.FFMS_TrackType.FFMS_TYPE_VIDEO, ref _ffmsErrorInfo);
                     if (trackNumber < 0)
                     {
                         throw new FFMS2Exception(_ffmsErrorInfo);
                     }
 
                     // A thread count is always at least 1 and at most MaxDecodeThreads.
-                    VideoSource = FFMS2.FFMS_CreateVideoSource(_file.FullName, trackNumber, ind, ResolveDecodeThreadCount(Environment.ProcessorCount), FFMS2.FFMS_Seek.FFMS_SEEK_NORMAL, ref _ffmsErrorInfo);
+                    VideoSource = FFMS2.FFMS_CreateVideoSource(_file.FullName, trackNumber, ind, ResolveDecodeThreadCount(Environment.ProcessorCount), (int)FFMS2.FFMS_SeekMode.FFMS_SEEK_NORMAL, ref _ffmsErrorInfo);
                 }
                 // Specific FFMS2 error pairs are mapped to standard exception types before the
                 // generic null check below.

@@ -148,7 +148,7 @@ namespace MelraLin.Video.FFMS2
         }
 
         /// <inheritdoc />
-        public TimeLine TimeLine { get; private set; }
+        public MelraLin.TimeLine.TimeLine TimeLine { get; private set; }
 
         private IDisposable _updateSub;
 
@@ -521,6 +521,42 @@ namespace MelraLin.Video.FFMS2
                     next2Frame?.Dispose();
                 }
             }
+        }
+
+        /// <summary>
+        /// Stops frame delivery first, then the decoding behind it, and finally takes the timeline out of
+        /// the root group and releases the player and the decoding scheduler.
+        /// </summary>
+        public void Dispose()
+        {
+            using (_syncRoot.EnterScope())
+            {
+                if (_isDisposed)
+                {
+                    return;
+                }
+
+                _isDisposed = true;
+            }
+
+            _updateSub?.Dispose();
+            _observer.Dispose();
+
+            lock (_sinks)
+            {
+                _sinkUpdateRegistration?.Dispose();
+                _sinks.Dispose();
+            }
+
+            _forceUpdate.Dispose();
+
+            _decodeProducer?.Dispose();
+            _frameBuffer?.Dispose();
+            _temporalCache?.Dispose();
+
+            _rootGroup.Remove(TimeLine);
+            _player.Dispose();
+            _scheduler.Dispose();
         }
     }
 }

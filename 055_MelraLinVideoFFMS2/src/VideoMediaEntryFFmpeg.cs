@@ -93,7 +93,7 @@ public sealed class VideoMediaEntryFFmpeg : IMediaEntry, IDisposable
 
         _sinks = new BehaviorSubject<IReadOnlyList<IVideoSink>?>(videoSink);
 
-        TimeLine = new TimeLine(file.ToString());
+        TimeLine = new MelraLin.TimeLine.TimeLine(file.ToString());
         // The timeline joins the root group at construction, before Load, so it is in the group
         // even if Load never runs.
         _rootGroup.Add(TimeLine);
@@ -148,7 +148,7 @@ public sealed class VideoMediaEntryFFmpeg : IMediaEntry, IDisposable
         }
     }
 
-    public TimeLine TimeLine { get; private set; }
+    public MelraLin.TimeLine.TimeLine TimeLine { get; private set; }
 
     public void Load(IProgress<double> progress, CancellationToken cancellationToken)
     {
@@ -466,5 +466,40 @@ public sealed class VideoMediaEntryFFmpeg : IMediaEntry, IDisposable
                 frameAfter?.Dispose();
             }
         }
+    }
+
+    /// <summary>
+    /// Stops frame delivery first, then the decoding behind it, and finally takes the timeline out of
+    /// the root group and releases the player and the decoding scheduler.
+    /// </summary>
+    public void Dispose()
+    {
+        using (_syncRoot.EnterScope())
+        {
+            if (_isDisposed)
+            {
+                return;
+            }
+
+            _isDisposed = true;
+        }
+
+        _updateSub?.Dispose();
+        _observer.Dispose();
+
+        lock (_sinks)
+        {
+            _sinkUpdateRegistration?.Dispose();
+            _sinks.Dispose();
+        }
+
+        _forceUpdate.Dispose();
+
+        _decodeProducer?.Dispose();
+        _frameBuffer?.Dispose();
+
+        _rootGroup.Remove(TimeLine);
+        _player.Dispose();
+        _scheduler.Dispose();
     }
 }

@@ -372,4 +372,89 @@ public sealed partial class VideoPlayerFFMS2 : IDisposable, IVideoPlayer
             return (int)_decoder.VideoProps->NumFrames;
         }
     }
+
+    /// <summary>
+    /// Nominal duration of one frame from the frame rate; zero before Load or for an undefined rate.
+    /// </summary>
+    public TimeSpan FrameDuration
+    {
+        get
+        {
+            if (!_isLoaded || _decoder.Resolution.Denominator == 0 || _decoder.Resolution.Numerator == 0)
+                return TimeSpan.Zero;
+
+            double frameRate = (double)_decoder.Resolution.Numerator / _decoder.Resolution.Denominator;
+            return TimeSpan.FromSeconds(1.0 / frameRate);
+        }
+    }
+
+    /// <summary>
+    /// The frame nearest to time as a pooled image. The requested time is reported as the start and
+    /// the end is left at zero; the transforms and interlace options are those of the decoded frame.
+    /// </summary>
+    public unsafe Ref<NativeImage>? GetImageClosest(
+        TimeSpan time,
+        IVideoPlayer.VideoPlayerTransforms playerTransforms,
+        out TimeSpan mediaTimeStart,
+        out TimeSpan mediaTimeEnd,
+        out ImageProcessingTransforms? processingTransforms,
+        out InterlaceOptions interlaced)
+    {
+        if (!_isLoaded)
+            throw new InvalidOperationException("VideoPlayer must be loaded before getting frames.");
+
+        using var _ = _frameLock.EnterScope();
+
+        var frame = _decoder.GetFrameClosest(time);
+        if ((nuint)(nint)frame == 0u)
+        {
+            mediaTimeStart = default;
+            mediaTimeEnd = default;
+            processingTransforms = null;
+            interlaced = default;
+            return null;
+        }
+
+        UpdateTransformsIfNeeded(playerTransforms, frame);
+        interlaced = GetInterlaceOptions(frame);
+        mediaTimeStart = time;
+        mediaTimeEnd = TimeSpan.Zero;
+        processingTransforms = _cachedImageTransforms;
+
+        return CreateNativeImageFromFrame(frame);
+    }
+
+    /// <summary>
+    /// The frame with this index, from its indexed start to the next frame's start (the last frame
+    /// lasts one nominal frame duration); null for an index outside the file.
+    /// </summary>
+    public unsafe Ref<IVideoFrame>? GetFrameByIndex(int frameIndex, IVideoPlayer.VideoPlayerTransforms playerTransforms = default)
+    {
+        if (!_isLoaded)
+            throw new InvalidOperationException("VideoPlayer must be loaded before getting frames.");
+
+        if (frameIndex < 0 || frameIndex >= FrameCount)
+            return null;
+
+        var frameToTime = _decoder.FrameToTime;
+        if (frameToTime == null || !frameToTime.TryGetValue(frameIndex, out var timeTicks))
+            return null;
+
+        using var _ = _frameLock.EnterScope();
+
+        var frame = _decoder.GetFrame(frameIndex);
+        if ((nuint)(nint)frame == 0u)
+            return null;
+
+        UpdateTransformsIfNeeded(playerTransforms, frame);
+        var interlaced = GetInterlaceOptions(frame);
+
+        var mediaStart = TimeSpan.FromTicks(timeTicks);
+        var mediaEnd = frameToTime.TryGetValue(frameIndex + 1, out var nextTimeTicks)
+            ? TimeSpan.FromTicks(nextTimeTicks)
+            : mediaStart + FrameDuration;
+
+        var image = CreateNativeImageFromFrame(frame);
+        return new VideoFrame(image, mediaStart, mediaEnd, _cachedImageTransforms, interlaced).Own<IVideoFrame>();
+    }
 }

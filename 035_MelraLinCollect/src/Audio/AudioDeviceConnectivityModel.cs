@@ -20,6 +20,12 @@ public sealed class AudioDeviceConnectivityModel :
 
     bool _isDisposed;
 
+    public AudioDeviceConnectivityModel(IHardwareSystem<AudioDeviceTypeEnum, AudioDeviceIdentifier, AudioDeviceAddress>[] hardwareSystems)
+        : base(hardwareSystems)
+    {
+        _subs = new DisposableGroup();
+    }
+
     /// <summary>
     /// Guarded so a second call does nothing; the base is disposed and the flag set even if
     /// disposing the subscriptions throws.

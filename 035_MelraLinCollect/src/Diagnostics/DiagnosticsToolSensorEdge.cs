@@ -6,6 +6,7 @@ using MelraLin.Collect.Core.PressurePad;
 using MelraLin.MotionCatalyst.DomainModel.Collect;
 using MelraLin.Utils.Extensions;
 using TelnoRen.Collect.HardwareVersions;
+using InstalledState = MelraLin.Collect.Core.InstalledState;
 
 namespace MelraLin.Collect.Diagnostics;
 

@@ -21,6 +21,12 @@ namespace MelraLin.Collect.ForcePlate
 		private readonly DisposableGroup _subs;
 		private bool _isDisposed;
 
+		public ForceDeviceConnectivityModel(IHardwareSystem<ForcePlateDeviceType, ForcePlateIdentifier, ForcePlateAddress>[] hardwareSystems)
+			: base(hardwareSystems)
+		{
+			_subs = new DisposableGroup();
+		}
+
 		public override void Dispose()
 		{
 			if (_isDisposed)

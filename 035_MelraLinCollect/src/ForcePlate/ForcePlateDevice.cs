@@ -18,6 +18,7 @@ using MotionCatalyst.Logging;
 using Observable = System.Reactive.Linq.Observable;
 using MelraLin.Collect.Core.Calibration;
 using MelraLin.MotionCatalyst.DomainModel.Collect.Calibration;
+using DeviceType = MelraLin.Collect.Core.DeviceType;
 
 namespace MelraLin.Collect.ForcePlate;
 

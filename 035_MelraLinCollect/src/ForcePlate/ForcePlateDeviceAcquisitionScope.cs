@@ -21,7 +21,7 @@ using TelnoRen.Utilities;
 using TelnoRen.Utilities.Threads.DataWorker;
 using UnitsNet.Units;
 using static MotionCatalyst.Logging.StringIfNotFormattableStringAdapter;
-using static TelnoRen.Collect.HardwareVersions.ForcePlateDeviceSettings;
+using static MotionCatalyst.Settings.Hardware.ForcePlateDeviceSettings;
 
 namespace MelraLin.Collect.ForcePlate;
 

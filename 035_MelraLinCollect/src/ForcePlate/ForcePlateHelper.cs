@@ -14,6 +14,8 @@ using ForceData = MelraLin.Collect.Core.ForcePlate.ForceData;
 using MelraLin.Utils.Extensions;
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.Utils.Math;
+using ForceSample = MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate.ForceSample;
+using ForcePlateDataVersion = MelraLin.Collect.Core.ForcePlate.ForcePlateDataVersion;
 
 namespace MelraLin.Collect.ForcePlate;
 

@@ -1,5 +1,6 @@
 using MelraLin.Collect.Core;
 using MelraLin.Collect.SensorPlate;
+using MelraLin.Collect.Devices;
 using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.Collect.Core.ForcePlate.Versions;
 using MelraLin.MotionCatalyst.DomainModel.Collect;
@@ -24,6 +25,10 @@ using System.Collections.Generic;
 using System.Globalization;
 using UnitsNet;
 using UnitsNet.NumberExtensions.NumberToAngle;
+using ForceSample = MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate.ForceSample;
+using ConstraintResult = MelraLin.Collect.SensorPlate.ConstraintResult;
+using IDataTriggerListener = MelraLin.Collect.Core.IDataTriggerListener;
+using ForcePlateDeviceSettings = global::MotionCatalyst.Settings.Hardware.ForcePlateDeviceSettings;
 
 /// <summary>
 /// Collects samples from a started plate and, through the base class, checks that the plate is

@@ -57,7 +57,7 @@ public sealed class HardwareSystemForcePlateFromData : IHardwareSystemForcePlate
 
     public void StartInitialization() { Initializer.Initialize(); }
 
-    public IHardwareSystemStreamerFactory<ForcePlateIdentifier, IForcePlateStreamer> StreamerFactory { get; }
+    public Core.IHardwareSystemStreamerFactory<ForcePlateIdentifier, IForcePlateStreamer> StreamerFactory { get; }
 
     public ForcePlateDeviceType[] Types { get; }
 

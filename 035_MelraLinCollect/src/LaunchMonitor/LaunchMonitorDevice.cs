@@ -7,6 +7,7 @@ using MotionCatalyst.Settings.Hardware;
 using ReactiveUI;
 using System;
 using System.Threading;
+using DeviceType = MelraLin.Collect.Core.DeviceType;
 
 namespace MelraLin.Collect.LaunchMonitor;
 

@@ -47,10 +47,10 @@ public sealed class LightingControlDeviceFake : ILightingControl
     }
 
     public event EventHandler<IsConnectedChangedEventArgs>?        IsConnectedChanged;
-    public event EventHandler<LightingControlErrorEventArgs>?      ErrorChanged;
+    public event EventHandler<LightingControlErrorEventArgs>?      Error;
     public event EventHandler<TriggerEnabledChangedEventArgs>?     TriggerEnabledChanged;
 
-    public void UpdateIsConnected()
+    public void UpdateIsConnectedAsync()
     {
         if (string.IsNullOrEmpty(ComPort))
         {
@@ -80,7 +80,7 @@ public sealed class LightingControlDeviceFake : ILightingControl
         }
 
         ComPort = comPortName;
-        UpdateIsConnected();
+        UpdateIsConnectedAsync();
     }
 
     public bool IsConnected { get; private set; }

@@ -6,6 +6,7 @@ using ReactiveUI;
 using TelnoRen.Collect.HardwareVersions;
 using TelnoRen.Utilities.Time;
 using Versions = MelraLin.Collect.Core.PressurePad.Versions;
+using IPressurePadLayout = MelraLin.Collect.Core.PressurePad.IPressurePadLayout;
 
 namespace MelraLin.Collect.PressurePad;
 
@@ -85,7 +86,7 @@ public sealed class HardwareSystemPressurePadFromData : IHardwareSystemPressureP
         Initializer.Initialize();
     }
 
-    public IHardwareSystemStreamerFactory<PressurePadIdentifier, IPressurePadStreamer> StreamerFactory { get; }
+    public Core.IHardwareSystemStreamerFactory<PressurePadIdentifier, IPressurePadStreamer> StreamerFactory { get; }
 
     public PressurePadDeviceType[] Types { get; }
 

@@ -27,6 +27,7 @@ using ReactiveUI;
 using TelnoRen.Installation.Info;
 using TelnoRen.Model.Interfaces.Messages;
 using TelnoRen.Utilities;
+using DeviceType = MelraLin.Collect.Core.DeviceType;
 
 namespace MelraLin.Collect.PressurePad
 {

@@ -7,6 +7,7 @@ using MelraLin.Utils.Extensions;
 using MotionCatalyst.Logging;
 using System;
 using System.Collections.Generic;
+using ConstraintResult = MelraLin.Collect.SensorPlate.ConstraintResult;
 
 namespace MelraLin.Collect.PressurePad;
 
@@ -326,8 +327,8 @@ internal sealed class CalibrationPressureBuffer : IPressureDataBuffer
         return [];
     }
 
-    public Utils.Types.TimeInterval GetAvailableDataInterval()
+    public global::MelraLin.Utils.Types.TimeInterval GetAvailableDataInterval()
     {
-        return new Utils.Types.TimeInterval(TimeSpan.Zero, TimeSpan.Zero);
+        return new global::MelraLin.Utils.Types.TimeInterval(TimeSpan.Zero, TimeSpan.Zero);
     }
 }

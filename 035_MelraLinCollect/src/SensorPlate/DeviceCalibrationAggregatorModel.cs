@@ -19,6 +19,10 @@ using TelnoRen.Model.Interfaces;
 using ForcePlateDeviceInterfaces = MelraLin.Collect.Core.ForcePlate;
 using PressurePadDeviceInterfaces = MelraLin.Collect.Core.PressurePad;
 using Station = TelnoRen.Model.Interfaces.Station;
+using CalibrationEndedResult = MelraLin.Collect.Core.Calibration.CalibrationEndedResult;
+using CalibrationFailedException = MelraLin.Collect.Core.Calibration.CalibrationFailedException;
+using ForcedCalibrationUserConsentType = MelraLin.Collect.Core.Calibration.ForcedCalibrationUserConsentType;
+using ICalibrationResult = MelraLin.Collect.Core.Calibration.ICalibrationResult;
 
 namespace MelraLin.Collect.SensorPlate;
 

@@ -9,6 +9,8 @@ using MelraLin.Collect.Core.PressurePad;
 using MotionCatalyst.Logging;
 
 using MelraLin.MotionCatalyst.DomainModel.Collect.Calibration;
+using CalibrateZeroLevelResult = MelraLin.Collect.Core.Calibration.CalibrateZeroLevelResult;
+using ICalibrationResult = MelraLin.Collect.Core.Calibration.ICalibrationResult;
 
 namespace MelraLin.Collect.SensorPlate;
 

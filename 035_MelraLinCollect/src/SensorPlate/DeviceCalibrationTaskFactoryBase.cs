@@ -5,6 +5,8 @@ using MotionCatalyst.Logging;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using CalibrateZeroLevelResult = MelraLin.Collect.Core.Calibration.CalibrateZeroLevelResult;
+using ICalibrationResult = MelraLin.Collect.Core.Calibration.ICalibrationResult;
 
 namespace MelraLin.Collect.SensorPlate {
     public abstract class DeviceCalibrationTaskFactoryBase : IDeviceCalibrationTaskFactory

@@ -15,6 +15,7 @@ using TelnoRen.Collect.HardwareVersions;
 using TelnoRen.Model.Interfaces.Station;
 
 using UnitsNet;
+using ICalibrationResult = MelraLin.Collect.Core.Calibration.ICalibrationResult;
 
 namespace MelraLin.Collect.SensorPlate;
 

@@ -10,6 +10,7 @@ using TelnoRen.Installation.Info;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using ICalibrationResult = MelraLin.Collect.Core.Calibration.ICalibrationResult;
 
 namespace MelraLin.Collect.SensorPlate;
 

@@ -2,7 +2,6 @@ using System;
 using System.Reactive.Disposables;
 using MelraLin.Collect.Core.SensorPlate;
 using MelraLin.Collect.Core.SensorPlate.Versions;
-using MelraLin.Collect.Core.Time;
 using ReactiveUI;
 using TelnoRen.Model.ProgramSettings.Hardware;
 using TelnoRen.Services.Logging;

@@ -29,7 +29,7 @@ public abstract class ZeroSetHelper<TSample, TZeroValue>
     private readonly ThreadSafeDurationRingQueue<TSample> _ringBuffer;
     private readonly IScheduler _scheduler;
     private readonly TimeSpan _zeroSetRoutineTimeout;
-    private readonly TaskCompletionSource<ZeroSetResult<TZeroValue>> _taskResult = new();
+    private readonly TaskCompletionSource<Core.Calibration.ZeroSetResult<TZeroValue>> _taskResult = new();
 
     private bool _isDisposed;
     private bool _outcomeDecided;
@@ -193,7 +193,7 @@ public abstract class ZeroSetHelper<TSample, TZeroValue>
 
     protected abstract TZeroValue GetZeroFrame(IReadOnlyList<TSample> data);
 
-    public async Task<ZeroSetResult<TZeroValue>> PerformZeroLevelMeasurementAsync(
+    public async Task<Core.Calibration.ZeroSetResult<TZeroValue>> PerformZeroLevelMeasurementAsync(
         CancellationToken ct = default)
     {
         // Cancellation completes the shared result task as cancelled. Because the task is shared,
@@ -221,7 +221,7 @@ public abstract class ZeroSetHelper<TSample, TZeroValue>
         Log.Collect.Warn($"{_name}: Data failed to meet constraints: [{constraintFailedMessage}]");
         ScheduleOutcome(() =>
         {
-            _taskResult.TrySetResult(new ZeroSetResult<TZeroValue>(ZeroSetResultType.ConstraintsNotMet, default!));
+            _taskResult.TrySetResult(new Core.Calibration.ZeroSetResult<TZeroValue>(ZeroSetResultType.ConstraintsNotMet, default!));
         });
     }
 
@@ -230,7 +230,7 @@ public abstract class ZeroSetHelper<TSample, TZeroValue>
         Log.Collect.Warn(
             $"{_name}: Not enough data to zero set. Count [{_ringBuffer.Count} of {_minBufferCountForZeroSet}], " +
             $"duration [{(_ringBuffer.Count > 0 ? (_ringBuffer.PeekLast().Time - _ringBuffer.PeekFirst().Time).TotalMilliseconds : 0):0} of {_minBufferDurationForZeroSet.TotalMilliseconds:0} ms].");
-        ScheduleOutcome(() => { _taskResult.TrySetResult(new ZeroSetResult<TZeroValue>(ZeroSetResultType.NotEnoughData, default!)); });
+        ScheduleOutcome(() => { _taskResult.TrySetResult(new Core.Calibration.ZeroSetResult<TZeroValue>(ZeroSetResultType.NotEnoughData, default!)); });
     }
 
     /// <summary>
@@ -302,7 +302,7 @@ public abstract class ZeroSetHelper<TSample, TZeroValue>
     private void HandleZeroSetOk(TZeroValue zeroLevel)
     {
         Log.Collect.Info($"{_name}: Completed zero set.");
-        ScheduleOutcome(() => { _taskResult.TrySetResult(new ZeroSetResult<TZeroValue>(ZeroSetResultType.Pass, zeroLevel)); });
+        ScheduleOutcome(() => { _taskResult.TrySetResult(new Core.Calibration.ZeroSetResult<TZeroValue>(ZeroSetResultType.Pass, zeroLevel)); });
     }
 
     private bool HasSufficientDataToZeroSet(ThreadSafeDurationRingQueue<TSample> ringBuffer)

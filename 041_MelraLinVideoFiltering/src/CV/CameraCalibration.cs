@@ -4,7 +4,6 @@ using Nito.Collections;
 using SharpDX.Direct3D11;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
 using MelraLin.Video.Core;
-using MelraLin.Video.Filtering.DirectX.BaseImplementations;
 using SharpDX.Mathematics.Interop;
 using Size = MelraLin.Utils.Types.Size;
 using TelnoRen.Utilities.Ref;
@@ -160,5 +159,25 @@ public sealed class CameraCalibration : IEffectPassCustom
         }
 
         return grayFrame;
+    }
+
+    public void Dispose()
+    {
+        if (_isDisposed)
+        {
+            return;
+        }
+
+        try
+        {
+            Arucos?.Dispose();
+            _lastCalibration?.Dispose();
+            _copyBackGray.Dispose();
+        }
+        finally
+        {
+            _deviceWithPools.Dispose();
+            _isDisposed = true;
+        }
     }
 }

@@ -289,4 +289,36 @@ public sealed class DrawArucoD2D : IEffectPassCustom
             }
         }
     }
+
+    public void Dispose()
+    {
+        if (_isDisposed)
+        {
+            return;
+        }
+
+        try
+        {
+            _textFormatBoardInfo.Dispose();
+            _textFormatID.Dispose();
+            _brushArucoBorder.Dispose();
+            _brushArucoId.Dispose();
+            _brushCalibrationPointId.Dispose();
+            foreach (var brush in _brushCoverageFill)
+            {
+                brush.Dispose();
+            }
+            _brushCoverageGrid.Dispose();
+            _targetTexture.Dispose();
+            _surface.Dispose();
+            _deviceContext.Dispose();
+            _d2dDevice.Dispose();
+            _factoryD2D.Dispose();
+        }
+        finally
+        {
+            _deviceD3D11.Dispose();
+            _isDisposed = true;
+        }
+    }
 }

@@ -17,6 +17,7 @@ using MelraLin.Video.Core;
 using MelraLin.Video.Utilities;
 using TelnoRen.Utilities.Ref;
 using Size = MelraLin.Utils.Types.Size;
+using PointF = System.Drawing.PointF;
 
 namespace MelraLin.Video.Filtering.CV;
 
@@ -90,7 +91,7 @@ public static class OpenCvOperations
         var cvMemory = AllocatorMarshalAllocHGlobal.Allocate((ulong)total_bytes);
 
         var imageFormat = new ImageFormat(ImagePixelFormatEnum.F16, ColorRange.Jpeg, ColorSpace.Bt470Bg);
-        using var image = new NativeImage(ImageMediaType.Cache.CreateCached(imageFormat, new Size(width, height), false, default), cvMemory, width * Marshal.SizeOf<Half>(), outputFormat).Own();
+        using var image = new NativeImage1(ImageMediaType.Cache.CreateCached(imageFormat, new Size(width, height), false, default), cvMemory, width * Marshal.SizeOf<Half>(), outputFormat).Own<NativeImage>();
 
         var pointerDest = (Half*)cvMemory.DangerousGetHandle();
 
@@ -191,7 +192,7 @@ public static class OpenCvOperations
 
         var imageFormat = new ImageFormat(ImagePixelFormatEnum.F32, ColorRange.Jpeg, ColorSpace.Bt470Bg);
         var imageMedia = ImageMediaType.Cache.CreateCached(imageFormat, mediaSize);
-        var image = new NativeImageCvImage(imageMedia, blob.Value, outputFormat, frameSize.Width * blob.Value.ElementSize).OwnWith(blob);
+        var image = new NativeImageCvImage(imageMedia, blob.Value, outputFormat, frameSize.Width * blob.Value.ElementSize).OwnWith<NativeImage>(blob);
         return image;
     }
 
@@ -212,7 +213,7 @@ public static class OpenCvOperations
 
         // Images are stacked vertically in the media size, while the buffer layout holds
         // height*3*N rows.
-        using var image = new NativeImage(ImageMediaType.Cache.CreateCached(imageFormat, new Size(width, height * num_images), false, default), cvMemory, width * Marshal.SizeOf<Half>(), outputFormat).Own();
+        using var image = new NativeImage1(ImageMediaType.Cache.CreateCached(imageFormat, new Size(width, height * num_images), false, default), cvMemory, width * Marshal.SizeOf<Half>(), outputFormat).Own<NativeImage>();
 
         var pointerDest = (Half*)cvMemory.DangerousGetHandle();
 
@@ -279,7 +280,7 @@ public static class OpenCvOperations
         var outputFormat = new NativeImageSize(new Size(blob.Value.SizeOfDimension[3], blob.Value.SizeOfDimension[2] * 3), ImagePixelFormatEnum.F32, 1);
 
         var imageFormat = new ImageFormat(ImagePixelFormatEnum.F32, ColorRange.Jpeg, ColorSpace.Bgr);
-        var image = new NativeImageCvImage(ImageMediaType.Cache.CreateCached(imageFormat, frameSize), blob.Value, outputFormat, frameSize.Width * blob.Value.ElementSize).OwnWith(blob);
+        var image = new NativeImageCvImage(ImageMediaType.Cache.CreateCached(imageFormat, frameSize), blob.Value, outputFormat, frameSize.Width * blob.Value.ElementSize).OwnWith<NativeImage>(blob);
         return image;
     }
 
@@ -297,7 +298,7 @@ public static class OpenCvOperations
 
         var imageFormat = new ImageFormat(ImagePixelFormatEnum.U8, ColorRange.Jpeg, ColorSpace.Bt470Bg);
 
-        using var image = new NativeImage(ImageMediaType.Cache.CreateCached(imageFormat, frameSize, false, default), cvMemory, width, outputFormat).Own();
+        using var image = new NativeImage1(ImageMediaType.Cache.CreateCached(imageFormat, frameSize, false, default), cvMemory, width, outputFormat).Own<NativeImage>();
 
         var pointerDest = (byte*)cvMemory.DangerousGetHandle();
 
@@ -332,7 +333,7 @@ public static class OpenCvOperations
         var imageFormat = new ImageFormat(ImagePixelFormatEnum.U8, ColorRange.Jpeg, ColorSpace.Bt470Bg);
         var image = ImageMediaType.Cache.CreateCached(imageFormat, new Size(width, height * num_images), false, default);
         var cvMemory = AllocatorMarshalAllocHGlobal.Allocate((ulong)total_bytes);
-        using var image2 = new NativeImage(image, cvMemory, width, outputFormat).Own();
+        using var image2 = new NativeImage1(image, cvMemory, width, outputFormat).Own<NativeImage>();
 
         var pointerDest = (byte*)cvMemory.DangerousGetHandle();
 
@@ -417,7 +418,7 @@ public static class OpenCvOperations
         var imageFormat = new ImageFormat(imagePixelFormatEnum, ColorRange.Jpeg, ColorSpace.Bt470Bg);
         // The returned image depends on mat and keeps it alive, and the row stride is taken from
         // the Mat's Step.
-        var image = new NativeImageCvImage(ImageMediaType.Cache.CreateCached(imageFormat, size), mat.Value, outputFormat, mat.Value.Step).OwnWithDep(mat);
+        var image = new NativeImageCvImage(ImageMediaType.Cache.CreateCached(imageFormat, size), mat.Value, outputFormat, mat.Value.Step).OwnWithDep<NativeImage, Mat>(mat);
         return image;
     }
 

@@ -171,7 +171,7 @@ public static class EffectFactory
                 ),
                 inputMediaType.Size,
                 false,
-                FrameRate: default
+                pixelAspect: default
             );
 
             var demosaicConvert = CreateBayerDemosaicEffect(device, unpackedBayerMediaType, shaderCompiler, bayerAlgorithm);
@@ -225,7 +225,7 @@ public static class EffectFactory
                 ),
                 inputMediaType.Size,
                 false,
-                FrameRate: default
+                pixelAspect: default
             );
 
             var grayConvert = new ConvertGray(device, unpackedMonoMediaType, shaderCompiler);

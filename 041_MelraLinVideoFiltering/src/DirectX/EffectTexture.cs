@@ -1,11 +1,7 @@
 using MelraLin.Utils.Types;
-using FFmpeg.AutoGen.Abstractions;
 using MelraLin.Video.Core;
-using MelraLin.Video.Core.Diagnostics;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
-using TelnoRen.Flow.Diagnostics;
-using TelnoRen.Utilities.Sys;
 using System;
 using TelnoRen.Utilities.Ref;
 
@@ -169,5 +165,25 @@ public sealed class EffectTexture : EffectSystem.IEffectTexture
 
         // Typed format - create RTV without explicit desc
         return new RenderTargetView(device, texture);
+    }
+
+    public void Dispose()
+    {
+        if (_isDisposed)
+        {
+            return;
+        }
+
+        try
+        {
+            _renderTarget?.Dispose();
+            _shaderResource?.Dispose();
+            _texture.Dispose();
+        }
+        finally
+        {
+            _device.Dispose();
+            _isDisposed = true;
+        }
     }
 }

@@ -1,11 +1,7 @@
 using MelraLin.Utils.Types;
-using FFmpeg.AutoGen.Abstractions;
 using MelraLin.Video.Core;
-using MelraLin.Video.Core.Diagnostics;
 using SharpDX.Direct3D11;
 using SharpDX.Direct3D12;
-using TelnoRen.Flow.Diagnostics;
-using TelnoRen.Utilities.Sys;
 using System;
 using TelnoRen.Utilities.Ref;
 using Resource = SharpDX.Direct3D12.Resource;
@@ -107,4 +103,27 @@ public sealed class EffectTextureD3D12 : EffectSystem.IEffectTexture
     }
 
     public NativeImagePooledTexture? TryClaimForEncoding(ImageMediaType mediaType) => null;
+
+    public void Dispose()
+    {
+        if (_isDisposed)
+        {
+            return;
+        }
+
+        try
+        {
+            // Views first, then the wrapped texture, the D3D12 resource and the heap it is placed in.
+            _renderTarget?.Dispose();
+            _shaderResource?.Dispose();
+            _wrappedTexture.Dispose();
+            _d3d12Texture.Dispose();
+            _d3d12Heap.Dispose();
+        }
+        finally
+        {
+            _deviceWithPools.Dispose();
+            _isDisposed = true;
+        }
+    }
 }

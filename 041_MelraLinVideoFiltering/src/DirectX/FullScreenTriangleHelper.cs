@@ -4,7 +4,6 @@ using SharpDX.D3DCompiler;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
-using TelnoRen.Utilities.Sys;
 using System;
 using RectangleF = SharpDX.RectangleF;
 

@@ -1,10 +1,10 @@
 using MelraLin.Utils.Types;
 using MelraLin.Video.Core;
+using TelnoRen.Utilities.Ref;
 using SharpDX;
 using SharpDX.D3DCompiler;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
-using TelnoRen.Utilities.Diagnostics;
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;

@@ -3,9 +3,7 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using Device = SharpDX.Direct3D11.Device;
 using MelraLin.Video.Core;
-using MelraLin.Video.Core.Diagnostics;
 using SharpDX.DXGI;
-using TelnoRen.Utilities.Sys;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
 using TelnoRen.Utilities.Ref;
 

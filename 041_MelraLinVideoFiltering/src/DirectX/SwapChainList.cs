@@ -1,8 +1,6 @@
 using SharpDX;
 using SharpDX.Direct3D11;
-using TelnoRen.Utilities.DisposeGuard;
 using TelnoRen.Utilities.Ref;
-using TelnoRen.Utilities.Ref.Extensions;
 using static MelraLin.Video.Filtering.DirectX.Texture2DHelper;
 
 namespace MelraLin.Video.Filtering.DirectX;

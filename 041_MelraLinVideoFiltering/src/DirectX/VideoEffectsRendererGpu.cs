@@ -6,7 +6,6 @@ using MelraLin.Video.Filtering.DirectX.Convert;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
 using MelraLin.Video.Filtering.DirectX.Effects;
 using MelraLin.Video.Filtering.DirectX.Extensions;
-using MelraLin.Video.Filtering.DirectX.ShaderCompiler;
 
 using MotionCatalyst.Logging;
 

@@ -2,7 +2,6 @@ using System.Drawing;
 using MelraLin.Video.Core;
 using MelraLin.Video.Filtering.DirectX;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
-using MelraLin.Video.Filtering.DirectX.Video;
 using MelraLin.Video.Windows;
 using SharpDX.Direct3D11;
 using TelnoRen.Utilities.Processes;

@@ -8,7 +8,6 @@ using MelraLin.Video.FFmpeg.Filtering;
 using MelraLin.Video.FFmpeg.Utils;
 using MelraLin.Video.Filtering.DirectX;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
-using MelraLin.Video.Filtering.DirectX.Video;
 using MelraLin.Video.Filtering.Kernels;
 using MelraLin.Video.Utilities;
 using MelraLin.Video.Windows;

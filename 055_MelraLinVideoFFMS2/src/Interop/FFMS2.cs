@@ -380,8 +380,8 @@ public static unsafe partial class FFMS2
     /// </summary>
     public struct FFMS_ErrorInfo
     {
-        public int ErrorType;
-        public int SubType;
+        public FFMS_Errors ErrorType;
+        public FFMS_Errors SubType;
         public int BufferSize;
         public sbyte* Buffer;
     }

@@ -21,6 +21,7 @@ using TelnoRen.Services.Logging;
 using TelnoRen.Utilities;
 using UnitsNet;
 using SS = FSS;
+using NativeLibLoader = MelraLin.Win32.NativeLibLoader;
 
 namespace MelraLin.Collect.LaunchMonitor.ForesightGCQuad
 {

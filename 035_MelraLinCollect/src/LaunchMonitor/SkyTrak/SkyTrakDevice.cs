@@ -18,6 +18,7 @@ using TelnoRen.Model.Interfaces;
 using TelnoRen.Services.Logging;
 using TelnoRen.Utilities;
 using ObservableExtensions = TelnoRen.Utilities.ObservableExtensions;
+using NativeLibLoader = MelraLin.Win32.NativeLibLoader;
 
 namespace MelraLin.Collect.LaunchMonitor.SkyTrak
 {

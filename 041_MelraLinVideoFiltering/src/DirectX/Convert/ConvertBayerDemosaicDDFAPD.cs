@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using MelraLin.Utils.Types;
+using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Video.Core;
 using MelraLin.Video.Core.Extensions;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
@@ -12,6 +13,7 @@ using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using TelnoRen.Utilities.Ref;
 using Device = SharpDX.Direct3D11.Device;
+using Vector2 = SharpDX.Vector2;
 
 namespace MelraLin.Video.Filtering.DirectX.Convert;
 

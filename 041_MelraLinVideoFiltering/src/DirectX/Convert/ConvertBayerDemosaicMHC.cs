@@ -10,6 +10,7 @@ using MelraLin.Video.Filtering.DirectX.Extensions;
 using TelnoRen.Utilities.Ref;
 using Format = SharpDX.DXGI.Format;
 using SampleDescription = SharpDX.DXGI.SampleDescription;
+using Vector2 = SharpDX.Vector2;
 
 namespace MelraLin.Video.Filtering.DirectX.Convert;
 
@@ -55,9 +56,9 @@ public sealed class ConvertBayerDemosaicMHC :
         base(
             device,
             shaderCompiler,
-            psShader: new ShaderSourceEmbeddedResource(ResourceName, "PS"),
-            vsShader: new ShaderSourceEmbeddedResource(ResourceName, "VS"),
-            csShader: null)
+            pixelShaderSource: new ShaderSourceEmbeddedResource(ResourceName, "PS"),
+            vertexShaderSource: new ShaderSourceEmbeddedResource(ResourceName, "VS"),
+            computeShaderSource: null)
     {
         ArgumentNullException.ThrowIfNull(inputMediaType);
         _inputMediaType = inputMediaType;
@@ -125,7 +126,7 @@ public sealed class ConvertBayerDemosaicMHC :
 
     public Texture2DDescription[] InputTextureConfig { get; }
 
-    public (ShaderResourceViewDescription Description, int BufferIndex)[]? InputResourceViewConfig =>
+    public (ShaderResourceViewDescription, int)[]? InputResourceViewConfig =>
         null;
 
     public InputResourceDescriptor[]? InputResourceConfig => null;

@@ -11,6 +11,8 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using TelnoRen.Utilities.Ref;
+using Vector2 = SharpDX.Vector2;
+using Device = SharpDX.Direct3D11.Device;
 
 /// <summary>
 /// GPU demosaic effect that reconstructs full-colour output from a single-channel
@@ -104,7 +106,7 @@ public sealed class ConvertBayerDemosaicMg :
 	public override ImageFormat OutputFormat => _outputFormat;
 
 	public Texture2DDescription[] InputTextureConfig { get; }
-	public (ShaderResourceViewDescription Description, int ResourceIndex)[]? InputResourceViewConfig => null;
+	public (ShaderResourceViewDescription, int)[]? InputResourceViewConfig => null;
 	public InputResourceDescriptor[]? InputResourceConfig => null;
 	public InputResourceViewConfig[]? InputResourceViewConfigs => null;
 

@@ -12,6 +12,7 @@ using MelraLin.Utils.Extensions;
 using TelnoRen.Utilities.Ref;
 using Format = SharpDX.DXGI.Format;
 using SampleDescription = SharpDX.DXGI.SampleDescription;
+using Vector2 = SharpDX.Vector2;
 
 namespace MelraLin.Video.Filtering.DirectX.Convert;
 
@@ -164,7 +165,7 @@ public sealed class ConvertBayerDemosaicRCD : IEffectSimple, IConvert
 
     public Texture2DDescription[] InputTextureConfig { get; }
 
-    public (ShaderResourceViewDescription Description, int BufferIndex)[]? InputResourceViewConfig => null;
+    public (ShaderResourceViewDescription, int)[]? InputResourceViewConfig => null;
 
     public InputResourceDescriptor[]? InputResourceConfig => null;
 
@@ -234,9 +235,9 @@ public sealed class ConvertBayerDemosaicRCD : IEffectSimple, IConvert
 
         // Each texture takes its own device share, keeping the device alive as long as the
         // texture.
-        _texVhDir = new EffectTexture(_device.Share(), inter, createRtv: true);
-        _texLpf = new EffectTexture(_device.Share(), inter, createRtv: true);
-        _texGreen = new EffectTexture(_device.Share(), inter, createRtv: true);
+        _texVhDir = new EffectTexture(_device.Share(), inter, createRenderTarget: true);
+        _texLpf = new EffectTexture(_device.Share(), inter, createRenderTarget: true);
+        _texGreen = new EffectTexture(_device.Share(), inter, createRenderTarget: true);
     }
 
     private static Texture2DDescription CreateDescription(
@@ -291,6 +292,33 @@ public sealed class ConvertBayerDemosaicRCD : IEffectSimple, IConvert
             return HashCode.Combine(Size, SizeInv, FirstRed, BitDepthScale);
         }
     }
+
+    public void Dispose()
+    {
+        if (_isDisposed)
+        {
+            return;
+        }
+
+        try
+        {
+            _texVhDir?.Dispose();
+            _texLpf?.Dispose();
+            _texGreen?.Dispose();
+            _passFinal.Dispose();
+            _passPqDir.Dispose();
+            _passGreen.Dispose();
+            _passLpf.Dispose();
+            _passVhDir.Dispose();
+            _samplerState.Dispose();
+            _sourceInfo.Dispose();
+        }
+        finally
+        {
+            _device.Dispose();
+            _isDisposed = true;
+        }
+    }
 }
 
 // --- Pass 1: VH-DIR ---
@@ -317,9 +345,9 @@ internal sealed class RcdVhDirPass : EffectSinglePassDxShader, IEffectPassDxShad
         : base(
             device,
             compiler,
-            psShader: new PixelShaderSourceEmbeddedResource(ShaderName, "PS_VH_DIR"),
-            vsShader: new VertexShaderSourceEmbeddedResource(ShaderName, "VS"),
-            csShader: null)
+            pixelShaderSource: new PixelShaderSourceEmbeddedResource(ShaderName, "PS_VH_DIR"),
+            vertexShaderSource: new VertexShaderSourceEmbeddedResource(ShaderName, "VS"),
+            computeShaderSource: null)
     {
         // The constant buffers and sampler belong to the converter. This pass only references them
         // and does not dispose them.

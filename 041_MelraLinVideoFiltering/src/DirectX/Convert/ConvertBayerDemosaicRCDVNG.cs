@@ -178,7 +178,7 @@ public sealed class ConvertBayerDemosaicRCDVNG : IEffectSimple, IConvert
     };
 
     public Texture2DDescription[] InputTextureConfig { get; }
-    public (ShaderResourceViewDescription Description, int TextureId)[]? InputResourceViewConfig => null;
+    public (ShaderResourceViewDescription, int)[]? InputResourceViewConfig => null;
     public InputResourceDescriptor[]? InputResourceConfig => null;
     public InputResourceViewConfig[]? InputResourceViewConfigs => null;
 
@@ -320,5 +320,40 @@ public sealed class ConvertBayerDemosaicRCDVNG : IEffectSimple, IConvert
         public override bool Equals(object? obj) => obj is SourceInfo other && Equals(other);
 
         public override int GetHashCode() => HashCode.Combine(Size, SizeInv, FirstRed, BitDepthScale);
+    }
+
+    public void Dispose()
+    {
+        if (_isDisposed)
+        {
+            return;
+        }
+
+        try
+        {
+            _texVhDir?.Dispose();
+            _texLpf?.Dispose();
+            _texGreen?.Dispose();
+            _texRcdOut?.Dispose();
+            _texVngOut?.Dispose();
+            _texVngSmooth?.Dispose();
+            _passBlend.Dispose();
+            _passBlurH.Dispose();
+            _passScharr.Dispose();
+            _passChromaMedian.Dispose();
+            _passVng4.Dispose();
+            _passFinal.Dispose();
+            _passPqDir.Dispose();
+            _passGreen.Dispose();
+            _passLpf.Dispose();
+            _passVhDir.Dispose();
+            _samplerState.Dispose();
+            _sourceInfo.Dispose();
+        }
+        finally
+        {
+            _device.Dispose();
+            _isDisposed = true;
+        }
     }
 }

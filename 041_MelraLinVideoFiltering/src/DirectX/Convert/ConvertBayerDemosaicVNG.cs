@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
+using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Video.Core;
 using MelraLin.Video.Core.Extensions;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
@@ -14,6 +15,7 @@ using SharpDX.DXGI;
 using Vector2=SharpDX.Vector2;
 using Vector3=SharpDX.Vector3;
 using Vector4=SharpDX.Vector4;
+using Device = SharpDX.Direct3D11.Device;
 
 namespace MelraLin.Video.Filtering.DirectX.Convert;
 
@@ -144,7 +146,7 @@ public sealed class ConvertBayerDemosaicVNG : EffectSinglePassDxShader,
 
     public override ImageFormat OutputFormat => _outputFormat;
     public Texture2DDescription[] InputTextureConfig { get; }
-    public (ShaderResourceViewDescription Description, int InputIndex)[] InputResourceViewConfig { get; } = null;
+    public (ShaderResourceViewDescription, int)[] InputResourceViewConfig { get; } = null;
     public InputResourceDescriptor[] InputResourceConfig { get; } = null;
     public InputResourceViewConfig[] InputResourceViewConfigs { get; } = null;
 
@@ -175,7 +177,7 @@ public sealed class ConvertBayerDemosaicVNG : EffectSinglePassDxShader,
         var pixFmt = dstTexture.Texture.Description.Format == Format.R16G16B16A16_Float 
             ? ImagePixelFormatEnum.UI16MPLANAR 
             : ImagePixelFormatEnum.UI16M;
-        _outputFormat = new ImageFormat(pixFmt, ColorRange.Full);
+        _outputFormat = new ImageFormat(pixFmt, ColorRange.Full, pixFmt.GuessColorSpace());
         
         // Build vertex system per actual src size
         Size srcSize = new Size(

@@ -10,6 +10,7 @@ using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 
 using TelnoRen.Utilities.Ref;
+using Device = SharpDX.Direct3D11.Device;
 
 namespace MelraLin.Video.Filtering.DirectX.Convert;
 
@@ -114,7 +115,7 @@ public sealed class ConvertBayerUnpack : IConvert {
         // because the buffer size above is a multiple of 4.
         var srvDesc = new ShaderResourceViewDescription {
             Format = Format.R32_Typeless,
-            Dimension = SharpDX.Direct3D.ShaderResourceViewDimension.BufferEx,
+            Dimension = SharpDX.Direct3D.ShaderResourceViewDimension.ExtendedBuffer,
             BufferEx = new ShaderResourceViewDescription.ExtendedBufferResource {
                 FirstElement = 0,
                 ElementCount = bufferSize / 4, // Number of 32-bit elements
@@ -133,7 +134,7 @@ public sealed class ConvertBayerUnpack : IConvert {
 
     public Texture2DDescription[] InputTextureConfig { get; }
 
-    public (ShaderResourceViewDescription Description, int Slot)[]? InputResourceViewConfig => null;
+    public (ShaderResourceViewDescription, int)[]? InputResourceViewConfig => null;
 
     public InputResourceDescriptor[]? InputResourceConfig => new[] { _inputResourceDescriptor };
 

@@ -14,6 +14,8 @@ using SharpDX.DXGI;
 using SharpDX.Mathematics.Interop;
 
 using TelnoRen.Utilities.Ref;
+using Vector2 = SharpDX.Vector2;
+using Device = SharpDX.Direct3D11.Device;
 
 namespace MelraLin.Video.Filtering.DirectX.Convert;
 
@@ -31,6 +33,35 @@ public sealed partial class ConvertBgr24 : EffectSinglePassDxShader, IConvert {
         (device, mediaType, shaderCompiler) => new ConvertBgr24(device, mediaType, shaderCompiler));
 
 
+    public ConvertBgr24(Ref<Device> device, ImageMediaType inputMediaType, IShaderCompiler shaderCompiler)
+        : base(device, shaderCompiler,
+            new ShaderSourceEmbeddedResource(ResourceName, GetPixelShaderFunctionName(inputMediaType.ImageFormat.PixelFormat)),
+            new ShaderSourceEmbeddedResource(ResourceName, "VS")) {
+        ArgumentNullException.ThrowIfNull(inputMediaType, nameof(inputMediaType));
+        _inputMediaType = inputMediaType;
+        _outputFormat = new ImageFormat(ImagePixelFormatEnum.Bgra32, ColorRange.Range2, ColorSpace.Ghw_709);
+
+        // The packed 24-bit rows are uploaded byte by byte into a single-channel texture three
+        // times as wide; the shader reassembles each pixel from three texels.
+        const Format textureFormat = Format.R8_UNorm;
+        device.Value.AssertSupportsFormat(textureFormat, FormatSupport.Texture2D, FormatSupport.ShaderSample);
+
+        InputTextureConfig = [CreateDescription(textureFormat, inputMediaType.Size.Width * 3, inputMediaType.Size.Height)];
+
+        _sourceInfo = new ShaderConstantBuffer<SourceInfo>(device.Value,
+            new SourceInfo { Size = new Vector2(inputMediaType.Size.Width, inputMediaType.Size.Height) });
+        PixelShaderConstantBuffers = [_sourceInfo];
+        VertexShaderConstantBuffers = null;
+
+        // Texels are fetched one by one, so the sampler must not blend neighbouring bytes.
+        SamplerState = new SamplerState(device.Value, new SamplerStateDescription {
+            Filter = Filter.MinMagMipPoint,
+            AddressU = TextureAddressMode.Clamp,
+            AddressV = TextureAddressMode.Clamp,
+            AddressW = TextureAddressMode.Clamp,
+        });
+    }
+
     public Size GetOutputSize(Size inputSize) => inputSize;
 
     #region DirectX Interface
@@ -40,7 +71,7 @@ public sealed partial class ConvertBgr24 : EffectSinglePassDxShader, IConvert {
 
     public Texture2DDescription[] InputTextureConfig { get; }
 
-    public (ShaderResourceViewDescription Description, int Slot)[]? InputResourceViewConfig => null;
+    public (ShaderResourceViewDescription, int)[]? InputResourceViewConfig => null;
 
     public InputResourceDescriptor[]? InputResourceConfig => null;
 

@@ -14,6 +14,7 @@ using SharpDX.DXGI;
 using SharpDX.Mathematics.Interop;
 
 using TelnoRen.Utilities.Ref;
+using Device = SharpDX.Direct3D11.Device;
 
 namespace MelraLin.Video.Filtering.DirectX.Convert;
 
@@ -71,7 +72,7 @@ public sealed class ConvertBgra32 : EffectSinglePassDxShader, IConvert {
 
     public Texture2DDescription[] InputTextureConfig { get; }
 
-    public (ShaderResourceViewDescription Description, int Slot)[]? InputResourceViewConfig => null;
+    public (ShaderResourceViewDescription, int)[]? InputResourceViewConfig => null;
 
     public InputResourceDescriptor[]? InputResourceConfig => null;
 

@@ -2,7 +2,6 @@ using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils.Types;
 using MelraLin.Video.Core;
 using MelraLin.Video.Core.Extensions;
-using MelraLin.Video.Core.Models;
 
 using SharpDX;
 using SharpDX.Direct3D11;
@@ -15,6 +14,7 @@ using System.Runtime.InteropServices;
 
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
 using MelraLin.Video.Filtering.DirectX.Extensions;
+using Device = SharpDX.Direct3D11.Device;
 
 namespace MelraLin.Video.Filtering.DirectX.Convert;
 
@@ -125,9 +125,9 @@ public sealed class ConvertGray : EffectSinglePassDxShader, IConvert
             new ShaderSourceEmbeddedResource(ResourceName, "PS"),
             new ShaderSourceEmbeddedResource(ResourceName, "VS"),
             null,
-            vsModel: "vs_5_0",
-            psModel: "ps_5_0",
-            gsModel: "cs_5_0")
+            vsProfile: "vs_5_0",
+            psProfile: "ps_5_0",
+            csProfile: "cs_5_0")
     {
         // The media type is read for the texture format, the size and the flip flag below, so a
         // null one has to fail here.
@@ -206,7 +206,7 @@ public sealed class ConvertGray : EffectSinglePassDxShader, IConvert
     /// <summary>
     /// This converter reads only its input texture, so it describes no extra buffers or views.
     /// </summary>
-    public (ShaderResourceViewDescription, int Slot)[] InputResourceViewConfig => null;
+    public (ShaderResourceViewDescription, int)[] InputResourceViewConfig => null;
     public InputResourceDescriptor[] InputResourceConfig => null;
     public InputResourceViewConfig[] InputResourceViewConfigs => null;
 

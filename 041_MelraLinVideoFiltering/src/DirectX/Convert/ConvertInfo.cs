@@ -2,7 +2,6 @@ using MelraLin.MotionCatalyst.DomainModel.Video;
 
 using MelraLin.Video.Core;
 using MelraLin.Video.Core.Extensions;
-using MelraLin.Video.Core.Models;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
 using TelnoRen.Utilities.Ref;
 using SharpDX.Direct3D11;
@@ -56,9 +55,11 @@ public struct ConvertInfo
     {
         // This yields every pixel format × range × space combination, for example 4 × 1 × 2 = 8
         // formats.
+        var colorRanges = _colorRanges;
+        var colorSpaces = _colorSpaces;
         return _pixelFormats
-            .SelectMany(p => _colorRanges, (p, r) => new { p, r })
-            .SelectMany(a => _colorSpaces, (a, s) => new ImageFormat( a.p, a.r, s ));
+            .SelectMany(p => colorRanges, (p, r) => new { p, r })
+            .SelectMany(a => colorSpaces, (a, s) => new ImageFormat( a.p, a.r, s ));
     }
 
     public IConvert CreateEffectConverter(Ref<Device> device, ImageMediaType mediaType, IShaderCompiler shaderCompiler)

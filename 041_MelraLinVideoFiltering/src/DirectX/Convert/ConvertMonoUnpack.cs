@@ -2,11 +2,11 @@ using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils.Types;
 using MelraLin.Video.Core;
 using MelraLin.Video.Core.Extensions;
-using MelraLin.Video.Core.Models;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
 using TelnoRen.Utilities.Ref;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
+using Device = SharpDX.Direct3D11.Device;
 
 namespace MelraLin.Video.Filtering.DirectX.Convert;
 
@@ -114,7 +114,7 @@ public sealed class ConvertMonoUnpack : IConvert, IDisposable
     public ImageFormat InputFormat => _inputMediaType.ImageFormat;
     public ImageFormat OutputFormat => _outputFormat;
     public Texture2DDescription[] InputTextureConfig { get; }
-    public (ShaderResourceViewDescription, int Slot)[] InputResourceViewConfig => null;
+    public (ShaderResourceViewDescription, int)[] InputResourceViewConfig => null;
     public InputResourceDescriptor[] InputResourceConfig => [_inputResourceDescriptor];
     public InputResourceViewConfig[] InputResourceViewConfigs => null;
     public IEffectTexture Output => _output;

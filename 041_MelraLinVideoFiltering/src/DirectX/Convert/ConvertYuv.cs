@@ -11,6 +11,8 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using TelnoRen.Utilities.Ref;
+using Vector2 = SharpDX.Vector2;
+using Matrix = SharpDX.Matrix;
 
 namespace MelraLin.Video.Filtering.DirectX.Convert
 {

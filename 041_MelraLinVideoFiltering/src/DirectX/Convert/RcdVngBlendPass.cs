@@ -1,5 +1,6 @@
 using System.Drawing;
 using MelraLin.Utils.Types;
+using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Video.Core;
 using MelraLin.Video.Core.Extensions;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
@@ -12,6 +13,7 @@ using SharpDX.DXGI;
 using Vector2=SharpDX.Vector2;
 using Vector3=SharpDX.Vector3;
 using Vector4=SharpDX.Vector4;
+using Device = SharpDX.Direct3D11.Device;
 
 namespace MelraLin.Video.Filtering.DirectX.Convert;
 
@@ -24,7 +26,7 @@ internal sealed class RcdVngBlendPass : EffectSinglePassDxShader,
 {
     private const string ShaderName = "DirectX.Convert.ConvertBayerDemosaicRCDVNG.hlsl";
 
-    public override ImageFormat InputFormat { get; } = new ImageFormat(ImagePixelFormatEnum.UI16M, ColorRange.Full);
+    public override ImageFormat InputFormat { get; } = new ImageFormat(ImagePixelFormatEnum.UI16M, ColorRange.Full, ImagePixelFormatEnum.UI16M.GuessColorSpace());
 
     private ImageFormat _fmtOut;
     public override ImageFormat OutputFormat => _fmtOut;
@@ -49,7 +51,7 @@ internal sealed class RcdVngBlendPass : EffectSinglePassDxShader,
         VertexShaderConstantBuffers = constantBuffers;
         SamplerState = sampler;
         // Default until SetInputOutput sees the destination texture.
-        _fmtOut = new ImageFormat(ImagePixelFormatEnum.UI16M, ColorRange.Full);
+        _fmtOut = new ImageFormat(ImagePixelFormatEnum.UI16M, ColorRange.Full, ImagePixelFormatEnum.UI16M.GuessColorSpace());
     }
 
     public override IShaderBuffer[] PixelShaderConstantBuffers { get; }
@@ -91,10 +93,10 @@ internal sealed class RcdVngBlendPass : EffectSinglePassDxShader,
         _fmtOut = valid
             ? new ImageFormat(
                 ImagePixelFormatEnum.UI16MPLANAR,
-                ColorRange.Full)
+                ColorRange.Full, ImagePixelFormatEnum.UI16MPLANAR.GuessColorSpace())
             : new ImageFormat(
                 ImagePixelFormatEnum.UI16M,
-                ColorRange.Full);
+                ColorRange.Full, ImagePixelFormatEnum.UI16M.GuessColorSpace());
     }
 
     public override void Dispose()

@@ -1,5 +1,6 @@
 using System.Drawing;
 using MelraLin.Utils.Types;
+using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Video.Core;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
 using Size=MelraLin.Utils.Types.Size;
@@ -11,6 +12,7 @@ using SharpDX.DXGI;
 using Vector2=SharpDX.Vector2;
 using Vector3=SharpDX.Vector3;
 using Vector4=SharpDX.Vector4;
+using Device = SharpDX.Direct3D11.Device;
 
 namespace MelraLin.Video.Filtering.DirectX.Convert;
 
@@ -23,8 +25,8 @@ internal sealed class RcdVngBlurHPass : EffectSinglePassDxShader,
 {
     private const string ShaderName = "DirectX.Convert.ConvertBayerDemosaicRCDVNG.hlsl";
 
-    public override ImageFormat InputFormat { get; } = new ImageFormat(ImagePixelFormatEnum.UI16M, ColorRange.Full);
-    public override ImageFormat OutputFormat { get; } = new ImageFormat(ImagePixelFormatEnum.UI16M, ColorRange.Full);
+    public override ImageFormat InputFormat { get; } = new ImageFormat(ImagePixelFormatEnum.UI16M, ColorRange.Full, ImagePixelFormatEnum.UI16M.GuessColorSpace());
+    public override ImageFormat OutputFormat { get; } = new ImageFormat(ImagePixelFormatEnum.UI16M, ColorRange.Full, ImagePixelFormatEnum.UI16M.GuessColorSpace());
 
     private ShaderResourceView[] _srvs;
     private RenderTargetView[] _rtv;

@@ -16,7 +16,7 @@ public sealed class ShaderConstantBuffer<T> : IShaderBuffer where T : struct, IE
 
     public ShaderConstantBuffer(
         Device device,
-        T value,
+        T value = default,
         ResourceUsage resourceUsage = ResourceUsage.Default,
         CpuAccessFlags cpuAccessFlags = CpuAccessFlags.None,
         ResourceOptionFlags resourceOptionFlags = ResourceOptionFlags.None,

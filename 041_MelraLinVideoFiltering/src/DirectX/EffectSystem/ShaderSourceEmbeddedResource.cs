@@ -30,4 +30,24 @@ public partial class ShaderSourceEmbeddedResource(string shaderResourceName, str
             SourceName,
             GetShaderFromEmbeddedResource);
     }
+
+    /// <summary>
+    /// Reads the shader text embedded in this assembly. Resource names carry the assembly's default
+    /// namespace in front of the folder path, so the resource is the one whose name ends with
+    /// "." + shaderResourceName (e.g. "DirectX.Convert.YuvToBgra.hlsl").
+    /// </summary>
+    private static string GetShaderFromEmbeddedResource(string shaderResourceName)
+    {
+        var assembly = typeof(ShaderSourceEmbeddedResource).Assembly;
+        var resourceName = assembly.GetManifestResourceNames()
+            .FirstOrDefault(n => n == shaderResourceName || n.EndsWith("." + shaderResourceName, StringComparison.Ordinal));
+        if (resourceName is null)
+        {
+            throw new FileNotFoundException($"Shader resource {shaderResourceName} is not embedded in {assembly.GetName().Name}", shaderResourceName);
+        }
+
+        using var stream = assembly.GetManifestResourceStream(resourceName)!;
+        using var reader = new StreamReader(stream);
+        return reader.ReadToEnd();
+    }
 }

@@ -7,6 +7,8 @@ using SharpDX.DXGI;
 using System;
 using System.Runtime.InteropServices;
 using Buffer = SharpDX.Direct3D11.Buffer;
+using Vector2 = SharpDX.Vector2;
+using Device = SharpDX.Direct3D11.Device;
 
 namespace MelraLin.Video.Filtering.DirectX.EffectSystem;
 
@@ -140,5 +142,27 @@ public sealed partial class VertexSystemFullScreenPos3Tex : IVertexSystem
         {
             _isDisposed = true;
         }
+    }
+
+    /// <summary>
+    /// Same position and luma coordinates as the single-texture system; the chroma planes are
+    /// addressed with normalized coordinates too, so a point has the same coordinates on every plane
+    /// whatever the chroma size.
+    /// </summary>
+    private CustomVertex CreateVertex(RectangleF uvRect, PointF uv, RectangleF posRect, PointF dst)
+    {
+        CustomVertex customVertex = new();
+
+        customVertex.Position.X = dst.X;
+        customVertex.Position.Y = dst.Y;
+        customVertex.Position.Z = 0f;
+        customVertex.Position.W = 1;
+
+        customVertex.TextureY.X = 2f * uv.X / uvRect.Width;
+        customVertex.TextureY.Y = 2f * uv.Y / uvRect.Height;
+        customVertex.TextureU = customVertex.TextureY;
+        customVertex.TextureV = customVertex.TextureY;
+
+        return customVertex;
     }
 }

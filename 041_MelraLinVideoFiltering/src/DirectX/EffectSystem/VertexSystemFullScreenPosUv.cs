@@ -8,6 +8,8 @@ using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using Buffer = SharpDX.Direct3D11.Buffer;
+using Vector2 = SharpDX.Vector2;
+using Device = SharpDX.Direct3D11.Device;
 
 namespace MelraLin.Video.Filtering.DirectX.EffectSystem;
 

@@ -10,6 +10,7 @@ using MotionCatalyst.Logging;
 using SharpDX.Direct3D11;
 using SharpDX.Mathematics.Interop;
 using TelnoRen.Utilities.Ref;
+using IVideoFrame = MelraLin.Video.Core.IVideoFrame;
 
 namespace MelraLin.Video.Filtering.DirectX.Effects;
 

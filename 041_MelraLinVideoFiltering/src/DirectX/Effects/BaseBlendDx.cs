@@ -10,6 +10,7 @@ using SharpDX.DXGI;
 using SharpDX.Mathematics.Interop;
 using TelnoRen.Utilities.Ref;
 using Device = SharpDX.Direct3D11.Device;
+using Vector3 = SharpDX.Vector3;
 
 namespace MelraLin.Video.Filtering.DirectX.Effects;
 

@@ -1,3 +1,15 @@
+using System.Text;
+using MelraLin.MotionCatalyst.DomainModel.Video;
+using MelraLin.Utils.Types;
+using MelraLin.Video.Core;
+using MelraLin.Video.Filtering.DirectX.EffectSystem;
+using SharpDX;
+using SharpDX.Direct3D11;
+using SharpDX.DXGI;
+using TelnoRen.Utilities.Ref;
+using Device = SharpDX.Direct3D11.Device;
+using Vector2 = SharpDX.Vector2;
+
 namespace MelraLin.Video.Filtering.DirectX.Effects;
 
 internal sealed class BlurPass : EffectSinglePassDxShader

@@ -1,5 +1,6 @@
 using System.Globalization;
 using MelraLin.Video.Filtering.Kernels;
+using MelraLin.Video.Filtering.DirectX.EffectSystem;
 
 namespace MelraLin.Video.Filtering.DirectX.Effects;
 

@@ -3,7 +3,6 @@ using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Types;
 using MelraLin.Video.Core;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
-using MelraLin.Video.Windows.D3D11;
 using MelraLin.Win32;
 using SharpDX;
 using SharpDX.Direct3D11;
@@ -14,6 +13,8 @@ using Color = System.Drawing.Color;
 using Device = SharpDX.Direct3D11.Device;
 using DxColor = SharpDX.Color;
 using Texture2D = SharpDX.Direct3D11.Texture2D;
+using Matrix = SharpDX.Matrix;
+using Vector3 = SharpDX.Vector3;
 
 namespace MelraLin.Video.Filtering.DirectX.Effects;
 

@@ -8,6 +8,8 @@ using SharpDX.D3DCompiler;
 using SharpDX.Direct3D11;
 using SharpDX.Mathematics.Interop;
 using TelnoRen.Utilities.Ref;
+using Vector2 = SharpDX.Vector2;
+using Vector3 = SharpDX.Vector3;
 
 namespace MelraLin.Video.Filtering.DirectX.Effects;
 

@@ -7,6 +7,7 @@ using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using TelnoRen.Utilities.Ref;
 using Device = SharpDX.Direct3D11.Device;
+using Vector2 = SharpDX.Vector2;
 
 namespace MelraLin.Video.Filtering.DirectX.Effects;
 

@@ -120,4 +120,24 @@ internal sealed partial class DetectAruco : IEffectSimple
 
         Output = dstTexture;
     }
+
+    public void Dispose()
+    {
+        using Lock.Scope _ = _syncRoot.EnterScope();
+        if (_isDisposed)
+        {
+            return;
+        }
+
+        try
+        {
+            _drawD2D?.Dispose();
+            _cameraCalibration?.Dispose();
+        }
+        finally
+        {
+            _deviceWithPools.Dispose();
+            _isDisposed = true;
+        }
+    }
 }

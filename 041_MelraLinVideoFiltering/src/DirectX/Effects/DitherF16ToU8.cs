@@ -15,6 +15,7 @@ using System.Threading;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
 using MelraLin.Utils.Types;
 using MelraLin.Video.Core;
+using Vector2 = SharpDX.Vector2;
 
 
 /// <summary>

@@ -16,6 +16,8 @@ using MelraLin.Video.Filtering.DirectX.EffectSystem;
 using MelraLin.Utils.Types;
 using MelraLin.Video.Core;
 using MelraLin.MotionCatalyst.DomainModel.Video;
+using Vector2 = SharpDX.Vector2;
+using Vector3 = SharpDX.Vector3;
 
 
 /// <summary>

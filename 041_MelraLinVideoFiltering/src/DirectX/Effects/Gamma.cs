@@ -103,7 +103,7 @@ internal sealed class Gamma : EffectSinglePassDxShader, IEffectSimple
             if (_vertexSystem == null || _vertexSystem.Size != (SizeF)size)
             {
                 _vertexSystem?.Dispose();
-                _vertexSystem = new VertexSystemFullScreenPosUv(Device.Value, (byte[])VertexShaderByteCode!, (SizeF)size, false, false);
+                _vertexSystem = new VertexSystemFullScreenPosUv(Device.Value, (byte[])VertexShaderBytes!, (SizeF)size, false, false);
             }
 
             _pixelShaderResources = [srcTexture.ShaderResource];
@@ -122,4 +122,17 @@ internal sealed class Gamma : EffectSinglePassDxShader, IEffectSimple
         public float Gamma;
         public readonly SharpDX.Vector3 Unused;
     }
+
+    /// <summary>
+    /// Gamma keeps the format: half-float targets are reported as 16-bit UNorm and every other
+    /// format as 8-bit RGBA, as the mask does.
+    /// </summary>
+    public override MelraLin.Video.Core.ImageFormat InputFormat => new(
+        Output?.Texture.Description.Format == SharpDX.DXGI.Format.R16G16B16A16_Float
+            ? MelraLin.Video.Core.ImagePixelFormatEnum.R16G16B16A16_UNorm
+            : MelraLin.Video.Core.ImagePixelFormatEnum.R8G8B8A8_UNorm,
+        MotionCatalyst.DomainModel.Video.ColorRange.PC,
+        MotionCatalyst.DomainModel.Video.ColorSpace.AUTO);
+
+    public override MelraLin.Video.Core.ImageFormat OutputFormat => InputFormat;
 }

@@ -10,7 +10,7 @@ namespace MelraLin.Video.Filtering.DirectX.Effects;
 /// Writes the guidance luma of the source texture into a scratch texture for the later blur and
 /// coefficient stages.
 /// </summary>
-internal sealed class GuidedBaseLumaPass : EffectSinglePassDxShader
+internal sealed class GuidedBaseLumaPass : EffectSinglePassDxShader, IEffectSimple
 {
     public GuidedBaseLumaPass(Ref<Device> device,
                               IShaderCompiler compiler,
@@ -91,7 +91,7 @@ internal sealed class GuidedBaseLumaPass : EffectSinglePassDxShader
 
 }
 
-internal sealed class GuidedBaseLumaSqPass : EffectSinglePassDxShader
+internal sealed class GuidedBaseLumaSqPass : EffectSinglePassDxShader, IEffectSimple
 {
     public GuidedBaseLumaSqPass(Ref<Device> device,
                                 IShaderCompiler compiler,
@@ -165,7 +165,7 @@ internal sealed class GuidedBaseLumaSqPass : EffectSinglePassDxShader
 }
 
 // (meanI, meanII) -> (a,b) per-pixel
-internal sealed class GuidedBaseCoeffsPass : EffectSinglePassDxShader
+internal sealed class GuidedBaseCoeffsPass : EffectSinglePassDxShader, IEffectSimple
 {
     /// <summary>
     /// Reads mean_I and mean_II and writes the per-pixel coefficients a and b packed into one

@@ -214,4 +214,27 @@ internal sealed class GuidedBase : IEffectCombined
         public override bool Equals(object? obj) => obj is Params other && Equals(other);
         public override int GetHashCode() => HashCode.Combine(GuidedEpsilon, Luma);
     }
+
+    public void Dispose()
+    {
+        using var _ = _syncRoot.EnterScope();
+        _blurMeanI?.Dispose();
+        _blurMeanII?.Dispose();
+        _blurMeanAB?.Dispose();
+        _blurMeanI = _blurMeanII = _blurMeanAB = null;
+        _texI?.Dispose();
+        _texI2?.Dispose();
+        _meanI?.Dispose();
+        _meanII?.Dispose();
+        _ab?.Dispose();
+        _meanAB?.Dispose();
+        _texI = _texI2 = _meanI = _meanII = _ab = _meanAB = null;
+        _psBase.Dispose();
+        _psCoeffs.Dispose();
+        _psLumaSq.Dispose();
+        _psLuma.Dispose();
+        _params.Dispose();
+        _env.Dispose();
+        _device.Dispose();
+    }
 }

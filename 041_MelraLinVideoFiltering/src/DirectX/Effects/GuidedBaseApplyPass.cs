@@ -90,7 +90,7 @@ internal sealed class GuidedBaseApplyPass : EffectSinglePassDxShader, IEffectSim
         // later input has a different size.
         if (_vs == null)
         {
-            _vs = new VertexSystemFullScreenPosUv(Device.Value, VertexShaderBytes, new Size(w, h), flipX: false, flipY: false);
+            _vs = new VertexSystemFullScreenPosUv(Device.Value, VertexShaderBytes, new Size(w, h), flip: false, mirror: false);
         }
 
         // The order matches the shader inputs: slot 0 is luma, slot 1 is the coefficients.

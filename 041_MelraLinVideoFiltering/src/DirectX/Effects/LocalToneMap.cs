@@ -42,7 +42,7 @@ internal sealed class LocalToneMap : IEffectCombined
     public LocalToneMap(
         Ref<Device> device,
         IShaderCompiler compiler,
-        VideoLocalToneMapDebugModeEnum debugMode = VideoLocalToneMapDebugModeEnum.None)
+        VideoLocalToneMapDebugModeEnum debugMode = VideoLocalToneMapDebugModeEnum.Off)
     {
         _device = device;
         _compiler = compiler;

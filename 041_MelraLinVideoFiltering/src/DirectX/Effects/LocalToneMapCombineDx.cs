@@ -7,6 +7,8 @@ using MelraLin.Utils;
 using MelraLin.Utils.Types;
 using MelraLin.Video.Core;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
+using Vector2 = SharpDX.Vector2;
+using Vector3 = SharpDX.Vector3;
 
 namespace MelraLin.Video.Filtering.DirectX.Effects;
 
@@ -38,15 +40,15 @@ internal sealed class LocalToneMapCombineDx : EffectSinglePassDxShader, IEffectS
 
     public LocalToneMapCombineDx(Ref<Device> device,
                                  IShaderCompiler compiler,
-                                 VideoLocalToneMapDebugModeEnum debugMode = VideoLocalToneMapDebugModeEnum.None) :
+                                 VideoLocalToneMapDebugModeEnum debugMode = VideoLocalToneMapDebugModeEnum.Off) :
         base(device,
              compiler,
              new LocalToneMapShaderSource(debugMode, ShaderResourceName, "PS"),
              new VertexShaderSourceEmbeddedResource(ShaderResourceName, "VS"),
              computeShaderSource: null,
-             vertexShaderTarget: "vs_5_0",
-             pixelShaderTarget: "ps_5_0",
-             computeShaderTarget: "cs_5_0")
+             vsProfile: "vs_5_0",
+             psProfile: "ps_5_0",
+             csProfile: "cs_5_0")
     {
         _debugMode = debugMode;
         // no history / staging allocations here

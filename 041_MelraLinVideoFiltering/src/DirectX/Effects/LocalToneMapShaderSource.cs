@@ -21,7 +21,7 @@ internal sealed class LocalToneMapShaderSource : ShaderSourceEmbeddedResource
         var source = base.GetShader();
         // With no debug mode the embedded source is returned unchanged, so a normal build never
         // defines LTM_DEBUG.
-        if (_debugMode == VideoLocalToneMapDebugModeEnum.None)
+        if (_debugMode == VideoLocalToneMapDebugModeEnum.Off)
         {
             return source;
         }

@@ -7,6 +7,8 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using TelnoRen.Utilities.Ref;
 using DxFormat = SharpDX.DXGI.Format;
+using Vector2 = SharpDX.Vector2;
+using Vector3 = SharpDX.Vector3;
 namespace MelraLin.Video.Filtering.DirectX.Effects;
 
 public sealed class ProcessRawWhiteBalance : EffectSinglePassDxShader, IEffectProcessor

@@ -9,6 +9,7 @@ using TelnoRen.Utilities.Ref;
 using System;
 using System.Runtime.InteropServices;
 using Format = SharpDX.DXGI.Format;
+using Vector2 = SharpDX.Vector2;
 
 namespace MelraLin.Video.Filtering.DirectX.Effects;
 

@@ -6,6 +6,7 @@ using SharpDX.Direct3D11;
 using SharpDX.Mathematics.Interop;
 using TelnoRen.Utilities.Ref;
 using MelraLin.Utils.Types;
+using Vector2 = SharpDX.Vector2;
 
 namespace MelraLin.Video.Filtering.DirectX.Effects;
 

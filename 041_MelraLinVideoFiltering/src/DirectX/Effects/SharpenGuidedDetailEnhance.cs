@@ -14,6 +14,8 @@ using MelraLin.Utils.Types;
 using MelraLin.Video.Core; // ImageFormat, ImagePixelFormatEnum など
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
 using TelnoRen.Utilities.Ref;
+using Vector2 = SharpDX.Vector2;
+using Vector3 = SharpDX.Vector3;
 
 namespace MelraLin.Video.Filtering.DirectX.Effects;
 

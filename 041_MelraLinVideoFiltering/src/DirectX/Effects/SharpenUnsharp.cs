@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Video.Core;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
 using TelnoRen.Utilities.Ref;
@@ -129,6 +130,27 @@ internal sealed class SharpenUnsharp : IEffectCombined
 			_inputFormat = new ImageFormat(fmt, ColorRange.Full, ColorSpace.Bt709);
 			_outputFormat = new ImageFormat(fmt, ColorRange.Full, ColorSpace.Bt709);
 			Output = dstTexture;
+		}
+	}
+
+	public void Dispose()
+	{
+		using Lock.Scope _ = _syncRoot.EnterScope();
+		if (_isDisposed)
+		{
+			return;
+		}
+
+		try
+		{
+			_blur?.Dispose();
+			_mask.Dispose();
+			_tempTexture?.Dispose();
+		}
+		finally
+		{
+			_device.Dispose();
+			_isDisposed = true;
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Video.Core;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
 using TelnoRen.Utilities.Ref;
@@ -181,4 +182,24 @@ internal sealed class SharpenUnsharpV2 : IEffectCombined
 		}
 	}
 
+	public void Dispose()
+	{
+		using Lock.Scope _ = _syncRoot.EnterScope();
+		if (_isDisposed)
+		{
+			return;
+		}
+
+		try
+		{
+			_blur?.Dispose();
+			_edgeAwareUnsharp.Dispose();
+			_tempTexture?.Dispose();
+		}
+		finally
+		{
+			_device.Dispose();
+			_isDisposed = true;
+		}
+	}
 }

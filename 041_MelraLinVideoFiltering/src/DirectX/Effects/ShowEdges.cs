@@ -11,6 +11,7 @@ using MelraLin.Video.Core;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils.Types;
 using ImageFormat = MelraLin.Video.Core.ImageFormat;
+using Vector2 = SharpDX.Vector2;
 // ReSharper disable InconsistentNaming
 
 #pragma warning disable CS1591

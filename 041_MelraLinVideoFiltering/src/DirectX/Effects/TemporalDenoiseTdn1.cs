@@ -2,11 +2,9 @@ using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Video.Core;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
 using MelraLin.Utils.Types;
-using MelraLin.Video.Core.Logging;
 
 using Log = MotionCatalyst.Logging.Log;
 
-using Rectangle = MelraLin.Utils.Types.Rectangle;
 
 using SharpDX;
 using SharpDX.Direct3D;
@@ -17,6 +15,7 @@ using SharpDX.Mathematics.Interop;
 using TelnoRen.Utilities.Ref;
 
 using Device = SharpDX.Direct3D11.Device;
+using Vector2 = SharpDX.Vector2;
 
 namespace MelraLin.Video.Filtering.DirectX.Effects;
 
@@ -338,8 +337,8 @@ internal sealed class TemporalDenoiseTdn1 : IEffectSimple
 			_env = new PerFrameEnvBuffer(device.Value, perFrameState);
 			_params = new ShaderConstantBuffer<TdnParams>(
 				device: device.Value,
-				initialValue: TdnParams.Preset(VideoTemporalDenoiseProfileEnum.Medium),
-				usage: ResourceUsage.Default,
+				value: TdnParams.Preset(VideoTemporalDenoiseProfileEnum.Medium),
+				resourceUsage: ResourceUsage.Default,
 				cpuAccessFlags: CpuAccessFlags.None
 			);
 
@@ -393,7 +392,7 @@ internal sealed class TemporalDenoiseTdn1 : IEffectSimple
 			{
 				_vs?.Dispose();
 				_vs = null;
-				_vs = new VertexSystemFullScreenPosUv(Device.Value, VertexShaderBytes, size, useTexture: false, no2D: false);
+				_vs = new VertexSystemFullScreenPosUv(Device.Value, VertexShaderBytes, size, flip: false, mirror: false);
 			}
 
 			var envParams = _env.Value;
@@ -457,8 +456,8 @@ internal sealed class TemporalDenoiseTdn1 : IEffectSimple
 			{
 				_inner = new ShaderConstantBuffer<EnvParams>(
 					device: device,
-					initialValue: default,
-					usage: ResourceUsage.Default,
+					value: default,
+					resourceUsage: ResourceUsage.Default,
 					cpuAccessFlags: CpuAccessFlags.None
 				);
 
@@ -700,5 +699,25 @@ internal sealed class TemporalDenoiseTdn1 : IEffectSimple
 			
 			_onAfterCopy?.Invoke();
 		}
+
+		public void Dispose()
+		{
+			// The textures belong to the owning effect and to the input; only the device share is
+			// this pass's own.
+			_device.Dispose();
+		}
+	}
+
+	public void Dispose()
+	{
+		using var _ = _syncRoot.EnterScope();
+		_combinePass.Dispose();
+		_historyCopyPass.Dispose();
+		_historySrv?.Dispose();
+		_historyTex?.Dispose();
+		_historySrv = null;
+		_historyTex = null;
+		_hasHistory = false;
+		_device.Dispose();
 	}
 }

@@ -121,7 +121,7 @@ public struct TransformParameters : IEquatable<TransformParameters>
             * SharpDX.Matrix.Translation((right + left) / 2, (top + bottom) / 2, 0.0f);
 
         // 2. Create the rotation matrix (Rotation around Z axis)
-        float radians = (float)MathHelper.ToRadians(-Degrees);
+        float radians = (float)MelraLin.Utils.Math.MathUtils.ToRadians(-Degrees);
 
         // The angle is negated because the rotation is clockwise on screen while RotationZ is
         // counter-clockwise in a Y-up space.
@@ -131,6 +131,16 @@ public struct TransformParameters : IEquatable<TransformParameters>
         matrix = matrix * rotationMatrix;
 
         return matrix;
+    }
+
+    /// <summary>
+    /// Texture-coordinate transform for row vectors: Mirror turns u into 1 - u and Flip turns v
+    /// into 1 - v; without either it is the identity.
+    /// </summary>
+    public SharpDX.Matrix CreateUvTransformMatrix()
+    {
+        return SharpDX.Matrix.Scaling(Mirror ? -1f : 1f, Flip ? -1f : 1f, 1f)
+            * SharpDX.Matrix.Translation(Mirror ? 1f : 0f, Flip ? 1f : 0f, 0f);
     }
 
     public override string ToString()

@@ -91,4 +91,32 @@ internal sealed class Unsharp : IEffectCombined
             Output = dstTexture;
         }
     }
+
+    /// <summary>
+    /// The blur reads the source and the mask writes the result.
+    /// </summary>
+    public MelraLin.Video.Core.ImageFormat InputFormat => _blur.InputFormat;
+
+    public MelraLin.Video.Core.ImageFormat OutputFormat => _mask.OutputFormat;
+
+    public void Dispose()
+    {
+        using Lock.Scope _ = _syncRoot.EnterScope();
+        if (_isDisposed)
+        {
+            return;
+        }
+
+        try
+        {
+            _blur.Dispose();
+            _mask.Dispose();
+            _tempTexture?.Dispose();
+        }
+        finally
+        {
+            _device.Dispose();
+            _isDisposed = true;
+        }
+    }
 }

@@ -1,5 +1,4 @@
 using MelraLin.MotionCatalyst.DomainModel.Video;
-using MelraLin.Utils.Assert;
 using MelraLin.Video.Core;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
 using TelnoRen.Utilities.Ref;

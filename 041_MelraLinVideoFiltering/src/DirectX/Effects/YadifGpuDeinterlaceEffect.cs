@@ -10,6 +10,7 @@ using SharpDX.DXGI;
 using TelnoRen.Installation;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Ref;
+using Device = SharpDX.Direct3D11.Device;
 
 namespace MelraLin.Video.Filtering.DirectX.Effects;
 
@@ -560,6 +561,41 @@ internal sealed class YadifGpuDeinterlaceEffect :
             // copies would leave prev and cur both holding the new input.
             ctx.CopyResource(_curSrc, _prevDst);
             ctx.CopyResource(_newInputSrc, _curDst);
+        }
+
+        public void Dispose()
+        {
+            // The textures belong to the owning effect and to the input; only the device share is
+            // this pass's own.
+            _device.Dispose();
+        }
+    }
+
+    public void Dispose()
+    {
+        using Lock.Scope _ = _syncRoot.EnterScope();
+        if (_isDisposed)
+        {
+            return;
+        }
+
+        try
+        {
+            _activeEffect?.Dispose();
+            _activeEffect = null;
+            _copyPass.Dispose();
+            _outputUav?.Dispose();
+            _prevFrameSrv?.Dispose();
+            _curFrameSrv?.Dispose();
+            _prevFrameTex?.Dispose();
+            _curFrameTex?.Dispose();
+            _prevWrapper?.Dispose();
+            _curWrapper?.Dispose();
+        }
+        finally
+        {
+            _device.Dispose();
+            _isDisposed = true;
         }
     }
 }

@@ -11,6 +11,7 @@ using SharpDX.Mathematics.Interop;
 using TelnoRen.Utilities.Ref;
 using Size = MelraLin.Utils.Types.Size;
 using MelraLin.Video.Core;
+using Vector2 = SharpDX.Vector2;
 using static MelraLin.Video.Core.ImagePixelFormatEnum;
 
 namespace MelraLin.Video.Filtering.DirectX.Convert.Output;

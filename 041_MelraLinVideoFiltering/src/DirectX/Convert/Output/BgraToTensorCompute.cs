@@ -1,6 +1,5 @@
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
 using MelraLin.Video.Core;
-using MelraLin.Video.Core.Shader;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils.Types;
 using SharpDX;
@@ -14,6 +13,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Buffer = SharpDX.Direct3D11.Buffer;
 using Device = SharpDX.Direct3D11.Device;
+using Vector2 = SharpDX.Vector2;
 
 namespace MelraLin.Video.Filtering.DirectX.Convert.Output;
 
@@ -44,7 +44,7 @@ public sealed class BgraToTensorCompute : IEffectSimple
 		{
 			BindFlags = BindFlags.UnorderedAccess,
 			CpuAccessFlags = CpuAccessFlags.None,
-			OptionFlags = ResourceOptionFlags.RawBuffer,
+			OptionFlags = ResourceOptionFlags.BufferAllowRawViews,
 			SizeInBytes = bufferSize,
 			Usage = ResourceUsage.Default,
 			StructureByteStride = 0
@@ -231,6 +231,24 @@ public sealed class BgraToTensorCompute : IEffectSimple
 	public IShaderBuffer[] VertexShaderConstantBuffers { get; }
 	public IShaderBuffer[] ComputeShaderConstantBuffers { get; }
 	public RenderTargetView[] RenderTargets { get; }
+
+	/// <summary>
+	/// The tensor texture size of the input size for this pixel format and batch.
+	/// </summary>
+	public Size GetOutputSize(Size inputSize) => GetTensorTextureSize(_outputImageFormat.PixelFormat, inputSize, _batchSize);
+
+	/// <summary>
+	/// Passes first, since they reference the UAV, and the UAV references the buffer.
+	/// </summary>
+	public void Dispose()
+	{
+		foreach (var p in _passes)
+			p.Dispose();
+		_passes.Clear();
+		_outputUav?.Dispose();
+		OutputBuffer?.Dispose();
+		_device.Dispose();
+	}
 }
 
 internal sealed class BgraToTensorComputePass : EffectSinglePassDxShader, IEffectComputeShaderPass

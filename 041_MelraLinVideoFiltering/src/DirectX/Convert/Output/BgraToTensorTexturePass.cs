@@ -4,7 +4,6 @@ using System.Text;
 using MelraLin.Utils;
 using MelraLin.Video.Core;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
-using MelraLin.Video.Filtering.DirectX.Utilities;
 using SharpDX;
 using SharpDX.Direct3D11;
 using TelnoRen.Utilities.Ref;

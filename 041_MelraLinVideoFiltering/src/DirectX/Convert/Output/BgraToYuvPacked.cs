@@ -12,6 +12,7 @@ using TelnoRen.Utilities.Ref;
 using Format = SharpDX.DXGI.Format;
 using Lock = System.Threading.Lock;
 using ColorRange = MelraLin.MotionCatalyst.DomainModel.Video.ColorRange;
+using Matrix = SharpDX.Matrix;
 
 namespace MelraLin.Video.Filtering.DirectX.Convert.Output;
 

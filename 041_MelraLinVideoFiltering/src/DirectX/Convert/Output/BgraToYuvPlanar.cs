@@ -13,6 +13,7 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using TelnoRen.Utilities.Ref;
 using Format = SharpDX.DXGI.Format;
+using Lock = System.Threading.Lock;
 
 namespace MelraLin.Video.Filtering.DirectX.Convert.Output;
 
