@@ -5,7 +5,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using TelnoRen.Services.Logging;
 using TelnoRen.Utilities;
-using TelnoRen.Utilities.ByteConversion;
+using MelraLin.Utils;
+using MelraLin.Utils.Types.Extensions;
 using TelnoRen.Utilities.Extensions;
 using TelnoRen.Utilities.Threads;
 using TelnoRen.Utilities.Time;
@@ -14,6 +15,9 @@ using TelnoRen.Video.Interfaces;
 using TelnoRen.Video.PointGrey.Error;
 using TelnoRen.Video.PointGrey.Interop;
 using Buffer = TelnoRen.Video.Common.Buffer;
+using EndianSwap = MelraLin.Utils.Utils.EndianSwap;
+using IVideoErrorOwner = TelnoRen.Video.Common.IVideoErrorOwner;
+using ThreadSafeWrapper = TelnoRen.Utilities.Threads.ThreadSafeWrapper;
 
 namespace TelnoRen.Video.PointGrey
 {
@@ -74,9 +78,10 @@ namespace TelnoRen.Video.PointGrey
             _logger = logger;
             _owner = owner;
             _videoFrameCollector = videoFrameCollector;
-            // Samples are stamped from the system clock when retrieved. MediaSamplesTimeType
-            // reports SystemTime to match.
-            _videoFrameCollector.Mode = VideoFrameCollectorModeEnum.UseSystemTime;
+            // Each sample points into the driver's image, which RetrieveImage destroys once the
+            // collector has it, so the collector copies it. Samples are stamped from the system
+            // clock when retrieved; MediaSamplesTimeType reports SystemClock to match.
+            _videoFrameCollector.Mode = VideoFrameCollectorModeEnum.CopyBufferDeepCopyToRingBuffer;
 
             // A null clock is allowed. A private system clock is then created, and Destroy
             // disposes it.
@@ -155,7 +160,7 @@ namespace TelnoRen.Video.PointGrey
 
         public TimeBaseEnum MediaSamplesTimeType
         {
-            get { return TimeBaseEnum.SystemTime; }
+            get { return TimeBaseEnum.SystemClock; }
         }
 
         public void Dispose()
@@ -641,7 +646,7 @@ namespace TelnoRen.Video.PointGrey
                             {
                                 _logger.ErrorFormat(
                                     "PointGreyStreamer.RetrieveImageLoop: failed\n" + ex);
-                                _owner.FireError(new VideoError(VideoErrorEnum.RetrieveFrameFailed));
+                                _owner.FireError(new VideoError(VideoErrorEnum.DriverProblem));
                             }
                     }
                     finally
@@ -760,7 +765,7 @@ namespace TelnoRen.Video.PointGrey
 
                 if (!PointGreyInitialize.CanUseGUIAPI)
                 {
-                    _owner.FireError(new VideoError(VideoErrorEnum.GUIAPINotAvailable));
+                    _owner.FireError(new VideoError(VideoErrorEnum.PointGreyMissingSDK));
                     return;
                 }
                 var pGuiContext = new IntPtr();

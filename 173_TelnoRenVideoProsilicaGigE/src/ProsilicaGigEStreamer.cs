@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Threading;
+using MelraLin.Utils;
+using MelraLin.Utils.Types.Extensions;
 using TelnoRen.Services.Logging;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Extensions;
@@ -12,6 +14,8 @@ using TelnoRen.Video.Common;
 using TelnoRen.Video.Interfaces;
 using TelnoRen.Video.Prosilica.GigE.Error;
 using TelnoRen.Video.Prosilica.GigE.Interop;
+using IVideoErrorOwner = TelnoRen.Video.Common.IVideoErrorOwner;
+using ThreadSafeWrapper = TelnoRen.Utilities.Threads.ThreadSafeWrapper;
 
 namespace TelnoRen.Video.Prosilica.GigE
 {
@@ -89,7 +93,7 @@ namespace TelnoRen.Video.Prosilica.GigE
             _videoFrameCollector = videoFrameCollector;
             // The streamer fills collector ring buffers directly, so the collector must be in
             // direct sample mode before any buffer is requested.
-            _videoFrameCollector.Mode = VideoFrameCollectorModeEnum.UseSampleMediaDirect;
+            _videoFrameCollector.Mode = VideoFrameCollectorModeEnum.DirectIntoRingBuffer;
             // Held in a field so the delegate stays reachable while native code can still call it;
             // a temporary delegate could be collected while frames are pending.
             _frameCallback = FrameCallback;
@@ -192,7 +196,7 @@ namespace TelnoRen.Video.Prosilica.GigE
         {
             if (_owner.InvokeRequired)
             {
-                _owner.BeginInvoke((Action<VideoSource>)HandleCameraDisconnected, videoSource);
+                _owner.BeginInvoke((Action<VideoSource>)HandleCameraDisconnected, new object[] { videoSource });
                 return;
             }
 
@@ -203,7 +207,7 @@ namespace TelnoRen.Video.Prosilica.GigE
                 _cameraLostWhenRunning = true;
                 // Close is posted rather than called, so DeviceLost subscribers run before the
                 // camera is torn down.
-                _owner.BeginInvoke((Action)Close);
+                _owner.BeginInvoke((Action)Close, null);
                 DeviceLost(videoSource);
             }
         }
@@ -308,7 +312,7 @@ namespace TelnoRen.Video.Prosilica.GigE
 
                     if (!Camera.IsOpen)
                     {
-                        throw new VideoExceptionProsilicaGigE(VideoErrorEnum.DeviceOpenFailed, null);
+                        throw new VideoExceptionProsilicaGigE(MelraLin.Video.Core.VideoErrorEnum.CouldNotConnectToVideoSource, null);
                     }
                 }
                 catch (Exception e)
@@ -420,7 +424,7 @@ namespace TelnoRen.Video.Prosilica.GigE
                     }
                     catch (Exception e)
                     {
-                        Log.Video.Error("ProsilicaGigEStreamer.StopAquisition(): ", e);
+                        Log.Video.Error(e, "ProsilicaGigEStreamer.StopAquisition(): ");
                     }
 
                     try
@@ -431,7 +435,7 @@ namespace TelnoRen.Video.Prosilica.GigE
                     }
                     catch (Exception e)
                     {
-                        Log.Video.Error("ProsilicaGigEStreamer.StopAquisition(): ", e);
+                        Log.Video.Error(e, "ProsilicaGigEStreamer.StopAquisition(): ");
                     }
 
                     if (_queueCounter.Counter > 0)
@@ -452,7 +456,7 @@ namespace TelnoRen.Video.Prosilica.GigE
                                     }
                                     catch (Exception e)
                                     {
-                                        Log.Video.Error("ProsilicaGigEStreamer.StopAquisition(): ", e);
+                                        Log.Video.Error(e, "ProsilicaGigEStreamer.StopAquisition(): ");
                                     }
                                 }
                                 _enqueuedMediaSamples.Clear();
@@ -460,7 +464,7 @@ namespace TelnoRen.Video.Prosilica.GigE
                         }
                         catch (Exception e)
                         {
-                            Log.Video.Error("ProsilicaGigEStreamer.StopAquisition(): ", e);
+                            Log.Video.Error(e, "ProsilicaGigEStreamer.StopAquisition(): ");
                         }
                     }
                     else
@@ -479,7 +483,7 @@ namespace TelnoRen.Video.Prosilica.GigE
                     }
                     catch (Exception e)
                     {
-                        Log.Video.Error("ProsilicaGigEStreamer.StopAquisition(): ", e);
+                        Log.Video.Error(e, "ProsilicaGigEStreamer.StopAquisition(): ");
                     }
 
                     try
@@ -488,7 +492,7 @@ namespace TelnoRen.Video.Prosilica.GigE
                     }
                     catch (Exception e)
                     {
-                        Log.Video.Error("ProsilicaGigEStreamer.StopAquisition(): ", e);
+                        Log.Video.Error(e, "ProsilicaGigEStreamer.StopAquisition(): ");
                     }
 
                     // Only reached when no step escaped its own try block; every step logs its
@@ -606,7 +610,7 @@ namespace TelnoRen.Video.Prosilica.GigE
             }
 
             // Frame handling moves to the owner's thread so the callback thread returns quickly.
-            _owner.BeginInvoke((Action<Tuple<MediaSample, tFrame>>)HandleNewFrame, dequeued);
+            _owner.BeginInvoke((Action<Tuple<MediaSample, tFrame>>)HandleNewFrame, new object[] { dequeued });
         }
 
         private void HandleNewFrame(Tuple<MediaSample, tFrame> tuple)
@@ -703,7 +707,7 @@ namespace TelnoRen.Video.Prosilica.GigE
                                     // do nothing with this data is usless
                                     _videoFrameCollector.FrameDropped(mediaSample);
                                     _logger.ErrorFormat("ProsilicaGigEStreamer.HandleNewFrame: frame.Status was not ok: {0}", frameRef.Status); // and LOG it
-                                    _owner.FireError(new VideoError(VideoErrorEnum.UnknownError));
+                                    _owner.FireError(new VideoError(VideoErrorEnum.Unknown));
                                     break;
                             }
                         }
@@ -721,7 +725,7 @@ namespace TelnoRen.Video.Prosilica.GigE
                 _logger.ErrorFormat("ProsilicaGigEStreamer.HandleNewFrame failed:\n" + e);
                 // Any failure in frame handling closes the camera rather than leaving the stream
                 // half running.
-                _owner.BeginInvoke((Action)Close);
+                _owner.BeginInvoke((Action)Close, null);
             }
         }
 

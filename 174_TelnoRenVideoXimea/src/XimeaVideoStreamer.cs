@@ -6,6 +6,7 @@ using TelnoRen.Video.Interfaces;
 using TelnoRen.Video.Ximea.Error;
 using TelnoRen.Video.Ximea.Interop;
 using System.Threading;
+using IVideoErrorOwner = TelnoRen.Video.Common.IVideoErrorOwner;
 
 namespace TelnoRen.Video.Ximea
 {

@@ -75,5 +75,77 @@ namespace TelnoRen.Video.PointGrey.Interop
 
         [DllImport(DLL_NAME, CallingConvention = CallingConvention.Cdecl)]
         public static extern fc2Error fc2ConvertImage(ref fc2Image pImageIn, ref fc2Image pImageOut);
+
+        // GigE context
+        [DllImport(DLL_NAME, CallingConvention = CallingConvention.Cdecl)]
+        public static extern fc2Error fc2CreateGigEContext(ref IntPtr pContext);
+
+        [DllImport(DLL_NAME, CallingConvention = CallingConvention.Cdecl)]
+        public static extern fc2Error fc2GetNumStreamChannels(IntPtr context, ref uint numChannels);
+
+        [DllImport(DLL_NAME, CallingConvention = CallingConvention.Cdecl)]
+        public static extern fc2Error fc2GetGigEStreamChannelInfo(IntPtr context, uint channel, ref fc2GigEStreamChannel pChannel);
+
+        // Capture
+        [DllImport(DLL_NAME, CallingConvention = CallingConvention.Cdecl)]
+        public static extern fc2Error fc2StartCapture(IntPtr context);
+
+        [DllImport(DLL_NAME, CallingConvention = CallingConvention.Cdecl)]
+        public static extern fc2Error fc2StopCapture(IntPtr context);
+
+        /// <summary>
+        /// Waits (per the configured grab timeout) for the next image and points pImage at it; the
+        /// data stays valid until the image is destroyed or the next retrieve.
+        /// </summary>
+        [DllImport(DLL_NAME, CallingConvention = CallingConvention.Cdecl)]
+        public static extern fc2Error fc2RetrieveBuffer(IntPtr context, ref fc2Image pImage);
+
+        // Configuration and properties
+        [DllImport(DLL_NAME, CallingConvention = CallingConvention.Cdecl)]
+        public static extern fc2Error fc2GetConfiguration(IntPtr context, ref fc2Config config);
+
+        [DllImport(DLL_NAME, CallingConvention = CallingConvention.Cdecl)]
+        public static extern fc2Error fc2SetConfiguration(IntPtr context, ref fc2Config config);
+
+        /// <summary>
+        /// Reads the property named by prop.type into prop.
+        /// </summary>
+        [DllImport(DLL_NAME, CallingConvention = CallingConvention.Cdecl)]
+        public static extern fc2Error fc2GetProperty(IntPtr context, ref fc2Property prop);
+
+        [DllImport(DLL_NAME, CallingConvention = CallingConvention.Cdecl)]
+        public static extern fc2Error fc2SaveToMemoryChannel(IntPtr context, uint channel);
+
+        [DllImport(DLL_NAME, CallingConvention = CallingConvention.Cdecl)]
+        public static extern fc2Error fc2RestoreFromMemoryChannel(IntPtr context, uint channel);
+
+        [DllImport(DLL_NAME, CallingConvention = CallingConvention.Cdecl)]
+        public static extern fc2Error fc2GetEmbeddedImageInfo(IntPtr context, ref fc2EmbeddedImageInfo pInfo);
+
+        [DllImport(DLL_NAME, CallingConvention = CallingConvention.Cdecl)]
+        public static extern fc2Error fc2SetEmbeddedImageInfo(IntPtr context, ref fc2EmbeddedImageInfo pInfo);
+
+        // Format 7
+        /// <summary>
+        /// info.mode names the mode asked about; pSupported is a C boolean.
+        /// </summary>
+        [DllImport(DLL_NAME, CallingConvention = CallingConvention.Cdecl)]
+        public static extern fc2Error fc2GetFormat7Info(IntPtr context, ref fc2Format7Info info, ref int pSupported);
+
+        /// <summary>
+        /// settingsAreValid tells whether the camera accepts the settings; packetInfo gets the packet
+        /// sizes for them.
+        /// </summary>
+        [DllImport(DLL_NAME, CallingConvention = CallingConvention.Cdecl)]
+        public static extern fc2Error fc2ValidateFormat7Settings(IntPtr context, ref fc2Format7ImageSettings imageSettings, [MarshalAs(UnmanagedType.Bool)] ref bool settingsAreValid, ref fc2Format7PacketInfo packetInfo);
+
+        [DllImport(DLL_NAME, CallingConvention = CallingConvention.Cdecl)]
+        public static extern fc2Error fc2GetFormat7Configuration(IntPtr context, ref fc2Format7ImageSettings imageSettings, ref uint packetSize, ref float percentage);
+
+        /// <summary>
+        /// Sets the Format7 mode with a packet size in bytes.
+        /// </summary>
+        [DllImport(DLL_NAME, CallingConvention = CallingConvention.Cdecl)]
+        public static extern fc2Error fc2SetFormat7ConfigurationPacket(IntPtr context, ref fc2Format7ImageSettings imageSettings, uint packetSize);
     }
 }
