@@ -7,7 +7,7 @@ public static class ChannelLayoutEnumExtensions
     /// <summary>
     /// A plain cast with no check, so any bit mask comes back as an enum value, named or not.
     /// </summary>
-    public static ChannelLayoutEnum FromFFMpeg(ulong ffmpegFormat)
+    public static ChannelLayoutEnum FromFFMpeg(this ulong ffmpegFormat)
     {
         return (ChannelLayoutEnum)ffmpegFormat;
     }

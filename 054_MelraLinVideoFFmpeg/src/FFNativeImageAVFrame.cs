@@ -14,7 +14,7 @@ public static class FFNativeImageAVFrame
     /// </summary>
     public static unsafe NativeImage Create(ImageMediaType mediaType, AVFrame* avFrame )
     {
-        var realCount = avFrame->data.GetPinnableReference().CountNotNull();
+        var realCount = NativeImageExtensions.CountNotNull(new Span<nint>(&avFrame->data, avFrame->data.Length));
         var size = CreateSize(avFrame);
         return realCount switch
         {
@@ -104,7 +104,7 @@ public static class FFNativeImageAVFrame
     /// </summary>
     public static unsafe void CopyFromAVFrame(AVFrame* sourceFrame, NativeImage destImage)
     {
-        var planes = sourceFrame->data.GetPinnableReference().CountNotNull();
+        var planes = NativeImageExtensions.CountNotNull(new Span<nint>(&sourceFrame->data, sourceFrame->data.Length));
         var maxPlane = (uint)Math.Min( planes , destImage.Length );
         for (var plane = 0u; plane < maxPlane; plane++)
         {

@@ -1,15 +1,11 @@
 using System.Collections.Concurrent;
 using System.Diagnostics.CodeAnalysis;
 using FFmpeg.AutoGen.Bindings.DllImport;
-using MelraLin.Core.Utils;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.Video.Core;
 using MelraLin.Video.Core.Extensions;
-using MelraLin.Video.Core.Figures;
 using MelraLin.Video.FFmpeg.Interop;
-using MelraLin.Win32.Exceptions;
 using MotionCatalyst.Logging;
-using TelnoRen.Model.Interfaces.Image;
 using Log = MotionCatalyst.Logging.Log;
 
 namespace MelraLin.Video.FFmpeg;
@@ -58,7 +54,7 @@ public static class FFNativeImageHelper
     public static NativeImage FromBuffer(NativeBuffer srcBuffer, ImageMediaType mediaType,
         NativeImageSize nativeImageSize, bool swapUv = false)
     {
-        ArgumentNullException.ThrowIfNull(srcBuffer);
+        ArgumentNullException.ThrowIfNull((object)srcBuffer);
         // Bgr24 bypasses plane splitting here too, with alignment forced to 1 because the given
         // size already fixes the layout.
         if (nativeImageSize.PixelFormat == ImagePixelFormatEnum.Bgr24)
@@ -244,7 +240,7 @@ public static class FFNativeImageHelper
 
             switch (pix_fmt)
             {
-                case AVPixelFormat.Rgb8:
+                case AVPixelFormat.AV_PIX_FMT_RGB8:
                     // Three bits of red, three of green and two of blue; for example index 255
                     // gives r=7*36=252, g=252, b=3*85=255.
                     r = (i >> 5) * 36;
@@ -252,25 +248,25 @@ public static class FFNativeImageHelper
                     b = (i & 3) * 85;
                     break;
 
-                case AVPixelFormat.Bgr8:
+                case AVPixelFormat.AV_PIX_FMT_BGR8:
                     b = (i >> 6) * 85;
                     g = ((i >> 3) & 7) * 36;
                     r = (i & 7) * 36;
                     break;
 
-                case AVPixelFormat.Rgb4_byte:
+                case AVPixelFormat.AV_PIX_FMT_RGB4_BYTE:
                     r = (i >> 3) * 255;
                     g = ((i >> 1) & 3) * 85;
                     b = (i & 1) * 255;
                     break;
 
-                case AVPixelFormat.Bgr4_byte:
+                case AVPixelFormat.AV_PIX_FMT_BGR4_BYTE:
                     b = (i >> 3) * 255;
                     g = ((i >> 1) & 3) * 85;
                     r = (i & 1) * 255;
                     break;
 
-                case AVPixelFormat.Gray8:
+                case AVPixelFormat.AV_PIX_FMT_GRAY8:
                     r = b = g = i;
                     break;
 

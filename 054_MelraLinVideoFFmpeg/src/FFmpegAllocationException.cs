@@ -1,6 +1,6 @@
 namespace MelraLin.Video.FFmpeg;
 
-using Utils.Extensions;
+using MelraLin.Utils.Extensions;
 
 public sealed class FFmpegAllocationException : Exception
 {

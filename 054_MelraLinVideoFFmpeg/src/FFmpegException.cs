@@ -1,7 +1,7 @@
 namespace MelraLin.Video.FFmpeg;
 
 using System.Runtime.InteropServices;
-using Utils.Extensions;
+using MelraLin.Utils.Extensions;
 using global::MotionCatalyst.Logging;
 using global::FFmpeg.AutoGen.Bindings.DllImport;
 

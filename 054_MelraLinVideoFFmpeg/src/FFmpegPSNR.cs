@@ -12,9 +12,10 @@ public struct FFmpegPSNR
     public FFmpegPSNR(IReadOnlyCollection<string> output)
     {
         // Parse the output to extract the PSNR and SSIM values
-        var psnrLine = output.FirstOrDefault(v => v.Contains("Parsed_psnr"));
-        // Only the first matching line is used for each filter.
-        var ssimLine = output.FirstOrDefault(v => v.Contains("Parsed_ssim"));
+        var psnrLine = output.FirstOrDefault(v => v.Contains("Parsed_psnr") && v.Contains("average:", StringComparison.OrdinalIgnoreCase));
+        // Only the first summary line is used for each filter; the filters' warnings (e.g. mismatched
+        // time bases) come before it and carry no score.
+        var ssimLine = output.FirstOrDefault(v => v.Contains("Parsed_ssim") && v.Contains("All:", StringComparison.OrdinalIgnoreCase));
         PSNR = double.NaN;
         SSIM = double.NaN;
 

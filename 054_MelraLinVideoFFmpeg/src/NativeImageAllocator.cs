@@ -7,7 +7,7 @@ using MelraLin.Video.Core;
 using MelraLin.Video.Core.Extensions;
 using MelraLin.Video.FFmpeg.Interop;
 using MelraLin.Video.Utilities;
-using MotionCatalyst.Logging;
+using global::MotionCatalyst.Logging;
 using TelnoRen.Utilities;
 using System;
 using System.Buffers;

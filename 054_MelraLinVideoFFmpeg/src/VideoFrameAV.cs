@@ -5,6 +5,7 @@ using FFmpeg.AutoGen.Bindings.DllImport;
 using MelraLin.Video.Core;
 using MelraLin.Video.Core.Extensions;
 using MelraLin.MotionCatalyst.DomainModel.Video;
+using MelraLin.Video.FFmpeg.Utils;
 using TelnoRen.Utilities.Ref;
 
 namespace MelraLin.Video.FFmpeg;
@@ -37,8 +38,8 @@ public sealed unsafe class VideoFrameAV : IVideoFrame, IDisposable
             throw new FFmpegException("av_frame_clone");
         }
 
-        ColorRange range = avFrame->color_range;
-        ColorSpace space = avFrame->colorspace;
+        ColorRange range = (ColorRange)avFrame->color_range;
+        ColorSpace space = (ColorSpace)avFrame->colorspace;
 
         var imagePixelFormat = FFmpegPixelFormatHelper.GetImagePixelFormat((AVPixelFormat) avFrame->format); 
         var size = new MelraLin.Utils.Types.Size(avFrame->width, avFrame->height);
@@ -103,6 +104,19 @@ public sealed unsafe class VideoFrameAV : IVideoFrame, IDisposable
     public ImageMediaType MediaType { get; }
 
     public ImageProcessingTransforms ProcessingTransforms { get; }
+
+    private bool _isDisposed;
+
+    /// <summary>
+    /// Releases this frame's reference to the image; the AVFrame is freed when the last reference
+    /// is released. Later calls do nothing.
+    /// </summary>
+    public void Dispose()
+    {
+        if (_isDisposed) return;
+        _isDisposed = true;
+        _image.Dispose();
+    }
 
     public static bool operator ==(VideoFrameAV left, VideoFrameAV right) => object.Equals(left, right);
 

@@ -27,6 +27,18 @@ public sealed class ImageMediaTypeCache
     public ImageMediaType CreateCached(ImageFormat imageFormat, Size size, bool isFlipped = false, Rational dar = default)
         => _memoized((imageFormat, isFlipped, size, dar));
 
+    /// <summary>
+    /// forceOddDimensions makes an even width or height one smaller, so both are odd; false keeps the size as given.
+    /// </summary>
+    public ImageMediaType CreateCached(ImageFormat imageFormat, Size size, bool forceOddDimensions, Rational pixelAspectRatio, bool isFlipped = false)
+    {
+        if (forceOddDimensions)
+        {
+            size = new Size(size.Width % 2 == 0 ? size.Width - 1 : size.Width, size.Height % 2 == 0 ? size.Height - 1 : size.Height);
+        }
+        return CreateCached(imageFormat, size, isFlipped, pixelAspectRatio);
+    }
+
     public ImageMediaType CreateCached(NativeImageSize nativeImageSize, 
         ColorRange colorRange, 
         ColorSpace colorSpace, 

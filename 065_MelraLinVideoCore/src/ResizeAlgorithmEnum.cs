@@ -8,5 +8,18 @@ public enum ResizeAlgorithmEnum
     Area,
     Neighbor,
     Lanczos3,
-    Lanczos4
+    Lanczos4,
+    /// <summary>
+    /// Spline interpolation; FFmpeg's scaler (054) runs it as Lanczos.
+    /// </summary>
+    Spline,
+    // Names the FFmpeg filters (054) use.
+    Bilinear = Linear,
+    Bicubic = Cubic,
+    Point = Neighbor,
+    NearestNeighbor = Neighbor,
+    AREA = Area,
+    Lanczos = Lanczos3,
+    LanczosHQ = Lanczos3,
+    LanczosUHQ = Lanczos4,
 }

@@ -9,4 +9,9 @@ public enum VideoDeinterlaceFieldOrderEnum
 	Tff,
 	Bff,
 	Auto,
+	// Names the FFmpeg filters (054) use.
+	TopFieldFirst = Tff,
+	BottomFieldFirst = Bff,
+	AutoDetect = Auto,
+	Unknown = None,
 }

@@ -10,4 +10,11 @@ public enum VideoDeinterlaceOutputModeEnum
 	KeepFramerate,
 	Frame,
 	Continuous,
+	/// <summary>
+	/// Leaves the frames as they are: no deinterlacing (054 adds no yadif filter for it).
+	/// </summary>
+	ExcludeDeinterlacedFrames,
+	// Names the FFmpeg filters (054) use.
+	OutputOneFramePerField = DoubleFramerate,
+	OutputOneFramePerFrame = KeepFramerate,
 }

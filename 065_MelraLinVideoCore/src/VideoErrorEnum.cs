@@ -44,5 +44,36 @@ namespace MelraLin.Video.Core
 		/// The capture worker could not open or start the source.
 		/// </summary>
 		TriggerError,
+		// Reasons the camera parts (024, 037, 043, 048, 051, 103) raise.
+		Other,
+		Error,
+		InternalError,
+		InvalidOperation,
+		ConfigurationError,
+		ConfigurationQueryError,
+		CameraApiPropertyError,
+		CameraNotFound,
+		CameraError,
+		ACCESS,
+		LostConnection,
+		BufferFull,
+		CouldNotCreateVideoInstance,
+		CouldNotStartCapture,
+		FailedStartAcquisition,
+		FailedStopAcquisition,
+		AcquisitionStopFailed,
+		VideoNotCompatible,
+		SpinnakerError,
+		InternalError_GetValueFailed,
+		InvalidOperation_DeviceNotOpen,
+		InvalidOperation_DeviceIsCapturingImages,
+		ACCESS_DENIED,
+		UnknownError = Unknown,
+		// Reasons the DirectShow part (108) raises.
+		// (explicit value: after the alias above it would otherwise repeat Unknown + 1)
+		MissingFilter = ACCESS_DENIED + 1,
+		UnsupportedSetting,
+		VideoInputInUse,
+		UnsupportedVideoFormat,
 	}
 }

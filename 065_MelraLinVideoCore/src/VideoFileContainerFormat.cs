@@ -9,5 +9,8 @@ public enum VideoFileContainerFormat
     Mp4,
     Mkv,
     Y4M,
-    Nut
+    Nut,
+    // Names the FFmpeg encoder (054) uses.
+    Matroska = Mkv,
+    Y4m = Y4M,
 }

@@ -35,9 +35,9 @@ namespace MelraLin.Video.DirectShow
         /// </summary>
         public static uint? GetFourCCFromGuid(Guid guid)
         {
-            // Guid.ToString gives lowercase hex, so under the ordinal comparison a GUID only
-            // matches an uppercase suffix.
-            if (!guid.ToString().EndsWith(DirectShowFourCCGuidSuffix, StringComparison.Ordinal))
+            // Guid.ToString gives lowercase hex and the suffix is written in uppercase, so the
+            // comparison ignores case.
+            if (!guid.ToString().EndsWith(DirectShowFourCCGuidSuffix, StringComparison.OrdinalIgnoreCase))
                 return null;
             // ToByteArray stores the first GUID field little-endian, so bytes 0..3 are the code's
             // low to high bytes.

@@ -55,7 +55,7 @@ namespace MelraLin.Video.DirectShow
 
         public override IHardwareSystemConnectivityService<VideoSourceTypeEnum, VideoSourceIdentifier, VideoSourceAddress> ConnectivityService => _connectivityService;
         public override IHardwareSystemInitializer Initializer => _initializer;
-        public override IHardwareSystemStreamerFactory<VideoSourceIdentifier, IVideoSourceStreamer> StreamerFactory => _streamerFactory;
+        public override MelraLin.Collect.Core.IHardwareSystemStreamerFactory<VideoSourceIdentifier, IVideoSourceStreamer> StreamerFactory => _streamerFactory;
 
         /// <summary>
         /// Repeated calls do nothing.

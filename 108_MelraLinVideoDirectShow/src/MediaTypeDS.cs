@@ -1,4 +1,5 @@
 using DirectShowLib;
+using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils.Types;
 using MelraLin.Video.Core;
 using MelraLin.Win32.InteropHelpers;
@@ -59,6 +60,64 @@ public sealed class MediaTypeDS : IDisposable
     private bool _disposed = false;
     private VideoInfoHeader? _videoInfoHeader;
     private VideoInfoHeader2? _videoInfoHeader2;
+
+    /// <summary>
+    /// Keeps its own copy of the media type (the caller frees its own), and reads the frame size,
+    /// orientation, aspect ratios, pixel format and colour information from the format block.
+    /// Throws ArgumentException when the pixel format is not one the app knows.
+    /// </summary>
+    public MediaTypeDS(AMMediaType amMediaType)
+    {
+        ArgumentNullException.ThrowIfNull(amMediaType, nameof(amMediaType));
+        this.AMMediaType = CloneAmMediaType(amMediaType);
+        this.DSPixelFormat = GetDSImagePixelFormatFromAmMediaType(this.AMMediaType);
+        var pixelFormat = this.DSPixelFormat.GetImagePixelFormatFromDSImagePixelFormatEnum(out var mustSwapUv);
+        if (pixelFormat == ImagePixelFormatEnum.Unknown)
+        {
+            DsUtils.FreeAMMediaType(this.AMMediaType);
+            GC.SuppressFinalize(this);
+            throw new ArgumentException($"Unknown pixel format {this.DSPixelFormat} (subtype {amMediaType.subType})", nameof(amMediaType));
+        }
+        this.MustSwapUv = mustSwapUv;
+
+        var bmiHeader = this.VideoInfoHeader2?.BmiHeader ?? this.VideoInfoHeader?.BmiHeader ?? default;
+        // Uncompressed RGB with a positive height is stored bottom-up; other formats are top-down.
+        this.IsFlipped = bmiHeader.Height > 0 && (bmiHeader.Compression == 0 || bmiHeader.Compression == 3);
+        this.Size = new Size(bmiHeader.Width, Math.Abs(bmiHeader.Height));
+
+        // VIDEOINFOHEADER2 carries the picture aspect ratio; without it pixels are square.
+        var header2 = this.VideoInfoHeader2;
+        var pixelAspect = header2 is { PictAspectRatioX: > 0, PictAspectRatioY: > 0 } && this.Size.Width > 0 && this.Size.Height > 0
+            ? new Rational((long)header2.PictAspectRatioX * this.Size.Height, (long)header2.PictAspectRatioY * this.Size.Width)
+            : default;
+
+        ColorRange? colorRange = null;
+        ColorSpace? colorSpace = null;
+        if (header2 is not null && (header2.ControlFlags & AMCONTROL_COLORINFO_PRESENT) != 0)
+        {
+            // The DXVA extended format sits in the control flags at the DXVA field positions.
+            var nominalRange = (DXVA_NominalRange)((header2.ControlFlags & DXVAColorMask(3, (int)DXVA_NominalRange.DXVA_NominalRangeShift)) >> (int)DXVA_NominalRange.DXVA_NominalRangeShift);
+            colorRange = nominalRange switch
+            {
+                DXVA_NominalRange.DXVA_NominalRange_0_255 => ColorRange.FullRange,
+                DXVA_NominalRange.DXVA_NominalRange_16_235 => ColorRange.Limited,
+                _ => null
+            };
+            var primaries = (DXVA_VideoPrimaries)((header2.ControlFlags & DXVAColorMask(5, (int)DXVA_VideoPrimaries.DXVA_VideoPrimariesShift)) >> (int)DXVA_VideoPrimaries.DXVA_VideoPrimariesShift);
+            colorSpace = primaries switch
+            {
+                DXVA_VideoPrimaries.DXVA_VideoPrimaries_BT709 => ColorSpace.BT_709,
+                DXVA_VideoPrimaries.DXVA_VideoPrimaries_BT470_2_SysM or DXVA_VideoPrimaries.DXVA_VideoPrimaries_BT470_2_SysBG
+                    or DXVA_VideoPrimaries.DXVA_VideoPrimaries_SMPTE170M => ColorSpace.BT_601,
+                _ => null
+            };
+        }
+
+        this.ImageFormat = new ImageFormat(pixelFormat, colorRange, colorSpace, this.Size);
+        this.ImageMediaType = new ImageMediaType(this.ImageFormat, this.Size, this.IsFlipped, pixelAspect);
+        this.StorageAR = this.ImageMediaType.StorageAR;
+        this.DisplayAR = this.ImageMediaType.DisplayAR;
+    }
 
     ~MediaTypeDS() => Dispose(false);
 

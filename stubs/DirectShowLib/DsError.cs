@@ -15,5 +15,14 @@ namespace DirectShowLib
                 Marshal.ThrowExceptionForHR(hr);
             }
         }
+
+        /// <summary>
+        /// The text DirectShow has for an HRESULT, or null when it has none. The DirectShow error table
+        /// (quartz.dll) is not here, so there is never a text.
+        /// </summary>
+        public static string GetErrorText(int hr)
+        {
+            return null;
+        }
     }
 }

@@ -1,16 +1,61 @@
 // Stand-in for DirectShowLib (COM interop for DirectShow): the filter-graph interfaces the code passes
-// around. There is no DirectShow here, so no object implements them.
+// around and the members it calls on them. There is no DirectShow here, so no object implements them.
+using System;
+
 namespace DirectShowLib
 {
+    public interface IPersist
+    {
+        /// <summary>Reads the class id of the object; returns an HRESULT.</summary>
+        int GetClassID(out Guid pClassID);
+    }
+
     public interface IBaseFilter
+    {
+        int EnumPins(out IEnumPins ppEnum);
+
+        int QueryFilterInfo(out FilterInfo pInfo);
+
+        int QueryVendorInfo(out string pVendorInfo);
+    }
+
+    public interface IFilterGraph
     {
     }
 
-    public interface IGraphBuilder
+    public interface IGraphBuilder : IFilterGraph
     {
+        int AddFilter(IBaseFilter pFilter, string pName);
+
+        int RemoveFilter(IBaseFilter pFilter);
+
+        int EnumFilters(out IEnumFilters ppEnum);
+
+        int ConnectDirect(IPin ppinOut, IPin ppinIn, AMMediaType pmt);
+
+        int Disconnect(IPin ppin);
+
+        int Connect(IPin ppinOut, IPin ppinIn);
     }
 
     public interface ICaptureGraphBuilder2
     {
+        /// <summary>
+        /// Connects an output pin of the source (of the pin category and media type, when given) to the
+        /// renderer, through the compressor when given; returns an HRESULT.
+        /// </summary>
+        int RenderStream(Guid? pCategory, Guid? pType, object pSource, IBaseFilter pfCompressor, IBaseFilter pfRenderer);
+    }
+
+    public interface IEnumFilters
+    {
+        int Next(int cFilters, IBaseFilter[] ppFilter, IntPtr pcFetched);
+    }
+
+    /// <summary>FILTER_INFO: the filter's name and the graph it is in.</summary>
+    public struct FilterInfo
+    {
+        public string achName;
+        public IFilterGraph pGraph;
     }
 }

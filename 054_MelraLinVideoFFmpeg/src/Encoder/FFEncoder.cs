@@ -1,7 +1,6 @@
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using FFmpeg.AutoGen.Bindings.DllImport;
-using MelraLin.MotionCatalyst.DomainModel.Media;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils.Types.Extensions;
 using MelraLin.Video.Core;

@@ -1,5 +1,4 @@
 using FFmpeg.AutoGen.Bindings.DllImport;
-using MelraLin.MotionCatalyst.DomainModel.Media;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils.Types.Extensions;
 using MelraLin.Video.Core;

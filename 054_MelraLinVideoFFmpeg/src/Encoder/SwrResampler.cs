@@ -88,4 +88,41 @@ internal sealed unsafe class SwrResampler : IDisposable
     {
         Dispose(false);
     }
+
+    /// <summary>
+    /// Converts one frame to the destination format, rate and channel layout (the resampler may hold
+    /// back samples for the next call). The pts moves from srcTimeBase to 1/destination sample rate.
+    /// </summary>
+    public AVFrameWrapper Resample(AVFrame* srcFrame, AVRational srcTimeBase)
+    {
+        if (srcFrame == null)
+        {
+            throw new ArgumentNullException(nameof(srcFrame));
+        }
+
+        var resampled = new AVFrameWrapper();
+        try
+        {
+            var dstFrame = resampled.AVFrame;
+            dstFrame->sample_rate = _dstMediaType.SampleRate;
+            dstFrame->format = (int)_dstMediaType.AudioFormat.GetFFmpegFormat();
+            fixed (AVChannelLayout* outChl = &_outChannelLayout)
+            {
+                FFMpegHelper.ThrowExceptionForErr(ffmpeg.av_channel_layout_copy(&dstFrame->ch_layout, outChl), "av_channel_layout_copy");
+            }
+
+            // With no buffers in the output frame, swr_convert_frame allocates them for the converted samples.
+            FFMpegHelper.ThrowExceptionForErr(ffmpeg.swr_convert_frame(_swrCtx, dstFrame, srcFrame), "swr_convert_frame");
+
+            dstFrame->pts = srcFrame->pts == ffmpeg.AV_NOPTS_VALUE
+                ? ffmpeg.AV_NOPTS_VALUE
+                : ffmpeg.av_rescale_q(srcFrame->pts, srcTimeBase, new AVRational { num = 1, den = _dstMediaType.SampleRate });
+            return resampled;
+        }
+        catch
+        {
+            resampled.Dispose();
+            throw;
+        }
+    }
 }

@@ -22,7 +22,7 @@ internal sealed class SwrResamplerFifoBuffer : IDisposable
         ArgumentOutOfRangeException.ThrowIfNegativeOrZero(outputFrameSize);
 
         _resampler = new SwrResampler(srcMediaType, dstMediaType);
-        _audioFifo = new AudioFifo(srcMediaType, outputFrameSize);
+        _audioFifo = new AudioFifo(dstMediaType, outputFrameSize);
     }
 
     public void Dispose()
@@ -43,7 +43,7 @@ internal sealed class SwrResamplerFifoBuffer : IDisposable
         }
     }
 
-    public unsafe void Resample(global::FFmpeg.AutoGen.Bindings.DllImport.AVFrame* srcFrame, global::FFmpeg.AutoGen.Bindings.DllImport.AVRational? srcTimeBase, global::FFmpeg.AutoGen.Bindings.DllImport.AVRational dstTimeBase, Action<AVFrameWrapper> callback)
+    public unsafe void Resample(AVFrame* srcFrame, AVRational? srcTimeBase, AVRational dstTimeBase, Action<AVFrameWrapper> callback)
     {
         if (srcFrame is not null)
         {

@@ -87,7 +87,7 @@ public sealed class FFFilterVideo : IDisposable
             // AV_PIX_FMT_NONE ends the list for the -1 terminator passed to av_opt_set_int_list
             // below. Distinct drops repeats when several destination formats map to the same
             // native format.
-            var outPixFmts = dstFormats.Select(f => (int)FFmpegPixelFormatHelper.GetFFmpegFormat(f.PixelFormat)).Append((int)AVPixelFormat.AV_PIX_FMT_NONE).Distinct().ToArray();
+            var outPixFmts = Enumerable.Append(dstFormats.Select(f => (int)FFmpegPixelFormatHelper.GetFFmpegFormat(f.PixelFormat)), (int)AVPixelFormat.AV_PIX_FMT_NONE).Distinct().ToArray();
 
             ret = FF.avfilter_graph_create_filter(ref _bufferSinkCtx, buffersink, "out", null, null, _graphContext);
             FFMpegHelper.ThrowExceptionForErr(ret, nameof(FF.avfilter_graph_create_filter));

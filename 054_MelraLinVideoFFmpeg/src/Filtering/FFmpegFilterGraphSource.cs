@@ -83,7 +83,7 @@ public sealed unsafe class FFmpegFilterGraphSource : IDisposable
 
             // The trailing -1 ends the list for av_opt_set_int_list, and Distinct removes repeated
             // formats, e.g. {A, A, B} becomes {A, B, -1}.
-            int[] pixFmts = dstFormats.Select(f => (int)f.GetFFmpegFormat()).Append(-1).Distinct().ToArray();
+            int[] pixFmts = Enumerable.Append(dstFormats.Select(f => (int)f.GetFFmpegFormat()), -1).Distinct().ToArray();
             ret = avfilter_graph_create_filter(
                 ref _filterSinkCtx,
                 filterSink,
@@ -185,8 +185,8 @@ public sealed unsafe class FFmpegFilterGraphSource : IDisposable
         // graph.
         _outputLink = (AVFilterLink*)_filterSinkCtx->inputs[0];
 
-        ColorRange colorRange = _outputLink->color_range;
-        ColorSpace colorSpace = _outputLink->colorspace;
+        ColorRange colorRange = (ColorRange)_outputLink->color_range;
+        ColorSpace colorSpace = (ColorSpace)_outputLink->colorspace;
         ImagePixelFormatEnum outPixelFormat = ((AVPixelFormat)_outputLink->format).GetImagePixelFormat();
         Size outSize = new(_outputLink->w, _outputLink->h);
 

@@ -41,10 +41,10 @@ public static partial class libavutil {
     /// Each lookup is computed once per distinct argument and cached for later calls from any
     /// thread.
     /// </summary>
-    public static readonly Func<AVPixelFormat, AVPixFmtDescriptor> GetPixelFormatDescMemoized = FuncExtensions.ThreadsafeMemoize(av_pix_fmt_desc_get);
-    public static readonly Func<AVPixelFormat, int> GetPixelFormatPlanesMemoized = FuncExtensions.ThreadsafeMemoize(ffmpeg.av_pix_fmt_count_planes);
-    public static readonly Func<(AVPixelFormat, int, int), int> ImageGetLineSizeMemoized = FuncExtensions.ThreadsafeMemoize(av_image_get_linesize);
-    public static readonly Func<(AVPixelFormat, int, int, int), int> ImageGetBufferSizeMemoized = FuncExtensions.ThreadsafeMemoize(av_image_get_buffer_size);
+    public static readonly Func<AVPixelFormat, AVPixFmtDescriptor> GetPixelFormatDescMemoized = FuncExtensions.ThreadsafeMemoize<AVPixelFormat, AVPixFmtDescriptor>(av_pix_fmt_desc_get);
+    public static readonly Func<AVPixelFormat, int> GetPixelFormatPlanesMemoized = FuncExtensions.ThreadsafeMemoize<AVPixelFormat, int>(ffmpeg.av_pix_fmt_count_planes);
+    public static readonly Func<(AVPixelFormat, int, int), int> ImageGetLineSizeMemoized = FuncExtensions.ThreadsafeMemoize<(AVPixelFormat, int, int), int>(av_image_get_linesize);
+    public static readonly Func<(AVPixelFormat, int, int, int), int> ImageGetBufferSizeMemoized = FuncExtensions.ThreadsafeMemoize<(AVPixelFormat, int, int, int), int>(av_image_get_buffer_size);
 
     public static string License => ffmpeg.avutil_license();
 
@@ -126,6 +126,11 @@ public static partial class libavutil {
     }
 
     private static int av_image_get_buffer_size((AVPixelFormat pix_fmt, int width, int height, int align) v) => ffmpeg.av_image_get_buffer_size(v.pix_fmt, v.width, v.height, v.align);
+
+    /// <summary>
+    /// FFmpeg's FFMAX macro: the larger of two values.
+    /// </summary>
+    public static int FFMAX(int a, int b) => a > b ? a : b;
 
     private static int av_image_get_linesize((AVPixelFormat format, int width, int plane) v) => ffmpeg.av_image_get_linesize(v.format, v.width, v.plane);
 

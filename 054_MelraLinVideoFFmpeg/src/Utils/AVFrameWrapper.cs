@@ -8,6 +8,7 @@ using MelraLin.Video.Core.Extensions;
 using MelraLin.Video.FFmpeg.Interop;
 using TelnoRen.Utilities.Ref;
 using ffmpeg = FFmpeg.AutoGen.Bindings.DllImport.ffmpeg;
+using Lock = System.Threading.Lock;
 
 namespace MelraLin.Video.FFmpeg.Utils;
 
@@ -274,7 +275,7 @@ public sealed unsafe partial class AVFrameWrapper : IDisposable
 		}
 	}
 
-	private unsafe global::FFmpeg.AutoGen.Bindings.DllImport.AVFrame* _avFrame;
+	private unsafe AVFrame* _avFrame;
 	private readonly GCHandle? _sampleBufferHandle;
 	private readonly Ref<IVideoFrame>? _srcFrame;
 	private readonly av_buffer_create_free _freeBuffer;
@@ -282,7 +283,7 @@ public sealed unsafe partial class AVFrameWrapper : IDisposable
 	private GCHandle _freeBufferHandle;
 
 	// foreign buffer ref tracking
-	private unsafe readonly global::FFmpeg.AutoGen.Bindings.DllImport.AVBufferRef*[] _refs = new global::FFmpeg.AutoGen.Bindings.DllImport.AVBufferRef*[4];
+	private unsafe readonly AVBufferRef*[] _refs = new AVBufferRef*[4];
 	private readonly List<nint> _externalRefs = [];
 
 	private volatile bool _isDisposed;

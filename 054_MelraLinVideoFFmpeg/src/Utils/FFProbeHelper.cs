@@ -202,7 +202,7 @@ namespace MelraLin.Video.FFmpeg.Utils
 #pragma warning restore CS0618 // Type or member is obsolete
 
                     FrameRate = ConvertToRational(stream.r_frame_rate),
-                    HasBFrames = stream.has_b_frames == 1,
+                    HasBFrames = stream.has_b_frames > 0,
                     Height = stream.height,
                     Index = stream.index,
                     Level = stream.level,

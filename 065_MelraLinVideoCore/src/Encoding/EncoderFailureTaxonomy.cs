@@ -23,6 +23,7 @@ public enum EncoderFailureReason
 	/// Failure raised when frame dimensions fall under the encoder's minimum.
 	/// </summary>
 	FrameBelowMinimum,
+	FrameSizeBelowEncoderMinimum = FrameBelowMinimum,
 }
 
 /// <summary>

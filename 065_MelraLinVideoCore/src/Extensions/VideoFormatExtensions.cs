@@ -27,8 +27,11 @@ public static class VideoFormatExtensions
             }
             {
                 // Name-based test: any format whose upper-cased name contains RGB or BGR, such as
-                // BGRA32 or Bayer8_RGGB, is treated as RGB.
-                var tmp = pixelFormat.ToString().ToUpperInvariant();
+                // BGRA32 or Bayer8_RGGB, is treated as RGB. The name is that of the member declared
+                // first with this value, not of a later alias that other parts name it by.
+                var tmp = typeof(ImagePixelFormatEnum).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)
+                    .FirstOrDefault(f => (ImagePixelFormatEnum)f.GetValue(null) == pixelFormat)?.Name.ToUpperInvariant()
+                    ?? pixelFormat.ToString().ToUpperInvariant();
                 return tmp.Contains("RGB") || tmp.Contains("BGR");
             }
         };

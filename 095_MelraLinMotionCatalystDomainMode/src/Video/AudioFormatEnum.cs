@@ -21,5 +21,17 @@ namespace MelraLin.MotionCatalyst.DomainModel.Video
         Signed32P, // Signed 32 bits, planar
         FloatP, //Float, planar        
         DoubleP, //Double, planar        
+
+        // Other names the video code uses for the same values (FFmpeg's sample format names).
+        U8 = Unsigned8,
+        S16 = Signed16,
+        S32 = Signed32,
+        Flt = Float,
+        Dbl = Double,
+        U8p = Unsigned8P,
+        S16p = Signed16P,
+        S32p = Signed32P,
+        Fltp = FloatP,
+        Dblp = DoubleP,
     }
 }

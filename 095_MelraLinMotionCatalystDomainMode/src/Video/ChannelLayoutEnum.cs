@@ -76,5 +76,8 @@ namespace MelraLin.MotionCatalyst.DomainModel.Video
         /// Uses only the STEREO bits 29 and 30, with no overlap with the front channels.
         /// </summary>
         AV_CH_LAYOUT_STEREO_DOWNMIX = AV_CH_STEREO_LEFT | AV_CH_STEREO_RIGHT,
+
+        // Other names the video code uses for the same values.
+        Stereo1 = AV_CH_LAYOUT_STEREO, // one stereo pair (front left and right)
     }
 }

@@ -22,5 +22,7 @@ namespace MelraLin.MotionCatalyst.DomainModel.Video
         LimitedRange = Reduced,
         Partial = Reduced,
         FullRange = Full,
+        PC = Full, // computer (full) range
+        Auto = UNSPECIFIED, // left for the encoder to choose
     }
 }

@@ -29,7 +29,10 @@ namespace MelraLin.MotionCatalyst.DomainModel.Video
         Yuv = UNSPECIFIED, // YUV with an unknown matrix
         BT_709 = BT709,
         Yuv709 = BT709,
+        ITU709 = BT709,
+        Bt709 = BT709,
         BT_601 = SMPTE170M,
         Yuv601 = SMPTE170M,
+        Bt601 = SMPTE170M,
     }
 }

@@ -1,11 +1,12 @@
 namespace MelraLin.Video.DirectShow.Clock;
 
 using DirectShowLib;
+using Lock = System.Threading.Lock;
 using MelraLin.Utils;
 using MelraLin.Utils.Types.Extensions;
 using MelraLin.Win32;
 using MelraLin.Win32.Time;
-using MotionCatalyst.Logging;
+using global::MotionCatalyst.Logging;
 using System.Reactive.Disposables;
 using TelnoRen.Utilities.Time;
 
@@ -16,7 +17,7 @@ using TelnoRen.Utilities.Time;
 /// Wraps a COM reference clock from the native system clock module and lets several callers each
 /// hold a timer resolution request; the finest request among the live ones is applied to the clock.
 /// </summary>
-public sealed class PrecisionClockSystemClock : IPrecisionClock, IDirectshowClock
+public sealed class PrecisionClockSystemClock : IPrecisionClock, IDirectshowClock, IPrecisionClockCapabilities
 {
     private IReferenceClock? _clockInterface;
     private bool _isDisposed = false;

@@ -8,6 +8,8 @@ using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils;
 using MelraLin.Video.DirectShow.Filters;
 using MotionCatalyst.Logging;
+using IVideoErrorType = MelraLin.Video.Core.IVideoErrorType;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 
 namespace MelraLin.Video.DirectShow.Misc;
 

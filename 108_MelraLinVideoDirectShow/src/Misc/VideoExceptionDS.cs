@@ -5,6 +5,8 @@ using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils.Extensions;
 using MelraLin.Video.Core;
 using DirectShowLib;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
+using IVideoErrorType = MelraLin.Video.Core.IVideoErrorType;
 
 namespace MelraLin.Video.DirectShow.Misc;
 

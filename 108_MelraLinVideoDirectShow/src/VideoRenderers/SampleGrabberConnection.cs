@@ -3,6 +3,7 @@ using DirectShowLib;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Video.Core;
 using MotionCatalyst.Logging;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 
 namespace MelraLin.Video.DirectShow.VideoRenderers;
 

@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using MelraLin.Video.Common.Buffering;
 using MelraLin.Video.Core;
-using MelraLin.Video.DirectShow.Interfaces;
 using MotionCatalyst.Logging;
 using TelnoRen.Utilities.Ref;
 
@@ -53,7 +52,7 @@ public sealed class SampleGrabberFrameDelivery
     {
         try
         {
-            _pool.FrameReceived(frame);
+            _pool.FrameReceived(frame, canDelayCopy: false);
         }
         catch (VideoBufferPoolClosedException)
         {

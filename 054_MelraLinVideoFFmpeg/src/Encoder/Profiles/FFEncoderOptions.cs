@@ -4,6 +4,8 @@ using MelraLin.Video.Core;
 using MelraLin.Video.Core.Encoding;
 using MelraLin.Video.FFmpeg.Utils;
 using MelraLin.MotionCatalyst.DomainModel.Video;
+using AudioFormat = MelraLin.MotionCatalyst.DomainModel.Video.AudioFormat;
+using ChannelLayoutEnum = MelraLin.MotionCatalyst.DomainModel.Video.ChannelLayoutEnum;
 
 namespace MelraLin.Video.FFmpeg.Encoder.Profiles
 {
