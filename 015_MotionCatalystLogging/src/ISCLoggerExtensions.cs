@@ -469,4 +469,37 @@ public static class ISCLoggerExtensions
         // Note that we wrap the logger around the interface, not the implementation
         return new PrefixedWrappingLogger(logger, prefix);
     }
+
+    /// <summary>
+    /// Logs only the calling member's name at Trace level (a plain "entered here" mark).
+    /// </summary>
+    public static void Trace(this ISCLogger logger,
+        [CallerLineNumber] int callerLineNumber = 0,
+        [CallerMemberName] string? methodName = null,
+        [CallerFilePath] string? callerFilePath = null)
+    {
+        logger.Trace(methodName ?? string.Empty, callerLineNumber, methodName, callerFilePath);
+    }
+
+    /// <summary>
+    /// Logs only the calling member's name at Debug level.
+    /// </summary>
+    public static void Debug(this ISCLogger logger,
+        [CallerLineNumber] int callerLineNumber = 0,
+        [CallerMemberName] string? methodName = null,
+        [CallerFilePath] string? callerFilePath = null)
+    {
+        logger.Debug(methodName ?? string.Empty, callerLineNumber, methodName, callerFilePath);
+    }
+
+    /// <summary>
+    /// Logs only the calling member's name at Info level.
+    /// </summary>
+    public static void Info(this ISCLogger logger,
+        [CallerLineNumber] int callerLineNumber = 0,
+        [CallerMemberName] string? methodName = null,
+        [CallerFilePath] string? callerFilePath = null)
+    {
+        logger.Info(methodName ?? string.Empty, callerLineNumber, methodName, callerFilePath);
+    }
 }

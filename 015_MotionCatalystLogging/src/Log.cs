@@ -28,6 +28,7 @@ public static class Log
     private static volatile ISCLogger? _interaction;
     private static volatile ISCLogger? _utilities;
     private static volatile ISCLogger? _ffmpeg;
+    private static volatile ISCLogger? _halcon;
 
     public static bool IsInitialized { get; private set; } = false;
 
@@ -109,6 +110,11 @@ public static class Log
         get { return _ffmpeg ??= CreateLogger("FFmpeg"); }
     }
 
+    public static ISCLogger Halcon
+    {
+        get { return _halcon ??= CreateLogger("Halcon"); }
+    }
+
     public static void Init(ISCLoggerFactory logService, bool force = false)
     {
         lock (_initLock)
@@ -136,6 +142,7 @@ public static class Log
             Interlocked.Exchange(ref _vm, null);
             Interlocked.Exchange(ref _video, null);
             Interlocked.Exchange(ref _ffmpeg, null);
+            Interlocked.Exchange(ref _halcon, null);
             // The flag is set last, so a caller that sees it set also sees the factory assigned
             // above.
             IsInitialized = true;

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using MelraLin.Collect.Core.Sync;
 using MelraLin.Collect.Core.Video;
-using MelraLin.MotionCatalyst.DomainModel.Extensions;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Types;
 using MelraLin.Video.Common;
@@ -15,11 +14,14 @@ using MvCamCtrl.NET;
 using TelnoRen.Utilities.Ref;
 using TelnoRen.Utilities.Time;
 using static MelraLin.Video.MVS.SDK.CustomSDK;
+using NativeImageSize = MelraLin.Video.Core.NativeImageSize;
+using IVideoFrame = MelraLin.Video.Core.IVideoFrame;
+using InterlaceOptions = MelraLin.Video.Core.InterlaceOptions;
 
 namespace MelraLin.Video.MVS;
 
 
-public sealed partial class AcquisitionScope : ICameraAcquisitionScope
+public sealed partial class AcquisitionScope : ICameraAcquisitionScope, IDisposable
 {
     readonly MyCamera.MV_CC_DEVICE_INFO _deviceInfo;
     readonly MyCamera _camera;
@@ -108,7 +110,7 @@ public sealed partial class AcquisitionScope : ICameraAcquisitionScope
         SetEthernetParameters(openScope);
         // The clock and timestamp strategy are created only after every camera node has been
         // written. BeforeStartCapture must run before the acquisition thread calls StartGrabbing.
-        _clock = clockFactory.CreateClock().Own();
+        _clock = clockFactory.CreateClock(true).Own();
         _timestampStrategy = new TimestampStrategy(_clock.Share(), _camera, openScope);
         _timestampStrategy.BeforeStartCapture();
         // With no usable frame rate there is no expected frame interval. Every counter skip is
@@ -565,7 +567,7 @@ public sealed partial class AcquisitionScope : ICameraAcquisitionScope
             // does not wrap.
             var cameraTimestamp = ((ulong)frame.stFrameInfo.nDevTimeStampHigh << 32) | frame.stFrameInfo.nDevTimeStampLow;
 
-            var frameTime = _timestampStrategy.GetFrameTime(cameraTimestamp);
+            var frameTime = _timestampStrategy.GetFrameTime(cameraTimestamp, default);
 
             // Frames the camera timestamps say are missing since the previous frame.
             var missingFrames = _timestampGapEstimator?.Observe(_timestampStrategy.ParseCameraTime(cameraTimestamp));
@@ -612,7 +614,7 @@ public sealed partial class AcquisitionScope : ICameraAcquisitionScope
                 frameTime,
                 frameTime,
                 _videoSource.ImageSettingsTransforms,
-                InterlaceOptions.None);
+                default(InterlaceOptions));
 
             // Auto-tracked since frame handed over — VideoFrame.Dispose all the way down.
             _videoBufferPoolRef.Value.FrameReceived(frame2.Own<IVideoFrame>(), true);

@@ -5,7 +5,6 @@ using MelraLin.MotionCatalyst.DomainModel.Collect;
 using MelraLin.Utils.Rx;
 using MelraLin.Win32.SystemEnvironment;
 using MotionCatalyst.Settings.Program;
-using MotionCatalyst.Settings.Serialization;
 using TelnoRen.Utilities.Time;
 
 namespace MelraLin.Video.MVS;
@@ -71,7 +70,7 @@ public sealed class HwSystem : HardwareSystemVideoBase
     /// <summary>
     /// Gets the streamer factory for the MVS system.
     /// </summary>
-    public override IHardwareSystemStreamerFactory<VideoSourceIdentifier, IVideoSourceStreamer> StreamerFactory => _streamerFactory;
+    public override MelraLin.Collect.Core.IHardwareSystemStreamerFactory<VideoSourceIdentifier, IVideoSourceStreamer> StreamerFactory => _streamerFactory;
 
     /// <summary>
     /// Releases resources held by the MVS hardware system.

@@ -17,7 +17,7 @@ using Vanara.PInvoke;
 
 namespace MelraLin.Video.MVS;
 
-public sealed class OpenScope : ICameraOpenScope
+public sealed class OpenScope : ICameraOpenScope, IDisposable
 {
     private readonly MyCamera _camera;
 

@@ -17,6 +17,7 @@ using MotionCatalyst.Logging;
 using MvCamCtrl.NET;
 using TelnoRen.Utilities.Ref;
 using TelnoRen.Utilities.Time;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 
 namespace MelraLin.Video.MVS
 {
@@ -48,7 +49,7 @@ namespace MelraLin.Video.MVS
             Connectivity connectivityService,
             ISchedulers schedulers,
             IObservable<bool> isUsingQuickBufferingObs)
-        : base(id, initializer, clockFactory, timerFactory, isSourceInitiatedStop: true)
+        : base(id, initializer, clockFactory, timerFactory, closeCameraOnDisconnect: true)
         {
             _id = id;
             _stDevInfo = stDevInfo;

@@ -4,6 +4,7 @@ using MelraLin.Video.Core;
 using System;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 
 namespace MelraLin.Video.MVS;
 

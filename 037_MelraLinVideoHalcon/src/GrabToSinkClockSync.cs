@@ -31,6 +31,21 @@ internal sealed class GrabToSinkClockSync : IDisposable, IClockSyncQualityProvid
     public IObservable<bool?> ClockSyncStatusChanged => _clockSyncStatusSubject.AsObservable();
 
     /// <summary>
+    /// Synchronizes the application clock with the wall clock that HALCON stamps its images with,
+    /// once, adaptively; the quality of that synchronization is reported.
+    /// </summary>
+    public GrabToSinkClockSync(IPrecisionClock clock)
+    {
+        ArgumentNullException.ThrowIfNull(clock);
+        _precisionDateTime = new PrecisionDateTime();
+        // Clock A is the application clock, clock B the wall clock of the image times, so Diff
+        // maps an image time onto the application clock.
+        _clockSynchronizer = new PrecisionClockSynchronizer(clock.GetTimeSpan, () => TimeSpan.FromTicks(_precisionDateTime.Now.Ticks));
+        SyncQuality = _clockSynchronizer.SynchronizeAdaptive();
+        _clockSyncStatusSubject = new BehaviorSubject<bool?>(ClockSyncTargetAchieved);
+    }
+
+    /// <summary>
     /// Repeated calls do nothing; the flag is set even if one of the disposals throws.
     /// </summary>
     public void Dispose()

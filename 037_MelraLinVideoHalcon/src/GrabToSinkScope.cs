@@ -1,5 +1,4 @@
 using MelraLin.Collect.Core.Video;
-using MelraLin.MotionCatalyst.DomainModel.Media;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Video.Common;
 using MelraLin.Video.Common.Buffering;
@@ -13,6 +12,7 @@ using MelraLin.Collect.Core;
 using MelraLin.Utils;
 using TelnoRen.Utilities.Ref;
 using TelnoRen.Utilities.Time;
+using IVideoFrame = MelraLin.Video.Core.IVideoFrame;
 
 namespace MelraLin.Video.Halcon;
 
@@ -49,7 +49,7 @@ public sealed partial class GrabToSinkScope : IDisposable, ICameraAcquisitionSco
         using (var outBuffer = new NativeBufferDummy(obj.BufPtr, (uint)obj.BufSize))
         {
             var frame = new VideoFrame(
-                Ref.Own(FFNativeImageHelper.FromBuffer(outBuffer, imageMediaType)),
+                Ref.Own(FFNativeImageHelper.FromBuffer(outBuffer, imageMediaType, swapUv: false)),
                 syncRes.Value,
                 TimeSpan.Zero,
                 _videoSource.ImageSettingsTransforms);

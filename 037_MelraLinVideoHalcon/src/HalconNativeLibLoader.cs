@@ -2,7 +2,6 @@ using System.IO;
 using System.Reactive.Disposables;
 using MelraLin.Utils.Rx;
 using MelraLin.Utils.Types.Extensions;
-using MelraLin.Win32.NativeLibLoader;
 using MotionCatalyst.Logging;
 
 namespace MelraLin.Video.Halcon;
@@ -34,8 +33,9 @@ public static class HalconNativeLibLoader
     /// </summary>
     public static bool Initialize()
     {
-        // A second call throws, so a failed load cannot be retried in the same process.
-        if (_initialized) throw new InvalidOperationException("Already Initialized");
+        // The outcome of the first call is kept: later calls return it without loading again, so a
+        // failed load is not retried in the same process.
+        if (_initialized) return !_failed;
         _initialized = true;
 
         try
@@ -65,7 +65,7 @@ public static class HalconNativeLibLoader
             _error.Value = "HALCONROOT environment variable not set, cannot load HALCON";
             return;
         }
-        Log.Halcon.Info("Found HALCONROOT=\"{HALCON_ROOT}\"", halconDir);
+        Log.Halcon.Info($"Found HALCONROOT=\"{halconDir}\"");
 
         //HALCON_VERSION
         {
@@ -75,12 +75,12 @@ public static class HalconNativeLibLoader
                 _error.Value = "HALCON_VERSION environment variable not set, cannot load HALCON";
                 return;
             }
-            Log.Halcon.Info("Found HALCON_VERSION=\"{HALCON_VERSION}\"", version);
+            Log.Halcon.Info($"Found HALCON_VERSION=\"{version}\"");
 
             // A mismatch in the environment variable is only logged; the binary check below is
             // what sets Warning.
             if (version != SupportedFileVersion)
-                Log.Halcon.Warn("Found outdated or newer HALCON version {HALCON_VERSION}, recommended version {SUPPORTED_VERSION}", version, SupportedFileVersion);
+                Log.Halcon.Warn($"Found outdated or newer HALCON version {version}, recommended version {SupportedFileVersion}");
         }
 
         //HALCON_DOTNET_BINARIES
@@ -142,7 +142,7 @@ public static class HalconNativeLibLoader
             }    
 
             if (_error.Value.Length > 0)
-                Log.Halcon.Error("Encountered initialization errors loading HALCON: {Error}", _error.Value);
+                Log.Halcon.Error($"Encountered initialization errors loading HALCON: {_error.Value}");
 
 
             if (string.IsNullOrEmpty(_error.Value))
@@ -156,7 +156,7 @@ public static class HalconNativeLibLoader
         catch (Exception ex)
         {
             _error.Value = ex.ToString();
-            Log.Halcon.Error(ex, "Error loading halcon library, message {Message}", ex.Message);
+            Log.Halcon.Error(ex, $"Error loading halcon library, message {ex.Message}");
 
             // Two known load failures get readable text. Anything else is rethrown, and Initialize
             // stores its ToString in Error.

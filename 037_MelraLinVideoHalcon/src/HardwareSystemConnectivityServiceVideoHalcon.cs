@@ -71,7 +71,7 @@ public sealed class HardwareSystemConnectivityServiceVideoHalcon : IHardwareSyst
     {
         if (identifier.Type != VideoSourceTypeEnum.Halcon) return null;
 
-        return new VideoSourceHalcon(identifier);
+        return new VideoSourceHalcon(identifier, identifier.Identifier);
     }
 
     public void Dispose()

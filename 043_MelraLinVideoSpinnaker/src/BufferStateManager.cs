@@ -68,12 +68,12 @@ public sealed class BufferStateManager : IDisposable
                 // other instances are not lost between the read and the reset.
                 var count = Interlocked.Exchange(ref _buffersInitializedSinceLastLog, 0);
                 _nextInitTraceTime = now.AddSeconds(10);
-                MotionCatalyst.Logging.Log.Video.Trace($"Initialized {count} buffers in last {10} seconds");
+                global::MotionCatalyst.Logging.Log.Video.Trace($"Initialized {count} buffers in last {10} seconds");
             }
         
             // TotalBuffers takes the lock again, which is allowed because Monitor locks are
             // reentrant on the same thread.
-            MotionCatalyst.Logging.Log.Video.Trace($"BufferStateManager initialized with {this.TotalBuffers} buffers");
+            global::MotionCatalyst.Logging.Log.Video.Trace($"BufferStateManager initialized with {this.TotalBuffers} buffers");
         }
     }
 
@@ -100,7 +100,7 @@ public sealed class BufferStateManager : IDisposable
             }
             if (_activeBuffers.Contains(bufferPtr))
             {
-                MotionCatalyst.Logging.Log.Video.Error($"Buffer {bufferInfo.Index} is already active");
+                global::MotionCatalyst.Logging.Log.Video.Error($"Buffer {bufferInfo.Index} is already active");
             }
             return false;
         }
@@ -184,7 +184,7 @@ public sealed class BufferStateManager : IDisposable
                 }
                 catch (Exception ex)
                 {
-                    MotionCatalyst.Logging.Log.Video.Error(ex, "Failed to dispose buffer reference");
+                    global::MotionCatalyst.Logging.Log.Video.Error(ex, "Failed to dispose buffer reference");
                 }
             }
             _bufferPointers.Clear();
@@ -192,7 +192,7 @@ public sealed class BufferStateManager : IDisposable
             _availableBuffers.Clear();
             _activeBuffers.Clear();
             _cachedBufferPointers = null;
-            MotionCatalyst.Logging.Log.Video.Trace("BufferStateManager cleared and disposed buffer references");
+            global::MotionCatalyst.Logging.Log.Video.Trace("BufferStateManager cleared and disposed buffer references");
         }
     }
 
@@ -208,7 +208,7 @@ public sealed class BufferStateManager : IDisposable
         }
         catch (Exception ex)
         {
-            MotionCatalyst.Logging.Log.Video.Error(ex, "Error during BufferStateManager disposal");
+            global::MotionCatalyst.Logging.Log.Video.Error(ex, "Error during BufferStateManager disposal");
         }
         _isDisposed = true;
     }

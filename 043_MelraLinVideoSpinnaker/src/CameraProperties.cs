@@ -3,6 +3,7 @@ using System.Globalization;
 using MelraLin.Video.Core;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils.Extensions;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 
 namespace MelraLin.Video.Spinnaker
 {

@@ -3,7 +3,6 @@ using MelraLin.Collect.Core.Video;
 using MelraLin.DomainModel.Video;
 using MelraLin.MotionCatalyst.DomainModel.Collect;
 using MelraLin.Utils.Rx;
-using TelnoRen.Model.Interfaces.Logging;
 using TelnoRen.Utilities.Ref;
 using TelnoRen.Utilities.Time;
 
@@ -31,13 +30,13 @@ namespace MelraLin.Video.Spinnaker
             _connectivityService = new HardwareSystemConnectivityServiceVideoSpinnaker(_initializer);
 
             _streamerFactory = new VideoSystemStreamerFactory(
-                createStreamer: (id) => new VideoStreamerSpinnaker(id, this, clockFactory, timerFactory, schedulers),
+                func: (id) => new VideoStreamerSpinnaker(id, this, clockFactory, timerFactory, schedulers),
                 connectivityService: _connectivityService);
         }
 
         public override IHardwareSystemConnectivityService<VideoSourceTypeEnum, VideoSourceIdentifier, VideoSourceAddress> ConnectivityService => _connectivityService;
         public override IHardwareSystemInitializer Initializer => _initializer;
-        public override IHardwareSystemStreamerFactory<VideoSourceIdentifier, IVideoSourceStreamer> StreamerFactory => _streamerFactory;
+        public override MelraLin.Collect.Core.IHardwareSystemStreamerFactory<VideoSourceIdentifier, IVideoSourceStreamer> StreamerFactory => _streamerFactory;
 
         /// <summary>
         /// Idempotent. The flag is set in finally, so a throwing Dispose is not retried on a second

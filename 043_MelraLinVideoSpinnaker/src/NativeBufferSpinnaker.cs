@@ -17,5 +17,15 @@ namespace MelraLin.Video.Spinnaker
             // its memory.
             _rawImage = rawImage;
         }
+
+        /// <summary>
+        /// The memory belongs to the managed image; releasing the buffer releases this buffer's
+        /// reference to that image.
+        /// </summary>
+        protected override bool ReleaseHandle()
+        {
+            _rawImage.Dispose();
+            return true;
+        }
     }
 }

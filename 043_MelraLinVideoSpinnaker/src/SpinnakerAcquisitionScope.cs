@@ -15,10 +15,13 @@ using MelraLin.Video.Core;
 using MelraLin.Video.GenICam;
 using TelnoRen.Utilities.Ref;
 using TelnoRen.Utilities.Time;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
+using NativeImageSize = MelraLin.Video.Core.NativeImageSize;
+using IVideoFrame = MelraLin.Video.Core.IVideoFrame;
 
 namespace MelraLin.Video.Spinnaker;
 
-public sealed partial class SpinnakerAcquisitionScope : ICameraAcquisitionScope
+public sealed partial class SpinnakerAcquisitionScope : ICameraAcquisitionScope, IDisposable
 {
     private readonly IManagedCamera _camera;
     private readonly Ref<IPrecisionClock> _clock;
@@ -87,7 +90,7 @@ public sealed partial class SpinnakerAcquisitionScope : ICameraAcquisitionScope
         _bufferDuration = bufferDuration;
 
         // Create our own clock instance
-        _clock = clockFactory.CreateClock(usingTimestampCounter: true).Own();
+        _clock = clockFactory.CreateClock(highPrecision: true).Own();
 
         // Everything from here on runs under one catch that calls Dispose, so each later step may
         // throw and still have the earlier setup torn down. Fields assigned after the failure

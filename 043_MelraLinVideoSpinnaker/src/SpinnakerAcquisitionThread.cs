@@ -29,8 +29,8 @@ internal sealed class SpinnakerAcquisitionThread : CameraAcquisitionThread
     // GetNextImage timeouts, counted across the whole acquisition so that repeated ones are only
     // logged periodically.
     private readonly ConsecutiveTimeoutTracker _timeoutTracker = new(
-        timeoutBurstThreshold: 100,
-        logEveryNthTimeout: 10);
+        stopThreshold: 100,
+        warnEveryNTimeouts: 10);
 
     /// <summary>
     /// Creates a new Spinnaker acquisition thread.
@@ -119,7 +119,7 @@ internal sealed class SpinnakerAcquisitionThread : CameraAcquisitionThread
             "Resetting the camera may cause the configured IP address to be reset as well.\n" +
             "This will cause the camera to disappear from the system and it may take several seconds before it reappears",
             MessageBoxButton.YesNo,
-            applicationModal: true);
+            showAsWarning: true);
 
         // The wait for the user's answer stays registered only while the question is being shown,
         // and the using block ends it before the answer is read.

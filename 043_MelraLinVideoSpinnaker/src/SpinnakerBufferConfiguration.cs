@@ -5,6 +5,7 @@ using MelraLin.Video.Core;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MotionCatalyst.Logging;
 using SpinnakerNET;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 
 namespace MelraLin.Video.Spinnaker;
 

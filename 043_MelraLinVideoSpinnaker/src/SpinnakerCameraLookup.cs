@@ -4,6 +4,7 @@ using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Video.Core;
 using MotionCatalyst.Logging;
 using TelnoRen.Model.Interfaces.Platform;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 
 namespace MelraLin.Video.Spinnaker;
 

@@ -395,7 +395,7 @@ internal static class SpinnakerCameraQuarantine
 		}
 
 		throw new VideoExceptionSpinnaker(
-			MotionCatalyst.DomainModel.Video.VideoErrorEnum.UnknownError,
+			MelraLin.Video.Core.VideoErrorEnum.UnknownError,
 			$"Camera {cameraId} was taken out of service earlier in this session: {reason.Reason}. " +
 			WhatBringsItBack(reason));
 	}

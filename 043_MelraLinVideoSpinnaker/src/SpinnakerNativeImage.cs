@@ -23,8 +23,8 @@ namespace MelraLin.Video.Spinnaker
                 lineSize: (int)rawImage.Value.Stride,
                 new NativeImageSize(
                     new Size((int)rawImage.Value.Width, (int)rawImage.Value.Height),
-                    pixelFormat: GetPixelFormat(rawImage.Value.PixelFormat),
-                    numberOfPlanes: 1)
+                    PixelFormat: GetPixelFormat(rawImage.Value.PixelFormat),
+                    Align: 1)
             )
         {
         }

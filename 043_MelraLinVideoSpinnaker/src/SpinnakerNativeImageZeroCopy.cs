@@ -76,5 +76,30 @@ namespace MelraLin.Video.Spinnaker
         
         static DateTime _nextDisposeTraceTime = DateTime.UtcNow.AddSeconds(10);
         static int _disposedFramesSinceLastLog = 0;
+
+        /// <summary>
+        /// Hands the buffer back to the pool, releases this image's share of it and of the
+        /// Spinnaker image (which gives the buffer back to the SDK), and traces the disposed frame
+        /// count at most every 10 s.
+        /// </summary>
+        public override void Dispose()
+        {
+            if (_isDisposed)
+                return;
+            _isDisposed = true;
+
+            _spinnakerBufferPool.ReturnBuffer(_userBuffer);
+            _userBuffer.Dispose();
+            _spinnakerImageRef?.Dispose();
+
+            var disposed = Interlocked.Increment(ref _disposedFramesSinceLastLog);
+            var now = DateTime.UtcNow;
+            if (now >= _nextDisposeTraceTime)
+            {
+                _nextDisposeTraceTime = now.AddSeconds(10);
+                Interlocked.Exchange(ref _disposedFramesSinceLastLog, 0);
+                Log.Video.Trace($"Zero-copy images disposed in the last 10 s: {disposed}");
+            }
+        }
     }
 }

@@ -14,7 +14,7 @@ namespace MelraLin.Video.Spinnaker;
 /// Opens the camera on construction and releases it on Dispose; the constructor either leaves the
 /// camera initialized with settings loaded or throws.
 /// </summary>
-public sealed class SpinnakerOpenScope: ICameraOpenScope
+public sealed class SpinnakerOpenScope: ICameraOpenScope, IDisposable
 {
 	private const int InvalidAddressErrorCode = -1015;
 

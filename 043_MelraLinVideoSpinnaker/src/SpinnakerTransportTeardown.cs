@@ -1,6 +1,6 @@
 namespace MelraLin.Video.Spinnaker;
 
-using MotionCatalyst.Logging;
+using global::MotionCatalyst.Logging;
 using SpinnakerNET;
 using System;
 

@@ -2,6 +2,7 @@ using MelraLin.Collect.Core.Video;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Video.Core;
 using System;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 
 namespace MelraLin.Video.Spinnaker
 {

@@ -12,6 +12,8 @@ using SpinnakerNET.GenApi;
 using System;
 using System.Linq;
 using System.Reactive.Linq;
+using IVideoSourceConfiguratorGenICam = MelraLin.Video.GenICam.IVideoSourceConfiguratorGenICam;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 
 namespace MelraLin.Video.Spinnaker
 {

@@ -16,6 +16,7 @@ using System.Reactive.Subjects;
 using MelraLin.Video.Common.Buffering;
 using MelraLin.Video.Spinnaker.Settings;
 using MelraLin.MotionCatalyst.DomainModel.Video;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 
 namespace MelraLin.Video.Spinnaker;
 

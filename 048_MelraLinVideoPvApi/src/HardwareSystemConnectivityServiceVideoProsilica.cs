@@ -249,7 +249,7 @@ public sealed class HardwareSystemConnectivityServiceVideoProsilica : IHardwareS
 
 		// A camera in both lists is reported once. The reachable entry wins because it was added
 		// first.
-		return cameras.DistinctBy(v => v.SerialNumber);
+		return Enumerable.DistinctBy(cameras, v => v.SerialNumber);
 	}
 
 	private void LinkCallback(nint context, tPvInterface linkInterface, tLinkEvent linkEvent, uint uniqueId)

@@ -58,7 +58,7 @@ namespace MelraLin.Video.PvApi
 
         public override IHardwareSystemInitializer Initializer => _initializer;
 
-        public override IHardwareSystemStreamerFactory<
+        public override MelraLin.Collect.Core.IHardwareSystemStreamerFactory<
             VideoSourceIdentifier,
             IVideoSourceStreamer
         > StreamerFactory => _streamerFactory;

@@ -17,7 +17,9 @@ using MelraLin.Video.Common.Buffering;
 using MelraLin.Video.Core;
 using MelraLin.Video.PvApi.Error;
 using MelraLin.Video.PvApi.Interop;
-using MelraLin.Win32.SafeHandles;
+using IVideoFrame = MelraLin.Video.Core.IVideoFrame;
+using VideoException = MelraLin.Video.Core.VideoException;
+using Lock = System.Threading.Lock;
 using MotionCatalyst.Logging;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Ref;
@@ -82,7 +84,7 @@ public sealed partial class ProsilicaGigEAcquisitionScope : ICameraAcquisitionSc
         _errorCallback = errorCallback ?? throw new ArgumentNullException(nameof(errorCallback));
         _frameCallback = FrameCallback;
 
-        _clock = clock.CreateClock(createNewThread: true);
+        _clock = clock.CreateClock(highPrecision: true);
         if (useSystemClockTimestamping)
         {
             _timestampStrategy = new SystemTimeWhenFrameReceivedTimestampStrategy<tFrame>();
@@ -358,7 +360,7 @@ public sealed partial class ProsilicaGigEAcquisitionScope : ICameraAcquisitionSc
                     {
                         break;
                     }
-                    _videoBufferPool.Value.FrameReceived(frame.Own(), isAcquisitionStarted: true);
+                    _videoBufferPool.Value.FrameReceived(frame.Own(), canDelayCopy: true);
                     break;
                 case tErr.eErrDataLost:
                 case tErr.eErrDataMissing:

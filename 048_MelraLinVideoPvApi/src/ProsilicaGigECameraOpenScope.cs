@@ -6,6 +6,7 @@ using MelraLin.Utils.Extensions;
 using MelraLin.Video.Core;
 using MelraLin.Video.PvApi.Error;
 using MelraLin.Video.PvApi.Interop;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 using MelraLin.Win32;
 using MotionCatalyst.Logging;
 using System;
@@ -18,7 +19,7 @@ using System.Text;
 
 namespace MelraLin.Video.PvApi;
 
-public sealed class ProsilicaGigECameraOpenScope : IProsilicaGigEConfigurator
+public sealed class ProsilicaGigECameraOpenScope : IProsilicaGigEConfigurator, IDisposable
 {
 	private const int ImageSizeAlignmentFactor = 4;
 	private readonly uint _sensorHeight;

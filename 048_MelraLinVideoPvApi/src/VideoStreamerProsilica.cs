@@ -89,7 +89,7 @@ public sealed class VideoStreamerProsilica : VideoStreamerTypedBase<VideoSourceP
 				return;
 			}
 
-			if (CurrentState.Latest() != StreamerState.Running)
+			if (CurrentState.Latest() != StreamerState.Started)
 			{
 				return;
 			}

@@ -4,6 +4,7 @@ using MelraLin.Utils;
 using MelraLin.Video.Core;
 using MelraLin.Video.PvApi.Error;
 using MelraLin.Video.PvApi.Interop;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 using MotionCatalyst.Logging;
 
 namespace MelraLin.Video.PvApi;
@@ -108,11 +109,7 @@ public static class tPvHandleExtensions
         return ((long)pUint32Val2 << 32) + pUint32Val1;
     }
 
-    /// <summary>
-    /// This is not an extension method, so it has to be called as
-    /// tPvHandleExtensions.GetFloatAttribute(handle, key).
-    /// </summary>
-    public static float GetFloatAttribute(tPvHandle tPvHandle, string key)
+    public static float GetFloatAttribute(this tPvHandle tPvHandle, string key)
     {
         tErr errorCode;
         if ((errorCode = Pv.AttrFloat32Get(tPvHandle, key, out var pFloat32Val)) != tErr.ePvErrSuccess)

@@ -17,7 +17,7 @@ namespace MelraLin.Video.PointGrey;
 
 internal sealed partial class AcquisitionPoll : IAcquisition
 {
-    readonly Throttler _logThrottler = new Throttler(intervalOfTime: 1.s());
+    readonly Throttler _logThrottler = new Throttler(null, 1.s());
     readonly Ref<IPrecisionClock> _clock;
     readonly PointGreyContextHandle _pContext;
     readonly CancellationTokenSource _retrieveCts;

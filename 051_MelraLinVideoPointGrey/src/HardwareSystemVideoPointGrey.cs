@@ -21,7 +21,7 @@ public sealed class HardwareSystemVideoPointGrey : HardwareSystemVideoBase
         IPrecisionClockFactory clockFactory,
         IPrecisionTimerFactory timerFactory,
         ISchedulers schedulers)
-        : base(supportedSourceTypes: VideoSourceTypeEnum.PointGrey)
+        : base(types: VideoSourceTypeEnum.PointGrey)
     {
         ArgumentNullException.ThrowIfNull(schedulers);
 
@@ -32,21 +32,21 @@ public sealed class HardwareSystemVideoPointGrey : HardwareSystemVideoBase
         // Each identifier gets its own streamer, which is given this system and the shared clock,
         // timer and scheduler factories.
         _streamerFactory = new VideoSystemStreamerFactory(
-            createVideoStreamer: id =>
+            func: id =>
                 new VideoStreamerPointGrey(
                     id,
                     this,
                     clockFactory,
                     timerFactory,
                     schedulers),
-            connectivity: _connectivityService);
+            connectivityService: _connectivityService);
     }
 
     public override IHardwareSystemConnectivityService<VideoSourceTypeEnum, VideoSourceIdentifier, VideoSourceAddress> ConnectivityService => _connectivityService;
 
     public override IHardwareSystemInitializer Initializer => _initializer;
 
-    public override IHardwareSystemStreamerFactory<VideoSourceIdentifier, IVideoSourceStreamer> StreamerFactory => _streamerFactory;
+    public override MelraLin.Collect.Core.IHardwareSystemStreamerFactory<VideoSourceIdentifier, IVideoSourceStreamer> StreamerFactory => _streamerFactory;
 
     /// <summary>
     /// Only the connectivity service is owned and disposed here. The flag is set in finally, so a

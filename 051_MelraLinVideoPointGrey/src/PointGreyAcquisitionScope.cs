@@ -3,26 +3,22 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using MelraLin.Utils.Extensions;
 using MelraLin.Video.Common;
-using MelraLin.Utils.Messages.Events;
 using MelraLin.Utils.Rx;
 using MelraLin.Utils.Types;
 using MelraLin.Utils.Types.Extensions;
 using MelraLin.Video.Core;
-using MelraLin.Video.PointGrey.Configuration;
-using MelraLin.Video.PointGrey.Configuration.NativeConfig;
 using MelraLin.Video.PointGrey.Error;
 using MelraLin.Video.PointGrey.Interop;
 using static MelraLin.Video.PointGrey.Interop.FlyCapture2_C;
 using MotionCatalyst.Logging;
 using TelnoRen.Utilities.Extensions;
 using Log = MotionCatalyst.Logging.Log;
-using InterlaceSettings = MelraLin.Video.Common.InterlaceSettings;
 using NativeImage = MelraLin.Video.Core.NativeImage;
+using IVideoFrame = MelraLin.Video.Core.IVideoFrame;
+using InterlaceOptions = MelraLin.Video.Core.InterlaceOptions;
 using PixelFormat = MelraLin.Video.PointGrey.Interop.fc2PixelFormat;
-using PixelFormatInfo = MelraLin.Video.PointGrey.Interop.fc2PixelFormatInfo;
 using TelnoRen.Utilities.Time;
 using System.Diagnostics;
-using TelnoRen.Utilities.Util;
 using System.Diagnostics.CodeAnalysis;
 using MelraLin.Collect.Core.Video;
 using MelraLin.Utils;
@@ -34,7 +30,7 @@ using TelnoRen.Utilities.Ref;
 namespace MelraLin.Video.PointGrey;
 
 
-public sealed partial class PointGreyAcquisitionScope : ICameraAcquisitionScope
+public sealed partial class PointGreyAcquisitionScope : ICameraAcquisitionScope, IDisposable
 {
     readonly IAcquisition _acquisition;
     readonly Ref<IPrecisionClock> _clock;
@@ -67,7 +63,7 @@ public sealed partial class PointGreyAcquisitionScope : ICameraAcquisitionScope
         _videoSource = videoSource ?? throw new ArgumentNullException(nameof(videoSource));
         // The clock is owned by this scope. The acquisition objects receive shared references to
         // it.
-        _clock = clockFactory.CreateClock(lockClockUntilFirstGetTime: true).Own();
+        _clock = clockFactory.CreateClock(highPrecision: true).Own();
 
         var cameraInfo = openScope.CameraInfo;
 
@@ -391,7 +387,7 @@ public sealed partial class PointGreyAcquisitionScope : ICameraAcquisitionScope
                 shutterTime,
                 _videoSource.ImageSettingsTransforms,
                 default(InterlaceOptions));
-            _videoBufferPool.Value.FrameReceived(frame.Own<IVideoFrame>(), interlaced: false);
+            _videoBufferPool.Value.FrameReceived(frame.Own<IVideoFrame>(), canDelayCopy: false);
         }
         catch (ReferenceCounterDisposedException)
         {
@@ -422,7 +418,7 @@ internal sealed class PointGreyNativeImage : NativeImage1
         : base(mediaType,
             new NativeBufferDummy((IntPtr)img.pData, img.dataSize),
             (int)img.stride,
-            new(new Size((int)img.cols, (int)img.rows), PointGreyPixelFormatHelper.GetPointGreyImagePixelFormat(img), blockSize : 1))
+            new(new Size((int)img.cols, (int)img.rows), PointGreyPixelFormatHelper.GetPointGreyImagePixelFormat(img), Align : 1))
     {
         PixelFormat = PointGreyPixelFormatHelper.GetPointGreyImagePixelFormat(img);
     }

@@ -13,7 +13,7 @@ namespace MelraLin.Video.PointGrey;
 /// <summary>
 /// Provides IDIsposble class that does proper GC and to return useful information about the camera
 /// </summary>
-public sealed class PointGreyOpenScope : ICameraOpenScope
+public sealed class PointGreyOpenScope : ICameraOpenScope, IDisposable
 {
     #region Fields
 

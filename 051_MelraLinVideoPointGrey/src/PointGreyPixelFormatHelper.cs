@@ -17,8 +17,8 @@ public static class PointGreyPixelFormatHelper
             //No bayer conversion here
             { Interop.fc2PixelFormat.FC2_PIXEL_FORMAT_MONO8, ImagePixelFormatEnum.Mono8 },
             { Interop.fc2PixelFormat.FC2_PIXEL_FORMAT_MONO16, ImagePixelFormatEnum.Mono16 },
-            { Interop.fc2PixelFormat.FC2_PIXEL_FORMAT_RGB8, ImagePixelFormatEnum.Rgb8 },
-            { Interop.fc2PixelFormat.FC2_PIXEL_FORMAT_BGR, ImagePixelFormatEnum.Bgr8 },
+            { Interop.fc2PixelFormat.FC2_PIXEL_FORMAT_RGB8, ImagePixelFormatEnum.Rgb24 },
+            { Interop.fc2PixelFormat.FC2_PIXEL_FORMAT_BGR, ImagePixelFormatEnum.Bgr24 },
             { Interop.fc2PixelFormat.FC2_PIXEL_FORMAT_RGBU, ImagePixelFormatEnum.Rgb32 },
             { Interop.fc2PixelFormat.FC2_PIXEL_FORMAT_BGRU, ImagePixelFormatEnum.Bgr32 },
         };

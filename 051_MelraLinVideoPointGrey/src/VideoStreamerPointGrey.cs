@@ -16,7 +16,6 @@ using TelnoRen.Utilities.Extensions;
 using MelraLin.Video.FFmpeg;
 using MelraLin.Video.PointGrey.Error;
 using static MelraLin.Video.PointGrey.Interop.FlyCapture2_C;
-using MelraLin.Video.PointGrey.Literals;
 using Timer = System.Threading.Timer;
 
 namespace MelraLin.Video.PointGrey;

@@ -48,6 +48,17 @@ public static class NativeLibLoader
     }
 
     /// <summary>
+    /// Loads a library that a driver installs into the Windows system folder (e.g. a camera
+    /// driver's API DLL) and returns that file; a failed load throws.
+    /// </summary>
+    public static FileInfo LoadFromSystemPath(string fileName)
+    {
+        var file = new FileInfo(Path.Combine(Environment.SystemDirectory, fileName));
+        LoadSpecificFile(file);
+        return file;
+    }
+
+    /// <summary>
     /// Loads the library at the given path; a failed load throws.
     /// </summary>
     public static IntPtr LoadSpecificFile(FileInfo file)

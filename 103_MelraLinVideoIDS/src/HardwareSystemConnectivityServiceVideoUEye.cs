@@ -2,7 +2,7 @@ using MelraLin.DomainModel.Video;
 using MelraLin.Collect.Core;
 using MelraLin.Collect.Core.Video;
 using MelraLin.Video.IDS.Interop;
-using MelraLin.Video.IDS.Interop.uEye;
+using static MelraLin.Video.IDS.Interop.uEye;
 using MelraLin.Utils;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Rx;
@@ -129,7 +129,7 @@ public sealed class HardwareSystemConnectivityServiceVideoUEye : IHardwareSystem
                 Log.Video.Debug("IDS USB device change reported by Windows, re-enumerating cameras");
                 // Re-enumeration is pushed onto the task factory so the scheduler thread is not
                 // blocked by the driver call.
-                _ = _taskFactory.StartNew(ReEnumerateCameraList)
+                _taskFactory.StartNew(ReEnumerateCameraList)
                     .ForgetAsync();
             });
     }

@@ -52,7 +52,7 @@ public sealed class HardwareSystemVideoUEye : HardwareSystemVideoBase
 
   public override IHardwareSystemInitializer Initializer => _initializer;
 
-  public override IHardwareSystemStreamerFactory<VideoSourceIdentifier, IVideoSourceStreamer> StreamerFactory =>
+  public override MelraLin.Collect.Core.IHardwareSystemStreamerFactory<VideoSourceIdentifier, IVideoSourceStreamer> StreamerFactory =>
     _streamerFactory;
 
   public override void Dispose()

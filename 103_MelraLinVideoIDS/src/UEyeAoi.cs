@@ -1,7 +1,7 @@
 namespace MelraLin.Video.IDS;
 
 using System;
-using Interop.uEye;
+using static MelraLin.Video.IDS.Interop.uEye;
 using Utils.Extensions;
 using Utils.Math;
 

@@ -1,6 +1,6 @@
 namespace MelraLin.Video.IDS;
 
-using Interop.uEye;
+using static MelraLin.Video.IDS.Interop.uEye;
 
 /// <summary>
 /// Driver limits used by UEyeAoi.FitToCamera.

@@ -12,7 +12,9 @@ using Core;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using Interop;
-using Interop.uEye;
+using static MelraLin.Video.IDS.Interop.uEye;
+using IVideoFrame = MelraLin.Video.Core.IVideoFrame;
+using InterlaceOptions = MelraLin.Video.Core.InterlaceOptions;
 using Error;
 using global::MotionCatalyst.Logging;
 using MelraLin.Utils.Types;
@@ -20,7 +22,7 @@ using TelnoRen.Utilities;
 using TelnoRen.Utilities.Ref;
 using TelnoRen.Utilities.Time;
 
-public sealed partial class UEyeCameraAcquisitionScope : ICameraAcquisitionScope
+public sealed partial class UEyeCameraAcquisitionScope : ICameraAcquisitionScope, IDisposable
 {
   /// <summary>
   /// Holds the buffer pool lock taken during preallocation.
@@ -265,7 +267,7 @@ public sealed partial class UEyeCameraAcquisitionScope : ICameraAcquisitionScope
         {
           foreach (VideoFrame videoFrame in newVideoFrames)
           {
-            _videoBufferPoolRef.Value.FrameReceived(RefExtensions.Own<IVideoFrame>(videoFrame), authorWillShare: true);
+            _videoBufferPoolRef.Value.FrameReceived(RefExtensions.Own<IVideoFrame>(videoFrame), canDelayCopy: true);
           }
         }
         catch (VideoBufferPoolClosedException)
@@ -308,7 +310,7 @@ public sealed partial class UEyeCameraAcquisitionScope : ICameraAcquisitionScope
         ulong numFramesMissed = frameNumber - _previousFrameNumber;
         if (numFramesMissed > 1)
         {
-          _videoBufferPoolRef.Value.FramesDropped(numberOfFramesDropped: (uint)(numFramesMissed - 1));
+          _videoBufferPoolRef.Value.FramesDropped(num: (uint)(numFramesMissed - 1));
         }
       }
 
@@ -329,11 +331,11 @@ public sealed partial class UEyeCameraAcquisitionScope : ICameraAcquisitionScope
       }
 
       VideoFrame videoFrame = new(
-        nativeImage: frame.NativeImage.Share(),
-        timestamp: systemTime.Value,
-        offItsDevicetimestamp: System.TimeSpan.Zero,
-        imageTransforms: ((VideoSource)_cameraOpenScope.VideoSource).ImageSettingsTransforms,
-        interlaceOptions: new InterlaceOptions());
+        image: frame.NativeImage.Share(),
+        mediaTimeStart: systemTime.Value,
+        mediaTimeEnd: System.TimeSpan.Zero,
+        processingTransforms: ((VideoSource)_cameraOpenScope.VideoSource).ImageSettingsTransforms,
+        interlaced: new InterlaceOptions());
       newFrames.Add(videoFrame);
 
 

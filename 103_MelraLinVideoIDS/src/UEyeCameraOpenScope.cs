@@ -14,12 +14,14 @@ using MelraLin.Video.Core;
 using MelraLin.Video.IDS.Error;
 using MelraLin.Video.IDS.Interop;
 using static MelraLin.Video.IDS.Interop.uEye;
-using MelraLin.Video.Settings;
 using Vanara.PInvoke;
 using Log = MotionCatalyst.Logging.Log;
+using NativeImageSize = MelraLin.Video.Core.NativeImageSize;
+using Lock = System.Threading.Lock;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 namespace MelraLin.Video.IDS
 {
-    public sealed partial class UEyeCameraOpenScope : ICameraOpenScope, IUEyeConfigurator
+    public sealed partial class UEyeCameraOpenScope : ICameraOpenScope, IUEyeConfigurator, IDisposable
     {
         /// <summary>
         /// Read once at construction; every Can* property tests bits of this snapshot and never
@@ -1303,7 +1305,7 @@ namespace MelraLin.Video.IDS
         {
             switch (action)
             {
-                case UEyeActionSetting.OptimizeFPS:
+                case UEyeActionSetting.StartPixelClockAutoCalculation:
                     int pixelClock = 0;
                     double frameRate = 0;
                     // The SDK searches for the best pixel clock and frame rate and returns them.

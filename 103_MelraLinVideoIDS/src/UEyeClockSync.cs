@@ -153,7 +153,7 @@ internal sealed class UEyeClockSync(
         var sampleSeconds = samples.Select(s => s.TotalSeconds).ToList();
 
         // Remove outliers using MAD (robust against single outliers that range filtering misses)
-        var punRaw = ClockSyncStatistics.RemoveOutliersMAD(sampleSeconds, k: 3.0);
+        var punRaw = ClockSyncStatistics.RemoveOutliersMAD(sampleSeconds, threshold: 3.0);
         var removedOutliers = sampleSeconds.Count - punRaw.Count;
 
         if (punRaw.Count == 0)
@@ -202,7 +202,7 @@ internal sealed class UEyeClockSync(
         // At least minSamples samples exist here, so Min and Max never run on an empty list.
         var samples = _samples.Skip(_warmupSamples).Select(s => s.TotalSeconds).ToList();
 
-        var nonOutliers = ClockSyncStatistics.RemoveOutliersMAD(samples, k: 3.0);
+        var nonOutliers = ClockSyncStatistics.RemoveOutliersMAD(samples, threshold: 3.0);
         if (nonOutliers.Count == 0)
             nonOutliers = samples;
 

@@ -1,6 +1,7 @@
 using MelraLin.Utils.Rx;
 
 using MelraLin.Win32;
+using MelraLin.Win32.ApiFactory;
 using MelraLin.Video.IDS.Interop;
 using MotionCatalyst.Logging;
 

@@ -1,7 +1,6 @@
-using MelraLin.Collect.Core.Validation;
 using MelraLin.Collect.Core;
+using MelraLin.DomainModel.Video;
 using MelraLin.Collect.Core.Video;
-using MelraLin.Collect.Core.Video.Diagnostic;
 using MelraLin.Video.IDS.Interop;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils.Rx;
@@ -77,7 +76,7 @@ public sealed class VideoStreamerUEye : VideoStreamerTypedBase<VideoSourceUEye, 
 
     public override Ref<IVideoBufferPool> CreateVideoBufferPool(TimeSpan videoBufferLength)
     {
-        return Ref.Own(new VideoBufferPoolPreAllocated(
+        return Ref.Own<IVideoBufferPool>(new VideoBufferPoolPreAllocated(
             new NativeImageAllocator(),
             VideoSourceIdentifier.ToString(),
             _schedulers));

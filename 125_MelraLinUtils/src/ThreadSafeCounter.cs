@@ -18,6 +18,18 @@ namespace MelraLin.Utils
 		/// </summary>
 		public long Counter => Interlocked.Read(ref _counter);
 
+		public ThreadSafeCounter()
+		{
+		}
+
+		/// <summary>
+		/// Starts the count at the given value.
+		/// </summary>
+		public ThreadSafeCounter(long counter)
+		{
+			_counter = counter;
+		}
+
 		/// <summary>
 		/// Increments the count by one.
 		/// </summary>

@@ -9,5 +9,8 @@ public enum HCallbackTypes
     callback_queue_overflow,
     transfer_end,
     device_lost,
-    ExposureEnd
+    ExposureEnd,
+    ExposureStart,
+    FrameBurstStart,
+    EventOverrun
 }

@@ -11,6 +11,7 @@ using System.Collections.ObjectModel;
 using System.Reactive.Disposables;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Lock = System.Threading.Lock;
 
 namespace MelraLin.Video.Halcon.Devices;
 
@@ -304,7 +305,7 @@ public abstract class HOpenScopeBase : IDisposable
             {
                 if (hSetting.IsLocked.Value == false)
                 {
-                    hSetting.InvalidateAccess(canWriteSkipUpdate: false);
+                    hSetting.InvalidateAccess(pollNewValue: false);
                 }
             }
         }

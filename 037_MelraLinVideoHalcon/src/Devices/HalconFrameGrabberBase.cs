@@ -188,13 +188,10 @@ public abstract class HalconFrameGrabberBase : IDisposable
     {
         HOperatorSet.InfoFramegrabber(InterfaceType.ToString(), "device", out _, out var hvDeviceList);
 
-        _devicesAvailable.Edit(collection =>
-        {
-            var items = hvDeviceList.ToSArr()!.Select(v => new HalconDeviceIdentifier(InterfaceType, v))
-                .ToList();
+        var items = hvDeviceList.ToSArr()!.Select(v => new HalconDeviceIdentifier(InterfaceType, v))
+            .ToList();
 
-            collection.EditDiff(items);
-        });
+        _devicesAvailable.EditDiff(items);
     }
 
     private void UpdateNotAvailableDevices()

@@ -1,4 +1,3 @@
-using MelraLin.Utils.Unit;
 using MelraLin.Video.Halcon.Devices.USB3Vision;
 using MelraLin.Video.Halcon.Settings;
 

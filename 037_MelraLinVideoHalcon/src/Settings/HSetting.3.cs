@@ -9,7 +9,8 @@ public enum GetKindEnum
 {
     No,
     Dynamic,
-    PreDefined
+    PreDefined,
+    Status
 }
 
 /// <summary>

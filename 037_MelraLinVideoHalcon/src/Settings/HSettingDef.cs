@@ -178,7 +178,7 @@ public sealed class HSettingDef<T> : HSettingDef
     {
     }
 
-    public static HSettingDef<T> Create(string paramName, GetKindEnum? getKind, bool? canSet = false, T[]? possibleValues = null, bool isEnabled = false)
+    public static HSettingDef<T> Create(string paramName, GetKindEnum? getKind = null, bool? canSet = false, T[]? possibleValues = null, bool isEnabled = false)
     {
         // canSet defaults to false here, unlike the constructor, so Create builds read-only
         // definitions unless told otherwise.

@@ -105,7 +105,7 @@ public sealed class SerializedOpenSetting
         IsGeneric = openSetting.IsGeneric;
     }
     
-    public SerializedOpenSetting(HSettingOpenBase openSetting, bool isGeneric)
+    public SerializedOpenSetting(HSettingOpenBase openSetting, bool isGeneric = false)
     {
         Key = openSetting.Def.Key;
         Value = openSetting.Value.Value;

@@ -70,7 +70,7 @@ public static class SFNCHelper
     {
         // Value is written in SFNC naming, then locked so later settings cannot change it while
         // the result is held.
-        formatSetting.SetValue(pixelFormatSetting.ToSFNC().ToString());
+        formatSetting.SetValue(PfncHelper.ToSFNC(pixelFormatSetting).ToString());
         formatSetting.Lock();
         return new ValuedCompositeDisposable<ImagePixelFormatEnum>(pixelFormatSetting,
             Disposable.Create(formatSetting.Unlock));

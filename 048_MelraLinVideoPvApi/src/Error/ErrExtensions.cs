@@ -1,6 +1,4 @@
-using MelraLin.Collect.Error;
 using MelraLin.Video.PvApi.Interop;
-using MelraLin.Video.Error;
 
 namespace MelraLin.Video.PvApi.Error
 {
@@ -15,7 +13,7 @@ namespace MelraLin.Video.PvApi.Error
             if (err != tErr.ePvErrSuccess)
             {
                 // The message names the command and the enum value of err.
-                throw new VideoExceptionProsilicaGigE(err, $"Failed to run command {command} return value {err}");
+                throw new VideoExceptionProsilicaGigE($"Failed to run command {command} return value {err}", err);
             }
         }
     }

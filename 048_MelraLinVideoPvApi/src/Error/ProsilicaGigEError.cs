@@ -6,6 +6,7 @@ using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils;
 using MelraLin.Utils.Extensions;
 using MelraLin.Video.PvApi.Interop;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 using Log = MotionCatalyst.Logging.Log;
 
 namespace MelraLin.Video.PvApi.Error;

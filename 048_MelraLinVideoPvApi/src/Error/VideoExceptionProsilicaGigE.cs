@@ -4,6 +4,7 @@ using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils.Extensions;
 using MelraLin.Video.Core;
 using MelraLin.Video.PvApi.Interop;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 
 namespace MelraLin.Video.PvApi.Error;
 

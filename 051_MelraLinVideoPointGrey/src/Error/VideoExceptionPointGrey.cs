@@ -3,6 +3,7 @@ using MelraLin.Utils.Extensions;
 using MelraLin.Video.Core;
 using System.Text;
 using MelraLin.Video.PointGrey.Interop;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 
 namespace MelraLin.Video.PointGrey.Error;
 

@@ -4,7 +4,6 @@ using System.Runtime.InteropServices.ComTypes;
 using System.Security;
 using System.Threading;
 using MelraLin.Video.PointGrey.Error;
-using MelraLin.Video.PointGrey.Literals;
 using Timer = System.Threading.Timer;
 
 namespace MelraLin.Video.PointGrey.Interop;

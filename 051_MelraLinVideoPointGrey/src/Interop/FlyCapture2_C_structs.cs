@@ -663,10 +663,10 @@ public struct fc2CameraInfo
 	public fc2InterfaceType interfaceType;
 	public fc2DriverType driverType;
 	public int isColorCamera;
-	public ModelNameBuffer modelName;
-	public VendorNameBuffer vendorName;
-	public SensorInfoBuffer sensorInfo;
-	public SensorResolutionBuffer sensorResolution;
+	public unsafe fixed sbyte modelName[512];
+	public unsafe fixed sbyte vendorName[512];
+	public unsafe fixed sbyte sensorInfo[512];
+	public unsafe fixed sbyte sensorResolution[512];
 	public DriverNameBuffer driverName;
 	public FirmwareVersionBuffer firmwareVersion;
 	public FirmwareBuildTimeBuffer firmwareBuildTime;

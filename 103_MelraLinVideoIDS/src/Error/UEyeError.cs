@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Video.IDS.Interop;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 using MotionCatalyst.Logging;
 
 namespace MelraLin.Video.IDS.Error;

@@ -3,6 +3,7 @@ using System.Text;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils.Extensions;
 using MelraLin.Video.Core;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 
 namespace MelraLin.Video.IDS.Error;
 /// <summary>

@@ -8,9 +8,7 @@ using Vanara.PInvoke;
 using Microsoft.Win32.SafeHandles;
 using MelraLin.Win32.ApiFactory;
 using MelraLin.Win32.ApiFactory.ValueTypes;
-using MelraLin.Win32.ApiFactory.Extensions;
 using DllImportAttribute = MelraLin.Win32.ApiFactory.DllImportAttribute;
-using uEye = MelraLin.Video.IDS.Interop.IDS;
 
 namespace MelraLin.Video.IDS.Interop;
 

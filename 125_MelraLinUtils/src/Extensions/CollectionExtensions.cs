@@ -54,5 +54,32 @@ namespace MelraLin.Utils.Extensions
                 collection.AddIfNotExists(item);
             }
         }
+
+        /// <summary>
+        /// Removes the item if the collection holds it (by the collection's Remove).
+        /// </summary>
+        public static void RemoveIfExists<T>(this ICollection<T> collection, T item)
+        {
+            if (collection == null)
+            {
+                throw new ArgumentNullException(nameof(collection));
+            }
+            collection.Remove(item);
+        }
+
+        /// <summary>
+        /// Removes each of the items the collection holds.
+        /// </summary>
+        public static void RemoveIfExists<T>(this ICollection<T> collection, IEnumerable<T> items)
+        {
+            if (items == null)
+            {
+                throw new ArgumentNullException(nameof(items));
+            }
+            foreach (T item in items)
+            {
+                collection.RemoveIfExists(item);
+            }
+        }
     }
 }

@@ -12,7 +12,7 @@ namespace MelraLin.Utils.Extensions
 		/// <summary>
 		/// Create does nothing for an existing folder. A null Directory is skipped.
 		/// </summary>
-		public static void EnsureFolderExistsForFilePath(FileInfo filePath) =>
+		public static void EnsureFolderExistsForFilePath(this FileInfo filePath) =>
 			filePath.Directory?.Create();
 
 		/// <summary>

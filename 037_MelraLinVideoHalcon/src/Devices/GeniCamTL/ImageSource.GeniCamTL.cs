@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using MelraLin.Video.Halcon.Devices.Internal;
 using MelraLin.Video.Halcon.Settings;
 using Microsoft.Win32.SafeHandles;
 

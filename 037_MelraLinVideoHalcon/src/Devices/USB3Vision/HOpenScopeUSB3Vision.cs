@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using System.Reactive.Disposables;
 using System.Linq;
 using HalconDotNet;
-using MelraLin.Video.Halcon.Capabilities;
 using MelraLin.Video.Halcon.Extensions;
 using MelraLin.Video.Halcon.Settings;
 using MelraLin.Video.Halcon.Standards;

@@ -1,5 +1,4 @@
 using HalconDotNet;
-using MelraLin.Utils.Unit;
 using MelraLin.Video.Halcon.Settings;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -33,32 +32,32 @@ public sealed class HalconFrameGrabberUSB3Vision : HalconFrameGrabberBase
     /// given below.
     /// </summary>
     public static readonly HSettingDef<long> num_buffers = HSettingDef<long>.Create(
-        key: "num_buffers",
+        paramName: "num_buffers",
         getKind: null,
-        canWriteSkipUpdate: false,
-        getValueFunc: null,
-        lockable: false);
+        canSet: false,
+        possibleValues: null,
+        isEnabled: false);
 
     public static readonly HSettingDef<string> install_driver = HSettingDef<string>.Create(
-        key: "install_driver",
+        paramName: "install_driver",
         getKind: null,
-        canWriteSkipUpdate: false,
-        getValueFunc: null,
-        lockable: false);
+        canSet: false,
+        possibleValues: null,
+        isEnabled: false);
 
     public static readonly HSettingDef<string> add_permissions = HSettingDef<string>.Create(
-        key: "add_permissions",
+        paramName: "add_permissions",
         getKind: null,
-        canWriteSkipUpdate: false,
-        getValueFunc: null,
-        lockable: false);
+        canSet: false,
+        possibleValues: null,
+        isEnabled: false);
 
     public static readonly HSettingDef<bool> streaming_mode = HSettingDef<bool>.Create(
-        key: "streaming_mode",
+        paramName: "streaming_mode",
         getKind: null,
-        canWriteSkipUpdate: false,
-        getValueFunc: null,
-        lockable: false);
+        canSet: false,
+        possibleValues: null,
+        isEnabled: false);
 
     private static readonly ReadOnlyCollection<HSettingDef> _definedOpenSettingsGeneric = new([num_buffers, install_driver, add_permissions, streaming_mode]);
 
