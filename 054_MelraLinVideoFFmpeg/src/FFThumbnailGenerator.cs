@@ -1,5 +1,4 @@
 using System.Globalization;
-using MelraLin.Job.FilesJob;
 using MelraLin.Video.MediaInfo;
 
 namespace MelraLin.Video.FFmpeg;
