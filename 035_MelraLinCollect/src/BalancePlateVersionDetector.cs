@@ -22,9 +22,9 @@ public static class BalancePlateVersionDetector
 
         // An exact pad-version match wins over firmware parsing. A null padVersion goes straight
         // to parsing.
-        if (padVersion != null && padVersion.Equals(_pressurePadVersionBp3)) return BalancePlateVersionEnum.Bp3;
-        if (padVersion != null && padVersion.Equals(_pressurePadVersionBp3s)) return BalancePlateVersionEnum.Bp3s;
-        if (padVersion != null && padVersion.Equals(_pressurePadVersionBp3XL)) return BalancePlateVersionEnum.Bp3Xl;
+        if (padVersion != null && padVersion.Equals(_pressurePadVersionBp3)) return BalancePlateVersionEnum.BP3;
+        if (padVersion != null && padVersion.Equals(_pressurePadVersionBp3s)) return BalancePlateVersionEnum.BP3s;
+        if (padVersion != null && padVersion.Equals(_pressurePadVersionBp3XL)) return BalancePlateVersionEnum.BP3XL;
 
         (int serial, double firmwareVersion, int firmwarePatch) = BrisaVoFirmwareIdentifierParser.ParseSerialAndFirmwareFromId(identifier);
 
@@ -35,12 +35,12 @@ public static class BalancePlateVersionDetector
         var balancePlateVersionEnum = firmwareVersion switch
         {
             < 7.0 when firmwarePatch <= 0 => BalancePlateVersionEnum.Bp1,
-            >= 7.0 when firmwarePatch <= 0 => BalancePlateVersionEnum.Bp3,
+            >= 7.0 when firmwarePatch <= 0 => BalancePlateVersionEnum.BP3,
             _ => firmwarePatch switch
             {
-                0 => BalancePlateVersionEnum.Bp3,
-                1 => BalancePlateVersionEnum.Bp3s,
-                2 => BalancePlateVersionEnum.Bp3Xl,
+                0 => BalancePlateVersionEnum.BP3,
+                1 => BalancePlateVersionEnum.BP3s,
+                2 => BalancePlateVersionEnum.BP3XL,
                 6 => BalancePlateVersionEnum.Bp5,
                 11 => BalancePlateVersionEnum.Plx,
                 12 => BalancePlateVersionEnum.Plx38,
@@ -73,17 +73,17 @@ public static class BalancePlateVersionDetector
                 firmware = 6;
                 break;
 
-            case BalancePlateVersionEnum.Bp3:
+            case BalancePlateVersionEnum.BP3:
                 productId = 0;
                 firmware = 7;
                 break;
 
-            case BalancePlateVersionEnum.Bp3s:
+            case BalancePlateVersionEnum.BP3s:
                 productId = 1;
                 firmware = 7;
                 break;
 
-                case BalancePlateVersionEnum.Bp3Xl:
+                case BalancePlateVersionEnum.BP3XL:
                     productId = 2;
                     firmware = 7;
                     break;
@@ -117,9 +117,9 @@ public static class BalancePlateVersionDetector
         {
             BalancePlateVersionEnum.Unknown => false,
             BalancePlateVersionEnum.Bp1 => true,
-            BalancePlateVersionEnum.Bp3 => false,
-            BalancePlateVersionEnum.Bp3s => false,
-            BalancePlateVersionEnum.Bp3Xl => false,
+            BalancePlateVersionEnum.BP3 => false,
+            BalancePlateVersionEnum.BP3s => false,
+            BalancePlateVersionEnum.BP3XL => false,
             BalancePlateVersionEnum.Bp5 => false,
             BalancePlateVersionEnum.Plx38 => false,
             _ => false

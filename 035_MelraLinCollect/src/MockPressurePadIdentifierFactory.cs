@@ -48,7 +48,7 @@ public static class MockPressurePadIdentifierFactory
                     productId);
             }
 
-            case PressurePadDeviceType.BodiTrak:
+            case PressurePadDeviceType.T7:
                 // The serial is num padded to six digits. Area is truncated to whole millimetres.
                 return PressurePadIdentifierBodiTrak.ToIdentifier(
                     $"{num:000000}",

@@ -36,20 +36,20 @@ public sealed class DiagnosticsToolSensorEdge : IDiagnosticsToolSensorEdge
             // installation existwas not completed correclty.
             fileVersionInfo = fileInfo.GetVersionInfo();
 
-        // A file with no version resource is reported as not installable rather than installed.
-        if (fileVersionInfo.FileVersion == null) return InstalledState.NotInstallable;
+        // A file with no version resource is reported as Unknown rather than installed.
+        if (fileVersionInfo.FileVersion == null) return InstalledState.Unknown;
 
         // Commas are turned into dots so a version such as "3,8,186,6" parses; a text that still
         // is not a version throws here.
         var deviceVersion = new Version(fileVersionInfo.FileVersion.Replace(",", "."));
         var requiredVersion = new Version(SensorEdgeDiagnosticsRequiredVersion);
 
-        // The installed version must match exactly; older maps to OldFw and newer to NewFw.
+        // The installed version must match exactly; older maps to OldVersion and newer to NewerversionThanRequired.
         return (requiredVersion.CompareTo(deviceVersion)) switch
                {
-                   > 0 => InstalledState.OldFw,
-                   0   => InstalledState.InstalledCorrectly,
-                   < 0 => InstalledState.NewFw
+                   > 0 => InstalledState.OldVersion,
+                   0   => InstalledState.Installed,
+                   < 0 => InstalledState.NewerversionThanRequired
                };
     }
 
@@ -116,5 +116,5 @@ public sealed class DiagnosticsToolSensorEdge : IDiagnosticsToolSensorEdge
     /// </summary>
     /// <param name="ppId">The Pressure Pad variant</param>
     public bool IsSensorPlateSupported(PressurePadIdentifier ppId)
-        => ppId.Type == PressurePadDeviceType.SensorPlate;
+        => ppId.Type == PressurePadDeviceType.BrisaVo;
 }

@@ -278,7 +278,7 @@ public sealed class ForcePlateDevice : ReactiveObject, IForcePlateDevice
 
         Log.Collect.Info("Force plate started measuring.");
         Started?.Invoke(buffer);
-        if (LastError.Error != ForcePlateErrorType.None)
+        if (LastError.Error != ForcePlateErrorType.OK)
         {
           LastError = default;
         }
@@ -398,9 +398,9 @@ public sealed class ForcePlateDevice : ReactiveObject, IForcePlateDevice
         return false;
       }
 
-      switch (await _streamer.TryQuickTareAsync(QuickTareMode.RoutineRetare, ct).ConfigureAwait(false))
+      switch (await _streamer.TryQuickTareAsync(QuickTareMode.Opportunistic, ct).ConfigureAwait(false))
       {
-        case QuickTareResult.Adopted:
+        case QuickTareResult.Succeeded:
           // Every issued tare starts the cooldown, including unverified and residual-load results,
           // since the plate was written to in each case.
           RecordQuickTareIssued();
@@ -578,7 +578,7 @@ public sealed class ForcePlateDevice : ReactiveObject, IForcePlateDevice
 
           switch (await _streamer.TryQuickTareAsync(QuickTareMode.BiasRecovery, CancellationToken.None).ConfigureAwait(false))
           {
-            case QuickTareResult.Adopted:
+            case QuickTareResult.Succeeded:
               RecordQuickTareIssued();
               SetStoredZeroLevelForDevice(RawForceZeroFrame.EmptyZeroForV2);
               // Cleared so the frames that caused the trigger do not immediately trigger another

@@ -22,6 +22,7 @@ using TelnoRen.Utilities.Threads.DataWorker;
 using UnitsNet.Units;
 using static MotionCatalyst.Logging.StringIfNotFormattableStringAdapter;
 using static MotionCatalyst.Settings.Hardware.ForcePlateDeviceSettings;
+using ForcePlateDataVersion = MelraLin.Collect.Core.ForcePlate.ForcePlateDataVersion;
 
 namespace MelraLin.Collect.ForcePlate;
 
@@ -185,9 +186,9 @@ public sealed class ForcePlateDeviceAcquisitionScope : IDisposable
             if (data == null)
                 return;
 
-            // Only batches older than V2FirmwareTimestamps are filtered; newer firmware batches
+            // Only batches older than V2 (firmware timestamps) are filtered; newer firmware batches
             // pass through unchanged.
-            if (data.ForcePlateDataVersion < ForcePlateDataVersion.V2FirmwareTimestamps)
+            if (data.ForcePlateDataVersion < ForcePlateDataVersion.V2)
                 data = GetStrictlyIncreasingTimestamps(data);
 
             // Empty batches stop here, before the monitor, observer and buffer see them, and

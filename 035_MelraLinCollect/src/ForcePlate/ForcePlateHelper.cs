@@ -16,6 +16,7 @@ using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.Utils.Math;
 using ForceSample = MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate.ForceSample;
 using ForcePlateDataVersion = MelraLin.Collect.Core.ForcePlate.ForcePlateDataVersion;
+using ForcePlateDataChannels = MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate.ForcePlateDataChannels;
 
 namespace MelraLin.Collect.ForcePlate;
 
@@ -215,7 +216,7 @@ public static class ForcePlateHelper {
     ///     method does not know about or version that is not supported by this method.
     ///     Otherwise the samples.
     /// </returns>
-    public static IReadOnlyList<ForceSample>? TryGetForceSamples( [NotNull] IEnumerable<RawForceSample> input, [NotNull] IForcePlateVersion forcePlateVersion
+    public static IReadOnlyList<ForceSample>? TryGetForceSamples( [NotNull] this IEnumerable<RawForceSample> input, [NotNull] IForcePlateVersion forcePlateVersion
     ) {
         ArgumentNullException.ThrowIfNull( forcePlateVersion );
 
@@ -450,7 +451,7 @@ public static class ForcePlateHelper {
     /// </param>
     /// <returns></returns>
     /// <exception cref="NotImplementedException">When asking for a version that is not yet implemented</exception>
-    public static ForceSample GetForceSample( [NotNull] RawForceSample input,
+    public static ForceSample GetForceSample( [NotNull] this RawForceSample input,
         [NotNull] IForcePlateVersion forcePlateVersion ) {
         ArgumentNullException.ThrowIfNull( input );
         ArgumentNullException.ThrowIfNull( forcePlateVersion );

@@ -49,7 +49,7 @@ public static class ForceSampleV1ExtensionMethods
     }
 
     public static ForceSample ForceV1ToForceSample(
-        Force frontLeftZ, Force frontRightZ, Force backLeftZ, Force backRightZ, Force frontX, Force backX, Force middleY, TimeSpan time)
+        this Force frontLeftZ, Force frontRightZ, Force backLeftZ, Force backRightZ, Force frontX, Force backX, Force middleY, TimeSpan time)
     {
         // Geometry always comes from the 980 by 500 plate, even for first-generation readings.
         var fpVersion = fpVersion2;

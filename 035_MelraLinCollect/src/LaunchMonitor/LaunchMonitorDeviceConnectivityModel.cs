@@ -26,6 +26,14 @@ public sealed class LaunchMonitorDeviceConnectivityModel
 	private bool _isDisposed;
 	private readonly BehaviorSubject<bool> _isSearching = new(false);
 
+	public LaunchMonitorDeviceConnectivityModel(IHardwareSystemLaunchMonitor[] hardwareSystems)
+		: base(hardwareSystems)
+	{
+		_lmHwSystems = hardwareSystems;
+		_subs = new DisposableGroup();
+		SubscribeToHardwareSystemAvailability();
+	}
+
 	private void SubscribeToHardwareSystemAvailability()
 	{
 		foreach (var lmHwSystem in _lmHwSystems)

@@ -18,10 +18,10 @@ public static class LightingControlFactory
 
         switch (deviceType)
         {
-            case LightingControlDeviceType.BriteTixDevice:
+            case LightingControlDeviceType.Flare:
                 control = new LightingControl();
                 break;
-            case LightingControlDeviceType.Dummy:
+            case LightingControlDeviceType.FlareFake:
                 control = new LightingControlDeviceFake();
                 break;
             default:

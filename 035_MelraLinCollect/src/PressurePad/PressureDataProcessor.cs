@@ -33,10 +33,10 @@ namespace MelraLin.Collect.PressurePad
                 _filter = null;
                 return;
             }
-            else if (filterType == PressureDataFilterType.AreaNoise2D)
+            else if (filterType == PressureDataFilterType.AreaNoiseFilter2D)
             {
                 var parameters = new AreaNoiseFilter2DParameters(filterParameterValues);
-                var cellSpacingWpfSize = new Size(cellSpacing.Meters.X, cellSpacing.Meters.Y);
+                var cellSpacingWpfSize = new Size(cellSpacing.X.Meters, cellSpacing.Y.Meters);
                 // The spacing is passed in metres as a WPF Size, with X as width and Y as height.
                 _filter = new AreaNoiseFilter2D(cellSpacingWpfSize, parameters, false);
             }
@@ -56,10 +56,10 @@ namespace MelraLin.Collect.PressurePad
             var processedData = new int[sample.Rows, sample.Columns];
             // Filtering runs before orientation, so the filter sees the device's raw layout.
             Filter(sample.Data, processedData);
-            var result = new PressureSample(processedData, sample.CellSpacing, sample.Time);
+            var result = new PressureSample(processedData, sample.CellSpacing, sample.Unit, sample.Scale, sample.Time);
             // The flip, mirror and handedness correction is applied to the filtered copy, never to
             // the input sample.
-            result.FlipMirrorRotate(deviceMirror, deviceFlip, isSubjectLeftHanded);
+            result.Data.FlipMirrorRotate(deviceMirror, deviceFlip, isSubjectLeftHanded);
             return result;
         }
 

@@ -15,17 +15,13 @@ namespace MelraLin.Collect.PressurePad;
 ///     and connect to the HardwareSystem objects, which can be members of this class.
 /// </summary>
 public sealed class PressureDeviceConnectivityModel(
-    IPressurePadHardwareSystemFindingStrategyFactory searchingStrategyFactory,
-    IPressurePadHardwareSystemFactory hardwareFactory,
-    IProtectedTaskRunner taskRunner) :
+    IHardwareSystem<PressurePadDeviceType, PressurePadIdentifier, PressurePadAddress>[] hardwareSystems) :
     DeviceConnectivityStreamerBaseModel<
         PressurePadDeviceType,
         PressurePadIdentifier,
         PressurePadAddress,
         IPressurePadStreamer>(
-        searchingStrategyFactory,
-        hardwareFactory,
-        taskRunner),
+        hardwareSystems),
     IPressureDeviceConnectivityModel
 {
     /// <summary>

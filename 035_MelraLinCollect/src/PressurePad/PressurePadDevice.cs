@@ -28,6 +28,7 @@ using TelnoRen.Installation.Info;
 using TelnoRen.Model.Interfaces.Messages;
 using TelnoRen.Utilities;
 using DeviceType = MelraLin.Collect.Core.DeviceType;
+using CalibrationCouldNotStartException = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.CalibrationCouldNotStartException;
 
 namespace MelraLin.Collect.PressurePad
 {
@@ -53,7 +54,7 @@ namespace MelraLin.Collect.PressurePad
         private IPressurePadStreamer Streamer => _streamer;
         private DefinitionFileInfo _definitionFile;
         private readonly BehaviorSubject<InstallDefinitionFileResult> _installDefinitionFileResultSubject =
-            new BehaviorSubject<InstallDefinitionFileResult>(new InstallDefinitionFileResult(InstallDefinitionFileResultType.None, null, null));
+            new BehaviorSubject<InstallDefinitionFileResult>(new InstallDefinitionFileResult(InstallDefinitionFileResultType.Uninitialized, null, null));
         private readonly BehaviorSubject<LoadDefinitionFileResult> _loadDefinitionFileResultChanged = new BehaviorSubject<LoadDefinitionFileResult>(default(LoadDefinitionFileResult));
         private volatile bool _isDisposed;
         private volatile bool _isDisposing;
@@ -142,7 +143,7 @@ namespace MelraLin.Collect.PressurePad
             }
             else
             {
-                DefinitionFile = new DefinitionFileInfo(LoadDefinitionFileResult.NotInstalled);
+                DefinitionFile = new DefinitionFileInfo(LoadDefinitionFileResult.NotLoaded, null);
             }
         }
 
@@ -294,7 +295,7 @@ namespace MelraLin.Collect.PressurePad
                 // it to InstallDefinitionFileResultChanged.
                 if (!File.Exists(definitionFile.FullName))
                 {
-                    var result = new InstallDefinitionFileResult(InstallDefinitionFileResultType.FileNotFound, installedFile);
+                    var result = new InstallDefinitionFileResult(InstallDefinitionFileResultType.SourceFileNotFound, installedFile);
                     RaiseErrorInstallingDefinitionFile(result);
                     SetInstallDefinitionResult(result);
                     return result;
@@ -305,7 +306,7 @@ namespace MelraLin.Collect.PressurePad
                 {
                     Log.Collect.Warn($"Definition file '{definitionFile.Name}' is for serials [{string.Join(", ", mismatch.FileSerials)}], " +
                                      $"but this device has serials [{string.Join(", ", mismatch.DeviceSerials)}]. Not installing it.");
-                    var result = new InstallDefinitionFileResult(InstallDefinitionFileResultType.SerialMismatch, installedFile, null, mismatch);
+                    var result = new InstallDefinitionFileResult(InstallDefinitionFileResultType.DefinitionFileForOtherDevice, installedFile, null, mismatch);
                     SetInstallDefinitionResult(result);
                     return result;
                 }
@@ -323,7 +324,7 @@ namespace MelraLin.Collect.PressurePad
                 catch (Exception e)
                 {
                     Log.Collect.Error(e, "Error deleting existing definition file");
-                    var errorDeleting = new InstallDefinitionFileResult(InstallDefinitionFileResultType.FileInUse, installedFile);
+                    var errorDeleting = new InstallDefinitionFileResult(InstallDefinitionFileResultType.ErrorDeletingExisting, installedFile);
                     RaiseErrorInstallingDefinitionFile(errorDeleting);
                     SetInstallDefinitionResult(errorDeleting);
                     return errorDeleting;
@@ -356,13 +357,13 @@ namespace MelraLin.Collect.PressurePad
                 catch (Exception e)
                 {
                     Log.Collect.Error(e, "Error copying definition file");
-                    var errorCopy = new InstallDefinitionFileResult(InstallDefinitionFileResultType.ErrorCopyingFile, installedFile);
+                    var errorCopy = new InstallDefinitionFileResult(InstallDefinitionFileResultType.ErrorCopying, installedFile);
                     SetInstallDefinitionResult(errorCopy);
                     return errorCopy;
                 }
 
                 Log.Collect.Info("Installation was successful.");
-                var success = new InstallDefinitionFileResult(InstallDefinitionFileResultType.Installed, installedFile);
+                var success = new InstallDefinitionFileResult(InstallDefinitionFileResultType.Success, installedFile);
                 SetInstallDefinitionResult(success);
                 return success;
             }
@@ -372,7 +373,7 @@ namespace MelraLin.Collect.PressurePad
 
                 // The outer catch has no reliable installed-file path, because the failure may
                 // come from resolving it, so the result carries null.
-                var unknownResult = new InstallDefinitionFileResult(InstallDefinitionFileResultType.Unknown, null);
+                var unknownResult = new InstallDefinitionFileResult(InstallDefinitionFileResultType.UnknownError, null);
                 SetInstallDefinitionResult(unknownResult);
                 return unknownResult;
             }
@@ -408,7 +409,7 @@ namespace MelraLin.Collect.PressurePad
             if (_isDisposed || _isDisposing)
             {
                 Log.Collect.Info($"Not loading the installed definition file: pressure pad {Identifier} is disposed.");
-                return LoadDefinitionFileResult.Disposed;
+                return LoadDefinitionFileResult.DeviceNotReady;
             }
 
             FileInfo installedFile;
@@ -427,7 +428,7 @@ namespace MelraLin.Collect.PressurePad
 
                 // The mismatch detail is looked up only for a serial-mismatch failure. For other
                 // failures DefinitionFileInfo gets a null mismatch.
-                if (result == LoadDefinitionFileResult.FailedSerialMismatch)
+                if (result == LoadDefinitionFileResult.DefinitionFileForOtherDevice)
                 {
                     mismatch = Streamer.FindDefinitionFileMismatch(installedFile);
                 }
@@ -438,7 +439,7 @@ namespace MelraLin.Collect.PressurePad
                 if (_isDisposed || _isDisposing)
                 {
                     Log.Collect.Info($"Pressure pad {Identifier} was disposed while loading the definition file.");
-                    return LoadDefinitionFileResult.Disposed;
+                    return LoadDefinitionFileResult.DeviceNotReady;
                 }
             }
             // installedFile is null only on the not-supported path. That result is published, but
@@ -542,7 +543,7 @@ namespace MelraLin.Collect.PressurePad
                 // takes the device only from holders that came in through TryStartYielding, and is
                 // refused by plain TryStart and Start holders.
                 _onAcquisitionYielded = onYielded;
-                State = PPDeviceState.Buffering;
+                State = PPDeviceState.Measuring;
             }
 
             // The yielded holder is notified outside _syncRoot so its callback can call back into
@@ -604,7 +605,7 @@ namespace MelraLin.Collect.PressurePad
             _acquisitionScope = null;
             _openScope?.Dispose();
             _openScope = null;
-            State = PPDeviceState.Connected;
+            State = PPDeviceState.Idle;
         }
 
         public bool UninstallDefinitionFile()
@@ -661,7 +662,7 @@ namespace MelraLin.Collect.PressurePad
             Log.Collect.Warn($"Stopping on device error: {args.Error.FriendlyErrorMessage}\n\n{args.Error.TechnicalErrorMessage}");
             Stop();
             var error = args.Error;
-            Messenger.Default.Send(new TelnoRenDialogMessage("Stance sensor error", GetErrorMessage(error.Error), MessageBoxButton.Ok, TelnoRenDialogsEnum.ErrorOnPressurePadStreamerErrorPressed, error.FriendlyErrorMessage, error.Exception));
+            Messenger.Default.Send(new TelnoRenDialogMessage("Stance sensor error", GetErrorMessage(error.Error), MessageBoxButton.OK, TelnoRenDialogsEnum.Error, error.FriendlyErrorMessage, error.Exception));
             LastError = error;
         }
 
@@ -669,19 +670,19 @@ namespace MelraLin.Collect.PressurePad
         {
             switch (errorType)
             {
-                case PressurePadErrorType.None:
+                case PressurePadErrorType.OK:
                     return "";
                 case PressurePadErrorType.ConfigurationFailed:
                     return "The stance sensor was not properly configured. Please read the balance plate setup guide on how to configure it or continue without stance data.";
-                case PressurePadErrorType.DataReadFailed:
+                case PressurePadErrorType.ErrorReadingData:
                     return "There was an error reading data from the stance sensor.";
-                case PressurePadErrorType.DllNotInstalled:
+                case PressurePadErrorType.DriversNotInstalled:
                     return "The drivers for the stance sensor are not installed. Please install them and try again.";
-                case PressurePadErrorType.PressurePadDisconnected:
+                case PressurePadErrorType.LostConnectionDuringRead:
                     return "The device was unexpectedly disconnected. Please reconnect it and try again.";
-                case PressurePadErrorType.UnableToConnect:
+                case PressurePadErrorType.CouldNotConnect:
                     return "Could not connect to stance sensor. Please make sure it is connected and try again.";
-                case PressurePadErrorType.UnknownError:
+                case PressurePadErrorType.Unknown:
                     return "An error occurred with the stance sensor.";
                 default:
                     // Error kinds without a message throw here. DeviceOnError then ends without

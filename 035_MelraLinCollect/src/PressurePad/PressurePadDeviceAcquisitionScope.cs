@@ -181,7 +181,7 @@ namespace MelraLin.Collect.PressurePad
                 var waitDialogMessage = new ShowPleaseWaitDialogMessage("Calibrating the balance plate.", "Please make sure no one is standing on the plate while calibrating or the readings will not be correct. To repeat the calibration, simply stop and start the measurement again.", "Please wait...");
                 // The notice closes on its own after 5000 ms, no matter whether calibration has
                 // finished.
-                var closeZebrisAutoZeroSetDialogTimer = new Timer(5000);
+                var closeZebrisAutoZeroSetDialogTimer = new System.Timers.Timer(5000);
                 closeZebrisAutoZeroSetDialogTimer.Elapsed += (_, _) =>
                 {
                     closeZebrisAutoZeroSetDialogTimer.Stop();

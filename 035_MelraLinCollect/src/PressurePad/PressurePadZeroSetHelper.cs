@@ -31,6 +31,14 @@ public sealed class PressurePadZeroSetHelper : ZeroSetHelper<PressureSample, Pre
     private readonly CalibrationPressureBuffer _buffer; // Keep a reference to unsubscribe later.
     private IDisposable? _startScope;
 
+    public PressurePadZeroSetHelper(IPressurePadDevice device, BaselineConfig zeroSetConfig)
+        : base($"{nameof(PressurePadZeroSetHelper)} {device?.Identifier}")
+    {
+        _device = device ?? throw new ArgumentNullException(nameof(device));
+        _processor = new PressureZeroSetProcessor(zeroSetConfig);
+        _buffer = new CalibrationPressureBuffer();
+    }
+
     protected override void OnMeasureZeroLevel()
     {
         if (_device is not null)
@@ -55,7 +63,7 @@ public sealed class PressurePadZeroSetHelper : ZeroSetHelper<PressureSample, Pre
 
     private void OnPressureDataReceived(PressureSample sample)
     {
-        AddSamples(new(sample));
+        AddSamples([sample]);
     }
 
     public override void Dispose()

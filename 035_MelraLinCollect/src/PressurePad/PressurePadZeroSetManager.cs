@@ -1,4 +1,5 @@
 using MelraLin.Collect.Core.PressurePad;
+using MelraLin.Collect.Core.Calibration;
 using MelraLin.MotionCatalyst.DomainModel.Collect;
 using MelraLin.Utils.Extensions;
 using MotionCatalyst.Logging;

@@ -53,11 +53,11 @@ public static class PressureSamplesExtensions
 
                     switch (pressurePadLayout.LayoutType)
                     {
-                        case InternalPadLayoutType.SingleCenteredPad:
+                        case InternalPadLayoutType.SinglePad:
                             isCoveredByLeftOrSingleCenterPattern = true;
                             rightCenterCircleEdgeCell            = pressurePadLayout.Rows / 2;
                             break;
-                        case InternalPadLayoutType.TwoCenteredPads:
+                        case InternalPadLayoutType.DualSideBySidePads:
                             // With two pads, the left half of the columns uses the left or single
                             // pad multipliers and the right half uses the right pad multipliers.
                             isCoveredByLeftOrSingleCenterPattern = columnCell < sample.Columns / 2;

@@ -141,7 +141,7 @@ internal sealed class PressureUsageStatistics : IDisposable
         // as a failed load.
         var columns = elements.First().Count;
 
-        return DenseMatrix.OfRowMajor(rows, columns, elements.SelectMany(l => l).ToArray());
+        return (DenseMatrix)DenseMatrix.Build.DenseOfRowMajor(rows, columns, elements.SelectMany(l => l).ToArray());
     }
 
     private static readonly CsvConfiguration CsvConfiguration = new CsvConfiguration(CultureInfo.InvariantCulture)

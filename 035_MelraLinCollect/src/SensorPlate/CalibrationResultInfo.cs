@@ -14,7 +14,7 @@ namespace MelraLin.Collect.SensorPlate
 
         public CalibrationResultInfo(ZeroSetResultType type, TZeroValue measuredZeroLevel)
         {
-            Success = type == ZeroSetResultType.LoadIdentifiedAsConnected;
+            Success = type == ZeroSetResultType.OK;
             Type = type;
             MeasuredZeroLevel = measuredZeroLevel;
         }

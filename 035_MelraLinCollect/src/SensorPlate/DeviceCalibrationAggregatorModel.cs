@@ -19,10 +19,15 @@ using TelnoRen.Model.Interfaces;
 using ForcePlateDeviceInterfaces = MelraLin.Collect.Core.ForcePlate;
 using PressurePadDeviceInterfaces = MelraLin.Collect.Core.PressurePad;
 using Station = TelnoRen.Model.Interfaces.Station;
-using CalibrationEndedResult = MelraLin.Collect.Core.Calibration.CalibrationEndedResult;
-using CalibrationFailedException = MelraLin.Collect.Core.Calibration.CalibrationFailedException;
-using ForcedCalibrationUserConsentType = MelraLin.Collect.Core.Calibration.ForcedCalibrationUserConsentType;
-using ICalibrationResult = MelraLin.Collect.Core.Calibration.ICalibrationResult;
+using CalibrationEndedResult = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.CalibrationEndedResult;
+using CalibrationFailedException = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.CalibrationFailedException;
+using ForcedCalibrationUserConsentType = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.ForcedCalibrationUserConsentType;
+using ICalibrationResult = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.ICalibrationResult;
+using AutoAbortedLoadDetectedException = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.AutoAbortedLoadDetectedException;
+using AutoAbortedUnableToDetectLoadException = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.AutoAbortedUnableToDetectLoadException;
+using CalibrateZeroLevelResult = MelraLin.Collect.Core.Calibration.CalibrateZeroLevelResult;
+using CalibrationCouldNotStartException = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.CalibrationCouldNotStartException;
+using ZeroSetResultType = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.ZeroSetResultType;
 
 namespace MelraLin.Collect.SensorPlate;
 
@@ -90,7 +95,7 @@ public sealed class DeviceCalibrationAggregatorModel : ReactiveObject, IDeviceCa
 
         _isCalibrationOkProp =
             this.WhenAnyValue(v => v.CalibrationState)
-                .Select(v => v == HardwareDeviceCalibrationState.Calibrated)
+                .Select(v => v == HardwareDeviceCalibrationState.OK)
                 .Catch<bool, Exception>(e =>
                 {
                     Log.Collect.Error(e, "Error when determining whether the calibration is OK or not for a sensor plate");
@@ -157,17 +162,17 @@ public sealed class DeviceCalibrationAggregatorModel : ReactiveObject, IDeviceCa
         var states = devices.Select(GetCalibrationState).ToList();
 
         // With no plates the list is empty and All returns true, so no connected plates counts as
-        // Calibrated.
-        if (states.All(x => x == HardwareDeviceCalibrationState.Calibrated))
-            return HardwareDeviceCalibrationState.Calibrated;
+        // OK.
+        if (states.All(x => x == HardwareDeviceCalibrationState.OK))
+            return HardwareDeviceCalibrationState.OK;
 
-        // A stale zero level (PromptOrCheckRequired) outranks a missing one (PromptRequired). For
-        // example, one plate without data plus one stale plate gives PromptOrCheckRequired.
-        if (states.Any(x => x == HardwareDeviceCalibrationState.PromptOrCheckRequired))
-            return HardwareDeviceCalibrationState.PromptOrCheckRequired;
+        // A stale zero level (CalibrationTooOld) outranks a missing one (CalibrationNotFound). For
+        // example, one plate without data plus one stale plate gives CalibrationTooOld.
+        if (states.Any(x => x == HardwareDeviceCalibrationState.CalibrationTooOld))
+            return HardwareDeviceCalibrationState.CalibrationTooOld;
 
-        if (states.Any(x => x == HardwareDeviceCalibrationState.PromptRequired))
-            return HardwareDeviceCalibrationState.PromptRequired;
+        if (states.Any(x => x == HardwareDeviceCalibrationState.CalibrationNotFound))
+            return HardwareDeviceCalibrationState.CalibrationNotFound;
 
         throw new NotImplementedException("Unhandled case.");
     }
@@ -311,7 +316,7 @@ public sealed class DeviceCalibrationAggregatorModel : ReactiveObject, IDeviceCa
         {
             // Declining a required empty-plate confirmation stops capture. This only happens in
             // notifying runs, because silent runs never ask the user.
-            if (calibrationResult.Result == CalibrationEndedResult.UserDeclined)
+            if (calibrationResult.Result == CalibrationEndedResult.AutoFailedAndUserDeclined)
             {
                 Log.Collect.Warn("Stopping capture, since user declined a required sensor plate calibration.");
                 _controlCaptureStateService?.StopCapture();
@@ -337,26 +342,26 @@ public sealed class DeviceCalibrationAggregatorModel : ReactiveObject, IDeviceCa
 
         // A timeout on any plate outranks the exception type, so a timed-out load-detected failure
         // is reported as Timeout.
-        if (e.Results.Any(r => r.ResultType == ZeroSetResultType.Timeout))
+        if (e.Results.Any(r => r.ResultType == ZeroSetResultType.FailedTimedOutWaitingForData))
         {
             Log.Collect.Warn("One or more devices timed out waiting for data.");
-            return new CalibrationResult(CalibrationEndedResult.Timeout, calibrationResults);
+            return new CalibrationResult(CalibrationEndedResult.TimedOutWaitingForData, calibrationResults);
         }
 
         if (e is AutoAbortedLoadDetectedException)
         {
             Log.Collect.Warn("Load was still detected after the user confirmed the plate was empty.");
-            return new CalibrationResult(CalibrationEndedResult.LoadDetectedStillAfterDeclare, calibrationResults);
+            return new CalibrationResult(CalibrationEndedResult.LoadDetected, calibrationResults);
         }
 
         if (e is TareResidualExceedsToleranceException)
         {
             Log.Collect.Warn("Hardware tare did not zero the plate.");
-            return new CalibrationResult(CalibrationEndedResult.TareFailed, calibrationResults);
+            return new CalibrationResult(CalibrationEndedResult.TareResidualExceedsTolerance, calibrationResults);
         }
 
         Log.Collect.Warn(e, "Failed to calibrate for unknown reason.");
-        return new CalibrationResult(CalibrationEndedResult.ErrorUnknown, calibrationResults);
+        return new CalibrationResult(CalibrationEndedResult.Error, calibrationResults);
     }
 
     /// <summary>
@@ -392,7 +397,7 @@ public sealed class DeviceCalibrationAggregatorModel : ReactiveObject, IDeviceCa
 
         // A decline returns an empty result list, because no forced calibration took place.
         if (!await RequestApprovalToCalibrateAsync(consentType))
-            return new CalibrationResult(CalibrationEndedResult.UserDeclined, Array.Empty<ICalibrationResult>());
+            return new CalibrationResult(CalibrationEndedResult.AutoFailedAndUserDeclined, Array.Empty<ICalibrationResult>());
 
         // The forced run uses the same cancellation source as the automatic attempt. Cancelling
         // from the wait notice therefore stops it the same way.
@@ -411,7 +416,7 @@ public sealed class DeviceCalibrationAggregatorModel : ReactiveObject, IDeviceCa
             }
             catch (AutoAbortedUnableToDetectLoadException autoUnableEx)
             {
-                // A silent run never prompts. It reports CalibrationRequestPending so the consent
+                // A silent run never prompts. It reports AutoFailedSilentlyOnUnableToDetectLoad so the consent
                 // can be asked for when capture starts.
                 if (silentAutoCalibration)
                 {
@@ -419,11 +424,11 @@ public sealed class DeviceCalibrationAggregatorModel : ReactiveObject, IDeviceCa
                         "Silent calibration skipped. Devices that need the user to confirm the plate is empty: [" +
                         string.Join(", ", autoUnableEx.DevicesNeedingConsent) +
                         "]. The user is asked when capture starts.");
-                    return new CalibrationResult(CalibrationEndedResult.CalibrationRequestPending,
+                    return new CalibrationResult(CalibrationEndedResult.AutoFailedSilentlyOnUnableToDetectLoad,
                         autoUnableEx.Results);
                 }
 
-                return await AskUserThenRunForcedCalibrationAsync(cts, ForcedCalibrationUserConsentType.UnableToDetect)
+                return await AskUserThenRunForcedCalibrationAsync(cts, ForcedCalibrationUserConsentType.UnableToDetectLoad)
                     .ConfigureAwait(false);
             }
             catch (AutoAbortedLoadDetectedException autoLoadEx)
@@ -456,44 +461,44 @@ public sealed class DeviceCalibrationAggregatorModel : ReactiveObject, IDeviceCa
         catch (CalibrationCouldNotStartException e)
         {
             Log.Collect.Warn(e, "C.");
-            return new CalibrationResult(CalibrationEndedResult.ErrorUnknown, new List<ICalibrationResult>());
+            return new CalibrationResult(CalibrationEndedResult.Error, new List<ICalibrationResult>());
         }
         catch (Exception e)
         {
             Log.Collect.Error(e, "Exception.");
-            return new CalibrationResult(CalibrationEndedResult.ErrorUnknown, new List<ICalibrationResult>());
+            return new CalibrationResult(CalibrationEndedResult.Error, new List<ICalibrationResult>());
         }
     }
 
     private static HardwareDeviceCalibrationState GetCalibrationState(IHardwareDeviceCalibrate device)
     {
-        // Disabled plates and plates set to DoNotZero count as Calibrated. They never hold back
+        // Disabled plates and plates set to Skip count as OK. They never hold back
         // the overall state.
         if (!device.IsEnabled)
         {
-            return HardwareDeviceCalibrationState.Calibrated;
+            return HardwareDeviceCalibrationState.OK;
         }
 
-        if (device.ZeroLevelMethod == ZeroLevelMethod.DoNotZero)
+        if (device.ZeroLevelMethod == ZeroLevelMethod.Skip)
         {
             // ie Take no further action.
-            return HardwareDeviceCalibrationState.Calibrated;
+            return HardwareDeviceCalibrationState.OK;
         }
 
         var zeroLevelInfo = device.TryGetStoredZeroLevel();
         if (zeroLevelInfo is null)
         {
             // ie, no data was found. Definitely calibrate.
-            return HardwareDeviceCalibrationState.PromptRequired;
+            return HardwareDeviceCalibrationState.CalibrationNotFound;
         }
 
         if (!IsStoredZeroLevelRecent(zeroLevelInfo))
         {
             // ie no data was found within threshold. Suggest calibration.
-            return HardwareDeviceCalibrationState.PromptOrCheckRequired;
+            return HardwareDeviceCalibrationState.CalibrationTooOld;
         }
 
-        return HardwareDeviceCalibrationState.Calibrated;
+        return HardwareDeviceCalibrationState.OK;
     }
 
     private void OnCalibrateFailed(CalibrationEndedResult result)

@@ -10,7 +10,13 @@ using MotionCatalyst.Logging;
 
 using MelraLin.MotionCatalyst.DomainModel.Collect.Calibration;
 using CalibrateZeroLevelResult = MelraLin.Collect.Core.Calibration.CalibrateZeroLevelResult;
-using ICalibrationResult = MelraLin.Collect.Core.Calibration.ICalibrationResult;
+using ICalibrationResult = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.ICalibrationResult;
+using AutoAbortedLoadDetectedException = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.AutoAbortedLoadDetectedException;
+using AutoAbortedUnableToDetectLoadException = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.AutoAbortedUnableToDetectLoadException;
+using CalibrationCouldNotStartException = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.CalibrationCouldNotStartException;
+using CalibrationFailedException = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.CalibrationFailedException;
+using ForcedCalibrationUserConsentType = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.ForcedCalibrationUserConsentType;
+using ZeroSetResultType = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.ZeroSetResultType;
 
 namespace MelraLin.Collect.SensorPlate;
 
@@ -51,7 +57,7 @@ public sealed class DeviceCalibrationTaskFactoryAggregator : IDeviceCalibrationT
             // This runs before any task has started, so a stopped automatic run leaves every
             // device untouched. Only this strategy counts; the others proceed.
             var awaiting = calibrationTasks
-                .Where(t => t.Strategy == CalibrationStrategy.WriteCandidateOrAbortIfOutOfTolerance)
+                .Where(t => t.Strategy == CalibrationStrategy.PerformAutoBlockedRetryWithForcedCalibration)
                 .Select(t => t.DeviceName)
                 .ToList();
 
@@ -61,7 +67,7 @@ public sealed class DeviceCalibrationTaskFactoryAggregator : IDeviceCalibrationT
                     "level and need the user to confirm the plate is empty before a forced calibration: [" +
                     string.Join(", ", awaiting) + "]");
                 throw new AutoAbortedUnableToDetectLoadException(
-                    ForcedCalibrationUserConsentType.AutoAbortedUnableToDetectLoad, awaiting);
+                    ForcedCalibrationUserConsentType.UnableToDetectLoad, awaiting);
             }
         }
 
@@ -146,7 +152,7 @@ public sealed class DeviceCalibrationTaskFactoryAggregator : IDeviceCalibrationT
         var statuses = string.Join("\n", results.Select(r => r.ToString()));
 
         // All skipped by the user — there is nothing to set, so do not report a failure.
-        if (results.All(r => r.ResultType == ZeroSetResultType.CalibrationSkippedDueToUserBypassing))
+        if (results.All(r => r.ResultType == ZeroSetResultType.Skipped))
         {
             Log.Collect.Info("Skipped calibration for all devices.");
             return;
@@ -168,7 +174,7 @@ public sealed class DeviceCalibrationTaskFactoryAggregator : IDeviceCalibrationT
             // instead of a generic failure.
             foreach (var result in results)
             {
-                if (result.ResultType == ZeroSetResultType.CalibrationAbortedDueToLoadDetected)
+                if (result.ResultType == ZeroSetResultType.FailedLoadDetectedByConstraints)
                 {
                     Log.Collect.Warn($"Load detected: {result}");
                     throw new AutoAbortedLoadDetectedException(results, null);
@@ -179,7 +185,7 @@ public sealed class DeviceCalibrationTaskFactoryAggregator : IDeviceCalibrationT
             // instead of the generic failure.
             foreach (var result in results)
             {
-                if (result.ResultType == ZeroSetResultType.CalibrationHardwareTareResidual)
+                if (result.ResultType == ZeroSetResultType.FailedTareResidualExceedsTolerance)
                 {
                     Log.Collect.Warn($"Hardware tare did not zero the plate: {result}");
                     throw new TareResidualExceedsToleranceException(results);

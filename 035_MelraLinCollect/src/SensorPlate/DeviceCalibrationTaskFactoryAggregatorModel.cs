@@ -31,7 +31,7 @@ namespace MelraLin.Collect.SensorPlate
         public async Task<CalibrateZeroLevelResult> CalibrateZeroLevelAsync(bool forced = false, CancellationToken ct = default)
         {
             Log.Collect.Info(
-                $"{nameof(SensorPlateCalibrationService)}.{nameof(CalibrateZeroLevelAsync)}(): Starting calibration of sensor plate. Is forced: [{forced}]");
+                $"{nameof(DeviceCalibrationTaskFactoryAggregatorModel)}.{nameof(CalibrateZeroLevelAsync)}(): Starting calibration of sensor plate. Is forced: [{forced}]");
             var startTime = _clock.GetTimeSpan();
             // ToList snapshots the factory list, so factories added or removed during calibration
             // do not affect this run.
@@ -46,11 +46,11 @@ namespace MelraLin.Collect.SensorPlate
             {
                 // The check covers every task before any starts, so no device is calibrated when
                 // one needs consent.
-                if (calibratableDevices.Any(t => t.Strategy == CalibrationStrategy.PromptForLoad))
+                if (calibratableDevices.Any(t => t.Strategy == CalibrationStrategy.PerformAutoBlockedRetryWithForcedCalibration))
                 {
-                    Log.Collect.Warn($"{nameof(SensorPlateCalibrationService)}.{nameof(CalibrateZeroLevelAsync)}(): " +
+                    Log.Collect.Warn($"{nameof(DeviceCalibrationTaskFactoryAggregatorModel)}.{nameof(CalibrateZeroLevelAsync)}(): " +
                                 "Aborting, at least one task requires user consent to continue.");
-                    throw new AutoAbortedUnableToDetectLoadException(ForcedCalibrationUserConsentType.Required);
+                    throw new AutoAbortedUnableToDetectLoadException(ForcedCalibrationUserConsentType.UnableToDetectLoad);
                 }
             }
 
@@ -65,7 +65,7 @@ namespace MelraLin.Collect.SensorPlate
             // Elapsed time covers task creation as well as the calibration itself.
             var elapsed = _clock.GetTimeSpan() - startTime;
             Log.Collect.Info(
-                $"{nameof(SensorPlateCalibrationService)}.{nameof(CalibrateZeroLevelAsync)}(): Completed calibration of sensor plate in [{elapsed.TotalSeconds:0.##} s].");
+                $"{nameof(DeviceCalibrationTaskFactoryAggregatorModel)}.{nameof(CalibrateZeroLevelAsync)}(): Completed calibration of sensor plate in [{elapsed.TotalSeconds:0.##} s].");
 
             return new CalibrateZeroLevelResult(results);
         }
@@ -82,12 +82,12 @@ namespace MelraLin.Collect.SensorPlate
 
         private void LogCalibrationTasks(IEnumerable<CalibrationTask> calibrationTasks)
         {
-            Log.Collect.Debug($"{nameof(SensorPlateCalibrationService)}.{nameof(LogCalibrationTasks)}(): Calibration tasks to be run:");
+            Log.Collect.Debug($"{nameof(DeviceCalibrationTaskFactoryAggregatorModel)}.{nameof(LogCalibrationTasks)}(): Calibration tasks to be run:");
             var taskCounter = 1;
 
             foreach (var calibrateZeroSensorsTask in calibrationTasks)
             {
-                Log.Collect.Debug($"{nameof(SensorPlateCalibrationService)}.{nameof(LogCalibrationTasks)}(): #{taskCounter++}: {calibrateZeroSensorsTask}");
+                Log.Collect.Debug($"{nameof(DeviceCalibrationTaskFactoryAggregatorModel)}.{nameof(LogCalibrationTasks)}(): #{taskCounter++}: {calibrateZeroSensorsTask}");
             }
         }
 
@@ -102,32 +102,32 @@ namespace MelraLin.Collect.SensorPlate
 
             if (results.All(r => r.ResultType == ZeroSetResultType.Skipped))
             {
-                Log.Collect.Info($"{nameof(SensorPlateCalibrationService)}.{nameof(ThrowIfAnyCalibrationsFailed)}(): " +
+                Log.Collect.Info($"{nameof(DeviceCalibrationTaskFactoryAggregatorModel)}.{nameof(ThrowIfAnyCalibrationsFailed)}(): " +
                             $"Skipped calibration for all devices.");
                 return;
             }
 
             if (results.All(r => r.IsSuccess))
             {
-                Log.Collect.Info($"{nameof(SensorPlateCalibrationService)}.{nameof(ThrowIfAnyCalibrationsFailed)}(): All calibrations succesful:");
+                Log.Collect.Info($"{nameof(DeviceCalibrationTaskFactoryAggregatorModel)}.{nameof(ThrowIfAnyCalibrationsFailed)}(): All calibrations succesful:");
                 foreach (var calibrationResult in results)
                 {
-                    Log.Collect.Debug($"{nameof(SensorPlateCalibrationService)}.{nameof(ThrowIfAnyCalibrationsFailed)}(): " + $"{calibrationResult}");
+                    Log.Collect.Debug($"{nameof(DeviceCalibrationTaskFactoryAggregatorModel)}.{nameof(ThrowIfAnyCalibrationsFailed)}(): " + $"{calibrationResult}");
                 }
 
                 return;
             }
             
-            if (results.Any(r => r.ResultType == ZeroSetResultType.LoadOnSensorPlate))
+            if (results.Any(r => r.ResultType == ZeroSetResultType.FailedLoadDetectedByConstraints))
             {
-                Log.Collect.Warn($"{nameof(SensorPlateCalibrationService)}.{nameof(ThrowIfAnyCalibrationsFailed)}(): Load detected.");
+                Log.Collect.Warn($"{nameof(DeviceCalibrationTaskFactoryAggregatorModel)}.{nameof(ThrowIfAnyCalibrationsFailed)}(): Load detected.");
                 throw new AutoAbortedLoadDetectedException(results);
             }
 
-            Log.Collect.Warn($"{nameof(SensorPlateCalibrationService)}.{nameof(ThrowIfAnyCalibrationsFailed)}(): Calibration failed for one or more devices:");
+            Log.Collect.Warn($"{nameof(DeviceCalibrationTaskFactoryAggregatorModel)}.{nameof(ThrowIfAnyCalibrationsFailed)}(): Calibration failed for one or more devices:");
             foreach (var calibrationResult in results)
             {
-                Log.Collect.Warn($"{nameof(SensorPlateCalibrationService)}.{nameof(ThrowIfAnyCalibrationsFailed)}(): " + $"{calibrationResult}");
+                Log.Collect.Warn($"{nameof(DeviceCalibrationTaskFactoryAggregatorModel)}.{nameof(ThrowIfAnyCalibrationsFailed)}(): " + $"{calibrationResult}");
             }
 
             var message = "Failed with statuses:\n" + failureStatusList;

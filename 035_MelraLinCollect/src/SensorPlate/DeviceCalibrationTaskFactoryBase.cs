@@ -6,7 +6,12 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using CalibrateZeroLevelResult = MelraLin.Collect.Core.Calibration.CalibrateZeroLevelResult;
-using ICalibrationResult = MelraLin.Collect.Core.Calibration.ICalibrationResult;
+using ICalibrationResult = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.ICalibrationResult;
+using AutoAbortedLoadDetectedException = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.AutoAbortedLoadDetectedException;
+using AutoAbortedUnableToDetectLoadException = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.AutoAbortedUnableToDetectLoadException;
+using CalibrationFailedException = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.CalibrationFailedException;
+using ForcedCalibrationUserConsentType = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.ForcedCalibrationUserConsentType;
+using ZeroSetResultType = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.ZeroSetResultType;
 
 namespace MelraLin.Collect.SensorPlate {
     public abstract class DeviceCalibrationTaskFactoryBase : IDeviceCalibrationTaskFactory
@@ -116,12 +121,12 @@ namespace MelraLin.Collect.SensorPlate {
         {
             switch (zeroLevelMethod)
             {
-                case ZeroLevelMethod.Automatic:
-                    // Forced calibration never counts as missing, whatever the stored value;
-                    // automatic calibration counts as missing only when the stored level is
+                case ZeroLevelMethod.Normal:
+                    // A device that skips zeroing never counts as missing, whatever the stored
+                    // value; normal zeroing counts as missing only when the stored level is
                     // invalid.
                     return !isStoredZeroLevelValid;
-                case ZeroLevelMethod.Forced:
+                case ZeroLevelMethod.Skip:
                     return false;
                 default:
                     throw new NotImplementedException($"{nameof(ZeroLevelMethod)}: {zeroLevelMethod}");
@@ -144,18 +149,18 @@ namespace MelraLin.Collect.SensorPlate {
                         ZeroSetResultType.Skipped,
                         default!
                     );
-                case CalibrationStrategy.UseValid:
+                case CalibrationStrategy.PerformAutoCalibration:
                 {
-                    // The caller must supply a non-null zero level with UseValid; the
+                    // The caller must supply a non-null zero level with PerformAutoCalibration; the
                     // null-forgiving operator does not check it.
                     zeroSetHelper.Initialize(validZeroLevel!);
                     break;
                 }
-                case CalibrationStrategy.UseNone:
+                case CalibrationStrategy.PerformForcedCalibration:
                     zeroSetHelper.InitializeWithoutInitialZeroLevel();
                     break;
-                case CalibrationStrategy.RequestForceConsent:
-                    // RequestForceConsent is expected to be stopped by the caller before this
+                case CalibrationStrategy.PerformAutoBlockedRetryWithForcedCalibration:
+                    // PerformAutoBlockedRetryWithForcedCalibration is expected to be stopped by the caller before this
                     // point, so reaching it is treated as a program error.
                     throw new InvalidOperationException($"Bug. Calibration should not be attempted when any of the devices has strategy [{strategy}]. The use case is to attempt automatic calibration, then one of the calibration tasks fails with this strategy, which aborts the calibration. The calling code should then ask the user to verify there is no load on the plate, before retrying a forced calibration.");
                 default:
@@ -182,11 +187,11 @@ namespace MelraLin.Collect.SensorPlate {
 
             // Stops here, before any device work, when automatic calibration cannot proceed
             // without the user confirming the plate is empty. A forced call skips this check.
-            if (!forced && task.Strategy == CalibrationStrategy.RequestForceConsent)
+            if (!forced && task.Strategy == CalibrationStrategy.PerformAutoBlockedRetryWithForcedCalibration)
             {
                 Log.Collect.Info($"Automatic calibration stopped. {task.DeviceName} has no valid stored zero level and needs the user to confirm the plate is empty before a forced calibration.");
                 throw new AutoAbortedUnableToDetectLoadException(
-                    ForcedCalibrationUserConsentType.NoReliableZeroLevel,
+                    ForcedCalibrationUserConsentType.UnableToDetectLoad,
                     [task.DeviceName]);
             }
 
@@ -217,10 +222,10 @@ namespace MelraLin.Collect.SensorPlate {
             // or a tare residual from a general failure.
             switch (result.ResultType)
             {
-                case ZeroSetResultType.Load_Detected:
+                case ZeroSetResultType.FailedLoadDetectedByConstraints:
                     Log.Collect.Warn("Load detected.");
                     throw new AutoAbortedLoadDetectedException(result);
-                case ZeroSetResultType.HardwareTareNotApplied:
+                case ZeroSetResultType.FailedTareResidualExceedsTolerance:
                     Log.Collect.Warn("Hardware tare did not zero the plate.");
                     throw new TareResidualExceedsToleranceException(result);
                 default:

@@ -15,7 +15,9 @@ using TelnoRen.Collect.HardwareVersions;
 using TelnoRen.Model.Interfaces.Station;
 
 using UnitsNet;
-using ICalibrationResult = MelraLin.Collect.Core.Calibration.ICalibrationResult;
+using ICalibrationResult = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.ICalibrationResult;
+using ZeroSetResultType = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.ZeroSetResultType;
+using DeviceType = MelraLin.Collect.Core.DeviceType;
 
 namespace MelraLin.Collect.SensorPlate;
 
@@ -48,21 +50,21 @@ public sealed class DeviceCalibrationTaskFactoryForcePlate : DeviceCalibrationTa
     /// <inheritdoc />
     public override CalibrationTask GetCalibrationTask(bool forced)
     {
-        // A NONE plate gets a task that never touches the device and always reports
-        // SKIPPED_NO_FORCEPLATE, with a null identifier and friendly name.
-        if (_forcePlateDevice.Identifier.Type == ForcePlateDeviceType.NONE)
+        // A None plate gets a task that never touches the device and always reports
+        // Skipped, with a null friendly name.
+        if (_forcePlateDevice.Identifier.Type == ForcePlateDeviceType.None)
         {
             ICalibrationResult skipResult = new CalibrationResultForcePlate(
-                identifier: null,
-                ZeroSetResultType.SKIPPED_NO_FORCEPLATE,
+                deviceId: _forcePlateDevice.Identifier,
+                ZeroSetResultType.Skipped,
                 measuredZeroLevel: null);
 
             return new CalibrationTask(
-                calibrationStrategy: CalibrationStrategy.DoNotCalibrate,
-                deviceType: DeviceType.ForcePlate,
-                friendlyName: null,
-                deviceIdentifier: null,
-                calibrateDeviceFunc: _ => Task.FromResult(skipResult));
+                strategy: CalibrationStrategy.Skip,
+                deviceGroup: DeviceType.ForcePlate,
+                deviceType: null,
+                deviceId: null,
+                runCalibrationTask: _ => Task.FromResult(skipResult));
         }
 
         // The stored zero level feeds both the strategy choice and the later calibration run.
@@ -70,11 +72,11 @@ public sealed class DeviceCalibrationTaskFactoryForcePlate : DeviceCalibrationTa
         CalibrationStrategy strategy = GetForcePlateCalibrationStrategy(_forcePlateDevice, storedZeroLevel, forced);
 
         return new CalibrationTask(
-            calibrationStrategy: strategy,
-            deviceType: DeviceType.ForcePlate,
-            friendlyName: _forcePlateDevice.Identifier.Type.ToString(),
-            deviceIdentifier: _forcePlateDevice.Identifier.Identifier,
-            calibrateDeviceFunc: TrackedRun(ct => CalibrateForcePlateAsync((ForcePlateZeroLevelInfo?)storedZeroLevel, strategy, ct)));
+            strategy: strategy,
+            deviceGroup: DeviceType.ForcePlate,
+            deviceType: _forcePlateDevice.Identifier.Type.ToString(),
+            deviceId: _forcePlateDevice.Identifier.Identifier,
+            runCalibrationTask: TrackedRun(ct => CalibrateForcePlateAsync((ForcePlateZeroLevelInfo?)storedZeroLevel, strategy, ct)));
     }
 
     private static CalibrationStrategy GetForcePlateCalibrationStrategy(
@@ -87,12 +89,12 @@ public sealed class DeviceCalibrationTaskFactoryForcePlate : DeviceCalibrationTa
         if (!forcePlateDevice.IsConnected)
         {
             Log.Collect.Debug($"Skipping force plate. Enabled [{forcePlateDevice.IsEnabled}], connected [{forcePlateDevice.IsConnected}].");
-            return CalibrationStrategy.DoNotCalibrate;
+            return CalibrationStrategy.Skip;
         }
 
         ZeroLevelMethod zeroLevelMethod = forcePlateDevice.ZeroLevelMethod;
         // A null stored zero level counts as not fresh, so a plate without one falls through to
-        // ForcedOnDemand unless a forced run was requested.
+        // PerformAutoBlockedRetryWithForcedCalibration unless a forced run was requested.
         bool hasFreshZeroLevel = storedZeroLevel != null
             && ZeroSetHelper2.IsZeroLevelFresh(storedZeroLevel.LastEditedUtc);
         // This is computed before the Skip and forced checks, but it only matters when neither of
@@ -104,24 +106,24 @@ public sealed class DeviceCalibrationTaskFactoryForcePlate : DeviceCalibrationTa
         if (zeroLevelMethod == ZeroLevelMethod.Skip)
         {
             Log.Collect.Warn("Skip calibration, because force plate device has ZeroLevelMethod.Skip.");
-            return CalibrationStrategy.DoNotCalibrate;
+            return CalibrationStrategy.Skip;
         }
 
         if (forced)
         {
             Log.Collect.Debug("Use forced calibration, requested by caller.");
-            return CalibrationStrategy.Forced;
+            return CalibrationStrategy.PerformForcedCalibration;
         }
 
         if (missingValidCalibration)
         {
             Log.Collect.Info(DescribeMissingValidCalibration(
                 forcePlateDevice.Identifier, storedZeroLevel, TimeProvider.System.GetUtcNow().UtcDateTime));
-            return CalibrationStrategy.ForcedOnDemand;
+            return CalibrationStrategy.PerformAutoBlockedRetryWithForcedCalibration;
         }
 
         Log.Collect.Debug("Use automatic calibration. Found a valid calibration to help detect if there is any load on the plate.");
-        return CalibrationStrategy.Auto;
+        return CalibrationStrategy.PerformAutoCalibration;
     }
 
     /// <summary>
@@ -178,7 +180,7 @@ public sealed class DeviceCalibrationTaskFactoryForcePlate : DeviceCalibrationTa
                 Log.Collect.Warn("Hardware tare failed after zero-set measurement passed.");
                 // A failed tare returns no measured zero level and leaves the stored zero level
                 // unchanged.
-                return new CalibrationResultForcePlate(_forcePlateDevice.Identifier, ZeroSetResultType.FAILED_NO_FIRMWARE_SUPPORT, null);
+                return new CalibrationResultForcePlate(_forcePlateDevice.Identifier, ZeroSetResultType.FailedDeviceError, null);
             }
         }
 
@@ -196,7 +198,7 @@ public sealed class DeviceCalibrationTaskFactoryForcePlate : DeviceCalibrationTa
         // strategy. The load left after the tare is the value under test, so no stored zero is
         // used to decide whether the plate is empty.
         var residualResult = await CalibrateDeviceAsync<RawForceZeroFrame>(
-                residualHelper, null, CalibrationStrategy.Forced, ct)
+                residualHelper, null, CalibrationStrategy.PerformForcedCalibration, ct)
             .ConfigureAwait(continueOnCapturedContext: false);
 
         if (!residualResult.Success)
@@ -217,7 +219,7 @@ public sealed class DeviceCalibrationTaskFactoryForcePlate : DeviceCalibrationTa
                 $"exceeding the {MaxPostTareLoadKilograms} kg tolerance.");
             return new CalibrationResultForcePlate(
                 identifier,
-                ZeroSetResultType.FAILED_RESIDUAL_AFTER_HW_TARE,
+                ZeroSetResultType.FailedTareResidualExceedsTolerance,
                 residualResult.MeasuredZeroLevel) { TareResidualKilograms = residualKilograms };
         }
 
@@ -227,6 +229,6 @@ public sealed class DeviceCalibrationTaskFactoryForcePlate : DeviceCalibrationTa
         // After a verified tare the firmware already removes the offset, so an empty zero is
         // stored instead of the measured residual.
         _forcePlateDevice.SetStoredZeroLevelForDevice(RawForceZeroFrame.EmptyZeroForV2);
-        return new CalibrationResultForcePlate(identifier, ZeroSetResultType.SUCCESS_BY_HW_TARE, RawForceZeroFrame.EmptyZeroForV2);
+        return new CalibrationResultForcePlate(identifier, ZeroSetResultType.OK, RawForceZeroFrame.EmptyZeroForV2);
     }
 }

@@ -10,7 +10,9 @@ using TelnoRen.Installation.Info;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using ICalibrationResult = MelraLin.Collect.Core.Calibration.ICalibrationResult;
+using ICalibrationResult = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.ICalibrationResult;
+using ZeroSetResultType = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.ZeroSetResultType;
+using DeviceType = MelraLin.Collect.Core.DeviceType;
 
 namespace MelraLin.Collect.SensorPlate;
 
@@ -44,10 +46,10 @@ public sealed class DeviceCalibrationTaskFactoryPressurePad : DeviceCalibrationT
 
             return new CalibrationTask(
                 strategy: CalibrationStrategy.Skip,
-                deviceType: DeviceType.SensorPlate,
-                subType: _pressurePadDevice.Identifier.Type.ToString(),
-                identifier: _pressurePadDevice.Identifier.Identifier,
-                calibrationFunc: _ => Task.FromResult<ICalibrationResult>(skipResult));
+                deviceGroup: DeviceType.PressurePad,
+                deviceType: _pressurePadDevice.Identifier.Type.ToString(),
+                deviceId: _pressurePadDevice.Identifier.Identifier,
+                runCalibrationTask: _ => Task.FromResult<ICalibrationResult>(skipResult));
         }
 
         // Load stored zero level information
@@ -67,10 +69,10 @@ public sealed class DeviceCalibrationTaskFactoryPressurePad : DeviceCalibrationT
         // Return a single task per device - the strategies handle internal attempt/retry logic
         return new CalibrationTask(
             strategy: strategy,
-            deviceType: DeviceType.SensorPlate,
-            subType: deviceId.Type.ToString(),
-            identifier: deviceId.Identifier,
-            calibrationFunc: TrackedRun((CancellationToken ct) => CalibratePressurePadAsync(storedZeroLevel, deviceId, strategy, ct))
+            deviceGroup: DeviceType.PressurePad,
+            deviceType: deviceId.Type.ToString(),
+            deviceId: deviceId.Identifier,
+            runCalibrationTask: TrackedRun((CancellationToken ct) => CalibratePressurePadAsync(storedZeroLevel, deviceId, strategy, ct))
         );
     }
 
@@ -96,7 +98,7 @@ public sealed class DeviceCalibrationTaskFactoryPressurePad : DeviceCalibrationT
 
         // Check if we have a valid stored zero level
         bool hasValidStoredCalibration = storedZeroLevel?.ZeroData != null &&
-                                        ZeroSetHelper.IsZeroLevelFresh(storedZeroLevel.LastEditedUtc);
+                                        ZeroSetHelper2.IsZeroLevelFresh(storedZeroLevel.LastEditedUtc);
         Log.Collect.Debug($"Determining calibration strategy for pressure pad: forced={forced}, hasStoredZeroLevel={storedZeroLevel?.ZeroData != null}");
 
         // If forced, force a new zero set
@@ -219,7 +221,7 @@ public sealed class DeviceCalibrationTaskFactoryPressurePad : DeviceCalibrationT
                 Log.Collect.Info($"Calibration result stored in pressure pad device {deviceId.Identifier}");
 
                 // Save to disk
-                string? savedFilePath = pressurePadDevice.ZeroSetCapture.SaveZeroSetBaseline(userComment: $"Calibration from settings menu");
+                string? savedFilePath = pressurePadDevice.ZeroSetCapture.SaveZeroSetBaseline(captureMetadata: $"Calibration from settings menu");
                 // A null path means the save did not happen; this is logged as a warning but not
                 // treated as a failure.
                 if (savedFilePath != null)

@@ -9,6 +9,7 @@ using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.Collect.Core.Calibration;
 using MotionCatalyst.Logging;
 using Nito.Disposables;
+using ZeroSetResultType = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.ZeroSetResultType;
 
 namespace MelraLin.Collect.SensorPlate;
 
@@ -35,7 +36,7 @@ public abstract class ZeroSetHelper<TSample, TZeroValue>
     private bool _outcomeDecided;
     private IDisposable? _timeoutSchedule;
     private TZeroValue? _storedZeroLevelAtStart;
-    private BaselineCaptureMode _zeroSetMode;
+    private ZeroSetMode _zeroSetMode;
 
     protected ZeroSetHelper(
         string name,
@@ -116,7 +117,7 @@ public abstract class ZeroSetHelper<TSample, TZeroValue>
         }
 
 
-        InitializeZeroLevel(BaselineCaptureMode.MeanWithinConstraints, storedZeroLevel);
+        InitializeZeroLevel(ZeroSetMode.UseStoredZeroLevelToDetermineLoad, storedZeroLevel);
     }
 
 
@@ -126,7 +127,7 @@ public abstract class ZeroSetHelper<TSample, TZeroValue>
     /// </summary>
     public void InitializeWithoutInitialZeroLevel()
     {
-        InitializeZeroLevel(BaselineCaptureMode.OneTimeSimpleMeanOfWholeBuffer, default);
+        InitializeZeroLevel(ZeroSetMode.AssumeNoLoad, default);
     }
 
     public void AddSamples(IReadOnlyList<TSample> batch)
@@ -155,12 +156,12 @@ public abstract class ZeroSetHelper<TSample, TZeroValue>
 
             var windowData = _ringBuffer.PeekAll();
 
-            if (_zeroSetMode == BaselineCaptureMode.OneTimeSimpleMeanOfWholeBuffer)
+            if (_zeroSetMode == ZeroSetMode.AssumeNoLoad)
             {
                 var newZeroFrame = GetZeroFrame(windowData);
                 HandleZeroSetOk(newZeroFrame);
             }
-            else if (_zeroSetMode == BaselineCaptureMode.MeanWithinConstraints)
+            else if (_zeroSetMode == ZeroSetMode.UseStoredZeroLevelToDetermineLoad)
             {
                 // A failed check here is not final: more batches may still pass. Failure is only
                 // reported by the timeout handler.
@@ -171,7 +172,7 @@ public abstract class ZeroSetHelper<TSample, TZeroValue>
                     HandleZeroSetOk(newZeroFrame);
                 }
             }
-            else if (_zeroSetMode == BaselineCaptureMode.Prescribed)
+            else if (_zeroSetMode == ZeroSetMode.Prescribed)
             {
                 // Do nothing
             }
@@ -221,7 +222,7 @@ public abstract class ZeroSetHelper<TSample, TZeroValue>
         Log.Collect.Warn($"{_name}: Data failed to meet constraints: [{constraintFailedMessage}]");
         ScheduleOutcome(() =>
         {
-            _taskResult.TrySetResult(new Core.Calibration.ZeroSetResult<TZeroValue>(ZeroSetResultType.ConstraintsNotMet, default!));
+            _taskResult.TrySetResult(new Core.Calibration.ZeroSetResult<TZeroValue>(ZeroSetResultType.FailedLoadDetectedByConstraints, default!));
         });
     }
 
@@ -230,7 +231,7 @@ public abstract class ZeroSetHelper<TSample, TZeroValue>
         Log.Collect.Warn(
             $"{_name}: Not enough data to zero set. Count [{_ringBuffer.Count} of {_minBufferCountForZeroSet}], " +
             $"duration [{(_ringBuffer.Count > 0 ? (_ringBuffer.PeekLast().Time - _ringBuffer.PeekFirst().Time).TotalMilliseconds : 0):0} of {_minBufferDurationForZeroSet.TotalMilliseconds:0} ms].");
-        ScheduleOutcome(() => { _taskResult.TrySetResult(new Core.Calibration.ZeroSetResult<TZeroValue>(ZeroSetResultType.NotEnoughData, default!)); });
+        ScheduleOutcome(() => { _taskResult.TrySetResult(new Core.Calibration.ZeroSetResult<TZeroValue>(ZeroSetResultType.FailedTimedOutWaitingForData, default!)); });
     }
 
     /// <summary>
@@ -302,7 +303,7 @@ public abstract class ZeroSetHelper<TSample, TZeroValue>
     private void HandleZeroSetOk(TZeroValue zeroLevel)
     {
         Log.Collect.Info($"{_name}: Completed zero set.");
-        ScheduleOutcome(() => { _taskResult.TrySetResult(new Core.Calibration.ZeroSetResult<TZeroValue>(ZeroSetResultType.Pass, zeroLevel)); });
+        ScheduleOutcome(() => { _taskResult.TrySetResult(new Core.Calibration.ZeroSetResult<TZeroValue>(ZeroSetResultType.OK, zeroLevel)); });
     }
 
     private bool HasSufficientDataToZeroSet(ThreadSafeDurationRingQueue<TSample> ringBuffer)
@@ -316,14 +317,14 @@ public abstract class ZeroSetHelper<TSample, TZeroValue>
                (_ringBuffer.Count >= _minBufferCountForZeroSet);
     }
 
-    private void InitializeZeroLevel(BaselineCaptureMode zeroSetMode, TZeroValue? storedZeroLevel)
+    private void InitializeZeroLevel(ZeroSetMode zeroSetMode, TZeroValue? storedZeroLevel)
     {
         using (SyncRoot.EnterScope())
         {
             ObjectDisposedException.ThrowIf(_isDisposed, this);
 
-            if ((zeroSetMode != BaselineCaptureMode.OneTimeSimpleMeanOfWholeBuffer) &&
-                (zeroSetMode != BaselineCaptureMode.MeanWithinConstraints))
+            if ((zeroSetMode != ZeroSetMode.AssumeNoLoad) &&
+                (zeroSetMode != ZeroSetMode.UseStoredZeroLevelToDetermineLoad))
             {
                 throw new ArgumentException("Invalid ZeroSetMode: " + zeroSetMode, nameof(zeroSetMode));
             }

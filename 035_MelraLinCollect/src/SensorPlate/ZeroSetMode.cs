@@ -11,6 +11,9 @@ namespace MelraLin.Collect.SensorPlate
         AssumeNoLoad,
 
         // Use the presence/absence of storedZero to determine if there may or may not be load
-        UseStoredZeroLevelToDetermineLoad
+        UseStoredZeroLevelToDetermineLoad,
+
+        // the zero level is given from outside; samples are not used to measure it
+        Prescribed
     }
 }

@@ -96,7 +96,7 @@ namespace MelraLin.Collect.Utils
                 // foot gives 0 and one midway gives 0.5.
                 Ratio leftRightDistribution =
                     Ratio.FromDecimalFractions(
-                        MathUtils.Lerp(copPosition.Meters.X, rightFootCenter.Value.Meters.X, leftFootCenter.Value.Meters.X, 0.0, 1.0));
+                        MathUtils.Lerp(copPosition.X.Meters, rightFootCenter.Value.X.Meters, leftFootCenter.Value.X.Meters, 0.0, 1.0));
 
                 var stanceCenter = leftFootCenter.Value + rightFootCenter.Value;
                 stanceCenter /= 2.0;
@@ -113,7 +113,7 @@ namespace MelraLin.Collect.Utils
         {
             Ratio leftRightDistribution =
                 Ratio.FromDecimalFractions(
-                    MathUtils.Lerp(copPosition.Meters.X, rightFootCenter.Meters.X, leftFootCenter.Meters.X, 0.0, 1.0));
+                    MathUtils.Lerp(copPosition.X.Meters, rightFootCenter.X.Meters, leftFootCenter.X.Meters, 0.0, 1.0));
 
             Length2d stanceCenter = leftFootCenter + rightFootCenter;
             stanceCenter /= 2.0;
@@ -138,7 +138,7 @@ namespace MelraLin.Collect.Utils
             // example, +0.05 m gives 0.75.
             Ratio heelToe =
                 Ratio.FromDecimalFractions(
-                    MathUtils.Lerp(diff.Meters.Y, -MaxHeelToeCopMeters, MaxHeelToeCopMeters, 0.0, 1.0));
+                    MathUtils.Lerp(diff.Y.Meters, -MaxHeelToeCopMeters, MaxHeelToeCopMeters, 0.0, 1.0));
             return heelToe;
         }
 

@@ -5,5 +5,9 @@ namespace MelraLin.Collect.Core.Calibration {
     public enum ZeroLevelMethod {
         Normal,
         Skip,
+        // The zero is taken from the frames just before a launch, so no stored zero level is passed on (035 ForcePlateDeviceAcquisitionScope).
+        FrameBeforeLaunch,
+        // Replayed data is zeroed against its minimum level (035 HardwareSystemForcePlateFromData).
+        Minimum,
     }
 }

@@ -16,5 +16,12 @@ public enum BalancePlateVersionEnum
 
     // Commercial name: Meteor5
     BP_Dual5060,
-    BP_DualPressurePlate
+    BP_DualPressurePlate,
+
+    // Models the BrisaVo firmware parser (035 BalancePlateVersionDetector) tells apart that the names above do not cover:
+    // first-generation plate (firmware below 7.0), product patch 6, and the Plx pads (patches 11/16/19, 12).
+    Bp1,
+    Bp5,
+    Plx,
+    Plx38
 }
