@@ -67,7 +67,7 @@ namespace MelraLin.Video.FFMS2
         /// </summary>
         private static unsafe NativeBufferDummy CreateBuffer(FFMS_Frame* ffmsFrame, int i)
         {
-            var buffer = ffmsFrame->Data[i];
+            var buffer = ffmsFrame->Data[(sbyte)i];
             // Despite the name, this is the size returned by GetBufferSize for plane i and is
             // passed on as the buffer length.
             var bytesPerRow = GetBufferSize(ffmsFrame, i);

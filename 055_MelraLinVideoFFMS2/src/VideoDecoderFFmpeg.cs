@@ -181,6 +181,67 @@ public sealed class VideoDecoderFFmpeg : IDisposable
     }
 
     /// <summary>
+    /// Opens the file, picks its best video stream, opens a decoder for it and indexes its frames;
+    /// frames can be fetched only after this.
+    /// </summary>
+    public unsafe void Load(IProgress<double>? progress = null, CancellationToken cancellationToken = default)
+    {
+        using var _ = _syncRoot.EnterScope();
+
+        ObjectDisposedException.ThrowIf(_isDisposed, this);
+
+        // A second load starts again from a freshly opened input.
+        _loaded = false;
+        Cleanup();
+
+        AVFormatContext* formatCtx = null;
+        int ret = ffmpeg.avformat_open_input(&formatCtx, _file.FullName, null, null);
+        if (ret < 0)
+        {
+            throw new InvalidOperationException($"Could not open video file {_file.FullName} (error {ret}).");
+        }
+        _formatCtx = formatCtx;
+
+        ret = ffmpeg.avformat_find_stream_info(_formatCtx, null);
+        if (ret < 0)
+        {
+            throw new InvalidOperationException($"Could not read the streams of {_file.FullName} (error {ret}).");
+        }
+
+        AVCodec* codec = null;
+        _videoStreamIndex = ffmpeg.av_find_best_stream(_formatCtx, AVMediaType.AVMEDIA_TYPE_VIDEO, -1, -1, &codec, 0);
+        if (_videoStreamIndex < 0 || codec == null)
+        {
+            throw new InvalidOperationException($"No decodable video stream in {_file.FullName} (error {_videoStreamIndex}).");
+        }
+        AVStream* stream = *(_formatCtx->streams + _videoStreamIndex);
+
+        _codecCtx = ffmpeg.avcodec_alloc_context3(codec);
+        ret = ffmpeg.avcodec_parameters_to_context(_codecCtx, stream->codecpar);
+        if (ret >= 0)
+        {
+            ret = ffmpeg.avcodec_open2(_codecCtx, codec, null);
+        }
+        if (ret < 0)
+        {
+            throw new InvalidOperationException($"Could not open the video decoder for {_file.FullName} (error {ret}).");
+        }
+
+        _frame = ffmpeg.av_frame_alloc();
+        _packet = ffmpeg.av_packet_alloc();
+
+        PixelFormat = _codecCtx->pix_fmt;
+        // The average frame rate is the stream's own; the base rate stands in when it is unknown.
+        var frameRate = stream->avg_frame_rate.num > 0 && stream->avg_frame_rate.den > 0 ? stream->avg_frame_rate : stream->r_frame_rate;
+        Resolution = new Rational(frameRate.num, frameRate.den);
+
+        BuildFrameIndex(stream, progress, cancellationToken);
+        Duration = TimeStop - TimeStart;
+
+        _loaded = true;
+    }
+
+    /// <summary>
     /// Gets frame at or closest to specified time.
     /// Returns a frame that caller must free with FreeFrame().
     /// </summary>

@@ -445,7 +445,7 @@ namespace MelraLin.Video.FFMS2
                             videoFrame.MediaTimeStart,
                             videoFrame.MediaTimeEnd,
                             imageProcessingTransforms,
-                            videoFrame.Interlaced).Own();
+                            videoFrame.Interlaced).Own<IVideoFrame>();
                     }
                 }
 
@@ -459,7 +459,7 @@ namespace MelraLin.Video.FFMS2
                         {
                             // Transfer ownership of previous/next to presenter
                             sinks[0].VideoPresenter.NotifyNewFrameWithTemporal(
-                                mediaFrame, previousFrame, next2Frame, cadence, nearestNeighbor: true);
+                                mediaFrame, previousFrame, next2Frame, cadence, canDelayCopy: true);
                             // These references now belong to the presenter; clearing them keeps
                             // the catch block from disposing them a second time.
                             previousFrame = null;
@@ -467,7 +467,7 @@ namespace MelraLin.Video.FFMS2
                         }
                         else
                         {
-                            sinks[0].VideoPresenter.NotifyNewFrame(mediaFrame, nearestNeighbor: true);
+                            sinks[0].VideoPresenter.NotifyNewFrame(mediaFrame, canDelayCopy: true);
                         }
 
                         return;
@@ -490,11 +490,11 @@ namespace MelraLin.Video.FFMS2
                                         mediaFrame.Value.MediaTimeStart,
                                         mediaFrame.Value.MediaTimeEnd,
                                         mediaFrame.Value.ProcessingTransforms,
-                                        mediaFrame.Value.Interlaced).Own(),
+                                        mediaFrame.Value.Interlaced).Own<IVideoFrame>(),
                                     prevToShare?.Share(),
                                     nextToShare?.Share(),
                                     cadence,
-                                    nearestNeighbor: true);
+                                    canDelayCopy: true);
                             }
                             else
                             {
@@ -504,8 +504,8 @@ namespace MelraLin.Video.FFMS2
                                         mediaFrame.Value.MediaTimeStart,
                                         mediaFrame.Value.MediaTimeEnd,
                                         mediaFrame.Value.ProcessingTransforms,
-                                        mediaFrame.Value.Interlaced).Own(),
-                                    nearestNeighbor: true);
+                                        mediaFrame.Value.Interlaced).Own<IVideoFrame>(),
+                                    canDelayCopy: true);
                             }
                         }
                     }

@@ -375,7 +375,7 @@ public sealed class VideoMediaEntryFFmpeg : IMediaEntry, IDisposable
                             diposeMe.Value.MediaTimeEnd,
                             processingTransforms: newTransforms,
                             interlaced: diposeMe.Value.Interlaced)
-                            .Own();
+                            .Own<IVideoFrame>();
                     }
                     finally
                     {
@@ -395,7 +395,7 @@ public sealed class VideoMediaEntryFFmpeg : IMediaEntry, IDisposable
                     if (hasTemporal)
                     {
                         // Use temporal method with first sink
-                        sinks[0].VideoPresenter!.NotifyNewFrameWithTemporal(disposeFrame, frameBefore, frameAfter, presentationFrameIndex);
+                        sinks[0].VideoPresenter!.NotifyNewFrameWithTemporal(disposeFrame, frameBefore, frameAfter, presentationFrameIndex, canDelayCopy: true);
                         // The neighbour references now belong to the presenter; clearing them
                         // keeps the catch block from disposing them again.
                         frameBefore = null;
@@ -403,7 +403,7 @@ public sealed class VideoMediaEntryFFmpeg : IMediaEntry, IDisposable
                     }
                     else
                     {
-                        sinks[0].VideoPresenter!.NotifyNewFrame(disposeFrame);
+                        sinks[0].VideoPresenter!.NotifyNewFrame(disposeFrame, canDelayCopy: true);
                     }
                     return;
                 }
@@ -431,12 +431,12 @@ public sealed class VideoMediaEntryFFmpeg : IMediaEntry, IDisposable
                                 disposeFrame.Value.MediaTimeEnd,
                                 disposeFrame.Value.ProcessingTransforms,
                                 disposeFrame.Value.Interlaced)
-                                .Own();
+                                .Own<IVideoFrame>();
 
                             var sinkBefore = frameBefore?.Share();
                             var sinkAfter = frameAfter?.Share();
 
-                            presenter.NotifyNewFrameWithTemporal(sinkFrame, sinkBefore, sinkAfter, presentationFrameIndex);
+                            presenter.NotifyNewFrameWithTemporal(sinkFrame, sinkBefore, sinkAfter, presentationFrameIndex, canDelayCopy: true);
                         }
                         else
                         {
@@ -446,7 +446,7 @@ public sealed class VideoMediaEntryFFmpeg : IMediaEntry, IDisposable
                                 disposeFrame.Value.MediaTimeEnd,
                                 disposeFrame.Value.ProcessingTransforms,
                                 disposeFrame.Value.Interlaced)
-                                .Own());
+                                .Own<IVideoFrame>(), canDelayCopy: true);
                         }
                     }
                 }

@@ -28,7 +28,7 @@ public sealed partial class VideoPlayerFFMS2 : IDisposable, IVideoPlayer
     /// frame buffer on the next decode.
     /// </summary>
     private readonly NativeImageRefPool _imagePool;
-    private readonly FFNativeImageAllocator _nativeImageAllocator = new(nativeImageAllocator: null);
+    private readonly FFNativeImageAllocator _nativeImageAllocator = new(allocator: null);
     private readonly VideoDecoderFFMS2 _decoder;
     private readonly FileInfo _file;
     private bool _isDisposed;

@@ -144,7 +144,7 @@ namespace MelraLin.Video.FFMS2 {
       var imagePixelFormat = FFmpegPixelFormatHelper.GetImagePixelFormat((AVPixelFormat)avFrame->format);
       var colorSpace = avFrame->colorspace;
       var colorRange = avFrame->color_range;
-      var imageMediaType = ImageMediaType.Cache.CreateCached(new ImageFormat(imagePixelFormat, colorRange, colorSpace), new Size(avFrame->width, avFrame->height), false, pixelAspectRatio);
+      var imageMediaType = ImageMediaType.Cache.CreateCached(new ImageFormat(imagePixelFormat, (ColorRange)colorRange, (ColorSpace)colorSpace), new Size(avFrame->width, avFrame->height), false, pixelAspectRatio);
       var imageSize = FFNativeImageAVFrame.CreateSize(imageMediaType, avFrame);
       var imageDef = new NativeImageDef(imageMediaType, imageSize);
       var nativeImage = _imagePool.GetObject(imageDef);
@@ -212,7 +212,7 @@ namespace MelraLin.Video.FFMS2 {
         var imagePixelFormat = FFmpegPixelFormatHelper.GetImagePixelFormat((AVPixelFormat)avFrame->format);
         var colorSpace = avFrame->colorspace;
         var colorRange = avFrame->color_range;
-        var imageMediaType = ImageMediaType.Cache.CreateCached(new ImageFormat(imagePixelFormat, colorRange, colorSpace), new Size(avFrame->width, avFrame->height), false, pixelAspectRatio);
+        var imageMediaType = ImageMediaType.Cache.CreateCached(new ImageFormat(imagePixelFormat, (ColorRange)colorRange, (ColorSpace)colorSpace), new Size(avFrame->width, avFrame->height), false, pixelAspectRatio);
         var imageSize = FFNativeImageAVFrame.CreateSize(imageMediaType, avFrame);
         var imageDef = new NativeImageDef(imageMediaType, imageSize);
         var nativeImage = _imagePool.GetObject(imageDef);
@@ -267,7 +267,7 @@ namespace MelraLin.Video.FFMS2 {
           _cachedImageTransforms = _cachedImageTransforms with {
             DeinterlaceFilter = new VideoDeinterlaceFilter() {
               FieldOrder = isTopFieldFirst ? VideoDeinterlaceFieldOrderEnum.TopFieldFirst : VideoDeinterlaceFieldOrderEnum.BottomFieldFirst,
-              OutputMode = VideoDeinterlaceOutputModeEnum.SendFrame,
+              OutputMode = VideoDeinterlaceOutputModeEnum.OutputOneFramePerFrame,
             }
           };
         }

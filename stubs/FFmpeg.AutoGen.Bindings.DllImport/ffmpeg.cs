@@ -166,6 +166,13 @@ namespace FFmpeg.AutoGen.Bindings.DllImport
         public static int avcodec_open2(global::FFmpeg.AutoGen.AVCodecContext* @avctx, global::FFmpeg.AutoGen.AVCodec* @codec, global::FFmpeg.AutoGen.AVDictionary** @options) => global::FFmpeg.AutoGen.ffmpeg.avcodec_open2(@avctx, @codec, @options);
         public static int av_reduce(int* @dst_num, int* @dst_den, long @num, long @den, long @max) => global::FFmpeg.AutoGen.ffmpeg.av_reduce(@dst_num, @dst_den, @num, @den, @max);
 
+        // Opening a video file for decoding (055 VideoDecoderFFmpeg).
+        public static int avformat_open_input(global::FFmpeg.AutoGen.AVFormatContext** @ps, string @url, global::FFmpeg.AutoGen.AVInputFormat* @fmt, global::FFmpeg.AutoGen.AVDictionary** @options) => global::FFmpeg.AutoGen.ffmpeg.avformat_open_input(@ps, @url, @fmt, @options);
+        public static int avformat_find_stream_info(global::FFmpeg.AutoGen.AVFormatContext* @ic, global::FFmpeg.AutoGen.AVDictionary** @options) => global::FFmpeg.AutoGen.ffmpeg.avformat_find_stream_info(@ic, @options);
+        public static int av_find_best_stream(global::FFmpeg.AutoGen.AVFormatContext* @ic, global::FFmpeg.AutoGen.AVMediaType @type, int @wanted_stream_nb, int @related_stream, global::FFmpeg.AutoGen.AVCodec** @decoder_ret, int @flags) => global::FFmpeg.AutoGen.ffmpeg.av_find_best_stream(@ic, @type, @wanted_stream_nb, @related_stream, @decoder_ret, @flags);
+        public static int avcodec_parameters_to_context(global::FFmpeg.AutoGen.AVCodecContext* @codec, global::FFmpeg.AutoGen.AVCodecParameters* @par) => global::FFmpeg.AutoGen.ffmpeg.avcodec_parameters_to_context(@codec, @par);
+        public static global::FFmpeg.AutoGen.AVPacket* av_packet_alloc() => global::FFmpeg.AutoGen.ffmpeg.av_packet_alloc();
+
         // Resampling audio and cutting it into encoder frames.
         public static int swr_convert_frame(global::FFmpeg.AutoGen.SwrContext* @s, global::FFmpeg.AutoGen.AVFrame* @output, global::FFmpeg.AutoGen.AVFrame* @input) => global::FFmpeg.AutoGen.ffmpeg.swr_convert_frame(@s, @output, @input);
         public static int av_channel_layout_copy(global::FFmpeg.AutoGen.AVChannelLayout* @dst, global::FFmpeg.AutoGen.AVChannelLayout* @src) => global::FFmpeg.AutoGen.ffmpeg.av_channel_layout_copy(@dst, @src);

@@ -54,7 +54,7 @@ public interface IVideoPlayer : IDisposable
 		out TimeSpan mediaTimeStart,
 		out TimeSpan mediaTimeEnd,
 		out ImageProcessingTransforms? processingTransforms,
-		out InterlaceOptions? interlaced
+		out InterlaceOptions interlaced
 	);
 
 	/// <summary>
