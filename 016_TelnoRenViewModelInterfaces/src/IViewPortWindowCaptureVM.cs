@@ -1,6 +1,5 @@
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
-using MelraLin.Win32.Taskbar;
 using Microsoft.Win32;
 using ReactiveUI;
 using System;
@@ -11,10 +10,8 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media.Media3D;
 using MelraLin.Collect.Core.Video;
 using MelraLin.Utils;
-using MelraLin.Utils.Logging;
 using MelraLin.Utils.Rx;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
-using TelnoRen.ViewModel.Interfaces.Messages;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals;
 
 namespace TelnoRen.ViewModel.Interfaces

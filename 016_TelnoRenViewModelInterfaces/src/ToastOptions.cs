@@ -15,7 +15,7 @@ namespace TelnoRen.ViewModel.Interfaces
         /// <summary>
         /// Toasts close after three seconds unless a caller overrides the duration.
         /// </summary>
-        public TimeSpan Duration { get; init; } = 3.Seconds();
+        public TimeSpan Duration { get; init; } = 3.s();
         public ToastType Type { get; init; }
         public bool KeepUntilShown { get; init; }
 

@@ -1,5 +1,4 @@
 using System.Windows;
-using MelraLin.MotionCatalyst.DomainModel.Messages;
 using ReactiveUI;
 
 namespace TelnoRen.ViewModel.Interfaces

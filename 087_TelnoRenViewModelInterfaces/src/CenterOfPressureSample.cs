@@ -1,4 +1,5 @@
 using System;
+using MelraLin.MotionCatalyst.DomainModel.Types;
 using UnitsNet;
 
 namespace TelnoRen.ViewModel.Interfaces

@@ -1,6 +1,4 @@
 using System;
-using TelnoRen.Model.Data;
-using TelnoRen.Model.Interfaces.Data;
 using MelraLin.Collect.Core;
 
 namespace TelnoRen.ViewModel.Interfaces

@@ -9,4 +9,20 @@ public readonly struct GraphScaleParameters(double yAxisZero, MinMaxValue<double
 {
     public readonly double YAxisZero = yAxisZero;
     public readonly MinMaxValue<double> IdealRange = idealRange;
+
+    /// <summary>
+    /// With the value range of the graph and the range the colour gradient spans, as the graph
+    /// renderers need them.
+    /// </summary>
+    public GraphScaleParameters(double minScale, double maxScale, double yAxisZero, double maxYAxisRangeForColorGradient, MinMaxValue<double> idealRange)
+        : this(yAxisZero, idealRange)
+    {
+        MinScale = minScale;
+        MaxScale = maxScale;
+        MaxYAxisRangeForColorGradient = maxYAxisRangeForColorGradient;
+    }
+
+    public readonly double MinScale;
+    public readonly double MaxScale;
+    public readonly double MaxYAxisRangeForColorGradient;
 }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using MelraLin.MotionCatalyst.DomainModel.Types;
+using Bookmarks = TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkList;
 using MelraLin.Utils;
 using MelraLin.Utils.Types;
 using TelnoRen.Model.Interfaces.Analysis;

@@ -1,4 +1,5 @@
 using MelraLin.Collect.Core.Video;
+using MelraLin.Video.Core;
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;

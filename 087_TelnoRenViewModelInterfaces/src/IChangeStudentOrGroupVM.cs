@@ -1,5 +1,4 @@
 using MotionCatalyst.Settings.Program;
-using TelnoRen.Model.Interfaces.Users;
 using TelnoRen.ViewModel.Interfaces.Users;
 using System.Collections.ObjectModel;
 using System.Windows.Input;

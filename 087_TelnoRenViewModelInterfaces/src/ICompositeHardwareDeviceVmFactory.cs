@@ -1,4 +1,3 @@
-using TelnoRen.ViewModel.Interfaces.RealTimeDataCollection;
 
 namespace TelnoRen.ViewModel.Interfaces
 {

@@ -1,4 +1,4 @@
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using System.Windows.Input;
 
 namespace TelnoRen.ViewModel.Interfaces

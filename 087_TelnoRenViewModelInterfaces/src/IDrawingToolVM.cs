@@ -1,4 +1,4 @@
-using MelraLin.WPF.Controls.Drawing;
+using MelraLin.MotionCatalyst.DomainModel.Analysis.Drawing;
 
 namespace TelnoRen.ViewModel.Interfaces
 {

@@ -1,5 +1,5 @@
 using System.Collections.ObjectModel;
-using MelraLin.WPF.Controls.Drawing;
+using MelraLin.MotionCatalyst.DomainModel.Analysis.Drawing;
 
 namespace TelnoRen.ViewModel.Interfaces
 {

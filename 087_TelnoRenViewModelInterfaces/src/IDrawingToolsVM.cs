@@ -2,7 +2,7 @@ using System;
 using System.Windows.Input;
 using System.Windows.Media;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
-using MelraLin.WPF.Controls.Drawing;
+using MelraLin.MotionCatalyst.DomainModel.Analysis.Drawing;
 
 namespace TelnoRen.ViewModel.Interfaces
 {

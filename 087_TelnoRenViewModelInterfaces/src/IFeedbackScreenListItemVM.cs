@@ -1,4 +1,4 @@
-using MelraLin.Win32.Windowing;
+using Monitor = MelraLin.Win32.InteropHelpers.Monitor;
 using System.Windows.Input;
 
 namespace TelnoRen.ViewModel.Interfaces

@@ -1,6 +1,6 @@
 using System;
 using System.Windows;
-using MelraLin.Win32.Windowing;
+using Monitor = MelraLin.Win32.InteropHelpers.Monitor;
 
 namespace TelnoRen.ViewModel.Interfaces
 {

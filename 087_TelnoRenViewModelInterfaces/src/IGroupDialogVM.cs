@@ -1,6 +1,7 @@
-using MelraLin.WPF.DragDrop;
-using MelraLin.WPF.VM;
+using TelnoRen.Model.Interfaces.Interaction.DragDrop;
+using MelraLin.WpfFramework.VM;
 using TelnoRen.Model.Interfaces.Entities;
+using MelraLin.MotionCatalyst.DomainModel.Entities.Students;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows.Input;

@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 
 namespace TelnoRen.ViewModel.Interfaces
 {

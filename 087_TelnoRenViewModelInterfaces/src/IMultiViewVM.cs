@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Input;
 using MelraLin.MotionCatalyst.DomainModel.Entities;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
-using MelraLin.WPF.DragDrop;
+using TelnoRen.Model.Interfaces.Interaction.DragDrop;
 using ReactiveUI;
 using Splat;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.MotionCapture;

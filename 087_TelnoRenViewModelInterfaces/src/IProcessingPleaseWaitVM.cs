@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 
 namespace TelnoRen.ViewModel.Interfaces
 {

@@ -2,6 +2,7 @@ using System;
 using System.Reactive;
 using System.Windows.Input;
 using MelraLin.MotionCatalyst.DomainModel.Entities;
+using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
 using TelnoRen.ViewModel.Interfaces.Settings;
 
 namespace TelnoRen.ViewModel.Interfaces

@@ -1,4 +1,4 @@
-using MelraLin.WPF.Enums;
+using TelnoRen.Model.Interfaces.Interaction.Enums;
 using ReactiveUI;
 using TelnoRen.Model.Interfaces;
 using System;

@@ -1,5 +1,5 @@
 using System.Collections.ObjectModel;
-using MelraLin.WPF.DragDrop;
+using TelnoRen.Model.Interfaces.Interaction.DragDrop;
 using TelnoRen.ViewModel.Interfaces.ContextMenu;
 
 namespace TelnoRen.ViewModel.Interfaces;

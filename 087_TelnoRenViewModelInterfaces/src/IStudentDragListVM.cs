@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using TelnoRen.Model.Interfaces.Entities;
+using MelraLin.MotionCatalyst.DomainModel.Entities.Students;
 
 namespace TelnoRen.ViewModel.Interfaces
 {

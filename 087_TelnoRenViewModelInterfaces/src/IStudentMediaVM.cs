@@ -1,7 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
-using MelraLin.WPF.DragDrop;
+using TelnoRen.Model.Interfaces.Interaction.DragDrop;
 
 namespace TelnoRen.ViewModel.Interfaces
 {

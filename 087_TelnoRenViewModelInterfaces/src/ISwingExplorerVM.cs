@@ -1,8 +1,8 @@
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
-using MelraLin.WPF.MultiSelect;
-using MelraLin.WPF.VM;
+using TelnoRen.Model.Interfaces.Interaction.MultiSelect;
+using MelraLin.WpfFramework.VM;
 using TelnoRen.ViewModel.Interfaces.Library;
 using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Users;

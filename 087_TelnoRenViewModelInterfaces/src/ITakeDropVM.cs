@@ -1,5 +1,5 @@
 using System.Windows.Input;
-using MelraLin.WPF.DragDrop;
+using TelnoRen.Model.Interfaces.Interaction.DragDrop;
 
 namespace TelnoRen.ViewModel.Interfaces;
 

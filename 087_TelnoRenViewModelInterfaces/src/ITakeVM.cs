@@ -1,6 +1,7 @@
 using MelraLin.Collect.Core.Video;
 using MelraLin.DomainModel.Collect.LaunchMonitor;
 using MelraLin.DomainModel.Core;
+using RatingEnum = MelraLin.DomainModel.Core.RatingEnum;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.ShaftFitting.PelviRa;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.ViewModel.Interfaces.ContextMenu;

@@ -1,4 +1,4 @@
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 
 namespace TelnoRen.ViewModel.Interfaces;
 

@@ -1,6 +1,6 @@
 using System.Windows.Input;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 
 namespace TelnoRen.ViewModel.Interfaces;
 

@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using System.Windows.Input;
 using System.Windows.Media;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
-using MelraLin.WPF.Controls.Drawing;
+using MelraLin.MotionCatalyst.DomainModel.Analysis.Drawing;
 using MotionCatalyst.Settings.Gui;
 
 namespace TelnoRen.ViewModel.Interfaces;
@@ -15,7 +15,7 @@ public interface IVideoViewVM : IDisposable
 {
     IVideoViewWindowOrderVM ReorderedWindowOrder { get; }
     event UndoEntryAddedEventHandler UndoActionAdded;
-    event DrawingController.ToolChanged OnToolChanged;
+    event ToolChangedEventHandler OnToolChanged;
     ReadOnlyObservableCollection<IViewPortWindowVM> CaptureWindowVMs { get; }
     ReadOnlyObservableCollection<IViewPortWindowVM> PlaybackWindowVMs { get; }
     IViewPortWindowVM PrimaryCaptureWindow { get; }

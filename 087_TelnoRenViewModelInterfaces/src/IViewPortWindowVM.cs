@@ -1,8 +1,8 @@
 using System.Windows;
 using MelraLin.Collect.Core.Video;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
-using MelraLin.WPF.Controls.Drawing;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.Controls.Drawing;
+using MelraLin.WpfFramework.VM;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals;
 

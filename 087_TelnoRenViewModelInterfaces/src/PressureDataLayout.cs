@@ -1,7 +1,6 @@
 using TelnoRen.Utilities;
 using MelraLin.Collect.Core.PressurePad;
-using TelnoRen.Model.Interfaces.Files;
-using TelnoRen.Utilities.Converters;
+using MelraLin.MotionCatalyst.DomainModel.Types;
 using UnitsNet;
 using UnitsNet.Units;
 

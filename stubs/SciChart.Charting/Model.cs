@@ -32,13 +32,13 @@ namespace SciChart.Charting.Model.ChartSeries
     }
 
     /// <summary>View model of a series; ViewType is the series element made for it.</summary>
-    public abstract class BaseRenderableSeriesViewModel : BindableObject
+    public abstract class BaseRenderableSeriesViewModel : BindableObject, IRenderableSeriesViewModel
     {
         public abstract Type ViewType { get; }
     }
 
     /// <summary>View model of a text annotation; ViewType is the annotation element made for it.</summary>
-    public class TextAnnotationViewModel : BindableObject
+    public class TextAnnotationViewModel : BindableObject, IAnnotationViewModel
     {
         private string _text;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MelraLin.Collect.Core.Common.Enums;
 using Newtonsoft.Json;
 
 namespace TelnoRen.ViewModel.Interfaces.ActivityDescriptionDTO;

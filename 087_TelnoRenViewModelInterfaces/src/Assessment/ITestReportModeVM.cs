@@ -5,10 +5,10 @@ namespace TelnoRen.ViewModel.Interfaces.Assessment;
 /// </summary>
 public interface ITestReportModeVM : IDisposable
 {
-    TelnoRen.ViewModel.Interfaces.Assessment.IToolsVM Tools { get; }
-    TelnoRen.ViewModel.Interfaces.Assessment.IHotKeyVM HotKey { get; }
-    TelnoRen.ViewModel.Interfaces.Assessment.IHomeMenuVM HomeMenu { get; }
-    TelnoRen.ViewModel.Interfaces.Assessment.IObvaNexCurrentLoginVM ObvaNexLogin { get; }
+    TelnoRen.ViewModel.Interfaces.IToolsVM Tools { get; }
+    TelnoRen.ViewModel.Interfaces.IHotKeyVM HotKey { get; }
+    TelnoRen.ViewModel.Interfaces.IHomeMenuVM HomeMenu { get; }
+    TelnoRen.ViewModel.Interfaces.IObvaNexCurrentLoginVM ObvaNexLogin { get; }
 
     /// <summary>
     /// The host listens to this to leave report mode.

@@ -5,7 +5,6 @@ using MelraLin.MotionCatalyst.DomainModel.Protocol;
 using TelnoRen.Model;
 using TelnoRen.Model.ProgramSettings.Gui;
 using System;
-using TelnoRen.Model.Interfaces.Files;
 
 namespace TelnoRen.ViewModel.Interfaces.DataBoxes
 {

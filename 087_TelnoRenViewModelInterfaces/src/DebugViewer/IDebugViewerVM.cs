@@ -1,11 +1,6 @@
 using System.Windows.Controls;
 using System.Windows.Input;
-using MelraLin.Video.GUI;
 using ReactiveUI;
-using TelnoRen.ViewModel.Interfaces.Settings.Hardware.CustomHardwareSettings;
-using TelnoRen.ViewModel.Interfaces.Settings.Hardware.FakeHardwareSettings;
-using TelnoRen.ViewModel.Interfaces.Settings.Hardware.LightingControlDebugSettings;
-using TelnoRen.ViewModel.Interfaces.Settings.Hardware.PressureZeroSet;
 
 namespace TelnoRen.ViewModel.Interfaces.DebugViewer;
 

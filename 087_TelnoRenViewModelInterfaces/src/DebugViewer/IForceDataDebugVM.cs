@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using TelnoRen.Model.Interfaces.Data;
 
 namespace TelnoRen.ViewModel.Interfaces.DebugViewer
 {

@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
+using SettingsProgram = MotionCatalyst.Settings.Program;
 
 namespace TelnoRen.ViewModel.Interfaces.Settings;
 

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using ReactiveUI;
 using MelraLin.MotionCatalyst.DomainModel;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
+using SettingsProgram = MotionCatalyst.Settings.Program;
 using Splat;
 
 namespace TelnoRen.ViewModel.Interfaces.Settings;

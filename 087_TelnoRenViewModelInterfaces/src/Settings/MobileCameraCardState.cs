@@ -10,5 +10,12 @@ public enum MobileCameraCardState
     Connected = 2,
     Reconnecting = 3,
     AppleDevicesRequired = 4,
-    QuicNotSupported = 5
+    QuicNotSupported = 5,
+    Hidden = 6,
+    WaitingForDevices = 7,
+    MissingApp = 8,
+    Downloading = 9,
+    LaunchFailed = 10,
+    AuthMismatch = 11,
+    VersionMismatch = 12
 }

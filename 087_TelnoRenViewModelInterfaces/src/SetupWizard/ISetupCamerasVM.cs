@@ -1,4 +1,3 @@
-using MelraLin.Video.GUI;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using System.Collections.Generic;
 

@@ -1,6 +1,5 @@
 namespace TelnoRen.ViewModel.Interfaces.Users;
 
-using Model.Interfaces.Users;
 using ReactiveUI;
 using System.Collections.ObjectModel;
 using System.Windows.Input;

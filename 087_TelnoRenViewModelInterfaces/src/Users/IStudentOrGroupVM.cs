@@ -1,5 +1,4 @@
 using MelraLin.MotionCatalyst.DomainModel.Entities.Students;
-using TelnoRen.Model.Interfaces.Messages.Assessment.Kinetics.Messages;
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;

@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using TelnoRen.ViewModel.Interfaces.Library.ShaftFitting;
 
 namespace TelnoRen.ViewModel.Interfaces.Library.Filters;
 

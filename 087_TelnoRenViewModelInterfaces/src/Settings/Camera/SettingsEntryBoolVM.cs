@@ -1,3 +1,5 @@
+using ReactiveUI;
+
 namespace TelnoRen.ViewModel.Interfaces.Settings.Camera;
 
 /// <summary>

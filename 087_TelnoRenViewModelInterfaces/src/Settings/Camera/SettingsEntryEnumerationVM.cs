@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Collections.ObjectModel;
 
 namespace TelnoRen.ViewModel.Interfaces.Settings.Camera;
 

@@ -1,3 +1,6 @@
+using System.Collections.ObjectModel;
+using ReactiveUI;
+
 namespace TelnoRen.ViewModel.Interfaces.Settings.Camera;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using MelraLin.MotionCatalyst.DomainModel.Utils.Validation;
 using System;
 
 namespace TelnoRen.ViewModel.Interfaces.Settings.Camera;

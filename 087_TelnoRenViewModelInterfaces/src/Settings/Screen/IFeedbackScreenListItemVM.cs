@@ -1,5 +1,5 @@
 using System.Windows.Input;
-using MelraLin.Win32.Windowing;
+using Monitor = MelraLin.Win32.InteropHelpers.Monitor;
 
 namespace TelnoRen.ViewModel.Interfaces.Settings.Screen;
 
