@@ -65,7 +65,7 @@ namespace TelnoRen.Present.Licensing
         }
         #endregion
 
-        private void HandleShowLicenseFilePicked()
+        private string HandleShowLicenseFilePicked()
         {
             var dialog = new Ookii.Dialogs.Wpf.VistaOpenFileDialog
                        {
@@ -74,11 +74,12 @@ namespace TelnoRen.Present.Licensing
                            InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Desktop)
                        };
             bool? result = dialog.ShowDialog(this);
-            // Cancelling leaves the view model's chosen file unchanged.
+            // The chosen path goes back to the view model; cancelling returns null, which leaves its key unchanged.
             if (result.HasValue && result.Value)
             {
-                _vm.NewScreenVM.UserSelectedLicenseFile = dialog.FileName;
+                return dialog.FileName;
             }
+            return null;
         }
     }
 

@@ -1,5 +1,4 @@
 using System.Windows;
-using TelnoRen.Present.Common;
 using TelnoRen.ViewModel.Interfaces;
 
 namespace TelnoRen.Present.MyDialogs

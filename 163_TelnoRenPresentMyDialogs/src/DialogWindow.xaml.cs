@@ -87,7 +87,7 @@ namespace TelnoRen.Present.MyDialogs
 				}
 				catch (Exception ex)
 				{
-					Log.Debug("Failed to drag move: " + ex);
+					Log.Present.Debug("Failed to drag move: " + ex);
 				}
 			}
 		}

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using TelnoRen.Present.Common;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.Services.Logging;
 

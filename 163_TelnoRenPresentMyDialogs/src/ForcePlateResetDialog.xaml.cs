@@ -1,5 +1,4 @@
 using System.Windows;
-using TelnoRen.Present.Common;
 using System.Windows.Input;
 
 namespace TelnoRen.Present.MyDialogs

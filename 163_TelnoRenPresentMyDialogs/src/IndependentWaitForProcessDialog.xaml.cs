@@ -1,5 +1,4 @@
 using System.Windows;
-using TelnoRen.Present.Common;
 namespace TelnoRen.Present.MyDialogs
 {
     /// <summary>

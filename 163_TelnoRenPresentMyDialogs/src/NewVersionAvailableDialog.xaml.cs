@@ -1,5 +1,4 @@
 using System.Windows;
-using TelnoRen.Present.Common;
 using TelnoRen.ViewModel.Interfaces;
 namespace TelnoRen.Present.MyDialogs
 {
@@ -33,12 +32,12 @@ namespace TelnoRen.Present.MyDialogs
             _vm = newValue as TelnoRen.ViewModel.Interfaces.INewVersionAvailableDialogVM;
             if (_vm != null)
             {
-                _vm.Close += HandleClose;
+                _vm.CloseDialog += HandleClose;
             }
         }
 
         /// <summary>
-        /// Close is called directly, so the view model must raise Close on the UI thread.
+        /// Close is called directly, so the view model must raise CloseDialog on the UI thread.
         /// </summary>
         private void HandleClose()
         {
@@ -57,7 +56,7 @@ namespace TelnoRen.Present.MyDialogs
 
             if (_vm != null)
             {
-                _vm.Close -= HandleClose;
+                _vm.CloseDialog -= HandleClose;
             }
 
             _vm = null;
