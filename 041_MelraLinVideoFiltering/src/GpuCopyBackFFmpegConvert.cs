@@ -78,4 +78,17 @@ public sealed class GpuCopyBackFFmpegConvert(
         return imageToConvertRef.Share();
 
     }
+
+    public void Dispose()
+    {
+        if (_isDisposed)
+        {
+            return;
+        }
+
+        _formatConverter.Dispose();
+        _imagePool.Dispose();
+        _deviceWithPools.Dispose();
+        _isDisposed = true;
+    }
 }

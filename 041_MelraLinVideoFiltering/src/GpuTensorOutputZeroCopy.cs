@@ -559,6 +559,21 @@ namespace MelraLin.Video.Filtering
 			_d3d12ConstantBufferHeap = null;
 		}
 
+		public void Dispose()
+		{
+			if (_isDisposed)
+			{
+				return;
+			}
+
+			_isDisposed = true;
+			DisposeAliasedResources();
+			DisposeD3D12NativeComputeResources();
+			DisposeCudaSharedBuffer();
+			_compute.Dispose();
+			_deviceWithPools.Dispose();
+		}
+
 		/// <summary>
 		/// Fields are disposed but not cleared, so IsZeroCopyAvailable still depends on
 		/// _texturePasses being set to null.

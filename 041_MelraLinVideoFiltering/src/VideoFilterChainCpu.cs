@@ -133,8 +133,8 @@ public sealed class VideoFilterChainCpu : IVideoFilterChain
   {
     var formats = outputFormats.Select(v => v.PixelFormat).ToArray();
 
-    // Only RGB8CHW and RGB24CHW count as tensor output. An empty array gives false.
-    return formats.Contains(ImagePixelFormatEnum.RGB8CHW) || formats.Contains(ImagePixelFormatEnum.RGB24CHW);
+    // Only U8 (8-bit CHW) and RGB24CHW count as tensor output. An empty array gives false.
+    return formats.Contains(ImagePixelFormatEnum.U8) || formats.Contains(ImagePixelFormatEnum.RGB24CHW);
   }
 
   public string? DescribeDecoderRejects()
@@ -221,7 +221,7 @@ public sealed class VideoFilterChainCpu : IVideoFilterChain
     // The RGB48 frame is released once the tensor has been built from a shared copy of its image.
     using var helper = receivedFrame; // Release our original reference when done
 
-    var tensor = OpenCvOperations.NormalizeAndConvertToCHWTensor(receivedFrame.Value.ShareImage(), normalization, ImagePixelFormatEnum.RGB8CHW);
+    var tensor = OpenCvOperations.NormalizeAndConvertToCHWTensor(receivedFrame.Value.ShareImage(), normalization, ImagePixelFormatEnum.U8);
     // The tensor frame carries zero start and end times and no link to the source timestamps.
     return new VideoFrame(tensor, TimeSpan.Zero, TimeSpan.Zero, null).Own();
   }

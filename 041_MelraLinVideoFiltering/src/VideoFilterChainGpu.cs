@@ -47,6 +47,29 @@ public sealed partial class VideoFilterChainGpu : IVideoFilterChain
     private readonly IVideoFilterProcessingStateModel? _videoFilterProcessingStateModel;
     private bool _isDisposed;
 
+    public void Dispose()
+    {
+        if (_isDisposed)
+        {
+            return;
+        }
+
+        _isDisposed = true;
+        // Frames rendered but never received are owned by the chain.
+        while (_outFrames.Count > 0)
+        {
+            _outFrames.RemoveFromFront().Dispose();
+        }
+
+        _decoder?.Dispose();
+        _gpuCopyBack?.Dispose();
+        _effectsRendererGpu.Dispose();
+        _deviceContext.Dispose();
+        _deviceDebug?.Dispose();
+        _device.Dispose();
+        _deviceWithPools.Dispose();
+    }
+
     internal VideoFilterChainGpu(bool scaleToRemoveNonSquarePixels,
         IShaderCompiler shaderCompiler,
         IVideoFilterProcessingStateModel? videoFilterProcessingStateModel,

@@ -14,6 +14,8 @@ public enum DemosaicAlgorithmEnum
     MG,
     DDFAPD,
     Bilinear,
+    RCDVNG = RCD_VNG, // name the video filters (041) use
+    DirectionalGreenGuidedLMMSE = DLMMSE, // (041) directional LMMSE, green channel guided
 }
 
 public static class DemosaicAlgorithmDefaults

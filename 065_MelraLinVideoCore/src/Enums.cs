@@ -15,6 +15,13 @@ public enum WhiteBalanceMode
     AutoRgb,
     AutoKelvin,
     WarmCool,
+    MatrixBradford, // Bradford chromatic adaptation matrix (041 colour grade)
+    AutoOnce,
+    AutoContinuous,
+    // Names the video filters (041) use for the automatic algorithms above.
+    GrayWorld = Auto_GrayWorld,
+    ShadesOfGray = Auto_ShadesOfGray,
+    WhitePatchPercentile = Auto_WhitePatchPercent,
 }
 
 public enum WhiteBalanceAutoSamplingMode
@@ -25,6 +32,9 @@ public enum WhiteBalanceAutoSamplingMode
     Manual,
     FirstFrame,
     EveryNthFrames,
+    // Names the video filters' white balance analyzer (041) uses.
+    Disabled = Off,
+    Once = RunOnce,
 }
 
 public enum WhiteBalanceAdaptivePreset

@@ -22,4 +22,8 @@ public enum ResizeAlgorithmEnum
     Lanczos = Lanczos3,
     LanczosHQ = Lanczos3,
     LanczosUHQ = Lanczos4,
+    // Names the video filters (041) use: no resizing (new), and aliases.
+    None = Spline + 1,
+    LinearPS = Linear, // linear in the pixel shader
+    InterArea = Area,
 }

@@ -39,6 +39,9 @@ public sealed record VideoColorCorrectionMatrixFilter()
 	public enum CcmMode
 	{
 		Auto,
-		Custom
+		Custom,
+		// Names the video filters' colour grade (041) uses.
+		SensorProfile = Auto, // matrix from the sensor profile
+		CustomMatrix3x3 = Custom,
 	}
 }

@@ -17,4 +17,7 @@ public enum VideoDeinterlaceOutputModeEnum
 	// Names the FFmpeg filters (054) use.
 	OutputOneFramePerField = DoubleFramerate,
 	OutputOneFramePerFrame = KeepFramerate,
+	// Yadif mode names the video filters (041) use: 1 or 2 frames out per frame in.
+	Yadif10 = KeepFramerate,
+	Yadif20 = DoubleFramerate,
 }

@@ -7,4 +7,5 @@ public enum VideoDeinterlaceQualityModeEnum
 {
 	Standard,
 	Fast,
+	High,
 }

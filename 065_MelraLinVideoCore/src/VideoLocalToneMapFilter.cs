@@ -22,6 +22,11 @@ public sealed record VideoLocalToneMapFilter
 		GuidedBase = 2,
 		MultiScaleGaussian = 3,
 		BilateralRetinex = 4,
+		// Names the video filters' local tone map (041) uses.
+		None = Disabled,
+		Blur = LogBaseGaussian,
+		Guided = GuidedBase,
+		MultiScale = MultiScaleGaussian,
 	}
 
 	/// <summary>

@@ -72,5 +72,11 @@ public sealed record VideoToneMapFilter
         ACES,
         Exponential,
         Logarithmic,
+        // Curves the video filters' colour grade (041) also offers, then its names for the ones above.
+        NeutWallClip,
+        BakingLab,
+        Off = Disabled,
+        AcesFitted = ACES,
+        ReinhardLwhiteLuma = ReinhardWhitePoint,
     }
 }

@@ -11,4 +11,9 @@ public enum VideoTemporalDenoiseProfileEnum
     Extreme,
     Custom,
     Soft,
+    // Presets of the video filters' temporal denoiser (041): new ones, then aliases.
+    Bitstep,
+    Default,
+    Gentle = Soft,
+    Medium = Balanced,
 }

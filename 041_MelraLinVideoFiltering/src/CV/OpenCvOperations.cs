@@ -40,8 +40,8 @@ public static class OpenCvOperations
             throw new ArgumentOutOfRangeException(nameof(imageRef)).AddData(inputPixelFormat, nameof(inputPixelFormat));
         }
         if (outputTensorFormat != ImagePixelFormatEnum.U8 &&
-            outputTensorFormat != ImagePixelFormatEnum.F16 &&
-            outputTensorFormat != ImagePixelFormatEnum.F32)
+            outputTensorFormat != ImagePixelFormatEnum.Float16 &&
+            outputTensorFormat != ImagePixelFormatEnum.Float32)
         {
             throw new ArgumentOutOfRangeException(nameof(outputTensorFormat)).AddData(outputTensorFormat, nameof(outputTensorFormat));
         }
@@ -60,11 +60,11 @@ public static class OpenCvOperations
         // can be released after this call.
         var imageNorm = Normalize(normalizationFilter, mat);
 
-        if (outputTensorFormat == ImagePixelFormatEnum.F32)
+        if (outputTensorFormat == ImagePixelFormatEnum.Float32)
         {
             return ConvertToF32(imageNorm, imageRef.Value.MediaType.Size);
         }
-        else if (outputTensorFormat == ImagePixelFormatEnum.F16)
+        else if (outputTensorFormat == ImagePixelFormatEnum.Float16)
         {
             return ConvertToF16(imageNorm);
         }
@@ -86,11 +86,11 @@ public static class OpenCvOperations
 
         // The planar buffer is described as one single-channel plane of height*3 rows, so each
         // channel fills height consecutive rows.
-        var outputFormat = new NativeImageSize(new Size(width, height * channels), ImagePixelFormatEnum.F16, 1);
+        var outputFormat = new NativeImageSize(new Size(width, height * channels), ImagePixelFormatEnum.Float16, 1);
 
         var cvMemory = AllocatorMarshalAllocHGlobal.Allocate((ulong)total_bytes);
 
-        var imageFormat = new ImageFormat(ImagePixelFormatEnum.F16, ColorRange.Jpeg, ColorSpace.Bt470Bg);
+        var imageFormat = new ImageFormat(ImagePixelFormatEnum.Float16, ColorRange.Jpeg, ColorSpace.Bt470Bg);
         using var image = new NativeImage1(ImageMediaType.Cache.CreateCached(imageFormat, new Size(width, height), false, default), cvMemory, width * Marshal.SizeOf<Half>(), outputFormat).Own<NativeImage>();
 
         var pointerDest = (Half*)cvMemory.DangerousGetHandle();
@@ -139,8 +139,8 @@ public static class OpenCvOperations
             throw new ArgumentOutOfRangeException(nameof(imageRefs)).AddData(inputPixelFormat, nameof(inputPixelFormat));
         }
         if (outputTensorFormat != ImagePixelFormatEnum.U8 &&
-            outputTensorFormat != ImagePixelFormatEnum.F16 &&
-            outputTensorFormat != ImagePixelFormatEnum.F32)
+            outputTensorFormat != ImagePixelFormatEnum.Float16 &&
+            outputTensorFormat != ImagePixelFormatEnum.Float32)
         {
             throw new ArgumentOutOfRangeException(nameof(outputTensorFormat)).AddData(outputTensorFormat, nameof(outputTensorFormat));
         }
@@ -164,8 +164,8 @@ public static class OpenCvOperations
 
         Ref<NativeImage> ret = outputTensorFormat switch
         {
-            ImagePixelFormatEnum.F32 => ConvertToF32(imagesNorm, imageRef0.Value.MediaType.Size),
-            ImagePixelFormatEnum.F16 => ConvertToF16(imagesNorm),
+            ImagePixelFormatEnum.Float32 => ConvertToF32(imagesNorm, imageRef0.Value.MediaType.Size),
+            ImagePixelFormatEnum.Float16 => ConvertToF16(imagesNorm),
             ImagePixelFormatEnum.U8 => ConvertToU8(imagesNorm),
             _ => throw new ArgumentOutOfRangeException(nameof(outputTensorFormat), outputTensorFormat, null)
         };
@@ -188,9 +188,9 @@ public static class OpenCvOperations
 
         var mediaSize = new Size(blobSizes[3], blobSizes[2] * numChannels);
         // Rows equal C*H*N, so all images and channels form one tall plane of width W.
-        var outputFormat = new NativeImageSize(new Size(blobSizes[3], blobSizes[1] * blobSizes[2] * numChannels), ImagePixelFormatEnum.F32, 1);
+        var outputFormat = new NativeImageSize(new Size(blobSizes[3], blobSizes[1] * blobSizes[2] * numChannels), ImagePixelFormatEnum.Float32, 1);
 
-        var imageFormat = new ImageFormat(ImagePixelFormatEnum.F32, ColorRange.Jpeg, ColorSpace.Bt470Bg);
+        var imageFormat = new ImageFormat(ImagePixelFormatEnum.Float32, ColorRange.Jpeg, ColorSpace.Bt470Bg);
         var imageMedia = ImageMediaType.Cache.CreateCached(imageFormat, mediaSize);
         var image = new NativeImageCvImage(imageMedia, blob.Value, outputFormat, frameSize.Width * blob.Value.ElementSize).OwnWith<NativeImage>(blob);
         return image;
@@ -205,11 +205,11 @@ public static class OpenCvOperations
 
         var total_bytes = num_images * width * height * channels * Marshal.SizeOf<Half>();
 
-        var outputFormat = new NativeImageSize(new Size(width, height * channels * num_images), ImagePixelFormatEnum.F16, 1);
+        var outputFormat = new NativeImageSize(new Size(width, height * channels * num_images), ImagePixelFormatEnum.Float16, 1);
 
         var cvMemory = AllocatorMarshalAllocHGlobal.Allocate((ulong)total_bytes);
 
-        var imageFormat = new ImageFormat(ImagePixelFormatEnum.F16, ColorRange.Jpeg, ColorSpace.Bt470Bg);
+        var imageFormat = new ImageFormat(ImagePixelFormatEnum.Float16, ColorRange.Jpeg, ColorSpace.Bt470Bg);
 
         // Images are stacked vertically in the media size, while the buffer layout holds
         // height*3*N rows.
@@ -277,9 +277,9 @@ public static class OpenCvOperations
         DnnInvoke.BlobFromImage(imageNorm, blob.Value, 1.0, default, default, false, false, DepthType.Cv32F);
 
         // Single-image blob dimensions are 1x3xHxW, so the plane is W wide and H*3 rows tall.
-        var outputFormat = new NativeImageSize(new Size(blob.Value.SizeOfDimension[3], blob.Value.SizeOfDimension[2] * 3), ImagePixelFormatEnum.F32, 1);
+        var outputFormat = new NativeImageSize(new Size(blob.Value.SizeOfDimension[3], blob.Value.SizeOfDimension[2] * 3), ImagePixelFormatEnum.Float32, 1);
 
-        var imageFormat = new ImageFormat(ImagePixelFormatEnum.F32, ColorRange.Jpeg, ColorSpace.Bgr);
+        var imageFormat = new ImageFormat(ImagePixelFormatEnum.Float32, ColorRange.Jpeg, ColorSpace.Bgr);
         var image = new NativeImageCvImage(ImageMediaType.Cache.CreateCached(imageFormat, frameSize), blob.Value, outputFormat, frameSize.Width * blob.Value.ElementSize).OwnWith<NativeImage>(blob);
         return image;
     }

@@ -40,6 +40,44 @@ namespace MelraLin.Video.Filtering.DirectX
         private Effects.LocalToneMap _localToneMap;
 
         private bool _isDisposed;
+
+        public void Dispose()
+        {
+            if (_isDisposed)
+            {
+                return;
+            }
+
+            _isDisposed = true;
+            _uploadEffect?.Dispose();
+            _unpackEffect?.Dispose();
+            _rawDenoiseGreenGuided?.Dispose();
+            _processRawWhiteBalance?.Dispose();
+            _rawConvert?.Dispose();
+            _convertEffect?.Dispose();
+            _yadifDeinterlace?.Dispose();
+            _analyzeRawWhiteBalance?.Dispose();
+            _analyzeWhiteBalance?.Dispose();
+            _colorGradeEffect?.Dispose();
+            _localToneMap?.Dispose();
+            _crop?.Dispose();
+            _matrixTransformEffect?.Dispose();
+            _denoiseChromaGuided?.Dispose();
+            _denoise?.Dispose();
+            _temporalDenoiseTdn1?.Dispose();
+            _sharpenUnsharp?.Dispose();
+            _sharpenUnsharpV2?.Dispose();
+            _sharpenGuidedDetailEnhance?.Dispose();
+            _sharpenAdaptiveEdgeAware?.Dispose();
+            _detectAruco?.Dispose();
+            _showGridFilter?.Dispose();
+            _remap?.Dispose();
+            _warpAffineTransform?.Dispose();
+            _showEdges?.Dispose();
+            _ditherF16ToU8?.Dispose();
+            _deviceWithPools.Dispose();
+            _device.Dispose();
+        }
         private Effects.TransformEffect _matrixTransformEffect;
         private Effects.Remap _remap;
         private Effects.ShowEdges _showEdges;

@@ -180,4 +180,22 @@ public sealed partial class SwapChainList : IDisposable
         // Fall back to regular D3D11 textures
         return new SwapChain(_device.Share(), texDesc, textureCount);
     }
+
+    public void Dispose()
+    {
+        if (_isDisposed)
+        {
+            return;
+        }
+
+        foreach (var swapChain in _swapChains)
+        {
+            swapChain.Dispose();
+        }
+
+        _swapChains.Clear();
+        _device.Dispose();
+        _deviceWithPools?.Dispose();
+        _isDisposed = true;
+    }
 }

@@ -158,6 +158,26 @@ public sealed partial class VideoEffectsRendererGpu : IDisposable
         return new Ref<DeviceContext>(device.ImmediateContext, new DummyReferenceCounter(), true);
     }
 
+    public void Dispose()
+    {
+        using (_syncRoot.EnterScope())
+        {
+            if (_isDisposed)
+            {
+                return;
+            }
+
+            _isDisposed = true;
+            _temporalPrevConverter?.Dispose();
+            _temporalNextConverter?.Dispose();
+            _temporalContext?.Dispose();
+            _effects.Dispose();
+            _swapChainList.Dispose();
+            _deviceContext.Dispose();
+            _device.Dispose();
+        }
+    }
+
     public ImageMediaType? InputMediaType { get; private set; }
 
     private IEffectTexture? _output;

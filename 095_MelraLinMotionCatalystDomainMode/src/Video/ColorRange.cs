@@ -24,5 +24,13 @@ namespace MelraLin.MotionCatalyst.DomainModel.Video
         FullRange = Full,
         PC = Full, // computer (full) range
         Auto = UNSPECIFIED, // left for the encoder to choose
+        // Names the video filters (041) use for the same values.
+        Broadcast = Reduced,
+        FULL = Full,
+        FullRangePC = Full,
+        Jpeg = JPEG,
+        Range2 = Full, // the value 2
+        MaybeFull = UNSPECIFIED, // range not known; may be full
+        Mpeg = MPEG,
     }
 }

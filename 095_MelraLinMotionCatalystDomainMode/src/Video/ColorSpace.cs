@@ -34,5 +34,23 @@ namespace MelraLin.MotionCatalyst.DomainModel.Video
         BT_601 = SMPTE170M,
         Yuv601 = SMPTE170M,
         Bt601 = SMPTE170M,
+        // Names the video filters (041) use for the same values.
+        AUTO = UNSPECIFIED,
+        None = UNSPECIFIED,
+        Unknown = UNSPECIFIED,
+        BT601 = SMPTE170M,
+        Smpte170m = SMPTE170M,
+        Bt470Bg = BT470BG,
+        BT2020 = BT2020_NCL,
+        Bt2020 = BT2020_NCL,
+        Ycgco = YCOCG,
+        bt709 = BT709,
+        Ghw_709 = BT709,
+        Gbr = RGB, // RGB is stored in GBR coefficient order
+        Bgr = RGB,
+        Srgb = RGB,
+        sRGB = RGB,
+        GBR = RGB,
+        NonWide = BT709, // standard (not wide) gamut
     }
 }

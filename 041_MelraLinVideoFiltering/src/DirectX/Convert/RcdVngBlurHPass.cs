@@ -2,6 +2,7 @@ using System.Drawing;
 using MelraLin.Utils.Types;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Video.Core;
+using MelraLin.Video.Core.Extensions;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
 using Size=MelraLin.Utils.Types.Size;
 using SizeF=MelraLin.Utils.Types.SizeF;

@@ -43,6 +43,22 @@ internal sealed class AnalyzeRawWhiteBalance(
     private Ref<Texture2D>? _stagingTexture;
     private bool _isDisposed;
     private AnalysisPass? _analysisPass;
+
+    public void Dispose()
+    {
+        if (_isDisposed)
+        {
+            return;
+        }
+
+        _isDisposed = true;
+        _analysisPass?.Dispose();
+        _downscaleEffect?.Dispose();
+        _downscaledTexture?.Dispose();
+        _stagingTexture?.Dispose();
+        _analyzer.Dispose();
+        _device.Dispose();
+    }
     private ImageFormat _inputFormat = new(ImagePixelFormatEnum.P010LE, ColorRange.Limited, ColorSpace.RGB);
     private ImageFormat _outputFormat = new(ImagePixelFormatEnum.P010LE, ColorRange.Limited, ColorSpace.RGB);
 

@@ -65,7 +65,7 @@ internal sealed class ColorGradeEffect : EffectSinglePassDxShader
             CCM_UseOffset = 0u,
             CCM_ClampMode = 1u,
             CCM_Enable = 0u,
-            Gamma_TransferMode = (int)VideoGammaFilter.TransferFunction.Gamma,
+            Gamma_TransferMode = (int)GammaTransferMode.PowerLaw,
             Gamma_Value = 2.2f,
             Gamma_Enable = 0u,
             Saturation = 1f,
@@ -294,7 +294,7 @@ internal sealed class ColorGradeEffect : EffectSinglePassDxShader
         }
         else
         {
-            parameters.Gamma_TransferMode = (int)VideoGammaFilter.TransferFunction.Gamma;
+            parameters.Gamma_TransferMode = (int)GammaTransferMode.PowerLaw;
             parameters.Gamma_Value = 2.2f;
             parameters.Gamma_Enable = 0;
         }

@@ -368,5 +368,29 @@ internal sealed class LocalToneMap : IEffectCombined
             deviceContext.CopySubresourceRegion(_copySource, 0, null, _historyDest, 0, 0, 0, 0);
             _onAfterCopy?.Invoke();
         }
+
+        public void Dispose()
+        {
+            _device.Dispose();
+        }
+    }
+
+    public void Dispose()
+    {
+        if (_disposed)
+            return;
+
+        _disposed = true;
+        ProcessDeferredDisposals();
+        _combine?.Dispose();
+        _blur?.Dispose();
+        _guided?.Dispose();
+        _multi?.Dispose();
+        _tempBase?.Dispose();
+        _temp?.Dispose();
+        _historySrv?.Dispose();
+        _historyTex?.Dispose();
+        _historyCopyPass.Dispose();
+        _device.Dispose();
     }
 }

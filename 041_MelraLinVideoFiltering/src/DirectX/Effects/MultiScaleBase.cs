@@ -141,4 +141,27 @@ internal sealed class MultiScaleBase : IEffectCombined
 
 	public MelraLin.Video.Core.ImageFormat InputFormat => _fmtIn;
 	public MelraLin.Video.Core.ImageFormat OutputFormat => _fmtOut;
+
+	private bool _isDisposed;
+
+	public void Dispose()
+	{
+		lock (_syncRoot)
+		{
+			if (_isDisposed)
+			{
+				return;
+			}
+
+			_blurSmall.Dispose();
+			_blurLarge.Dispose();
+			_blend.Dispose();
+			_smallBlurred?.Dispose();
+			_largeBlurred?.Dispose();
+			_tempSmall?.Dispose();
+			_tempLarge?.Dispose();
+			_device.Dispose();
+			_isDisposed = true;
+		}
+	}
 }

@@ -107,6 +107,25 @@ public sealed class BgraToYuvPacked : IOutput
     public ImageMediaType OutputMediaType { get; private set; }
     private bool _isDisposed;
 
+    public void Dispose()
+    {
+        using (_syncRoot.EnterScope())
+        {
+            if (_isDisposed)
+            {
+                return;
+            }
+
+            foreach (var pass in _passes)
+            {
+                pass.Dispose();
+            }
+
+            _device.Dispose();
+            _isDisposed = true;
+        }
+    }
+
     public IEffectPassDxShaderWithInputResources[] Passes
     {
         get

@@ -90,6 +90,25 @@ public sealed class BgraToYuvPlanar : IOutput
     private readonly IShaderCompiler _shaderCompiler;
     private bool _isDisposed;
 
+    public void Dispose()
+    {
+        using (_syncRoot.EnterScope())
+        {
+            if (_isDisposed)
+            {
+                return;
+            }
+
+            foreach (var pass in _passes)
+            {
+                pass.Dispose();
+            }
+
+            _device.Dispose();
+            _isDisposed = true;
+        }
+    }
+
     public BgraToYuvPlanar(
         Ref<Device> device,
         ImageMediaType outputMediaType,
