@@ -67,7 +67,7 @@ public sealed class GpuCopyBackFFmpegConvert(
             MapMode.Read,
             MapFlags.None,
             null)
-        .Own();
+        .Own<NativeImage>();
         
         // The converted image comes from a pool, and the returned share keeps it alive after the
         // local reference is disposed.

@@ -25,6 +25,7 @@ using Format = SharpDX.DXGI.Format;
 using Resource = SharpDX.Direct3D12.Resource;
 using ResourceDescription = SharpDX.Direct3D12.ResourceDescription;
 using ResourceDimension = SharpDX.Direct3D12.ResourceDimension;
+using TextureLayout = SharpDX.Direct3D12.TextureLayout;
 using ResourceOptionFlags = SharpDX.Direct3D11.ResourceOptionFlags;
 using ResourceUsage = SharpDX.Direct3D11.ResourceUsage;
 using ShaderFlags = SharpDX.D3DCompiler.ShaderFlags;

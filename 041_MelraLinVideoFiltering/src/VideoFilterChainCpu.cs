@@ -133,8 +133,8 @@ public sealed class VideoFilterChainCpu : IVideoFilterChain
   {
     var formats = outputFormats.Select(v => v.PixelFormat).ToArray();
 
-    // Only U8 (8-bit CHW) and RGB24CHW count as tensor output. An empty array gives false.
-    return formats.Contains(ImagePixelFormatEnum.U8) || formats.Contains(ImagePixelFormatEnum.RGB24CHW);
+    // Only U8 (8-bit CHW) and CHWTensorU8 count as tensor output. An empty array gives false.
+    return formats.Contains(ImagePixelFormatEnum.U8) || formats.Contains(ImagePixelFormatEnum.CHWTensorU8);
   }
 
   public string? DescribeDecoderRejects()
@@ -223,6 +223,6 @@ public sealed class VideoFilterChainCpu : IVideoFilterChain
 
     var tensor = OpenCvOperations.NormalizeAndConvertToCHWTensor(receivedFrame.Value.ShareImage(), normalization, ImagePixelFormatEnum.U8);
     // The tensor frame carries zero start and end times and no link to the source timestamps.
-    return new VideoFrame(tensor, TimeSpan.Zero, TimeSpan.Zero, null).Own();
+    return new VideoFrame(tensor, TimeSpan.Zero, TimeSpan.Zero, null).Own<IVideoFrame>();
   }
 }

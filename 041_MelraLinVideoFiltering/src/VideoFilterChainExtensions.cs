@@ -19,7 +19,7 @@ public static class VideoFilterChainExtensions
     using var image = imageRef; // Release our original reference when done
 
     // The wrapper frame has zero timestamps, and Own hands it to Push, which consumes it.
-    var frame = new VideoFrame(imageRef.Share(), TimeSpan.Zero, TimeSpan.Zero, null).Own();
+    var frame = new VideoFrame(imageRef.Share(), TimeSpan.Zero, TimeSpan.Zero, null).Own<IVideoFrame>();
     videoFilterChain.Push(frame);
     // Only one TryReceive is made. A chain that holds frames back before emitting throws here even
     // though output would arrive later.
@@ -74,7 +74,7 @@ public static class VideoFilterChainExtensions
   {
     using var image = imageRef; // Release our original reference when done
 
-    var frame = new VideoFrame(imageRef.Share(), TimeSpan.Zero, TimeSpan.Zero, null).Own();
+    var frame = new VideoFrame(imageRef.Share(), TimeSpan.Zero, TimeSpan.Zero, null).Own<IVideoFrame>();
     videoFilterChain.Push(frame);
 
     var outputFrames = new List<Ref<NativeImage>>();

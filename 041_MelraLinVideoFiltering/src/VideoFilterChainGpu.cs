@@ -200,7 +200,7 @@ public sealed partial class VideoFilterChainGpu : IVideoFilterChain
 
             // One input packet can decode into zero or more frames; each is rendered, then its
             // decoder Ref is released.
-            while (_decoder.ReceiveVideoFrame(out var outFrameRef, filterVsTime: timeStamp) ==
+            while (_decoder.ReceiveVideoFrame(out var outFrameRef, timeOverride: timeStamp) ==
                    FFEncoderCodecContext.ReceivePacketResultEnum.Success)
             {
                 using var __ = outFrameRef;
@@ -288,7 +288,7 @@ public sealed partial class VideoFilterChainGpu : IVideoFilterChain
             }
             : _transforms;
         _effectsRendererGpu!.RenderMultipleWithTemporalContext(
-            inputFrame.ShareImage(), timeStampStart, timeStampEnd, null, null, inputFrame.Interlaced, processingTransforms: imageProcessingTransforms, null,
+            inputFrame.ShareImage(), timeStampStart, timeStampEnd, null, null, inputFrame.Interlaced, imageFilterTransforms: imageProcessingTransforms, null,
             (outTex, outTimeStart, outTimeEnd) =>
             {
                 // The renderer calls this once for each output frame, possibly several times per
@@ -297,6 +297,6 @@ public sealed partial class VideoFilterChainGpu : IVideoFilterChain
                 var outputRef = new VideoFrame(copiedRef, outTimeStart, outTimeEnd);
                 var outputFrameRef = outputRef.Own<IVideoFrame>();
                 _outFrames.AddToBack(outputFrameRef);
-            }, feedFlushFrames: false);
+            }, flush: false);
     }
 }

@@ -443,27 +443,27 @@ public sealed class VideoWhiteBalanceAnalyzer : IDisposable
         float error)
     {
         // When disabled, just return the passed base interval directly (fallback)
-        if (preset == WhiteBalanceAdaptivePreset.Disabled)
+        if (preset == WhiteBalanceAdaptivePreset.Off)
             return baseIntervalMs;
 
         // Interval factor from the analysis error magnitude, per preset
         float intervalFactor = preset switch
         {
-            WhiteBalanceAdaptivePreset.Reactive => error switch
+            WhiteBalanceAdaptivePreset.Aggressive => error switch
             {
                 >= 0.15f => 0.05f,  // Very unstable -> very fast sampling
                 >= 0.08f => 0.10f,  // Shifting -> fast sampling
                 >= 0.03f => 0.20f,  // Minor changes -> moderate speed
                 _ => 0.50f          // Stable
             },
-            WhiteBalanceAdaptivePreset.Smooth => error switch
+            WhiteBalanceAdaptivePreset.Balanced => error switch
             {
                 >= 0.20f => 0.05f,
                 >= 0.10f => 0.20f,
                 >= 0.05f => 0.50f,
                 _ => 1.0f
             },
-            WhiteBalanceAdaptivePreset.Cinematic => error switch
+            WhiteBalanceAdaptivePreset.Conservative => error switch
             {
                 >= 0.30f => 0.10f,
                 >= 0.20f => 0.40f,
@@ -484,35 +484,35 @@ public sealed class VideoWhiteBalanceAnalyzer : IDisposable
         return error switch
         {
             >= 0.15f => AdaptationSpeed.Fast,
-            >= 0.08f => AdaptationSpeed.Moderate,
+            >= 0.08f => AdaptationSpeed.Medium,
             >= 0.03f => AdaptationSpeed.Slow,
-            _ => AdaptationSpeed.Normal
+            _ => AdaptationSpeed.Stable
         };
     }
 
     private static float GetAdaptiveAlpha(WhiteBalanceAdaptivePreset preset, float error)
     {
-        if (preset == WhiteBalanceAdaptivePreset.Disabled)
+        if (preset == WhiteBalanceAdaptivePreset.Off)
             return 0.15f;
 
         // Adaptation alpha (fraction of target gains to adopt) from the error magnitude, per preset
         return preset switch
         {
-            WhiteBalanceAdaptivePreset.Reactive => error switch
+            WhiteBalanceAdaptivePreset.Aggressive => error switch
             {
                 >= 0.15f => 0.50f, // Massive color cast changes: fast lock-on
                 >= 0.08f => 0.35f,
                 >= 0.03f => 0.20f,
                 _ => 0.10f
             },
-            WhiteBalanceAdaptivePreset.Smooth => error switch
+            WhiteBalanceAdaptivePreset.Balanced => error switch
             {
                 >= 0.20f => 0.40f,
                 >= 0.10f => 0.25f,
                 >= 0.05f => 0.15f,
                 _ => 0.08f
             },
-            WhiteBalanceAdaptivePreset.Cinematic => error switch
+            WhiteBalanceAdaptivePreset.Conservative => error switch
             {
                 >= 0.30f => 0.30f,
                 >= 0.20f => 0.20f,
@@ -528,9 +528,9 @@ public sealed class VideoWhiteBalanceAnalyzer : IDisposable
         return error switch
         {
             >= 0.15f => AdaptationSpeed.Fast,
-            >= 0.08f => AdaptationSpeed.Moderate,
+            >= 0.08f => AdaptationSpeed.Medium,
             >= 0.03f => AdaptationSpeed.Slow,
-            _ => AdaptationSpeed.Normal
+            _ => AdaptationSpeed.Stable
         };
     }
 

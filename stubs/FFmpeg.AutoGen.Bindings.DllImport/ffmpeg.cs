@@ -37,6 +37,7 @@ namespace FFmpeg.AutoGen.Bindings.DllImport
         public const int FF_THREAD_FRAME = global::FFmpeg.AutoGen.ffmpeg.FF_THREAD_FRAME;
         public const int FF_THREAD_SLICE = global::FFmpeg.AutoGen.ffmpeg.FF_THREAD_SLICE;
         public const int SWS_AREA = global::FFmpeg.AutoGen.ffmpeg.SWS_AREA;
+        public const int INT_MAX = int.MaxValue;
         public const int SWS_BICUBIC = global::FFmpeg.AutoGen.ffmpeg.SWS_BICUBIC;
         public const int SWS_BILINEAR = global::FFmpeg.AutoGen.ffmpeg.SWS_BILINEAR;
         public const int SWS_LANCZOS = global::FFmpeg.AutoGen.ffmpeg.SWS_LANCZOS;

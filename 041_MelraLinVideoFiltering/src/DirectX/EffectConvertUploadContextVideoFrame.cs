@@ -44,8 +44,8 @@ public sealed class EffectConvertUploadContextVideoFrame : IDisposable
 			for (var i = 0; i < effectConvert.InputResourceViewConfig.Length; i++)
 			{
 				var c = effectConvert.InputResourceViewConfig[i];
-				_inputTextureView[i] = new ShaderResourceView(device, _inputTextures[c.TextureIndex],
-					c.Configuration);
+				_inputTextureView[i] = new ShaderResourceView(device, _inputTextures[c.Item2],
+					c.Item1);
 			}
 		}
 		else

@@ -188,7 +188,7 @@ namespace MelraLin.Video.Filtering.DirectX
                 }
 
                 // Parameters that don't require a pipeline rebuild
-                var firstRed = inputMediaType.ImageFormat.PixelFormat.CalculateFirstRed();
+                var firstRed = BayerPatternHelper.CalculateFirstRed(inputMediaType.ImageFormat.PixelFormat);
                 var firstRedC2 = new SharpDX.Vector2(firstRed.X, firstRed.Y);
 
                 if (transforms.RawWhiteBalanceFilter != null)
@@ -686,7 +686,7 @@ namespace MelraLin.Video.Filtering.DirectX
             {
                 _sharpenAdaptiveEdgeAware ??= new Effects.SharpenAdaptiveEdgeAware(_device.Share(), _shaderCompiler);
                 var f = transforms.AdaptiveEdgeAwareSharpenFilter;
-                _sharpenAdaptiveEdgeAware.FilterMode = f.FilterMode;
+                _sharpenAdaptiveEdgeAware.FilterMode = (Effects.SharpenAdaptiveEdgeAware.ModeEnum)f.FilterMode;
                 _sharpenAdaptiveEdgeAware.Radius = f.Radius;
                 _sharpenAdaptiveEdgeAware.SigmaSpatial = f.SigmaSpatial;
                 _sharpenAdaptiveEdgeAware.SigmaRange = f.SigmaRange;

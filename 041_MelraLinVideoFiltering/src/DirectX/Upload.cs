@@ -11,6 +11,7 @@ using MelraLin.Video.FFmpeg.Interop;
 using SharpDX.Direct3D11;
 using TelnoRen.Utilities.Ref;
 using Buffer = System.Buffer;
+using DataBox = SharpDX.DataBox;
 using IDisposable = System.IDisposable;
 using Resource = SharpDX.Direct3D11.Resource;
 

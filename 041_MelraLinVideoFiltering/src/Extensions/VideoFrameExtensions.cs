@@ -175,7 +175,7 @@ public static unsafe class VideoFrameExtensions
         var imageFormat2 = new ImageFormat(bitmap.Value.PixelFormat.GetImagePixelFormatFromImagingPixelFormat());
         var imageType = ImageMediaType.Cache.CreateCached(imageFormat2, new(bitmap.Value.Size.Width, bitmap.Value.Size.Height));
         return new VideoFrame(
-            new NativeImageBitmap(bitmap,imageType, System.Drawing.Imaging.ImageLockMode.ReadOnly).Own(),
+            new NativeImageBitmap(bitmap,imageType, System.Drawing.Imaging.ImageLockMode.ReadOnly).Own<NativeImage>(),
             timeStart,
             timeEnd,
             null

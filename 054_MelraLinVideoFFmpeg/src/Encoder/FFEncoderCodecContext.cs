@@ -136,7 +136,11 @@ public unsafe class FFEncoderCodecContext
     {
         CouldBeMoreAvailable = 0,
         NoneAvailableNow,
-        NoMoreOutput
+        NoMoreOutput,
+        // Names the decoders of 041 and 106 use.
+        Success = CouldBeMoreAvailable,
+        Again = NoneAvailableNow,
+        EndOfStream = NoMoreOutput
     }
 
     private long _lastPts = -1;

@@ -85,7 +85,7 @@ public sealed class ConvertBayerDemosaicVNG : EffectSinglePassDxShader,
 
     private bool _isDisposed;
     
-    private ImageFormat _outputFormat = new(ImagePixelFormatEnum.UI16M, ColorRange.Full);
+    private ImageFormat _outputFormat = new(ImagePixelFormatEnum.UI16M, ColorRange.Full, ImagePixelFormatEnum.UI16M.GuessColorSpace());
 
     public ConvertBayerDemosaicVNG(
         Ref<Device> device,

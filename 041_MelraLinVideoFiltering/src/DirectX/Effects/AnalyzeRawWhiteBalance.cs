@@ -37,7 +37,7 @@ internal sealed class AnalyzeRawWhiteBalance(
     private readonly IShaderCompiler _shaderCompiler = shaderCompiler ?? throw new ArgumentNullException(nameof(shaderCompiler));
     private readonly VideoWhiteBalanceFilterSettings _settings = settings ?? throw new ArgumentNullException(nameof(settings));
     private readonly Action<float, int, float, AdaptationSpeed> _onGainsUpdated = onGainsUpdated ?? throw new ArgumentNullException(nameof(onGainsUpdated));
-    private readonly VideoWhiteBalanceAnalyzer _analyzer = new(logger: null) { InputIsLinear = true };
+    private readonly VideoWhiteBalanceAnalyzer _analyzer = new() { InputIsLinear = true };
     private TransformEffect? _downscaleEffect;
     private EffectTexture? _downscaledTexture;
     private Ref<Texture2D>? _stagingTexture;

@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils.Types;
 using MelraLin.Video.Core;
 using MelraLin.Video.FFmpeg;
@@ -14,7 +15,7 @@ using Vector3 = SharpDX.Vector3;
 
 namespace MelraLin.Video.Filtering.DirectX.Effects;
 
-internal sealed class BaseBlendDx : EffectSinglePassDxShader
+internal sealed class BaseBlendDx : EffectSinglePassDxShader, IEffectSimple
 {
     private const string ShaderName = "DirectX.Effects.LtmBaseBlend.hlsl";
 
@@ -48,11 +49,11 @@ internal sealed class BaseBlendDx : EffectSinglePassDxShader
 
     public BaseBlendDx(Ref<Device> device, IShaderCompiler compiler)
         : base(device, compiler,
-            sourcePixel: new PixelShaderSourceEmbeddedResource(
-                ResourceName: ShaderName, PixelEntryPoint: "PS"),
-            sourceVertex: new VertexShaderSourceEmbeddedResource(
-                ResourceName: ShaderName, VertexEntryPoint: "VS"),
-            hostingApplicationAssembly: null, vsProfile: "vs_5_0", psProfile: "ps_5_0", "cs_5_0")
+            pixelShaderSource: new PixelShaderSourceEmbeddedResource(
+                shaderResourceName: ShaderName, shaderFunctionName: "PS"),
+            vertexShaderSource: new VertexShaderSourceEmbeddedResource(
+                shaderResourceName: ShaderName, shaderFunctionName: "VS"),
+            computeShaderSource: null, vsProfile: "vs_5_0", psProfile: "ps_5_0", "cs_5_0")
     {
         // Mix starts at 0.5; the same buffer feeds both the pixel and vertex stages.
         _params = new ShaderConstantBuffer<Params>(device.Value, new Params { Mix = 0.5f });

@@ -28,11 +28,11 @@ internal sealed class BlurPassShaderSource : ShaderSourceEmbeddedResource
 		FilterKernel1D filter;
 		if (useLinearSampling)
 		{
-            filter = FilterKernelGaussian.GaussianLinear(taps, FilterKernel1D.Alignment.Center);
+            filter = FilterKernelGaussian.GaussianLinear(taps);
         }
 		else
 		{
-            filter = FilterKernelGaussian.Gaussian(taps, FilterKernel1D.Alignment.Center);
+            filter = FilterKernelGaussian.Gaussian(taps);
         }
 		
 		// Placeholders in the shader text are replaced with the real radius, offsets and weights

@@ -13,7 +13,7 @@ using Vector3 = SharpDX.Vector3;
 
 namespace MelraLin.Video.Filtering.DirectX.Effects;
 
-internal sealed class ColorGradeEffect : EffectSinglePassDxShader
+internal sealed class ColorGradeEffect : EffectSinglePassDxShader, IEffectSimple, IEffectProcessor
 {
     private const string ShaderResourceName = @"DirectX.Effects.ColorGradeEffect.hlsl";
     private bool _isDisposed;

@@ -18,7 +18,7 @@ using Vector3 = SharpDX.Vector3;
 
 namespace MelraLin.Video.Filtering.DirectX.Effects;
 
-internal sealed class Crop : EffectSinglePassDxShader
+internal sealed class Crop : EffectSinglePassDxShader, IEffectSimple, IEffectProcessor
 {
 	private const string ShaderResourceName = "DirectX.Effects.Crop.hlsl";
 

@@ -14,7 +14,7 @@ namespace MelraLin.Video.Filtering.DirectX.Effects;
 /// Edge-aware sharpening pass whose radius, spatial sigma and epsilon can be rescaled from a
 /// 1080p-referenced baseline to the source resolution.
 /// </summary>
-internal sealed class SharpenAdaptiveEdgeAware: EffectSinglePassDxShader, IEffectPassDxShaderWithInputResources
+internal sealed class SharpenAdaptiveEdgeAware: EffectSinglePassDxShader, IEffectPassDxShaderWithInputResources, IEffectSimple, IEffectProcessor
 {
    private const string ShaderResourceName = "DirectX.Effects.SharpenAdaptiveEdgeAware.hlsl";
 

@@ -109,7 +109,7 @@ public sealed class BgraToBgrU8Packed : EffectSinglePassDxShader, IOutput
     private ShaderResourceView[] _pixelShaderResources;
 
     public IEffectPassDxShaderWithInputResources[] Passes { get; }
-    public override ImageFormat InputFormat => new(bgra, ColorRange.Jpeg, ColorSpace.Gbr);
+    public override ImageFormat InputFormat => new(BGRA32, ColorRange.Jpeg, ColorSpace.Gbr);
     public override ImageFormat OutputFormat => new(bgr, ColorRange.Jpeg, ColorSpace.Gbr);
     public override SamplerState SamplerState { get; protected set; }
     public override IShaderBuffer[] PixelShaderConstantBuffers { get; }

@@ -137,7 +137,7 @@ public sealed class BgraToGray : EffectSinglePassDxShader, IOutput
     }
 
     public IEffectPassDxShaderWithInputResources[] Passes { get; }
-    public override ImageFormat InputFormat => new(bgra, ColorRange.Jpeg, ColorSpace.Gbr);
+    public override ImageFormat InputFormat => new(BGRA32, ColorRange.Jpeg, ColorSpace.Gbr);
     public override ImageFormat OutputFormat => new(gray8, ColorRange.Jpeg, ColorSpace.Gbr);
     public override IShaderBuffer[] PixelShaderConstantBuffers { get; }
     public override ShaderResourceView[] PixelShaderResources => this._pixelShaderResources;

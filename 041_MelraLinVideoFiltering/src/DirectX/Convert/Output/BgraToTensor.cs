@@ -99,12 +99,12 @@ public sealed class BgraToTensor : EffectSinglePassDxShader, IOutput
     {
         return imageFormatPixelFormat switch 
         {
-        rgb24_chw  => SharpDX.DXGI.Format.R8_UNorm,
-        rgb24_cwh  => SharpDX.DXGI.Format.R8_UNorm,
-        rgb48_chw => SharpDX.DXGI.Format.R16_Float,
-        rgb48_cwh => SharpDX.DXGI.Format.R16_Float,
-        rgb128_chw => SharpDX.DXGI.Format.R32_Float,
-        rgb128_cwh => SharpDX.DXGI.Format.R32_Float,
+        CHWTensorU8  => SharpDX.DXGI.Format.R8_UNorm,
+        CWHTensorU8  => SharpDX.DXGI.Format.R8_UNorm,
+        CHWTensorF16 => SharpDX.DXGI.Format.R16_Float,
+        CWHTensorF16 => SharpDX.DXGI.Format.R16_Float,
+        CHWTensorF32 => SharpDX.DXGI.Format.R32_Float,
+        CWHTensorF32 => SharpDX.DXGI.Format.R32_Float,
         _ => throw new ArgumentOutOfRangeException(nameof(_imageFormatPixelFormat), "Pixel format not supported").AddData(imageFormatPixelFormat, nameof(imageFormatPixelFormat)),
         };
     }
@@ -116,8 +116,8 @@ public sealed class BgraToTensor : EffectSinglePassDxShader, IOutput
     {
         return imageFormatPixelFormat switch
         {
-            rgb24_chw or rgb48_chw or rgb128_chw => "PS_CHW",
-            rgb24_cwh or rgb48_cwh or rgb128_cwh => "PS_CWH",
+            CHWTensorU8 or CHWTensorF16 or CHWTensorF32 => "PS_CHW",
+            CWHTensorU8 or CWHTensorF16 or CWHTensorF32 => "PS_CWH",
             _ => throw new ArgumentOutOfRangeException(nameof(imageFormatPixelFormat)),
         };
     }
@@ -140,18 +140,18 @@ public sealed class BgraToTensor : EffectSinglePassDxShader, IOutput
     {
         return _imageFormatPixelFormat switch
         {
-            rgb24_chw => new Size(srcSize.Width, srcSize.Height * 3),
-            rgb48_chw => new Size(srcSize.Width, srcSize.Height * 3),
-            rgb128_chw => new Size(srcSize.Width, srcSize.Height * 3),
-            rgb24_cwh => new Size(srcSize.Width * 3, srcSize.Height),
-            rgb48_cwh => new Size(srcSize.Width * 3, srcSize.Height), 
-            rgb128_cwh => new Size(srcSize.Width * 3, srcSize.Height),
+            CHWTensorU8 => new Size(srcSize.Width, srcSize.Height * 3),
+            CHWTensorF16 => new Size(srcSize.Width, srcSize.Height * 3),
+            CHWTensorF32 => new Size(srcSize.Width, srcSize.Height * 3),
+            CWHTensorU8 => new Size(srcSize.Width * 3, srcSize.Height),
+            CWHTensorF16 => new Size(srcSize.Width * 3, srcSize.Height), 
+            CWHTensorF32 => new Size(srcSize.Width * 3, srcSize.Height),
             _ => throw new ArgumentOutOfRangeException(nameof(_imageFormatPixelFormat)),
         };
     }
 
     public IEffectPassDxShaderWithInputResources[] Passes { get; }
-    public override ImageFormat InputFormat => new(bgra, ColorRange.Jpeg, ColorSpace.Gbr);
+    public override ImageFormat InputFormat => new(BGRA32, ColorRange.Jpeg, ColorSpace.Gbr);
     public override ImageFormat OutputFormat => new(this._imageFormatPixelFormat, ColorRange.Jpeg, ColorSpace.Gbr);
     public override IShaderBuffer[] PixelShaderConstantBuffers { get; }
     public override ShaderResourceView[] PixelShaderResources => this._pixelShaderResources;

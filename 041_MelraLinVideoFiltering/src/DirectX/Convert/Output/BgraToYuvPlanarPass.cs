@@ -58,8 +58,8 @@ public sealed class BgraToYuvPlanarPass : EffectSinglePassDxShader
         : base(
             device: device,
             shaderCompiler: shaderCompiler,
-            pixelShaderPath:  new ShaderSourceEmbeddedResource(shaderResourceName, pixelShaderFunctionName),
-            vertexShaderPath: new ShaderSourceEmbeddedResource(shaderResourceName, vertexShaderFunctionName)
+            pixelShaderSource:  new ShaderSourceEmbeddedResource(shaderResourceName, pixelShaderFunctionName),
+            vertexShaderSource: new ShaderSourceEmbeddedResource(shaderResourceName, vertexShaderFunctionName)
         )
     {
         // The sampler is built from the description above and released in Dispose along with the
@@ -75,11 +75,11 @@ public sealed class BgraToYuvPlanarPass : EffectSinglePassDxShader
         // so the next stage can read it.
         _texture = new EffectTexture(
             device: Device.Share(),
-            descTex: texDesc,
-            bindRenderTarget: true,
-            ownTexture: null,
-            descRenderTarget: default,
-            bindShaderResource: true);
+            texDesc: texDesc,
+            createRenderTarget: true,
+            texture: null,
+            renderTargetViewDescription: default,
+            createShaderResourceView: true);
 
         RenderTargets = [_texture.RenderTarget];
         Output = _texture;
