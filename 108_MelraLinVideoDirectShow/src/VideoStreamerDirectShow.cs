@@ -1,4 +1,3 @@
-using System.Runtime.InteropServices;
 using DirectShowLib;
 using MelraLin.Collect.Core;
 using MelraLin.Collect.Core.Video;
@@ -21,19 +20,14 @@ namespace MelraLin.Video.DirectShow;
 
 /// <summary>
 /// Streams one DirectShow capture device. Opening binds the device's source filter by its moniker
-/// display name and reads the formats of its capture pin; starting connects the capture pin to a
-/// sample grabber.
+/// display name and reads the formats of its capture pin; starting builds a capture graph that
+/// connects the capture pin to a sample grabber and runs it.
 /// </summary>
-public sealed class VideoStreamerDirectShow : VideoStreamerBase
+public sealed class VideoStreamerDirectShow : VideoStreamerTypedBase<VideoSourceDirectShow, DirectShowOpenScope, DirectShowAcquisitionScope>
 {
     private readonly IDSGraphSettings _dsGraphSettings;
     private readonly ISchedulers _schedulers;
     private readonly WindowMessagePumpDispatcher _messagePump;
-    private readonly object _syncRoot = new();
-
-    private IBaseFilter _sourceFilter;
-    private VideoSourceDirectShow _videoSource;
-    private IDictionary<int, MediaTypeDS> _mediaTypes;
 
     public VideoStreamerDirectShow(
         VideoSourceIdentifier videoSourceIdentifier,
@@ -51,28 +45,32 @@ public sealed class VideoStreamerDirectShow : VideoStreamerBase
     }
 
     /// <summary>
-    /// Null while no graph runs.
-    /// </summary>
-    public override IPrecisionClock Clock => null;
-
-    /// <summary>
     /// The capture pin's formats read at open; null while the device is not open.
     /// </summary>
     public IDictionary<int, MediaTypeDS> MediaTypes
     {
         get
         {
-            lock (_syncRoot)
-                return _mediaTypes;
+            lock (SyncRoot)
+                return OpenScope?.MediaTypes;
         }
     }
 
+    /// <summary>
+    /// COM objects are created and used on the message pump thread when there is one.
+    /// </summary>
+    private TaskFactory GraphTaskFactory => _messagePump?.TaskFactory ?? Task.Factory;
+
+    /// <summary>
+    /// Samples are only valid during the grabber's callback, so the pool copies each frame; it
+    /// holds the buffer duration.
+    /// </summary>
     public override Ref<IVideoBufferPool> CreateVideoBufferPool(TimeSpan videoBufferLength)
     {
-        return Ref.Own<IVideoBufferPool>(new VideoBufferPoolPreAllocated(
-            new NativeImageAllocator(),
-            VideoSourceIdentifier.ToString(),
-            _schedulers));
+        var allocator = new NativeImageAllocator();
+        var videoBufferPool = new VideoBufferPoolCopyingDurationSize(allocator, allocator, VideoSourceIdentifier.ToString(), _schedulers);
+        videoBufferPool.Resize(videoBufferLength);
+        return Ref.Own<IVideoBufferPool>(videoBufferPool);
     }
 
     /// <summary>
@@ -82,99 +80,49 @@ public sealed class VideoStreamerDirectShow : VideoStreamerBase
     public override IVideoSourceConfigurator GetConfig() => null;
 
     /// <summary>
-    /// Null while no graph runs.
+    /// The nominal frame rate of the connected format; null while no graph runs.
     /// </summary>
-    public override VideoStreamerStatistics? GetStatistics() => null;
+    public override VideoStreamerStatistics? GetStatistics()
+    {
+        lock (SyncRoot)
+        {
+            var frameRate = AcquisitionScope?.ConnectedMediaType?.FrameRate;
+            return frameRate is { } rate ? new VideoStreamerStatistics(rate, rate) : null;
+        }
+    }
 
     protected override Task HandleOpenAsync(VideoSource videoSource)
     {
-        if (videoSource is not VideoSourceDirectShow videoSourceDirectShow)
+        if (videoSource is not VideoSourceDirectShow)
             throw new ArgumentException("Videosource is not of type VideoSourceDirectShow", nameof(videoSource));
 
-        // COM objects are created and used on the message pump thread when there is one.
-        return RunOnPump(() => Open(videoSourceDirectShow));
+        return RunOnPump(() => base.HandleOpenAsync(videoSource));
     }
 
-    protected override Task HandleStartAsync(TimeSpan bufferDuration, Ref<IVideoBufferPool> videoBufferPoolRef)
+    protected override Task HandleStartAsync(TimeSpan bufferDuration, Ref<IVideoBufferPool> videoBufferPoolRef) =>
+        RunOnPump(() => base.HandleStartAsync(bufferDuration, videoBufferPoolRef));
+
+    protected override Task HandleStopAsync() => RunOnPump(() => base.HandleStopAsync());
+
+    protected override Task HandleCloseAsync() => RunOnPump(() => base.HandleCloseAsync());
+
+    protected override DirectShowOpenScope CreateOpenScope(VideoSourceDirectShow videoSource)
     {
-        // The pool is ours from here on; without a graph nothing delivers to it.
-        using (videoBufferPoolRef)
-        {
-            lock (_syncRoot)
-            {
-                if (_sourceFilter == null)
-                    throw new VideoException(VideoErrorEnum.CouldNotConnectToVideoSource, $"DirectShow device \"{VideoSourceIdentifier}\" is not open");
-            }
+        // The identifier of a DirectShow device is its moniker display name.
+        var filter = DSFilter.CreateFilter<IBaseFilter>(videoSource.Identifier)
+            ?? throw new VideoException(VideoErrorEnum.CouldNotConnectToVideoSource, $"DirectShow device \"{videoSource.Name}\" could not be found");
 
-            // The DirectShow interop available here offers no filter graph manager, capture graph
-            // builder or sample grabber object, so no capture graph can be built for the source.
-            throw new VideoException(
-                VideoErrorEnum.CouldNotFindADirectshowFilter,
-                $"No DirectShow capture graph can be built for \"{_videoSource?.Name}\": no filter graph manager is available");
-        }
+        return new DirectShowOpenScope(videoSource, filter);
     }
 
-    protected override Task HandleStopAsync() => Task.CompletedTask;
-
-    protected override Task HandleCloseAsync() => RunOnPump(Close);
-
-    public override void Dispose()
+    protected override DirectShowAcquisitionScope CreateAcquisitionScope(
+        DirectShowOpenScope openScope,
+        TimeSpan bufferDuration,
+        Ref<IVideoBufferPool> videoBufferPoolRef,
+        VideoSourceDirectShow videoSource)
     {
-        try
-        {
-            Close();
-        }
-        finally
-        {
-            base.Dispose();
-        }
+        return new DirectShowAcquisitionScope(openScope, videoBufferPoolRef, ClockFactory, this, GraphTaskFactory);
     }
 
-    private void Open(VideoSourceDirectShow videoSource)
-    {
-        lock (_syncRoot)
-        {
-            Close();
-
-            // The identifier of a DirectShow device is its moniker display name.
-            var filter = DSFilter.CreateFilter<IBaseFilter>(videoSource.Identifier)
-                ?? throw new VideoException(VideoErrorEnum.CouldNotConnectToVideoSource, $"DirectShow device \"{videoSource.Name}\" could not be found");
-
-            try
-            {
-                // Formats are read once per device and session.
-                if (!DirectShowDeviceCache.TryGet(videoSource, out var mediaTypes, out var caps))
-                {
-                    DSUtilities.GetMediaTypesByPinCategory(PinCategory.Capture, filter, out mediaTypes, out caps);
-                    DirectShowDeviceCache.Add(videoSource, mediaTypes, caps);
-                }
-
-                _mediaTypes = mediaTypes;
-            }
-            catch
-            {
-                Marshal.ReleaseComObject(filter);
-                throw;
-            }
-
-            _sourceFilter = filter;
-            _videoSource = videoSource;
-            Log.Video.Info($"Opened DirectShow device \"{videoSource.Name}\" with {_mediaTypes.Count} capture formats");
-        }
-    }
-
-    private void Close()
-    {
-        lock (_syncRoot)
-        {
-            if (_sourceFilter != null && Marshal.IsComObject(_sourceFilter))
-                Marshal.ReleaseComObject(_sourceFilter);
-
-            _sourceFilter = null;
-            _videoSource = null;
-            _mediaTypes = null;
-        }
-    }
-
-    private Task RunOnPump(Action action) => (_messagePump?.TaskFactory ?? Task.Factory).StartNew(action);
+    private Task RunOnPump(Func<Task> action) => GraphTaskFactory.StartNew(action).Unwrap();
 }

@@ -11,6 +11,9 @@ namespace DirectShowLib
 
         /// <summary>Reads media type number iIndex and its capability block (written to pSCC); returns an HRESULT.</summary>
         int GetStreamCaps(int iIndex, out AMMediaType ppmt, IntPtr pSCC);
+
+        /// <summary>Sets the output format of the pin (null resets it to the pin's default); returns an HRESULT.</summary>
+        int SetFormat(AMMediaType pmt);
     }
 
     public interface IAMCrossbar

@@ -9,6 +9,7 @@ namespace DirectShowLib
     {
         public static readonly Guid Video = new Guid("73646976-0000-0010-8000-00aa00389b71");
         public static readonly Guid Audio = new Guid("73647561-0000-0010-8000-00aa00389b71");
+        public static readonly Guid Stream = new Guid("e436eb83-524f-11ce-9f53-0020af0ba770");
     }
 
     public static class MediaSubType
@@ -31,6 +32,8 @@ namespace DirectShowLib
         public static readonly Guid IMC2 = FourCC('I', 'M', 'C', '2');
         public static readonly Guid IMC3 = FourCC('I', 'M', 'C', '3');
         public static readonly Guid IMC4 = FourCC('I', 'M', 'C', '4');
+        public static readonly Guid Avi = new Guid("e436eb88-524f-11ce-9f53-0020af0ba770");
+        public static readonly Guid Asf = new Guid("3db80f90-9412-11d1-aded-0000f8754b99");
 
         private static Guid FourCC(char c0, char c1, char c2, char c3)
         {

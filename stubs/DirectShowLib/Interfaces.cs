@@ -45,6 +45,18 @@ namespace DirectShowLib
         /// renderer, through the compressor when given; returns an HRESULT.
         /// </summary>
         int RenderStream(Guid? pCategory, Guid? pType, object pSource, IBaseFilter pfCompressor, IBaseFilter pfRenderer);
+
+        /// <summary>Sets the filter graph the builder works on; returns an HRESULT.</summary>
+        int SetFiltergraph(IGraphBuilder pfg);
+
+        /// <summary>Reads the filter graph the builder works on (creating one if none was set); returns an HRESULT.</summary>
+        int GetFiltergraph(out IGraphBuilder ppfg);
+
+        /// <summary>
+        /// Makes the multiplexer for the file subtype (MediaSubType.Avi, MediaSubType.Asf) with a file writer for the
+        /// file, adds both to the graph and hands them back; returns an HRESULT.
+        /// </summary>
+        int SetOutputFileName(Guid pType, string lpstrFile, out IBaseFilter ppf, out IFileSinkFilter ppSink);
     }
 
     public interface IEnumFilters

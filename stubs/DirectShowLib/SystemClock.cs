@@ -1,9 +1,11 @@
 // Stand-in for DirectShowLib (COM interop for DirectShow): the DirectShow system reference clock. It is a
 // plain object here that reads the machine's monotonic high-resolution counter, in 100 ns reference time.
+// Its class id is the one of the OS class (CLSID_SystemClock), so Windows code can create the real clock by it.
 using System.Diagnostics;
 
 namespace DirectShowLib
 {
+    [System.Runtime.InteropServices.Guid("e436ebb1-524f-11ce-9f53-0020af0ba770")] // CLSID_SystemClock (uuids.h)
     public class SystemClock : IReferenceClock, IReferenceClockTimerControl
     {
         private const int S_OK = 0;

@@ -14,7 +14,7 @@ using TelnoRen.Utilities.Time;
 
 
 /// <summary>
-/// Wraps a COM reference clock from the native system clock module and lets several callers each
+/// Wraps the DirectShow system reference clock (a COM object) and lets several callers each
 /// hold a timer resolution request; the finest request among the live ones is applied to the clock.
 /// </summary>
 public sealed class PrecisionClockSystemClock : IPrecisionClock, IDirectshowClock, IPrecisionClockCapabilities
@@ -39,11 +39,11 @@ public sealed class PrecisionClockSystemClock : IPrecisionClock, IDirectshowCloc
     {
         try
         {
-            // Creating the clock throws if the module or class cannot be loaded, which the catch
-            // below turns into one exception type.
-            _clockInterface = ComHelper.CreateInstanceFromStandardPathDll
-                <IReferenceClock, Win32.Time.McSystemClockNativeMethods.MCSystemClock>(
-                    "SystemClock.dll");
+            // The DirectShow system clock is created by its class id; this throws where the class
+            // cannot be created (COM is Windows-only), which the catch below turns into one
+            // exception type.
+            _clockInterface = (IReferenceClock)Activator.CreateInstance(
+                Type.GetTypeFromCLSID(typeof(SystemClock).GUID, throwOnError: true)!)!;
 
             // A throwaway read proves the object really answers IReferenceClock before the clock
             // is handed out.
@@ -75,7 +75,7 @@ public sealed class PrecisionClockSystemClock : IPrecisionClock, IDirectshowCloc
         try
         {
             _ctorResolutionScope?.Dispose();
-            _clockInterface.ReleaseComObject();
+            ComUtils.ReleaseComObject(_clockInterface);
         }
         finally
         {
