@@ -5,6 +5,7 @@ using MelraLin.Collect.Core.PressurePad;
 using MelraLin.Collect.Core.PressurePad.Versions;
 using MelraLin.Collect.Core.SensorPlate.Versions;
 using MelraLin.Collect.PressurePad;
+using MelraLin.MotionCatalyst.DomainModel.Types;
 using TelnoRen.Model.ProgramSettings.Hardware;
 using UnitsNet;
 

@@ -55,7 +55,7 @@ public sealed class FFmpegFilterGraph : IDisposable
             Description.SrcMediaType.Size,
             Description.SrcMediaType.ImageFormat.ColorRange, Description.SrcMediaType.ImageFormat.ColorSpace,
             colorSpace, range,
-            hwAccelOutput: false, allowSWAccel: false,
+            vflip: false, swapUv: false,
             Description.ScaleToRemoveAspectRatio,
             CropAlignment(Description.SrcMediaType.ImageFormat.PixelFormat));
            

@@ -73,7 +73,7 @@ public sealed class GpuCopyBackTensor : IGpuCopyBack
     {
         _gpuToCpu.SetInput(effectTexture);
 
-        _gpuToCpu.Render(deviceContext);
+        _gpuToCpu.Render(deviceContext, effectTexture);
         var texturesWithRefs = new RefList<Texture2D>();
 
         // Every staging copy is issued under one lock so other threads cannot interleave commands

@@ -42,6 +42,69 @@ namespace MelraLin.Video.Filtering
         {
         }
 
+        /// <summary>
+        /// Opens FFmpeg's software decoder for the codec. When the decoder offers a choice of
+        /// output formats, GetFormat picks outputPixelFormat if offered, else the first software
+        /// format. Frames are allocated and freed through frameAllocator.
+        /// </summary>
+        internal VideoStreamDecoder(AVCodecID avCodecID, ImagePixelFormatEnum outputPixelFormat, IAVFrameAllocator frameAllocator)
+        {
+            ArgumentNullException.ThrowIfNull(frameAllocator);
+            _codecId = avCodecID;
+            _frameAllocator = frameAllocator;
+            _preferredPixelFormat = outputPixelFormat.GetFFmpegFormat();
+            OutputImageFormat = new ImageFormat(outputPixelFormat);
+
+            var codec = ffmpeg.avcodec_find_decoder(avCodecID);
+            if (codec == null)
+            {
+                throw new VideoFilteringException($"No FFmpeg decoder for {avCodecID}");
+            }
+
+            _codecCtx = ffmpeg.avcodec_alloc_context3(codec);
+            if (_codecCtx == null)
+            {
+                throw new VideoFilteringException("avcodec_alloc_context3 returned null; out of memory allocating a decoder context");
+            }
+
+            // The delegate is kept in a field, so it is not collected while FFmpeg holds its pointer.
+            _getFormat = GetFormat;
+            _codecCtx->get_format = _getFormat;
+
+            var ret = ffmpeg.avcodec_open2(_codecCtx, codec, null);
+            if (ret < 0)
+            {
+                AVCodecContext* codecCtx = _codecCtx;
+                ffmpeg.avcodec_free_context(&codecCtx);
+                _codecCtx = null;
+                FFMpegHelper.ThrowExceptionForErr(ret, nameof(ffmpeg.avcodec_open2));
+            }
+        }
+
+        /// <summary>
+        /// fmt is FFmpeg's list of offered formats, ended by AV_PIX_FMT_NONE. The preferred format
+        /// wins if offered; otherwise the first format that is not a hardware surface; NONE if the
+        /// list holds only hardware formats.
+        /// </summary>
+        internal static AVPixelFormat ChooseSoftwareFormat(AVPixelFormat* fmt, AVPixelFormat preferred)
+        {
+            var firstSoftware = AVPixelFormat.AV_PIX_FMT_NONE;
+            for (var p = fmt; *p != AVPixelFormat.AV_PIX_FMT_NONE; p++)
+            {
+                if (*p == preferred)
+                {
+                    return preferred;
+                }
+
+                if (firstSoftware == AVPixelFormat.AV_PIX_FMT_NONE && !IsHardwareFormat(*p))
+                {
+                    firstSoftware = *p;
+                }
+            }
+
+            return firstSoftware;
+        }
+
         private static ImagePixelFormatEnum GetDefaultPixelFormat(AVCodecID codecId)
         {
             return codecId switch

@@ -65,7 +65,7 @@ public sealed class VideoWithOverlayItemsControl :
     public VideoWithOverlayItemsControl(
         IShaderCompiler shaderCompiler,
         bool useDxRendering,
-        IVideoFilterProcessingStateModel videoFilterProcessingStateModel,
+        IVideoFilterProcessingStateModel videoFilterProcessingStateModel = null,
         params FrameworkElement[] slaveElements)
     {
         _videoFrameDistributor = new VideoFrameDistributor();
@@ -98,7 +98,7 @@ public sealed class VideoWithOverlayItemsControl :
         IVideoFrameDistributor videoFrameDistributor,
         IShaderCompiler shaderCompiler,
         bool useDxRendering,
-        IVideoFilterProcessingStateModel videoFilterProcessingStateModel,
+        IVideoFilterProcessingStateModel videoFilterProcessingStateModel = null,
         params FrameworkElement[] slaveElements)
     {
         _videoFrameDistributor = videoFrameDistributor;

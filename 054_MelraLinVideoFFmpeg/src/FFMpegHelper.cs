@@ -17,7 +17,7 @@ public static class FFMpegHelper
     }
 
     [DebuggerHidden]
-    public static void ThrowExceptionForErr(int err, string function)
+    public static void ThrowExceptionForErr(this int err, string function)
     {
         if (err < 0)
             throw new FFmpegException(err, function);

@@ -500,4 +500,9 @@ public enum ImagePixelFormatEnum
     Y_Bayer_BGGR_10Bit_Packed,
     RGB_Bayer_Y10,
     RGB_Bayer_Y12,
+    // New (106 PlateBoundingBoxDetectorService): the output format its plate YOLO preprocessor is built with.
+    Y800_bgr48le = RGB_Bayer_Y12 + 1,
+    // Alias (111 FFmpegEncoder, 077 VideoEncoderProfile): a D3D11 texture with BGRA contents, the hardware frames an encoder
+    // takes from the GPU filter chain (FFmpeg AV_PIX_FMT_D3D11 over BGR0/BGRA).
+    D3D11 = D3D11Texture_BGR0,
 }

@@ -26,4 +26,6 @@ public enum ResizeAlgorithmEnum
     None = Spline + 1,
     LinearPS = Linear, // linear in the pixel shader
     InterArea = Area,
+    // New (106 PlateMaskDetectorService): linear resize down to the model input and back up to the image.
+    LinearDownAndUp = None + 1,
 }

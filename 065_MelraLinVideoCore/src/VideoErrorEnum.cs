@@ -75,5 +75,16 @@ namespace MelraLin.Video.Core
 		UnsupportedSetting,
 		VideoInputInUse,
 		UnsupportedVideoFormat,
+		// Reasons the device layer of 120 (VideoDevice, Capture/AcquisitionScope) and 061 raise.
+		StreamerOpenFailedException,
+		StreamerStartFailedException,
+		StreamerStopFailedException,
+		StreamerCloseFailedException,
+		NoWiFiException,
+		HistoricalBufferUnderrun,
+		RealTimeFrameMissed,
+		CaptureFailure,
+		BufferOverrun,
+		NoError = None,
 	}
 }

@@ -10,7 +10,7 @@ public static class ImageSizeHelpers
     /// Returns the frame size after the optional crop and then the rotation; a null transforms
     /// object or null filters leave the size unchanged.
     /// </summary>
-    public static Size GetImageSizeAfterTransforms(Size imageSize, ImageProcessingTransforms imageProcessingTransforms)
+    public static Size GetImageSizeAfterTransforms(this Size imageSize, ImageProcessingTransforms imageProcessingTransforms)
     {
         var result = imageSize;
         

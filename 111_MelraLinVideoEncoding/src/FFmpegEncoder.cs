@@ -25,7 +25,7 @@ using System.Runtime.ExceptionServices;
 
 namespace MelraLin.Video.Encoding;
 
-public sealed class FFmpegEncoder : IVideoEncoder, IDisposable {
+public sealed partial class FFmpegEncoder : IVideoEncoder, IDisposable {
 
     /// <summary>
     /// One tick is 1/10,000,000 s, the same unit as TimeSpan.Ticks, so video pts can be taken from
@@ -153,7 +153,7 @@ public sealed class FFmpegEncoder : IVideoEncoder, IDisposable {
         // shared D3D11 device.
         if (ordinal is null) {
             Log.Video.Warn($"No CUDA device matches adapter '{adapterName}', binding nvenc to it with a D3D11 hw_device_ctx instead (DESKTOP-13090)");
-            return EncoderSessionKind.SharedDxDevice;
+            return EncoderSessionKind.Direct3D11NoCudaDevice;
         }
 
         // The primary context is tried first. The device's own context is the second choice, and
@@ -163,7 +163,7 @@ public sealed class FFmpegEncoder : IVideoEncoder, IDisposable {
             *deviceCtxRef = cudaDeviceCtxRef;
             Log.Video.Info($"Bound nvenc to adapter '{adapterName}' via hw_device_ctx on CUDA device {ordinal.Value}, primary context (CPU-input path)");
 
-            return EncoderSessionKind.CpuInputHardwareDevice;
+            return EncoderSessionKind.CudaPrimaryContext;
         }
 
         cudaDeviceCtxRef = TryCreateCudaDeviceContext(ordinal.Value, usePrimaryContext: false, adapterName);
@@ -171,14 +171,14 @@ public sealed class FFmpegEncoder : IVideoEncoder, IDisposable {
             *deviceCtxRef = cudaDeviceCtxRef;
             Log.Video.Info($"Bound nvenc to adapter '{adapterName}' via hw_device_ctx on CUDA device {ordinal.Value}, own context (CPU-input path)");
 
-            return EncoderSessionKind.CpuInputOwnContextDevice;
+            return EncoderSessionKind.CudaOwnContext;
         }
 
         // Here deviceCtxRef stays null and only the ordinal selects the GPU.
         gpuOrdinal = ordinal.Value;
         Log.Video.Info($"Bound nvenc to adapter '{adapterName}' with the gpu option on CUDA device {ordinal.Value}, no hw_device_ctx (CPU-input path)");
 
-        return EncoderSessionKind.OwnDeviceGpuOption;
+        return EncoderSessionKind.NvencGpuOption;
     }
 
     /// <summary>
@@ -317,7 +317,7 @@ public sealed class FFmpegEncoder : IVideoEncoder, IDisposable {
         }
         else {
             // With no device given, FFmpeg creates its own D3D11 device.
-            ffmpeg.av_hwdevice_ctx_create(ref hwDeviceCtxRef, AVHWDeviceType.AV_HWDEVICE_TYPE_D3D11VA, null, null, 0)
+            ffmpeg.av_hwdevice_ctx_create(&hwDeviceCtxRef, AVHWDeviceType.AV_HWDEVICE_TYPE_D3D11VA, null, null, 0)
                    .ThrowExceptionForErr("av_hwdevice_ctx_create");
         }
 
@@ -482,13 +482,12 @@ public sealed class FFmpegEncoder : IVideoEncoder, IDisposable {
             // available is drained.
             _videoFilterChain.Push(inputFrame.Share());
 
-            while (_videoFilterChain.TryReceive(ref filteredFrameRef)) // while there are available filtered video frames
+            while (_videoFilterChain.TryReceive(out filteredFrameRef)) // while there are available filtered video frames
             {
                 Ref<IVideoFrame> filteredFrame = filteredFrameRef.Value;
 
                 using AVFrameWrapper filtedAVFrame = new AVFrameWrapper(
-                    filteredFrame,
-                    allowGpuFormats: false);
+                    filteredFrame);
 
                 if (this._hwFrameCtxRef is not null) {
                     // Each frame takes its own reference to the pool context rather than borrowing

@@ -33,6 +33,7 @@ namespace TelnoRen.Services.Logging
         private static ISCLogger _utilities;
         private static ISCLogger _ffmpeg;
         private static ISCLogger _dalretix;
+        private static ISCLogger _considered;
 
         public static bool IsInitialized { get; private set; }
 
@@ -84,6 +85,9 @@ namespace TelnoRen.Services.Logging
 
         public static ISCLogger DALRETIX => _dalretix ?? (_dalretix = CreateLogger("DALRETIX"));
 
+        /// <summary>Errors that were caught and dealt with, logged for the record.</summary>
+        public static ISCLogger Considered => _considered ?? (_considered = CreateLogger("Considered"));
+
         /// <summary>
         /// A second call is ignored unless force is set; forcing drops every cached logger so all
         /// areas pick up the new factory.
@@ -111,6 +115,7 @@ namespace TelnoRen.Services.Logging
             _video = null;
             _ffmpeg = null;
             _dalretix = null;
+            _considered = null;
             IsInitialized = true;
         }
 

@@ -19,8 +19,15 @@ namespace TelnoRen.Services.Logging
         /// Config must run before CreateLogger, because log4net loggers created first would not use
         /// the loaded configuration.
         /// </summary>
+        /// <summary>
+        /// The logging service the program made last (it makes one at start), for code that has none
+        /// handed to it; null before any is made.
+        /// </summary>
+        public static LoggingService Default { get; private set; }
+
         public LoggingService(LogServiceType logServiceType, DirectoryInfo logsPath, DirectoryInfo settingsDirectoryInfo)
         {
+            Default = this;
             _logServiceType = logServiceType;
             _logsPath = logsPath;
             _settingsDirectoryInfo = settingsDirectoryInfo;

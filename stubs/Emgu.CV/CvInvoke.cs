@@ -98,6 +98,50 @@ namespace Emgu.CV
                 }
         }
 
+        /// <summary>
+        /// Resizes src into dst (which may be src itself) to dsize, or by fx/fy when dsize is empty. Pixel centres map
+        /// as in OpenCV and edge pixels repeat; Nearest picks the covering pixel, every other method interpolates linearly.
+        /// </summary>
+        public static void Resize(IInputArray src, IOutputArray dst, Size dsize, double fx = 0, double fy = 0, Inter interpolation = Inter.Linear)
+        {
+            Mat s = AsMat(src), d = AsMat((IInputArray)dst);
+            if (dsize.IsEmpty) dsize = new Size((int)Math.Round(s.Cols * fx), (int)Math.Round(s.Rows * fy));
+            Mat copy = null;
+            if (ReferenceEquals(s, d))
+            {
+                copy = new Mat(s.Rows, s.Cols, s.Depth, s.NumberOfChannels);
+                s.CopyTo(copy);
+                s = copy;
+            }
+            try
+            {
+                double scaleX = (double)s.Cols / dsize.Width, scaleY = (double)s.Rows / dsize.Height;
+                d.Create(dsize.Height, dsize.Width, s.Depth, s.NumberOfChannels);
+                for (int y = 0; y < dsize.Height; y++)
+                    for (int x = 0; x < dsize.Width; x++)
+                    {
+                        double sx, sy;
+                        if (interpolation == Inter.Nearest)
+                        {
+                            sx = Math.Min(Math.Floor(x * scaleX), s.Cols - 1);
+                            sy = Math.Min(Math.Floor(y * scaleY), s.Rows - 1);
+                        }
+                        else
+                        {
+                            sx = Math.Clamp((x + 0.5) * scaleX - 0.5, 0, s.Cols - 1);
+                            sy = Math.Clamp((y + 0.5) * scaleY - 0.5, 0, s.Rows - 1);
+                        }
+                        for (int ch = 0; ch < s.NumberOfChannels; ch++)
+                            // Coordinates stay inside the image, so a neighbour past the last pixel only ever gets weight 0.
+                            d.Set(y, x, ch, Sample(s, sx, sy, ch, interpolation == Inter.Nearest ? Inter.Nearest : Inter.Linear, 0));
+                    }
+            }
+            finally
+            {
+                copy?.Dispose();
+            }
+        }
+
         private static double Sample(Mat s, double x, double y, int ch, Inter inter, double border)
         {
             double Pixel(int px, int py) => px < 0 || py < 0 || px >= s.Cols || py >= s.Rows ? border : s.Get(py, px, ch);

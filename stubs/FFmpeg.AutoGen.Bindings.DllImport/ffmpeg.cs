@@ -69,6 +69,7 @@ namespace FFmpeg.AutoGen.Bindings.DllImport
         public static void av_frame_free(global::FFmpeg.AutoGen.AVFrame** @frame) => global::FFmpeg.AutoGen.ffmpeg.av_frame_free(@frame);
         public static void av_frame_unref(global::FFmpeg.AutoGen.AVFrame* @frame) => global::FFmpeg.AutoGen.ffmpeg.av_frame_unref(@frame);
         public static void av_free(void* @ptr) => global::FFmpeg.AutoGen.ffmpeg.av_free(@ptr);
+        public static int av_get_bytes_per_sample(global::FFmpeg.AutoGen.AVSampleFormat @sample_fmt) => global::FFmpeg.AutoGen.ffmpeg.av_get_bytes_per_sample(@sample_fmt);
         public static global::FFmpeg.AutoGen.AVBufferRef* av_hwdevice_ctx_alloc(global::FFmpeg.AutoGen.AVHWDeviceType @type) => global::FFmpeg.AutoGen.ffmpeg.av_hwdevice_ctx_alloc(@type);
         public static int av_hwdevice_ctx_create(global::FFmpeg.AutoGen.AVBufferRef** @device_ctx, global::FFmpeg.AutoGen.AVHWDeviceType @type, string @device, global::FFmpeg.AutoGen.AVDictionary* @opts, int @flags) => global::FFmpeg.AutoGen.ffmpeg.av_hwdevice_ctx_create(@device_ctx, @type, @device, @opts, @flags);
         public static int av_hwdevice_ctx_init(global::FFmpeg.AutoGen.AVBufferRef* @ref) => global::FFmpeg.AutoGen.ffmpeg.av_hwdevice_ctx_init(@ref);
@@ -100,11 +101,13 @@ namespace FFmpeg.AutoGen.Bindings.DllImport
         public static int av_pix_fmt_get_chroma_sub_sample(global::FFmpeg.AutoGen.AVPixelFormat @pix_fmt, int* @h_shift, int* @v_shift) => global::FFmpeg.AutoGen.ffmpeg.av_pix_fmt_get_chroma_sub_sample(@pix_fmt, @h_shift, @v_shift);
         public static int av_read_frame(global::FFmpeg.AutoGen.AVFormatContext* @s, global::FFmpeg.AutoGen.AVPacket* @pkt) => global::FFmpeg.AutoGen.ffmpeg.av_read_frame(@s, @pkt);
         public static long av_rescale_q(long @a, global::FFmpeg.AutoGen.AVRational @bq, global::FFmpeg.AutoGen.AVRational @cq) => global::FFmpeg.AutoGen.ffmpeg.av_rescale_q(@a, @bq, @cq);
+        public static int av_sample_fmt_is_planar(global::FFmpeg.AutoGen.AVSampleFormat @sample_fmt) => global::FFmpeg.AutoGen.ffmpeg.av_sample_fmt_is_planar(@sample_fmt);
         public static int av_seek_frame(global::FFmpeg.AutoGen.AVFormatContext* @s, int @stream_index, long @timestamp, int @flags) => global::FFmpeg.AutoGen.ffmpeg.av_seek_frame(@s, @stream_index, @timestamp, @flags);
         public static byte* av_strdup(string @s) => global::FFmpeg.AutoGen.ffmpeg.av_strdup(@s);
         public static int av_strerror(int @errnum, byte* @errbuf, ulong @errbuf_size) => global::FFmpeg.AutoGen.ffmpeg.av_strerror(@errnum, @errbuf, @errbuf_size);
         public static int av_write_trailer(global::FFmpeg.AutoGen.AVFormatContext* @s) => global::FFmpeg.AutoGen.ffmpeg.av_write_trailer(@s);
         public static global::FFmpeg.AutoGen.AVCodecContext* avcodec_alloc_context3(global::FFmpeg.AutoGen.AVCodec* @codec) => global::FFmpeg.AutoGen.ffmpeg.avcodec_alloc_context3(@codec);
+        public static global::FFmpeg.AutoGen.AVCodec* avcodec_find_decoder(global::FFmpeg.AutoGen.AVCodecID @id) => global::FFmpeg.AutoGen.ffmpeg.avcodec_find_decoder(@id);
         public static global::FFmpeg.AutoGen.AVCodec* avcodec_find_encoder(global::FFmpeg.AutoGen.AVCodecID @id) => global::FFmpeg.AutoGen.ffmpeg.avcodec_find_encoder(@id);
         public static global::FFmpeg.AutoGen.AVCodec* avcodec_find_encoder_by_name(string @name) => global::FFmpeg.AutoGen.ffmpeg.avcodec_find_encoder_by_name(@name);
         public static void avcodec_flush_buffers(global::FFmpeg.AutoGen.AVCodecContext* @avctx) => global::FFmpeg.AutoGen.ffmpeg.avcodec_flush_buffers(@avctx);

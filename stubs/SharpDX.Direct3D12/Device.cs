@@ -58,6 +58,7 @@ namespace SharpDX.Direct3D12
 
         /// <summary>Sets the fence to the value once the work queued before it is done (here at once: the queue runs nothing).</summary>
         public void Signal(Fence fence, long value) => fence.SetCompleted(value);
+        public void Wait(Fence fence, long value) => throw Device.NoDevice();
     }
 
     public class CommandAllocator : Pageable
@@ -95,6 +96,7 @@ namespace SharpDX.Direct3D12
         public void Dispatch(int threadGroupCountX, int threadGroupCountY, int threadGroupCountZ) => throw Device.NoDevice();
         public void ResourceBarrier(params ResourceBarrier[] barriers) => throw Device.NoDevice();
         public void ResourceBarrierTransition(Resource resource, ResourceStates stateBefore, ResourceStates stateAfter) => throw Device.NoDevice();
+        public void ResourceBarrierAliasing(Resource resourceBefore, Resource resourceAfter) => throw Device.NoDevice();
         public void CopyResource(Resource dstResource, Resource srcResource) => throw Device.NoDevice();
         public void CopyBufferRegion(Resource dstBuffer, long dstOffset, Resource srcBuffer, long srcOffset, long numBytes) => throw Device.NoDevice();
     }

@@ -20,7 +20,7 @@ public static class ProcessExtensions
 	/// Shell execute lets fileName be a document or URL that opens in its associated program. The
 	/// result may be null.
 	/// </summary>
-	public static Process Start(string fileName, string arguments = "")
+	public static Process Start(this string fileName, string arguments = "")
 	{
 		return Process.Start(
 			new ProcessStartInfo

@@ -2,8 +2,8 @@ using System;
 using System.Linq;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.MotionCatalyst.DomainModel.Types;
+using TelnoRen.Common.Units;
 using TelnoRen.Utilities.Math;
-using Size = System.Windows.Size;
 
 namespace MelraLin.Collect.PressurePad
 {
@@ -36,9 +36,11 @@ namespace MelraLin.Collect.PressurePad
             else if (filterType == PressureDataFilterType.AreaNoiseFilter2D)
             {
                 var parameters = new AreaNoiseFilter2DParameters(filterParameterValues);
-                var cellSpacingWpfSize = new Size(cellSpacing.X.Meters, cellSpacing.Y.Meters);
-                // The spacing is passed in metres as a WPF Size, with X as width and Y as height.
-                _filter = new AreaNoiseFilter2D(cellSpacingWpfSize, parameters, false);
+                // The area is AreaSizeMeters square, in whole cells of the spacing: X gives the
+                // columns, Y the rows.
+                _filter = new AreaNoiseFilter2D(Convert.ToInt16(parameters.AreaSizeMeters / cellSpacing.X.Meters),
+                    Convert.ToInt16(parameters.AreaSizeMeters / cellSpacing.Y.Meters),
+                    parameters.T1, parameters.T2, parameters.MinAboveThresholdCount, false);
             }
             else
             {
@@ -49,6 +51,23 @@ namespace MelraLin.Collect.PressurePad
             // This is assigned again through the setter after the filter has been constructed with
             // the same values.
             FilterParameters = filterParameterValues;
+        }
+
+        /// <summary>
+        /// Handedness, flip and mirror are read through the delegates on each Process call.
+        /// </summary>
+        public PressureDataProcessor(PressureDataFilterType filterType, double[] filterParameterValues, Length2d cellSpacing,
+            Func<bool> isSubjectLeftHanded, Func<bool> deviceFlip, Func<bool> deviceMirror)
+            : this(filterType, filterParameterValues, cellSpacing)
+        {
+            _isSubjectLeftHanded = isSubjectLeftHanded;
+            _deviceFlip = deviceFlip;
+            _deviceMirror = deviceMirror;
+        }
+
+        public PressureSample Process(PressureSample sample)
+        {
+            return Process(sample, _isSubjectLeftHanded(), _deviceFlip(), _deviceMirror());
         }
 
         public PressureSample Process(PressureSample sample, bool isSubjectLeftHanded, bool deviceFlip, bool deviceMirror)
@@ -95,10 +114,14 @@ namespace MelraLin.Collect.PressurePad
             }
             else
             {
-                _filter.FilterNoise(src, dst);
+                var filtered = _filter.FilterNoise(src);
+                Array.Copy(filtered, dst, filtered.Length);
             }
         }
 
         private readonly IFilter2D _filter;
+        private readonly Func<bool> _isSubjectLeftHanded = () => false;
+        private readonly Func<bool> _deviceFlip = () => false;
+        private readonly Func<bool> _deviceMirror = () => false;
     }
 }

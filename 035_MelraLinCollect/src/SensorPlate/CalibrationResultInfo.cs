@@ -1,10 +1,10 @@
 using MelraLin.Collect.Core.Calibration;
+using MelraLin.MotionCatalyst.DomainModel.Collect.Calibration;
 
 namespace MelraLin.Collect.SensorPlate
 {
     /// <summary>
-    /// Only LoadIdentifiedAsConnected counts as success; every other type, including no load, is a
-    /// failure.
+    /// Only OK counts as success; every other type, including Skipped, is a failure.
     /// </summary>
     public class CalibrationResultInfo<TZeroValue>
     {

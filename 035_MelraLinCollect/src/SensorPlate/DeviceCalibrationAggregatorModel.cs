@@ -25,7 +25,7 @@ using ForcedCalibrationUserConsentType = MelraLin.MotionCatalyst.DomainModel.Col
 using ICalibrationResult = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.ICalibrationResult;
 using AutoAbortedLoadDetectedException = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.AutoAbortedLoadDetectedException;
 using AutoAbortedUnableToDetectLoadException = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.AutoAbortedUnableToDetectLoadException;
-using CalibrateZeroLevelResult = MelraLin.Collect.Core.Calibration.CalibrateZeroLevelResult;
+using CalibrateZeroLevelResult = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.CalibrateZeroLevelResult;
 using CalibrationCouldNotStartException = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.CalibrationCouldNotStartException;
 using ZeroSetResultType = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.ZeroSetResultType;
 

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using DynamicData;
 using MelraLin.Collect.Core.Calibration;
+using MelraLin.MotionCatalyst.DomainModel.Collect.Calibration;
 using MelraLin.Win32.Time;
 using TelnoRen.Services.Logging;
 
@@ -95,7 +96,7 @@ namespace MelraLin.Collect.SensorPlate
         /// Order matters: all-skipped is accepted before the success check, and load is reported in
         /// preference to the generic failure. An empty result list counts as all skipped.
         /// </summary>
-        private void ThrowIfAnyCalibrationsFailed(ICollection<ICalibrationResult> results)
+        private void ThrowIfAnyCalibrationsFailed(IReadOnlyList<ICalibrationResult> results)
         {
             // Built up front but only used in the generic failure message.
             var failureStatusList = string.Join("\n", results.Select(r => r.ToString()));

@@ -5,7 +5,7 @@ using MotionCatalyst.Logging;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using CalibrateZeroLevelResult = MelraLin.Collect.Core.Calibration.CalibrateZeroLevelResult;
+using CalibrateZeroLevelResult = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.CalibrateZeroLevelResult;
 using ICalibrationResult = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.ICalibrationResult;
 using AutoAbortedLoadDetectedException = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.AutoAbortedLoadDetectedException;
 using AutoAbortedUnableToDetectLoadException = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.AutoAbortedUnableToDetectLoadException;

@@ -17,7 +17,7 @@ using TelnoRen.Model.Interfaces.Station;
 using UnitsNet;
 using ICalibrationResult = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.ICalibrationResult;
 using ZeroSetResultType = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.ZeroSetResultType;
-using DeviceType = MelraLin.Collect.Core.DeviceType;
+using DeviceType = MelraLin.MotionCatalyst.DomainModel.Collect.DeviceType;
 
 namespace MelraLin.Collect.SensorPlate;
 

@@ -12,7 +12,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ICalibrationResult = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.ICalibrationResult;
 using ZeroSetResultType = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.ZeroSetResultType;
-using DeviceType = MelraLin.Collect.Core.DeviceType;
+using DeviceType = MelraLin.MotionCatalyst.DomainModel.Collect.DeviceType;
 
 namespace MelraLin.Collect.SensorPlate;
 

@@ -9,7 +9,7 @@ using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.Collect.Core.Calibration;
 using MotionCatalyst.Logging;
 using Nito.Disposables;
-using ZeroSetResultType = MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.ZeroSetResultType;
+using MelraLin.MotionCatalyst.DomainModel.Collect.Calibration;
 
 namespace MelraLin.Collect.SensorPlate;
 
@@ -30,7 +30,7 @@ public abstract class ZeroSetHelper<TSample, TZeroValue>
     private readonly ThreadSafeDurationRingQueue<TSample> _ringBuffer;
     private readonly IScheduler _scheduler;
     private readonly TimeSpan _zeroSetRoutineTimeout;
-    private readonly TaskCompletionSource<Core.Calibration.ZeroSetResult<TZeroValue>> _taskResult = new();
+    private readonly TaskCompletionSource<ZeroSetResult<TZeroValue>> _taskResult = new();
 
     private bool _isDisposed;
     private bool _outcomeDecided;
@@ -194,7 +194,7 @@ public abstract class ZeroSetHelper<TSample, TZeroValue>
 
     protected abstract TZeroValue GetZeroFrame(IReadOnlyList<TSample> data);
 
-    public async Task<Core.Calibration.ZeroSetResult<TZeroValue>> PerformZeroLevelMeasurementAsync(
+    public async Task<ZeroSetResult<TZeroValue>> PerformZeroLevelMeasurementAsync(
         CancellationToken ct = default)
     {
         // Cancellation completes the shared result task as cancelled. Because the task is shared,
@@ -222,7 +222,7 @@ public abstract class ZeroSetHelper<TSample, TZeroValue>
         Log.Collect.Warn($"{_name}: Data failed to meet constraints: [{constraintFailedMessage}]");
         ScheduleOutcome(() =>
         {
-            _taskResult.TrySetResult(new Core.Calibration.ZeroSetResult<TZeroValue>(ZeroSetResultType.FailedLoadDetectedByConstraints, default!));
+            _taskResult.TrySetResult(new ZeroSetResult<TZeroValue>(ZeroSetResultType.FailedLoadDetectedByConstraints, default!));
         });
     }
 
@@ -231,7 +231,7 @@ public abstract class ZeroSetHelper<TSample, TZeroValue>
         Log.Collect.Warn(
             $"{_name}: Not enough data to zero set. Count [{_ringBuffer.Count} of {_minBufferCountForZeroSet}], " +
             $"duration [{(_ringBuffer.Count > 0 ? (_ringBuffer.PeekLast().Time - _ringBuffer.PeekFirst().Time).TotalMilliseconds : 0):0} of {_minBufferDurationForZeroSet.TotalMilliseconds:0} ms].");
-        ScheduleOutcome(() => { _taskResult.TrySetResult(new Core.Calibration.ZeroSetResult<TZeroValue>(ZeroSetResultType.FailedTimedOutWaitingForData, default!)); });
+        ScheduleOutcome(() => { _taskResult.TrySetResult(new ZeroSetResult<TZeroValue>(ZeroSetResultType.FailedTimedOutWaitingForData, default!)); });
     }
 
     /// <summary>
@@ -303,7 +303,7 @@ public abstract class ZeroSetHelper<TSample, TZeroValue>
     private void HandleZeroSetOk(TZeroValue zeroLevel)
     {
         Log.Collect.Info($"{_name}: Completed zero set.");
-        ScheduleOutcome(() => { _taskResult.TrySetResult(new Core.Calibration.ZeroSetResult<TZeroValue>(ZeroSetResultType.OK, zeroLevel)); });
+        ScheduleOutcome(() => { _taskResult.TrySetResult(new ZeroSetResult<TZeroValue>(ZeroSetResultType.OK, zeroLevel)); });
     }
 
     private bool HasSufficientDataToZeroSet(ThreadSafeDurationRingQueue<TSample> ringBuffer)

@@ -1399,7 +1399,7 @@ public sealed partial class VideoEffectsRendererGpu : IDisposable
                 );
 
                 var (upload, convert) = EffectFactory.CreateUploadConvertPair(
-                    wrappedDeviceRef, mediaType, _shaderCompiler
+                    wrappedDeviceRef, mediaType, _shaderCompiler, DemosaicAlgorithmDefaults.Default
                 );
 
                 var outputSize = convert.GetOutputSize(mediaType.Size);

@@ -28,7 +28,9 @@ public static unsafe class VideoFrameExtensions
     {            
         using var srcWrapper = new AVFrameWrapper(srcSample);
         using var dstWrapper = new AVFrameWrapper(dstSample);
-        srcWrapper.AVFrame.Copy(dstWrapper.AVFrame);
+        // A pointer cannot receive an extension method, so FFmpeg's frame copy is called directly.
+        MelraLin.Video.FFmpeg.FFMpegHelper.ThrowExceptionForErr(
+            global::FFmpeg.AutoGen.ffmpeg.av_frame_copy(dstWrapper.AVFrame, srcWrapper.AVFrame), "av_frame_copy");
     }
 
     public static Ref<Bitmap> MapToBitmap(Ref<NativeImage> videoFrame, System.Drawing.Imaging.PixelFormat format)

@@ -22,6 +22,8 @@ public abstract class RenderSourceBase<T> : IRenderSource, IEquatable<IRenderSou
         get;
     }
 
+    public abstract event Action? DeviceLost;
+
     #endregion
     #region Operators
 

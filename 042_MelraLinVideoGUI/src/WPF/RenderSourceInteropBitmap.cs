@@ -16,7 +16,7 @@ public sealed record RenderSourceInteropBitmap : RenderSourceBase
     /// Runs on the UI thread at render priority; it asks WPF to repaint from the bitmap's shared
     /// memory.
     /// </summary>
-    static readonly Action<InteropBitmap> _updateRenderTarget = v =>
+    static readonly Action<System.Windows.Interop.InteropBitmap> _updateRenderTarget = v =>
     {
         v.Invalidate();
         // Bitmaps that are not Bgra32 trigger a generation 1 collection after each invalidation.
@@ -25,11 +25,11 @@ public sealed record RenderSourceInteropBitmap : RenderSourceBase
             GC.Collect(1);
         }
     };
-    readonly InteropBitmap _interopBitmap;
+    readonly System.Windows.Interop.InteropBitmap _interopBitmap;
     readonly Size _size;
 
     public override event Action? DeviceLost;
-    public RenderSourceInteropBitmap(InteropBitmap interopBitmap, Size size)
+    public RenderSourceInteropBitmap(System.Windows.Interop.InteropBitmap interopBitmap, Size size)
     {
         _interopBitmap = interopBitmap ?? throw new ArgumentNullException("interopBitmap");
         _size = size;
@@ -71,7 +71,7 @@ public sealed record RenderSourceInteropBitmap : RenderSourceBase
     public override int GetHashCode()
     {
         var hashCode = base.GetHashCode();
-        hashCode = (hashCode*-1521134295) + EqualityComparer<InteropBitmap>.Default.GetHashCode(_interopBitmap);
+        hashCode = (hashCode*-1521134295) + EqualityComparer<System.Windows.Interop.InteropBitmap>.Default.GetHashCode(_interopBitmap);
         hashCode = (hashCode*-1521134295) + EqualityComparer<Size>.Default.GetHashCode(_size);
         hashCode = (hashCode*-1521134295) + EqualityComparer<Action>.Default.GetHashCode(DeviceLost!);
         return hashCode;
@@ -81,7 +81,7 @@ public sealed record RenderSourceInteropBitmap : RenderSourceBase
     {
         if (ReferenceEquals(this, other)) return true;
         return base.Equals((RenderSourceBase?)other)
-               && EqualityComparer<InteropBitmap>.Default.Equals(_interopBitmap, other!._interopBitmap)
+               && EqualityComparer<System.Windows.Interop.InteropBitmap>.Default.Equals(_interopBitmap, other!._interopBitmap)
                && EqualityComparer<Size>.Default.Equals(_size, other._size)
                && EqualityComparer<Action>.Default.Equals(DeviceLost, other.DeviceLost);
     }

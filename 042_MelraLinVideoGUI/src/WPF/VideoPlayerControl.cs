@@ -21,7 +21,6 @@ using MelraLin.Video.Core.Playback;
 using MelraLin.Video.FFMS2;
 using MelraLin.Video.Filtering.DirectX;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
-using MelraLin.Video.Filtering.DirectX.Graphics.ParametrizerSystem;
 using MelraLin.Video.Playback;
 using MelraLin.WpfFramework;
 using MelraLin.WpfFramework.Helpers;
@@ -68,7 +67,7 @@ public abstract class VideoPlayerControl : Control, IDisposable
     private readonly IVideoFrameDistributor _frameDistributor;
 
     protected VideoPlayerControl() : this(new VideoMediaEntryFactorySmart(),
-        EffectSystem.ShaderCompiler.Get(ApplicationPaths.FromRegistry(new AppRegistryService()).TempDir),
+        ShaderCompiler.Get(ApplicationPaths.FromRegistry(new AppRegistryService()).TempDir),
         new VideoFrameDistributor())
     {
     }
@@ -394,13 +393,13 @@ public abstract class VideoPlayerControl : Control, IDisposable
         Position = state.Pos.TotalSeconds;
         switch (state.State)
         {
-            case TimeLinePlayerStateCallbackType.StateStopped:
+            case TimeLinePlayerStateCallbackType.Stop:
                 State = StateEnum.Stopped;
                 break;
-            case TimeLinePlayerStateCallbackType.StatePaused:
+            case TimeLinePlayerStateCallbackType.Pause:
                 State = StateEnum.Paused;
                 break;
-            case TimeLinePlayerStateCallbackType.StatePlaying:
+            case TimeLinePlayerStateCallbackType.Start:
                 State = StateEnum.Playing;
                 break;
             default:

@@ -1,3 +1,6 @@
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using MelraLin.Collect.Core.Video;
 using MelraLin.Video.Common;

@@ -64,8 +64,8 @@ public sealed class VideoPresenterRenderSource : VideoPresenterWPF, IVideoPresen
         // The render source is watched on the dispatcher because WPF image sources must be used on
         // the UI thread. DistinctUntilChanged skips repeated values.
         var source = _renderSourceFactory.WhenAnyValue(v => v.RenderSource);
-        source = source.SubscribeOnDispatcher();
-        source = source.ObserveOnDispatcher();
+        source = Observable.SubscribeOn(source, DispatcherScheduler.Current);
+        source = Observable.ObserveOn(source, DispatcherScheduler.Current);
 
         _subscriptions.Add(Observable.DistinctUntilChanged(source)
             .SubCatchLog(RenderSourceChanged));
@@ -250,7 +250,7 @@ public sealed class VideoPresenterRenderSource : VideoPresenterWPF, IVideoPresen
                 Ref<IVideoFrame>? frame = default;
                 // A single sent frame can yield zero or more decoded frames. Receiving continues
                 // until the decoder returns nonzero, and each decoded frame is disposed after use.
-                while (_decoder.ReceiveVideoFrame(ref frame) == 0)
+                while (_decoder.ReceiveVideoFrame(out frame) == 0)
                 {
                     using var frame2 = frame;
                     _renderSourceFactory.ProcessVideoFrame(frame2.Value.Share(), _imageFilterTransforms);

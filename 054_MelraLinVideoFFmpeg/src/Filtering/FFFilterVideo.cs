@@ -230,6 +230,39 @@ public sealed class FFFilterVideo : IDisposable
     }
 
     /// <summary>
+    /// Pulls the next filtered frame from the sink, with the time base its pts is in. Returns false
+    /// when no frame is ready yet (EAGAIN), at end of stream, or after disposal. A returned frame
+    /// belongs to the caller, who unreferences and frees it.
+    /// </summary>
+    public unsafe bool Receive(out AVFrame* outputFrame, out AVRational timeBase)
+    {
+        using var _ = _syncRoot.EnterScope();
+        outputFrame = null;
+        timeBase = _outTimeBase;
+        if (_disposed)
+        {
+            return false;
+        }
+
+        var frame = FF.av_frame_alloc();
+        var ret = FF.av_buffersink_get_frame(_bufferSinkCtx, frame);
+        if (ret == FF.AVERROR(FF.EAGAIN) || ret == FF.AVERROR_EOF)
+        {
+            FF.av_frame_free(&frame);
+            return false;
+        }
+
+        if (ret < 0)
+        {
+            FF.av_frame_free(&frame);
+            throw new FFmpegException(ret, nameof(FF.av_buffersink_get_frame));
+        }
+
+        outputFrame = frame;
+        return true;
+    }
+
+    /// <summary>
     /// A fixed culture keeps '.' as the decimal separator. A ',' would be read as a filter
     /// separator in the graph description.
     /// </summary>

@@ -190,5 +190,13 @@ namespace MelraLin.Video.FFmpeg.Utils
         /// Video rotation in degrees from the rotate metadata tag of the stream.
         /// </summary>
         public double Rotation { get; set; }
+
+        /// <summary>
+        /// True when the stream's base frame rate (r_frame_rate) and its average rate (avg_frame_rate) differ, as in a
+        /// variable-frame-rate recording; false when the average is unknown (0 or no denominator).
+        /// </summary>
+        public bool IsVariableFrameRate =>
+            AverageFrameRate.Numerator != 0 && AverageFrameRate.Denominator != 0 && FrameRate.Denominator != 0
+            && (long)FrameRate.Numerator * AverageFrameRate.Denominator != (long)AverageFrameRate.Numerator * FrameRate.Denominator;
     }
 }

@@ -2,6 +2,7 @@ using MelraLin.MotionCatalyst.DomainModel.Collect;
 using MelraLin.MotionCatalyst.DomainModel.Collect.Calibration;
 
 namespace MelraLin.Collect.Core.Calibration;
+using DeviceType = MelraLin.MotionCatalyst.DomainModel.Collect.DeviceType; // ICalibrationResult.DeviceGroup is the DomainModel device kind
 #pragma warning disable CS1591 // Missing XML comment for publicly visible type or member
 
 /// <summary>
@@ -12,7 +13,7 @@ public sealed class CalibrationResultDeviceError(DeviceType deviceGroup, string 
     public DeviceType DeviceGroup { get; } = deviceGroup;
     public string DeviceTypeName { get; } = deviceTypeName ?? "N/A";
     public bool IsSuccess => false;
-    public ZeroSetResultType ResultType => ZeroSetResultType.Error;
+    public ZeroSetResultType ResultType => ZeroSetResultType.FailedDeviceError;
 
     public override string ToString()
     {

@@ -2,6 +2,7 @@ using MelraLin.MotionCatalyst.DomainModel.Collect;
 using MelraLin.MotionCatalyst.DomainModel.Collect.Calibration;
 
 namespace MelraLin.Collect.Core.Calibration;
+using DeviceType = MelraLin.MotionCatalyst.DomainModel.Collect.DeviceType; // ICalibrationResult.DeviceGroup is the DomainModel device kind
 #pragma warning disable CS1591 // Missing XML comment for publicly visible type or member
 
 /// <summary>

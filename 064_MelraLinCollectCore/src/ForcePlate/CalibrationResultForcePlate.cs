@@ -1,7 +1,9 @@
 namespace MelraLin.Collect.Core.ForcePlate;
 
 using MelraLin.Collect.Core.Calibration;
+using MelraLin.MotionCatalyst.DomainModel.Collect.Calibration;
 using TelnoRen.Collect.HardwareVersions;
+using DeviceType = MelraLin.MotionCatalyst.DomainModel.Collect.DeviceType; // ICalibrationResult.DeviceGroup is the DomainModel device kind
 
 /// <summary>
 /// Extended Results for a calculation on a ForcePlate Calibration

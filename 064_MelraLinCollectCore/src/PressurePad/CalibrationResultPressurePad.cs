@@ -1,8 +1,10 @@
 using MelraLin.Collect.Core.Calibration;
+using MelraLin.MotionCatalyst.DomainModel.Collect.Calibration;
 using MelraLin.MotionCatalyst.DomainModel.Collect;
 using TelnoRen.Collect.HardwareVersions;
 
 namespace MelraLin.Collect.Core.PressurePad;
+using DeviceType = MelraLin.MotionCatalyst.DomainModel.Collect.DeviceType; // ICalibrationResult.DeviceGroup is the DomainModel device kind
 
 /// <summary>
 /// The device group is the pad type's name, so results group by type.

@@ -12,7 +12,7 @@ namespace MelraLin.Collect.Core.Video;
 /// cancellation tokens, so updates will go directly to sinks after this method has
 /// returned. 
 /// </summary>
-public interface IVideoDeviceStartScope : IBufferingDataIntervalDevice
+public interface IVideoDeviceStartScope : IBufferingDataIntervalDevice, IDisposable
 {
     /// <summary>
     /// The original buffer pool request that was used to "open" the video device for this session.

@@ -24,6 +24,11 @@ public enum EncoderFailureReason
 	/// </summary>
 	FrameBelowMinimum,
 	FrameSizeBelowEncoderMinimum = FrameBelowMinimum,
+	/// <summary>
+	/// The AMF (AMD) encoder failed to initialize (120 VideoCaptureFileEncoder logs it instead of reporting it).
+	/// </summary>
+	// (explicit value: after the alias above it would otherwise repeat FrameBelowMinimum + 1)
+	AmfInitFailure = FrameBelowMinimum + 1,
 }
 
 /// <summary>

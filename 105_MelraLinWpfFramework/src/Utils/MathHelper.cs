@@ -12,4 +12,7 @@ public static class MathHelper
         if (value.CompareTo(max) > 0) return max;
         return value;
     }
+
+    /// <summary>The larger of the two values (the first when they are equal); also passed as a combine function.</summary>
+    public static T Max<T>(T a, T b) where T : IComparable<T> => b.CompareTo(a) > 0 ? b : a;
 }

@@ -53,7 +53,7 @@ public sealed class DirectMLContext : IDisposable
             out _dmlDevice
         ).ThrowIfFailed();
 
-        MotionCatalyst.Logging.Log.Analysis.Debug("Created per-session DirectML context with dedicated command queue");
+        global::MotionCatalyst.Logging.Log.Analysis.Debug("Created per-session DirectML context with dedicated command queue");
     }
 
     /// <summary>

@@ -71,7 +71,7 @@ public sealed partial class DirectMLDevice : IDisposable
         // This runs before the D3D12 device exists, so the logged free figure does not include
         // this device's own usage.
         var (freeMb, totalMb) = QueryVramMb();
-        MotionCatalyst.Logging.Log.Analysis.Info(
+        global::MotionCatalyst.Logging.Log.Analysis.Info(
             $"Using adapter: {desc.Description}, " +
             $"VRAM: {DedicatedVideoMemoryBytes / (1024 * 1024)} MB total, {freeMb} MB free" +
             (_adapter3 != null ? " (real-time query)" : " (static estimate)"));
@@ -118,14 +118,14 @@ public sealed partial class DirectMLDevice : IDisposable
 
         if (remaining >= MinFreeAfterAllocationMb)
         {
-            MotionCatalyst.Logging.Log.Analysis.Debug(
+            global::MotionCatalyst.Logging.Log.Analysis.Debug(
                 $"Reserved per-session queue for '{modelDetailName}': " +
                 $"cost {costMb} MB, free {freeMb} -> {remaining} MB " +
                 $"(min headroom: {MinFreeAfterAllocationMb} MB)");
             return true;
         }
 
-        MotionCatalyst.Logging.Log.Analysis.Info(
+        global::MotionCatalyst.Logging.Log.Analysis.Info(
             $"Insufficient VRAM for per-session queue: '{modelDetailName}' needs {costMb} MB, " +
             $"free {freeMb} MB, would leave {remaining} MB " +
             $"(min headroom: {MinFreeAfterAllocationMb} MB). Using shared queue.");
@@ -175,7 +175,7 @@ public sealed partial class DirectMLDevice : IDisposable
             }
             catch (Exception ex)
             {
-                MotionCatalyst.Logging.Log.Analysis.Debug(ex, "QueryVideoMemoryInfo failed, using static estimate");
+                global::MotionCatalyst.Logging.Log.Analysis.Debug(ex, "QueryVideoMemoryInfo failed, using static estimate");
             }
         }
 

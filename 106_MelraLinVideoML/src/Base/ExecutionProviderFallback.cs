@@ -27,7 +27,7 @@ public static class ExecutionProviderFallback
 
         // Every other setting is carried over by the with-copy, and only the provider changes.
         if (current.Provider == ExecutionProviderEnum.TensorRT)
-            return current with { Provider = ExecutionProviderEnum.Cuda };
+            return current with { Provider = ExecutionProviderEnum.CUDA };
 
         // Nowhere left to step down to.
         return null;

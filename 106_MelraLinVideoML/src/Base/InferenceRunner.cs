@@ -50,7 +50,7 @@ internal static class InferenceRunner
         }
 
         TimeSpan budget = rebuildTimeout ?? DefaultRebuildTimeout;
-        MotionCatalyst.Logging.Log.Video.Warn(
+        global::MotionCatalyst.Logging.Log.Video.Warn(
             invalidated,
             $"{modelName}: the inference session was freed before this run started. Rebuilding it and running again.");
 
@@ -60,12 +60,12 @@ internal static class InferenceRunner
         {
             if (rebuildFailure is null)
             {
-                MotionCatalyst.Logging.Log.Video.Warn(
+                global::MotionCatalyst.Logging.Log.Video.Warn(
                     $"{modelName}: no replacement inference session within {budget.TotalSeconds:0.#} seconds. Giving up on this run rather than blocking the caller.");
             }
             else
             {
-                MotionCatalyst.Logging.Log.Video.Warn(
+                global::MotionCatalyst.Logging.Log.Video.Warn(
                     rebuildFailure,
                     $"{modelName}: the replacement inference session could not be built. Giving up on this run.");
             }
@@ -97,7 +97,7 @@ internal static class InferenceRunner
         catch (Exception e)
         {
             onInferenceFailed(e);
-            MotionCatalyst.Logging.Log.Video.Warn(
+            global::MotionCatalyst.Logging.Log.Video.Warn(
                 e,
                 $"{modelName}: the run on the replacement inference session failed as well. Giving up on this run.");
 

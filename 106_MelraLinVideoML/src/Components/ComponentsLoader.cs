@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using TelnoRen.Installation.Info;
 using MotionCatalyst.Logging;
 using MelraLin.Win32;
-using MelraLin.Win32.Extensions;
 using MelraLin.Win32.Interop.Win32;
 using MelraLin.Win32.SystemEnvironment;
 using TelnoRen.Utilities.Ref;

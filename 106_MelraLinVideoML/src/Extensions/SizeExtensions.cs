@@ -9,5 +9,5 @@ public static class SizeExtensions
     /// </summary>
     public static double AspectRatio(this Size size) => (double)size.Width / size.Height;
     public static double AspectRatio(this SizeF size) => (double)size.Width / size.Height;
-    public static double AspectRatio(this Utils.Types.Size size) => (double)size.Width / size.Height;
+    public static double AspectRatio(this MelraLin.Utils.Types.Size size) => (double)size.Width / size.Height;
 }

@@ -71,7 +71,7 @@ public static class VideoFrameExtensions
 
         OrtHacks.VerifySuccess(OrtHacks.OrtCreateTensorWithDataAsOrtValue(
             OrtMemoryInfo.DefaultInstance.DangerousGetHandle(), buffer, (UIntPtr)elementCount, tensorShape, (UIntPtr)tensorShape.Length,
-            elementInfo.ElementType, out var bufferHandle));
+            (OrtHacks.TensorElementType)elementInfo.ElementType, out var bufferHandle));
 
         // With the two-parameter constructor, true is passed alongside the handle; with the
         // one-parameter form only the handle is given.

@@ -10,7 +10,7 @@ public static class ActivityToPersonSelectionStrategyHelper
     /// Maps each supported activity to a fresh strategy instance on every call. Any activity not
     /// listed in either arm throws, so new enum values must be added here before use.
     /// </summary>
-    public static IPersonSelectionStrategy ToSelectionStrategy(ActivityEnum activity)
+    public static IPersonSelectionStrategy ToSelectionStrategy(this ActivityEnum activity)
     {
         // The first arm picks the person nearest the frame centre; the second picks by detection
         // confidence.

@@ -25,7 +25,7 @@ public sealed class OrtTensorArray<T> : IDisposable where T : unmanaged
     {
         Shape = shape;
         Array = new T[shape.ReduceProduct()];
-        OrtValue = OrtValue.CreateTensorValueFromMemory(OrtMemoryInfo.DefaultInstance, Array, Shape);
+        OrtValue = OrtValue.CreateTensorValueFromMemory<T>(OrtMemoryInfo.DefaultInstance, Array, Shape);
     }
     public OrtTensorArray(T[] array, long[] shape)
     {
@@ -39,7 +39,7 @@ public sealed class OrtTensorArray<T> : IDisposable where T : unmanaged
 
         Shape = shape;
         Array = array;
-        OrtValue = OrtValue.CreateTensorValueFromMemory(OrtMemoryInfo.DefaultInstance, Array, Shape);
+        OrtValue = OrtValue.CreateTensorValueFromMemory<T>(OrtMemoryInfo.DefaultInstance, Array, Shape);
     }
 
     public static implicit operator T[](OrtTensorArray<T> tensorArray) => tensorArray.Array;

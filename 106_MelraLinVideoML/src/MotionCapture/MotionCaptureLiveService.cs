@@ -175,7 +175,7 @@ public sealed partial class MotionCaptureLiveService : IMotionCaptureLiveService
                         Ref<IVideoFrame>? videoFrame = default;
                         // Drains every decoded frame for this input; only the pose from the last
                         // one is kept.
-                        while(_decoder.ReceiveVideoFrame(ref videoFrame, ptsTime) == FFmpeg.Encoder.FFEncoderCodecContext.ReceivePacketResultEnum.Ok){
+                        while(_decoder.ReceiveVideoFrame(out videoFrame, ptsTime) == FFmpeg.Encoder.FFEncoderCodecContext.ReceivePacketResultEnum.Success){
                             // Each decoded frame is disposed at the end of the iteration, so
                             // TryDetect gets its own shared reference.
                             using var framePoseTmp = videoFrame;
@@ -196,7 +196,7 @@ public sealed partial class MotionCaptureLiveService : IMotionCaptureLiveService
                     // input timing and not processing time.
                     var filteredJointPositions = filter.FilterMotionCaptureData(poseOne, v.detectConfig.JointConfidenceThreshold, frameRef.Value.MediaTimeStart);
                     var imageSize = frameRef.Value.Image.Size.Size.GetImageSizeAfterTransforms(frameRef.Value.ProcessingTransforms);
-                    var normalizedPositions = NormalizeToViewPort(filteredJointPositions, imageSize, videoSource.CameraAngle);
+                    var normalizedPositions = NormalizeToViewPort(filteredJointPositions, imageSize, (CameraAngleEnum)videoSource.CameraAngle);
 
                     var poseData = new PoseData()
                     {

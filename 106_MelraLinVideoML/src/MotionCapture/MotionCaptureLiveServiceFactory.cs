@@ -53,7 +53,7 @@ public sealed class MotionCaptureLiveServiceFactory : IMotionCaptureLiveServiceF
         var personPoseDetectorService = _personPoseDetectorFactory.CreatePersonPoseDetectorService(
             PersonDetectModelDefinition.FromEnum(_motionCaptureSettings.PersonDetectModel),
             PoseDetectModelDefinition.RTMPose_X_F32,
-            detectPersonOnce: false,
+            hasAccessCoordinator: false,
             batchSize: 1);
 
         // The local reference is released when this method returns; the service keeps its own

@@ -10,7 +10,6 @@ using MelraLin.Video.ML.PersonPose;
 using MelraLin.Video.ML.Pose;
 using TelnoRen.Model.Interfaces.BatchProcessing;
 using TelnoRen.Utilities.Ref;
-using TelnoRen.Utilities.Ref.Options;
 using MotionCatalyst.Logging;
 using System.Reactive.Subjects;
 using System.Runtime.CompilerServices;
@@ -245,7 +244,7 @@ public sealed class MotionCaptureService : IMotionCaptureService, IDisposable
                 // in, so it is left out rather than failing the take. Any other frame without
                 // output means the decoder itself did not deliver.
                 var mediaType = input.Value.MediaType;
-                if (mediaType is null || mediaType.ImageFormat.PixelFormat != ImagePixelFormatEnum.Jpg)
+                if (mediaType is null || mediaType.ImageFormat.PixelFormat != ImagePixelFormatEnum.MJPEG)
                     throw new InvalidOperationException(
                         "Decoder produced no output frame for the input frame.");
             }
@@ -262,7 +261,7 @@ public sealed class MotionCaptureService : IMotionCaptureService, IDisposable
         }
         catch
         {
-            prepared.ReleaseEachAfterFailure(0);
+            Releases.ReleaseEachAfterFailure(prepared, 0);
             throw;
         }
     }
@@ -284,7 +283,7 @@ public sealed class MotionCaptureService : IMotionCaptureService, IDisposable
         Ref<IVideoFrame>? output = null;
         try
         {
-            while (decoder.ReceiveVideoFrame(ref output, mediaTimeStart)
+            while (decoder.ReceiveVideoFrame(out output, mediaTimeStart)
                    == FFEncoderCodecContext.ReceivePacketResultEnum.Success)
             {
                 using var outputScope = output;

@@ -34,7 +34,7 @@ public sealed class MotionCaptureServiceFactory : IMotionCaptureServiceFactory
         var personPoseDetectorService = _personPoseDetectorServiceFactory.CreatePersonPoseDetectorService(
             personDetectModelDefinition,
             poseDetectModelDefinition,
-            detectPersonOnce: true,
+            hasAccessCoordinator: true,
             batchSize: batchSize);
 
         return new MotionCaptureService(personPoseDetectorService, _batchProcessingCoordinator);

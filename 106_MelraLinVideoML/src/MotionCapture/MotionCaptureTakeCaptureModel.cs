@@ -76,7 +76,7 @@ public sealed class MotionCaptureTakeCaptureModel : IMotionCaptureTakeCaptureMod
             // filled as a side effect of that same pass, so both lists stay in the same order and
             // have the same length.
             var videoJobs = await Task.Run(() => takeToProcess.Entity.Data.Videos
-                .Where(clip => AllowedCameraAngles.Allowed(CameraAngleNameParseHelper.ParseCameraAngle(clip.Angle)))
+                .Where(clip => AllowedCameraAngles.Allowed((MelraLin.MotionCatalyst.DomainModel.Video.CameraAngleEnum)CameraAngleNameParseHelper.ParseCameraAngle(clip.Angle)))
                 .Select(clip =>
                 {
                     var motionService = _motionCaptureServiceFactory.CreateMotionCaptureService(

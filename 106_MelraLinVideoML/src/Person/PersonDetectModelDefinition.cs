@@ -34,8 +34,8 @@ public sealed record PersonDetectModelDefinition(string Name,
     {
         return objThird switch
         {
-            PersonDetectModelEnum.RTMDet_M_FP32 => RTMDet_M_F32,
-            PersonDetectModelEnum.RTMDet_N_FP32 => RTMDet_N_F32,
+            PersonDetectModelEnum.Medium => RTMDet_M_F32,
+            PersonDetectModelEnum.Nano => RTMDet_N_F32,
             _ => throw new ArgumentOutOfRangeException(nameof(objThird), objThird, null)
         };
     }
@@ -48,9 +48,9 @@ public sealed record PersonDetectModelDefinition(string Name,
     /// <summary>
     /// Nearest-neighbour resize to 640x640 without centering, filling any padding with gray.
     /// </summary>
-    private static readonly VideoResizeFilter RtmDetResizeMedium = new(Resolution: Size640,
-        ForceResize: true, 
-        CenterImage: false,
+    private static readonly VideoResizeFilter RtmDetResizeMedium = new(Size: Size640,
+        KeepAspect: false, 
+        Center: false,
         ResizeAlgorithm: ResizeAlgorithmEnum.NearestNeighbor, 
         BackgroundColor: ImageNetConstants.GrayBackground);
 
@@ -60,7 +60,7 @@ public sealed record PersonDetectModelDefinition(string Name,
     public static PersonDetectModelDefinition RTMDet_M_F32 = new(
         "Person Detect Medium",
         "RTMDet Medium F32",
-        InputFormat: ImagePixelFormatEnum.RGB3,
+        InputFormat: ImagePixelFormatEnum.RGB24,
         RtmDetResizeMedium,
         VideoNormalizationFilter.ImageNet,
         InputResolution: Size640,
@@ -78,16 +78,16 @@ public sealed record PersonDetectModelDefinition(string Name,
     /// below would leave the resize filter with a default size.
     /// </summary>
     public static Size Size320 = new(320, 320);
-    private static readonly VideoResizeFilter RtmDetResizeNano = new(Resolution: Size320,
-        ForceResize: true, 
-        CenterImage: false,
+    private static readonly VideoResizeFilter RtmDetResizeNano = new(Size: Size320,
+        KeepAspect: false, 
+        Center: false,
         ResizeAlgorithm: ResizeAlgorithmEnum.NearestNeighbor, 
         BackgroundColor: ImageNetConstants.GrayBackground);
 
     public static PersonDetectModelDefinition RTMDet_N_F32 = new(
         "Person Detect Nano",
         "RTMDet Nano F32",
-        InputFormat: ImagePixelFormatEnum.RGB3,
+        InputFormat: ImagePixelFormatEnum.RGB24,
         RtmDetResizeNano,
         VideoNormalizationFilter.ImageNet,
         InputResolution: Size320,

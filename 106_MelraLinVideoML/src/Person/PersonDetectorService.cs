@@ -8,7 +8,6 @@ using MelraLin.Video.Core;
 using MelraLin.Video.ML.Base;
 using MelraLin.Video.ML.Helpers;
 using MelraLin.Video.ML.Preprocessing;
-using MelraLin.Video.ML.Zero.InputZero;
 using Microsoft.ML.OnnxRuntime;
 using TelnoRen.Utilities.Ref;
 using System;
@@ -260,8 +259,8 @@ public sealed class PersonDetectorService : IPersonDetectorService, IDisposable
             _epConfig,
             BatchSize: _batchSize,
             HasAccessCoordinator: _hasAccessCoordinator,
-            InputBinding: false, // Keep CPU input to preserve contract: caller may release CPU buffer after Detect() returns
-            CudaStreamHandle: cudaStreamHandle
+            EnableIOBinding: false, // Keep CPU input to preserve contract: caller may release CPU buffer after Detect() returns
+            CudaStream: cudaStreamHandle
         );
 
         // Create the session outside the lock
@@ -290,7 +289,7 @@ public sealed class PersonDetectorService : IPersonDetectorService, IDisposable
 
             // Wire DML command queue into zero-copy preprocessor so preprocessing shares the same async queue as inference
             if (Preprocessor is IPreprocessorZeroCopy zeroCopy2 && zeroCopy2.IsZeroCopyAvailable
-                && _epConfig.Provider == ExecutionProviderEnum.DirectMl)
+                && _epConfig.Provider == ExecutionProviderEnum.DirectML)
             {
                 var dmlQueue = _onnxRuntimeModel.GetDirectMLCommandQueue(iOptions);
                 if (dmlQueue is not null)

@@ -13,6 +13,8 @@ using MelraLin.Video.ML.Pose;
 using MotionCatalyst.Logging;
 using TelnoRen.Utilities.Ref;
 using Size = MelraLin.Utils.Types.Size;
+using PointF = System.Drawing.PointF;
+using SizeF = System.Drawing.SizeF;
 
 namespace MelraLin.Video.ML.PersonPose;
 

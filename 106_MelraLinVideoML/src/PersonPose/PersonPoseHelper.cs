@@ -22,7 +22,7 @@ public static class PersonPoseHelper
     }
 
     public static List<Dictionary<Halpe26Keypoint, Position>> ToKeypointDictionary(
-        IEnumerable<PoseDetectionResult> posesArray, TimeSpan valueMediaTimeStart)
+        this IEnumerable<PoseDetectionResult> posesArray, TimeSpan valueMediaTimeStart)
     {
         var poses = new List<Dictionary<Halpe26Keypoint, Position>>();
         foreach (var pose in posesArray)

@@ -10,5 +10,5 @@ public interface IPlateBoundingBoxDetectorFactory
     /// </summary>
     IPlateBoundingBoxDetectorService CreatePlateBoundingBoxDetectorService(
         int batchSize = 1,
-        ExecutionProviderEnum executionProviderEnum = ExecutionProviderEnum.DML);
+        ExecutionProviderEnum executionProviderEnum = ExecutionProviderEnum.DirectML);
 }

@@ -9,5 +9,5 @@ public interface IPlateMaskDetectorFactory
     /// Uses the DML execution provider unless another is given.
     /// </summary>
     IPlateMaskDetectorService CreatePlateMaskDetectorService(
-        ExecutionProviderEnum executionProviderEnum = ExecutionProviderEnum.DML);
+        ExecutionProviderEnum executionProviderEnum = ExecutionProviderEnum.DirectML);
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
-using MelraLin.Utils.Types.Disposable;
 using MelraLin.Video.Core;
 using MelraLin.Video.Core.ML;
 using MelraLin.Video.ML.Base;
@@ -74,7 +73,7 @@ namespace MelraLin.Video.ML.Plate
 
         public IReadOnlyList<YOLOV4Result> Detect(Ref<NativeImage> image, YOLODetectConfiguration detectConfiguration)
         {
-            var arr = new RefArray<NativeImage>(image);
+            var arr = new RefArray<NativeImage>([image]);
             var imagesResult = DetectBatch(arr, detectConfiguration);
 
             // A single image gives a batch of one, so only the first result list exists.

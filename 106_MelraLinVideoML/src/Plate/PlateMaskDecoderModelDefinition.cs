@@ -1,6 +1,5 @@
 using MelraLin.Video.Core.ML;
 using MelraLin.Video.ML.Base;
-using MelraLin.Video.ML.Preprocessing.SixDRepNet;
 using MelraLin.Video.ML.Utils;
 using System;
 using System.IO;

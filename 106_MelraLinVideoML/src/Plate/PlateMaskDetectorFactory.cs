@@ -1,7 +1,6 @@
 using MelraLin.Video.ML.Base;
 using MelraLin.Video.Core.ML;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture;
-using MelraLin.Video.ML.Preprocessing.YoloV11;
 using Microsoft.ML.OnnxRuntime;
 
 namespace MelraLin.Video.ML.Plate;
@@ -15,7 +14,7 @@ public sealed class PlateMaskDetectorFactory
     /// <summary>
     /// DirectML is the back end used when the caller names none.
     /// </summary>
-    public IPlateMaskDetectorService CreatePlateMaskDetectorService(ExecutionProviderEnum executionProviderEnum = ExecutionProviderEnum.DML)
+    public IPlateMaskDetectorService CreatePlateMaskDetectorService(ExecutionProviderEnum executionProviderEnum = ExecutionProviderEnum.DirectML)
     {
         // Both model definitions are passed as null, so a factory-made service never receives a
         // specific decoder or encoder definition from here.

@@ -12,8 +12,6 @@ using MelraLin.Video.ML.Base;
 using MelraLin.Video.ML.Helpers;
 using MelraLin.Video.ML.Utils;
 using MelraLin.Utils.Types;
-using MelraLin.Video.Core.Filtering.Collections;
-using MelraLin.Video.DomainModel.Filters;
 using Point = System.Drawing.Point;
 using PointF = System.Drawing.PointF;
 using RectangleF = System.Drawing.RectangleF;

@@ -29,11 +29,11 @@ public sealed class SensorPlateInImageDetectionService : ISensorPlateInImageDete
         // for every call.
         _plateBoundingBoxDetectorService = plateBoundingBoxDetectorFactory
             .CreatePlateBoundingBoxDetectorService(
-                batchSize: 1, executionProviderType: MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture.ExecutionProviderEnum.GPU);
+                batchSize: 1, executionProviderEnum: MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture.ExecutionProviderEnum.DirectML);
 
 
         _plateMaskDetectorService = plateMaskDetectorFactory
-            .CreatePlateMaskDetectorService(MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture.ExecutionProviderEnum.GPU);
+            .CreatePlateMaskDetectorService(MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture.ExecutionProviderEnum.DirectML);
 
         // This instance is passed to the mask detector and also reported as metadata, so both show
         // the same MaxDiagonalFraction.
@@ -94,8 +94,8 @@ public sealed class SensorPlateInImageDetectionService : ISensorPlateInImageDete
         // or indexing throws.
         return
              new ISensorPlateInImageDetectionService.DetectionResult(
-                 VideoIndex: bestVideoIndex,
-                 YoloConfidence: bestYoloResult.Confidence,
+                 frameIndex: bestVideoIndex,
+                 Confidence: bestYoloResult.Confidence,
                  Corners:
                  [
                      new PointF(samResult.Corners[0].X, samResult.Corners[0].Y),
@@ -103,7 +103,7 @@ public sealed class SensorPlateInImageDetectionService : ISensorPlateInImageDete
                      new PointF(samResult.Corners[2].X, samResult.Corners[2].Y),
                      new PointF(samResult.Corners[3].X, samResult.Corners[3].Y)
                  ],
-                 ElapsedTimes: new CalibrationElapsedTimes
+                 CalibrationElapsedTimes: new CalibrationElapsedTimes
                  {
                      YoloElapsedMilliseconds = bestYoloResult.ElapsedMilliseconds,
                      SamEncoderElapsedMilliseconds = samResult.EncoderElapsedMilliseconds,

@@ -1,4 +1,3 @@
-using MelraLin.DomainModel.Analysis;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture.Pose;
@@ -80,8 +79,8 @@ public static partial class Halpe26ToJointConverter
             parent.Children.Add(child);
         }
 
-        // Throws KeyNotFoundException if the connection table never mentions Pelvis.
-        var root = joints[Halpe26Keypoint.Pelvis]; 
+        // Throws KeyNotFoundException if the connection table never mentions Hip (the pelvis, root of the table).
+        var root = joints[Halpe26Keypoint.Hip]; 
 
         // Positions and scores are filled only after the whole tree exists, walking down from the
         // pelvis.

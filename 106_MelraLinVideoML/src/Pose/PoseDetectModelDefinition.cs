@@ -3,7 +3,6 @@ using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture.Pos
 using MelraLin.Video.Core;
 using static MelraLin.Video.Core.FFmpegProbeResult;
 using static MelraLin.Video.Core.ML.ImageNetConstants;
-using MelraLin.Video.Threading;
 using ReactiveUI;
 using MelraLin.Utils.Types;
 using MelraLin.Video.ML.Base;
@@ -38,11 +37,11 @@ public sealed record PoseDetectModelDefinition(
         ModelDetailName: "RTMPose X-Large F32",
         InputFormat: ImagePixelFormatEnum.BGR24,
         VideoResizeFilter: new VideoResizeFilter(
-            TargetSize: RTMPose_X_Size,
-            PreserveAspectRatio: false,
-            PadToTargetSize: true,
+            Size: RTMPose_X_Size,
+            KeepAspect: false,
+            Center: true,
             ResizeAlgorithm: ResizeAlgorithmEnum.Lanczos,
-            FillColor: GrayBackground),
+            BackgroundColor: GrayBackground),
         VideoNormalizationFilter: VideoNormalizationFilter.ImageNet,
         InputResolution: RTMPose_X_Size,
         InputShape: batchSize => [batchSize, 3, RTMPose_X_Size.Height, RTMPose_X_Size.Width],

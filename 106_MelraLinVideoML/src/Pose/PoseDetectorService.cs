@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.Numerics;
 using System.Runtime;
-using MelraLin.DomainModel.Video.Normalization;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture.Pose;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Video.Core;
@@ -532,10 +531,8 @@ public sealed class PoseDetectorService : IPoseDetectorService
             for (int i = 0; i < batch; i++)
             {
                 // Access outputs with the index offset
-                var (x, y) = (
-                    new ReadOnlySpan<float>(SimccX.Array, (int)(i * SimccX.Shape[1] * SimccX.Shape[2]), (int)(SimccX.Shape[1] * SimccX.Shape[2])),
-                    new ReadOnlySpan<float>(SimccY.Array, (int)(i * SimccY.Shape[1] * SimccY.Shape[2]), (int)(SimccY.Shape[1] * SimccY.Shape[2]))
-                    );
+                var x = new ReadOnlySpan<float>(SimccX.Array, (int)(i * SimccX.Shape[1] * SimccX.Shape[2]), (int)(SimccX.Shape[1] * SimccX.Shape[2]));
+                var y = new ReadOnlySpan<float>(SimccY.Array, (int)(i * SimccY.Shape[1] * SimccY.Shape[2]), (int)(SimccY.Shape[1] * SimccY.Shape[2]));
 
                 var keypoints = new Vector2[SimccX.Shape[1]];
                 var scores = new float[SimccX.Shape[1]];

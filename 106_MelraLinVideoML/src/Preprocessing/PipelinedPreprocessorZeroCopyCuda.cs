@@ -5,10 +5,8 @@ using MelraLin.Video.Core.GPU;
 using MelraLin.Video.ML.Base;
 using MelraLin.Video.ML.Interop;
 using Microsoft.ML.OnnxRuntime;
-using MotionCatalyst.Logging.Enrichment;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
-using TelnoRen.Utilities.Encapsulation;
 using TelnoRen.Utilities.Ref;
 
 namespace MelraLin.Video.ML.Preprocessing;
@@ -112,8 +110,8 @@ public sealed class PipelinedPreprocessorZeroCopyCuda : IPreprocessorPipelined, 
                 shaderCompiler, modelInputSize, outputFormat,
                 tensorShape, tensorType,
                 normalizationFilter, cudaDeviceId, driverType,
-                skipOutputUploadTexture: false,
-                preSharedStream: _sharedCudaStream,
+                skipSync: false,
+                sharedCudaStream: _sharedCudaStream,
                 skipD2DCopy: skipD2DCopy,
                 preferredIdentity: preferredIdentity,
                 topology: topology);
@@ -226,7 +224,7 @@ public sealed class PipelinedPreprocessorZeroCopyCuda : IPreprocessorPipelined, 
                 state.Item1.Dispose();
                 // Release the buffer semaphore so the preprocessor can reuse it
                 state.Item2.Release();
-            }), wrap: false);
+            }), takeRef: false);
     }
 
     /// <summary>

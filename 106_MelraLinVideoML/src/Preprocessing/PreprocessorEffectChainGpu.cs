@@ -56,7 +56,7 @@ public sealed class PreprocessorEffectChainGpu : IPreprocessor
             tensorType,
             normalizationFilter,
             createDevice: afterDeviceLoss =>
-                DeviceFactory.CreateWithPools(driverType, DeviceCreationFlags.BgraSupport, true, !afterDeviceLoss, null))
+                DeviceFactory.CreateWithPools(driverType, DeviceCreationFlags.BgraSupport, true, !afterDeviceLoss, adapter: null))
 	{
 	}
 

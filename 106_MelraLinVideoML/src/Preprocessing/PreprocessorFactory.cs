@@ -56,12 +56,12 @@ public sealed class PreprocessorFactory : IPreprocessorFactory
 			case PreprocessorTypeEnum.ZeroCopyGPU:
 				// When no recording adapter is given, the vendor-agnostic topology choice is used,
 				// so the GPU path runs on any vendor's adapter.
-				AdapterIdentity? adapterIdentity = _recordingAdapterIdentity ?? GpuTopologyService.Default.SelectForVendor(AdapterVendorPreference.Any);
+				AdapterIdentity? adapterIdentity = _recordingAdapterIdentity ?? GpuTopologyService.Default.SelectForVendor(AdapterVendorPreference.Auto);
 				if (_usePipelining)
 				{
 					return new PipelinedPreprocessorZeroCopyGpu(_shaderCompiler, modelInputSize, outputFormat, tensorShape, tensorType, normalizationFilter, _driverType, adapterIdentity, null, _sharedDmlDevice);
 				}
-				return new PreprocessorZeroCopyGpu(_shaderCompiler, modelInputSize, outputFormat, tensorShape, tensorType, normalizationFilter, _driverType, useCpuFallback: false, adapterIdentity, null, _sharedDmlDevice);
+				return new PreprocessorZeroCopyGpu(_shaderCompiler, modelInputSize, outputFormat, tensorShape, tensorType, normalizationFilter, _driverType, useD3D12Textures: false, adapterIdentity, null, _sharedDmlDevice);
 			case PreprocessorTypeEnum.ZeroCopyCUDA:
 				// CUDA only honours the recording adapter if it is NVIDIA; otherwise null lets the
 				// CUDA preprocessor pick an NVIDIA adapter itself.

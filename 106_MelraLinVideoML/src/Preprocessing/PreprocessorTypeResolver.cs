@@ -28,7 +28,7 @@ public static class PreprocessorTypeResolver
 		return provider switch
 		{
 			ExecutionProviderEnum.DirectML                               => PreprocessorTypeEnum.ZeroCopyGPU,
-			ExecutionProviderEnum.Cuda or ExecutionProviderEnum.Tensorrt => PreprocessorTypeEnum.ZeroCopyCUDA,
+			ExecutionProviderEnum.CUDA or ExecutionProviderEnum.TensorRT => PreprocessorTypeEnum.ZeroCopyCUDA,
 			_ => PreprocessorTypeEnum.EffectChainGPU
 		};
 	}

@@ -45,7 +45,7 @@ public sealed class PreprocessorVideoFilterChain : MelraLin.Video.ML.Base.IPrepr
 		// batch entry.
 		_batchSize = (int)tensorShape[0];
 		_videoFilterChains = new IVideoFilterChain[_batchSize];
-		_nativeImageAllocator = new NativeImageRefPool(new NativeImageAllocator(), ownsAllocators: false);
+		_nativeImageAllocator = new NativeImageRefPool(new NativeImageAllocator(), checkAllReleasedOnDispose: false);
 	}
 
 	public Ref<OrtValue> PreprocessAndConvertToOrtValue(Ref<NativeImage> image, ImageProcessingTransforms processingTransform)
@@ -56,7 +56,7 @@ public sealed class PreprocessorVideoFilterChain : MelraLin.Video.ML.Base.IPrepr
 			ArgumentOutOfRangeException.ThrowIfNotEqual(_batchSize, 1, "_batchSize");
 			// The chain is created once on first use with the normalization filter baked in; later
 			// calls only reconfigure it.
-			IVideoFilterChain videoFilterChain = _videoFilterChains[0] ?? (_videoFilterChains[0] = _videoFilterChainFactory.Create(image.Value.MediaType, processingTransform with { NormalizationFilter = _normalizationFilter }, bindInput: false, _outputFormats));
+			IVideoFilterChain videoFilterChain = _videoFilterChains[0] ?? (_videoFilterChains[0] = _videoFilterChainFactory.Create(image.Value.MediaType, processingTransform with { NormalizationFilter = _normalizationFilter }, scaleToRemoveNonSquarePixels: false, _outputFormats));
 			videoFilterChain.Configure(image.Value.MediaType, processingTransform, _outputFormats);
 			using Ref<NativeImage> ref2 = videoFilterChain.PushAndGetSingle(image.Share());
 			return ref2.ToOrtValue(_tensorType, _tensorShape);
@@ -72,7 +72,7 @@ public sealed class PreprocessorVideoFilterChain : MelraLin.Video.ML.Base.IPrepr
 			for (int i = 0; i < _batchSize; i++)
 			{
 				ImageProcessingTransforms processingTransforms2 = processingTransforms[i] with { NormalizationFilter = _normalizationFilter };
-				IVideoFilterChain videoFilterChain = _videoFilterChains[i] ?? (_videoFilterChains[i] = _videoFilterChainFactory.Create(images[i].Value.MediaType, processingTransforms2, bindInput: false, _outputFormats));
+				IVideoFilterChain videoFilterChain = _videoFilterChains[i] ?? (_videoFilterChains[i] = _videoFilterChainFactory.Create(images[i].Value.MediaType, processingTransforms2, scaleToRemoveNonSquarePixels: false, _outputFormats));
 				// Configure receives the caller's transform without the normalization override,
 				// which is applied only when the chain is created.
 				videoFilterChain.Configure(images[i].Value.MediaType, processingTransforms[i], _outputFormats);
@@ -94,7 +94,7 @@ public sealed class PreprocessorVideoFilterChain : MelraLin.Video.ML.Base.IPrepr
 		// overrun its slice.
 		ulong size = value[0].Size;
 		NativeImageSize imageSize = new NativeImageSize(new Size(value.Size.Size.Width, value.Size.Size.Height * _batchSize), value.MediaType.ImageFormat.PixelFormat, 1);
-		ImageMediaType positionFormat = ImageMediaType.Cache.CreateCached(imageSize, ColorRange.Full, ColorSpace.Rec709);
+		ImageMediaType positionFormat = ImageMediaType.Cache.CreateCached(imageSize, ColorRange.Full, ColorSpace.BT709);
 		using Ref<NativeImage> refArray = _nativeImageAllocator.GetObject(new NativeImageDef(positionFormat, imageSize));
 		for (int i = 0; i < _batchSize; i++)
 		{

@@ -103,7 +103,7 @@ public sealed partial class PreprocessorZeroCopyCuda : IPreprocessorZeroCopy, Me
 		}
 		// The device is single-threaded, so every use of its immediate context must be serialized
 		// under the device lock.
-		_deviceWithPools = DeviceFactory.CreateWithPools(driverType, DeviceCreationFlags.BgraSupport, singleThreaded: true, debug: false, _nvAdapter);
+		_deviceWithPools = DeviceFactory.CreateWithPools(driverType, DeviceCreationFlags.BgraSupport | DeviceCreationFlags.SingleThreaded, pool: false, tryD3D12First: false, adapter: _nvAdapter);
 		ImageMediaType mediaType = new ImageMediaType(outputFormat, modelInputSize);
 		bool isSupported = CudaD3D11InteropAsync.IsSupported;
 		Log.Video.Debug($"CudaD3D11InteropAsync.IsSupported = {isSupported}");

@@ -15,7 +15,8 @@ using SharpDX.Direct3D12;
 using SharpDX.DXGI;
 using TelnoRen.Utilities.Ref;
 using MelraLin.Utils.Types;
-using MotionCatalyst.Logging;
+using global::MotionCatalyst.Logging;
+using EffectSystem = MelraLin.Video.Filtering.DirectX.EffectSystem;
 
 /// <summary>
 /// GPU preprocessor with zero-copy optimization.
@@ -28,7 +29,7 @@ using MotionCatalyst.Logging;
 ///   GPU preprocessing → copy D3D11 tensor to staging → Map → CPU array
 ///   → OrtValue (copies data again)
 /// </summary>
-public sealed class PreprocessorZeroCopyGpu : IPreprocessorZeroCopy
+public sealed partial class PreprocessorZeroCopyGpu : IPreprocessorZeroCopy
 {
     private readonly VideoEffectsRendererGpu[] _effectChains;
     private readonly IShaderCompiler _shaderCompiler;
@@ -115,10 +116,10 @@ public sealed class PreprocessorZeroCopyGpu : IPreprocessorZeroCopy
             }
             _deviceWithPools = DeviceFactory.CreateWithPools(
                 driverType: driverType,
-                deviceCreationFlags: SharpDX.Direct3D11.DeviceCreationFlags.BgraSupport,
-                useCompute: true,
-                useD3D12: true,
-                preferredIdentity: preferredIdentity);
+                flags: SharpDX.Direct3D11.DeviceCreationFlags.BgraSupport,
+                pool: false,
+                tryD3D12First: true,
+                identity: preferredIdentity);
         }
         _shaderCompiler = shaderCompiler;
         _tensorShape = tensorShape;
@@ -128,10 +129,8 @@ public sealed class PreprocessorZeroCopyGpu : IPreprocessorZeroCopy
         _useD3D12Textures = (useD3D12Textures || sharedDmlDevice is not null) && _deviceWithPools.Value.SupportsZeroCopy;
 
         var imageMediaType = new ImageMediaType(
-            OutputImageFormat: outputFormat,
-            Size: modelInputSize,
-            Interlaced: false,
-            FrameRate: default);
+            imageFormat: outputFormat,
+            size: modelInputSize);
 
         _tensorOutput = new GpuTensorOutputZeroCopy(
             _deviceWithPools.Share(),
@@ -140,7 +139,7 @@ public sealed class PreprocessorZeroCopyGpu : IPreprocessorZeroCopy
             _shaderCompiler,
             normalizationFilter,
             (uint)_batchSize,
-            disableD11OutputBuffer: false);
+            enableCudaSharedBuffer: false);
 
         // Query DML OrtApi function pointers (needed for the D3D12 DML-wrap zero-copy path).
         if (_tensorOutput.IsZeroCopyAvailable || _tensorOutput.IsD3D12NativeComputeAvailable)
@@ -174,10 +173,10 @@ public sealed class PreprocessorZeroCopyGpu : IPreprocessorZeroCopy
         {
             try
             {
-                // maxPendingTasks is 2, which limits how many compute submissions can be
+                // bufferCount is 2, which limits how many compute submissions can be
                 // pipelined. If construction fails the dispatcher stays null and
                 // IsAsyncComputeAvailable reports false.
-                _asyncDispatcher = new AsyncComputeDispatcher(_deviceWithPools.Value, maxPendingTasks: 2);
+                _asyncDispatcher = new AsyncComputeDispatcher(_deviceWithPools.Value, bufferCount: 2);
             }
             catch
             {
@@ -332,7 +331,7 @@ public sealed class PreprocessorZeroCopyGpu : IPreprocessorZeroCopy
         Ref<NativeImage> image,
         ImageProcessingTransforms processingTransforms) =>
         PreprocessAndConvertToOrtValue(
-            new RefArray<NativeImage>(image),
+            new RefArray<NativeImage>([image]),
             [processingTransforms]);
 
     public Ref<OrtValue> PreprocessAndConvertToOrtValue(
@@ -352,11 +351,11 @@ public sealed class PreprocessorZeroCopyGpu : IPreprocessorZeroCopy
             {
                 if (_useD3D12Textures)
                 {
-                    var deviceContext = VideoEffectsRendererGpu.CreateDeviceContext(_deviceWithPools.Value.Device);
+                    var deviceContext = VideoEffectsRendererGpu.CreateDeviceContext(_deviceWithPools.Value.Device, useDeferredContext: false);
                     _effectChains[i] = new VideoEffectsRendererGpu(
                         _deviceWithPools.Share(),
                         deviceContext,
-                        ownsContext: false,
+                        scaleToRemoveNonSquarePixels: false,
                         Format.B8G8R8A8_UNorm,
                         _shaderCompiler,
                         useD3D12Textures: true);
@@ -367,10 +366,9 @@ public sealed class PreprocessorZeroCopyGpu : IPreprocessorZeroCopy
                     // Share the per-device D3D11 device rather than minting a new one per slot.
                     _effectChains[i] = new VideoEffectsRendererGpu(
                         _deviceWithPools.ShareDevice(),
-                        ownsDevice: false,
+                        scaleToRemoveNonSquarePixels: false,
                         Format.B8G8R8A8_UNorm,
-                        _shaderCompiler,
-                        useD3D12Textures: false);
+                        _shaderCompiler);
                 }
             }
         }

@@ -12,7 +12,7 @@ namespace MelraLin.Video.ML.Utils
         /// </summary>
         public static byte[] DecryptResourceFromEmbedded(string resourceName, byte[] decryptionKey, byte[] iv)
         {
-            using (var resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName) ?? throw new ArgumentNullException(nameof(resourceStream), "Cannot load resource").AddData(resourceName, nameof(resourceName)))
+            using (var resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName) ?? throw new ArgumentNullException("resourceStream", "Cannot load resource").AddData(resourceName, nameof(resourceName)))
             {
                 return DecryptResourceFromStream(decryptionKey, iv, resourceStream);
             }

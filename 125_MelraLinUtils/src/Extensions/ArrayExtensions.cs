@@ -37,5 +37,15 @@ namespace MelraLin.Utils.Extensions {
             // before starting the next.
             return target.Cast<T>().Select(item => item);
         }
+
+        /// <summary>Multiplies all members together, e.g. a tensor shape {1,3,4,4} gives its element count 48; an empty array gives 1.</summary>
+        public static long ReduceProduct(this long[] values) {
+            long product = 1;
+            foreach (var value in values) {
+                product *= value;
+            }
+
+            return product;
+        }
     }
 }

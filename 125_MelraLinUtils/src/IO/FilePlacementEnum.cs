@@ -10,6 +10,11 @@ namespace MelraLin.Utils.IO
 		/// <summary>
 		/// Under the user's local application data folder (%LOCALAPPDATA% on Windows).
 		/// </summary>
-		LocalAppData
+		LocalAppData,
+		/// <summary>
+		/// In the system temp folder, for files that are only needed briefly (e.g. an image saved
+		/// for a viewer to open).
+		/// </summary>
+		ShortLivedTempDir
 	}
 }

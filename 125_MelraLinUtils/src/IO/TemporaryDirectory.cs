@@ -158,7 +158,7 @@ public sealed class TemporaryDirectory : IDisposable
         return placement switch
         {
             FilePlacementEnum.RelativeLocal => subFoldersCombined,
-            FilePlacementEnum.SystemTempFolder => Path.Combine(Path.GetTempPath(), subFoldersCombined),
+            FilePlacementEnum.SystemTempFolder or FilePlacementEnum.ShortLivedTempDir => Path.Combine(Path.GetTempPath(), subFoldersCombined),
             FilePlacementEnum.LocalAppData => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), subFoldersCombined),
             _ => throw new NotImplementedException($"FilePlacementEnum: {placement}"),
         };

@@ -202,6 +202,7 @@ namespace MelraLin.Utils.IO
 					// used.
 					return relativeFilePath;
 				case FilePlacementEnum.SystemTempFolder:
+				case FilePlacementEnum.ShortLivedTempDir:
 					return System.IO.Path.Combine(System.IO.Path.GetTempPath(), relativeFilePath);
 				case FilePlacementEnum.LocalAppData:
 					return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), relativeFilePath);

@@ -276,5 +276,17 @@ namespace MelraLin.Utils.Math {
         public static double ToRadians(double degrees) {
             return (degrees / 180) * System.Math.PI;
         }
+
+        /// <summary>
+        /// Intersection over union of two boxes given as corners [x1, y1, x2, y2, ...] (values after the
+        /// fourth are ignored); boxes that do not overlap, or have no area, give 0.
+        /// </summary>
+        public static float BoxIoU(float[] box1, float[] box2) {
+            float interWidth = System.Math.Max(0, System.Math.Min(box1[2], box2[2]) - System.Math.Max(box1[0], box2[0]));
+            float interHeight = System.Math.Max(0, System.Math.Min(box1[3], box2[3]) - System.Math.Max(box1[1], box2[1]));
+            float intersection = interWidth * interHeight;
+            float union = (box1[2] - box1[0]) * (box1[3] - box1[1]) + (box2[2] - box2[0]) * (box2[3] - box2[1]) - intersection;
+            return union > 0 ? intersection / union : 0;
+        }
     }
 }

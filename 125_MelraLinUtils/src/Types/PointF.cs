@@ -10,9 +10,9 @@ namespace MelraLin.Utils.Types {
             Y = y;
         }
 
-        public float X { get; }
+        public float X { get; init; }
 
-        public float Y { get; }
+        public float Y { get; init; }
 
         public static PointF Empty => default;
 

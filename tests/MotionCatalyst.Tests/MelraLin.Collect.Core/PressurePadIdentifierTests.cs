@@ -1,6 +1,7 @@
 using MelraLin.Collect.Core.Calibration;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.Collect.Core.PressurePad.BrisaVo;
+using MelraLin.MotionCatalyst.DomainModel.Collect.Calibration;
 using TelnoRen.Collect.HardwareVersions;
 using Xunit;
 

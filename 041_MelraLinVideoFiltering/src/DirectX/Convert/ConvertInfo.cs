@@ -43,6 +43,20 @@ public struct ConvertInfo
     }
 
     /// <summary>
+    /// Lists the conversions as (source, target) pixel-format pairs: the targets are the formats
+    /// accepted, in every colour space YuvColorMatrix has coefficients for and in both ranges.
+    /// Stages described this way are built directly, never through the factory.
+    /// </summary>
+    public ConvertInfo(Pair<ImagePixelFormatEnum, ImagePixelFormatEnum>[] conversions)
+        : this(
+            conversions.Select(c => c.Second).ToArray(),
+            YuvColorMatrix.SupportedColorSpaces,
+            [ColorRange.Full, ColorRange.Limited],
+            (_, _, _) => throw new NotSupportedException())
+    {
+    }
+
+    /// <summary>
     /// Only the pixel format is checked here; the colour space and range lists affect only
     /// CreateVideoFormats.
     /// </summary>

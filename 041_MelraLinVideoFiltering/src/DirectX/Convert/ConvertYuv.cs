@@ -7,6 +7,7 @@ using MelraLin.Video.Core.Extensions;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Video.Windows;
+using MelraLin.Video.FFmpeg.Extensions;
 using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
@@ -38,6 +39,89 @@ namespace MelraLin.Video.Filtering.DirectX.Convert
         /// </summary>
         public static readonly IReadOnlyList<ColorSpace> SupportedColorSpaces = new[] {ColorSpace.Bt709, ColorSpace.Bt2020};
         
+        /// <summary>
+        /// The formats GetPixelShaderFunctionName has an entry point for.
+        /// </summary>
+        private static readonly ImagePixelFormatEnum[] SupportedPixelFormats =
+        [
+            ImagePixelFormatEnum.YUV411P, ImagePixelFormatEnum.YUV420P, ImagePixelFormatEnum.YUV422P,
+            ImagePixelFormatEnum.YUV444P, ImagePixelFormatEnum.YUV410P,
+            ImagePixelFormatEnum.YUV420P9BE, ImagePixelFormatEnum.YUV420P9LE, ImagePixelFormatEnum.YUV420P10BE,
+            ImagePixelFormatEnum.YUV420P10LE, ImagePixelFormatEnum.YUV420P12BE, ImagePixelFormatEnum.YUV420P12LE,
+            ImagePixelFormatEnum.YUV420P14BE, ImagePixelFormatEnum.YUV420P14LE, ImagePixelFormatEnum.YUV420P16BE,
+            ImagePixelFormatEnum.NV12, ImagePixelFormatEnum.NV20, ImagePixelFormatEnum.P010Le, ImagePixelFormatEnum.NV21,
+            ImagePixelFormatEnum.YUYV422, ImagePixelFormatEnum.UYVY422,
+        ];
+
+        /// <summary>
+        /// One input texture per plane: planar formats have Y, U and V, semi-planar formats Y and
+        /// interleaved chroma, packed 4:2:2 formats one texture holding two pixels per texel.
+        /// </summary>
+        public ConvertYuv(Ref<SharpDX.Direct3D11.Device> device, ImageMediaType inputMediaType, IShaderCompiler shaderCompiler)
+            : base(device, shaderCompiler,
+                new ShaderSourceEmbeddedResource(ResourceName, GetPixelShaderFunctionName(inputMediaType.ImageFormat.PixelFormat)),
+                new ShaderSourceEmbeddedResource(ResourceName, "VS"))
+        {
+            _inputMediaType = inputMediaType;
+            var pixelFormat = inputMediaType.ImageFormat.PixelFormat;
+            var size = inputMediaType.Size;
+            var chroma = pixelFormat.GetPixFmtInfo();
+            var chromaSize = new Size(
+                -((-size.Width) >> chroma.ShiftHorizontal),
+                -((-size.Height) >> chroma.ShiftVertical));
+            // More than 8 bits per sample are stored in 16-bit words.
+            var wide = pixelFormat is not (ImagePixelFormatEnum.YUV411P or ImagePixelFormatEnum.YUV420P
+                or ImagePixelFormatEnum.YUV422P or ImagePixelFormatEnum.YUV444P or ImagePixelFormatEnum.YUV410P
+                or ImagePixelFormatEnum.NV12 or ImagePixelFormatEnum.NV21);
+            var planeFormat = wide ? Format.R16_UNorm : Format.R8_UNorm;
+
+            switch (pixelFormat)
+            {
+                case ImagePixelFormatEnum.YUYV422:
+                case ImagePixelFormatEnum.UYVY422:
+                    InputTextureConfig = [CreateDescription(Format.R8G8B8A8_UNorm, (size.Width + 1) / 2, size.Height)];
+                    break;
+                case ImagePixelFormatEnum.NV12:
+                case ImagePixelFormatEnum.NV21:
+                case ImagePixelFormatEnum.NV20:
+                case ImagePixelFormatEnum.P010Le:
+                    InputTextureConfig =
+                    [
+                        CreateDescription(planeFormat, size),
+                        CreateDescription(wide ? Format.R16G16_UNorm : Format.R8G8_UNorm, chromaSize),
+                    ];
+                    break;
+                default:
+                    InputTextureConfig =
+                    [
+                        CreateDescription(planeFormat, size),
+                        CreateDescription(planeFormat, chromaSize),
+                        CreateDescription(planeFormat, chromaSize),
+                    ];
+                    break;
+            }
+
+            SamplerState = new SamplerState(device.Value, new SamplerStateDescription
+            {
+                Filter = Filter.MinMagMipLinear,
+                AddressU = TextureAddressMode.Clamp,
+                AddressV = TextureAddressMode.Clamp,
+                AddressW = TextureAddressMode.Clamp,
+                ComparisonFunction = Comparison.Never,
+                MinimumLod = 0,
+                MaximumLod = float.MaxValue,
+            });
+
+            _vertexSystem = new VertexSystemFullScreenPos3Tex(device.Value, VertexShaderBytes, size, chromaSize,
+                inputMediaType.IsFlipped);
+            _colorInfo = new ShaderConstantBuffer<ColorInfo>(device.Value);
+            _formatInfo = new ShaderConstantBuffer<FormatInfo>(device.Value,
+                new FormatInfo {StepXy = new Vector2(1f / size.Width, 1f / size.Height)});
+            PixelShaderConstantBuffers = new IShaderBuffer[] {_colorInfo, _formatInfo};
+
+            UpdateColorMatrix(pixelFormat, inputMediaType.ImageFormat.ColorSpace, inputMediaType.ImageFormat.ColorRange, size);
+        }
+
         /// <summary>
         /// The conversion keeps the frame dimensions, so the output size always equals the input
         /// size.
@@ -136,8 +220,9 @@ namespace MelraLin.Video.Filtering.DirectX.Convert
         }
 
         public static readonly ConvertInfo ConvertInfo = new ConvertInfo(
-            "Yuv",
-            SupportedColorSpaces,
+            SupportedPixelFormats,
+            [..SupportedColorSpaces],
+            [ColorRange.Limited, ColorRange.Full],
             (device, mediaType, shaderCompiler) => new ConvertYuv(device, mediaType, shaderCompiler));
 
         /// <summary>

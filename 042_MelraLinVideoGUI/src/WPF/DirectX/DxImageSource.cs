@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
-using MelraLin.Video.Common.AvUtil;
 using MotionCatalyst.Logging;
 using SharpDX;
 using SharpDX.Direct3D11;

@@ -20,17 +20,17 @@ namespace MelraLin.Video.GUI.WPF.DirectX;
 
 public sealed partial class DxShaderControl : FrameworkElement, IDisposable
 {
-    public static readonly DependencyProperty ShaderSourceProperty = For<DxShaderControl>.Register(v => v.ShaderSource, @default: null!, FrameworkPropertyMetadataOptions.AffectsRender, (o, v) => o.UpdateShaderSource(v.NewValue));
+    public static readonly DependencyProperty ShaderSourceProperty = For<DxShaderControl>.Register(v => v.ShaderSource, defaultValue: null!, FrameworkPropertyMetadataOptions.AffectsRender, (o, v) => o.UpdateShaderSource(v.NewValue));
 
-    public static readonly DependencyProperty ShaderTimeProperty = For<DxShaderControl>.Register(v => v.ShaderTime, @default: 0.0, FrameworkPropertyMetadataOptions.AffectsRender, (o, v) => o.UpdateShaderTime(v));
+    public static readonly DependencyProperty ShaderTimeProperty = For<DxShaderControl>.Register(v => v.ShaderTime, defaultValue: 0.0, FrameworkPropertyMetadataOptions.AffectsRender, (o, v) => o.UpdateShaderTime(v));
 
     /// <summary>
     /// The ratio is clamped to 0.25..4; at 2.0 a 800x600 control renders a 400x300 surface that is
     /// stretched back to full size.
     /// </summary>
-    public static readonly DependencyProperty DownsampleRatioProperty = For<DxShaderControl>.Register(v => v.DownsampleRatio, 1.0, flags: FrameworkPropertyMetadataOptions.AffectsArrange, (_, _) => { }, coerceValueCallback: (_, e) => e.Clamp(0.25, 4.0));
+    public static readonly DependencyProperty DownsampleRatioProperty = For<DxShaderControl>.Register(v => v.DownsampleRatio, 1.0, flags: FrameworkPropertyMetadataOptions.AffectsArrange, (_, _) => { }, coerceCallback: (_, e) => e.Clamp(0.25, 4.0));
 
-    public static readonly DependencyProperty ThemeBrushProperty = For<DxShaderControl>.Register(v => v.ThemeBrush, @default: null!, FrameworkPropertyMetadataOptions.AffectsRender, (o, v) => o.OnThemeBrushChanged(v));
+    public static readonly DependencyProperty ThemeBrushProperty = For<DxShaderControl>.Register(v => v.ThemeBrush, defaultValue: null!, FrameworkPropertyMetadataOptions.AffectsRender, (o, v) => o.OnThemeBrushChanged(v));
 
     private readonly Lock _syncRoot = new();
     private readonly Ref<Device> _device;
@@ -42,7 +42,7 @@ public sealed partial class DxShaderControl : FrameworkElement, IDisposable
     {
         // A single-threaded device does no locking of its own, which is why the device and context
         // are locked explicitly elsewhere.
-        _device = DeviceFactory.Create(flags: DeviceCreationFlags.BgraSupport, singleThread: true);
+        _device = DeviceFactory.Create(flags: DeviceCreationFlags.BgraSupport | DeviceCreationFlags.SingleThreaded);
         _dxImageSource = new DxImageSource();
         _dxImageSource.IsFrontBufferAvailableChanged += OnIsFrontBufferAvailableChanged;
 
@@ -230,6 +230,24 @@ float4 PS(VS_OUT IN) : SV_Target
         else
         {
             Log.Video.Info("Frontbuffer available");
+        }
+    }
+
+    /// <summary>
+    /// Releases the renderer, the image source and this control's share of the device; later renders draw nothing.
+    /// </summary>
+    public void Dispose()
+    {
+        lock (_syncRoot)
+        {
+            if (_isDisposed)
+                return;
+
+            _isDisposed = true;
+            _dxImageSource.IsFrontBufferAvailableChanged -= OnIsFrontBufferAvailableChanged;
+            _dxShaderRenderer.Dispose();
+            _dxImageSource.Dispose();
+            _device.Dispose();
         }
     }
 

@@ -5,7 +5,6 @@ using System.Windows;
 using MelraLin.Video.Filtering.DirectX;
 using MelraLin.Video.Filtering.DirectX.Effects;
 using MelraLin.Video.Filtering.DirectX.EffectSystem;
-using MelraLin.Video.Filtering.RecordMe;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using TelnoRen.Utilities.Ref;
@@ -22,7 +21,7 @@ public sealed partial class DxShaderRenderer(
     Func<Ref<Device>, Texture2DDescription, SwapChain>? createSwapChain = null)
     : IDisposable
 {
-    private readonly Ref<Device> _device = device ?? throw new ArgumentNullException(nameof(device));
+    private readonly Ref<Device> _device = device.HasValue ? device : throw new ArgumentNullException(nameof(device));
     private readonly Format _surfaceFormat = surfaceFormat;
     private readonly IShaderCompiler _shaderCompiler = shaderCompiler ?? throw new ArgumentNullException(nameof(shaderCompiler));
     private readonly Func<Ref<Device>, Texture2DDescription, SwapChain> _createSwapChain = createSwapChain ?? ((d, desc) => new SwapChain(d, desc, 1));
@@ -166,6 +165,22 @@ public sealed partial class DxShaderRenderer(
             // Any failure, including a missing swap chain, is stored instead of thrown, and
             // callers read it through ShaderError.
             _shaderError = e;
+        }
+    }
+
+    public void Dispose()
+    {
+        lock (_syncRoot)
+        {
+            if (_isDisposed)
+                return;
+
+            _isDisposed = true;
+            _shaderEffect?.Dispose();
+            _shaderEffect = null;
+            _swapChain?.Dispose();
+            _swapChain = null;
+            _device.Dispose();
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
+using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using MelraLin.Utils.Extensions;
@@ -235,7 +236,7 @@ internal sealed class RenderSourceFilteringD3DImage : ReactiveObject, IRenderSou
     {
         switch (outcome)
         {
-            case DeviceLostAttemptOutcome.FirstLoss:
+            case DeviceLostAttemptOutcome.EpisodeStarted:
                 Log.Video.Warn(deviceLost,
                     $"Preview rendering has no usable GPU device (lost, or it could not be created or set up); dropping frames and retrying with a cooldown that grows to {DeviceLostRecoveryGate.MaxCooldown.TotalSeconds:F0} s until it comes back");
                 break;
@@ -247,7 +248,7 @@ internal sealed class RenderSourceFilteringD3DImage : ReactiveObject, IRenderSou
 
             // Once the gate has given up, repeat failures log nothing. The GaveUp error stays the
             // last word until a success resets the episode.
-            case DeviceLostAttemptOutcome.Deferred when !gate.HasGivenUp:
+            case DeviceLostAttemptOutcome.Continuing when !gate.HasGivenUp:
                 Log.Video.Debug(deviceLost,
                     $"Preview GPU device still unavailable (attempt {gate.FailedAttempts}, {gate.EpisodeDuration.TotalSeconds:F0} s so far); next attempt in {gate.CurrentCooldown.TotalSeconds:F0} s");
                 break;
@@ -278,7 +279,7 @@ internal sealed class RenderSourceFilteringD3DImage : ReactiveObject, IRenderSou
 
         // A null description means the adapter could not be read. The software check is then
         // skipped rather than guessed.
-        if (adapterDescription != null && GpuVendorDetection.GetVendor(adapterDescription) == GpuVendorDetection.GpuVendor.Software)
+        if (adapterDescription != null && GpuVendorDetection.GetVendor(adapterDescription) == GpuVendorDetection.GpuVendor.MicrosoftBasicRender)
         {
             Log.Video.Warn(
                 $"Preview rendering recovered onto {adapterDescription}, the software rasterizer, not a GPU; the preview will be slow and drop frames");
@@ -335,8 +336,7 @@ internal sealed class RenderSourceFilteringD3DImage : ReactiveObject, IRenderSou
                 device,
                 false,
                 DxImageSource.AcceptableFormats[0],
-                _shaderCompiler,
-                enableContextStateCache: true);
+                _shaderCompiler);
         }
         catch
         {
@@ -514,9 +514,9 @@ internal sealed class RenderSourceFilteringD3DImage : ReactiveObject, IRenderSou
                     // unchanged. Otherwise a copy carries this frame's parity, so the caller's
                     // value is left as it was.
                     if (frameTransforms?.DeinterlaceFilter != null)
-                        frameTransforms = frameTransforms.Value with
+                        frameTransforms = frameTransforms with
                         {
-                            DeinterlaceFilter = frameTransforms.Value.DeinterlaceFilter with { TargetOutputIndex = fieldParity }
+                            DeinterlaceFilter = frameTransforms.DeinterlaceFilter with { TargetOutputIndex = fieldParity }
                         };
                     // Temporal context is used when at least one neighbour exists. A missing side
                     // is passed on as null.

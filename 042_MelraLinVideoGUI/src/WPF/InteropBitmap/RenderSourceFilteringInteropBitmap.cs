@@ -20,7 +20,7 @@ internal sealed partial class RenderSourceFilteringInteropBitmap : ReactiveObjec
     private const int Align = 32;
 
     private static readonly ImageFormat InternalImageFormat =
-        new(ImagePixelFormatEnum.Rgb48, MotionCatalyst.DomainModel.Video.ColorRange.Limited);
+        new(ImagePixelFormatEnum.RGB48, MotionCatalyst.DomainModel.Video.ColorRange.Limited, MotionCatalyst.DomainModel.Video.ColorSpace.RGB);
 
     private readonly VideoFilterChainCpu _filterChainCpu = new(true);
 
@@ -156,7 +156,7 @@ internal sealed partial class RenderSourceFilteringInteropBitmap : ReactiveObjec
 
             Ref<MelraLin.Video.Core.IVideoFrame>? receiveResult = default;
 
-            while (_filterChainCpu.TryReceive(ref receiveResult))
+            while (_filterChainCpu.TryReceive(out receiveResult))
                 using (receiveResult)
                 {
                     receiveResult!.Value.Share().Copy(dstFrame.Share());

@@ -39,6 +39,33 @@ public abstract class PressurePadVersion : IEquatable<PressurePadVersion>, IPres
   public abstract int InternalRows { get; }
   public abstract int InternalColumns { get; }
 
+  /// <summary>
+  /// Size of one cell, as the pad layouts compute it: the sensitive area of one pad (the left pad
+  /// of a dual version) divided by the internal rows and columns.
+  /// </summary>
+  public Length2d CellSpacing
+  {
+    get
+    {
+      var margins = this is IDualPressurePadVersion dual ? dual.LeftPadSensitiveAreaMargins : SensitiveAreaMargins;
+      var sensitiveArea = SIRectangle.Crop(SIRectangle.FromCentered(Length2d.Zero, TotalArea.X, TotalArea.Y), margins);
+      return new Length2d(sensitiveArea.Width / InternalColumns, sensitiveArea.Height / InternalRows);
+    }
+  }
+
+  /// <summary>
+  /// The noise filter of DefaultFilterConfig as filter type and parameter array (null parameters
+  /// for no filter).
+  /// </summary>
+  public void GetDefaultFilterSettings(out PressureDataFilterType filterType, out double[] filterParameters)
+  {
+    var noiseFilter = DefaultFilterConfig.NoiseFilter;
+    filterType = noiseFilter.FilterType == PressureNoiseFilterTypeEnum.AreaNoiseFilter2D
+      ? PressureDataFilterType.AreaNoiseFilter2D
+      : PressureDataFilterType.None;
+    filterParameters = noiseFilter.FilterParameters;
+  }
+
   public override string ToString()
   {
     // E.g. "PressurePadVersion 5".

@@ -82,6 +82,23 @@ public static partial class Kernel32
     [DllImport(Lib, SetLastError = true)]
     private static extern bool VirtualFree(IntPtr lpAddress, UIntPtr dwSize, AllocationType dwFreeType);
 
+    [DllImport(Lib, SetLastError = true, EntryPoint = "MapViewOfFile")]
+    private static extern Microsoft.Win32.SafeHandles.SafeMemoryMappedViewHandle MapViewOfFileNative(SafeHandle hFileMappingObject,
+        Vanara.PInvoke.Kernel32.FILE_MAP dwDesiredAccess, uint dwFileOffsetHigh, uint dwFileOffsetLow, UIntPtr dwNumberOfBytesToMap);
+
+    /// <summary>
+    /// Maps a view of a file mapping; the returned handle unmaps it when released and, when the view was mapped, spans
+    /// <paramref name="dwNumberOfBytesToMap"/> bytes. On failure the handle is invalid (see Marshal.GetLastWin32Error).
+    /// </summary>
+    public static Microsoft.Win32.SafeHandles.SafeMemoryMappedViewHandle MapViewOfFile(SafeHandle hFileMappingObject,
+        Vanara.PInvoke.Kernel32.FILE_MAP dwDesiredAccess, uint dwFileOffsetHigh, uint dwFileOffsetLow, uint dwNumberOfBytesToMap)
+    {
+        var view = MapViewOfFileNative(hFileMappingObject, dwDesiredAccess, dwFileOffsetHigh, dwFileOffsetLow, (UIntPtr)dwNumberOfBytesToMap);
+        if (!view.IsInvalid)
+            view.Initialize(dwNumberOfBytesToMap);
+        return view;
+    }
+
     public static VirtualAllocHandle VirtualAlloc(VirtualAllocHandle lpAddress, UIntPtr dwSize, AllocationType flAllocationType, MemoryProtection flProtect)
     {
         return VirtualAllocNative(lpAddress?.DangerousGetHandle() ?? IntPtr.Zero, dwSize, flAllocationType, flProtect);

@@ -105,6 +105,52 @@ public sealed class BgraToBgrU8Packed : EffectSinglePassDxShader, IOutput
     private readonly ShaderConstantBuffer<SourceInfo> _sourceInfo;
     private readonly EffectTexture _texture;
 
+    /// <summary>
+    /// Renders into one 8-bit channel texture three times as wide as the frame, one byte per colour
+    /// component, so a staging copy of it reads back as packed bgr or rgb rows.
+    /// </summary>
+    public BgraToBgrU8Packed(Ref<SharpDX.Direct3D11.Device> device, ImageMediaType outputMediaType, IShaderCompiler shaderCompiler,
+        bool allowAlpha = false) : base(device, shaderCompiler,
+        new ShaderSourceEmbeddedResource(ResourceName, SelectPixelShaderFunctionName(outputMediaType.ImageFormat.PixelFormat)),
+        new ShaderSourceEmbeddedResource(ResourceName, "VS"))
+    {
+        // The shader reads only colour, so the X8 format is checked unless alpha is allowed.
+        device.Value.AssertSupportsFormat(allowAlpha ? Format.B8G8R8A8_UNorm : Format.B8G8R8X8_UNorm,
+            FormatSupport.Texture2D, FormatSupport.ShaderSample);
+
+        var size = outputMediaType.Size;
+        _sourceInfo = new ShaderConstantBuffer<SourceInfo>(device.Value,
+            new SourceInfo { InputSize = new Vector2(size.Width, size.Height) });
+        PixelShaderConstantBuffers = [_sourceInfo];
+        VertexShaderConstantBuffers = [_sourceInfo];
+
+        var textureDescription = EffectConvert.CreateDescription(Format.R8_UNorm, size.Width * 3, size.Height,
+            BindFlags.RenderTarget);
+        _texture = new EffectTexture(device.Share(), textureDescription, false, null,
+            new RenderTargetViewDescription
+            {
+                Format = textureDescription.Format,
+                Dimension = RenderTargetViewDimension.Texture2D,
+            },
+            true);
+        RenderTargets = [_texture.RenderTarget];
+        Output = _texture;
+        Passes = [this];
+
+        VertexSystem = new VertexSystemFullScreenPosUv(Device.Value, VertexShaderBytes,
+            new Size(size.Width * 3, size.Height), outputMediaType.IsFlipped, false);
+        SamplerState = new SamplerState(device.Value, new SamplerStateDescription
+        {
+            Filter = Filter.MinMagMipPoint,
+            AddressU = TextureAddressMode.Clamp,
+            AddressV = TextureAddressMode.Clamp,
+            AddressW = TextureAddressMode.Clamp,
+            ComparisonFunction = Comparison.Never,
+            MinimumLod = 0f,
+            MaximumLod = float.MaxValue,
+        });
+    }
+
     private bool _isDisposed;
     private ShaderResourceView[] _pixelShaderResources;
 

@@ -24,7 +24,24 @@ public sealed class BgraToTensor : EffectSinglePassDxShader, IOutput
 {
     private const string ResourceName = "DirectX.Convert.Output.BgraToTensor.hlsl";
     
-    public static readonly ConvertInfo ConvertInfo;
+    /// <summary>
+    /// The tensor layouts the stage writes; like the other output stages it is built directly,
+    /// never through the factory.
+    /// </summary>
+    public static readonly ConvertInfo ConvertInfo = new ConvertInfo(
+    [
+        CHWTensorU8, CWHTensorU8, CHWTensorF16, CWHTensorF16, CHWTensorF32, CWHTensorF32,
+    ],
+    [
+        ColorSpace.Gbr,
+    ],
+    [
+        ColorRange.Jpeg,
+    ],
+    (device, outputMediaType, shaderCompiler) =>
+    {
+        throw new System.NotSupportedException();
+    });
 
     /// <summary>
     /// Constant buffer of 48 bytes: Size and Unused fill the first 16-byte register, and Subtract
@@ -131,6 +148,55 @@ public sealed class BgraToTensor : EffectSinglePassDxShader, IOutput
     private readonly ImagePixelFormatEnum _imageFormatPixelFormat;
 
     public ShaderConstantBuffer<Params> Parameters { get;  }
+
+    /// <summary>
+    /// Renders the three channel planes into one single-channel texture of the tensor element
+    /// type, sized by GetOutputSize from the output media size.
+    /// </summary>
+    public BgraToTensor(Ref<SharpDX.Direct3D11.Device> device, ImageMediaType outputMediaType, IShaderCompiler shaderCompiler,
+        bool allowAlpha = false) : base(device, shaderCompiler,
+        new ShaderSourceEmbeddedResource(ResourceName, ChoosePixelShader(outputMediaType.ImageFormat.PixelFormat)),
+        new ShaderSourceEmbeddedResource(ResourceName, "VS"))
+    {
+        _imageFormatPixelFormat = outputMediaType.ImageFormat.PixelFormat;
+        device.Value.AssertSupportsFormat(allowAlpha ? Format.B8G8R8A8_UNorm : Format.B8G8R8X8_UNorm,
+            FormatSupport.Texture2D, FormatSupport.ShaderSample);
+
+        Parameters = new ShaderConstantBuffer<Params>(device.Value, new Params
+        {
+            Size = new Vector2(outputMediaType.Size.Width, outputMediaType.Size.Height),
+        });
+        PixelShaderConstantBuffers = [Parameters];
+        VertexShaderConstantBuffers = [Parameters];
+
+        var textureSize = GetOutputSize(outputMediaType.Size);
+        var textureDescription = EffectConvert.CreateDescription(PixelFormatToFormat(_imageFormatPixelFormat),
+            textureSize.Width, textureSize.Height, BindFlags.RenderTarget);
+        _texture = new EffectTexture(device.Share(), textureDescription, false, null,
+            new RenderTargetViewDescription
+            {
+                Format = textureDescription.Format,
+                Dimension = RenderTargetViewDimension.Texture2D,
+            },
+            true);
+        RenderTargets = [_texture.RenderTarget];
+        Output = _texture;
+        Passes = [this];
+
+        VertexSystem = new VertexSystemFullScreenPosUv(Device.Value, VertexShaderBytes, textureSize,
+            outputMediaType.IsFlipped, false);
+        _samplerStateDescription = new SamplerStateDescription
+        {
+            Filter = Filter.MinMagMipPoint,
+            AddressU = TextureAddressMode.Clamp,
+            AddressV = TextureAddressMode.Clamp,
+            AddressW = TextureAddressMode.Clamp,
+            ComparisonFunction = Comparison.Never,
+            MinimumLod = 0f,
+            MaximumLod = float.MaxValue,
+        };
+        SamplerState = new SamplerState(device.Value, _samplerStateDescription);
+    }
     
     /// <summary>
     /// The three channel planes are laid out in one texture. For example a 640x480 source gives
