@@ -53,6 +53,9 @@ namespace Vanara.PInvoke
         [DllImport(Lib)]
         public static extern HWND GetActiveWindow();
 
+        [DllImport(Lib)]
+        public static extern HWND GetDesktopWindow();
+
         [DllImport(Lib, SetLastError = true)]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool GetWindowRect(HWND hWnd, out RECT lpRect);
