@@ -25,10 +25,17 @@ namespace TelnoRen.Video.Common
 		/// <summary>
 		/// True when the sample points at memory that holds data.
 		/// </summary>
+		/// <summary>
+		/// Whether the frame holds usable data: as set by the collector that filled it, otherwise
+		/// whether it has a buffer with data in it.
+		/// </summary>
 		public Boolean DataOk
 		{
-			get { return BufferPtr != IntPtr.Zero && BufferUsedSize > 0; }
+			get { return _dataOk ?? (BufferPtr != IntPtr.Zero && BufferUsedSize > 0); }
+			set { _dataOk = value; }
 		}
+
+		private bool? _dataOk;
 
 		/// <summary>
 		/// Bytes from one row to the next; negative for a bottom-up (flipped) image, whose first

@@ -7,6 +7,10 @@ namespace TelnoRen.Video.Interfaces
     {
         Default,
         CustomIndex,
-        Custom
+        Custom,
+
+        // The same choices under the names the DirectShow source graph (168) uses (aliases).
+        Auto = Default,
+        CustomType = Custom
     }
 }

@@ -6,7 +6,11 @@ namespace TelnoRen.Video.Interfaces
     {
         Playback,
         Record,
-        None
+        None,
+
+        // The same states under the names the DV tape graph (168) uses (aliases).
+        Play = Playback,
+        Other = None
     }
 
     /// <summary>

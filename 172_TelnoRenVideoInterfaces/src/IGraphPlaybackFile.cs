@@ -24,7 +24,13 @@ namespace TelnoRen.Video.Interfaces
         Status,
         Rate,
         Duration,
-        FrameStepped
+        FrameStepped,
+
+        /// <summary>The position went back to the first frame (value: the frame number, 0).</summary>
+        FirstFrame,
+
+        /// <summary>Alias of Status, the name the DirectShow playback graph (168) uses.</summary>
+        StatusChange = Status
     }
 
     /// <summary>

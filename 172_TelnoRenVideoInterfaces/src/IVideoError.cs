@@ -20,7 +20,14 @@ namespace TelnoRen.Video.Interfaces
         DroppingFrames,
         PointGreyMissingSDK,
         DeviceLost,
-        DriverProblem
+        DriverProblem,
+
+        // The same errors under the names the DirectShow graphs (168) use (aliases).
+        CaptureInitialization = CouldNotConnectToVideoSource,
+        AudioSourceRendering = CouldNotConnectToAudioSource,
+        FilterMissing = CouldNotFindADirectshowFilter,
+        InsufficientSystemResources = NotEnoughSystemResources,
+        HighDroppedFrameRate = DroppingFrames
     }
 
     public interface IVideoError

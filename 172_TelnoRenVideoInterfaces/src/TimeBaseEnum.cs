@@ -7,6 +7,9 @@ namespace TelnoRen.Video.Interfaces
     {
         DirectShow,
         SystemClock,
-        Zero
+        Zero,
+
+        /// <summary>The stream time of the DirectShow graph (alias of DirectShow).</summary>
+        StreamTime = DirectShow
     }
 }

@@ -10,6 +10,12 @@ namespace TelnoRen.Video.Interfaces
         Resize,
         Paint,
         DisplayModeChanged,
+
+        /// <summary>The element was moved and/or resized (the renderer re-reads its client rectangle).</summary>
+        MoveResize = DisplayModeChanged + 1,
+
+        /// <summary>Alias of DisplayModeChanged, the name the DirectShow renderers (168) use.</summary>
+        DisplayModeChange = DisplayModeChanged,
     }
 
 }

@@ -7,6 +7,15 @@ namespace TelnoRen.Video.Interfaces
     {
         RawBitmapPtr,
         D3DSurface,
-        Hwnd
+        Hwnd,
+
+        /// <summary>Frames go to an Enhanced Video Renderer (thumbnail grabbing).</summary>
+        EVR,
+
+        /// <summary>Frames go to a DirectX 9 surface endpoint (the DirectShow frame collector).</summary>
+        DirectX9,
+
+        /// <summary>Frames are collected into a ring buffer, not shown.</summary>
+        VideoCollector
     }
 }

@@ -75,5 +75,30 @@ namespace DirectShowLib
             ppSink = null;
             return E_FAIL;
         }
+    
+
+        /// <summary>
+        /// Finds the interface on the filter itself (unless only upstream or downstream filters are asked for).
+        /// Filters here have no connected pins, so there is nothing upstream or downstream to search.
+        /// </summary>
+        public int FindInterface(Guid? pCategory, Guid? pType, IBaseFilter pbf, Guid riid, out object ppint)
+        {
+            const int E_NOINTERFACE = unchecked((int)0x80004002);
+            ppint = null;
+            if (pbf == null) return E_POINTER;
+            var onlyOthers = pCategory == FindDirection.UpstreamOnly || pCategory == FindDirection.DownstreamOnly;
+            if (!onlyOthers)
+            {
+                foreach (var type in pbf.GetType().GetInterfaces())
+                {
+                    if (type.GUID == riid)
+                    {
+                        ppint = pbf;
+                        return S_OK;
+                    }
+                }
+            }
+            return E_NOINTERFACE;
+        }
     }
 }

@@ -14,6 +14,9 @@ namespace DirectShowLib
 
         /// <summary>Sets the output format of the pin (null resets it to the pin's default); returns an HRESULT.</summary>
         int SetFormat(AMMediaType pmt);
+
+        /// <summary>Reads the current output format of the pin; returns an HRESULT.</summary>
+        int GetFormat(out AMMediaType pmt);
     }
 
     public interface IAMCrossbar
@@ -23,6 +26,9 @@ namespace DirectShowLib
         int get_IsRoutedTo(int OutputPinIndex, out int InputPinIndex);
 
         int get_CrossbarPinInfo(bool IsInputPin, int PinIndex, out int PinIndexRelated, out PhysicalConnectorType PhysicalType);
+
+        /// <summary>Routes input pin InputPinIndex to output pin OutputPinIndex; returns an HRESULT.</summary>
+        int Route(int OutputPinIndex, int InputPinIndex);
     }
 
     /// <summary>CAUUID: a CoTaskMem array of GUIDs (cElems entries at pElems).</summary>

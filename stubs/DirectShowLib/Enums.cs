@@ -109,7 +109,33 @@ namespace DirectShowLib
         Audio_AUX = 0x1006,
         Audio_1394 = 0x1007,
         Audio_USB = 0x1008,
-        Audio_AudioDecoder = 0x1009
+        Audio_AudioDecoder = 0x1009,
+
+        // The same connectors under the names without underscore (aliases).
+        VideoTuner = Video_Tuner,
+        VideoComposite = Video_Composite,
+        VideoSVideo = Video_SVideo,
+        VideoRGB = Video_RGB,
+        VideoYRYBY = Video_YRYBY,
+        VideoSerialDigital = Video_SerialDigital,
+        VideoParallelDigital = Video_ParallelDigital,
+        VideoSCSI = Video_SCSI,
+        VideoAUX = Video_AUX,
+        VideoIEEE1394 = Video_1394,
+        VideoUSB = Video_USB,
+        VideoDecoder = Video_VideoDecoder,
+        VideoEncoder = Video_VideoEncoder,
+        VideoSCART = Video_SCART,
+        AudioTuner = Audio_Tuner,
+        AudioLine = Audio_Line,
+        AudioMic = Audio_Mic,
+        AudioAESDigital = Audio_AESDigital,
+        AudioSPDIFDigital = Audio_SPDIFDigital,
+        AudioSCSI = Audio_SCSI,
+        AudioAUX = Audio_AUX,
+        AudioIEEE1394 = Audio_1394,
+        AudioUSB = Audio_USB,
+        AudioDecoder = Audio_AudioDecoder
     }
 
     /// <summary>Dialogs of a video-for-windows compressor (VfwCompressDialog_*).</summary>

@@ -17,16 +17,26 @@ namespace DirectShowLib
         int SetFileName(string pszFileName, AMMediaType pmt);
     }
 
+    /// <summary>Merit of a registered filter: how readily intelligent connect uses it.</summary>
+    public enum Merit
+    {
+        None = 0,
+        DoNotUse = 0x200000,
+        Unlikely = 0x400000,
+        Normal = 0x600000,
+        Preferred = 0x800000
+    }
+
+    /// <summary>The registry of filters, searched by pin media types, mediums and categories.</summary>
     public interface IFilterMapper2
     {
-    }
-
-    public interface IAMVideoProcAmp
-    {
-    }
-
-    public interface IAMAnalogVideoDecoder
-    {
+        /// <summary>
+        /// Enumerates (as monikers) the registered filters with at least the merit given whose pins match the
+        /// types, mediums and categories given (null matches anything); returns an HRESULT.
+        /// </summary>
+        int EnumMatchingFilters(out System.Runtime.InteropServices.ComTypes.IEnumMoniker ppEnum, int dwFlags, bool bExactMatch, Merit dwMerit,
+            bool bInputNeeded, int cInputTypes, Guid[] pInputTypes, RegPinMedium? pMedIn, Guid? pPinCategoryIn,
+            bool bRender, bool bOutputNeeded, int cOutputTypes, Guid[] pOutputTypes, RegPinMedium? pMedOut, Guid? pPinCategoryOut);
     }
 
     /// <summary>Configures the ASF (Windows Media) writer filter with a Windows Media profile.</summary>

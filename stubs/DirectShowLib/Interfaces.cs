@@ -57,6 +57,12 @@ namespace DirectShowLib
         /// file, adds both to the graph and hands them back; returns an HRESULT.
         /// </summary>
         int SetOutputFileName(Guid pType, string lpstrFile, out IBaseFilter ppf, out IFileSinkFilter ppSink);
+
+        /// <summary>
+        /// Looks for an interface (riid) on the filter or, by pCategory (FindDirection, a pin category or null),
+        /// upstream/downstream of it; returns an HRESULT.
+        /// </summary>
+        int FindInterface(Guid? pCategory, Guid? pType, IBaseFilter pbf, Guid riid, out object ppint);
     }
 
     public interface IEnumFilters

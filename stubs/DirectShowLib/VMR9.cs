@@ -1,15 +1,35 @@
-// Stand-in for DirectShowLib (COM interop for DirectShow): the Video Mixing Renderer 9 and its
-// windowless control. There is no DirectShow here, so the renderer cannot be created.
+// Stand-in for DirectShowLib (COM interop for DirectShow): the Video Mixing Renderer 9, its filter
+// configuration and its windowless control. There is no DirectShow here, so no renderer implements them.
 using System;
 
 namespace DirectShowLib
 {
-    public interface IVMRWindowlessControl9
+    [Flags]
+    public enum VMR9Mode
     {
+        Windowed = 0x1,
+        Windowless = 0x2,
+        Renderless = 0x4
     }
 
     public interface IVMRFilterConfig9
     {
+        int SetNumberOfStreams(int dwMaxStreams);
+
+        int SetRenderingMode(VMR9Mode Mode);
+    }
+
+    public interface IVMRWindowlessControl9
+    {
+        /// <summary>Reads the native video size and aspect ratio; returns an HRESULT.</summary>
+        int GetNativeVideoSize(out int lpWidth, out int lpHeight, out int lpARWidth, out int lpARHeight);
+
+        /// <summary>Sets the source and destination rectangles (null leaves one unchanged); returns an HRESULT.</summary>
+        int SetVideoPosition(DsRect? lpSRCRect, DsRect? lpDSTRect);
+
+        int SetVideoClippingWindow(IntPtr hwnd);
+
+        int DisplayModeChanged();
     }
 
     public interface IVMRSurfaceAllocatorNotify9

@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 namespace DirectShowLib
 {
     [StructLayout(LayoutKind.Sequential)]
-    public struct DsRect
+    public partial struct DsRect
     {
         public int left;
         public int top;

@@ -16,5 +16,17 @@ namespace TelnoRen.Video.Common.Utils
         void ReleaseBuffer(T buffer);
         void ReleaseAllBuffers();
         void FlushBuffers();
+
+        /// <summary>
+        /// When set, a released buffer larger than a request may be handed out for it; otherwise only
+        /// one of exactly the size made for the request is.
+        /// </summary>
+        bool UseOverAllocation { get; set; }
+
+        /// <summary>The largest buffer made; a larger request gets no memory.</summary>
+        uint MaxBufferSize { get; set; }
+
+        /// <summary>The smallest buffer made; a smaller request gets a buffer of this size.</summary>
+        uint MinBufferSize { get; set; }
     }
 }

@@ -42,11 +42,24 @@ namespace TelnoRen.Video.Common.Utils
             get { lock (_buffers) return _buffers.Where(a => a.Value).Select(a => a.Key).ToList(); }
         }
 
+        public bool UseOverAllocation { get; set; }
+
+        public uint MaxBufferSize { get; set; } = uint.MaxValue;
+
+        public uint MinBufferSize { get; set; }
+
         public T AllocateBuffer(uint size)
         {
             lock (_buffers)
             {
-                var reused = _buffers.FirstOrDefault(a => a.Value && a.Key.BufferSize == size).Key;
+                if (size > MaxBufferSize)
+                {
+                    if (_logger != null)
+                        _logger.Error($"MemoryAllocator will not allocate {size} bytes, above the maximum buffer size of {MaxBufferSize}");
+                    return new T { BufferSize = size, BufferPtr = IntPtr.Zero };
+                }
+                size = Math.Max(size, MinBufferSize);
+                var reused = _buffers.FirstOrDefault(a => a.Value && (a.Key.BufferSize == size || (UseOverAllocation && a.Key.BufferSize > size))).Key;
                 if (reused != null)
                 {
                     _buffers[reused] = false;

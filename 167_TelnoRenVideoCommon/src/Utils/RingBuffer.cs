@@ -87,6 +87,22 @@ namespace TelnoRen.Video.Common.Utils
             return;
         }
 
+        /// <summary>
+        /// Fills the queue up to its capacity with empty frames of the given size, so every slot has
+        /// its memory before the first frame arrives. A frame the allocator can not give memory for
+        /// throws, as in GetEmptyBuffer.
+        /// </summary>
+        public void AllocateAllFrames(uint size)
+        {
+            lock ( _queue )
+            {
+                while (QueueSize < QueueCapacity)
+                {
+                    _queue.Enqueue(GetEmptyBuffer(size));
+                }
+            }
+        }
+
         public List<T> GetFrames( Predicate<T> frameMatcher )
         {
             //Get list of frames bool to true according to frameMatcher

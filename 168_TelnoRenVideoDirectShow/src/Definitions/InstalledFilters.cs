@@ -3,13 +3,13 @@ using System.IO;
 using DirectShowLib;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Audio;
-using TelnoRen.Video.DirectShow.Definitions.FFDShow.FFDShowFilters;
+using static TelnoRen.Video.DirectShow.Definitions.FFDShow.FFDShowFilters;
 using TelnoRen.Video.DirectShow.Definitions.MediaLooks;
-using TelnoRen.Video.DirectShow.Definitions.TelnoRen.DShowCsSource;
-using TelnoRen.Video.DirectShow.Definitions.TelnoRen.DShowDeflicker;
-using TelnoRen.Video.DirectShow.Definitions.TelnoRen.DShowDeinterlace;
-using TelnoRen.Video.DirectShow.Definitions.TelnoRen.DShowPushSource;
-using TelnoRen.Video.DirectShow.Definitions.TelnoRen.DShowSampleGrabber2;
+using static TelnoRen.Video.DirectShow.Definitions.TelnoRen.DShowCsSource;
+using static TelnoRen.Video.DirectShow.Definitions.TelnoRen.DShowDeflicker;
+using static TelnoRen.Video.DirectShow.Definitions.TelnoRen.DShowDeinterlace;
+using static TelnoRen.Video.DirectShow.Definitions.TelnoRen.DShowPushSource;
+using static TelnoRen.Video.DirectShow.Definitions.TelnoRen.DShowSampleGrabber2;
 using TelnoRen.Video.DirectShow.Misc;
 using MiscFilters = TelnoRen.Video.DirectShow.Definitions.Misc;
 using TelnoRen.Video.DirectShow.Definitions.TelnoRen;
@@ -17,7 +17,7 @@ using TelnoRen.Services.Logging;
 
 namespace TelnoRen.Video.DirectShow.Definitions
 {
-	public class InstalledFilters
+	public static class InstalledFilters
 	{
 		public static IMLProxy CreateMLProxy()
 		{
@@ -56,7 +56,7 @@ namespace TelnoRen.Video.DirectShow.Definitions
 			}
 		}
 
-		public static IBaseFilter CreateDirectshowFilter(ScDsFilters filter)
+		public static IBaseFilter CreateDirectshowFilter(this ScDsFilters filter)
 		{
 			try
 			{

@@ -14,6 +14,7 @@ using TelnoRen.Video.DirectShow.Definitions;
 using TelnoRen.Video.DirectShow.Misc;
 using TelnoRen.Video.DirectShow.VideoRenderers;
 using TelnoRen.Video.Interfaces;
+using ComUtils = DirectShowLib.ComUtils;
 
 namespace TelnoRen.Video.DirectShow.Graph
 {
@@ -193,7 +194,7 @@ namespace TelnoRen.Video.DirectShow.Graph
         /// </summary>
         void DSGraphCaptureGmfSourceGraphComplete(IGraph obj)
         {
-            if (VideoSource.Type == VideoSourceType.GMFBridge)
+            if (VideoSource.Type == VideoSourceType.File)
             {
                 CurrentPosition = 0;
             }
@@ -358,13 +359,13 @@ namespace TelnoRen.Video.DirectShow.Graph
             {
                 switch(_videoSource.Type)
                 {
-                case VideoSourceType.Camera:
-                case VideoSourceType.Playback:
+                case VideoSourceType.DirectShow:
+                case VideoSourceType.DV:
                     // For cameras and playback the identifier is a moniker display name. Binding
                     // it creates the capture filter directly.
                     CVideoSourceFilter = (DirectShowLib.IBaseFilter)Marshal.BindToMoniker(_videoSource.Identifier);
                     break;
-                case VideoSourceType.GMFBridge:
+                case VideoSourceType.File:
                     var filInfo = new FileInfo(VideoSource.Identifier);
                     // The reader is picked by lowercase file extension, so ".WMV" and ".wmv" are
                     // treated alike.
@@ -406,10 +407,8 @@ namespace TelnoRen.Video.DirectShow.Graph
                             break;
                     }
                     break;
-                case VideoSourceType.UserEncoded:
-                case VideoSourceType.Network:
                 default:
-                    // UserEncoded, Network and any other type are not handled by this graph.
+                    // Any other type (user-encoded, network, ...) is not handled by this graph.
                     throw new ArgumentOutOfRangeException();
                 }
             }
@@ -433,8 +432,8 @@ namespace TelnoRen.Video.DirectShow.Graph
             int hr;
             switch (_videoSource.Type)
             {
-                case VideoSourceType.Camera:
-                case VideoSourceType.Playback:
+                case VideoSourceType.DirectShow:
+                case VideoSourceType.DV:
                     // The filter must be in the graph before the crossbar search and the pin
                     // format setup below, because both look at its pins and upstream filters.
                     hr = CGraphBuilder.AddFilter(CVideoSourceFilter, VideoSource.Name);
@@ -451,7 +450,7 @@ namespace TelnoRen.Video.DirectShow.Graph
                     // filter is part of the graph.
                     CheckForAndLoadProcAmpValuesFromSettings();
                     break;
-                case VideoSourceType.GMFBridge:
+                case VideoSourceType.File:
 	                // When the time-stamp setting is on, custom sample-grabber renderers stamp
 	                // samples themselves instead of using the file's time stamps. The renderer
 	                // list is locked because other threads use it.
@@ -498,8 +497,6 @@ namespace TelnoRen.Video.DirectShow.Graph
                         CVideoSourceFilter = _cMediaSplitter;
 	                }
                     break;
-                case VideoSourceType.UserEncoded:
-                case VideoSourceType.Network:
                 default:
                     throw new ArgumentOutOfRangeException();
             }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DirectShowLib;
+using MediaType = DirectShowLib.MediaType;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 
@@ -394,7 +395,7 @@ namespace TelnoRen.Video.DirectShow.Misc
         /// fromPinNum counts only output pins and toPinNum only input pins, both 0-based. A null
         /// amMediaType lets the pins negotiate the type.
         /// </summary>
-        public static int ConnectDirect(IBaseFilter from, IBaseFilter to, int fromPinNum = 0, int toPinNum = 0, AMMediaType amMediaType = null)
+        public static int ConnectDirect(this IBaseFilter from, IBaseFilter to, int fromPinNum = 0, int toPinNum = 0, AMMediaType amMediaType = null)
         {
             IPin fromPin = null;
             IPin toPin = null;

@@ -1,6 +1,7 @@
 using TelnoRen.Common.Exceptions;
 using TelnoRen.Video.DirectShow.Definitions;
 using TelnoRen.Video.Interfaces;
+using IVideoErrorType = TelnoRen.Video.Common.IVideoErrorType;
 
 namespace TelnoRen.Video.DirectShow.Misc
 {

@@ -3,8 +3,10 @@ using System.Runtime.InteropServices;
 using System.Text;
 using TelnoRen.Video.Common;
 using DirectShowLib;
+using MelraLin.Utils.Extensions;
 using TelnoRen.Utilities.Extensions;
 using TelnoRen.Video.Interfaces;
+using IVideoErrorType = TelnoRen.Video.Common.IVideoErrorType;
 
 namespace TelnoRen.Video.DirectShow.Misc
 {

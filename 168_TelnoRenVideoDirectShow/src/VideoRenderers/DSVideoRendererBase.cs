@@ -4,7 +4,6 @@ using DirectShowLib;
 using DirectShowLib.Utils;
 using TelnoRen.Services.Logging;
 using TelnoRen.Utilities;
-using TelnoRen.Utilities.ExceptionExtensions;
 using TelnoRen.Utilities.Extensions;
 using TelnoRen.Video.Common;
 using TelnoRen.Video.DirectShow.Misc;
@@ -237,7 +236,7 @@ namespace TelnoRen.Video.DirectShow.VideoRenderers
         if (GraphBuilder != null)
           Remove(GraphBuilder);
 
-        VideoFilter.ReleaseComObject();
+        ComUtils.ReleaseComObject(VideoFilter);
         VideoFilter = null;
 
         Created = false;

@@ -7,6 +7,7 @@ namespace TelnoRen.Video.DirectShow.VideoRenderers
     using TelnoRen.Video.Interfaces;
     using System.ComponentModel;
     using DirectShowLib;
+    using MediaType = DirectShowLib.MediaType;
 
     #region VMR 9
 

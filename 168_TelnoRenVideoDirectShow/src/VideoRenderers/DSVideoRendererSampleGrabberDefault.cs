@@ -219,7 +219,7 @@ namespace TelnoRen.Video.DirectShow.VideoRenderers
       }
       catch (Exception ex)
       {
-        Log.Video.Error("DSVideoRendererSampleGrabber: failed to set media type: {0}", ex);
+        Log.Video.ErrorFormat("DSVideoRendererSampleGrabber: failed to set media type: {0}", ex);
       }
       finally
       {

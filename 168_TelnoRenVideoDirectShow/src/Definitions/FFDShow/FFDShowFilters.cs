@@ -3,7 +3,7 @@ namespace TelnoRen.Video.DirectShow.Definitions.FFDShow
     /// <summary>
     /// Has no members.
     /// </summary>
-    public class FFDShowFilters
+    public partial class FFDShowFilters
     {
         public FFDShowFilters()
         {

@@ -42,7 +42,7 @@ namespace TelnoRen.Video.DirectShow.Definitions.MediaLooks {
 					// next call.
 					_initialized = true;
 				} catch (Exception exc) {
-					Log.Video.Error("MLProtect.IntializeProtection(): ", exc);
+					Log.Video.Error(exc, "MLProtect.IntializeProtection(): ");
 				}
 			}
 		}

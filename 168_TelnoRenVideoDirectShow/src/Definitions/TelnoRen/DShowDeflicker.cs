@@ -7,7 +7,7 @@ namespace TelnoRen.Video.DirectShow.Definitions.TelnoRen
 	/// Each setter returns an HRESULT; the parameter names repeat windowSize, but each value is the
 	/// setting named by its method.
 	/// </summary>
-	public static class DShowDeflicker
+	public static partial class DShowDeflicker
 	{
 		#region IDShowDeflickerConfig Interface
 		/// <summary>

@@ -8,7 +8,7 @@ namespace TelnoRen.Video.DirectShow.Definitions.TelnoRen
 {
 	// push source
 
-	public static class DShowPushSource
+	public static partial class DShowPushSource
 	{
 		#region IGenericSampleCB Interface
 		/// <summary>

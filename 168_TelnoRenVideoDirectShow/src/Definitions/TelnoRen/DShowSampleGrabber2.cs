@@ -8,7 +8,7 @@ namespace TelnoRen.Video.DirectShow.Definitions.TelnoRen
     /// you must first call marshal pointer and send size to get native data size
     /// http://sourceforge.net/p/directshownet/discussion/104729/thread/b0de9fcd/#8b88
     /// http://directshownet.sourceforge.net/util/custom_marshalers.htm
-    public static class DShowSampleGrabber2
+    public static partial class DShowSampleGrabber2
     {
         #region From DShowNet
 

@@ -13,6 +13,7 @@ using TelnoRen.Video.Common;
 using TelnoRen.Video.DirectShow.Definitions;
 using TelnoRen.Video.DirectShow.Definitions.TelnoRen;
 using TelnoRen.Video.Interfaces;
+using ThreadSafeWrapper = TelnoRen.Utilities.Threads.ThreadSafeWrapper;
 
 namespace TelnoRen.Video.DirectShow.Graph.Capture
 {

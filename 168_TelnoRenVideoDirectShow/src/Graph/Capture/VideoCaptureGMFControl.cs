@@ -9,6 +9,8 @@ using TelnoRen.Utilities.Time;
 using TelnoRen.Video.Common;
 using TelnoRen.Video.DirectShow.Definitions.TelnoRen;
 using TelnoRen.Video.Interfaces;
+using IVideoErrorOwner = TelnoRen.Video.Common.IVideoErrorOwner;
+using ThreadSafeWrapper = TelnoRen.Utilities.Threads.ThreadSafeWrapper;
 
 namespace TelnoRen.Video.DirectShow.Graph.Capture
 {

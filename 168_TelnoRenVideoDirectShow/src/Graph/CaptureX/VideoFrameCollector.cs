@@ -13,7 +13,7 @@ namespace TelnoRen.Video.DirectShow.Graph.CaptureX
     /// Frames are copied into memory owned by the ring buffer, so the caller's frame buffer can be
     /// reused as soon as UpdateFrame returns.
     /// </summary>
-    public class VideoFrameCollector : IVideoEndPointDS
+    public class VideoFrameCollector : IVideoEndpointDS
     {
         private readonly ISCLogger _logger;
         private readonly LoggingService _loggingService;

@@ -3,11 +3,12 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using TelnoRen.Video.Common;
+using TelnoRen.Video.Common.Utils;
 using TelnoRen.Video.Interfaces;
 using TelnoRen.Services.Logging;
 using TelnoRen.Utilities.Interop.Win32;
-using TelnoRen.Video.Utilities;
 using Buffer = TelnoRen.Video.Common.Buffer;
+using IVideoErrorOwner = TelnoRen.Video.Interfaces.IVideoErrorOwner;
 
 namespace TelnoRen.Video.DirectShow.Graph.CaptureX
 {
@@ -17,7 +18,7 @@ namespace TelnoRen.Video.DirectShow.Graph.CaptureX
     /// not supported and throw.
     /// </summary>
     [Serializable]
-    public class VideoFrameCollectorDS : IVideoEndpointDS
+    public class VideoFrameCollectorDS : IVideoEndpointDS, IVideoElementRawBitmapPtr
     {
         readonly ISCLogger _logger;
         readonly IVideoErrorOwner _owner;
@@ -33,7 +34,7 @@ namespace TelnoRen.Video.DirectShow.Graph.CaptureX
             _logger = Log.Video;
             // Starts at 150 frames; SetMaximumFrameRate replaces this with a size derived from
             // frame rate and retention seconds.
-            _memRingBuffer = new RingBuffer<MediaSampleDS>(150, _logger, null);
+            _memRingBuffer = new RingBuffer<MediaSampleDS>(150, _logger);
         }
 
         readonly RingBuffer<MediaSampleDS> _memRingBuffer;

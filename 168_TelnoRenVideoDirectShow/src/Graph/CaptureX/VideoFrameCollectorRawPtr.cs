@@ -2,11 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TelnoRen.Video.Common;
+using TelnoRen.Video.Common.Utils;
 using TelnoRen.Video.Interfaces;
 using TelnoRen.Services.Logging;
+using MelraLin.Utils.Types.Extensions;
 using TelnoRen.Utilities.Extensions;
 using TelnoRen.Utilities.Interop.Win32;
 using Buffer = TelnoRen.Video.Common.Buffer;
+using IVideoErrorOwner = TelnoRen.Video.Interfaces.IVideoErrorOwner;
 
 namespace TelnoRen.Video.DirectShow.Graph.CaptureX
 {
@@ -32,7 +35,7 @@ namespace TelnoRen.Video.DirectShow.Graph.CaptureX
             _ringbufferSeconds = ringbufferSeconds;
             _logger = Log.Video;
             // 50 frames until SetMaximumFrameRate sizes the buffer from fps and retention seconds.
-            MemRingBuffer = new RingBuffer<MediaSample>(_defaultRingBufferFrames, _logger, null);
+            MemRingBuffer = new RingBuffer<MediaSample>(_defaultRingBufferFrames, _logger);
         }
 
         public RingBuffer<MediaSample> MemRingBuffer { get; private set; }

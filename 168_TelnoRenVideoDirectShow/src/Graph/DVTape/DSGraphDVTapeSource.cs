@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Security;
 using DirectShowLib;
-using TelnoRen.Model.ProgramSettings;
 using TelnoRen.Services.Logging;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Threads.CustomDispatcher;

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using DirectShowLib;
 using TelnoRen.Services.Logging;
+using MelraLin.Utils.Types.Extensions;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Extensions;
 using TelnoRen.Utilities.Threads.CustomDispatcher;

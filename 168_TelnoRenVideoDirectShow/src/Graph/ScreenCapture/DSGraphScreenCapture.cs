@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using DirectShowLib;
 using DirectX.Capture;
 using TelnoRen.Services.Logging;
+using MelraLin.Utils;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Interop.Win32;
 using TelnoRen.Utilities.Threads.CustomDispatcher;
@@ -35,7 +36,7 @@ namespace TelnoRen.Video.DirectShow.Graph.ScreenCapture
             {
                 // A failure here is reported to the owner but does not stop construction, so the
                 // graph can still be built without the license.
-                MediaLooks.MLProtect.IntializeProtection();
+                Definitions.MediaLooks.MLProtect.IntializeProtection();
             }
             catch (Exception ex)
             {
@@ -46,7 +47,7 @@ namespace TelnoRen.Video.DirectShow.Graph.ScreenCapture
             VideoEncoder = new DSEncoderWMF
                                {
                                    Profile =
-                                       FileHelper.GetResourceFileString(Assembly.GetExecutingAssembly(),
+                                       EmbeddedResourceUtils.GetResourceFileString(Assembly.GetExecutingAssembly(),
                                                 "GraphComponents.Encoder.WMFProfiles.ScreenCapture.prx")
                                };
             // Makes the graph get a reference clock even when no filter supplies one, so capture

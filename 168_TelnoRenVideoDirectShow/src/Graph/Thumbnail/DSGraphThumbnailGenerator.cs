@@ -29,7 +29,7 @@ namespace TelnoRen.Video.DirectShow.Graph.Thumbnail
             _thumbnailCollector = new VideoThumbNailCollector();
             // The collector is attached through the COM owner asynchronously. It has to be in
             // place before GetThumbnailAtPosition runs the graph, or no frame reaches it.
-            ComOwner.BeginInvoke(new Action<IVideoEndpoint>(videoEndpoint => AddVideoWindow(videoEndpoint, ImageProcessingTransforms.Default)), _thumbnailCollector);
+            ComOwner.BeginInvoke(new Action<IVideoEndpoint>(videoEndpoint => AddVideoWindow(videoEndpoint, ImageProcessingTransforms.Default)), new object[] { _thumbnailCollector });
         }
 
         public Bitmap GetThumbnailAtPosition(string deinterlaceTestRawcapDVPalAvi, double percentPos)

@@ -7,7 +7,7 @@ namespace TelnoRen.Video.DirectShow.GraphComponents.Encoder
 
     using TelnoRen.Utilities;
 
-    using TelnoRen.Video.DirectShow.Definitions.Elecard.ElecardFilters;
+    using static TelnoRen.Video.DirectShow.Definitions.Elecard.ElecardFilters;
     using TelnoRen.Video.DirectShow.Misc;
     using TelnoRen.Video.DirectShow.Utils;
 

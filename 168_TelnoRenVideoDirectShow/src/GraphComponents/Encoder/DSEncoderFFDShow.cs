@@ -4,6 +4,8 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using DirectShowLib;
 using TelnoRen.Services.Logging;
+using MelraLin.Utils;
+using MelraLin.Utils.Extensions;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Extensions;
 using TelnoRen.Video.DirectShow.Definitions;
@@ -51,15 +53,15 @@ namespace TelnoRen.Video.DirectShow.GraphComponents.Encoder
             {
                 switch (InterlacedMode)
                 {
-                    case VideoInterlacedMode.Progressive:
+                    case VideoInterlacedMode.No:
                         LoadFilterSettings(_cEncoderFilter,
                                            @"GraphComponents.Encoder.FFDShowEncSettings.ffdsenc_mpeg4.settings");
                         break;
-                    case VideoInterlacedMode.InterlacedTopFirst:
+                    case VideoInterlacedMode.YesField1:
                         LoadFilterSettings(_cEncoderFilter,
                                            @"GraphComponents.Encoder.FFDShowEncSettings.ffdsenc_mpeg4_interlaced_topfirst.settings");
                         break;
-                    case VideoInterlacedMode.Interlaced:
+                    case VideoInterlacedMode.YesField2:
                         LoadFilterSettings(_cEncoderFilter,
                                            @"GraphComponents.Encoder.FFDShowEncSettings.ffdsenc_mpeg4_interlaced.settings");
                         break;
@@ -89,7 +91,7 @@ namespace TelnoRen.Video.DirectShow.GraphComponents.Encoder
             try
             {
                 IffdshowEnc ff = (IffdshowEnc)cVideoCompressor;
-                using (Stream stream = FileHelper.GetResourceStream(Assembly.GetExecutingAssembly(), settingsResource))
+                using (Stream stream = EmbeddedResourceUtils.GetResourceStream(Assembly.GetExecutingAssembly(), settingsResource))
                 {
                     byte[] settings = stream.ReadToEnd();
                     // Pinning keeps the byte array at a fixed address while native code reads it.

@@ -1,8 +1,8 @@
 using System;
 using DirectShowLib;
 using TelnoRen.Utilities;
-using TelnoRen.Video.DirectShow.Definitions.MiscFilters;
-using TelnoRen.Video.DirectShow.Definitions.Monogram;
+using TelnoRen.Video.DirectShow.Definitions.Misc;
+using static TelnoRen.Video.DirectShow.Definitions.Monogram;
 using TelnoRen.Video.DirectShow.Misc;
 
 namespace TelnoRen.Video.DirectShow.GraphComponents.Encoder

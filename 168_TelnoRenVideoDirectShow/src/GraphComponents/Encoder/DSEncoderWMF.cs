@@ -211,7 +211,7 @@ namespace TelnoRen.Video.DirectShow.GraphComponents.Encoder
             catch (Exception exception)
             {
 
-                Log.Video.Debug("DSEncoderWMF failed to configure WMF: {0}", exception);
+                Log.Video.DebugFormat("DSEncoderWMF failed to configure WMF: {0}", exception);
                 throw;
             }
             finally

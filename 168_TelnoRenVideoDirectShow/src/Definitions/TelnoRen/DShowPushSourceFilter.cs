@@ -1,0 +1,14 @@
+namespace TelnoRen.Video.DirectShow.Definitions.TelnoRen
+{
+	public static partial class DShowPushSource
+	{
+		/// <summary>
+		/// The push source filter (DShowPushSourceFilter.ax). Its COM class id is nowhere in the tree, so this class carries none: the id
+		/// it stands for names no class in the filter's file, creating the filter fails, and callers
+		/// report the filter as missing.
+		/// </summary>
+		public class DShowPushSourceFilter
+		{
+		}
+	}
+}

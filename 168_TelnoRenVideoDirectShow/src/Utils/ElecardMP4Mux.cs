@@ -1,0 +1,11 @@
+namespace TelnoRen.Video.DirectShow.Utils
+{
+	/// <summary>
+	/// The Elecard MP4 multiplexer filter. Its COM class id is nowhere in the tree, so this class carries none: the id it
+	/// stands for names no class in the filter's file, creating the filter fails (or yields no
+	/// IBaseFilter), and callers report the filter as missing.
+	/// </summary>
+	public class ElecardMP4Mux
+	{
+	}
+}
