@@ -6,7 +6,6 @@ using MelraLin.Video.Common;
 using MelraLin.Video.Common.Buffering;
 using MelraLin.Video.MobileCamera.Models;
 using MelraLin.Video.MobileCamera.Transport;
-using MelraLin.DomainModel.UI.Video.Model;
 using MelraLin.Collect.Video.Capture;
 using MelraLin.Utils.Types;
 using MelraLin.Utils.Extensions;

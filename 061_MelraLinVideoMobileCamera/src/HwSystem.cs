@@ -171,7 +171,7 @@ public sealed class HwSystem : HardwareSystemVideoBase
   public override IHardwareSystemInitializer Initializer => _initializer;
 
   /// <inheritdoc />
-  public override IHardwareSystemStreamerFactory<VideoSourceIdentifier, IVideoSourceStreamer> StreamerFactory => _streamerFactory;
+  public override MelraLin.Collect.Core.IHardwareSystemStreamerFactory<VideoSourceIdentifier, IVideoSourceStreamer> StreamerFactory => _streamerFactory;
 
   /// <summary>
   /// Gets the mobile camera connectivity service.

@@ -2,7 +2,6 @@ using System.Reactive.Subjects;
 using DynamicData;
 using MelraLin.Collect.Core;
 using MelraLin.Collect.Core.Audio;
-using MelraLin.Collect.Video.Core;
 using MelraLin.Video.MobileCamera.Models;
 using Microsoft.Extensions.Logging;
 

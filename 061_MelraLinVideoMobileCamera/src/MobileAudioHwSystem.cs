@@ -11,7 +11,7 @@ namespace MelraLin.Video.MobileCamera;
 /// MelraLin hardware system for mobile camera microphones.
 /// Exposes streams that match MelraLin.Collect.Core.Audio.IHardwareSystemAudio requirements.
 /// </summary>
-public sealed class MobileAudioHwSystem : IHardwareSystemAudio, ISystemComponent, IHardwareSystemStreamerFactory<AudioDeviceIdentifier, IAudioDeviceStreamer>
+public sealed class MobileAudioHwSystem : IHardwareSystemAudio, ISystemComponent, MelraLin.Collect.Core.IHardwareSystemStreamerFactory<AudioDeviceIdentifier, IAudioDeviceStreamer>
 {
     private readonly MobileAudioConnectivityService _connectivity;
     private readonly Connectivity _videoConnectivity;
@@ -39,7 +39,7 @@ public sealed class MobileAudioHwSystem : IHardwareSystemAudio, ISystemComponent
 
     public AudioDeviceTypeEnum[] Types => [AudioDeviceTypeEnum.Microphone];
     public IHardwareSystemConnectivityService<AudioDeviceTypeEnum, AudioDeviceIdentifier, AudioDeviceAddress> ConnectivityService => _connectivity;
-    public IHardwareSystemStreamerFactory<AudioDeviceIdentifier, IAudioDeviceStreamer> StreamerFactory => this;
+    public MelraLin.Collect.Core.IHardwareSystemStreamerFactory<AudioDeviceIdentifier, IAudioDeviceStreamer> StreamerFactory => this;
     public IObservable<bool> IsAvailable => _isAvailable;
 
     /// <summary>

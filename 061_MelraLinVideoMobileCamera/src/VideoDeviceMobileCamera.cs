@@ -12,6 +12,7 @@ using System.Reactive.Subjects;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Ref;
 using TelnoRen.Utilities.Time;
+using IVideoError = MelraLin.MotionCatalyst.DomainModel.Video.IVideoError;
 
 namespace MelraLin.Video.MobileCamera
 {

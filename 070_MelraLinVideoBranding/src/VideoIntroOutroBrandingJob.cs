@@ -160,7 +160,7 @@ public sealed partial class VideoIntroOutroBrandingJob : BaseProgressJob<double>
             screenCaptureVideoFile.FullName,
             mainClipPath);
 
-        FFmpegProcessJob job = _ffmpegProcessEncodingService.CreateJob(param, null, cancellationToken);
+        FFmpegProcessEncodingJob job = _ffmpegProcessEncodingService.CreateJob(param, null, cancellationToken);
         await job.Start();
 
         // FileInfo keeps its state from when it was created, so it is refreshed to see the file

@@ -19,6 +19,9 @@ using MotionCatalyst.Logging;
 using ReactiveUI;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Time;
+using IVideoError = MelraLin.MotionCatalyst.DomainModel.Video.IVideoError;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
+using VideoException = MelraLin.Video.Core.VideoException;
 
 namespace MelraLin.Collect.Video;
 
@@ -26,7 +29,7 @@ public class VideoDevice : ReactiveObject, IDisposable, IVideoDevice {
     #region private field
 
     private readonly DisposableGroup _subscriptions = new();
-    private readonly IStreamerFactory<VideoSourceIdentifier, IVideoSourceStreamer> _streamerFactory;
+    private readonly MelraLin.Collect.Core.IStreamerFactory<VideoSourceIdentifier, IVideoSourceStreamer> _streamerFactory;
     /// <summary>
     /// Holds the streamer's state stream; Switch in the constructor follows whichever stream was
     /// pushed last, starting with a single Initial until a streamer exists.
@@ -59,7 +62,7 @@ public class VideoDevice : ReactiveObject, IDisposable, IVideoDevice {
 
     public VideoDevice(
         VideoSource videoSource,
-        IStreamerFactory<VideoSourceIdentifier, IVideoSourceStreamer> streamerFactory,
+        MelraLin.Collect.Core.IStreamerFactory<VideoSourceIdentifier, IVideoSourceStreamer> streamerFactory,
         IPrecisionClockFactory clockFactory,
         ISchedulers schedulers) {
         ArgumentNullException.ThrowIfNull(videoSource);
@@ -440,7 +443,7 @@ public class VideoDevice : ReactiveObject, IDisposable, IVideoDevice {
         /// </summary>
         public MelraLin.Utils.Types.TimeInterval GetAvailableDataInterval() => ((IBufferingDataIntervalDevice)_innerScope).GetAvailableDataInterval();
 
-        public System.Threading.Tasks.Task<TelnoRen.Utilities.Ref.Ref<IVideoFramesForInterval>?> RequestVideoFramesForInterval(MelraLin.Utils.Types.TimeInterval captureInterval, TimeSpan timeout, CancellationTokenSource cts, IProgress<TimeSpan>? gatherProgressDuration = null, IProgress<double>? gatherProgress = null) => _innerScope.RequestVideoFramesForInterval(captureInterval, timeout, cts, gatherProgressDuration, gatherProgress);
+        public System.Threading.Tasks.Task<TelnoRen.Utilities.Ref.Ref<IVideoFramesForInterval>> RequestVideoFramesForInterval(MelraLin.Utils.Types.TimeInterval captureInterval, TimeSpan timeout, CancellationTokenSource cts, IProgress<TimeSpan>? gatherProgressDuration = null, IProgress<double>? gatherProgress = null) => _innerScope.RequestVideoFramesForInterval(captureInterval, timeout, cts, gatherProgressDuration, gatherProgress);
 
         public void Dispose() {
             if (_disposed) return;
@@ -469,6 +472,7 @@ public class VideoDevice : ReactiveObject, IDisposable, IVideoDevice {
                 IsOpen = false;
                 break;
             case StreamerState.Starting:
+            case StreamerState.Stopping:
             case StreamerState.Opened:
                 IsBuffering = false;
                 IsOpen = true;

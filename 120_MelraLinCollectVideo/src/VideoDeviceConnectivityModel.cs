@@ -24,6 +24,18 @@ public sealed class VideoDeviceConnectivityModel : DeviceConnectivityStreamerBas
 	private readonly DisposableGroup _subs = new();
 	private bool _isDisposed;
 
+	/// <param name="hardwareSystems">Every installed camera integration (the container passes all registered ones).</param>
+	public VideoDeviceConnectivityModel(IHardwareSystemVideo[] hardwareSystems)
+		: base(hardwareSystems)
+	{
+		var errors = new SourceList<VideoError>();
+		var warnings = new SourceList<VideoError>();
+		_subs.Add(errors);
+		_subs.Add(warnings);
+		Errors = errors.AsObservableList();
+		Warnings = warnings.AsObservableList();
+	}
+
 	/// <summary>
 	/// Collection of errors that occur when scanning for new devices
 	/// </summary>
@@ -63,7 +75,7 @@ public sealed class VideoDeviceConnectivityModel : DeviceConnectivityStreamerBas
 		// Integrations are tried in registration order; the first non-null source wins.
 		foreach (var availableSystem in availableSystems)
 		{
-			var systemResult = availableSystem.ConnectivityService.CreateVideoSource(id);
+			var systemResult = ((IHardwareSystemConnectivityServiceVideo)availableSystem.ConnectivityService).CreateVideoSource(id);
 
 			if (systemResult != null)
 			{
@@ -136,7 +148,7 @@ public sealed class VideoDeviceConnectivityModel : DeviceConnectivityStreamerBas
 
 		foreach (var pattern in patterns)
 		{
-			await pattern.ConnectivityService.UpdateVideoSourceAsync(videoSource, false);
+			await ((IHardwareSystemConnectivityServiceVideo)pattern.ConnectivityService).UpdateVideoSourceAsync(videoSource, false);
 		}
 	}
 

@@ -21,11 +21,11 @@ public sealed class VideoFrameRateMeasurement : IVideoFrameRateMeasurement
     ArgumentNullException.ThrowIfNull(videoSource);
     ArgumentNullException.ThrowIfNull(workerStartScope);
 
-    // Emits 2 only for the Deinterlace output mode and 1 for anything else, including null
+    // Emits 2 only for the DoubleFramerate (frame per field) output mode and 1 for anything else, including null
     // transforms or filter.
     var deinterlaceMultiplier = videoSource
       .WhenAnyValue(v => v.ImageSettingsTransforms)
-      .Select(v => v?.DeinterlaceFilter?.OutputMode == VideoDeinterlaceOutputModeEnum.Deinterlace ? 2 : 1);
+      .Select(v => v?.DeinterlaceFilter?.OutputMode == VideoDeinterlaceOutputModeEnum.DoubleFramerate ? 2 : 1);
 
     FramesDropped = PoolStream(
       workerStartScope, 

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net.Quic;
 using System.Threading;
 using System.Threading.Tasks;
-using MelraLin.Video.MobileCamera.Common;
 using MelraLin.Video.MobileCamera.Discovery;
 using MelraLin.Video.MobileCamera.Models;
 using MelraLin.Video.MobileCamera.Protocol;
@@ -104,7 +103,7 @@ public sealed class ConnectivityService : IDisposable
     {
         _connectivity = connectivity ?? throw new ArgumentNullException(nameof(connectivity));
         ArgumentNullException.ThrowIfNull(clockFactory);
-        _clock = clockFactory.CreateClock(forNetworkingOrDistributedSync: true);
+        _clock = clockFactory.CreateClock(true);
         _outputDirectory = MobileCameraStorage.ResolveOutputDirectory(outputDirectory);
         _quicServer = new QuicServer(port);
         _usbDeviceManager = new UsbDeviceManager(usbPort);

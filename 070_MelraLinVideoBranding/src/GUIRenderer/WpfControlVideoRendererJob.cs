@@ -93,7 +93,7 @@ public abstract class WpfControlVideoRendererJob : BaseProgressJob<double>
         var totalFrames = storyboardTotalFrames.GetValue(ct);
 
         using var encoder = _videoFramesEncoderFactory.CreateInstance(_outputFile,
-            MelraLin.Video.Core.VideoFileContainerFormat.VideoContainer_Default,
+            MelraLin.Video.Core.VideoFileContainerFormat.Mkv, // the clips are .mkv files (WpfAnimationJob)
             new MelraLin.Video.Encoding.VideoStreamSetup(_renderMediaType, MelraLin.Video.Encoding.TimeBaseConfig.ForFixedFrameRate(_renderOptions.FrameRate)),
             null, _renderOptions.VideoOptions ?? FFEncoderProfile_Lossless.Profile);
 

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Threading;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Ref;
+using MelraLin.Video.Common;
 using MelraLin.Video.Core;
 using MelraLin.Video.FFmpeg;
 using Size = MelraLin.Utils.Types.Size;
@@ -24,5 +25,35 @@ public sealed class WpfFrameSampleRenderer
         _renderScale = renderScale;
         _mediaType = mediaType;
         _nativeImageAllocator = new FFNativeImageAllocator(null);
+    }
+
+    /// <summary>
+    /// Renders the element as it is now (its animations at their current values) into a new frame of the
+    /// media type, stamped with the position. Runs on the element's thread; the caller owns the frame.
+    /// </summary>
+    public Ref<IVideoFrame> Render(TimeSpan position)
+    {
+        using var bitmap = WpfElementTargetBitmapRenderer.RenderTargetBitmap(_element,
+            new System.Windows.Size(_renderSize.Width, _renderSize.Height), _renderScale);
+        var source = bitmap.RenderBitmap;
+
+        var image = _nativeImageAllocator.Alloc(_mediaType, new NativeImageSize(_mediaType));
+        try
+        {
+            // Pbgra32 and the BGRA media type have the same byte order; rows are copied at the image's
+            // line size, and a render larger than the media type (render scale above 1) is cut to it.
+            var buffer = image.GetBuffer(0);
+            var rect = new Int32Rect(0, 0,
+                Math.Min(source.PixelWidth, _mediaType.Size.Width),
+                Math.Min(source.PixelHeight, _mediaType.Size.Height));
+            source.CopyPixels(rect, buffer.DangerousGetHandle(), (int)buffer.Size, image.GetLineSize(0));
+
+            return new VideoFrame(image.Own(), position, position).Own<IVideoFrame>();
+        }
+        catch
+        {
+            image.Dispose();
+            throw;
+        }
     }
 }

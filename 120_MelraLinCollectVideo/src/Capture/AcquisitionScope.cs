@@ -10,6 +10,7 @@ using MelraLin.Video.Core;
 using MelraLin.Video.Core.Extensions;
 using MotionCatalyst.Logging;
 using MelraLin.MotionCatalyst.DomainModel.Video;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 
 namespace MelraLin.Collect.Video.Capture;
 
@@ -153,7 +154,7 @@ public sealed partial class AcquisitionScope : IVideoDeviceStartScope
             if (gatherFailure != null)
             {
                 throw new VideoException(
-                    MelraLin.MotionCatalyst.DomainModel.Video.VideoErrorEnum.CaptureFailure,
+                    VideoErrorEnum.CaptureFailure,
                     "An earlier frame gather from " + _videoSource.Name + " failed", gatherFailure)
                     .AddData(_videoSource).AddData(_instanceNumber);
             }
@@ -384,7 +385,7 @@ public sealed partial class AcquisitionScope : IVideoDeviceStartScope
                                 stopTimeout, () => stopDeadlinePassed = true, stopCts.Token);
                             // An empty stop result counts as a failure, not an empty clip.
                             if (stopResult.Length == 0)
-                                throw new VideoException(MelraLin.MotionCatalyst.DomainModel.Video.VideoErrorEnum.CaptureFailure, "Failed to gather data from " + this._videoSource.Name)
+                                throw new VideoException(VideoErrorEnum.CaptureFailure, "Failed to gather data from " + this._videoSource.Name)
                                     .AddData(_videoSource).AddData(_instanceNumber);
 
                             // Each frame is cloned with minus the sync correction, so delivered
@@ -444,7 +445,7 @@ public sealed partial class AcquisitionScope : IVideoDeviceStartScope
                 {
                     // Only unexpected failures are wrapped; cancellations and video errors keep
                     // their own type and message.
-                    throw new VideoException(MelraLin.MotionCatalyst.DomainModel.Video.VideoErrorEnum.BufferOverrun, "Failed to stop when interval full for " + this._videoSource.Name, ex)
+                    throw new VideoException(VideoErrorEnum.BufferOverrun, "Failed to stop when interval full for " + this._videoSource.Name, ex)
                         .AddData(_videoSource).AddData(_instanceNumber);
                 }
             }

@@ -75,7 +75,7 @@ public sealed partial class VideoCaptureFileEncoder : IDisposable
         var selectedEncoderProfile  = _videoEncodingSettingsModel.SelectedEncoderProfile.Latest();
         var videoFrames             = _videoFramesForInterval.Value.VideoFrames;
 
-        var deinterlaceMultiplier = _videoFramesForInterval.Value.VideoFramesHelper.SourceTransforms?.DeinterlaceFilter?.OutputMode == VideoDeinterlaceOutputModeEnum.FrameField2X
+        var deinterlaceMultiplier = _videoFramesForInterval.Value.VideoFramesHelper.SourceTransforms?.DeinterlaceFilter?.OutputMode == VideoDeinterlaceOutputModeEnum.DoubleFramerate
             ? 2
             : 1;
 

@@ -15,7 +15,6 @@ using MelraLin.Utils.Types;
 using MelraLin.Utils.Types.Extensions;
 using MelraLin.Video.Common;
 using MelraLin.Video.Common.Buffering;
-using MelraLin.Video.Common.FrameRateConversion;
 using MelraLin.Video.Core;
 using MelraLin.Video.FFmpeg;
 using MelraLin.Video.Utilities;
@@ -28,13 +27,15 @@ using Rational = MelraLin.Utils.Types.Rational;
 using Size = MelraLin.Utils.Types.Size;
 using Rectangle = System.Drawing.Rectangle;
 using ImageFormat = MelraLin.Video.Core.ImageFormat;
+using NativeImageSize = MelraLin.Video.Core.NativeImageSize;
 
 namespace MelraLin.Collect.Video.DebugCam;
 
 /// <inheritdoc />
-public sealed class AcqScope : ICameraAcquisitionScope
+public sealed class AcqScope : ICameraAcquisitionScope, IDisposable
 {
-    private const ImagePixelFormatEnum ImagePixelFormatEnum = MelraLin.Video.Core.ImagePixelFormatEnum.ARGB;
+    // The bitmaps are GDI 32bpp ARGB, whose bytes lie in memory as B, G, R, A: BGRA32 (the format GetImagingBitmapPixel maps to it).
+    private const ImagePixelFormatEnum ImagePixelFormatEnum = MelraLin.Video.Core.ImagePixelFormatEnum.BGRA32;
     private readonly FFNativeImageAllocator _ffAllocator = new(null);
     /// <summary>
     /// Bitmaps are pooled by size and pixel format, so repeated frames of one size reuse the same
@@ -103,6 +104,27 @@ public sealed class AcqScope : ICameraAcquisitionScope
 
     /// <inheritdoc />
     public IPrecisionClock Clock { get; }
+
+    /// <summary>
+    /// Stops the frame timer first, so no tick draws into what follows, then releases the text
+    /// renderer, the pooled bitmaps (frames still buffered keep their own references) and this
+    /// scope's reference on the buffer pool, which the streamer handed over at creation.
+    /// </summary>
+    public void Dispose()
+    {
+        if (_isDisposed)
+        {
+            return;
+        }
+
+        _isDisposed = true;
+        _frameGeneratorTimer.Stop();
+        _timerSub.Dispose();
+        _frameGeneratorTimer.Dispose();
+        _drawText.Dispose();
+        _bitmapPool.Dispose();
+        _videoBufferPool.Dispose();
+    }
 
     private bool _isDisposed;
     private readonly DrawText _drawText;

@@ -1,11 +1,9 @@
 using MelraLin.Video.Core;
-using MelraLin.Video.Playback.FFmpeg;
 using MotionCatalyst.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Imports = FFmpeg.AutoGen.Bindings.DllImport.FFmpegInvoke;
 
 namespace MelraLin.Collect.Video.DebugCam;
 

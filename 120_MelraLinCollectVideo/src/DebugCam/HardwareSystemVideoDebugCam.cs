@@ -1,10 +1,8 @@
 using MelraLin.Collect.Core;
 using MelraLin.Collect.Core.Video;
-using MelraLin.DomainModel.Collect.Video;
 using MelraLin.DomainModel.Video;
 using MelraLin.MotionCatalyst.DomainModel.Collect;
 using MelraLin.MotionCatalyst.DomainModel.Video;
-using MelraLin.MotionCatalyst.DomainModel.Time;
 using MelraLin.Utils.Math;
 using MelraLin.Utils.Rx;
 using MotionCatalyst.Logging;
@@ -54,7 +52,7 @@ public sealed class HardwareSystemVideoDebugCam : HardwareSystemVideoBase
 
     public override IHardwareSystemInitializer Initializer => _initializer;
 
-    public override IHardwareSystemStreamerFactory<VideoSourceIdentifier, IVideoSourceStreamer> StreamerFactory => _streamerFactory;
+    public override MelraLin.Collect.Core.IHardwareSystemStreamerFactory<VideoSourceIdentifier, IVideoSourceStreamer> StreamerFactory => _streamerFactory;
 
     /// <summary>
     /// Only the connectivity service is released, and it disposes the shared client. The flag is

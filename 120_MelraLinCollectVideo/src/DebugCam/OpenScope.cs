@@ -2,7 +2,7 @@ using MelraLin.Collect.Core.Video;
 using MelraLin.Video.Core;
 
 namespace MelraLin.Collect.Video.DebugCam;
-public sealed class OpenScope : ICameraOpenScope
+public sealed class OpenScope : ICameraOpenScope, IDisposable
 {
     public OpenScope(VideoSourceDebugCam videoSource)
     {
@@ -18,5 +18,5 @@ public sealed class OpenScope : ICameraOpenScope
     /// <summary>
     /// Always reports YUV420, whatever the source's settings.
     /// </summary>
-    public ImagePixelFormatEnum? GetCurrentPixelFormat() => ImagePixelFormatEnum.YUV420;
+    public ImagePixelFormatEnum? GetCurrentPixelFormat() => ImagePixelFormatEnum.YUV420P;
 }

@@ -5,7 +5,6 @@ using MelraLin.Collect.Core;
 using MelraLin.Collect.Core.Video;
 using MelraLin.TimeLine;
 using MelraLin.Utils;
-using MelraLin.Utils.Logging;
 using MelraLin.Utils.Types;
 using MelraLin.Utils.Extensions;
 using MelraLin.Video.Common;
@@ -29,7 +28,7 @@ namespace MelraLin.Collect.Video.VideoFileCam;
 /// Plays one video file in a loop and pushes each played position into the buffer pool as if it
 /// came from a live camera.
 /// </summary>
-public sealed class AcqScope : ICameraAcquisitionScope
+public sealed class AcqScope : ICameraAcquisitionScope, IDisposable
 {
   private readonly VideoSourceFile _videoSource;
   private readonly Ref<IVideoBufferPool> _videoBufferPool;
@@ -52,7 +51,7 @@ public sealed class AcqScope : ICameraAcquisitionScope
         objectParameter.size.Width,
         objectParameter.size.Height,
         objectParameter.format.GetImagingBitmapPixel()),
-      initializeWithBackingObject: false);
+      checkAllReleasedOnDispose: false);
 
     var fileInfo = new FileInfo(videoSource.Identifier);
 
@@ -86,7 +85,7 @@ public sealed class AcqScope : ICameraAcquisitionScope
 
     // Frame timestamps come from this clock, not from the file position, so they keep increasing
     // across loop restarts.
-    Clock = clockFactory.CreateClock();
+    Clock = clockFactory.CreateClock(true);
 
     _playSub = _playbackService.Observer.State
       .Select(v => v.Pos)
@@ -94,12 +93,30 @@ public sealed class AcqScope : ICameraAcquisitionScope
 
     // The pool must be sized before Play, because playback starts delivering frames into it right
     // away.
-    _videoBufferPool.Value.Resize(bufferDuration);
+    ((IVideoBufferPoolCopyingDurationSize)_videoBufferPool.Value).Resize(bufferDuration);
 
     _playbackService.Play();
   }
 
   public IPrecisionClock Clock { get; }
+
+  /// <summary>
+  /// Stops the playback first, so no position arrives during teardown, then releases the player,
+  /// the bitmaps and this scope's reference on the buffer pool, which the streamer handed over at
+  /// creation.
+  /// </summary>
+  public void Dispose()
+  {
+    if (_isDisposed)
+      return;
+
+    _isDisposed = true;
+    _playSub.Dispose();
+    _playbackService.Dispose();
+    _videoPlayer.Dispose();
+    _bitmapPool.Dispose();
+    _videoBufferPool.Dispose();
+  }
 
   /// <summary>
   /// Runs for every playback position; frames arriving after disposal or during teardown are
@@ -132,11 +149,11 @@ public sealed class AcqScope : ICameraAcquisitionScope
         // method's reference.
         var resultFrame = new VideoFrame(
             image: resultBitmap.Value.Share(),
-            timestamp: sinceStart,
-            captureTime: sinceStart,
-            imageProcessingTransforms: _videoSource.ImageSettingsTransforms,
-            interlaceOptions: interlaceOptions)
-          .Own();
+            mediaTimeStart: sinceStart,
+            mediaTimeEnd: sinceStart,
+            processingTransforms: _videoSource.ImageSettingsTransforms,
+            interlaced: interlaceOptions)
+          .Own<IVideoFrame>();
         
         _videoBufferPool.Value.FrameReceived(resultFrame, true);
       }

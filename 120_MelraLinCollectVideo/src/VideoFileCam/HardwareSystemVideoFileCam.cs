@@ -54,7 +54,7 @@ public sealed class HardwareSystemVideoFileCam : HardwareSystemVideoBase
 
   public override IHardwareSystemInitializer Initializer => _initializer;
 
-  public override IHardwareSystemStreamerFactory<VideoSourceIdentifier, IVideoSourceStreamer> StreamerFactory =>
+  public override MelraLin.Collect.Core.IHardwareSystemStreamerFactory<VideoSourceIdentifier, IVideoSourceStreamer> StreamerFactory =>
     _streamerFactory;
 
   /// <summary>

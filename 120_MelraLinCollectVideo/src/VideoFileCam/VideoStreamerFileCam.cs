@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using MelraLin.Collect.Core;
 using MelraLin.Collect.Core.Video;
 using MelraLin.MotionCatalyst.DomainModel;
-using MelraLin.MotionCatalyst.DomainModel.Configuration;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils.Rx;
 using MelraLin.Video.Common;
