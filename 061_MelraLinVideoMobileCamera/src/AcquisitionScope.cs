@@ -2,6 +2,8 @@ using TelnoRen.Utilities.Ref;
 using TelnoRen.Utilities.Time;
 using MelraLin.Collect.Core.Video;
 using MelraLin.Video.Core;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
+using VideoException = MelraLin.Video.Core.VideoException;
 using MelraLin.Video.Common;
 using MelraLin.Video.Common.Buffering;
 using MelraLin.Video.MobileCamera.Models;

@@ -28,15 +28,15 @@ public sealed class MobileAudioConnectivityService : IHardwareSystemConnectivity
         // Map mobile camera connected devices to audio devices
         _subscription = videoConnectivity.ConnectedDevices
             .Connect()
-            .OnItemAdded(device => _devices.Add(new AudioDeviceIdentifier(device.DeviceId, AudioDeviceTypeEnum.Microphone)))
-            .OnItemRemoved(device => _devices.Remove(new AudioDeviceIdentifier(device.DeviceId, AudioDeviceTypeEnum.Microphone)), true)
+            .OnItemAdded(device => _devices.Add(new AudioDeviceIdentifier(device.DeviceId, AudioDeviceTypeEnum.Mobile)))
+            .OnItemRemoved(device => _devices.Remove(new AudioDeviceIdentifier(device.DeviceId, AudioDeviceTypeEnum.Mobile)), true)
             .Subscribe();
 
         // Exposed as a read-only view so callers cannot add or remove devices themselves.
         Devices = _devices.Connect().AsObservableList();
     }
 
-    public AudioDeviceTypeEnum[] Types => [AudioDeviceTypeEnum.Microphone];
+    public AudioDeviceTypeEnum[] Types => [AudioDeviceTypeEnum.Mobile];
     public IObservableList<AudioDeviceIdentifier> Devices { get; }
 
     /// <summary>
@@ -45,7 +45,7 @@ public sealed class MobileAudioConnectivityService : IHardwareSystemConnectivity
     public AudioDeviceAddress? TryGetAddress(AudioDeviceIdentifier identifier)
     {
         // MVP resolution: deviceId acts as address
-        return new AudioDeviceAddress(identifier.Identifier, AudioDeviceTypeEnum.Microphone);
+        return new AudioDeviceAddress(identifier.Identifier, AudioDeviceTypeEnum.Mobile);
     }
 
     public void Dispose()

@@ -39,8 +39,8 @@ public sealed class MobileAudioDeviceStreamer : IAudioDeviceStreamer
             32767);
     }
 
-    public AudioDeviceAddress Address => new(_deviceId, AudioDeviceTypeEnum.Microphone);
-    public AudioDeviceIdentifier Identifier => new(_deviceId, AudioDeviceTypeEnum.Microphone);
+    public AudioDeviceAddress Address => new(_deviceId, AudioDeviceTypeEnum.Mobile);
+    public AudioDeviceIdentifier Identifier => new(_deviceId, AudioDeviceTypeEnum.Mobile);
     public string Name => _deviceName;
     public SampleConfig Config { get; }
 

@@ -37,7 +37,7 @@ public sealed class MobileAudioHwSystem : IHardwareSystemAudio, ISystemComponent
         _connectivity = new MobileAudioConnectivityService(_videoConnectivity);
     }
 
-    public AudioDeviceTypeEnum[] Types => [AudioDeviceTypeEnum.Microphone];
+    public AudioDeviceTypeEnum[] Types => [AudioDeviceTypeEnum.Mobile];
     public IHardwareSystemConnectivityService<AudioDeviceTypeEnum, AudioDeviceIdentifier, AudioDeviceAddress> ConnectivityService => _connectivity;
     public MelraLin.Collect.Core.IHardwareSystemStreamerFactory<AudioDeviceIdentifier, IAudioDeviceStreamer> StreamerFactory => this;
     public IObservable<bool> IsAvailable => _isAvailable;

@@ -52,8 +52,8 @@ public sealed class MobileCameraService : IDisposable
     // Spacing between pings within a single periodic epoch.
     private const int PeriodicPingSpacingMs = 25;
 
-    // Burst pings fired when the filter reports it has lost lock (Unlocked or
-    // Desynced). Spread across ~200 ms to catch device throttle transitions.
+    // Burst pings fired when the filter reports it has lost lock (Unsynced or
+    // Stale). Spread across ~200 ms to catch device throttle transitions.
     private const int ReacquireBurstPings = 6;
     private const int ReacquireBurstSpacingMs = 40;
 
@@ -437,8 +437,8 @@ public sealed class MobileCameraService : IDisposable
                     // Out of lock, fire several pings in quick succession so the
                     // filter can reconverge quickly.
                     var syncState = connection.ClockSyncFilter.SyncState;
-                    var outOfLock = syncState is ClockSyncState.Unlocked
-                        or ClockSyncState.Desynced;
+                    var outOfLock = syncState is ClockSyncState.Unsynced
+                        or ClockSyncState.Stale;
                     // Out of lock: 6 pings 40 ms apart (about 200 ms); locked: 3 pings 25 ms apart
                     // (about 50 ms).
                     var pings = outOfLock ? ReacquireBurstPings : PeriodicPingsPerEpoch;

@@ -5,6 +5,8 @@ using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Rx;
 using MelraLin.Video.Common;
 using MelraLin.Video.Core;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
+using VideoException = MelraLin.Video.Core.VideoException;
 using MelraLin.Video.MobileCamera.Models;
 using ReactiveUI;
 using Log = MotionCatalyst.Logging.Log;

@@ -86,5 +86,12 @@ namespace MelraLin.Video.Core
 		CaptureFailure,
 		BufferOverrun,
 		NoError = None,
+		// Reasons the mobile-camera part (061) raises.
+		// (explicit value: after the alias above it would otherwise repeat None + 1)
+		GatheringFailed = BufferOverrun + 1,
+		DeviceOpen,
+		DeviceClose,
+		DeviceStart,
+		DeviceStop,
 	}
 }

@@ -347,7 +347,7 @@ public sealed class ConnectivityService : IDisposable
             }
         }
 
-        if (_pairingSettings.Mode == PairingMode.Open)
+        if (_pairingSettings.Mode == PairingMode.Auto)
         {
             // Open mode: accept the pairing request from any device without code verification.
             var numericId = _pairedDevices.AddPairedDevice(
@@ -465,7 +465,7 @@ public sealed class ConnectivityService : IDisposable
             return device;
         }
 
-        if (_pairingSettings.Mode == PairingMode.Open)
+        if (_pairingSettings.Mode == PairingMode.Auto)
         {
             // Open mode: auto-register the device without any code verification.
             var numericId = _pairedDevices.AddPairedDevice(deviceId, connection.DeviceName ?? deviceName, connection.DeviceModel ?? "Unknown");

@@ -255,7 +255,7 @@ public sealed class FrameDeliveryService : IDisposable
 
             // Keeps pulling until the decoder returns non-zero, because one packet can yield zero
             // or several frames.
-            while (decoder.ReceiveVideoFrame(ref decodedFrame) == 0)
+            while (decoder.ReceiveVideoFrame(out decodedFrame) == 0)
             {
                 if (decodedFrame.HasValue)
                 {
@@ -356,7 +356,7 @@ public sealed class FrameDeliveryService : IDisposable
         // connection arrives, IsAwaitingKeyframe handles the drops.
         _keyframeSources.Remove(decoder);
         _framesDroppedAwaitingKeyframe.AddOrUpdate(decoder, new StrongBox<int>(0));
-        Log.Video.Info(FormattableString.Invariant(
+        Log.Video.Info(string.Create(System.Globalization.CultureInfo.InvariantCulture,
             $"Preview frames for device {deviceId} now come over connection {sourceId}, not " +
             $"{keyframeSourceId}; waiting for a keyframe (seq={frame.Sequence} dropped)"));
         KeyframeNeeded?.Invoke(this, deviceId);

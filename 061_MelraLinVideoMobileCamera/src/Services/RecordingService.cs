@@ -125,7 +125,7 @@ public sealed class RecordingService
             // finished, and the summary log is skipped.
             await Task.WhenAll(tasks).ConfigureAwait(false);
 
-            Log.Video.Info(FormattableString.Invariant(
+            Log.Video.Info(string.Create(System.Globalization.CultureInfo.InvariantCulture,
 
                 $"Ring buffer params sent to {tasks.Count} device(s): " +
 
@@ -174,7 +174,7 @@ public sealed class RecordingService
         // If this send fails or is cancelled, readiness stays false.
         await conn.SendSetRingBufferParamsAsync(beforeTrigger, afterTrigger, ct).ConfigureAwait(false);
 
-        Log.Video.Info(FormattableString.Invariant(
+        Log.Video.Info(string.Create(System.Globalization.CultureInfo.InvariantCulture,
 
             $"Ring buffer params sent to {deviceId}: " +
 

@@ -51,7 +51,7 @@ namespace MelraLin.Video.MobileCamera.Transport
             }
             catch (Exception ex)
             {
-                MotionCatalyst.Logging.Log.Video.Warn(ex, "Failed to start Apple USB device monitoring");
+                global::MotionCatalyst.Logging.Log.Video.Warn(ex, "Failed to start Apple USB device monitoring");
             }
         }
 
@@ -84,7 +84,7 @@ namespace MelraLin.Video.MobileCamera.Transport
             }
             catch (Exception ex)
             {
-                MotionCatalyst.Logging.Log.Video.Warn(ex, "Failed to start Apple USB device monitoring");
+                global::MotionCatalyst.Logging.Log.Video.Warn(ex, "Failed to start Apple USB device monitoring");
             }
         }
 
@@ -104,7 +104,7 @@ namespace MelraLin.Video.MobileCamera.Transport
             }
             catch (Exception ex)
             {
-                MotionCatalyst.Logging.Log.Video.Warn(ex, "Error stopping Apple USB device monitoring");
+                global::MotionCatalyst.Logging.Log.Video.Warn(ex, "Error stopping Apple USB device monitoring");
             }
         }
 
@@ -116,7 +116,7 @@ namespace MelraLin.Video.MobileCamera.Transport
             }
             catch (Exception ex)
             {
-                MotionCatalyst.Logging.Log.Video.Warn(ex, "Failed to query for Apple USB devices");
+                global::MotionCatalyst.Logging.Log.Video.Warn(ex, "Failed to query for Apple USB devices");
                 // A failed query is reported as not connected.
                 return false;
             }
@@ -130,7 +130,7 @@ namespace MelraLin.Video.MobileCamera.Transport
             }
             catch (Exception ex)
             {
-                MotionCatalyst.Logging.Log.Video.Warn(ex, "Error handling Apple device arrival");
+                global::MotionCatalyst.Logging.Log.Video.Warn(ex, "Error handling Apple device arrival");
             }
         }
 
@@ -144,7 +144,7 @@ namespace MelraLin.Video.MobileCamera.Transport
             }
             catch (Exception ex)
             {
-                MotionCatalyst.Logging.Log.Video.Warn(ex, "Error handling Apple device removal");
+                global::MotionCatalyst.Logging.Log.Video.Warn(ex, "Error handling Apple device removal");
             }
         }
 
