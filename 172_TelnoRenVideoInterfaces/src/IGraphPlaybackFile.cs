@@ -12,7 +12,10 @@ namespace TelnoRen.Video.Interfaces
         Stopped,
         Paused,
         Playing,
-        Complete
+        Complete,
+
+        /// <summary>Alias of Playing, the name 166's VideoPlaybackService reports a running playback by.</summary>
+        Running = Playing
     }
 
     /// <summary>
@@ -30,7 +33,14 @@ namespace TelnoRen.Video.Interfaces
         FirstFrame,
 
         /// <summary>Alias of Status, the name the DirectShow playback graph (168) uses.</summary>
-        StatusChange = Status
+        StatusChange = Status,
+
+        // Names 166's VideoPlaybackService uses (aliases): the position (Time), a frame step (FullStep), the rate (RateChange)
+        // and the playback status (PlaybackState, value a PlaybackStatusType).
+        Time = Position,
+        FullStep = FrameStepped,
+        RateChange = Rate,
+        PlaybackState = Status
     }
 
     /// <summary>

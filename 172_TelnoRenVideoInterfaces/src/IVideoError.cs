@@ -27,7 +27,11 @@ namespace TelnoRen.Video.Interfaces
         AudioSourceRendering = CouldNotConnectToAudioSource,
         FilterMissing = CouldNotFindADirectshowFilter,
         InsufficientSystemResources = NotEnoughSystemResources,
-        HighDroppedFrameRate = DroppingFrames
+        HighDroppedFrameRate = DroppingFrames,
+
+        // The screen capture's names (117; aliases): no microphone could be connected, the screen capture source is missing.
+        MissingAudioInput = CouldNotConnectToAudioSource,
+        MissingVideoInput = CouldNotFindMediaLooksScreenCaptureFilter
     }
 
     public interface IVideoError

@@ -34,6 +34,9 @@ namespace DirectShowLib
 
         /// <summary>0 (S_OK) when the sample follows a break in the stream, 1 (S_FALSE) when not.</summary>
         int IsDiscontinuity();
+
+        /// <summary>Sets the stream times of the sample (100 ns units); returns an HRESULT.</summary>
+        int SetTime(DsLong pTimeStart, DsLong pTimeEnd);
     }
 
     public interface ISampleGrabberCB
@@ -59,6 +62,12 @@ namespace DirectShowLib
 
         /// <summary>Sets the callback and which of its methods to call (0 SampleCB, 1 BufferCB); null removes it.</summary>
         int SetCallback(ISampleGrabberCB pCallback, int WhichMethodToCallback);
+
+        /// <summary>
+        /// Copies the last buffered sample into pBuffer (at most pBufferSize bytes; with a zero pBuffer only the
+        /// size needed is returned in pBufferSize); returns an HRESULT.
+        /// </summary>
+        int GetCurrentBuffer(ref int pBufferSize, IntPtr pBuffer);
     }
 
     public class SampleGrabber : IBaseFilter, ISampleGrabber
@@ -125,6 +134,13 @@ namespace DirectShowLib
             _callback = pCallback;
             _callbackMethod = WhichMethodToCallback;
             return S_OK;
+        }
+
+        /// <summary>Samples are buffered only when asked for, and the grabber is never connected, so none is there to copy.</summary>
+        public int GetCurrentBuffer(ref int pBufferSize, IntPtr pBuffer)
+        {
+            if (!_bufferSamples) return E_INVALIDARG;
+            return VFW_E_NOT_CONNECTED;
         }
     }
 

@@ -34,5 +34,13 @@ namespace DirectShowLib
 
     public interface IVMRSurfaceAllocatorNotify9
     {
+        /// <summary>Gives the VMR the allocator-presenter identified by dwUserID; returns an HRESULT.</summary>
+        int AdviseSurfaceAllocator(IntPtr dwUserID, IVMRSurfaceAllocator9 lpIVRMSurfaceAllocator);
+    }
+
+    /// <summary>A custom allocator-presenter of the VMR-9 (renderless mode); it is told the VMR's notify interface.</summary>
+    public interface IVMRSurfaceAllocator9
+    {
+        int AdviseNotify(IVMRSurfaceAllocatorNotify9 lpIVMRSurfAllocNotify);
     }
 }

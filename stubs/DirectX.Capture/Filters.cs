@@ -9,6 +9,9 @@ namespace DirectX.Capture
     {
         /// <summary>The video input devices (DirectShow video capture sources).</summary>
         public FilterCollection VideoInputDevices { get; } = new FilterCollection();
+
+        /// <summary>The audio input devices (DirectShow audio capture sources).</summary>
+        public FilterCollection AudioInputDevices { get; } = new FilterCollection();
     }
 
     /// <summary>A list of devices.</summary>

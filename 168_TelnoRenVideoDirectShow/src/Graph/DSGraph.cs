@@ -494,12 +494,12 @@ namespace TelnoRen.Video.DirectShow.Graph
         }
 
         /// <summary>
-        /// Picks the renderer that draws into the kind of element given. Direct3D elements
-        /// (IVideoElementD3D) are drawn by DSVideoRendererD3DSurface, which is not in the build yet
-        /// (see the project file), so they get none here.
+        /// Picks the renderer that draws into the kind of element given.
         /// </summary>
         private IVideoRendererDS CreateVideoRenderer(IVideoElement element, ImageProcessingTransforms imageSettingsTransforms)
         {
+            if (element is IVideoElementD3D)
+                return new DSVideoRendererD3DSurface(ComOwner, (IVideoElementD3D)element, this);
             if (element is IVideoElementHwnd)
                 return new DSVideoRendererHwndVMR9(ComOwner, (IVideoElementHwnd)element, this);
             if (element is IVideoElementRawBitmapPtr)

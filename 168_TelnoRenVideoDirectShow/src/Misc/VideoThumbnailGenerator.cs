@@ -5,13 +5,13 @@ using System.Drawing;
 
 using DirectShowLib;
 using DirectShowLib.Utils;
-using DirectShowLib.DMO;
 using System.Diagnostics;
 using System.Drawing.Imaging;
 using System.Security.Permissions;
 using TelnoRen.Services.Logging;
 using TelnoRen.Video.DirectShow.Definitions;
 using TelnoRen.Utilities;
+using MelraLin.Utils;
 
 namespace TelnoRen.Video.DirectShow.Misc
 {

@@ -13,6 +13,7 @@ namespace TelnoRen.Video.DirectShow.VideoRenderers
     using TelnoRen.Video.DirectShow.VideoAllocators.EVRPresenter;
     using EnhancedVideoRenderer = WPFMediaKit.DirectShow.MediaPlayers.EnhancedVideoRenderer;
     using ICustomAllocator = TelnoRen.Video.DirectShow.VideoAllocators.ICustomAllocator;
+    using MediaType = DirectShowLib.MediaType;
     using MediaFoundation;
     using MediaFoundation.EVR;
 

@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using DirectShowLib;
+using MelraLin.Utils;
 using TelnoRen.Common;
 using TelnoRen.Services.Logging;
 using TelnoRen.Utilities.Extensions;
@@ -12,11 +13,16 @@ using TelnoRen.Utilities.Threads;
 using TelnoRen.Video.Common;
 using TelnoRen.Video.DirectShow.Definitions;
 using TelnoRen.Video.DirectShow.Definitions.TelnoRen;
+using TelnoRen.Video.DirectShow.Misc;
 using TelnoRen.Video.Interfaces;
 using ThreadSafeWrapper = TelnoRen.Utilities.Threads.ThreadSafeWrapper;
 
 namespace TelnoRen.Video.DirectShow.Graph.Capture
 {
+    // The bridge's own definitions, not the older ones of the same names in TelnoRen.Video.DirectShow.
+    using IBufferTrigger = global::TelnoRen.Video.DirectShow.Definitions.TelnoRen.IBufferTrigger;
+    using eFormatType = global::TelnoRen.Video.DirectShow.Definitions.TelnoRen.eFormatType;
+
     public partial class VideoCaptureGMFControl
     {
         public class DSGraphCaptureGMFInternal : IGraphCaptureToFile, IBufferingCapture, IDisposable, ICaptureWindow, IBufferTriggerProgressCallback
@@ -24,7 +30,7 @@ namespace TelnoRen.Video.DirectShow.Graph.Capture
             private const int GMFMessageConst = 7964375;
             private const bool PauseBufferingWhenDoingCapture = true;
             private readonly VideoCaptureGMFControl _owner;
-            private IVideoEndPoint _videoWindowCapture;
+            private IVideoEndpoint _videoWindowCapture;
             private bool _abortCapture;
             private bool _created;
             private bool _disposing;
@@ -40,7 +46,7 @@ namespace TelnoRen.Video.DirectShow.Graph.Capture
             private readonly object _releaseThreadLock = new object();
             private readonly object _syncRoot = new object();
             private readonly object _threadAlertLock = new object();
-            private readonly List<IVideoEndPoint> _videoWindowsBuffer = new List<IVideoEndPoint>();
+            private readonly List<IVideoEndpoint> _videoWindowsBuffer = new List<IVideoEndpoint>();
             private bool _bufferingPausedForCapture;
             private bool _cameraLost;
             private readonly ISCLogger _logger;
@@ -114,7 +120,7 @@ namespace TelnoRen.Video.DirectShow.Graph.Capture
                                     var total = end - start;
                                     if (total > TimeExtensions.s(3))
                                     {
-                                        _logger.Debug("VideoCaptureGMFControl: ReadyToCaptureChanged, Video buffer, size: {0}/{1}, start/end: {2} {3}, total: {4}",
+                                        _logger.DebugFormat("VideoCaptureGMFControl: ReadyToCaptureChanged, Video buffer, size: {0}/{1}, start/end: {2} {3}, total: {4}",
                                                      buffSize, freeSize, start, end, total);
                                         // Posted to the owner's thread so the handler doesn't run
                                         // while _syncRoot is held here.
@@ -460,7 +466,7 @@ namespace TelnoRen.Video.DirectShow.Graph.Capture
                     int buffSize = 0;
                     hr = bridge.GetBufferSize(ref freeSize, ref buffSize);
                     DsError.ThrowExceptionForHR(hr);
-                    _logger.Debug("VideoCaptureGMFControl.GetFramesAndDeliver: Buffer size: {1}/{0}", freeSize, buffSize);
+                    _logger.DebugFormat("VideoCaptureGMFControl.GetFramesAndDeliver: Buffer size: {1}/{0}", freeSize, buffSize);
                     long tS;
                     long tE;
                     hr = bridge.GetBufferTimes(out tS, out tE);
@@ -472,20 +478,20 @@ namespace TelnoRen.Video.DirectShow.Graph.Capture
                     var triggerStart = timeStart - bufferStart + SyncCorrection;
                     var triggerEnd = timeEnd - bufferStart + SyncCorrection;
                     var triggerDuration = timeEnd - timeStart;
-                    _logger.Debug("VideoCaptureGMFControl.GetFramesAndDeliver: Video trigger start/end: {0} {1}, total: {2}",
+                    _logger.DebugFormat("VideoCaptureGMFControl.GetFramesAndDeliver: Video trigger start/end: {0} {1}, total: {2}",
                                  triggerStart, triggerEnd, triggerDuration);
 
                     var bufferStartT = TimeSpan.FromTicks(tS) - SyncCorrection;
                     var bufferEndT = TimeSpan.FromTicks(tE) - SyncCorrection;
                     var bufferTotalT = bufferEndT - bufferStartT;
-                    _logger.Debug("VideoCaptureGMFControl.GetFramesAndDeliver: Video buffer  start/end: {0} {1}, total: {2}",
+                    _logger.DebugFormat("VideoCaptureGMFControl.GetFramesAndDeliver: Video buffer  start/end: {0} {1}, total: {2}",
                                  bufferStartT, bufferEndT, bufferTotalT);
 
                     // Handle cases where conditions aren't suitable for capture
                     if (bufferTotalT < TimeExtensions.s(5) && bufferTotalT > TimeSpan.Zero)
                     {
                         // Try to wait while the buffer fills
-                        _logger.Debug("VideoCaptureGMFControl.GetFramesAndDeliver: Sleeping for {0} to let buffer fill to 5s duration", bufferEndT - bufferStartT);
+                        _logger.DebugFormat("VideoCaptureGMFControl.GetFramesAndDeliver: Sleeping for {0} to let buffer fill to 5s duration", bufferEndT - bufferStartT);
                         Thread.Sleep(bufferEndT - bufferStartT);
                     }
                     else
@@ -502,7 +508,7 @@ namespace TelnoRen.Video.DirectShow.Graph.Capture
                         // span.
                         if (bufferEndT < triggerEnd)
                         {
-                            _logger.Debug("VideoCaptureGMFControl.GetFramesAndDeliver: Sleeping for {0} to let end of buffer fill",
+                            _logger.DebugFormat("VideoCaptureGMFControl.GetFramesAndDeliver: Sleeping for {0} to let end of buffer fill",
                                          triggerEnd - bufferEndT);
                             Thread.Sleep(triggerEnd - bufferEndT);
                         }
@@ -515,7 +521,7 @@ namespace TelnoRen.Video.DirectShow.Graph.Capture
                     _owner.EncodingStarting(_owner);
                     if (_owner.Prioritized)
                     {
-                        Log.Info("VideoCaptureGMFControl.GetFramesAndDeliver: Increasing Thread Priority for " +
+                        _logger.Info("VideoCaptureGMFControl.GetFramesAndDeliver: Increasing Thread Priority for " +
                                         _owner.VideoSource.Name);
                         Thread.CurrentThread.Priority = ThreadPriority.AboveNormal;
                     }
@@ -543,12 +549,12 @@ namespace TelnoRen.Video.DirectShow.Graph.Capture
 
                     if (_abortCapture)
                     {
-                        _logger.Debug("VideoCaptureGMFControl.GetFramesAndDeliver: Aborted capture after {0}/{1} frames delivered",
+                        _logger.DebugFormat("VideoCaptureGMFControl.GetFramesAndDeliver: Aborted capture after {0}/{1} frames delivered",
                                      delivered, numFrames);
                     }
                     else
                     {
-                        _logger.Debug("VideoCaptureGMFControl.GetFramesAndDeliver: Delivered all {0} frames", numFrames);
+                        _logger.DebugFormat("VideoCaptureGMFControl.GetFramesAndDeliver: Delivered all {0} frames", numFrames);
                     }
                     _canAbortCapture = false;
                 }
@@ -586,7 +592,7 @@ namespace TelnoRen.Video.DirectShow.Graph.Capture
                 
                 var hr = gmfSinkFilter.GetBufferFrames(triggerStart.Ticks, triggerEnd.Ticks, frames, ref numFrames);
                 DsError.ThrowExceptionForHR(hr);
-                _logger.Debug("VideoCaptureGMFControl.GetFramesAndDeliver: Got {0} frames from ring buffer", numFrames);
+                _logger.DebugFormat("VideoCaptureGMFControl.GetFramesAndDeliver: Got {0} frames from ring buffer", numFrames);
 
                 // We shift all frames back to zero start
                 long bufferOffset = 0;
@@ -613,7 +619,7 @@ namespace TelnoRen.Video.DirectShow.Graph.Capture
                             long frameEnd;
                             hr = frame.GetTime(out frameStart, out frameEnd);
                             DsError.ThrowExceptionForHR(hr);
-                            _logger.Debug("VideoCaptureGMFControl.GetFramesAndDeliver: Got frame times: {0}/{1}", frameStart, frameEnd);
+                            _logger.DebugFormat("VideoCaptureGMFControl.GetFramesAndDeliver: Got frame times: {0}/{1}", frameStart, frameEnd);
 
                             hr = frame.SetTime(frameStart - bufferOffset, frameEnd - bufferOffset);
                             DsError.ThrowExceptionForHR(hr);
@@ -780,7 +786,7 @@ namespace TelnoRen.Video.DirectShow.Graph.Capture
                         // division is in double, so an LParam of zero gives Infinity or NaN rather
                         // than an exception.
                         var progress = ((double)((IntPtr)m.WParam).ToInt32() / m.LParam.ToInt32());
-                        _logger.Info("VideoCaptureGMFControl: Release progress: {0}", progress);
+                        _logger.InfoFormat("VideoCaptureGMFControl: Release progress: {0}", progress);
                         _owner.EncodingProgress(_owner, progress);
                         break;
                     case MSG_ENDOFSEGMENT:
@@ -790,7 +796,7 @@ namespace TelnoRen.Video.DirectShow.Graph.Capture
             }
 
             [ThreadSafeWrapper.Synchronization(ThreadSafeWrapper.SynchronizationType.Dispatcher)]
-            public void SetVideoElementBuffering(IVideoEndPoint videoElement)
+            public void SetVideoElementBuffering(IVideoEndpoint videoElement)
             {
                 // Duplicates are ignored. When a source graph exists, every window in the list is
                 // passed to AddVideoWindow again, not just the new one.
@@ -808,7 +814,7 @@ namespace TelnoRen.Video.DirectShow.Graph.Capture
             }
 
             [ThreadSafeWrapper.Synchronization(ThreadSafeWrapper.SynchronizationType.Dispatcher)]
-            public void SetVideoElementEncoding(IVideoEndPoint videoElement)
+            public void SetVideoElementEncoding(IVideoEndpoint videoElement)
             {
                 // Kept for encoders built later, and also added to the current encoder if there is
                 // one.

@@ -47,7 +47,7 @@ namespace TelnoRen.Video.DirectShow.Graph.Capture
 
         public VideoCaptureGMFControl(IVideoSource videoSourceFilter, LoggingService loggingService, IPrecisionClock clock)
         {
-            _loggingService = loggingService ?? new LoggingService();
+            _loggingService = loggingService ?? LoggingService.Default;
             _logger = _loggingService.CreateLogger("GMF");
             VideoSource = videoSourceFilter;
             // Any other clock leaves _clock null, and it is passed to the graphs as is.
@@ -61,7 +61,7 @@ namespace TelnoRen.Video.DirectShow.Graph.Capture
             }
 
             // Api requires us to call all filter graph functions on the same thread
-            _wrapper = new DSGraphCaptureGMFInternal(_logger, this, VideoSource.Options.VideoDelay);
+            _wrapper = new DSGraphCaptureGMFInternal(_logger, this, VideoSource.SettingsCommon.VideoDelay);
             Invoke(new Action(_wrapper.Create));
         }
 
