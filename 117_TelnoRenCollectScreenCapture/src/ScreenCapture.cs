@@ -1,7 +1,9 @@
 using System;
 using System.Windows;
 using System.Windows.Interop;
-using TelnoRen.Model.ProgramSettings;
+using MelraLin.Utils;
+using TelnoRen.Model.ProgramSettings.Program;
+using TelnoRen.Present.Dialogs;
 using TelnoRen.Present.MyDialogs;
 using TelnoRen.Services.Logging;
 using TelnoRen.Utilities;
@@ -52,6 +54,11 @@ namespace TelnoRen.Collect.ScreenCapture
 				_audioInput = value;
 			}
 		}
+
+		/// <summary>
+		/// The general settings the capture reads its frame rate from; defaults until the program hands in the loaded ones.
+		/// </summary>
+		public GeneralSettings GeneralSettings { get; set; } = new GeneralSettings();
 
 		public bool IsCapturing { get; private set; }
 
@@ -162,7 +169,7 @@ namespace TelnoRen.Collect.ScreenCapture
 					_videoScreenCapture.Wrapped.OutputFilename = path;
 					// Clamped so a zero or negative setting still records at least one frame per
 					// second.
-					_videoScreenCapture.Wrapped.FramesPerSecond = Math.Max(1, SettingsModel.Instance.General.ScreenCaptureFPS);
+					_videoScreenCapture.Wrapped.FramesPerSecond = Math.Max(1, GeneralSettings.ScreenCaptureFPS);
 					_videoScreenCapture.Wrapped.PanAndZoom = false;
 					_videoScreenCapture.Wrapped.SourceWindowHandle = mainWindowHandle;
 					_videoScreenCapture.Wrapped.StartCapture();

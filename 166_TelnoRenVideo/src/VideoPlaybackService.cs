@@ -6,15 +6,14 @@ using System.Linq;
 using TelnoRen.Utilities;
 using TelnoRen.Video.Interfaces;
 using TelnoRen.Utilities.Extensions;
-using TelnoRen.Utilities.Interfaces;
 using TelnoRen.Utilities.Threads;
 using TelnoRen.Utilities.Time;
 using TelnoRen.Video.Common;
-using TelnoRen.Video.DirectShow.Graph.Analysis;
-using TelnoRen.Video.DirectShow.Graph.Capture;
 using TelnoRen.Video.DirectShow.Graph.Playback;
 using TelnoRen.Video.DirectShow.Graph.Thumbnail;
 using TelnoRen.Utilities.Threads.CustomDispatcher;
+using MelraLin.Utils;
+using MelraLin.Utils.Types.Extensions;
 
 namespace TelnoRen.Video
 {

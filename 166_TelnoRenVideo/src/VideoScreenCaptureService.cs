@@ -9,6 +9,7 @@ using TelnoRen.Video.Common;
 using TelnoRen.Video.DirectShow.Graph;
 using TelnoRen.Video.DirectShow.Graph.ScreenCapture;
 using TelnoRen.Video.Interfaces;
+using MelraLin.Utils.Types.Extensions;
 
 namespace TelnoRen.Video
 {

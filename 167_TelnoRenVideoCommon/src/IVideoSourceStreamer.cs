@@ -8,7 +8,7 @@ namespace TelnoRen.Video.Common
 	/// Start opens the camera if it is not open yet, and Close stops it first. Failures are
 	/// reported through the streamer's IVideoErrorOwner rather than thrown.
 	/// </summary>
-	public interface IVideoSourceStreamer
+	public interface IVideoSourceStreamer : IDisposable
 	{
 		/// <summary>
 		/// Highest frame rate the camera can give with its current settings.

@@ -41,5 +41,18 @@ namespace TelnoRen.Utilities.LinqStatistics
             var mean = values.Average();
             return values.Sum(v => (v - mean) * (v - mean)) / values.Count;
         }
+
+        /// <summary>
+        /// Largest value minus smallest; throws InvalidOperationException for an empty sequence.
+        /// </summary>
+        public static double Range(this IEnumerable<double> source)
+        {
+            var values = source.ToList();
+            if (values.Count == 0)
+            {
+                throw new InvalidOperationException("Range of an empty sequence");
+            }
+            return values.Max() - values.Min();
+        }
     }
 }

@@ -69,4 +69,21 @@ public static class VectorHelper
 	{
 		return -GetNormalLeft(v);
 	}
+
+	/// <summary>
+	/// Distance of the point p from the infinite line through a and b; never negative. When a
+	/// and b coincide, the distance from p to a.
+	/// </summary>
+	public static double GetDistanceOfPointToLine(Vector2 p, Vector2 a, Vector2 b)
+	{
+		var line = b - a;
+		var length = line.Length();
+		if (length < 1E-12)
+		{
+			return (p - a).Length();
+		}
+
+		var toPoint = p - a;
+		return System.Math.Abs(line.X * toPoint.Y - line.Y * toPoint.X) / length;
+	}
 }

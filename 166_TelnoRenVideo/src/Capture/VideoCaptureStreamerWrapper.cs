@@ -9,6 +9,8 @@ using TelnoRen.Video.DirectShow.Graph.CaptureX;
 using TelnoRen.Video.Interfaces;
 using TelnoRen.Video.Prosilica.GigE;
 using TelnoRen.Video.Ximea;
+using MelraLin.Utils;
+using IVideoErrorOwner = TelnoRen.Video.Common.IVideoErrorOwner;
 using TelnoRen.Video.IDS;
 using TelnoRen.Video.PointGrey;
 
@@ -43,7 +45,7 @@ namespace TelnoRen.Video.Capture {
                 case VideoSourceType.PointGrey:
                     _videoFrameCaptureSource = new PointGreyStreamer(_logger, _owner, (VideoSourcePointGrey)VideoSource, _clock, _videoFrameCollectorRawPtr);
                     break;
-                case VideoSourceType.UEye:
+                case VideoSourceType.IDSUEye:
                     _videoFrameCaptureSource = new UEyeVideoStreamer(_logger, _owner, (VideoSourceUEye)VideoSource, _clock, _videoFrameCollectorRawPtr);
                     break;
                 case VideoSourceType.Ximea:

@@ -1,11 +1,12 @@
 namespace TelnoRen.Video.IDS
 {
   using System;
-  using TelnoRen.Model.ProgramSettings;
+  using TelnoRen.Model.ProgramSettings.Program;
   using TelnoRen.Services.Logging;
   using TelnoRen.Utilities;
   using TelnoRen.Video.Common;
   using TelnoRen.Video.IDS.Interop;
+  using VideoException = MelraLin.Video.Common.VideoException;
 
   /// <summary>
   /// Loads the uEye driver once per process and reports whether it can be used; the state is shared
@@ -24,13 +25,18 @@ namespace TelnoRen.Video.IDS
 
     public static string Error { get; set; }
 
+    /// <summary>
+    /// The general settings whose UseIDSUeyeCameras switch gates loading; defaults until the program hands in the loaded ones.
+    /// </summary>
+    public static GeneralSettings GeneralSettings { get; set; } = new GeneralSettings();
+
     #endregion Public properties
 
     #region Public methods
 
     public static bool Initialize()
     {
-      if (SettingsModel.Instance.General.UseIDSUeyeCameras)
+      if (GeneralSettings.UseIDSUeyeCameras)
       {
         // A failed native load is never retried, but a driver that is too old is checked again on
         // each call.

@@ -6,7 +6,8 @@ using System.ComponentModel;
 using TelnoRen.Services.Logging;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Threads.CustomDispatcher;
-using TelnoRen.Video.IDS.Interop.uEye;
+using TelnoRen.Video.IDS.Interop;
+using static TelnoRen.Video.IDS.Interop.uEye;
 using TelnoRen.Video.Interfaces;
 
 namespace TelnoRen.Video.IDS
@@ -29,6 +30,9 @@ namespace TelnoRen.Video.IDS
 
         private UEYE_CAMERA_INFO[] _cameraList;
 
+        /// <summary>The window hands messages over as Message; this passes them on to HandleEvent.</summary>
+        private readonly Action<System.Windows.Forms.Message> _windowMessageCallback;
+
         /// <summary>
         /// Occurs when any camera is connected.
         /// </summary>
@@ -43,6 +47,7 @@ namespace TelnoRen.Video.IDS
         {
             _comOwner = comOwner;
             _windowMessageHandler = windowMessageHandler;
+            _windowMessageCallback = m => HandleEvent(m.HWnd, m.Msg, m.WParam, m.LParam, 0, 0, 0);
 
             InternalCameras = new ObservableCollection<VideoSource>();
             Cameras = new ReadOnlyObservableCollection<VideoSource>(InternalCameras);
@@ -66,7 +71,7 @@ namespace TelnoRen.Video.IDS
         {
             uEye.is_EnableMessage(0, DeviceRemovedMessage, _windowMessageHandler.WindowHandle);
             uEye.is_EnableMessage(0, NewDeviceMessage, _windowMessageHandler.WindowHandle);
-            _windowMessageHandler.AddWindowMessageFilterCallback(DeviceStatusChangedMessage, HandleEvent);
+            _windowMessageHandler.AddWindowMessageFilterCallback(DeviceStatusChangedMessage, _windowMessageCallback);
       
             // set initial list
             IEnumerable<VideoSource> cameras = FindCameras();
@@ -85,7 +90,7 @@ namespace TelnoRen.Video.IDS
             // Passing IntPtr.Zero as the window handle stops delivery of that device message.
             uEye.is_EnableMessage(0, NewDeviceMessage, IntPtr.Zero);
             uEye.is_EnableMessage(0, DeviceRemovedMessage, IntPtr.Zero);
-            _windowMessageHandler.RemoveWindowMessageFilterCallback(DeviceStatusChangedMessage, HandleEvent);
+            _windowMessageHandler.RemoveWindowMessageFilterCallback(DeviceStatusChangedMessage, _windowMessageCallback);
 
             lock (InternalCameras)
             {

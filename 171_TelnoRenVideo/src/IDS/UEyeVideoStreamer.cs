@@ -16,6 +16,10 @@ using TelnoRen.Utilities.Threads;
 using TelnoRen.Utilities.Time;
 using TelnoRen.Utilities.Interop.Win32;
 using TelnoRen.Utilities.Threads.CustomDispatcher;
+using MelraLin.Utils;
+using MelraLin.Utils.Types.Extensions;
+using IVideoErrorOwner = TelnoRen.Video.Common.IVideoErrorOwner;
+using ThreadSafeWrapper = TelnoRen.Utilities.Threads.ThreadSafeWrapper;
 
 namespace TelnoRen.Video.IDS
 {
@@ -99,16 +103,20 @@ namespace TelnoRen.Video.IDS
         #endregion
 
 
+        /// <summary>The owner's window hands messages over as Message; this passes them on to HandleEvent.</summary>
+        private readonly Action<System.Windows.Forms.Message> _windowMessageCallback;
+
         #region Constructors
 
         public UEyeVideoStreamer(ISCLogger logger, IVideoErrorOwner owner, VideoSourceUEye videosource, IPrecisionClock systemClock, IVideoFrameCollectorLockable videoFrameCollector)
         {
             _logger = logger;
             _owner = owner;
+            _windowMessageCallback = m => HandleEvent(m.HWnd, m.Msg, m.WParam, m.LParam, 0, 0, 0);
             _videosource = videosource;            
             _videoFrameCollector = videoFrameCollector;
-            // The collector has to be in Collect mode before any buffer is preallocated from it.
-            _videoFrameCollector.Mode = VideoFrameCollectorModeEnum.Collect;
+            // The collector has to be in its copying mode before any buffer is preallocated from it.
+            _videoFrameCollector.Mode = VideoFrameCollectorModeEnum.CopyBufferDeepCopyToRingBuffer;
             // A clock created here is owned by this instance and disposed in Destroy. A clock
             // passed in is left to the caller.
             if (systemClock == null)
@@ -404,7 +412,7 @@ namespace TelnoRen.Video.IDS
                 }
                 catch (Exception ex)
                 {
-                    _logger.Error("UEyeVideoStreamer.get_FramesPerSecond failed: ", ex);
+                    _logger.Error(ex, "UEyeVideoStreamer.get_FramesPerSecond failed: ");
                 }
                 
                 return 0.0;
@@ -413,7 +421,7 @@ namespace TelnoRen.Video.IDS
 
         public UEyeCamera Camera { get; private set; }
         public TimeSpan MediaSamplesTimeOffset => TimeSpan.Zero;
-        public TimeBaseEnum MediaSamplesTimeType => TimeBaseEnum.SystemTimeSpan;
+        public TimeBaseEnum MediaSamplesTimeType => TimeBaseEnum.SystemClock;
 
         /// <summary>
         /// The open state is queried from the camera itself and is not cached.
@@ -458,7 +466,7 @@ namespace TelnoRen.Video.IDS
                 }
                 catch (Exception ex)
                 {
-                    _logger.Error("UEyeVideoStreamer.Open(): ", ex);
+                    _logger.Error(ex, "UEyeVideoStreamer.Open(): ");
 
                     Stop();
 
@@ -497,7 +505,7 @@ namespace TelnoRen.Video.IDS
                 }
                 catch (Exception ex)
                 {
-                    _logger.Error("UEyeVideoStreamer.Start()", ex);
+                    _logger.Error(ex, "UEyeVideoStreamer.Start()");
 
                     Stop();
 
@@ -527,7 +535,7 @@ namespace TelnoRen.Video.IDS
                     
                     _stoppingAquisition = false;
 
-                    _owner.AddWindowMessageFilterCallback(UEyeWindowMessage, HandleEvent);
+                    _owner.AddWindowMessageFilterCallback((int)UEyeWindowMessage, _windowMessageCallback);
 
                     foreach (var ueveEvent in _eventList )
                         uEye.is_EnableMessage(Camera.Handle, (int)ueveEvent, _owner.WindowHandle);
@@ -557,7 +565,7 @@ namespace TelnoRen.Video.IDS
                 }
                 catch (Exception ex)
                 {
-                    _logger.Error("UEyeVideoStreamer.StartAquisition(): ", ex);
+                    _logger.Error(ex, "UEyeVideoStreamer.StartAquisition(): ");
                   
                     throw;
                 }             
@@ -589,7 +597,7 @@ namespace TelnoRen.Video.IDS
                     }
                     catch (Exception ex)
                     {
-                        _logger.Error("UEyeVideoStreamer.StopAquisition():", ex);
+                        _logger.Error(ex, "UEyeVideoStreamer.StopAquisition():");
                     }
 
                     try
@@ -600,7 +608,7 @@ namespace TelnoRen.Video.IDS
 
                     } catch (Exception ex)
                     {
-                        _logger.Error("UEyeVideoStreamer.StopAquisition()", ex);                       
+                        _logger.Error(ex, "UEyeVideoStreamer.StopAquisition()");                       
                     }
 
                     try
@@ -617,7 +625,7 @@ namespace TelnoRen.Video.IDS
                                
                             } catch (Exception ex)
                             {
-                               _logger.Error("UEyeVideoStreamer.StopAquisition(): ",ex);
+                               _logger.Error(ex, "UEyeVideoStreamer.StopAquisition(): ");
                             }
                           
 
@@ -627,7 +635,7 @@ namespace TelnoRen.Video.IDS
                     }
                     catch (Exception ex)
                     {
-                        _logger.Error("UEyeVideoStreamer.StopAquisition(): ", ex);
+                        _logger.Error(ex, "UEyeVideoStreamer.StopAquisition(): ");
                     }
 
                     try
@@ -637,7 +645,7 @@ namespace TelnoRen.Video.IDS
                     }
                     catch (Exception ex)
                     {
-                        Log.Video.Error("UEyeVideoStreamer.StopAquisition(): ", ex);
+                        Log.Video.Error(ex, "UEyeVideoStreamer.StopAquisition(): ");
                     }
 
                     try
@@ -647,7 +655,7 @@ namespace TelnoRen.Video.IDS
                     }
                     catch (Exception ex)
                     {
-                        Log.Video.Error("UEyeVideoStreamer.StopAquisition(): ", ex);
+                        Log.Video.Error(ex, "UEyeVideoStreamer.StopAquisition(): ");
                     }
 
                     
@@ -662,14 +670,14 @@ namespace TelnoRen.Video.IDS
                             }
                             catch (Exception ex)
                             {
-                                _logger.Error("UEyeVideoStreamer.StopAquisition(): ", ex);
+                                _logger.Error(ex, "UEyeVideoStreamer.StopAquisition(): ");
                             }
                         }
                       
-                        _owner.RemoveWindowMessageFilterCallback(UEyeWindowMessage, HandleEvent);
+                        _owner.RemoveWindowMessageFilterCallback((int)UEyeWindowMessage, _windowMessageCallback);
                     } catch (Exception ex)
                     {
-                        _logger.Error("UEyeVideoStreamer.StopAquisition(): ", ex);
+                        _logger.Error(ex, "UEyeVideoStreamer.StopAquisition(): ");
                     }
      
                     // Reached even when steps above fail, so Start can run again.
@@ -677,7 +685,7 @@ namespace TelnoRen.Video.IDS
                 }
                 catch (Exception ex)
                 {
-                    _logger.Error("UEyeVideoStreamer.StopAquisition: Failed: ", ex);
+                    _logger.Error(ex, "UEyeVideoStreamer.StopAquisition: Failed: ");
                     throw;
                 }
             }
@@ -714,7 +722,7 @@ namespace TelnoRen.Video.IDS
                     }
                     catch (Exception ex)
                     {
-                        _logger.Error("UEyeVideoStreamer.Stop(): ", ex);
+                        _logger.Error(ex, "UEyeVideoStreamer.Stop(): ");
                         _owner.FireError(new VideoError(ex));
                     }
 
@@ -744,7 +752,7 @@ namespace TelnoRen.Video.IDS
                     }
                     catch (Exception ex)
                     {
-                        _logger.Error("UEyeVideoStreamer.Stop(): ", ex);
+                        _logger.Error(ex, "UEyeVideoStreamer.Stop(): ");
                         _owner.FireError(new VideoError(ex));
                     }
                 }
@@ -786,7 +794,7 @@ namespace TelnoRen.Video.IDS
             }
             catch (Exception ex)
             {
-                _logger.Error("UEyeVideoStreamer.EnqueueBuffer(): ", ex);
+                _logger.Error(ex, "UEyeVideoStreamer.EnqueueBuffer(): ");
                 _owner.BeginInvoke(new Action(Stop), null);
             }
         }
@@ -807,7 +815,7 @@ namespace TelnoRen.Video.IDS
             }
             catch (Exception ex)
             {
-                _logger.Error("UEyeVideoStreamer.DequeueBuffer(): ", ex);
+                _logger.Error(ex, "UEyeVideoStreamer.DequeueBuffer(): ");
                 _owner.BeginInvoke(new Action(Stop), null);
             }
         }
@@ -838,7 +846,7 @@ namespace TelnoRen.Video.IDS
 
             if (!success)
             {
-                throw new VideoExceptionUEye(VideoErrorEnum.CameraNoLongerAvailable, null);
+                throw new VideoExceptionUEye(MelraLin.Video.Core.VideoErrorEnum.DeviceLost, null);
             }
         }
 

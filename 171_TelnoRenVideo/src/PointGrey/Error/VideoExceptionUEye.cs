@@ -3,6 +3,9 @@ using System.Text;
 using TelnoRen.Video.Common;
 using TelnoRen.Video.Interfaces;
 using TelnoRen.Utilities.Extensions;
+using MelraLin.Utils.Extensions;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
+using VideoException = MelraLin.Video.Common.VideoException;
 
 namespace TelnoRen.Video.PointGrey.Error
 {
