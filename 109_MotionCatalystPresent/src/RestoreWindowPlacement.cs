@@ -19,6 +19,8 @@ using User32 = Vanara.PInvoke.User32;
 using MelraLin.Win32;
 using MelraLin.Win32.InteropHelpers;
 using IEventPattern = System.Reactive.EventPattern<object>;
+using Monitor = MelraLin.Win32.InteropHelpers.Monitor;
+using Window = System.Windows.Window;
 
 namespace MotionCatalyst.Present
 {

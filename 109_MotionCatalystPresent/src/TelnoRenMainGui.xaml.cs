@@ -19,7 +19,6 @@ using MelraLin.WpfFramework.Controls;
 using MelraLin.WpfFramework.Dialogs;
 using MelraLin.WpfFramework.Helpers;
 using MelraLin.WpfFramework.Managers;
-using MelraLin.WpfFramework.Utilities;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Present.Dialogs;
 using MotionCatalyst.Present.Dialogs.Analysis;
@@ -60,6 +59,8 @@ using MessageBoxButton = TelnoRen.Model.Interfaces.Messages.MessageBoxButton;
 using MessageBoxResult = TelnoRen.Model.Interfaces.Messages.MessageBoxResult;
 using WINDOWPLACEMENT = Vanara.PInvoke.User32.WINDOWPLACEMENT;
 using WindowState = System.Windows.WindowState;
+using IVideoDeviceConfigDialogVM = TelnoRen.ViewModel.Interfaces.Settings.Camera.IVideoDeviceConfigDialogVM;
+using Color = System.Windows.Media.Color;
 
 namespace MotionCatalyst.Present;
 

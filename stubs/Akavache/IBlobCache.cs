@@ -7,5 +7,10 @@ namespace Akavache
     /// </summary>
     public interface IBlobCache
     {
+        /// <summary>The object stored under <paramref name="key"/>; fails with KeyNotFoundException when there is none.</summary>
+        System.IObservable<T> GetObject<T>(string key);
+
+        /// <summary>Stores <paramref name="value"/> under <paramref name="key"/>, replacing what was there.</summary>
+        System.IObservable<System.Reactive.Unit> InsertObject<T>(string key, T value);
     }
 }

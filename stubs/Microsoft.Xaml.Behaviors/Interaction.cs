@@ -1,4 +1,5 @@
-// Stand-in for Microsoft.Xaml.Behaviors.Wpf: Interaction.GetBehaviors hands out the element's behavior collection, made on first use.
+// Stand-in for Microsoft.Xaml.Behaviors.Wpf: Interaction.GetBehaviors and GetTriggers hand out the element's behavior and
+// trigger collections, made on first use.
 using System.Windows;
 
 namespace Microsoft.Xaml.Behaviors
@@ -17,6 +18,24 @@ namespace Microsoft.Xaml.Behaviors
                 obj.SetValue(BehaviorsProperty, behaviors);
             }
             return behaviors;
+        }
+
+        private static readonly DependencyProperty TriggersProperty = DependencyProperty.RegisterAttached(
+            "ShadowTriggers", typeof(TriggerCollection), typeof(Interaction), new PropertyMetadata(null));
+
+        /// <summary>
+        /// The triggers of <paramref name="obj"/>. The collection is a value of the element, so bindings on the triggers
+        /// and their actions see the element's DataContext and names.
+        /// </summary>
+        public static TriggerCollection GetTriggers(DependencyObject obj)
+        {
+            var triggers = (TriggerCollection)obj.GetValue(TriggersProperty);
+            if (triggers == null)
+            {
+                triggers = new TriggerCollection(obj);
+                obj.SetValue(TriggersProperty, triggers);
+            }
+            return triggers;
         }
     }
 }

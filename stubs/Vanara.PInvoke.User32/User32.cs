@@ -50,6 +50,35 @@ namespace Vanara.PInvoke
             public uint dwFlags;
         }
 
+        /// <summary>Flags of a WINDOWPLACEMENT.</summary>
+        [Flags]
+        public enum WindowPlacementFlags : uint
+        {
+            WPF_SETMINPOSITION = 0x0001,
+            WPF_RESTORETOMAXIMIZED = 0x0002,
+            WPF_ASYNCWINDOWPLACEMENT = 0x0004,
+        }
+
+        /// <summary>Show state and the minimized, maximized and restored positions of a window.</summary>
+        [StructLayout(LayoutKind.Sequential)]
+        public struct WINDOWPLACEMENT
+        {
+            public uint length;
+            public WindowPlacementFlags flags;
+            public ShowWindowCommand showCmd;
+            public POINT ptMinPosition;
+            public POINT ptMaxPosition;
+            public RECT rcNormalPosition;
+        }
+
+        [DllImport(Lib, SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool GetWindowPlacement(HWND hWnd, ref WINDOWPLACEMENT lpwndpl);
+
+        [DllImport(Lib, SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool SetWindowPlacement(HWND hWnd, in WINDOWPLACEMENT lpwndpl);
+
         [DllImport(Lib)]
         public static extern HWND GetActiveWindow();
 

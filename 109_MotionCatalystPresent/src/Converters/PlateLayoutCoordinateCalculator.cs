@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.Utils.Extensions;
-using TelnoRen.Model.Units.Extensions;
 using TelnoRen.Utilities.Geometry;
 using TelnoRen.ViewModel.Interfaces;
 using Math = System.Math;

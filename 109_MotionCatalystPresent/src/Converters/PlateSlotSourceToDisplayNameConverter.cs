@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Windows.Data;
-using TelnoRen.Model.Interfaces.Platform.Loc;
 using TelnoRen.Model.Interfaces.Station;
 
 namespace MotionCatalyst.Present.Converters;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Data;
 using MotionCatalyst.SciChart.DataSeries;
-using SciChart.Charting.Model.ChartData;
 
 namespace MotionCatalyst.Present.Converters;
 

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using MotionCatalyst.Present.Controls.VideoDisplayControls;
 using TelnoRen.Utilities.Processes;
 using TelnoRen.ViewModel.Interfaces;
 using MelraLin.WpfFramework.Controls;

@@ -1,5 +1,5 @@
-using MelraLin.WPF.Controls;
-using MelraLin.WPF.Managers;
+using MelraLin.WpfFramework.Controls;
+using MelraLin.WpfFramework.Managers;
 using TelnoRen.ViewModel.Interfaces;
 using System.Diagnostics.CodeAnalysis;
 using System.CodeDom.Compiler;

@@ -6,6 +6,7 @@ using TelnoRen.Model.Interfaces.Messages.Users;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Users;
 using GalaSoft.MvvmLight.Messaging;
+using IStudentOrGroupVM = TelnoRen.ViewModel.Interfaces.Users.IStudentOrGroupVM;
 
 namespace MotionCatalyst.Present.Dialogs
 {

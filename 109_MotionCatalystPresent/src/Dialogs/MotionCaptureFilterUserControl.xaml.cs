@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using MelraLin.MotionCatalyst.DomainModel.Enums;
 using TelnoRen.ViewModel.Interfaces;
 
 namespace MotionCatalyst.Present.Dialogs;

@@ -8,6 +8,9 @@ using MotionCatalyst.Logging;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
+using IVideoDeviceConfigDialogVM = TelnoRen.ViewModel.Interfaces.Settings.Camera.IVideoDeviceConfigDialogVM;
+using IVideoDeviceConfigVM = TelnoRen.ViewModel.Interfaces.Settings.Camera.IVideoDeviceConfigVM;
+using IVideoDeviceVM = TelnoRen.ViewModel.Interfaces.Settings.Camera.IVideoDeviceVM;
 
 namespace MotionCatalyst.Present.Dialogs;
 

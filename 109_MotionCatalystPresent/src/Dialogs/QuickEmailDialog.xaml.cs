@@ -2,7 +2,6 @@ using MelraLin.WpfFramework.Controls;
 using MelraLin.WpfFramework.Localization;
 using MelraLin.WpfFramework.Managers;
 using TelnoRen.ViewModel.Interfaces;
-using TelnoRen.ViewModel.Interfaces.Report;
 
 namespace MotionCatalyst.Present.Dialogs;
 public sealed partial class QuickEmailDialog : CustomWindow, IBindWindow<IQuickEmailVM>

@@ -2,7 +2,6 @@ using System;
 using MelraLin.WpfFramework.Controls;
 using MelraLin.WpfFramework.Managers;
 using TelnoRen.Model;
-using TelnoRen.Model.Model;
 using TelnoRen.ViewModel.Interfaces;
 using MotionCatalyst.Logging;
 

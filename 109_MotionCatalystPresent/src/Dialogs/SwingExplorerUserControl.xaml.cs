@@ -7,14 +7,13 @@ using System.Windows.Threading;
 using MelraLin.WpfFramework.Behaviors;
 using MelraLin.WpfFramework.Managers;
 using Microsoft.Win32;
-using TelnoRen.Model.Model;
-using TelnoRen.Model.Opus;
 using TelnoRen.ViewModel.Interfaces;
 using Ookii.Dialogs.Wpf;
 using MotionCatalyst.Logging;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Users;
 using MelraLin.Utils.Profiling;
+using IStudentOrGroupVM = TelnoRen.ViewModel.Interfaces.Users.IStudentOrGroupVM;
 
 namespace MotionCatalyst.Present.Dialogs;
 

@@ -6,9 +6,7 @@ using MelraLin.WpfFramework.Controls;
 using MelraLin.WpfFramework.Dialogs;
 using MelraLin.WpfFramework.Managers;
 using TelnoRen.Model.Interfaces.Messages;
-using TelnoRen.Model.Interfaces.Online;
 using TelnoRen.ViewModel.Interfaces;
-using MotionCatalyst.Settings.Application.Preferences.Resources;
 
 namespace MotionCatalyst.Present.Dialogs
 {

@@ -4,7 +4,6 @@ using MelraLin.WpfFramework;
 using MelraLin.WpfFramework.Controls;
 using MelraLin.WpfFramework.Managers;
 using TelnoRen.ViewModel.Interfaces;
-using MotionCatalyst.Settings.Application.Preferences;
 using UnitsNet;
 
 namespace MotionCatalyst.Present.Dialogs

@@ -2,8 +2,6 @@ using System.Net.Mail;
 using System.Windows;
 using System.Windows.Controls;
 using MelraLin.WpfFramework.Controls;
-using MotionCatalyst.Settings.Application.Preferences;
-using MotionCatalyst.Settings.Application.Preferences.Resources;
 namespace MotionCatalyst.Present.Dialogs
 {
     public sealed partial class QuickEmailUserControl : UserControl

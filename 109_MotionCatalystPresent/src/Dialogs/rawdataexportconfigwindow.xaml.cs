@@ -1,8 +1,5 @@
 using MelraLin.WpfFramework.Controls;
-using MotionCatalyst.Settings.Application.Preferences;
 using System.Windows;
-using MotionCatalyst.Settings.Application.HelpReportingSettings;
-using MotionCatalyst.Settings.Application.Preferences.Resources;
 
 namespace MotionCatalyst.Present.Dialogs
 {

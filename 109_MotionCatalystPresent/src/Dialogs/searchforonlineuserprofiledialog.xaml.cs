@@ -1,11 +1,9 @@
 using System.Reactive;
 using System.Windows;
 using System.Windows.Controls;
-using TelnoRen.Model.Interfaces.Online;
 using TelnoRen.ViewModel.Interfaces;
 using MelraLin.WpfFramework;
 using MelraLin.WpfFramework.Dialogs;
-using MotionCatalyst.Settings.Application.Preferences.Resources;
 
 namespace MotionCatalyst.Present.Dialogs
 {

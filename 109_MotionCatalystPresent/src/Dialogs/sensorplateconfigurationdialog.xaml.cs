@@ -6,9 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using MotionCatalyst.Logging;
-using MotionCatalyst.Settings.Application.Preferences;
-using MotionCatalyst.Settings.Application.Preferences.Localization;
-using MotionCatalyst.Settings.Application.Preferences.Resources;
 
 namespace MotionCatalyst.Present.Dialogs
 {

@@ -3,7 +3,6 @@ using MelraLin.WpfFramework.Managers;
 using TelnoRen.ViewModel.Interfaces.Settings;
 using System.Windows.Controls;
 using MotionCatalyst.Present.UserControls.Settings;
-using MotionCatalyst.Settings.Application.Preferences.Resources;
 
 namespace MotionCatalyst.Present.Dialogs
 {

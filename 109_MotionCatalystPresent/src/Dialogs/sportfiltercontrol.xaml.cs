@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using TelnoRen.ViewModel.Interfaces;
-using MotionCatalyst.Settings.Application.Preferences;
-using MotionCatalyst.Settings.Application.Preferences.Resources;
 
 namespace MotionCatalyst.Present.Dialogs
 {

@@ -3,7 +3,6 @@ using Autofac;
 using MelraLin.WpfFramework.Controls;
 using MelraLin.WpfFramework.Managers;
 using MotionCatalyst.Logging;
-using TelnoRen.Model.Dots.Interfaces;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;

@@ -8,9 +8,7 @@ using MelraLin.WpfFramework.Controls;
 using TelnoRen.ViewModel.Interfaces;
 using MelraLin.WpfFramework.Behaviors;
 using MotionCatalyst.Settings.Program;
-using TelnoRen.Model.Interfaces.Settings.SettingsFiles;
 using MotionCatalyst.Settings;
-using TelnoRen.Model.Analysis.Analysis.FeedbackScreen;
 using MelraLin.WpfFramework.Helpers;
 using MelraLin.Win32.Windowing;
 

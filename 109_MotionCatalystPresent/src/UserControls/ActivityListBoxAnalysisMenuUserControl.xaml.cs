@@ -4,12 +4,9 @@ using System.Windows.Controls;
 using MelraLin.DomainModel;
 using System.Linq;
 
-using MelraLin.WpfFramework.Classes;
 using MelraLin.WpfFramework.Controls;
 using MelraLin.WpfFramework.Managers;
-using MelraLin.WpfFramework.Window;
 using TelnoRen.Licensing.Core;
-using TelnoRen.Model.Interfaces.CaptureDevice;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Windows;
 using Xceed.Wpf.ListBox;

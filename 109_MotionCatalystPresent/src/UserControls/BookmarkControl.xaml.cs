@@ -6,7 +6,6 @@ using MelraLin.WpfFramework.Automation;
 using MelraLin.WpfFramework.Helpers;
 using MelraLin.WpfFramework.Managers;
 using MotionCatalyst.Logging;
-using MotionCatalyst.Present.AutomationPeers;
 using ReactiveUI;
 using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces;

@@ -1,5 +1,4 @@
 using MelraLin.WpfFramework.Automation;
-using MotionCatalyst.Present.AutomationPeers;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 

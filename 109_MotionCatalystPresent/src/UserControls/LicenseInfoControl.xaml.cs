@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Navigation;
 using TelnoRen.Licensing.Core;
-using TelnoRen.Utilities.Collections;
 using TelnoRen.Utilities.Processes;
 using TelnoRen.Utilities.Threads;
 using TelnoRen.ViewModel.Interfaces;

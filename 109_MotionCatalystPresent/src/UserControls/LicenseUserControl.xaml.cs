@@ -7,7 +7,6 @@ using TelnoRen.Model.Interfaces;
 using TelnoRen.Utilities.Threads;
 using TelnoRen.ViewModel.Interfaces;
 using System.Windows.Threading;
-using MelraLin.DomainModel.Entities;
 
 namespace MotionCatalyst.Present.UserControls;
 

@@ -8,15 +8,12 @@ using Autofac;
 using MelraLin.Win32;
 using Vanara.PInvoke;
 using HWND = System.IntPtr;
-using MelraLin.Win32.Graphics;
 using MotionCatalyst.Settings.Gui;
 using DynamicData;
-using MotionCatalyst.Present.ViewModels;
 using MotionCatalyst.Logging;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using MelraLin.Collect.Core;
-using MelraLin.Collect.Core.IO;
 
 namespace MotionCatalyst.Present.UserControls
 {

@@ -13,6 +13,7 @@ using MelraLin.WpfFramework.Helpers;
 using MotionCatalyst.Present.UserControls;
 using MotionCatalyst.Settings.Gui;
 using TelnoRen.ViewModel.Interfaces;
+using ViewAnglesEnum = TelnoRen.ViewModel.Interfaces.ViewAnglesEnum;
 
 namespace MotionCatalyst.Present.UserControls
 {

@@ -7,10 +7,6 @@ using System.Windows.Controls;
 
 namespace MotionCatalyst.Present.Utilities;
 
-public interface IUserInteractionLogger : IDisposable
-{
-    void Start();
-}
 /// <summary>
 /// Writes button, menu, selection and keyboard focus events to the interaction log.
 /// </summary>

@@ -1,13 +1,9 @@
-using MelraLin.MotionCatalyst.DomainModel.Types.Units;
 using MelraLin.MotionCatalyst.DomainModel.Types;
-using MelraLin.Utils.Extensions.DisposableExtensions;
 using TelnoRen.Utilities.Geometry;
-using TelnoRen.ViewModel.Interfaces.Analyze;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using MelraLin.Utils.Extensions.DoubleExtensions;
 
 namespace MotionCatalyst.Present.ValueConverters
 {

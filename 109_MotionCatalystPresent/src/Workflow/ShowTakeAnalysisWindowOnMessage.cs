@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.Messaging;
 using MelraLin.MotionCatalyst.DomainModel.Workflow;
-using MelraLin.Utils.Extensions.DisposableExtensions;
 using MelraLin.Utils.Rx;
 using MotionCatalyst.Present.Windows;
 using TelnoRen.Model.Interfaces;

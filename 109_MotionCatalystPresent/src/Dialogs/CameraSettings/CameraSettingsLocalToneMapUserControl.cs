@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using TelnoRen.ViewModel.Interfaces.MotionAnalysisPlayback;
 
 namespace MotionCatalyst.Present.Dialogs.CameraSettings;
 

@@ -1,5 +1,5 @@
-using MelraLin.WPF.Controls;
-using MelraLin.WPF.Managers;
+using MelraLin.WpfFramework.Controls;
+using MelraLin.WpfFramework.Managers;
 using TelnoRen.ViewModel.Interfaces.Analysis;
 using System.Windows;
 using System.Windows.Controls;

@@ -4,7 +4,6 @@ using MelraLin.WpfFramework.Managers;
 using MotionCatalyst.Present.Dialogs;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Assessment;
-using TelnoRen.ViewModel.Interfaces.Navigation;
 using TelnoRen.ViewModel.Interfaces.Settings;
 
 namespace MotionCatalyst.Present.UserControls.Assessment

@@ -9,10 +9,11 @@ using MotionCatalyst.Present.Dialogs;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.ViewModel.Interfaces;
 using MelraLin.Networking.OAuth;
-using MelraLin.WPF.Managers;
+using MelraLin.WpfFramework.Managers;
 using Microsoft.Win32;
 using Ookii.Dialogs.Wpf;
 using TelnoRen.Installation.Info;
+using TelnoRen.ViewModel.Interfaces.Settings;
 
 namespace MotionCatalyst.Present.UserControls.Menu
 {

@@ -1,8 +1,9 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using MelraLin.WPF.Managers;
+using MelraLin.WpfFramework.Managers;
 using TelnoRen.ViewModel.Interfaces;
+using TelnoRen.ViewModel.Interfaces.Settings;
 
 namespace MotionCatalyst.Present.UserControls.Menu
 {

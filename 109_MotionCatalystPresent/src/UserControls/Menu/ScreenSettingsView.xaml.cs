@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using MelraLin.WPF.Managers;
+using MelraLin.WpfFramework.Managers;
 using TelnoRen.ViewModel.Interfaces;
 using MotionCatalyst.Present.StudentWindow;
 using MelraLin.Win32.Windowing;
+using TelnoRen.ViewModel.Interfaces.Settings;
 
 namespace MotionCatalyst.Present.UserControls.Menu
 {

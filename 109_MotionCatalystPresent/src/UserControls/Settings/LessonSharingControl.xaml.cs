@@ -7,7 +7,6 @@ using MelraLin.WpfFramework.Managers;
 using MotionCatalyst.Present.Dialogs;
 using Ookii.Dialogs.Wpf;
 using TelnoRen.Installation.Info;
-using TelnoRen.ViewModel.Interfaces.Enumerations;
 using TelnoRen.ViewModel.Interfaces.Settings;
 
 

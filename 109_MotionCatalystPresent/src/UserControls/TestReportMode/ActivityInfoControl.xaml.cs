@@ -1,10 +1,7 @@
 namespace MotionCatalyst.Present.UserControls.TestReportMode;
 
-using MelraLin.MotionCatalyst.DomainModel.Utilities;
 
-using TelnoRen.ViewModel.Common;
 using TelnoRen.ViewModel.Interfaces;
-using TelnoRen.ViewModel.Interfaces.TestReportMode.TakeActivies;
 using TelnoRen.ViewModel.Interfaces.Windows;
 
 using System.Windows;
@@ -13,9 +10,6 @@ using System.Windows.Controls.Primitives;
 
 using MelraLin.WpfFramework.Managers;
 
-using TelnoRen.ViewModel.Concrete;
-using TelnoRen.ViewModel.Concrete.TestReportMode.TakeActivies.Activities;
-using TelnoRen.ViewModel.Interfaces.Windows.Dialogs.PlateCalibration;
 
 
 public sealed partial class ActivityInfoControl

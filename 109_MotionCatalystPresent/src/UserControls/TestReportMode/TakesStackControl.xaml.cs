@@ -2,7 +2,6 @@ namespace MotionCatalyst.Present.UserControls.TestReportMode;
 
 using MelraLin.WpfFramework.Managers;
 using TelnoRen.ViewModel.Interfaces;
-using TelnoRen.ViewModel.Interfaces.TestReportMode.TakeActivies;
 using TelnoRen.ViewModel.Interfaces.Windows;
 using System.Windows.Controls;
 

@@ -4,8 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using MelraLin.DomainModel.Collect;
-using MelraLin.WpfFramework.Utilities;
-using MelraLin.WpfFramework.Utilities.Converters;
 using MelraLin.WpfFramework.Managers;
 
 using Ookii.Dialogs.Wpf;

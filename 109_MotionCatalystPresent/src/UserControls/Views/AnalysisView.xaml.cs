@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using GalaSoft.MvvmLight.Messaging;
 using MelraLin.MotionCatalyst.DomainModel;
-using MelraLin.MotionCatalyst.DomainModel.Utility;
 using MelraLin.WpfFramework.Audio;
 using MelraLin.WpfFramework.Controls;
 using MelraLin.WpfFramework.Dialogs;

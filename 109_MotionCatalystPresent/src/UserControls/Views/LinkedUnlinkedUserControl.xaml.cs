@@ -3,10 +3,8 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using MotionCatalyst.Present.Utilities;
 using TelnoRen.Model.Interfaces;
-using TelnoRen.Model.Interfaces.Input;
 using TelnoRen.ViewModel.Interfaces;
 using MelraLin.WpfFramework.Helpers;
-using MelraLin.WpfFramework.Helpers.Managers;
 
 namespace MotionCatalyst.Present.UserControls.Views;
 

@@ -6,7 +6,6 @@ using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Menu;
 using System.Windows.Controls;
 
-using MotionCatalyst.Present.UserControls.Shared;
 
 
 

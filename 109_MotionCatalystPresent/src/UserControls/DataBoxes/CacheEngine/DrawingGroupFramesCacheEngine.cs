@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using MelraLin.MotionCatalyst.DomainModel.Color;
 using MelraLin.MotionCatalyst.DomainModel.Types;
-using MotionCatalyst.Present.Types;
 
 namespace MotionCatalyst.Present.UserControls.DataBoxes.CacheEngine
 {

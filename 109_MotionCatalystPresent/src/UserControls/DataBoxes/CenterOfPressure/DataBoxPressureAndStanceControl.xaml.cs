@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using MelraLin.WpfFramework.Automation;
 using JetBrains.Annotations;
-using MotionCatalyst.Present.Services;
 using TelnoRen.ViewModel.Interfaces;
 
 namespace MotionCatalyst.Present.UserControls.DataBoxes.CenterOfPressure;

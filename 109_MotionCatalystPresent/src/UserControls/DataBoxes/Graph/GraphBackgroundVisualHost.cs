@@ -8,14 +8,15 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 
-using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Math;
 using MelraLin.Utils.Types;
 using MelraLin.Utils.Types.Extensions;
-using MelraLin.WPF.Helpers;
+using MelraLin.WpfFramework.Helpers;
 
 using TelnoRen.Model.Interfaces.Entities;
+using Point = System.Windows.Point;
+using Size = System.Windows.Size;
 
 namespace MotionCatalyst.Present.UserControls.DataBoxes.Graph
 {

@@ -2,7 +2,7 @@ using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Types;
 using MelraLin.Utils.Types.Extensions;
-using MelraLin.WPF.Helpers;
+using MelraLin.WpfFramework.Helpers;
 using MotionCatalyst.Present.UserControls.DataBoxes.CacheEngine;
 using MotionCatalyst.Present.UserControls.DataBoxes.Graph.Types;
 using TelnoRen.ViewModel.Interfaces;
@@ -13,6 +13,8 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Media;
+using Point = System.Windows.Point;
+using Size = System.Windows.Size;
 
 namespace MotionCatalyst.Present.UserControls.DataBoxes.Graph
 {
@@ -294,7 +296,7 @@ namespace MotionCatalyst.Present.UserControls.DataBoxes.Graph
         {
             // Picks the frame whose time lies nearest Position, measured in ticks. With samples at
             // 0, 10 and 20 ms and Position at 14 ms, the 10 ms frame is chosen.
-            FrameData FramesToData(List<TimeSample<FrameData>> frames)
+            FrameData FramesToData(List<MelraLin.MotionCatalyst.DomainModel.Types.TimeSample<FrameData>> frames)
             {
                 if (frames == null) return null;
 
@@ -305,7 +307,7 @@ namespace MotionCatalyst.Present.UserControls.DataBoxes.Graph
 
             ToPresentationData(GraphDataLeft, RenderSize, out var framesLeft, out var interLeft);
 
-            List<TimeSample<FrameData>> framesRight = null;
+            List<MelraLin.MotionCatalyst.DomainModel.Types.TimeSample<FrameData>> framesRight = null;
             InterframeData interRight = null;
             if (GraphDataRight != null)
             {
@@ -343,7 +345,7 @@ namespace MotionCatalyst.Present.UserControls.DataBoxes.Graph
             {
                 return null;
             }
-            List<TimeSample<FrameData>> framesRight = null;
+            List<MelraLin.MotionCatalyst.DomainModel.Types.TimeSample<FrameData>> framesRight = null;
             InterframeData interRight = null;
 
             if (renderer.GraphDataRight != null)
@@ -379,7 +381,7 @@ namespace MotionCatalyst.Present.UserControls.DataBoxes.Graph
         private void ToPresentationData(
             GraphVisualHostData visualHostData,
             Size renderSize,
-            out List<TimeSample<FrameData>> frames,
+            out List<MelraLin.MotionCatalyst.DomainModel.Types.TimeSample<FrameData>> frames,
             out InterframeData interframeData, CancellationToken ct = default)
         {
             TimeSpan startTime = visualHostData.RangeToDisplay.Start.Max(TimeSpan.Zero);

@@ -7,12 +7,13 @@ using System.Threading;
 using MelraLin.Utils.Math;
 using MelraLin.Utils.Types;
 using MelraLin.Utils.Extensions;
-using MelraLin.WPF.Helpers;
+using MelraLin.WpfFramework.Helpers;
 
 using MotionCatalyst.Present.UserControls.DataBoxes.Graph.Types;
 
 using TelnoRen.ViewModel.Interfaces;
-using MelraLin.MotionCatalyst.DomainModel.Types;
+using Point = System.Windows.Point;
+using Size = System.Windows.Size;
 
 namespace MotionCatalyst.Present.UserControls.DataBoxes.Graph
 {

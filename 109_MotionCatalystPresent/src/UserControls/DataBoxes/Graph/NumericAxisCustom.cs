@@ -1,6 +1,4 @@
-using SciChart.Charting.Numerics.CoordinateProviders;
 using SciChart.Charting.Visuals.Axes;
-using SciChart.Charting.Visuals.Events;
 
 namespace MotionCatalyst.Present.UserControls.DataBoxes.Graph;
 

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using Ab3d.Cameras;
-using MelraLin.WPF.Helpers;
+using MelraLin.WpfFramework.Helpers;
 
 
 public sealed partial class CalibrationCoordinateControl : System.Windows.Controls.UserControl

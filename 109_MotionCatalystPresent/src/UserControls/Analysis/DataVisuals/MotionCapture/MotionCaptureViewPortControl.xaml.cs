@@ -9,7 +9,7 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using HelixToolkit.Wpf;
 using MelraLin.Utils.Extensions;
-using MelraLin.WPF.Managers;
+using MelraLin.WpfFramework.Managers;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.MotionCapture;
 
 

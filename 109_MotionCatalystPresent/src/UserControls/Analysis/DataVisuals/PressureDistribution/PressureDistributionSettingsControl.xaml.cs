@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Material.Icons;
-using Material.Icons.WPF;
 
 namespace MotionCatalyst.Present.UserControls.Analysis.DataVisuals.PressureDistribution;
 

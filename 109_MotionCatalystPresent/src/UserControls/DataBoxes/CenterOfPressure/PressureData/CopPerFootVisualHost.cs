@@ -1,6 +1,5 @@
 using MelraLin.MotionCatalyst.DomainModel.Types;
-using MelraLin.WPF.Helpers;
-using MelraLin.WPF.Media;
+using MelraLin.WpfFramework.Helpers;
 using MotionCatalyst.Present.Utilities;
 using TelnoRen.ViewModel.Interfaces.DataBoxes;
 using System;

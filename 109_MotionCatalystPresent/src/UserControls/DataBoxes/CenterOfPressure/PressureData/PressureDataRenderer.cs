@@ -7,7 +7,6 @@ using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Math;
 using MelraLin.WpfFramework;
-using MelraLin.WpfFramework.Math;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Present.Utilities;
 using TelnoRen.ViewModel.Interfaces;

@@ -1,9 +1,10 @@
-using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Types;
 
 using System.Windows;
 using TelnoRen.ViewModel.Interfaces;
+using Point = System.Windows.Point;
+using Size = System.Windows.Size;
 
 namespace MotionCatalyst.Present.UserControls.DataBoxes.Graph.Types
 {

@@ -1,9 +1,10 @@
 using System.Collections.Generic;
 using System.Windows;
-using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.Utils.Types;
 
 using TelnoRen.ViewModel.Interfaces;
+using Point = System.Windows.Point;
+using Size = System.Windows.Size;
 
 namespace MotionCatalyst.Present.UserControls.DataBoxes.Graph.Types
 {
