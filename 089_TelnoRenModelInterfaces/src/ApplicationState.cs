@@ -15,6 +15,8 @@ namespace TelnoRen.Model.Interfaces {
     [Flags]
     public enum DataBoxPresentationMode {
         Live = 1 << 0,
-        Playback = 1 << 1
+        Playback = 1 << 1,
+        Hosted = 1 << 2,
+        StationTablet = 1 << 3
     }
 }

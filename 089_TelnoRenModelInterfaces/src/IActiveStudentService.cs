@@ -25,9 +25,9 @@ namespace TelnoRen.Model.Interfaces {
         /// The ActiveSessionChanged event passes a nullable session, so listeners must handle null
         /// even though this property is typed non-null.
         /// </summary>
-        ISession ActiveSession { get; set; }
+        MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession ActiveSession { get; set; }
 
-        event Action<ISession?> ActiveSessionChanged;
+        event Action<MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession?> ActiveSessionChanged;
 
         event Action<StudentGroup?> ActiveStudentGroupChanged;
 
@@ -37,9 +37,9 @@ namespace TelnoRen.Model.Interfaces {
         /// The factory receives a database context in which to build the session, and the created
         /// session is returned.
         /// </summary>
-        Task<ISession> CreateActiveSessionAsync(Func<IScDbContext, ISession> createSession);
+        Task<MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession> CreateActiveSessionAsync(Func<IScDbContext, MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession> createSession);
 
-        IReadOnlyList<ISession> GetSessionsInUse();
+        IReadOnlyList<MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession> GetSessionsInUse();
 
         Club ActiveClub { get; set; }
 

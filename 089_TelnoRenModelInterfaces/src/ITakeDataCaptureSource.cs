@@ -30,5 +30,5 @@ public interface ITakeDataCaptureSource : IDisposable
     /// <summary>
     /// The write scope is a factory, so the hardware-data lock is taken only while saving.
     /// </summary>
-    Task SaveDataAsync(ITakeSerializedData serializedData, Func<TypedLock<HardwareData>> dataHolderWriteScope, Student student, ISession session, DateTime captureDate, IProgress<double> progress, System.Threading.CancellationToken ct);
+    Task SaveDataAsync(ITakeSerializedData serializedData, Func<TypedLock<HardwareData>> dataHolderWriteScope, Student student, MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession session, DateTime captureDate, IProgress<double> progress, System.Threading.CancellationToken ct);
 }

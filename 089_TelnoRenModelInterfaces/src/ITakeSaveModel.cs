@@ -14,7 +14,7 @@ public interface ITakeSaveModel : IDisposable
     /// <summary>
     /// Returns the student and session to use for the new take; the session can be null.
     /// </summary>
-    Task<(Student activeStudent, ISession? activeSession)> GetOrCreateStudentAndSessionForNewTake();
-    Task<Take> CreateAndSaveTake(ISession activeSession, Student activeStudent, Func<TypedLock<HardwareData>> dataHolderWriteScope, DateTime captureDate);
+    Task<(Student activeStudent, MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession? activeSession)> GetOrCreateStudentAndSessionForNewTake();
+    Task<Take> CreateAndSaveTake(MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession activeSession, Student activeStudent, Func<TypedLock<HardwareData>> dataHolderWriteScope, DateTime captureDate);
     RatingEnum Rating { get; set; }
 }

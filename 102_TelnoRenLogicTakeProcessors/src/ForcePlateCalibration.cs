@@ -137,7 +137,8 @@ namespace TelnoRen.Logic.TakeProcessors
                 DataInfo b1 = newdata.GetData(5)[i];
                 DataInfo t2 = newdata.GetData(2)[i];
                 DataInfo b2 = newdata.GetData(3)[i];
-				ret += SIMass.FromKilograms((t1 + b1 + t2 + b2).ConvertTo(SIUnitTypes.kg).Value);
+				DataInfo sum = t1 + b1 + t2 + b2;
+				ret += SIMass.FromKilograms(SIUnits.ToKilogram(sum.Value, SIUnits.Parse(sum.Unit)));
 			}
 
 			return ret / newdata.Count;
@@ -152,10 +153,10 @@ namespace TelnoRen.Logic.TakeProcessors
             DataInfo t2 = fpData.GetData(2)[0];
             DataInfo b2 = fpData.GetData(3)[0];
 
-            if (!SIUnits.IsCompatible(t1.Unit, SIUnitTypes.kg) ||
-                !SIUnits.IsCompatible(t1.Unit, b1.Unit) ||
-                !SIUnits.IsCompatible(t2.Unit, b2.Unit) ||
-                !SIUnits.IsCompatible(t1.Unit, t2.Unit))
+            if (!SIUnits.IsCompatible(SIUnits.Parse(t1.Unit), SIUnitTypes.kg) ||
+                !SIUnits.IsCompatible(SIUnits.Parse(t1.Unit), SIUnits.Parse(b1.Unit)) ||
+                !SIUnits.IsCompatible(SIUnits.Parse(t2.Unit), SIUnits.Parse(b2.Unit)) ||
+                !SIUnits.IsCompatible(SIUnits.Parse(t1.Unit), SIUnits.Parse(t2.Unit)))
             {
                 return false;
             }
@@ -177,7 +178,8 @@ namespace TelnoRen.Logic.TakeProcessors
                 DataInfo b1 = fpData.GetData(5)[i];
                 DataInfo t2 = fpData.GetData(2)[i];
                 DataInfo b2 = fpData.GetData(3)[i];
-                SIMass m = SIMass.FromKilograms((t1 + b1 + t2 + b2).ConvertTo(SIUnitTypes.kg).Value);
+                DataInfo sum = t1 + b1 + t2 + b2;
+                SIMass m = SIMass.FromKilograms(SIUnits.ToKilogram(sum.Value, SIUnits.Parse(sum.Unit)));
 
 				if (m > ret)
 					ret = m;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TelnoRen.Collect.Common.Pressure;
 using TelnoRen.Collect.Interfaces;
 using TelnoRen.Services.Logging;
 using TelnoRen.Utilities.Time;

@@ -1,6 +1,7 @@
 using TelnoRen.Common;
 using TelnoRen.Utilities.Extensions;
 using TelnoRen.Utilities.Math;
+using Quaternion = MelraLin.Utils.Types.Quaternion;
 
 namespace TelnoRen.Collect.LaunchMonitor
 {
@@ -59,7 +60,7 @@ namespace TelnoRen.Collect.LaunchMonitor
             double spinRollRadians = System.Math.Atan2 (spinRollXna, spinRollYna);
 
             //Spin Roll Degrees
-            double spinRollDegrees = MathHelper.ToDegrees (spinRollRadians);
+            double spinRollDegrees = MathUtils.ToDegrees (spinRollRadians);
 
             //Split out our Total Spin into the Side Spin and Back Spin
             //Note: dependant on Spin Axis Roll value that represents the ball's direction

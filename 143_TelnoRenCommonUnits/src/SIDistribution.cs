@@ -37,6 +37,14 @@ namespace TelnoRen.Common.Units
             return new SIDistribution(first, 1.0 - first);
         }
 
+        /// <summary>
+        /// The two shares in percent: 0.3/0.7 gives 30/70.
+        /// </summary>
+        public SIDistribution Percentages
+        {
+            get { return new SIDistribution(First * 100.0, Second * 100.0); }
+        }
+
         public override string ToString()
         {
             return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:0.##}/{1:0.##}", First, Second);

@@ -6,7 +6,8 @@ using TelnoRen.Common.Interfaces;
 using TelnoRen.Common.Units;
 using TelnoRen.DALRETIX.Common;
 using TelnoRen.Model.DataComputation.DataViews;
-using TelnoRen.Utilities.Sampling;
+using MelraLin.Utils.Types;
+using TimeInterval = TelnoRen.Common.TimeInterval;
 
 namespace TelnoRen.DALRETIX.Analysis
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using TelnoRen.Common;
 using System.Windows;
+using TelnoRen.Common.Units;
 using TelnoRen.DALRETIX.Common;
 using TelnoRen.Model.DataComputation.DataViews;
 using TelnoRen.Services.Logging;
@@ -47,7 +48,7 @@ namespace TelnoRen.DALRETIX.Analysis
 
             var smoothSamples = TimeSampleHelper.ToTimeSamples(smoothPoints);
 
-            var unit = data.FZTotal.FirstElement.Unit;
+            var unit = SIUnits.Parse(data.FZTotal.FirstElement.Unit);
             m_FztData = AnalysisHelper.CalculateAnalysisData(TimeSampleHelper.ToTimeSamples(points), unit);
             m_FztDataSmoothed = AnalysisHelper.CalculateAnalysisData(smoothSamples, unit);
 

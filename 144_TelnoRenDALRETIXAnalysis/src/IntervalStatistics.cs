@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using TelnoRen.Common;
 using TelnoRen.Common.Interfaces;
+using TelnoRen.Common.Units;
 using TelnoRen.DALRETIX.Common;
 
 namespace TelnoRen.DALRETIX.Analysis
@@ -19,11 +20,11 @@ namespace TelnoRen.DALRETIX.Analysis
             // The maxima start at Double.MinValue and the minima at Double.MaxValue, so the first
             // sample sets every one. With an empty list they stay at these extremes, and a spread
             // computed from them overflows to negative infinity.
-            MaxSpeed = new DataInfo(SIUnitTypes.Meter_Per_Second, Double.MinValue, TimeSpan.Zero);
-            MaxPosX = new DataInfo(SIUnitTypes.Meter, Double.MinValue, TimeSpan.Zero);
-            MaxPosY = new DataInfo(SIUnitTypes.Meter, Double.MinValue, TimeSpan.Zero);
-            MinPosX = new DataInfo(SIUnitTypes.Meter, Double.MaxValue, TimeSpan.Zero);
-            MinPosY = new DataInfo(SIUnitTypes.Meter, Double.MaxValue, TimeSpan.Zero);
+            MaxSpeed = new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.Meter_Per_Second), Double.MinValue, TimeSpan.Zero);
+            MaxPosX = new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.Meter), Double.MinValue, TimeSpan.Zero);
+            MaxPosY = new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.Meter), Double.MinValue, TimeSpan.Zero);
+            MinPosX = new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.Meter), Double.MaxValue, TimeSpan.Zero);
+            MinPosY = new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.Meter), Double.MaxValue, TimeSpan.Zero);
             }
 
         /// <summary>
@@ -37,19 +38,19 @@ namespace TelnoRen.DALRETIX.Analysis
 
                 //Max speed
                 if (current.Speed > retval.MaxSpeed.Value) {
-                    retval.MaxSpeed = new DataInfo(SIUnitTypes.Meter_Per_Second, current.Speed, current.Time);
+                    retval.MaxSpeed = new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.Meter_Per_Second), current.Speed, current.Time);
                     }
                 if (current.Position.X > retval.MaxPosX.Value) {
-                    retval.MaxPosX = new DataInfo(SIUnitTypes.Meter, current.Position.X, current.Time);
+                    retval.MaxPosX = new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.Meter), current.Position.X, current.Time);
                     }
                 if (current.Position.X < retval.MinPosX.Value) {
-                    retval.MinPosX = new DataInfo(SIUnitTypes.Meter, current.Position.X, current.Time);
+                    retval.MinPosX = new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.Meter), current.Position.X, current.Time);
                     }
                 if (current.Position.Y > retval.MaxPosY.Value) {
-                    retval.MaxPosY = new DataInfo(SIUnitTypes.Meter, current.Position.Y, current.Time);
+                    retval.MaxPosY = new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.Meter), current.Position.Y, current.Time);
                     }
                 if (current.Position.Y < retval.MinPosY.Value) {
-                    retval.MinPosY = new DataInfo(SIUnitTypes.Meter, current.Position.Y, current.Time);
+                    retval.MinPosY = new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.Meter), current.Position.Y, current.Time);
                     }
                 }
             return retval;

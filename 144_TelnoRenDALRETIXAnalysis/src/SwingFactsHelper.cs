@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using MelraLin.Utils.Extensions;
 using System.Windows;
 using SC = TelnoRen.Common;
 
 using TelnoRen.Common;
 using TelnoRen.Common.Interfaces;
+using TelnoRen.Common.Units;
 using TelnoRen.DALRETIX.Common;
 using TelnoRen.Utilities.Extensions;
 
@@ -157,8 +159,8 @@ namespace TelnoRen.DALRETIX.Analysis
 
             foreach (var item in intervalData)
             {
-                dataX.Add(new DataInfo(SIUnitTypes.Count, item.Position.X, item.Time));
-                dataY.Add(new DataInfo(SIUnitTypes.Count, item.Position.Y, item.Time));
+                dataX.Add(new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.Count), item.Position.X, item.Time));
+                dataY.Add(new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.Count), item.Position.Y, item.Time));
             }
 
             IList<System.Windows.Point> rawPointsX = DataVectorHelper.ToPoints(dataX);

@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using TelnoRen.Common;
-using TelnoRen.Utilities.Sampling;
+using MelraLin.Utils.Types;
+using Point = System.Windows.Point;
 
 namespace TelnoRen.DALRETIX.Analysis
 {

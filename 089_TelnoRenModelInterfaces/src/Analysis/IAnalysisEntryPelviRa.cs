@@ -17,7 +17,7 @@ public interface IAnalysisEntryPelviRa : IAnalysisEntry
 {
 	IObservable<ShaftFittingStageEnum> CurrentStage { get; }
 
-	ViewPort ViewPort { get; }
+	MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort ViewPort { get; }
 
 	IObservable<Optional<PelviRaShaftDescription>> Shaft { get; }
 

@@ -14,7 +14,7 @@ public interface IAnalysisEntryPressureAndStancePlayback : IAnalysisEntryPressur
 {
 	int TakeId { get; }
 
-	ViewPort ViewPort { get; set; }
+	MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort ViewPort { get; set; }
 
 	IObservable<BookmarkList> Bookmarks { get; }
 

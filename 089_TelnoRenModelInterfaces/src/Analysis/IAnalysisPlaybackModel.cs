@@ -20,5 +20,5 @@ public interface IAnalysisPlaybackModel : IDisposable
     /// <summary>
     /// Empty when the given viewport has no active analysis.
     /// </summary>
-    Optional<ITakeAnalysis> TryGetAnalysis(ViewPort viewPort);
+    Optional<ITakeAnalysis> TryGetAnalysis(MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort viewPort);
 }

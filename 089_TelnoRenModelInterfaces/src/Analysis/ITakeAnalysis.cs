@@ -30,7 +30,7 @@ public interface ITakeAnalysis : ICancelable
     IPersonWeightAnalysis PersonWeight { get; }
 	IPelviRaAnalysis PelviRa { get; set; }
     int TakeId { get; }
-    TakeTypeEnum TakeType { get; }
+    MelraLin.MotionCatalyst.DomainModel.TakeTypeEnum TakeType { get; }
     IVerticalVelocityAnalysis VerticalVelocity { get; }
 
 	ITorquePersonZAnalysis TorquePersonZAnalysis { get; }

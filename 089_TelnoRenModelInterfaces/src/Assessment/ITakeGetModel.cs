@@ -16,5 +16,5 @@ public interface ITakeGetModel
     /// <summary>
     /// Returns the takes that belong to the given session.
     /// </summary>
-    List<Take> GetAllTakesForCurrentSession(ISession activeSession);
+    List<Take> GetAllTakesForCurrentSession(MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession activeSession);
 }

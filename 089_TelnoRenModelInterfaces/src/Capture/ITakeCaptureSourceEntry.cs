@@ -35,7 +35,7 @@ public interface ITakeCaptureSourceEntry : INotifyPropertyChanged, IDisposable
     /// <summary>
     /// dataHolderWriteScope hands out a write lock on the hardware data while saving.
     /// </summary>
-    Task SaveDataAsync(ITakeSerializedData serializedData, Func<TypedLock<HardwareData>> dataHolderWriteScope, Student student, ISession session, DateTime captureDate, CancellationToken cancellationToken);
+    Task SaveDataAsync(ITakeSerializedData serializedData, Func<TypedLock<HardwareData>> dataHolderWriteScope, Student student, MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession session, DateTime captureDate, CancellationToken cancellationToken);
     bool AreChangeNotificationsEnabled();
     /// <summary>
     /// Holds back change notifications until the returned object is disposed.

@@ -79,7 +79,7 @@ namespace TelnoRen.Collect.Devices.ForcePlate
 
         public ForcePlateDeviceState State
         {
-            get { return Measuring ? ForcePlateDeviceState.Measuring : ForcePlateDeviceState.Stopped; }
+            get { return Measuring ? ForcePlateDeviceState.Measuring : ForcePlateDeviceState.Idle; }
         }
 
         public bool IsZeroSet { get; private set; }
@@ -288,7 +288,7 @@ namespace TelnoRen.Collect.Devices.ForcePlate
                     value = _rand.Next(-5, 5);
                 }
 
-                DataInfo entry = new DataInfo(SIUnitTypes.SIMass, value, time);
+                DataInfo entry = new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.SIMass), value, time);
                 // Channel enum values are used directly as indexes, so each must be below
                 // ForcePlateHelper.NumChannels.
                 buffer[channel].Add(entry);
@@ -310,7 +310,7 @@ namespace TelnoRen.Collect.Devices.ForcePlate
                     continue;
                 }
 
-                DataInfo entry = new DataInfo(SIUnitTypes.SIMass, 0, time);
+                DataInfo entry = new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.SIMass), 0, time);
                 buffer[channel].Add(entry);
             }
         }

@@ -36,7 +36,7 @@ namespace TelnoRen.Collect.Devices.LaunchMonitor
 
         public override LaunchMonitorType LaunchMonitorType
         {
-            get { return LaunchMonitorType.BriteTixKit; }
+            get { return LaunchMonitorType.BriteTix; }
         }
 
         public override bool IsAvailable()

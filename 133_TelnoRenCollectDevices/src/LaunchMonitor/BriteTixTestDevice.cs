@@ -140,7 +140,7 @@ namespace TelnoRen.Collect.Devices.LaunchMonitor
             }
         }
 
-        public LaunchMonitorType LaunchMonitorType { get { return LaunchMonitorType.BriteTixKit; } }
+        public LaunchMonitorType LaunchMonitorType { get { return LaunchMonitorType.BriteTix; } }
         #endregion
 
         public event Action OnClientClosed;

@@ -12,9 +12,7 @@ using TelnoRen.Common;
 using TelnoRen.Common.Interfaces;
 using TelnoRen.Common.Units;
 using TelnoRen.Model.Common;
-using TelnoRen.Model.Persistence.DB;
 using TelnoRen.Model.ProgramSettings;
-using TelnoRen.Model.State;
 using TelnoRen.Services.Logging;
 using TelnoRen.Utilities.Math;
 

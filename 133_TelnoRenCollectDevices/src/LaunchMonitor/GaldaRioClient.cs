@@ -61,7 +61,7 @@ namespace TelnoRen.Collect.Devices.LaunchMonitor
 
         public override LaunchMonitorType LaunchMonitorType
         {
-            get { return LaunchMonitorType.GaldaRio; }
+            get { return LaunchMonitorType.Galdario; }
         }
 
         protected override void MessageReceived(ILaunchMonitorDataParser parser, string message)

@@ -139,7 +139,7 @@ namespace TelnoRen.Collect.Devices.LaunchMonitor
 
     public LaunchMonitorType LaunchMonitorType
     {
-      get { return LaunchMonitorType.GaldaRio; }
+      get { return LaunchMonitorType.Galdario; }
     }
 
     #endregion

@@ -6,7 +6,7 @@ using TelnoRen.Services.Logging;
 namespace TelnoRen.Collect.Devices.Lights
 {
   /// <summary>
-  /// Maps a configured device type to a lighting controller. Any type other than USB or Fake throws
+  /// Maps a configured device type to a lighting controller. Any type other than Flare or FlareFake throws
   /// NotImplementedException.
   /// </summary>
   public class LightingControlFactory
@@ -17,10 +17,10 @@ namespace TelnoRen.Collect.Devices.Lights
       ILightingControl lc;
       switch (deviceType)
       {
-        case LightingControlDeviceType.USB:
+        case LightingControlDeviceType.Flare:
           lc = new LightingControl();
           break;
-        case LightingControlDeviceType.Fake:
+        case LightingControlDeviceType.FlareFake:
           lc = new LightingControlDeviceFake();
           break;
         default:

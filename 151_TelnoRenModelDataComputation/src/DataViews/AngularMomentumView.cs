@@ -147,14 +147,14 @@ namespace TelnoRen.Model.DataComputation.DataViews
 
                 // We do have data and it's valid
 
-                var front_left = fpData.GetData((int)ForcePlateHelper.Channels.Pt5FrontLeft);
-                var front_right = fpData.GetData((int)ForcePlateHelper.Channels.Pt5FrontRight);
-                var back_left = fpData.GetData((int)ForcePlateHelper.Channels.Pt5BackLeft);
-                var back_right = fpData.GetData((int)ForcePlateHelper.Channels.Pt5BackRight);
+                var front_left = fpData.GetData((int)ForcePlateHelper.Channels.FrontLeftZ);
+                var front_right = fpData.GetData((int)ForcePlateHelper.Channels.FrontRightZ);
+                var back_left = fpData.GetData((int)ForcePlateHelper.Channels.BackLeftZ);
+                var back_right = fpData.GetData((int)ForcePlateHelper.Channels.BackRightZ);
 
-                var horiz_front_x = fpData.GetData((int)ForcePlateHelper.Channels.Horiz5FrontX);
-                var horiz_back_x = fpData.GetData((int)ForcePlateHelper.Channels.Horiz5BackX);
-                var horiz_middleY = fpData.GetData((int)ForcePlateHelper.Channels.Horiz5MiddleY);
+                var horiz_front_x = fpData.GetData((int)ForcePlateHelper.Channels.FrontX);
+                var horiz_back_x = fpData.GetData((int)ForcePlateHelper.Channels.BackX);
+                var horiz_middleY = fpData.GetData((int)ForcePlateHelper.Channels.MiddleY);
 
                 
 
@@ -185,24 +185,24 @@ namespace TelnoRen.Model.DataComputation.DataViews
                 {
                     var measuredTime = front_left.Get(i).Time;
 
-                    var frontLeftValue = front_left.Get(i).ConvertTo(SIUnitTypes.Newtons).Value;
-                    var frontRightValue = front_right.Get(i).ConvertTo(SIUnitTypes.Newtons).Value;
-                    var backLeftValue = back_left.Get(i).ConvertTo(SIUnitTypes.Newtons).Value;
-                    var backRightValue = back_right.Get(i).ConvertTo(SIUnitTypes.Newtons).Value;
+                    var frontLeftValue = SIUnits.ToUnit(front_left.Get(i).Value, SIUnits.Parse(front_left.Get(i).Unit), SIUnitTypes.Newtons);
+                    var frontRightValue = SIUnits.ToUnit(front_right.Get(i).Value, SIUnits.Parse(front_right.Get(i).Unit), SIUnitTypes.Newtons);
+                    var backLeftValue = SIUnits.ToUnit(back_left.Get(i).Value, SIUnits.Parse(back_left.Get(i).Unit), SIUnitTypes.Newtons);
+                    var backRightValue = SIUnits.ToUnit(back_right.Get(i).Value, SIUnits.Parse(back_right.Get(i).Unit), SIUnitTypes.Newtons);
 
                     // For links students, the horizontal channels are negated.
                     var polarity = isLinks ? -1 : 1;
-                    var horizFrontX = SIForce.FromNewtons(polarity * horiz_front_x.Get(i).ConvertTo(SIUnitTypes.Newtons).Value);
-                    var horizBackX = SIForce.FromNewtons(polarity * horiz_back_x.Get(i).ConvertTo(SIUnitTypes.Newtons).Value);
-                    var horizMiddleY = SIForce.FromNewtons(polarity * horiz_middleY.Get(i).ConvertTo(SIUnitTypes.Newtons).Value);
+                    var horizFrontX = SIForce.FromNewtons(polarity * SIUnits.ToUnit(horiz_front_x.Get(i).Value, SIUnits.Parse(horiz_front_x.Get(i).Unit), SIUnitTypes.Newtons));
+                    var horizBackX = SIForce.FromNewtons(polarity * SIUnits.ToUnit(horiz_back_x.Get(i).Value, SIUnits.Parse(horiz_back_x.Get(i).Unit), SIUnitTypes.Newtons));
+                    var horizMiddleY = SIForce.FromNewtons(polarity * SIUnits.ToUnit(horiz_middleY.Get(i).Value, SIUnits.Parse(horiz_middleY.Get(i).Unit), SIUnitTypes.Newtons));
 
                     // Channels marked as inverted in the plate helper get one more sign flip after
                     // the polarity step.
-                    if (ForcePlateHelper.IsInverted(ForcePlateHelper.Channels.Horiz5FrontX))
+                    if (ForcePlateHelper.IsInverted(ForcePlateHelper.Channels.FrontX))
                         horizFrontX = -horizFrontX;
-                    if (ForcePlateHelper.IsInverted(ForcePlateHelper.Channels.Horiz5BackX))
+                    if (ForcePlateHelper.IsInverted(ForcePlateHelper.Channels.BackX))
                         horizBackX = -horizBackX;
-                    if (ForcePlateHelper.IsInverted(ForcePlateHelper.Channels.Horiz5MiddleY))
+                    if (ForcePlateHelper.IsInverted(ForcePlateHelper.Channels.MiddleY))
                         horizMiddleY = -horizMiddleY;
 
                 var horizFrontXValue = polarity * horizFrontX.Newtons;
@@ -239,8 +239,8 @@ namespace TelnoRen.Model.DataComputation.DataViews
                                                double backLeft, double backRight)
         {
             var copDistance = CenterOfPressureUtils.GetCopFromForcePlateData(isLinks, fpVersion, frontLeft, frontRight, backLeft, backRight);
-            var xValue = new DataInfo(SIUnitTypes.Meters, copDistance.X.Meters, measuredTime);
-            var yValue = new DataInfo(SIUnitTypes.Meters, copDistance.Y.Meters, measuredTime);
+            var xValue = new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.Meters), copDistance.X.Meters, measuredTime);
+            var yValue = new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.Meters), copDistance.Y.Meters, measuredTime);
             COPX.Add(xValue);
             COPY.Add(yValue);
         }
@@ -249,14 +249,14 @@ namespace TelnoRen.Model.DataComputation.DataViews
         {
             // The net X force is the front reading minus the back reading.
             var value = horizFrontX - horizBackX;
-            var valueInfo = new DataInfo(SIUnitTypes.Newtons, value, measuredTime);
+            var valueInfo = new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.Newtons), value, measuredTime);
             FX.Add(valueInfo);
             _fxBuffer.Add(valueInfo);
         }
 
         private void AddForceYSample(TimeSpan measuredTime, double horizMiddleY)
         {
-            var valueInfo = new DataInfo(SIUnitTypes.Newtons, horizMiddleY, measuredTime);
+            var valueInfo = new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.Newtons), horizMiddleY, measuredTime);
             FY.Add(valueInfo);
             _fyBuffer.Add(valueInfo);
         }
@@ -266,12 +266,12 @@ namespace TelnoRen.Model.DataComputation.DataViews
         {
             // The weight is a plain value, not a DataVector
             var value = frontLeft + frontRight + backLeft + backRight;
-            var valueInfo = new DataInfo(SIUnitTypes.Newtons, value, measuredTime);
+            var valueInfo = new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.Newtons), value, measuredTime);
             FZ.Add(valueInfo);
             // Adds the body weight times GRAVITY, which is negative. For example, 800 N measured
             // with 80 kg gives 800 - 784.8 = 15.2 N of net vertical force.
             var value2 = value + (personWeight * GRAVITY);
-            var valueInfo2 = new DataInfo(SIUnitTypes.Newtons, value2, measuredTime);
+            var valueInfo2 = new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.Newtons), value2, measuredTime);
             FZTotal.Add(valueInfo2);
             _fztBuffer.Add(valueInfo2);
         }
@@ -289,21 +289,21 @@ namespace TelnoRen.Model.DataComputation.DataViews
             {
                 var comValue = comz.Get(i);
                 // The result of integrating newtons is relabelled as metres.
-                comValue.Unit = SIUnitTypes.Meters;
+                comValue.Unit = SIUnits.GetAbbreviation(SIUnitTypes.Meters);
                 COMZ.Add(comValue);
             }
             var comx = COMX0 + _fxBuffer.CumSum2 * (DELTA_T * DELTA_T / personWeight);
             for (var i = 0; i < comx.Count; i++)
             {
                 var comValue = comx.Get(i);
-                comValue.Unit = SIUnitTypes.Meters;
+                comValue.Unit = SIUnits.GetAbbreviation(SIUnitTypes.Meters);
                 COMX.Add(comValue);
             }
             var comy = COMY0 + _fyBuffer.CumSum2 * (DELTA_T * DELTA_T / personWeight);
             for (var i = 0; i < comy.Count; i++)
             {
                 var comValue = comy.Get(i);
-                comValue.Unit = SIUnitTypes.Meters;
+                comValue.Unit = SIUnits.GetAbbreviation(SIUnitTypes.Meters);
                 COMY.Add(comValue);
             }
         }

@@ -16,6 +16,7 @@ using TelnoRen.Services.Logging;
 using TelnoRen.Utilities.Sampling;
 using System.Windows;
 using TelnoRen.Collect.Common;
+using MelraLin.Utils.Extensions;
 
 namespace TelnoRen.Model.DataComputation.DataViews
 {

@@ -160,7 +160,7 @@ namespace TelnoRen.Model.DataComputation.DataViews
         /// </summary>
         private static SIForce ToSIForce(DataInfo dataInfo)
         {
-            return SIForce.FromKilograms(SIUnits.ToKilogram(dataInfo.Value, dataInfo.Unit));
+            return SIForce.FromKilograms(SIUnits.ToKilogram(dataInfo.Value, SIUnits.Parse(dataInfo.Unit)));
         }
         
         public ChannelsView Clone()
@@ -230,8 +230,8 @@ namespace TelnoRen.Model.DataComputation.DataViews
                 for (int i = 0; i < count; i++)
                 {
                     var t = horizFrontBuffer.Get(i).Time;
-                    var forceFront = SIForce.FromNewtons(dirForce * horizFrontBuffer.Get(i).ConvertTo(SIUnitTypes.Newton).Value);
-                    var forceBack = SIForce.FromNewtons(dirForce * horizBackBuffer.Get(i).ConvertTo(SIUnitTypes.Newton).Value);
+                    var forceFront = SIForce.FromNewtons(dirForce * SIUnits.ToUnit(horizFrontBuffer.Get(i).Value, SIUnits.Parse(horizFrontBuffer.Get(i).Unit), SIUnitTypes.Newton));
+                    var forceBack = SIForce.FromNewtons(dirForce * SIUnits.ToUnit(horizBackBuffer.Get(i).Value, SIUnits.Parse(horizBackBuffer.Get(i).Unit), SIUnitTypes.Newton));
 
                     // Hardware inversion is applied per channel after the direction sign, so the
                     // two can cancel out.
@@ -245,7 +245,7 @@ namespace TelnoRen.Model.DataComputation.DataViews
                     var lengthToMotionPlateCentre = specs.Length.Meters / 2d;
                     var spinKickNoStance = lengthToMotionPlateCentre * (forceFront.Newtons + forceBack.Newtons);
 
-                    var d1 = new DataInfo(SIUnitTypes.NewtonMeter, spinKickNoStance, t);
+                    var d1 = new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.NewtonMeter), spinKickNoStance, t);
                     // The same DataInfo goes into both vectors, so at present the two series are
                     // identical.
                     stanceSpinKick.Add(d1);

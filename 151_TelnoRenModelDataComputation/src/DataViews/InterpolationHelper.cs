@@ -10,7 +10,7 @@ namespace TelnoRen.Model.DataComputation.DataViews
         /// Evaluates first and second derivatives of three independent per-axis interpolations at
         /// one time t.
         /// </summary>
-        public static void Differentiate3D(IInterpolationMethod dim1, IInterpolationMethod dim2, IInterpolationMethod dim3, double t, out Vector3 first, out Vector3 second)
+        public static void Differentiate3D(IInterpolation dim1, IInterpolation dim2, IInterpolation dim3, double t, out Vector3 first, out Vector3 second)
         {
             double f1, s1, f2, s2, f3, s3;
 
@@ -25,7 +25,7 @@ namespace TelnoRen.Model.DataComputation.DataViews
         /// <summary>
         /// Output lists are in the same order as the input times, one entry per time.
         /// </summary>
-        public static void Differentiate3D(IInterpolationMethod dim1, IInterpolationMethod dim2, IInterpolationMethod dim3, IEnumerable<double> t, out IList<Vector3> first, out IList<Vector3> second)
+        public static void Differentiate3D(IInterpolation dim1, IInterpolation dim2, IInterpolation dim3, IEnumerable<double> t, out IList<Vector3> first, out IList<Vector3> second)
         {
             first = new List<Vector3>();
             second = new List<Vector3>();
@@ -42,7 +42,17 @@ namespace TelnoRen.Model.DataComputation.DataViews
             }
         }
 
-        public static void Differentiate1D(IInterpolationMethod dim1, IEnumerable<double> time, out IList<double> first, out IList<double> second)
+        /// <summary>
+        /// First and second derivative at t, the pair the old interpolation interface returned
+        /// from one call.
+        /// </summary>
+        internal static void Differentiate(this IInterpolation method, double t, out double first, out double second)
+        {
+            first = method.Differentiate(t);
+            second = method.Differentiate2(t);
+        }
+
+        public static void Differentiate1D(IInterpolation dim1, IEnumerable<double> time, out IList<double> first, out IList<double> second)
         {
             first = new List<double>();
             second = new List<double>();

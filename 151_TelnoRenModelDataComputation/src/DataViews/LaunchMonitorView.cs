@@ -77,9 +77,9 @@ namespace TelnoRen.Model.DataComputation.DataViews
 
                 // Positions are splined per axis so each can be differentiated at the sample
                 // times.
-                var xSpline = Interpolation.CreateNaturalCubicSpline(timeVector, GetX(points));
-                var ySpline = Interpolation.CreateNaturalCubicSpline(timeVector, GetY(points));
-                var zSpline = Interpolation.CreateNaturalCubicSpline(timeVector, GetZ(points));
+                var xSpline = CubicSpline.InterpolateNatural(timeVector, GetX(points));
+                var ySpline = CubicSpline.InterpolateNatural(timeVector, GetY(points));
+                var zSpline = CubicSpline.InterpolateNatural(timeVector, GetZ(points));
 
                 IList<Vector3> results;
                 IList<Vector3> secondDerivativeVec;
@@ -88,9 +88,9 @@ namespace TelnoRen.Model.DataComputation.DataViews
 
                 // Velocity is splined again and differentiated, so its first derivative is
                 // acceleration and its second is jerk.
-                var xVelSpline = Interpolation.CreateNaturalCubicSpline(timeVector, GetVelX(results));
-                var yVelSpline = Interpolation.CreateNaturalCubicSpline(timeVector, GetVelY(results));
-                var zVelSpline = Interpolation.CreateNaturalCubicSpline(timeVector, GetVelZ(results));
+                var xVelSpline = CubicSpline.InterpolateNatural(timeVector, GetVelX(results));
+                var yVelSpline = CubicSpline.InterpolateNatural(timeVector, GetVelY(results));
+                var zVelSpline = CubicSpline.InterpolateNatural(timeVector, GetVelZ(results));
 
                 IList<Vector3> inversedResult1;
                 IList<Vector3> accelerationResult1;
@@ -129,7 +129,7 @@ namespace TelnoRen.Model.DataComputation.DataViews
                 double accels;
 
                 // Spline of the sensed scalar speed over the same times as the position splines.
-                var tttt = MathNet.Numerics.Interpolation.Interpolation.CreateNaturalCubicSpline(timeVector, accelerationSpeeds);
+                var tttt = MathNet.Numerics.Interpolation.CubicSpline.InterpolateNatural(timeVector, accelerationSpeeds);
                 foreach (TimeSample<double> d in view.SensedClubHeadVelocity)
                 {
                     // The first out value is stored, giving the spline slope at each sample time.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics.CodeAnalysis;
-using TelnoRen.Collect.Devices.PressurePad;
+using TelnoRen.Collect.PressurePad;
 using TelnoRen.Collect.HardwareVersions;
 using TelnoRen.Collect.Interfaces;
 using TelnoRen.Common.Units;

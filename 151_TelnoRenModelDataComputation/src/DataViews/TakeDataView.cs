@@ -1,11 +1,8 @@
 using System;
 using TelnoRen.Collect.HardwareVersions;
-using TelnoRen.Model.Sync;
 using TelnoRen.Common;
 using TelnoRen.Common.Interfaces;
-using TelnoRen.Common.Time;
 using TelnoRen.Common.Units;
-using TelnoRen.Model.DataComputation.Calibration;
 using TelnoRen.Model.DataComputation.Stance;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.ProgramSettings.Hardware;

@@ -2,10 +2,13 @@ using System;
 using System.Linq;
 using TelnoRen.Collect.HardwareVersions;
 using TelnoRen.Common;
+using TelnoRen.Common.Exceptions;
 using TelnoRen.Common.Interfaces;
 using TelnoRen.Common.Units;
 using TelnoRen.Model.Common;
 using TelnoRen.Model.Interfaces;
+using DataInfo = TelnoRen.Model.Common.DataInfo;
+using DataVector = TelnoRen.Model.Common.DataVector;
 
 namespace TelnoRen.Model.DataComputation.Hardware
 {
@@ -90,7 +93,7 @@ namespace TelnoRen.Model.DataComputation.Hardware
 		{
 			if (stance == null)
 				throw new ArgumentNullException("stance", "Can't compute COG in percent without a stance to relate percentage to.");
-			var starPosition = (stance.LeftFoot.Center + stance.RightFoot.Center) / 2;
+			var starPosition = (stance.LeftFoot.Analysis.Center + stance.RightFoot.Analysis.Center) / 2;
 			var dif = cogPosition - starPosition;
 			// Sideways offset is given relative to half the stance width, so a foot centre reads
 			// about ±100; results are clamped to -100..100.

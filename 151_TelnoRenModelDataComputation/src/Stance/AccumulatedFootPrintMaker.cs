@@ -14,6 +14,8 @@ using TelnoRen.Utilities.Extensions;
 using TelnoRen.Utilities.Math;
 using Point = System.Windows.Point;
 using System.Drawing;
+using SIRectangle = TelnoRen.Common.Units.SIRectangle;
+using Vector2 = MelraLin.Utils.Types.Vector2;
 
 namespace TelnoRen.Model.DataComputation.Stance
 {
@@ -286,8 +288,8 @@ namespace TelnoRen.Model.DataComputation.Stance
                         var dVec = new Vector2(i/2.0, j/1.0);
                         // Each zone level depends on how far the centre of pressure is from that
                         // zone's grid point. For example, a centre of pressure at (0.25, 1) is
-                        // 0.25 from both middle zones, so both read On.
-                        distrances[j, i] = dVec.Distance(copT);
+                        // 0.25 from both middle zones, so both read High.
+                        distrances[j, i] = Vector2.Distance(dVec, copT);
                     }
                 }
 
@@ -307,14 +309,14 @@ namespace TelnoRen.Model.DataComputation.Stance
         private static FootPressureLevel DistributionDistanceToFootPressure(double distance)
         {
             // The thresholds are grid-unit distances from DistributionDistanceToFootPressure. Up
-            // to 0.7 is On, up to 1.0 is Somehow, up to 1.5 is Low, and anything beyond is Off.
+            // to 0.7 is High, up to 1.0 is Medium, up to 1.5 is Light, and anything beyond is None.
             if (distance <= 0.7)
-                return FootPressureLevel.On;
+                return FootPressureLevel.High;
             if (distance <= 1.0)
-                return FootPressureLevel.Somehow;
+                return FootPressureLevel.Medium;
             if (distance <= 1.5)
-                return FootPressureLevel.Low;
-            return FootPressureLevel.Off;
+                return FootPressureLevel.Light;
+            return FootPressureLevel.None;
         }
 
         private static Vector2 ToVector(SIDistance2D p)
@@ -467,9 +469,9 @@ namespace TelnoRen.Model.DataComputation.Stance
             // larger one is treated as the right foot. Overlapping column ranges therefore also
             // make island1 the right foot.
             if (bounds1.Right >= bounds2.Left)
-                return new FootprintIslands(rightFootIsland: island1, leftFootIsland: island2);
+                return new FootprintIslands(accRightFootIsland: island1, accLeftFootIsland: island2);
 
-            return new FootprintIslands(leftFootIsland: island1, rightFootIsland: island2);
+            return new FootprintIslands(accLeftFootIsland: island1, accRightFootIsland: island2);
         }
 
         private static FootprintIslands FindFootIslandsFromSingleIsland(IPressureIsland island, int pressurePadColumns)
@@ -482,9 +484,9 @@ namespace TelnoRen.Model.DataComputation.Stance
             int padCenterX = pressurePadColumns / 2;
 
             if (islandCenter >= padCenterX)
-                return new FootprintIslands(rightFootIsland: island);
+                return new FootprintIslands(accLeftFootIsland: null, accRightFootIsland: island);
 
-            return new FootprintIslands(leftFootIsland: island);
+            return new FootprintIslands(accLeftFootIsland: island, accRightFootIsland: null);
         }
 
         private static IPressureIsland[] GetTwoLargestIslands(IEnumerable<IPressureIsland> islands)

@@ -55,10 +55,10 @@ namespace TelnoRen.Model.DataComputation.Stance
             var lerpFractionY = floatingPointRow - floor;
             var lerpFractionX = floatingPointColumn - floorCol;
 
-            var boundsFloorFloor = cellBounds[floor, floorCol].Center.Meters;
+            var boundsFloorFloor = cellBounds[floor, floorCol].Centre.Meters;
             // X and Y both interpolate between diagonal cell centers, assuming a regular
             // axis-aligned grid.
-            var boundsCeilCeil = cellBounds[floor + 1, floorCol + 1].Center.Meters;
+            var boundsCeilCeil = cellBounds[floor + 1, floorCol + 1].Centre.Meters;
 
             var xPos = boundsFloorFloor.X + (lerpFractionX * (boundsCeilCeil.X - boundsFloorFloor.X));
             var yPos = boundsFloorFloor.Y + (lerpFractionY * (boundsCeilCeil.Y - boundsFloorFloor.Y));

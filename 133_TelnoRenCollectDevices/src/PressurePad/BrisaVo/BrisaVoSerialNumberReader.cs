@@ -41,7 +41,7 @@ namespace TelnoRen.Collect.Devices.PressurePad.BrisaVo
             }
             catch (Exception e)
             {
-                Log.Collect.Error("BrisaVoDevice2.GetSerialNumberFromDeviceOnComPort(): ", e);
+                Log.Collect.Error(e, "BrisaVoDevice2.GetSerialNumberFromDeviceOnComPort(): ");
                 return null;
             }
         }

@@ -1,5 +1,4 @@
 using System;
-using TelnoRen.Collect.Interfaces.PressurePad;
 using TelnoRen.Services.Logging;
 using TelnoRen.Common;
 using System.Runtime.InteropServices;

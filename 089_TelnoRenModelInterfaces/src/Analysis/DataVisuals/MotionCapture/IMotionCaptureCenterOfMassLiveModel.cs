@@ -8,6 +8,6 @@ namespace TelnoRen.Model.Interfaces.Analysis.DataVisuals.MotionCapture;
 /// </summary>
 public interface IMotionCaptureCenterOfMassLiveModel : IDisposable
 {
-    IObservable<Length3?> GetCenterOfMassStream(ViewPort viewPort);
-    Length3? GetCurrentCenterOfMass(ViewPort viewPort);
+    IObservable<Length3?> GetCenterOfMassStream(MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort viewPort);
+    Length3? GetCurrentCenterOfMass(MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort viewPort);
 }

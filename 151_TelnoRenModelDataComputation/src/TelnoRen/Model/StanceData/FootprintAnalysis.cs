@@ -44,32 +44,4 @@ namespace TelnoRen.Model.StanceData
 
         #endregion
     }
-
-    /// <summary>
-    /// One foot's pressure island, its outline island, statistics and analysis.
-    /// </summary>
-    public class FootPrint : IFootPrint
-    {
-        #region IFootPrint Members
-
-        public IFootprintAnalysis Analysis { get; set; }
-
-        /// <summary>
-        /// False when there is no pressure island or it has no cells.
-        /// </summary>
-        public bool HasData
-        {
-            get
-            {
-                return PressureData != null && PressureData.Samples.Count > 0;
-            }
-        }
-
-        public IPressureIsland PressureData { get; set; }
-        public IPressureIsland AccumulatedOutlineIsland { get; set; }
-
-        public PressureStats PressureStats { get; set; }
-
-        #endregion
-    }
 }

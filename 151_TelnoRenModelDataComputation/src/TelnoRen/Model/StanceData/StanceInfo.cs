@@ -182,14 +182,14 @@ namespace TelnoRen.Model.StanceData
                 StanceAngle = Convert.ToSingle(RadiansToDegrees(Math.Atan2(StanceDepth.Meters, StanceWidth.Meters)));
                 Center = (leftFoot.Analysis.Center + rightFoot.Analysis.Center) / 2;
 
-                // Depth within plus or minus 5 cm counts as Neutral. For example, -6 cm gives
-                // RightTrail, +6 cm gives LeftTrail, and +5 cm exactly stays Neutral.
+                // Depth within plus or minus 5 cm counts as NEUTRAL. For example, -6 cm gives
+                // CLOSED (right foot trailing), +6 cm gives OPEN (left foot trailing), and +5 cm exactly stays NEUTRAL.
                 if (StanceDepth < -NeutralDepthTolerance)
-                    Orientation = StanceOrientation.RightTrail;
+                    Orientation = StanceOrientation.CLOSED;
                 else
                     Orientation = StanceDepth > NeutralDepthTolerance
-                                      ? StanceOrientation.LeftTrail
-                                      : StanceOrientation.Neutral;
+                                      ? StanceOrientation.OPEN
+                                      : StanceOrientation.NEUTRAL;
             }
         }
 

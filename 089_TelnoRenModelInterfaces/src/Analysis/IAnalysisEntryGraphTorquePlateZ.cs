@@ -1,0 +1,8 @@
+namespace TelnoRen.Model.Interfaces.Analysis;
+
+/// <summary>
+/// Graph entry of the plate torque about the Z axis (the view model is chosen by this type).
+/// </summary>
+public interface IAnalysisEntryGraphTorquePlateZ : IAnalysisEntryGraphBase
+{
+}
