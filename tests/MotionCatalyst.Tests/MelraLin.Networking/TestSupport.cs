@@ -117,11 +117,9 @@ namespace MotionCatalyst.Tests.MelraLinNetworking
             }
         }
 
-        public void Dispose()
-        {
-            _listener.Stop();
-            _listener.Close();
-        }
+        // Close alone: Stop followed by Close releases the prefixes twice, and the second release binds the port again
+        // (failing when another test holds it by then).
+        public void Dispose() => _listener.Close();
     }
 
     internal sealed class CountingNetworkActivityService : INetworkActivityService
