@@ -7,7 +7,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using DynamicData;
 using MelraLin.Collect.Core.ForcePlate;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using JetBrains.Annotations;
 using TelnoRen.Model.Setup;
 using TelnoRen.ViewModel.Interfaces;

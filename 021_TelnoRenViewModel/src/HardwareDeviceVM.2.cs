@@ -10,7 +10,7 @@ using MelraLin.Collect.Core.Calibration;
 using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.WPF.Enums;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using JetBrains.Annotations;
 using ReactiveUI;
 using TelnoRen.Model.Collect;

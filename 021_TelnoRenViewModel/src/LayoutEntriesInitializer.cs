@@ -6,7 +6,7 @@ using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.Collect.Core.SensorPlate.Versions;
 using MelraLin.Utils.Extensions;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using MoreLinq;
 using TelnoRen.Model.Hardware;
 using TelnoRen.Model.Interfaces;

@@ -9,7 +9,7 @@ using DynamicData;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.Collect.Core.PressurePad.Versions;
 using MelraLin.Utils;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using JetBrains.Annotations;
 using TelnoRen.Model.Collect;
 using TelnoRen.Model.Setup;

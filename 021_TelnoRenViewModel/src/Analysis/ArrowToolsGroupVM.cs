@@ -1,5 +1,5 @@
-using MelraLin.WPF.Controls.Drawing;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.Controls.Drawing;
+using MelraLin.WpfFramework.VM;
 using System;
 using System.Collections.ObjectModel;
 using TelnoRen.ViewModel.Interfaces;

@@ -1,6 +1,6 @@
 using GalaSoft.MvvmLight.Messaging;
 using MelraLin.Utils.Rx;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using System;

@@ -11,7 +11,7 @@ using MelraLin.DomainModel.Session;
 using MelraLin.VelsaNo.DomainModel;
 using MelraLin.VelsaNo.DomainModel.Entities;
 using MelraLin.Utils.Extensions;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Capture;
 using TelnoRen.Model.Interfaces.FeatureFlags;

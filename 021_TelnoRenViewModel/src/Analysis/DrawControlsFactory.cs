@@ -1,6 +1,6 @@
 using MelraLin.Collect.Core.Video;
 using MelraLin.MotionCatalyst.DomainModel.Video;
-using MelraLin.WPF.Controls.Drawing;
+using MelraLin.WpfFramework.Controls.Drawing;
 using MotionCatalyst.Settings;
 using TelnoRen.ViewModel.Interfaces;
 using System.Collections.Generic;

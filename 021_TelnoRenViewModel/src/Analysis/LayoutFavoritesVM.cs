@@ -6,7 +6,7 @@ using System.Reactive.Linq;
 using System.Windows.Input;
 using DynamicData;
 using DynamicData.Binding;
-using MelraLin.WPF.Dialogs;
+using MelraLin.WpfFramework.Dialogs;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings;
 using MotionCatalyst.Settings.Gui;

@@ -4,7 +4,7 @@ using System.Reactive.Linq;
 using System.Windows.Input;
 using MelraLin.MotionCatalyst.DomainModel.Export.RawData;
 using MelraLin.Utils.Rx;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using MotionCatalyst.Settings;
 using MotionCatalyst.Settings.Program;
 using ReactiveUI;

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Input;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using MotionCatalyst.Logging;
 using TelnoRen.Licensing.Core.Api.v2.Dto;
 using TelnoRen.Model.Interfaces;

@@ -3,8 +3,8 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using MelraLin.ObvaNex.Dto;
 using MelraLin.ObvaNex.Dto.Enums;
-using MelraLin.WPF.Dialogs;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.Dialogs;
+using MelraLin.WpfFramework.VM;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces;
 

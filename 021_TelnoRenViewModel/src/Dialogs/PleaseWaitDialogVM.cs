@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using ReactiveUI;
 using TelnoRen.Model.Interfaces.Messages;
 using TelnoRen.ViewModel.Interfaces;

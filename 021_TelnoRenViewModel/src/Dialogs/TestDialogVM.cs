@@ -1,6 +1,6 @@
-using MelraLin.WPF.Controls;
-using MelraLin.WPF.Dialogs;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.Controls;
+using MelraLin.WpfFramework.Dialogs;
+using MelraLin.WpfFramework.VM;
 using MotionCatalyst.Present.Dialogs.Users;
 using TelnoRen.Model.Interfaces;
 using System;

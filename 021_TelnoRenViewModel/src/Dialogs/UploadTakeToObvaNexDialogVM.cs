@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using MelraLin.WPF.Dialogs;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.Dialogs;
+using MelraLin.WpfFramework.VM;
 using MotionCatalyst.Logging;
 using TelnoRen.Model.Online;
 using TelnoRen.ViewModel.Interfaces;

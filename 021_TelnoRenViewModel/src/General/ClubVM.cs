@@ -2,7 +2,7 @@ using System;
 using TelnoRen.Common;
 using TelnoRen.Model.Interfaces.Entities;
 using TelnoRen.ViewModel.Interfaces;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 
 namespace TelnoRen.ViewModel.General
 {

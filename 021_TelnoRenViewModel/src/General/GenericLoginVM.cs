@@ -1,4 +1,4 @@
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using MotionCatalyst.Logging;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
@@ -7,7 +7,7 @@ using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using MelraLin.WPF.Dialogs;
+using MelraLin.WpfFramework.Dialogs;
 
 namespace TelnoRen.ViewModel.General
 {

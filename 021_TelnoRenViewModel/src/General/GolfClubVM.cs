@@ -1,3 +1,6 @@
+using MelraLin.DomainModel.Core;
+using ReactiveUI;
+using TelnoRen.ViewModel.Interfaces;
 using Club = MelraLin.MotionCatalyst.DomainModel.Entities.Golf.Club;
 
 namespace TelnoRen.ViewModel.General;

@@ -4,6 +4,9 @@ using DynamicData;
 using DynamicData.Alias;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Golf;
 using TelnoRen.Utilities;
+using TelnoRen.Model.Interfaces;
+using TelnoRen.ViewModel.Interfaces;
+using TelnoRen.ViewModel.Interfaces.ContextMenu;
 using Club = MelraLin.MotionCatalyst.DomainModel.Entities.Golf.Club;
 
 namespace TelnoRen.ViewModel.General;

@@ -1,4 +1,4 @@
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using Microsoft.Graph;
 using Microsoft.Identity.Client;
 using Microsoft.Kiota.Abstractions.Authentication;

@@ -1,7 +1,9 @@
 using System.Collections.ObjectModel;
 using System.Windows.Input;
+using ReactiveUI;
 using TelnoRen.Model.Interfaces.Onboarding;
 using TelnoRen.Utilities;
+using TelnoRen.ViewModel.Interfaces.Onboarding;
 
 namespace TelnoRen.ViewModel.General;
 

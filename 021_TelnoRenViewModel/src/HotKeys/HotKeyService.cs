@@ -9,7 +9,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using MelraLin.Utils.Rx;
-using MelraLin.WPF.InteractionEvents;
+using MelraLin.WpfFramework.InteractionEvents;
 using MotionCatalyst.Logging;
 using TelnoRen.Utilities;
 using KeyboardFocusChangedEventArgs = MelraLin.WPF.InteractionEvents.KeyboardFocusChangedEventArgs;

@@ -1,4 +1,4 @@
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces;
 using System;

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using TelnoRen.Installation.Info;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.ProgramSettings.Program;

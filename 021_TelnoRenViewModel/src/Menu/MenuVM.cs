@@ -2,7 +2,7 @@ using System;
 using System.Reactive.Disposables;
 using System.Windows;
 using MelraLin.MotionCatalyst.DomainModel;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using Nito.AsyncEx;
 using TelnoRen.Installation.Info;
 using TelnoRen.Licensing;

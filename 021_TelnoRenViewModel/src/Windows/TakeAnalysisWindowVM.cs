@@ -10,7 +10,7 @@ using OxyPlot;
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.Utils.Extensions.ObservableSelect;
 using MelraLin.Utils.NetFx.Profiling;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using ReactiveUI;
 using TelnoRen.Model.Analysis;
 using TelnoRen.Model.Analysis.DataViews;

@@ -21,7 +21,7 @@ using MelraLin.TimeLine;
 using MelraLin.Utils;
 using MelraLin.Utils.Rx;
 using MelraLin.Utils.Types;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using VelsaNo.Logging;
 using VelsaNo.Settings;
 using VelsaNo.Settings.Gui;

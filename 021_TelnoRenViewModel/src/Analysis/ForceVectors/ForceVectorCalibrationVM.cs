@@ -10,7 +10,7 @@ using GalaSoft.MvvmLight.Messaging;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.ForceVectors;
 using MelraLin.Utils;
 using MelraLin.Utils.Rx;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using MotionCatalyst.Settings.Gui;
 using ReactiveUI;
 using TelnoRen.Model.Analysis.ForceVectors;

@@ -17,7 +17,7 @@ using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils;
 using MelraLin.Utils.Rx;
 using MelraLin.Utils.Types;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using MotionCatalyst.Logging;
 using ReactiveUI;
 using TelnoRen.Model.Analysis.ForceVectors;

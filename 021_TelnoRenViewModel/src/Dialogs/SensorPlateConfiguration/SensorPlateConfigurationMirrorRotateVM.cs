@@ -13,7 +13,7 @@ using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.ProgramSettings.Hardware;
 using TelnoRen.ViewModel.Interfaces;
 using System.Windows.Input;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 
 namespace TelnoRen.ViewModel.Dialogs.SensorPlateConfiguration
 {

@@ -12,7 +12,7 @@ using DynamicData;
 using DynamicData.Binding;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.Utils.NetFx.IO;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using Newtonsoft.Json;
 using ReactiveUI;
 using TelnoRen.Collect.HardwareVersions;

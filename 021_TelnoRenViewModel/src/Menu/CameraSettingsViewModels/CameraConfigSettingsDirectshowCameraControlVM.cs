@@ -5,8 +5,8 @@ using System.Windows.Input;
 using MelraLin.Video.Core;
 using MelraLin.Video.DirectShow;
 using MelraLin.Video.DirectShow.Graph;
-using MelraLin.WPF.Dialogs;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.Dialogs;
+using MelraLin.WpfFramework.VM;
 using TelnoRen.Services.Logging;
 using TelnoRen.ViewModel.Interfaces;
 

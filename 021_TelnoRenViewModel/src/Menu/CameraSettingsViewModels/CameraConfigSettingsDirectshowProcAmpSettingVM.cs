@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using MelraLin.Utils;
 using MelraLin.Utils.Extensions;
 using MelraLin.Video.DirectShow.Graph;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using TelnoRen.ViewModel.Interfaces;
 
 namespace TelnoRen.ViewModel.Menu.CameraSettingsViewModels

@@ -5,7 +5,7 @@ using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Video.Core;
 using MelraLin.Video.DirectShow;
 using MelraLin.Video.DirectShow.Graph;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using TelnoRen.Services.Logging;
 using TelnoRen.ViewModel.Interfaces;
 

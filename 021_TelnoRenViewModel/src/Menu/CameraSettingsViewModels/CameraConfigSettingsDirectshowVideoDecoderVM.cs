@@ -8,7 +8,7 @@ using MelraLin.Video.Core;
 using MelraLin.Video.DirectShow;
 using MelraLin.Video.DirectShow.Graph;
 using MelraLin.Video.GUI.ViewModels;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using TelnoRen.Services.Logging;
 using TelnoRen.ViewModel.Interfaces;
 

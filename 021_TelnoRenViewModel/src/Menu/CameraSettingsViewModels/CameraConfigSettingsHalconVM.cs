@@ -11,7 +11,7 @@ using MelraLin.Utils.NetFx.Validation;
 using MelraLin.Video.Core;
 using MelraLin.Video.Halcon;
 using MelraLin.Video.Halcon.Settings;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using ReactiveUI;
 using TelnoRen.Utilities.Threads;
 using TelnoRen.ViewModel.Interfaces;

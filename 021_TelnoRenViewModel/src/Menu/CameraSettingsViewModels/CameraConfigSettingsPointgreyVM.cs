@@ -6,7 +6,7 @@ using MelraLin.Video.Core;
 using MelraLin.Video.Halcon;
 using MelraLin.Video.PvApi;
 using MelraLin.Video.Spinnaker;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Menu.CameraSettingsViewModels.Spinnaker;

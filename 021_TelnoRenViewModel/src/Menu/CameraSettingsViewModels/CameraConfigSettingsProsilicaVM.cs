@@ -7,7 +7,7 @@ using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Types.Extensions;
 using MelraLin.Video.Core;
 using MelraLin.Video.PvApi;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using ReactiveUI;
 using TelnoRen.Services.Logging;
 using TelnoRen.ViewModel.Interfaces;

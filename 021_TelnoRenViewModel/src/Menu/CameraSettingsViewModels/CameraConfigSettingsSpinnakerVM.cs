@@ -2,8 +2,8 @@ using System;
 using System.Windows.Input;
 using MelraLin.Video.Core;
 using MelraLin.Video.Spinnaker;
-using MelraLin.WPF.Dialogs;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.Dialogs;
+using MelraLin.WpfFramework.VM;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces;
 

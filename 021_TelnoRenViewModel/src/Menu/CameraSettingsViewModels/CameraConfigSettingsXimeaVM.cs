@@ -1,5 +1,5 @@
 using MelraLin.Video.Core;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using TelnoRen.ViewModel.Interfaces;
 using System;
 using MelraLin.Collect.Core.Video;

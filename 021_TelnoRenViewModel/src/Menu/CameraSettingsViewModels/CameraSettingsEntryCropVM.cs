@@ -1,5 +1,5 @@
 using MelraLin.Collect.Core.Video;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using TelnoRen.ViewModel.Interfaces;
 using System;
 

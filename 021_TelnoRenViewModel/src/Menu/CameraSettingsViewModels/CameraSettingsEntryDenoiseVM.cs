@@ -2,7 +2,7 @@ using System;
 using System.Windows.Input;
 
 using MelraLin.Collect.Core.Video;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 
 using TelnoRen.ViewModel.Interfaces;
 

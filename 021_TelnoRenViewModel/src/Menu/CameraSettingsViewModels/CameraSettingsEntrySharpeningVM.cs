@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using MelraLin.Collect.Core.Video;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using TelnoRen.ViewModel.Interfaces;
 
 namespace TelnoRen.ViewModel.Menu.CameraSettingsViewModels

@@ -7,7 +7,7 @@ using DynamicData;
 using DynamicData.Binding;
 using MelraLin.Collect.Core;
 using MelraLin.Win32.Audio;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using ReactiveUI;
 using TelnoRen.Model.Audio;
 using TelnoRen.Model.ProgramSettings.Hardware;

@@ -1,6 +1,6 @@
 using System.Windows.Input;
 using MelraLin.Utils.Extensions;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using TelnoRen.Model.Capture;
 using TelnoRen.Model.ProgramSettings.Hardware;
 using TelnoRen.ViewModel.Interfaces.Menu.HardwareSettings;

@@ -2,7 +2,7 @@ using System;
 using MelraLin.Collect.Core.ForcePlate.Versions;
 using MelraLin.Collect.Core.PressurePad.Versions;
 using MelraLin.Collect.Core.SensorPlate.Versions;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using TelnoRen.ViewModel.Interfaces;
 
 namespace TelnoRen.ViewModel.Menu.HardwareSettingsViewModels

@@ -1,5 +1,5 @@
 using MelraLin.Win32.Windowing;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using System;
 using TelnoRen.ViewModel.Interfaces;
 

@@ -1,4 +1,4 @@
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Reactive.Disposables;

@@ -5,6 +5,7 @@ using MelraLin.Video.Core;
 using MelraLin.Collect.Core.Video;
 using ReactiveUI;
 using Splat;
+using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 
 /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Input;
 using MelraLin.Collect.Core.Video;
 using ReactiveUI;
+using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 
 namespace TelnoRen.ViewModel.Settings.Camera;

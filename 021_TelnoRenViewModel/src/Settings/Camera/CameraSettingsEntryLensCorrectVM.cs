@@ -1,7 +1,8 @@
 using System.Windows.Input;
 using MelraLin.Collect.Core.Video;
 using MelraLin.WPF;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
+using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 
 namespace TelnoRen.ViewModel.Settings.Camera

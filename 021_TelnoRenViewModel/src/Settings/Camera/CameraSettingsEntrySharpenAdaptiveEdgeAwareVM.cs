@@ -3,6 +3,7 @@ using System.Windows.Input;
 using MelraLin.Collect.Core.Video;
 using MelraLin.Video.Core;
 using ReactiveUI;
+using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 
 namespace TelnoRen.ViewModel.Settings.Camera;

@@ -3,6 +3,7 @@ using MelraLin.Collect.Core.Video;
 using MelraLin.Video.Core;
 using ReactiveUI;
 using System.Windows.Input;
+using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 
 namespace TelnoRen.ViewModel.Settings.Camera

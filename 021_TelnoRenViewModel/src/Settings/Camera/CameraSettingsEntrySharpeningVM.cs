@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using MelraLin.Collect.Core.Video;
+using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using ReactiveUI;
 

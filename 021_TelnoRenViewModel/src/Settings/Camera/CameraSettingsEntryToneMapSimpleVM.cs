@@ -4,6 +4,7 @@ using MelraLin.Collect.Core.Video;
 using MelraLin.Video.Core;
 using MotionCatalyst.Logging;
 using TelnoRen.Model.Interfaces.Settings.Camera;
+using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using ReactiveUI;
 

@@ -1,6 +1,7 @@
 using MelraLin.Collect.Core.Video;
 using MelraLin.Video.Core;
 using ReactiveUI;
+using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using System;
 

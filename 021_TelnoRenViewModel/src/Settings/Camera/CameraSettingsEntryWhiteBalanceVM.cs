@@ -5,6 +5,7 @@ using MelraLin.Collect.Core.Video;
 using MelraLin.Video.Core;
 using MelraLin.Video.Core.Extensions;
 using ReactiveUI;
+using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 
 namespace TelnoRen.ViewModel.Settings.Camera;

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Input;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces.DebugViewer;
 

@@ -9,7 +9,7 @@ using TelnoRen.Model.ProgramSettings;
 using TelnoRen.Utilities.Threads;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.DebugViewer;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using DynamicData;
 using TelnoRen.Installation.Info;
 

@@ -11,7 +11,7 @@ using TelnoRen.Utilities.Threads;
 using TelnoRen.ViewModel.Dialogs.SensorPlateConfiguration;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.DebugViewer;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using DynamicData;
 using TelnoRen.Services.Logging;
 using TelnoRen.Installation.Info;

@@ -6,6 +6,7 @@ using MelraLin.Utils.Extensions;
 using MelraLin.Video.DirectShow;
 using MelraLin.Video.DirectShow.Graph;
 using ReactiveUI;
+using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using MotionCatalyst.Logging;
 

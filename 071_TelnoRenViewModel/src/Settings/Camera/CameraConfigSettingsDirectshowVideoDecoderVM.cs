@@ -6,6 +6,7 @@ using MelraLin.Utils;
 using MelraLin.Utils.Extensions;
 using MelraLin.Video.Core;
 using MelraLin.Video.DirectShow.Graph;
+using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using MotionCatalyst.Logging;
 

@@ -10,6 +10,7 @@ using MelraLin.Video.PvApi;
 using MotionCatalyst.Logging;
 using ReactiveUI;
 using TelnoRen.Utilities;
+using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using System.ComponentModel;
 using System.Reactive.Linq;

@@ -14,6 +14,7 @@ using MotionCatalyst.Logging;
 using ReactiveUI;
 using TelnoRen.Model.Interfaces.Messages;
 using TelnoRen.Model.Interfaces.Platform;
+using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using TelnoRen.Utilities;
 using VideoSourceUEye = MelraLin.Collect.Core.Video.VideoSourceUEye;

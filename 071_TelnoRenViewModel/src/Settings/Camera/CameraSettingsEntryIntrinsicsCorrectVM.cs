@@ -7,6 +7,7 @@ using MelraLin.Video.Filtering.DirectX;
 using MotionCatalyst.Settings.Video;
 using ReactiveUI;
 using TelnoRen.Utilities;
+using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 
 namespace TelnoRen.ViewModel.Settings.Camera;

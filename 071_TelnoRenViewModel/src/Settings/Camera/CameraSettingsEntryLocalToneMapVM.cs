@@ -4,6 +4,7 @@ using MelraLin.Collect.Core.Video;
 using MelraLin.Video.Core;
 using MelraLin.Video.Filtering.DirectX.Effects;
 using MotionCatalyst.Logging;
+using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using ReactiveUI;
 

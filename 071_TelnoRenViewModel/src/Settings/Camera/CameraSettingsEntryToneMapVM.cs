@@ -3,6 +3,7 @@ using MelraLin.Collect.Core.Video;
 using MelraLin.Video.Core;
 using MelraLin.Video.Filtering.DirectX.Effects;
 using ReactiveUI;
+using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 
 namespace TelnoRen.ViewModel.Settings.Camera;

@@ -2,7 +2,7 @@ using System;
 using System.Reactive.Linq;
 using System.Windows.Input;
 using MelraLin.Video.Halcon.Settings;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using ReactiveUI;
 using TelnoRen.Services.Logging;
 using TelnoRen.ViewModel.Interfaces;

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using MelraLin.Video.Halcon.Settings;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces;
 using System.Reactive.Linq;

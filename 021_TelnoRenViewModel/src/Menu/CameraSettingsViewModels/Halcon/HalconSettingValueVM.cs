@@ -2,7 +2,7 @@ using System;
 using System.Reactive;
 using System.Reactive.Linq;
 using MelraLin.Video.Halcon.Settings;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.Services.Logging;

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Input;
 
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 
 using TelnoRen.Model.Hardware.Lights;
 using TelnoRen.Model.ProgramSettings.Hardware.Lights;

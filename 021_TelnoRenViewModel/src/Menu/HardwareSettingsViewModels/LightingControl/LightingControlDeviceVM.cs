@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using System.IO.Ports;
 using System.Windows.Input;
 
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 
 using TelnoRen.Model.Hardware.Lights;
 using TelnoRen.Model.ProgramSettings.Hardware.Lights;

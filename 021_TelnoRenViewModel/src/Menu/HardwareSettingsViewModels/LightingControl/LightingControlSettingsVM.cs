@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using EltaZa.LightingControl;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using TelnoRen.Licensing.Core;
 using TelnoRen.Model.Hardware.Lights;
 using TelnoRen.Model.Interfaces;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using EltaZa.LightingControl;
 using MelraLin.MotionCatalyst.DomainModel.Utils;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using TelnoRen.Model.Hardware.Lights;
 using TelnoRen.Model.ProgramSettings.Hardware.Lights;
 using TelnoRen.ViewModel.Interfaces;

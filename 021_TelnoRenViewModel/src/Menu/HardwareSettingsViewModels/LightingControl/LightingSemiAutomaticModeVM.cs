@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows.Input;
 using EltaZa.LightingControl;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using TelnoRen.Model.Hardware.Lights;
 using TelnoRen.Model.ProgramSettings.Hardware.Lights;
 using TelnoRen.ViewModel.Interfaces.LightingControlSettings;

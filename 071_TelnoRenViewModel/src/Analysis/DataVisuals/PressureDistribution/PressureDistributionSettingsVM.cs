@@ -1,6 +1,7 @@
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using TelnoRen.Model.Interfaces.Analysis.DataVisuals.PressureDistribution;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.PressureDistribution;
+using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using System;
 using System.Reactive.Linq;
