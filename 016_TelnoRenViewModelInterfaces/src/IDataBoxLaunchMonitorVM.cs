@@ -77,9 +77,9 @@ namespace TelnoRen.ViewModel.Interfaces
         IReadOnlyList<BallTrajectoryPoint>? BallTrajectoryPoints { get; set; }
         IReadOnlyList<ClubTrajectoryPoint>? ClubTrajectoryPoints { get; set; }
         /// <summary>
-        /// Read-only graph data, null when there is no trajectory to plot.
+        /// Read-only graph data, the default value when there is no trajectory to plot.
         /// </summary>
-        BallTrajectoryGraphData? BallTrajectoryGraphData { get; }
+        BallTrajectoryGraphData BallTrajectoryGraphData { get; }
         /// <summary>
         /// The end and mid labels give distances along the trajectory graph's axis.
         /// </summary>

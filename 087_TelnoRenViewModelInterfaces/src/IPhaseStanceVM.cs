@@ -11,6 +11,6 @@ namespace TelnoRen.ViewModel.Interfaces
         /// <summary>
         /// Get the phase and stance data.
         /// </summary>
-        PhaseStanceVisualData Data { get; }
+        PhaseStanceVisualData? Data { get; }
     }
 }

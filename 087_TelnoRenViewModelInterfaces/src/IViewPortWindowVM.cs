@@ -24,8 +24,8 @@ public interface IViewPortWindowVM : IReactiveObject, IDisposable
     /// </summary>
     double VideoRotateAngle { get; }
     bool IsVideoFlipped { get; set; }
-    DelegateCommand Rotate90DegreesLeftCommand { get; }
-    DelegateCommand Rotate90DegreesRightCommand { get; }
+    System.Windows.Input.ICommand Rotate90DegreesLeftCommand { get; }
+    System.Windows.Input.ICommand Rotate90DegreesRightCommand { get; }
     bool IsVideoMirrored { get; set; }
     /// <summary>
     /// Raises PositionChanged so that listeners can resync with the playback position.

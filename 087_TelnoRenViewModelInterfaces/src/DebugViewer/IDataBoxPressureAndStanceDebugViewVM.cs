@@ -11,7 +11,7 @@ public interface IDataBoxPressureAndStanceDebugViewVM
     /// <summary>
     /// A bounded settings entry holding an unsigned level count, which cannot be negative.
     /// </summary>
-    SettingsEntryMinMaxValueVM<uint> PressureColorLevels { get; set; }
+    Settings.Camera.SettingsEntryMinMaxValueVM<uint> PressureColorLevels { get; set; }
 
     bool DisablePressureShader { get; set; }
     bool DisablePressureShaderColorStep { get; set; }

@@ -16,7 +16,7 @@ namespace TelnoRen.ViewModel.Interfaces.SetupWizard
         /// <summary>
         /// Settable, so the underlying device can be swapped while Name and ID stay read-only.
         /// </summary>
-        MelraLin.Win32.Audio.AudioDevice AudioDevice { get; set; }
+        TelnoRen.Utilities.Audio.AudioDevice AudioDevice { get; set; }
         #endregion
     }
 }
