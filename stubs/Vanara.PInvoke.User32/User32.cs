@@ -108,5 +108,22 @@ namespace Vanara.PInvoke
 
         [DllImport(Lib)]
         public static extern uint GetDpiForSystem();
+
+        /// <summary>Buttons, icon and behaviour of a MessageBox.</summary>
+        [Flags]
+        public enum MB_FLAGS : uint
+        {
+            MB_OK = 0x00000000,
+            MB_OKCANCEL = 0x00000001,
+            MB_YESNO = 0x00000004,
+            MB_ICONERROR = 0x00000010,
+            MB_ICONWARNING = 0x00000030,
+            MB_ICONINFORMATION = 0x00000040,
+            MB_SETFOREGROUND = 0x00010000,
+            MB_TOPMOST = 0x00040000,
+        }
+
+        [DllImport(Lib, CharSet = CharSet.Unicode, SetLastError = true)]
+        public static extern int MessageBox(HWND hWnd, string lpText, string lpCaption, MB_FLAGS uType);
     }
 }

@@ -1,10 +1,11 @@
 using System;
+using System.Threading.Tasks;
 using MelraLin.Utils;
 using MelraLin.Utils.Extensions;
 using MelraLin.Win32;
 using MelraLin.Win32.SystemEnvironment;
-using MelraLin.WPF.Dialogs;
-using MotionCatalyst.Exceptions;
+using MelraLin.App.Exceptions;
+using MelraLin.WpfFramework.Dialogs;
 using MotionCatalyst.Logging;
 using OsInfo.Extensions;
 using TelnoRen.Installation.Info;
@@ -29,6 +30,32 @@ namespace MotionCatalyst
 	        MessageDialog.Current.ShowErrorDialog("Already running", $"{ProductInformation.ProductName} is already running.");
 	        singleInstanceApp.BringOtherInstancesToForeground();
 	        throw new AppStartupBlockedException("Application is already running.");
+        }
+
+        /// <summary>
+        /// A second instance hands its take file to the running one over the instance pipe (named
+        /// from the product and <paramref name="dataDir"/>, as the running one listens), raises it
+        /// and throws AppStartupBlockedException; without a take file, or when the running one does
+        /// not take it, it reports "already running" as EnsureAppIsNotAlreadyRunning does.
+        /// </summary>
+        internal static async Task EnsureAppIsNotAlreadyRunningAsync(SingleInstanceProcess singleInstanceApp, string dataDir, string importTakeFilePath)
+        {
+	        if (singleInstanceApp == null) throw new ArgumentNullException(nameof(singleInstanceApp));
+
+	        if (singleInstanceApp.IsOnlyInstance)
+		        return;
+
+	        if (!string.IsNullOrEmpty(importTakeFilePath))
+	        {
+		        using var instanceCommunication = new InstanceCommunicationService(ProductInformation.OldInstallProductName + dataDir);
+		        if (await instanceCommunication.SendTakeFilePathAsync(importTakeFilePath).ConfigureAwait(false))
+		        {
+			        singleInstanceApp.BringOtherInstancesToForeground();
+			        throw new AppStartupBlockedException("Application is already running; the take file was handed to it.");
+		        }
+	        }
+
+	        EnsureAppIsNotAlreadyRunning(singleInstanceApp);
         }
 
 		internal static void EnsureOperatingSystemIsSupported()

@@ -3,6 +3,7 @@ using MelraLin.MotionCatalyst.Services.Files;
 using MelraLin.WpfFramework.Dialogs;
 using TelnoRen.Installation.Info;
 using TelnoRen.Model.Interfaces.Platform;
+using IMessageDialogService = TelnoRen.Model.Interfaces.Platform.IMessageDialogService;
 
 namespace MelraLin.App;
 

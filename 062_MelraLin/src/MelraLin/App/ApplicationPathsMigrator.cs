@@ -3,6 +3,7 @@ using System.Diagnostics;
 using Humanizer;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.IO;
+using static MelraLin.Utils.NetFx.Extensions.StringExtensions;
 using MelraLin.WpfFramework.Dialogs;
 using Microsoft.VisualBasic.FileIO;
 using MotionCatalyst.Installation.Windows;
@@ -15,6 +16,8 @@ using ProcessExtensions = TelnoRen.Utilities.Processes.ProcessExtensions;
 
 namespace MelraLin.App
 {
+    using FileSystem = Microsoft.VisualBasic.FileIO.FileSystem;
+
     /// <summary>
     /// Migrates application paths from embedded app data to configurable (registry based) paths.
     /// </summary>
@@ -90,7 +93,7 @@ namespace MelraLin.App
         private static TemporaryFile CreateTemporaryRegFile()
         {
             var regFilePath = TemporaryFile.WithSpecificName("update-database-filepath.reg",
-                FilePlacementEnum.RelativeToWorkingDirectory, true, "TelnoRen");
+                FilePlacementEnum.RelativeLocal, true, "TelnoRen");
             return regFilePath;
         }
 

@@ -31,6 +31,7 @@ using MelraLin.WpfFramework.Dialogs;
 using MelraLin.WpfFramework.Helpers;
 using MelraLin.WpfFramework.Localization;
 using MotionCatalyst.Installation.Windows;
+using MotionCatalyst;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Present;
 using MotionCatalyst.Present.UserControls.Analysis.DataVisuals.MotionCapture;

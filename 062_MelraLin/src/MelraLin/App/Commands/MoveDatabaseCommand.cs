@@ -12,6 +12,8 @@ using TelnoRen.Utilities.Processes;
 
 namespace MelraLin.App.Commands;
 
+using FileSystem = Microsoft.VisualBasic.FileIO.FileSystem;
+
 [Command("move-database", Description = "Move database to another directory")]
 public sealed partial class MoveDatabaseCommand : ICommand
 {

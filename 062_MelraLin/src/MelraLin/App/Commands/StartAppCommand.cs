@@ -8,6 +8,7 @@ using CliFx;
 using CliFx.Binding;
 using CliFx.Infrastructure;
 using MelraLin.Utils.Extensions;
+using MotionCatalyst;
 using MotionCatalyst.Logging;
 using TelnoRen.Installation.Info;
 using TelnoRen.Licensing.Core;
