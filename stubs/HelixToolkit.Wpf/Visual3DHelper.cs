@@ -29,6 +29,14 @@ public static class Visual3DHelper
     }
 
     /// <summary>
+    /// The viewport the visual is shown in (as <see cref="GetViewport"/>); null when it is in none.
+    /// </summary>
+    public static Viewport3D GetViewport3D(Visual3D visual)
+    {
+        return GetViewport(visual);
+    }
+
+    /// <summary>
     /// Whether the visual is shown in a viewport.
     /// </summary>
     public static bool IsAttachedToViewport3D(this Visual3D visual)

@@ -16,9 +16,18 @@ namespace SciChart.Charting.Visuals.Axes
         Bottom,
     }
 
-    public interface IAxis
+    /// <summary>What a tick provider reads of its axis.</summary>
+    public interface IAxisParams
     {
-        IRange VisibleRange { get; set; }
+        IRange VisibleRange { get; }
+    }
+
+    public interface IAxis : IAxisParams
+    {
+        new IRange VisibleRange { get; set; }
+
+        /// <summary>When the viewport manager fits the axis range (see DefaultViewportManager.CalculateAutoRange).</summary>
+        AutoRange AutoRange { get; set; }
 
         IRange VisibleRangeLimit { get; set; }
 
@@ -40,6 +49,9 @@ namespace SciChart.Charting.Visuals.Axes
         public static readonly DependencyProperty AxisAlignmentProperty = DependencyProperty.Register(
             nameof(AxisAlignment), typeof(AxisAlignment), typeof(AxisBase), new FrameworkPropertyMetadata(AxisAlignment.Default));
 
+        public static readonly DependencyProperty AutoRangeProperty = DependencyProperty.Register(
+            nameof(AutoRange), typeof(AutoRange), typeof(AxisBase), new FrameworkPropertyMetadata(AutoRange.Once));
+
         public static readonly DependencyProperty IsCenterAxisProperty = DependencyProperty.Register(
             nameof(IsCenterAxis), typeof(bool), typeof(AxisBase), new FrameworkPropertyMetadata(false));
 
@@ -53,6 +65,12 @@ namespace SciChart.Charting.Visuals.Axes
         {
             get => (IRange)GetValue(VisibleRangeLimitProperty);
             set => SetValue(VisibleRangeLimitProperty, value);
+        }
+
+        public AutoRange AutoRange
+        {
+            get => (AutoRange)GetValue(AutoRangeProperty);
+            set => SetValue(AutoRangeProperty, value);
         }
 
         public AxisAlignment AxisAlignment

@@ -11,6 +11,12 @@ namespace SciChart.Data.Model
     {
         /// <summary>True when both bounds are real numbers and Min is not above Max.</summary>
         bool IsDefined { get; }
+
+        /// <summary>Lower bound (boxed in the range's own value type).</summary>
+        IComparable Min { get; set; }
+
+        /// <summary>Upper bound (boxed in the range's own value type).</summary>
+        IComparable Max { get; set; }
     }
 
     public class DoubleRange : IRange
@@ -31,6 +37,10 @@ namespace SciChart.Data.Model
         public double Max { get; set; }
 
         public bool IsDefined => !double.IsNaN(Min) && !double.IsNaN(Max) && !double.IsInfinity(Min) && !double.IsInfinity(Max) && Min <= Max;
+
+        IComparable IRange.Min { get => Min; set => Min = Convert.ToDouble(value); }
+
+        IComparable IRange.Max { get => Max; set => Max = Convert.ToDouble(value); }
     }
 
     /// <summary>An inclusive range of point indexes.</summary>

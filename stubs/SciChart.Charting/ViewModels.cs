@@ -109,5 +109,9 @@ namespace SciChart.Data.Model
         public TimeSpan Max { get; set; }
 
         public bool IsDefined => Min <= Max;
+
+        IComparable IRange.Min { get => Min; set => Min = (TimeSpan)value; }
+
+        IComparable IRange.Max { get => Max; set => Max = (TimeSpan)value; }
     }
 }

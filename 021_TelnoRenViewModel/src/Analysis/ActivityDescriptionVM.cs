@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using MelraLin.MotionCatalyst.DomainModel;
-using MelraLin.MotionCatalyst.DomainModel.Entities.Player;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces;
 

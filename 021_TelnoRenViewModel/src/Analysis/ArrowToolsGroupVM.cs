@@ -1,5 +1,6 @@
 using MelraLin.WpfFramework.Controls.Drawing;
 using MelraLin.WpfFramework.VM;
+using DrawingTool = MelraLin.MotionCatalyst.DomainModel.Analysis.Drawing.DrawingTool;
 using System;
 using System.Collections.ObjectModel;
 using TelnoRen.ViewModel.Interfaces;

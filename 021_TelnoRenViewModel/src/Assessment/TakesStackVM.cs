@@ -4,7 +4,7 @@ using DynamicData.Binding;
 using MelraLin.DomainModel.Core;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
-using iTin.Core;
+using MelraLin.Utils.Extensions;
 using ReactiveUI;
 using TelnoRen.Model.Interfaces.Assessment;
 using TelnoRen.Utilities;

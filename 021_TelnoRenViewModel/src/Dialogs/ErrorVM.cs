@@ -3,7 +3,7 @@ using GalaSoft.MvvmLight.Messaging;
 using TelnoRen.Common;
 using TelnoRen.Model.State;
 using TelnoRen.Present.Common;
-using TelnoRen.Present.Common.Commands;
+using TelnoRen.Common.Commands;
 using TelnoRen.ViewModel.Interfaces;
 
 namespace TelnoRen.ViewModel.Dialogs

@@ -6,7 +6,7 @@ using TelnoRen.Common;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Persistence.DB;
 using TelnoRen.Model.State;
-using TelnoRen.Present.Common.Commands;
+using TelnoRen.Common.Commands;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.ContextMenu;
 using GalaSoft.MvvmLight.Messaging;

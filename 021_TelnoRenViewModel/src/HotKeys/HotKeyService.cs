@@ -12,7 +12,7 @@ using MelraLin.Utils.Rx;
 using MelraLin.WpfFramework.InteractionEvents;
 using MotionCatalyst.Logging;
 using TelnoRen.Utilities;
-using KeyboardFocusChangedEventArgs = MelraLin.WPF.InteractionEvents.KeyboardFocusChangedEventArgs;
+using KeyboardFocusChangedEventArgs = MelraLin.WpfFramework.InteractionEvents.KeyboardFocusChangedEventArgs;
 
 namespace TelnoRen.ViewModel.HotKeys
 {

@@ -8,7 +8,7 @@ using TelnoRen.Licensing;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Persistence.DB;
 using TelnoRen.Model.State;
-using TelnoRen.Present.Common.Commands;
+using TelnoRen.Common.Commands;
 using TelnoRen.Services.Logging;
 using TelnoRen.ViewModel.General;
 using TelnoRen.ViewModel.Interfaces;

@@ -13,7 +13,7 @@ using TelnoRen.Model.Persistence.DB;
 using TelnoRen.Model.ProgramSettings;
 using TelnoRen.Model.State;
 using TelnoRen.Present.Common;
-using TelnoRen.Present.Common.Commands;
+using TelnoRen.Common.Commands;
 using TelnoRen.Present.Common.Reports;
 using TelnoRen.Services.Communication.Interfaces;
 using TelnoRen.Services.Services;

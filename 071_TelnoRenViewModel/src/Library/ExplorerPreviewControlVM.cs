@@ -3,7 +3,6 @@ using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings;
 using ReactiveUI;
-using TelnoRen.Model.Implementation.Settings;
 using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces;
 using System;

@@ -81,5 +81,54 @@ namespace MelraLin.Utils.Extensions
                 collection.RemoveIfExists(item);
             }
         }
+
+        /// <summary>
+        /// Removes every item that matches the predicate (found first, then removed one at a time
+        /// through ICollection&lt;T&gt;.Remove); returns how many were removed.
+        /// </summary>
+        public static int RemoveAll<T>(this ICollection<T> collection, Func<T, bool> predicate)
+        {
+            if (collection == null)
+            {
+                throw new ArgumentNullException(nameof(collection));
+            }
+            if (predicate == null)
+            {
+                throw new ArgumentNullException(nameof(predicate));
+            }
+            var matches = new List<T>();
+            foreach (T item in collection)
+            {
+                if (predicate(item))
+                {
+                    matches.Add(item);
+                }
+            }
+            foreach (T item in matches)
+            {
+                collection.Remove(item);
+            }
+            return matches.Count;
+        }
+
+        /// <summary>
+        /// Inserts at the front of the list, in their order, the items the list does not hold yet
+        /// (a stack's top); items already held stay where they are.
+        /// </summary>
+        public static void InsertIfNotExists<T>(this IList<T> list, IEnumerable<T> items)
+        {
+            if (items == null)
+            {
+                throw new ArgumentNullException(nameof(items));
+            }
+            int index = 0;
+            foreach (T item in items)
+            {
+                if (!list.Contains(item))
+                {
+                    list.Insert(index++, item);
+                }
+            }
+        }
     }
 }

@@ -14,9 +14,9 @@ using System.Reactive.Disposables;
 using MelraLin.Utils.Extensions.ObservableSelect;
 using TelnoRen.Model.Interfaces.Station;
 using TelnoRen.ViewModel.Interfaces.Settings.Hardware;
-using VelsaNo.Settings.Program;
-using VelsaNo.Logging;
-using MelraLin.VelsaNo.DomainModel.Analysis.FootPrints;
+using MotionCatalyst.Settings.Program;
+using MotionCatalyst.Logging;
+using MelraLin.MotionCatalyst.DomainModel.Analysis.FootPrints;
 
 namespace TelnoRen.ViewModel.Analysis.DataBoxVMs;
 
@@ -30,7 +30,7 @@ public abstract class PressureMapBaseVM : ReactiveObject, IPressureMapVM
 
     private readonly DisposableGroup _cd = new();
 
-    private readonly ObservableAsPropertyHelper<Utilities.Geometry.RectWithUnits> _boundsProp;
+    private readonly ObservableAsPropertyHelper<TelnoRen.Utilities.Geometry.RectWithUnits> _boundsProp;
     private readonly ObservableAsPropertyHelper<TimeSpan>? _positionProp;
     
     private bool _isDisposed;

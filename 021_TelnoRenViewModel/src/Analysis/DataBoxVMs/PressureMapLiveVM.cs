@@ -13,7 +13,7 @@ using System.Reactive.Disposables;
 using MelraLin.Utils.Extensions.ObservableSelect;
 using TelnoRen.Model.Interfaces.Station;
 using TelnoRen.ViewModel.Interfaces.Settings.Hardware;
-using VelsaNo.Settings.Program;
+using MotionCatalyst.Settings.Program;
 using TelnoRen.ViewModel.Analysis.UnitValue;
 using UnitsNet;
 
@@ -58,7 +58,7 @@ public sealed class PressureMapLiveVM : PressureMapBaseVM
                     pressureSample,
                     sensitiveCellBounds,
                     ppView.Percentile10_90);
-                var timeSample = new MelraLin.VelsaNo.DomainModel.Types.TimeSample<PressureDataVisualFrameData>(pressureSample.Time, frameData);
+                var timeSample = new MelraLin.MotionCatalyst.DomainModel.Types.TimeSample<PressureDataVisualFrameData>(pressureSample.Time, frameData);
 
                 // IsSettled is always false for live data because the frame list is replaced on
                 // every update.
@@ -66,7 +66,7 @@ public sealed class PressureMapLiveVM : PressureMapBaseVM
                     IsLive: true,
                     IsSettled: false,
                     ppView.Percentile10_90,
-                    new List<MelraLin.VelsaNo.DomainModel.Types.TimeSample<PressureDataVisualFrameData>>
+                    new List<MelraLin.MotionCatalyst.DomainModel.Types.TimeSample<PressureDataVisualFrameData>>
                     {
                         timeSample
                     });

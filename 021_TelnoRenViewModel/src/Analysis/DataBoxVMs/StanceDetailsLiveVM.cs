@@ -2,7 +2,7 @@ using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using DynamicData.Kernel;
 using MelraLin.Utils.Rx;
-using VelsaNo.Settings.Program;
+using MotionCatalyst.Settings.Program;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Utilities.Ref;

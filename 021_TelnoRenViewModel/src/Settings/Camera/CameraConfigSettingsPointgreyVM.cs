@@ -1,5 +1,6 @@
 using MelraLin.Collect.Core.Video;
 using ReactiveUI;
+using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using TelnoRen.Utilities;
 

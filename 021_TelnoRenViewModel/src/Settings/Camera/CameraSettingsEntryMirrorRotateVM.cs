@@ -3,6 +3,7 @@ using MelraLin.Collect.Core.Video;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
+using ICameraSettingsEntryMirrorRotateVM = TelnoRen.ViewModel.Interfaces.Settings.Camera.ICameraSettingsEntryMirrorRotateVM;
 
 namespace TelnoRen.ViewModel.Settings.Camera;
 

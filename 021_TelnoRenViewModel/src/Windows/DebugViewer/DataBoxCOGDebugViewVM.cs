@@ -1,6 +1,6 @@
 using System;
 using TelnoRen.Model.ProgramSettings.Hardware;
-using TelnoRen.Present.Common.Commands;
+using TelnoRen.Common.Commands;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.DebugViewer;
 

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows.Input;
 using System.Timers;
 using TelnoRen.Collect.Common.Plugins.Video;
-using TelnoRen.Present.Common.Commands;
+using TelnoRen.Common.Commands;
 using TelnoRen.Services.Logging;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Math;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Input;
 using TelnoRen.Model.Analysis;
 using TelnoRen.Model.State;
-using TelnoRen.Present.Common.Commands;
+using TelnoRen.Common.Commands;
 using TelnoRen.ViewModel.Interfaces;
 
 namespace TelnoRen.ViewModel.Wizards.Report

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using Ookii.Dialogs.Wpf;
-using TelnoRen.Present.Common.Commands;
+using TelnoRen.Common.Commands;
 
 namespace TelnoRen.ViewModel.Wizards.Report
 {

@@ -3,7 +3,7 @@ using TelnoRen.Collect.Audio;
 using TelnoRen.Collect.Common;
 using TelnoRen.Common;
 using TelnoRen.Model.Audio;
-using TelnoRen.Present.Common.Commands;
+using TelnoRen.Common.Commands;
 using TelnoRen.Utilities.Audio;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.SetupWizard;

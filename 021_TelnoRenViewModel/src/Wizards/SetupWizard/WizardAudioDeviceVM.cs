@@ -1,6 +1,6 @@
 using System.Windows.Input;
 using TelnoRen.Collect.Audio;
-using TelnoRen.Present.Common.Commands;
+using TelnoRen.Common.Commands;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Audio;
 using TelnoRen.ViewModel.Interfaces;

@@ -6,7 +6,6 @@ using MelraLin.Utils.Rx;
 using MotionCatalyst.Settings.Gui;
 using ReactiveUI;
 using TelnoRen.Model.Interfaces.Platform;
-using TelnoRen.ViewModel.Analysis.Settings.Hardware;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataBoxes;
 using TelnoRen.ViewModel.Interfaces.Settings.Hardware;

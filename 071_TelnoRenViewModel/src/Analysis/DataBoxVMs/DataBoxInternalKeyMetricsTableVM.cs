@@ -12,7 +12,6 @@ using MotionCatalyst.Settings;
 using MotionCatalyst.Settings.Gui;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Platform;
-using TelnoRen.Model.Utilities.Extensions;
 using TelnoRen.ViewModel.Analysis.KeyMetrics;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataBoxes;

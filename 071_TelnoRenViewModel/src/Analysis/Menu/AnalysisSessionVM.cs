@@ -1,4 +1,3 @@
-using MotionCatalyst.Settings.Windows;
 using ReactiveUI;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Messaging;

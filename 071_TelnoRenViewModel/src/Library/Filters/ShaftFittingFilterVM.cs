@@ -30,7 +30,7 @@ namespace TelnoRen.ViewModel.Library.Filters
         private IShaftFittingDescriptionVM _selectedShaftFitting;
         private ISearchFilter _activeFilter;
         private bool _active;
-        private readonly Utilities.DisposableGroup _cds = new Utilities.DisposableGroup([]);
+        private readonly TelnoRen.Utilities.DisposableGroup _cds = new TelnoRen.Utilities.DisposableGroup([]);
         public ShaftFittingFilterVM(ISearchFiltersVM searchFiltersVM)
         {
             _searchFiltersVM = searchFiltersVM;

@@ -14,6 +14,7 @@ using System.Reactive.Subjects;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Threads;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
+using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Settings.Camera.Halcon;
 using MelraLin.MotionCatalyst.Contexts.Interfaces.Settings;
 

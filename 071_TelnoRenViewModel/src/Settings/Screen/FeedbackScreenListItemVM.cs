@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Input;
-using MelraLin.Win32.Windowing;
+using Monitor = MelraLin.Win32.InteropHelpers.Monitor;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces.Settings.Screen;
 

@@ -16,7 +16,6 @@ using TelnoRen.Model.Interfaces.Analysis.DataVisuals.MotionCapture;
 using TelnoRen.Model.Interfaces.Messages;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.Calibration;
-using TelnoRen.ViewModel.Interfaces.MediaControl;
 using TelnoRen.Utilities;
 
 namespace TelnoRen.ViewModel.Analysis.DataVisuals.Calibration;

@@ -2,7 +2,6 @@ using HelixToolkit.Wpf;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using MelraLin.Utils.Types;
-using MotionCatalyst.Settings.Bindings;
 using TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture.Custom3DVisuals;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals;
 

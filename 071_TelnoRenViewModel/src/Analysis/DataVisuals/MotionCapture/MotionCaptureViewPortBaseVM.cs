@@ -10,7 +10,6 @@ using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Media.Media3D;
 using HelixToolkit.Wpf;
-using MelraLin.DomainModel.Model.Analysis.DataVisuals;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture.Person;

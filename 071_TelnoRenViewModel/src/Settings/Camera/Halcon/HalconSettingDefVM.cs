@@ -1,6 +1,7 @@
 using MelraLin.Video.Halcon.Settings;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
+using TelnoRen.ViewModel.Interfaces.Settings;
 
 namespace TelnoRen.ViewModel.Settings.Camera.Halcon;
 

@@ -1,6 +1,7 @@
 using System.Reactive.Linq;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
+using TelnoRen.ViewModel.Interfaces.Settings;
 using MelraLin.Collect.Core.Video;
 using MelraLin.Video.Halcon;
 using MelraLin.Utils.Extensions;

@@ -6,6 +6,7 @@ using MelraLin.Video.Halcon.Settings;
 using MotionCatalyst.Logging;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
+using TelnoRen.ViewModel.Interfaces.Settings;
 
 namespace TelnoRen.ViewModel.Settings.Camera.Halcon;
 

@@ -7,6 +7,7 @@ using MotionCatalyst.Logging;
 using ReactiveUI;
 using TelnoRen.Utilities.Win32.Input;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
+using TelnoRen.ViewModel.Interfaces.Settings;
 
 namespace TelnoRen.ViewModel.Settings.Camera.Halcon;
 

@@ -1,6 +1,7 @@
 using System;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
+using TelnoRen.ViewModel.Interfaces.Settings;
 using MelraLin.Video.Halcon.Settings;
 using MotionCatalyst.Logging;
 using System.Reactive.Linq;

@@ -6,7 +6,6 @@ using System.Windows.Media.Media3D;
 using HelixToolkit.Wpf;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.PersonPose;
-using MelraLin.MotionCatalyst.DomainModel.Analysis.Visuals;
 using TelnoRen.Model.Interfaces.Analysis.DataVisuals.MotionCapture;
 using TelnoRen.ViewModel.Extensions;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals;

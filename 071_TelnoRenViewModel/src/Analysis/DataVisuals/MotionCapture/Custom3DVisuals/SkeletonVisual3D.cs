@@ -3,8 +3,6 @@ using System.Windows.Media.Media3D;
 using HelixToolkit.Wpf;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.PersonPose;
-using MelraLin.MotionCatalyst.DomainModel.Analysis.Visuals;
-using MelraLin.MotionCatalyst.DomainModel.Extensions;
 using TelnoRen.ViewModel.Extensions;
 
 namespace TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture.Custom3DVisuals;
