@@ -4,7 +4,12 @@ namespace TelnoRen.Licensing
     {
         LicenseInvalid,
         LicenseValid,
-        RemoteError
+        RemoteError,
+        /// <summary>
+        /// The licence was replaced (110 LicensedProductModel then follows the next LicenseChanged);
+        /// no verifier reports it yet.
+        /// </summary>
+        Updated
     }
 
     /// <summary>

@@ -2,9 +2,10 @@ namespace TelnoRen.Utilities;
 
 /// <summary>
 /// Owns its items. Once disposed, the group disposes anything added to it immediately instead of
-/// keeping it.
+/// keeping it. Enumerable (non-generic) only so that it can be filled by a collection expression or
+/// initializer, e.g. <c>DisposableGroup subs = [];</c>.
 /// </summary>
-public sealed class DisposableGroup : IDisposable
+public sealed class DisposableGroup : IDisposable, System.Collections.IEnumerable
 {
     private int _count;
     private List<IDisposable>? _disposables;
@@ -40,6 +41,13 @@ public sealed class DisposableGroup : IDisposable
             _disposables.Add(item);
             Interlocked.Increment(ref _count);
         }
+    }
+
+    /// <summary>Adds the item (disposed at once if the group already is) and returns it, for field initialisation.</summary>
+    public T AddReturn<T>(T item) where T : IDisposable
+    {
+        Add(item);
+        return item;
     }
 
     public void AddRange(IEnumerable<IDisposable> items)
@@ -118,6 +126,17 @@ public sealed class DisposableGroup : IDisposable
             }
 
             return false;
+        }
+    }
+
+    /// <summary>
+    /// A snapshot of the items held now (empty once disposed).
+    /// </summary>
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+    {
+        lock (this)
+        {
+            return (_disposables?.ToArray() ?? []).GetEnumerator();
         }
     }
 }

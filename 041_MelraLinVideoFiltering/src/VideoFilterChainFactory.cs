@@ -28,7 +28,10 @@ public sealed class VideoFilterChainFactory
     public enum HardwareImplementation
     {
         GPU,
-        CPU
+        CPU,
+        // Names the system configuration selects by: Windows runs the DirectX (GPU) chain, Wine the CPU one.
+        Windows = GPU,
+        Wine = CPU
     }
 
     private readonly DriverType _driverType;

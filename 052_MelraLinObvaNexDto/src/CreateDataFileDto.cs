@@ -10,5 +10,7 @@ namespace MelraLin.ObvaNex.Dto
         public int RecordingId { get; set; }
         public DataFileType DataFiletype { get; set; }
         public string OriginalFileName { get; set; }
+        public string DeviceId { get; set; }
+        public string LayoutDeviceId { get; set; }
     }
 }

@@ -10,5 +10,7 @@ namespace MelraLin.ObvaNex.Dto
         public DataFileType DataFileType { get; set; }
         public string DownloadUrl { get; set; }
         public string OriginalFileName { get; set; }
+        public string DeviceId { get; set; }
+        public string LayoutDeviceId { get; set; }
     }
 }

@@ -25,5 +25,7 @@ namespace MelraLin.ObvaNex.Dto
 		public List<DownloadableVideoDto> DownloadableVideos { get; set; }
 
 		public List<OnDemandStreamingVideoDto> OnDemandStreamingVideos { get; set; }
+
+		public string OriginalFileName { get; set; }
 	}
 }

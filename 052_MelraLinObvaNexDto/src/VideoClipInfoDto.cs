@@ -49,6 +49,19 @@ namespace MelraLin.ObvaNex.Dto
             this.Orientation = orientation;
         }
 
+        /// <summary>
+        /// A clip with no camera position or exposure details; the orientation is Unknown.
+        /// </summary>
+        public VideoClipInfoDto(int id, int localId, int recordingId, InterlacedType interlacedType, AnalogVideoStandard? analogVideoStandard, VideoCodec originalCodec, MediaContainer originalContainer,
+            int originalWidth, int originalHeight, double? originalFrameRate, string cameraManufacturer, string cameraModel, string cameraBrand,
+            CameraType cameraType, CameraHardwareInterface cameraHardwareInterface, CameraSoftwareInterface cameraSoftwareInterface,
+            TimeSpan duration, int numberOfFrames, long size, string fileName)
+            : this(id, localId, recordingId, interlacedType, analogVideoStandard, originalCodec, originalContainer, originalWidth, originalHeight, originalFrameRate,
+                cameraManufacturer, cameraModel, cameraBrand, cameraType, cameraHardwareInterface, cameraSoftwareInterface, duration, numberOfFrames, size, fileName,
+                null, null, null, null, VideoOrientation.Unknown)
+        {
+        }
+
         public AnalogVideoStandard? AnalogVideoStandard { get; set; }
 
         /// <summary>

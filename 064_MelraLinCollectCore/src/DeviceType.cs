@@ -16,5 +16,7 @@ namespace MelraLin.Collect.Core
         VideoCapture,
         [StringValue("Pressure sensitive pad")]
         PressurePad,
+        // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+        PressureSensorPlate = PressurePad,
     }
 }

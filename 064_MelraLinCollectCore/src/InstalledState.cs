@@ -9,6 +9,9 @@ namespace MelraLin.Collect.Core
         Installed,
         OldVersion,
         NewerversionThanRequired,
-        Unknown
+        Unknown,
+        // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+        NewerVersion = NewerversionThanRequired,
+        UnableToCheckIfInstalled = Unknown,
     }
 }

@@ -93,5 +93,12 @@ namespace MelraLin.Video.Core
 		DeviceClose,
 		DeviceStart,
 		DeviceStop,
+		// Reasons the frame gathering of a take reports (077 TakeCaptureSourceVideo/MotionCapture).
+		NotValidDevice,
+		RequestedInsufficientData,
+		NoFramesInInterval,
+		CouldNotPrepareBuffers,
+		HolderDisposedTimeout,
+		CaptureFailed = CaptureFailure,
 	}
 }

@@ -60,6 +60,7 @@ using TelnoRen.Model.Interfaces.Services;
 using Autofac.Extras.Quartz;
 using TelnoRen.Model.Interfaces.Station;
 using TelnoRen.Model.Station;
+using EffectSystem = MelraLin.Video.Filtering.DirectX.EffectSystem;
 
 namespace TelnoRen.Model;
 
@@ -469,7 +470,7 @@ public static class SystemModelConfiguration
             TimeSpan? lockWaitBudget = lockWaitBudgetSeconds > 0
                 ? TimeSpan.FromSeconds(lockWaitBudgetSeconds)
                 : null;
-            var unitOfWork = new EfUnitOfWork(scope, databaseLockWaitBudget: lockWaitBudget);
+            var unitOfWork = new EfUnitOfWork(scope, lockWaitBudget: lockWaitBudget);
 
             // --- Hook the interceptor to the UnitOfWork ---
             var eventInterceptor = ctx.Resolve<ScDbContextEventInterceptor>();
@@ -523,9 +524,9 @@ public static class SystemModelConfiguration
             .As<IMicrosoft365AuthenticationService>()
             .SingleInstance();
 
-        // Workflow rules and their container
+        // Workflow rules and their container (scanned in the container's assembly)
         builder
-            .RegisterAssemblyTypes(typeof(RuleRestoreWorkspace).Assembly)
+            .RegisterAssemblyTypes(typeof(WorkflowContainer).Assembly)
             .Where(t => t.IsAssignableTo<IWorkflowRule>())
             .AsImplementedInterfaces();
         // No lifetime is given, so each resolve creates a new container. Its dependencies on the

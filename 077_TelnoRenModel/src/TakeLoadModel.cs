@@ -15,11 +15,10 @@ using TelnoRen.Model.Interfaces.Messages;
 using TelnoRen.Model.Interfaces.Messages.Recordings;
 using TelnoRen.Model.Interfaces.Platform;
 using TelnoRen.Model.Persistence.DB;
-using TelnoRen.Model.Results;
 using TelnoRen.Model.Interfaces.State;
 using TelnoRen.Utilities.Threads;
 using UnitsNet;
-using SportType = TelnoRen.Model.Persistence.DB.SportType;
+using TakeTypeEnum = MelraLin.MotionCatalyst.DomainModel.TakeTypeEnum;
 
 namespace TelnoRen.Model;
 
@@ -222,7 +221,7 @@ public sealed class TakeLoadModel : ITakeLoadModel
         var message = new TelnoRenDialogMessage(
             Loc.Service.GetString("Dialog.OpenTakeFile.Failed.Title"),
             description,
-            MessageBoxButton.Ok,
+            MessageBoxButton.OK,
             TelnoRenDialogsEnum.OpenFailed);
         Messenger.Default.Send(message);
     }

@@ -41,13 +41,13 @@ public sealed class VideoMediaEntryFactory : IVideoMediaEntryFactory
             : null;
         // Files with the ".nut" extension (any case) use the FFmpeg entry, but only while FFMS2 is
         // the configured player.
-        if (file.Extension.Equals(".nut", StringComparison.InvariantCultureIgnoreCase) && _videoPlayer == VideoPlayerType.FFMS2)
+        if (file.Extension.Equals(".nut", StringComparison.InvariantCultureIgnoreCase) && _videoPlayer == VideoPlayerType.FFSM2)
         {
-            return new Video.FFmpeg.VideoMediaEntry(file, player, playerSettings, rootGroup, videoSinks, bufferedConfig);
+            return new MelraLin.Video.FFMS2.VideoMediaEntryFFmpeg(file, player, playerSettings, rootGroup, videoSinks, bufferedConfig);
         }
 
-        if (_videoPlayer == VideoPlayerType.FFMS2)
-            return new Video.FFMS2.VideoMediaEntryFFMS2(file, player, playerSettings, rootGroup, videoSinks, bufferedConfig);
+        if (_videoPlayer == VideoPlayerType.FFSM2)
+            return new MelraLin.Video.FFMS2.VideoMediaEntryFFMS2(file, player, playerSettings, rootGroup, videoSinks, bufferedConfig);
 
         // Any configured player other than FFMS2 is rejected here, whatever the file type.
         throw new ArgumentOutOfRangeException();

@@ -48,6 +48,17 @@ namespace TelnoRen.Collect.HardwareVersions
         /// </summary>
         [StringValue("Take driven FP device - Motion Plate 4")]
         TestDeviceMp4 = 1004,
+        // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+        TypeAxioForceDevice = AxioForce,
+        AxioForceLaunchPad = AxioForce,
+        Default = 1005,
+        V1Software30 = 1006,
+        V1Sten642 = 1007,
+        ForcePlate_4 = 1008,
+        FurthaUsb10KgForcePlate = 1009,
+        QinetiQGolfPlate = 1010,
+        TypeSystemForcePlates = 1011,
+        MotionPlate = 1012,
     }
 
     #endregion
@@ -101,7 +112,12 @@ namespace TelnoRen.Collect.HardwareVersions
         /// set.
         /// </summary>
         Undefined = 9999,
-
+        // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+        BodiTrak2 = 10000,
+        DomeHeadStart = 10001,
+        PressureManDevice_1 = 10002,
+        Rs232PressurePad = 10003,
+        Tekscan = 10004,
     }
 
     #endregion

@@ -7,6 +7,11 @@ namespace TelnoRen.Model.Interfaces {
         Exiting,
         RequestsCloseMainWindow,
         AppClosed,
+        // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+        InitialState = Uninitialized,
+        ExitComplete = AppClosed,
+        // 110 ApplicationModel: set when an exit is requested, before the handlers answer.
+        ClosingRequested = ExitRequested,
     }
 
     /// <summary>

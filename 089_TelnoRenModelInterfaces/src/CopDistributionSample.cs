@@ -6,7 +6,7 @@ namespace TelnoRen.Model.Interfaces;
 /// Centre-of-pressure distribution at one time: the left/right and heel/toe shares of the load as
 /// ratios (0.5 is an even split). A share is null when it could not be computed for the sample.
 /// </summary>
-public readonly record struct CopDistributionSample
+public readonly record struct CopDistributionSample : MelraLin.MotionCatalyst.DomainModel.Types.ITimeSample
 {
     public CopDistributionSample(Ratio? leftRightDistribution, Ratio? heelToeDistribution, TimeSpan time)
     {

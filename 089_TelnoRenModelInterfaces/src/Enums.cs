@@ -7,7 +7,39 @@ namespace TelnoRen.Model.Interfaces
     {
         Initialized = 0,
         Playback = 1,
-        Capture = 2
+        Capture = 2,
+
+        // Names the 110 state/work models and Gui use for the same states (ISystemStateModel
+        // implementer SystemStateModel): no take open, a take open for review, a capture under
+        // way. ToString may print an alias.
+        NoSession = Initialized,
+        Idle = Playback,
+        Replay = Playback,
+        PreparingToCapture = Capture,
+        Record = Capture,
+        Running = Capture,
+        Live = Capture,
+
+        /// <summary>
+        /// A pinned take beside the capture (data boxes in Pinned mode); set by no model yet.
+        /// </summary>
+        Pinned = 3,
+
+        // Names the 110 Analysis settings models use for the same states (NO_TAKE/REVIEW/LIVE of
+        // MotionCaptureSettingsModel, None of MotionCaptureCoMSettingsModel, LiveAnalyzing/Starting
+        // of ForceVectorSettingsModel/UserWeightModel). ToString may print an alias.
+        None = Initialized,
+        NO_TAKE = Initialized,
+        REVIEW = Playback,
+        LIVE = Capture,
+        LiveAnalyzing = Capture,
+        Starting = Capture,
+
+        /// <summary>
+        /// Live view with the capture stopped (ForceVectorSettingsModel shows it with the live
+        /// flag, apart from Playback); set by no model yet.
+        /// </summary>
+        Stopped = 4
     }
 
     public enum ViewPort

@@ -19,7 +19,12 @@ namespace TelnoRen.Model.Interfaces
         /// <summary>
         /// Normal behavior, no device is connected/disconnected unless ignored
         /// </summary>
-        Normal
+        Normal,
+
+        // 110 ConnectivityModel. ToString may print an alias.
+        Conflicted = Conflict,
+
+        Connected = Normal
     }
 
     public interface IConnectivityModel : IDisposable

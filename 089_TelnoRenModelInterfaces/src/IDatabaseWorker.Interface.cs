@@ -113,6 +113,9 @@ namespace TelnoRen.Model.Interfaces {
     public enum EncoderUnavailabilityReason {
         NvidiaDriverOutdated,
         HardwareNotPresent,
-        SelfTestInterrupted
+        SelfTestInterrupted,
+        // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+        CodecNotSupportedByHardware = 3,
+        Other = 4,
     }
 }

@@ -29,4 +29,9 @@ public interface ISensorPlateVersionModel : IDisposable
     /// </summary>
     void SetConfiguredVersion(ISensorPlateVersion version, UserVersionIntent intent);
     void SetConfiguredVersion(ISensorPlateVersion version, UserVersionIntent intent, string amplifierSerial);
+
+    /// <summary>
+    /// The name most callers use for SelectedSensorPlateVersion.
+    /// </summary>
+    INonBlockingObservable<ISensorPlateVersion> SensorPlateVersion => SelectedSensorPlateVersion;
 }

@@ -12,7 +12,20 @@ public enum TaskType
     TelnoRenOnlineUpload,
     TelnoRenOnlineDownload,
     RecordingDownload,
-    ComponentDownload
+    ComponentDownload,
+
+    // Names the current callers use (071 TasksProgressVM, 077/110 tasks) for the kinds above.
+    Email = Mail,
+    ScViewerUpload = YouTube,
+    OnlineUpload = TelnoRenOnlineUpload,
+    OnlineDownload = TelnoRenOnlineDownload,
+    DownloadRecording = RecordingDownload,
+    DownloadableComponent = ComponentDownload,
+
+    // Further kinds the current callers name.
+    OnlineUploadBulk = ComponentDownload + 1,
+    OnlineDownloadBulk,
+    Online
 }
 
 /// <summary>

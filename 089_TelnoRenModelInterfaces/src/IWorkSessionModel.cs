@@ -47,7 +47,15 @@ public enum SessionModeEnum
 {
     Analysis,
     Assessment,
-    TestResult
+    TestResult,
+
+    // 110 Assessment/TestReportModeModel: the test report mode. ToString may print an alias.
+    Report = TestResult,
+
+    // 110 Entities/Takes/TakeExtensions: TakeResult.SessionMode of a fitting (scanned) session
+    // and of any other session.
+    Fitting = TestResult + 1,
+    Training
 }
 
 public delegate void TakeOpening(Take take);

@@ -6,5 +6,8 @@ public enum SeverityEnum
     /// Warning is declared first, so it is the default value.
     /// </summary>
     Warning,
-    Error
+    Error,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    Critical = Error,
+    Info = 2,
 };

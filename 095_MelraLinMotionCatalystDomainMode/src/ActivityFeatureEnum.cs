@@ -11,4 +11,6 @@ public enum ActivityFeatureEnum
     Sport = 1 << 1,
     Assessment = 1 << 2,
     Core = 1 << 3,
+    // 110 State/SportActivityModel: the activities offered for recording are the listed ones.
+    Recordable = Listable,
 }

@@ -10,5 +10,7 @@ public enum BrandingEnum
     Foresight,
     SkyTrak,
     TrackMan,
-    PelviRa
+    PelviRa,
+    // The program's own title (110 Analysis/Entries/AnalysisEntryBase default).
+    MotionCatalyst = 6
 }

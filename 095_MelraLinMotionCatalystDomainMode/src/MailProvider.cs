@@ -14,6 +14,11 @@ namespace MelraLin.MotionCatalyst.DomainModel
         /// <summary>
         /// The mail application set up on the computer; needs no account details.
         /// </summary>
-        AppDefault
+        AppDefault,
+        // The spelling the current e-mail code uses.
+        AOL = Aol,
+        // Names 110 Services/Email/MailService uses (smtp.live.com, smtp.office365.com).
+        Hotmail = Outlook,
+        Microsoft365 = Office365
     }
 }

@@ -11,5 +11,7 @@ namespace MelraLin.MotionCatalyst.DomainModel
         ImportedFromWebsite,
         ImportedFromV1,
         ImportedFromJC,
+        // A take calculated from other takes (110 Entries/AnalysisEntryPelviRa).
+        Derived = 6,
     }
 }

@@ -34,5 +34,16 @@ namespace MelraLin.MotionCatalyst.DomainModel
         PromoteDownloadableRecording,
         OnboardingGuide,
         Privacy,
+        // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+        GenericError = Error,
+        // Names of 071 DialogsVM (QuestionDialog where 021 writes Question) and 110 State/WorkModel
+        // (blocking-task dialogs). ToString may print an alias.
+        QuestionDialog = Question,
+        MessageDialog = Info,
+        SynchronizeDialog = PleaseWait,
+        ImportProgressDialog = ProcessImportRecordings,
+        // Sensor plate calibration outcome dialogs (110 Notifications/CalibrationNotificationForcePlate).
+        CalibrationSensorPlateSucceeded = Privacy + 1,
+        CalibrationSensorPlateFailedRetry,
     }
 }

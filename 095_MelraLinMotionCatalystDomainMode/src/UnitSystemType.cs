@@ -6,6 +6,11 @@ namespace MelraLin.MotionCatalyst.DomainModel
     public enum UnitSystemType
     {
         Imperial,
-        Metric
+        Metric,
+
+        // Other names callers use for Imperial (110 UnitValue/*); ToString may print an alias.
+        Us = Imperial,
+        English = Imperial,
+        Standard = Imperial
     }
 }

@@ -9,6 +9,7 @@ namespace TelnoRen.Model
     using MelraLin.Collect.Core;
     using MelraLin.Collect.Core.LaunchMonitor;
     using MelraLin.MotionCatalyst.DomainModel.Collect;
+    using DeviceType = MelraLin.MotionCatalyst.DomainModel.Collect.DeviceType;
     using ReactiveUI;
     using TelnoRen.Model.Interfaces;
     using TelnoRen.Model.ProgramSettings.Program;

@@ -10,6 +10,11 @@ public class VideoSourceVideoClip : VideoSource
 {
     private readonly int _videoClipId;
 
+    public VideoSourceVideoClip(MelraLin.MotionCatalyst.DomainModel.Entities.Videos.VideoClip videoClip)
+    {
+        _videoClipId = videoClip.Id;
+    }
+
     public int VideoClipId => _videoClipId;
 
     public void SaveVideoClip(IUnitOfWork unitOfWork)

@@ -8,5 +8,7 @@ namespace MelraLin.TimeLine
     Stop,
     Pause,
     Start,
+    // No transition reported yet (110 PressureDistributionModel skips such states); set by no player yet.
+    NotInitialized = 3,
   }
 }

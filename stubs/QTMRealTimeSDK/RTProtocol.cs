@@ -14,7 +14,7 @@ namespace QTMRealTimeSDK
     }
 
     /// <summary>The client side of the QTM real-time protocol.</summary>
-    public class RTProtocol
+    public class RTProtocol : System.IDisposable
     {
         private bool _connected;
 
@@ -42,5 +42,8 @@ namespace QTMRealTimeSDK
         public bool IsConnected() => _connected;
 
         public void Disconnect() => _connected = false;
+
+        /// <summary>Closes the connection, like Disconnect.</summary>
+        public void Dispose() => Disconnect();
     }
 }

@@ -92,3 +92,75 @@ namespace SciChart.Charting.Visuals.Axes
         }
     }
 }
+
+namespace SciChart.Charting.Visuals.Axes
+{
+    using SciChart.Charting.Numerics.TickProviders;
+
+    /// <summary>The visible range of an axis before and after a change.</summary>
+    public class VisibleRangeChangedEventArgs : EventArgs
+    {
+        public VisibleRangeChangedEventArgs(IRange oldVisibleRange, IRange newVisibleRange)
+        {
+            OldVisibleRange = oldVisibleRange;
+            NewVisibleRange = newVisibleRange;
+        }
+
+        public IRange OldVisibleRange { get; }
+
+        public IRange NewVisibleRange { get; }
+    }
+
+    /// <summary>The tick values an axis draws: major ticks (with labels) and minor ticks.</summary>
+    public class TickCoordinates
+    {
+        public TickCoordinates(double[] majorTicks, double[] minorTicks)
+        {
+            MajorTicks = majorTicks;
+            MinorTicks = minorTicks;
+        }
+
+        public double[] MajorTicks { get; }
+
+        public double[] MinorTicks { get; }
+    }
+
+    /// <summary>
+    /// An axis of double values. Each change of VisibleRange calls OnVisibleRangeChanged (which raises VisibleRangeChanged);
+    /// CalculateTicks asks the tick provider for the major ticks of the visible range (a NumericTickProvider when the
+    /// TickProvider set is none); the stand-in has no minor ticks.
+    /// </summary>
+    public class NumericAxis : AxisBase
+    {
+        public static readonly DependencyProperty TickProviderProperty = DependencyProperty.Register(
+            nameof(TickProvider), typeof(ITickProvider), typeof(NumericAxis), new FrameworkPropertyMetadata(null));
+
+        static NumericAxis()
+        {
+            VisibleRangeProperty.OverrideMetadata(typeof(NumericAxis), new FrameworkPropertyMetadata(null,
+                (d, e) => ((NumericAxis)d).OnVisibleRangeChanged(new VisibleRangeChangedEventArgs((IRange)e.OldValue, (IRange)e.NewValue))));
+        }
+
+        public ITickProvider TickProvider
+        {
+            get => (ITickProvider)GetValue(TickProviderProperty);
+            set => SetValue(TickProviderProperty, value);
+        }
+
+        public event EventHandler<VisibleRangeChangedEventArgs> VisibleRangeChanged;
+
+        protected virtual void OnVisibleRangeChanged(VisibleRangeChangedEventArgs args)
+        {
+            VisibleRangeChanged?.Invoke(this, args);
+        }
+
+        protected virtual TickCoordinates CalculateTicks()
+        {
+            var provider = TickProvider as NumericTickProvider ?? new NumericTickProvider();
+            var major = provider.GetMajorTicks(this);
+            var majorTicks = new double[major.Count];
+            major.CopyTo(majorTicks, 0);
+            return new TickCoordinates(majorTicks, Array.Empty<double>());
+        }
+    }
+}

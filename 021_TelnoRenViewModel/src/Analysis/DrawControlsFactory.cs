@@ -1,5 +1,6 @@
 using MelraLin.Collect.Core.Video;
 using MelraLin.MotionCatalyst.DomainModel.Video;
+using CameraAngleEnum = MelraLin.Collect.Core.Video.CameraAngleEnum;
 using MelraLin.WpfFramework.Controls.Drawing;
 using MotionCatalyst.Settings;
 using TelnoRen.ViewModel.Interfaces;

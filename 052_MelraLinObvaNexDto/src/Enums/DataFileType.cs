@@ -12,5 +12,7 @@ namespace MelraLin.ObvaNex.Dto.Enums
         DataXml,
 
         LaunchMonitor,
+
+        MotionCapture,
     }
 }

@@ -60,6 +60,8 @@ namespace MelraLin.ObvaNex.Dto.Enums
         /// </summary>
         Pending = 0,
         Done = 1,
+        // The name 110 Online/RecordingUploadJob uses. ToString may print an alias.
+        Uploaded = Done,
     }
 
     /// <summary>

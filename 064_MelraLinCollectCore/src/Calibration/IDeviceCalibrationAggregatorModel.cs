@@ -22,6 +22,13 @@ namespace MelraLin.Collect.Core.Calibration {
         OK,
         CalibrationNotFound,
         CalibrationTooOld,
+        // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+        Calibrated = OK,
+        Ok = OK,
+        Ready = OK,
+        NotCalibrated = CalibrationNotFound,
+        CalibrationOld = CalibrationTooOld,
+        NotCalibratedZeroLevelExpired = CalibrationTooOld,
     }
 
     /// <summary>

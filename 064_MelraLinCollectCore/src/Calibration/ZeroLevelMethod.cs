@@ -9,5 +9,8 @@ namespace MelraLin.Collect.Core.Calibration {
         FrameBeforeLaunch,
         // Replayed data is zeroed against its minimum level (035 HardwareSystemForcePlateFromData).
         Minimum,
+        // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+        Hardware = 4,
+        FixedLevel = 5,
     }
 }

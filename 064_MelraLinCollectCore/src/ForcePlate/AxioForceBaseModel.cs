@@ -7,5 +7,8 @@ namespace MelraLin.Collect.Core.ForcePlate {
         Lite = 1,
         Standard = 2,
         XL = 3,
+        // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+        AxioForceLaunchpadLite = Lite,
+        AxioForceLaunchpadXL = XL,
     }
 }

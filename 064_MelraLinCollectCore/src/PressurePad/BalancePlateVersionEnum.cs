@@ -23,5 +23,19 @@ public enum BalancePlateVersionEnum
     Bp1,
     Bp5,
     Plx,
-    Plx38
+    Plx38,
+
+    // Names the 110 sensor plate filters use: aliases of the members above, then new values.
+    BalancePlate2 = BP2,
+    BalancePlate3 = BP3,
+    BalancePlate3s = BP3s,
+    BalancePlate3XL = BP3XL,
+    BalancePlate4951 = BP_Dual4951,
+    BalancePlate5060 = BP_Dual5060,
+    IF2303_DualPressurePlate = BP_DualPressurePlate,
+    IF2302_PressurePlatePair = 12,
+    IF2303_PressurePlatePair = 13,
+    Induction = 14,
+    Capacitance = 15,
+    Force = 16
 }

@@ -7,4 +7,7 @@ public enum PressureThresholdFilterTypeEnum
 {
     None,
     KilogramsForce,
+    // Names 110 Analysis/Pressure/PressureDataProcessor uses. ToString may print an alias.
+    NoFilter = None,
+    PressureThreshold = KilogramsForce,
 }

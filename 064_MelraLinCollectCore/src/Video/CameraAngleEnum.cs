@@ -21,5 +21,10 @@ namespace MelraLin.Collect.Core.Video
             FaceOnLeft = 5,
             [Display(Name = "Freehand")]
             Freehand = 6,
+            // 110 TakeAnalysis (frontal plane views); FaceOn has 095's value.
+            [Display(Name = "Face on")]
+            FaceOn = 7,
+            [Display(Name = "Three facing")]
+            ThreeFacing = 15,
         }
 }

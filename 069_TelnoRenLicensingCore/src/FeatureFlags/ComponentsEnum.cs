@@ -6,6 +6,11 @@ namespace TelnoRen.Licensing.Core.FeatureFlags
     public enum ComponentsEnum
     {
         [Flag("COMPONENT_KCS", "Enables the KCS component from Torbetro (provides Key Metrics).")]
-        COMPONENT_KCS
+        COMPONENT_KCS,
+
+        // Names the current FeatureFlags models use; each alias carries its member's key, so
+        // AsFlag finds the key whichever name Enum.GetName returns.
+        [Flag("COMPONENT_KCS", "Enables the KCS component from Torbetro (provides Key Metrics).")]
+        KCSEnabled = COMPONENT_KCS,
     };
 }

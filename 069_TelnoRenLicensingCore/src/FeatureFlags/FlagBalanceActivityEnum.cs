@@ -12,6 +12,17 @@ namespace TelnoRen.Licensing.Core.FeatureFlags
         [Flag("ACTIVITY_DYNAMIC_BALANCE", "Allows user to use dynamic balance activity.")]
         DynamicBalance,
         [Flag("ACTIVITY_DROP_LANDING", "Allows user to use drop landing activity.")]
-        DropLanding
+        DropLanding,
+
+        // Names the current FeatureFlags models use; each alias carries its member's key, so
+        // AsFlag finds the key whichever name Enum.GetName returns.
+        [Flag("ACTIVITY_STATIC_BALANCE", "Allows user to use static balance activity.")]
+        IncludeStaticBalance = StaticBalance,
+        [Flag("ACTIVITY_UPPER_BODY_PLANK", "Allows user to use upper body plank activity.")]
+        IncludeUpperBodyPlank = UpperBodyPlank,
+        [Flag("ACTIVITY_DYNAMIC_BALANCE", "Allows user to use dynamic balance activity.")]
+        IncludeDynamicBalance = DynamicBalance,
+        [Flag("ACTIVITY_DROP_LANDING", "Allows user to use drop landing activity.")]
+        IncludeDropLanding = DropLanding,
     };
 }

@@ -25,6 +25,15 @@ namespace TelnoRen.Licensing.Core.FeatureFlags
         /// This member's key lacks the BRANDING_ prefix, so prefix-based lookups will not find it.
         /// </summary>
         [Flag("MOTION_CATALYST_PROMOTION", "Promote Motion Catalyst Activities in TelnoRen.")]
-        PromoteMotionCatalystInTelnoRen
+        PromoteMotionCatalystInTelnoRen,
+
+        // Names the current FeatureFlags models use; each alias carries its member's key, so
+        // AsFlag finds the key whichever name Enum.GetName returns.
+        [Flag("BRANDING_FORESIGHT", "Controls the display of the ForeSight branding throughout the application.")]
+        ForeSight = Foresight,
+        [Flag("MOTION_CATALYST_PROMOTION", "Promote Motion Catalyst Activities in TelnoRen.")]
+        PromoteMcInSC = PromoteMotionCatalystInTelnoRen,
+        [Flag("BRANDING_EVRORIX", "Controls the display of the Evrorix branding throughout the application.")]
+        Evrorix = 9,
     };
 }

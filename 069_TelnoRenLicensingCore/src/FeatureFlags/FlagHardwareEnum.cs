@@ -22,6 +22,23 @@ namespace TelnoRen.Licensing.Core.FeatureFlags
         [Flag("HW_MOBILE_CAMERA", "Are mobile cameras supported?")]
         MobileCamera,
         [Flag("HW_MULTI_STATION", "Are multi-station setups supported?")]
-        MultiStation
+        MultiStation,
+
+        // Names the current FeatureFlags models use; each alias carries its member's key, so
+        // AsFlag finds the key whichever name Enum.GetName returns.
+        [Flag("HW_VIDEO_CAMERAS", "Number of allowed cameras. (Valid range id 0-4)")]
+        NumberOfCameras = VideoCameras,
+        [Flag("HW_SENSOR_PLATES", "Are sensor plates supported?")]
+        AreSensorPlatesSupported = SensorPlates,
+        [Flag("HW_LIGHTING_CONTROL", "Are Lighting Control supported?")]
+        IsLightingControlSupported = LightingControl,
+        [Flag("HW_QUALISYS_TRACK_MANAGER", "Are track manager supported?")]
+        IsTrackManSupported = TrackManager,
+        [Flag("HW_DUAL_PRESSURE_PLATE", "Are Dual Pressure Plate supported?")]
+        IsDualPressurePlateSupported = DualPressurePlate,
+        [Flag("HW_MOBILE_CAMERA", "Are mobile cameras supported?")]
+        AreMobileCamerasSupported = MobileCamera,
+        [Flag("HW_MULTI_STATION", "Are multi-station setups supported?")]
+        IsMultiStationSupported = MultiStation,
     };
 }

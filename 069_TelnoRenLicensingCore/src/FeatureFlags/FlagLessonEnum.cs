@@ -6,6 +6,11 @@ namespace TelnoRen.Licensing.Core.FeatureFlags
     public enum FlagLessonEnum
     {
         [Flag("LESSON_RECORD", "Hide lesson recording button when set to false.")]
-        Record
+        Record,
+
+        // Names the current FeatureFlags models use; each alias carries its member's key, so
+        // AsFlag finds the key whichever name Enum.GetName returns.
+        [Flag("LESSON_RECORD", "Hide lesson recording button when set to false.")]
+        IsRecordVisible = Record,
     };
 }

@@ -10,6 +10,11 @@ namespace TelnoRen.Licensing.Core.FeatureFlags
         [Flag("AUTO_START_BUFFERING", "Auto start buffering when entering in Analysis.")]
         AutoStartBuffering,
         [Flag("ASSESSMENT_TEST", "Enable Assessment test.")]
-        AssessmentTest
+        AssessmentTest,
+
+        // Names the current FeatureFlags models use; each alias carries its member's key, so
+        // AsFlag finds the key whichever name Enum.GetName returns.
+        [Flag("AUTO_START_BUFFERING", "Auto start buffering when entering in Analysis.")]
+        IsAutoStartBuffer = AutoStartBuffering,
     };
 }

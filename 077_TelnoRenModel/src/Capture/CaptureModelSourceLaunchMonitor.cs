@@ -21,6 +21,8 @@ using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Splat;
+using DeviceType = MelraLin.MotionCatalyst.DomainModel.Collect.DeviceType;
+using ITriggerSource = MelraLin.MotionCatalyst.DomainModel.Collect.ITriggerSource;
 
 namespace TelnoRen.Model.Capture;
 

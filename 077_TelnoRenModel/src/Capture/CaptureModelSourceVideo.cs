@@ -38,6 +38,8 @@ using TelnoRen.Utilities.Ref;
 using TelnoRen.Utilities.Time;
 using MotionCaptureEncodingModel = MelraLin.Video.ML.MotionCapture.MotionCaptureEncodingModel;
 using MotionCaptureLiveModel = TelnoRen.Model.Analysis.DataVisuals.MotionCapture.MotionCaptureLiveModel;
+using DeviceType = MelraLin.MotionCatalyst.DomainModel.Collect.DeviceType;
+using CameraAngleEnum = MelraLin.Collect.Core.Video.CameraAngleEnum;
 
 namespace TelnoRen.Model.Capture;
 
@@ -175,7 +177,7 @@ public sealed class CaptureModelSourceVideo: ReactiveObject, ICaptureModelSource
                 return Observable.Return(VideoDevice.IsConnected);
             })
             .ToProperty(this, vm => vm.IsConnected);
-        _clock = clockFactory.CreateClock();
+        _clock = clockFactory.CreateClock(false);
         ProblemHeuristicsSourceList.Add(new NoDataArrivingHeuristic(this));
         ProblemHeuristicsSourceList.Add(new InsufficientDataHeuristic(this, currentCaptureParameters));
         ProblemHeuristicsSourceList.Add(new NotConnectedHeuristic(this));

@@ -21,6 +21,7 @@ using MelraLin.MotionCatalyst.DomainModel.Entities.LaunchMonitors;
 using MotionCatalyst.Settings.Capture;
 using MelraLin.Utils.Types;
 using System.Reactive.Threading.Tasks;
+using ISession = MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession;
 
 namespace TelnoRen.Model.Capture;
 

@@ -28,6 +28,8 @@ using MelraLin.Video.ML.PersonPose.DetectSkippingStrategies;
 using MelraLin.Video.ML.Helpers;
 using System.IO;
 using System.Reactive.Linq;
+using ISession = MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 
 
 namespace TelnoRen.Model.Capture;
@@ -111,7 +113,7 @@ internal sealed class TakeCaptureSourceMotionCapture : TakeCaptureSourceBase
         }
     }
 
-    public override string Identifier => "Motion Capture " + _source.VideoDevice.VideoSource.ToStringId();
+    public override string Identifier => "Motion Capture " + ((VideoSourceIdentifier)_source.VideoDevice.VideoSource).ToStringId();
 
     public override IObservable<string> Info { get; }
 
@@ -293,6 +295,19 @@ internal sealed class TakeCaptureSourceMotionCapture : TakeCaptureSourceBase
 
         // Writing the file runs on the thread pool and honours the same cancellation token.
         return new TakeSerializedDataFile(await Task.Run(() => _takeDataFiles.SaveMotionCaptureDataToFile(motionCaptureData, tempFile), ct).ConfigureAwait(false));
+    }
+
+    public override void Dispose()
+    {
+        // _isDisposed goes 0 -> 1 once, so only the first call releases anything.
+        if (Interlocked.Exchange(ref _isDisposed, 1) != 0)
+        {
+            return;
+        }
+
+        // Releases the camera here too, for takes that are disposed without having run a gather.
+        ReleaseStartScope();
+        _cds.Dispose();
     }
 
     // Removes only files this batch created; a file that cannot be removed is logged.

@@ -42,6 +42,8 @@ using UnitsNet;
 using MelraLin.Utils.Extensions;
 using MelraLin.Video.Encoding;
 using Task = System.Threading.Tasks.Task;
+using ISession = MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 
 namespace TelnoRen.Model.Capture;
 
@@ -110,7 +112,7 @@ internal sealed class TakeCaptureSourceVideo : TakeCaptureSourceBase
 
     public override string Identifier
     {
-        get { return _source.VideoDevice.VideoSource.ToStringId(); }
+        get { return ((VideoSourceIdentifier)_source.VideoDevice.VideoSource).ToStringId(); }
     }
 
     public override async Task<ITakeCaptureData> GatherDataAsync(IProgress<TimeSpan> gatherProgressDuration, IProgress<double> gatherProgress, CancellationToken cancellationToken)

@@ -7,6 +7,7 @@ using TelnoRen.Utilities.Time;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ForcePlateDataVersion = MelraLin.Collect.Core.ForcePlate.ForcePlateDataVersion;
 
 namespace TelnoRen.Model.Collect
 {

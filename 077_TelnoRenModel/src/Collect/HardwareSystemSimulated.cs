@@ -3,7 +3,6 @@ using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.Collect.Core.Video;
 using MelraLin.DomainModel.Video;
-using MelraLin.MotionCatalyst.DomainModel.Collect;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Rx;
 using MotionCatalyst.Settings.Hardware;

@@ -33,6 +33,8 @@ using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using IHardwareSystemSimulatedConnectivityService = TelnoRen.Model.Interfaces.IHardwareSystemSimulatedConnectivityService;
+using PressurePadVersion = MelraLin.Collect.Core.PressurePad.Versions.PressurePadVersion;
 
 namespace TelnoRen.Model.Collect;
 
@@ -396,14 +398,14 @@ public sealed partial class HardwareSystemSimulatedConnectivityService : IHardwa
         {
             Log.Collect.Debug($"Creating streamer for virtual force plate ({identifier})");
             var dataSource = ForcePlateRandomDataSource.CreateRandomDataSource(virtualId.ForcePlateVersion);
-            return new ForcePlateStreamerDataDriven(identifier, dataSource, _clockFactory, _timerFactory, ZeroLevelMethod.None);
+            return new ForcePlateStreamerDataDriven(identifier, dataSource, _clockFactory, _timerFactory, ZeroLevelMethod.Skip);
         }
 
         if (identifier is ForcePlateIdentifierTorbetroVirtual torbetroVirtualId)
         {
             Log.Collect.Debug($"Creating streamer for virtual Torbetro amp ({identifier})");
             var dataSource = ForcePlateRandomDataSource.CreateRandomDataSource(torbetroVirtualId.ForcePlateVersion);
-            return new ForcePlateStreamerDataDriven(identifier, dataSource, _clockFactory, _timerFactory, ZeroLevelMethod.None);
+            return new ForcePlateStreamerDataDriven(identifier, dataSource, _clockFactory, _timerFactory, ZeroLevelMethod.Skip);
         }
 
         if (identifier is not ForcePlateIdentifierSimulated simId)
@@ -850,7 +852,7 @@ public sealed partial class HardwareSystemSimulatedConnectivityService : IHardwa
 
     [Serializable]
     [System.Diagnostics.DebuggerDisplay("{Type} {Label} {Identifier}")]
-    private sealed class ForcePlateIdentifierSimulated : ForcePlateIdentifier, IHardwareDeviceIdentifierSimulated<ForcePlateDeviceType>
+    private sealed class ForcePlateIdentifierSimulated : ForcePlateIdentifier, IHardwareDeviceIdentifierSimulated
     {
         public ForcePlateIdentifierSimulated(string identifier, ForcePlateDeviceType type, ISensorPlateVersion sensorPlateVersion, string label) : base(identifier, type)
         {
@@ -914,7 +916,7 @@ public sealed partial class HardwareSystemSimulatedConnectivityService : IHardwa
 
     [Serializable]
     [System.Diagnostics.DebuggerDisplay("{Type} {Label} {Identifier}")]
-    private sealed class PressurePadIdentifierSimulated : PressurePadIdentifier, IHardwareDeviceIdentifierSimulated<PressurePadDeviceType>
+    private sealed class PressurePadIdentifierSimulated : PressurePadIdentifier, IHardwareDeviceIdentifierSimulated
     {
         public PressurePadIdentifierSimulated(string identifier, PressurePadDeviceType type, ISensorPlateVersion sensorPlateVersion, string label) : base(identifier, type)
         {

@@ -7,7 +7,6 @@ using MelraLin.Collect.Core.SensorPlate;
 using MelraLin.Collect.Core.SensorPlate.Versions;
 using MelraLin.Collect.Core.Video;
 using MelraLin.DomainModel.Video;
-using MelraLin.MotionCatalyst.DomainModel.Collect;
 using MelraLin.MotionCatalyst.Services.Files;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces.FileStorage;
@@ -20,7 +19,6 @@ using MotionCatalyst.Settings.Program;
 using ReactiveUI;
 using TelnoRen.Collect.HardwareVersions;
 using TelnoRen.Installation.Info;
-using TelnoRen.Model.Collect.Services;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Utilities.Time;
 
@@ -139,45 +137,45 @@ public sealed class HardwareSystemTakes : IHardwareSystemForcePlate, IHardwareSy
         }
 
         var takesFakeMp4 = new[] {
-            new TestTakeInfo(null, "MP4 - No person", TestTakeSwingType.NoSwing, new FileInfo(Path.Combine(takesDirectory.FullName, @"Fake device takes\MP4 - No person (no video).take"))),
-            new TestTakeInfo(null, "MP4 - Standing still", TestTakeSwingType.SwingPhase1, new FileInfo(Path.Combine(takesDirectory.FullName, @"Fake device takes\MP4 - Standing still (no video).take"))),
-            new TestTakeInfo(null, "MP4 - Side stepping", TestTakeSwingType.SwingPhase3, new FileInfo(Path.Combine(takesDirectory.FullName, @"Fake device takes\MP4 - Side stepping (no video).take"))),
-            new TestTakeInfo(null, "MP4 - Normal golf swing", TestTakeSwingType.SwingPhase2, new FileInfo(Path.Combine(takesDirectory.FullName, @"Fake device takes\MP4 - Normal swing (no video).take")))
+            new TestTakeInfo(null, "MP4 - No person", TestTakeSwingType.NoPerson, new FileInfo(Path.Combine(takesDirectory.FullName, @"Fake device takes\MP4 - No person (no video).take"))),
+            new TestTakeInfo(null, "MP4 - Standing still", TestTakeSwingType.StandingStill, new FileInfo(Path.Combine(takesDirectory.FullName, @"Fake device takes\MP4 - Standing still (no video).take"))),
+            new TestTakeInfo(null, "MP4 - Side stepping", TestTakeSwingType.IrregularMotion, new FileInfo(Path.Combine(takesDirectory.FullName, @"Fake device takes\MP4 - Side stepping (no video).take"))),
+            new TestTakeInfo(null, "MP4 - Normal golf swing", TestTakeSwingType.Normal, new FileInfo(Path.Combine(takesDirectory.FullName, @"Fake device takes\MP4 - Normal swing (no video).take")))
         };
 
         var takesFakeMp5 = new[] {
-            new TestTakeInfo(null, "MP5 - Normal golf swing", TestTakeSwingType.SwingPhase2, new FileInfo(Path.Combine(takesDirectory.FullName, @"Fake device takes\MP5 - Normal swing (no video).take")))
+            new TestTakeInfo(null, "MP5 - Normal golf swing", TestTakeSwingType.Normal, new FileInfo(Path.Combine(takesDirectory.FullName, @"Fake device takes\MP5 - Normal swing (no video).take")))
         };
 
         var takesFakeBalancePlate = new[] {
-            new TestTakeInfo(null, "BP1 - No person", TestTakeSwingType.NoSwing, new FileInfo(Path.Combine(takesDirectory.FullName, @"Fake device takes\BP1 - No person (no video).take"))),
-            new TestTakeInfo(null, "BP1 - Standing still", TestTakeSwingType.SwingPhase1, new FileInfo(Path.Combine(takesDirectory.FullName, @"Fake device takes\BP1 - Standing still (no video).take"))),
-            new TestTakeInfo(null, "BP1 - Golf swing (Golfer Three)", TestTakeSwingType.SwingPhase2, new FileInfo(Path.Combine(takesDirectory.FullName, @"Fake device takes\BP1 - Normal swing (no video).take"))),
-            new TestTakeInfo(null, "Jumper One - 2016-05-06 - 35 (no video)", TestTakeSwingType.SwingPhase2, new FileInfo(Path.Combine(takesDirectory.FullName, @"Fake device takes\Jumper One - 2016-05-06 - 35 (no video).take")))
+            new TestTakeInfo(null, "BP1 - No person", TestTakeSwingType.NoPerson, new FileInfo(Path.Combine(takesDirectory.FullName, @"Fake device takes\BP1 - No person (no video).take"))),
+            new TestTakeInfo(null, "BP1 - Standing still", TestTakeSwingType.StandingStill, new FileInfo(Path.Combine(takesDirectory.FullName, @"Fake device takes\BP1 - Standing still (no video).take"))),
+            new TestTakeInfo(null, "BP1 - Golf swing (Golfer Three)", TestTakeSwingType.Normal, new FileInfo(Path.Combine(takesDirectory.FullName, @"Fake device takes\BP1 - Normal swing (no video).take"))),
+            new TestTakeInfo(null, "Jumper One - 2016-05-06 - 35 (no video)", TestTakeSwingType.Normal, new FileInfo(Path.Combine(takesDirectory.FullName, @"Fake device takes\Jumper One - 2016-05-06 - 35 (no video).take")))
         };
 
         var takesBaseball = new[]
         {
-            new TestTakeInfo(null, "Baseball - Normal", TestTakeSwingType.SwingPhase2, new FileInfo(Path.Combine(takesDirectory.FullName, @"Takes\Baseball\Batter One - 2018-03-13 - 262 (no video -recompressed).take"))),
-            new TestTakeInfo(null, "Baseball w/Pressure - Normal", TestTakeSwingType.SwingPhase2, new FileInfo(Path.Combine(takesDirectory.FullName, @"Takes\Baseball\ABCA Day 2 - 2018-01-05 - 173 (no video - recompressed).take")))
+            new TestTakeInfo(null, "Baseball - Normal", TestTakeSwingType.Normal, new FileInfo(Path.Combine(takesDirectory.FullName, @"Takes\Baseball\Batter One - 2018-03-13 - 262 (no video -recompressed).take"))),
+            new TestTakeInfo(null, "Baseball w/Pressure - Normal", TestTakeSwingType.Normal, new FileInfo(Path.Combine(takesDirectory.FullName, @"Takes\Baseball\ABCA Day 2 - 2018-01-05 - 173 (no video - recompressed).take")))
         };
         var dualPlateTake = new[]
         {
-            new TestTakeInfo(null, "Dual 50x60 Golf Swing", TestTakeSwingType.SwingPhase2, new FileInfo(Path.Combine(takesDirectory.FullName, @"Takes\golf dual plate 5060\Golfer One - 2020-10-07 - 13000.take"))),
+            new TestTakeInfo(null, "Dual 50x60 Golf Swing", TestTakeSwingType.Normal, new FileInfo(Path.Combine(takesDirectory.FullName, @"Takes\golf dual plate 5060\Golfer One - 2020-10-07 - 13000.take"))),
         };
         var takesSkijump = new[]
         {
-            new TestTakeInfo(null, "Skijump - Normal", TestTakeSwingType.SwingPhase2, new FileInfo(Path.Combine(takesDirectory.FullName, @"Takes\Skijump\Jumper Two - 2016-05-06 - 43 (no video).take"))),
+            new TestTakeInfo(null, "Skijump - Normal", TestTakeSwingType.Normal, new FileInfo(Path.Combine(takesDirectory.FullName, @"Takes\Skijump\Jumper Two - 2016-05-06 - 43 (no video).take"))),
         };
         var takesDualMetricMotionPlate = new[]
         {
-            new TestTakeInfo(null, "Dual motion plate 5060", TestTakeSwingType.SwingPhase2, new FileInfo(Path.Combine(takesDirectory.FullName, @"Takes\Dual motion plate\Golfer Two - 2021-06-14 - 14161.take"))),
+            new TestTakeInfo(null, "Dual motion plate 5060", TestTakeSwingType.Normal, new FileInfo(Path.Combine(takesDirectory.FullName, @"Takes\Dual motion plate\Golfer Two - 2021-06-14 - 14161.take"))),
         };
 
         var takesNBA = new[]
         {
-            new TestTakeInfo(null, "IMTP - Fail", TestTakeSwingType.NotApplicable, new FileInfo(Path.Combine(takesDirectory.FullName, @"Takes\Assessment Testing\IMTP Failure\Athlete One - 2022-09-02 - 794 (no video).take"))),
-            new TestTakeInfo(null, "IMTP - Success", TestTakeSwingType.NotApplicable, new FileInfo(Path.Combine(takesDirectory.FullName, @"Takes\Assessment Testing\IMTP\Athlete Two - 2022-09-02 - 795 (no video).take"))),
+            new TestTakeInfo(null, "IMTP - Fail", TestTakeSwingType.Undefined, new FileInfo(Path.Combine(takesDirectory.FullName, @"Takes\Assessment Testing\IMTP Failure\Athlete One - 2022-09-02 - 794 (no video).take"))),
+            new TestTakeInfo(null, "IMTP - Success", TestTakeSwingType.Undefined, new FileInfo(Path.Combine(takesDirectory.FullName, @"Takes\Assessment Testing\IMTP\Athlete Two - 2022-09-02 - 795 (no video).take"))),
         };
 
         var takesFakeBalancePlateV2 = takesFakeMp4.Select(t => new TestTakeInfo(new SensorPlateVersion06_BalancePlate2().Version, t.Name.Replace("MP4", "BP2 (fake)"), t.TakeSwingType, t.TakeFilepath));
@@ -197,14 +195,14 @@ public sealed class HardwareSystemTakes : IHardwareSystemForcePlate, IHardwareSy
         takes.AddRange(takesNBA);
 
         var miscVideoFile = new FileInfo(Path.Combine(takesDirectory.FullName, @"MiscVideo\Test User - 2023 0608 135908 Flir Blackfly S Bfs-U3-16S2c Face On Left.mp4"));
-        takes.Add(new TestTakeInfo(null, "video test", TestTakeSwingType.NotApplicable, miscVideoFile));
+        takes.Add(new TestTakeInfo(null, "video test", TestTakeSwingType.Undefined, miscVideoFile));
 
-        takes.Add(new TestTakeInfo(null, "tester4", TestTakeSwingType.NotApplicable, new FileInfo(Path.Combine(takesDirectory.FullName, @"TakesV1\tester4.take"))));
+        takes.Add(new TestTakeInfo(null, "tester4", TestTakeSwingType.Undefined, new FileInfo(Path.Combine(takesDirectory.FullName, @"TakesV1\tester4.take"))));
 
         takes.Add(new TestTakeInfo(
             null, 
             "Dual Pressure Plate (2023) - Fixed thumbs in the middle", 
-            TestTakeSwingType.NotApplicable, 
+            TestTakeSwingType.Undefined, 
             new FileInfo(Path.Combine(takesDirectory.FullName, @"Dual Pressure Plate\fixed thumbs in the middle.take"))));
 
         foreach (var takeInfo in takes)
@@ -225,7 +223,7 @@ public sealed class HardwareSystemTakes : IHardwareSystemForcePlate, IHardwareSy
                 var cliTakeInfo = new TestTakeInfo(
                     null,
                     "CLI: " + cliTakeFile.Name,
-                    TestTakeSwingType.SwingPhase2,
+                    TestTakeSwingType.Normal,
                     cliTakeFile);
                 _connectivityService.AddTake(cliTakeInfo);
 

@@ -1,8 +1,6 @@
 using MelraLin.Collect.Core.PressurePad;
 
 using TelnoRen.Collect.HardwareVersions;
-using TelnoRen.Logging;
-using TelnoRen.Model.Collect.Take;
 using TelnoRen.Utilities.Time;
 
 namespace TelnoRen.Model.Collect;
@@ -137,7 +135,7 @@ public sealed class PressurePadStreamerTakeDriven : StreamerTakeDrivenBase<RawPr
             var ppVer = _takeDriver.SensorPlateVersion?.PressurePad;
             if (ppVer == null)
             {
-                TelnoRen.Logging.Log.Collect.Warn("PressurePadDeviceType: PressurePad version is null, returning Unknown");
+                MotionCatalyst.Logging.Log.Collect.Warn("PressurePadDeviceType: PressurePad version is null, returning Unknown");
                 return PressurePadDeviceType.Unknown;
             }
             var devType = ppVer.MeasurementDeviceType;

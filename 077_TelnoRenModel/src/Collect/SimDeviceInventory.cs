@@ -3,6 +3,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 
 using MelraLin.Collect.Core.SensorPlate;
+using MelraLin.Collect.Core.SensorPlate.Versions;
 
 using MotionCatalyst.Logging;
 
@@ -40,7 +41,7 @@ public sealed class SimDeviceInventory : ISimDeviceInventory
     }
 
     public IReadOnlyList<SimDeviceEntry> GetForcePlatesForLayout(
-        Versions.ISensorPlateVersion version,
+        ISensorPlateVersion version,
         int numStations)
     {
         ArgumentNullException.ThrowIfNull(version);
@@ -53,7 +54,7 @@ public sealed class SimDeviceInventory : ISimDeviceInventory
     }
 
     public IReadOnlyList<SimDeviceEntry> GetPressurePadsForLayout(
-        Versions.ISensorPlateVersion version,
+        ISensorPlateVersion version,
         int numStations)
     {
         ArgumentNullException.ThrowIfNull(version);
@@ -161,7 +162,7 @@ public sealed class SimDeviceInventory : ISimDeviceInventory
     }
 
     private static List<SimDeviceKind> BuildRequiredForcePlateKinds(
-        Versions.ISensorPlateVersion version,
+        ISensorPlateVersion version,
         int numStations)
     {
         int numFpsPerStation = version.NumForcePlates;
@@ -185,7 +186,7 @@ public sealed class SimDeviceInventory : ISimDeviceInventory
     }
 
     private static List<SimDeviceKind> BuildRequiredPressurePadKinds(
-        Versions.ISensorPlateVersion version,
+        ISensorPlateVersion version,
         int numStations)
     {
         if (version.PressurePad == null)

@@ -44,8 +44,8 @@ public static class SimSerialBuilder
         {
             // Baseball tags carry only the sizes after the fixed prefix, e.g. "Baseball-980x500"
             // gives "…•FP-Baseball•980x500".
-            var sizes = kind.ModelTag.Substring("Baseball-".Length);
-            return $"{hex8Upper}•FP-Baseball•{sizes}";
+            var baseballSizes = kind.ModelTag.Substring("Baseball-".Length);
+            return $"{hex8Upper}•FP-Baseball•{baseballSizes}";
         }
 
         string prefix, sizes;

@@ -18,6 +18,7 @@ using TelnoRen.Model.Interfaces.Wrappers;
 using TelnoRen.Model.Persistence.Export;
 using TelnoRen.Utilities.Math;
 using TelnoRen.Utilities.Time;
+using PressureData = MelraLin.Collect.Core.PressurePad.PressureData;
 
 namespace TelnoRen.Model.Collect
 {

@@ -86,7 +86,7 @@ namespace TelnoRen.Model.DatabaseTools
                         Exception? exportFailure = null;
                         // A null result means the export failed; the captured exception is passed
                         // on as the cause.
-                        if (TakeExporter.Export(take, directory, exportFailedAction: e => exportFailure = e) == null)
+                        if (TakeExporter.Export(take, directory, onFailed: e => exportFailure = e) == null)
                             throw new TakeExportFailedException(takeId, exportFailure);
                         break;
                     default:

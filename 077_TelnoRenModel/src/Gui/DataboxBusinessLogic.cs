@@ -14,6 +14,7 @@ using MelraLin.MotionCatalyst.DomainModel.Analysis.KeyMetrics;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Rx;
 using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 
 namespace TelnoRen.Model.Gui;
@@ -98,9 +99,9 @@ public class DataboxBusinessLogic: IDisposable
         List<AnalysisEntryMetrics>? metrics = null, List<ISeriesGraphFilterVM>? filters = null)
     {
         var systemState = _systemStateModel.SystemState;
-        // Layouts are stored only in Live or Playback, the two states with a data box mode;
+        // Layouts are stored only in Capture (live) or Playback, the two states with a data box mode;
         // selections made in any other state are dropped.
-        if (!systemState.IsAnyOf(SystemStateEnum.Live, SystemStateEnum.Playback))
+        if (!systemState.IsAnyOf(SystemStateEnum.Capture, SystemStateEnum.Playback))
             return;
         
         var dataBoxMode = PreferredDataBoxLayoutForViewPort.GetDataBoxMode(systemState);

@@ -141,7 +141,7 @@ public sealed class TelnoRenOnlineDownloadRecordingTask : ITask, IDisposable
         }
     }
 
-    public TaskType Type => TaskType.OnlineDownloadRecording;
+    public TaskType Type => TaskType.DownloadRecording;
 
     private long _totalSizeInBytes = 0;
 

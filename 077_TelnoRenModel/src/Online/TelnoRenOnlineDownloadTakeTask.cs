@@ -25,7 +25,6 @@ using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Videos;
 using MelraLin.MotionCatalyst.Services.Files.FileStorage;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces;
-using MelraLin.MotionCatalyst.Services.Files.TakeData;
 using MelraLin.Networking;
 using MelraLin.ObvaNex.Client;
 using MelraLin.ObvaNex.Client.Repository;
@@ -39,9 +38,12 @@ using TelnoRen.Model.Interfaces.Entities.Extensions;
 using TelnoRen.Model.Interfaces.FeatureFlags.Categories;
 using TelnoRen.Utilities;
 using LaunchMonitorData = MelraLin.MotionCatalyst.DomainModel.Entities.LaunchMonitors.LaunchMonitorData;
+using StrokeData = MelraLin.MotionCatalyst.DomainModel.Entities.LaunchMonitors.StrokeData;
+using LaunchData = MelraLin.MotionCatalyst.DomainModel.Entities.LaunchMonitors.LaunchData;
 
 public sealed class TelnoRenOnlineDownloadTakeTask : ITask
 {
+    private static MotionCatalyst.Logging.ISCLogger Log => MotionCatalyst.Logging.Log.Model;
     private static readonly HttpClient HttpClient = new();
     private readonly IActiveStudentService _activeStudentService;
     private readonly IApplicationPaths _applicationPaths;
@@ -183,7 +185,7 @@ public sealed class TelnoRenOnlineDownloadTakeTask : ITask
         }
     }
 
-    public TaskType Type => TaskType.DownloadFromOnline;
+    public TaskType Type => TaskType.OnlineDownload;
     
     public long? TotalSizeInBytes
     {
@@ -308,7 +310,7 @@ public sealed class TelnoRenOnlineDownloadTakeTask : ITask
                     // The initial report tells the collator the expected size before any bytes
                     // arrive, so the combined total is known up front. When the length is unknown,
                     // it counts as 0 and adds nothing.
-                    progress.Report(new InitialDataReceiveProgress(contentLength ?? 0));
+                    ((IProgress<IDataReceiveProgress>)progress).Report(new InitialDataReceiveProgress(contentLength ?? 0));
                     
                     var downloadInfo = new DownloadInfo(new Uri(dataFileDownloadInfo.DownloadUrl),
                         new FileInfo(downloadFilePath.FullName), [],
@@ -342,7 +344,7 @@ public sealed class TelnoRenOnlineDownloadTakeTask : ITask
                         totalSize += videoFile.FileSizeBytes;
                         
                         var progress = jobProgressCollator.CreateProgress($"Download video clip: {videoClip.VideoClipId}");
-                        progress.Report(new InitialDataReceiveProgress(videoFile.FileSizeBytes));
+                        ((IProgress<IDataReceiveProgress>)progress).Report(new InitialDataReceiveProgress(videoFile.FileSizeBytes));
 
                         var downloadInfo = new DownloadInfo(new Uri(downloadUrl),
                             new FileInfo(downloadFilePath.FullName), [],
@@ -627,7 +629,7 @@ public sealed class TelnoRenOnlineDownloadTakeTask : ITask
             {
                 // Data file types not listed here are left in the temp folder and never attached
                 // to the take.
-                case DataFileType.ForceData:
+                case DataFileType.ForcePlate:
                     var forcePlateData = new ForceData
                     {
                         ForcePlateId = dataFileDownloadInfo.deviceId,
@@ -637,7 +639,7 @@ public sealed class TelnoRenOnlineDownloadTakeTask : ITask
                     };
                     take.Data.ForcePlates.Add(forcePlateData);
                     break;
-                case DataFileType.PressureData:
+                case DataFileType.Pressure:
                     var pressureData = new PressureData
                     {
                         PressurePadId = dataFileDownloadInfo.deviceId,
@@ -720,39 +722,39 @@ public sealed class TelnoRenOnlineDownloadTakeTask : ITask
         
         switch (clubType)
         {
-            case ClubType.NoClub:
-                return clubs.FirstOrDefault(c => c.Type == ClubTypeEnum.NoClub);
+            case ClubType.Unknown:
+                return clubs.FirstOrDefault(c => c.Type == ClubTypeEnum.Unknown);
             case ClubType.Driver: 
                 return clubs.FirstOrDefault(c => c.Type == ClubTypeEnum.Driver);
-            case ClubType.W3:
+            case ClubType.Wood3:
                 return clubs.FirstOrDefault(c => c.Type == ClubTypeEnum.FairwayWood && c.Name.Contains('3'));
-            case ClubType.W5:
+            case ClubType.Wood5:
                 return clubs.FirstOrDefault(c => c.Type == ClubTypeEnum.FairwayWood && c.Name.Contains('5'));
-            case ClubType.I1:
+            case ClubType.Iron1:
                 return clubs.FirstOrDefault(c => c.Type == ClubTypeEnum.Iron && c.Name.Contains('1'));
-            case ClubType.I2:
+            case ClubType.Iron2:
                 return clubs.FirstOrDefault(c => c.Type == ClubTypeEnum.Iron && c.Name.Contains('2'));
-            case ClubType.I3:
+            case ClubType.Iron3:
                 return clubs.FirstOrDefault(c => c.Type == ClubTypeEnum.Iron && c.Name.Contains('3'));
-            case ClubType.I4:
+            case ClubType.Iron4:
                 return clubs.FirstOrDefault(c => c.Type == ClubTypeEnum.Iron && c.Name.Contains('4'));
-            case ClubType.I5:
+            case ClubType.Iron5:
                 return clubs.FirstOrDefault(c => c.Type == ClubTypeEnum.Iron && c.Name.Contains('5'));
-            case ClubType.I6:
+            case ClubType.Iron6:
                 return clubs.FirstOrDefault(c => c.Type == ClubTypeEnum.Iron && c.Name.Contains('6'));
-            case ClubType.I7:
+            case ClubType.Iron7:
                 return clubs.FirstOrDefault(c => c.Type == ClubTypeEnum.Iron && c.Name.Contains('7'));
-            case ClubType.I8:
+            case ClubType.Iron8:
                 return clubs.FirstOrDefault(c => c.Type == ClubTypeEnum.Iron && c.Name.Contains('8'));
-            case ClubType.I9:
+            case ClubType.Iron9:
                 return clubs.FirstOrDefault(c => c.Type == ClubTypeEnum.Iron && c.Name.Contains('9'));
-            case ClubType.PW:
+            case ClubType.PitchWedge:
                 return clubs.FirstOrDefault(c => c.Type == ClubTypeEnum.Wedge);
-            case ClubType.AW:
+            case ClubType.GapWedge:
                 return clubs.FirstOrDefault(c => c.Type == ClubTypeEnum.Wedge);
-            case ClubType.SW:
+            case ClubType.SandWedge:
                 return clubs.FirstOrDefault(c => c.Type == ClubTypeEnum.Wedge);
-            case ClubType.LW:
+            case ClubType.LobWedge:
                 return clubs.FirstOrDefault(c => c.Type == ClubTypeEnum.Wedge);
             case ClubType.Putter:
                 return clubs.FirstOrDefault(c => c.Type == ClubTypeEnum.Putter);

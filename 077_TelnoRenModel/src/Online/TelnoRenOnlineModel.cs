@@ -24,7 +24,7 @@ using MotionCatalyst.Settings.Program;
 using TelnoRen.Installation.Info;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
-using TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Golf;
+using static TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Golf;
 using TelnoRen.Model.Interfaces.Analytics;
 using TelnoRen.Model.Interfaces.Entities.Extensions;
 using TelnoRen.Model.Interfaces.FeatureFlags.Categories;
@@ -270,7 +270,7 @@ namespace TelnoRen.Model.Online
             // Handedness is always sent as NoValue. The student comes from the take's session and
             // is null when there is no session.
             var uploadRecordingTask = new TelnoRenOnlineUploadRecordingTask(ObvaNexRepository,
-                 _applicationPaths, takeTitle, takeComment, Handedness.NoValue, GetClupType(take),
+                 _applicationPaths, takeTitle, takeComment, Handedness.Undefined, GetClupType(take),
                  dataFiles, shareToUsers, take.Session?.Student, ballTrajectoryPoints, clubTrajectoryPoints, swingPhaseDtos, lmData, take, _takeStatsModel, canShare);
             _tasksModel.AddTask(uploadRecordingTask);
             return uploadRecordingTask;
@@ -349,7 +349,7 @@ namespace TelnoRen.Model.Online
                 {
                     dataFiles.Add(new DataFileDto()
                     {
-                        DataFileType = DataFileType.PressurePlate,
+                        DataFileType = DataFileType.Pressure,
                         File = new FileInfo(pressureData.FilePathAbsolute),
                         DeviceId = pressureData.PressurePadId,
                         LayoutDeviceId = pressureData.LayoutDeviceId
@@ -381,17 +381,17 @@ namespace TelnoRen.Model.Online
             switch (take.Club?.Type)
             {
                 case MelraLin.DomainModel.Core.ClubTypeEnum.Driver:
-                    return ClubType.GolfDriver;
+                    return ClubType.Driver;
                 case MelraLin.DomainModel.Core.ClubTypeEnum.FairwayWood:
-                    return ClubType.FairwayWood3;
+                    return ClubType.Wood3;
                 case MelraLin.DomainModel.Core.ClubTypeEnum.Hybrid:
                     return ClubType.Hybrid3;
                 case MelraLin.DomainModel.Core.ClubTypeEnum.Iron:
                     return HandleIronClubType(take);
                 case MelraLin.DomainModel.Core.ClubTypeEnum.Pitching:
-                    return ClubType.PW;
+                    return ClubType.PitchWedge;
                 case MelraLin.DomainModel.Core.ClubTypeEnum.SwedgeLobLob:
-                    return ClubType.SW;
+                    return ClubType.SandWedge;
                 case MelraLin.DomainModel.Core.ClubTypeEnum.Wedge:
                     return ClubType.Hybrid3;
                 default:
@@ -405,25 +405,25 @@ namespace TelnoRen.Model.Online
             // null-forgiving default of false applies when there is no club, but a club with a
             // null Name would throw.
             if (take.Club?.Name.Contains('1') ?? false)
-                return ClubType.GolfIron1;
+                return ClubType.Iron1;
             else if (take.Club?.Name.Contains('2') ?? false)
-                return ClubType.GolfIron2;
+                return ClubType.Iron2;
             else if (take.Club?.Name.Contains('3') ?? false)
-                return ClubType.GolfIron3;
+                return ClubType.Iron3;
             else if (take.Club?.Name.Contains('4') ?? false)
-                return ClubType.GolfIron4;
+                return ClubType.Iron4;
             else if (take.Club?.Name.Contains('5') ?? false)
-                return ClubType.GolfIron5;
+                return ClubType.Iron5;
             else if (take.Club?.Name.Contains('6') ?? false)
-                return ClubType.GolfIron6;
+                return ClubType.Iron6;
             else if (take.Club?.Name.Contains('7') ?? false)
-                return ClubType.GolfIron7;
+                return ClubType.Iron7;
             else if (take.Club?.Name.Contains('8') ?? false)
-                return ClubType.GolfIron8;
+                return ClubType.Iron8;
             else if (take.Club?.Name.Contains('9') ?? false)
-                return ClubType.GolfIron9;
+                return ClubType.Iron9;
             else
-                return ClubType.GolfIron1;
+                return ClubType.Iron1;
         }
     }
 }

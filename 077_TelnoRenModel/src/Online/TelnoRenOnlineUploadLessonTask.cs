@@ -213,7 +213,7 @@ public sealed class TelnoRenOnlineUploadLessonTask : ITask, IDisposable
             InterlacedType.Progressive,
             null,
             VideoCodec.ProRes,
-            MediaContainer.MOV,
+            MediaContainer.QuickTimeMov,
             stream.Width,
             stream.Height,
             (int)stream.FrameRate,
@@ -307,7 +307,7 @@ public sealed class TelnoRenOnlineUploadLessonTask : ITask, IDisposable
             HasIssue = true;
             // Only the recording-limit error carries a link for upgrading. Other API errors get a
             // generic message.
-            if (e.ErrorDto.ErrorCode == ErrorCodeTypeDto.ErrRecordingLimitReached)
+            if (e.ErrorDto.ErrorCode == ApiErrorCode.Forbidden_CreateRecordingFailed_QuotaExceeded)
                 TaskFailed?.Invoke(this, "Upload failed. You have run out of storage space. To upgrade go to:", TelnoRenOnlineModel.OnlineURI.AbsoluteUri);
             else
                 TaskFailed?.Invoke(this, "Upload failed", string.Empty);

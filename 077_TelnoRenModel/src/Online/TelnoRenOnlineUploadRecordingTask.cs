@@ -225,7 +225,7 @@ public sealed class TelnoRenOnlineUploadRecordingTask : ITask
         }
     }
 
-    public TaskType Type => TaskType.ProLicenseUpload;
+    public TaskType Type => TaskType.OnlineUpload;
 
     /// <summary>
     /// A retry runs the whole sequence again, including size calculation, probing and a new
@@ -365,7 +365,7 @@ public sealed class TelnoRenOnlineUploadRecordingTask : ITask
             HasIssue = true;
             // The quota error is reported with a help link and logged as a warning; every other
             // API error gets a generic message with no link.
-            if (ex.ErrorDto.ErrorCode == ErrorCode.StorageQuotaExceeded)
+            if (ex.ErrorDto.ErrorCode == ApiErrorCode.Forbidden_CreateRecordingFailed_QuotaExceeded)
             {
                 // Show link to web URI to support article about manage online storage
                 TaskFailed?.Invoke(this, "Upload failed - storage quota exceeded.", "https://help.example/manage-online-storage");
@@ -492,8 +492,8 @@ public sealed class TelnoRenOnlineUploadRecordingTask : ITask
                 0,
                 InterlacedType.Progressive,
                 null,
-                VideoCodec.H264,
-                MediaContainer.Mp4,
+                VideoCodec.Mpeg4Avc_H264,
+                MediaContainer.Mpeg4Part14,
                 videoClip.SizeWidth,
                 videoClip.SizeHeight,
                 videoClip.FrameRate,

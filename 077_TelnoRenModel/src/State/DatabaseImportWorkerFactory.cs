@@ -9,7 +9,6 @@ using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.State;
 using TelnoRen.Model.Persistence.DB;
 using UnitsNet;
-using SportType = TelnoRen.Model.Persistence.DB.SportType;
 
 namespace TelnoRen.Model.State;
 

@@ -21,6 +21,8 @@ using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces;
 using MelraLin.TimeLine;
 using MelraLin.Utils;
+using Lock = System.Threading.Lock;
+using ViewPort = TelnoRen.Model.Interfaces.ViewPort;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Rx;
 using MelraLin.Utils.Types;
@@ -39,13 +41,14 @@ using TelnoRen.Model.Interfaces.Wrappers;
 using TelnoRen.Model.Wrappers;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Time;
+using ITimeSample = MelraLin.MotionCatalyst.DomainModel.Types.ITimeSample;
 
 namespace TelnoRen.Model.State
 {
     public sealed class PlaybackModel : IPlaybackModel, IPlaybackService, IDisposable
     {
-        private readonly ObservableProperty<PlaybackModelTakeEntry> _activePlaybackTakeA1 = new(default);
-        private readonly ObservableProperty<PlaybackModelTakeEntry> _activePlaybackTakeB1 = new(default);
+        private readonly ObservableProperty<PlaybackModelTakeEntry?> _activePlaybackTakeA1 = new(null);
+        private readonly ObservableProperty<PlaybackModelTakeEntry?> _activePlaybackTakeB1 = new(null);
         private readonly IUnitOfWork _unitOfWork;
         private readonly ITakeDataFilesService _takeDataFilesService;
         private readonly ISettingsModel _settingsModel;
@@ -72,15 +75,15 @@ namespace TelnoRen.Model.State
             new HashSet<string> { nameof(Take.Rating), nameof(Take.Favorite), nameof(Take.Comment) };
         private readonly Dictionary<ViewPort, bool> _viewPortVisible = new()
         {
-            { ViewPort.ViewPortA, true },
-            { ViewPort.ViewPortB, true }
+            { ViewPort.A, true },
+            { ViewPort.B, true }
         };
 
-        public IObservableProperty<PlaybackModelTakeEntry> ActivePlaybackTakeA => this._activePlaybackTakeA1;
+        public IObservableProperty<PlaybackModelTakeEntry?> ActivePlaybackTakeA => this._activePlaybackTakeA1;
 
-        public IObservableProperty<PlaybackModelTakeEntry> ActivePlaybackTakeB => this._activePlaybackTakeB1;
+        public IObservableProperty<PlaybackModelTakeEntry?> ActivePlaybackTakeB => this._activePlaybackTakeB1;
 
-        public INonBlockingObservable<IList<PlaybackModelTakeEntry>> ActivePlaybackTakes { get; }
+        public INonBlockingObservable<IList<PlaybackModelTakeEntry?>> ActivePlaybackTakes { get; }
 
         public IObservable<bool> CanPlay { get; }
 
@@ -125,10 +128,10 @@ namespace TelnoRen.Model.State
                 
                 switch (value)
                 {
-                    case ViewPort.ViewPortA:
+                    case ViewPort.A:
                         this.Seek(posA);
                         break;
-                    case ViewPort.ViewPortB:
+                    case ViewPort.B:
                         this.Seek(posB);
                         break;
                     default:
@@ -183,9 +186,9 @@ namespace TelnoRen.Model.State
             ActivePlaybackTakes = _activePlaybackTakeA1.CombineLatest(
                 _activePlaybackTakeB1,
                 (takeA, takeB) => new[] { takeA, takeB }.WhereNotDefault().ToList())
-                .CastToNonBlocking<IList<PlaybackModelTakeEntry>>();
-            OffsetTakeA = _groupRootGroup.Offsets.Select(dict => dict[GetTimeLine(ViewPort.ViewPortA)]);
-            OffsetTakeB = _groupRootGroup.Offsets.Select(dict => dict[GetTimeLine(ViewPort.ViewPortB)]);
+                .CastToNonBlocking<IList<PlaybackModelTakeEntry?>>();
+            OffsetTakeA = _groupRootGroup.Offsets.Select(dict => dict[GetTimeLine(ViewPort.A)]);
+            OffsetTakeB = _groupRootGroup.Offsets.Select(dict => dict[GetTimeLine(ViewPort.B)]);
             // CanPlay starts false and becomes true once the combined duration is positive.
             CanPlay = Duration.ObserveOn(schedulerProvider.Default).Select(v => v > TimeSpan.Zero).StartWith(false);
             Player.Root.ResolutionChanged += RootOnResolutionChanged;
@@ -199,7 +202,7 @@ namespace TelnoRen.Model.State
             ActivePlaybackTakes
                 .CombineLatest(_groupRootObserver.State, (takeEntries, timeLine) => (takeEntries, timeLine.State))
                 .DistinctUntilChanged()
-                .Where(w => w.State == TimeLinePlayerStateCallbackType.Playing)
+                .Where(w => w.State == TimeLinePlayerStateCallbackType.Start)
                 .SubCatchLog(items => HandlePlayedBackStats(takeStatsModel, items))
                 .AddTo(_subscriptions);
         }
@@ -221,9 +224,9 @@ namespace TelnoRen.Model.State
         private void UpdateTakeMetadata(int takeId)
         {
             // Fast path: skip the DB round-trip if neither session PlaybackModelEntry references this take.
-            if (_activePlaybackTakeA1.Value.Take is not { } aTake || aTake.Id != takeId)
+            if (_activePlaybackTakeA1.Value?.Take is not { } aTake || aTake.Id != takeId)
             {
-                if (_activePlaybackTakeB1.Value.Take is not { } bTake || bTake.Id != takeId)
+                if (_activePlaybackTakeB1.Value?.Take is not { } bTake || bTake.Id != takeId)
                 {
                     return;
                 }
@@ -246,7 +249,7 @@ namespace TelnoRen.Model.State
                 // The same take can be open in both view ports, so both entries are patched.
                 foreach (var observableProperty in new[] { _activePlaybackTakeA1, _activePlaybackTakeB1 })
                 {
-                    if (observableProperty.Value.Take?.Entity is { Id: var id } takeEntity && id == takeId)
+                    if (observableProperty.Value?.Take?.Entity is { Id: var id } takeEntity && id == takeId)
                     {
                         takeEntity.Rating = values.Rating;
                         takeEntity.Favorite = values.Favorite;
@@ -262,9 +265,9 @@ namespace TelnoRen.Model.State
             Dictionary<int, VideoSource> videoSources;
             using (_syncRoot.EnterScope())
             {
-                if (take.Id == _activePlaybackTakeA1.Value.Take?.Id)
+                if (take.Id == _activePlaybackTakeA1.Value?.Take?.Id)
                     videoSources = _videoSourcesA;
-                else if (take.Id == _activePlaybackTakeB1.Value.Take?.Id)
+                else if (take.Id == _activePlaybackTakeB1.Value?.Take?.Id)
                     videoSources = _videoSourcesB;
                 else
                     return;
@@ -286,19 +289,19 @@ namespace TelnoRen.Model.State
         private void UpdateActiveTakes(Take take)
         {
             // If the same take is open in both view ports, only view port A is refreshed.
-            if (_activePlaybackTakeA1.Value.Take != null && _activePlaybackTakeA1.Value.Take.Id.Equals(take.Id))
+            if (_activePlaybackTakeA1.Value?.Take != null && _activePlaybackTakeA1.Value.Take.Id.Equals(take.Id))
             {
-                UpdateActiveTake(take.Id, _activePlaybackTakeA1, ViewPort.ViewPortA);
+                UpdateActiveTake(take.Id, _activePlaybackTakeA1, ViewPort.A);
                 return;
             }
 
-            if (_activePlaybackTakeB1.Value.Take != null && _activePlaybackTakeB1.Value.Take.Id.Equals(take.Id))
+            if (_activePlaybackTakeB1.Value?.Take != null && _activePlaybackTakeB1.Value.Take.Id.Equals(take.Id))
             {
-                UpdateActiveTake(take.Id, _activePlaybackTakeB1, ViewPort.ViewPortB);
+                UpdateActiveTake(take.Id, _activePlaybackTakeB1, ViewPort.B);
             }
         }
 
-        private void UpdateActiveTake(int takeId, ObservableProperty<PlaybackModelTakeEntry> activePlaybackTakeProp, ViewPort viewPort)
+        private void UpdateActiveTake(int takeId, ObservableProperty<PlaybackModelTakeEntry?> activePlaybackTakeProp, ViewPort viewPort)
         {
             var updatedTake = _unitOfWork.DoReadOnly(ctx => ctx.GetTakeWithVideoAndData(takeId));
 
@@ -310,14 +313,14 @@ namespace TelnoRen.Model.State
 
             var activeTake = _takeDataFilesService.GetTakeWithData(updatedTake);
 
-            activePlaybackTakeProp.Value = new PlaybackModelTakeEntry(viewPort, activeTake);
+            activePlaybackTakeProp.Value = new PlaybackModelTakeEntry((MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort)viewPort, activeTake);
         }
 
         /// <summary>
         /// A take is counted once per active session. The TryAdd gate keeps later Playing states
         /// from counting it again.
         /// </summary>
-        private void HandlePlayedBackStats(ITakeStatsModel takeStatsModel, (IList<PlaybackModelTakeEntry> entries, TimeLinePlayerStateCallbackType _) items)
+        private void HandlePlayedBackStats(ITakeStatsModel takeStatsModel, (IList<PlaybackModelTakeEntry?> entries, TimeLinePlayerStateCallbackType _) items)
         {
             foreach (var w in items.entries)
             {
@@ -333,10 +336,10 @@ namespace TelnoRen.Model.State
         /// Ids of takes that are active again are removed, so opening a take again counts a new
         /// play.
         /// </summary>
-        private void ResetTakesAlreadyPlayedBack(IList<PlaybackModelTakeEntry> activeTakes)
+        private void ResetTakesAlreadyPlayedBack(IList<PlaybackModelTakeEntry?> activeTakes)
         {
             var activeTakeIds = activeTakes
-                .Where(w => w.Take is not null)
+                .Where(w => w?.Take is not null)
                 .Select(s => s.Take.Id)
                 .Distinct()
                 .ToHashSet();
@@ -469,8 +472,8 @@ namespace TelnoRen.Model.State
                 // A copy is returned, so callers can enumerate it after the lock is released.
                 return viewPort switch
                 {
-                    ViewPort.ViewPortA => _videoSourcesA.ToDictionary(v => v.Key, v => v.Value),
-                    ViewPort.ViewPortB => _videoSourcesB.ToDictionary(v => v.Key, v => v.Value),
+                    ViewPort.A => _videoSourcesA.ToDictionary(v => v.Key, v => v.Value),
+                    ViewPort.B => _videoSourcesB.ToDictionary(v => v.Key, v => v.Value),
                     _ => throw new ArgumentOutOfRangeException(nameof(viewPort))
                 };
             }
@@ -479,19 +482,19 @@ namespace TelnoRen.Model.State
         public List<Optional<ViewPort>> GetViewPortForTakeId(int takeId)
         {
             List<Optional<ViewPort>> list = new List<Optional<ViewPort>>();
-            if (_activePlaybackTakeA1.Value.Take?.Id == takeId)
+            if (_activePlaybackTakeA1.Value?.Take?.Id == takeId)
             {
-                list.Add(ViewPort.ViewPortA);
+                list.Add(ViewPort.A);
             }
 
-            if (_activePlaybackTakeB1.Value.Take?.Id == takeId)
+            if (_activePlaybackTakeB1.Value?.Take?.Id == takeId)
             {
-                list.Add(ViewPort.ViewPortB);
+                list.Add(ViewPort.B);
             }
 
             // The result is None only when neither view port shows the take. A take open in both
             // view ports gives two entries.
-            if (_activePlaybackTakeA1.Value.Take?.Id != takeId && _activePlaybackTakeB1.Value.Take?.Id != takeId)
+            if (_activePlaybackTakeA1.Value?.Take?.Id != takeId && _activePlaybackTakeB1.Value?.Take?.Id != takeId)
             {
                 list.Add(Optional<ViewPort>.None);
             }
@@ -503,11 +506,11 @@ namespace TelnoRen.Model.State
         {
             switch (viewPort)
             {
-                case ViewPort.ViewPortA:
-                    OpenTakeInternal(ViewPort.ViewPortA, take, _videoSourcesA, _playbackServiceA, _activePlaybackTakeA1, ct);
+                case ViewPort.A:
+                    OpenTakeInternal(ViewPort.A, take, _videoSourcesA, _playbackServiceA, _activePlaybackTakeA1, ct);
                     break;
-                case ViewPort.ViewPortB:
-                    OpenTakeInternal(ViewPort.ViewPortB, take, _videoSourcesB, _playbackServiceB, _activePlaybackTakeB1, ct);
+                case ViewPort.B:
+                    OpenTakeInternal(ViewPort.B, take, _videoSourcesB, _playbackServiceB, _activePlaybackTakeB1, ct);
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(viewPort), viewPort, null);
@@ -591,12 +594,12 @@ namespace TelnoRen.Model.State
             SyncChanged();
         }
 
-        public PlaybackModelTakeEntry TryGetTakeFromViewPort(ViewPort viewPort)
+        public PlaybackModelTakeEntry? TryGetTakeFromViewPort(ViewPort viewPort)
         {
             return viewPort switch
             {
-                ViewPort.ViewPortA => _activePlaybackTakeA1.Value,
-                ViewPort.ViewPortB => _activePlaybackTakeB1.Value,
+                ViewPort.A => _activePlaybackTakeA1.Value,
+                ViewPort.B => _activePlaybackTakeB1.Value,
                 _ => throw new NotSupportedException("ViewPort: " + viewPort)
             };
         }
@@ -727,15 +730,15 @@ namespace TelnoRen.Model.State
 
         private ITimeLineStateObserver2 GetObserver(ViewPort viewPort) => viewPort switch
         {
-            ViewPort.ViewPortA => _playbackServiceA.PlaybackService.Observer,
-            ViewPort.ViewPortB => _playbackServiceB.PlaybackService.Observer,
+            ViewPort.A => _playbackServiceA.PlaybackService.Observer,
+            ViewPort.B => _playbackServiceB.PlaybackService.Observer,
             _ => throw new ArgumentOutOfRangeException(nameof(viewPort), viewPort, null)
         };
 
         private ITimeLine GetTimeLine(ViewPort viewPort) => viewPort switch
         {
-            ViewPort.ViewPortA => _playbackServiceA.PlaybackService.RootGroup,
-            ViewPort.ViewPortB => _playbackServiceB.PlaybackService.RootGroup,
+            ViewPort.A => _playbackServiceA.PlaybackService.RootGroup,
+            ViewPort.B => _playbackServiceB.PlaybackService.RootGroup,
             _ => throw new ArgumentOutOfRangeException(nameof(viewPort), viewPort, null)
         };
 
@@ -757,7 +760,7 @@ namespace TelnoRen.Model.State
             ITakeWithData takeWithData,
             Dictionary<int, VideoSource> videoSources,
             MediaPlaybackService playbackService,
-            ObservableProperty<PlaybackModelTakeEntry> activePlaybackTakeObs,
+            ObservableProperty<PlaybackModelTakeEntry?> activePlaybackTakeObs,
             CancellationToken ct)
         {
             var videoClips = takeWithData.Entity.Data.Videos.ToList();
@@ -766,7 +769,7 @@ namespace TelnoRen.Model.State
             var sources = new (int, FileInfo, IVideoSource)[videoClips.Count + (int)viewPort * MaxClipsPerViewPort];
             var videoPositionStart = (int)viewPort * MaxClipsPerViewPort;
 
-            using (viewPort == ViewPort.ViewPortA ? _viewPortGateA.EnterScope() : _viewPortGateB.EnterScope())
+            using (viewPort == ViewPort.A ? _viewPortGateA.EnterScope() : _viewPortGateB.EnterScope())
             {
                 List<int> skipVideos = new ();
                 using (_syncRoot.EnterScope())
@@ -848,7 +851,7 @@ namespace TelnoRen.Model.State
             // The active entry is published last and outside the locks. Subscribers therefore see
             // the new take only after its sources are set, and can call back into the model
             // without deadlocking.
-            activePlaybackTakeObs.Value = new PlaybackModelTakeEntry(viewPort, takeWithData);
+            activePlaybackTakeObs.Value = new PlaybackModelTakeEntry((MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort)viewPort, takeWithData);
         }
 
         /// <summary>
@@ -1032,8 +1035,8 @@ namespace TelnoRen.Model.State
             using (_syncRoot.EnterScope())
             {
                 (bool viewPortAVisible, bool viewPortBVisible) = linked
-                    ? (GetViewPortShouldBeEnabled(ViewPort.ViewPortA), GetViewPortShouldBeEnabled(ViewPort.ViewPortB))
-                    : (SelectedViewPort == ViewPort.ViewPortA, SelectedViewPort == ViewPort.ViewPortB);
+                    ? (GetViewPortShouldBeEnabled(ViewPort.A), GetViewPortShouldBeEnabled(ViewPort.B))
+                    : (SelectedViewPort == ViewPort.A, SelectedViewPort == ViewPort.B);
                 
                 _playbackServiceA.Enabled = viewPortAVisible;
                 _playbackServiceB.Enabled = viewPortBVisible;

@@ -23,7 +23,7 @@ public class ModelPlatformWindowsModule : Module
         builder.RegisterType<WindowsSystemEnvironmentInfo>().As<ISystemEnvironmentInfo>().SingleInstance();
         // The clock factory is picked once, when the container is built, so a later change to this
         // setting takes effect only after a restart.
-        if (_settingsModel.General.PrecisionClockType == PrecisionClockType.QueryPerformanceCounter)
+        if (_settingsModel.General.PrecisionClockType == PrecisionClockType.QPC)
         {
             builder.RegisterType<PrecisionClockQPCFactory>().As<IPrecisionClockFactory>().SingleInstance();
         }

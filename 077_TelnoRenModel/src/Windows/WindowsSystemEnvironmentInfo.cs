@@ -1,4 +1,5 @@
 using HardwareInformation;
+using Information = HardwareInformation.Information;
 using MotionCatalyst.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

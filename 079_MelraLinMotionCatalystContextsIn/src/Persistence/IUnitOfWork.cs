@@ -145,5 +145,12 @@ public interface IUnitOfWork : IDisposable
 public enum SessionFlushAction
 {
 	Auto,
-	Never
+	Never,
+
+	// Names the callers (071, 077, 110) use for the two actions above.
+	AutoFlush = Auto,
+	Flush = Auto,
+	FlushAfterChanges = Auto,
+	FlushAlways = Auto,
+	NoFlush = Never
 }

@@ -8,5 +8,12 @@ public enum BodyMeasurementTypeEnum
     Unknown,
     LeftFoot,
     RightFoot,
-    BothFeet
+    BothFeet,
+
+    // Names 110 DataViews/ForcePlateView, CombinedForcePlateView and Entries/DataIdealRangeHelper use.
+    Undefined = Unknown,
+    /// <summary>Measured on the whole force plate, not per foot.</summary>
+    ForcePlate = 4,
+    /// <summary>The force plate measured the person's weight.</summary>
+    Weight = 5
 }

@@ -23,5 +23,20 @@ public enum ChartColorEnum
     Lime,
     Orange,
     Carrot,
-    BloodOrange
+    BloodOrange,
+
+    // Colours 110 Entries/ChartStyleHelper assigns per data box.
+    BrightPink = 19,
+    VividBlue,
+    HotCoral,
+    MidnightPurple,
+    Pumpkin,
+    LimeGreen,
+    Periwinkle,
+    ChartreuseLime,
+    Crimson,
+    Aqua,
+    JadeTeal,
+    Amber,
+    SkyBlue
 }

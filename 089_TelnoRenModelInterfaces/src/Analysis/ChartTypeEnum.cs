@@ -7,5 +7,7 @@ public enum ChartTypeEnum
     /// </summary>
     None,
     Line,
-    Mountain
+    Mountain,
+    /// <summary>Pressure surface chart (110 Entries/ChartStyleHelper).</summary>
+    Surface = 3
 }

@@ -8,4 +8,10 @@ public enum FptUnavailableReason
     None,
     NoFaceOnCalibration,
     NoMocapData,
+
+    // Names 110 TakeAnalysis and Helpers/FptUnavailableWarningsEntry use. ToString may print an alias.
+    Available = None,
+    NoCalibration = NoFaceOnCalibration,
+    MissingVisualsCalibration = NoFaceOnCalibration,
+    MissingMotionCapture = NoMocapData,
 }

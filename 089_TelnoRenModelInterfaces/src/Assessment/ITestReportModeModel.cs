@@ -37,4 +37,17 @@ public enum RecordingModeEnum
     WaitingMovement,
     GetReady,
     Finished,
+
+    // Names 110 Assessment/AssessmentModel uses: Ready before a try, Shoot for the current try,
+    // Complete for the redo of the last entry, NoMoreRemainingEntries when all are done.
+    // ToString may print an alias.
+    Ready = GetReady,
+    Shoot = Current,
+    Complete = LastRedo,
+    NoMoreRemainingEntries = Finished,
+
+    /// <summary>
+    /// A countdown runs before the try is shot.
+    /// </summary>
+    Countdown = Finished + 1,
 }

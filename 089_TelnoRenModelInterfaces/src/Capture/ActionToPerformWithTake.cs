@@ -9,4 +9,10 @@ public enum ActionToPerformWithTake
     Save,
     Delete,
     Open,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    Discard = Delete,
+    DiscardTake = Delete,
+    Cancelled = 4,
+    StopCapture = 5,
+    StopCaptureAndDiscardBuffer = 6,
 }

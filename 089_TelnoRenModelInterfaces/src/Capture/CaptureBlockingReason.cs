@@ -10,5 +10,13 @@ public enum CaptureBlockingReason
     RequiresIdentification, // Multiple students, task not applicable to any
     NoConnectedDevices, // No devices connected at all
     AmbiguousAssignment, // Multiple capture sources match — user must choose
-    InternalError,    // Transient or unexpected system state
+    InternalError,    // Transient or unexpected system state,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    Ready = None,
+    EmptyDeviceList = NoConnectedDevices,
+    NeedsUserInput = RequiresIdentification,
+    RequiresReview = AmbiguousAssignment,
+    ProjectionFailed = InternalError,
+    Unassigned = 6,
+    DuplicateStationAssignment = 7,
 }

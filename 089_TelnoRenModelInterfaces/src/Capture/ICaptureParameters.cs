@@ -16,6 +16,15 @@ public enum TriggerTypesEnum
     ForcePeakTrigger = 32,
     CopDistributionShiftTrigger = 64,
     All = Manual | Audio | LaunchMonitor | Countdown | ForceJumpOff | ForcePeakTrigger | CopDistributionShiftTrigger,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    RadioStartStopAlarm = Audio,
+    AudioVisualCountdown = Countdown,
+    JumpOffDetection = ForceJumpOff,
+    ForcePeak = ForcePeakTrigger,
+    ForcePeakDetection = ForcePeakTrigger,
+    CopDistributionShift = CopDistributionShiftTrigger,
+    CopDistributionShiftDetection = CopDistributionShiftTrigger,
+    Time = 128,
 }
 
 /// <summary>

@@ -15,5 +15,14 @@ namespace TelnoRen.Model.Interfaces.Capture
         Canceled,
         Failed,
         Finished,
+        // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+        Gathering = CaptureCollecting,
+        Gathered = CaptureCollected,
+        Serializing = CaptureSerializing,
+        Serialized = CaptureSerialized,
+        Timeout = TimedOut,
+        Cancelled = Canceled,
+        Error = Failed,
+        Saved = Finished,
     }
 }

@@ -107,7 +107,11 @@ public enum MatchQuality
     /// No version matched the readings.
     /// Insufficient data or hardware issue.
     /// </summary>
-    None
+    None,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    ExactAllStations = Exact,
+    PartialStations = Partial,
+    ExactStation = 5,
 }
 
 /// <summary>
@@ -166,6 +170,17 @@ public enum SensorPlateConfigurationState
     /// </summary>
     [Obsolete("Use Initial for never-configured or ExplicitlyNone for user-cleared.")]
     Unconfigured = 0,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    NotConfigured = Unconfigured,
+    Matched = Stable,
+    ConfiguredMatch = Stable,
+    MismatchActionRequired = MismatchDetected,
+    Dismissed = MismatchDismissed,
+    UserOverridden = OverrideMismatch,
+    Ambiguous = 7,
+    CleanResetRequired = 8,
+    RuntimeSwitchDetected = 9,
+    NotCoveredByLicence = 10,
 }
 
 /// <summary>
@@ -188,5 +203,9 @@ public enum SuggestedConfigurationAction
     /// User confirmation required due to mismatch.
     /// Transitions to MismatchDetected state.
     /// </summary>
-    ConfirmMismatch
+    ConfirmMismatch,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    AdoptVersion = AutoApply,
+    ReplaceExistingVersion = ConfirmMismatch,
+    NoDetection = 3,
 }

@@ -8,5 +8,8 @@ public enum UserVersionIntent
 {
     SelectVersion,
     ExplicitNone,
-    Programmatic
+    Programmatic,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    Configured = SelectVersion,
+    NoSensorPlate = ExplicitNone,
 }

@@ -38,6 +38,14 @@ namespace TelnoRen.Model.Interfaces.Messages
         /// Leaves the texts, Exception, Tag and NotificationMessage null, and Buttons at the enum's
         /// zero value.
         /// </summary>
+        /// <summary>
+        /// A dialog with a header and a message and an OK button (110 calibration notifications).
+        /// </summary>
+        public TelnoRenDialogMessage(string header, string message, TelnoRenDialogsEnum dialog)
+            : this(header, message, MessageBoxButton.OK, dialog)
+        {
+        }
+
         public TelnoRenDialogMessage(TelnoRenDialogsEnum dialogType)
         {
             DialogType = dialogType;

@@ -29,4 +29,9 @@ public enum StateChangeOperationEnum
     CloseTake = 0b00000100,
     EndSession = 0b00001000,
     All = 0b00001111,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    CaptureCreate = 16,
+    // 110 State/WorkModel: opening a take replaces (closes) the open one; closing the session ends it.
+    OpenTake = CloseTake,
+    CloseSession = EndSession,
 }

@@ -11,6 +11,13 @@ public enum CaptureBlockReason
     VersionMismatch,
     PartialStepOnDetection,
     PlateNotCalibrated,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    MissingDevice = NoDevicesDetected,
+    ResolutionAmbiguous = UnresolvedPositionAssignment,
+    DeviceVersionMismatch = VersionMismatch,
+    UncalibratedDevice = PlateNotCalibrated,
+    AutoAssignProposal = 6,
+    UnverifiedDevice = 7,
 }
 
 /// <summary>
@@ -21,6 +28,12 @@ public enum CalibrationStaleness
     Current,
     Recommended,
     Mandatory,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    Fresh = Current,
+    Due = Recommended,
+    StaleButReusable = Recommended,
+    Recalibrate = Mandatory,
+    Uncalibrated = 3,
 }
 
 /// <summary>
@@ -37,6 +50,12 @@ public enum AssignmentBlockers
     StationNotFound = 1 << 3,
     SensorPlateParticipationDisabled = 1 << 4,
     Busy = 1 << 5,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    NoActiveVersion = NoConfiguredPlateVersion,
+    NoLayoutGeometry = NoDeviceLayout,
+    NoConnectedDevices = NoConnectedPlates,
+    SensorPlateSourceConflict = 64,
+    CalibrationOverlap = 128,
 }
 
 public enum AutoAssignConfidence
@@ -44,6 +63,20 @@ public enum AutoAssignConfidence
     Full,
     StationOnly,
     None,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    Confirmed = Full,
+    Exact = Full,
+    High = Full,
+    Confident = Full,
+    NeedsAssignment = None,
+    Likely = 3,
+    Derived = 4,
+    Identity = 5,
+    SensorCount = 6,
+    Proposed = 7,
+    AmbiguousMultipleDevices = 8,
+    TransformMatch = 9,
+    Partial = 10,
 }
 
 public enum DeviceOutcomeReason
@@ -53,6 +86,9 @@ public enum DeviceOutcomeReason
     Excess,
     InvalidRecall,
     ManualOverride,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    NeedsAssignment = 5,
+    NoStation = 6,
 }
 
 public enum DeviceKind
@@ -72,6 +108,10 @@ public enum AssignDetectPhase
     TimedOut,
     Failed,
     Complete,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    Confirmed = Complete,
+    Detected = 6,
+    Conflicted = 7,
 }
 
 public enum DeviceConnectionState
@@ -80,6 +120,11 @@ public enum DeviceConnectionState
     Offline,
     Detecting,
     Unknown,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    Online = Connected,
+    Connecting = Detecting,
+    OsVerified = 4,
+    Unassigned = 5,
 }
 
 public enum AssignmentConflictPolicy

@@ -10,4 +10,14 @@ public enum PlateSlotSource
     Manual,
     Migrated,
     Solver,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    Automatic = Auto,
+    AutoAssigned = Auto,
+    StepOn = StepOnPlate,
+    ManualPick = Manual,
+    Migration = Migrated,
+    Recall = 5,
+    Fixed = 6,
+    CacheHit = 7,
+    MassAssignment = 8,
 }

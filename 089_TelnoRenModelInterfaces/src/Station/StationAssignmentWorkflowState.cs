@@ -12,4 +12,9 @@ public enum StationAssignmentWorkflowState
     Cancelled,
     Committing,
     Committed,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    DetectingDevices = Detecting,
+    CommittingAssignments = Committing,
+    Complete = Committed,
+    WaitingForInput = 7,
 }

@@ -8,4 +8,7 @@ public enum StationConfigurabilityBusyReason
     None,
     DetectionInProgress,
     Committing,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    AutoAssignInProgress = DetectionInProgress,
+    WaitingForUser = 3,
 }

@@ -14,4 +14,10 @@ public enum StationEventType
     CaptureBlocked,
     SessionReset,
     ReadinessChanged,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    PlateReconnected = PlateConnected,
+    Switch = StationSwitch,
+    OverrideActivated = OverrideSet,
+    AutoSwitch = 9,
+    StationHardwareDegraded = 10,
 }

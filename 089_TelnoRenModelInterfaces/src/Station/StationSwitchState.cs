@@ -9,4 +9,7 @@ public enum StationSwitchState
     Switching,
     Failed,
     AllStationsUnhealthy,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    Unhealthy = AllStationsUnhealthy,
+    Pending = 4,
 }

@@ -13,4 +13,9 @@ public enum StatusActionType
     CheckConnection,
     SwitchToAutoDetect,
     Configure,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    LocateFile = 8,
+    SelectLayout = 9,
+    AutoSetup = 10,
+    AutoAssign = 11,
 }

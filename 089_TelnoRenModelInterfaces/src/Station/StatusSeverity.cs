@@ -4,4 +4,4 @@ namespace TelnoRen.Model.Interfaces.Station;
 /// Declared order runs Ready to Critical, then Disabled, so numeric comparison ranks Disabled
 /// highest.
 /// </summary>
-public enum StatusSeverity { Ready, Info, Warning, Error, Critical, Disabled }
+public enum StatusSeverity { Ready, Info, Warning, Error, Critical, Disabled, Blocking = Error, Neutral = Info }

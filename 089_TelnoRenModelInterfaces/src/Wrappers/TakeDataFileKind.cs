@@ -12,4 +12,9 @@ public enum TakeDataFileKind
 
     /// <summary>Pressure-pad samples.</summary>
     PressurePad = 1,
+
+    // Names 110 Wrappers/TakeWithDataExtensions uses; ToString may print an alias.
+    ForceData = ForcePlate,
+
+    PressureData = PressurePad,
 }

@@ -16,4 +16,9 @@ public enum TakeDataLoadFailureReason
     /// The file does not exist on disk at its expected path.
     /// </summary>
     Missing = 1,
+
+    // Names 110 Wrappers/TakeWithDataExtensions uses; ToString may print an alias.
+    Malformed = Damaged,
+
+    FileNotFound = Missing,
 }

@@ -13,7 +13,15 @@ namespace MelraLin.MotionCatalyst.DomainModel.Capture
         Stopped,
         Buffering_NotReadyToCapture,
         Buffering_ReadyToCapture,
-        Capture
+        Capture,
+        // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+        Buffering = Buffering_NotReadyToCapture,
+        FullBufferReached = Buffering_ReadyToCapture,
+        ReadyToCapture = Buffering_ReadyToCapture,
+        Ready = Buffering_ReadyToCapture,
+        CaptureRunning = Capture,
+        Capturing = Capture,
+        Busy = Capture,
     }
 
     /// <summary>
@@ -27,6 +35,10 @@ namespace MelraLin.MotionCatalyst.DomainModel.Capture
         ReadyToCapture,
         StartCapture,
         CaptureFinished,
+        // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+        BufferingReady = NotReadyToCapture,
+        FullBufferReached = ReadyToCapture,
+        RestartBuffering = CaptureFinished,
     }
 
 }

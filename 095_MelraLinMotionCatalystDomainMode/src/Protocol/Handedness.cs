@@ -6,6 +6,9 @@ namespace MelraLin.MotionCatalyst.DomainModel.Protocol
     public enum Handedness
     {
         Right,
-        Left
+        Left,
+        // Names 110 CurrentStanceForceAnalysisLive and 071 TakeCaptureJobVM use. ToString may print an alias.
+        RightHanded = Right,
+        LeftHanded = Left
     }
 }

@@ -58,6 +58,57 @@ namespace MelraLin.MotionCatalyst.DomainModel.Protocol
         Snowboard = 1L << 39,
         Skateboard = 1L << 40,
         Other = 1L << 41,        
+
+        // Protocol names of the per-sport analysis protocols (110 Protocol/ProtocolFactory and
+        // SportDescriptionExtensionMethods: one protocol per sport). Where the protocol is the
+        // sport's own, the name is an alias of the sport member, so entries marked for the sport
+        // are offered for it; ToString may print either name.
+        AllProtocols = All,
+        GolfDriver = Golf,
+        Driver = Golf,
+        BaseballPitch = Baseball,
+        SkiingJump = SkiJump,
+        SnowboardingJump = Snowboard,
+        TennisForehand = Tennis,
+        FootballPass = Football,
+        BasketballShot = Basketball,
+        VolleyballSpike = Volleyball,
+        CricketBowling = Cricket,
+        JavelinThrow = Javelin,
+        LongJumpTakeoff = LongJump,
+        HighJumpTakeoff = HighJump,
+        WeightliftingSnatch = Weightlifting,
+        GymnasticsLanding = Gymnastics,
+        RunningGait = Running,
+        BadmintonSmash = Badminton,
+        HurdlesRunning = Hurdles,
+        CyclingBacksideVIA = Cycling,
+        RowingErgomenter = Rowing,
+        SwimmingStarts = Swimming,
+        BowlingFreeComboGeneral = Bowling,
+
+        // Protocols that match no sport member: bits of their own after Other (not in All).
+        NotSet = 1L << 42,
+        GolfProfile = 1L << 43,
+        BowlingFreeVE2 = 1L << 44,
+        GolfingBriteTix = 1L << 45,
+        PoleVaultFreeCombo = 1L << 46,
+        TableTennisExample = 1L << 47,
+        CrossCountrySkiing = 1L << 48,
+        PoleVaultBackup = 1L << 49,
+        ShorttrackStarts = 1L << 50,
+        GolfPutting = 1L << 51,
+        GolfChipping = 1L << 52,
+        ThrowAnalysis = 1L << 53,
+        SpeedSkatingArms = 1L << 54,
+        LongTrackStart = 1L << 55,
+        KayakStart = 1L << 56,
+        FoilFencing = 1L << 57,
+        EpeeFencing = 1L << 58,
+        SabreFencing = 1L << 59,
+        BoxingPunch = 1L << 60,
+        SprintStart = 1L << 61,
+
         /// <summary>
         /// All leaves out None and Other, so HasFlag(Other) is false on All.
         /// </summary>

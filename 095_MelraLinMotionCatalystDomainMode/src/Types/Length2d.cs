@@ -26,6 +26,9 @@ public readonly struct Length2d : IEquatable<Length2d>
 
     public Length Y { get; }
 
+    /// <summary>Both coordinates in millimeters.</summary>
+    public (double X, double Y) Millimeters => (X.Millimeters, Y.Millimeters);
+
     public static Length2d Zero => new(0, 0);
 
     public static Length2d FromMeters(double x, double y) => new(x, y);

@@ -26,6 +26,15 @@ namespace MelraLin.MotionCatalyst.DomainModel.Video
         [System.ComponentModel.DataAnnotations.Display(Name = "Straight on")]
         StraightOn,
         [System.ComponentModel.DataAnnotations.Display(Name = "Putting green")]
-        PuttingGreen
+        PuttingGreen,
+        // Force plate calibration views (110 CalibrationHelper, FrontalPlaneTorqueView).
+        [System.ComponentModel.DataAnnotations.Display(Name = "Rear")]
+        Rear = 11,
+        [System.ComponentModel.DataAnnotations.Display(Name = "Left 3D rear")]
+        Left3dRear = 12,
+        [System.ComponentModel.DataAnnotations.Display(Name = "Right 3D rear")]
+        Right3dRear = 13,
+        [System.ComponentModel.DataAnnotations.Display(Name = "Mirror")]
+        Mirror = 14
     }
 }

@@ -11,6 +11,7 @@ using MotionCatalyst.Settings.Program;
 using MotionCatalyst.Settings;
 using MelraLin.WpfFramework.Helpers;
 using MelraLin.Win32.Windowing;
+using Monitor = MelraLin.Win32.InteropHelpers.Monitor;
 
 namespace MotionCatalyst.Present.StudentWindow;
 

@@ -14,8 +14,7 @@ public static class WindowUtilities
 
     private static void ShowOnlineSupportArticles()
     {
-        var http = TelnoRen.Utilities.BrowserHelper.Browser;
-        if (!http.TryOpenUrl("http://support.product.example"))
+        if (!TelnoRen.Utilities.BrowserHelper.Browser.TryOpenUrl("http://support.product.example"))
         {
             // A failure is only logged; the user gets no message.
             Log.App.Warn("Failed to open support articles");

@@ -2,7 +2,6 @@ using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using DynamicData.Kernel;
-using MelraLin.Collect.Core.ForceData;
 using MelraLin.Collect.Core.ForcePlate;
 using ReactiveUI;
 using TelnoRen.Model.Interfaces.Analysis;

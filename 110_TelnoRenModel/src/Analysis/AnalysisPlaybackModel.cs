@@ -7,6 +7,7 @@ using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.KeyMetrics;
 using MelraLin.Utils;
 using MelraLin.Utils.Collections;
+using Lock = System.Threading.Lock;
 using MelraLin.Utils.Extensions.ObservableSelect;
 using MelraLin.Utils.Profiling;
 using MelraLin.Utils.Rx;
@@ -77,10 +78,12 @@ public sealed class AnalysisPlaybackModel : IAnalysisPlaybackModel
         // Replay(1).RefCount shares one analysis lookup among all subscribers. A new subscriber
         // receives the latest analysis straight away instead of triggering another build.
         var analysisA = playbackModel.ActivePlaybackTakeA
+            .Select(v => v is null ? Optional<PlaybackModelTakeEntry>.None : Optional.Some(v))
             .SelectOpt(takeEntry => GetOrCreateAnalysis(takeEntry.Take))
             .Replay(1).RefCount();
 
         var analysisB = playbackModel.ActivePlaybackTakeB
+            .Select(v => v is null ? Optional<PlaybackModelTakeEntry>.None : Optional.Some(v))
             .SelectOpt(takeEntry => GetOrCreateAnalysis(takeEntry.Take))
             .Replay(1).RefCount();
 
@@ -89,12 +92,12 @@ public sealed class AnalysisPlaybackModel : IAnalysisPlaybackModel
         ActiveAnalysisB = analysisB;
 
         ActiveAnalysisEntriesModelA = new AnalysisEntriesPlaybackModel(
-            analysisA, ViewPort.TakeAorDataLine1,
+            analysisA, ViewPort.A,
             playbackModel.StateTakeA,
             playbackModel.DurationTakeA, schedulers, _settings, _unitOfWork, formatConfigFactory, featureFlagsModel,
             viewModeModel);
         ActiveAnalysisEntriesModelB = new AnalysisEntriesPlaybackModel(
-            analysisB, ViewPort.TakeBorDataLine2,
+            analysisB, ViewPort.B,
             playbackModel.StateTakeB,
             playbackModel.DurationTakeB, schedulers, _settings, _unitOfWork, formatConfigFactory, featureFlagsModel,
             viewModeModel);
@@ -263,8 +266,8 @@ public sealed class AnalysisPlaybackModel : IAnalysisPlaybackModel
     /// </summary>
     public Optional<ITakeAnalysis> TryGetAnalysis(ViewPort viewPort)
     {
-        var takeEntry = _playbackModel.TryGetTakeFromViewPort(viewPort);
-        return takeEntry.Take is not null ? TryGetAnalysis(takeEntry.Take.Id) : Optional<ITakeAnalysis>.None;
+        var takeEntry = _playbackModel.TryGetTakeFromViewPort((TelnoRen.Model.Interfaces.ViewPort)viewPort);
+        return takeEntry?.Take is not null ? TryGetAnalysis(takeEntry.Take.Id) : Optional<ITakeAnalysis>.None;
     }
 
     private TakeAnalysis CreateAnalysis(ITakeWithData take)

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Reactive.Linq;
-using MelraLin.Collect.Core.BasePlate.Versions;
 using MelraLin.Collect.Core.SensorPlate.Versions;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.FootPrints;
@@ -10,7 +9,6 @@ using MelraLin.ObvaNex.Dto;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Extensions.ObservableSelect;
 using MelraLin.Utils.Rx;
-using MelraLin.Utils.Rx.Extensions;
 using TelnoRen.Model.Collect;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Services.Logging;

@@ -6,7 +6,6 @@ using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Analysis.Activities.GolfSwing;
 using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
 using TelnoRen.Model.Analysis.DataViews;
-using TelnoRen.Model.Types;
 
 namespace TelnoRen.Model.Analysis;
 

@@ -4,11 +4,6 @@ using LiquidState;
 using ReactiveUI;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
-using TelnoRen.Model.Interfaces.Providers;
-using TelnoRen.Model.Analysis.States;
-using TelnoRen.Model.Analysis.States.Existence;
-using TelnoRen.Model.Analysis.States.Existence.Interfaces;
-using CalculationStateEnum = TelnoRen.Model.Analysis.States.Existence.Interfaces.CalculationStateEnum;
 
 namespace TelnoRen.Model.Analysis;
 

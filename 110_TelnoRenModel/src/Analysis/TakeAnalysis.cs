@@ -1,17 +1,11 @@
 using System.Text;
 using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.Collect.Core.SensorPlate;
-using MelraLin.Collect.Core.SensorPlate.ForceVectorDecomposition;
 using MelraLin.Collect.Core.SensorPlate.Versions;
 using MelraLin.Collect.Core.Video;
 using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
 using MelraLin.MotionCatalyst.DomainModel;
-using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.Force;
-using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.GolfSwing;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture;
-using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.Pressure;
-using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.SyncForce;
-using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.Timing;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.KeyMetrics;
 using MelraLin.MotionCatalyst.DomainModel.Entities.DataVisuals;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Videos;
@@ -28,7 +22,6 @@ using TelnoRen.Model.Analysis.DataVisuals.MotionCapture;
 using TelnoRen.Model.Analysis.KeyMetrics;
 using TelnoRen.Model.Analysis.KeyMetrics.Providers;
 using TelnoRen.Model.Analysis.PersonWeight;
-using TelnoRen.Model.Analysis.ShaftFit;
 using TelnoRen.Model.Analysis.Stance;
 using TelnoRen.Model.Analysis.TakePreprocessors;
 using TelnoRen.Model.Entities.DataVisuals;
@@ -37,7 +30,6 @@ using TelnoRen.Model.Hardware;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
 using TelnoRen.Model.Interfaces.Analysis.DataVisuals.MotionCapture;
-using TelnoRen.Model.Interfaces.Analysis.DataVisuals.SyncForce;
 using TelnoRen.Model.Interfaces.Analysis.KeyMetrics;
 using TelnoRen.Model.Interfaces.Analysis.PersonWeight;
 using TelnoRen.Model.Interfaces.Analysis.ShaftFitting;
@@ -47,7 +39,6 @@ using TelnoRen.Model.Interfaces.Wrappers;
 using TelnoRen.Utilities.Geometry;
 using UnitsNet.Units;
 using PersonWeightAnalysisFromForceData = TelnoRen.Model.Analysis.PersonWeight.PersonWeightAnalysisFromForceData;
-using QuantityExtensions = TelnoRen.Model.Extensions.QuantityExtensions;
 using UnitsNet;
 using System.Reactive;
 using System.Reactive.Concurrency;
@@ -55,6 +46,8 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using DynamicData;
+using IPhaseStanceAnalysisPlayback = TelnoRen.Model.Interfaces.Analysis.Stance.IPhaseStanceAnalysisPlayback;
+using CameraAngleEnum = MelraLin.Collect.Core.Video.CameraAngleEnum;
 
 namespace TelnoRen.Model.Analysis;
 
@@ -446,7 +439,7 @@ public sealed class TakeAnalysis : ProtocolAnalysis, ITakeAnalysis
 
         // Index 0 is safe because the count was checked at the top. A combined view is preferred
         // when two plates exist.
-        var forcePlateView = dataView.CombinedForce ?? dataView.ForceWithLayout[0];
+        var forcePlateView = (IForcePlateViewBase)dataView.CombinedForce ?? dataView.ForceWithLayout[0];
 
         // Create the FrontalPlaneTorqueView with CoMModel for dynamic CoM
         var comModel = new MotionCaptureCenterOfMassModel();
@@ -457,10 +450,10 @@ public sealed class TakeAnalysis : ProtocolAnalysis, ITakeAnalysis
             comModel,
             bodyMassKg.Value,
             gender,
-            pixelsPerMeter_FaceOn: pixelsPerMeter,
-            plateCenterX_faceOnPixels: plateCenterX_px,
-            plateBottomY_faceOnPixels: plateBottomY_px,
-            cameraAngle: cameraAngle);
+            pixelsPerMeter: pixelsPerMeter,
+            plateCenterPixelX: plateCenterX_px,
+            plateBottomPixelY: plateBottomY_px,
+            cameraAngle: (MelraLin.MotionCatalyst.DomainModel.Video.CameraAngleEnum)cameraAngle);
     }
 
     /// <summary>

@@ -59,6 +59,6 @@ internal sealed class VerticalVelocityAnalysis : IVerticalVelocityAnalysis
             }
             return Optional<IVerticalVelocityView>.Create(DataViews.VerticalVelocityView.GetVerticalVelocityViewForJumpOffMotion(dataView.ForceWithLayout[0], bookmarks));
         }
-        return (IVerticalVelocityView?)null;
+        return Optional<IVerticalVelocityView>.None;
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using TelnoRen.Licensing;
 using TelnoRen.Utilities.WPF;
-using TelnoRen.Utilities.WPF.CSharpAnalytics;
 
 namespace TelnoRen.Model.Analytics
 {

@@ -5,6 +5,12 @@ using TelnoRen.Model.Interfaces.Analytics;
 using TelnoRen.Model.Interfaces.Capture;
 using TelnoRen.Model.Interfaces.Platform;
 using TelnoRen.Model.Interfaces.State;
+using DynamicData;
+using System.Reactive.Linq;
+using TelnoRen.Utilities;
+using MelraLin.MotionCatalyst.DomainModel.Protocol;
+using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
+using TelnoRen.Model.Interfaces;
 
 namespace TelnoRen.Model.Capture;
 
@@ -52,7 +58,7 @@ public sealed class ActiveCaptureModel : IActiveCaptureModel
         // Cancels whatever capture is in progress on every system state change except
         // UnSelectPatient.
         systemStateModel.SystemStateObservable
-            .Where(state => state != SystemStateEnum.UnSelectPatient)
+            .Where(state => state != SystemStateEnum.NoSession)
             .SubCatchLog(_ => CancelCaptureInProgress());
 
 
@@ -240,7 +246,7 @@ public sealed class ActiveCaptureModel : IActiveCaptureModel
     /// and cancellation yields Cancelled. In both cases the capture model is told the capture
     /// finished, and other exceptions propagate.
     /// </summary>
-    public async Task<(Take? take, ActionToPerformWithTake action)> StartNewCaptureAsync(CaptureDataInterval captureDataInterval)
+    public async Task<(Take? resultTake, ActionToPerformWithTake actionTaken)> StartNewCaptureAsync(CaptureDataInterval captureDataInterval)
     {
         try
         {
@@ -282,7 +288,7 @@ public sealed class ActiveCaptureModel : IActiveCaptureModel
         // We don't know if the last job was properly removed or not... so this looks a bit funky:
         lock (_activeCaptureJobs)
         {
-            if (_activeCaptureJobs.Items.Count == 1)
+            if (_activeCaptureJobs.Count == 1)
             {
                 return CaptureModel.CaptureFinishedAsync();
             }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using TelnoRen.Model.Interfaces;
-using TelnoRen.Model.Interfaces.Video;
 
 namespace TelnoRen.Model.Capture;
 

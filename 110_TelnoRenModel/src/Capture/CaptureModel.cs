@@ -8,7 +8,6 @@ using LiquidState.Core;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Capture;
 using MelraLin.MotionCatalyst.DomainModel.Collect.Calibration;
-using MelraLin.MotionCatalyst.DomainModel.SystemInformation;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils;
 using MelraLin.Utils.Extensions;
@@ -16,7 +15,6 @@ using MelraLin.Utils.Rx;
 using MelraLin.Utils.Types.Extensions;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings;
-using MotionCatalyst.Settings.Capture.Analysis;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,7 +26,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using TelnoRen.Model.Analysis.Live;
 using TelnoRen.Model.Capture.BusinessLogic;
-using TelnoRen.Model.Helpers;
 using TelnoRen.Model.Hardware.Audio;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Analysis;
@@ -42,6 +39,9 @@ using Nito.AsyncEx;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.Video.Core;
 using MelraLin.Video.Common;
+using VideoException = MelraLin.Video.Core.VideoException;
+using TimeInterval = MelraLin.Utils.Types.TimeInterval;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 
 namespace TelnoRen.Model.Capture;
 
@@ -196,7 +196,7 @@ public sealed class CaptureModel : ICaptureModel
             _captureSources
                 .Connect()
                 .Synchronize(_syncRoot)
-                .OnItemRemoved(v => OnCaptureSourceRemovedAsync(v).ForgetAsync(), invokeOnSubscribe: true)
+                .OnItemRemoved(v => OnCaptureSourceRemovedAsync(v).ForgetAsync(), invokeOnUnsubscribe: true)
                 .OnItemAdded(v => OnCaptureSourceAddedAsync(v).ForgetAsync())
                 .SubCatchLog());
 
@@ -549,12 +549,12 @@ public sealed class CaptureModel : ICaptureModel
             Log.Model.Info(e, "Failed to start camera");
             // Disconnect failures on a newly added camera are logged without a dialog, and
             // ShouldTell keeps repeated attempts from raising one dialog each.
-            if (e.ErrorType != VideoErrorEnum.CameraDisconnected && _addedCameraStartFailures.ShouldTell(attempt))
+            if (e.ErrorType is not (VideoErrorEnum.DeviceLost or VideoErrorEnum.LostConnection) && _addedCameraStartFailures.ShouldTell(attempt))
             {
                 SendBufferingStartFailureDialog(e);
             }
         }
-        catch (VideoException e) when (e.ErrorType == VideoErrorEnum.Cancelled)
+        catch (VideoException e) when (e.ErrorType is VideoErrorEnum.CameraNotFound or VideoErrorEnum.CouldNotConnectToVideoSource)
         {
             Log.Model.Info(e, $"Camera left before it opened ({v.Name})");
         }
@@ -700,7 +700,7 @@ public sealed class CaptureModel : ICaptureModel
                 TelnoRenDialogsEnum.Error);
 
             Messenger.Default.Send(msg);
-            throw new CaptureModelExceptionType(e, CaptureModelExceptionTypeEnum.ConfigurationError);
+            throw new CaptureModelExceptionType(e, CaptureModelExceptionTypeEnum.ConfigurationError, null);
         }
         catch (ObjectDisposedException) when (Volatile.Read(in _isDisposed))
         {
@@ -959,7 +959,7 @@ public sealed class CaptureModel : ICaptureModel
                 or PressurePadNotInitializedException
                 or PressurePadConnectNoReplyException
             || firstFailure is CaptureModelExceptionType { ExceptionType: CaptureModelExceptionTypeEnum.DeviceBusy }
-            || firstFailure is VideoException { ErrorType: VideoErrorEnum.CameraDisconnected };
+            || firstFailure is VideoException { ErrorType: VideoErrorEnum.DeviceLost or VideoErrorEnum.LostConnection };
 
         if (retryCannotHelp)
         {
@@ -1127,9 +1127,9 @@ public sealed class CaptureModel : ICaptureModel
 
     private static bool IsCameraStartFailure(VideoException e) =>
         e.ErrorType is
-            VideoErrorEnum.CameraCannotStart or
-            VideoErrorEnum.CameraCouldNotBeInitialized or
-            VideoErrorEnum.CameraDisconnected;
+            VideoErrorEnum.StreamerStartFailedException or VideoErrorEnum.DeviceStart or
+            VideoErrorEnum.StreamerOpenFailedException or VideoErrorEnum.DeviceOpen or
+            VideoErrorEnum.DeviceLost or VideoErrorEnum.LostConnection;
 
     private static void SendBufferingStartFailureDialog(Exception e)
     {
@@ -1145,7 +1145,7 @@ public sealed class CaptureModel : ICaptureModel
             case VideoException v when IsCameraStartFailure(v):
                 // A disconnect gets the friendlier VideoError text. Other camera failures show the
                 // exception message.
-                string explanation = v.ErrorType == VideoErrorEnum.CameraDisconnected
+                string explanation = v.ErrorType is VideoErrorEnum.DeviceLost or VideoErrorEnum.LostConnection
                     ? new VideoError(v).FriendlyExplanation
                     : v.Message;
                 Messenger.Default.Send(new TelnoRenDialogMessage(
@@ -1196,7 +1196,7 @@ public sealed class CaptureModel : ICaptureModel
         {
             try
             {
-                if (Collect.CalibrationFailureText.TryDescribe(cfop.Reason, cfop.Results, out string title, out string message))
+                if (Collect.CalibrationFailureText.TryDescribe(cfop.Reason, cfop.Results, Interfaces.Platform.Loc.Service.GetString, out string title, out string message))
                     return new TelnoRenDialogMessage(
                         title,
                         message,

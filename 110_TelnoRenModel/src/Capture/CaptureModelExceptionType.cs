@@ -28,6 +28,10 @@ public sealed class CaptureModelExceptionType : CaptureModelException
             this.AddData(details, nameof(details));
     }
 
+    public CaptureModelExceptionType(CaptureModelExceptionTypeEnum exceptionType) : this(exceptionType, null)
+    {
+    }
+
     public CaptureModelExceptionTypeEnum ExceptionType { get; }
 
     /// <summary>

@@ -6,5 +6,6 @@ public enum CaptureModelExceptionTypeEnum
     NotEnoughData,
     NoDataSources,
     ConfigurationError,
-    DeviceBusy
+    DeviceBusy,
+    NoCaptureSourceEnabled
 }

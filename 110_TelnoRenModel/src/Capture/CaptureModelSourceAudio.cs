@@ -68,7 +68,7 @@ public sealed class CaptureModelSourceAudio : CaptureModelSourceBase, ITriggerSo
         }
     }
 
-    public override DeviceType DeviceType => DeviceType.Audio;
+    public override DeviceType DeviceType => DeviceType.Microphone;
 
     public override Task StartBufferingAsync(CancellationToken ct = default)
     {

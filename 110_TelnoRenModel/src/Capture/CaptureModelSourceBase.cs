@@ -30,7 +30,7 @@ public abstract class CaptureModelSourceBase : ReactiveObject, ICaptureModelSour
 
     protected CaptureModelSourceBase(string name, ICurrentCaptureParametersModel currentCaptureParametersModel, IPrecisionClockFactory clockFactory)
     {
-        _clock = clockFactory.CreateClock();
+        _clock = clockFactory.CreateClock(false);
 
         Name = name ?? throw new ArgumentNullException(nameof(name));
 

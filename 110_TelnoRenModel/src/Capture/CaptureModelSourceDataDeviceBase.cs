@@ -129,8 +129,8 @@ public abstract class CaptureModelSourceDataDeviceBase : CaptureModelSourceBase,
     {
         static string FormatInterval(TimeInterval interval) => $"{interval.Start.TotalMilliseconds},{interval.End.TotalMilliseconds}";
 
-        _availableDataIntervals = new TimestampDumper<TimeInterval>(capacity: 1000, filename: "dataIntervals.csv", formatter: FormatInterval);
-        _triggerTimeIntervals = new TimestampDumper<TimeInterval>(capacity: 1000, filename: "triggerIntervals.csv", formatter: FormatInterval);
+        _availableDataIntervals = new TimestampDumper<TimeInterval>(maxTimestampsToRecord: 1000, fileName: "dataIntervals.csv", formatter: FormatInterval);
+        _triggerTimeIntervals = new TimestampDumper<TimeInterval>(maxTimestampsToRecord: 1000, fileName: "triggerIntervals.csv", formatter: FormatInterval);
     }
 
     [Conditional(PROFILE_TIMESTAMPS)]

@@ -26,6 +26,7 @@ using TelnoRen.Model.Interfaces.Capture;
 using TelnoRen.Utilities;
 using MelraLin.Utils;
 using TelnoRen.Utilities.Time;
+using DeviceType = MelraLin.MotionCatalyst.DomainModel.Collect.DeviceType;
 
 namespace TelnoRen.Model.Capture;
 

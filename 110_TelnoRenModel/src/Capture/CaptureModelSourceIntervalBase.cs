@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using MelraLin.Collect.Core;
-using MelraLin.Utils.Collect;
 using MelraLin.Utils.Types;
 using MelraLin.Utils.Types.Extensions;
 using ReactiveUI;
@@ -18,7 +17,7 @@ namespace TelnoRen.Model.Capture
         private TimeInterval _availableDataInterval = TimeInterval.Zero;
         private bool _hasDataForInterval;
 
-        protected CaptureModelSourceIntervalBase(string name) : base(name)
+        protected CaptureModelSourceIntervalBase(string name, Interfaces.Capture.ICurrentCaptureParametersModel currentCaptureParametersModel, TelnoRen.Utilities.Time.IPrecisionClockFactory clockFactory) : base(name, currentCaptureParametersModel, clockFactory)
         {
         }
 
@@ -30,6 +29,8 @@ namespace TelnoRen.Model.Capture
             // Raises a change notification only when the value actually changes.
             protected set => this.RaiseAndSetIfChanged(ref _availableDataInterval, value);
         }
+
+        TimeInterval? ICaptureModelSourceInterval.AvailableDataInterval => AvailableDataInterval;
 
         public bool HasDataForInterval
         {

@@ -18,6 +18,7 @@ using TelnoRen.Utilities;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces.FileStorage;
 using TelnoRen.Utilities.Time;
 using MelraLin.Utils.Types;
+using DeviceType = MelraLin.MotionCatalyst.DomainModel.Collect.DeviceType;
 
 namespace TelnoRen.Model.Capture;
 

@@ -29,11 +29,11 @@ public static class CaptureSetupValidationHelper
         ISensorPlateVersionWithDeviceLayout versionWithLayout,
         bool sensorPlatesSupport,
         bool dualPressurePlateSupport,
-        SensorPlateParticipation participation = SensorPlateParticipation.Local)
+        SensorPlateParticipation participation = SensorPlateParticipation.Enabled)
     {
         // Remote participation skips every check, because the plates are not among the local
         // sources.
-        if (participation == SensorPlateParticipation.Remote)
+        if (participation == SensorPlateParticipation.Disabled)
         {
             return;
         }

@@ -78,12 +78,12 @@ public sealed class CurrentCaptureParametersService : ICurrentCaptureParametersS
 		}
 
 		return new CaptureParameters(
-			CaptureDuration: TimeSpan.FromSeconds(catalog.DurationSec),
-			BeforeTriggerDuration: TimeSpan.FromSeconds(catalog.BeforeTriggerSec),
-			CustomizableCaptureDuration: catalog.Customizable,
-			DefaultTriggers: triggers,
-			SupportedVariations: variations,
-			TargetTakesPerPlayer: catalog.TargetTakesPerPlayer
+			captureDuration: TimeSpan.FromSeconds(catalog.DurationSec),
+			beforeTriggerDuration: TimeSpan.FromSeconds(catalog.BeforeTriggerSec),
+			customizableCaptureDuration: catalog.Customizable,
+			availableTriggerTypes: triggers,
+			movementVariations: variations,
+			targetTakeCount: catalog.TargetTakesPerPlayer
 		);
 	}
 

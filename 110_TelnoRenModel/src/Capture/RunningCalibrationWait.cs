@@ -69,7 +69,7 @@ internal static class RunningCalibrationWait
         // timeout.
         pleaseWaitModel?.Add<object>(
             new PleaseWaitJob(
-                title: Loc.Service.GetFormattedStringOrDefault(JobTitleKey, JobTitleEnglish, deviceKind),
+                jobName: Loc.Service.GetFormattedStringOrDefault(JobTitleKey, JobTitleEnglish, deviceKind),
                 description: Loc.Service.GetFormattedStringOrDefault(JobDescriptionKey, JobDescriptionEnglish, deviceKind),
                 task: observed));
 

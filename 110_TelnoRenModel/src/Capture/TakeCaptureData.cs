@@ -145,7 +145,14 @@ namespace TelnoRen.Model.Capture
 			Duration = videoCaptureData.Value.VideoFramesHelper.VideoFramesStats.Duration;
 		}
 
+		public TakeCaptureDataVideo(TimeInterval captureTimeInterval, Ref<MelraLin.Collect.Core.Video.IVideoFramesForInterval> videoCaptureData)
+			: this(captureTimeInterval, videoCaptureData, null)
+		{
+		}
+
 		public Ref<MelraLin.Collect.Core.Video.IVideoFramesForInterval> VideoCaptureData { get; }
+		public Ref<MelraLin.Collect.Core.Video.IVideoFramesForInterval> DataVideo => VideoCaptureData;
+		public IReadOnlyList<IVideoSink>? Sinks => _sinks;
 		public TimeSpan Resolution { get; }
 		public TimeSpan Duration { get; }
 

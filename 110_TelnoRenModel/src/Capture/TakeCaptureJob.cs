@@ -4,7 +4,6 @@ using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
 using MelraLin.Utils;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Rx;
-using MelraLin.Utils.Rx.Jobs.Job;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Analytics;
 using TelnoRen.Model.Interfaces.Analytics.Collect;

@@ -11,7 +11,6 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using DynamicData;
-using MelraLin.Collect.Core.Completion;
 using MelraLin.Collect.Core.SensorPlate.Versions;
 using MelraLin.MotionCatalyst.DomainModel.Entities;
 using MelraLin.Utils;

@@ -1,8 +1,6 @@
 using MotionCatalyst.Logging;
-using MelraLin.MotionCatalyst.Utilities;
 using TelnoRen.Model.Interfaces.Capture;
 using TelnoRen.Utilities;
-using TelnoRen.Utilities.Rx;
 using TelnoRen.Utilities.Time;
 using DynamicData;
 using MelraLin.Take.Export;
@@ -50,10 +48,10 @@ public sealed class TakeCapturePlayer : ITakeCapturePlayer
         ArgumentNullException.ThrowIfNull(dataSourcesChangeSet, nameof(dataSourcesChangeSet));
         ArgumentNullException.ThrowIfNull(clockFactory, nameof(clockFactory));
         ArgumentNullException.ThrowIfNull(timerFactory, nameof(timerFactory));
-        _clockFactory = clockFactory.Lend();
+        _clockFactory = Owned.Lend(clockFactory);
         _precisionTimer = timerFactory.Create(playbackUpdateInterval);
         TimeLineGroup root = new("");
-        _player = new TimeLinePlayer2(root, _clockFactory.Object, ((IPrecisionTimerObs)_precisionTimer).Lend()) { Loop = loop };
+        _player = new TimeLinePlayer2(root, _clockFactory.Object, Owned.Lend((IPrecisionTimerObs)_precisionTimer)) { Loop = loop };
         PlaybackService = MelraLin.Video.Playback.PlaybackService.CreateChildPlayer(_player, root, "Take Capture");
         PlaybackService.Player.Rate.Value = rate;
         var dataSourceTimeLines = dataSourcesChangeSet

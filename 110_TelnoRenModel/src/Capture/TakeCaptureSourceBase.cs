@@ -5,6 +5,7 @@ using MelraLin.MotionCatalyst.DomainModel.Entities.Students;
 using TelnoRen.Model.Interfaces;
 using MelraLin.Utils;
 using System.Reactive.Linq;
+using ISession = MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession;
 
 namespace TelnoRen.Model.Capture;
 /// <summary>

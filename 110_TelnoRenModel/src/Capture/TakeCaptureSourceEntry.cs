@@ -12,6 +12,7 @@ using ReactiveUI;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using ISession = MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession;
 
 namespace TelnoRen.Model.Capture;
 /// <summary>
@@ -186,7 +187,7 @@ public sealed class TakeCaptureSourceEntry : ReactiveObject, ITakeCaptureSourceE
         catch (Exception ex)
         {
             // A full disk is logged apart from other failures so the cause can be seen in the log.
-            Log.Model.Warn(ex.IsDiskFull()
+            Log.Model.Warn(DiskFull.IsDiskFull(ex)
                 ? $"Failed to serialize data from: {Name} with identifier: {Identifier}: the disk is full"
                 : $"Unknown failure while serializing data from: {Name} with identifier: {Identifier}");
             Log.Model.Debug(ex, "Error");

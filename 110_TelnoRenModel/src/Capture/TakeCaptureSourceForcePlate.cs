@@ -29,6 +29,8 @@ using MotionCatalyst.Logging;
 using MotionCatalyst.Settings.Capture;
 using MotionCatalyst.Settings.Program;
 using TelnoRen.Utilities;
+using ISession = MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession;
+using IDataTriggerListener = MelraLin.Collect.Core.IDataTriggerListener;
 
 namespace TelnoRen.Model.Capture;
 
@@ -218,7 +220,7 @@ internal sealed partial class TakeCaptureSourceForcePlate : TakeCaptureSourceBas
         _info.OnNext(Loc.Service.GetFormattedStringOrDefault(DataLostKey, DataLostEnglish, DetailedName));
     }
 
-    public void OnSampleTimeReached(TimeSpan time)
+    public void OnSampleTimeReached(TimeSpan time, MelraLin.Collect.Core.DeviceType deviceType)
     {
         Log.Model.Debug("Trigger time reached: " + time.ToString());
         OnSufficientForcePlateDataAvailable(time);
@@ -346,6 +348,19 @@ internal sealed partial class TakeCaptureSourceForcePlate : TakeCaptureSourceBas
         return reduceToInterval;
     }
 
+    /// <summary>
+    /// Waits until the buffer reaches the end of the capture interval; the trigger then sets the
+    /// trimmed data (OnSufficientForcePlateDataAvailable). Cancelling the token cancels the wait.
+    /// </summary>
+    private async Task<ForceData> CaptureInternalAsync(CancellationToken ct)
+    {
+        var tcs = new TaskCompletionSource<ForceData>(TaskCreationOptions.RunContinuationsAsynchronously);
+        _taskCompletionSource = tcs;
+        using var trigger = _buffer.SetTimeReachedTrigger(this, _captureTimeInterval.End);
+        using var registration = ct.Register(() => tcs.TrySetCanceled(ct));
+        return await tcs.Task.ConfigureAwait(false);
+    }
+
     private void OnSufficientForcePlateDataAvailable(TimeSpan time)
     {
         // Ignores triggers for times the capture interval does not span, so the result is only set
@@ -357,7 +372,7 @@ internal sealed partial class TakeCaptureSourceForcePlate : TakeCaptureSourceBas
 
         // Only samples inside the capture interval are kept; the buffer may hold earlier and later
         // samples.
-        var forcePlateData = _buffer.GetAllSamples().Where(s => _captureTimeInterval.Contains(s.Time)).ToList().AsReadOnly();
+        var forcePlateData = _buffer.GetAllSamples().Where(s => _captureTimeInterval.Spans(s.Time)).ToList().AsReadOnly();
 
         Log.Model.Debug(
             $"Added [{forcePlateData.Count}] force data frames to take capture in progress, start/end time [{(forcePlateData.Count != 0 ? forcePlateData.First().Time : TimeSpan.Zero)}]/[{(forcePlateData.Count != 0 ? forcePlateData.Last().Time : TimeSpan.Zero)}].");

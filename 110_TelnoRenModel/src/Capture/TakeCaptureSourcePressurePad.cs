@@ -14,7 +14,6 @@ using MelraLin.MotionCatalyst.DomainModel.Entities.Forces;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Sessions;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Students;
 using MelraLin.MotionCatalyst.DomainModel.Types;
-using MelraLin.MotionCatalyst.DomainModel.Types.Settings;
 using MelraLin.MotionCatalyst.Services.Files;
 using MelraLin.MotionCatalyst.Services.Files.FileStorage;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces;
@@ -35,6 +34,8 @@ using TelnoRen.Model.Interfaces.Platform;
 using TelnoRen.Utilities;
 using PressureData = MelraLin.Collect.Core.PressurePad.PressureData;
 using PressureDataEntity = MelraLin.MotionCatalyst.DomainModel.Entities.Forces.PressureData;
+using ISession = MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession;
+using IDataTriggerListener = MelraLin.Collect.Core.IDataTriggerListener;
 
 namespace TelnoRen.Model.Capture;
 
@@ -142,7 +143,7 @@ internal sealed partial class TakeCaptureSourcePressurePad : TakeCaptureSourceBa
     private TaskCompletionSource<PressureData>? _taskCompletionSource;
 
     /// <inheritdoc />
-    public void OnSampleTimeReached(TimeSpan time)
+    public void OnSampleTimeReached(TimeSpan time, MelraLin.Collect.Core.DeviceType deviceType)
     {
         Log.Model.Debug($"Trigger time reached: {time}");
         OnSufficientPressurePadDataAvailable(time);
@@ -382,6 +383,19 @@ internal sealed partial class TakeCaptureSourcePressurePad : TakeCaptureSourceBa
         return new PressureData(newSampes, filterConfig, pressurePadSettings.Flip, pressurePadSettings.Mirror);
     }
 
+    /// <summary>
+    /// Waits until the buffer reaches the end of the capture interval; the trigger then sets the
+    /// prepared data (OnSufficientPressurePadDataAvailable). Cancelling the token cancels the wait.
+    /// </summary>
+    private async Task<PressureData> CaptureInternalAsync(CancellationToken ct)
+    {
+        var tcs = new TaskCompletionSource<PressureData>(TaskCreationOptions.RunContinuationsAsynchronously);
+        _taskCompletionSource = tcs;
+        using var trigger = _buffer.SetTimeReachedTrigger(this, _captureInterval.End);
+        using var registration = ct.Register(() => tcs.TrySetCanceled(ct));
+        return await tcs.Task.ConfigureAwait(false);
+    }
+
     private void OnSufficientPressurePadDataAvailable(TimeSpan time)
     {
         // Trigger times outside the capture window are ignored, so only a time inside the window
@@ -399,7 +413,7 @@ internal sealed partial class TakeCaptureSourcePressurePad : TakeCaptureSourceBa
         _ = _taskCompletionSource?.TrySetResult(pressureData);
     }
 
-    private static IEnumerable<T> ResetTimebaseToStartOfTake<T>(IEnumerable<ITimeSample<T>> samples, TimeSpan startOfCaptureInterval) where T : ITimeSample
+    private static IEnumerable<T> ResetTimebaseToStartOfTake<T>(IEnumerable<MelraLin.MotionCatalyst.DomainModel.Types.ITimeSample<T>> samples, TimeSpan startOfCaptureInterval) where T : MelraLin.MotionCatalyst.DomainModel.Types.ITimeSample
     {
         ArgumentNullException.ThrowIfNull(samples);
         // Only the time changes; every other field is carried through WithTime.

@@ -5,8 +5,6 @@ using MelraLin.Utils.Rx;
 using MelraLin.Utils.Extensions;
 using MotionCatalyst.Logging;
 using TelnoRen.Model.Interfaces.Capture;
-using MelraLin.MotionCatalyst.DomainModel.Collect.Process;
-using MelraLin.MotionCatalyst.DomainModel.Collect.Process.Capture;
 using TelnoRen.Utilities;
 
 namespace TelnoRen.Model.Capture;

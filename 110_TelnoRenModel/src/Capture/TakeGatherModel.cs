@@ -13,7 +13,6 @@ using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Rx;
-using MelraLin.Utils.Streams.Csv.Reading;
 using MelraLin.Utils.Types;
 
 using MotionCatalyst.Logging;
@@ -196,7 +195,7 @@ namespace TelnoRen.Model.Capture
 			try
 			{
 				using var blockingTask = _workModel.RegisterBlockingTask("Capture in progress", "Please wait for capture to complete.", null,
-					stateChangeOperationEnum: StateChangeOperationEnum.CaptureCreate
+					StateChangeOperationEnum.CaptureCreate, MessageBoxButton.OK, TelnoRenDialogsEnum.ErrorMessageBox
 				);
 				CaptureStateModel.OnNext(TakeCaptureModelStateEnum.Gather);
 				// Replay runs while data is still arriving unless the settings ask for it to start
@@ -229,7 +228,7 @@ namespace TelnoRen.Model.Capture
 					_schedulers
 				);
 			}
-			catch (TakeCaptureException ex) when (ex.Reason <= TakeCaptureErrorReason.FailedToLoadBallLaunchData)
+			catch (TakeCaptureException ex) when (ex.Reason <= TakeCaptureExceptionReasonEnum.TriggerCallbackTimeout)
 			{
 				Log.Model.Warn("Failed to gather data");
 				externalCts.CancelSafe();
@@ -293,7 +292,7 @@ namespace TelnoRen.Model.Capture
 			{
 				await entry.GatherDataAsync(cancellationTokenSource.Token);
 			}
-			catch (TakeCaptureException ex) when (ex.Reason <= TakeCaptureErrorReason.FailedToLoadBallLaunchData)
+			catch (TakeCaptureException ex) when (ex.Reason <= TakeCaptureExceptionReasonEnum.TriggerCallbackTimeout)
 			{
 				Log.Model.Warn("Failed to gather data");
 				cancellationTokenSource.CancelSafe();

@@ -18,6 +18,8 @@ using TelnoRen.Model.Interfaces.Analysis.PersonWeight;
 using TelnoRen.Model.Interfaces.Capture;
 using TelnoRen.Model.Interfaces.State;
 using UnitsNet;
+using ISession = MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession;
+using RatingEnum = TelnoRen.Model.Interfaces.RatingEnum;
 
 namespace TelnoRen.Model.Capture;
 
@@ -64,16 +66,16 @@ public sealed class TakeSaveModel : ITakeSaveModel
 	/// </summary>
 	public RatingEnum Rating
 	{
-		get => _rating;
+		get => (RatingEnum)_rating;
 		set
 		{
-			_rating = value;
+			_rating = (MelraLin.DomainModel.Core.RatingEnum)value;
 
 			if (_capturedTake != null)
 			{
 				_unitOfWork.Do(context =>
 				{
-					context.SaveTake(_capturedTake.Id, take => take.Rating = value);
+					context.SaveTake(_capturedTake.Id, take => take.Rating = (MelraLin.DomainModel.Core.RatingEnum)value);
 				});
 			}
 		}
@@ -206,7 +208,7 @@ public sealed class TakeSaveModel : ITakeSaveModel
 			UserWeight = userWeight,
 			ApplicationVersion = new ApplicationVersion
 			{
-				Record = Info.ProductInformation.Version.ToString()
+				Record = ProductInformation.Version.ToString()
 			},
 			TriggerDuration = new TriggerDuration
 			{
@@ -220,7 +222,7 @@ public sealed class TakeSaveModel : ITakeSaveModel
 
 		foreach (var bookmark in defaultBookmarks)
 		{
-			_ = take.Bookmarks.Add(bookmark);
+			take.Bookmarks.Add(bookmark);
 		}
 
 		return take;

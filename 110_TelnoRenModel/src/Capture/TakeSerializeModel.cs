@@ -15,6 +15,7 @@ using MelraLin.MotionCatalyst.DomainModel.Entities.Students;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
 using MelraLin.MotionCatalyst.DomainModel.Protocol;
 using MelraLin.Utils;
+using Lock = System.Threading.Lock;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Rx;
 using MotionCatalyst.Logging;
@@ -24,6 +25,8 @@ using MotionCatalyst.Settings.Program;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Capture;
 using Log = MotionCatalyst.Logging.Log;
+using RatingEnum = TelnoRen.Model.Interfaces.RatingEnum;
+using ISession = MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession;
 
 namespace TelnoRen.Model.Capture
 {
@@ -177,7 +180,7 @@ namespace TelnoRen.Model.Capture
                     // Playback stops and rewinds to the start only after the wait ends normally;
                     // on cancellation it is left as it was.
                     await WaitForPlaybackTaskAsync(_takeCapturePlayer, cancellationTokenSource.Token);
-                    _takeCapturePlayer.PlaybackService.Player.Stop(seekFirst: true);
+                    _takeCapturePlayer.PlaybackService.Player.Stop(resetPosition: true);
                     TimeSpan captureDuration = DateTime.Now - _captureStart;
                     Log.Model.Info($"Total capture duration: {captureDuration.TotalSeconds.ToString("#0.0 seconds")}");
                 }
@@ -340,12 +343,12 @@ namespace TelnoRen.Model.Capture
         private async Task WaitForPlaybackTaskAsync(ITakeCapturePlayer takeCapturePlayer,
             CancellationToken cancellationToken)
         {
-            // Video mode ends when the position reaches the duration or replay is completed,
-            // whichever comes first; Replay mode waits only for CompleteReplay; None returns at
-            // once.
+            // MultiCapture ends when the position reaches the duration or replay is completed,
+            // whichever comes first; MultiCaptureWithReplay waits only for CompleteReplay;
+            // SingleCapture returns at once.
             switch (_captureSettings.CaptureMode)
             {
-                case CaptureModeEnum.Video:
+                case CaptureModeEnum.MultiCapture:
 
                     await takeCapturePlayer.PlaybackService.Player.Duration
                         .CombineLatest(takeCapturePlayer.PlaybackService.Player.Position,
@@ -357,7 +360,7 @@ namespace TelnoRen.Model.Capture
                         .ToTask(cancellationToken);
                     break;
 
-                case CaptureModeEnum.Replay:
+                case CaptureModeEnum.MultiCaptureWithReplay:
                     // If this hangs forever, then ActionToPerformWithTake has not been set on this object,
                     // and no code calls _completeReplay.OnNext(true)
                     await _completeReplay
@@ -367,7 +370,7 @@ namespace TelnoRen.Model.Capture
                         .ToTask(cancellationToken);
                     break;
 
-                case CaptureModeEnum.None:
+                case CaptureModeEnum.SingleCapture:
                     break;
 
                 default:

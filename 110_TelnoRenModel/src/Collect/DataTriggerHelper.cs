@@ -26,7 +26,7 @@ internal static class DataTriggerHelper
                 // The entry leaves the list before its listener runs, so the callback never finds
                 // itself still registered.
                 listeners.RemoveAt(i);
-                info.Listener.OnSampleTimeReached(info.TriggerTime);
+                info.Listener.OnSampleTimeReached(info.TriggerTime, info.DeviceType);
             }
         }
     }

@@ -8,6 +8,7 @@ using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.Collect.Core.ForcePlate.Versions;
 using TelnoRen.Collect.HardwareVersions;
+using DeviceType = MelraLin.MotionCatalyst.DomainModel.Collect.DeviceType;
 
 namespace TelnoRen.Model.Collect;
 

@@ -2,7 +2,6 @@ using System.Reactive.Subjects;
 using MelraLin.Collect.Core.Calibration;
 using MelraLin.MotionCatalyst.DomainModel.Collect;
 using MelraLin.MotionCatalyst.DomainModel.Collect.Calibration;
-using MelraLin.MotionCatalyst.DomainModel.Collect.Calibration.Tasks;
 using MelraLin.MotionCatalyst.DomainModel.Collect.SensorPlate;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Rx;

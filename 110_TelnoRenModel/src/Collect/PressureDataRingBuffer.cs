@@ -9,6 +9,8 @@ using MelraLin.Utils.Types;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings.Hardware;
 using System.Reactive.Disposables;
+using IDataTriggerListener = MelraLin.Collect.Core.IDataTriggerListener;
+using DeviceType = MelraLin.Collect.Core.DeviceType;
 
 /// <summary>
 /// Keeps recent pressure samples for a fixed duration and fires time triggers as new data arrives.

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using MelraLin.MotionCatalyst.DomainModel;
 using MotionCatalyst.Logging;
 using TelnoRen.Model.Interfaces;
+using ISystemComponent = MelraLin.MotionCatalyst.DomainModel.ISystemComponent;
 
 namespace TelnoRen.Model.Components;
 

@@ -8,5 +8,11 @@ namespace TelnoRen.Model.DatabaseTools;
 /// </summary>
 public sealed class TakeExportFailedException : Exception, IExpectedOperationException
 {
+    public TakeExportFailedException(int takeId, Exception? innerException)
+        : base($"Export of take #{takeId} failed.", innerException)
+    {
+        TakeId = takeId;
+    }
+
     public int TakeId { get; }
 }

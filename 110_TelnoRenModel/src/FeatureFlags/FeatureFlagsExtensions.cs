@@ -30,7 +30,7 @@ public static class FeatureFlagsExtensions
    {
       if (features is null) return null;
       // Flags are matched by exact name, and the first match wins if names repeat.
-      return features.FirstOrDefault(w => w.Name == enumValue.AsFlag().Name);
+      return features.FirstOrDefault(w => w.Name == enumValue.AsFlag().Flag);
    }
 
    public static void SetBooleanFeature<TEnum>(this BehaviorSubject<bool> property, IReadOnlyCollection<FeatureFlagDto>? features, TEnum enumValue, bool defaultValue = true)

@@ -30,7 +30,7 @@ public static class FeatureFlagsModelFactory {
 
         // The arguments are positional and must match the FeatureFlagsModel constructor order.
         // Swapping two areas of the same type would compile and still wire the wrong flags.
-        var singleFeatureFlagsModel = new FeatureFlagsModel( drawingModel, licenseFeatures, lesson, hardware, users, branding, launchMonitorModel, keyMetricsFlagsModel, analysisFlagsModel, activities, dataBoxLayoutFlagsModel );
+        var singleFeatureFlagsModel = new FeatureFlagsModel( drawingModel, licenseFeatures, lesson, hardware, users, branding, launchMonitorModel, keyMetricsFlagsModel, analysisFlagsModel, activities, dataBoxLayoutFlagsModel, new DataSharingFlagsModel(), new ComponentFlagsModel() );
         return singleFeatureFlagsModel;
     }
 
@@ -42,6 +42,7 @@ public static class FeatureFlagsModelFactory {
         var activityFlagsModel  = new ActivityFlagsModel(
             new GolfActivityFlagsModel(),
             new BaseballFlagsModel(),
+            new SoftballFlagsModel(),
             new BalanceActivityFlagsModel(),
             new JumpActivityFlagsModel(),
             new OtherActivityFlagsModel(),

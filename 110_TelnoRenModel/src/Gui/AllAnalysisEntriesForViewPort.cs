@@ -8,6 +8,7 @@ using TelnoRen.Model.Interfaces.Gui;
 using TelnoRen.Utilities.Ref;
 using System;
 using System.Reactive.Linq;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
 namespace TelnoRen.Model.Gui;
 
 public sealed class AllAnalysisEntriesForViewPort : IAllAnalysisEntriesForViewPort

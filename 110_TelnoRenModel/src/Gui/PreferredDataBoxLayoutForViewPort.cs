@@ -8,6 +8,8 @@ using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Gui;
 using TelnoRen.Utilities;
 using System.Reactive.Linq;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 namespace TelnoRen.Model.Gui;
 

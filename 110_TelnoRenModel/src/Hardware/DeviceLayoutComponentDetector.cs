@@ -4,7 +4,7 @@ using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.Collect.Core.SensorPlate.Versions;
 using MelraLin.Utils.Extensions;
-using MelraLin.Utils.Extensions.ObservableExtensions;
+using static MelraLin.Utils.Extensions.ObservableExtensions;
 using MelraLin.Utils.Types.Extensions;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings.Program;

@@ -6,7 +6,6 @@ using MelraLin.Collect.Core.PressurePad.BrisaVo;
 using MelraLin.Collect.Core.SensorPlate;
 using MelraLin.Collect.Core.SensorPlate.Versions;
 using MelraLin.MotionCatalyst.DomainModel.Types;
-using MelraLin.Utils.Collections;
 using MelraLin.Utils.Extensions;
 using MotionCatalyst.Settings.Program;
 using TelnoRen.Utilities.Geometry;

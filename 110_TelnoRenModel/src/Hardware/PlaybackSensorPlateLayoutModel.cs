@@ -11,7 +11,6 @@ using TelnoRen.Model.Analysis.SensorPlate;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Analysis.SensorPlate;
 using TelnoRen.Model.Interfaces.Hardware;
-using TelnoRen.Model.Plumbing.ScModel;
 using TelnoRen.Utilities;
 
 namespace TelnoRen.Model.Hardware

@@ -5,7 +5,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
-using MelraLin.Collect.Core.IO;
 using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.Collect.Core.SensorPlate.Versions;

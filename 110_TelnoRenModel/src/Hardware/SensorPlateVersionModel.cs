@@ -7,7 +7,7 @@ using MotionCatalyst.Settings;
 using MotionCatalyst.Settings.Hardware;
 using MotionCatalyst.Logging;
 using TelnoRen.Model.Interfaces;
-using TelnoRen.Licensing.Core.MotionCatalystLicense;
+using static TelnoRen.Licensing.Core.MotionCatalystLicense;
 using TelnoRen.Model.Interfaces.Station;
 using TelnoRen.Model.Interfaces.Analytics.Collect;
 using TelnoRen.Model.Interfaces.Collect;

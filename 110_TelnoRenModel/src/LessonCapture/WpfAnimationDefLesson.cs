@@ -8,9 +8,10 @@ using System.Threading.Tasks;
 using System.Windows.Threading;
 using MelraLin.Video.Branding;
 using MelraLin.Utils.Types;
-using MotionCatalyst.Settings.Version;
 using TelnoRen.Model.LessonCapture.Branding.LessonBranding;
 using TelnoRen.Utilities.Crypto;
+using LessonAnimationVM = TelnoRen.Model.LessonCapture.Branding.LessonBranding.LessonAnimationVM;
+using LessonIntroOutroAnimationControl = TelnoRen.Model.LessonCapture.Branding.LessonBranding.LessonIntroOutroAnimationControl;
 
 namespace TelnoRen.Model.LessonCapture
 {

@@ -87,7 +87,7 @@ public sealed class CalibrationNotificationForcePlate : IDisposable
                     Log.Model.Info($"Show calibration failed dialog [{args.Result}].");
                     // A detailed text is used when one can be built from the results; otherwise
                     // the generic retry message is shown.
-                    if (!CalibrationFailureText.TryDescribe(args.Result, args.Results, out var failureHeader, out var failureMessage))
+                    if (!CalibrationFailureText.TryDescribe(args.Result, args.Results, (_, english) => english, out var failureHeader, out var failureMessage))
                     {
                         failureHeader = "Calibration Failed";
                         failureMessage = "Calibration of sensor plate failed. Try again.";
@@ -159,7 +159,7 @@ public sealed class CalibrationNotificationForcePlate : IDisposable
                 throw new NotImplementedException($"ForcedCalibrationUserConsentType: {consentType}");
         }
 
-        var message = new TelnoRenQuestionDialogMessage(headers, bodyText, MessageBoxButton.YesNo, responseHandler, true, customLabels: labels);
+        var message = new TelnoRenQuestionDialogMessage(headers, bodyText, MessageBoxButton.YesNo, responseHandler, true, labels);
         Messenger.Default.Send(message);
         // The task completes only when the dialog handler runs; if no dialog answers the message,
         // the awaiting calibration request never resumes.

@@ -22,7 +22,9 @@ using TelnoRen.Model.Entities.Takes;
 using System.Data;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces.FileStorage;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces;
+using IFileDeleteHelper = MelraLin.MotionCatalyst.Services.Files.Interfaces.IFileDeleteHelper;
 using MotionCatalyst.Logging;
+using ViewPort = TelnoRen.Model.Interfaces.ViewPort;
 
 namespace TelnoRen.Model.Persistence
 {
@@ -159,7 +161,7 @@ namespace TelnoRen.Model.Persistence
                 return;
             }
 
-            await _workModelLazy.Value.OpenTakeAsync(viewPort, take.Id, cloneTake: false);
+            await _workModelLazy.Value.OpenTakeAsync(viewPort, take.Id);
         }
         
         private async Task CopyStudentFilesAsync(Take take, int studentId)

@@ -11,7 +11,7 @@ namespace TelnoRen.Model.Protocol
 {
 	/// <summary>
 	/// Builds a Protocol from its enum value: an analysis that may be null, the entry types allowed
-	/// for the Hosted and StationTablet modes, and a plate layout.
+	/// for the Live and Playback modes, and a plate layout.
 	/// </summary>
 	public static class ProtocolFactory
 	{
@@ -83,8 +83,8 @@ namespace TelnoRen.Model.Protocol
 		/// attribute allows that mode.
 		/// </summary>
 		private static AnalysisEntryTypes GetAnalysisEntryTypes(Protocols protocol, AnalysisEntryMetaInfo metaInfo) =>
-			new AnalysisEntryTypes(hostedAnalysisEntryTypes: GetAnalysisEntryTypes(protocol, DataBoxPresentationMode.Hosted, metaInfo),
-								   stationTabletAnalysisEntryTypes: GetAnalysisEntryTypes(protocol, DataBoxPresentationMode.StationTablet, metaInfo));
+			new AnalysisEntryTypes(analysisEntriesLive: GetAnalysisEntryTypes(protocol, DataBoxPresentationMode.Live, metaInfo),
+								   analysisEntriesPlayback: GetAnalysisEntryTypes(protocol, DataBoxPresentationMode.Playback, metaInfo));
 
 		private static List<Type> GetAnalysisEntryTypes(Protocols protocol, DataBoxPresentationMode mode, AnalysisEntryMetaInfo? metaInfo)
 		{

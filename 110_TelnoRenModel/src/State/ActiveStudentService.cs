@@ -13,6 +13,7 @@ using TelnoRen.Model.Entities.Sessions;
 using TelnoRen.Model.Entities.Students;
 using TelnoRen.Model.Entities.Takes;
 using TelnoRen.Model.Interfaces;
+using ISession = MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession;
 
 namespace TelnoRen.Model.State;
 

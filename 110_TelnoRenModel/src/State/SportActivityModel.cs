@@ -28,6 +28,7 @@ using TelnoRen.Model.Interfaces.Analytics.Collect;
 
 using LicenseProducts = TelnoRen.Licensing.Core.MotionCatalystLicense.LicenseProducts;
 using LicenseSoftwareBranding = TelnoRen.Licensing.Core.MotionCatalystLicense.LicenseSoftwareBranding;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 namespace TelnoRen.Model.State;
 
@@ -73,7 +74,7 @@ public sealed class SportActivityModel : ISportActivityModel
         _currentActivity = new ObservableProperty<ActivityEnum>(settingsModel.General.Activity);
         _currentActivityOrder = new ObservableProperty<int?>(null);
         _currentMovementVariation = new ObservableProperty<MovementVariationEnum?>(null);
-        _supportsSportActivitySelector = new ObservableProperty<bool>();
+        _supportsSportActivitySelector = new ObservableProperty<bool>(false);
 
         UpdateLicensedInformation();
 
@@ -337,7 +338,7 @@ public sealed class SportActivityModel : ISportActivityModel
     {
         UpdateLicensedActivities();
         // The selector is worth showing only when at least two activities are licensed.
-        _supportsSportActivitySelector.Value = _licensedActivities.Items.Count >= 2;
+        _supportsSportActivitySelector.Value = _licensedActivities.Items.Count() >= 2;
         var licenseProduct = DetermineLicensedProduct();
         OverrideSelectedSportAndActivityFromLicense(new(licenseProduct, _licensedProductModel.Branding.Value));
     }

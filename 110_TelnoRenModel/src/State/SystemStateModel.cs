@@ -3,6 +3,7 @@ using System.Reactive.Linq;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.State;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 namespace TelnoRen.Model.State;
 

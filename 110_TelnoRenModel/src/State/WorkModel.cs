@@ -29,6 +29,9 @@ using TelnoRen.Model.Interfaces.Wrappers;
 using TelnoRen.Model.Persistence.DB.Helpers;
 using TelnoRen.Model.Wrappers;
 using TelnoRen.Utilities;
+using ISession = MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession;
+using ViewPort = TelnoRen.Model.Interfaces.ViewPort;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 namespace TelnoRen.Model.State;
 

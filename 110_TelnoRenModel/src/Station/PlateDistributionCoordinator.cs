@@ -875,8 +875,8 @@ public sealed class PlateDistributionCoordinator : IPlateDistributionCoordinator
                         StationId: stationId,
                         AmplifierDeviceId: ampId,
                         ChassisDeviceId: matchingChassis.deviceId,
-                        ResolvedVersion: pickedVersion,
-                        ResolvedVersionName: resolvedName,
+                        VersionNumber: pickedVersion,
+                        VersionName: resolvedName,
                         StationName: station.Name);
                 }
             }

@@ -98,7 +98,7 @@ public static class SensorPlatePersistenceAdapter
             dto.DeviceIdentifier,
             dto.LayoutPositionId,
             dto.PositionName,
-            dto.Source,
+            (PlateSlotSource)dto.Source,
             dto.AssignedAtUtc,
             confidence,
             dto.IsPressurePad);
@@ -175,7 +175,7 @@ public static class SensorPlatePersistenceAdapter
                 DeviceIdentifier = slot.DeviceIdentifier,
                 LayoutPositionId = slot.LayoutPositionId,
                 PositionName = slot.PositionName,
-                Source = slot.Source,
+                Source = (PlateSlotAssignmentSource)slot.Source,
                 AssignedAtUtc = slot.AssignedAtUtc,
                 Confidence = slot.Confidence.HasValue ? (PlateSlotAssignmentConfidence)slot.Confidence.Value : null,
                 IsPressurePad = isPressurePad,
@@ -283,4 +283,16 @@ public static class SensorPlatePersistenceAdapter
         // unassigned plate therefore maps to NotApplicable instead of RequiresIdentification.
         return InterpretV1FpResolution(slots, hasResolvedIds || slots.Count > 1);
     }
+
+    /// <summary>
+    /// Reads a V1 slot setting as the model's slot assignment (same conversion as Station's
+    /// constructor: source and confidence by numeric value, a missing position name as "").
+    /// </summary>
+    public static PlateSlotAssignment ToModelPlateSlot(this PlateSlotAssignmentSetting s) => new(
+        s.DeviceIdentifier,
+        s.LayoutPositionId,
+        s.PositionName ?? "",
+        (PlateSlotSource)s.Source,
+        s.AssignedAtUtc,
+        s.Confidence.HasValue ? (AutoAssignConfidence?)s.Confidence.Value : null);
 }

@@ -168,11 +168,11 @@ public sealed class Station : IStation
         IReadOnlyCollection<string> connectedPlateIds,
         IReadOnlyCollection<string> calibratedPlateIds,
         bool hasPlayer,
-        SensorPlateParticipation participation = SensorPlateParticipation.ActiveFormat)
+        SensorPlateParticipation participation = SensorPlateParticipation.Enabled)
     {
         // AbsentAPack plates are expected to be disconnected — when all assigned plates are AbsentAPack,
         // there are no active plates to check and readiness is unconstrained by sensor state.
-        if (participation == SensorPlateParticipation.AbsentAPack)
+        if (participation == SensorPlateParticipation.Disabled)
             return StationReadiness.Ready;
 
         if (assignedPlateIds.Count == 0)

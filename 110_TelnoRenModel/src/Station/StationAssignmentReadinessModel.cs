@@ -109,11 +109,11 @@ public sealed class StationAssignmentReadinessModel : IStationAssignmentReadines
         {
             return new StationAssignmentReadiness(
                 stationId,
-                isReady: false,
-                version: null,
-                deviceLayout: null,
-                connectedDeviceCount: connectedDevices.Count,
-                blockers: AssignmentBlockers.StationNotFound);
+                CanStart: false,
+                ResolvedVersion: null,
+                ResolvedLayout: null,
+                ConnectedForcePlateCount: connectedDevices.Count,
+                Blockers: AssignmentBlockers.StationNotFound);
         }
 
         // Blockers are flags and accumulate, so a station can report several reasons at once;

@@ -344,7 +344,7 @@ public sealed class StationAssignmentService : IStationAssignmentService, IDispo
             // DateTime default leaves the assignment time unset.
             pendingFpSlots.Add(new PlateSlotAssignment(
                 DeviceIdentifier: identifier,
-                DeviceLayoutId: deviceLayoutId,
+                LayoutPositionId: deviceLayoutId,
                 PositionName: positionName,
                 Source: PlateSlotSource.Manual,
                 default(DateTime),
@@ -434,7 +434,7 @@ public sealed class StationAssignmentService : IStationAssignmentService, IDispo
             // Pad slots carry no layout position; ordering is the detection order.
             pendingPpSlots.Add(new PlateSlotAssignment(
                 DeviceIdentifier: identifier,
-                DeviceLayoutId: null,
+                LayoutPositionId: null,
                 PositionName: string.Empty,
                 Source: PlateSlotSource.Manual,
                 default(DateTime),
@@ -580,7 +580,7 @@ public sealed class StationAssignmentService : IStationAssignmentService, IDispo
                 State: state,
                 Error: null,
                 CanRetry: CanRetry(state),
-                ActivePositionIndex: positionIndex);
+                DetectingPositionIndex: positionIndex);
 
         _activeWorkflowSubject.OnNext(workflow);
     }

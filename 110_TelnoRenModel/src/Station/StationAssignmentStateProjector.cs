@@ -69,7 +69,7 @@ public sealed class StationAssignmentStateProjector
             var layoutBinding = new StationLayoutBinding(
                 StationId: station.Id,
                 DeviceLayoutId: station.DeviceLayoutId == Guid.Empty ? (Guid?)null : station.DeviceLayoutId,
-                ResolvedVersion: version);
+                Version: version);
 
             // ── Direct slot copy (device-identifier + layout-position pairings) ─
             var fpSlotAssignments = BuildSlotPairings(station.ForcePlateSlots);
@@ -84,8 +84,8 @@ public sealed class StationAssignmentStateProjector
                 FpResolution:        fpResolution,
                 PpResolution:        ppResolution,
                 LayoutBinding:       layoutBinding,
-                FpSlotAssignments:   fpSlotAssignments,
-                PpSlotAssignments:   ppSlotAssignments));
+                FpSlotPairings:      fpSlotAssignments,
+                PpSlotPairings:      ppSlotAssignments));
         }
 
         return builder.ToImmutable();
@@ -139,7 +139,7 @@ public sealed class StationAssignmentStateProjector
         foreach (var slot in slots)
         {
             builder.Add(new SlotDevicePairing(
-                DeviceIdentifier: slot.DeviceIdentifier,
+                DeviceId: slot.DeviceIdentifier,
                 LayoutPositionId: slot.LayoutPositionId));
         }
         return builder.ToImmutable();

@@ -12,7 +12,6 @@ using MelraLin.MotionCatalyst.DomainModel.Entities.Students;
 using ReactiveUI;
 using TelnoRen.Model.Calibration;
 using TelnoRen.Model.Interfaces;
-using TelnoRen.Model.Interfaces.Calibration;
 using TelnoRen.Model.Interfaces.Capture;
 using TelnoRen.Model.Interfaces.FeatureFlags.Categories;
 using TelnoRen.Model.Interfaces.Station;
@@ -107,11 +106,11 @@ public sealed partial class StationModel : IStationModel, IStationDirectory, ISt
         _schedulers = schedulers;
         _timeProvider = timeProvider ?? TimeProvider.System;
         _isMultiStationUserEnabled = new BehaviorSubject<bool>(stationSettings.IsMultiStationUserEnabled);
-        _plateConfigurationSource = new BehaviorSubject<ConfigurationSource>(stationSettings.PlateConfigurationSource);
+        _plateConfigurationSource = new BehaviorSubject<ConfigurationSource>(stationSettings.PlateConfigurationSource.GetValueOrDefault());
         // Participation is held in a subject so that a later change re-runs the readiness
         // computation instead of being read once.
         _sensorPlateParticipation = new BehaviorSubject<SensorPlateParticipation>(
-            FromSetting(stationSettings.SensorPlateParticipation));
+            FromSetting(stationSettings.SensorPlateParticipation.GetValueOrDefault()));
 
         // Load stations from settings, or auto-create a default for single-station mode
         foreach (StationSetting stationSetting in stationSettings.Stations)
@@ -137,7 +136,7 @@ public sealed partial class StationModel : IStationModel, IStationDirectory, ISt
 
 
         // Publish initial state to mediator.
-        stationConfigMediator.PublishConfigurationSource(stationSettings.PlateConfigurationSource);
+        stationConfigMediator.PublishConfigurationSource(stationSettings.PlateConfigurationSource.GetValueOrDefault());
         // Published once here because the count subscription below only starts after the mediator
         // callback is registered.
         stationConfigMediator.PublishStationCount(_stations.Count);
@@ -392,7 +391,7 @@ public sealed partial class StationModel : IStationModel, IStationDirectory, ISt
                     // warning, unlike unassigned connects.
                     _eventLog.Log(StationEventType.PlateDisconnected, $"Plate {deviceId} disconnected");
                 }
-            }, invokeForExisting: true));
+            }, invokeOnUnsubscribe: true).Subscribe());
 
         IObservable<Unit> pressurePadDefinitionSignal = pressurePadDevicesModel.Devices.Connect()
             .MergeMany(pp => Observable.FromEvent<DefinitionFileInfo>(

@@ -109,7 +109,7 @@ namespace TelnoRen.Model.Station
 
 		// ── Configuration type ──────────────────────────────────────────────────
 
-		public StationConfiguration Configuration => _stationSettings.Configuration;
+		public StationConfiguration Configuration => _stationSettings.Configuration.GetValueOrDefault();
 
 		public bool IsMultiStationUserEnabled => _stationSettings.IsMultiStationUserEnabled;
 
@@ -139,7 +139,7 @@ namespace TelnoRen.Model.Station
 				// If no active station, select the first
 				if (_activeStation.Value == null && _stations.Count > 0)
 				{
-					var first = _stations.Items[0];
+					var first = _stations.Items.ElementAt(0);
 					_activeStation.OnNext(first);
 					_stationSettings.ActiveStationId = first.Id;
 				}
@@ -150,7 +150,7 @@ namespace TelnoRen.Model.Station
 			{
 				// With no active station the first one is kept, so the collapse always leaves
 				// exactly one station.
-				var active = _activeStation.Value ?? _stations.Items[0];
+				var active = _activeStation.Value ?? _stations.Items.ElementAt(0);
 				_stations.Edit(list =>
 				{
 					// Iterating from the end lets RemoveAt run without shifting indexes that are
@@ -229,7 +229,7 @@ namespace TelnoRen.Model.Station
 						target.Name);
 					Log.Model.Warn($"Pre-switch validation failed: switch to '{target.Name}' rejected (readiness={target.Readiness})");
 					_switchTransitionError.OnNext(errorMessage);
-					_switchStatus.OnNext(new StationSwitchStatus(StationSwitchState.Failed, null, errorMessage, IsUserResolvable: true));
+					_switchStatus.OnNext(new StationSwitchStatus(StationSwitchState.Failed, null, errorMessage, CanRetry: true));
 					_eventLog.Log(StationEventType.Switch, $"Pre-switch rejected: '{target.Name}' readiness={target.Readiness}");
 					return;
 				}
@@ -352,7 +352,7 @@ namespace TelnoRen.Model.Station
 						return;
 					Log.Model.Warn("Hardware drop during switch transition — aborting");
 					AbortSwitchTransition();
-				}, invokeOnSubscription: true)
+				}, invokeOnUnsubscribe: true)
 				.Subscribe();
 		}
 
@@ -422,7 +422,7 @@ namespace TelnoRen.Model.Station
 				_switchStatus.OnNext(new StationSwitchStatus(
 					bothLost ? StationSwitchState.Unhealthy : StationSwitchState.Failed,
 					null, errorMessage,
-					IsUserResolvable: !bothLost
+					CanRetry: !bothLost
 				));
 
 				// Clear IsSwitchingStation so the UI unfreezes

@@ -16,6 +16,9 @@ namespace TelnoRen.Model.Station;
 
 public sealed partial class StationModel : IStationModel, IStationDirectory, IStationCommands, IStationHardwareStore, IDisposable
 {
+    // Log text is formatted with the invariant culture, so logs read the same on every machine.
+    private static string Fmt(FormattableString message) => FormattableString.Invariant(message);
+
     private void RevertToOriginalStation()
     {
         // An empty Guid means no station was active before the switch, so there is nothing to
@@ -299,7 +302,7 @@ public sealed partial class StationModel : IStationModel, IStationDirectory, ISt
             _isMultiStationUserEnabled.OnNext(false);
 
             // Select station matching handedness
-            var targetStation = _stations.Items.FirstOrDefault(s => s.Handedness == Handedness.Rhb);
+            var targetStation = _stations.Items.FirstOrDefault(s => s.Handedness == Handedness.Right);
             if (targetStation is not null)
             {
                 _activeStation.OnNext(targetStation);

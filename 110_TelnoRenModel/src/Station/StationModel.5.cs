@@ -235,7 +235,7 @@ public sealed partial class StationModel : IStationModel, IStationDirectory, ISt
         if (_stationSettings.Configuration != StationConfiguration.Single)
         {
             Log.Model.Warn($"Cannot add station in {_stationSettings.Configuration} mode");
-            return _stations.Items[0]; // Return the first station
+            return _stations.Items.ElementAt(0); // Return the first station
         }
 
         var newStation = AddStationInternal(name);
@@ -426,7 +426,7 @@ public sealed partial class StationModel : IStationModel, IStationDirectory, ISt
         // Fallback for single-station mode
         if (_stations.Count == 1)
         {
-            stationId = _stations.Items[0].Id;
+            stationId = _stations.Items.ElementAt(0).Id;
             return true;
         }
 
@@ -438,28 +438,28 @@ public sealed partial class StationModel : IStationModel, IStationDirectory, ISt
     {
         // The void overloads always apply DefaultFavoring and discard the result; use the
         // WithResult variants to choose a policy or see the outcome.
-        AssignDeviceToStationCore(stationId, deviceId, layoutPositionId, isPressurePad: false, AssignmentConflictPolicy.DefaultFavoring);
+        AssignDeviceToStationCore(stationId, deviceId, layoutPositionId, isPressurePad: false, AssignmentConflictPolicy.MoveWithWarning);
     }
 
     public AssignmentResult AssignForcePlateToStationWithResult(
         Guid stationId,
         string deviceId,
         Guid? layoutPositionId = null,
-        AssignmentConflictPolicy conflictPolicy = AssignmentConflictPolicy.DefaultFavoring)
+        AssignmentConflictPolicy conflictPolicy = AssignmentConflictPolicy.MoveWithWarning)
     {
         return AssignDeviceToStationCore(stationId, deviceId, layoutPositionId, isPressurePad: false, conflictPolicy);
     }
 
     public void AssignPressurePadToStation(Guid stationId, string deviceId, Guid? layoutPositionId = null)
     {
-        AssignDeviceToStationCore(stationId, deviceId, layoutPositionId, isPressurePad: true, AssignmentConflictPolicy.DefaultFavoring);
+        AssignDeviceToStationCore(stationId, deviceId, layoutPositionId, isPressurePad: true, AssignmentConflictPolicy.MoveWithWarning);
     }
 
     public AssignmentResult AssignPressurePadToStationWithResult(
         Guid stationId,
         string deviceId,
         Guid? layoutPositionId = null,
-        AssignmentConflictPolicy conflictPolicy = AssignmentConflictPolicy.DefaultFavoring)
+        AssignmentConflictPolicy conflictPolicy = AssignmentConflictPolicy.MoveWithWarning)
     {
         return AssignDeviceToStationCore(stationId, deviceId, layoutPositionId, isPressurePad: true, conflictPolicy);
     }

@@ -7,13 +7,9 @@ using System.Text.Json;
 using DynamicData;
 using DynamicData.List;
 using MelraLin.Collect.Core.SensorPlate.Versions;
-using MelraLin.Interfaces.Models.Utils.MotionCatalyst;
-using MelraLin.Utils.MotionCatalyst;
 using MotionCatalyst.Logging;
-using MotionCatalyst.Settings.Station;
 using TelnoRen.Model.Interfaces.Export;
 using TelnoRen.Model.Interfaces.Station;
-using MelraLin.DomainModel.DataFiles;
 using MelraLin.Utils.Rx;
 
 namespace TelnoRen.Model.Station;
@@ -55,7 +51,7 @@ public sealed partial class StationModel : IStationModel, IStationDirectory, ISt
     /// Canonical cross-station device move implementation.
     /// Assigns a device (force plate or pressure pad) to a station.
     /// If the device is already assigned to another station, conflictPolicy
-    /// determines behavior: Fail returns a Conflict error, TransferSilently removes it.
+    /// determines behavior: Reject returns a Conflict error, the others remove it.
     /// After successful assignment, persists stations projection.
     /// </summary>
     private AssignmentResult AssignDeviceToStationCore(Guid stationId, string deviceIdentifier, Guid? layoutPositionId, bool isPressurePad, AssignmentConflictPolicy conflictPolicy)
@@ -78,9 +74,9 @@ public sealed partial class StationModel : IStationModel, IStationDirectory, ISt
 
             if (conflict is not null)
             {
-                if (conflictPolicy == AssignmentConflictPolicy.Fail)
+                if (conflictPolicy == AssignmentConflictPolicy.Reject)
                 {
-                    // Fail returns before anything is changed, saved or announced, so a refused
+                    // Reject returns before anything is changed, saved or announced, so a refused
                     // assignment leaves every station as it was.
                     return new AssignmentResult.Conflict(conflict.Id, conflict.Name);
                 }
@@ -153,7 +149,7 @@ public sealed partial class StationModel : IStationModel, IStationDirectory, ISt
 
             if (conflict is not null)
             {
-                if (conflictPolicy == AssignmentConflictPolicy.Fail)
+                if (conflictPolicy == AssignmentConflictPolicy.Reject)
                 {
                     return new AssignmentResult.Conflict(conflict.Id, conflict.Name);
                 }

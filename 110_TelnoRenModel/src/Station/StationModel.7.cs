@@ -86,7 +86,7 @@ namespace TelnoRen.Model.Station
 				{
 					Log.Model.Info($"Active station degraded — auto-switching to station '{betterStation.Name}' ({betterStation.Readiness})");
 					SetActiveStationInternal(betterStation.Id,
-						$"Hardware degraded: switched from '{activeStation!.Name}' to '{betterStation.Name}'", push: true);
+						$"Hardware degraded: switched from '{activeStation!.Name}' to '{betterStation.Name}'", publishStationPlayer: true);
 				}
 				else
 				{

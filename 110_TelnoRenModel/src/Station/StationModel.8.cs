@@ -7,21 +7,14 @@ using MelraLin.Collect.Core;
 using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.Collect.Core.SensorPlate.Versions;
-using MelraLin.DomainModel.Dto;
-using MelraLin.MotionCatalyst.Services.Files.Files.Station;
-using MelraLin.MotionCatalyst.Services.Files.Interfaces.Lab.Station;
-using MelraLin.MotionCatalyst.Settings.Interfaces;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Rx;
-using MelraLin.Utils.Rx.Extensions;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings;
 using Splat;
 using TelnoRen.Model.Interfaces;
-using TelnoRen.Model.Interfaces.Preferences;
 using TelnoRen.Model.Interfaces.Settings;
 using TelnoRen.Model.Interfaces.Station;
-using StationFile = MelraLin.MotionCatalyst.Services.Files.Files.Station.StationFile;
 
 namespace TelnoRen.Model.Station;
 

@@ -7,35 +7,21 @@ using MelraLin.Collect;
 using MelraLin.Collect.Core;
 using MelraLin.Collect.Core.Calibration;
 using MelraLin.Collect.Core.ForcePlate;
-using MelraLin.Collect.Core.Hardware;
 using MelraLin.Collect.Core.PressurePad;
-using MelraLin.MotionCatalyst.DomainModel.Akit.Profiles;
 using MelraLin.MotionCatalyst.DomainModel.Capture;
-using MelraLin.MotionCatalyst.DomainModel.Entities.Hands;
-using MelraLin.MotionCatalyst.DomainModel.Entities.Layouts;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Students;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
-using MelraLin.MotionCatalyst.DomainModel.Entities.Takes.Queries;
-using MelraLin.MotionCatalyst.Logging;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces;
 using MelraLin.Utils;
 
 using MotionCatalyst.Settings;
-using MotionCatalyst.Settings.Paths;
 using MotionCatalyst.Settings.Program;
-using MotionCatalyst.Settings.User;
 
 using Splat;
 
-using TelnoRen.DeviceScout.CaptureBar;
-using TelnoRen.Model.Enums.General;
-using TelnoRen.Model.Exceptions;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Capture;
-using TelnoRen.Model.Interfaces.Device;
-using TelnoRen.Model.Interfaces.Position;
 using TelnoRen.Model.Interfaces.Station;
-using TelnoRen.Model.Interfaces.User;
 using TelnoRen.Model.Station;
 
 namespace TelnoRen.Model.Station;

@@ -6,13 +6,11 @@ using DynamicData;
 using DynamicData.Binding;
 using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.Collect.Core.PressurePad;
-using MelraLin.Collect.EventLog;
 using MelraLin.MotionCatalyst.DomainModel.Entities;
 using MotionCatalyst.Settings.Program;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Analysis.SensorPlate;
 using TelnoRen.Model.Interfaces.Station;
-using TelnoRen.Model.Interfaces.Students;
 
 namespace TelnoRen.Model.Station;
 
@@ -153,13 +151,13 @@ public sealed class StationSelectors : IStationSelectors
 
             builder.Add(new StationSetupStatus(
                 StationId: state.StationId,
-                FpAssignedCount: fpActual,
-                FpExpectedCount: fpExpected,
-                PpAssignedCount: ppActual,
-                PpExpectedCount: ppExpected,
+                FpAssigned: fpActual,
+                FpExpected: fpExpected,
+                PpAssigned: ppActual,
+                PpExpected: ppExpected,
                 FpResolution: state.FpResolution,
                 PpResolution: state.PpResolution,
-                IsComplete: isComplete,
+                IsFullyAssigned: isComplete,
                 IsCaptureReady: state.IsCaptureReady));
         }
         return builder.ToImmutable();
@@ -169,7 +167,7 @@ public sealed class StationSelectors : IStationSelectors
 
     /// <summary>
     /// Per-station setup completeness — counts, gaps, and overall
-    /// <see cref="StationSetupStatus.IsComplete"/>. Drives the warning banner and
+    /// <see cref="StationSetupStatus.IsFullyAssigned"/>. Drives the warning banner and
     /// the capture-ignition block.
     /// </summary>
     public IObservable<ImmutableArray<StationSetupStatus>> StationSetupStatuses { get; }

@@ -31,7 +31,7 @@ public sealed class StatusAggregator : IStatusAggregator
             // A disabled station returns exactly one Neutral item, and the eligibility policy is
             // never consulted.
             return ImmutableArray.Create(new StatusItem(
-                StatusItemId.TileDisabled,
+                StatusItemId.PlatesDisabledForSession,
                 StatusSeverity.Neutral,
                 "Status.SensorPlates.Disabled",
                 ImmutableArray<object>.Empty,
@@ -111,18 +111,18 @@ public sealed class StatusAggregator : IStatusAggregator
             if (state.DetectedUnassignedDeviceCount > 0)
             {
                 items.Add(new StatusItem(
-                    StatusItemId.DetectedButNotAssigned,
+                    StatusItemId.DevicesDetectedNotAssigned,
                     StatusSeverity.Blocking,
                     "Status.SensorPlates.DetectedNotAssigned",
                     ImmutableArray.Create<object>(state.DetectedUnassignedDeviceCount),
-                    StatusActionType.Assign,
+                    StatusActionType.AssignPlates,
                     state.StationId));
             }
             else
             {
                 // SP2 with version set, no positions configured, no unassigned devices detected
                 items.Add(new StatusItem(
-                    StatusItemId.TileNoDevicesDetected,
+                    StatusItemId.NoDevicesDetected,
                     StatusSeverity.Blocking,
                     "Status.SensorPlates.NoDevicesDetected",
                     ImmutableArray<object>.Empty,
@@ -138,7 +138,7 @@ public sealed class StatusAggregator : IStatusAggregator
         {
             // All unassigned
             items.Add(new StatusItem(
-                StatusItemId.TileNoDevicesDetected,
+                StatusItemId.NoDevicesDetected,
                 StatusSeverity.Blocking,
                 "Status.SensorPlates.NoDevicesDetected",
                 ImmutableArray<object>.Empty,
@@ -149,11 +149,11 @@ public sealed class StatusAggregator : IStatusAggregator
         {
             // All assigned but all offline
             items.Add(new StatusItem(
-                StatusItemId.TileAllDevicesOffline,
+                StatusItemId.AllDevicesOffline,
                 StatusSeverity.Blocking,
                 "Status.SensorPlates.AllDevicesOffline",
                 ImmutableArray<object>.Empty,
-                StatusActionType.Diagnostics,
+                StatusActionType.CheckConnection,
                 state.StationId));
         }
         else if (healthSummary.OfflineCount > 0)
@@ -161,19 +161,19 @@ public sealed class StatusAggregator : IStatusAggregator
             // This is reached only when at least one device is connected, so it is a partial
             // outage and gets Warning rather than Blocking.
             items.Add(new StatusItem(
-                StatusItemId.TileDeviceOffline,
+                StatusItemId.DeviceOffline,
                 StatusSeverity.Warning,
                 "Status.SensorPlates.DeviceOffline",
                 ImmutableArray.Create<object>(healthSummary.OfflineCount),
-                StatusActionType.Diagnostics,
+                StatusActionType.CheckConnection,
                 state.StationId));
         }
         else if (healthSummary.ConnectedCount > 0 && healthSummary.OfflineCount == 0)
         {
             // All connected
             items.Add(new StatusItem(
-                StatusItemId.TileAllDevicesConnected,
-                StatusSeverity.Ok,
+                StatusItemId.AllDevicesConnected,
+                StatusSeverity.Ready,
                 "Status.SensorPlates.AllDevicesConnected",
                 ImmutableArray<object>.Empty,
                 null,
@@ -186,7 +186,7 @@ public sealed class StatusAggregator : IStatusAggregator
         if (state.HasMissingCalibrationFiles)
         {
             items.Add(new StatusItem(
-                StatusItemId.TileCalibrationFileRequired,
+                StatusItemId.CalibrationFileRequired,
                 StatusSeverity.Warning,
                 "Status.SensorPlates.CalibrationFileRequired",
                 ImmutableArray<object>.Empty,
@@ -200,7 +200,7 @@ public sealed class StatusAggregator : IStatusAggregator
         if (state.HasDeviceTypeMismatch)
         {
             items.Add(new StatusItem(
-                StatusItemId.TileDeviceTypeMismatch,
+                StatusItemId.DeviceTypeMismatch,
                 StatusSeverity.Warning,
                 "Status.SensorPlates.DeviceTypeMismatch",
                 ImmutableArray<object>.Empty,
@@ -226,7 +226,7 @@ public sealed class StatusAggregator : IStatusAggregator
         if (!hasAnyAssigned)
         {
             items.Add(new StatusItem(
-                StatusItemId.TilePositionsNotSet,
+                StatusItemId.PositionsNotSet,
                 StatusSeverity.Warning,
                 "Status.SensorPlates.PositionsNotSet",
                 ImmutableArray<object>.Empty,
@@ -242,7 +242,7 @@ public sealed class StatusAggregator : IStatusAggregator
         if (!state.UncalibratedDeviceIds.IsDefaultOrEmpty)
         {
             items.Add(new StatusItem(
-                StatusItemId.TileDeviceNotCalibrated,
+                StatusItemId.PlateNotCalibrated,
                 StatusSeverity.Warning,
                 "Status.SensorPlates.PlateNotCalibrated",
                 ImmutableArray<object>.Empty,
@@ -254,7 +254,7 @@ public sealed class StatusAggregator : IStatusAggregator
         if (state.CalibrationStaleness == CalibrationStaleness.Mandatory)
         {
             items.Add(new StatusItem(
-                StatusItemId.TileCalibrationMandatory,
+                StatusItemId.CalibrationMandatory,
                 StatusSeverity.Warning,
                 "Status.SensorPlates.CalibrationMandatory",
                 ImmutableArray<object>.Empty,
@@ -273,7 +273,7 @@ public sealed class StatusAggregator : IStatusAggregator
         if (eligibility.BlockReasons.Contains(CaptureBlockReason.DeviceVersionMismatch))
         {
             items.Add(new StatusItem(
-                StatusItemId.TileVersionMismatch,
+                StatusItemId.VersionMismatch,
                 StatusSeverity.Warning,
                 "Status.SensorPlates.VersionMismatch",
                 ImmutableArray<object>.Empty,
@@ -302,7 +302,7 @@ public sealed class StatusAggregator : IStatusAggregator
         var isError = state.SensorPlateVersion >= 2 && hasNonTransformWildcard;
 
         items.Add(new StatusItem(
-            StatusItemId.TileDeviceWildcardPosition,
+            StatusItemId.WildcardTransformInUse,
             isError ? StatusSeverity.Warning : StatusSeverity.Info,
             "Status.SensorPlates.WildcardTransform",
             ImmutableArray<object>.Empty,
@@ -315,7 +315,7 @@ public sealed class StatusAggregator : IStatusAggregator
         if (state.CalibrationStaleness == CalibrationStaleness.Due)
         {
             items.Add(new StatusItem(
-                StatusItemId.TileCalibrationDue,
+                StatusItemId.CalibrationRecommended,
                 StatusSeverity.Info,
                 "Status.SensorPlates.CalibrationRecommended",
                 ImmutableArray<object>.Empty,
@@ -327,7 +327,7 @@ public sealed class StatusAggregator : IStatusAggregator
         if (!state.LastCalibrationUtc.HasValue && state.CalibrationStaleness != CalibrationStaleness.Mandatory)
         {
             items.Add(new StatusItem(
-                StatusItemId.TileCalibrationNotDone,
+                StatusItemId.CalibrationNotDone,
                 StatusSeverity.Neutral,
                 "Status.SensorPlates.CalibrationNotDone",
                 ImmutableArray<object>.Empty,
@@ -342,11 +342,11 @@ public sealed class StatusAggregator : IStatusAggregator
         if (unassignedCount > 0)
         {
             items.Add(new StatusItem(
-                StatusItemId.TilePositionsRequired,
+                StatusItemId.UnassignedPositions,
                 StatusSeverity.Info,
                 "Status.SensorPlates.UnassignedPositions",
                 ImmutableArray.Create<object>(unassignedCount),
-                StatusActionType.Assign,
+                StatusActionType.AssignPlates,
                 state.StationId));
         }
     }
@@ -358,7 +358,7 @@ public sealed class StatusAggregator : IStatusAggregator
             // The null name is replaced so the message always gets two arguments.
             var versionName = state.AmplifierConflictVersionName ?? string.Empty;
             items.Add(new StatusItem(
-                StatusItemId.TileDeviceAmpConflict,
+                StatusItemId.AmplifierConflictWithSelfDescribing,
                 StatusSeverity.Info,
                 "Status.SensorPlates.AmplifierConflictWithSelfDescribing",
                 ImmutableArray.Create<object>(versionName, state.Name),
@@ -375,7 +375,7 @@ public sealed class StatusAggregator : IStatusAggregator
             state.Health.TotalPositions > 0)
         {
             items.Add(new StatusItem(
-                StatusItemId.TileExcessDevices,
+                StatusItemId.ExcessDevicesDetected,
                 StatusSeverity.Neutral,
                 "Status.SensorPlates.ExcessDevices",
                 ImmutableArray<object>.Empty,
@@ -391,7 +391,7 @@ public sealed class StatusAggregator : IStatusAggregator
         if (state.DeviceLayoutId == Guid.Empty && state.Health.TotalPositions > 0)
         {
             items.Add(new StatusItem(
-                StatusItemId.TileSetupIncomplete,
+                StatusItemId.SetupIncomplete,
                 StatusSeverity.Neutral,
                 "Status.SensorPlates.SetupIncomplete",
                 ImmutableArray<object>.Empty,
@@ -406,7 +406,7 @@ public sealed class StatusAggregator : IStatusAggregator
         if (state.Positions.Any(p => p.ConnectionState == DeviceConnectionState.Connecting))
         {
             items.Add(new StatusItem(
-                StatusItemId.TileDetectionInProgress,
+                StatusItemId.DetectionInProgress,
                 StatusSeverity.Neutral,
                 "Status.SensorPlates.DetectionInProgress",
                 ImmutableArray<object>.Empty,
@@ -423,8 +423,8 @@ public sealed class StatusAggregator : IStatusAggregator
         if (noUncalibrated && state.Health.Readiness == StationReadiness.Ready)
         {
             items.Add(new StatusItem(
-                StatusItemId.TileAllReady,
-                StatusSeverity.Ok,
+                StatusItemId.AllDevicesReady,
+                StatusSeverity.Ready,
                 "Status.SensorPlates.AllReady",
                 ImmutableArray<object>.Empty,
                 null,
@@ -439,8 +439,8 @@ public sealed class StatusAggregator : IStatusAggregator
             if (state.LastCalibrationUtc.HasValue)
             {
                 items.Add(new StatusItem(
-                    StatusItemId.TileCalibrationCurrent,
-                    StatusSeverity.Ok,
+                    StatusItemId.CalibrationCurrent,
+                    StatusSeverity.Ready,
                     "Status.SensorPlates.CalibrationCurrent",
                     ImmutableArray<object>.Empty,
                     StatusActionType.Calibrate,
@@ -452,8 +452,8 @@ public sealed class StatusAggregator : IStatusAggregator
         if (state.Health.TotalPositions > 0 && state.Health.UnassignedCount == 0)
         {
             items.Add(new StatusItem(
-                StatusItemId.TileAllDevicesAssigned,
-                StatusSeverity.Ok,
+                StatusItemId.AllPositionsAssigned,
+                StatusSeverity.Ready,
                 "Status.SensorPlates.AllAssigned",
                 ImmutableArray<object>.Empty,
                 null,

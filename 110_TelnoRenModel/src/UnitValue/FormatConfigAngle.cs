@@ -14,9 +14,9 @@ public sealed class FormatConfigAngle
         
         return new UnitValueFormatConfigWithUnits<Angle, AngleUnit>(
             unit,
-            getUnitValueFunc: (v, u) => v.GetValueOrDefault().As(u),
-            getUnitsFunc: (d, u, _) => Angle.From(d, u),
-            formatValueFunc: (v, u, c) => v?.As(u).ToString("0.#", c) ?? "-",
+            (v, u) => v.GetValueOrDefault().As(u),
+            (d, u, _) => Angle.From(d, u),
+            (v, u, c) => v?.As(u).ToString("0.#", c) ?? "-",
             culture);
     }
 }

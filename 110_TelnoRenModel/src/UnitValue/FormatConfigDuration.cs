@@ -20,20 +20,20 @@ public static class FormatConfigDuration
     static UnitValueFormatConfig<TimeSpan> GetDurationConfigMilliseconds(CultureInfo culture)
     {
         return new UnitValueFormatConfig<TimeSpan>(
-            abbreviation: "ms",
-            getUnitValueFunc: v => v.TotalMilliseconds,
-            getUnitsFunc: (v, i) => TimeSpan.FromMilliseconds(v),
-            formatValueFunc: (v, c) => v?.TotalMilliseconds.ToString("0", c),
+            "ms",
+            v => v.TotalMilliseconds,
+            (v, i) => TimeSpan.FromMilliseconds(v),
+            (v, c) => v?.TotalMilliseconds.ToString("0", c),
             culture);
     }
 
     static UnitValueFormatConfig<TimeSpan> GetDurationConfigSeconds(CultureInfo culture)
     {
         return new UnitValueFormatConfig<TimeSpan>(
-            abbreviation: "s",
-            getUnitValueFunc: v => v.TotalSeconds,
-            getUnitsFunc: (v, i) => TimeSpan.FromSeconds(v),
-            formatValueFunc: (v, c) => v?.TotalSeconds.ToString("0", c),
+            "s",
+            v => v.TotalSeconds,
+            (v, i) => TimeSpan.FromSeconds(v),
+            (v, c) => v?.TotalSeconds.ToString("0", c),
             culture);
     }
 }

@@ -4,6 +4,7 @@ using MelraLin.MotionCatalyst.DomainModel.Entities.Students;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
 using MelraLin.MotionCatalyst.DomainModel.Workflow;
 using MelraLin.Utils.Extensions;
+using MotionCatalyst.Logging;
 using MotionCatalyst.Settings;
 using TelnoRen.Model.Entities.Students;
 using TelnoRen.Model.Entities.Takes;

@@ -1,5 +1,4 @@
 using MelraLin.Collect.Core.ForcePlate;
-using MelraLin.Collect.Core.ForcePlate.Extensions;
 using MelraLin.Collect.Core.PressurePad.Versions;
 using MelraLin.Collect.Core.SensorPlate.Versions;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces;
@@ -8,6 +7,7 @@ using MelraLin.Collect.Core.PressurePad;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Wrappers;
+using MotionCatalyst.Logging;
 
 namespace TelnoRen.Model.Wrappers;
 

@@ -11,6 +11,11 @@ namespace MotionCatalyst.Settings.Capture
         /// </summary>
         Auto,
         ForceLegacy,
-        ForceExact
+        ForceExact,
+        // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+        Automatic = Auto,
+        Active = ForceLegacy,
+        MultiStationCapture = ForceExact,
+        ShadowCapture = 3,
     }
 }

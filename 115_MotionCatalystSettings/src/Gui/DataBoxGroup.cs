@@ -15,4 +15,20 @@ public enum DataBoxGroup
     Torque,
     [StringValue("Other")]
     Other,
+    [StringValue("All Graphs")]
+    AllGraphs,
+    [StringValue("Balance")]
+    Balance,
+    [StringValue("Ball Acceleration")]
+    BallAccel,
+    [StringValue("Calculations")]
+    Calculations,
+    [StringValue("Nm Data")]
+    NmData,
+    [StringValue("Pressure")]
+    Pressure,
+    [StringValue("Stance")]
+    Stance,
+    [StringValue("User")]
+    User,
 }

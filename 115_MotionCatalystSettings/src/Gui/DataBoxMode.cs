@@ -8,5 +8,11 @@ namespace MotionCatalyst.Settings.Gui
         Undefined,
         Playback,
         Capture,
+        // Names 110 Gui/PreferredDataBoxLayoutForViewPort uses (from the system state). ToString may
+        // print an alias.
+        Live = Capture,
+        Replay = Playback,
+        /// <summary>A pinned take beside the capture.</summary>
+        Pinned = Capture + 1,
     }
 }

@@ -10,6 +10,15 @@ namespace MotionCatalyst.Settings.Gui
         Compare, //Data centric, all data, specifically setup for comparing the data of two swings (same horizontal space, etc.)
         DataCentric,
         Overlay,
-        Detailed
+        Detailed,
+        // Main window modes 110 Entries/AnalysisEntryGraphMultipleForces tests for.
+        Analysis = 6,
+        Video = 7,
+        // Names 110 FeatureFlags/Categories/DataBoxLayoutFlagsModel uses. ToString may print an alias.
+        SingleView = SingleSwing,
+        DataCentricView = DataCentric,
+        CompareView = Compare,
+        DetailedView = Detailed,
+        OverlayView = Overlay
     }
 }

@@ -9,6 +9,10 @@ namespace MotionCatalyst.Settings.Hardware
         Random, //Producing a random signal
         LeftFootOnly,
         RightFootOnly,
-        BothFeet
+        BothFeet,
+        // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+        None = NoLoad,
+        LeftFoot = LeftFootOnly,
+        RightFoot = RightFootOnly,
     }
 }

@@ -9,4 +9,8 @@ public enum ConfigurationSource
     UseDetected,
     /// <summary>Override with user-specified configuration.</summary>
     Override,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    AutoDetect = UseDetected,
+    User = Override,
+    LocalSettings = 2,
 }

@@ -6,6 +6,10 @@ namespace MotionCatalyst.Settings.Program
         /// MeterOrCentimeter is value 0 and is the default.
         /// </summary>
         MeterOrCentimeter,
-        YardOrFoot
+        YardOrFoot,
+
+        // Names 110 UnitValue/FormatConfigLength uses; ToString may print an alias.
+        Metric = MeterOrCentimeter,
+        Us = YardOrFoot
     }
 }

@@ -6,6 +6,10 @@ namespace MotionCatalyst.Settings.Program
         /// KilometerPerHour is value 0 and is the default.
         /// </summary>
         KilometerPerHour,
-        MilePerHour
+        MilePerHour,
+
+        // Names 110 UnitValue/FormatConfigSpeed uses; ToString may print an alias.
+        Metric = KilometerPerHour,
+        Us = MilePerHour
     }
 }

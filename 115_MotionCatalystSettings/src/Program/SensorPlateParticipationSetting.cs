@@ -6,5 +6,9 @@ public enum SensorPlateParticipationSetting
     /// Enabled is value 0 and is the default.
     /// </summary>
     Enabled,
-    Disabled
+    Disabled,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    Active = Enabled,
+    Inactive = Disabled,
+    Absent = 2,
 }

@@ -10,5 +10,9 @@ namespace MotionCatalyst.Settings.Program
         /// Two stations facing each other, each with a force plate.
         /// </summary>
         DualHandedness,
+        // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+        Dual = DualHandedness,
+        Single = 2,
+        SingleStation = Single,
     }
 }

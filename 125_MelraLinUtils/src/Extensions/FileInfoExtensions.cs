@@ -19,7 +19,7 @@ namespace MelraLin.Utils.Extensions
 		/// Files of 16 bytes or fewer are read whole, longer ones from 16 bytes before the end. An
 		/// empty file gives "".
 		/// </summary>
-		public static string GetLast16Bytes(FileInfo file)
+		public static string GetLast16Bytes(this FileInfo file)
 		{
 			using StreamReader sr = new StreamReader(file.FullName);
 			const int numBytesFromEnd = 16;

@@ -126,6 +126,30 @@ namespace MelraLin.Utils.Extensions {
             });
         }
 
+        /// <summary>
+        /// Like SlidingTimeWindow, but keeps the timestamps: each item emits the items of the last
+        /// <paramref name="buffering"/> (scheduler clock), oldest first, as a fresh list that always
+        /// holds at least the newest item. queueSize is the initial capacity of the window queue.
+        /// </summary>
+        public static IObservable<IReadOnlyList<Timestamped<T>>> SlidingTimeWindow2<T>(this IObservable<T> @this, TimeSpan buffering, IScheduler scheduler = null, int queueSize = 16)
+        {
+            return Observable.Create<IReadOnlyList<Timestamped<T>>>(o =>
+            {
+                var sch = scheduler ?? Scheduler.Default;
+                var queue = new Queue<Timestamped<T>>(System.Math.Max(0, queueSize));
+                return @this
+                    .Timestamp(sch)
+                    .Subscribe(tx => {
+                        queue.Enqueue(tx);
+                        var oldest = sch.Now.Subtract(buffering);
+                        while (queue.Peek().Timestamp < oldest) {
+                            queue.Dequeue();
+                        }
+                        o.OnNext(queue.ToArray());
+                    }, o.OnError, o.OnCompleted);
+            });
+        }
+
         public static IObservable<TResult> CombineVeryLatest<TLeft, TRight, TResult>(this IObservable<TLeft> leftSource,
             IObservable<TRight> rightSource, Func<TLeft, TRight, TResult> selector) {
             return Observable.Defer(() => {
@@ -374,6 +398,21 @@ namespace MelraLin.Utils.Extensions {
             // Each value of other starts a new projection of this source, so items from this
             // source before other's first value are never emitted.
             return @this.Publish(os => other.Select( a => os.Select(b => resultSelector(b, a))).Switch());
+        }
+
+        /// <summary>
+        /// Waits until the source emits a value that meets the condition (a current value counts
+        /// when the source replays it). Returns false when the timeout passes or the source
+        /// completes first, so the caller goes on; cancellation throws OperationCanceledException.
+        /// </summary>
+        public static async System.Threading.Tasks.Task<bool> WaitForCondition<T>(this IObservable<T> @this, Func<T, bool> condition, TimeSpan timeout, CancellationToken ct = default) {
+            try {
+                return await System.Reactive.Threading.Tasks.TaskObservableExtensions.ToTask(
+                    @this.Where(condition).Select(_ => true).FirstOrDefaultAsync().Timeout(timeout), ct).ConfigureAwait(false);
+            }
+            catch (TimeoutException) {
+                return false;
+            }
         }
         
     }

@@ -54,5 +54,13 @@ namespace MelraLin.Utils.Extensions
             }
             return true;
         }
+
+        /// <summary>
+        /// Parses str in the given culture; null, empty or unparsable text gives null.
+        /// </summary>
+        public static T? GetValueOrNull<T>(this string str, IFormatProvider provider) where T : struct, IParsable<T>
+        {
+            return T.TryParse(str, provider, out var value) ? value : null;
+        }
     }
 }

@@ -15,6 +15,8 @@ namespace MelraLin.Utils.IO
 		/// In the system temp folder, for files that are only needed briefly (e.g. an image saved
 		/// for a viewer to open).
 		/// </summary>
-		ShortLivedTempDir
+		ShortLivedTempDir,
+		// The name 110 LogCollectionService uses. ToString may print an alias.
+		Temp = SystemTempFolder
 	}
 }

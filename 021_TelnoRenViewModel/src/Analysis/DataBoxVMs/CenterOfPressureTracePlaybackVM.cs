@@ -19,6 +19,7 @@ using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
 using TelnoRen.Model.Interfaces.Analysis.DataViews;
 using MelraLin.ObvaNex.Dto;
 using MelraLin.DomainModel.Core;
+using SportEnum = MelraLin.DomainModel.Core.SportEnum;
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using MoreLinq;
 

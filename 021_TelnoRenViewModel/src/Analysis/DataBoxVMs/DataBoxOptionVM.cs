@@ -71,6 +71,9 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
 		/// <inheritdoc />
 		public string Name { get; }
 
+		/// <inheritdoc />
+		public bool HasSeparatorAbove { get; init; }
+
 		#endregion
 	}
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using TelnoRen.Collect.Common.Plugins.Video;
 using TelnoRen.Common.Commands;
 using TelnoRen.Services.Logging;

@@ -27,7 +27,9 @@ using System.Reactive.Linq;
 using System.Windows.Media;
 using UnitsNet;
 using Range = TelnoRen.ViewModel.Interfaces.Range;
-using static MelraLin.Utils.Rx.ObservableExtensions;
+using StrokeData = MelraLin.MotionCatalyst.DomainModel.Entities.LaunchMonitors.StrokeData;
+using LaunchData = MelraLin.MotionCatalyst.DomainModel.Entities.LaunchMonitors.LaunchData;
+using static MelraLin.Utils.Extensions.ObservableExtensions;
 using static TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Golf;
 using static MotionCatalyst.Logging.Log;
 

@@ -2,6 +2,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Windows.Input;
 using MelraLin.Collect.Core.Video;
+using VideoSourceDirectShow = MelraLin.Collect.Core.Video.VideoSourceDirectShow;
 using MelraLin.Utils.Extensions;
 using MelraLin.Video.DirectShow;
 using MelraLin.Video.DirectShow.Graph;

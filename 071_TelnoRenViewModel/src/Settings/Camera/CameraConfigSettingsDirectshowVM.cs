@@ -11,6 +11,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
 using MelraLin.Collect.Core.Video;
+using VideoSourceDirectShow = MelraLin.Collect.Core.Video.VideoSourceDirectShow;
 using MelraLin.DomainModel.Video;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils.Extensions;

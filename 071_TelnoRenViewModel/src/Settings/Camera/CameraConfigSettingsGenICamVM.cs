@@ -4,6 +4,7 @@ using System.Windows.Input;
 using MelraLin.Collect.Core.Video;
 using MelraLin.Video.Core;
 using MelraLin.Video.GenICam;
+using IVideoSourceConfiguratorGenICam = MelraLin.Video.GenICam.IVideoSourceConfiguratorGenICam;
 using MelraLin.WpfFramework;
 using MotionCatalyst.Settings.Program;
 using ReactiveUI;

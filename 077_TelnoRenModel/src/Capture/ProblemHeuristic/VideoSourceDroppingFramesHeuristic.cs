@@ -33,7 +33,7 @@ public sealed class VideoSourceDroppingFramesHeuristic : CaptureSourceProblemHeu
 
         // Turns running counts into per-tick deltas, such as received 300→330 and dropped 5→8
         // giving (30, 3). The first pair has no previous value, so it produces no delta.
-        var intervalFrames = frames.PairWithPrevious().Select(v => (intervalFrames: v.now.received - v.previous.received, intervalDropped: v.now.dropped - v.previous.dropped));
+        var intervalFrames = frames.PairWithPrevious().Select(v => (intervalFrames: v.current.received - v.previous.received, intervalDropped: v.current.dropped - v.previous.dropped));
         var totalDroppedFrames = videoDevice.FrameRate.FramesDropped;
 
         var totalDroppedFramesDouble = frames.Select(v => (v.received != 0) ? (double)v.dropped / (double)v.received / 2 : 1);

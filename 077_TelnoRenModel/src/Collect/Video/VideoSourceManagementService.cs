@@ -9,7 +9,6 @@ using MelraLin.Utils.Rx;
 using MelraLin.Video.Common;
 using MelraLin.Video.Core;
 using MelraLin.Video.Filtering;
-using MelraLin.Video.Settings;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings.Hardware;
 using MotionCatalyst.Settings.Video;

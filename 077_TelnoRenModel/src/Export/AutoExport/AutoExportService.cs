@@ -60,9 +60,9 @@ public sealed class AutoExportService(
         {
             try
             {
-                if (await ExportTakeFileAsync(take, settings, cancellationToken).ConfigureAwait(false) == AutoExportResult.NoExportFolder)
+                if (await ExportTakeFileAsync(take, settings, cancellationToken).ConfigureAwait(false) == AutoExportResult.NoExportFolderConfigured)
                 {
-                    result = AutoExportResult.NoExportFolder;
+                    result = AutoExportResult.NoExportFolderConfigured;
                 }
             }
             catch (Exception ex) when (ex is not OperationCanceledException)
@@ -75,11 +75,11 @@ public sealed class AutoExportService(
         // caller after it has been recorded.
         if (settings.AutoExportRawDataEnabled)
         {
-            if (await ExportRawDataAsync(take, settings, cancellationToken).ConfigureAwait(false) == AutoExportResult.NoExportFolder)
+            if (await ExportRawDataAsync(take, settings, cancellationToken).ConfigureAwait(false) == AutoExportResult.NoExportFolderConfigured)
             {
                 // NoExportFolder from either export overrides Completed, so the caller learns that
                 // a folder is missing even when the other export succeeded.
-                result = AutoExportResult.NoExportFolder;
+                result = AutoExportResult.NoExportFolderConfigured;
             }
         }
 
@@ -99,8 +99,8 @@ public sealed class AutoExportService(
             if (string.IsNullOrWhiteSpace(settings.TakeExportFolderPath))
             {
                 Log.Model.Warn("Auto-export of take files is enabled but no export folder is configured");
-                _historyService.RecordOperation(AutoExportOperationType.TakeFile, FileStorageService.GetTakeFileName(take), succeeded: false, NoExportFolderReason);
-                return AutoExportResult.NoExportFolder;
+                _historyService.RecordOperation(AutoExportOperationType.ExportTake, FileStorageService.GetTakeFileName(take), success: false, NoExportFolderReason);
+                return AutoExportResult.NoExportFolderConfigured;
             }
 
             var exportDirectory = GetExportDirectory(
@@ -130,17 +130,17 @@ public sealed class AutoExportService(
             // was configured.
             if (exportedFile is null)
             {
-                _historyService.RecordOperation(AutoExportOperationType.TakeFile, fileName, succeeded: false, ExportFailedReason);
+                _historyService.RecordOperation(AutoExportOperationType.ExportTake, fileName, success: false, ExportFailedReason);
                 return AutoExportResult.Completed;
             }
 
-            _historyService.RecordOperation(AutoExportOperationType.TakeFile, fileName, succeeded: true);
+            _historyService.RecordOperation(AutoExportOperationType.ExportTake, fileName, success: true);
             return AutoExportResult.Completed;
         }
         catch (Exception ex) when (ex is not OperationCanceledException)
         {
             Log.Model.Warn(ex, "Auto-export take file failed for take {takeId}", take.Id);
-            _historyService.RecordOperation(AutoExportOperationType.TakeFile, fileName, succeeded: false, ex.Message);
+            _historyService.RecordOperation(AutoExportOperationType.ExportTake, fileName, success: false, ex.Message);
             // Rethrown after recording, so the caller decides whether to continue.
             throw;
         }
@@ -155,8 +155,8 @@ public sealed class AutoExportService(
             if (string.IsNullOrWhiteSpace(settings.RawDataExportFolderPath))
             {
                 Log.Model.Warn("Auto-export of raw data is enabled but no export folder is configured");
-                _historyService.RecordOperation(AutoExportOperationType.RawData, fileName, succeeded: false, NoExportFolderReason);
-                return AutoExportResult.NoExportFolder;
+                _historyService.RecordOperation(AutoExportOperationType.ExportRawData, fileName, success: false, NoExportFolderReason);
+                return AutoExportResult.NoExportFolderConfigured;
             }
 
             var exportDirectory = GetExportDirectory(
@@ -171,7 +171,7 @@ public sealed class AutoExportService(
             if (types == TsvDataTypeEnum.None)
             {
                 Log.Model.Warn("Auto-export raw data enabled but no data types selected");
-                _historyService.RecordOperation(AutoExportOperationType.RawData, fileName, succeeded: false, "No data types selected");
+                _historyService.RecordOperation(AutoExportOperationType.ExportRawData, fileName, success: false, "No data types selected");
                 return AutoExportResult.Completed;
             }
 
@@ -191,19 +191,19 @@ public sealed class AutoExportService(
                     // Unless each take gets a folder of its own, the existing run files in the
                     // folder are reused, rather than spawning a new numbered run for each take.
                     continueExistingRunFiles: settings.RawDataExportSubfolderOption
-                        is not (AutoExportSubfolderOption.RecordingNameFolder
-                        or AutoExportSubfolderOption.DatesFolderAndRecordingNameFolder),
+                        is not (AutoExportSubfolderOption.ByRecordingName
+                        or AutoExportSubfolderOption.ByDateAndRecordingName),
                     cancellationToken)
                 .ConfigureAwait(false);
 
             Log.Model.Trace("Auto-export raw data completed for take {takeId}", take.Id);
-            _historyService.RecordOperation(AutoExportOperationType.RawData, fileName, succeeded: true);
+            _historyService.RecordOperation(AutoExportOperationType.ExportRawData, fileName, success: true);
             return AutoExportResult.Completed;
         }
         catch (Exception ex) when (ex is not OperationCanceledException)
         {
             Log.Model.Warn(ex, "Auto-export raw data failed for take {takeId}", take.Id);
-            _historyService.RecordOperation(AutoExportOperationType.RawData, fileName, succeeded: false, ex.Message);
+            _historyService.RecordOperation(AutoExportOperationType.ExportRawData, fileName, success: false, ex.Message);
             throw;
         }
     }
@@ -219,12 +219,12 @@ public sealed class AutoExportService(
     {
         var subfolderName = subfolderOption switch
         {
-            AutoExportSubfolderOption.DatesFolderAndRecordingNameFolder => Path.Combine(
+            AutoExportSubfolderOption.ByDateAndRecordingName => Path.Combine(
                 take.Date.ToString("yyyy-MM-dd"),
                 FileStorageService.GetTakeFileName(take)),
-            AutoExportSubfolderOption.RecordingNameFolder => FileStorageService.GetTakeFileName(take),
-            AutoExportSubfolderOption.DatesFolder => take.Date.ToString("yyyy-MM-dd"),
-            AutoExportSubfolderOption.AllAutoExportedTakesInSingleFolder => string.Empty,
+            AutoExportSubfolderOption.ByRecordingName => FileStorageService.GetTakeFileName(take),
+            AutoExportSubfolderOption.ByDate => take.Date.ToString("yyyy-MM-dd"),
+            AutoExportSubfolderOption.None => string.Empty,
             _ => string.Empty
         };
 
@@ -242,19 +242,12 @@ public sealed class AutoExportService(
         var types = TsvDataTypeEnum.None;
         if (settings.RawDataOptionRawDataChecked)
         {
-            types |= TsvDataTypeEnum.TakesMetaData
-                | TsvDataTypeEnum.Takes
-                | TsvDataTypeEnum.TakesEvents
-                | TsvDataTypeEnum.EventsMetaData
-                | TsvDataTypeEnum.EventsMetaDataConfidence
-                | TsvDataTypeEnum.CameraInfo
-                | TsvDataTypeEnum.VideosMetaData
-                | TsvDataTypeEnum.ForceClip4rdData;
+            types |= TsvDataTypeEnum.RawData;
         }
 
         if (settings.RawDataOptionKeyMetricsChecked)
         {
-            types |= TsvDataTypeEnum.TakesKeyMetricSelections;
+            types |= TsvDataTypeEnum.KeyMetrics;
         }
 
         if (settings.RawDataOptionPressureDataChecked)
@@ -262,12 +255,12 @@ public sealed class AutoExportService(
             types |= TsvDataTypeEnum.PressureData;
         }
 
-        // This only removes VideosMetaData, which is only ever added together with the raw-data
+        // This only removes Video, which is only ever added together with the raw-data
         // group.
         if (!settings.RawDataOptionIncludeVideoChecked)
         {
             // The optional video tsv file only applies when raw data is also being exported.
-            types &= ~TsvDataTypeEnum.VideosMetaData;
+            types &= ~TsvDataTypeEnum.Video;
         }
 
         return types;

@@ -43,7 +43,7 @@ namespace TelnoRen.Model.Hardware.Lights
 
             // Initialize properties.
             _controller = controller;
-            LightingState = LightingState.Default;
+            LightingState = LightingState.Unknown;
             _appModel = appModel;
 
             #region Subscriptions
@@ -65,7 +65,7 @@ namespace TelnoRen.Model.Hardware.Lights
             #region Controller Events
 
             controller.IsConnectedChanged += ControllerOnIsConnectedChanged;
-            controller.ErrorChanged += ControllerOnErrorChanged;
+            controller.Error += ControllerOnErrorChanged;
             controller.TriggerEnabledChanged += ControllerOnTriggerEnabledChanged;
 
             #endregion // Controller Events
@@ -82,12 +82,12 @@ namespace TelnoRen.Model.Hardware.Lights
         private void ControllerOnErrorChanged(object sender, LightingControlErrorEventArgs e)
         {
             Log.Model.Warn(
-                $"Lighting Control device error.\nMessage: {e.ErrorInfo.Message}\nException: {e.ErrorInfo.Exception}"
+                $"Lighting Control device error.\nMessage: {e.ErrorMessage}\nException: {e.Exception}"
                 );
 
             // The last error stays on ErrorMessage and LastErrorEventArgs. Nothing here clears it
             // when the device reconnects.
-            ErrorMessage = e.ErrorInfo.Message;
+            ErrorMessage = e.ErrorMessage;
             LastErrorEventArgs = e;
 
             Error?.Invoke(this, e);
@@ -158,10 +158,10 @@ namespace TelnoRen.Model.Hardware.Lights
         }
 
         /// <summary>
-        /// Only None and Idle (exiting) and Capturing (entering) trigger actions. Every other state
+        /// Only Initialized and Playback (exiting) and Capture (entering) trigger actions. Every other state
         /// is ignored.
         /// </summary>
-        private void OnSystemStateChanged(MelraLin.MotionCatalyst.DomainModel.Analysis.SystemStateEnum currentState)
+        private void OnSystemStateChanged(TelnoRen.Model.Interfaces.SystemStateEnum currentState)
         {
             switch(_settings.ControlMode)
             {
@@ -171,8 +171,8 @@ namespace TelnoRen.Model.Hardware.Lights
                 //
                 case LightingControlMode.SemiAutomatic:
                     // Main capture page states.
-                    if(currentState is MelraLin.MotionCatalyst.DomainModel.Analysis.SystemStateEnum.None or
-                                       MelraLin.MotionCatalyst.DomainModel.Analysis.SystemStateEnum.Idle)
+                    if(currentState is TelnoRen.Model.Interfaces.SystemStateEnum.Initialized or
+                                       TelnoRen.Model.Interfaces.SystemStateEnum.Playback)
                     {
                         Log.Model.Info(
                             $"Dimming or turning off lights upon exiting capture mode in {_settings.ControlMode} control mode."
@@ -187,15 +187,15 @@ namespace TelnoRen.Model.Hardware.Lights
                 //
                 case LightingControlMode.Automatic:
                     // Main capture page states.
-                    if(currentState is MelraLin.MotionCatalyst.DomainModel.Analysis.SystemStateEnum.None or
-                                       MelraLin.MotionCatalyst.DomainModel.Analysis.SystemStateEnum.Idle)
+                    if(currentState is TelnoRen.Model.Interfaces.SystemStateEnum.Initialized or
+                                       TelnoRen.Model.Interfaces.SystemStateEnum.Playback)
                     {
                         Log.Model.Info(
                             $"Dimming or turning off lights upon exiting capture mode in {_settings.ControlMode} control mode."
                             );
                         LightsDimOrOff();
                     }
-                    else if(currentState == MelraLin.MotionCatalyst.DomainModel.Analysis.SystemStateEnum.Capturing)
+                    else if(currentState == TelnoRen.Model.Interfaces.SystemStateEnum.Capture)
                     {
                         Log.Model.Info(
                             $"Turning on lights upon entering capture mode in {_settings.ControlMode} control mode."
@@ -314,12 +314,12 @@ namespace TelnoRen.Model.Hardware.Lights
             }
 
             Log.Model.Info("Turning on lights.");
-            var transition = _settings.CanDimLights ? LightingTransition.Dim : LightingTransition.Instant;
+            var transition = _settings.CanDimLights ? LightingTransition.LinearDim : LightingTransition.Instant;
             var success = _controller.LightsOn(transition);
 
             // A failed command sets the state to Default rather than leaving the previous state in
             // place.
-            LightingState = success ? LightingState.On : LightingState.Default;
+            LightingState = success ? LightingState.On : LightingState.Unknown;
         }
 
         public void LightsOff()
@@ -331,10 +331,10 @@ namespace TelnoRen.Model.Hardware.Lights
             }
 
             Log.Model.Info("Turning off lights.");
-            var transition = _settings.CanDimLights ? LightingTransition.Dim : LightingTransition.Instant;
+            var transition = _settings.CanDimLights ? LightingTransition.LinearDim : LightingTransition.Instant;
             var success = _controller.LightsOff(transition);
 
-            LightingState = success ? LightingState.Off : LightingState.Default;
+            LightingState = success ? LightingState.Off : LightingState.Unknown;
         }
 
         /// <summary>
@@ -384,7 +384,7 @@ namespace TelnoRen.Model.Hardware.Lights
                 Log.Model.Warn($"Error dimming lights to {_settings.DimPercentage}%. Device is probably disconnected.");
             }
 
-            LightingState = success ? LightingState.Dimmed : LightingState.Default;
+            LightingState = success ? LightingState.Dimmed : LightingState.Unknown;
         }
 
         /// <summary>
@@ -613,7 +613,7 @@ namespace TelnoRen.Model.Hardware.Lights
 
                 // Device events.
                 _controller.IsConnectedChanged -= ControllerOnIsConnectedChanged;
-                _controller.ErrorChanged -= ControllerOnErrorChanged;
+                _controller.Error -= ControllerOnErrorChanged;
                 _controller.TriggerEnabledChanged -= ControllerOnTriggerEnabledChanged;
 
                 // Application events.

@@ -4,6 +4,7 @@ using MelraLin.MotionCatalyst.Contexts.Interfaces;
 using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces;
+using IFileDeleteHelper = MelraLin.MotionCatalyst.Services.Files.Interfaces.IFileDeleteHelper;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces.FileStorage;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings;
@@ -499,10 +500,10 @@ public sealed class AutoImportService : IAutoImportService, IDisposable
 
             var fileName = Path.GetFileName(filePath);
             _historyService.RecordOperation(
-                AutoExportOperationType.Import,
+                AutoExportOperationType.ImportTake,
                 fileName,
                 success: false,
-                errorMessage: ex.Message);
+                errorDetails: ex.Message);
 
             ImportFailed?.Invoke(fileName, ex.Message);
         }
@@ -649,7 +650,7 @@ public sealed class AutoImportService : IAutoImportService, IDisposable
 
                 // Record success in history
                 _historyService.RecordOperation(
-                    AutoExportOperationType.Import,
+                    AutoExportOperationType.ImportTake,
                     fileName,
                     success: true);
 
@@ -659,10 +660,10 @@ public sealed class AutoImportService : IAutoImportService, IDisposable
             {
                 Log.Model.Warn($"Import returned null for file: {fileName}");
                 _historyService.RecordOperation(
-                    AutoExportOperationType.Import,
+                    AutoExportOperationType.ImportTake,
                     fileName,
                     success: false,
-                    errorMessage: "Import returned null");
+                    errorDetails: "Import returned null");
 
                 ImportFailed?.Invoke(fileName, "Import returned null");
             }
@@ -673,10 +674,10 @@ public sealed class AutoImportService : IAutoImportService, IDisposable
 
             // Record failure in history
             _historyService.RecordOperation(
-                AutoExportOperationType.Import,
+                AutoExportOperationType.ImportTake,
                 fileName,
                 success: false,
-                errorMessage: ex.Message);
+                errorDetails: ex.Message);
 
             ImportFailed?.Invoke(fileName, ex.Message);
         }
@@ -688,13 +689,13 @@ public sealed class AutoImportService : IAutoImportService, IDisposable
 
         switch (action)
         {
-            case PostImportAction.TrackOnly:
+            case PostImportAction.RememberAndSkip:
                 // Add to tracked files so we don't re-import on startup
                 _importedFiles.TryAdd(fileInfo.FullName, 0);
                 Log.Model.Debug($"Marked file as imported (will skip in future): {fileInfo.FullName}");
                 break;
 
-            case PostImportAction.MoveToSubfolder:
+            case PostImportAction.MoveToImportedFolder:
                 MoveToImportedFolder(fileInfo);
                 break;
 

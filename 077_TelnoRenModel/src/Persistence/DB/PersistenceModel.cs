@@ -32,6 +32,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using MotionCatalyst.Logging;
+using SportEnum = MelraLin.DomainModel.Core.SportEnum;
 
 namespace TelnoRen.Model.Persistence.DB;
 

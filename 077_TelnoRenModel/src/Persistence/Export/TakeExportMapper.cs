@@ -15,7 +15,6 @@ using MelraLin.MotionCatalyst.DomainModel.Entities.Owners;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Sessions;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Students;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
-using MelraLin.MotionCatalyst.DomainModel.Entities.Users;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Videos;
 using MelraLin.MotionCatalyst.DomainModel.Protocol;
 using MelraLin.Take.Export.Dto.v16;
@@ -25,7 +24,6 @@ using MelraLin.Video.FFmpeg;
 using MelraLin.Video.FFmpeg.Utils;
 using TelnoRen.Model.Analysis.DataVisuals.MotionCapture;
 using TelnoRen.Installation.Info;
-using TelnoRen.Model.Takes;
 using UnitsNet;
 using DtoLaunchMonitordata = MelraLin.Take.Export.Dto.v16.LaunchMonitordata;
 using Clip = MelraLin.Take.Export.Dto.v16.Clip;
@@ -730,6 +728,30 @@ internal static partial class TakeExportMapper
             DataFilePathAbsolute = Path.Combine(baseDir.FullName, Path.GetFileName(x.DataFileName))
         })
         .ToList();
+    }
+
+    /// <summary>
+    /// Reverse of ToDto(LaunchMonitorData): the trajectory files are taken from the unpacked folder
+    /// by file name; no launch-monitor element gives no launch-monitor data.
+    /// </summary>
+    static LaunchMonitorData? ToEntity(DtoLaunchMonitordata? dto, DirectoryInfo baseDir)
+    {
+        if (dto is null)
+            return null;
+
+        return new LaunchMonitorData
+        {
+            DeviceType = dto.LaunchMonitorType,
+            BallTrajectoryFilePathAbsolute = string.IsNullOrEmpty(dto.BallTrajectoryFilePath) ? null : Path.Combine(baseDir.FullName, Path.GetFileName(dto.BallTrajectoryFilePath)),
+            ClubTrajectoryFilePathAbsolute = string.IsNullOrEmpty(dto.ClubTrajectoryFilePath) ? null : Path.Combine(baseDir.FullName, Path.GetFileName(dto.ClubTrajectoryFilePath)),
+            StrokeData = new StrokeData
+            {
+                LaunchData = ToEntity(dto.LaunchData),
+                LandingTotal = ToEntity(dto.LandingTotal),
+                LandingLastMeasured = ToEntity(dto.LandingLastMeasured),
+                LandingFlatImpact = ToEntity(dto.LandingFlatImpact)
+            }
+        };
     }
 
     static MelraLin.MotionCatalyst.DomainModel.Entities.LaunchMonitors.LaunchData ToEntity(MelraLin.Take.Export.Dto.v16.LaunchData? dto)

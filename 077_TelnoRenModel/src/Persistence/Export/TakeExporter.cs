@@ -89,7 +89,7 @@ public static class TakeExporter
             messageDialogService != null &&
             messageDialogService.ShowQuestionDialog(
                 "File exists",
-                $"File '{destinationFile.Name}' already exists, overwrite?") != MessageBoxResult.Yes)
+                $"File '{destinationFile.Name}' already exists, overwrite?", MessageBoxButton.YesNo) != MessageBoxResult.Yes)
         {
             Log.Model.Warn("User declined to overwrite existing file.");
             return null;

@@ -31,6 +31,7 @@ using DBTimeInterval = MelraLin.MotionCatalyst.Contexts.Persistence.DBTimeInterv
 using MelraLin.DomainModel.Video;
 using UnitsNet.NumberExtensions.NumberToAngle;
 using Session = MelraLin.Take.Export.Dto.v12.Session;
+using ForcePlateDataVersion = MelraLin.Collect.Core.ForcePlate.ForcePlateDataVersion;
 
 namespace TelnoRen.Model.Persistence.Export
 {

@@ -12,6 +12,7 @@ using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Videos;
 using MelraLin.Utils;
 using MelraLin.DomainModel.Core;
+using TelnoRen.Utilities.Extensions;
 
 namespace TelnoRen.Model.Persistence.Export
 {
@@ -25,7 +26,7 @@ namespace TelnoRen.Model.Persistence.Export
             if (take.Data.Videos.Count > 0)
             {
                 var ffmpegProbeService = new FFmpegProbeService();
-                var analyser = ffmpegProbeService.CreateProbeJob(new System.IO.FileInfo(video.Path), withFrameRate: true);
+                var analyser = ffmpegProbeService.CreateProbeJob(new System.IO.FileInfo(video.Path));
                 var videoClipInfo = await analyser.Start();
 
                 var firstVideoStream = videoClipInfo.Streams.FirstOrDefault(x => x.Type == CodecType.Video);
@@ -44,9 +45,9 @@ namespace TelnoRen.Model.Persistence.Export
                     // Resolution is duration divided by frame rate; a zero frame rate from the
                     // probe would make this divide by zero.
                     videoClip.Resolution =
-                        TimeSpan.FromTicks((long)(firstVideoStream.Duration.Ticks / firstVideoStream.FrameRate));
+                        TimeSpan.FromTicks((long)(firstVideoStream.Duration.Ticks / (double)firstVideoStream.FrameRate));
                     videoClip.FrameRate = (float)firstVideoStream.FrameRate;
-                    videoClip.TotalFrames = (int)(firstVideoStream.Duration.TotalSeconds * firstVideoStream.FrameRate);
+                    videoClip.TotalFrames = (int)(firstVideoStream.Duration.TotalSeconds * (double)firstVideoStream.FrameRate);
                 }
             }
 
@@ -89,7 +90,7 @@ namespace TelnoRen.Model.Persistence.Export
             var startTime = syncTime - TimeSpan.FromSeconds(syncFrameOffset.TotalSeconds * mofr);
             startTime = TimeSpan.FromSeconds(startTime.TotalSeconds.Clamp(0, double.MaxValue));
 
-            var bookmarks = BookmarksFactory.Create(ActivityEnum.Null, startTime, footPlantTime, syncTime);
+            var bookmarks = BookmarksFactory.Create(ActivityEnum.Null, new TimeSpan?[] { startTime, footPlantTime, syncTime });
 
             return bookmarks;
         }

@@ -16,6 +16,7 @@ using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Videos;
 using MelraLin.MotionCatalyst.Services.Files.FileStorage;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces;
+using IFileDeleteHelper = MelraLin.MotionCatalyst.Services.Files.Interfaces.IFileDeleteHelper;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces.FileStorage;
 using MelraLin.Utils.Extensions;
 using MotionCatalyst.Logging;

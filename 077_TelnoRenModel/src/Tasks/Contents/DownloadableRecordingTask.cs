@@ -27,7 +27,7 @@ public sealed class DownloadableRecordingTask : DownloadableContentBaseTask
 		_sportActivityModel = sportActivityModel;
 	}
 
-    public override TaskType Type => TaskType.DownloadableRecording;
+    public override TaskType Type => TaskType.DownloadRecording;
 
     /// <summary>
     /// Imports only the downloaded file with no student, blocking further status changes until the

@@ -15,6 +15,7 @@ using TelnoRen.Model.Persistence.DB;
 using TelnoRen.Model.Persistence.Export.V1;
 using TelnoRen.Model.Windows.Persistence.Export.V1;
 using MotionCatalyst.Logging;
+using V1VideoImportHelper = TelnoRen.Model.Windows.Persistence.Export.V1.V1VideoImportHelper;
 
 
 namespace TelnoRen.Model.Windows.DatabaseTools

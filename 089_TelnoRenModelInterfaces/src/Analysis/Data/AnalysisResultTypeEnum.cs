@@ -436,6 +436,36 @@ namespace TelnoRen.Model.Interfaces.Analysis.Data
 		/// This is the last member, so new members go after it to keep existing values unchanged.
 		/// </summary>
 		[AnalysisResultType("Reach Distance 3", false)]
-		ReachDistance3
+		ReachDistance3,
+
+		// Phase durations and timestamps 110 Bookmarks/BookmarksAnalysisKCS maps bookmarks to.
+		[AnalysisResultType("Load to Swing Initiation", false)]
+		LoadToSwingInitiation = ReachDistance3 + 1,
+		[AnalysisResultType("Swing Initiation to Contact", false)]
+		SwingInitiationToContact,
+		[AnalysisResultType("Contact to Next Load Start", false)]
+		ContactToNextLoadStart,
+		[AnalysisResultType("Unweighting Duration", false)]
+		UnweightingDurationForVerticalJump,
+		[AnalysisResultType("Braking Duration", false)]
+		BrakingDurationForVerticalJump,
+		[AnalysisResultType("Concentric Duration", false)]
+		ConcentricDurationForVerticalJump,
+		[AnalysisResultType("Landing Duration", false)]
+		LandingDuration,
+		[AnalysisResultType("Start of Movement Timestamp", false, true)]
+		StartTimestampForMovement,
+		[AnalysisResultType("Effective Start of Hold Timestamp", false, true)]
+		EffectiveStartTimestampForHold,
+		[AnalysisResultType("Peak Load Timestamp", false, true)]
+		PeakTimestampForLoad,
+		[AnalysisResultType("Effective End of Hold Timestamp", false, true)]
+		EffectiveEndTimestampForHold,
+		[AnalysisResultType("End of Movement Timestamp", false, true)]
+		EndTimestampForMovement,
+
+		// Same meaning as FlightTime; ToString may print the alias.
+		[AnalysisResultType("Flight Time", false)]
+		FlightDuration = FlightTime
 	}
 }

@@ -13,5 +13,20 @@ public enum ShaftFittingStageEnum
     SuggestedShaft,
     ApiUnavailable,
     TakeIsReadOnly,
-    DataUnavailable
+    DataUnavailable,
+
+    // Stages the 110 PelviRa entry and ShaftFittingStageEvaluator report.
+    Initial = 10,
+    Busy,
+    FirstRevolution,
+    SecondRevolution,
+    FittingFinished,
+    Recommendation,
+    Comparison,
+    Report,
+    IsDerivedCalculatedTake,
+    RecordingResultTooShort,
+    LoadingPelviRaResults,
+    CalculatingAndStoringPelviRaResults,
+    CalculateAndStorageFailed
 }

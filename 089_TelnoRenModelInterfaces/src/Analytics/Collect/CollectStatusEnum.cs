@@ -11,4 +11,9 @@ public enum CollectStatusEnum
     [Description("Timed Out")] TimedOut,
     [Description("Canceled")] Canceled,
     [Description("Failed")] Failed,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    Timeout = TimedOut,
+    Cancelled = Canceled,
+    // 110 Analytics/CollectAnalyticsFactory.
+    [Description("Completed")] Success = Completed,
 }

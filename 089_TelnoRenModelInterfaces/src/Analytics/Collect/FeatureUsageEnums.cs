@@ -12,7 +12,12 @@ public enum FeatureUsageCategoryEnum
     Layout,
     Capture,
     Hardware,
-
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    System = 7,
+    User_Interface = 8,
+    // 110 Onboarding/OnboardingGuideModel, Layout/LayoutFavoritesModel. ToString may print an alias.
+    Ui = User_Interface,
+    Widgets = Layout,
 }
 
 /// <summary>
@@ -29,6 +34,13 @@ public enum FeatureUsageEnum
     Activity,
     AmplifierDetected,
     AmplifierPlateSelected,
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    Hardware = 8,
+    UiControl_PressureParameters = 9,
+    // 110 Onboarding/OnboardingGuideModel, State/SportActivityModel, Layout/LayoutFavoritesModel.
+    OnboardingGuide = Onboarding,
+    ActivitySport = Activity,
+    CustomLayout = FavoriteLayout,
 }
 
 /// <summary>
@@ -55,5 +67,14 @@ public enum FeatureUsageActionEnum
     Selected,
     Shown,
     Dismissed,
-
+    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    HardwareAmplifierPromptShown = 19,
+    FeatureUsageAction_AmplifierPlateSelected = 20,
+    // 110 Onboarding/OnboardingGuideModel, State/SportActivityModel, Layout/LayoutFavoritesModel.
+    OpenSlideShow = Opened,
+    ViewSlide = Viewed,
+    Add = Added,
+    LayoutAdded = Added,
+    LayoutApplied = Applied,
+    LayoutDeleted = Deleted,
 }

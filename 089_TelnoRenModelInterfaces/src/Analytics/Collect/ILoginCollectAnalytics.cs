@@ -13,5 +13,7 @@ public interface ILoginCollectAnalytics
 public enum LoginCollectMethodEnum
 {
     [Description("Built In")] BuiltIn,
-    [Description("Facebook")] Facebook
+    [Description("Facebook")] Facebook,
+    // 110 Online/ObvaNexLoginModel: an online-account login, neither built in nor Facebook.
+    [Description("None")] None
 }

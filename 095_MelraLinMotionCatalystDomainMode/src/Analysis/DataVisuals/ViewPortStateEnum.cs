@@ -9,7 +9,13 @@ namespace MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals
         Unknown,
         AnalysisA,
         AnalysisB,
-        Live
+        Live,
+        // Names the analysis and playback code uses for the same viewports (aliases).
+        None = Unknown,
+        A = AnalysisA,
+        B = AnalysisB,
+        PlaybackA = AnalysisA,
+        PlaybackB = AnalysisB
     }
 
 }

@@ -13,7 +13,9 @@ namespace MelraLin.MotionCatalyst.DomainModel.Analysis.KeyMetrics
         LaunchMonitor,
         MotionCapture,
         ShaftFitting,
-        Torque
+        Torque,
+        // Every category (110 MetricDefinitionLoaderService falls back to it).
+        All = 9
     }
 
 }

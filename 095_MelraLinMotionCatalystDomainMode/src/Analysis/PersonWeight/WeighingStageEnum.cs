@@ -8,6 +8,15 @@ namespace MelraLin.MotionCatalyst.DomainModel.Analysis.PersonWeight
         NotStarted,
         Initialized,
         InProgress,
-        Finished
+        Finished,
+        // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+        Done = Finished,
+        // 110 UserWeightModel / AggregatingPersonWeightAnalysis: Idle -> SteadyingEntry -> Weighing -> ExitSuccess.
+        Initial = NotStarted,
+        Idle = NotStarted,
+        Weighing = InProgress,
+        ExitSuccess = Finished,
+        /// <summary>The person stepped on; waiting for the load to settle before weighing.</summary>
+        SteadyingEntry = 4,
     }
 }

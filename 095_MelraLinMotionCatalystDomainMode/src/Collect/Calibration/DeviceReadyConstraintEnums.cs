@@ -7,7 +7,16 @@ namespace MelraLin.MotionCatalyst.DomainModel.Collect.Calibration
     {
         Undefined,
         LoadDetected,
-        UnableToDetectLoad
+        UnableToDetectLoad,
+        // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+        PlateNotEmpty = LoadDetected,
+        LoadDetectedDuringAutoCalibration = LoadDetected,
+        BeginForcedAfterAutoFailure = 3,
+        BeginForcedImmediately = 4,
+        // 110 Notifications/CalibrationNotificationForcePlate: retry after a failed automatic
+        // calibration, or consent asked up front.
+        Retry = BeginForcedAfterAutoFailure,
+        AcceptIfRequired = BeginForcedImmediately,
     }  
 
     /// <summary>
@@ -23,7 +32,13 @@ namespace MelraLin.MotionCatalyst.DomainModel.Collect.Calibration
         Skipped,
         OK,
         FailedDeviceError,
-        FailedTareResidualExceedsTolerance
+        FailedTareResidualExceedsTolerance,
+        // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+        Load = FailedLoadDetectedByConstraints,
+        DriftedFromZero = FailedTareResidualExceedsTolerance,
+        TimedOutWaitingForData = FailedTimedOutWaitingForData,
+        TimedOut = FailedTimedOutWaitingForData,
+        AlreadyCalibrated = Skipped,
     }
 
     /// <summary>
@@ -42,7 +57,35 @@ namespace MelraLin.MotionCatalyst.DomainModel.Collect.Calibration
         AutoFailedSilentlyOnLoadDetected,
         AutoFailedSilentlyOnUnableToDetectLoad,
         LoadDetected,
-        TareResidualExceedsTolerance
+        TareResidualExceedsTolerance,
+        // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+        Completed_Successfully = Success,
+        CalibrationCanceledByUser = Canceled,
+        CancelledByTheUser = Canceled,
+        SkippedBecauseAlreadyCalibrated = Skipped,
+        SkippedBecauseZeroLevelAlreadyWasStored = Skipped,
+        FailedDeviceTimedOut = TimedOutWaitingForData,
+        CalibrationFailedDueToErrors = Error,
+        Completed_WithErrors = Error,
+        UserDeclined = AutoFailedAndUserDeclined,
+        DeniedByUser = AutoFailedAndUserDeclined,
+        RequestToForceDeniedByUser = AutoFailedAndUserDeclined,
+        AbortedBecauseLoadWasDetected = AutoFailedSilentlyOnLoadDetected,
+        UnableToDetectLoad = AutoFailedSilentlyOnUnableToDetectLoad,
+        LoadOnPlateAfterTare = LoadDetected,
+        ForcePlateNotZeroedAfterTare = TareResidualExceedsTolerance,
+        PlateNotEmptyAfterConsent = 11,
+        RecalibrationFailed = 12,
+        AutoCalibratedButUserSkippedWarmupPeriod = 13,
+        FailedInvalidWeightReading = 14,
+        FailedNeedsManualRestart = 15,
+        // 110 Notifications/CalibrationNotificationForcePlate: the two post-tare failures it has
+        // CalibrationFailureText describe, the timeout, a cancel, and a plate lost mid-calibration.
+        WeightTooHeavy = LoadOnPlateAfterTare,
+        InvalidCorners = ForcePlateNotZeroedAfterTare,
+        TimedOut = TimedOutWaitingForData,
+        Cancelled = Canceled,
+        Disconnected = 16,
     }
 
 }

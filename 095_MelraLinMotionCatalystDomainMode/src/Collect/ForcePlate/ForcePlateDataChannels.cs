@@ -128,6 +128,15 @@ public static class ForcePlateDataChannels
         public const int My = (int)V2.My;
         public const int Mz = (int)V2.Mz;
         
+        // Names the simulated force plate (110) uses: channel count and the first plate's force/torque channels.
+        public const int NumChannels = 6;
+        public const int Force1_X = Fx;
+        public const int Force1_Y = Fy;
+        public const int Force1_Z = Fz;
+        public const int Torque1_X = Mx;
+        public const int Torque1_Y = My;
+        public const int Torque1_Z = Mz;
+        
         public static IReadOnlyList<int> AllChannels { get; } = (new List<int>() { Fx, Fy, Fz, Mx, My, Mz }).AsReadOnly();
         
         /// <summary>

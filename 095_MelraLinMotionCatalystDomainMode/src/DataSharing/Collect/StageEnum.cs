@@ -6,6 +6,8 @@ namespace MelraLin.MotionCatalyst.DomainModel.DataSharing.Collect
     public enum StageEnum
     {  
         Exported = 1,
-        Uploaded = 2       
+        Uploaded = 2,
+        // The name 110 Entities/Takes/TakeCollectExtensions uses when a take is picked for sharing.
+        Extracted = Exported
     }
 }

@@ -27,6 +27,8 @@ namespace MelraLin.MotionCatalyst.DomainModel.Export.RawData
         /// </summary>
         RawData = Force | Pressure | LaunchMonitor | GolfFacts | CoPDistribution | Bookmarks
             | CoPVelocity | VerticalForceByPressure | Video | Metadata | DeviceLayout,
-        All = RawData | KeyMetrics | PressureData
+        All = RawData | KeyMetrics | PressureData,
+        // 110 Export/RawData/TsvDataExporter. ToString may print an alias.
+        ForceData = Force
     }
 }

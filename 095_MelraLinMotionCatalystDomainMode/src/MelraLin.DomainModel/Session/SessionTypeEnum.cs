@@ -38,5 +38,11 @@ public enum SessionTypeEnum
     SessionOnStudent,
     SingleSessionOnGroup,
     GroupSession,
-    Other
+    Other,
+
+    // 110 Entities/Takes/TakeExtensions: fitting sessions (scanned or fitting) and a session
+    // created for a take whose own session is unknown. ToString may print an alias.
+    Scanned = Other + 1,
+    Fitting,
+    Unknown = None
 }

@@ -17,6 +17,8 @@ public sealed class Monitor
 
     public static Monitor FromWindow(HWND hwnd, User32.MonitorFlags flags) => new(User32.MonitorFromWindow(hwnd, flags));
 
+    public static Monitor FromHandle(HMONITOR handle) => new(handle);
+
     public RECT Bounds { get; private set; }
 
     public RECT WorkArea { get; private set; }

@@ -7,6 +7,7 @@ using MelraLin.WpfFramework.Managers;
 using TelnoRen.ViewModel.Interfaces;
 using MotionCatalyst.Present.StudentWindow;
 using MelraLin.Win32.Windowing;
+using Monitor = MelraLin.Win32.Windowing.Monitor;
 using TelnoRen.ViewModel.Interfaces.Settings;
 
 namespace MotionCatalyst.Present.UserControls.Menu

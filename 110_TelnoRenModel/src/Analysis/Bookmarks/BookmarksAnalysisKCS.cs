@@ -2,14 +2,13 @@ using System.Reactive.Linq;
 using DynamicData.Kernel;
 using MelraLin.DomainModel.Core;
 using MelraLin.Utils.Maybe;
-using MelraLin.Utils.Nullable;
 using MelraLin.Utils.Rx;
 using MotionCatalyst.Logging;
 using TelnoRen.Model.Analysis.Data;
 using TelnoRen.Model.Interfaces.Analysis.Torbetro;
 using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
-using TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Baseball;
-using TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Fitness;
+using static TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Baseball;
+using static TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Fitness;
 using TelnoRen.Model.Interfaces.Analysis.Data;
 
 namespace TelnoRen.Model.Analysis.Bookmarks;
@@ -91,9 +90,9 @@ internal sealed class BookmarksAnalysisKCS : IBookmarksAnalysis
                 {
                     ActivityEnum.Baseball, new Dictionary<BookmarkInfo, AnalysisResultTypeEnum>
                     {
-                        { Preset3Point.Load, AnalysisResultTypeEnum.LoadToSwingInitiation },
-                        { Preset3Point.SwingInitiation, AnalysisResultTypeEnum.SwingInitiationToContact },
-                        { Preset3Point.Contact, AnalysisResultTypeEnum.ContactToNextLoadStart },
+                        { BaseballBatting3PointsPreset.Load, AnalysisResultTypeEnum.LoadToSwingInitiation },
+                        { BaseballBatting3PointsPreset.SwingInitiation, AnalysisResultTypeEnum.SwingInitiationToContact },
+                        { BaseballBatting3PointsPreset.Contact, AnalysisResultTypeEnum.ContactToNextLoadStart },
                     }
                 },
                 {

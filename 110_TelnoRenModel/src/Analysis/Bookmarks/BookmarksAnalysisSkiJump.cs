@@ -1,6 +1,5 @@
 using System.Reactive.Linq;
 using DynamicData.Kernel;
-using MelraLin.MotionCatalyst.DomainModel.Analysis.Mode;
 using MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate;
 using MelraLin.Utils.Extensions.ObservableSelect;
 using MelraLin.Utils.Rx;

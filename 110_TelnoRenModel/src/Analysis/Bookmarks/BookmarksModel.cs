@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using DynamicData.Kernel;
 using MelraLin.DomainModel.Core;
 using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
-using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence.Core;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Bookmarks;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
 using MelraLin.Utils.Extensions;
@@ -228,7 +227,7 @@ namespace TelnoRen.Model.Analysis.Bookmarks
             _unitOfWork.Do(c => c.UpdateBookmarksForTake(_takeId, new List<Bookmark>()));
         }
 
-        public Task<Interfaces.Analysis.Bookmarks.BookmarkList> UpdateBookmarksAsync((Guid TypeId, TimeSpan Time)[] bookmarksTypeIdAndTime)
+        public Task<Interfaces.Analysis.Bookmarks.BookmarkList> UpdateBookmarksAsync((Guid bookmarkTypeId, TimeSpan newTime)[] bookmarksTypeIdAndTime)
         {
             return Task.Run(
                 async () =>

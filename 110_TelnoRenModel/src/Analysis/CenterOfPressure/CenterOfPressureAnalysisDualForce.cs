@@ -17,6 +17,7 @@ using TelnoRen.Model.Interfaces.Analysis.Stance;
 using TelnoRen.Utilities.Geometry;
 using UnitsNet;
 using UnitsNet.NumberExtensions.NumberToTorque;
+using Vector3D = MathNet.Spatial.Euclidean.Vector3D;
 
 namespace TelnoRen.Model.Analysis.CenterOfPressure;
 
@@ -46,8 +47,7 @@ internal static class CenterOfPressureAnalysisDualForce
         // reset within one call.
         bool isPersonStandingOnTop = false;
         
-        deviceLayoutSetting.ForcePlates.FindDualForcePlates(
-            sensorPlateVersion.LayoutFrontForcePlateId, 
+        TelnoRen.Model.Hardware.DeviceLayoutExtensions.FindDualForcePlates(deviceLayoutSetting.ForcePlates, sensorPlateVersion.LayoutFrontForcePlateId, 
             sensorPlateVersion.LayoutBackForcePlateId, 
             out var frontPlate, 
             out var backPlate);
@@ -129,8 +129,7 @@ internal static class CenterOfPressureAnalysisDualForce
 
         bool isPersonStandingOnTop = false;
 
-        deviceLayoutSetting.ForcePlates.FindDualForcePlates(
-            sensorPlateVersion.LayoutFrontForcePlateId, 
+        TelnoRen.Model.Hardware.DeviceLayoutExtensions.FindDualForcePlates(deviceLayoutSetting.ForcePlates, sensorPlateVersion.LayoutFrontForcePlateId, 
             sensorPlateVersion.LayoutBackForcePlateId, 
             out var frontPlate, 
             out var backPlate);

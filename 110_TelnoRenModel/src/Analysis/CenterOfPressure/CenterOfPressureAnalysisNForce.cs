@@ -3,20 +3,18 @@ using MelraLin.Collect.Core.SensorPlate.Versions;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.FootPrints;
 using MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate;
-using MelraLin.MotionCatalyst.DomainModel.Collect.Versions;
-using MelraLin.MotionCatalyst.DomainModel.Collect.Versions.HighSpeedCameraVersions;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces;
 using MelraLin.Utils;
 using MotionCatalyst.Settings.Program;
-using TelnoRen.Model.Analysis.HighSpeedCamera;
 using TelnoRen.Model.Hardware;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Analysis.DataViews;
-using TelnoRen.Model.Interfaces.Analysis.HighSpeedCamera;
 using TelnoRen.Model.Interfaces.Analysis.Stance;
 using TelnoRen.Utilities.Geometry;
 using UnitsNet;
+using MelraLin.MotionCatalyst.DomainModel.Types;
+using MelraLin.Collect.ForcePlate;
 
 namespace TelnoRen.Model.Analysis.CenterOfPressure;
 
@@ -191,8 +189,8 @@ internal static class CenterOfPressureAnalysisNForce
         // that single sample gives the Fz-weighted average across all plates.
         var combinedFiltered = CenterOfPressureAnalysisDualForce.TotalForceSampleFromSynchronizedSamples(sampleFiltered);
         var combinedRaw = CenterOfPressureAnalysisDualForce.TotalForceSampleFromSynchronizedSamples(sampleRaw);
-        var copFilteredLocal = combinedFiltered.CalculateCopRaw();
-        var copRawLocal = combinedRaw.CalculateCopRaw();
+        var copFilteredLocal = combinedFiltered.CalculateCopRaw(Length.Zero);
+        var copRawLocal = combinedRaw.CalculateCopRaw(Length.Zero);
 
         // Shifts the CoP from layout coordinates into coordinates centred on the combined plate
         // rectangle. For example, a centre at (10, 0) cm and a CoP at (12, 3) cm give (2, 3) cm.

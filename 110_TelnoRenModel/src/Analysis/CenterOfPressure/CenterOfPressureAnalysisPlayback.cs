@@ -2,24 +2,18 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using DynamicData.Kernel;
 using MelraLin.Collect.Core.Calibration;
-using MelraLin.Collect.Core.Device.Forceplates.Versions;
 using MelraLin.Collect.Core.SensorPlate.Versions;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.FootPrints;
 using MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate;
-using MelraLin.MotionCatalyst.DomainModel.Collect.Versions;
-using MelraLin.MotionCatalyst.DomainModel.Collect.Versions.HighSpeedCameraVersions;
 using MelraLin.Utils;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Rx;
 using MotionCatalyst.Logging;
-using TelnoRen.Model.Analysis.HighSpeedCamera;
 using TelnoRen.Model.Hardware;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Analysis.CenterOfPressure;
 using TelnoRen.Model.Interfaces.Analysis.DataViews;
-using TelnoRen.Model.Interfaces.Analysis.ForcePlate;
-using TelnoRen.Model.Interfaces.Analysis.HighSpeedCamera;
 using TelnoRen.Model.Interfaces.Analysis.Stance;
 using TelnoRen.Utilities.Geometry;
 
@@ -198,7 +192,7 @@ public sealed class CenterOfPressureAnalysisPlayback : ICenterOfPressureAnalysis
             // Two or more plates with a plate type that is neither dual- nor multi-force is
             // unsupported and throws. It is not turned into an empty view.
             throw new ArgumentException("Sensor plate must be a dual force or multi-force type to support CoP analysis of multiple forceplates", nameof(dataViewSensorPlateVersion))
-                .AddData("dataViewSensorPlateVersion", dataViewSensorPlateVersion);
+                .AddData(dataViewSensorPlateVersion, "dataViewSensorPlateVersion");
         }
 
         // A pressure pad with exactly one force plate combines both. A pad with zero plates, or

@@ -358,14 +358,14 @@ internal static class CenterOfPressureAnalysisUtils
                 return [];
             }
 
-            Log.Model.Tracm(() =>
+            if (Log.Model.IsTraceEnabled) Log.Model.Trace(new Func<string>(() =>
             {
                 return $"Calculating... {Environment.NewLine}\t" +
                        $"{nameof(samples.Count)}: {samples.Count}, " +
                        $"{Environment.NewLine}\t" +
-                       $"{nameof(samples.First().Time)}: {samples.First().Time}, " +
-                       $"{samples.First().Position}";
-            });
+                       $"Time: {samples.First().Time}, " +
+                       $"{samples.First().Cop}";
+            })());
 
             var posVelAccArr = new AnalyzeInfo2D[samples.Count];
 

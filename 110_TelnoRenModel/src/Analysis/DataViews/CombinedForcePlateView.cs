@@ -8,6 +8,7 @@ using TelnoRen.Model.Analysis.CenterOfPressure;
 using TelnoRen.Model.Hardware;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Utilities.Geometry;
+using ForceSample = MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate.ForceSample;
 
 namespace TelnoRen.Model.Analysis.DataViews;
 /// <summary>

@@ -10,6 +10,7 @@ using TelnoRen.Utilities.Geometry;
 using UnitsNet;
 using MelraLin.Collect.ForcePlate;
 using MelraLin.Utils.Extensions;
+using ForceSample = MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate.ForceSample;
 
 namespace TelnoRen.Model.Analysis.DataViews;
 public sealed class ForcePlateView : IForcePlateView
@@ -145,7 +146,7 @@ public sealed class ForcePlateView : IForcePlateView
 
         // fp may be null when the id is not in the layout; orientation then counts as zero and the
         // name is empty.
-        var fp = deviceLayoutSetting.ForcePlates.FindForcePlate(layoutDeviceId);
+        var fp = TelnoRen.Model.Hardware.DeviceLayoutExtensions.FindForcePlate(deviceLayoutSetting.ForcePlates, layoutDeviceId);
 
         var fpAngle = fpDataRotationCcw;
         // The layout angle is the whole layout's rotation plus this plate's own orientation, e.g.
@@ -218,7 +219,7 @@ public sealed class ForcePlateView : IForcePlateView
             return Angle.Zero;
         }
 
-        var index = layout.ForcePlates.FindForcePlateIndex(layoutDeviceId);
+        var index = TelnoRen.Model.Hardware.DeviceLayoutExtensions.FindForcePlateIndex(layout.ForcePlates, layoutDeviceId);
         // A missing plate (index -1) or a short TiltAngles array means no tilt.
         if (index < 0 || index >= layout.TiltAngles.Length)
         {

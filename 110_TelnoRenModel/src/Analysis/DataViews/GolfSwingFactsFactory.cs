@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate;
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.Utils.Extensions;
-using MelraLin.Utils.Types;
+using TimeInterval = MelraLin.Utils.Types.TimeInterval;
 using MotionCatalyst.Logging;
 using TelnoRen.Model.Analysis.Utils;
 using TelnoRen.Model.Interfaces.Analysis;
@@ -18,7 +18,7 @@ internal static class GolfSwingFactsFactory
 		ArgumentNullException.ThrowIfNull(phases);
 		// Both backswing and downswing are required because duration and tempo are built from
 		// them; other phases alone produce no facts.
-		if (!phases.TryGetValue(GolfSwingPhasesEnum.Backswing, out var backswing) || !phases.TryGetValue(GolfSwingPhasesEnum.Downswing, out var downswing))
+		if (!phases.TryGetValue(GolfSwingPhasesEnum.TakeAway, out var backswing) || !phases.TryGetValue(GolfSwingPhasesEnum.DownSwing, out var downswing))
 		{
 			return null;
 		}
@@ -48,13 +48,13 @@ internal static class GolfSwingFactsFactory
 			{
 				continue;
 			}
-			WeightDistribution maxWeightDistribution = distributionAnalysis.GetMaxWeightDistribution(interval);
+			WeightDistribution maxWeightDistribution = SwingFactsHelper.GetMaxWeightDistribution(distributionAnalysis, interval);
 			IForcePlateViewBase forcePlateView = fpView[0];
 			Force totalXShift = SwingFactsHelper.GetTotalXShift(forcePlateView.Data.Select(f => new TimeSample<Force>(f.Time, f.Fx)), interval);
 			Force totalYShift = SwingFactsHelper.GetTotalYShift(forcePlateView.Data.Select(f => new TimeSample<Force>(f.Time, f.Fy)), interval);
-			double smoothness1 = distributionAnalysis.GetSmoothness1(interval);
-			double smoothness2 = distributionAnalysis.GetSmoothness2(interval);
-			double smoothness3 = distributionAnalysis.GetSmoothness3(interval);
+			double smoothness1 = SwingFactsHelper.GetSmoothness1(distributionAnalysis, interval);
+			double smoothness2 = SwingFactsHelper.GetSmoothness2(distributionAnalysis, interval);
+			double smoothness3 = SwingFactsHelper.GetSmoothness3(distributionAnalysis, interval);
 			IntervalFacts intervalFacts = new IntervalFacts(maxWeightDistribution.LeftFoot, maxWeightDistribution.RightFoot, maxWeightDistribution.Heel, maxWeightDistribution.Toe, totalXShift, totalYShift, smoothness1, smoothness2, smoothness3);
 			// Add cannot throw here because the keys come from a dictionary and are unique.
 			intervalFactsByPhase.Add(phaseType, intervalFacts);

@@ -3,26 +3,19 @@ using System.Buffers;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Serialization;
-using MelraLin.Collect.Core.ForcePlate.Calculators;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.Collect.Core.PressurePad.Versions;
-using MelraLin.Common.Utils.Units;
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.MotionCatalyst.Services.Files;
-using MelraLin.SensorProfile;
 using MelraLin.Utils;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Math;
 using MelraLin.Utils.Profiling;
-using MotionCatalyst.Contexts.Files.Writing;
-using MotionCatalyst.Contexts.Logging;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings;
 using MotionCatalyst.Settings.Hardware;
 using MotionCatalyst.Settings.Program;
 using TelnoRen.Model.Analysis.Pressure;
-using TelnoRen.Model.Analysis.Take;
-using TelnoRen.Model.Data.Pressure;
 using TelnoRen.Model.Hardware;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Collect;
@@ -224,7 +217,7 @@ public sealed class PressurePadView : IPressurePadView
         try
         {
             // Live data can have duplicate timestamps.
-            var pressureViewSamples = pressureData.Samples.OrderBy(x => x.Time).DistinctBy(x => x.Time).ToList();
+            var pressureViewSamples = Enumerable.DistinctBy(pressureData.Samples.OrderBy(x => x.Time), x => x.Time).ToList();
             if (pressureViewSamples.Count == 0)
             {
                 Log.Model.Warn(@"No pressure data passed in.");

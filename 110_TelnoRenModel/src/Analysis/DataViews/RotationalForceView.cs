@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate;
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using MotionCatalyst.Logging;
-using TelnoRen.Model.Data.Force;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Utilities;
 

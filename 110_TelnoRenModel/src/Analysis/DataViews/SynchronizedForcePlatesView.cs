@@ -281,9 +281,9 @@ namespace TelnoRen.Model.Analysis.DataViews
             // Each channel keeps up to 3000 samples while waiting for the other plates to catch
             // up.
             var muxer = new RingBufferedMultiChannelFrameMuxer<ForceSample>(
-                capacityPerChannel: 3000,
-                channelIds: channelIds,
-                timestampTolerance: tolerance);
+                bufferLength: 3000,
+                channelIndices: channelIds,
+                syncTolerance: tolerance);
 
             // Holds the last view handed to the muxer per slot; CombineLatest re-emits unchanged
             // views for the other plates, and re-enqueuing them would duplicate samples.

@@ -9,9 +9,6 @@ using MelraLin.Collect.Core.SensorPlate;
 using MelraLin.Collect.Core.SensorPlate.Versions;
 using MelraLin.Collect.ForcePlate;
 using MelraLin.DomainModel.Core;
-using MelraLin.DomainModel.Extensions;
-using MelraLin.DomainModel.Units;
-using MelraLin.DomainModel.Units.Extensions;
 using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
 using MelraLin.MotionCatalyst.DomainModel.Entities.LaunchMonitors;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
@@ -30,7 +27,6 @@ using TelnoRen.Model.Interfaces.Entities.Extensions;
 using TelnoRen.Model.Interfaces.Wrappers;
 using TelnoRen.Utilities;
 using UnitsNet;
-using FormattableString = MelraLin.Utils.Extensions.FormattableString;
 
 namespace TelnoRen.Model.Analysis.DataViews;
 
@@ -120,11 +116,11 @@ public sealed class TakeDataView: ITakeDataView
                 var pressureView =
                     PressurePadView.CreatePlayback(
                         debugSettings: debugSettings,
-                        pressureData: pressureData,
+                        ppData: pressureData,
                         isLeftHanded: IsLeftHanded,
                         pressurePadVersion: SensorPlateVersion.PressurePad,
-                        deviceLayout: DeviceLayout,
-                        deviceLayoutInfo: DeviceLayout.PressurePadLayout);
+                        layoutSettings: DeviceLayout,
+                        pressurePadLayout: DeviceLayout.PressurePadLayout);
                 if (pressureView is not null)
                 {
                     _pressureWithLayout.Add(pressureView);

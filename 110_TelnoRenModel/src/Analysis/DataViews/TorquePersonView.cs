@@ -11,6 +11,7 @@ using UnitsNet.NumberExtensions.NumberToTorque;
 using UnitsNet.Units;
 using MelraLin.Utils.Extensions.ObservableSelect;
 using DynamicData.Kernel;
+using Vector3D = MathNet.Spatial.Euclidean.Vector3D;
 
 namespace TelnoRen.Model.Analysis.DataViews;
 
@@ -35,7 +36,7 @@ public sealed class TorquePersonView : ITorquePersonView
         LayoutName = forcePlateView.LayoutName;
 
         Samples = copView.CenterOfPressure
-            .SelectOpt(a =>
+            .SelectOpt(a => (IReadOnlyList<TimeSample<Torque>>)
                 ((IForcePlateViewBase)forcePlateView).Data
                     .Join(a.CopSamples,
                         v => v.Time,

@@ -87,7 +87,7 @@ public sealed class VerticalVelocityView : IVerticalVelocityView
     /// <param name="forceData">List of force samples with time and vertical force (Fz).</param>
     /// <param name="avgStandStillForce">The average normal force exerted by the subject when standing still on the platform.</param>
     /// <returns>A VerticalVelocityView containing calculated vertical velocity samples, or null if it can not be created.</returns>
-    public static VerticalVelocityView? TryCreate( IReadOnlyList<ForceSample> forceData, Force avgStandStillForce, Interfaces.Analysis.InterpolationMethod interpolation = InterpolationMethod.CubicSpline )
+    public static VerticalVelocityView? TryCreate( IReadOnlyList<ForceSample> forceData, Force avgStandStillForce, Interfaces.Analysis.InterpolationMethod interpolation = InterpolationMethod.CubicSplineRobust )
     {
         // An empty sample list returns null before any arrays are sized.
         if ( forceData is null || forceData.Count == 0 )

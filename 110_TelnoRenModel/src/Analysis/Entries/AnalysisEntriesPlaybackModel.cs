@@ -25,6 +25,7 @@ using TelnoRen.Utilities;
 using TelnoRen.Utilities.Ref;
 using System.Reactive.Linq;
 using TelnoRen.Model.Interfaces.Analysis.Stance;
+using Autofac.Builder;
 
 namespace TelnoRen.Model.Analysis.Entries;
 

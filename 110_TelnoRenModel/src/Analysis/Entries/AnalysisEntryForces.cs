@@ -7,7 +7,6 @@ using System.Reactive.Linq;
 using DynamicData.Kernel;
 using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.FootPrints;
-using MelraLin.Utils.Rx.DynamicData;
 using TelnoRen.Model.Analysis.DataViews;
 using TelnoRen.Model.Analysis.Helpers;
 using TelnoRen.Model.Interfaces.Analysis;

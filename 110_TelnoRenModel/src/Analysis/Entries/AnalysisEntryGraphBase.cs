@@ -5,7 +5,6 @@ using MotionCatalyst.Settings.Program;
 using ReactiveUI;
 using Splat;
 using TelnoRen.Model.Interfaces.Analysis;
-using TelnoRen.Model.Interfaces.Analysis.Playback.Rendering;
 using System;
 using System.Reactive;
 using System.Reactive.Linq;

@@ -20,13 +20,13 @@ using TelnoRen.Model.Analysis.Helpers;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
-using TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Golf;
+using static TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Golf;
 using TelnoRen.Model.UnitValue;
 using TelnoRen.Utilities;
 using MelraLin.DomainModel.Core;
-using MelraLin.MotionCatalyst.DomainModel.Events;
 using MelraLin.TimeLine;
 using UnitsNet.Units;
+using TelnoRen.Model.Analysis.Entries.Forces;
 
 namespace TelnoRen.Model.Analysis.Entries;
 
@@ -132,7 +132,7 @@ public sealed class AnalysisEntryGraphCoPVelocityX : AnalysisEntryGraphBase, IAn
 				.Where(v => v != null)
 				.Where(v => v.Time >= trimmingInterval.Min && v.Time <= trimmingInterval.Max)
 				.Where(v => v.SpeedVector.HasValue)
-				.MaxBy(v => Math.Abs(v.SpeedVector.Value.X.Value));
+				.OrderByDescending(v => Math.Abs(v.SpeedVector.Value.X.Value)).FirstOrDefault();
 			if (max != null)
 			{
 				if (max.SpeedVector.HasValue)
@@ -142,8 +142,8 @@ public sealed class AnalysisEntryGraphCoPVelocityX : AnalysisEntryGraphBase, IAn
 						new GraphValues(DataBoxType.COP_VelocityX,
 							new IUnitValue[]
 							{
-								new UnitValueSpeed(max.SpeedVector.Value.X, MaxVelocityTitle, isBookmarked: !bookmarks.IsDefault),
-								new UnitValueDuration(max.Time - trimmingInterval.Min, MaxVelocityTimingTitle, isBookmarked: !bookmarks.IsDefault)
+								new UnitValueSpeed(max.SpeedVector.Value.X, MaxVelocityTitle, isReady: !bookmarks.IsDefault),
+								new UnitValueDuration(max.Time - trimmingInterval.Min, MaxVelocityTimingTitle, isReady: !bookmarks.IsDefault)
 							})
 					};
 				}
@@ -155,8 +155,8 @@ public sealed class AnalysisEntryGraphCoPVelocityX : AnalysisEntryGraphBase, IAn
 			new GraphValues(DataBoxType.COP_VelocityX,
 				new IUnitValue[]
 				{
-					new UnitValueSpeed(title: MaxVelocityTitle),
-					new UnitValueDuration(title: MaxVelocityTimingTitle)
+					new UnitValueSpeed(null, MaxVelocityTitle),
+					new UnitValueDuration(null, MaxVelocityTimingTitle, false)
 				})
 		});
 	}
@@ -199,14 +199,14 @@ public sealed class AnalysisEntryGraphCoPVelocityX : AnalysisEntryGraphBase, IAn
 
 			var chartParams = new GraphParamsChart(title: TitleStatic,
 				ChartStyleHelper.GetChartType(TypeStatic, preferredChartType), ChartStyleHelper.GetChartColor(TypeStatic),
-				databox: TypeStatic);
+				dataBoxType: TypeStatic);
 			var percentageParams =
-				new GraphParamsPercentage(timeSamples, scaleMinValue: 0, idealRange, formatConfig: _valueFormatterPercentage);
+				new GraphParamsPercentage(timeSamples, yAxisZero: 0, idealRange, valueFormatter: _valueFormatterPercentage);
 
 			return new[]
 			{
 				new GraphParams(chart: chartParams, percentage: percentageParams,
-					absolute: null, activeActivity: activity)
+					absolute: null, activity: activity)
 			};
 		});
 	}

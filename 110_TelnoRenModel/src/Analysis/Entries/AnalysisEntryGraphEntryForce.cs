@@ -53,8 +53,8 @@ public sealed class AnalysisEntryGraphEntryForce : IAnalysisEntryGraphEntry
                 x =>
                     tryGetGraphParams(
                         forcePlateView: fpView,
-                        selectedSport: x.sport,
-                        selectedActivity: x.activity,
+                        sport: x.sport,
+                        activity: x.activity,
                         personWeight: x.personWeight),
                 out _isBusyObs)
             .Replay(bufferSize: 1)

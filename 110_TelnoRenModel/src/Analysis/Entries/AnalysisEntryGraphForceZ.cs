@@ -7,7 +7,6 @@ using MelraLin.MotionCatalyst.DomainModel.Entities.Bookmarks;
 using MelraLin.MotionCatalyst.DomainModel.Text;
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using TelnoRen.Model.Analysis.DataViews;
-using TelnoRen.Model.Analysis.Entries.WarningsStack;
 using TelnoRen.Model.Analysis.Extensions;
 using TelnoRen.Model.Analysis.Helpers;
 using TelnoRen.Model.Interfaces;
@@ -32,6 +31,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
+using TelnoRen.Model.Analysis.Entries.Forces;
 
 namespace TelnoRen.Model.Analysis.Entries
 {
@@ -189,7 +189,7 @@ namespace TelnoRen.Model.Analysis.Entries
                 return -1;
             }
 
-            return samples.MaxBy(s => s.Data).Data;
+            return Enumerable.MaxBy(samples, s => s.Data).Data;
         }
 
         public static Optional<GraphParams[]> TryGetGraphParams(IForcePlateViewBase forcePlateView, SportEnum sport, ActivityEnum activity, Optional<Mass> personWeight,

@@ -3,7 +3,6 @@ using MelraLin.DomainModel.Core;
 using MelraLin.Collect.Core.SensorPlate.Versions;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
-using MelraLin.MotionCatalyst.DomainModel.Force;
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Bookmarks;
 using MelraLin.MotionCatalyst.DomainModel.Text;
@@ -26,6 +25,8 @@ using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using TelnoRen.Utilities;
+using TelnoRen.Model.Analysis.Entries.SensorPlate;
+using TelnoRen.Model.Interfaces;
 
 namespace TelnoRen.Model.Analysis.Entries;
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using DynamicData;
 using DynamicData.Binding;
 using DynamicData.Kernel;
 using MelraLin.DomainModel.Core;
@@ -14,22 +15,17 @@ using MelraLin.TimeLine;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Extensions.ObservableSelect;
 using MelraLin.Utils.Rx;
-using MelraLin.Utils.Utilities;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings.Gui;
 using MotionCatalyst.Settings.Program;
 using TelnoRen.Model.Analysis.DataViews;
 using TelnoRen.Model.Analysis.Helpers;
-using TelnoRen.Model.Analysis.States.AnalysisEntry;
-using TelnoRen.Model.Analysis.ViewModels.Graph;
-using TelnoRen.Model.Analysis.ViewModels.Graph.Graphs;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
 using TelnoRen.Model.Interfaces.Analysis.DataViews.AngularMomentum;
 using TelnoRen.Model.Interfaces.Analysis.PersonWeight;
 using TelnoRen.Model.Interfaces.Types;
 using TelnoRen.Utilities;
-using TelnoRen.Utilities.Validation;
 using UnitsNet;
 
 namespace TelnoRen.Model.Analysis.Entries
@@ -68,7 +64,7 @@ namespace TelnoRen.Model.Analysis.Entries
             IObservable<TimeLineState> state,
             IObservable<TimeSpan> duration,
             IAnalysisViewModeModel viewModeModel,
-            Protocol.AnalysisEntryTypes availableEntryTypes,
+            MelraLin.MotionCatalyst.DomainModel.Protocol.AnalysisEntryTypes availableEntryTypes,
             ICenterOfPressureAnalysis centerOfPressureAnalysis)
         {
             ArgumentNullException.ThrowIfNull(personWeightObs);
@@ -109,7 +105,7 @@ namespace TelnoRen.Model.Analysis.Entries
                 {
                     // The combined plate view is preferred; otherwise the first plate of the
                     // layout is used, and with no plates a null view is passed to the builder.
-                    var plateView = takeDataView.CombinedForce ?? takeDataView.ForceWithLayout.FirstOrDefault();
+                    var plateView = (IForcePlateViewBase)takeDataView.CombinedForce ?? takeDataView.ForceWithLayout.FirstOrDefault();
                     return TryGetGraphParams(
                         availableEntryTypes,
                         plateView,
@@ -218,7 +214,7 @@ namespace TelnoRen.Model.Analysis.Entries
         /// TryGetGraphParams so each value matches its graph.
         /// </summary>
         private static Optional<GraphValues[]> TryCreateValue(
-            Protocol.AnalysisEntryTypes availableEntryTypes,
+            MelraLin.MotionCatalyst.DomainModel.Protocol.AnalysisEntryTypes availableEntryTypes,
             SportEnum sport,
             ActivityEnum activity,
             GraphStats graphStatsPercentage,
@@ -263,7 +259,7 @@ namespace TelnoRen.Model.Analysis.Entries
         /// so the returned array can be shorter than twelve or None.
         /// </summary>
         private static Optional<GraphParams[]> TryGetGraphParams(
-            Protocol.AnalysisEntryTypes availableEntryTypes,
+            MelraLin.MotionCatalyst.DomainModel.Protocol.AnalysisEntryTypes availableEntryTypes,
             IForcePlateViewBase forcePlateView,
             Optional<ICenterOfPressureView> copViewOpt,
             Optional<AngularMomentumView> angularMomentumOpt,

@@ -22,15 +22,15 @@ using MotionCatalyst.Settings.Gui;
 using MotionCatalyst.Settings.Program;
 using TelnoRen.Model.Analysis.DataViews;
 using TelnoRen.Model.Analysis.Helpers;
-using TelnoRen.Model.Analysis.Warnings;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
-using TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Golf;
+using static TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Golf;
 using TelnoRen.Model.Interfaces.Analysis.PersonWeight;
 using TelnoRen.Model.UnitValue;
 using TelnoRen.Utilities;
 using UnitsNet;
+using UnitsNet.NumberExtensions.NumberToTorque;
 using UnitsNet.Units;
 
 namespace TelnoRen.Model.Analysis.Entries
@@ -271,10 +271,10 @@ namespace TelnoRen.Model.Analysis.Entries
                 .ToList();
 
             var graphParamsChart = new GraphParamsChart(
-                Title: TitleStatic,
-                ChartType: ChartStyleHelper.GetChartType(TypeStatic, preferredChartType),
-                ChartColor: ChartStyleHelper.GetChartColor(TypeStatic),
-                DataBoxType: TypeStatic);
+                title: TitleStatic,
+                type: ChartStyleHelper.GetChartType(TypeStatic, preferredChartType),
+                color: ChartStyleHelper.GetChartColor(TypeStatic),
+                dataBoxType: TypeStatic);
 
             // The normalized series uses 0 as its second argument and null as its third.
             var graphParamsPercentage = new GraphParamsPercentage(

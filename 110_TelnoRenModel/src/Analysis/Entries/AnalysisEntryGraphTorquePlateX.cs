@@ -20,7 +20,6 @@ using MotionCatalyst.Settings.Gui;
 using MotionCatalyst.Settings.Program;
 
 using TelnoRen.Model.Analysis.DataViews;
-using TelnoRen.Model.Analysis.Entries.Base;
 using TelnoRen.Model.Analysis.Helpers;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Analysis;
@@ -89,7 +88,7 @@ public sealed class AnalysisEntryGraphTorquePlateX : AnalysisEntryGraphForceBase
             takeDataView.CombinedForce,
             TryCreateValues,
             TryGetGraphParams,
-            isPercentage: true,
+            supportsTwoPlots: true,
             sportObs,
             activityObs,
             personWeightAnalysisObs,
@@ -235,7 +234,7 @@ public sealed class AnalysisEntryGraphTorquePlateX : AnalysisEntryGraphForceBase
             // The first value is the peak's magnitude for display, while the force factor keeps
             // its sign so the direction of the peak stays visible.
             values.Percentage = new IUnitValue[] {
-                new UnitValueForceFactor(graphStatsPercentage.Max.Data.Abs(), MaxTitle),
+                new UnitValueForceFactor(Math.Abs(graphStatsPercentage.Max.Data), MaxTitle),
                 duration,
                 new UnitValue(graphStatsPercentage.Max.Data, 2, ForceFactorTitle)
             }.WhereNotNull().ToArray();
@@ -297,21 +296,21 @@ public sealed class AnalysisEntryGraphTorquePlateX : AnalysisEntryGraphForceBase
 
         // Create 'chart' graph params.
         GraphParamsChart paramsChart = new(
-            Title: TitleStatic,
+            title: TitleStatic,
             ChartStyleHelper.GetChartType(TypeStatic, preferredChartType),
             ChartStyleHelper.GetChartColor(TypeStatic),
-            Type: TypeStatic);
+            dataBoxType: TypeStatic);
 
         // The per-kilogram curve uses 0 as its reference value.
         GraphParamsPercentage paramsPercentage = new(
             dataPercentageList,
             0d,
             null,
-            formatConfig: _valueFormatterForceFactor);
+            valueFormatter: _valueFormatterForceFactor);
 
         GraphParamsAbsolute paramsAbsolute = new(
             dataAbsoluteList,
-            formatConfig: _valueFormatterAbsolute);
+            valueFormatter: _valueFormatterAbsolute);
 
         return new[]
         {

@@ -19,11 +19,12 @@ using TelnoRen.Model.Analysis.Helpers;
 using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
 using TelnoRen.Utilities;
 using UnitsNet;
-using MassUnits = TelnoRen.Model.Interfaces.MassUnits;
-using ForceUnits = TelnoRen.Model.Interfaces.ForceUnits;
-using TorqueUnits = TelnoRen.Model.Interfaces.TorqueUnits;
-using MelraLin.Utils.Registration;
+using MelraLin.Utils.Rx;
+using TelnoRen.Model.Interfaces.Analysis.PersonWeight;
+using TelnoRen.Model.UnitValue;
+using UnitsNet.NumberExtensions.NumberToTorque;
 using MelraLin.TimeLine;
+using static TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Golf;
 
 namespace TelnoRen.Model.Analysis.Entries;
 
@@ -46,6 +47,51 @@ public sealed class AnalysisEntryGraphTorquePlateZ : AnalysisEntryGraphForceBase
 
     private static IUnitValueFormatConfig _valueFormatterForceFactor;
     private static IUnitValueFormatConfig _valueFormatterAbsolute;
+
+    /// <summary>
+    /// Same wiring as AnalysisEntryGraphTorquePlateX (the DI container builds it with the same
+    /// arguments); the file had no constructor.
+    /// </summary>
+    public AnalysisEntryGraphTorquePlateZ(
+        ITakeDataView takeDataView,
+        IPersonWeightAnalysis personWeightAnalysisObs,
+        IObservable<SportEnum> sportObs,
+        IObservable<ActivityEnum> activityObs,
+        IBookmarksModel bookmarksModel,
+        ISchedulers schedulers,
+        IObservable<TimeLineState> state,
+        IObservable<TimeSpan> duration,
+        FormatConfigFactory formatConfigFactory,
+        ICenterOfPressureAnalysis centerOfPressureAnalysis)
+        : base(
+            takeDataView.ForceWithLayout,
+            takeDataView.CombinedForce,
+            TryCreateValues,
+            TryGetGraphParams,
+            supportsTwoPlots: true,
+            sportObs,
+            activityObs,
+            personWeightAnalysisObs,
+            bookmarksModel,
+            schedulers)
+    {
+        ArgumentNullException.ThrowIfNull(activityObs);
+        ArgumentNullException.ThrowIfNull(bookmarksModel);
+        ArgumentNullException.ThrowIfNull(schedulers);
+
+        _cd = new DisposableGroup();
+        State = state ?? throw new ArgumentNullException(nameof(state));
+        Duration = duration ?? throw new ArgumentNullException(nameof(duration));
+
+        ActiveLayout = takeDataView.DeviceLayout;
+        SensorPlateVersion = takeDataView.SensorPlateVersion;
+
+        // Static formatters, overwritten by each new instance (read by TryGetGraphParams).
+        _valueFormatterForceFactor = formatConfigFactory.Torque.GetForceFactorFormatConfig(Math.Abs);
+        _valueFormatterAbsolute = formatConfigFactory.Torque.GetTorqueFormatConfig();
+
+        WarningsStackSource.Add(new NoPersonOnPlateWarningsEntry(centerOfPressureAnalysis));
+    }
 
     public override MotionCatalyst.Settings.Program.DeviceLayoutSetting ActiveLayout { get; }
 
@@ -87,7 +133,7 @@ public sealed class AnalysisEntryGraphTorquePlateZ : AnalysisEntryGraphForceBase
             // holds two or three values.
             result.Percentage = new IUnitValue[]
                             {
-                                            new UnitValueForceFactor( graphStatsPercentage.Max.Data.Abs(), MaxTorqueTitle ),
+                                            new UnitValueForceFactor( Math.Abs(graphStatsPercentage.Max.Data), MaxTorqueTitle ),
                                             maxTorqueTiming,
                                             new UnitValue( graphStatsPercentage.Max.Data, 2, ForceFactorTitle )
                             }.WhereNotNull().ToArray();

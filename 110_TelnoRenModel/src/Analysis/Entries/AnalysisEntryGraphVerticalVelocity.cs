@@ -20,7 +20,6 @@ using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Extensions.ObservableSelect;
 using MelraLin.Utils.Rx;
 using MotionCatalyst.Logging;
-using MotionCatalyst.Settings.Analysis;
 using TelnoRen.Model.Analysis.DataViews;
 using TelnoRen.Model.Analysis.Helpers;
 using TelnoRen.Model.Interfaces;
@@ -154,8 +153,8 @@ public sealed class AnalysisEntryGraphVerticalVelocity : AnalysisEntryGraphBase,
     {
         // A missing max or min becomes a null speed instead of being dropped, so the Max and Min
         // labels still appear without a value.
-        var maxValueUv = graphStatsPercentage?.Max.Data is not null ? (Speed?)Speed.FromMetersPerSecond(graphStatsPercentage.Max.Data.Value) : null;
-        var minValueUv = graphStatsPercentage?.Min.Data is not null ? (Speed?)Speed.FromMetersPerSecond(graphStatsPercentage.Min.Data.Value) : null;
+        var maxValueUv = graphStatsPercentage?.Max.Data is not null ? (Speed?)Speed.FromMetersPerSecond(graphStatsPercentage.Max.Data) : null;
+        var minValueUv = graphStatsPercentage?.Min.Data is not null ? (Speed?)Speed.FromMetersPerSecond(graphStatsPercentage.Min.Data) : null;
 
         // Values are converted to miles per hour for Standard and to metres per second for Metric.
         // For example, 2 m/s is shown as about 4.47 mph.

@@ -7,7 +7,6 @@ using DynamicData;
 using DynamicData.Kernel;
 
 using MelraLin.DomainModel.Core;
-using MelraLin.DomainModel.Gui;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.KeyMetrics;
@@ -24,7 +23,6 @@ using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
 using TelnoRen.Model.Interfaces.Analysis.KeyMetrics;
 using TelnoRen.Model.Interfaces.Analysis.ShaftFitting;
 using TelnoRen.Model.Interfaces.FeatureFlags;
-using TelnoRen.Model.Interfaces.Network;
 using TelnoRen.Utilities.Network;
 
 namespace TelnoRen.Model.Analysis.Entries;
@@ -147,7 +145,7 @@ public class AnalysisEntryPelviRa : AnalysisEntryBase, IAnalysisEntryPelviRa
             // NoInternetConnection and the service is not called.
             if (!NetworkConnectivity.IsConnectedToInternet())
             {
-                _currentStageSubject.OnNext(ShaftFittingStageEnum.NoInternetConnection);
+                _currentStageSubject.OnNext(ShaftFittingStageEnum.NoConnection);
                 return;
             }
 

@@ -10,7 +10,7 @@ using DynamicData;
 using DynamicData.Kernel;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.FootPrints;
-using MelraLin.Utils.Extensions.ObservableExtensions;
+using static MelraLin.Utils.Extensions.ObservableExtensions;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Utilities;
 
@@ -73,4 +73,16 @@ public abstract class AnalysisEntryPressureAndStanceBase : AnalysisEntryBase,
     /// itself is disposed.
     /// </summary>
     public override bool IsDisposed => _cd.IsDisposed;
+
+    /// <summary>
+    /// Title branding for the pressure view shown: SensorEdge for a pad made by SensorEdge, the
+    /// program's own branding otherwise (also when no view is available yet).
+    /// </summary>
+    protected static BrandingEnum GetDeviceBranding(Optional<IPressurePadView> pressurePadView)
+    {
+        var manufacturer = pressurePadView.HasValue ? pressurePadView.Value?.DeviceVersion?.PressurePadManufacturer : null;
+        return manufacturer != null && manufacturer.Contains("SensorEdge", StringComparison.OrdinalIgnoreCase)
+            ? BrandingEnum.SensorEdge
+            : BrandingEnum.MotionCatalyst;
+    }
 }

@@ -7,7 +7,7 @@ using MelraLin.DomainModel.Core;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.FootPrints;
 using MelraLin.MotionCatalyst.DomainModel.Text;
-using MelraLin.Utils.Extensions.ObservableExtensions;
+using static MelraLin.Utils.Extensions.ObservableExtensions;
 using MotionCatalyst.Settings.Gui;
 using MotionCatalyst.Settings.Program;
 using TelnoRen.Model.Analysis.Live;

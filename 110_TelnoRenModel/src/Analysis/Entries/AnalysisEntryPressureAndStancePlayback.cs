@@ -6,10 +6,8 @@ using DynamicData.Kernel;
 
 using MelraLin.Collect.Core.SensorPlate.Versions;
 using MelraLin.DomainModel.Core;
-using MelraLin.DomainModel.Gui;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
-using MelraLin.MotionCatalyst.DomainModel.Analysis.HistoricalComparison;
 using MelraLin.TimeLine;
 
 using MotionCatalyst.Logging;
@@ -18,7 +16,6 @@ using MotionCatalyst.Settings.Program;
 
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
-using TelnoRen.Model.Interfaces.Analysis.HistoricalComparison;
 using TelnoRen.Model.Interfaces.Analysis.Stance;
 
 namespace TelnoRen.Model.Analysis.Entries;

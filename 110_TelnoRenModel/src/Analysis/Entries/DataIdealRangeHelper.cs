@@ -38,7 +38,7 @@ namespace TelnoRen.Model.Analysis.Entries
         };
 
 
-        public static MinMaxValue<double> GetIdealRange(DataBoxType dataBoxType, AxisEnum axis, ActivityEnum activity, IForcePlateViewBase forcePlateView)
+        public static MinMaxValue<double> GetIdealRange(DataBoxType dataBoxType, AxisEnum axis, ActivityEnum activity, IForcePlateViewBase forcePlateView = null)
         {
             // Ranges apply only when force is measured relative to body weight. Any other
             // measurement type, or a null view, yields null.

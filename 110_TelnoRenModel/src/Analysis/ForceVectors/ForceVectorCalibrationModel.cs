@@ -19,6 +19,8 @@ using TelnoRen.Model.Interfaces.State;
 using TelnoRen.Utilities;
 using MelraLin.Utils.Extensions;
 using ForceVectorCalibration = MelraLin.MotionCatalyst.DomainModel.Analysis.ForceVectors.ForceVectorCalibration;
+using ViewPort = TelnoRen.Model.Interfaces.ViewPort;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 namespace TelnoRen.Model.Analysis.ForceVectors
 {

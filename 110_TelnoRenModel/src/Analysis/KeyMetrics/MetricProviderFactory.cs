@@ -1,11 +1,11 @@
 using MelraLin.MotionCatalyst.DomainModel.Analysis.KeyMetrics;
-using MelraLin.MotionCatalyst.DomainModel.Analysis.KeyMetrics.Providers;
 using MelraLin.Utils.Rx;
 using TelnoRen.Model.Analysis.KeyMetrics.Providers;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Analysis.KeyMetrics;
 using TelnoRen.Model.Interfaces.Analysis.ShaftFitting;
 using TelnoRen.Model.Interfaces.Analysis.Stance;
+using IPhaseStanceAnalysisPlayback = TelnoRen.Model.Interfaces.Analysis.Stance.IPhaseStanceAnalysisPlayback;
 
 namespace TelnoRen.Model.Analysis.KeyMetrics;
 

@@ -5,12 +5,10 @@ using MelraLin.Utils.Extensions;
 using MotionCatalyst.Settings.Capture;
 using MotionCatalyst.Settings.Hardware;
 using MotionCatalyst.Settings.Program;
-using TelnoRen.Model.Analysis.DataPostProcessing;
 using TelnoRen.Model.Capture;
 using TelnoRen.Model.Collect;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Analysis;
-using TelnoRen.Model.Interfaces.Analysis.DataPostProcessing;
 using TelnoRen.Model.Interfaces.Platform;
 using TelnoRen.Model.Interfaces.Station;
 using TelnoRen.Model.Setup;
@@ -198,7 +196,7 @@ namespace TelnoRen.Model.Analysis.Live
             if (!CaptureRoutingDecision.IsExactRoutingActive(
                     CaptureRoutingDecision.RequiresStationScopedRouting(
                         _stationDirectory.IsMultiStationMode.Latest(),
-                        _captureSettings?.CaptureRoutingMode ?? CaptureRoutingModeSetting.AutoDetect)))
+                        _captureSettings?.CaptureRoutingMode ?? CaptureRoutingModeSetting.Auto)))
                 return null;
 
             // Device ids are compared case-insensitively across every station, so one device

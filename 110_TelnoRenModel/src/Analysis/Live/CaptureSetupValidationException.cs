@@ -1,5 +1,4 @@
 using MelraLin.Utils.Extensions;
-using TelnoRen.Model.Analysis.DataPostProcessing;
 using TelnoRen.Model.Analysis.SensorPlate;
 using TelnoRen.Model.Capture;
 using TelnoRen.Model.Interfaces.Analysis;

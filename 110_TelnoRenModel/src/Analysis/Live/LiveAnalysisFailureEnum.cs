@@ -4,5 +4,6 @@ public enum LiveAnalysisFailureEnum
 {
     DeviceNotConnected,
     DeviceLayoutConfigurationProblem,
-    SensorPlateNotReady
+    SensorPlateNotReady,
+    CheckFailed
 }

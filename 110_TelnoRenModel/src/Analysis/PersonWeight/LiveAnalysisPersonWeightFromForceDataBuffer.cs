@@ -33,7 +33,7 @@ public sealed class LiveAnalysisPersonWeightFromForceDataBuffer : ILiveAnalysisP
                     var totalPersonWeight = 0.0;
                     for (var i = 0; i < l.Count; i++)
                     {
-                        totalPersonWeight += l[i].GetPersonWeight().Kilograms;
+                        totalPersonWeight += TelnoRen.Model.DataComputation.PersonWeightHelper.GetPersonWeight(l[i]).Kilograms;
                     }
 
                     return totalPersonWeight.Kilograms();

@@ -27,6 +27,8 @@ using TelnoRen.Utilities;
 using UnitsNet;
 using UnitsNet.Units;
 using static MelraLin.Utils.Extensions.ObservableExtensions;
+using ViewPort = TelnoRen.Model.Interfaces.ViewPort;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 namespace TelnoRen.Model.Analysis.PersonWeight;
 
@@ -88,7 +90,7 @@ public sealed class UserWeightModel : IUserWeightModel
             .DistinctUntilChanged()
             .PairWithPrevious()
             .Skip(1)
-            .Where(state => ShouldResetCache(state.Previous))    
+            .Where(state => ShouldResetCache(state.previous))    
             .Subscribe(_ => _userToPersonWeightCache.Clear())
             .AddTo(_cds);
         
@@ -183,14 +185,14 @@ public sealed class UserWeightModel : IUserWeightModel
         PlaybackModelTakeEntry takeEntry, 
         SystemStateEnum state)
     {
-        var userWeight = takeEntry.Take?.Entity.UserWeight;
+        var userWeight = takeEntry?.Take?.Entity.UserWeight;
         var userWeightSubject = viewPort == ViewPort.A ? _userWeightA : _userWeightB;
         userWeightSubject.OnNext(userWeight);
 
-        var hasData = takeEntry.Take is not null && takeEntry.Take.HasForceData();
+        var hasData = takeEntry?.Take is not null && takeEntry.Take.HasForceData();
         var userWeightAvailable = viewPort == ViewPort.A ? _userWeightAAvailable : _userWeightBAvailable;
-        // A take's weight is editable only when it has force data and the system is Stopped.
-        userWeightAvailable.OnNext(hasData && state == SystemStateEnum.Stopped);
+        // A take's weight is editable only when it has force data and the system is in Playback.
+        userWeightAvailable.OnNext(hasData && state == SystemStateEnum.Playback);
     }
 
     public void SaveWeightForViewPort(ViewPort viewPort, Mass weight)
@@ -199,7 +201,7 @@ public sealed class UserWeightModel : IUserWeightModel
         {
             // During playback the edited weight is published and also saved onto the take shown in
             // that viewport.
-            case SystemStateEnum.Stopped:
+            case SystemStateEnum.Playback:
                 var userWeightSubject = viewPort == ViewPort.A ? _userWeightA : _userWeightB;
                 userWeightSubject.OnNext(weight);
                 UpdateWeightForTake(viewPort, weight);

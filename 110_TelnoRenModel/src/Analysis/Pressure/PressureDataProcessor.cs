@@ -7,6 +7,7 @@ using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Types;
 using MotionCatalyst.Logging;
 using TelnoRen.Utilities.Math;
+using TelnoRen.Common.Units;
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -68,7 +69,7 @@ namespace TelnoRen.Model.Analysis.Pressure
 
             if (filterConfig.NoiseFilter is
                 {
-                    FilterType: PressureNoiseFilterTypeEnum.AreaFilter2D,
+                    FilterType: PressureNoiseFilterTypeEnum.AreaNoiseFilter2D,
                     FilterParameters: not null
                 } noiseFilter)
             {

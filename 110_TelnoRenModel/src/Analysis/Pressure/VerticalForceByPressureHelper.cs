@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.Collect.PressurePad;
 using MelraLin.MotionCatalyst.DomainModel.Types;
-using MelraLin.Utils.Types;
 using TelnoRen.Utilities.Math;
 using UnitsNet;
 

@@ -8,8 +8,6 @@ using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Rx;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings.Program;
-using TelnoRen.Model.Analysis.Dashboard.Live;
-using TelnoRen.Model.Analysis.Playback.DataVisualPlayback;
 using TelnoRen.Model.Entities.Forces;
 using TelnoRen.Model.Hardware;
 using TelnoRen.Model.Interfaces;
@@ -24,6 +22,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using UnitsNet;
 using UnitsNet.Units;
+using ViewPort = TelnoRen.Model.Interfaces.ViewPort;
 
 namespace TelnoRen.Model.Analysis.SensorPlate
 {
@@ -253,7 +252,7 @@ namespace TelnoRen.Model.Analysis.SensorPlate
 				customGap);
 
 
-			_activeSensorPlateLayoutModel.SetAndSaveDeviceLayoutSettings(updatedLayout, setAsCurrent: true);
+			_activeSensorPlateLayoutModel.SetAndSaveDeviceLayoutSettings(updatedLayout, updateGlobalActiveLayout: true);
 
 			//Needed if the actual setting does not change. I.E if the custom gap is zeroed out or if the person stops editing the value.
 			_customGapLive.OnNext(GapWrapper.WithValue(customGap));

@@ -13,6 +13,7 @@ using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
 using TelnoRen.Model.Interfaces.Entities;
 using UnitsNet;
+using Bookmark = MelraLin.MotionCatalyst.DomainModel.Entities.Bookmarks.Bookmark;
 
 namespace TelnoRen.Model.Analysis.Stance
 {

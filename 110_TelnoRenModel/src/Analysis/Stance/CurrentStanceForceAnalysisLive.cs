@@ -108,7 +108,7 @@ public sealed class CurrentStanceForceAnalysisLive : ICurrentStanceAnalysisLive
 
         // Force data plays no part here; the stance is recomputed only when the activity, foot
         // length or handedness changes.
-        System.IObservable<Optional<IStanceSample>> resultStanceStream = activityObs.CombineLatest(
+        System.IObservable<IStanceSample> resultStanceStream = activityObs.CombineLatest(
             footLengthObs,
             isLeftHandedObs,
             (activity, footLength, isLeftHanded) => new { activity, footLength, isLeftHanded })

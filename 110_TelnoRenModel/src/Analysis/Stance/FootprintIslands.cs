@@ -1,5 +1,4 @@
 using TelnoRen.Model.Interfaces.Analysis.FootPrints;
-using TelnoRen.Model.Interfaces.PressurePad;
 using MelraLin.Collect.Core.PressurePad;
 
 namespace TelnoRen.Model.Analysis.Stance;

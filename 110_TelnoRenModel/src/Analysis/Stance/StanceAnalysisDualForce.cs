@@ -1,3 +1,4 @@
+using UnitsNet;
 using System.Diagnostics.CodeAnalysis;
 using MelraLin.Collect.Core.SensorPlate.Versions;
 using MelraLin.Collect.ForcePlate;
@@ -33,8 +34,7 @@ internal static class StanceAnalysisDualForce {
         ArgumentNullException.ThrowIfNull(deviceLayoutSetting);
 
         // Find the two force plates in the device layout
-        deviceLayoutSetting.ForcePlates.FindDualForcePlates(
-            sensorPlateVersion.LayoutFrontForcePlateId,
+        TelnoRen.Model.Hardware.DeviceLayoutExtensions.FindDualForcePlates(deviceLayoutSetting.ForcePlates, sensorPlateVersion.LayoutFrontForcePlateId,
             sensorPlateVersion.LayoutBackForcePlateId,
             out ForcePlateSettings? frontForcePlateSettings,
             out ForcePlateSettings? backForcePlateSettings);
@@ -66,8 +66,7 @@ internal static class StanceAnalysisDualForce {
         ArgumentNullException.ThrowIfNull(sensorPlateVersion);
         ArgumentNullException.ThrowIfNull(deviceLayoutSetting);
 
-        deviceLayoutSetting.ForcePlates.FindDualForcePlates(
-            sensorPlateVersion.LayoutFrontForcePlateId,
+        TelnoRen.Model.Hardware.DeviceLayoutExtensions.FindDualForcePlates(deviceLayoutSetting.ForcePlates, sensorPlateVersion.LayoutFrontForcePlateId,
             sensorPlateVersion.LayoutBackForcePlateId,
             out ForcePlateSettings? frontForcePlateSettings,
             out ForcePlateSettings? backForcePlateSettings);
@@ -226,7 +225,7 @@ internal static class StanceAnalysisDualForce {
     private static Length2d? CopForPlate(ForceSample forceSample, RectWithUnits globalRect, Length2d anchor) {
         // A null CoP is passed on so the caller sees "no valid CoP" instead of a position at the
         // plate anchor.
-        Length2d? localCop = forceSample.CalculateCOP();
+        Length2d? localCop = forceSample.CalculateCOP(Length.Zero);
 
         if (localCop is null) {
             return null;

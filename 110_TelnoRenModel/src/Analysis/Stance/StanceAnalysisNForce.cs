@@ -97,7 +97,7 @@ internal static class StanceAnalysisNForce {
     /// the global rectangle centre; a null CoP stays null.
     /// </summary>
     private static Length2d? CopForPlate(ForceSample forceSample, RectWithUnits globalRect, Length2d anchor) {
-        Length2d? localCop = forceSample.CalculateCOP();
+        Length2d? localCop = forceSample.CalculateCOP(Length.Zero);
 
         if (localCop is null) {
             return null;

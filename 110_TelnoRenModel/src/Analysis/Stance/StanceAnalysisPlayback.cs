@@ -46,8 +46,7 @@ public sealed class StanceAnalysisPlayback : IStanceAnalysisPlayback {
             Log.Analysis.Info("Using dual force-based stance analysis");
 
             // Find force plate settings
-            deviceLayout.ForcePlates.FindDualForcePlates(
-                dualVersion.LayoutFrontForcePlateId,
+            TelnoRen.Model.Hardware.DeviceLayoutExtensions.FindDualForcePlates(deviceLayout.ForcePlates, dualVersion.LayoutFrontForcePlateId,
                 dualVersion.LayoutBackForcePlateId,
                 out var frontPlate,
                 out var backPlate);

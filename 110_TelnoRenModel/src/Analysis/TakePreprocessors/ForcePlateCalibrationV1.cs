@@ -12,6 +12,9 @@ using MotionCatalyst.Logging;
 using TelnoRen.Model.DataComputation;
 using TelnoRen.Model.Interfaces.Capture;
 using TelnoRen.Model.Interfaces.Wrappers;
+using ForcePlateDataVersion = MelraLin.Collect.Core.ForcePlate.ForcePlateDataVersion;
+using ForcePlateDataChannels = MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate.ForcePlateDataChannels;
+using ForceSample = MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate.ForceSample;
 
 namespace TelnoRen.Model.Analysis.TakePreprocessors;
 
@@ -75,7 +78,7 @@ public sealed class ForcePlateCalibrationV1 : ITakePreprocessor
 
 
         // Only data versions 0 and 1 are corrected. Every other version passes through unchanged.
-        if (fpData.Data.Version is not (ForcePlateDataVersion.Version0 or ForcePlateDataVersion.Version1))
+        if (fpData.Data.Version is not (ForcePlateDataVersion.V0 or ForcePlateDataVersion.V1))
         {
             // No calibration for these versions.
             return null;

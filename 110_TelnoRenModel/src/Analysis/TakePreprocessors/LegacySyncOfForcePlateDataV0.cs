@@ -4,12 +4,11 @@ using MelraLin.Collect.Core.SensorPlate.Versions;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate;
 using MelraLin.MotionCatalyst.DomainModel.Types;
-using MelraLin.Utils.Types;
 using MotionCatalyst.Logging;
 using TelnoRen.Model.Analysis.Utils;
 using TelnoRen.Model.DataComputation;
 using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
-using TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Golf;
+using static TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Golf;
 using TelnoRen.Model.Interfaces.Entities.Extensions;
 using TelnoRen.Model.Interfaces.Capture;
 using TelnoRen.Model.Interfaces.Wrappers;
@@ -17,6 +16,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnitsNet;
+using ForceSample = MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate.ForceSample;
+using ForcePlateDataVersion = MelraLin.Collect.Core.ForcePlate.ForcePlateDataVersion;
 
 namespace TelnoRen.Model.Analysis.TakePreprocessors;
 
@@ -86,7 +87,7 @@ public sealed class LegacySyncOfForcePlateDataV0 : ITakePreprocessor
 			return null;
 		}
 
-		if (forceData.Data.Version != ForcePlateDataVersion.w0)
+		if (forceData.Data.Version != ForcePlateDataVersion.V0)
 		{
 			return null;
 		}

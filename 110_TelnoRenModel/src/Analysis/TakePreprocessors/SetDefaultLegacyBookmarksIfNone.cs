@@ -1,6 +1,6 @@
 using System;
 using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
-using TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Golf;
+using static TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Golf;
 using TelnoRen.Model.Interfaces.Capture;
 using TelnoRen.Model.Interfaces.Wrappers;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using MelraLin.MotionCatalyst.DomainModel.Types;
-using MelraLin.Utils.Types;
+using Vector2 = MelraLin.Utils.Types.Vector2;
 using MotionCatalyst.Logging;
 using TelnoRen.Model.Interfaces.Analysis;
 

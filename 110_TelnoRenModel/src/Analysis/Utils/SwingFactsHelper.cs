@@ -4,7 +4,8 @@ using System.Linq;
 
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.Utils.Extensions;
-using MelraLin.Utils.Types;
+using TimeInterval = MelraLin.Utils.Types.TimeInterval;
+using Vector2 = MelraLin.Utils.Types.Vector2;
 
 using TelnoRen.Model.DataComputation;
 using TelnoRen.Model.Interfaces.Analysis;

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using Firebase.Analytics.Dotnet.Sdk;
-using MotionCatalyst.Privacy;
 using MotionCatalyst.Settings;
 using MotionCatalyst.Settings.Program;
 using TelnoRen.Model.Interfaces.Analytics.Collect;

@@ -36,7 +36,7 @@ public sealed class SasTokenManager : ISasTokenManager
         _telemetryHttpClient = telemetryHttpClient ?? throw new ArgumentNullException(nameof(telemetryHttpClient));
     }
 
-    public async Task<(string? sasToken, string? endpoint, bool enabled)> GetTokenAsync(
+    public async Task<(string? SasToken, string? StorageAccountUrl, bool Success)> GetTokenAsync(
         CancellationToken cancellationToken = default)
     {
         var cached = _cached;

@@ -1,20 +1,19 @@
 using DynamicData;
 
-using MelraLin.MotionCatalyst.DomainModel.PubSub;
-using MelraLin.Utils.Time;
+using TelnoRen.Utilities.Time;
 using MelraLin.Video.ML.MotionCapture;
 
 using MotionCatalyst.Logging;
 
-using TelnoRen.Model.Capture.SoundMonitor;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Analysis.DataVisuals.Calibration;
 using TelnoRen.Model.Interfaces.Analysis.DataVisuals.MotionCapture;
 using TelnoRen.Model.Interfaces.Capture;
 using TelnoRen.Model.Interfaces.Hardware.Audio;
 using TelnoRen.Model.Interfaces.Persistence.DB;
-using TelnoRen.Model.Interfaces.Persistence.FileStorage;
 using TelnoRen.Model.Interfaces.State;
+using MelraLin.MotionCatalyst.Services.Files.Interfaces;
+using MelraLin.MotionCatalyst.Services.Files.Interfaces.FileStorage;
 
 namespace TelnoRen.Model.Capture.BusinessLogic;
 
@@ -72,8 +71,8 @@ public sealed class CaptureSources : ICaptureSources
         // DisposeMany disposes each source when its device leaves the list or when the whole
         // pipeline is disposed, so removed devices do not keep hardware or encoders open.
         var videoDevices = ObservableListEx.DisposeMany(
-            devicesToCaptureModel.VideoDevices.Connect().Transform<ICaptureModelSource>(
-                device => new CaptureModelSourceVideo(
+            devicesToCaptureModel.VideoDevices.Connect().Transform(
+                device => (ICaptureModelSource)new CaptureModelSourceVideo(
                     device,
                     settingsModel,
                     fileStorageService,
@@ -99,8 +98,8 @@ public sealed class CaptureSources : ICaptureSources
                     $"Added device: {a.Device.Identifier} {a.Device.Address}"))
                 .OnItemRemoved(a => Log.Model.Debug(
                     $"Removed device: {a.Device.Identifier} {a.Device.Address}"))
-                .Transform<ICaptureModelSource>(
-                    f => new CaptureModelSourceForcePlate(
+                .Transform(
+                    f => (ICaptureModelSource)new CaptureModelSourceForcePlate(
                         f,
                         f.Info.Version,
                         settingsModel.Capture,
@@ -120,8 +119,8 @@ public sealed class CaptureSources : ICaptureSources
                     $"Added device: {a.Device.Identifier} {a.Device.Address}"))
                 .OnItemRemoved(a => Log.Model.Debug(
                     $"Removed device: {a.Device.Identifier} {a.Device.Address}"))
-                .Transform<ICaptureModelSource>(
-                    p => new CaptureModelSourcePressurePad(
+                .Transform(
+                    p => (ICaptureModelSource)new CaptureModelSourcePressurePad(
                         p,
                         p.Info.Version,
                         settingsModel.Capture,
@@ -134,8 +133,8 @@ public sealed class CaptureSources : ICaptureSources
                         clockFactory)));
 
         var launchMonitors = ObservableListEx.DisposeMany(
-            devicesToCaptureModel.LaunchMonitors.Connect().Transform<ICaptureModelSource>(
-                lm => new CaptureModelSourceLaunchMonitor(
+            devicesToCaptureModel.LaunchMonitors.Connect().Transform(
+                lm => (ICaptureModelSource)new CaptureModelSourceLaunchMonitor(
                     lm,
                     settingsModel.Hardware,
                     settingsModel.Capture,
@@ -146,8 +145,8 @@ public sealed class CaptureSources : ICaptureSources
         // The device item itself is ignored: every audio entry gets a source built on the one
         // shared audio trigger model.
         var audioDevices = ObservableListEx.DisposeMany(
-            devicesToCaptureModel.AudioDevices.Connect().Transform<ICaptureModelSource>(
-                _ => new CaptureModelSourceAudio(
+            devicesToCaptureModel.AudioDevices.Connect().Transform(
+                _ => (ICaptureModelSource)new CaptureModelSourceAudio(
                     audioTriggerDeviceModel,
                     settingsModel.Hardware,
                     currentCaptureParametersModel,

@@ -4,7 +4,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using MotionCatalyst.Logging;
-using MotionCatalyst.Settings.Version;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Setup;
 using MelraLin.Collect.Core.SensorPlate.Versions;

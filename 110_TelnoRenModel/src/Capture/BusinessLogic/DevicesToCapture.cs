@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using DynamicData;
-using MelraLin.Win32.Audio;
+using AudioDevice = MelraLin.Collect.Core.Audio.IAudioDevice;
 using TelnoRen.Model.Interfaces;
 using MelraLin.Collect.Core.ForcePlate;
 using System;

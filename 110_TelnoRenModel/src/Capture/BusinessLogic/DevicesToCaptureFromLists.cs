@@ -8,10 +8,11 @@ using MelraLin.Collect.Core.LaunchMonitor;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.Utils;
 using MelraLin.Utils.DynamicData;
-using MelraLin.Win32.Audio;
+using AudioDevice = MelraLin.Collect.Core.Audio.IAudioDevice;
 using ReactiveUI;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Setup;
+using TelnoRen.Model.Interfaces.Hardware.Audio;
 
 namespace TelnoRen.Model.Capture.BusinessLogic
 {

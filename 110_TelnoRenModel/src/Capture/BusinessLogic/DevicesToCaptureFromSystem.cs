@@ -1,3 +1,4 @@
+using TelnoRen.Model.Interfaces.Hardware.Audio;
 namespace TelnoRen.Model.Capture.BusinessLogic
 {
     using DynamicData;
@@ -5,7 +6,7 @@ namespace TelnoRen.Model.Capture.BusinessLogic
     using MelraLin.Collect.Core.ForcePlate;
     using MelraLin.Collect.Core.LaunchMonitor;
     using MelraLin.Collect.Core.PressurePad;
-    using MelraLin.Win32.Audio;
+    using AudioDevice = MelraLin.Collect.Core.Audio.IAudioDevice;
     using ReactiveUI;
     using TelnoRen.Model.Interfaces;
     using TelnoRen.Model.Setup;

@@ -179,7 +179,7 @@ public abstract class DevicesToCaptureModel : IDisposable
             info.Orientation,
             info.Name,
             info.Id,
-            LayoutDeviceId: info.LayoutDeviceId);
+            layoutDeviceId: info.LayoutDeviceId);
         return new ForcePlateDeviceWithInfo(device, stamped);
     }
 

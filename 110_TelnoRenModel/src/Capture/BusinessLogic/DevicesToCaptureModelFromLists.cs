@@ -34,9 +34,9 @@ public sealed class DevicesToCaptureModelFromLists : DevicesToCaptureModel
         // Only the empty fallback is created with dispose set, so a caller's list is wrapped
         // without taking over its disposal.
         _videoDevices = videoDevices != null
-                            ? new MelraLin.Utils.Owned<IObservableList<Interfaces.IVideoDeviceModelDevice>>(videoDevices) 
+                            ? new MelraLin.Utils.Owned<IObservableList<Interfaces.IVideoDeviceModelDevice>>(videoDevices, isOwned: false) 
                             : new(new MelraLin.Utils.DynamicData.EmptyObservableList<Interfaces.IVideoDeviceModelDevice>(), 
-                                dispose: true);
+                                isOwned: true);
 
         forcePlates  ??= new MelraLin.Utils.DynamicData.EmptyObservableList<MelraLin.Collect.Core.ForcePlate.IForcePlateDevice>();
         pressurePads ??= new MelraLin.Utils.DynamicData.EmptyObservableList<MelraLin.Collect.Core.PressurePad.IPressurePadDevice>();

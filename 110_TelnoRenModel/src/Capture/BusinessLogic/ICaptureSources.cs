@@ -1,6 +1,5 @@
 using System;
 using DynamicData;
-using TelnoRen.Model.Hardware.Executors;
 using TelnoRen.Model.Interfaces;
 
 namespace TelnoRen.Model.Capture.BusinessLogic;

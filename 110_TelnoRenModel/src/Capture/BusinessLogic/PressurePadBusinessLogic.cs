@@ -100,7 +100,7 @@ public static class PressurePadBusinessLogic
 			// mass weighted to standard gravity) as it arrives.
 			var sub1 = Observable.FromEvent<PressureSample>(h => buffer.LastDataSample += h,
 			                                               h => buffer.LastDataSample -= h)
-			                    .Select(sample => sample.ToForceSample(layout.CellSpacing).Data
+			                    .Select(sample => VerticalForceByPressureHelper.ToForceSample(sample, layout.CellSpacing).Data
 			                                      / Acceleration.FromStandardGravity(1))
 			                    .Subscribe(observer);
 

@@ -7,7 +7,6 @@ using MelraLin.Collect.Core;
 using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.Collect.Core.SensorPlate.Versions;
-using MelraLin.Collect.Core.SensorPlate.Versions.Definitions;
 using MelraLin.MotionCatalyst.DomainModel;
 using MotionCatalyst.Logging;
 using TelnoRen.Model.Interfaces;
@@ -42,7 +41,7 @@ public static class SensorPlateSelectionBusinessLogic
         if (participation == SensorPlateParticipation.Observer)
         {
             // Observer stations never host plates — sensor plate validation is a no-op.
-            return SensorPlateValidationResult.Valid();
+            return SensorPlateValidationResult.Valid(null);
         }
 
         // Step 0: Validate devices count

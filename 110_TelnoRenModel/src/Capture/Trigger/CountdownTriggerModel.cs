@@ -8,7 +8,6 @@ using MelraLin.Utils.Types.Extensions;
 using MotionCatalyst.Settings.Capture;
 using TelnoRen.Model.Interfaces.Capture;
 using TelnoRen.Utilities;
-using TelnoRen.Utilities.Reactive;
 using ObservableExtensions = MelraLin.Utils.Extensions.ObservableExtensions;
 
 namespace TelnoRen.Model.Capture.Trigger;

@@ -7,6 +7,9 @@ using MelraLin.MotionCatalyst.DomainModel.Collect.SensorPlate;
 using TelnoRen.Model.Interfaces;
 
 namespace TelnoRen.Model.Collect.SensorPlate;
+
+using BalancePlateVersionEnum = MelraLin.Collect.Core.PressurePad.BalancePlateVersionEnum;
+
 /// <summary>
 /// Tags a single Balance Plate 2 pressure pad with its sensor plate version when no force plate is
 /// connected.
@@ -24,7 +27,7 @@ public sealed class BalancePlate2Filter : SensorPlateFilter
             return sensorPlateDevices;
         }
 
-        var version = BalancePlateVersionDetector.DetectBalancePlateVersion(pressurePads.First().Identifier);
+        var version = BalancePlateVersionDetector.DetectBalancePlateVersion(pressurePads.First().Identifier, null);
         // Other balance plate versions are returned unchanged so their own filters can match them.
         if (version != BalancePlateVersionEnum.BalancePlate2)
         {

@@ -7,6 +7,9 @@ using MelraLin.MotionCatalyst.DomainModel.Collect.SensorPlate;
 using TelnoRen.Model.Interfaces;
 
 namespace TelnoRen.Model.Collect.SensorPlate;
+
+using BalancePlateVersionEnum = MelraLin.Collect.Core.PressurePad.BalancePlateVersionEnum;
+
 /// <summary>
 /// Tags a single Balance Plate 3 pressure pad with its version when no force plate is connected.
 /// </summary>
@@ -24,7 +27,7 @@ public sealed class BalancePlate3Filter : SensorPlateFilter
             return sensorPlateDevices;
         }
 
-        var version = BalancePlateVersionDetector.DetectBalancePlateVersion(pressurePads.First().Identifier);
+        var version = BalancePlateVersionDetector.DetectBalancePlateVersion(pressurePads.First().Identifier, null);
         // The detected version must match exactly; other plates pass through untouched.
         if (version != BalancePlateVersionEnum.BalancePlate3)
         {

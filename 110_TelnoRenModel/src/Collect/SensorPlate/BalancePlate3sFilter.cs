@@ -7,6 +7,9 @@ using MelraLin.MotionCatalyst.DomainModel.Collect.SensorPlate;
 using TelnoRen.Model.Interfaces;
 
 namespace TelnoRen.Model.Collect.SensorPlate;
+
+using BalancePlateVersionEnum = MelraLin.Collect.Core.PressurePad.BalancePlateVersionEnum;
+
 /// <summary>
 /// Tags a single Balance Plate 3s pressure pad with its version; the version object is created once
 /// and shared across calls.
@@ -27,7 +30,7 @@ public sealed class BalancePlate3sFilter : SensorPlateFilter
             return sensorPlateDevices;
         }
 
-        var version = BalancePlateVersionDetector.DetectBalancePlateVersion(pressurePads.First().Identifier);
+        var version = BalancePlateVersionDetector.DetectBalancePlateVersion(pressurePads.First().Identifier, null);
         // Only Balance Plate 3s is rewrapped; other detected versions pass through for their own
         // filters.
         if (version != BalancePlateVersionEnum.BalancePlate3s)

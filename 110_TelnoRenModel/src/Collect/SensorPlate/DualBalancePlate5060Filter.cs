@@ -3,6 +3,7 @@ using MelraLin.Collect.Core.SensorPlate.Versions;
 
 namespace TelnoRen.Model.Collect.SensorPlate
 {
+    using BalancePlateVersionEnum = MelraLin.Collect.Core.PressurePad.BalancePlateVersionEnum;
     /// <summary>
     /// Creates 2-foot Measure plate for 2-foot jump
     /// </summary>

@@ -8,6 +8,7 @@ using System.Linq;
 
 namespace TelnoRen.Model.Collect.SensorPlate
 {
+    using BalancePlateVersionEnum = MelraLin.Collect.Core.PressurePad.BalancePlateVersionEnum;
     /// <summary>
     /// See DomainModel.Collect.SensorPlate.TurfFlightFilter
     /// </summary>
@@ -39,7 +40,7 @@ namespace TelnoRen.Model.Collect.SensorPlate
             }
 
             // detect which balance plate version the connected pad is
-            BalancePlateVersionEnum? curBalancePlateVersion = BalancePlateVersionDetector.DetectBalancePlateVersion(pressurePlates.First().Identifier);
+            BalancePlateVersionEnum? curBalancePlateVersion = BalancePlateVersionDetector.DetectBalancePlateVersion(pressurePlates.First().Identifier, null);
 
             bool isValid = curBalancePlateVersion == _balancePlateVersionEnum;
 

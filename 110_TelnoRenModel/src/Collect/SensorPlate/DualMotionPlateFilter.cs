@@ -12,6 +12,8 @@ using TelnoRen.Model.Interfaces;
 
 namespace TelnoRen.Model.Collect.SensorPlate;
 
+using BalancePlateVersionEnum = MelraLin.Collect.Core.PressurePad.BalancePlateVersionEnum;
+
 public sealed class DualMotionPlate5060Filter : DualMotionPlateFilter
 {
     public DualMotionPlate5060Filter() : base(
@@ -94,7 +96,7 @@ public class DualMotionPlateFilter : SensorPlateFilter
             .ToList();
 
         var matchingPressurePad = pressurePads
-            .Where(v => BalancePlateVersionDetector.DetectBalancePlateVersion(v.Identifier) == _balancePlateVersionEnum)
+            .Where(v => BalancePlateVersionDetector.DetectBalancePlateVersion(v.Identifier, null) == _balancePlateVersionEnum)
             .ToList();
 
         // With two force plates in total, fewer than two matches means at least one plate is

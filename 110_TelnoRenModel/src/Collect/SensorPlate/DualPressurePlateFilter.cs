@@ -3,6 +3,8 @@ using MelraLin.Collect.Core.SensorPlate.Versions;
 
 namespace TelnoRen.Model.Collect.SensorPlate;
 
+using BalancePlateVersionEnum = MelraLin.Collect.Core.PressurePad.BalancePlateVersionEnum;
+
 /// <summary>
 /// V3.3: two pressure plates detected as the IF2303 dual pressure plate; the matching rules live in
 /// DualBalancePlateFilter.

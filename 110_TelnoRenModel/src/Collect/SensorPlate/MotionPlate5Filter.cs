@@ -9,6 +9,7 @@ using PressurePadVersion = MelraLin.Collect.Core.PressurePad.Versions.PressurePa
 
 namespace TelnoRen.Model.Collect.SensorPlate
 {
+    using BalancePlateVersionEnum = MelraLin.Collect.Core.PressurePad.BalancePlateVersionEnum;
     /// <summary>
     /// Recognises a single force plate paired with one induction-type balance pad and merges them
     /// into one MotionPlate5 multi-plate device.

@@ -9,6 +9,7 @@ using PressurePadVersion = MelraLin.Collect.Core.PressurePad.Versions.PressurePa
 
 namespace TelnoRen.Model.Collect.SensorPlate
 {
+    using BalancePlateVersionEnum = MelraLin.Collect.Core.PressurePad.BalancePlateVersionEnum;
     /// <summary>
     /// Recognises one force plate plus one RS-232 force-type pad and merges them into a single
     /// MotionPlate6s multi-plate device.

@@ -8,6 +8,7 @@ using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Messages;
 using TelnoRen.Model.Interfaces.Platform;
 using TelnoRen.Utilities.Processes;
+using InstalledState = MelraLin.Collect.Core.InstalledState;
 
 namespace TelnoRen.Model.Collect.SensorPlate;
 

@@ -115,6 +115,30 @@ public class EncoderCacheManager : IEncoderCacheManager
         }
     }
 
+    public void ClearAvailable()
+    {
+        try
+        {
+            SemaphoreSlim.Wait();
+
+            var cache = ReadCacheFile();
+            if (cache == null || cache.Entries.RemoveAll(e => e.IsAvailable) == 0)
+            {
+                return;
+            }
+
+            WriteCacheFile(cache);
+        }
+        catch (Exception e)
+        {
+            Log.Video.Debug(e, "Error clearing available entries of the encoder availability cache.");
+        }
+        finally
+        {
+            SemaphoreSlim.Release();
+        }
+    }
+
     private CacheFile ReadCacheFile()
     {
         var path = _cachePath.Value;

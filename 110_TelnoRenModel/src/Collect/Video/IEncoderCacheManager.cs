@@ -23,4 +23,10 @@ public interface IEncoderCacheManager
     /// <param name="driverVersion">The driver version at time of validation</param>
     /// <param name="isAvailable">The validation result</param>
     void UpdateCache(IVideoEncoderProfile profile, string driverVersion, bool isAvailable);
+
+    /// <summary>
+    /// Removes the cached "available" results, so those profiles are tested again on the next
+    /// pass; cached "unavailable" results are kept.
+    /// </summary>
+    void ClearAvailable();
 }

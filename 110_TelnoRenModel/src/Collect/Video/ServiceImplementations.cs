@@ -26,6 +26,11 @@ namespace TelnoRen.Model.Collect.Video;
 public sealed class EncoderValidationService : IEncoderValidationService
 {
     /// <summary>
+    /// No camera driver version is read here; results are cached under this value.
+    /// </summary>
+    private const string UnknownDriverVersion = "Unknown";
+
+    /// <summary>
     /// Availability results are kept by the cache manager, so each profile is tested on the
     /// hardware at most once while a result stays cached.
     /// </summary>
@@ -50,7 +55,7 @@ public sealed class EncoderValidationService : IEncoderValidationService
     /// </summary>
     private bool IsEncoderAvailable(IVideoEncoderProfile profile)
     {
-        if (_encoderCacheManager.TryGetAvailability(profile, out var cachedAvailability))
+        if (_encoderCacheManager.TryGetAvailability(profile, UnknownDriverVersion, out var cachedAvailability))
         {
             Log.Video.Trace($"Using cached availability for encoder {profile.ProfileName}: {cachedAvailability}");
             return cachedAvailability;
@@ -61,7 +66,7 @@ public sealed class EncoderValidationService : IEncoderValidationService
             // Only a test that returns normally is cached as a success; every exception counts as
             // unavailable.
             var isAvailable = _encoderTestExecutor.RunTest(profile);
-            _encoderCacheManager.UpdateCache(profile, isAvailable);
+            _encoderCacheManager.UpdateCache(profile, UnknownDriverVersion, isAvailable);
             return isAvailable;
         }
         catch (Exception ex)
@@ -83,7 +88,7 @@ public sealed class EncoderValidationService : IEncoderValidationService
                 // Cached as unavailable, so this profile is not tested again while the result
                 // stays cached.
                 profile.UnavailabilityReason = EncoderUnavailabilityReason.CodecNotSupportedByHardware;
-                _encoderCacheManager.UpdateCache(profile, false);
+                _encoderCacheManager.UpdateCache(profile, UnknownDriverVersion, false);
                 return false;
             }
 
@@ -91,7 +96,7 @@ public sealed class EncoderValidationService : IEncoderValidationService
             // Other failures are cached as unavailable too, and are recorded with the same reason
             // as the hardware case.
             profile.UnavailabilityReason = EncoderUnavailabilityReason.CodecNotSupportedByHardware;
-            _encoderCacheManager.UpdateCache(profile, false);
+            _encoderCacheManager.UpdateCache(profile, UnknownDriverVersion, false);
             return false;
         }
     }
@@ -116,6 +121,15 @@ public sealed class EncoderValidationService : IEncoderValidationService
         }
 
         return IsEncoderAvailable(profile);
+    }
+
+    /// <summary>
+    /// Ends a validation pass: the "available" results are dropped from the cache, so an encoder
+    /// that has since started failing is not kept as available.
+    /// </summary>
+    public void CompleteValidationPass()
+    {
+        _encoderCacheManager.ClearAvailable();
     }
 
     /// <summary>
@@ -152,7 +166,7 @@ public sealed class DefaultEncoderTestExecutor : IEncoderTestExecutor
     {
         // Create a basic video frame for testing using the profile's preferred encoding format
         var filterChainFactory = new VideoFilterChainFactory(
-            _applicationPaths, VideoFilterChainFactory.HardwareImplementation.Cpu, DriverType.Hardware, true);
+            _applicationPaths, VideoFilterChainFactory.HardwareImplementation.CPU, DriverType.Hardware, true);
         var encoderFactory = new VideoFramesEncoderFactory(filterChainFactory);
 
         // Get the preferred pixel format from the profile

@@ -7,6 +7,9 @@ using System.Text.Json;
 
 namespace TelnoRen.Model.DataSharing.Ef;
 
+// The NanoProfiler stand-in's root namespace EF would otherwise capture EF.Functions.
+using EF = Microsoft.EntityFrameworkCore.EF;
+
 /// <summary>
 /// Translates <see cref="DataSharingDefinition.CriteriaComposition.RestrictionComposition"/> entries into EF Core LINQ <c>Where</c>
 /// predicates against IQueryable&lt;<see cref="Take"/>&gt;.
@@ -407,6 +410,6 @@ public static class EfRestrictionExtensions
     {
         // Takes with no Collect count as not yet uploaded, so the null check must stay first for
         // the OR to keep them in.
-        return query.Where(e => e.Collect == null || e.Collect.Stage != CollectStageEnum.Uploaded);
+        return query.Where(e => e.Collect == null || e.Collect.Stage != MelraLin.MotionCatalyst.DomainModel.DataSharing.Collect.StageEnum.Uploaded);
     }
 }

@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Humanizer;
 using MelraLin.DomainModel.Core;
-using MelraLin.DomainModel.Exceptions;
 using MelraLin.DomainModel.Session;
 using MelraLin.MotionCatalyst.Contexts.Interfaces;
 using MelraLin.MotionCatalyst.DomainModel.Entities;
@@ -855,7 +854,7 @@ public static partial class SessionExtensions
             // A club that is unknown or missing falls back to the GenericFake club with the lowest
             // Id, then to an empty name.
             var clubName = club?.Name ??
-                clubs.Where(c => c.Type == ClubTypeEnum.GenericFake).MinBy(c => c.Id)?.Name ?? "";
+                clubs.Where(c => c.Type == ClubTypeEnum.GenericFake).OrderBy(c => c.Id).FirstOrDefault()?.Name ?? "";
 
             var videoClips = context.VideoClips.Where(v => v.HardwareDataId == take.Id).ToList();
 
@@ -966,7 +965,7 @@ public static partial class SessionExtensions
 
             var club = clubs.FirstOrDefault(c => c.Id == clubId);
             var clubName = club?.Name ??
-                clubs.Where(c => c.Type == ClubTypeEnum.GenericFake).MinBy(c => c.Id)?.Name ?? "";
+                clubs.Where(c => c.Type == ClubTypeEnum.GenericFake).OrderBy(c => c.Id).FirstOrDefault()?.Name ?? "";
 
             result.Add(GetTakeResult(
                 context,

@@ -7,7 +7,6 @@ using Microsoft.EntityFrameworkCore;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings;
 using UnitsNet;
-using MelraLin.DomainModel.Enums;
 
 namespace TelnoRen.Model.Entities.Students;
 

@@ -31,6 +31,7 @@ using TelnoRen.Model.Interfaces.Persistence.DB;
 using UnitsNet;
 
 using Session = MelraLin.DomainModel.Session;
+using ISession = MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession;
 
 namespace TelnoRen.Model.Entities.Takes;
 

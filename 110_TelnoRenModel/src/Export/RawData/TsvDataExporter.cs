@@ -4,6 +4,7 @@ using MelraLin.DomainModel.Core;
 using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.KeyMetrics;
+using MelraLin.MotionCatalyst.DomainModel.Analysis.KeyMetrics.Data;
 using MelraLin.MotionCatalyst.DomainModel.Export.RawData;
 using MelraLin.MotionCatalyst.Services.Files.FileStorage;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces;
@@ -12,7 +13,6 @@ using MelraLin.Utils.Rx;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings;
 using TelnoRen.Model.Analysis;
-using TelnoRen.Model.Entities.Extensions;
 using TelnoRen.Model.Entities.Takes;
 using TelnoRen.Model.Export.RawData.FileWriters;
 using TelnoRen.Model.Interfaces;
@@ -23,7 +23,6 @@ using TelnoRen.Model.Interfaces.Export.RawData;
 using TelnoRen.Model.Interfaces.FeatureFlags.Categories;
 using TelnoRen.Model.Interfaces.Messages;
 using TelnoRen.Model.Interfaces.Wrappers;
-using TelnoRen.Model.Messages;
 using TelnoRen.Model.Wrappers;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Processes;
@@ -90,7 +89,7 @@ public sealed class TsvDataExporter : ITsvDataExporter
                 Log.Model.Error(e, $"Error opening folder [{outputDir}].");
 
                 Messenger.Default.Send(new TelnoRenDialogMessage("Could not open folder",
-                    $"Could not open directory: {outputDir}"));
+                    $"Could not open directory: {outputDir}", MessageBoxButton.OK, TelnoRenDialogsEnum.Error));
             }
         }
         
@@ -100,7 +99,7 @@ public sealed class TsvDataExporter : ITsvDataExporter
             dialogMessage,
             MessageBoxButton.YesNo,
             openFolderNotificationMessage,
-            showBeginnerAutomationWarning: false);
+            showAsWarning: false);
 
         Messenger.Default.Send(telnoRenQuestionDialogMessage);
     }
@@ -385,7 +384,7 @@ public sealed class TsvDataExporter : ITsvDataExporter
             {
                 ct.ThrowIfCancellationRequested();
                 lastTakeName = FileStorageService.GetTakeFileName(takeWithData.Entity);
-                takesData.Add((takeWithData, analysis.Metrics.MetricsCombined.KeyValues));
+                takesData.Add((takeWithData, analysis.Metrics.MetricsCombined.KeyValues.ToDictionary(kv => kv.Key, kv => kv.Value)));
             }
         }
 

@@ -1,7 +1,5 @@
 using TelnoRen.Collect.Interfaces;
-using TelnoRen.Collect.Interfaces.Events.LaunchMonitor;
 using TelnoRen.Model.Interfaces;
-using TelnoRen.Model.Persistence.DB.Entities.LaunchMonitor;
 
 namespace TelnoRen.Model.Hardware.LaunchMonitor
 {

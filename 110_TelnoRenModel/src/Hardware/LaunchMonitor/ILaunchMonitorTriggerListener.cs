@@ -1,6 +1,5 @@
 namespace TelnoRen.Model.Hardware.LaunchMonitor
 {
-    using TelnoRen.Model.Interfaces.Entities.LaunchMonitor;
 
     /// <summary>
     /// The LaunchMonitorTrigger listener.

@@ -52,7 +52,7 @@ namespace TelnoRen.Model.Hardware.LaunchMonitor
             _device = device ?? throw new ArgumentNullException(nameof(device));
             _launchMonitorSettings = launchMonitorSettings ?? throw new ArgumentNullException(nameof(launchMonitorSettings));
             _receiver = device.Receiver;
-            _clock = precisionClockFactory.CreateClock();
+            _clock = precisionClockFactory.CreateClock(false);
             // Seeds the first shot with whatever trajectory and conditions the receiver already
             // has. StrokeData may be null at this point, which leaves both trajectory lists null.
             _launchMonitorDataInProgress = new LaunchMonitorCapturedData

@@ -14,4 +14,5 @@ public enum MailError
     InvalidCharacterInHeader,
     InvalidEmail,
     MailboxInactive,
+    BadLogin,
 }

@@ -13,10 +13,11 @@ namespace TelnoRen.Model.Tasks.Contents;
 /// Downloads and installs a component: a zip is extracted into the components or data directory, any other file is moved to its destination.
 /// Zip content rolls out as whole files, so extraction overwrites existing files and never deletes others.
 /// </summary>
-public sealed class DownloadableComponentTask(IApplicationPaths applicationPaths) : DownloadableContentBaseTask
+public sealed class DownloadableComponentTask(DownloadableComponentItem item, IApplicationPaths applicationPaths, TelnoRen.Model.Interfaces.Content.IDownloadableContentService downloadableContentService)
+    : DownloadableContentBaseTask(item, applicationPaths, downloadableContentService)
 {
     private readonly IApplicationPaths _applicationPaths = applicationPaths;
-    private DownloadableComponentItem _item = null!;
+    private DownloadableComponentItem _item = item;
 
     public override TelnoRen.Model.Interfaces.TaskType Type => TelnoRen.Model.Interfaces.TaskType.DownloadableComponent;
     public string BlobName => _item.BlobName;

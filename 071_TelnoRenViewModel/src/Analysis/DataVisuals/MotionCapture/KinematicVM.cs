@@ -46,11 +46,38 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture
             }
         }
 
+        public void ApplyTransforms(Dictionary<Halpe26Keypoint, MelraLin.Utils.Types.Vector3?> jointPositions, Size imageSize)
+        {
+            ImageSize = imageSize;
+            AspectRatio = CalculateAspectRatio(imageSize);
+            VisualScale = ComputeVisualScale(jointPositions);
+
+            // After a reset (or before the first pose) the joints are rebuilt with fresh visuals,
+            // since the old ones were taken out of the scene; listeners re-map them on JointsChanged.
+            if (!IsValid || Joints.Count == 0)
+            {
+                Joints.Clear();
+                foreach (var kvp in jointPositions)
+                {
+                    Joints[kvp.Key] = new JointVM(kvp.Key, jointPositions, VisualScale, _cameraAngle);
+                }
+                IsValid = true;
+                JointsChanged?.Invoke();
+                return;
+            }
+
+            foreach (var joint in Joints.Values)
+            {
+                joint.ApplyTransforms(jointPositions);
+                joint.UpdateVisualScale(VisualScale);
+            }
+        }
+
         private float ComputeVisualScale(Dictionary<Halpe26Keypoint, MelraLin.Utils.Types.Vector3?> jointPositions)
         {
             // If either shoulder is missing, the previous smoothed scale is returned unchanged.
-            if (jointPositions.TryGetValue(Halpe26Keypoint.right_shoulder, out var r_sh) && r_sh.HasValue &&
-                jointPositions.TryGetValue(Halpe26Keypoint.left_shoulder, out var l_sh) && l_sh.HasValue)
+            if (jointPositions.TryGetValue(Halpe26Keypoint.RightShoulder, out var r_sh) && r_sh.HasValue &&
+                jointPositions.TryGetValue(Halpe26Keypoint.LeftShoulder, out var l_sh) && l_sh.HasValue)
             {
                 double dx = r_sh.Value.X - l_sh.Value.X;
                 double dy = r_sh.Value.Y - l_sh.Value.Y;

@@ -23,6 +23,8 @@ using MelraLin.Video.FFMS2;
 using MotionCatalyst.Logging;
 using MelraLin.Utils.Types.Extensions;
 using MelraLin.Utils.Extensions;
+using SystemStateEnum = MelraLin.MotionCatalyst.DomainModel.Analysis.SystemStateEnum;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
 
 namespace TelnoRen.Model.Analysis.DataVisuals.Calibration;
 
@@ -63,8 +65,8 @@ public sealed class CalibrationCurrentVideoFramesService : ICalibrationCurrentVi
                 var viewId = new DataVisualViewIdentifier
                 {
                     VideoSourceIdentifier = videoIdentifier.Identifier,
-                    ViewPort = ViewPort.Primary,
-                    CameraAngle = capture.VideoDevice.VideoSource.CameraAngle,
+                    ViewPort = ViewPort.A,
+                    CameraAngle = (MelraLin.MotionCatalyst.DomainModel.Video.CameraAngleEnum)capture.VideoDevice.VideoSource.CameraAngle,
                     State = SystemStateEnum.Capture,
                     VideoRotation = capture.VideoDevice.VideoSource.SettingsCommon.Rotate
                 };
@@ -178,9 +180,9 @@ public sealed class CalibrationCurrentVideoFramesService : ICalibrationCurrentVi
                 var time = frame.MediaTimeStart;
 
                 // Send the frame in to the decoder
-                _ = decoder.SendFrame(frameRef.Share());
+                decoder.SendFrame(frameRef.Share());
 
-                if (decoder.ReceiveVideoFrame(out var decodedFrame, time) is FFEncoderCodecContext.ReceivePacketResultEnum.Normal)
+                if (decoder.ReceiveVideoFrame(out var decodedFrame, time) is FFEncoderCodecContext.ReceivePacketResultEnum.Success)
                 {
                     // It's received a full frame. Return that.
                     using (decodedFrame)
@@ -261,12 +263,12 @@ public sealed class CalibrationCurrentVideoFramesService : ICalibrationCurrentVi
                         {
                             VideoSourceIdentifier = videoDevice.Identifier,
                             ViewPort              = viewPort,
-                            CameraAngle           = CameraAngleNameParseHelper.ParseCameraAngle(videoClip.Angle),
+                            CameraAngle           = (MelraLin.MotionCatalyst.DomainModel.Video.CameraAngleEnum)CameraAngleNameParseHelper.ParseCameraAngle(videoClip.Angle),
                             State                 = SystemStateEnum.Playback,
                             VideoRotation         = videoClip.Rotation
                         },
-                        sessionDataId : videoClip.Id,
-                        frames        : frames);
+                        VideoClipId : videoClip.Id,
+                        VideoFrames   : frames);
 
                     // Return the created data
                     lock (frameCollection)

@@ -10,7 +10,6 @@ using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.Calibration;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.PlateDetector;
-using MelraLin.MotionCatalyst.DomainModel.Analysis.ReactiveExtensions;
 using MelraLin.MotionCatalyst.DomainModel.Entities.DataVisuals;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Videos;
 using MelraLin.Utils.Rx;
@@ -31,6 +30,8 @@ using TelnoRen.Model.Interfaces.Station;
 using TelnoRen.Model.Interfaces.Wrappers;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Ref;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
+using SystemStateEnum = MelraLin.MotionCatalyst.DomainModel.Analysis.SystemStateEnum;
 namespace TelnoRen.Model.Analysis.DataVisuals.Calibration;
 
 public sealed class CalibrationModel : ICalibrationModel, IDisposable
@@ -94,7 +95,7 @@ public sealed class CalibrationModel : ICalibrationModel, IDisposable
         // ResetProgress rebuilds the list on every state change, so the filter is evaluated again.
         CalibrationProgressViewPortA = _calibrationProgressList.Connect()
             .ObserveOn(schedulers.Default)
-            .Filter(f => f.Identifier.ViewPort == ViewPort.A && systemStateModel.SystemState == f.Identifier.State)
+            .Filter(f => f.Identifier.ViewPort == ViewPort.A && (SystemStateEnum)systemStateModel.SystemState == f.Identifier.State)
             .Sort(SortExpressionComparer<ViewCalibrationProgress>.Ascending(t => t.SortIndex))
             .AsObservableList()
             .AddTo(cds);
@@ -102,7 +103,7 @@ public sealed class CalibrationModel : ICalibrationModel, IDisposable
         // View port B entries are shown only while the system is in Playback.
         CalibrationProgressViewPortB = _calibrationProgressList.Connect()
             .ObserveOn(schedulers.Default)
-            .Filter(f => f.Identifier.ViewPort == ViewPort.B && systemStateModel.SystemState == SystemStateEnum.Playback)
+            .Filter(f => f.Identifier.ViewPort == ViewPort.B && (SystemStateEnum)systemStateModel.SystemState == SystemStateEnum.Playback)
             .Sort(SortExpressionComparer<ViewCalibrationProgress>.Ascending(t => t.SortIndex))
             .AsObservableList()
             .AddTo(cds);
@@ -121,7 +122,7 @@ public sealed class CalibrationModel : ICalibrationModel, IDisposable
         // Reset calibration when the active station changes — MOTION-465.
         stationModel.ActiveStation
             .ObserveOn(schedulers.UiDispatcher)
-            .Where(_ => systemStateModel.SystemState == SystemStateEnum.Capture)
+            .Where(_ => (SystemStateEnum)systemStateModel.SystemState == SystemStateEnum.Capture)
             .Subscribe(_ => ResetProgress())
             .AddTo(cds);
 
@@ -200,7 +201,7 @@ public sealed class CalibrationModel : ICalibrationModel, IDisposable
             }
 
             // Check if calibration changed while being on playback
-            if (_systemStateModel.SystemState == SystemStateEnum.Playback)
+            if ((SystemStateEnum)_systemStateModel.SystemState == SystemStateEnum.Playback)
                 hasCalibrationChanged = CheckCalibrationChangedSinceCapture(calibrations);
 
             calibrations.Clear();
@@ -252,7 +253,7 @@ public sealed class CalibrationModel : ICalibrationModel, IDisposable
             _calibrationHistoryResults.Clear();
 
             List<CalibrationVideoFrames> framesCollection;
-            switch (_systemStateModel.SystemState)
+            switch ((SystemStateEnum)_systemStateModel.SystemState)
             {
                 case SystemStateEnum.Playback:
                 {
@@ -345,7 +346,7 @@ public sealed class CalibrationModel : ICalibrationModel, IDisposable
         {
             // Playback resumes only if it was playing before the run paused it; a paused player
             // stays paused.
-            if (originalState == MelraLin.TimeLine.TimeLinePlayerStateCallbackType.Playing)
+            if (originalState == MelraLin.TimeLine.TimeLinePlayerStateCallbackType.Start)
                 _playbackModel.Player.Start();
             // Clearing the task here lets StartAutomaticCalibration run again after success,
             // failure or an unsupported state.
@@ -464,7 +465,7 @@ public sealed class CalibrationModel : ICalibrationModel, IDisposable
     private void SaveCalibrationHistory(bool isCalibrated, CalibrationVideoFrames calibrationFrames, ISensorPlateInImageDetectionService.DetectionResult? bestDetection)
     {
         // History is kept only in playback and only for a successful detection.
-        if (!isCalibrated || _systemStateModel.SystemState is not SystemStateEnum.Playback)
+        if (!isCalibrated || (SystemStateEnum)_systemStateModel.SystemState is not SystemStateEnum.Playback)
             return;
 
         if (bestDetection is null)
@@ -506,7 +507,7 @@ public sealed class CalibrationModel : ICalibrationModel, IDisposable
     private void Persist()
     {
         var now = DateTime.Now;
-        switch (_systemStateModel.SystemState)
+        switch ((SystemStateEnum)_systemStateModel.SystemState)
         {
             case SystemStateEnum.Playback: PersistPlayback(now); break;
             case SystemStateEnum.Capture: PersistCapture(now); break;
@@ -593,7 +594,7 @@ public sealed class CalibrationModel : ICalibrationModel, IDisposable
     private void PersistCalibrationHistory()
     {
         // History exists only for playback. An empty dictionary makes repeated On statuses no-ops.
-        if (_calibrationHistoryResults.IsEmpty || _systemStateModel.SystemState is not SystemStateEnum.Playback)
+        if (_calibrationHistoryResults.IsEmpty || (SystemStateEnum)_systemStateModel.SystemState is not SystemStateEnum.Playback)
             return;
 
         foreach (var result in _calibrationHistoryResults)

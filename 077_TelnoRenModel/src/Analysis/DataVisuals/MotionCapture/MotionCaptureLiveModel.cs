@@ -29,7 +29,7 @@ public sealed class MotionCaptureLiveModel : IMotionCaptureLiveModel
 
         // When camera angle is not allowed, don't create the service at all,
         // and report pose detection as successful so the UI can proceed.
-        if (!AllowedCameraAngles.Allowed(videoSource.CameraAngle))
+        if (!AllowedCameraAngles.Allowed((MelraLin.MotionCatalyst.DomainModel.Video.CameraAngleEnum)videoSource.CameraAngle))
         {
             // These fixed values let the UI go on without pose detection; IsPersonDetected is true
             // so nothing waits for a person.

@@ -85,7 +85,7 @@ public class EmailProviderFactory : IEmailProviderFactory
         // both see the same token state.
         var office365TokenService = new Office365TokenService(_settingsModel.Mail);
         var graphServiceClient = new GraphServiceClient(new BaseBearerTokenAuthenticationProvider(
-            new Office365TokenProvider(_settingsModel.Mail, office365TokenService)));
+            new Microsoft365.Office365TokenProvider(_settingsModel.Mail, office365TokenService)));
 
         return new Office365EmailProvider(
             graphServiceClient,

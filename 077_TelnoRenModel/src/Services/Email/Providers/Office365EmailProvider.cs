@@ -7,6 +7,7 @@ using MotionCatalyst.Logging;
 using TelnoRen.Model.Interfaces.Services.Email.Providers;
 using TelnoRen.Model.Services.Email.Providers.Microsoft365;
 using UnitsNet.NumberExtensions.NumberToInformation;
+using AttachmentType = Microsoft.Graph.Models.AttachmentType;
 
 namespace TelnoRen.Model.Services.Email.Providers;
 

@@ -8,10 +8,9 @@ using TelnoRen.Model.Interfaces;
 /// </summary>
 public sealed record NvidiaNvencH264EncoderProfile()
     : VideoEncoderProfile(
-        EncoderOptionsSelection: 1,
-        Name: "NVIDIA NVENC H264",
-        VideoEncoderType: VideoEncoderTypeEnum.GPU,
-        Options: FFEncoderProfile_H264_nvenc.Balanced,
-        AudioQualityValue: 0,
-        Enabled: true,
-        HasDivergedFromBaseProfile: false);
+        1,
+        "NVIDIA NVENC H264",
+        VideoEncoderTypeEnum.GPU,
+        FFEncoderProfile_H264_nvenc.Balanced,
+        0,
+        isEnabled: true);

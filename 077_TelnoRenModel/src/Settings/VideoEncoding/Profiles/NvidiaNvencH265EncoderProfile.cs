@@ -8,10 +8,9 @@ using TelnoRen.Model.Interfaces;
 /// </summary>
 public sealed record NvidiaNvencH265EncoderProfile()
     : VideoEncoderProfile(
-        EncoderOptionsSelection: 3,
-        Name: "NVIDIA NVENC H265",
-        VideoEncoderType: VideoEncoderTypeEnum.GPU,
-        Options: FFEncoderProfileH265Nvenc.Balanced,
-        AudioQualityValue: 2,
-        Enabled: true,
-        HasDivergedFromBaseProfile: true);
+        3,
+        "NVIDIA NVENC H265",
+        VideoEncoderTypeEnum.GPU,
+        FFEncoderProfileH265Nvenc.Balanced,
+        2,
+        isEnabled: true);

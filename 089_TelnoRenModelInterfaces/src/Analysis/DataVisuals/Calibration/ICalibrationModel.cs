@@ -24,7 +24,7 @@ public interface ICalibrationModel : IDisposable
     /// <summary>
     /// Must be called before the calibration begins; it seeds the progress for a viewport.
     /// </summary>
-    void Initialize(ViewPort viewPort, SystemStateEnum state, IEnumerable<ViewCalibrationProgress> calibration);
+    void Initialize(MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort viewPort, MelraLin.MotionCatalyst.DomainModel.Analysis.SystemStateEnum state, IEnumerable<ViewCalibrationProgress> calibration);
     void StartAutomaticCalibration();
     void StartManualCalibration();
     void Finish();

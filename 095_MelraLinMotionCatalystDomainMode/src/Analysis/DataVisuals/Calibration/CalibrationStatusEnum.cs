@@ -8,6 +8,12 @@ namespace MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.Calibration
         NotStarted,
         ManualCalibrationInProgress,
         AutomaticCalibrationInProgress,
-        AutomaticCalibrationCompleted
+        AutomaticCalibrationCompleted,
+
+        // Names 077 CalibrationModel uses for the same states. ToString may print an alias.
+        Off = NotStarted,
+        Manual = ManualCalibrationInProgress,
+        Automatic = AutomaticCalibrationInProgress,
+        On = AutomaticCalibrationCompleted
     }
 }

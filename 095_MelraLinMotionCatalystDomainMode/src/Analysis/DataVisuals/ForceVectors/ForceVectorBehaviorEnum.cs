@@ -12,6 +12,8 @@ namespace MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.ForceVectors
         /// <summary>
         /// The vector's origin follows the center of pressure.
         /// </summary>
-        FollowCenterOfPressure = 2
+        FollowCenterOfPressure = 2,
+        // The vector's origin is the sensor plate's zero point (110 CalibrationHelper).
+        ZeroOnSensorPlate = 3
         }
     }

@@ -8,5 +8,9 @@ namespace MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture
         Default,
         Downswing,
         FollowThrough,
+        // Names 110 MotionCaptureJointTrajectoryPlaybackModel uses (backswing is drawn in the default colour).
+        BackswingMotionColor = Default,
+        DownswingMotionColor = Downswing,
+        FollowThroughMotionColor = FollowThrough,
     }
 }

@@ -12,6 +12,17 @@ namespace MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture
         Hand,
         Thigh,
         LowerLeg,
-        Foot
+        Foot,
+
+        // Names 110 MotionCaptureCenterOfMassModel uses for the same segments (LinksCoMInfo keys).
+        StickNeck = HeadNeck,
+        StickShoulders = Trunk,
+        StickLeftArm = UpperArm,
+        StickLeftArmantebrachium = ForeArm,
+        StickLeftLeg = Thigh,
+        StickLeftShank = LowerLeg,
+        StickLeftFoot = Foot,
+        /// <summary>Right foot line; LinksCoMInfo has none (Foot holds both feet).</summary>
+        StickRightFoot = 8
     }
 }

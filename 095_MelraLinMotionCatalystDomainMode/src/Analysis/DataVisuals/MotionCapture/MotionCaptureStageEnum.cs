@@ -27,5 +27,7 @@ namespace MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture
         /// </summary>
         [Description("Playback Reprocessing")]
         PlaybackReprocessing = 3,
+        // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+        Stop = 4,
     }
 }

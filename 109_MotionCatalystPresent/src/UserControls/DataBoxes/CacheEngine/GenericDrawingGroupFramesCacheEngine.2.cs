@@ -23,7 +23,7 @@ namespace MotionCatalyst.Present.UserControls.DataBoxes.CacheEngine
         public readonly TInterframeData InterFrameDataRight;
         private readonly DrawingGroupRenderDelegate _renderer;
         private readonly Func<TimeSpan, long> _selector;
-        private readonly IList<TimeSpan> _sortedTimeKeys;
+        private readonly IReadOnlyList<TimeSpan> _sortedTimeKeys;
         private readonly FrameworkElement _visualHost;
 
         /// <summary>

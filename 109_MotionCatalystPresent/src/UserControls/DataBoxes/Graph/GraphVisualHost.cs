@@ -300,7 +300,7 @@ namespace MotionCatalyst.Present.UserControls.DataBoxes.Graph
             {
                 if (frames == null) return null;
 
-                return frames.MinBy(f => Math.Abs((f.Time - Position).Ticks)).Data;
+                return Enumerable.MinBy(frames, f => Math.Abs((f.Time - Position).Ticks)).Data;
             }
 
             if (GraphDataLeft == null) return;
@@ -390,7 +390,7 @@ namespace MotionCatalyst.Present.UserControls.DataBoxes.Graph
                 .ToList();
 
             var displayedRange = new TimeInterval(startTime, visualHostData.RangeToDisplay.End);
-            var displayedPoints = displayedSamples.Select(v => new TimeSample<Point>(v.Time,
+            var displayedPoints = displayedSamples.Select(v => new MelraLin.Utils.Types.TimeSample<Point>(v.Time,
                 GraphVisualHostRenderer.GraphPointToPixels(
                     v,
                     displayedRange,
@@ -412,7 +412,7 @@ namespace MotionCatalyst.Present.UserControls.DataBoxes.Graph
                     visualHostData.GraphScale,
                     renderSize);
 
-                return new TimeSample<FrameData>(sample.Time, new FrameData(i, sample, p));
+                return new MelraLin.MotionCatalyst.DomainModel.Types.TimeSample<FrameData>(sample.Time, new FrameData(i, sample, p));
             }).ToList();
         }
     }

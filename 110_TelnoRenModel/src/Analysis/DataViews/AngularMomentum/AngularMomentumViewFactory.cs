@@ -27,7 +27,7 @@ public static class AngularMomentumViewFactory
         IReadOnlyList<ForceSample> forceData,
         ForceSample avgStandStillForce,
         Length3 initialCenterOfMass,
-        InterpolationMethod interpolation = InterpolationMethod.LeftRieman)
+        InterpolationMethod interpolation = InterpolationMethod.Step)
     {
         try
         {
@@ -277,4 +277,9 @@ public static class AngularMomentumViewFactory
         var z = r.Z.Meters;
         return x * x + y * y + z * z;
     }
+
+    /// <summary>
+    /// A zero moment of inertia gives NaN or infinity; such samples become 0.
+    /// </summary>
+    private static double Sanitize(this double value) => double.IsFinite(value) ? value : 0d;
 }

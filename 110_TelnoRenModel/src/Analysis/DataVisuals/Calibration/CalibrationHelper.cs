@@ -11,6 +11,8 @@ using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.ForceVectors;
 using MotionCatalyst.Settings.Program;
+using Point3D = System.Windows.Media.Media3D.Point3D;
+using Vector3D = System.Windows.Media.Media3D.Vector3D;
 
 namespace TelnoRen.Model.Analysis.DataVisuals.Calibration;
 
@@ -134,7 +136,7 @@ public static class CalibrationHelper
         }
 
         // Half of the plate's extent along the viewing axis, already converted to pixels.
-        var halfPlateSizeInMeters = GetHalfPlateInMeters(parameters.SensorPlateVersionWithLayout.DeviceLayout.GetRectGlobal(sensorPlateVersion, frontForcePlateSettings), parameters.CameraAngle, pixelsPerMeter);
+        var halfPlateSizeInMeters = GetHalfPlateInMeters(parameters.SensorPlateVersionWithLayout.DeviceLayout.GetRectGlobalForce(sensorPlateVersion, frontForcePlateSettings), parameters.CameraAngle, pixelsPerMeter);
 
         var platePosition = 0.0f;
         switch (parameters.CameraAngle)
@@ -187,7 +189,7 @@ public static class CalibrationHelper
             return platePositionBasedOnPlateCorner;
         }
 
-        var halfPlateSizeInMeters = GetHalfPlateInMeters(parameters.SensorPlateVersionWithLayout.DeviceLayout.GetRectGlobal(sensorPlateVersion, backForcePlateSettings), parameters.CameraAngle, pixelsPerMeter);
+        var halfPlateSizeInMeters = GetHalfPlateInMeters(parameters.SensorPlateVersionWithLayout.DeviceLayout.GetRectGlobalForce(sensorPlateVersion, backForcePlateSettings), parameters.CameraAngle, pixelsPerMeter);
 
         var platePosition = 0.0f;
         switch (parameters.CameraAngle)
@@ -216,8 +218,8 @@ public static class CalibrationHelper
         var backForcePlateSettings = sensorPlateWithLayout.DeviceLayout.ForcePlates
             .Single(v => v.LayoutDeviceId == sensorPlateVersion.LayoutBackForcePlateId);
 
-        var backRectWithUnits = sensorPlateWithLayout.DeviceLayout.GetRectGlobal(sensorPlateVersion, frontForcePlateSettings);
-        var frontRectWithUnits = sensorPlateWithLayout.DeviceLayout.GetRectGlobal(sensorPlateVersion, backForcePlateSettings);
+        var backRectWithUnits = sensorPlateWithLayout.DeviceLayout.GetRectGlobalForce(sensorPlateVersion, frontForcePlateSettings);
+        var frontRectWithUnits = sensorPlateWithLayout.DeviceLayout.GetRectGlobalForce(sensorPlateVersion, backForcePlateSettings);
         
         // Uniform means both plates have equal global size; the variable names are swapped, but
         // since only sizes are compared the result is unaffected.
@@ -245,7 +247,7 @@ public static class CalibrationHelper
         var isPlateViewedHorizontally = parameters.CameraAngle.IsPlateViewedHorizontally();
         // With no device layout, the version's virtual dimensions are used as the plate size.
         var forcePlateSize = parameters.SensorPlateVersionWithLayout.DeviceLayout
-            ?.GetRectGlobal(parameters.SensorPlateVersionWithLayout.Version)
+            ?.GetRectGlobalAllDevices(parameters.SensorPlateVersionWithLayout.Version)
             .Size;
         var targetVirtualPlateSize = parameters.SensorPlateVersionWithLayout.Version.VirtualDimensions;
 

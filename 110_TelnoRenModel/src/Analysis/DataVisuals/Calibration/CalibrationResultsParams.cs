@@ -6,6 +6,8 @@ namespace TelnoRen.Model.Analysis.DataVisuals.Calibration;
 
 /// <summary>
 /// Settings for camera calibration; VideoRotation defaults to 0 when the caller gives none.
+/// ForceVectorBehavior (read by CalibrationHelper for plates of different sizes) defaults to
+/// FixedPosition; no caller sets it yet.
 /// </summary>
 public sealed record CalibrationResultsParams(
     CameraAngleEnum CameraAngle,
@@ -13,4 +15,5 @@ public sealed record CalibrationResultsParams(
     ISensorPlateVersionWithDeviceLayout SensorPlateVersionWithLayout,
     ICollection<PointF> Points,
     int MaxPointsForCalibration,
-    int VideoRotation = 0);
+    int VideoRotation = 0,
+    MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.ForceVectors.ForceVectorBehaviorEnum ForceVectorBehavior = MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.ForceVectors.ForceVectorBehaviorEnum.FixedPosition);

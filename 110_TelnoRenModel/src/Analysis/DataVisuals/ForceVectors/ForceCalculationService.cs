@@ -165,7 +165,7 @@ internal sealed class ForceCalculationService
                 yMagnitude,
                 zMagnitude,
                 showDecomposition,
-                hasData: true);
+                IsValid: true);
         }
         catch (Exception ex)
         {
@@ -216,7 +216,7 @@ internal sealed class ForceCalculationService
         var forceVector = ToForceVector(force);
 
         // Calculate foot center as the start position using the provided longitudinal center
-        var startPos = new Vector3D(footCenter.X.Value, 0, footCenter.Y.Value);
+        var startPos = new Point3D(footCenter.X.Value, 0, footCenter.Y.Value);
         // The arrow's length comes only from this foot's force; its base sits on the foot centre
         // at height 0.
         var endPos = startPos + forceVector;
@@ -247,7 +247,7 @@ internal sealed class ForceCalculationService
 
         // Plate X and Y become the display X and Z; the arrow starts on the floor plane at height
         // 0 and rises by the vertical force.
-        var copPos = new Vector3D(cop.X.Meters, 0, cop.Y.Meters);
+        var copPos = new Point3D(cop.X.Meters, 0, cop.Y.Meters);
         var endPos = copPos + forceVector;
 
         return (copPos, endPos);

@@ -8,7 +8,6 @@ using MelraLin.Collect.Core.SensorPlate.Versions;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals;
 using MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate;
-using MelraLin.MotionCatalyst.DomainModel.Extensions.Rx.Filtering;
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.MotionCatalyst.DomainModel.Utils;
 using MelraLin.TimeLine;
@@ -31,6 +30,10 @@ using SynchronizedForceSamples = TelnoRen.Model.Interfaces.Analysis.Synchronized
 using TelnoRen.Model.Interfaces.State;
 using TelnoRen.Utilities;
 using UnitsNet;
+using ForceSample = MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate.ForceSample;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
+using ForcePlateDataVersion = MelraLin.Collect.Core.ForcePlate.ForcePlateDataVersion;
+using TimeSpanExtensions = MelraLin.Utils.Types.Extensions.TimeSpanExtensions;
 
 namespace TelnoRen.Model.Analysis.DataVisuals.ForceVectors;
 
@@ -92,7 +95,7 @@ public sealed class ForceVectorModel : IForceVectorModel, IDisposable
 
         // Detect single vs multi-plate setup during playback
         systemStateModel.SystemStateObservable
-            .Where(state => state == SystemStateEnum.Analysis)
+            .Where(state => state == SystemStateEnum.Playback)
             .CombineLatest(
                 playbackSensorPlateLayoutModel.SensorPlateVersionWithLayoutA,
                 playbackSensorPlateLayoutModel.SensorPlateVersionWithLayoutB,
@@ -104,7 +107,7 @@ public sealed class ForceVectorModel : IForceVectorModel, IDisposable
             .AddTo(_subscriptions);
 
         systemStateModel.SystemStateObservable
-            .Where(state => state == SystemStateEnum.Live)
+            .Where(state => state == SystemStateEnum.Capture)
             .CombineLatest(
                 activeSensorPlateLayoutModel.SensorPlateVersionWithLayoutLive,
                 (_, plateLive) => plateLive?.Version)
@@ -164,7 +167,7 @@ public sealed class ForceVectorModel : IForceVectorModel, IDisposable
         // or scrubbing. During playback the last value is held.
         timelineProperty.WithLatestFrom(graphParamsObsBase, (timeLineState, graphParams) => new { Pos = timeLineState, graphParams.take, graphParams.cop })
             .ObserveOn(_schedulers.Default)
-            .Where(v => v.Pos.State != TimeLineStateEnum.Playing)
+            .Where(v => v.Pos.State != TimeLinePlayerStateCallbackType.Start)
             .Subscribe(v => UpdateEndPositionPlayback(v.Pos.Pos, v.take, state, v.cop))
             .AddTo(_subscriptions);
 
@@ -344,7 +347,7 @@ public sealed class ForceVectorModel : IForceVectorModel, IDisposable
                     .Take(1)
                     .SelectMany(data => replayPlayer.PlaybackService!.Observer.State
                         .ObserveOn(_schedulers.Default)
-                        .Where(state => state.State != TimeLineStateEnum.Playing)
+                        .Where(state => state.State != TimeLinePlayerStateCallbackType.Start)
                         .Select(state => (state.Pos, d1: data.d1.Data, d2: data.d2.Data)))
                     .Subscribe(v => UpdateInstantReplayForceVectorsDual(v.Pos, v.d1, v.d2));
             }
@@ -357,7 +360,7 @@ public sealed class ForceVectorModel : IForceVectorModel, IDisposable
                     .Take(1)
                     .SelectMany(allData => replayPlayer.PlaybackService!.Observer.State
                         .ObserveOn(_schedulers.Default)
-                        .Where(state => state.State != TimeLineStateEnum.Playing)
+                        .Where(state => state.State != TimeLinePlayerStateCallbackType.Start)
                         .Select(state => (state.Pos, allData: allData.Select(d => d.Data).ToList())))
                     .Subscribe(v => UpdateInstantReplayForceVectorsN(v.Pos, v.allData));
             }
@@ -375,7 +378,7 @@ public sealed class ForceVectorModel : IForceVectorModel, IDisposable
                 .Take(1)
                 .SelectMany(forceData => replayPlayer.PlaybackService!.Observer.State
                     .ObserveOn(_schedulers.Default)
-                    .Where(state => state.State != TimeLineStateEnum.Playing)
+                    .Where(state => state.State != TimeLinePlayerStateCallbackType.Start)
                     .Select(state => (state.Pos, forceData.Data)))
                 .Subscribe(v => UpdateInstantReplayForceVectors(v.Pos, v.Data));
         }

@@ -14,6 +14,7 @@ using TelnoRen.Model.Interfaces.Analysis.DataVisuals.ForceVectors;
 using TelnoRen.Model.Interfaces.Analysis.DataVisuals.MotionCapture;
 using TelnoRen.Model.Interfaces.State;
 using TelnoRen.Utilities;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 namespace TelnoRen.Model.Analysis.DataVisuals.ForceVectors
 {

@@ -28,7 +28,7 @@ public static class BvhConverter
 
         // End sites carry only an offset and have no channel data, so they get no entry in the
         // motion data.
-        if (bvhHierarchy.Type != BvhNodeTypeEnum.End)
+        if (bvhHierarchy.Type != BvhNodeTypeEnum.EndSite)
         {
             // Every non-end node must have an entry in the motion data; a missing key makes the
             // dictionary lookup throw.

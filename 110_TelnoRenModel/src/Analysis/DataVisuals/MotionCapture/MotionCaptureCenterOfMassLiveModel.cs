@@ -56,8 +56,8 @@ public sealed class MotionCaptureCenterOfMassLiveModel : IMotionCaptureCenterOfM
                 {
                     Log.Video.Debug($"CurrentFramePose data for {viewPort}: {pose?.JointPositions?.Count ?? 0} joints");
                 }),
-                this._coMSettingsModel.TryGetStudentGenderByViewPort(viewPort),
-                this._coMSettingsModel.TryGetStudentWeightByViewPort(viewPort),
+                this._coMSettingsModel.TryGetStudentGenderByViewPort((TelnoRen.Model.Interfaces.ViewPort)viewPort),
+                this._coMSettingsModel.TryGetStudentWeightByViewPort((TelnoRen.Model.Interfaces.ViewPort)viewPort),
                 (poseData, gender, weight) =>
                 {
                     Log.Video.Debug($"COM calculation inputs for {viewPort}: PoseData={(poseData != null ? "present" : "null")}, Gender={gender}, Weight={weight?.Kilograms:F1}kg");

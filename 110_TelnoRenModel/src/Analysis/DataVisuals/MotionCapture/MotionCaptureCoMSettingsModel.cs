@@ -17,6 +17,8 @@ using UnitsNet.Units;
 using MelraLin.Utils.Rx;
 using MotionCatalyst.Logging;
 using System.Runtime.ExceptionServices;
+using ViewPort = TelnoRen.Model.Interfaces.ViewPort;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 namespace TelnoRen.Model.Analysis.DataVisuals.MotionCapture
 {

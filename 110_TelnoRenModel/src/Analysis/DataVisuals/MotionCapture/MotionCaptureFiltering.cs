@@ -50,11 +50,11 @@ internal static class MotionCaptureFiltering
             // Ids outside the Halpe26 enum are treated as Unknown and skipped, so they never
             // appear in the result.
             var keypoint = Enum.IsDefined(typeof(Halpe26Keypoint), keypointData.Id) ? 
-                (Halpe26Keypoint)keypointData.Id : Halpe26Keypoint.Unknown;
+                (Halpe26Keypoint)keypointData.Id : Halpe26Keypoint.None;
 
             var frameCount = keypointData.Detections.Count;
 
-            if (keypoint == Halpe26Keypoint.Unknown || frameCount == 0)
+            if (keypoint == Halpe26Keypoint.None || frameCount == 0)
             {
                 continue;
             }
@@ -199,7 +199,7 @@ internal static class MotionCaptureFiltering
         foreach (var (keypoint, list) in mocapSamples)
         {
             // Skipped keypoints are absent from the result rather than passed through.
-            if (keypoint == Halpe26Keypoint.Unknown || list == null || list.Count == 0)
+            if (keypoint == Halpe26Keypoint.None || list == null || list.Count == 0)
             {
                 continue;
             }

@@ -15,7 +15,7 @@ using MelraLin.Utils.Extensions.ObservableSelect;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
 using TelnoRen.Model.Interfaces.Analysis.DataVisuals.MotionCapture;
-using static TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Golf.GolfSwing3PointsPreset;
+using static TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Golf;
 using static MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture.JointTrajectoryColors;
 
 namespace TelnoRen.Model.Analysis.DataVisuals.MotionCapture;
@@ -45,8 +45,8 @@ public sealed class MotionCaptureJointTrajectoryPlaybackModel : IMotionCaptureJo
         // here, when the observable is built, not when a value arrives.
         IObservable<Optional<ITakeAnalysis>> activeAnalysis = _dataVisualViewIdentifier.ViewPort switch
         {
-            ViewPort.Left => _analysisPlaybackModel.ActiveAnalysisA,
-            ViewPort.Right => _analysisPlaybackModel.ActiveAnalysisB,
+            ViewPort.A => _analysisPlaybackModel.ActiveAnalysisA,
+            ViewPort.B => _analysisPlaybackModel.ActiveAnalysisB,
             _ => throw new ArgumentOutOfRangeException(nameof(_dataVisualViewIdentifier.ViewPort), "Cannot find active analysis  for viewport").AddData(_dataVisualViewIdentifier.ViewPort, "_dataVisualViewIdentifier.ViewPort")
         };
         var optionalBookmarks = activeAnalysis.SelectOpt(analysis => analysis.Bookmarks.Bookmarks);
@@ -100,11 +100,11 @@ public sealed class MotionCaptureJointTrajectoryPlaybackModel : IMotionCaptureJo
             // line even when all three types are present.
             if (bookmark.IsDefault)
                 return false;
-            if (bookmark.TypeID.Equals(StartOfTakeAway.TypeID))
+            if (bookmark.TypeID.Equals(GolfSwing3PointsPreset.StartOfTakeAway.TypeID))
                 hasTakeAwayBookmark = true;
-            else if (bookmark.TypeID.Equals(TopOfSwing.TypeID))
+            else if (bookmark.TypeID.Equals(GolfSwing3PointsPreset.TopOfSwing.TypeID))
                 hasTopOfSwingBookmark = true;
-            else if (bookmark.TypeID.Equals(Impact.TypeID))
+            else if (bookmark.TypeID.Equals(GolfSwing3PointsPreset.Impact.TypeID))
                 hasImpactBookmark = true;
         }
         // The take-away bookmark is only required to be present. Its time is never used: poses
@@ -115,8 +115,8 @@ public sealed class MotionCaptureJointTrajectoryPlaybackModel : IMotionCaptureJo
     {
         // HasGolfSwingBookmarks has already confirmed that both types exist, so First cannot
         // throw. When a type appears more than once, the earliest entry in list order wins.
-        var topOfSwingTicks = bookmarks.First(v => v.TypeID.Equals(TopOfSwing.TypeID)).Time.Ticks;
-        var impactTicks = bookmarks.First(v => v.TypeID.Equals(Impact.TypeID)).Time.Ticks;
+        var topOfSwingTicks = bookmarks.First(v => v.TypeID.Equals(GolfSwing3PointsPreset.TopOfSwing.TypeID)).Time.Ticks;
+        var impactTicks = bookmarks.First(v => v.TypeID.Equals(GolfSwing3PointsPreset.Impact.TypeID)).Time.Ticks;
         // Count points per section
         var backswingCount = 0;
         var downswingCount = 0;

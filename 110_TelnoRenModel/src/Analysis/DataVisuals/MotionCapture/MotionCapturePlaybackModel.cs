@@ -1,6 +1,5 @@
 using DynamicData.Kernel;
 using MelraLin.Collect.Core;
-using MelraLin.Collect.Core.Enums;
 using MelraLin.Collect.Core.Video;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals;
@@ -8,7 +7,6 @@ using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.PersonPose;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.TimeLine;
-using MelraLin.Utils.Collections;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Rx;
 using MelraLin.Utils.Types;
@@ -22,6 +20,7 @@ using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Size = MelraLin.Utils.Types.Size;
+using CameraAngleEnum = MelraLin.MotionCatalyst.DomainModel.Video.CameraAngleEnum;
 
 namespace TelnoRen.Model.Analysis.DataVisuals.MotionCapture;
 
@@ -86,7 +85,7 @@ public sealed partial class MotionCapturePlaybackModel : IMotionCapturePlaybackM
         // The enabled flag is read from the video source that matches this view, looked up again
         // whenever the active takes change.
         var isMotionCaptureEnabled = _playbackModel.ActivePlaybackTakes
-            .Select(_ => _playbackModel.GetVideoSources(identifier.ViewPort).Values.FirstOrDefault(v => v.Identifier.Equals(identifier.VideoSourceIdentifier)))
+            .Select(_ => _playbackModel.GetVideoSources((TelnoRen.Model.Interfaces.ViewPort)identifier.ViewPort).Values.FirstOrDefault(v => v.Identifier.Equals(identifier.VideoSourceIdentifier)))
             .Where(v => v != null)
             .SelectMany(v => v!.WhenAnyValue(source => source.IsMotionCaptureEnabled))
             .DistinctUntilChanged();
@@ -198,7 +197,7 @@ public sealed partial class MotionCapturePlaybackModel : IMotionCapturePlaybackM
 
                 try
                 {
-                    return ToPostProcessedPositionData(motionData.Value, identifier).ToOptional();
+                    return Optional<PositionData>.ToOptional(ToPostProcessedPositionData(motionData.Value, identifier));
                 }
                 catch (Exception ex)
                 {
@@ -233,7 +232,7 @@ public sealed partial class MotionCapturePlaybackModel : IMotionCapturePlaybackM
         return activePlaybackObs
             .Select(entry => entry.Take?.DataFromFiles.MotionCaptureDataList?
                 .FirstOrDefault(f => f.HasSameIdentifier(identifier)))
-            .Select(motionData => motionData.ToOptional());
+            .Select(motionData => Optional<MotionCaptureData>.ToOptional(motionData));
     }
 
     /// <summary>

@@ -4,7 +4,6 @@ using System.Reactive.Linq;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture;
 using MelraLin.Utils;
-using MelraLin.Utils.Abstractions;
 using MelraLin.Utils.Rx;
 using MotionCatalyst.Settings;
 using MotionCatalyst.Settings.Program;
@@ -13,7 +12,7 @@ using TelnoRen.Model.Interfaces.Analysis.DataVisuals;
 using TelnoRen.Model.Interfaces.Analysis.DataVisuals.MotionCapture;
 using TelnoRen.Model.Interfaces.State;
 using TelnoRen.Utilities;
-using TelnoRen.Utilities.Disposable.Rx;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 namespace TelnoRen.Model.Analysis.DataVisuals.MotionCapture;
 

@@ -4,7 +4,6 @@ using MelraLin.Utils.Rx;
 using TelnoRen.Model.Interfaces.Analysis.DataVisuals;
 using TelnoRen.Model.Interfaces.Analysis.DataVisuals.MotionCapture;
 using TelnoRen.Utilities;
-using TelnoRen.Utilities.Disposable.Rx;
 
 namespace TelnoRen.Model.Analysis.DataVisuals.MotionCapture;
 

@@ -3,13 +3,11 @@ using System.Runtime.CompilerServices;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.PersonPose;
 using MelraLin.MotionCatalyst.DomainModel.Utils;
-using MelraLin.Take.Models.TakeResult;
 using MelraLin.TimeLine;
 using MelraLin.Utils.Types;
 using Microsoft.Extensions.Logging;
 using MotionCatalyst.Logging;
 using TelnoRen.Model.Interfaces.Analysis.DataVisuals.MotionCapture;
-using TelnoRen.Model.Interfaces.Analysis.Kinogram;
 using TelnoRen.Model.Interfaces.Types;
 using TelnoRen.Utilities.Math;
 using Vector3 = MelraLin.Utils.Types.Vector3;
@@ -59,7 +57,7 @@ public sealed partial class PoseModel(
             return null;
 
         // positions is expected to be sorted by TimestampTicks for the nearest-match search.
-        var nearestIndex = BinarySearchUtils.BinarySearchIndexOfNearestBy(positions, p => p.TimestampTicks, targetTicks);
+        var nearestIndex = BinarySearchUtils.BinarySearchIndexOfNearestBy((IReadOnlyList<Position>)positions, p => p.TimestampTicks, targetTicks);
         var nearest = positions[nearestIndex];
 
         // Diagnostic: log when found position is far from target

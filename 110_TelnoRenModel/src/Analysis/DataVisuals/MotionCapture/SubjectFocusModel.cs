@@ -2,7 +2,6 @@ using System;
 using System.Reactive.Linq;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture;
-using MelraLin.Utils.Iterables.ObservableCollections;
 using MelraLin.Utils.Rx;
 using TelnoRen.Model.Interfaces.Analysis.DataVisuals.MotionCapture;
 using TelnoRen.Model.Interfaces.Types;

@@ -1,7 +1,6 @@
 using System;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture;
-using MelraLin.Utils.Iterables.ObservableCollections;
 using MelraLin.Utils.Rx;
 using TelnoRen.Model.Interfaces.Analysis.DataVisuals.MotionCapture;
 

@@ -3,6 +3,7 @@ using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals;
 using MelraLin.MotionCatalyst.DomainModel.Utils;
 using MelraLin.TimeLine;
 using MelraLin.Utils;
+using Lock = System.Threading.Lock;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Extensions.ObservableSelect;
 using MelraLin.Utils.Rx;
@@ -15,7 +16,9 @@ using TelnoRen.Model.Interfaces.State;
 using TelnoRen.Utilities;
 using System.Reactive.Linq;
 using System.Threading;
+using BinarySearchUtils = MelraLin.MotionCatalyst.DomainModel.Utils.BinarySearchUtils;
 
+using TimeLineStateEnum = MelraLin.TimeLine.TimeLinePlayerStateCallbackType;
 namespace TelnoRen.Model.Analysis.DataVisuals.PressureDistribution;
 
 public sealed class PressureDistributionModel : IPressureDistributionModel
@@ -113,7 +116,7 @@ public sealed class PressureDistributionModel : IPressureDistributionModel
 
   private static IObservable<Optional<ICenterOfPressureView>>
     CenterOfPressureViews(IObservable<Optional<ITakeAnalysis>> activeAnalysis) =>
-    activeAnalysis.SelectOpt(v => v.CenterOfPressure.CenterOfPressure);
+    activeAnalysis.SelectOpt(v => (IObservable<Optional<ICenterOfPressureView>>)v.CenterOfPressure.CenterOfPressure);
 
   private void UpdateForPlayback(TimeSpan timeLinePos,
                                  ViewPortStateEnum state,

@@ -14,6 +14,7 @@ using MelraLin.MotionCatalyst.DomainModel.Collect;
 using MelraLin.Utils.Rx;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 namespace TelnoRen.Model.Analysis.DataVisuals.PressureDistribution;
 
@@ -104,7 +105,7 @@ public sealed class PressureDistributionSettingsModel : IPressureDistributionSet
     {
         return isRunning
             && state == SystemStateEnum.Live
-            && captureSources.Any(c => c.DeviceType is DeviceType.Ensport or DeviceType.Nechako);
+            && captureSources.Any(c => c.DeviceType is DeviceType.PressurePad);
     }
 
     /// <summary>
@@ -163,8 +164,7 @@ public sealed class PressureDistributionSettingsModel : IPressureDistributionSet
         // Save to the appropriate setting based on the current mode
         switch (this._systemStateModel.SystemState)
         {
-            case SystemStateEnum.Capture:
-            case SystemStateEnum.Live:
+            case SystemStateEnum.Capture: // Live is an alias of Capture
                 this._settingsModel.General.UpdateAndSaveIfNeeded(v => v.PressureDistribution.ShowPressureDistributionLive, value);
                 break;
             case SystemStateEnum.Playback:

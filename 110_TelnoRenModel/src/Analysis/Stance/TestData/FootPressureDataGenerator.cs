@@ -264,7 +264,7 @@ public static class FootPressureDataGenerator
 		// Add random noise throughout the entire plate with low probability
 		AddRandomNoise(combinedGridData, rnd);
 
-		var rawSample = new RawPressureSample(combinedGridData);
+		var rawSample = new RawPressureSample(combinedGridData, null, 1.0, TimeSpan.Zero);
 		var offset = new Length2d(
 			Length.FromMillimeters(10),
 			Length.FromMillimeters(10)

@@ -1,5 +1,5 @@
 using HardwareInformation;
-using HardwareInformation.Information.CPU;
+using static HardwareInformation.Information.CPU;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.Utils.Rx;
 using MotionCatalyst.Logging;

@@ -4,7 +4,6 @@ using KineticCore.Math;
 using KineticCore.Models;
 using KineticCore.Models.Algorithms;
 using KineticCore.Models.Detections;
-using MotionCatalyst.Data;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings;
 using MotionCatalyst.Settings.Program;

@@ -8,7 +8,6 @@ using KineticCore.Models;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings;
 using MotionCatalyst.Settings.Program;
-using MotionCatalyst.Utilities;
 using TelnoRen.Model.Analysis.Data;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Analysis.Data;

@@ -24,9 +24,9 @@ public static class KcsAnalysisProviderFactory
 
 	public static IKcsAnalysisProvider CreateAnalysisProvider(AnalysisParameters parameters, ITorbetroKcsApi kcsApi)
 	{
-		// Availability is checked offline only; both failed checks throw before any provider is
+		// Availability is checked without forcing a reload; both failed checks throw before any provider is
 		// built.
-		if (!kcsApi.IsKcsAvailable(isOnline: false))
+		if (!kcsApi.IsKcsAvailable(force: false))
 		{
 			throw new AnalysisFailedException($"Analysis failed for parameters {parameters}. KCS instantiation failed");
 		}

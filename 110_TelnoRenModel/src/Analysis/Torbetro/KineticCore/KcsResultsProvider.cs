@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
-using MelraLin.MotionCatalyst.DomainModel.Analysis.TrendingMetrics;
 using KineticCore.DataTypes;
 using KineticCore.Math;
 using KineticCore.Models;
@@ -34,32 +33,32 @@ public abstract class KcsResultsProvider : IKcsResultsProvider
 	/// </summary>
 	protected static BaseStatistic ExtractForcesFront(Algorithms algorithms, List<TimeSpan> timestamps)
 	{
-		return new BaseStatistic(algorithms.Data.Force.ToDictionaryXyzForce(timestamps), AnalysisResultTypeEnum.ForceFront);
+		return new BaseStatistic(algorithms.Data.Force.ToDictionaryXyzForce(timestamps), AnalysisResultTypeEnum.ForcesFront);
 	}
 
 	protected static BaseStatistic ExtractForcesBack(IDualPlateData plateData, List<TimeSpan> timestamps)
 	{
-		return new BaseStatistic(plateData.ForceRear.ToDictionaryXyzForce(timestamps), AnalysisResultTypeEnum.ForceBack);
+		return new BaseStatistic(plateData.ForceRear.ToDictionaryXyzForce(timestamps), AnalysisResultTypeEnum.ForcesBack);
 	}
 
 	protected static BaseStatistic ExtractForcesTotal(IDualPlateData plateData, List<TimeSpan> timestamps)
 	{
-		return new BaseStatistic(plateData.ForceAggregate.ToDictionaryXyzForce(timestamps), AnalysisResultTypeEnum.ForceTotal);
+		return new BaseStatistic(plateData.ForceAggregate.ToDictionaryXyzForce(timestamps), AnalysisResultTypeEnum.ForcesAggregated);
 	}
 
 	protected static BaseStatistic ExtractTorqueFront(Algorithms algorithms, List<TimeSpan> timestamps)
 	{
-		return new BaseStatistic(algorithms.Data.Moment.ToDictionaryXyzTorque(timestamps), AnalysisResultTypeEnum.TorqueFront);
+		return new BaseStatistic(algorithms.Data.Moment.ToDictionaryXyzTorque(timestamps), AnalysisResultTypeEnum.MomentFront);
 	}
 
 	protected static BaseStatistic ExtractTorqueBack(IDualPlateData plateData, List<TimeSpan> timestamps)
 	{
-		return new BaseStatistic(plateData.MomentRear.ToDictionaryXyzTorque(timestamps), AnalysisResultTypeEnum.TorqueBack);
+		return new BaseStatistic(plateData.MomentRear.ToDictionaryXyzTorque(timestamps), AnalysisResultTypeEnum.MomentBack);
 	}
 
 	protected static BaseStatistic ExtractTorqueTotal(IDualPlateData plateResults, List<TimeSpan> timestamps)
 	{
-		return new BaseStatistic(plateResults.MomentAggregate.ToDictionaryXyzTorque(timestamps), AnalysisResultTypeEnum.TorqueTotal);
+		return new BaseStatistic(plateResults.MomentAggregate.ToDictionaryXyzTorque(timestamps), AnalysisResultTypeEnum.MomentAggregated);
 	}
 
 	protected static BaseStatistic ExtractCopFront(TorqueCalculations torque, List<TimeSpan> timestamps)
@@ -75,7 +74,7 @@ public abstract class KcsResultsProvider : IKcsResultsProvider
 
 	protected static BaseStatistic ExtractCopTotal(TorqueCalculations torque, List<TimeSpan> timestamps)
 	{
-		return new BaseStatistic(torque.TotalCOPX.ToDictionaryLength2d(torque.TotalCOPY, timestamps), AnalysisResultTypeEnum.CopTotal);
+		return new BaseStatistic(torque.TotalCOPX.ToDictionaryLength2d(torque.TotalCOPY, timestamps), AnalysisResultTypeEnum.CopAggregated);
 	}
 
 	/// <summary>

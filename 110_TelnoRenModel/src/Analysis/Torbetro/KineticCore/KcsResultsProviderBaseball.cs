@@ -226,16 +226,16 @@ public sealed class KcsResultsProviderBaseball : KcsResultsProvider
                     AnalysisResultTypeEnum.DriveStartTime)
             ).AddResult(
                 ExtractTime(timestamps, algorithms.Indexes.StartOfBaseballStridePhase,
-                    AnalysisResultTypeEnum.BaseballSwingInitiationTime)
+                    AnalysisResultTypeEnum.FrontFootOffTime)
             ).AddResult(
                 ExtractTime(timestamps, algorithms.Indexes.StartOfBaseballSwingInitiationPhase,
-                    AnalysisResultTypeEnum.BaseballSwingInitiationTime2)
+                    AnalysisResultTypeEnum.SwingInitiationTime)
             ).AddResult(
                 ExtractTime(timestamps, algorithms.Indexes.MaximumHorizontalAccelerationForce,
-                    AnalysisResultTypeEnum.HorizontalAccelMaxFxTime)
+                    AnalysisResultTypeEnum.HorizontalAccelMinFxTime)
             ).AddResult(
                 ExtractTime(timestamps, algorithms.Indexes.StartOfHorizontalAccelerationPhase,
-                    AnalysisResultTypeEnum.HorizontalAccelStartTime)
+                    AnalysisResultTypeEnum.HorizontalAccelStartFxTime)
             ).AddResult(
                 ExtractTime(timestamps, algorithms.Indexes.EndOfHorizontalBrakingPhase,
                     AnalysisResultTypeEnum.HorizontalDecelEndTime)
@@ -244,7 +244,7 @@ public sealed class KcsResultsProviderBaseball : KcsResultsProvider
                     AnalysisResultTypeEnum.HorizontalDecelMaxFxTime)
             ).AddResult(
                 ExtractTime(timestamps, algorithms.Indexes.StartOfHorizontalBrakingPhase,
-                    AnalysisResultTypeEnum.HorizontalDecelStartTime)
+                    AnalysisResultTypeEnum.HorizontalDecelStartFxTime)
             ).AddResult(
                 ExtractTime(timestamps, algorithms.Indexes.MinimumVerticalLoadForce,
                     AnalysisResultTypeEnum.LoadMinFzTime)
@@ -252,32 +252,26 @@ public sealed class KcsResultsProviderBaseball : KcsResultsProvider
                 ExtractTime(timestamps, algorithms.Indexes.StartOfVerticalLoadPhase,
                     AnalysisResultTypeEnum.LoadStartTime)
             ).AddResult(
-                ExtractTime(timestamps, algorithms.Indexes.StartOfHorizontalBrakingPhase,
-                    AnalysisResultTypeEnum.LoadEndTime)
-            ).AddResult(
                 ExtractTime(timestamps, algorithms.Indexes.MaximumPositiveTorque,
-                    AnalysisResultTypeEnum.RotationalAccelMaxTorqueTime)
+                    AnalysisResultTypeEnum.RotationalAccelMaxTime)
             ).AddResult(
                 ExtractTime(timestamps, algorithms.Indexes.StartOfRotationalAccelerationPhase,
-                    AnalysisResultTypeEnum.RotationalAccelerationPhaseStartTime)
+                    AnalysisResultTypeEnum.RotationalAccelStartTime)
             ).AddResult(
                 ExtractTime(timestamps, algorithms.Indexes.EndOfRotationalDecelerationPhase,
                     AnalysisResultTypeEnum.RotationalDecelEndTime)
             ).AddResult(
                 ExtractTime(timestamps, algorithms.Indexes.MaximumNegativeTorque,
-                    AnalysisResultTypeEnum.RotationalDecelMaxTorqueTime)
+                    AnalysisResultTypeEnum.RotationalDecelMaxTime)
             ).AddResult(
                 ExtractTime(timestamps, algorithms.Indexes.StartOfRotationalDecelerationPhase,
                     AnalysisResultTypeEnum.RotationalDecelStartTime)
             ).AddResult(
-                ExtractTime(timestamps, algorithms.Indexes.StartOfVerticalDrivePhase,
-                    AnalysisResultTypeEnum.StartOfVerticalDrivePhaseTime)
-            ).AddResult(
                 ExtractTime(timestamps, algorithms.Indexes.TopOfBackswing,
-                    AnalysisResultTypeEnum.TopOfBackswingTime)
+                    AnalysisResultTypeEnum.TopOfBackSwingTime)
             ).AddResult(
                 ExtractTime(timestamps, algorithms.Indexes.StartOfVerticalMomentAccelerationPhase,
-                    AnalysisResultTypeEnum.BaseballVerticalMomentAccelerationPhaseStartTime)
+                    AnalysisResultTypeEnum.VerticalMomentAccelStartTime)
             );
     }
 
@@ -337,7 +331,7 @@ public sealed class KcsResultsProviderBaseball : KcsResultsProvider
     private static QuantityStatistic ExtractDriveAvgForce(SwingAlgorithms algorithms, UnitSystemType unitSystemType) =>
         TorbetroKcsAlgorithmsExtensions.FromForceNewtons(
             algorithms.GetDriveAvgForce(),
-            AnalysisResultTypeEnum.DriveAvgForce,
+            AnalysisResultTypeEnum.DriveAvgFz,
             unitSystemType);
 
     private static QuantityStatistic ExtractDriveEndFz(SwingAlgorithms algorithms, UnitSystemType unitSystemType) =>
@@ -395,19 +389,19 @@ public sealed class KcsResultsProviderBaseball : KcsResultsProvider
     private static QuantityStatistic ExtractForcesFrontMaxFx(SwingAlgorithms algorithms, UnitSystemType unitSystemType) =>
         TorbetroKcsAlgorithmsExtensions.FromForceNewtons(
             algorithms.GetFrontPlateGlobalMaxFx(),
-            AnalysisResultTypeEnum.ForcesMaxFx,
+            AnalysisResultTypeEnum.ForcesFrontMaxFx,
             unitSystemType);
 
     private static QuantityStatistic ExtractForcesFrontMaxFy(SwingAlgorithms algorithms, UnitSystemType unitSystemType) =>
         TorbetroKcsAlgorithmsExtensions.FromForceNewtons(
             algorithms.GetFrontPlateGlobalMaxFy(),
-            AnalysisResultTypeEnum.ForcesMaxFy,
+            AnalysisResultTypeEnum.ForcesFrontMaxFy,
             unitSystemType);
 
     private static QuantityStatistic ExtractForcesFrontMaxFz(SwingAlgorithms algorithms, UnitSystemType unitSystemType) =>
         TorbetroKcsAlgorithmsExtensions.FromForceNewtons(
             algorithms.GetFrontPlateGlobalMaxFz(),
-            AnalysisResultTypeEnum.ForcesMaxFz,
+            AnalysisResultTypeEnum.ForcesFrontMaxFz,
             unitSystemType);
 
     private static QuantityStatistic ExtractFxEfficiency(SwingAlgorithms algorithms) =>
@@ -418,7 +412,7 @@ public sealed class KcsResultsProviderBaseball : KcsResultsProvider
     private static QuantityStatistic ExtractFxImpulseEfficiency(SwingAlgorithms algorithms) =>
         TorbetroKcsAlgorithmsExtensions.FromAmount(
             algorithms.GetFxImpulseEffRatio(),
-            AnalysisResultTypeEnum.FxImpulseEfficiency);
+            AnalysisResultTypeEnum.ImpulseEfficiency);
 
     private static QuantityStatistic ExtractHorizontalAccelBackFootImpulse(SwingDualAlgorithms algorithms) =>
         TorbetroKcsAlgorithmsExtensions.FromImpulseNewtonSeconds(
@@ -433,7 +427,7 @@ public sealed class KcsResultsProviderBaseball : KcsResultsProvider
     private static QuantityStatistic ExtractHorizontalAccelImpulseAvg(SwingAlgorithms algorithms) =>
         TorbetroKcsAlgorithmsExtensions.FromImpulseNewtonSeconds(
             algorithms.GetFxAccelAvgImpulse(),
-            AnalysisResultTypeEnum.HorizontalAccelImpulseAvg);
+            AnalysisResultTypeEnum.HorizontalAccelAvgImpulse);
 
     private static QuantityStatistic ExtractHorizontalAccelMinFx(SwingAlgorithms algorithms, UnitSystemType unitSystemType) =>
         TorbetroKcsAlgorithmsExtensions.FromForceNewtons(
@@ -467,7 +461,7 @@ public sealed class KcsResultsProviderBaseball : KcsResultsProvider
     private static QuantityStatistic ExtractHorizontalDecelImpulseAvg(SwingAlgorithms algorithms) =>
         TorbetroKcsAlgorithmsExtensions.FromImpulseNewtonSeconds(
             algorithms.GetFxDecelAvgImpulse(),
-            AnalysisResultTypeEnum.HorizontalDecelImpulseAvg);
+            AnalysisResultTypeEnum.HorizontalDecelAvgImpulse);
 
     private static QuantityStatistic ExtractHorizontalDecelMaxFx(SwingAlgorithms algorithms, UnitSystemType unitSystemType) =>
         TorbetroKcsAlgorithmsExtensions.FromForceNewtons(
@@ -606,7 +600,7 @@ public sealed class KcsResultsProviderBaseball : KcsResultsProvider
     private static QuantityStatistic ExtractXAxisTimingRatio(SwingAlgorithms algorithms) =>
         TorbetroKcsAlgorithmsExtensions.FromAmount(
             algorithms.GetXAxisTiming(),
-            AnalysisResultTypeEnum.XAxisTimingRatio);
+            AnalysisResultTypeEnum.XAxisTiming);
 
     #endregion
 }

@@ -90,11 +90,11 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
                 .AddResult(ExtractTorqueFront(algorithms, timestamps))
                 .AddResult(ExtractVelocity(algorithms, timestamps))
                 .AddResult(ExtractWeight(algorithms, unitSystemType))
-                .AddResult(ExtractTime(timestamps, algorithms.Indexes.ReturnToBodyweightAfterCountermovement, Interfaces.Analysis.Data.AnalysisResultTypeEnum.TimeToBreak))
-                .AddResult(ExtractTime(timestamps, algorithms.Indexes.Landing, Interfaces.Analysis.Data.AnalysisResultTypeEnum.TimeToEndOfFlight))
-                .AddResult(ExtractTime(timestamps, algorithms.Indexes.StartOfNetImpulse, Interfaces.Analysis.Data.AnalysisResultTypeEnum.TimeToPropulsion))
-                .AddResult(ExtractTime(timestamps, algorithms.Indexes.Takeoff, Interfaces.Analysis.Data.AnalysisResultTypeEnum.TimeToTakeoff))
-                .AddResult(ExtractTime(timestamps, algorithms.Indexes.InitiationOfCountermovement, Interfaces.Analysis.Data.AnalysisResultTypeEnum.TimeToJumpStart));
+                .AddResult(ExtractTime(timestamps, algorithms.Indexes.ReturnToBodyweightAfterCountermovement, Interfaces.Analysis.Data.AnalysisResultTypeEnum.BrakingStartTime))
+                .AddResult(ExtractTime(timestamps, algorithms.Indexes.Landing, Interfaces.Analysis.Data.AnalysisResultTypeEnum.LandingTime))
+                .AddResult(ExtractTime(timestamps, algorithms.Indexes.StartOfNetImpulse, Interfaces.Analysis.Data.AnalysisResultTypeEnum.PropulsionStartTime))
+                .AddResult(ExtractTime(timestamps, algorithms.Indexes.Takeoff, Interfaces.Analysis.Data.AnalysisResultTypeEnum.TakeoffTime))
+                .AddResult(ExtractTime(timestamps, algorithms.Indexes.InitiationOfCountermovement, Interfaces.Analysis.Data.AnalysisResultTypeEnum.UnweightingStartTime));
         }
 
         private static Interfaces.Analysis.Data.BaseStatistic ExtractAcceleration(JumpAlgorithms algorithms, List<TimeSpan> timestamps)
@@ -102,7 +102,7 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
             Acceleration ToAcceleration(float x) => Acceleration.FromMetersPerSecondSquared(x);
             // Each sample is paired with the timestamp at the same position, so the series and the
             // timestamps must line up.
-            return new Interfaces.Analysis.Data.BaseStatistic(algorithms.Acceleration.ToTimestampedDictionaryArray(timestamps, ToAcceleration), Interfaces.Analysis.Data.AnalysisResultTypeEnum.Acceleration);
+            return new Interfaces.Analysis.Data.BaseStatistic(algorithms.Acceleration.ToTimestampedDictionaryArray(timestamps, ToAcceleration), Interfaces.Analysis.Data.AnalysisResultTypeEnum.Accel);
         }
 
         private static RangeStatistic ExtractConcentricImpulse(JumpAlgorithms algorithms, List<TimeSpan> timestamps)
@@ -146,7 +146,7 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
         private static Interfaces.Analysis.Data.BaseStatistic ExtractPosition(JumpAlgorithms algorithms, List<TimeSpan> timestamps)
         {
             Length ToLength(float x) => Length.FromMeters(x);
-            return new Interfaces.Analysis.Data.BaseStatistic(algorithms.Position.ToTimestampedDictionaryArray(timestamps, ToLength), Interfaces.Analysis.Data.AnalysisResultTypeEnum.Displacement);
+            return new Interfaces.Analysis.Data.BaseStatistic(algorithms.Position.ToTimestampedDictionaryArray(timestamps, ToLength), Interfaces.Analysis.Data.AnalysisResultTypeEnum.Position);
         }
 
         private static RangeStatistic ExtractRateOfForceDevEcc(JumpAlgorithms algorithms, List<TimeSpan> timestamps, UnitSystemType unitSystemType)
@@ -154,14 +154,14 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
             // Unlike the impulses, the rate of force development depends on the unit setting, so
             // it is converted before the range result is built.
             var value = ToForceChangeRate(algorithms.RateOfForceDevEccResults, unitSystemType);
-            return algorithms.RateOfForceDevEccResults.FromRangeResults(value, Interfaces.Analysis.Data.AnalysisResultTypeEnum.RateForceDeveloped, timestamps);
+            return algorithms.RateOfForceDevEccResults.FromRangeResults(value, Interfaces.Analysis.Data.AnalysisResultTypeEnum.EccentricRfd, timestamps);
         }
 
         private static QuantityStatistic ExtractRsi(JumpAlgorithms algorithms)
-            => algorithms.RSIResults.FromAmount(Interfaces.Analysis.Data.AnalysisResultTypeEnum.ReactiveStrengthIndex);
+            => algorithms.RSIResults.FromAmount(Interfaces.Analysis.Data.AnalysisResultTypeEnum.Rsi);
 
         private static QuantityStatistic ExtractRsiMod(JumpAlgorithms algorithms)
-            => algorithms.RSITorbetroResults.FromAmount(Interfaces.Analysis.Data.AnalysisResultTypeEnum.ReactiveStrengthIndexModified);
+            => algorithms.RSITorbetroResults.FromAmount(Interfaces.Analysis.Data.AnalysisResultTypeEnum.RsiMod);
 
         private static RangeStatistic ExtractSwitchImpulse(JumpAlgorithms algorithms, List<TimeSpan> timestamps)
         {

@@ -74,8 +74,8 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
                 .AddResult(ExtractSwayVelocityAvg(algorithms, unitSystemType))
                 .AddResult(ExtractSwayVelocityMax(algorithms, unitSystemType))
                 .AddResult(ExtractTorqueFront(algorithms, timestamps))
-                .AddResult(ExtractTime(timestamps, algorithms.Indexes.StartDynamicBalance, Interfaces.Analysis.Data.AnalysisResultTypeEnum.DynamicBalanceStartTime))
-                .AddResult(ExtractTime(timestamps, algorithms.Indexes.EndDynamicBalance, Interfaces.Analysis.Data.AnalysisResultTypeEnum.DynamicBalanceEndTime));
+                .AddResult(ExtractTime(timestamps, algorithms.Indexes.StartDynamicBalance, Interfaces.Analysis.Data.AnalysisResultTypeEnum.StartOfMovementTime))
+                .AddResult(ExtractTime(timestamps, algorithms.Indexes.EndDynamicBalance, Interfaces.Analysis.Data.AnalysisResultTypeEnum.EndOfMovementTime));
         }
 
         private static QuantityStatistic ExtractCopArea(DynamicBalanceAlgorithms algorithms, UnitSystemType unitSystemType)

@@ -153,43 +153,41 @@ public sealed class KcsResultsProviderGolf : KcsResultsProvider
             .AddResult(ExtractTorqueFront(algorithms, timestamps))
             .AddResult(ExtractWeight(algorithms, unitSystemType))
             .AddResult(ExtractTime(timestamps, algorithms.Indexes.EndOfVerticalDrivePhase,
-                AnalysisResultTypeEnum.ZeroCrossIP))
+                AnalysisResultTypeEnum.DriveEndTime))
             .AddResult(ExtractTime(timestamps, algorithms.Indexes.MaximumVerticalDriveForce,
-                AnalysisResultTypeEnum.TimeOfPeakVerticalDriveForce))
+                AnalysisResultTypeEnum.DriveMaxFzTime))
             .AddResult(ExtractTime(timestamps, algorithms.Indexes.StartOfVerticalDrivePhase,
-                AnalysisResultTypeEnum.OfVerticalDrive))
+                AnalysisResultTypeEnum.DriveStartTime))
             .AddResult(ExtractTime(timestamps, algorithms.Indexes.MaximumHorizontalAccelerationForce,
-                AnalysisResultTypeEnum.TimeFrontFXMax))
+                AnalysisResultTypeEnum.HorizontalAccelMinFxTime))
             .AddResult(ExtractTime(timestamps, algorithms.Indexes.StartOfHorizontalAccelerationPhase,
-                AnalysisResultTypeEnum.OfHorizontalAcceleratingForce))
+                AnalysisResultTypeEnum.HorizontalAccelStartFxTime))
             .AddResult(ExtractTime(timestamps, algorithms.Indexes.EndOfHorizontalBrakingPhase,
-                AnalysisResultTypeEnum.ZeroCrossFX))
+                AnalysisResultTypeEnum.HorizontalDecelEndTime))
             .AddResult(ExtractTime(timestamps, algorithms.Indexes.MaximumHorizontalBrakingForce,
-                AnalysisResultTypeEnum.TimeFrontFXMin))
+                AnalysisResultTypeEnum.HorizontalDecelMaxFxTime))
             .AddResult(ExtractTime(timestamps, algorithms.Indexes.StartOfHorizontalBrakingPhase,
-                AnalysisResultTypeEnum.OfHorizontalBrakingForce))
+                AnalysisResultTypeEnum.HorizontalDecelStartFxTime))
             .AddResult(ExtractTime(timestamps, algorithms.Indexes.MinimumVerticalLoadForce,
-                AnalysisResultTypeEnum.TimeOfMinFz))
+                AnalysisResultTypeEnum.LoadMinFzTime))
             .AddResult(ExtractTime(timestamps, algorithms.Indexes.StartOfVerticalLoadPhase,
-                AnalysisResultTypeEnum.OfVerticalLoading))
-            .AddResult(ExtractTime(timestamps, algorithms.Indexes.StartOfHorizontalBrakingPhase,
-                AnalysisResultTypeEnum.OfHorizontalBraking))
+                AnalysisResultTypeEnum.LoadStartTime))
             .AddResult(ExtractTime(timestamps, algorithms.Indexes.MaximumPositiveTorque,
-                AnalysisResultTypeEnum.PeakMz2))
+                AnalysisResultTypeEnum.RotationalAccelMaxTime))
             .AddResult(ExtractTime(timestamps, algorithms.Indexes.StartOfRotationalAccelerationPhase,
-                AnalysisResultTypeEnum.RotationalAccelerationOccurs))
+                AnalysisResultTypeEnum.RotationalAccelStartTime))
             .AddResult(ExtractTime(timestamps, algorithms.Indexes.EndOfRotationalDecelerationPhase,
-                AnalysisResultTypeEnum.RotationalDecelerationEnds))
+                AnalysisResultTypeEnum.RotationalDecelEndTime))
             .AddResult(ExtractTime(timestamps, algorithms.Indexes.MaximumNegativeTorque,
-                AnalysisResultTypeEnum.TimeOfPeakTorqueMz1))
+                AnalysisResultTypeEnum.RotationalDecelMaxTime))
             .AddResult(ExtractTime(timestamps, algorithms.Indexes.StartOfRotationalDecelerationPhase,
-                AnalysisResultTypeEnum.RotationalDecelerationOccurs))
+                AnalysisResultTypeEnum.RotationalDecelStartTime))
             .AddResult(ExtractTime(timestamps, algorithms.Indexes.GolfSwingInitiation,
-                AnalysisResultTypeEnum.OfBallContact))
+                AnalysisResultTypeEnum.SwingInitiationTime))
             .AddResult(ExtractTime(timestamps, algorithms.Indexes.TopOfBackswing,
-                AnalysisResultTypeEnum.StartedSwing))
+                AnalysisResultTypeEnum.TopOfBackSwingTime))
             .AddResult(ExtractTime(timestamps, algorithms.Indexes.StartOfVerticalMomentAccelerationPhase,
-                AnalysisResultTypeEnum.AngularAccelerationBeginsInTimeFrame))
+                AnalysisResultTypeEnum.VerticalMomentAccelStartTime))
             ;
     }
 
@@ -199,21 +197,21 @@ public sealed class KcsResultsProviderGolf : KcsResultsProvider
         // This is the rear-plate Fx taken at the moment the front plate reaches its Fx maximum,
         // converted from newtons.
         return algorithms.RearPlateFxAtFrontFxMaxResults.FromForceNewtons(
-            AnalysisResultTypeEnum.PeakRearFxWhenPeakFwdReactionForce, unitSystemType);
+            AnalysisResultTypeEnum.BackFxAtMaxFrontFx, unitSystemType);
     }
 
     private static QuantityStatistic ExtractBackShiftImpulse(SwingAlgorithms algorithms)
     {
         // Impulses are given in newton seconds, and no unit system is passed for them.
         return algorithms.GolfBackShiftImpulseResult.FromImpulseNewtonSeconds(
-            AnalysisResultTypeEnum.ImpulseInBackFXDuringDownswingPhase);
+            AnalysisResultTypeEnum.BackShiftImpulse);
     }
 
     private static QuantityStatistic ExtractBackSwingRfdTorque(SwingAlgorithms algorithms)
     {
         // The rate of torque development is reported as a plain amount with no unit. The Mz2
         // variant is labelled as the backswing value.
-        return algorithms.GetRateOfTorqueDevMz2().FromAmount(AnalysisResultTypeEnum.BackSwingRFD);
+        return algorithms.GetRateOfTorqueDevMz2().FromAmount(AnalysisResultTypeEnum.BackSwingRfdTorque);
     }
 
     private static QuantityStatistic ExtractBallImpactTime(SwingAlgorithms algorithms, IReadOnlyList<TimeSpan> timestamps)
@@ -222,213 +220,213 @@ public sealed class KcsResultsProviderGolf : KcsResultsProvider
         // the index, so the value is treated as a sample position; for example, 1.2345 becomes
         // 1234. This only lines up with the timestamps list if the returned time is in seconds and
         // the samples are one millisecond apart.
-        return ExtractTime(timestamps, (int)(algorithms.GetTimeOfBallContact() * 1000), AnalysisResultTypeEnum.ImpactTime);
+        return ExtractTime(timestamps, (int)(algorithms.GetTimeOfBallContact() * 1000), AnalysisResultTypeEnum.BallImpactTime);
     }
 
     private static QuantityStatistic ExtractDecelerationRatio(SwingAlgorithms algorithms)
     {
         // The braking ratio is a dimensionless amount, so it carries no unit system.
-        return algorithms.GetBrakingRatio().FromAmount(AnalysisResultTypeEnum.BrakingRatio);
+        return algorithms.GetBrakingRatio().FromAmount(AnalysisResultTypeEnum.DecelerationRatio);
     }
 
     private static QuantityStatistic ExtractDownSwingRfdTorque(SwingAlgorithms algorithms)
     {
         // The Mz1 variant of the torque development rate is labelled as the downswing value and is
         // reported as a unitless amount.
-        return algorithms.GetRateOfTorqueDevMz1().FromAmount(AnalysisResultTypeEnum.DownSwingRFD);
+        return algorithms.GetRateOfTorqueDevMz1().FromAmount(AnalysisResultTypeEnum.DownSwingRfdTorque);
     }
 
     private static QuantityStatistic ExtractDriveAvgForce(SwingAlgorithms algorithms, UnitSystemType unitSystemType)
     {
-        return algorithms.GetDriveAvgForce().FromForceNewtons(AnalysisResultTypeEnum.VerticalDriveAverageForce, unitSystemType);
+        return algorithms.GetDriveAvgForce().FromForceNewtons(AnalysisResultTypeEnum.DriveAvgFz, unitSystemType);
     }
 
     private static QuantityStatistic ExtractDriveEndFz(SwingAlgorithms algorithms, UnitSystemType unitSystemType)
     {
-        return algorithms.EndDrivePhaseResults.FromForceNewtons(AnalysisResultTypeEnum.VerticalForceEndOfDrivePhase, unitSystemType);
+        return algorithms.EndDrivePhaseResults.FromForceNewtons(AnalysisResultTypeEnum.DriveEndFz, unitSystemType);
     }
 
     private static QuantityStatistic ExtractDriveImpulse(SwingAlgorithms algorithms)
     {
         return algorithms.GetDriveImpulse().FromImpulseNewtonSeconds(
-            AnalysisResultTypeEnum.VerticalDriveImpulse);
+            AnalysisResultTypeEnum.DriveImpulse);
     }
 
     private static QuantityStatistic ExtractDriveMaxFz(SwingAlgorithms algorithms, UnitSystemType unitSystemType)
     {
-        return algorithms.GetMaxFzDrive().FromForceNewtons(AnalysisResultTypeEnum.VerticalDriveForce, unitSystemType);
+        return algorithms.GetMaxFzDrive().FromForceNewtons(AnalysisResultTypeEnum.DriveMaxFz, unitSystemType);
     }
 
     private static QuantityStatistic ExtractDriveStartFz(SwingAlgorithms algorithms, UnitSystemType unitSystemType)
     {
         return algorithms.StartDrivePhaseResults.FromForceNewtons(
-            AnalysisResultTypeEnum.VerticalDriveForceAtInitiationOfDownswing, unitSystemType);
+            AnalysisResultTypeEnum.DriveStartFz, unitSystemType);
     }
 
     private static QuantityStatistic ExtractForcesAggMaxFx(
         SwingDualAlgorithms algorithms, UnitSystemType unitSystemType)
     {
-        // This is the combined-plate global maximum along X, even though the variable name and the
-        // result type say rear.
+        // This is the combined-plate global maximum along X, even though the variable name says
+        // rear.
         var rearFx = algorithms.GetCombPlateGlobalMax(Axis.X);
 
-        return rearFx.FromForceNewtons(AnalysisResultTypeEnum.PeakRearFx, unitSystemType);
+        return rearFx.FromForceNewtons(AnalysisResultTypeEnum.ForcesAggMaxFx, unitSystemType);
     }
 
     private static QuantityStatistic ExtractForcesAggMaxFy(
         SwingDualAlgorithms algorithms, UnitSystemType unitSystemType)
     {
         return algorithms.GetCombPlateGlobalMax(Axis.Y)
-            .FromForceNewtons(AnalysisResultTypeEnum.PeakCombLateralForce, unitSystemType);
+            .FromForceNewtons(AnalysisResultTypeEnum.ForcesAggMaxFy, unitSystemType);
     }
 
     private static QuantityStatistic ExtractForcesAggMaxFz(SwingDualAlgorithms algorithms, UnitSystemType unitSystemType)
     {
-        // This is the combined-plate global maximum along Z, reported under the rear result type
-        // in the same way as the X axis.
+        // This is the combined-plate global maximum along Z, reported under the aggregate result
+        // type in the same way as the X axis.
         var rearFz = algorithms.GetCombPlateGlobalMax(Axis.Z);
 
-        return rearFz.FromForceNewtons(AnalysisResultTypeEnum.PeakRearFz, unitSystemType);
+        return rearFz.FromForceNewtons(AnalysisResultTypeEnum.ForcesAggMaxFz, unitSystemType);
     }
 
     private static QuantityStatistic ExtractForcesFrontMaxFx(SwingAlgorithms algorithms, UnitSystemType unitSystemType)
     {
         var frontFx = algorithms.GetFrontPlateGlobalMaxFx();
 
-        return frontFx.FromForceNewtons(AnalysisResultTypeEnum.PeakFrontFx, unitSystemType);
+        return frontFx.FromForceNewtons(AnalysisResultTypeEnum.ForcesFrontMaxFx, unitSystemType);
     }
 
     private static QuantityStatistic ExtractForcesFrontMaxFy(SwingAlgorithms algorithms, UnitSystemType unitSystemType)
     {
         var frontFy = algorithms.GetFrontPlateGlobalMaxFy();
 
-        return frontFy.FromForceNewtons(AnalysisResultTypeEnum.PeakFrontFy, unitSystemType);
+        return frontFy.FromForceNewtons(AnalysisResultTypeEnum.ForcesFrontMaxFy, unitSystemType);
     }
 
     private static QuantityStatistic ExtractForcesFrontMaxFz(SwingAlgorithms algorithms, UnitSystemType unitSystemType)
     {
         var frontFz = algorithms.GetFrontPlateGlobalMaxFz();
 
-        return frontFz.FromForceNewtons(AnalysisResultTypeEnum.PeakFrontFz, unitSystemType);
+        return frontFz.FromForceNewtons(AnalysisResultTypeEnum.ForcesFrontMaxFz, unitSystemType);
     }
 
     private static QuantityStatistic ExtractFxEfficiency(SwingAlgorithms algorithms)
     {
-        return algorithms.GetFxEfficiency().FromAmount(AnalysisResultTypeEnum.HorizontalEfficiency);
+        return algorithms.GetFxEfficiency().FromAmount(AnalysisResultTypeEnum.FxEfficiency);
     }
 
     private static QuantityStatistic ExtractFxImpulseEfficiency(SwingAlgorithms algorithms)
     {
-        return algorithms.GetFxImpulseEffRatio().FromAmount(AnalysisResultTypeEnum.FxImpulseEfficiency);
+        return algorithms.GetFxImpulseEffRatio().FromAmount(AnalysisResultTypeEnum.ImpulseEfficiency);
     }
 
     private static QuantityStatistic ExtractHorizontalAccelImpulse(SwingAlgorithms algorithms)
     {
         return algorithms.GetFxAccelerationImpulse().FromImpulseNewtonSeconds(
-            AnalysisResultTypeEnum.HorizontalForwardAccelerationFxImpulse);
+            AnalysisResultTypeEnum.HorizontalAccelImpulse);
     }
 
     private static QuantityStatistic ExtractHorizontalAccelImpulseAvg(SwingAlgorithms algorithms)
     {
         return algorithms.GetFxAccelAvgImpulse().FromImpulseNewtonSeconds(
-            AnalysisResultTypeEnum.HorizonalForwardAccelerationImpulseComponent);
+            AnalysisResultTypeEnum.HorizontalAccelAvgImpulse);
     }
 
     private static QuantityStatistic ExtractHorizontalAccelMinFx(SwingAlgorithms algorithms, UnitSystemType unitSystemType)
     {
         return algorithms.GetMinFxAccel().FromForceNewtons(
-            AnalysisResultTypeEnum.MinimumHorizontalAccelerationFx, unitSystemType);
+            AnalysisResultTypeEnum.HorizontalAccelMinFx, unitSystemType);
     }
 
     private static QuantityStatistic ExtractHorizontalAccelStartFx(SwingAlgorithms algorithms, UnitSystemType unitSystemType)
     {
         return algorithms.StartFxAccelResults.FromForceNewtons(
-            AnalysisResultTypeEnum.HorizontalActingForceAtInitiationOfAccelPhase, unitSystemType);
+            AnalysisResultTypeEnum.HorizontalAccelStartFx, unitSystemType);
     }
 
     private static QuantityStatistic ExtractHorizontalDecelEndFx(SwingAlgorithms algorithms, UnitSystemType unitSystemType)
     {
         return algorithms.EndFxDecelResults.FromForceNewtons(
-            AnalysisResultTypeEnum.HorizontalActingForceAtTerminationOfDecelerationPhase, unitSystemType);
+            AnalysisResultTypeEnum.HorizontalDecelEndFx, unitSystemType);
     }
 
     private static QuantityStatistic ExtractHorizontalDecelImpulse(SwingAlgorithms algorithms)
     {
         return algorithms.GetFxDecelerationImpulse().FromImpulseNewtonSeconds(
-            AnalysisResultTypeEnum.HorizontalBackwardDecelerationFxImpulse);
+            AnalysisResultTypeEnum.HorizontalDecelImpulse);
     }
 
     private static QuantityStatistic ExtractHorizontalDecelImpulseAvg(SwingAlgorithms algorithms)
     {
         return algorithms.GetFxDecelAvgImpulse().FromImpulseNewtonSeconds(
-            AnalysisResultTypeEnum.HorizonalBackwardDecelerationImpulseComponent);
+            AnalysisResultTypeEnum.HorizontalDecelAvgImpulse);
     }
 
     private static QuantityStatistic ExtractHorizontalDecelMaxFx(SwingAlgorithms algorithms, UnitSystemType unitSystemType)
     {
-        return algorithms.GetMaxFxDecel().FromForceNewtons(AnalysisResultTypeEnum.MaximumHorizontalDecelerationFx, unitSystemType);
+        return algorithms.GetMaxFxDecel().FromForceNewtons(AnalysisResultTypeEnum.HorizontalDecelMaxFx, unitSystemType);
     }
 
     private static QuantityStatistic ExtractHorizontalDecelStartFx(SwingAlgorithms algorithms, UnitSystemType unitSystemType)
     {
         return algorithms.StartFxDecelResults.FromForceNewtons(
-            AnalysisResultTypeEnum.HorizontalActingForceAtInitiationOfDecelerationPhase, unitSystemType);
+            AnalysisResultTypeEnum.HorizontalDecelStartFx, unitSystemType);
     }
 
     private static BaseStatistic ExtractIsLeftHanded(SwingAlgorithms algorithms)
     {
         // Handedness is stored as the negation of the right-handed flag, so any swing that is not
         // flagged right-handed is reported as left-handed.
-        return new BaseStatistic(!algorithms.IsRightHandedSwing, AnalysisResultTypeEnum.IsLeftHandedSwing);
+        return new BaseStatistic(!algorithms.IsRightHandedSwing, AnalysisResultTypeEnum.IsLeftHanded);
     }
 
     private static QuantityStatistic ExtractLoadAvgFz(SwingAlgorithms algorithms, UnitSystemType unitSystemType)
     {
-        return algorithms.GetLoadAvgForce().FromForceNewtons(AnalysisResultTypeEnum.VerticalLoadAverageForce, unitSystemType);
+        return algorithms.GetLoadAvgForce().FromForceNewtons(AnalysisResultTypeEnum.LoadAvgFz, unitSystemType);
     }
 
     private static QuantityStatistic ExtractLoadImpulse(SwingAlgorithms algorithms)
     {
         return algorithms.GetLoadImpulse().FromImpulseNewtonSeconds(
-            AnalysisResultTypeEnum.VerticalLoadImpulse);
+            AnalysisResultTypeEnum.LoadImpulse);
     }
 
     private static QuantityStatistic ExtractLoadMinFz(SwingAlgorithms algorithms, UnitSystemType unitSystemType)
     {
-        return algorithms.GetMinFzLoad().FromForceNewtons(AnalysisResultTypeEnum.VerticalLoadForce, unitSystemType);
+        return algorithms.GetMinFzLoad().FromForceNewtons(AnalysisResultTypeEnum.LoadMinFz, unitSystemType);
     }
 
     private static QuantityStatistic ExtractLoadQualityFx(SwingAlgorithms algorithms)
     {
-        return algorithms.GetLoadQualityFx().FromAmount(AnalysisResultTypeEnum.HorizontalLoadQuailityFx);
+        return algorithms.GetLoadQualityFx().FromAmount(AnalysisResultTypeEnum.LoadQualityFx);
     }
 
     private static QuantityStatistic ExtractLoadQualityFz(SwingAlgorithms algorithms)
     {
-        return algorithms.GetLoadQualityFz().FromAmount(AnalysisResultTypeEnum.VerticalLoadQualityFz);
+        return algorithms.GetLoadQualityFz().FromAmount(AnalysisResultTypeEnum.LoadQualityFz);
     }
 
     private static QuantityStatistic ExtractLoadStartFz(SwingAlgorithms algorithms, UnitSystemType unitSystemType)
     {
         return algorithms.StartLoadPhaseResults.FromForceNewtons(
-            AnalysisResultTypeEnum.VerticalForceAtInitiationOfLoadingPhase, unitSystemType);
+            AnalysisResultTypeEnum.LoadStartFz, unitSystemType);
     }
 
     private static QuantityStatistic ExtractRfdFx(SwingAlgorithms algorithms, UnitSystemType unitSystemType)
     {
         // Rate of force development is converted from newtons per second into the user's unit
         // system.
-        return algorithms.GetRateOfForceDevFx().FromForceRateNewtonsPerSecond(AnalysisResultTypeEnum.FxRFD, unitSystemType);
+        return algorithms.GetRateOfForceDevFx().FromForceRateNewtonsPerSecond(AnalysisResultTypeEnum.RfdFx, unitSystemType);
     }
 
     private static QuantityStatistic ExtractRfdFz(SwingAlgorithms algorithms, UnitSystemType unitSystemType)
     {
-        return algorithms.GetRateOfForceDevFz().FromForceRateNewtonsPerSecond(AnalysisResultTypeEnum.FzRFD, unitSystemType);
+        return algorithms.GetRateOfForceDevFz().FromForceRateNewtonsPerSecond(AnalysisResultTypeEnum.RfdFz, unitSystemType);
     }
 
     private static QuantityStatistic ExtractRfdTorque(SwingAlgorithms algorithms)
     {
-        return algorithms.GetRateOfForceDevTorque().FromAmount(AnalysisResultTypeEnum.TorqueRFD);
+        return algorithms.GetRateOfForceDevTorque().FromAmount(AnalysisResultTypeEnum.RfdTorque);
     }
 
     private static QuantityStatistic ExtractRotationalAccelMaxTorque(SwingAlgorithms algorithms)
@@ -437,7 +435,7 @@ public sealed class KcsResultsProviderGolf : KcsResultsProvider
         // statistics are built directly, without the unit-system conversion applied to forces.
         var torque = Torque.FromNewtonMeters(algorithms.GetMaxRotAccTorque());
 
-        return new QuantityStatistic(torque, AnalysisResultTypeEnum.PeakAbsoluteTorqueDuringRotationalAcceleration);
+        return new QuantityStatistic(torque, AnalysisResultTypeEnum.RotationalAccelMaxTorque);
     }
 
     private static QuantityStatistic ExtractRotationalAccelStartTorque(SwingAlgorithms algorithms)
@@ -446,7 +444,7 @@ public sealed class KcsResultsProviderGolf : KcsResultsProvider
         // with no unit-system conversion.
         var torque = Torque.FromNewtonMeters(algorithms.StartRotAccResults.Result);
 
-        return new QuantityStatistic(torque, AnalysisResultTypeEnum.TorqueAtInitiationOfRotationalAcceleration);
+        return new QuantityStatistic(torque, AnalysisResultTypeEnum.RotationalAccelStartTorque);
     }
 
     private static QuantityStatistic ExtractRotationalDecelEndTorque(SwingAlgorithms algorithms)
@@ -455,7 +453,7 @@ public sealed class KcsResultsProviderGolf : KcsResultsProvider
         // unit-system conversion.
         var torque = Torque.FromNewtonMeters(algorithms.EndRotDecResults.Result);
 
-        return new QuantityStatistic(torque, AnalysisResultTypeEnum.TorqueValueWhenPhaseEnds);
+        return new QuantityStatistic(torque, AnalysisResultTypeEnum.RotationalDecelEndTorque);
     }
 
     private static QuantityStatistic ExtractRotationalDecelMaxTorque(SwingAlgorithms algorithms)
@@ -463,7 +461,7 @@ public sealed class KcsResultsProviderGolf : KcsResultsProvider
         // The peak torque during deceleration is also taken in newton metres and is not converted.
         var torque = Torque.FromNewtonMeters(algorithms.GetMaxRotDecTorque());
 
-        return new QuantityStatistic(torque, AnalysisResultTypeEnum.PeakAbsoluteTorqueDuringRotationalDeceleration);
+        return new QuantityStatistic(torque, AnalysisResultTypeEnum.RotationalDecelMaxTorque);
     }
 
     private static QuantityStatistic ExtractRotationalDecelStartTorque(SwingAlgorithms algorithms)
@@ -472,7 +470,7 @@ public sealed class KcsResultsProviderGolf : KcsResultsProvider
         var torque = Torque.FromNewtonMeters(algorithms.StartRotDecResults.Result);
 
         return new QuantityStatistic(torque,
-            AnalysisResultTypeEnum.TorqueValueWhenPhaseBegins);
+            AnalysisResultTypeEnum.RotationalDecelStartTorque);
     }
 
     private static QuantityStatistic ExtractSwingEndTime(SwingAlgorithms algorithms, IReadOnlyList<TimeSpan> timestamps)
@@ -480,7 +478,7 @@ public sealed class KcsResultsProviderGolf : KcsResultsProvider
         // This uses the same seconds-to-index conversion as the ball impact time: multiply by
         // 1000, then truncate, so 0.9999 gives index 999 rather than 1000. A negative or oversized
         // result is passed straight to ExtractTime.
-        return ExtractTime(timestamps, (int)(algorithms.GetTimeEndSwing() * 1000), AnalysisResultTypeEnum.EndSwing);
+        return ExtractTime(timestamps, (int)(algorithms.GetTimeEndSwing() * 1000), AnalysisResultTypeEnum.SwingEndTime);
     }
 
     private static QuantityStatistic ExtractWeight(SwingAlgorithms algorithms, UnitSystemType unitSystemType)

@@ -105,11 +105,11 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
                 .AddResult(ExtractTimeToPeakForceFz(algorithms))
                 .AddResult(ExtractTorqueFront(algorithms, timestamps))
                 .AddResult(ExtractWeight(algorithms, unitSystemType))
-                .AddResult(ExtractTime(timestamps, algorithms.Indexes.StartOfMovement, AnalysisResultTypeEnum.StartOfMovementAbsolute))
-                .AddResult(ExtractTime(timestamps, algorithms.Indexes.EndOfMovement, AnalysisResultTypeEnum.EndOfMovementAbsolute))
-                .AddResult(ExtractTime(timestamps, algorithms.Indexes.StartOfHold, AnalysisResultTypeEnum.StartOfHoldAbsolute))
-                .AddResult(ExtractTime(timestamps, algorithms.Indexes.EndOfHold, AnalysisResultTypeEnum.EndOfHoldAbsolute))
-                .AddResult(ExtractTime(timestamps, algorithms.Indexes.PeakVerticalForce, AnalysisResultTypeEnum.PeakVerticalForceAbsolute))
+                .AddResult(ExtractTime(timestamps, algorithms.Indexes.StartOfMovement, AnalysisResultTypeEnum.StartOfMovementTime))
+                .AddResult(ExtractTime(timestamps, algorithms.Indexes.EndOfMovement, AnalysisResultTypeEnum.EndOfMovementTime))
+                .AddResult(ExtractTime(timestamps, algorithms.Indexes.StartOfHold, AnalysisResultTypeEnum.StartOfHoldTime))
+                .AddResult(ExtractTime(timestamps, algorithms.Indexes.EndOfHold, AnalysisResultTypeEnum.EndOfHoldTime))
+                .AddResult(ExtractTime(timestamps, algorithms.Indexes.PeakVerticalForce, AnalysisResultTypeEnum.PeakForceTime))
             ;
         }
 
@@ -119,31 +119,31 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
         /// </summary>
         private static QuantityStatistic ExtractForce100(ImtpAlgorithms algorithms,
             UnitSystemType unitSystemType)
-            => algorithms.GetForce100().FromForceNewtons(AnalysisResultTypeEnum.Force100, unitSystemType);
+            => algorithms.GetForce100().FromForceNewtons(AnalysisResultTypeEnum.ForceAt100, unitSystemType);
 
         private static QuantityStatistic ExtractForce150(ImtpAlgorithms algorithms,
             UnitSystemType unitSystemType)
-            => algorithms.GetForce150().FromForceNewtons(AnalysisResultTypeEnum.Force150, unitSystemType);
+            => algorithms.GetForce150().FromForceNewtons(AnalysisResultTypeEnum.ForceAt150, unitSystemType);
 
         private static QuantityStatistic ExtractForce200(ImtpAlgorithms algorithms,
             UnitSystemType unitSystemType)
-            => algorithms.GetForce200().FromForceNewtons(AnalysisResultTypeEnum.Force200, unitSystemType);
+            => algorithms.GetForce200().FromForceNewtons(AnalysisResultTypeEnum.ForceAt200, unitSystemType);
 
         private static QuantityStatistic ExtractForce250(ImtpAlgorithms algorithms,
             UnitSystemType unitSystemType)
-            => algorithms.GetForce250().FromForceNewtons(AnalysisResultTypeEnum.Force250, unitSystemType);
+            => algorithms.GetForce250().FromForceNewtons(AnalysisResultTypeEnum.ForceAt250, unitSystemType);
 
         private static QuantityStatistic ExtractForce30(ImtpAlgorithms algorithms,
             UnitSystemType unitSystemType)
-            => algorithms.GetForce30().FromForceNewtons(AnalysisResultTypeEnum.Force30, unitSystemType);
+            => algorithms.GetForce30().FromForceNewtons(AnalysisResultTypeEnum.ForceAt30, unitSystemType);
 
         private static QuantityStatistic ExtractForce50(ImtpAlgorithms algorithms,
             UnitSystemType unitSystemType)
-            => algorithms.GetForce50().FromForceNewtons(AnalysisResultTypeEnum.Force50, unitSystemType);
+            => algorithms.GetForce50().FromForceNewtons(AnalysisResultTypeEnum.ForceAt50, unitSystemType);
 
         private static QuantityStatistic ExtractForce90(ImtpAlgorithms algorithms,
             UnitSystemType unitSystemType)
-            => algorithms.GetForce90().FromForceNewtons(AnalysisResultTypeEnum.Force90, unitSystemType);
+            => algorithms.GetForce90().FromForceNewtons(AnalysisResultTypeEnum.ForceAt90, unitSystemType);
 
         /// <summary>
         /// Hold variability is recorded as a plain amount with no physical unit.
@@ -168,35 +168,35 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
         /// </summary>
         private static QuantityStatistic ExtractRfd100(ImtpAlgorithms algorithms,
             UnitSystemType unitSystemType)
-            => algorithms.GetRFDBand100().FromForceRateNewtonsPerSecond(AnalysisResultTypeEnum.RateOfForceDevelopment100, unitSystemType);
+            => algorithms.GetRFDBand100().FromForceRateNewtonsPerSecond(AnalysisResultTypeEnum.RfdAt100, unitSystemType);
 
         private static QuantityStatistic ExtractRfd150(ImtpAlgorithms algorithms,
             UnitSystemType unitSystemType)
-            => algorithms.GetRFDBand150().FromForceRateNewtonsPerSecond(AnalysisResultTypeEnum.RateOfForceDevelopment150, unitSystemType);
+            => algorithms.GetRFDBand150().FromForceRateNewtonsPerSecond(AnalysisResultTypeEnum.RfdAt150, unitSystemType);
 
         private static QuantityStatistic ExtractRfd200(ImtpAlgorithms algorithms,
             UnitSystemType unitSystemType)
-            => algorithms.GetRFDBand200().FromForceRateNewtonsPerSecond(AnalysisResultTypeEnum.RateOfForceDevelopment200, unitSystemType);
+            => algorithms.GetRFDBand200().FromForceRateNewtonsPerSecond(AnalysisResultTypeEnum.RfdAt200, unitSystemType);
 
         private static QuantityStatistic ExtractRfd250(ImtpAlgorithms algorithms,
             UnitSystemType unitSystemType)
-            => algorithms.GetRFDBand250().FromForceRateNewtonsPerSecond(AnalysisResultTypeEnum.RateOfForceDevelopment250, unitSystemType);
+            => algorithms.GetRFDBand250().FromForceRateNewtonsPerSecond(AnalysisResultTypeEnum.RfdAt250, unitSystemType);
 
         private static QuantityStatistic ExtractRfd30(ImtpAlgorithms algorithms,
             UnitSystemType unitSystemType)
-            => algorithms.GetRFDBand30().FromForceRateNewtonsPerSecond(AnalysisResultTypeEnum.RateOfForceDevelopment30, unitSystemType);
+            => algorithms.GetRFDBand30().FromForceRateNewtonsPerSecond(AnalysisResultTypeEnum.RfdAt30, unitSystemType);
 
         private static QuantityStatistic ExtractRfd50(ImtpAlgorithms algorithms,
             UnitSystemType unitSystemType)
-            => algorithms.GetRFDBand50().FromForceRateNewtonsPerSecond(AnalysisResultTypeEnum.RateOfForceDevelopment50, unitSystemType);
+            => algorithms.GetRFDBand50().FromForceRateNewtonsPerSecond(AnalysisResultTypeEnum.RfdAt50, unitSystemType);
 
         private static QuantityStatistic ExtractRfd90(ImtpAlgorithms algorithms,
             UnitSystemType unitSystemType)
-            => algorithms.GetRFDBand90().FromForceRateNewtonsPerSecond(AnalysisResultTypeEnum.RateOfForceDevelopment90, unitSystemType);
+            => algorithms.GetRFDBand90().FromForceRateNewtonsPerSecond(AnalysisResultTypeEnum.RfdAt90, unitSystemType);
 
         private static QuantityStatistic ExtractRfdTotal(ImtpAlgorithms algorithms,
             UnitSystemType unitSystemType)
-            => algorithms.GetTotalRFD().FromForceRateNewtonsPerSecond(AnalysisResultTypeEnum.TotalRateOfForceDevelopment, unitSystemType);
+            => algorithms.GetTotalRFD().FromForceRateNewtonsPerSecond(AnalysisResultTypeEnum.RfdTotal, unitSystemType);
 
         /// <summary>
         /// Impulse is kept in newton-seconds and is not converted by the unit system.
@@ -208,7 +208,7 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
         /// Time to peak force arrives in seconds and is wrapped as a duration.
         /// </summary>
         private static QuantityStatistic ExtractTimeToPeakForceFz(ImtpAlgorithms algorithms)
-            => new QuantityStatistic(Duration.FromSeconds(algorithms.GetTimeToPeakForce()), AnalysisResultTypeEnum.TimeToPeakForce);
+            => new QuantityStatistic(Duration.FromSeconds(algorithms.GetTimeToPeakForce()), AnalysisResultTypeEnum.TimeToPeakForceFz);
 
         /// <summary>
         /// Weight is converted as a gravitational force, so its display follows the chosen unit

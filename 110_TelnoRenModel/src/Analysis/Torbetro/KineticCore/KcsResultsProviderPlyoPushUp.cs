@@ -98,7 +98,7 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
             // and 4 appear as "1,4,5".
             analysisResults.AddResult(
                 new BaseStatistic(string.Join(",", repsToUse.Select(v => v + 1)),
-                    AnalysisResultTypeEnum.Instant2));
+                    AnalysisResultTypeEnum.BestPerformingReps));
 
             // Force, weight and RFD follow the user's unit system; durations, RSI and impulse use
             // fixed units regardless of this setting.
@@ -120,14 +120,14 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
         private static QuantityStatistic ExtractNumberOfPushUps(PlyoPushUpsAlgorithms algorithms)
         {
             return algorithms.GetNumPushUpsResults
-                .FromAmount(AnalysisResultTypeEnum.PushUps);
+                .FromAmount(AnalysisResultTypeEnum.NumberOfPushUps);
         }
 
         private static QuantityStatistic ExtractWeight(PlyoPushUpsAlgorithms algorithms, UnitSystemType unitSystemType)
         {
             // Weight is reported as a vertical gravitational force in the chosen unit system.
             return algorithms.GetWeight()
-                .FromGravitationalForce(AnalysisResultTypeEnum.GVerticalForce, unitSystemType);
+                .FromGravitationalForce(AnalysisResultTypeEnum.Weight, unitSystemType);
         }
 
         private static IEnumerable<QuantityStatistic> ExtractFlightTime(
@@ -143,11 +143,11 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
             var flightTime = new List<QuantityStatistic>
             {
                 new(UnitMath.Average(flightTimeZ, DurationUnit.Millisecond),
-                    AnalysisResultTypeEnum.FlightMean),
+                    AnalysisResultTypeEnum.FlightTimeAvg),
                 new(UnitMath.Max(flightTimeZ, DurationUnit.Millisecond),
-                    AnalysisResultTypeEnum.FlightMax),
+                    AnalysisResultTypeEnum.FlightTimeMax),
                 new(UnitMath.Min(flightTimeZ, DurationUnit.Millisecond),
-                    AnalysisResultTypeEnum.FlightMin)
+                    AnalysisResultTypeEnum.FlightTimeMin)
             };
             return flightTime;
         }
@@ -161,9 +161,9 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
 
             var contactTimes = new List<QuantityStatistic>
             {
-                new(UnitMath.Average(contactTime, DurationUnit.Millisecond), AnalysisResultTypeEnum.FLandingMean),
-                new(UnitMath.Max(contactTime, DurationUnit.Millisecond), AnalysisResultTypeEnum.FLandingMax),
-                new(UnitMath.Min(contactTime, DurationUnit.Millisecond), AnalysisResultTypeEnum.FLandingMin)
+                new(UnitMath.Average(contactTime, DurationUnit.Millisecond), AnalysisResultTypeEnum.ContactTimeAvg),
+                new(UnitMath.Max(contactTime, DurationUnit.Millisecond), AnalysisResultTypeEnum.ContactTimeMax),
+                new(UnitMath.Min(contactTime, DurationUnit.Millisecond), AnalysisResultTypeEnum.ContactTimeMin)
             };
             return contactTimes;
         }
@@ -177,9 +177,9 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
 
             var rsis = new List<QuantityStatistic>
             {
-                new(UnitMath.Average(rsi, ScalarUnit.Amount), AnalysisResultTypeEnum.Number),
-                new(UnitMath.Max(rsi, ScalarUnit.Amount), AnalysisResultTypeEnum.NumberPlus),
-                new(UnitMath.Min(rsi, ScalarUnit.Amount), AnalysisResultTypeEnum.NumberMinus),
+                new(UnitMath.Average(rsi, ScalarUnit.Amount), AnalysisResultTypeEnum.RsiAvg),
+                new(UnitMath.Max(rsi, ScalarUnit.Amount), AnalysisResultTypeEnum.RsiMax),
+                new(UnitMath.Min(rsi, ScalarUnit.Amount), AnalysisResultTypeEnum.RsiMin),
             };
             return rsis;
         }
@@ -195,11 +195,11 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
             var impulses = new List<QuantityStatistic>
             {
                 new(UnitMath.Average(impulse, ImpulseUnit.PoundForceSecond),
-                    AnalysisResultTypeEnum.Impulse),
+                    AnalysisResultTypeEnum.ImpulseAvg),
                 new(UnitMath.Max(impulse, ImpulseUnit.PoundForceSecond),
-                    AnalysisResultTypeEnum.ImpulsePlus),
+                    AnalysisResultTypeEnum.ImpulseMax),
                 new(UnitMath.Min(impulse, ImpulseUnit.PoundForceSecond),
-                    AnalysisResultTypeEnum.ImpulseMinus),
+                    AnalysisResultTypeEnum.ImpulseMin),
             };
             return impulses;
         }
@@ -221,11 +221,11 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
             var peakForces = new List<QuantityStatistic>
             {
                 new(UnitMath.Average(forces, forceUnit),
-                    AnalysisResultTypeEnum.PushUpPeakForce),
+                    AnalysisResultTypeEnum.PeakForceAvg),
                 new(UnitMath.Max(forces, forceUnit),
-                    AnalysisResultTypeEnum.PushUpPeakForcePlus),
+                    AnalysisResultTypeEnum.PeakForceMax),
                 new(UnitMath.Min(forces, forceUnit),
-                    AnalysisResultTypeEnum.PushUpPeakForceMinus),
+                    AnalysisResultTypeEnum.PeakForceMin),
             };
             return peakForces;
         }
@@ -247,11 +247,11 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
             var forceRates = new List<QuantityStatistic>
             {
                 new(UnitMath.Average(rfds, forceRateUnit),
-                    AnalysisResultTypeEnum.PushUpRfd),
+                    AnalysisResultTypeEnum.RfdAvg),
                 new(UnitMath.Max(rfds, forceRateUnit),
-                    AnalysisResultTypeEnum.PushUpRfdPlus),
+                    AnalysisResultTypeEnum.RfdMax),
                 new(UnitMath.Min(rfds, forceRateUnit),
-                    AnalysisResultTypeEnum.PushUpRfdMinus),
+                    AnalysisResultTypeEnum.RfdMin),
             };
             return forceRates;
         }

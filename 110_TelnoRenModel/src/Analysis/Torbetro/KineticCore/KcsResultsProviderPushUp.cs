@@ -7,7 +7,6 @@ using MotionCatalyst.Logging;
 using MotionCatalyst.Settings;
 using MoreLinq;
 using TelnoRen.Model.Analysis.Data;
-using TelnoRen.Model.Analysis.Quantities;
 using TelnoRen.Model.Interfaces.Analysis.Data;
 using System;
 using System.Collections.Generic;
@@ -73,7 +72,7 @@ public sealed class KcsResultsProviderPushUp : KcsResultsProvider
         IList<int> bestPerformingReps = GetXBestPerformingReps(algorithms.PeakForce, NumOfPushUpsToUse, OrderByDirection.Descending, false);
         // Indices are zero-based internally and shown one-based, e.g. selected indices 0, 3, 4 are
         // reported as "1,4,5".
-        analysisResults.AddResult(new BaseStatistic(string.Join(",", bestPerformingReps.Select(i => i + 1)), AnalysisResultTypeEnum.BestReps));
+        analysisResults.AddResult(new BaseStatistic(string.Join(",", bestPerformingReps.Select(i => i + 1)), AnalysisResultTypeEnum.BestPerformingReps));
         UnitSystemType unitSystemType = settingsModel.General.Units;
         analysisResults
             .AddResult(ExtractForcesFront(algorithms, timestamps))
@@ -101,7 +100,7 @@ public sealed class KcsResultsProviderPushUp : KcsResultsProvider
         var impulses = WithSelection(algorithms.Impulse, repsToUse, ToImpulse).ToList();
         // Impulse is always reported in kilonewton-seconds, whatever unit system the settings
         // name.
-        quantities.Add(new QuantityStatistic(impulses.Average(UnitsNet.Units.ImpulseUnit.KilonewtonSecond), AnalysisResultTypeEnum.ImpulseAverage));
+        quantities.Add(new QuantityStatistic(impulses.Average(UnitsNet.Units.ImpulseUnit.KilonewtonSecond), AnalysisResultTypeEnum.ImpulseAvg));
         quantities.Add(new QuantityStatistic(impulses.Max(UnitsNet.Units.ImpulseUnit.KilonewtonSecond), AnalysisResultTypeEnum.ImpulseMax));
         quantities.Add(new QuantityStatistic(impulses.Min(UnitsNet.Units.ImpulseUnit.KilonewtonSecond), AnalysisResultTypeEnum.ImpulseMin));
         return quantities;
@@ -112,10 +111,10 @@ public sealed class KcsResultsProviderPushUp : KcsResultsProvider
         List<QuantityStatistic> quantities = new List<QuantityStatistic>();
         var peakForces = WithSelection(algorithms.PeakForce, repsToUse, (res) => ToForce(res, unitSystemType)).ToList();
         // Any unit system other than Metrics falls to pound-force.
-        UnitsNet.Units.ForceUnit forceUnit = unitSystemType == UnitSystemType.Metrics ? UnitsNet.Units.ForceUnit.Newton : UnitsNet.Units.ForceUnit.PoundForce;
+        UnitsNet.Units.ForceUnit forceUnit = unitSystemType == UnitSystemType.Metric ? UnitsNet.Units.ForceUnit.Newton : UnitsNet.Units.ForceUnit.PoundForce;
         // Average, max and min are taken over the selected repetitions only, not every repetition
         // in the test.
-        quantities.Add(new QuantityStatistic(peakForces.Average(forceUnit), AnalysisResultTypeEnum.PeakForceAverage));
+        quantities.Add(new QuantityStatistic(peakForces.Average(forceUnit), AnalysisResultTypeEnum.PeakForceAvg));
         quantities.Add(new QuantityStatistic(peakForces.Max(forceUnit), AnalysisResultTypeEnum.PeakForceMax));
         quantities.Add(new QuantityStatistic(peakForces.Min(forceUnit), AnalysisResultTypeEnum.PeakForceMin));
         return quantities;
@@ -127,8 +126,8 @@ public sealed class KcsResultsProviderPushUp : KcsResultsProvider
         var rfds = WithSelection(algorithms.RFD, repsToUse, (res) => ToForceChangeRate(res, unitSystemType)).ToList();
         // Force-rise uses newtons per second for Metrics and pound-force per second for every
         // other unit system, matching the peak force choice.
-        UnitsNet.Units.ForceChangeRateUnit forceChangeRateUnit = unitSystemType == UnitSystemType.Metrics ? UnitsNet.Units.ForceChangeRateUnit.NewtonPerSecond : UnitsNet.Units.ForceChangeRateUnit.PoundForcePerSecond;
-        quantities.Add(new QuantityStatistic(rfds.Average(forceChangeRateUnit), AnalysisResultTypeEnum.RfdAverage));
+        UnitsNet.Units.ForceChangeRateUnit forceChangeRateUnit = unitSystemType == UnitSystemType.Metric ? UnitsNet.Units.ForceChangeRateUnit.NewtonPerSecond : UnitsNet.Units.ForceChangeRateUnit.PoundForcePerSecond;
+        quantities.Add(new QuantityStatistic(rfds.Average(forceChangeRateUnit), AnalysisResultTypeEnum.RfdAvg));
         quantities.Add(new QuantityStatistic(rfds.Max(forceChangeRateUnit), AnalysisResultTypeEnum.RfdMax));
         quantities.Add(new QuantityStatistic(rfds.Min(forceChangeRateUnit), AnalysisResultTypeEnum.RfdMin));
         return quantities;

@@ -86,7 +86,7 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
       // describe the same reps.
       var repsToUse = GetXBestPerformingReps(algorithms.RSI, NumOfRepsToUse, MoreLinq.OrderByDirection.Descending, true);
       analysisResults
-        .AddResult(new BaseStatistic(string.Join(",", repsToUse.Select(v => v + 1)), AnalysisResultTypeEnum.RepeatedHops_Reps))
+        .AddResult(new BaseStatistic(string.Join(",", repsToUse.Select(v => v + 1)), AnalysisResultTypeEnum.BestPerformingReps))
         .AddResults(ExtractAverageForce(algorithms, repsToUse, unitSystemType))
         .AddResults(ExtractConcentricImpulse(algorithms, repsToUse))
         .AddResults(ExtractContactTime(algorithms, repsToUse))
@@ -111,10 +111,10 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
       // Each value is converted to the chosen unit system before aggregation, and the same unit is
       // then used for Average, Max and Min, so all three statistics share one unit.
       var list = WithSelection(algorithms.FcAvg, repsToUse, res => ToForce(res, unitSystemType)).ToList();
-      var unit = unitSystemType == UnitSystemType.US ? ForceUnit.PoundForce : ForceUnit.Newton;
-      results.Add(new QuantityStatistic(list.Average(unit), AnalysisResultTypeEnum.RepeatedHops_AverageForce));
-      results.Add(new QuantityStatistic(list.Max(unit), AnalysisResultTypeEnum.RepeatedHops_ForceMax));
-      results.Add(new QuantityStatistic(list.Min(unit), AnalysisResultTypeEnum.RepeatedHops_ForceMin));
+      var unit = unitSystemType == UnitSystemType.Imperial ? ForceUnit.PoundForce : ForceUnit.Newton;
+      results.Add(new QuantityStatistic(list.Average(unit), AnalysisResultTypeEnum.ForcesAverageFzAvg));
+      results.Add(new QuantityStatistic(list.Max(unit), AnalysisResultTypeEnum.ForcesAverageFzMax));
+      results.Add(new QuantityStatistic(list.Min(unit), AnalysisResultTypeEnum.ForcesAverageFzMin));
 
       return results;
     }
@@ -128,9 +128,9 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
       var results = new List<QuantityStatistic>();
 
       var list = WithSelection(algorithms.ConcentricImpulse, repsToUse, ToImpulse).ToList();
-      results.Add(new QuantityStatistic(list.Average(ImpulseUnit.KilonewtonSecond), AnalysisResultTypeEnum.RepeatedHops_ConcentricImpulseAverage));
-      results.Add(new QuantityStatistic(list.Max(ImpulseUnit.KilonewtonSecond), AnalysisResultTypeEnum.RepeatedHops_ConcentricImpulseMax));
-      results.Add(new QuantityStatistic(list.Min(ImpulseUnit.KilonewtonSecond), AnalysisResultTypeEnum.RepeatedHops_ConcentricImpulseMin));
+      results.Add(new QuantityStatistic(list.Average(ImpulseUnit.KilonewtonSecond), AnalysisResultTypeEnum.ConcentricImpulseAvg));
+      results.Add(new QuantityStatistic(list.Max(ImpulseUnit.KilonewtonSecond), AnalysisResultTypeEnum.ConcentricImpulseMax));
+      results.Add(new QuantityStatistic(list.Min(ImpulseUnit.KilonewtonSecond), AnalysisResultTypeEnum.ConcentricImpulseMin));
 
       return results;
     }
@@ -143,9 +143,9 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
       var results = new List<QuantityStatistic>();
 
       var list = WithSelection(algorithms.ContactTime, repsToUse, res => ToDuration(res, DurationUnit.Second)).ToList();
-      results.Add(new QuantityStatistic(list.Average(DurationUnit.Second), AnalysisResultTypeEnum.RepeatedHops_ContactTimeAverage));
-      results.Add(new QuantityStatistic(list.Max(DurationUnit.Second), AnalysisResultTypeEnum.RepeatedHops_ContactTimeMax));
-      results.Add(new QuantityStatistic(list.Min(DurationUnit.Second), AnalysisResultTypeEnum.RepeatedHops_ContactTimeMin));
+      results.Add(new QuantityStatistic(list.Average(DurationUnit.Second), AnalysisResultTypeEnum.ContactTimeAvg));
+      results.Add(new QuantityStatistic(list.Max(DurationUnit.Second), AnalysisResultTypeEnum.ContactTimeMax));
+      results.Add(new QuantityStatistic(list.Min(DurationUnit.Second), AnalysisResultTypeEnum.ContactTimeMin));
 
       return results;
     }
@@ -155,9 +155,9 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
       var results = new List<QuantityStatistic>();
 
       var list = WithSelection(algorithms.EccentricImpulse, repsToUse, ToImpulse).ToList();
-      results.Add(new QuantityStatistic(list.Average(ImpulseUnit.KilonewtonSecond), AnalysisResultTypeEnum.RepeatedHops_EccentricImpulseAverage));
-      results.Add(new QuantityStatistic(list.Max(ImpulseUnit.KilonewtonSecond), AnalysisResultTypeEnum.RepeatedHops_EccentricImpulseMax));
-      results.Add(new QuantityStatistic(list.Min(ImpulseUnit.KilonewtonSecond), AnalysisResultTypeEnum.RepeatedHops_EccentricImpulseMin));
+      results.Add(new QuantityStatistic(list.Average(ImpulseUnit.KilonewtonSecond), AnalysisResultTypeEnum.EccentricImpulseAvg));
+      results.Add(new QuantityStatistic(list.Max(ImpulseUnit.KilonewtonSecond), AnalysisResultTypeEnum.EccentricImpulseMax));
+      results.Add(new QuantityStatistic(list.Min(ImpulseUnit.KilonewtonSecond), AnalysisResultTypeEnum.EccentricImpulseMin));
 
       return results;
     }
@@ -169,10 +169,10 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
       // The source values are in inches and are converted to centimetres unless US units are
       // selected; for example, 10 in becomes 25.4 cm.
       var list = WithSelection(algorithms.JumpHeightbyFlightTime, repsToUse, inch => ToLengthFromInch(inch, unitSystemType)).ToList();
-      LengthUnit unit = unitSystemType == UnitSystemType.US ? LengthUnit.Inch : LengthUnit.Centimeter;
-      results.Add(new QuantityStatistic(list.Average(unit), AnalysisResultTypeEnum.RepeatedHops_JumpHeightAverage));
-      results.Add(new QuantityStatistic(list.Max(unit), AnalysisResultTypeEnum.RepeatedHops_JumpHeightMax));
-      results.Add(new QuantityStatistic(list.Min(unit), AnalysisResultTypeEnum.RepeatedHops_JumpHeightMin));
+      LengthUnit unit = unitSystemType == UnitSystemType.Imperial ? LengthUnit.Inch : LengthUnit.Centimeter;
+      results.Add(new QuantityStatistic(list.Average(unit), AnalysisResultTypeEnum.JumpHeightAvg));
+      results.Add(new QuantityStatistic(list.Max(unit), AnalysisResultTypeEnum.JumpHeightMax));
+      results.Add(new QuantityStatistic(list.Min(unit), AnalysisResultTypeEnum.JumpHeightMin));
 
       return results;
     }
@@ -181,17 +181,17 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
     /// The jump count covers every detected jump, not only the reps selected for the statistics.
     /// </summary>
     private static QuantityStatistic ExtractNumberOfJumps(RepeatedHopsAlgorithms algorithms) =>
-      new QuantityStatistic(Scalar.FromAmount(algorithms.GetNumberOfJumps()), AnalysisResultTypeEnum.RepeatedHops_NumberOfJumps);
+      new QuantityStatistic(Scalar.FromAmount(algorithms.GetNumberOfJumps()), AnalysisResultTypeEnum.NumberOfJumps);
 
     private static IEnumerable<QuantityStatistic> ExtractPeakForce(RepeatedHopsAlgorithms algorithms, IEnumerable<int> repsToUse, UnitSystemType unitSystemType)
     {
       var results = new List<QuantityStatistic>();
 
       var list = WithSelection(algorithms.PeakForce, repsToUse, res => ToForce(res, unitSystemType)).ToList();
-      var unit = unitSystemType == UnitSystemType.US ? ForceUnit.PoundForce : ForceUnit.Newton;
-      results.Add(new QuantityStatistic(list.Average(unit), AnalysisResultTypeEnum.RepeatedHops_PeakForceAverage));
-      results.Add(new QuantityStatistic(list.Max(unit), AnalysisResultTypeEnum.RepeatedHops_PeakForceMax));
-      results.Add(new QuantityStatistic(list.Min(unit), AnalysisResultTypeEnum.RepeatedHops_PeakForceMin));
+      var unit = unitSystemType == UnitSystemType.Imperial ? ForceUnit.PoundForce : ForceUnit.Newton;
+      results.Add(new QuantityStatistic(list.Average(unit), AnalysisResultTypeEnum.PeakForceFzAvg));
+      results.Add(new QuantityStatistic(list.Max(unit), AnalysisResultTypeEnum.PeakForceFzMax));
+      results.Add(new QuantityStatistic(list.Min(unit), AnalysisResultTypeEnum.PeakForceFzMin));
 
       return results;
     }
@@ -204,10 +204,10 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
     {
       var results = new List<QuantityStatistic>();
       var list = WithSelection(algorithms.EccentricRFD, repsToUse, res => ToForceChangeRate(res, unitSystemType)).ToList();
-      var unit = unitSystemType == UnitSystemType.US ? ForceChangeRateUnit.PoundForcePerSecond : ForceChangeRateUnit.NewtonPerSecond;
-      results.Add(new QuantityStatistic(list.Average(unit), AnalysisResultTypeEnum.RepeatedHops_RateOfForceDevelopmentEccentricAverage));
-      results.Add(new QuantityStatistic(list.Max(unit), AnalysisResultTypeEnum.RepeatedHops_RateOfForceDevelopmentEccentricMax));
-      results.Add(new QuantityStatistic(list.Min(unit), AnalysisResultTypeEnum.RepeatedHops_RateOfForceDevelopmentEccentricMin));
+      var unit = unitSystemType == UnitSystemType.Imperial ? ForceChangeRateUnit.PoundForcePerSecond : ForceChangeRateUnit.NewtonPerSecond;
+      results.Add(new QuantityStatistic(list.Average(unit), AnalysisResultTypeEnum.EccentricRfdAvg));
+      results.Add(new QuantityStatistic(list.Max(unit), AnalysisResultTypeEnum.EccentricRfdMax));
+      results.Add(new QuantityStatistic(list.Min(unit), AnalysisResultTypeEnum.EccentricRfdMin));
 
       return results;
     }
@@ -221,9 +221,9 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
       var results = new List<QuantityStatistic>();
 
       var list = WithSelection(algorithms.RSI, repsToUse, ToAmount).ToList();
-      results.Add(new QuantityStatistic(list.Average(ScalarUnit.Amount), AnalysisResultTypeEnum.RepeatedHops_RSIAverage));
-      results.Add(new QuantityStatistic(list.Max(ScalarUnit.Amount), AnalysisResultTypeEnum.RepeatedHops_RSIMax));
-      results.Add(new QuantityStatistic(list.Min(ScalarUnit.Amount), AnalysisResultTypeEnum.RepeatedHops_RSIMin));
+      results.Add(new QuantityStatistic(list.Average(ScalarUnit.Amount), AnalysisResultTypeEnum.RsiAvg));
+      results.Add(new QuantityStatistic(list.Max(ScalarUnit.Amount), AnalysisResultTypeEnum.RsiMax));
+      results.Add(new QuantityStatistic(list.Min(ScalarUnit.Amount), AnalysisResultTypeEnum.RsiMin));
 
       return results;
     }
@@ -237,9 +237,9 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
       var results = new List<QuantityStatistic>();
 
       var list = WithSelection(algorithms.RSITorbetro, repsToUse, ToAmount).ToList();
-      results.Add(new QuantityStatistic(list.Average(ScalarUnit.Amount), AnalysisResultTypeEnum.RepeatedHops_RSIModAverage));
-      results.Add(new QuantityStatistic(list.Max(ScalarUnit.Amount), AnalysisResultTypeEnum.RepeatedHops_RSIModMax));
-      results.Add(new QuantityStatistic(list.Min(ScalarUnit.Amount), AnalysisResultTypeEnum.RepeatedHops_RSIModMin));
+      results.Add(new QuantityStatistic(list.Average(ScalarUnit.Amount), AnalysisResultTypeEnum.RsiModAvg));
+      results.Add(new QuantityStatistic(list.Max(ScalarUnit.Amount), AnalysisResultTypeEnum.RsiModMax));
+      results.Add(new QuantityStatistic(list.Min(ScalarUnit.Amount), AnalysisResultTypeEnum.RsiModMin));
 
       return results;
     }
@@ -249,9 +249,9 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
       var results = new List<QuantityStatistic>();
 
       var list = WithSelection(algorithms.SwitchImpulse, repsToUse, ToImpulse).ToList();
-      results.Add(new QuantityStatistic(list.Average(ImpulseUnit.KilonewtonSecond), AnalysisResultTypeEnum.RepeatedHops_SwitchImpulseAverage));
-      results.Add(new QuantityStatistic(list.Max(ImpulseUnit.KilonewtonSecond), AnalysisResultTypeEnum.RepeatedHops_SwitchImpulseMax));
-      results.Add(new QuantityStatistic(list.Min(ImpulseUnit.KilonewtonSecond), AnalysisResultTypeEnum.RepeatedHops_SwitchImpulseMin));
+      results.Add(new QuantityStatistic(list.Average(ImpulseUnit.KilonewtonSecond), AnalysisResultTypeEnum.SwitchImpulseAvg));
+      results.Add(new QuantityStatistic(list.Max(ImpulseUnit.KilonewtonSecond), AnalysisResultTypeEnum.SwitchImpulseMax));
+      results.Add(new QuantityStatistic(list.Min(ImpulseUnit.KilonewtonSecond), AnalysisResultTypeEnum.SwitchImpulseMin));
 
       return results;
     }
@@ -264,9 +264,9 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
       var results = new List<QuantityStatistic>();
 
       var list = WithSelection(algorithms.SwitchTime, repsToUse, res => ToDuration(res, DurationUnit.Second)).ToList();
-      results.Add(new QuantityStatistic(list.Average(DurationUnit.Second), AnalysisResultTypeEnum.RepeatedHops_SwitchTimeAverage));
-      results.Add(new QuantityStatistic(list.Max(DurationUnit.Second), AnalysisResultTypeEnum.RepeatedHops_SwitchTimeMax));
-      results.Add(new QuantityStatistic(list.Min(DurationUnit.Second), AnalysisResultTypeEnum.RepeatedHops_SwitchTimeMin));
+      results.Add(new QuantityStatistic(list.Average(DurationUnit.Second), AnalysisResultTypeEnum.SwitchTimeAvg));
+      results.Add(new QuantityStatistic(list.Max(DurationUnit.Second), AnalysisResultTypeEnum.SwitchTimeMax));
+      results.Add(new QuantityStatistic(list.Min(DurationUnit.Second), AnalysisResultTypeEnum.SwitchTimeMin));
 
       return results;
     }
@@ -276,6 +276,6 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
     /// chosen unit system.
     /// </summary>
     private static QuantityStatistic ExtractWeight(RepeatedHopsAlgorithms algorithms, UnitSystemType unitSystemType) =>
-      algorithms.GetWeight().FromGravitationalForce(AnalysisResultTypeEnum.RepeatedHops_Weight, unitSystemType);
+      algorithms.GetWeight().FromGravitationalForce(AnalysisResultTypeEnum.Weight, unitSystemType);
   }
 }

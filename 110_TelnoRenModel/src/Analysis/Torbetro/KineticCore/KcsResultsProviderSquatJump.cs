@@ -110,7 +110,7 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
                 .AddResult(ExtractWeight(algorithms, unitSystemType))
                 
                 .AddResult(ExtractTime(timestamps, algorithms.Indexes.Landing, AnalysisResultTypeEnum.LandingTime))
-                .AddResult(ExtractTime(timestamps, algorithms.Indexes.StartOfNetImpulse, AnalysisResultTypeEnum.StartNetImpulseTime))
+                .AddResult(ExtractTime(timestamps, algorithms.Indexes.StartOfNetImpulse, AnalysisResultTypeEnum.PropulsionStartTime))
                 .AddResult(ExtractTime(timestamps, algorithms.Indexes.Takeoff, AnalysisResultTypeEnum.TakeoffTime))
                 ;
         }
@@ -120,7 +120,7 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
             Acceleration ToAcceleration(float x) => Acceleration.FromMetersPerSecondSquared(x);
 
             return new(algorithms.Acceleration.ToTimestampedDictionaryArray(timestamps, ToAcceleration),
-                AnalysisResultTypeEnum.AccelByTime);
+                AnalysisResultTypeEnum.Accel);
         }
 
         private static RangeStatistic ExtractConcentricImpulse(JumpAlgorithms algorithms, List<TimeSpan> timestamps)
@@ -164,7 +164,7 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
             }
 
             return new(value,
-                AnalysisResultTypeEnum.Height);
+                AnalysisResultTypeEnum.JumpHeight);
         }
 
         private static BaseStatistic ExtractPosition(JumpAlgorithms algorithms, List<TimeSpan> timestamps)
@@ -172,7 +172,7 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
             Length ToLength(float x) => Length.FromMeters(x);
 
             return new(algorithms.Position.ToTimestampedDictionaryArray(timestamps, ToLength),
-                AnalysisResultTypeEnum.PositionByTime);
+                AnalysisResultTypeEnum.Position);
         }
 
         private static RangeStatistic ExtractRateOfForceDevEcc(JumpAlgorithms algorithms, List<TimeSpan> timestamps, UnitSystemType unitSystemType)
@@ -181,18 +181,18 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
             // the same results object and the timestamps.
             var value = ToForceChangeRate(algorithms.RateOfForceDevEccResults, unitSystemType);
 
-            return algorithms.RateOfForceDevEccResults.FromRangeResults(value, AnalysisResultTypeEnum.RateForceDevelopment, timestamps);
+            return algorithms.RateOfForceDevEccResults.FromRangeResults(value, AnalysisResultTypeEnum.EccentricRfd, timestamps);
         }
 
         private static QuantityStatistic ExtractRsi(JumpAlgorithms algorithms)
         {
             // RSI and the modified RSI are scalar amounts with no time range attached.
-            return algorithms.RSIResults.FromAmount(AnalysisResultTypeEnum.RSI);
+            return algorithms.RSIResults.FromAmount(AnalysisResultTypeEnum.Rsi);
         }
 
         private static QuantityStatistic ExtractRsiMod(JumpAlgorithms algorithms)
         {
-            return algorithms.RSITorbetroResults.FromAmount(AnalysisResultTypeEnum.RSIMod);
+            return algorithms.RSITorbetroResults.FromAmount(AnalysisResultTypeEnum.RsiMod);
         }
 
         private static RangeStatistic ExtractSwitchImpulse(JumpAlgorithms algorithms, List<TimeSpan> timestamps)
@@ -207,7 +207,7 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
             Speed ToVelocity(float x) => Speed.FromMetersPerSecond(x);
 
             return new(algorithms.Velocity.ToTimestampedDictionaryArray(timestamps, ToVelocity),
-                AnalysisResultTypeEnum.VelocityByTime);
+                AnalysisResultTypeEnum.Velocity);
         }
 
         private static QuantityStatistic ExtractWeight(JumpAlgorithms algorithms, UnitSystemType unitSystemType)

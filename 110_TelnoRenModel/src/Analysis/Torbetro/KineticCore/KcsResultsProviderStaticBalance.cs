@@ -92,8 +92,8 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
                 .AddResult(ExtractCopFront(algorithms.Torque, timestamps))
                 .AddResult(ExtractForcesFront(algorithms, timestamps))
                 .AddResult(ExtractTorqueFront(algorithms, timestamps))
-                .AddResult(ExtractTime(timestamps, algorithms.Indexes.StartStaticBalance, AnalysisResultTypeEnum.StartTime))
-                .AddResult(ExtractTime(timestamps, algorithms.Indexes.EndStaticBalance, AnalysisResultTypeEnum.EndTime))
+                .AddResult(ExtractTime(timestamps, algorithms.Indexes.StartStaticBalance, AnalysisResultTypeEnum.StartOfMovementTime))
+                .AddResult(ExtractTime(timestamps, algorithms.Indexes.EndStaticBalance, AnalysisResultTypeEnum.EndOfMovementTime))
                 ;
 
         }
@@ -102,7 +102,7 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
         {
             // The area arrives in square centimetres and is converted for display according to the
             // unit setting.
-            return algorithms.GetCOPArea().FromAreaSquareCentimeters(AnalysisResultTypeEnum.COPArea, unitSystemType);
+            return algorithms.GetCOPArea().FromAreaSquareCentimeters(AnalysisResultTypeEnum.CopArea, unitSystemType);
         }
 
         private static QuantityStatistic ExtractCopXExcursionMax(StaticBalanceAlgorithms algorithms,
@@ -119,12 +119,12 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
 
         private static QuantityStatistic ExtractSwayVelocityAvg(StaticBalanceAlgorithms algorithms, UnitSystemType unitSystemType)
         {
-            return algorithms.GetAverageSwayVelocity().FromSpeedCentimetersPerSecond(AnalysisResultTypeEnum.AvgSwayVelocity, unitSystemType);
+            return algorithms.GetAverageSwayVelocity().FromSpeedCentimetersPerSecond(AnalysisResultTypeEnum.SwayVelocityAvg, unitSystemType);
         }
 
         private static QuantityStatistic ExtractSwayVelocityMax(StaticBalanceAlgorithms algorithms, UnitSystemType unitSystemType)
         {
-            return algorithms.GetPeakSwayVelocity().FromSpeedCentimetersPerSecond(AnalysisResultTypeEnum.PeakSwayVelocity, unitSystemType);
+            return algorithms.GetPeakSwayVelocity().FromSpeedCentimetersPerSecond(AnalysisResultTypeEnum.SwayVelocityMax, unitSystemType);
         }
     }
 }

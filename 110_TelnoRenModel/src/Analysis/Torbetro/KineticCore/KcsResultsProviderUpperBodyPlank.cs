@@ -88,15 +88,15 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
                 .AddResult(ExtractSwayVelocityAvg(algorithms, unitSystemType))
                 .AddResult(ExtractSwayVelocityMax(algorithms, unitSystemType))
                 .AddResult(ExtractTorqueFront(algorithms, timestamps))
-                .AddResult(ExtractTime(timestamps, algorithms.Indexes.StartPlank, AnalysisResultTypeEnum.StartTime))
-                .AddResult(ExtractTime(timestamps, algorithms.Indexes.EndPlank, AnalysisResultTypeEnum.EndTime))
+                .AddResult(ExtractTime(timestamps, algorithms.Indexes.StartPlank, AnalysisResultTypeEnum.StartOfMovementTime))
+                .AddResult(ExtractTime(timestamps, algorithms.Indexes.EndPlank, AnalysisResultTypeEnum.EndOfMovementTime))
                 ;
 
         }
 
         private static QuantityStatistic ExtractCopArea(PlankAlgorithms algorithms, UnitSystemType unitSystemType)
         {
-            return algorithms.GetCOPArea().FromAreaSquareCentimeters(AnalysisResultTypeEnum.COPArea, unitSystemType);
+            return algorithms.GetCOPArea().FromAreaSquareCentimeters(AnalysisResultTypeEnum.CopArea, unitSystemType);
         }
 
         private static QuantityStatistic ExtractCopXExcursionMax(PlankAlgorithms algorithms, UnitSystemType unitSystemType)
@@ -111,12 +111,12 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
 
         private static QuantityStatistic ExtractSwayVelocityAvg(PlankAlgorithms algorithms, UnitSystemType unitSystemType)
         {
-            return algorithms.GetAverageSwayVelocity().FromSpeedCentimetersPerSecond(AnalysisResultTypeEnum.AvgSwayVelocity, unitSystemType);
+            return algorithms.GetAverageSwayVelocity().FromSpeedCentimetersPerSecond(AnalysisResultTypeEnum.SwayVelocityAvg, unitSystemType);
         }
 
         private static QuantityStatistic ExtractSwayVelocityMax(PlankAlgorithms algorithms, UnitSystemType unitSystemType)
         {
-            return algorithms.GetPeakSwayVelocity().FromSpeedCentimetersPerSecond(AnalysisResultTypeEnum.PeakSwayVelocity, unitSystemType);
+            return algorithms.GetPeakSwayVelocity().FromSpeedCentimetersPerSecond(AnalysisResultTypeEnum.SwayVelocityMax, unitSystemType);
         }
     }
 }

@@ -1,5 +1,5 @@
 using HardwareInformation;
-using HardwareInformation.Information.CPU;
+using static HardwareInformation.Information.CPU;
 using MelraLin.Win32;
 using MelraLin.Win32.Interop.Win32;
 using KineticCore.Models;

@@ -5,6 +5,7 @@ using MelraLin.Collect.Core.SensorPlate.Versions;
 using MelraLin.DomainModel.Core;
 using MelraLin.Utils;
 using MelraLin.Utils.Rx;
+using MelraLin.Utils.Extensions.ObservableSelect;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings;
 using MotionCatalyst.Settings.Program;
@@ -67,7 +68,7 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
         {
             // Two plate views mean a dual-plate analysis; any other count is treated as
             // single-plate.
-            IAnalysisParameters analysisParameters = new AnalysisParameters(activityEnum, _forcePlateViews.Count == 2, userWeight);
+            var analysisParameters = new AnalysisParameters(activityEnum, _forcePlateViews.Count == 2, userWeight);
             try
             {
                 var kcsAnalysisProvider = KcsAnalysisProviderFactory.CreateAnalysisProvider(analysisParameters, _torbetroKcsApi);

@@ -18,12 +18,12 @@ namespace TelnoRen.Model.Analysis.Torbetro.KineticCore
             // Runs the availability check with force set to false before waiting for license
             // validation.
             IsKcsAvailable(false);
-            return global::KineticCore.Models.TorbetroKcs.WaitForLicenseValidation();
+            return TorbetroKcs.WaitForLicenseValidation();
         }
 
         public bool IsKcsAvailable(bool force = false)
         {
-            return global::KineticCore.Models.TorbetroKcs.IsKcsAvailable(force);
+            return TorbetroKcs.IsKcsAvailable(force);
         }
         
         public bool IsValidLicensePresent()

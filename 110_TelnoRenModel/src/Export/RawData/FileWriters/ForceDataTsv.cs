@@ -47,8 +47,8 @@ public static class ForceDataTsv
                     Mx: d.Mx.NewtonMeters,
                     My: d.My.NewtonMeters,
                     Mz: d.Mz.NewtonMeters,
-                    Copx: d.CalculateCOP(Length.Zero)?.X.Meters ?? double.NaN,
-                    Copy: d.CalculateCOP(Length.Zero)?.Y.Meters ?? double.NaN
+                    CopX: d.CalculateCOP(Length.Zero)?.X.Meters ?? double.NaN,
+                    CopY: d.CalculateCOP(Length.Zero)?.Y.Meters ?? double.NaN
                 )
             )
             .ToList();

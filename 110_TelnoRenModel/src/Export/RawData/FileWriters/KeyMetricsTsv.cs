@@ -13,6 +13,7 @@ using MelraLin.MotionCatalyst.DomainModel.Analysis.KeyMetrics.Data;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Sessions;
 using MelraLin.MotionCatalyst.DomainModel.Utils;
 using MelraLin.MotionCatalyst.Services.Files.FileStorage;
+using MelraLin.Utils.Extensions;
 using TelnoRen.Model.Export.RawData.DataTypes;
 using TelnoRen.Model.Interfaces.Analysis.KeyMetrics;
 using TelnoRen.Model.Interfaces.Wrappers;
@@ -37,7 +38,7 @@ public static class KeyMetricsTsv
 
         // Rows are sorted by metric name, so two exports of the same take list the metrics in the
         // same order.
-        var metrics = metricsModel.MetricsCombined.KeyValues.Values.OrderBy( v => v.Definition.Name ).ToList();
+        var metrics = metricsModel.MetricsCombined.Items.OrderBy( v => v.Definition.Name ).ToList();
         var keyMetricsAndValues = new List<KeyMetricTsvData>();
         foreach( var metric in metrics )
         {

@@ -59,7 +59,7 @@ public static class MetadataTsv
     /// <param name="ct">Cancellation token</param>
     public static async Task Write(FileSystemInfo directory, ITakeWithData take, IUnitOfWork unitOfWork = null, string fileNamePrefix = "", CancellationToken ct = default)
     {
-        string filePath = directory.GetFilePath(fileNamePrefix, "metadata.tsv");
+        string filePath = FileHelper.GetFilePath(directory, fileNamePrefix, "metadata.tsv");
         await using var file = File.CreateText(filePath);
         await Write(file, take, unitOfWork, ct);
     }

@@ -1,6 +1,7 @@
 using System.Xml;
 using System.Xml.Serialization;
 using MelraLin.Collect.Core;
+using LaunchMonitor = MelraLin.Collect.Core.LaunchMonitor;
 // ReSharper disable InconsistentNaming
 
 namespace TelnoRen.Model.Persistence.Export.Dto

@@ -7,6 +7,7 @@ using System.Xml.Serialization;
 using MelraLin.Take.Export.Dto.v15;
 using MelraLin.Utils.Extensions;
 using TelnoRen.Model.Persistence.Export.Dto;
+using Take = MelraLin.Take.Export.Dto.v15.Take;
 
 namespace TelnoRen.Model.Persistence.Export.Migration;
 

@@ -5,6 +5,7 @@ using System.Xml.Serialization;
 using MelraLin.Take.Export.Dto.v16;
 using MelraLin.Utils.Extensions;
 using TelnoRen.Model.Persistence.Export.Dto;
+using Take = MelraLin.Take.Export.Dto.v16.Take;
 
 namespace TelnoRen.Model.Persistence.Export.Migration;
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using MelraLin.MotionCatalyst.DomainModel.Types;
+using TelnoRen.Common.Types;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Math;
 using MelraLin.WpfFramework;
