@@ -23,6 +23,18 @@ public class VistaOpenFileDialog
 	/// <summary>All selected files.</summary>
 	public string[] FileNames { get; private set; } = new string[0];
 
+	/// <summary>Caption of the dialog; the default caption when null.</summary>
+	public string Title { get; set; }
+
+	/// <summary>One-based index of the filter selected when the dialog opens; after OK, the one the user picked.</summary>
+	public int FilterIndex { get; set; } = 1;
+
+	/// <summary>Whether the current directory is set back after the dialog closes.</summary>
+	public bool RestoreDirectory { get; set; }
+
+	/// <summary>Shows the dialog modal to the active window.</summary>
+	public bool? ShowDialog() => ShowDialog(null);
+
 	/// <summary>
 	/// Shows the dialog modal to <paramref name="owner"/> (none when null); true when the user chose files,
 	/// false or null when cancelled.
@@ -34,13 +46,17 @@ public class VistaOpenFileDialog
 			Filter = Filter ?? string.Empty,
 			Multiselect = Multiselect,
 			InitialDirectory = InitialDirectory ?? string.Empty,
-			FileName = FileName ?? string.Empty
+			FileName = FileName ?? string.Empty,
+			Title = Title,
+			FilterIndex = FilterIndex,
+			RestoreDirectory = RestoreDirectory
 		};
 		bool? result = owner != null ? dialog.ShowDialog(owner) : dialog.ShowDialog();
 		if (result == true)
 		{
 			FileName = dialog.FileName;
 			FileNames = dialog.FileNames;
+			FilterIndex = dialog.FilterIndex;
 		}
 		return result;
 	}

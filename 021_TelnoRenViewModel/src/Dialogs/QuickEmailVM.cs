@@ -15,8 +15,9 @@ using TelnoRen.Model.Interfaces.Persistence.DB;
 using TelnoRen.ViewModel.Interfaces;
 using System.Collections.ObjectModel;
 using MelraLin.Utils;
-using IDbRepository = TelnoRen.Model.Interfaces.Persistence.DB.IDbRepository;
-using IDbContext = TelnoRen.Model.Interfaces.Persistence.DB.IDbContext;
+using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
+using TelnoRen.Model.Entities.Students;
+using Student = MelraLin.MotionCatalyst.DomainModel.Entities.Students.Student;
 
 namespace TelnoRen.ViewModel.Dialogs;
 
@@ -28,7 +29,7 @@ public sealed class QuickEmailVM : ViewModelDialogBase, IQuickEmailVM, IDataErro
 {
     private readonly IMailSettingsVM _mailSettingsVM;
     private readonly ISettingsModel _settingsModel;
-    private readonly IDbRepository _repository;
+    private readonly IUnitOfWork _repository;
     private readonly IApplicationPaths _applicationPaths;
     private ICommand _cancelCommand;
     private string _emailBody;
@@ -44,7 +45,7 @@ public sealed class QuickEmailVM : ViewModelDialogBase, IQuickEmailVM, IDataErro
         string emailTo,
         IMailSettingsVM mailSettingsVM,
         ISettingsModel settingsModel,
-        IDbRepository repository,
+        IUnitOfWork repository,
         IApplicationPaths applicationPaths)
     {
         _mailSettingsVM = mailSettingsVM ?? throw new ArgumentNullException(nameof(mailSettingsVM));
@@ -159,7 +160,7 @@ public sealed class QuickEmailVM : ViewModelDialogBase, IQuickEmailVM, IDataErro
                 string.Compare(suggestion1.Email, suggestion2.Email, StringComparison.Ordinal));
 
             return suggestions;
-        }, Model.Interfaces.Persistence.DB.SqliteTransactionLevel.Deferred); // We don't need to commit here
+        }); // read-only: nothing to commit
 
         // The whole collection is replaced, so the binding must be told about the change.
         EmailSuggestions = [..allEmails];

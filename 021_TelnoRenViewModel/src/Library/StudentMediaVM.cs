@@ -8,7 +8,6 @@ using DynamicData;
 using GalaSoft.MvvmLight.Messaging;
 
 using MelraLin.DomainModel.Core;
-using MelraLin.DomainModel.Core.Extensions;
 using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Sessions;

@@ -35,5 +35,9 @@ namespace TelnoRen.Licensing.Core.FeatureFlags
         PromoteMcInSC = PromoteMotionCatalystInTelnoRen,
         [Flag("BRANDING_EVRORIX", "Controls the display of the Evrorix branding throughout the application.")]
         Evrorix = 9,
+        [Flag("BRANDING_MOTION", "Controls the display of the Motion branding throughout the application.")]
+        MotionPlatform = 10,
+        [Flag("BRANDING_MOUND", "Controls the display of the Mound branding throughout the application.")]
+        Mound = 11,
     };
 }

@@ -17,8 +17,8 @@ namespace TelnoRen.ViewModel.Analysis
 
         [UsedImplicitly]
         public VideoViewPortsWindowOrderVM(
-            [KeyFilter(ViewPort.ViewPortA)] IVideoViewWindowOrderVM        viewPortA,
-            [KeyFilter(ViewPort.ViewPortB)] IVideoViewWindowOrderVM viewPortB)
+            [KeyFilter(ViewPort.A)] IVideoViewWindowOrderVM        viewPortA,
+            [KeyFilter(ViewPort.B)] IVideoViewWindowOrderVM viewPortB)
         {
 
             _viewPortA = viewPortA;
@@ -31,7 +31,7 @@ namespace TelnoRen.ViewModel.Analysis
             // A's.
             switch (viewPort)
             {
-                case ViewPort.ViewPortA:
+                case ViewPort.A:
                     if (_viewPortB.ReorderedPlaybackWindowVMs  != null && _viewPortB.ReorderedPlaybackWindowVMs.Count > 0)
                     {
                         // The query is lazy: it reads the list and each window's camera angle when
@@ -41,7 +41,7 @@ namespace TelnoRen.ViewModel.Analysis
                     }
 
                     break;
-                case ViewPort.ViewPortB:
+                case ViewPort.B:
                     if (_viewPortA.ReorderedPlaybackWindowVMs != null && _viewPortA.ReorderedPlaybackWindowVMs.Count > 0)
                     {
                         return _viewPortA.ReorderedPlaybackWindowVMs.Where(a => a != null).Select(a => a.VideoSource.CameraAngle);

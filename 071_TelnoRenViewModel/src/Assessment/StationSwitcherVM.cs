@@ -10,7 +10,7 @@ using MotionCatalyst.Logging;
 using MotionCatalyst.Settings.Program;
 using Splat;
 using TelnoRen.Model.Interfaces.Capture;
-using TelnoRen.Model.Interfaces.Platform.Loc;
+using static TelnoRen.Model.Interfaces.Platform.Loc;
 using TelnoRen.Model.Interfaces.Station;
 using TelnoRen.ViewModel.Interfaces.Assessment;
 using TelnoRen.ViewModel.Utilities;

@@ -19,6 +19,7 @@ using TelnoRen.Model.Interfaces.Station;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Threads;
 using TelnoRen.ViewModel.General;
+using TelnoRen.ViewModel.General.Notifications;
 using TelnoRen.ViewModel.Interfaces;
 
 namespace TelnoRen.ViewModel.Library;

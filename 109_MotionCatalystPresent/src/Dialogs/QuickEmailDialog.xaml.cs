@@ -26,6 +26,6 @@ public sealed partial class QuickEmailDialog : CustomWindow, IBindWindow<IQuickE
         // The settings dialog is a modal child of this window and is disposed as soon as
         // ShowDialog returns.
         using var window = WindowManager.Instance.CreateChildWindow<MailSettingsDialog, IMailSettingsVM>(this, vm);
-        _ = window.ShowDialog();
+        window.ShowDialog();
     }
 }

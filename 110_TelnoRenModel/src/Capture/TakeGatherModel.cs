@@ -195,7 +195,7 @@ namespace TelnoRen.Model.Capture
 			try
 			{
 				using var blockingTask = _workModel.RegisterBlockingTask("Capture in progress", "Please wait for capture to complete.", null,
-					StateChangeOperationEnum.CaptureCreate, MessageBoxButton.OK, TelnoRenDialogsEnum.ErrorMessageBox
+					StateChangeOperationEnum.CaptureCreate, MessageBoxButton.OK, TelnoRenDialogsEnum.Error
 				);
 				CaptureStateModel.OnNext(TakeCaptureModelStateEnum.Gather);
 				// Replay runs while data is still arriving unless the settings ask for it to start

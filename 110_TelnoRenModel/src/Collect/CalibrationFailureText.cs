@@ -111,6 +111,6 @@ public static class CalibrationFailureText
     {
         // Without a full name this falls back to "Type Identifier". A null device ID yields a
         // single space.
-        return (plate.DeviceId as ForcePlateIdentifier)?.GetFullName() ?? $"{plate.DeviceId?.Type} {plate.DeviceId?.Identifier}";
+        return (plate.DeviceId is ForcePlateIdentifier fp ? MelraLin.Collect.Core.DeviceDisplayNameFormatter.GetFullName(fp) : null) ?? $"{plate.DeviceId?.Type} {plate.DeviceId?.Identifier}";
     }
 }

@@ -114,14 +114,14 @@ public class FakeDeviceIdGenerator
             PressurePadVersion11_SensorEdge_BalancePlate3s => $"{index}64547-7-1",
             PressurePadVersion12_SensorEdge_BalancePlate3XL => $"{index}64547-7-2",
             PressurePadVersion14_SensorEdge_BalancePlateDual4951 => BrisaVoFirmwareIdentifierParser.CreateCombinedIdentifier(
-                BrisaVoFirmwareIdentifierParser.IdFromDevice(firmwareVersion: index, identifier: 7, transducerType: 6),
-                BrisaVoFirmwareIdentifierParser.IdFromDevice(firmwareVersion: 10 + index, identifier: 7, transducerType: 6)).Identifier,
+                BrisaVoFirmwareIdentifierParser.IdFromDevice(serialNumber: index, firmwareVersion: 7, productId: 6),
+                BrisaVoFirmwareIdentifierParser.IdFromDevice(serialNumber: 10 + index, firmwareVersion: 7, productId: 6)).Identifier,
             PressurePadVersion15_SensorEdge_BalancePlateDual5060 => BrisaVoFirmwareIdentifierParser.CreateCombinedIdentifier(
-                BrisaVoFirmwareIdentifierParser.IdFromDevice(firmwareVersion: index, identifier: 7, transducerType: 12),
-                BrisaVoFirmwareIdentifierParser.IdFromDevice(firmwareVersion: 10 + index, identifier: 7, transducerType: 12)).Identifier,
+                BrisaVoFirmwareIdentifierParser.IdFromDevice(serialNumber: index, firmwareVersion: 7, productId: 12),
+                BrisaVoFirmwareIdentifierParser.IdFromDevice(serialNumber: 10 + index, firmwareVersion: 7, productId: 12)).Identifier,
             PressurePadVersion17_SensorEdge_DualPressurePlate => BrisaVoFirmwareIdentifierParser.CreateCombinedIdentifier(
-                BrisaVoFirmwareIdentifierParser.IdFromDevice(firmwareVersion: index, identifier: 7, transducerType: 19),
-                BrisaVoFirmwareIdentifierParser.IdFromDevice(firmwareVersion: 10 + index, identifier: 7, transducerType: 19)).Identifier,
+                BrisaVoFirmwareIdentifierParser.IdFromDevice(serialNumber: index, firmwareVersion: 7, productId: 19),
+                BrisaVoFirmwareIdentifierParser.IdFromDevice(serialNumber: 10 + index, firmwareVersion: 7, productId: 19)).Identifier,
             _ => $"pp{index} unknown",
         };
         

@@ -266,11 +266,11 @@ internal sealed class HardwareDeviceCalibration
     private async Task<CalibrationResult> RunForcedCalibrationAsync(
         CancellationToken ct = default)
     {
-        // Reached only after approval; assumeNoLoad makes the factory ignore the load check that
+        // Reached only after approval; forced makes the factory ignore the load check that
         // aborted the automatic run.
         Log.Collect.Info("User approved. Running forced calibration assuming no load.");
 
-        var result = await _calibrationTaskFactory.CalibrateZeroLevelAsync(assumeNoLoad: true, ct)
+        var result = await _calibrationTaskFactory.CalibrateZeroLevelAsync(forced: true, ct)
             .ConfigureAwait(false);
 
         Log.Collect.Info("Forced calibration was successful.");

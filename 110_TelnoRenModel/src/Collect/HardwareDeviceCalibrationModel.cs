@@ -55,9 +55,10 @@ public sealed class HardwareDeviceCalibrationModel : IHardwareDeviceCalibrationM
 
         // Recomputes the state whenever the device clears calibration or bumps its revision; the
         // subscription ends when the token is cancelled in Dispose.
+        _disposeSynchronizer.Add(out var calibrationStateSyncId, "Recompute calibration state");
         _device.WhenAnyValue(v => v.CalibrationIsCleared, v => v.CalibrationRevision)
             .Subscribe(_ => _calibrationState.OnNext(HardwareDeviceCalibration.GetCalibrationState(_device)),
-                _disposeSynchronizer, cancellationToken: _cancellationToken.Token);
+                _disposeSynchronizer, calibrationStateSyncId, _cancellationToken.Token);
     }
 
     /// <inheritdoc/>

@@ -300,7 +300,7 @@ namespace TelnoRen.Model.Collect
 
         private async Task<CalibrationResult> RunAutoCalibrationAsync(CancellationTokenSource cts, bool skipNotificationEvents)
         {
-            var task = _calibrationTaskFactory.CalibrateZeroLevelAsync(forceCalibration: false, ct: cts.Token);
+            var task = _calibrationTaskFactory.CalibrateZeroLevelAsync(forced: false, ct: cts.Token);
 
             // Silent auto-calibration shows no busy notice.
             if (!skipNotificationEvents)
@@ -332,7 +332,7 @@ namespace TelnoRen.Model.Collect
 
             // Forcing assumes nothing is on the plate, so the zero level is taken whatever the
             // current load.
-            var calibrationResult = await _calibrationTaskFactory.CalibrateZeroLevelAsync(forceCalibration: true, ct: ct)
+            var calibrationResult = await _calibrationTaskFactory.CalibrateZeroLevelAsync(forced: true, ct: ct)
                 .ConfigureAwait(false);
 
             Log.Collect.Info("SensorPlateCalibration.RunForcedCalibration(): Forced calibration was successful.");

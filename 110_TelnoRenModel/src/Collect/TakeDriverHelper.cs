@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MelraLin.MotionCatalyst.DomainModel.Types;
-using MelraLin.Utils.Time;
+using TelnoRen.Utilities.Time;
 
 namespace TelnoRen.Model.Collect
 {

@@ -19,6 +19,7 @@ using TelnoRen.Model.Interfaces;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Concurrency;
+using DynamicData;
 using System.Reactive.Disposables;
 
 namespace TelnoRen.Model.Hardware;

@@ -185,10 +185,10 @@ public sealed class DeviceLayoutModel : IDeviceLayoutModel, IDisposable
         // Create and return the component detector with all required dependencies
         return new DeviceLayoutComponentDetector(
             sensorPlateVersion: latestVersionWithLayout.Version,
-            deviceLayout: latestVersionWithLayout.DeviceLayout,
+            activeLayout: latestVersionWithLayout.DeviceLayout,
             forcePlateDevicesModel: _forcePlateDevicesModel,
             pressurePadDevicesModel: _pressurePadDevicesModel,
-            settings: _deviceLayoutSettings,
+            deviceLayoutSettings: _deviceLayoutSettings,
             stationModel: _stationModel
         );
     }
@@ -234,8 +234,8 @@ public sealed class DeviceLayoutModel : IDeviceLayoutModel, IDisposable
         if (!layout.SetForcePlateIdentifier(layoutDeviceId, identifier))
         {
             throw new InvalidOperationException("Can not set device for layout id that does not exist in active layout")
-                .AddData(nameof(layoutDeviceId), layoutDeviceId)
-                .AddData(nameof(identifier), identifier);
+                .AddData(nameof(layoutDeviceId), layoutDeviceId.ToString())
+                .AddData(nameof(identifier), identifier.ToString());
         }
         // The save comes before the station sync, so the layout file already holds the device when
         // the station is assigned.
@@ -281,8 +281,8 @@ public sealed class DeviceLayoutModel : IDeviceLayoutModel, IDisposable
         if (!TrySetPressurePadIdentifier(_deviceLayoutSettings.GetActiveLayout(), layoutDeviceId, identifier))
         {
             throw new InvalidOperationException("Can not set device for layout id that does not exist in active layout")
-                .AddData(nameof(layoutDeviceId), layoutDeviceId)
-                .AddData(nameof(identifier), identifier);
+                .AddData(nameof(layoutDeviceId), layoutDeviceId.ToString())
+                .AddData(nameof(identifier), identifier.ToString());
         }
         _deviceLayoutSettings.Save();
 
@@ -444,9 +444,9 @@ public sealed class DeviceLayoutModel : IDeviceLayoutModel, IDisposable
         var (_, added) = _deviceLayoutSettings.GetOrAddLayout(layout.ID, () =>
         {
             var created = DeviceLayoutSettingFactory.Create(
-                version: version,
+                sensorPlateVersion: version,
                 sport: SportEnum.Golf,
-                name: layout.Name);
+                layoutName: layout.Name);
 
             // The settings entry is keyed by layout.ID, so a factory result with a different ID
             // would be stored under the wrong key.

@@ -75,7 +75,7 @@ public static class DeviceLayoutSettingFactory {
     /// </summary>
     private static void UpdateAnchor(this DeviceLayoutSetting setting, IDualForceSensorPlateVersion dualForceSensorPlateVersion, Length? customGap) {
         var layoutName = dualForceSensorPlateVersion.LayoutDeviceIds.FirstOrDefault(v => v.Equals(setting.DeviceLayoutId)).Name;
-        var layoutInfo = DeviceLayoutService.GetLayoutInfo(version: dualForceSensorPlateVersion.Version, layoutName: layoutName);
+        var layoutInfo = DeviceLayoutService.GetLayoutInfo(sensorPlateVersion: dualForceSensorPlateVersion.Version, layoutName: layoutName);
         var factoryPlateSettings = CreateTwoForcePlatesBackFront(dualForceSensorPlateVersion, layoutInfo, customGap, SportEnum.Golf);
         foreach (var factoryPlateSetting in factoryPlateSettings) {
             var v = setting.ForcePlates.FirstOrDefault(v => v.LayoutDeviceId.Equals(factoryPlateSetting.LayoutDeviceId));
@@ -194,7 +194,7 @@ public static class DeviceLayoutSettingFactory {
     /// </summary>
     private static DeviceLayoutSetting CreateDualPlateDeviceLayout(IDualForceSensorPlateVersion sensorPlateVersion, SportEnum sport, string? layoutName, Length? customGap) {
         var deviceLayoutWithName = SelectLayout(sensorPlateVersion, layoutName);
-        var layoutInfo = DeviceLayoutService.GetLayoutInfo(version: sensorPlateVersion.Version, layoutName: deviceLayoutWithName.Name);
+        var layoutInfo = DeviceLayoutService.GetLayoutInfo(sensorPlateVersion: sensorPlateVersion.Version, layoutName: deviceLayoutWithName.Name);
 
         // Override sport for specific sensor plate versions
         if (deviceLayoutWithName.Name?.StartsWith("Softball", StringComparison.OrdinalIgnoreCase) == true)
@@ -238,7 +238,7 @@ public static class DeviceLayoutSettingFactory {
     private static DeviceLayoutSetting CreateMultiPlateDeviceLayout(IMultiForceSensorPlateVersion sensorPlateVersion, SportEnum sport, string? layoutName) {
         var deviceLayoutWithName = SelectLayout(sensorPlateVersion, layoutName);
 
-        var layoutInfo = DeviceLayoutService.GetLayoutInfo(version: sensorPlateVersion.Version, layoutName: deviceLayoutWithName.Name);
+        var layoutInfo = DeviceLayoutService.GetLayoutInfo(sensorPlateVersion: sensorPlateVersion.Version, layoutName: deviceLayoutWithName.Name);
         var settings = CreateThreeForcePlates(sensorPlateVersion, layoutInfo, sport);
 
         return new DeviceLayoutSetting {

@@ -265,12 +265,12 @@ namespace TelnoRen.Model.Hardware
                 var copPerson = standDev.LastFrame.CalculateCOP(Length.Zero);
                 var copStandStill = _standStillResult.LastFrame.CalculateCOP(Length.Zero);
 
-                if (CheckCopForMajorChange(copPerson.X, copStandStill.X))
+                if (CheckCopForMajorChange(copPerson.Value.X, copStandStill.Value.X))
                 {
                     return;
                 }
 
-                if (CheckCopForMajorChange(copPerson.Y, copStandStill.Y))
+                if (CheckCopForMajorChange(copPerson.Value.Y, copStandStill.Value.Y))
                 {
                     return;
                 }
@@ -377,7 +377,7 @@ namespace TelnoRen.Model.Hardware
                 return false;
             }
 
-            var latestValues = _standardDeviationFactors.OrderBy(s => s.Key).TakeLast(RequiredNumberOfStandardDeviationFactors).ToList();
+            var latestValues = Enumerable.TakeLast(_standardDeviationFactors.OrderBy(s => s.Key), RequiredNumberOfStandardDeviationFactors).ToList();
 
             var last = int.MaxValue;
 
@@ -450,8 +450,8 @@ namespace TelnoRen.Model.Hardware
             // Calculate the standard deviations of the CoP in x and y directions
             var copPositions = filteredSamples.Select(v => v.CalculateCOP(Length.Zero)).ToList();
 
-            var copX = copPositions.Select(x => x.X.Meters).ToList();
-            var copY = copPositions.Select(y => y.Y.Meters).ToList();
+            var copX = copPositions.Select(x => x.Value.X.Meters).ToList();
+            var copY = copPositions.Select(y => y.Value.Y.Meters).ToList();
 
             var stdCopX = copX.StandardDeviation();
             var stdCopY = copY.StandardDeviation();

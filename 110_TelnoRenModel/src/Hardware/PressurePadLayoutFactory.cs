@@ -36,9 +36,9 @@ namespace TelnoRen.Model.Hardware
         private static SinglePressurePadLayout CreateSinglePressurePadLayout(IPressurePadVersion pressurePadVersion)
         {
             return new SinglePressurePadLayout(
-                rows: pressurePadVersion.InternalRows,
-                columns: pressurePadVersion.InternalColumns,
-                absoluteSize: pressurePadVersion.TotalArea,
+                padRows: pressurePadVersion.InternalRows,
+                padColumns: pressurePadVersion.InternalColumns,
+                padSize: pressurePadVersion.TotalArea,
                 sensitiveAreaMargins: pressurePadVersion.SensitiveAreaMargins);
         }
 
@@ -51,12 +51,12 @@ namespace TelnoRen.Model.Hardware
             // yields null; e.g. an internal gap of 2 cm plus a custom gap of 3 cm gives 5 cm.
             var absoluteGap = combinedPressurePadVersion?.InternalGap + customGap;
             return new DualPressurePadLayout(
-                rows: pressurePadVersion.InternalRows,
-                columns: pressurePadVersion.InternalColumns,
-                absoluteSize: pressurePadVersion.TotalArea,
-                leftSensitiveAreaMargins: pressurePadVersion.LeftPadSensitiveAreaMargins,
-                rightSensitiveAreaMargins: pressurePadVersion.RightPadSensitiveAreaMargins,
-                absoluteGap: absoluteGap);
+                internalPadRows: pressurePadVersion.InternalRows,
+                internalPadColumns: pressurePadVersion.InternalColumns,
+                totalArea: pressurePadVersion.TotalArea,
+                leftPadSensitiveAreaMargins: pressurePadVersion.LeftPadSensitiveAreaMargins,
+                rightPadSensitiveAreaMargins: pressurePadVersion.RightPadSensitiveAreaMargins,
+                gap: absoluteGap);
         }
     }
 }

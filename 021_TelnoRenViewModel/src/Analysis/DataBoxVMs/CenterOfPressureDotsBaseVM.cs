@@ -7,7 +7,6 @@ using TelnoRen.Utilities.Geometry;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.ContextMenu;
 using TelnoRen.ViewModel.Interfaces.DataBoxes;
-using TelnoRen.ViewModel.Interfaces.Dtos.Ui;
 using TelnoRen.ViewModel.Interfaces.Settings.Hardware;
 using System;
 using System.Collections.Generic;

@@ -16,7 +16,6 @@ using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
 using TelnoRen.Model.Interfaces.Analysis.DataViews;
 using TelnoRen.Utilities;
-using TelnoRen.ViewModel.Interfaces.Base;
 using TelnoRen.ViewModel.Interfaces.DataBoxes;
 
 namespace TelnoRen.ViewModel.Analysis.DataBoxVMs;

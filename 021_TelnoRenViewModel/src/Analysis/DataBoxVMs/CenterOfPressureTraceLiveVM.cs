@@ -14,7 +14,6 @@ using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Analysis.DataViews;
 using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces;
-using TelnoRen.ViewModel.Interfaces.Objects;
 using UnitsNet;
 using UnitsNet.NumberExtensions.NumberToLength;
 

@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Reactive.Linq;
 using DynamicData.Kernel;
-using MelraLin.MotionCatalyst.DomainModel.Spatial;
 using MelraLin.Utils.Rx;
 using MelraLin.Video.Core.Playback;
 using MotionCatalyst.Logging;
@@ -13,7 +12,6 @@ using System.Linq.Expressions;
 using MotionCatalyst.Settings.Program;
 using ReactiveUI;
 using MelraLin.TimeLine;
-using MelraLin.Utils.Diagnostics;
 using MelraLin.Utils.Profiling;
 using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
 using TelnoRen.Model.Interfaces.Analysis.DataViews;

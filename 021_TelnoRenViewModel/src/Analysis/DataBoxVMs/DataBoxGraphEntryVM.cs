@@ -20,4 +20,16 @@ internal sealed class DataBoxGraphEntryVM(Ref<IAnalysisEntryGraphBase> entryGrap
     public string Name { get; } = analysisEntryGraphEntry.Name;
 
     public IAnalysisEntryGraphEntry AnalysisEntryGraphEntry => _analysisEntryGraphEntry;
+
+    /// <summary>
+    /// Releases the shared reference to the graph entry taken for this VM; a second call does
+    /// nothing.
+    /// </summary>
+    public void Dispose()
+    {
+        if (_isDisposed)
+            return;
+        _isDisposed = true;
+        _entryGraphEntry.Dispose();
+    }
 }

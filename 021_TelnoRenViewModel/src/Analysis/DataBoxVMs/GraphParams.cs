@@ -9,6 +9,7 @@ using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Types;
 using MathNet.Numerics.Interpolation;
 using TelnoRen.Model.Interfaces.Analysis;
+using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
 
 namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
 {
@@ -22,9 +23,9 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
         public readonly Func<double, string> ValueFormatter;
 
         public readonly double YAxisZero;
-        public readonly Bookmarks Bookmarks;
+        public readonly BookmarkList Bookmarks;
 
-        public GraphParams(double yAxisZero, IList<TimeSample<double>> values, Func<double, string> valueFormatter, Bookmarks bookmarks, Optional<SportEnum> sport, MinMaxValue<double> idealRange = null, bool enableDownSampling = true)
+        public GraphParams(double yAxisZero, IList<TimeSample<double>> values, Func<double, string> valueFormatter, BookmarkList bookmarks, Optional<SportEnum> sport, MinMaxValue<double> idealRange = null, bool enableDownSampling = true)
         {
             YAxisZero = yAxisZero;
             // RawValues keeps the list as given, even when Values is resampled.

@@ -12,7 +12,6 @@ using System.Reactive.Disposables;
 using MelraLin.Utils.Extensions.ObservableSelect;
 using TelnoRen.Model.Interfaces.Station;
 using TelnoRen.ViewModel.Interfaces.Settings.Hardware;
-using TelnoRen.ViewModel.Interfaces.Video;
 using MelraLin.Video.Core;
 using MotionCatalyst.Settings.Program;
 using MelraLin.Utils.Profiling;

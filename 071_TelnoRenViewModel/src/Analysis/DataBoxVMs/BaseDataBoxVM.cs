@@ -268,4 +268,30 @@ internal abstract class BaseDataBoxVM : ReactiveObject, IDataBoxVM
     }
 
     #endregion
+
+    #region IDisposable
+
+    /// <summary>
+    /// Releases the subscriptions, the option lists, the warnings stack and the share of the
+    /// analysis entry this panel holds (derived classes pass it over with Cast, which takes no
+    /// reference of its own). A second call does nothing.
+    /// </summary>
+    public virtual void Dispose()
+    {
+        if (_isDisposed)
+            return;
+        _isDisposed = true;
+
+        _cds.Dispose();
+        _brandingTitleProp.Dispose();
+        _showBrandingTitleProp.Dispose();
+        _layoutModeProp.Dispose();
+        _hasMultiPlateLayout.Dispose();
+        _dataBoxOptions.Dispose();
+        _popupOtherItemsList.Dispose();
+        _warnings.Dispose();
+        _analysisEntry.Dispose();
+    }
+
+    #endregion
 }

@@ -21,7 +21,7 @@ using ReactiveUI.SourceGenerators;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Analysis.ShaftFitting;
 using TelnoRen.Model.Interfaces.Platform;
-using TelnoRen.Model.Interfaces.Platform.Loc;
+using static TelnoRen.Model.Interfaces.Platform.Loc;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Ref;
 using TelnoRen.ViewModel.Analysis.KeyMetrics;

@@ -16,7 +16,6 @@ using TelnoRen.Utilities.Threads;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Settings.Camera.Halcon;
-using MelraLin.MotionCatalyst.Contexts.Interfaces.Settings;
 
 namespace TelnoRen.ViewModel.Settings.Camera
 {

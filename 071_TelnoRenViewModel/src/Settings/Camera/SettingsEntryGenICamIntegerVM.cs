@@ -7,6 +7,7 @@ using MelraLin.Video.GenICam.Exceptions;
 using MotionCatalyst.Logging;
 using ReactiveUI;
 using TelnoRen.Utilities;
+using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using MelraLin.Utils.Extensions;
 
@@ -62,7 +63,7 @@ public sealed class SettingsEntryGenICamIntegerVM : SettingsEntryLongVM, IDispos
     
     public override string DisplayName => _nameProp.Value;
 
-    public override SettingsEntryType EntryType => SettingsEntryType.IntegerNumeric;
+    public override SettingsEntryType EntryType => SettingsEntryType.Long; // integer node: the Long entry type (the enum has no other integer kind)
 
     public override string? Description => _descriptionProp.Value;
 

@@ -193,9 +193,9 @@ public sealed partial class AnalysisView : IBindUserControl<IAnalysisVM>, IDispo
 
         // The handle from OpenNewDialog marks the end-session dialog as open until this method
         // returns, after the callback.
-        using var _ = _vm.Dialogs.OpenNewDialog(TelnoRenDialogsEnum.EndSession);
+        using var openDialog = _vm.Dialogs.OpenNewDialog(TelnoRen.ViewModel.Interfaces.TelnoRenDialogsEnum.EndSession);
         // Sound user interaction request
-        SoundPlayerService.PlaySound(Settings.Program.SoundType.UserInteractionRequest);
+        SoundPlayerService.PlaySound(MotionCatalyst.Settings.Program.SoundType.UserInteractionRequest);
         using var dialog = WindowManager.Instance.CreateChildWindow<EndSessionDialog, IEndSessionDialogVM>(this, vm,
             default);
         dialog.ShowDialog();
@@ -244,7 +244,7 @@ public sealed partial class AnalysisView : IBindUserControl<IAnalysisVM>, IDispo
         }
 
         // The sound plays on every request, also when a dialog is already open.
-        SoundPlayerService.PlaySound(Settings.Program.SoundType.Completion);
+        SoundPlayerService.PlaySound(MotionCatalyst.Settings.Program.SoundType.Completion);
 
         // Prevent stacking multiple dialogs if the state flips repeatedly.
         if (_uploadInProgressDialogVisible)
@@ -256,8 +256,8 @@ public sealed partial class AnalysisView : IBindUserControl<IAnalysisVM>, IDispo
         try
         {
             using var dialog = WindowManager.Instance
-                .CreateChildWindow<TasksProgressDialog, ITasksProgressVM>(owner: this, viewModel: _vm.Tasks);
-            _ = dialog.ShowDialog();
+                .CreateChildWindow<TasksProgressDialog, ITasksProgressVM>(this, _vm.Tasks);
+            dialog.ShowDialog();
         }
         finally
         {
@@ -312,7 +312,7 @@ public sealed partial class AnalysisView : IBindUserControl<IAnalysisVM>, IDispo
                     // The window is kept in a field so later show messages activate it instead of
                     // opening a new one.
                     _swingExplorerDialog = WindowManager.Instance
-                        .CreateChildWindow<SwingExplorerDialog, ISwingExplorerVM>(owner: this, viewModel: explorerVm,
+                        .CreateChildWindow<SwingExplorerDialog, ISwingExplorerVM>(this, explorerVm,
                             WindowProperties.SizeRelativeToParentLarge);
                     _swingExplorerDialog.Show();
                 }
@@ -345,9 +345,9 @@ public sealed partial class AnalysisView : IBindUserControl<IAnalysisVM>, IDispo
             return;
         }
 
-        using var _ = _vm.Dialogs.OpenNewDialog(TelnoRenDialogsEnum.EndSession);
+        using var openDialog = _vm.Dialogs.OpenNewDialog(TelnoRen.ViewModel.Interfaces.TelnoRenDialogsEnum.EndSession);
         // Sound user interaction request
-        SoundPlayerService.PlaySound(Settings.Program.SoundType.UserInteractionRequest);
+        SoundPlayerService.PlaySound(MotionCatalyst.Settings.Program.SoundType.UserInteractionRequest);
         using var dialog = WindowManager.Instance.CreateChildWindow<EndSessionDialog, IEndSessionDialogVM>(this, vm,
             default);
         dialog.ShowDialog();

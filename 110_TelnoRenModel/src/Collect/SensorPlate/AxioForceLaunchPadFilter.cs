@@ -47,7 +47,7 @@ public sealed class AxioForceLaunchPadFilter : SensorPlateFilter
     private static SensorPlateVersion GetSensorPlateVersionForModel(ForcePlateIdentifier identifier)
     {  
         // Only the base model decides the version, so model variants share one version.
-        var axioForceModel = identifier.GetDeviceModel().GetBaseModel();
+        var axioForceModel = ForcePlateIdentifierAxioForce.GetDeviceModel(identifier).GetBaseModel();
 
         switch (axioForceModel)
         {

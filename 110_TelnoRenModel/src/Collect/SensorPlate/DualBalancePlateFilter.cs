@@ -56,7 +56,7 @@ namespace TelnoRen.Model.Collect.SensorPlate
             if (!MelraLin.Collect.Core.PressurePad.BrisaVo.BrisaVoFirmwareIdentifierParser.TrySplitMultiDeviceIdentifier(pressurePlates.First().Identifier, out IEnumerable<PressurePadIdentifier> deviceIdentifiers))
             {
                 // expected two boards
-                pressurePlate.AddWarning("Two connected pads expected for this device");
+                pressurePlate.AddWarning("Two connected pads expected for this device", MelraLin.MotionCatalyst.DomainModel.Utils.WarningTypeEnum.SensorPlateDevice);
             }
 
             return new ISensorPlateDevice[] { pressurePlate };

@@ -40,7 +40,7 @@ public sealed class SingleForcePlate9090Filter : SensorPlateFilter
 		var forcePlateDevice = forcePlateDevices[0];
 
 		// Check if it's a detected (non-unknown) force plate
-		if (forcePlateDevice.Identifier.Type != HardwareVersions.ForcePlateDeviceType.TorbetroForcePlate9090)
+		if (forcePlateDevice.Identifier.Type != global::TelnoRen.Collect.HardwareVersions.ForcePlateDeviceType.Torbetro)
 		{
 			// Unknown 9090 forceplate - return original
 			return sensorPlateDevices;
@@ -73,8 +73,8 @@ public sealed class SingleForcePlate9090Filter : SensorPlateFilter
 		// Convert to SensorPlateDeviceMultiPlate
 		var multiPlateDevice = new SensorPlateDeviceMultiPlate(
 			_sensorPlateVersion,
-			pressurePadDevices: Array.Empty<SensorPlateDevicePressurePad>(),
-			forcePlateDevices: new List<SensorPlateDeviceForcePlate> { knownForcePlateDevice });
+			pressurePads: Array.Empty<SensorPlateDevicePressurePad>(),
+			forcePlates: new List<SensorPlateDeviceForcePlate> { knownForcePlateDevice });
 
 		// The result replaces the whole input with a single combined device.
 		return new[] { multiPlateDevice };

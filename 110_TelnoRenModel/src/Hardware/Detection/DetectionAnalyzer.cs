@@ -47,7 +47,7 @@ public static class DetectionAnalyzer
         if (availableVersions == null || availableVersions.Count == 0)
         {
             return DetectionAssessment.NoMatch(
-                unconsumedDevices: ToUnconsumed(filteredDevices),
+                unconsumed: ToUnconsumed(filteredDevices),
                 reasoning: "No available versions to match against");
         }
 
@@ -59,7 +59,7 @@ public static class DetectionAnalyzer
         if (versionedDevices.Count == 0)
         {
             return DetectionAssessment.NoMatch(
-                unconsumedDevices: ToUnconsumed(filteredDevices),
+                unconsumed: ToUnconsumed(filteredDevices),
                 reasoning: "No devices have a detected version");
         }
 
@@ -124,7 +124,7 @@ public static class DetectionAnalyzer
         if (topCandidate == null)
         {
             return DetectionAssessment.NoMatch(
-                unconsumedDevices: finalUnconsumed,
+                unconsumed: finalUnconsumed,
                 reasoning: reasoning);
         }
 

@@ -23,8 +23,8 @@ public static class FakeForcePlateHardwareSystemFactory
         ArgumentNullException.ThrowIfNull(forcePlateVersion, nameof(forcePlateVersion));
         ArgumentNullException.ThrowIfNull(clockFactory, nameof(clockFactory));
 
-        // 5000 is the size of the buffer that holds the generated random samples.
-        var randomDataSource = ForcePlateRandomDataSource.CreateRandomDataSource(forcePlateVersion, bufferSize: 5000);
+        // 5000 ms of generated random samples are replayed.
+        var randomDataSource = ForcePlateRandomDataSource.CreateRandomDataSource(forcePlateVersion, durationPeriodMs: 5000);
         return new HardwareSystemForcePlateFromData(randomDataSource, forcePlateVersion.MeasurementDeviceType,
             clockFactory, timerFactory);
     }

@@ -56,7 +56,7 @@ namespace TelnoRen.Model.Hardware.PressurePad
                     .Where(v => v.HasValue && v.Value.IsValid)
                     .WhereHasValue()
                     .PairWithPrevious()
-                    .Select(v => FilterPhaseStance(v.OldValue, v.NewValue))
+                    .Select(v => FilterPhaseStance(v.previous, v.current))
                     .StartWith(Optional.None<IStanceSample>())
                     .Replay(1);
             _cd.Add(phaseStance.Connect());

@@ -4,7 +4,6 @@ using System.Reactive.Linq;
 using DynamicData.Kernel;
 using TelnoRen.Model.Interfaces.Analysis.DataVisuals.ForceVectors;
 using Autofac;
-using MelraLin.Collect.Core.ShotSignal;
 using MelraLin.DomainModel.Core;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals;
 using MelraLin.Utils.Rx;

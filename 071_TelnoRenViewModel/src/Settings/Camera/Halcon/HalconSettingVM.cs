@@ -5,7 +5,6 @@ using MelraLin.Video.Halcon;
 using MelraLin.Video.Halcon.Settings;
 using MotionCatalyst.Logging;
 using ReactiveUI;
-using TelnoRen.Utilities.Win32.Input;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using TelnoRen.ViewModel.Interfaces.Settings;
 

@@ -61,8 +61,8 @@ public sealed class MotionCaptureSettingsModel : IMotionCaptureSettingsModel
         // Emits again whenever any of the four runtime settings changes. CombineLatest waits until
         // all four have produced a value.
         _cds.AddReturn(motionCaptureSettings
-            .ObserveRx(s => s.ExecutionProvider)
-            .CombineLatest(motionCaptureSettings.ObserveRx(s => s.BatchSize), motionCaptureSettings.ObserveRx(s => s.PersonDetectModel), motionCaptureSettings.ObserveRx(s => s.TensorRTUseFP16))
+            .GetReactiveProperty(s => s.ExecutionProvider)
+            .CombineLatest(motionCaptureSettings.GetReactiveProperty(s => s.BatchSize), motionCaptureSettings.GetReactiveProperty(s => s.PersonDetectModel), motionCaptureSettings.GetReactiveProperty(s => s.TensorRTUseFP16))
             .Select(static v => CreateRuntimeSettings(v.Item1, v.Item2, v.Item3, v.Item4))
             .Subscribe(v => _mocapRuntimeSettings.OnNext(v)));
 
@@ -71,18 +71,18 @@ public sealed class MotionCaptureSettingsModel : IMotionCaptureSettingsModel
         _isFeatureFlagEnabled = _cds.AddReturn(new ObservableProperty<bool>(false));
 
         _isMocapEnabledInSettingsLive = _cds.AddReturn(motionCaptureSettings
-            .ObserveRx(s => s.ShowMotionCaptureLive)
+            .GetReactiveProperty(s => s.ShowMotionCaptureLive)
             .CombineLatest(_isFeatureFlagEnabled,
                 static (show, isEnabled) => show && isEnabled)
             .ToObservableProperty());
         _isMocapEnabledInSettingsPlayback = _cds.AddReturn(motionCaptureSettings
-            .ObserveRx(s => s.ShowMotionCapturePlayback)
+            .GetReactiveProperty(s => s.ShowMotionCapturePlayback)
             .CombineLatest(_isFeatureFlagEnabled,
                 static (show, isEnabled) => show && isEnabled)
             .ToObservableProperty());
 
-        _detectionConfidenceThreshold = _cds.AddReturn(motionCaptureSettings.ObserveRx(s => s.DetectionConfidenceThreshold).ToObservableProperty());
-        _jointConfidenceThreshold = _cds.AddReturn(motionCaptureSettings.ObserveRx(s => s.JointConfidenceThreshold).ToObservableProperty());
+        _detectionConfidenceThreshold = _cds.AddReturn(motionCaptureSettings.GetReactiveProperty(s => s.DetectionConfidenceThreshold).ToObservableProperty());
+        _jointConfidenceThreshold = _cds.AddReturn(motionCaptureSettings.GetReactiveProperty(s => s.JointConfidenceThreshold).ToObservableProperty());
 
         _isMocapButtonEnabled = _cds.AddReturn(new ObservableProperty<bool>(false));
         // takeA is combined twice, once for its running state and once for the entry, so any
@@ -230,7 +230,7 @@ public sealed class MotionCaptureSettingsModel : IMotionCaptureSettingsModel
 
     /// <summary>
     /// Only persists the setting. The matching "enabled in settings" property updates through
-    /// ObserveRx once the setting changes.
+    /// GetReactiveProperty once the setting changes.
     /// </summary>
     public void SetShowMotionCaptureInSettings(bool value, bool isInPlayback)
     {   

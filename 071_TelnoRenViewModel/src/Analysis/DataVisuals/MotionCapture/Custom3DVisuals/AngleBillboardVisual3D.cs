@@ -14,10 +14,10 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture.Custom3DVisuals;
 public sealed class AngleBillboardVisual3D : NumericBillboardVisual3D
 {
     public static readonly DependencyProperty ValueProperty = For<AngleBillboardVisual3D>.Register<int>(
-        propertyExpression: x => x.Value,
-        initialValue: 0,
+        property: x => x.Value,
+        defaultValue: 0,
         callback: (s, _) => s.OnValueChanged(),
-        coerceValueCallback: (s, value) => s.CoerceValue(value)
+        coerce: (s, value) => s.CoerceValue(value)
     );
 
     private const int MinAngle = 0;

@@ -8,7 +8,7 @@ using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture.Components;
 using MelraLin.Utils.Types;
 using TelnoRen.Model.Interfaces.Analysis.DataVisuals.MotionCapture;
-using TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture.Visuals.Helpers;
+using TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture.Custom3DVisuals.Helpers;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.MotionCapture;
 

@@ -9,11 +9,11 @@ public sealed class PercentageBillboardVisual3D : NumericBillboardVisual3D {
     /// Values outside 0..100 are coerced to the nearest bound before the change callback runs.
     /// </summary>
     public static readonly System.Windows.DependencyProperty ValueProperty = MelraLin.WpfFramework.Helpers.For<PercentageBillboardVisual3D>.Register(x => x.Value,
-        initialValue: 0,
+        defaultValue: 0,
 #pragma warning disable CS0618
-        valueChanged: (s, _) => s.OnValueChanged(),
+        callback: (s, _) => s.OnValueChanged(),
 #pragma warning restore CS0618
-        coerceValue: (s, value) => s.CoerceValue(value));
+        coerce: (s, value) => s.CoerceValue(value));
 
     private const int MinPercentage = 0;
     private const int MaxPercentage = 100;
@@ -25,7 +25,7 @@ public sealed class PercentageBillboardVisual3D : NumericBillboardVisual3D {
     }
 
     public static readonly System.Windows.DependencyProperty DotColorProperty = MelraLin.WpfFramework.Helpers.For<PercentageBillboardVisual3D>.Register((x => x.DotColor),
-        initialValue: null,
+        defaultValue: null,
         (s, _) => s.OnStylePropertyChanged());
 
     public System.Windows.Media.Color? DotColor {

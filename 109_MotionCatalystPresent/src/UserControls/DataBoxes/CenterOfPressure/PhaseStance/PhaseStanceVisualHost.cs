@@ -186,28 +186,28 @@ public sealed class PhaseStanceVisualHost : FrameworkElement
 
     public static readonly DependencyProperty PhaseStanceLinePenProperty =
         For<PhaseStanceVisualHost>.Register(v => v.PhaseStanceLinePen, CreateDefaultPhaseStanceLinePen(),
-            options: FrameworkPropertyMetadataOptions.AffectsRender,
-            propertyChanged: (o, _) => o.UpdatePens());
+            flags: FrameworkPropertyMetadataOptions.AffectsRender,
+            changedCallback: (o, _) => o.UpdatePens());
 
     public static readonly DependencyProperty LineHighlightStrokeBrushProperty =
         For<PhaseStanceVisualHost>.Register(v => v.LineHighlightStrokeBrush, new SolidColorBrush(Colors.Black),
-            options: FrameworkPropertyMetadataOptions.AffectsRender,
-            propertyChanged: (o, _) => o.UpdatePens());
+            flags: FrameworkPropertyMetadataOptions.AffectsRender,
+            changedCallback: (o, _) => o.UpdatePens());
 
     public static readonly DependencyProperty LineHighlightFillBrushProperty =
         For<PhaseStanceVisualHost>.Register(v => v.LineHighlightFillBrush, new SolidColorBrush(Colors.Orange),
-            options: FrameworkPropertyMetadataOptions.AffectsRender,
-            propertyChanged: (o, _) => o.UpdatePens());
+            flags: FrameworkPropertyMetadataOptions.AffectsRender,
+            changedCallback: (o, _) => o.UpdatePens());
 
     public static readonly DependencyProperty LineHighlightThicknessFactorProperty =
         For<PhaseStanceVisualHost>.Register(v => v.LineHighlightThicknessFactor, 1.5,
-            options: FrameworkPropertyMetadataOptions.AffectsRender,
-            propertyChanged: (o, _) => o.UpdatePens());
+            flags: FrameworkPropertyMetadataOptions.AffectsRender,
+            changedCallback: (o, _) => o.UpdatePens());
 
     public static readonly DependencyProperty HitTestMarginProperty =
         For<PhaseStanceVisualHost>.Register(v => v.HitTestMargin, 4.0,
-            options: FrameworkPropertyMetadataOptions.AffectsRender,
-            propertyChanged: (o, _) => o.UpdatePens());
+            flags: FrameworkPropertyMetadataOptions.AffectsRender,
+            changedCallback: (o, _) => o.UpdatePens());
 
     private enum StanceLineType
     {

@@ -54,21 +54,21 @@ public sealed class PressureDataVisualHost : FrameworkElement
     /// </summary>
     public static readonly DependencyProperty PressureDataProperty =
         For<PressureDataVisualHost>.Register(v => v.PressureData, (PressureVisualHostData?)null,
-            options: FrameworkPropertyMetadataOptions.AffectsRender,
-            propertyChanged: (d, _) => d?.ResetCache());
+            flags: FrameworkPropertyMetadataOptions.AffectsRender,
+            changedCallback: (d, _) => d?.ResetCache());
 
     public static readonly DependencyProperty InterframeDataProperty =
         For<PressureDataVisualHost>.Register(v => v.InterframeData, (PressureDataVisualInterframeData?)null,
-            options: FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.AffectsMeasure,
-            propertyChanged: (d, _) => d?.ResetCache());
+            flags: FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.AffectsMeasure,
+            changedCallback: (d, _) => d?.ResetCache());
 
     public static readonly DependencyProperty PositionProperty =
         For<PressureDataVisualHost>.Register(v => v.Position, TimeSpan.Zero,
-            options: FrameworkPropertyMetadataOptions.AffectsRender);
+            flags: FrameworkPropertyMetadataOptions.AffectsRender);
 
     public static readonly DependencyProperty IsLoadingProperty =
         For<PressureDataVisualHost>.Register<bool>(x => x.IsLoading, false,
-            options: FrameworkPropertyMetadataOptions.AffectsRender);
+            flags: FrameworkPropertyMetadataOptions.AffectsRender);
 
     #endregion
 
