@@ -76,4 +76,30 @@ public static class ObservableExtensions
 				}
 			}));
 	}
+
+	/// <summary>
+	/// Runs <paramref name="onNextAsync"/> for each value, one run at a time and in order (a value
+	/// that arrives while a run is going waits for it). A failed run is logged and the subscription
+	/// stays alive; an error from the source is logged.
+	/// </summary>
+	public static IDisposable SubscribeAsync<T>(this IObservable<T> source, Func<System.Threading.Tasks.Task> onNextAsync)
+	{
+		ArgumentNullException.ThrowIfNull(source);
+		ArgumentNullException.ThrowIfNull(onNextAsync);
+		return System.Reactive.Linq.Observable.Concat(
+				System.Reactive.Linq.Observable.Select(source, v => System.Reactive.Linq.Observable.FromAsync(async () =>
+				{
+					try
+					{
+						await onNextAsync().ConfigureAwait(false);
+					}
+					catch (Exception e)
+					{
+						Log.General.Error(e, $"SubscribeAsync: handler failed for value [{v}].");
+					}
+				})))
+			.Subscribe(Observer.Create<Unit>(
+				_ => { },
+				e => Log.General.Error(e, "SubscribeAsync: the observed sequence failed.")));
+	}
 }

@@ -116,5 +116,11 @@ namespace MelraLin.ObvaNex.Dto
         /// differ.
         /// </summary>
         public LaunchMonitorDataDto LaunchMonitorDataDto { get; set; }
+
+        /// <summary>
+        /// The take's own sport, while SportId stays the sport the recording is posted under.
+        /// Null when the sender does not set it.
+        /// </summary>
+        public SportEnum? Sports { get; set; }
     }
 }

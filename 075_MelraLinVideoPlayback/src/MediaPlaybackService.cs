@@ -117,6 +117,21 @@ public sealed class MediaPlaybackService : IDisposable
     }
 
     /// <summary>
+    /// Detaches the given sinks (the ones handed to SetSinks) from the index; sinks another caller
+    /// set there stay. The index keeps no list once none remain.
+    /// </summary>
+    public void ReleaseSinks(int index, IReadOnlyList<IVideoSink>? sinks)
+    {
+        using var _ = _syncRoot.EnterScope();
+        if (sinks is null || _sinks.GetValueOrDefault(index) is not { } current)
+            return;
+        var remaining = current.Except(sinks).ToList();
+        _sinks[index] = remaining.Count == 0 ? null : remaining;
+        if (_videoEntries.TryGetValue(index, out var entry))
+            entry.Sinks = _sinks[index];
+    }
+
+    /// <summary>
     /// The time line of the video at the index, or null when none is open there.
     /// </summary>
     public ITimeLine? TryGetTimeLine(int index)

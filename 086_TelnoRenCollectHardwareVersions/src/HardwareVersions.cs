@@ -59,6 +59,16 @@ namespace TelnoRen.Collect.HardwareVersions
         QinetiQGolfPlate = 1010,
         TypeSystemForcePlates = 1011,
         MotionPlate = 1012,
+        // A virtual Torbetro amp of the simulated hardware system (077 Collect/ForcePlateIdentifierTorbetroVirtual).
+        [StringValue("Virtual Torbetro")]
+        TorbetroVirtual = 1013,
+
+        /// <summary>
+        /// An AMTI plate; force data of legacy (V11 and older) XML takes is tagged with it
+        /// (077 Persistence/Export/TakeImporterV11OrLess). Next real-device number after AxioForce.
+        /// </summary>
+        [StringValue("AMTI")]
+        AMTI = 6,
     }
 
     #endregion
@@ -118,6 +128,8 @@ namespace TelnoRen.Collect.HardwareVersions
         PressureManDevice_1 = 10002,
         Rs232PressurePad = 10003,
         Tekscan = 10004,
+        // 077 Collect/PressurePadStreamerTakeDriven: a take that records no pressure pad version.
+        Unknown = Undefined,
     }
 
     #endregion

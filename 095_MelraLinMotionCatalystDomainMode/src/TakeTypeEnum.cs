@@ -13,5 +13,20 @@ namespace MelraLin.MotionCatalyst.DomainModel
         ImportedFromJC,
         // A take calculated from other takes (110 Entries/AnalysisEntryPelviRa).
         Derived = 6,
+        // Origins the newer 077 code sets (stored as their number, so appended with explicit values).
+        // A take downloaded as session content (077 Persistence/Export TakeExportMapper: export source Session).
+        DLC = 7,
+        // A take imported from an export whose source is not a session (TakeExportMapper.ToEntity).
+        CLM = 8,
+        // A video file the user imported on this device (077 PersistenceModel.ImportVideoToDatabaseAsync).
+        Local = 9,
+        // A take put in the library (077 VideoClipImporter.ImportJCVideoAsync).
+        Library = 10,
+        // A session take (077 VideoClipImporter.ImportV1VideoAsync).
+        Session = 11,
+        // A take holding only video (077 TakeLoadModel).
+        Video = 12,
+        // A take auto-imported for learning (077 Import/AutoImport/AutoImportService).
+        Learning = 13,
     }
 }

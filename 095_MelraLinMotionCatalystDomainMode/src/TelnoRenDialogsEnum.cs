@@ -45,5 +45,9 @@ namespace MelraLin.MotionCatalyst.DomainModel
         // Sensor plate calibration outcome dialogs (110 Notifications/CalibrationNotificationForcePlate).
         CalibrationSensorPlateSucceeded = Privacy + 1,
         CalibrationSensorPlateFailedRetry,
+        // 077 Capture/CanStartBufferingService and TakeLoadModel: OK-only message boxes (aliases).
+        LaunchMonitorLicenseDialog = Error,
+        CheckStudentDialog = Warning,
+        OpenFailed = Error,
     }
 }

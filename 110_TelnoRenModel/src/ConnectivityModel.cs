@@ -152,7 +152,9 @@ namespace TelnoRen.Model
         {
             // False when the type is not monitored. If several devices share a type, only the
             // first one counts.
-            var model = GetMonitoredDevices().FirstOrDefault(d => d.DeviceType == type);
+            // The device models carry Collect.Core's DeviceType; its members have the same values
+            // as the DomainModel one this interface takes.
+            var model = GetMonitoredDevices().FirstOrDefault(d => (DeviceType)d.DeviceType == type);
             return model != null && model.IsConnected;
         }
 
@@ -161,7 +163,7 @@ namespace TelnoRen.Model
         /// </summary>
         public bool IsMonitoring(DeviceType type)
         {
-            return GetMonitoredDevices().Any(model => model.DeviceType == type);
+            return GetMonitoredDevices().Any(model => (DeviceType)model.DeviceType == type);
         }
 
         /// <summary>

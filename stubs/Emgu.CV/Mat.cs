@@ -183,6 +183,11 @@ namespace Emgu.CV
 
         public unsafe void CopyTo(IOutputArray destination)
         {
+            if (destination is IManagedMatrix matrix)
+            {
+                matrix.CopyFrom(this);
+                return;
+            }
             if (destination is not Mat target) throw new ArgumentException("Only a Mat can be copied to.", nameof(destination));
             if (IsEmpty)
             {

@@ -61,6 +61,35 @@ public sealed class ForcePlateDevice : ReactiveObject, IForcePlateDevice
 
   // Keeps routine re-tares and bias recovery from issuing overlapping quick tares.
   private readonly SemaphoreSlim _tareInFlight = new(1, 1);
+  /// <summary>
+  /// A device for the plate <paramref name="id"/>: its streamer comes from the connectivity
+  /// model, its settings (enabled, rotation, stored zero level) from the hardware settings, and it
+  /// reads as connected while the connectivity model lists the plate.
+  /// </summary>
+  public ForcePlateDevice(
+    ForcePlateIdentifier id,
+    IForceDeviceConnectivityModel deviceConnectivityModel,
+    HardwareSettings hwSettings,
+    ISchedulers schedulers)
+  {
+    ArgumentNullException.ThrowIfNull(deviceConnectivityModel);
+    Identifier = id;
+    _hwSettings = hwSettings ?? throw new ArgumentNullException(nameof(hwSettings));
+    _schedulers = schedulers ?? throw new ArgumentNullException(nameof(schedulers));
+    _timeProvider = TimeProvider.System;
+    _cd = new DisposableGroup();
+    _settings = hwSettings.GetOrCreateForcePlateSettings(id);
+    _isEnabled = _settings.IsEnabled;
+    _zeroLevelSerializer = new ForcePlateZeroLevelSerializer(id, _settings, hwSettings);
+    _streamer = deviceConnectivityModel.TryCreateStreamer(id)
+      ?? throw new ArgumentException($"No streamer for force plate {id}.", nameof(id));
+    DataMonitor = new HardwareDataMonitor($"ForcePlate {id}");
+    _isConnectedProp = DynamicData.ObservableListEx
+      .QueryWhenChanged(deviceConnectivityModel.AvailableDevices.Connect(), devices => devices.Contains(id))
+      .DistinctUntilChanged()
+      .ToProperty(this, nameof(IsConnected), initialValue: deviceConnectivityModel.AvailableDevices.Items.Contains(id));
+  }
+
   public event Action<ForcePlateError>? LastErrorChanged;
   public ForcePlateAddress Address => Streamer.Address;
   public HardwareDataMonitor DataMonitor { get; }

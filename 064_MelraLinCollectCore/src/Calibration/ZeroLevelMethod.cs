@@ -12,5 +12,9 @@ namespace MelraLin.Collect.Core.Calibration {
         // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
         Hardware = 4,
         FixedLevel = 5,
+        // 077 Collect: a simulated plate is zeroed from its own samples as a real one is (aliases Normal);
+        // a take-driven plate replays recorded, already zeroed forces, as 064 ForcePlateStreamerDataDriven (aliases Skip).
+        FirstSample = Normal,
+        ZeroForce = Skip,
     }
 }

@@ -18,4 +18,6 @@ public enum LoadDefinitionFileResult
     // they say it is, compared to which device is running this software.
     // Example: a Meteor4 trying to load a calibration file for a Meteor5.
     DefinitionFileForOtherDevice,
+    // 077 Collect/PressurePadStreamerTakeDriven: a device that loads no definition file (alias).
+    UnsupportedFile = NotSupported,
 }

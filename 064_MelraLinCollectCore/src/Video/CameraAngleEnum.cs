@@ -26,5 +26,10 @@ namespace MelraLin.Collect.Core.Video
             FaceOn = 7,
             [Display(Name = "Three facing")]
             ThreeFacing = 15,
+            // 077 Capture/CaptureModelSourceVideo: phone and plain USB (UVC) cameras, which have no angle.
+            [Display(Name = "Mobile")]
+            Mobile = 16,
+            [Display(Name = "UVC")]
+            UVC = 17,
         }
 }

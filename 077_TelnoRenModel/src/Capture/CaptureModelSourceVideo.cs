@@ -293,7 +293,7 @@ public sealed class CaptureModelSourceVideo: ReactiveObject, ICaptureModelSource
         // Motion capture inference depends on its own setting.
         if (_motionCaptureSettingsModel.IsMocapAvailableAndChecked.Value
             && VideoDevice.VideoSource.IsMotionCaptureEnabled
-            && AllowedCameraAngles.Allowed(VideoDevice.VideoSource.CameraAngle))
+            && AllowedCameraAngles.Allowed((MelraLin.MotionCatalyst.DomainModel.Video.CameraAngleEnum)VideoDevice.VideoSource.CameraAngle))
         {
             var activity = _sportActivityModel.Activity.Value;
             var scopeShare = scope.Share();

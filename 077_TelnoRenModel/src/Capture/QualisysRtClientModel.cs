@@ -128,7 +128,7 @@ public sealed class QualisysRtClientModel : IDisposable, IQualisysRtClientModel
     {
         // Sent through the MVVM Light default messenger so the UI shows the dialog without this
         // model referencing it.
-        var message = new TelnoRenDialogMessage(title, text, MessageBoxButton.OK);
+        var message = new TelnoRenDialogMessage(title, text, MessageBoxButton.OK, MelraLin.MotionCatalyst.DomainModel.TelnoRenDialogsEnum.Error);
         Messenger.Default.Send(message);
         // Every error path ends here, so any failure leaves the client disconnected and a later
         // attempt must reconnect.

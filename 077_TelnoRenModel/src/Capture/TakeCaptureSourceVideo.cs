@@ -336,72 +336,29 @@ internal sealed class TakeCaptureSourceVideo : TakeCaptureSourceBase
         var box = dataVideo.DataVideo.Share()!;
         // The wrapper tracks encoding activity for the stall watchdog; the
         // camera label is for its log lines only.
-        var watchdog = new EncodeStallWatchdog();
+        // A request submitted while other encodes still run waits for an
+        // encoder thread. Bound that wait.
+        var encodeTimeout = _settingsModel.Capture.VideoEncodeStallTimeout;
+        // The queue wait is never shorter than EncoderQueueTimeout. With a configured encode
+        // timeout of 1 minute the wait is 3 minutes; with 5 minutes it is 5 minutes.
+        var queueTimeout = encodeTimeout > EncoderQueueTimeout ? encodeTimeout : EncoderQueueTimeout;
+        using var watchdog = new EncodeStallWatchdog(queueTimeout, encodeTimeout, encodeTimeout, _timeProvider, DescribeBusyEncodes);
         var cameraLabel = $"{_videoDevice.VideoSource.Name} ({_videoDevice.VideoSource.AngleOrName})";
         var encodeProgress = new StallWatchedProgress(progress, watchdog, cameraLabel);
-
-        var nativeConfig = _videoDevice.VideoSource.SettingsNative;
-        // Snapshots the camera settings at serialization time, so later setting changes do not
-        // alter what this encode uses.
-        var nativeSettingsCopy = new NativeSettings {
-            Version = nativeConfig.Version, Parameters = nativeConfig.Parameters, KeyFrames = nativeConfig.KeyFrames,
-            RMem = nativeConfig.RMem, BFrames = nativeConfig.BFrames, EncExtend = nativeConfig.EncExtend,
-            ConfigSet = nativeConfig.ConfigSet
-        };
-        var commonConfig = _videoDevice.VideoSource.SettingsCommon;
-        var commonSettingsCopy = new CommonSettings {
-            ShutterSpeed = commonConfig.ShutterSpeed, Gain = commonConfig.Gain, WhiteBalance = commonConfig.WhiteBalance,
-            Sharpness = commonConfig.Sharpness, Contrast = commonConfig.Contrast, HighSpeedSetting = commonConfig.HighSpeedSetting
-        };
-        var updateCameraWb = (_videoDevice.CalibrateColors?.Calibrating ?? false) || !((PlayAdjustSettings)_videoDevice.PlayAdjustSettings.Value).WhiteBalance.FixedWhiteBalance.Value;
-
-        var identifier = _videoDevice.VideoSource.Name + "-" + _videoDevice.VideoSource.AngleOrName;
-        // Dashes are removed from the camera part of the name.
-        identifier = identifier.Replace("-", "");
-        // The filename gets a suffix of the milliseconds elapsed since capture start, so files
-        // from the same camera in the same second still get distinct names. The format uses a
-        // 12-hour "hh" with no AM/PM marker.
-        var filenameWithoutExtension = $"{_captureStart:yyyyMMddhhmmss}-{identifier}{(_timeProvider.GetLocalNow() - _captureStart).TotalMilliseconds:F0}";
-
-        var encodeRequest = new VideoEncodeRequest
-        {
-            FramesBuffers = box.AnyMap<IReadOnlyList<Ref<IVideoFrame>>>(frames => frames.SelectMany(x => x.Value.GetFrameByteArrays()).ToList(), x => x,
-                fnInline: frames => [frames.Value],
-                fnInlineVideoFrameProvider: videoFrame => [videoFrame],
-                provider: _settingsModel),
-            Settings = new EncodingSettings
-            {
-                SinksEncoding = dataVideo.Sinks,
-                DestinationPath = _tempDir.FullName,
-                FilenameWithoutExtension = filenameWithoutExtension,
-                FfmpegCliSettings = _settingsModel.PerformanceTest.AdvancedEncodingSettings.FfmpegCliSettings,
-                FramesSettings = _videoDevice.VideoSource.SettingsCommon.ToRawSettings(),
-                UpdateCameraWb = updateCameraWb,
-                NativeSettings = nativeSettingsCopy,
-                CommonSettings = commonSettingsCopy,
-                UpdateFrameResolution = _settingsModel.Capture.UpdateFrameResolution,
-                WriteVideoFrameTimestamps = _settingsModel.Capture.WriteVideoFrameTimestamps,
-            }
-        };
+        // One tick value per line, in frame order, read before the encoder takes over the frames.
+        var timeStampsFileData = string.Join(Environment.NewLine, dataVideo.DataVideo.Value.VideoFrames.Select(v => v.Value.MediaTimeStart.Ticks.ToString()));
 
         EncodedVideoFile encodedFile;
         long? frame0ClockTimeUs;
         Task<EncodedVideoFile> encodeTask = null;
         try
         {
-            encodeTask = _videoEncoderService.RequestEncode(encodeRequest, encodeProgress);
-
-            // A request submitted while other encodes still run waits for an
-            // encoder thread. Bound that wait.
-            var encodeTimeout = _settingsModel.Capture.VideoEncodeTimeout;
-            // The queue wait is never shorter than EncoderQueueTimeout. With a configured encode
-            // timeout of 1 minute the wait is 3 minutes; with 5 minutes it is 5 minutes.
-            var queueTimeout = encodeTimeout > EncoderQueueTimeout ? encodeTimeout : EncoderQueueTimeout;
+            encodeTask = _videoEncoderService.EncodeToFilesAsync(box, TimeSpan.Zero, _tempDir, encodeProgress, _videoFilterProcessingStateModel, encodeProgress, cts.Token);
 
             // When the watchdog fires it cancels the linked token. The await below then ends with
             // OperationCanceledException, and the catch tells a watchdog trip from caller
-            // cancellation by StallTimedOut or QueueTimedOut.
-            watchdog.StartQueueTimeout("queue", queueTimeout, cts.Cancel);
+            // cancellation by Tripped.
+            using var tripRegistration = watchdog.Token.Register(cts.Cancel);
             try
             {
                 encodedFile = await encodeTask.WaitAsync(cts.Token);
@@ -410,14 +367,15 @@ internal sealed class TakeCaptureSourceVideo : TakeCaptureSourceBase
             {
                 // Stops the watchdog on every exit from the wait, so it cannot cancel the shared
                 // token after the encode has finished or failed.
-                watchdog.Stop();
+                watchdog.Dispose();
             }
 
-            frame0ClockTimeUs = encodedFile.Frame0ClockTimeUs;
+            // The encoder API records no clock anchor for frame 0.
+            frame0ClockTimeUs = null;
         }
         catch (OperationCanceledException ex)
         {
-            var watchdogFired = watchdog.StallTimedOut || watchdog.QueueTimedOut;
+            var watchdogFired = watchdog.Tripped;
             Log.Model.Warn($"{(watchdogFired ? $"{cameraLabel}: no video encoding progress (last {encodeProgress.LastReported:P0}), timed out" : $"{cameraLabel}: {ex.GetType().Name} while waiting")}.");
 
             // An encode that finished after the wait gave up leaves no file behind.
@@ -434,11 +392,6 @@ internal sealed class TakeCaptureSourceVideo : TakeCaptureSourceBase
             }
             throw;
         }
-        catch (NativeException ex)
-        {
-            Log.Model.Warn(ex, $"{cameraLabel}: native encoding failed after {encodeProgress.LastReported:P0}.");
-            throw;
-        }
         catch (Exception ex)
         {
             Log.Model.Warn(ex, $"{cameraLabel}: encoding failed after {encodeProgress.LastReported:P0}.");
@@ -447,10 +400,7 @@ internal sealed class TakeCaptureSourceVideo : TakeCaptureSourceBase
 
         var filePath = encodedFile.File.FullName;
 
-        return new TakeSerializedDataFileVideo(new(filePath), (IVideoSource)_videoDevice.VideoSource, capturedData.MediaTimeStart.TotalSeconds, capturedData.MediaTimeEnd.TotalSeconds, encodedFile.TimeStampsFileData, encodedFile.CcmAppliedDuringCapture)
-        {
-            Frame0ClockTimeUs = frame0ClockTimeUs
-        };
+        return new TakeSerializedDataFileVideo(new(filePath), _videoDevice.VideoSource, timeStampsFileData, frame0ClockTimeUs, encodedFile.ColorCorrectionMatrixApplied);
     }
 
     private static TimeoutException StallTimeout(EncodeStallWatchdog watchdog, StallWatchedProgress progress, Exception innerException)

@@ -51,7 +51,7 @@ namespace TelnoRen.Model.Collect
 		/// identifier.
 		/// </summary>
 		public ForcePlateIdentifier? Identifier => _takePlaybackDriver.SensorPlateVersion?.ForcePlate is { } forcePlate
-			? new ForcePlateIdentifier(deviceName: "Take Driven Force Plate Device 001", forcePlate.MeasurementDeviceType)
+			? new ForcePlateIdentifier(identifier: "Take Driven Force Plate Device 001", forcePlate.MeasurementDeviceType)
 			: null;
 
 		public bool IsDeviceConnected

@@ -56,9 +56,9 @@ namespace TelnoRen.Model.Collect
 			// Streamer creation is delegated to the connectivity service, called once per
 			// identifier when a streamer is requested.
 			_streamerFactoryForcePlate = new HardwareSystemStreamerFactoryGeneric<ForcePlateIdentifier, IForcePlateStreamer>(
-				 factory: id => _connectivityService.TryCreateStreamer(id));
+				 createFunc: id => _connectivityService.TryCreateStreamer(id));
 			_streamerFactoryPressurePad = new HardwareSystemStreamerFactoryGeneric<PressurePadIdentifier, IPressurePadStreamer>(
-				 factory: id => _connectivityService.TryCreateStreamer(id));
+				 createFunc: id => _connectivityService.TryCreateStreamer(id));
 		}
 
 		public void Dispose()

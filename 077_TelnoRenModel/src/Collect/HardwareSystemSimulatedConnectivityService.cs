@@ -38,7 +38,7 @@ using PressurePadVersion = MelraLin.Collect.Core.PressurePad.Versions.PressurePa
 
 namespace TelnoRen.Model.Collect;
 
-public sealed partial class HardwareSystemSimulatedConnectivityService : IHardwareSystemSimulatedConnectivityService, IPressurePadConnectivityService, IForcePlateConnectivityService, IHardwareSystemConnectivityServiceVideo, IDisposable
+public sealed partial class HardwareSystemSimulatedConnectivityService : IHardwareSystemSimulatedConnectivityService, IPressurePadConnectivityService, IForcePlateConnectivityService, IHardwareSystemConnectivityServiceVideo, MelraLin.Collect.Core.IHardwareSystemStreamerFactory<VideoSourceIdentifier, IVideoSourceStreamer>, IDisposable
 {
     private readonly IPrecisionClockFactory _clockFactory;
     private readonly DisposableGroup _subs = [];

@@ -27,6 +27,7 @@ using MelraLin.Utils.Rx;
 using UnitsNet;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings.Hardware;
+using MotionCatalyst.Settings;
 using MotionCatalyst.Settings.Program;
 using TelnoRen.Installation.Info;
 using TelnoRen.Model.Hardware;
@@ -198,7 +199,7 @@ public sealed class HardwareSystemTakesConnectivityService :
 
                     var version = SensorPlateVersions.GetFromVersionNumber(v.TakeWithData.Entity.Data.SensorPlate?.Version);
 
-                    // Null is dropped by WhereNotNull below, so for this take the cache keeps its
+                    // Null is dropped by the null filter below, so for this take the cache keeps its
                     // previous contents instead of being emptied.
                     if (version.ForcePlate == null)
                         return null;
@@ -216,7 +217,7 @@ public sealed class HardwareSystemTakesConnectivityService :
 
                     return results;
                 })
-                .WhereNotNull();
+                .Where(x => x != null);
 #pragma warning restore IDE0305
 
         // Each new take replaces the whole list in one edit, so subscribers see a single change
@@ -260,7 +261,7 @@ public sealed class HardwareSystemTakesConnectivityService :
 
                     return results;
                 })
-                .WhereNotNull();
+                .Where(x => x != null);
 #pragma warning restore IDE0305
 
         // The pressure list is replaced through a diff against the new entries, so identifiers

@@ -11,6 +11,9 @@ using TelnoRen.Model.Tasks.Contents;
 
 namespace TelnoRen.Model.Content;
 
+// Inside this namespace the bare name 'Components' would bind the namespace TelnoRen.Model.Components.
+using Components = MelraLin.Video.ML.Components.Components;
+
 public partial class DownloadableComponentModel : IDownloadableComponentModel
 {
     private IDownloadableContentService _contentService;
@@ -109,8 +112,8 @@ public partial class DownloadableComponentModel : IDownloadableComponentModel
     {
         var versionString = provider switch
         {
-            ExecutionProviderEnum.NvidiaCuda => "NVIDIA_CUDA_12.8",
-            ExecutionProviderEnum.NvidiaTensorRt => "NVIDIA_TENSORRT_10.9.0.34",
+            ExecutionProviderEnum.CUDA => "NVIDIA_CUDA_12.8",
+            ExecutionProviderEnum.TensorRT => "NVIDIA_TENSORRT_10.9.0.34",
             _ => string.Empty
         };
 

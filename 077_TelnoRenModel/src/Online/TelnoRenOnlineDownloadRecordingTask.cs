@@ -262,7 +262,8 @@ public sealed class TelnoRenOnlineDownloadRecordingTask : ITask, IDisposable
 
             // The category is compared by its integer value, so the two enums must keep matching
             // numbers for live lessons to be filed as lessons rather than takes.
-            if ((int)_recordingDto.Category == ((int)MediaKind.LiveLesson))
+            // LiveLesson: 052's RecordingCategory is the category list itself; its lesson member is EducationalLesson.
+            if ((int)_recordingDto.Category == ((int)MelraLin.ObvaNex.Dto.Enums.RecordingCategory.EducationalLesson))
             {
                 await CreateLessonAsync(downloadFilePath, _recordingDto.RecordedDateTime);
             }

@@ -489,7 +489,7 @@ public sealed class TelnoRenOnlineDownloadTakeTask : ITask
         // depends on the session's date.
         var studentSession = await _unitOfWork.DoAsync(db => db.CreateSessionForStudent(_student.Id,
             SessionTypeEnum.Instruction,
-            dateTime: null), SessionFlushAction.Flush).ConfigureAwait(false);
+            date: null), SessionFlushAction.Flush).ConfigureAwait(false);
         
         var sessionFolderName = FileStorageService.TruncateFullStudentName(_student.FullName);
         var sessionFolderPath = _fileStorageService.GetAndCreateStudentSessionFolder(sessionFolderName,
@@ -510,7 +510,7 @@ public sealed class TelnoRenOnlineDownloadTakeTask : ITask
             };
             
             var cameraType = videoClipInfoDto.CameraType;
-            newVideoClip.SourceType = ConvertStringToVideoSourceTypeOrDefault(cameraType.ToString(), VideoSourceTypeEnum.Normal);
+            newVideoClip.SourceType = ConvertStringToVideoSourceTypeOrDefault(cameraType.ToString(), VideoSourceTypeEnum.Unknown); // Normal: 095's VideoSourceTypeEnum has no such member
 
             var ffThumbnailGenerator = new MelraLin.Video.FFmpeg.FFThumbnailGenerator();
             // The generator is disposed only if it implements IDisposable. The thumbnail path is
@@ -571,7 +571,7 @@ public sealed class TelnoRenOnlineDownloadTakeTask : ITask
             }
             
             var launchMonitorDataDto = _recordingDto.LaunchMonitorData;
-            launchMonitorData.DeviceType = launchMonitorDataDto.DeviceType;
+            launchMonitorData.DeviceType = launchMonitorDataDto.DeviceType.ToDomainLaunchMonitorType();
             // Missing landing values fall back to the default of each type, so a landing block is
             // always present even when the device sent none.
             stroke.LandingFlatImpact ??= new LandingData();
@@ -684,15 +684,15 @@ public sealed class TelnoRenOnlineDownloadTakeTask : ITask
 
         if (_recordingDto.Bookmarks != null)
         {
-            var toBegin = _recordingDto.Bookmarks.FirstOrDefault(b => b.SwingPhase == DtoSwingPhases.ToBegin);
-            var impact = _recordingDto.Bookmarks.FirstOrDefault(b => b.SwingPhase == DtoSwingPhases.Impact);
+            var toBegin = _recordingDto.Bookmarks.FirstOrDefault(b => b.SwingPhase == DtoSwingPhases.TakeAway); // ToBegin: 052's DtoSwingPhases has no such member; the take-away starts the swing
+            var impact = _recordingDto.Bookmarks.FirstOrDefault(b => b.SwingPhase == DtoSwingPhases.FollowThrough); // Impact: 052's DtoSwingPhases has no such member; the follow-through starts at impact
             
             // Bookmarks are set only when both ToBegin and Impact exist. The impact start fills
             // two slots of the array the factory expects.
             if (toBegin is not null && impact is not null)
             {
                 var bookmarks = new TimeSpan?[] { toBegin.Start, impact.Start, impact.Start };
-                var bookmarksFactory = Analysis.Bookmarks.BookmarksFactory.Create(take.Activity, bookmarks, showReleaseImpact: false);
+                var bookmarksFactory = Analysis.Bookmarks.BookmarksFactory.Create(take.Activity, bookmarks); // showReleaseImpact: false dropped, 110's Create has no such parameter (3-point preset)
                 take.SetBookmarks(bookmarksFactory);
             }
         }

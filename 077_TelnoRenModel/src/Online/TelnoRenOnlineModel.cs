@@ -172,7 +172,7 @@ namespace TelnoRen.Model.Online
             {
                 lmData = new LaunchMonitorDataDto()
                 {
-                    DeviceType = take.Data.LaunchMonitor.DeviceType
+                    DeviceType = take.Data.LaunchMonitor.DeviceType.ToDtoLaunchMonitorType()
                 };
 
                 // landing data
@@ -302,7 +302,7 @@ namespace TelnoRen.Model.Online
                 {
                     Duration = bookmarkEnd.Time - bookmarkStart.Time,
                     Start = bookmarkStart.Time,
-                    SwingPhase = DtoSwingPhases.BackToTop
+                    SwingPhase = DtoSwingPhases.TakeAway // BackToTop: 052's DtoSwingPhases has no such member; take-away to top
                 });
             }
 
@@ -385,7 +385,7 @@ namespace TelnoRen.Model.Online
                 case MelraLin.DomainModel.Core.ClubTypeEnum.FairwayWood:
                     return ClubType.Wood3;
                 case MelraLin.DomainModel.Core.ClubTypeEnum.Hybrid:
-                    return ClubType.Hybrid3;
+                    return ClubType.Other; // Hybrid3: 052's ClubType has no hybrid
                 case MelraLin.DomainModel.Core.ClubTypeEnum.Iron:
                     return HandleIronClubType(take);
                 case MelraLin.DomainModel.Core.ClubTypeEnum.Pitching:
@@ -393,9 +393,9 @@ namespace TelnoRen.Model.Online
                 case MelraLin.DomainModel.Core.ClubTypeEnum.SwedgeLobLob:
                     return ClubType.SandWedge;
                 case MelraLin.DomainModel.Core.ClubTypeEnum.Wedge:
-                    return ClubType.Hybrid3;
+                    return ClubType.Other; // Hybrid3: 052's ClubType has no hybrid
                 default:
-                    return ClubType.LocalOnly;
+                    return ClubType.Unknown; // LocalOnly: 052's ClubType has no such member
             }
         }
         private static ClubType HandleIronClubType(Take take)

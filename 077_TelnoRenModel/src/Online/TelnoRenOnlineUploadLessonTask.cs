@@ -212,7 +212,7 @@ public sealed class TelnoRenOnlineUploadLessonTask : ITask, IDisposable
             0,
             InterlacedType.Progressive,
             null,
-            VideoCodec.ProRes,
+            VideoCodec.Other, // ProRes: 052's VideoCodec has no ProRes member
             MediaContainer.QuickTimeMov,
             stream.Width,
             stream.Height,
@@ -220,15 +220,15 @@ public sealed class TelnoRenOnlineUploadLessonTask : ITask, IDisposable
             null,
             null,
             null,
-            CameraType.Camera1080P240,
+            CameraType.MachineVision, // 1080p240 camera: 052's CameraType has no such member, nearest class
             CameraHardwareInterface.USB3,
-            CameraSoftwareInterface.WinUsbDriver,
+            CameraSoftwareInterface.None, // WinUSB: 052 has no such member; plain USB access, no camera driver layer
             duration: stream.Duration,
             numberOfFrames: (int)(stream.Duration.TotalSeconds * (double)stream.FrameRate),
             size,
             _videoFilePath.Name);
 
-        var file = new VideoClipDtoHelper(new FileInfo(_videoFilePath.FullName),
+        var file = new VideoClipDtoHelper(new MelraLin.FileSystem.DiskFile(_videoFilePath.FullName),
             0,
             videoClipInfo);
 
@@ -244,7 +244,7 @@ public sealed class TelnoRenOnlineUploadLessonTask : ITask, IDisposable
             new[] { videoClipInfo },
             Handedness.Right,
             ClubType.Driver,
-            RecordingCategory.BallStriking,
+            RecordingCategory.Sports, // BallStriking: 052's RecordingCategory has no such member, nearest group
             null,
             (TimeSpan?)null);
 
@@ -272,7 +272,8 @@ public sealed class TelnoRenOnlineUploadLessonTask : ITask, IDisposable
                     var createShareToUserRequest = new CreateRecordingShareRequestDto(
                         recordingId,
                         shareToUser.UserId,
-                        _comment);
+                        _comment,
+                        allowReShare: false); // the property's default; 052's constructor asks for it
 
                     await _obvaNexRepository.ShareRecording(createShareToUserRequest, _cancellationTokenSource.Token);
                     // Shares fill the last tenth of the bar. The counter advances only after a

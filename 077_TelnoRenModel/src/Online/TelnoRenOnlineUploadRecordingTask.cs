@@ -501,7 +501,7 @@ public sealed class TelnoRenOnlineUploadRecordingTask : ITask
                 null,
                 videoClip.Name,
                 CameraType.Unknown,
-                CameraHardwareInterface.DirectShow,
+                CameraHardwareInterface.Unknown, // DirectShow: a software route, 052's CameraHardwareInterface has no such member
                 CameraSoftwareInterface.DirectShow,
                 videoClip.Duration,
                 videoClip.TotalFrames,
@@ -511,9 +511,9 @@ public sealed class TelnoRenOnlineUploadRecordingTask : ITask
                 null,
                 null,
                 null,
-                VideoOrientation.LandscapeNormal);
+                VideoOrientation.Unknown); // LandscapeNormal: 052's VideoOrientation has no such member
 
-            result.Add(new VideoClipDtoHelper(clip, videoIndex, infoDto));
+            result.Add(new VideoClipDtoHelper(new MelraLin.FileSystem.DiskFile(clip), videoIndex, infoDto));
             postRecordingDto.VideoClips.Add(infoDto);
 
             videoIndex++;
@@ -540,9 +540,8 @@ public sealed class TelnoRenOnlineUploadRecordingTask : ITask
             _clubType,
             RecordingCategory.Other,
             null,
-            null,
-            SportEnum.None,
-            ActivityEnum.None)
+            null)
+            // 052's PostRecordingDto takes no sport/activity arguments; both were None here and the sport goes in Sports below.
         {
             StudentFirstName = _studentData?.FirstName,
             StudentLastName = _studentData?.LastName,
@@ -552,7 +551,7 @@ public sealed class TelnoRenOnlineUploadRecordingTask : ITask
             Bookmarks = _golfSwingPhases,
             LaunchMonitorDataDto = _launchMonitorData,
             MotionPlateVersion = _take.Data.SensorPlate?.Version,
-            Sports = _take.SportID
+            Sports = (MelraLin.ObvaNex.Dto.SportEnum)(int)_take.SportID // both sport lists keep the same stored numbers
         };
     }
 }

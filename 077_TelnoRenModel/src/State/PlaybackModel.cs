@@ -521,7 +521,7 @@ namespace TelnoRen.Model.State
         {
             using (_syncRoot.EnterScope())
             {
-                var item = GetObserver(viewPort).GetGlobalStartForTimeLine(Clamp.Current);
+                var item = GetObserver(viewPort).GetGlobalStartForTimeLine(Clamp.None, Clamp.None);
                 Player.Seek(item + pos);
             }
         }
@@ -586,7 +586,7 @@ namespace TelnoRen.Model.State
                 Player.Pause();
                 // The sync point of A is mapped through the new offsets, after leading dead time
                 // has been removed, to find its root time.
-                var local = _groupRootGroup.GetRootTime(syncInfo.SyncPointA.AsSelfTime(), _playbackServiceA.PlaybackService.RootGroup);
+                var local = _groupRootGroup.GetRootTime(syncInfo.SyncPointA.AsSelfTime(), _playbackServiceA.PlaybackService.RootGroup, Clamp.None, Clamp.None);
                 Player.Seek(local.Time);
             }
 

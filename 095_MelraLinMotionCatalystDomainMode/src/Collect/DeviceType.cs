@@ -21,6 +21,10 @@ namespace MelraLin.MotionCatalyst.DomainModel.Collect
         PressurePad,
 
         [StringValue("Microphone")]
-        Microphone
+        Microphone,
+
+        // Names the TelnoRen.Model capture code uses (077 CanStartBufferingService, CaptureModelSourceVideo): aliases.
+        Camera = VideoCapture,
+        CameraVideo = VideoCapture
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 using TelnoRen.Model.Interfaces.Station;
+using static TelnoRen.Model.Interfaces.Platform.Loc;
 
 namespace MotionCatalyst.Present.Converters;
 

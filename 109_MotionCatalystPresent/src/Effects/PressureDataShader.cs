@@ -75,7 +75,7 @@ public class PressureDataShader : ShaderEffect
     public static readonly DependencyProperty SnapColorLevelsProperty =
         For<PressureDataShader>.Register(v => v.SnapColorLevels,
             defaultValue: 10.0,
-            onChanged: (o, v) => PixelShaderConstantCallback(1));
+            changedCallback: (o, v) => PixelShaderConstantCallback(1)(o, new DependencyPropertyChangedEventArgs(v.Property, v.OldValue, v.NewValue)));
 
     /// <summary>
     /// Shader constants are floats, so this value is kept as a float too.
@@ -83,7 +83,7 @@ public class PressureDataShader : ShaderEffect
     public static readonly DependencyProperty UseColorSnappingProperty =
         For<PressureDataShader>.Register(v => v.UseColorSnapping,
             defaultValue: 1.0f,
-            onChanged: (o, v) => PixelShaderConstantCallback(2));
+            changedCallback: (o, v) => PixelShaderConstantCallback(2)(o, new DependencyPropertyChangedEventArgs(v.Property, v.OldValue, v.NewValue)));
 
     /// <summary>
     /// Sampler 1 is the colour lookup built from LinearGradientPalette.
@@ -97,7 +97,7 @@ public class PressureDataShader : ShaderEffect
     public static readonly DependencyProperty LinearGradientPaletteProperty = For<PressureDataShader>.Register(
         v => v.LinearGradientPalette,
         defaultValue:null,
-        onChanged: HandleLinearGradientPalettePropertyChanged);
+        changedCallback: HandleLinearGradientPalettePropertyChanged);
 
     private static void HandleLinearGradientPalettePropertyChanged(
         PressureDataShader? d, 

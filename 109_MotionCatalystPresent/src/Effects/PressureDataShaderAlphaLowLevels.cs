@@ -61,7 +61,7 @@ public class PressureDataShaderAlphaLowLevels : ShaderEffect
         For<PressureDataShaderAlphaLowLevels>.Register(
             v => v.SnapColorLevels,
             defaultValue: 10.0,
-            onChanged: (_, _) => PixelShaderConstantCallback(1));
+            changedCallback: (o, v) => PixelShaderConstantCallback(1)(o, new DependencyPropertyChangedEventArgs(v.Property, v.OldValue, v.NewValue)));
 
     public static readonly DependencyProperty PaletteProperty =
         RegisterPixelShaderSamplerProperty(

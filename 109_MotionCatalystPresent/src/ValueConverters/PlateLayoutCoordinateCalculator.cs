@@ -1,5 +1,6 @@
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using TelnoRen.Utilities.Geometry;
+using MelraLin.Utils.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

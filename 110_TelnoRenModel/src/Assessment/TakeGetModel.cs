@@ -32,13 +32,13 @@ public class TakeGetModel : ITakeGetModel
         using var testReportProfiler = DotNetProfiler.Span("TestReportModeModel.OpenTake");
 
         Take? take;
-        using (testReportProfiler.Span("Read take from DB"))
+        using (DotNetProfiler.Span("Read take from DB"))
         {
             take = _unitOfWork.DoReadOnly(db => db.GetTakeWithVideoAndData(takeID));
 
             if (take != null)
             {
-                int sportId = take.SportID;
+                SportEnum sportId = take.SportID;
                 ActivityEnum default_activity = MelraLin.Common.ActivityFallbackLogic.GetDefaultActivityEnumBySport(sportId);
                 // A default activity is applied only when the take has none and the sport defines
                 // one. The change affects only the loaded object, inside a read-only unit of work.

@@ -9,6 +9,7 @@ using TelnoRen.Utilities.Ref;
 using System;
 using System.Reactive.Linq;
 using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 namespace TelnoRen.Model.Gui;
 
 public sealed class AllAnalysisEntriesForViewPort : IAllAnalysisEntriesForViewPort
@@ -26,21 +27,22 @@ public sealed class AllAnalysisEntriesForViewPort : IAllAnalysisEntriesForViewPo
         // one at a time.
         var lockObject = new object();
 
-        // Replay entries pass only while the system state is AnalyzingSingleReplay.
+        // Replay entries pass only while the system state is Playback (a single take open for replay).
         // ClearAndReplace re-evaluates the whole list on each state change, so every entry appears
         // or disappears at once.
         var source1Items = analysisEntriesPlayback.Connect()
             .Filter(systemStateModel.SystemStateObservable.ObserveOn(schedulers.Default).Select(e =>
-                () => e == SystemStateEnum.AnalyzingSingleReplay)
+                new Func<bool>(() => e == SystemStateEnum.Playback))
                 .Select(v => new Func<Ref<IAnalysisEntry>, bool>(_ => v())), ListFilterPolicy.ClearAndReplace)
             .Synchronize(lockObject);
 
         // Capture entries join only the Playback viewport, and only while the system is
-        // AnalyzingCapture. Other viewports get a single empty change set, so the union below gets
+        // Capture. Other viewports get a single empty change set, so the union below gets
         // nothing from capture.
-        var capturePlaybackOrNothing = viewport == ViewPort.Playback
+        // ViewPort has no Playback member: A, the main view port, is the playback one.
+        var capturePlaybackOrNothing = viewport == ViewPort.A
             ? analysisEntriesCapture.Connect().Filter(systemStateModel.SystemStateObservable
-                .ObserveOn(schedulers.Default).Select(e => { return () => { return e == SystemStateEnum.AnalyzingCapture; }; })
+                .ObserveOn(schedulers.Default).Select(e => { return new Func<bool>(() => { return e == SystemStateEnum.Capture; }); })
                 .Select(v => new Func<Ref<IAnalysisEntry>, bool>(_ => v())), ListFilterPolicy.ClearAndReplace).Synchronize(lockObject)
             : Observable.Return(DynamicData.ChangeSet<Ref<IAnalysisEntry>>.Empty);
 

@@ -43,8 +43,11 @@ public sealed class DataBoxSlots
     {
         return viewPort switch
         {
-            ViewPort.Playback => 4,
-            ViewPort.Live => 2,
+            // ViewPort has only A and B: A is the main view port (the one that also shows the
+            // capture entries, see AllAnalysisEntriesForViewPort), read as Playback; B, the
+            // second one, is read as Live.
+            ViewPort.A => 4,
+            ViewPort.B => 2,
             _ => throw new ArgumentOutOfRangeException()
         };
     }

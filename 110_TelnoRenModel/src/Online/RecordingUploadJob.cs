@@ -151,7 +151,7 @@ public sealed class RecordingUploadJob
                 $"{nameof(createdDataFile)}.{nameof(createdDataFile.OriginalFileName)}");
       }
 
-      QueueUpload(client, createdDataFile.UploadUrl, dataFile.File, fileUploads);
+      QueueUpload(client, createdDataFile.UploadUrl, new MelraLin.FileSystem.DiskFile(dataFile.File), fileUploads);
     }
 
     return response.CreatedDataFiles;
@@ -205,12 +205,12 @@ public sealed class RecordingUploadJob
       return;
     }
 
-    QueueUpload(client, uploadUrl, _recordingThumbnailFile, fileUploads);
+    QueueUpload(client, uploadUrl, new MelraLin.FileSystem.DiskFile(_recordingThumbnailFile), fileUploads);
   }
 
   private void QueueUpload(IObvaNexApiClient client,
     string uploadUrl,
-    FileInfo file,
+    MelraLin.FileSystem.IFile file,
     Dictionary<IFileUploadJob, Progress<IDataSendProgress>> fileUploads)
   {
     var progress = new Progress<IDataSendProgress>();

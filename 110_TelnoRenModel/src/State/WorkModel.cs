@@ -255,7 +255,7 @@ public sealed class WorkModel : IWorkModel
     /// <returns>True if success.</returns>
     public bool Login(string username, string password)
     {
-        Instructor? instructor = _unitOfWork.DoReadOnly(ctx => ctx.TryLogin(username, password));
+        Instructor? instructor = _unitOfWork.DoReadOnly(ctx => TelnoRen.Model.Entities.Lessons.InstructorExtensions.FindInstructorByCredentials(ctx, username, password));
 
         if (instructor != null)
         {
@@ -898,7 +898,7 @@ public sealed class WorkModel : IWorkModel
                     return null;
                 }
 
-                ActivityEnum currentActivity = take.SportID;
+                SportEnum currentActivity = take.SportID;
 
                 //Deal with takes created in an Unknown Activity.
                 ActivityEnum defaultActivityForSport = ActivityFallbackLogic.GetDefaultActivityEnumBySport(currentActivity);

@@ -175,8 +175,8 @@ internal sealed class RuleReopenLastStudentAndTake : IWorkflowRule, IDisposable
             return;
         }
 
-        // persistSettings is false so reopening the take at startup does not rewrite its saved
-        // settings.
-        await _workSessionModel.OpenTakeAsync(viewPortIndex: 0, takeId: takeId, persistSettings: false);
+        // The take reopens in the first view port (A, index 0); opening reads the take only, so
+        // its saved settings are not rewritten at startup.
+        await _workSessionModel.OpenTakeAsync(ViewPort.A, takeId);
     }
 }

@@ -83,14 +83,14 @@ public sealed class VideoSourceManagementService : IDisposable
         _updateSubscription = availableDevices.CombineLatest(featureRequestObs ?? Observable.Return(0), (devices, _) => devices)
             .ObserveOn(schedulers.Default)
             .Select(v => Observable.Defer(() => UpdateVideoSourcesAsync(v).ToObservable())).Concat()
-        .SubCatchLog(".ctor")
+        .SubCatchLog()
         ;
 
         // StartWith makes the cap check run once at startup, even before the count changes.
         _subscriptions.Add(results.CountChanged.StartWith(results.Count)
             .ObserveOn(schedulers.Default)
             .Select(_ => Observable.Defer(() => UpdateListStateAsync().ToObservable())).Concat()
-        .SubCatchLog(".ctor"));
+        .SubCatchLog());
     }
 
     public IObservableList<VideoSource> VideoSources => _videoSources;

@@ -44,4 +44,10 @@ public sealed record SerializableMetricUnit
     public string? Metric { get; set; }
 
     public string? Imperial { get; set; }
+
+    /// <summary>
+    /// The UnitsNet quantity the unit names belong to (e.g. "Length"); an abbreviation alone can
+    /// name units of several quantities.
+    /// </summary>
+    public string? Quantity { get; set; }
 }

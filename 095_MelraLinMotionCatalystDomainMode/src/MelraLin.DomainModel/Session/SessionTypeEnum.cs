@@ -44,5 +44,7 @@ public enum SessionTypeEnum
     // created for a take whose own session is unknown. ToString may print an alias.
     Scanned = Other + 1,
     Fitting,
+    // 077 Online/TelnoRenOnlineDownloadTakeTask: the session a downloaded recording is filed in.
+    Instruction,
     Unknown = None
 }

@@ -620,6 +620,37 @@ public static partial class SessionExtensions
     }
 
     /// <summary>
+    ///     Deletes every student and group session that has no takes, except the sessions in
+    ///     <paramref name="sessionsInUse"/> (an open session may be empty until its first take).
+    /// </summary>
+    /// <param name="context">The operating database context</param>
+    /// <param name="sessionsInUse">Sessions to keep even when empty</param>
+    public static void DeleteEmptySessions(this IScDbContext context, IReadOnlyList<ISession> sessionsInUse)
+    {
+        ArgumentNullException.ThrowIfNull(sessionsInUse);
+
+        var emptyStudentSessions = context.SessionStudents
+            .Where(s => !context.Takes.Any(t => t.Session != null && t.Session.Id == s.Id))
+            .ToList();
+        var emptyGroupSessions = context.SessionGroups
+            .Where(s => !context.Takes.Any(t => t.GroupSession != null && t.GroupSession.Id == s.Id))
+            .ToList();
+
+        foreach (var session in emptyStudentSessions.Where(s => !sessionsInUse.Any(s.IsSameSessionAs)))
+        {
+            context.DeleteStudentSession(session.Id);
+        }
+
+        foreach (var session in emptyGroupSessions.Where(s => !sessionsInUse.Any(s.IsSameSessionAs)))
+        {
+            context.DeleteGroupSession(session.Id);
+        }
+
+        // DeleteStudentSession leaves the save to its caller.
+        context.SaveChanges();
+    }
+
+    /// <summary>
     ///     Checks if two sessions are the same
     /// </summary>
     /// <param name="session"></param>
@@ -1003,8 +1034,8 @@ public static partial class SessionExtensions
         var sessionId = session.Id;
         return session switch
         {
-            SessionStudent => context.Takes.Where(t => t.Session.Id == sessionId && t.Rating == Rating.None).ToList(),
-            SessionGroup => context.Takes.Where(t => t.GroupSession.Id == sessionId && t.Rating == Rating.None)
+            SessionStudent => context.Takes.Where(t => t.Session.Id == sessionId && t.Rating == RatingEnum.None).ToList(),
+            SessionGroup => context.Takes.Where(t => t.GroupSession.Id == sessionId && t.Rating == RatingEnum.None)
                 .ToList(),
             _ => throw new ArgumentException($"{nameof(GetTakesWithoutRatingFromSession)}: session={session}")
         };
@@ -1023,8 +1054,8 @@ public static partial class SessionExtensions
         var sessionId = session.Id;
         return session switch
         {
-            SessionStudent => context.Takes.Where(t => t.Session.Id == sessionId && t.Rating != Rating.None).ToList(),
-            SessionGroup => context.Takes.Where(t => t.GroupSession.Id == sessionId && t.Rating != Rating.None).ToList(),
+            SessionStudent => context.Takes.Where(t => t.Session.Id == sessionId && t.Rating != RatingEnum.None).ToList(),
+            SessionGroup => context.Takes.Where(t => t.GroupSession.Id == sessionId && t.Rating != RatingEnum.None).ToList(),
             _ => throw new ArgumentException($"{nameof(GetTakesWithRatingFromSession)}: session={session}")
         };
     }
@@ -1076,5 +1107,66 @@ public static partial class SessionExtensions
 
         // Only the two known session types have an Id here; any other ISession throws.
         throw new ArgumentException("Unable to get ID from session object");
+    }
+
+    /// <summary>
+    /// Builds the summary of one take of a session listing, from the values the caller has already
+    /// looked up (session ids and date, club and the club name to show, student name, clips and
+    /// launch/landing data). As for a single take, an Unspecified activity is replaced by the sport
+    /// default and written back.
+    /// </summary>
+    private static TakeResult GetTakeResult(
+        IScDbContext context,
+        Take take,
+        int? studentSessionId,
+        int? groupSessionId,
+        DateTime sessionDate,
+        Club? club,
+        string clubName,
+        string studentName,
+        bool isLeftHanded,
+        IList<VideoClip>? videoClips,
+        LaunchData? launchData,
+        LandingData? landingFlatImpact)
+    {
+        var activity = take.Activity;
+        if (activity == ActivityEnum.Unspecified)
+        {
+            activity = MelraLin.Common.ActivityFallbackLogic.GetDefaultActivityEnumBySport(take.SportID);
+            TelnoRen.Model.Entities.Activities.ActivityFavoriteExtensions.UpdateActivityForTake(context, take.Id, activity);
+        }
+
+        var sessionType = take.Session?.Type;
+        var result = new TakeResult
+        {
+            ClubID = club?.Id,
+            ClubName = clubName,
+            Comments = take.Comment,
+            Rating = (TelnoRen.Model.Interfaces.RatingEnum)take.Rating,
+            Date = take.Date,
+            GroupSessionID = groupSessionId,
+            Id = take.Id,
+            IsStudentLeftHanded = isLeftHanded,
+            Recorded = take.Date,
+            SessionDate = sessionDate,
+            SessionMode = sessionType is MelraLin.DomainModel.Session.SessionTypeEnum.Scanned or MelraLin.DomainModel.Session.SessionTypeEnum.Fitting
+                ? TelnoRen.Model.Interfaces.SessionModeEnum.Fitting
+                : TelnoRen.Model.Interfaces.SessionModeEnum.Training,
+            StudentSessionID = studentSessionId,
+            StudentName = studentName,
+            VideoClips = videoClips?.ToList(),
+            Sport = take.SportID,
+            Activity = activity,
+            LaunchMonitorType = take.Data.LaunchMonitor?.DeviceType ?? MelraLin.DomainModel.Collect.LaunchMonitor.LaunchMonitorTypeEnum.Unknown,
+            PelviRaShaft =
+                Enum.TryParse(take.ShaftFitting?.Shaft, true, out MelraLin.MotionCatalyst.DomainModel.Analysis.ShaftFitting.PelviRa.PelviRaShaftEnum shaft)
+                    ? shaft
+                    : (MelraLin.MotionCatalyst.DomainModel.Analysis.ShaftFitting.PelviRa.PelviRaShaftEnum?)null,
+            StationId = take.StationId
+        };
+
+        result.UpdateWithLaunchData(launchData);
+        result.UpdateWithLandingData(landingFlatImpact);
+        return result;
     }
 }

@@ -184,7 +184,7 @@ public static class StudentExtensions
 
         return context.Students
               .Where(s => s.Instructor != null && s.Instructor.Id == instructorId)
-              .Where(s => s.Sessions.Any(sess => sess.Takes.Any(t => t.Type == Take.ITYPE_IMPORTED)))
+              .Where(s => s.Sessions.Any(sess => sess.Takes.Any(t => t.Type == MelraLin.MotionCatalyst.DomainModel.TakeTypeEnum.ImportedFromTake)))
               .ToList();
     }
 
@@ -203,7 +203,7 @@ public static class StudentExtensions
 
         return context.Students
               .Where(s => s.Instructor != null && s.Instructor.Id == instructorId)
-              .Where(s => !s.Sessions.Any() || s.Sessions.Any(sess => sess.Takes.Any(t => t.Type != Take.ITYPE_IMPORTED)))
+              .Where(s => !s.Sessions.Any() || s.Sessions.Any(sess => sess.Takes.Any(t => t.Type != MelraLin.MotionCatalyst.DomainModel.TakeTypeEnum.ImportedFromTake)))
               .ToList();
     }
 
@@ -359,6 +359,18 @@ public static class StudentExtensions
             return null;
 
         return context.Students.Find(studentId);
+    }
+
+    /// <summary>
+    /// The student with this first and last name and ReadOnly flag (the lowest Id if several
+    /// match), or null.
+    /// </summary>
+    public static Student? TryGetStudentByName(this IScDbContext context, string firstName, string lastName, bool readOnly = false)
+    {
+        return context.Students
+            .Where(s => s.FirstName == firstName && s.LastName == lastName && s.ReadOnly == readOnly)
+            .OrderBy(s => s.Id)
+            .FirstOrDefault();
     }
 
     public static void UpdateUserWeight(this IScDbContext context, int studentId, Mass? weight)

@@ -1038,7 +1038,7 @@ public static class TakeExtensions
 		// A take with no club shows the name of the Driver club with the lowest Id. If there is no
 		// such club, it shows an empty string.
 		return ownClub?.Name ??
-			context.Clubs.Where(c => c.Type == Club.ClubTypeEnum.Driver).OrderBy(c => c.Id).Select(c => c.Name)
+			context.Clubs.Where(c => c.Type == ClubTypeEnum.Driver).OrderBy(c => c.Id).Select(c => c.Name)
 				.FirstOrDefault() ??
 			"";
 	}
@@ -1091,7 +1091,7 @@ public static class TakeExtensions
 				ClubID = ownClub?.Id,
 				ClubName = GetClubNameToShow(context, ownClub),
 				Comments = t.Comment,
-				Rating = t.Rating,
+				Rating = (TelnoRen.Model.Interfaces.RatingEnum)t.Rating,
 				Date = t.Date,
 				GroupSessionID = groupSessionId,
 				Id = t.Id,

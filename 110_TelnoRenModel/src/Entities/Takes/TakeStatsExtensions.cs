@@ -1,6 +1,8 @@
 using System.Linq;
+using MelraLin.MotionCatalyst.Contexts.Interfaces.Core;
 using MelraLin.MotionCatalyst.Contexts.Interfaces;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
+using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 
 namespace TelnoRen.Model.Entities.Takes;
@@ -16,6 +18,37 @@ public static class TakeStatsExtensions
     /// </summary>
     private const int SqliteConstraintPrimaryKey = 1555;
     private const int SqliteConstraintUnique = 2067;
+
+    /// <summary>
+    /// Adds <paramref name="times"/> to one counter of the take's stats. The first increment of a
+    /// take creates its stats row with the counter set to <paramref name="times"/>; if another
+    /// writer created the row in the meantime (the insert hits the key), the delta is applied to
+    /// that row instead.
+    /// </summary>
+    public static void IncrementTakeStat(this IScDbContext context, int takeId, TakeStatsCounter counter, int times = 1)
+    {
+        if (ApplyDelta(context, takeId, counter, times) > 0)
+        {
+            return;
+        }
+
+        var stats = new TakeStats { TakeId = takeId };
+        SetCounter(stats, counter, times);
+        var entry = context.TakesStats.Add(stats);
+        try
+        {
+            context.SaveChanges();
+        }
+        catch (DbUpdateException e) when (e.InnerException is SqliteException
+                                          {
+                                              SqliteExtendedErrorCode: SqliteConstraintPrimaryKey or SqliteConstraintUnique
+                                          })
+        {
+            entry.State = EntityState.Detached;
+            ApplyDelta(context, takeId, counter, times);
+        }
+    }
+
     /// <summary>
     /// Applies a single counter delta on the take's stats row in one UPDATE
     /// statement and returns the number of rows affected. With no

@@ -18,5 +18,9 @@ public enum GolfSwingPhasesEnum
 	[Obsolete("DO NOT USE")]
 	EntireBackSwing,
 	[Obsolete("DO NOT USE")]
-	EntRefrontSwing
+	EntRefrontSwing,
+	// Phase names of legacy (V11 and older) take files, read by 077 Persistence/Export/TakeImporterV11OrLess:
+	// Backswing runs from the start of the take-away to the top, Downswing ends at impact.
+	Backswing = 8,
+	Downswing = 9,
 }

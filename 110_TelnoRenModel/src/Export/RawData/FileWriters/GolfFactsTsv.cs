@@ -59,13 +59,13 @@ public static class GolfFactsTsv
 
         return new GolfFactsTsvData(
             StartOfTakeAway: start,
-            TopOfSwing: top,
+            TopOfBackSwing: top,
             Impact: end,
-            BackswingDuration: totalDuration.TotalSeconds,
-            Tempo: tempoValue,
-            ImpactToZMoment: mzValue,
-            ImpactToZMomentTimestamp: impactTimestampValue,
-            ClubName: clubName
+            Tempo: totalDuration.TotalSeconds,
+            Rhythm: tempoValue,
+            MaxRotationalForce: mzValue,
+            MaxRotationalForceTiming: impactTimestampValue,
+            ClubType: clubName
         );
     }
 }

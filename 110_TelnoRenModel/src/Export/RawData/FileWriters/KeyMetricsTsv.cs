@@ -144,7 +144,7 @@ public static class KeyMetricsTsv
         // The value is formatted with the current culture, so the decimal separator depends on the
         // machine's locale.
         var value = convertedStatistics.Value.ToString( NumberFormatInfo.CurrentInfo );
-        var unit = UnitsNet.UnitsNetSetup.Default.UnitAbbreviations.GetDefaultAbbreviation( convertedStatistics.UnitKey );
+        var unit = UnitsNet.UnitsNetSetup.Default.UnitAbbreviations.GetDefaultAbbreviation( convertedStatistics.Unit.GetType(), Convert.ToInt32( convertedStatistics.Unit ) );
 
         return ( unit, value );
     }
