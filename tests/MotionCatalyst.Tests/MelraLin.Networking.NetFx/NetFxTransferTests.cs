@@ -5,6 +5,7 @@ using MelraLin.FileSystem;
 using MelraLin.Networking;
 using MotionCatalyst.Tests.MelraLinNetworking;
 using Xunit;
+using DiskFile = MotionCatalyst.Tests.MelraLinNetworking.DiskFile;
 
 namespace MotionCatalyst.Tests.MelraLinNetworkingNetFx
 {
