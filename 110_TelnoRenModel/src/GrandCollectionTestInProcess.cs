@@ -37,8 +37,8 @@ namespace TelnoRen.Model
 
         private async Task TestTakePlaybackAsync(IWorkModel workModel, IPlaybackVM playback, int takeId)
         {
-            // The false argument and the fixed camera view are passed the same way for every take.
-            await workModel.OpenTakeAsync(MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort.FlightDownCameraView, takeId, false);
+            // The false argument and the first viewport are passed the same way for every take.
+            await workModel.OpenTakeAsync(TelnoRen.Model.Interfaces.ViewPort.A, takeId, false);
 
             playback.LoopPlayback = false;
             playback.TogglePlayCommand.Execute(null);

@@ -11,6 +11,7 @@ using MelraLin.Video.Core.ML;
 using MelraLin.Video.Filtering;
 using MelraLin.Video.Filtering.DirectX;
 using MelraLin.Video.Filtering.Extensions;
+using MelraLin.Video.ML.Preprocessing;
 using MelraLin.Video.ML.Base;
 using MelraLin.Video.ML.Person;
 using MelraLin.Utils.Types;
@@ -19,6 +20,7 @@ using MotionCatalyst.Logging;
 using TelnoRen.Installation.Info;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Utilities.Ref;
+using EffectSystem = MelraLin.Video.Filtering.DirectX.EffectSystem;
 
 namespace TelnoRen.Model.Analysis;
 
@@ -87,18 +89,50 @@ public sealed partial class MocapPerformanceBenchmarkService : IMocapPerformance
     {
         if (strategyName != "ZeroCopy")
         {
-            return MelraLin.Video.ML.Preprocessing.PreprocessorTypeEnum.Legacy;
+            return MelraLin.Video.ML.Preprocessing.PreprocessorTypeEnum.EffectChainGPU;
         }
 
         return provider switch
         {
-            ExecutionProviderEnum.TensorRTPreconfig or
+            ExecutionProviderEnum.TensorRT or
             ExecutionProviderEnum.CUDA
-                => MelraLin.Video.ML.Preprocessing.PreprocessorTypeEnum.ZeroCopy,
+                => MelraLin.Video.ML.Preprocessing.PreprocessorTypeEnum.ZeroCopyCUDA,
 
             _ => throw new NotSupportedException(
                 $"Zero-copy preprocessing is only benchmarked on CUDA and TensorRT, not on {provider}.")
         };
+    }
+
+    /// <summary>
+    /// Runs the person detector of the motion-capture pipeline on batches of the test image:
+    /// one warmup, then NumTrials timed trials; returns the mean frames per second.
+    /// </summary>
+    private double RunBenchmarkInternal(int batchSize, string strategyName, bool skipD2DCopy, IProgress<double>? progress, CancellationToken ct)
+    {
+        ObjectDisposedException.ThrowIf(_isDisposed, this);
+        var preprocessorType = SelectPreprocessorType(strategyName, _epConfig.Provider);
+        // Only the zero-copy preprocessors have a pipelined (split begin/end) variant.
+        var usePipelining = preprocessorType != PreprocessorTypeEnum.EffectChainGPU;
+        var preprocessorFactory = new PreprocessorFactory(_filterChainFactory, _shaderCompiler, preprocessorType,
+            usePipelining: usePipelining, skipD2DCopy: skipD2DCopy);
+
+        using var testImage = LoadOrGenerateTestImage();
+        using var service = new PersonDetectorService(preprocessorFactory, _onnxRuntimeModel, PersonDetectModelDefinition.Default,
+            _epConfig, false, batchSize, batchSize);
+        var transforms = Enumerable.Repeat(ImageProcessingTransforms.Default, batchSize).ToArray();
+
+        RunWarmup(service, testImage, batchSize, transforms, usePipelining, ct);
+
+        var totalFps = 0.0;
+        for (int trial = 0; trial < NumTrials; trial++)
+        {
+            totalFps += RunSingleTrial(service, testImage, batchSize, transforms, usePipelining, ct);
+            progress?.Report((trial + 1) / (double)NumTrials);
+        }
+
+        var fps = totalFps / NumTrials;
+        Log.Model.Info($"Mocap benchmark {strategyName} on {_epConfig.Provider}, batch {batchSize}: {fps:F1} fps");
+        return fps;
     }
 
     private void RunWarmup(
@@ -258,7 +292,7 @@ public sealed partial class MocapPerformanceBenchmarkService : IMocapPerformance
         // Convert to NativeImage
         var imageFormat = new ImageFormat(
             bitmap.PixelFormat.GetImagePixelFormatFromImagingPixelFormat(),
-            ColorRange.Unspecified,
+            ColorRange.UNSPECIFIED,
             ColorSpace.Unspecified);
 
         var mediaType = ImageMediaType.Cache.CreateCached(

@@ -185,12 +185,13 @@ public sealed class AutoExportService(
                     [take.Id],
                     types,
                     settings.RawDataOptionGroupKeyMetricsChecked,
-                    // Auto-export must not trigger modal UI (progress dialog, save-empty prompt).
-                    showProgressDialog: false,
-                    promptForEmptyData: false,
-                    // Unless each take gets a folder of its own, the existing run files in the
-                    // folder are reused, rather than spawning a new numbered run for each take.
-                    continueExistingRunFiles: settings.RawDataExportSubfolderOption
+                    // The export folder above already holds the subfolder the settings ask for.
+                    createSubdirectory: false,
+                    // Auto-export must not trigger modal UI (progress dialog).
+                    showProgress: false,
+                    // Unless each take gets a folder of its own, the files are prefixed with the
+                    // recording name, so takes sharing the folder do not overwrite each other.
+                    prefixFilesWithRecordingName: settings.RawDataExportSubfolderOption
                         is not (AutoExportSubfolderOption.ByRecordingName
                         or AutoExportSubfolderOption.ByDateAndRecordingName),
                     cancellationToken)

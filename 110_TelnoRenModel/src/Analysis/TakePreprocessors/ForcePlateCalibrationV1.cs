@@ -90,7 +90,7 @@ public sealed class ForcePlateCalibrationV1 : ITakePreprocessor
             return null;
         }
 
-        var forceSamples = fpData.Data.TryGetForceSamples(forcePlateVersion);
+        var forceSamples = ForcePlateHelper.TryGetForceSamples(fpData.Data, forcePlateVersion);
         if (forceSamples is null)
         {
             if (useExceptions)
@@ -101,15 +101,11 @@ public sealed class ForcePlateCalibrationV1 : ITakePreprocessor
             return null;
         }
 
-        var fpDataV2 = new ForcePlateDataV2PlateId(forceSamples, fpData.DeviceId, fpData.LayoutId);
-
         TimeInterval intervalOfPersonStandingStill = PersonWeightHelper.GetIntervalOfPersonStandingStill(forceSamples);
         List<ForceSample> forceDataTemp = [];
         PersonWeightHelper.FilterByTimeInterval(forceSamples, intervalOfPersonStandingStill, static f => f.Time, forceDataTemp);
 
-        var fpDataV2Temp = new ForcePlateDataV2PlateId(forceDataTemp, fpDataV2.DeviceId, fpDataV2.LayoutId);
-
-        var avgWeight = PersonWeightHelper.GetAverageWeight(fpDataV2Temp.Data);
+        var avgWeight = PersonWeightHelper.GetAverageWeight(forceDataTemp);
 
         // The stand-still average must reach the minimum person weight. Otherwise the plate is
         // taken to be empty and no zeroing happens.

@@ -3,6 +3,7 @@ using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
 using static TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Golf;
 using TelnoRen.Model.Interfaces.Capture;
 using TelnoRen.Model.Interfaces.Wrappers;
+using Bookmark = MelraLin.MotionCatalyst.DomainModel.Entities.Bookmarks.Bookmark;
 
 namespace TelnoRen.Model.Analysis.TakePreprocessors;
 
@@ -22,9 +23,12 @@ public sealed class SetDefaultLegacyBookmarksIfNone: ITakePreprocessor
         var topOfSwingTime = TimeSpan.FromMilliseconds(2330);
         var impactTime = TimeSpan.FromMilliseconds(3000);
 
-        // The defaults are locked, and all three share display index 0.
-        take.Entity.Bookmarks.Add(GolfSwing3PointsPreset.StartOfTakeAway.Create(startOfTakeAwayTime, isLocked: true, displayIndex: 0));
-        take.Entity.Bookmarks.Add(GolfSwing3PointsPreset.TopOfSwing.Create(topOfSwingTime, isLocked: true, displayIndex: 0));
-        take.Entity.Bookmarks.Add(GolfSwing3PointsPreset.Impact.Create(impactTime, isLocked: true, displayIndex: 0));
+        // The defaults are locked (IsDefault: not editable or removable by the user).
+        take.Entity.Bookmarks.Add(ToLockedEntity(GolfSwing3PointsPreset.StartOfTakeAway, startOfTakeAwayTime));
+        take.Entity.Bookmarks.Add(ToLockedEntity(GolfSwing3PointsPreset.TopOfSwing, topOfSwingTime));
+        take.Entity.Bookmarks.Add(ToLockedEntity(GolfSwing3PointsPreset.Impact, impactTime));
     }
+
+    private static Bookmark ToLockedEntity(BookmarkInfo info, TimeSpan time) =>
+        new() { Name = info.Name, TypeID = info.TypeID, Time = time, IsDefault = true };
 }

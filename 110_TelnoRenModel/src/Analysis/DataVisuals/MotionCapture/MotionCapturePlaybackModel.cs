@@ -291,6 +291,79 @@ public sealed partial class MotionCapturePlaybackModel : IMotionCapturePlaybackM
         );
     }
 
+    /// <summary>
+    /// Pre-computes the pose of every frame on an even grid at the estimated sampling step over the
+    /// joint streams' time span: per frame the nearest position of each joint and the nearest
+    /// person detection. Null without a frame rate, without joint data, or when the frame count is
+    /// out of range; playback then takes PoseModel's per-call path.
+    /// </summary>
+    private static FrameCache? BuildFrameCache(
+        MotionCaptureData motionCaptureData,
+        Dictionary<Halpe26Keypoint, List<Position>> normalizedKeyPoints,
+        Size imageSize)
+    {
+        if (motionCaptureData.AverageFrameRate <= 0)
+            return null;
+
+        long lo = long.MaxValue;
+        long hi = long.MinValue;
+
+        foreach (var positions in normalizedKeyPoints.Values)
+        {
+            if (positions.Count == 0)
+                continue;
+
+            if (positions[0].TimestampTicks < lo) lo = positions[0].TimestampTicks;
+            if (positions[^1].TimestampTicks > hi) hi = positions[^1].TimestampTicks;
+        }
+
+        if (lo == long.MaxValue || hi < lo)
+            return null;
+
+        var ticksPerFrame = (long)(TimeSpan.TicksPerSecond / motionCaptureData.AverageFrameRate);
+        if (ticksPerFrame <= 0)
+            return null;
+
+        ticksPerFrame = EstimateSampleTickStep(normalizedKeyPoints, ticksPerFrame);
+        if (ticksPerFrame <= 0)
+            return null;
+
+        var frameCount = (int)Math.Round((double)(hi - lo) / ticksPerFrame) + 1;
+        if (frameCount <= 0 || frameCount > 1_000_000)
+            return null;
+
+        var detections = motionCaptureData.PersonDetections;
+        var frames = new PoseData[frameCount];
+        var nearestPositions = new KeyValuePair<Halpe26Keypoint, Position?>[normalizedKeyPoints.Count];
+        var detectionCursor = 0;
+
+        for (var frame = 0; frame < frameCount; frame++)
+        {
+            var target = lo + frame * ticksPerFrame;
+
+            var j = 0;
+            foreach (var (joint, positions) in normalizedKeyPoints)
+                nearestPositions[j++] = new KeyValuePair<Halpe26Keypoint, Position?>(joint, FindNearestPositionForCache(positions, target));
+
+            PersonDetection? detection = null;
+            if (detections.Count > 0)
+            {
+                // Forward-only nearest walk, as in BuildFrameLookup (detections in timestamp order).
+                while (detectionCursor < detections.Count - 1 &&
+                       Math.Abs(detections[detectionCursor + 1].TimestampTicks - target) <= Math.Abs(detections[detectionCursor].TimestampTicks - target))
+                {
+                    detectionCursor++;
+                }
+
+                detection = detections[detectionCursor];
+            }
+
+            frames[frame] = PoseModel.CreatePoseData(nearestPositions, detection, imageSize);
+        }
+
+        return new FrameCache(frames, lo, ticksPerFrame);
+    }
+
     /// <summary>Finds the position in a joint stream whose timestamp is nearest to the target.</summary>
     private static Position? FindNearestPositionForCache(List<Position> positions, long targetTicks)
     {

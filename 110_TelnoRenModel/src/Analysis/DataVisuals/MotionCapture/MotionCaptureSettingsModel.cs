@@ -45,13 +45,15 @@ public sealed class MotionCaptureSettingsModel : IMotionCaptureSettingsModel
         IObservable<PlaybackModelTakeEntry> takeA,
         IObservable<PlaybackModelTakeEntry> takeB,
         IObservable<InstantReplayState> instantReplayState,
-        MotionCaptureSettings motionCaptureSettings)
+        MotionCaptureSettings motionCaptureSettings,
+        IAnalysisLiveModel liveModel)
     {
         ArgumentNullException.ThrowIfNull(systemState);
         ArgumentNullException.ThrowIfNull(takeA);
         ArgumentNullException.ThrowIfNull(takeB);
         ArgumentNullException.ThrowIfNull(instantReplayState);
         ArgumentNullException.ThrowIfNull(motionCaptureSettings);
+        ArgumentNullException.ThrowIfNull(liveModel);
 
         _cds = new DisposableGroup();
         _motionCaptureSettings = motionCaptureSettings;
@@ -85,10 +87,10 @@ public sealed class MotionCaptureSettingsModel : IMotionCaptureSettingsModel
         _jointConfidenceThreshold = _cds.AddReturn(motionCaptureSettings.GetReactiveProperty(s => s.JointConfidenceThreshold).ToObservableProperty());
 
         _isMocapButtonEnabled = _cds.AddReturn(new ObservableProperty<bool>(false));
-        // takeA is combined twice, once for its running state and once for the entry, so any
+        // The running state comes from the live model (as for the pressure distribution); any
         // change to takeA re-evaluates the button. takeB is only read when the state is REVIEW.
         _cds.AddReturn(systemState
-            .CombineLatest(takeA.Select(v => v.State.IsRunning), takeA, takeB, static (state, isRunning, takeA, takeB) => (state, isRunning, takeA, takeB))
+            .CombineLatest(liveModel.IsRunning, takeA, takeB, static (state, isRunning, takeA, takeB) => (state, isRunning, takeA, takeB))
             .Subscribe(v => UpdateIsMocapButtonEnabled(v.state, v.isRunning, v.takeA, v.takeB)));
 
         _isInstantReplayActive = _cds.AddReturn(new ObservableProperty<bool>(false));
@@ -100,10 +102,10 @@ public sealed class MotionCaptureSettingsModel : IMotionCaptureSettingsModel
         _hasInitializationError = _cds.AddReturn(new ObservableProperty<bool>(false));
 
         // Playback availability ignores the user's checkboxes. It needs only the system state,
-        // whether takeA is running, open mocap data and the error flag.
+        // whether the live analysis is running, open mocap data and the error flag.
         _isMocapAvailable = _cds.AddReturn(
             systemState
-                .CombineLatest(takeA.Select(v => v.State.IsRunning), _hasOpenTakeWithMocap, _hasInitializationError,
+                .CombineLatest(liveModel.IsRunning, _hasOpenTakeWithMocap, _hasInitializationError,
                     static (state, isRunning, hasMocap, hasError) => HandleIsAvailable(state, isRunning, hasMocap, hasError))
                 .ToObservableProperty());
         // Live availability also needs the checkbox for the current mode. A change to either

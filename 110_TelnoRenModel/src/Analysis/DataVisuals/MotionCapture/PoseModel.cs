@@ -50,6 +50,67 @@ public sealed partial class PoseModel(
         return RetrievePoseFallback(timeLineState, positionData, target);
     }
 
+    // Without a frame cache: the stored position of each joint nearest to the timeline position
+    // and the nearest person detection make up the pose.
+    static PoseData? RetrievePoseFallback(TimeLineState timeLineState, PositionData positionData, long targetTicks)
+    {
+        var nearestPositions = positionData.FilteredAndNormalizedKeyPoints
+            .Select(kv => new KeyValuePair<Halpe26Keypoint, Position?>(kv.Key, FindNearestPosition(kv.Value, targetTicks)));
+
+        var detections = positionData.RawPersonDetections;
+        PersonDetection? detection = detections.Count == 0
+            ? null
+            : detections[BinarySearchUtils.BinarySearchIndexOfNearestBy((IReadOnlyList<PersonDetection>)detections, d => d.TimestampTicks, targetTicks)];
+
+        return CreatePoseData(nearestPositions, detection, positionData.ImageSize);
+    }
+
+    /// <summary>
+    /// Builds one frame's pose from the nearest stored position of each joint and the nearest
+    /// person detection (also used for the per-frame cache). Zero-padded positions count as not
+    /// detected; null when no joint was detected.
+    /// </summary>
+    internal static PoseData? CreatePoseData(IEnumerable<KeyValuePair<Halpe26Keypoint, Position?>> nearestPositions, PersonDetection? detection, Size imageSize)
+    {
+        var buffers = _threadBuffers.Value!;
+        buffers.Clear();
+
+        foreach (var (joint, position) in nearestPositions)
+        {
+            if (position is not { } p || p.IsZero())
+            {
+                buffers.JointPositions[joint] = null;
+                continue;
+            }
+
+            buffers.JointPositions[joint] = new Vector3(p.X, p.Y, p.Z);
+            buffers.JointDictionary[joint] = p;
+            buffers.PoseKeyPoints.Add(new System.Numerics.Vector2((float)p.X, (float)p.Y));
+            buffers.PoseScores.Add(p.Confidence);
+        }
+
+        if (buffers.JointDictionary.Count == 0)
+            return null;
+
+        if (detection is { } d)
+            buffers.PersonDetectionResults.Add(new MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture.Person.PersonDetectionResult(
+                (float)d.X1, (float)d.Y1, (float)d.X2, (float)d.Y2, d.Confidence, 0));
+
+        // The scratch buffers are reused by the next call on this thread, so the pose gets copies.
+        var personPoseResult = new MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture.PersonPose.PersonPoseResult(
+            buffers.PersonDetectionResults.ToArray(),
+            new[] { new MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture.Pose.PoseDetectionResult(buffers.PoseKeyPoints.ToArray(), buffers.PoseScores.ToArray()) },
+            new[] { new Dictionary<Halpe26Keypoint, MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture.Position>(buffers.JointDictionary) },
+            detection?.IsFullDetection ?? true);
+
+        return new PoseData
+        {
+            PersonPoseResult = personPoseResult,
+            JointPositions = new Dictionary<Halpe26Keypoint, Vector3?>(buffers.JointPositions),
+            ImageSize = imageSize,
+        };
+    }
+
     static Position? FindNearestPosition(List<Position> positions, long targetTicks)
     {
         // An empty list has no nearest entry, so null is returned before any index is read.
