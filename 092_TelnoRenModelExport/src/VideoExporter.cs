@@ -13,11 +13,11 @@ namespace TelnoRen.Model.Export
 			foreach (IVideoClip clip in take.Data.Video)
 			{
 				string p = savePath;
-				string[] split = clip.Filepath.Split('\\');
+				string[] split = clip.VideoFilePath.Split('\\');
 				string photo = "\\" + split[split.Length - 1];
 
 				p += photo;
-				File.Copy(clip.Filepath, p, true);
+				File.Copy(clip.VideoFilePath, p, true);
 			}
 		}
 
