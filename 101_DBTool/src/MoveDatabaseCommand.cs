@@ -6,6 +6,7 @@ using MelraLin.Utils.Extensions;
 using MelraLin.Utils.NetFx.Extensions;
 using Microsoft.VisualBasic.FileIO;
 using TelnoRen.Installation.Info;
+using MotionCatalyst.Installation.Windows;
 using TelnoRen.Utilities.Processes;
 
 namespace DBTool
@@ -112,7 +113,7 @@ namespace DBTool
             if (appName == null) throw new ArgumentNullException(nameof(appName));
             // Moving onto itself is reported as a cancel, which Run treats as a failure with exit
             // code 1.
-            if (fromDir.IsSameDirectoryPath(toDir))
+            if (MelraLin.Utils.NetFx.Extensions.DirectoryInfoExtensions.IsSameDirectoryPath(fromDir, toDir))
                 throw new OperationCanceledException("Database directory is already here. Nothing to move.");
             while (true)
                 try
