@@ -8,4 +8,7 @@ public enum LaunchMonitorFilterType
     Carry = 0,
     SpinRate = 1,
     SmashFactor = 2,
+    // Names the present views use (aliases).
+    Spin = SpinRate,
+    Smash = SmashFactor,
 }

@@ -9,4 +9,7 @@ public enum PreCacheMode
     None,
     PreCache,
     CacheAfterRender,
+    // Pre-caching of all frames (Full) or of part of them (Partial), as the present trace views read it.
+    Full = 3,
+    Partial = 4,
 }

@@ -9,5 +9,7 @@ public enum TelnoRenProgramStateEnum
     Analysis,
     Assessment,
     Help,
-    TestReportMode
+    TestReportMode,
+    // While the program starts up (the main window blocks the menu actions in it).
+    Loading = 5
 }

@@ -435,7 +435,7 @@ public sealed partial class TelnoRenMainGui : CustomWindow, IBindWindow<ITelnoRe
             if (e.Key == Key.Escape)
                 if (vm.ActiveScreenState == TelnoRenProgramStateEnum.Loading)
                 {
-                    var choice = MessageDialog.Current.ShowQuestionDialog(this, "Confirm Exit", $"Really exit {ProductInformation.ProductName}?");
+                    var choice = MessageDialog.Current.ShowQuestionDialog(this, "Confirm Exit", $"Really exit {ProductInformation.ProductName}?", MessageBoxButton.YesNo);
                     if (choice == MessageBoxResult.Yes)
                     {
                         _viewModel?.RequestExitApplication(this);

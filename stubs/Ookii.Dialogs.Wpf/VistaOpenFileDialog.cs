@@ -32,6 +32,9 @@ public class VistaOpenFileDialog
 	/// <summary>Whether the current directory is set back after the dialog closes.</summary>
 	public bool RestoreDirectory { get; set; }
 
+	/// <summary>Extension added to a typed file name that has none.</summary>
+	public string DefaultExt { get; set; }
+
 	/// <summary>Shows the dialog modal to the active window.</summary>
 	public bool? ShowDialog() => ShowDialog(null);
 
@@ -49,7 +52,8 @@ public class VistaOpenFileDialog
 			FileName = FileName ?? string.Empty,
 			Title = Title,
 			FilterIndex = FilterIndex,
-			RestoreDirectory = RestoreDirectory
+			RestoreDirectory = RestoreDirectory,
+			DefaultExt = DefaultExt ?? string.Empty
 		};
 		bool? result = owner != null ? dialog.ShowDialog(owner) : dialog.ShowDialog();
 		if (result == true)

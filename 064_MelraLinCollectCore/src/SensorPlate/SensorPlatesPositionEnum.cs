@@ -7,5 +7,8 @@ public enum SensorPlatesPositionEnum
     /// </summary>
     Narrow = 0,
     Wide = 1,
-    Custom = 2
+    Custom = 2,
+    // Names the present layout views use (aliases): the left bracket position is the narrow one.
+    Left = Narrow,
+    Right = Wide
 }

@@ -5,14 +5,16 @@ namespace MelraLin.Networking.OAuth
     public enum BrowserNavigatedAction
     {
         None,
-        Close
+        Close,
+        Continue = None
     }
 
     public enum BrowserNavigationAction
     {
         None,
         Close,
-        Cancel
+        Cancel,
+        Continue = None
     }
 
     /// <summary>

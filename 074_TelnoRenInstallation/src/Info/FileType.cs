@@ -12,6 +12,11 @@ namespace TelnoRen.Installation.Info
             Extensions = extensions ?? Array.Empty<string>();
         }
 
+        public FileType(string description, params string[] extensions)
+            : this(description, (IReadOnlyList<string>)extensions)
+        {
+        }
+
         public string Description { get; }
 
         public IReadOnlyList<string> Extensions { get; }

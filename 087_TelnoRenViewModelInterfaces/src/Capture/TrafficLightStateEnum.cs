@@ -7,5 +7,9 @@ public enum TrafficLightStateEnum
 {
     Green,
     Orange,
-    Red
+    Red,
+    // Names the present views use (aliases).
+    Ready = Green,
+    Buffering = Orange,
+    Error = Red
 }

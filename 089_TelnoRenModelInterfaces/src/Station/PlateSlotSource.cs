@@ -16,6 +16,8 @@ public enum PlateSlotSource
     StepOn = StepOnPlate,
     ManualPick = Manual,
     Migration = Migrated,
+    AutoDetect = Auto,
+    User = Manual,
     Recall = 5,
     Fixed = 6,
     CacheHit = 7,

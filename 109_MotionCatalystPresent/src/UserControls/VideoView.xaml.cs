@@ -14,6 +14,7 @@ using MotionCatalyst.Logging;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using MelraLin.Collect.Core;
+using Helpers = MelraLin.WpfFramework.Helpers;
 
 namespace MotionCatalyst.Present.UserControls
 {

@@ -9,6 +9,8 @@ namespace MotionCatalyst.Settings.Gui
         Single, //Full screen single angle
         Dual, //Comparing two angles etc
         Triple,
-        Quadruple
+        Quadruple,
+        // The face-on camera angle alone: default of a video view with no binding.
+        FaceOn = 5
     }
 }

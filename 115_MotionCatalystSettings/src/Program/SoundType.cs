@@ -18,5 +18,9 @@ namespace MotionCatalyst.Settings.Program
         CaptureCountdownTimerBellDone,
         CaptureCountdownTimerXylo,
         CaptureCountdownTimerXyloDone,
+        // Names the present views use (aliases).
+        Completion = Success,
+        UserInteractionRequest = Question,
+        UpdateAvailable = Info,
     }
 }

@@ -12,6 +12,7 @@ using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using ReactiveUI;
 using System.Reactive;
 using System.Windows.Input;
+using System.IO;
 
 namespace TelnoRen.ViewModel.Windows.DebugViewer;
 

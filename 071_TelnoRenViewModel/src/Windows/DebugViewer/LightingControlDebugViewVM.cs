@@ -4,6 +4,8 @@ using EltaZa.LightingControl;
 using MotionCatalyst.Logging;
 using TelnoRen.Model.Hardware.Lights;
 using TelnoRen.ViewModel.Interfaces.DebugViewer;
+using ReactiveUI;
+using System.Windows.Input;
 
 /// <summary>
 /// Texts are computed from the model on each read, so a model event only needs to raise

@@ -4,6 +4,9 @@ using MelraLin.Utils;
 using MelraLin.Utils.Types.Extensions;
 using TelnoRen.ViewModel.Analysis.DataBoxVMs;
 using TelnoRen.ViewModel.Interfaces.DebugViewer;
+using ReactiveUI;
+using System.Diagnostics;
+using System.Windows.Input;
 using TelnoRen.Model.Analysis.Entries;
 
 public sealed class MemoryStatusDebugViewVM : ReactiveObject, IMemoryStatusDebugViewVM, IDisposable

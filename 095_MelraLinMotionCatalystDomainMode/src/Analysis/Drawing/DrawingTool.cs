@@ -29,5 +29,12 @@ namespace MelraLin.MotionCatalyst.DomainModel.Analysis.Drawing
         LineMeasure,
         ReferenceMeasure,
         DiameterMeasure,
+        // Names the present tool views use: aliases, then new tools.
+        Curve = Freehand,
+        Ellipse = Circle,
+        Distance = LineMeasure,
+        Erase = 23,
+        VelocityMeasure = 24,
+        TimeMeasure = 25,
     }
 }

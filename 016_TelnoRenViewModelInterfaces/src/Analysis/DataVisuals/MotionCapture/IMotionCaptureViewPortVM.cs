@@ -42,6 +42,11 @@ namespace TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.MotionCapture
         /// Container that holds the skeleton joint and bone visuals.
         /// </summary>
         ModelVisual3D SkeletonObjects { get; }
+
+        /// <summary>
+        /// Camera the view port starts with.
+        /// </summary>
+        Camera DefaultCamera { get; }
         bool IsSkeletonVisible { get; }
         bool IsHitTestVisible { get; }
         bool IsVisible { get; }
