@@ -25,6 +25,5 @@ namespace TelnoRen.ViewModel.Interfaces
         /// Returns a new config VM, so the caller owns it and must dispose it.
         /// </summary>
         IVideoDeviceConfigVM CreateConfigVM();
-        event Action<IViewPortWindowVM> ShowQuickConfigDialog;
     }
 }

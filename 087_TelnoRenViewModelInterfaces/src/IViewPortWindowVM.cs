@@ -32,6 +32,10 @@ public interface IViewPortWindowVM : IReactiveObject, IDisposable
     /// </summary>
     void AlertPositionChanged();
     event Action PositionChanged;
+    /// <summary>
+    /// Asks the view to show the quick config dialog for this window.
+    /// </summary>
+    event Action<IViewPortWindowVM> ShowQuickConfigDialog;
     IZoomVM Zoom { get; }
     ViewPort ViewPort { get; }
     /// <summary>

@@ -58,6 +58,7 @@ using Ookii.Dialogs.Wpf;
 using MessageBoxButton = TelnoRen.Model.Interfaces.Messages.MessageBoxButton;
 using MessageBoxResult = TelnoRen.Model.Interfaces.Messages.MessageBoxResult;
 using WINDOWPLACEMENT = Vanara.PInvoke.User32.WINDOWPLACEMENT;
+using DpiInfo = MelraLin.Win32.InteropHelpers.DpiInfo;
 using WindowState = System.Windows.WindowState;
 using IVideoDeviceConfigDialogVM = TelnoRen.ViewModel.Interfaces.Settings.Camera.IVideoDeviceConfigDialogVM;
 using Color = System.Windows.Media.Color;

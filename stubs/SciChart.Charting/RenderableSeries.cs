@@ -16,6 +16,9 @@ namespace SciChart.Charting.Visuals.RenderableSeries
         double Opacity { get; set; }
 
         bool IsSelected { get; set; }
+
+        /// <summary>The data the series draws.</summary>
+        object DataSeries { get; set; }
     }
 
     /// <summary>How points are transformed before drawing; the stand-in draws them as they are.</summary>
@@ -90,6 +93,8 @@ namespace SciChart.Charting.Visuals.RenderableSeries
         private readonly List<ISeriesDrawingProvider> _drawingProviders = new List<ISeriesDrawingProvider>();
 
         public ISciChartSurface ParentSurface { get; set; }
+
+        public object DataSeries { get; set; }
 
         public bool IsSelected
         {

@@ -109,6 +109,26 @@ namespace Vanara.PInvoke
         [DllImport(Lib)]
         public static extern uint GetDpiForSystem();
 
+        /// <summary>Window and client rectangles, styles and border sizes of a window, as GetWindowInfo fills them.</summary>
+        [StructLayout(LayoutKind.Sequential)]
+        public struct WINDOWINFO
+        {
+            public uint cbSize;
+            public RECT rcWindow;
+            public RECT rcClient;
+            public uint dwStyle;
+            public uint dwExStyle;
+            public uint dwWindowStatus;
+            public uint cxWindowBorders;
+            public uint cyWindowBorders;
+            public ushort atomWindowType;
+            public ushort wCreatorVersion;
+        }
+
+        [DllImport(Lib, SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool GetWindowInfo(HWND hwnd, ref WINDOWINFO pwi);
+
         /// <summary>Buttons, icon and behaviour of a MessageBox.</summary>
         [Flags]
         public enum MB_FLAGS : uint

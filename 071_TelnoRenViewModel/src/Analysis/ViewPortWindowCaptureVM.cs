@@ -42,8 +42,6 @@ public sealed class ViewPortWindowCaptureVM : ViewPortWindowVM, TelnoRen.ViewMod
 
     private ReactiveCommand<Unit, Unit>? _openQuickConfigCommand;
 
-    public event Action<IViewPortWindowVM>? ShowQuickConfigDialog;
-
     /// <inheritdoc/>
     public override ICommand OpenQuickConfigCommand
     {
@@ -51,7 +49,7 @@ public sealed class ViewPortWindowCaptureVM : ViewPortWindowVM, TelnoRen.ViewMod
         {
             // The command is made on first use and then reused. It raises ShowQuickConfigDialog
             // with this window, so the subscriber decides what dialog to show.
-            return _openQuickConfigCommand ??= ReactiveCommand.Create(() => ShowQuickConfigDialog?.Invoke(this));
+            return _openQuickConfigCommand ??= ReactiveCommand.Create(RaiseShowQuickConfigDialog);
         }
     }
 

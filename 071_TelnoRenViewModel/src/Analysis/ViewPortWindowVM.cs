@@ -190,6 +190,8 @@ namespace TelnoRen.ViewModel.Analysis
         }
 
         public event Action PositionChanged;
+        public event Action<IViewPortWindowVM> ShowQuickConfigDialog;
+        protected void RaiseShowQuickConfigDialog() => ShowQuickConfigDialog?.Invoke(this);
         public IZoomVM Zoom { get; }
         public ViewPort ViewPort { get; }
 

@@ -324,6 +324,10 @@ namespace TelnoRen.ViewModel.Settings
 
         public bool ShowLaunchMonitorUnits => _showLaunchMonitorUnits.Value;
 
+        // Set by the constructor with the lesson sharing view models (LessonSharingSettingsVM holds the same pair).
+        public TelnoRen.ViewModel.Interfaces.Settings.LessonSharing.ILessonBrandingSettingsVM LessonBrandingSettings { get; }
+        public IGoogleSettingsVM GoogleSettings { get; }
+
         public string? LicenseReferenceId => _licenseService.RemoteCheckResponse?.License?.ReferenceId;
 
         public ObservableCollection<TextItemVM<CultureInfo>> LanguagesList { get; }

@@ -92,4 +92,7 @@ public interface IGeneralSettingsVM : IReactiveObject, INotifyPropertyChanged, I
     string ImportWatchFolderPath { get; }
     bool ShowImportNotifications { get; set; }
     ICommand BrowseImportWatchFolderCommand { get; }
+
+    TelnoRen.ViewModel.Interfaces.Settings.LessonSharing.ILessonBrandingSettingsVM LessonBrandingSettings { get; }
+    IGoogleSettingsVM GoogleSettings { get; }
 }

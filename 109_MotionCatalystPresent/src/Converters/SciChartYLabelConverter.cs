@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Data;
 using MotionCatalyst.SciChart.DataSeries;
+using SciChart.Charting.Visuals.RenderableSeries;
 
 namespace MotionCatalyst.Present.Converters;
 

@@ -111,7 +111,7 @@ namespace MotionCatalyst.Present.UserControls
 				// ReSharper disable once PossiblyMistakenUseOfParamsMethod
 				_subscriptions = new(
 					((IDragSliderVM)_vm.Playback.PositionSliderVM).WhenAnyValue(v => v.Maximum)
-					.ObserveOn(Dispatcher, DispatcherPriority.DataBind)
+					.ObserveOn(new DispatcherScheduler(Dispatcher, DispatcherPriority.DataBind))
 					.Subscribe((double totalDuration) =>
 					{
 						// The slider maximum is in milliseconds; a zero or negative maximum leaves

@@ -20,7 +20,7 @@ internal static class PixelHelper
     /// </summary>
     /// <param name="positionRelativeToAreaCenter">The UnitVector to convert to a Pixel</param>
     /// <param name="areaRect">The two dimensional area of measurement</param>
-    internal static Point PositionToPixels(Length2d positionRelativeToAreaCenter, RectWithUnits areaRect, Size renderSize)
+    internal static Point PositionToPixels(this Length2d positionRelativeToAreaCenter, RectWithUnits areaRect, Size renderSize)
     {
         // Set up by anchoring the point relative to an origin in the bottom-left of the area
         var originRelativeY = positionRelativeToAreaCenter.X.Meters - areaRect.Offset.X.Meters;
@@ -46,7 +46,7 @@ internal static class PixelHelper
     /// <summary>
     /// Same mapping as PositionToPixels, applied to both corners of a rectangle.
     /// </summary>
-    public static Rect BoundsToPixelRect(SIRectangle boundsRelativeToArea, RectWithUnits area, Size renderSize)
+    public static Rect BoundsToPixelRect(this SIRectangle boundsRelativeToArea, RectWithUnits area, Size renderSize)
     {
         var halfWidth = renderSize.Width * 0.5d;
         var halfHeight = renderSize.Height * 0.5d;

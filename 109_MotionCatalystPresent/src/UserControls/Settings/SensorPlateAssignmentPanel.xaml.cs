@@ -39,11 +39,11 @@ public sealed partial class SensorPlateAssignmentPanel : UserControl
         // keyed by its name alone.
         var slotId = option.LayoutPositionId == Guid.Empty ? (Guid?)null : option.LayoutPositionId;
         var assignment = new PlateSlotAssignment(
-            DeviceId:   newDeviceId,
-            SlotId:     slotId,
-            SlotName:   option.PositionName,
+            DeviceIdentifier: newDeviceId,
+            LayoutPositionId: slotId,
+            PositionName: option.PositionName,
             Source:     PlateSlotSource.User,
-            At:         DateTime.UtcNow,
+            AssignedAtUtc: DateTime.UtcNow,
             Confidence: null,
             IsPressurePad: option.IsPressurePad);
 

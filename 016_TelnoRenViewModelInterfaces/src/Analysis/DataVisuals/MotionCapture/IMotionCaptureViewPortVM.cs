@@ -58,6 +58,11 @@ namespace TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.MotionCapture
         bool ShowPersonBoundingBoxDashed { get; set; }
 
         float VisualScale { get; }
+
+        /// <summary>
+        /// Shows or hides the skeleton visuals again from the current settings.
+        /// </summary>
+        void RefreshSkeletonVisibility();
         /// <summary>
         /// IsLongLoading lets the view show a stronger indicator once a load takes a long time.
         /// </summary>

@@ -214,6 +214,8 @@ public abstract partial class MotionCaptureViewPortBaseVM :
     /// </summary>
     public bool IsSkeletonVisible => _settingsModel.MotionCaptureSettings.MotionCaptureTools.IsSkeletonChecked && IsVisible;
 
+    public void RefreshSkeletonVisibility() => UpdateModelVisual3DVisibility?.Invoke(SkeletonObjects, _settingsModel.MotionCaptureSettings.MotionCaptureTools.IsSkeletonChecked);
+
     #endregion
 
     #region Constructor

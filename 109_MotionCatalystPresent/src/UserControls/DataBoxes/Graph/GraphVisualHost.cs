@@ -354,8 +354,8 @@ namespace MotionCatalyst.Present.UserControls.DataBoxes.Graph
             }
 
             return new DrawingGroupFramesCacheEngine<FrameData, InterframeData, DrawingGroup, Size>(
-                new GenericDrawingGroupFramesCacheEngine<FrameData, InterframeData, DrawingGroup, Size>.DrawingGroupRenderDelegate(renderer.RenderFrame),
-                framesLeft, interLeft, framesRight, interRight);
+                (s, f, i) => renderer.RenderFrame(s, f, framesRight?[f.CurrentGraphDataIndex].Data, i, interRight),
+                framesLeft, interLeft);
         }
 
         /// <summary>

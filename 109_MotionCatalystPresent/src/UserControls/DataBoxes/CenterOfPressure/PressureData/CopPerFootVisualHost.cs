@@ -11,7 +11,7 @@ namespace MotionCatalyst.Present.UserControls.DataBoxes.CenterOfPressure.Pressur
 {
     /// <summary>
     /// Draws each foot's centre of pressure as a circle, with a line joining the two when both feet
-    /// are present. Positions are taken relative to the centre of Data.Rect and scaled to the
+    /// are present. Positions are taken relative to the centre of Data.AreaRect and scaled to the
     /// render size.
     /// </summary>
     public sealed class CopPerFootVisualHost : FrameworkElement
@@ -153,7 +153,7 @@ namespace MotionCatalyst.Present.UserControls.DataBoxes.CenterOfPressure.Pressur
         /// </summary>
         private Point PositionToPixels(Length2d positionRelativeToAreaCenter, Size renderSize)
         {
-            return PixelHelper.PositionToPixels(positionRelativeToAreaCenter, Data.Rect.Size, renderSize);
+            return PixelHelper.PositionToPixels(positionRelativeToAreaCenter, Data.AreaRect, renderSize);
         }
     }
 }
