@@ -16,7 +16,7 @@ using System.Reactive.Linq;
 using System.Windows.Input;
 using MotionCatalyst.Logging;
 
-using TelnoRen.Model.Interfaces.Platform.Loc;
+using Loc = TelnoRen.Model.Interfaces.Platform.Loc;
 using TelnoRen.Utilities;
 using ReactiveUI;
 
@@ -91,14 +91,14 @@ public abstract class HardwareDeviceVM : ReactiveObject, IHardwareDeviceVM
         // Observe calibration state and effects
 		var calibrationState =
             this._hardwareDeviceCalibrationModel?.CalibrationState 
-            ?? Observable.Return(HardwareDeviceCalibrationState.None).CastToNonBlocking();
+            ?? Observable.Return(HardwareDeviceCalibrationState.Undefined).CastToNonBlocking();
         this._isCalibratedProp = calibrationState
             .Select(s => s switch
                     {
-                        HardwareDeviceCalibrationState.OK => ThreeState.No,
-                        HardwareDeviceCalibrationState.None or
-                        HardwareDeviceCalibrationState.TooOld => ThreeState.Yes,
-                        _ => ThreeState.Unknown
+                        HardwareDeviceCalibrationState.OK => ThreeState.Success,
+                        HardwareDeviceCalibrationState.Undefined or
+                        HardwareDeviceCalibrationState.CalibrationTooOld => ThreeState.Failure,
+                        _ => ThreeState.Warning
                     }
                 )
             .Catch((Exception e) =>
@@ -150,7 +150,7 @@ public abstract class HardwareDeviceVM : ReactiveObject, IHardwareDeviceVM
                        {
                            HardwareDeviceCalibrationState.NotCalibrated =>
                                new[] { "Not calibrated. Click 'Calibrate' and follow instructions." },
-                           HardwareDeviceCalibrationState.TooOld =>
+                           HardwareDeviceCalibrationState.CalibrationTooOld =>
                                new[] { "The calibration is too old. Click 'Calibrate' and follow instructions." },
                            _ => Array.Empty<string>()
                        })
@@ -201,10 +201,10 @@ public abstract class HardwareDeviceVM : ReactiveObject, IHardwareDeviceVM
     {
         var r = calibrationState switch
             {
-                HardwareDeviceCalibrationState.None => string.Empty,
+                HardwareDeviceCalibrationState.Undefined => string.Empty,
                 HardwareDeviceCalibrationState.OK => Loc.Service.GetString("Calibration.Status.OK"),
                 HardwareDeviceCalibrationState.NotCalibrated => Loc.Service.GetString("Calibration.Status.NotCalibrated"),
-                HardwareDeviceCalibrationState.TooOld => Loc.Service.GetString("Calibration.Status.TooOld"),
+                HardwareDeviceCalibrationState.CalibrationTooOld => Loc.Service.GetString("Calibration.Status.TooOld"),
                 _ => throw new NotImplementedException("SensorPlateCalibrationState: " + calibrationState)
             };
         return r;

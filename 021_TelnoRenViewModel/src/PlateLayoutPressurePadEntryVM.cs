@@ -8,6 +8,7 @@ using TelnoRen.ViewModel.ContextMenu;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.ContextMenu;
 using TelnoRen.ViewModel.Interfaces.Settings.Hardware;
+using Platform = TelnoRen.Model.Interfaces.Platform;
 
 namespace TelnoRen.ViewModel;
 

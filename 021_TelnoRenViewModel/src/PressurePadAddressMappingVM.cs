@@ -14,6 +14,7 @@ using JetBrains.Annotations;
 using TelnoRen.Model.Collect;
 using TelnoRen.Model.Setup;
 using TelnoRen.ViewModel.Interfaces;
+using MelraLin.Collect;
 
 // ReSharper disable ArrangeThisQualifier
 

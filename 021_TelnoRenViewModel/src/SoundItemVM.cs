@@ -77,15 +77,15 @@ public sealed class SoundItemVM : ISoundItemVM
         switch (SoundName)
         {
             case "Standard":
-                PlaySoundFromType(SoundType.StartVoice, SoundType.StopVoice);
+                PlaySoundFromType(SoundType.CaptureCountdownTimer, SoundType.CaptureCountdownTimerDone);
                 break;
 
             case "Soft bell":
-                PlaySoundFromType(SoundType.StartSoftBell, SoundType.StopSoftBell);
+                PlaySoundFromType(SoundType.CaptureCountdownTimerBell, SoundType.CaptureCountdownTimerBellDone);
                 break;
 
             default:
-                PlaySoundFromType(SoundType.StartSamsungBell, SoundType.StopSamsungBell);
+                PlaySoundFromType(SoundType.CaptureCountdownTimerXylo, SoundType.CaptureCountdownTimerXyloDone);
                 break;
         }
     }

@@ -10,8 +10,8 @@ public sealed class StudentOrGroupComparer : IComparer<IStudentOrGroupVM>
 
     public StudentOrGroupComparer(StudentOrGroupSortSettings settings)
     {
-        // A null settings object gives LastThenFirst with descending order.
-        _sortOption = settings?.SortOption ?? StudentOrGroupSortOption.LastThenFirst;
+        // A null settings object gives LastName with descending order.
+        _sortOption = settings?.SortOption ?? StudentOrGroupSortOption.LastName;
         _ascending = settings?.Ascending ?? false;
     }
 
@@ -19,9 +19,9 @@ public sealed class StudentOrGroupComparer : IComparer<IStudentOrGroupVM>
     {
         // A null on either side compares as equal, so nulls do not sort to either end.
         if (y is null || x is null) return 0;
-        // LastThenFirst compares first names and every other option compares last names, even
+        // LastName compares first names and every other option compares last names, even
         // though the name suggests the reverse. Only one name field is compared, never both.
-        var sortLastName = _sortOption != StudentOrGroupSortOption.LastThenFirst;
+        var sortLastName = _sortOption != StudentOrGroupSortOption.LastName;
 
         // Groups use their whole Name as both first and last word.
         var xFirstWord = x.IsStudent ? x.StudentDetails.FirstName : x.Name;

@@ -48,6 +48,19 @@ namespace TelnoRen.ViewModel
             if (propertyChanged != null)
                 propertyChanged(this, new ComponentModel.PropertyChangedEventArgs(propertyName));
         }
+
+        /// <summary>
+        /// Stores the value and raises PropertyChanged when it differs from the field, or always when
+        /// <paramref name="forceNotify"/> is set. Returns whether the field changed.
+        /// </summary>
+        protected bool SetValue<T>(ref T field, T value, bool forceNotify = false, [CallerMemberName] string propertyName = null)
+        {
+            bool changed = !System.Collections.Generic.EqualityComparer<T>.Default.Equals(field, value);
+            field = value;
+            if (changed || forceNotify)
+                OnPropertyChanged(propertyName);
+            return changed;
+        }
         #endregion
 
         public enum ViewState

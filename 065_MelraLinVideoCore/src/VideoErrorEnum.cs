@@ -100,5 +100,21 @@ namespace MelraLin.Video.Core
 		CouldNotPrepareBuffers,
 		HolderDisposedTimeout,
 		CaptureFailed = CaptureFailure,
+		// Reasons of the lesson screen capture (077 LessonScreenCaptureModel, 071 AnalysisLessonRecordingVM).
+		// (explicit value: after the alias above it would otherwise repeat CaptureFailure + 1)
+		AudioSourceNotFound = HolderDisposedTimeout + 1,
+		VideoSourceNotFound,
+		ArgumentOutOfRange,
+		AudioSourceDeviceConnectionFailed = CouldNotConnectToAudioSource,
+		AudioCaptureDeviceNotFoundError = AudioSourceNotFound,
+		// Names 071 VideoDeviceConfigDialogVM and Settings/Camera/CameraConfigSettings{DirectShow,UEye}VM catch
+		// (aliases of the reasons the device layer raises), then two reasons no part raises yet (new).
+		ConnectionFailed = CouldNotConnectToVideoSource,
+		CannotOpen = StreamerOpenFailedException,
+		StartFailed = StreamerStartFailedException,
+		Disconnected = LostConnection,
+		// (explicit value: after the aliases above it would otherwise repeat LostConnection + 1)
+		ApplicationRestartRequired = ArgumentOutOfRange + 1,
+		CouldNotChangeSource,
 	}
 }

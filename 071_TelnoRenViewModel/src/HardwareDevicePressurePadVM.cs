@@ -9,7 +9,6 @@ using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Platform;
 using TelnoRen.ViewModel.Dialogs.SensorPlateConfiguration;
 using TelnoRen.ViewModel.Interfaces;
-using TelnoRen.ViewModel.Interfaces.Collect;
 using TelnoRen.ViewModel.Interfaces.Hardware;
 using TelnoRen.ViewModel.Interfaces.Hardware.SensorPlateConfigDialog;
 using System;

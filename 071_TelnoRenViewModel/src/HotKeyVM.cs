@@ -11,7 +11,6 @@ using MelraLin.MotionCatalyst.DomainModel.Analysis.Drawing;
 using MelraLin.MotionCatalyst.DomainModel.Capture;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Types.Extensions;
-using MelraLin.Video.Core.Control;
 using MelraLin.Video.Core.Playback;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings.Gui;
@@ -24,11 +23,11 @@ using TelnoRen.Model.Interfaces.Messages;
 using TelnoRen.Model.Interfaces.State;
 using TelnoRen.Model.Interfaces.Station;
 using TelnoRen.Utilities;
-using TelnoRen.ViewModel.Controls.Toolbar.DrawingTools;
-using TelnoRen.ViewModel.Controls.Toolbar.LayoutMQ;
 using TelnoRen.ViewModel.HotKeys;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.MotionCapture;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
+using ViewPort = TelnoRen.Model.Interfaces.ViewPort;
 
 namespace TelnoRen.ViewModel
 {
@@ -250,9 +249,9 @@ namespace TelnoRen.ViewModel
                 new HotkeyInfo(Key.F, "Freehand", () => ToggleDrawingTool(DrawingTool.Freehand), canExecute: () => _tools.DrawingTools.IsFreeHandVisible),
                 new HotkeyInfo(Key.S, "Sway", () => ToggleDrawingTool(DrawingTool.Sway), canExecute: () => _tools.DrawingTools.IsSwayFigureVisible),
                 new HotkeyInfo(Key.E, "Eraser", () => ToggleDrawingTool(DrawingTool.Eraser), canExecute: () => _tools.DrawingTools.IsEraserVisible),
-                new HotkeyInfo(Key.H, "Hand", () => ToggleDrawingTool(DrawingTool.Hand), canExecute: () => _tools.IsZoomVisible),
+                new HotkeyInfo(Key.H, "Hand", () => ToggleDrawingTool(DrawingTool.Panning), canExecute: () => _tools.IsZoomVisible),
                 new HotkeyInfo(Key.T, "Text", () => ToggleDrawingTool(DrawingTool.Text), canExecute: () => _tools.DrawingTools.IsTextVisible),
-                new HotkeyInfo(Key.B, "Delete all", () => ToggleDrawingTool(DrawingTool.DeleteAll), canExecute: () => _tools.DrawingTools.IsTrashVisible),
+                new HotkeyInfo(Key.B, "Delete all", () => ToggleDrawingTool(DrawingTool.Clear), canExecute: () => _tools.DrawingTools.IsTrashVisible),
                 new HotkeyInfo(Key.Z, "Zoom",  () => ToggleDrawingTool(DrawingTool.Zoom), canExecute: () => _tools.IsZoomVisible),
                 new HotkeyInfo(Key.Z, ModifierKeys.Control, "Undo", UndoDrawing, canExecute: () => _tools.DrawingTools.IsUndoVisible)
             ];
@@ -270,10 +269,10 @@ namespace TelnoRen.ViewModel
                 new HotkeyInfo(Key.Left, ModifierKeys.Shift, "Step frames backward percent", StepFrameBackwardInPercent, true, true),
                 new HotkeyInfo(Key.S, ModifierKeys.Shift, "Toggle MoCap skeleton", ToggleMocapSkeleton, true, true),
                 new HotkeyInfo(Key.C, ModifierKeys.Shift, "Toggle MoCap CoM", ToggleMocapCoM, true, true),
-                new HotkeyInfo(Key.A, ModifierKeys.Shift, "Mocap Angle",() => ToggleMocapTool (MotionCaptureToolsEnum.Angle), true, true),
-                new HotkeyInfo(Key.T, ModifierKeys.Shift, "Mocap trace joint",() => ToggleMocapTool (MotionCaptureToolsEnum.TraceJoints), true, true),
+                new HotkeyInfo(Key.A, ModifierKeys.Shift, "Mocap Angle",() => ToggleMocapTool (MotionCaptureToolsEnum.JointAngle), true, true),
+                new HotkeyInfo(Key.T, ModifierKeys.Shift, "Mocap trace joint",() => ToggleMocapTool (MotionCaptureToolsEnum.JointTrace), true, true),
                 new HotkeyInfo(Key.L, ModifierKeys.Shift, "Mocap connect joints",() => ToggleMocapTool (MotionCaptureToolsEnum.ConnectJoints), true, true),
-                new HotkeyInfo(Key.M, ModifierKeys.Shift, "Mocap move joint",() => ToggleMocapTool (MotionCaptureToolsEnum.MoveJoints), true, true),
+                new HotkeyInfo(Key.M, ModifierKeys.Shift, "Mocap move joint",() => ToggleMocapTool (MotionCaptureToolsEnum.MoveJoint), true, true),
                 new HotkeyInfo(Key.D, ModifierKeys.Shift, "Mocap clear visuals", ClearMocapVisuals, true, true)
             ];
 
@@ -684,7 +683,7 @@ namespace TelnoRen.ViewModel
                     // While recording, Space fires the manual trigger instead of toggling
                     // playback. In every other capture state it acts on the replay player, if one
                     // exists.
-                    if (_captureModelState == CaptureModelState.Recording)
+                    if (_captureModelState == CaptureModelState.Capture)
                     {
                         hotkeyInfo.ActionDescription = "Capture";
                         _manualTriggerModel.Execute();

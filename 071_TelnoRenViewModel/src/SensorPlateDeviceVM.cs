@@ -14,12 +14,10 @@ using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.DomainModel.Core;
 using MelraLin.MotionCatalyst.DomainModel.Collect.Calibration;
-using MelraLin.MotionCatalyst.DomainModel.DeviceLayout;
 using MelraLin.MotionCatalyst.DomainModel.Utils;
 using MelraLin.Utils.Rx;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings.Program;
-using MotionCatalyst.Settings.Program.DeviceLayout;
 using ReactiveUI;
 using TelnoRen.Model.Collect;
 using TelnoRen.Model.Collect.SensorPlate;
@@ -255,13 +253,13 @@ namespace TelnoRen.ViewModel
                     {
                         if (v.All(o => o == HardwareDeviceCalibrationState.OK))
                         {
-                            return (ThreeState.Yes, CalibrationOk);
+                            return (ThreeState.Success, CalibrationOk);
                         }
                         if (v.Any(o => o == HardwareDeviceCalibrationState.Old))
                         {
-                            return (ThreeState.Maybe, CalibrationTooOld);
+                            return (ThreeState.Warning, CalibrationTooOld);
                         }
-                        return (ThreeState.No, NotCalibrated);
+                        return (ThreeState.Failure, NotCalibrated);
                     });
 
             // IsCalibrated and IsCalibratedText each subscribe to calibrationStatus separately.
@@ -564,7 +562,7 @@ namespace TelnoRen.ViewModel
         {
             if (string.IsNullOrEmpty(label))
             {
-                return PositionKey.Unknown;
+                return PositionKey.Unassigned;
             }
 
             var normalized = label.Trim().ToLowerInvariant();
@@ -582,7 +580,7 @@ namespace TelnoRen.ViewModel
                     : normalized.Contains("front") ? PositionKey.Front
                     : normalized.Contains("back") || normalized.Contains("rear") ? PositionKey.Back
                     : normalized.Contains("pressure") ? PositionKey.PressurePad
-                    : PositionKey.Unknown,
+                    : PositionKey.Unassigned,
             };
         }
 

@@ -11,7 +11,7 @@ using TelnoRen.Model.Capture;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Capture;
 using TelnoRen.Model.Interfaces.Messages;
-using TelnoRen.Model.Interfaces.Platform.Loc;
+using Loc = TelnoRen.Model.Interfaces.Platform.Loc;
 using TelnoRen.Model.Persistence.DB;
 using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces;
@@ -26,6 +26,7 @@ using GalaSoft.MvvmLight.Messaging;
 using MotionCatalyst.Logging;
 
 using ReactiveUI;
+using TelnoRenDialogsEnum = MelraLin.MotionCatalyst.DomainModel.TelnoRenDialogsEnum;
 
 namespace TelnoRen.ViewModel
 {
@@ -96,7 +97,7 @@ namespace TelnoRen.ViewModel
             Log.VM.Debug("TelnoRenVM()");
             // Set before the session subscription below, so the menu is the active screen before
             // any session mode is handled.
-            ActiveScreenState = TelnoRenProgramStateEnum.MainMenu;
+            ActiveScreenState = TelnoRenProgramStateEnum.Menu;
 
             _cds.Add(_workModel.SessionMode.SubCatchLog(OnWorkModel_OnWorkSessionStarted));
 
@@ -133,7 +134,7 @@ namespace TelnoRen.ViewModel
 
         private void OnAnalysis_OnRequestExitAnalysisScreen()
         {
-            ActiveScreenState = TelnoRenProgramStateEnum.MainMenu;
+            ActiveScreenState = TelnoRenProgramStateEnum.Menu;
             // Leaving Analysis returns to the menu and also asks, through the messenger, to close
             // the swing explorer window.
             Messenger.Default.Send(new OpenSwingExplorerWindowMessage(false));
@@ -141,7 +142,7 @@ namespace TelnoRen.ViewModel
 
         private void OnAssessment_OnExistAssessmentRequested()
         {
-            ActiveScreenState = TelnoRenProgramStateEnum.MainMenu;
+            ActiveScreenState = TelnoRenProgramStateEnum.Menu;
         }
 
         public object ActiveScreenStateVM
@@ -180,12 +181,12 @@ namespace TelnoRen.ViewModel
                 // These two run on every assignment, including one that RaiseAndSetIfChanged
                 // treated as unchanged, so re-entering the current state still clears the feedback
                 // video and re-selects the screen view model.
-                MainMenu.IsShown = value == TelnoRenProgramStateEnum.MainMenu;
+                MainMenu.IsShown = value == TelnoRenProgramStateEnum.Menu;
                 FeedbackScreen.VideoImageControl = null;
 
                 switch (value)
                 {
-                    case TelnoRenProgramStateEnum.MainMenu:
+                    case TelnoRenProgramStateEnum.Menu:
                         // The RaiseAndSetIfChanged call above has already stored the new state, so
                         // swallowing this exception leaves ActiveScreenState and
                         // ActiveScreenStateVM out of step only for the menu case; the filter lets
@@ -280,7 +281,7 @@ namespace TelnoRen.ViewModel
                 // failure is only logged and capture still starts.
                 _canStartBufferingService.Value.CheckCaptureSetup(_captureModel.Value.CaptureSources.Items.ToList());
             }
-            catch (CaptureModelExceptionType e) when (e.ExceptionType == CaptureModelExceptionTypeEnum.AllSourcesDisabled)
+            catch (CaptureModelExceptionType e) when (e.ExceptionType == CaptureModelExceptionTypeEnum.NoCaptureSourceEnabled)
             {
                 Log.VM.Info("Not starting buffering on entering Analysis: no capture source is enabled");
                 return;

@@ -9,7 +9,6 @@ using MelraLin.Video.Common;
 using MelraLin.Video.Core;
 using MelraLin.Video.GUI;
 using MelraLin.WpfFramework.VM;
-using MelraLin.WpfFramework.VM.ReactiveExtensions;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings.Hardware;
 using MotionCatalyst.Settings.Program;
@@ -22,6 +21,8 @@ using TelnoRen.ViewModel.Analysis;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using TelnoRen.ViewModel.Settings.Camera;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
+using VideoException = MelraLin.Video.Core.VideoException;
 
 namespace TelnoRen.ViewModel;
 
@@ -121,6 +122,23 @@ public sealed partial class VideoDeviceConfigDialogVM : ViewModelDialogReactiveB
     public IFrameRateVM FrameRate { get; }
     public string Title => string.Empty;
     public IZoomVM Zoom { get; }
+
+    /// <summary>
+    /// Opens the camera without starting the preview; a failure is logged and shown, as the preview
+    /// start does.
+    /// </summary>
+    private async Task OpenCommandAction()
+    {
+        try
+        {
+            await _device.OpenAsync();
+        }
+        catch (Exception e)
+        {
+            Log.VM.Error(e, "Failed to open camera");
+            _messageDialogService.ShowErrorDialog("Failed to open camera", "Failed to open camera, unknown error");
+        }
+    }
 
     private async Task StartPreviewCommandAction()
     {

@@ -31,6 +31,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using CameraAngleEnum = MelraLin.Collect.Core.Video.CameraAngleEnum;
 
 namespace TelnoRen.ViewModel
 {
@@ -60,7 +61,7 @@ namespace TelnoRen.ViewModel
         private readonly VideoFilterProcessingStateModel _videoFilterProcessingStateModel;
         private readonly IMessageDialogService _messageDialogService;
         private ReactiveUI.ObservableAsPropertyHelper<bool>? _isCameraAngleSetProp;
-        private ReactiveUI.ObservableAsPropertyHelper<MelraLin.MotionCatalyst.DomainModel.Video.CameraAngleEnum>? _cameraAngleProp;
+        private ReactiveUI.ObservableAsPropertyHelper<CameraAngleEnum>? _cameraAngleProp;
         private readonly object _previewStartGate = new();
         private ICommand? _closeDeviceCommand;
         private VideoDeviceConfigDialogVM? _videoDeviceConfigDialogVM;
@@ -91,8 +92,8 @@ namespace TelnoRen.ViewModel
             _guiSettings = guiSettings;
             _showDialogAction = showDialogAction ?? throw new ArgumentNullException(nameof(showDialogAction));
             VideoSource = ((IVideoDevice)videoDevice).VideoSource;
-            // Automatic is left out, so the user can choose only a concrete angle or None.
-            AvailableCameraAngles = Enum.GetValues<CameraAngleEnum>().ExceptOne(CameraAngleEnum.Automatic).ToList();
+            // Unknown is left out, so the user can choose only a concrete angle or NotSet.
+            AvailableCameraAngles = Enum.GetValues<CameraAngleEnum>().ExceptOne(CameraAngleEnum.Unknown).ToList();
             _videoFilterProcessingStateModel = new VideoFilterProcessingStateModel(VideoSource, videoCaptureSettings, CalibrationConfig.CharucoDefault);
             _videoFrameDistributor = new MelraLin.Video.Common.VideoFrameDistributor(((IVideoDevice)videoDevice).VideoSource.DisplayName);
             _videoSinkElement = new VideoWithOverlayItemsControl(_videoFrameDistributor, shaderCompiler, generalSettings.UseDxRendering, _videoFilterProcessingStateModel);
@@ -112,7 +113,7 @@ namespace TelnoRen.ViewModel
                 .ToProperty(this, v => v.CameraAngle);
             _isCameraAngleSetProp = VideoSource
                 .WhenAnyValue(v => v.CameraAngle)
-                .Select(v => v != CameraAngleEnum.None)
+                .Select(v => v != CameraAngleEnum.NotSet)
                 .Catch<bool, Exception>(e =>
                 {
                     Log.VM.Error(e, "Error when determining whether the camera angle is set or not");
@@ -238,14 +239,14 @@ namespace TelnoRen.ViewModel
 
         public CameraAngleEnum CameraAngle
         {
-            // Reports None once Dispose has cleared the helper.
-            get => _cameraAngleProp?.Value ?? CameraAngleEnum.None;
+            // Reports NotSet once Dispose has cleared the helper.
+            get => _cameraAngleProp?.Value ?? CameraAngleEnum.NotSet;
             set
             {
                 VideoSource.CameraAngle = value;
-                // Automatic and None leave the source without a usable angle, so the source is
+                // Unknown and NotSet leave the source without a usable angle, so the source is
                 // disabled as well as being given the value.
-                if (value is (CameraAngleEnum.Automatic or CameraAngleEnum.None))
+                if (value is (CameraAngleEnum.Unknown or CameraAngleEnum.NotSet))
                 {
                     VideoSource.IsEnabled = false;
                 }

@@ -23,6 +23,7 @@ using System.Reactive.Subjects;
 using System.Reflection;
 using IStationModel = TelnoRen.Model.Interfaces.Station.IStationModel;
 using ICaptureModel = TelnoRen.Model.Interfaces.Capture.ICaptureModel;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
 
 namespace TelnoRen.ViewModel
 {

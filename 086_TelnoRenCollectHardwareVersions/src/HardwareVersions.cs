@@ -130,6 +130,9 @@ namespace TelnoRen.Collect.HardwareVersions
         Tekscan = 10004,
         // 077 Collect/PressurePadStreamerTakeDriven: a take that records no pressure pad version.
         Unknown = Undefined,
+        // 071 Dialogs/SensorPlateConfiguration/PressurePadCalibrationVM: the balance plates' pads
+        // (064 PressurePadVersion*_SensorEdge_BalancePlate* measure as BrisaVo) (alias).
+        Balance = BrisaVo,
     }
 
     #endregion

@@ -34,7 +34,7 @@ namespace TelnoRen.ViewModel.Interfaces
         /// <summary>
         /// A null student leaves the import unassigned to a student.
         /// </summary>
-        IProcessingPleaseWaitVM ProcessImportRecordings(string[] files, IStudentInfo student = null);
+        IProcessingPleaseWaitVM ProcessImportRecordings(string[] files, MelraLin.MotionCatalyst.DomainModel.Entities.Students.Student student = null);
 
         void AddSwingToStack(Take swing);
 

@@ -16,7 +16,7 @@ public interface IVideoViewVM : IDisposable
     IVideoViewWindowOrderVM ReorderedWindowOrder { get; }
     event UndoEntryAddedEventHandler UndoActionAdded;
     event ToolChangedEventHandler OnToolChanged;
-    ReadOnlyObservableCollection<IViewPortWindowVM> CaptureWindowVMs { get; }
+    ReadOnlyObservableCollection<IViewPortWindowCaptureVM> CaptureWindowVMs { get; }
     ReadOnlyObservableCollection<IViewPortWindowVM> PlaybackWindowVMs { get; }
     IViewPortWindowVM PrimaryCaptureWindow { get; }
     IViewPortWindowVM PrimaryPlaybackWindow { get; }

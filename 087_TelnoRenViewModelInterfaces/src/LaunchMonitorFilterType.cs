@@ -11,4 +11,6 @@ public enum LaunchMonitorFilterType
     // Names the present views use (aliases).
     Spin = SpinRate,
     Smash = SmashFactor,
+    // 071 General/SearchFilterLaunchMonitor filters the carry distance under this name.
+    Distance = Carry,
 }

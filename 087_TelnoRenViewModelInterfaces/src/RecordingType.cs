@@ -7,4 +7,6 @@ public enum RecordingType
 {
     Swing,
     Lesson,
+    /// <summary>Any other online recording (071 ObvaNexRecordingVM: every category but a video swing).</summary>
+    Putt,
 }

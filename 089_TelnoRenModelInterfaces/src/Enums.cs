@@ -39,7 +39,22 @@ namespace TelnoRen.Model.Interfaces
         /// Live view with the capture stopped (ForceVectorSettingsModel shows it with the live
         /// flag, apart from Playback); set by no model yet.
         /// </summary>
-        Stopped = 4
+        Stopped = 4,
+
+        // 071 HotKeyVM: the state with no session (global hotkeys only, capture may start from it).
+        // ToString may print the alias.
+        Exit = Initialized,
+
+        /// <summary>
+        /// Live buffering before a capture (071 Assessment/AssessmentVM, 021 AnalysisModeVM keep the
+        /// view mode apart from Capture); set by no model yet.
+        /// </summary>
+        Buffering = 5,
+
+        /// <summary>
+        /// An assessment under way (071 Assessment/SelectActivityVM); set by no model yet.
+        /// </summary>
+        Assessing = 6
     }
 
     public enum ViewPort

@@ -117,5 +117,8 @@ namespace TelnoRen.Model.Interfaces {
         // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
         CodecNotSupportedByHardware = 3,
         Other = 4,
+        // 071 Menu/VideoEncoderSettingsVM (HasNvidiaDriverWarning): the NVIDIA hardware encoder is busy with other
+        // sessions; set by no model yet.
+        NvidiaHardwareEncodeInUse = 5,
     }
 }

@@ -2,31 +2,19 @@ namespace TelnoRen.ViewModel.Design;
 
 using System.Collections.ObjectModel;
 using DynamicData;
-using MelraLin.Utils.Core.Dialogs;
 
-using MelraLin.Utils.Logging;
 using MelraLin.WpfFramework.Commands;
-using MelraLin.Utils.MessageBusUtils;
 using MelraLin.Utils.Types;
 using MelraLin.MotionCatalyst.DomainModel.Protocol;
 using ReactiveUI;
 using TelnoRen.Model.Interfaces;
-using TelnoRen.Utilities.Settings;
 using TelnoRen.ViewModel.Design.Analysis;
 using TelnoRen.ViewModel.Design.DebugViewer;
-using TelnoRen.ViewModel.Design.HotKeys;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Analysis;
-using TelnoRen.ViewModel.Interfaces.Analysis.Bookmarking;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals;
 using TelnoRen.ViewModel.Interfaces.Assessment;
-using TelnoRen.ViewModel.Interfaces.Audio;
 using TelnoRen.ViewModel.Interfaces.Capture;
-using TelnoRen.ViewModel.Interfaces.Capture.TakeStateVisitor;
-using TelnoRen.ViewModel.Interfaces.Device;
-using TelnoRen.ViewModel.Interfaces.HotKeys;
-using TelnoRen.ViewModel.Interfaces.Profiling;
-using TelnoRen.ViewModel.Interfaces.Tooltips;
 using System;
 using System.Reactive.Subjects;
 using System.Windows.Input;
@@ -142,7 +130,7 @@ public sealed class AnalysisCaptureDesignVM : ReactiveObject, IAnalysisCaptureVM
 
     public ReadOnlyObservableCollection<ICaptureModelSource> CaptureModelSources { get; }
 
-    public TrafficLightStateEnum TrafficLightState { get; set; } = TrafficLightStateEnum.Off;
+    public TrafficLightStateEnum TrafficLightState { get; set; } = TrafficLightStateEnum.Ready;
 
     /// <summary>
     /// Declared for the interface; this class never raises it.

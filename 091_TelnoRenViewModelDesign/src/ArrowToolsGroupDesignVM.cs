@@ -11,9 +11,9 @@ public sealed class ArrowToolsGroupDesignVM : IDrawingToolsGroupVM
     {
         this.ToolGroup = new ObservableCollection<IDrawingToolVM>()
         {
-            new DrawingToolDesignVM(DrawingTool.FreeHandArrow, "Arrow"),
-            new DrawingToolDesignVM(DrawingTool.FreeHandHorizontalArrow, "Horizontal Arrow"),
-            new DrawingToolDesignVM(DrawingTool.FreeHandVerticalArrow, "Vertical Arrow"),
+            new DrawingToolDesignVM(DrawingTool.Arrow, "Arrow"),
+            new DrawingToolDesignVM(DrawingTool.HorizontalArrow, "Horizontal Arrow"),
+            new DrawingToolDesignVM(DrawingTool.VerticalArrow, "Vertical Arrow"),
         };
 
         // Preselects the first arrow tool; indexing 0 requires the list to be non-empty.

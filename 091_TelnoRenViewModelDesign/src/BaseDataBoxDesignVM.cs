@@ -15,6 +15,7 @@ using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataBoxes;
 using System.Collections.ObjectModel;
+using TelnoRen.ViewModel.Interfaces.Settings.Hardware;
 
 namespace TelnoRen.ViewModel.Design;
 
@@ -39,7 +40,7 @@ public class BaseDataBoxDesignVM : ReactiveObject, IDataBoxVM
 
     public BaseDataBoxDesignVM()
     {
-        LayoutMode = DataBoxLayout.Horizontal;
+        LayoutMode = DataBoxLayout.Default;
         IsReady = true;
         // The mutable collection must exist before Options wraps it, because the read-only wrapper
         // only reflects the list it was built over; subclasses add options through
@@ -115,7 +116,7 @@ public class BaseDataBoxDesignVM : ReactiveObject, IDataBoxVM
     /// <inheritdoc/>
     public ICommand RerunCommand => ReactiveCommand.Create(() => { });
     /// <inheritdoc/>
-    public BrandingEnum BrandingTitle => BrandingEnum.A1;
+    public BrandingEnum BrandingTitle => BrandingEnum.None;
     /// <inheritdoc/>
     public bool HasOptionsOther => false; 
     /// <inheritdoc/>

@@ -59,7 +59,7 @@ namespace TelnoRen.ViewModel.Design
         }
 
         /// <inheritdoc />
-        public void SetBookmarks(ViewPort ownerViewPort, params (Guid bookmarkTypeID, TimeSpan time)[] bookmarksTypeIdAndTime)
+        public void SetBookmarks(ViewPort ownerViewPort, params (Guid bookmarkTypeID, TimeSpan bookmarkPosition)[] bookmarksTypeIdAndTime)
         {
         }
 

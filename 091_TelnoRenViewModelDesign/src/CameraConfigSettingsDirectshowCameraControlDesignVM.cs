@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using System.Windows.Input;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
+using TelnoRen.ViewModel.Interfaces.Settings;
 
 namespace TelnoRen.ViewModel.Design
 {

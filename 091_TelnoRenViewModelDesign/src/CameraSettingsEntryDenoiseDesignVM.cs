@@ -1,6 +1,5 @@
 using System.Windows.Input;
 using MelraLin.Utils.Extensions;
-using MelraLin.WpfFramework.Mvvm;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 
 namespace TelnoRen.ViewModel.Design;

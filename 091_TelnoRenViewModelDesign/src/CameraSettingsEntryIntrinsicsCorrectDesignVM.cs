@@ -2,7 +2,7 @@ using System;
 using System.Windows.Input;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using TelnoRen.Model.Interfaces.Platform;
-using TelnoRen.Model.Interfaces.Platform.Loc;
+using static TelnoRen.Model.Interfaces.Platform.Loc;
 
 namespace TelnoRen.ViewModel.Design;
 

@@ -16,7 +16,7 @@ namespace TelnoRen.ViewModel.Design
     /// Centre-of-pressure dot view filled with design per-foot data and sized to the back force
     /// plate of one sensor plate version.
     /// </summary>
-    public sealed class CenterOfPressureDotsDesignVM : ReactiveObject, ICenterOfPressureDotsVM
+    public sealed class CenterOfPressureDotsDesignVM : ReactiveObject, ICenterOfPressureDotsVM, IPlateLayoutEntryVM
     {
         public ICopPerFootData Data { get; }
         public bool ShowCopPerFoot { get; } = true;

@@ -24,7 +24,7 @@ namespace TelnoRen.ViewModel.Design
     /// Centre-of-pressure trace that reads its sample path from an embedded text file, with a
     /// one-second trail shown at the three-second playback mark.
     /// </summary>
-    public sealed class CenterOfPressureTraceDesignVM : ReactiveObject, ICenterOfPressureTraceVM
+    public sealed class CenterOfPressureTraceDesignVM : ReactiveObject, ICenterOfPressureTraceVM, IPlateLayoutEntryVM
     {
         /// <summary>
         /// A fixed culture is used so decimal points in the data file parse the same on any machine
@@ -96,15 +96,15 @@ namespace TelnoRen.ViewModel.Design
             // Unnamed enum values fall back to the value name plus " Path".
             var traceLabel = traceType switch
             {
-                CopTraceTypeEnum.Left => "Left Foot Path",
-                CopTraceTypeEnum.Right => "Right Foot Path",
+                CopTraceTypeEnum.LeftFoot => "Left Foot Path",
+                CopTraceTypeEnum.RightFoot => "Right Foot Path",
                 CopTraceTypeEnum.Center => "Center Path",
                 _ => $"{traceType} Path"
             };
 
             // The trace area is fixed at 0.98 by 0.5 metres, separate from Bounds below, and all
             // samples form a single path with index 0.
-            Data = new CenterOfPressureTraceVisualData([new CopPath(0, samples)], new RectWithUnits(Length2d.Zero, Length2d.FromMeters(0.98d, 0.5d), default), PreCacheMode.Points, traceLabel);
+            Data = new CenterOfPressureTraceVisualData([new CopPath(0, samples)], new RectWithUnits(Length2d.Zero, Length2d.FromMeters(0.98d, 0.5d), default), PreCacheMode.None, traceLabel);
             Bounds = new RectWithUnits(Length2d.Zero, new SensorPlateVersion15_BaseballWithPressure().BackForcePlateSize.Size, default);
         }
     }

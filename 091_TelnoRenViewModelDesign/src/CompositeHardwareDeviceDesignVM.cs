@@ -13,6 +13,9 @@ using System.Reactive.Linq;
 using System.Windows.Input;
 using MelraLin.Collect.Core.PressurePad;
 using UnitsNet;
+using TelnoRen.Model.Interfaces.Interaction.Enums;
+using TelnoRen.ViewModel.Interfaces.Hardware;
+using MelraLin.MotionCatalyst.DomainModel.Types;
 
 namespace TelnoRen.ViewModel.Design
 {
@@ -94,5 +97,14 @@ namespace TelnoRen.ViewModel.Design
     public void UpdateLayout()
     {
     }
+
+    /// <summary>
+    /// Stays null, and the design device holds no real force plate or pressure pad.
+    /// </summary>
+    public IHardwareDeviceStatusVM DeviceStatus { get; }
+
+    public bool CheckHasDevice(ForcePlateIdentifier id) => false;
+
+    public bool CheckHasDevice(PressurePadIdentifier id) => false;
   }
 }

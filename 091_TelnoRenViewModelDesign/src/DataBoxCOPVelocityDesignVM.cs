@@ -12,11 +12,10 @@ public class DataBoxCOPVelocityDesignVM : BaseDataBoxGraphDesignVM, IDataBoxCOPV
     {
         MaxVelocityRelativeToImpact = new UnitValueDesignVM("200", "ms", 200, 200, "Max velocity", null, null, true);
 
-        // The metric is wrapped using the single-argument constructor, unlike the other data
-        // boxes, which pass the value twice.
+        // The metric is wrapped as in the other data boxes, which pass the value twice.
         KeyMetrics = new ReadOnlyObservableCollection<UnitValuePercentageAbsoluteVM>(new ObservableCollection<UnitValuePercentageAbsoluteVM>
         {
-            new UnitValuePercentageAbsoluteVM(MaxVelocityRelativeToImpact),
+            new UnitValuePercentageAbsoluteVM(MaxVelocityRelativeToImpact, MaxVelocityRelativeToImpact),
         });
     }
     public IUnitValueVM MaxVelocityRelativeToImpact { get; set; }

@@ -1,6 +1,4 @@
-using TelnoRen.Model.Interfaces.FrontalPlaneTorque;
 using TelnoRen.ViewModel.Interfaces;
-using TelnoRen.Model.Interfaces.Analysis.DataViews.FrontalPlaneTorque;
 
 namespace TelnoRen.ViewModel.Design;
 

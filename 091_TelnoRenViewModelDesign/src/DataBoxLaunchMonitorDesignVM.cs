@@ -15,7 +15,7 @@ namespace TelnoRen.ViewModel.Design;
 public sealed class DataBoxLaunchMonitorDesignVM : BaseDataBoxDesignVM, IDataBoxLaunchMonitorVM {
     public DataBoxLaunchMonitorDesignVM() {
 
-        UnitSystem = MelraLin.MotionCatalyst.DomainModel.UnitSystemType.Default;
+        UnitSystem = MelraLin.MotionCatalyst.DomainModel.UnitSystemType.Metric;
         ClubPathTab = new ClubPathDesignVM();
 
         // The trajectory is parsed once and the same list is shared by BallTrajectoryPoints and

@@ -10,7 +10,7 @@ public sealed class DataBoxPressureAndStanceDesignVM : BaseDataBoxDesignVM, IDat
 
         // The trace is built first because its Data also feeds the pressure map, so the map and
         // trace show the same sample.
-        var ctVM = new CenterOfPressureTraceDesignVM(CopTraceTypeEnum.Weighted);
+        var ctVM = new CenterOfPressureTraceDesignVM(CopTraceTypeEnum.Center);
 
         // Entries are given in drawing order: map, then dots, then trace. The order likely decides
         // which layer lies on top.

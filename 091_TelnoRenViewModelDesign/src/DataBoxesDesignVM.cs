@@ -2,10 +2,8 @@ using System;
 using System.Collections.ObjectModel;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces;
-using TelnoRen.ViewModel.Interfaces.Configuration;
 using Unit = System.Reactive.Unit;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
-using TelnoRen.ViewModel.Interfaces.Graphs.DataBoxes;
 
 namespace TelnoRen.ViewModel.Design;
 

@@ -1,5 +1,5 @@
 using System.Windows.Input;
-using MelraLin.WPF.VM;
+using MelraLin.WpfFramework.VM;
 using TelnoRen.ViewModel.Interfaces;
 
 namespace TelnoRen.ViewModel.Design

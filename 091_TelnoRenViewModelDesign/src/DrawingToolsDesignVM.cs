@@ -6,10 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.Drawing;
-using MelraLin.MotionCatalyst.DomainModel.Analysis.Drawing.Shapes;
-using MelraLin.MotionCatalyst.DomainModel.Analysis.Shapes;
-using TelnoRen.Model.Interfaces.Analysis.Drawing;
-using TelnoRen.Resources.Design;
 using TelnoRen.ViewModel.Interfaces;
 
 namespace TelnoRen.ViewModel.Design;

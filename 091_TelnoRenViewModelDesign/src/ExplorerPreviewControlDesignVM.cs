@@ -1,8 +1,6 @@
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Interaction.Enums;
-using TelnoRen.ViewModel.Design.Interaction;
 using TelnoRen.ViewModel.Interfaces;
-using TelnoRen.ViewModel.Interfaces.Interaction;
 
 namespace TelnoRen.ViewModel.Design;
 

@@ -3,6 +3,7 @@ using System.Windows;
 using MelraLin.Win32.Windowing;
 using TelnoRen.Model.Interfaces.Interaction.Enums;
 using TelnoRen.ViewModel.Interfaces;
+using Monitor = MelraLin.Win32.InteropHelpers.Monitor;
 
 namespace TelnoRen.ViewModel.Design;
 
@@ -12,8 +13,8 @@ public sealed class FeedbackScreenDesignVM : IFeedbackScreenVM
     {
         CanShow             = true;
         AnalysisCaptureVM   = new AnalysisCaptureDesignVM ();
-        // State is the enum member's name as a string, here NotSet.
-        State               = StudentScreenStateEnum.NotSet.ToString ();
+        // State is the enum member's name as a string, here Logo.
+        State               = StudentScreenStateEnum.Logo.ToString ();
     }
 
     public string               State { get; }

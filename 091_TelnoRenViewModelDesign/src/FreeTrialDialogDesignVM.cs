@@ -3,7 +3,6 @@ using System.Windows.Input;
 using MelraLin.WpfFramework.VM;
 using TelnoRen.Model.Interfaces.Interaction.Enums;
 using TelnoRen.ViewModel.Interfaces;
-using TelnoRen.ViewModel.Settings;
 
 namespace TelnoRen.ViewModel.Design;
 

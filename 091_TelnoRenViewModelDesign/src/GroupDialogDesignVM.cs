@@ -1,11 +1,12 @@
-using MelraLin.WPF.DragDrop;
-using MelraLin.WPF.VM;
 using TelnoRen.Model.Interfaces.Entities;
 using TelnoRen.ViewModel.Interfaces;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows.Data;
 using System.Windows.Input;
+using MelraLin.MotionCatalyst.DomainModel.Entities.Students;
+using MelraLin.WpfFramework.VM;
+using TelnoRen.Model.Interfaces.Interaction.DragDrop;
 
 namespace TelnoRen.ViewModel.Design
 {

@@ -19,7 +19,7 @@ public class HardwareDeviceDesignVM : ReactiveObject, IHardwareDeviceVM
         CanConfigureSensorPlate     = true;
         IsEnabled                   = true;
         IsConnected                 = true;
-        IsCalibrated                = ThreeState.Unknown;
+        IsCalibrated                = ThreeState.Warning;
         // One message, together with IsEnabled true, makes HasError true.
         ErrorMessages               = ["Not calibrated. Click 'Calibrate' and follow instructions."];
         Name                        = "My Hardware Device";

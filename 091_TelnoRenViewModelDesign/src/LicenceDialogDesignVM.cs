@@ -2,10 +2,8 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
-using MelraLin.Util;
 using MelraLin.WpfFramework.VM;
 using TelnoRen.ViewModel.Interfaces;
-using TelnoRen.Model.Interfaces.Install;
 using TelnoRen.Licensing;
 
 namespace TelnoRen.ViewModel.Design;

@@ -1,10 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using MelraLin.Util;
-using TelnoRen.Model.Interfaces.Install;
 using TelnoRen.Model.Interfaces.Interaction;
-using TelnoRen.Networking;
 using TelnoRen.Licensing;
 using TelnoRen.ViewModel.Interfaces;
 

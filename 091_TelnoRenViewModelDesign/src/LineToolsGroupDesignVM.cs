@@ -17,8 +17,8 @@ namespace TelnoRen.ViewModel.Design
             ToolGroup = new ObservableCollection<IDrawingToolVM>
             {
                 new DrawingToolDesignVM(DrawingTool.Line, "Line (L)"),
-                new DrawingToolDesignVM(DrawingTool.LineHorizontal, "Horizontal Line"),
-                new DrawingToolDesignVM(DrawingTool.LineVertical, "Vertical Line")
+                new DrawingToolDesignVM(DrawingTool.HorizontalLine, "Horizontal Line"),
+                new DrawingToolDesignVM(DrawingTool.VerticalLine, "Vertical Line")
             };
 
             // Preselects the first entry so the group shows an active tool. This needs ToolGroup

@@ -1,7 +1,6 @@
 using System.Reactive;
 using System.Windows.Input;
 using MelraLin.MotionCatalyst.DomainModel;
-using MelraLin.Utils.Extensions.Int32;
 using MelraLin.WpfFramework.VM;
 using JetBrains.Annotations;
 using MotionCatalyst.Settings.Program;
@@ -64,11 +63,11 @@ namespace TelnoRen.ViewModel.Design
             Server = "smtp.gmail.com";
             // Formatted with the invariant culture, so the port text does not pick up
             // culture-specific digit grouping.
-            Port = 587.ToStringInvariant();
+            Port = 587.ToString(System.Globalization.CultureInfo.InvariantCulture);
             UseSSL = true;
             Password = "password";
-            // OtherEmailClient is chosen so the manual SMTP fields above are the ones on display.
-            SelectedMailProvider = MailProvider.OtherEmailClient;
+            // Custom is chosen so the manual SMTP fields above are the ones on display.
+            SelectedMailProvider = MailProvider.Custom;
             Username = "username";
         }
         #endregion

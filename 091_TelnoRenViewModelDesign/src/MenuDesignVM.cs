@@ -1,6 +1,8 @@
 using System;
 using System.Windows.Input;
 using TelnoRen.ViewModel.Interfaces;
+using TelnoRen.ViewModel.Interfaces.Settings;
+using TelnoRen.ViewModel.Interfaces.Users;
 
 namespace TelnoRen.ViewModel.Design
 {

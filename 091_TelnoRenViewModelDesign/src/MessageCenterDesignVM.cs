@@ -29,9 +29,9 @@ namespace TelnoRen.ViewModel.Design
         /// </summary>
         public MessageCenterDesignVM()
         {
-            // State holds the name of a ValidStates member. The view selects its visual state by
+            // State holds the name of a LicenseInfoStatesEnum member. The view selects its visual state by
             // this string, so it must match a member name exactly.
-            State = nameof(ValidStates.WarnLicenseSoonExpireState);
+            State = nameof(TelnoRen.Licensing.LicenseInfoStatesEnum.WarnLicenseSoonExpireState);
         }
 
         public void Dispose()

@@ -5,14 +5,13 @@ using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Input;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
-using MelraLin.MotionCatalyst.DomainModel.DataIo;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using JetBrains.Annotations;
 using MotionCatalyst.Settings.Gui;
 using ReactiveUI;
 using TelnoRen.Model.Interfaces.Interaction.DragDrop;
 using TelnoRen.ViewModel.Interfaces;
-using TelnoRen.ViewModel.Interfaces.Importing;
+using ViewAnglesEnum = TelnoRen.ViewModel.Interfaces.ViewAnglesEnum;
 
 namespace TelnoRen.ViewModel.Design
 {
@@ -48,19 +47,19 @@ namespace TelnoRen.ViewModel.Design
             // designer show both the enabled and the disabled button styles.
             AngleModes = new ObservableCollection<IScreenLayoutItemVM>()
             {
-                new ScreenLayoutItemDesignVM(ViewAnglesEnum.SingleAngle, "1 Camera")
+                new ScreenLayoutItemDesignVM(ViewAnglesEnum.Single, "1 Camera")
                 {
                     IsEnabled = true,
                 },
-                new ScreenLayoutItemDesignVM(ViewAnglesEnum.TwoAngles, "2 Cameras")
+                new ScreenLayoutItemDesignVM(ViewAnglesEnum.Dual, "2 Cameras")
                 {
                     IsEnabled = false,
                 },
-                new ScreenLayoutItemDesignVM(ViewAnglesEnum.ThreeAngles, "3 Cameras")
+                new ScreenLayoutItemDesignVM(ViewAnglesEnum.Triple, "3 Cameras")
                 {
                     IsEnabled = true,
                 },
-                new ScreenLayoutItemDesignVM(ViewAnglesEnum.FourAngles, "4 Cameras")
+                new ScreenLayoutItemDesignVM(ViewAnglesEnum.Quadruple, "4 Cameras")
                 {
                     IsEnabled = false,
                 }
@@ -72,12 +71,12 @@ namespace TelnoRen.ViewModel.Design
             {
                 new ViewModeEntryDesignVM()
                 {
-                    ViewMode = ViewMode.Live,
+                    ViewMode = ViewMode.SingleSwing,
                     IsEnabled = true
                 },
                 new ViewModeEntryDesignVM()
                 {
-                    ViewMode = ViewMode.Split,
+                    ViewMode = ViewMode.Compare,
                     IsEnabled = true
                 },
                 new ViewModeEntryDesignVM()
@@ -87,17 +86,17 @@ namespace TelnoRen.ViewModel.Design
                 },
                 new ViewModeEntryDesignVM()
                 {
-                    ViewMode = ViewMode.ImageBlend,
+                    ViewMode = ViewMode.Detailed,
                     IsEnabled = true
                 },
                 new ViewModeEntryDesignVM()
                 {
-                    ViewMode = ViewMode.MotionCapture,
+                    ViewMode = ViewMode.Analysis,
                     IsEnabled = true
                 }
             };
             
-            // Picks the first entry (Live). This must run after AnalysisViewModes is filled,
+            // Picks the first entry (SingleSwing). This must run after AnalysisViewModes is filled,
             // because First() throws on an empty collection.
             AnalysisViewMode = AnalysisViewModes.First();
             // Midpoint of the 0 to 1 opacity range, so a blend preview shows both layers.

@@ -3,8 +3,6 @@ using JetBrains.Annotations;
 using TelnoRen.ViewModel.Interfaces;
 using ReactiveUI;
 using MelraLin.WpfFramework.VM;
-using MelraLin.MotionCatalyst.DomainModel.Robot;
-using MelraLin.Utils.Logging;
 
 namespace TelnoRen.ViewModel.Design
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Input;
 using JetBrains.Annotations;
-using TelnoRen.Utilities.Interface;
 using TelnoRen.ViewModel.Interfaces;
 
 namespace TelnoRen.ViewModel.Design;

@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using MelraLin.Utils.ReactiveObjects;
 using JetBrains.Annotations;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces;

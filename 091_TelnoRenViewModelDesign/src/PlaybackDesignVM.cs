@@ -4,7 +4,6 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Windows.Input;
 using MelraLin.Utils;
-using MelraLin.Utils.ReactiveObjects;
 using JetBrains.Annotations;
 using ReactiveUI;
 using TelnoRen.Utilities;

@@ -12,8 +12,6 @@ using MelraLin.Utils;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Types;
 using MelraLin.Utils.Types.Extensions;
-using MelraLin.Utils.Units;
-using MelraLin.WpfFramework.Services.Common;
 
 using ReactiveUI;
 
@@ -46,7 +44,7 @@ public sealed class PressureMapDesignVM : ReactiveObject, IPressureMapVM, IPlate
                 return SIRectangle.FromPoints(ref p1, ref p2);
             });
 
-        PlaybackPosition = 3.Seconds();
+        PlaybackPosition = TimeSpan.FromSeconds(3);
 
         // Both sequences are packed into 32 by 64 grids, and the first cell's size serves as the
         // cell size for the whole frame.
@@ -56,7 +54,7 @@ public sealed class PressureMapDesignVM : ReactiveObject, IPressureMapVM, IPlate
         Bounds = new RectWithUnits(Length2d.Zero, centerOfPressureTraceData.Dimensions, default);
         InterFrameData = new PressureDataVisualInterframeData(Bounds, Angle.Zero);
         // A single frame at the playback position, so the map shows the same data at any time.
-        PressureData = new PressureVisualHostData(false, true, new MinMaxValue<int>(0, 1000), new List<TimeSample<PressureDataVisualFrameData>> { new(PlaybackPosition, frameData) });
+        PressureData = new PressureVisualHostData(false, true, new MinMaxValue<int>(0, 1000), new List<MelraLin.MotionCatalyst.DomainModel.Types.TimeSample<PressureDataVisualFrameData>> { new(PlaybackPosition, frameData) });
         SnapColorLevels = 50;
         UseColorSnapping = 0.0f;
         // The map is drawn turned by 180 degrees.

@@ -14,23 +14,21 @@ namespace TelnoRen.ViewModel.Design
 
         /// <summary>
         /// Builds three sample pressure pads that share one identifier, settings and connectivity,
-        /// backed by no hardware systems.
+        /// backed by an empty connectivity model.
         /// </summary>
         public PressurePadAddressMappingDesignVM()
         {
-            SchedulerProvider schedulers= new SchedulerProvider();
-
-            DeviceConnectivityPressurePad connectivity = new DeviceConnectivityPressurePad(schedulers, new IHardwareSystemPressurePad[0]);
+            var connectivity = new PressureDeviceConnectivityModel([]);
 
             var l = new ObservableCollection<IPressurePadDevice>();
 
-            SettingsModel settings= new SettingsModel();
+            MotionCatalyst.Settings.SettingsModel settings= new MotionCatalyst.Settings.SettingsModel();
             // Device paths point under the temp directory, so previewing writes nothing into the
             // installed application's folders.
             IApplicationPaths paths = ApplicationPaths.FromTempDir();
-            PressurePadIdentifier id = new PressurePadIdentifier("abc", PressurePadDeviceType.BalanceAdvBoard);
+            PressurePadIdentifier id = new PressurePadIdentifier("abc", PressurePadDeviceType.MotionAnalysisBoard);
             for (int i = 0; i < 3; i++)
-                l.Add(new PressurePadDevice(connectivity, settings.Hardware, paths, id, schedulers));
+                l.Add(new PressurePadDevice(id, connectivity, settings.Hardware, paths));
 
             PressurePadDevices = new ReadOnlyObservableCollection<IPressurePadDevice>(new ObservableCollection<IPressurePadDevice>(l));
         }

@@ -1,5 +1,6 @@
 using MotionCatalyst.Settings.Gui;
 using TelnoRen.ViewModel.Interfaces;
+using ViewAnglesEnum = TelnoRen.ViewModel.Interfaces.ViewAnglesEnum;
 
 namespace TelnoRen.ViewModel.Design;
 

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using DynamicData;
 using TelnoRen.Model.ProgramSettings.Program;
 using TelnoRen.ViewModel.Interfaces;
+using TelnoRen.ViewModel.Interfaces.Users;
 
 namespace TelnoRen.ViewModel.Design
 {

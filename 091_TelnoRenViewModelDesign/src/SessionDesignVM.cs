@@ -88,6 +88,13 @@ public sealed partial class SessionDesignVM : ISessionVM
     public ICommand ClearSessionSelectionCommand => null;
 
     /// <summary>
+    /// Adds to or removes from the sample takes; FilteredTakes follows through the binding.
+    /// </summary>
+    public void Add(IExplorerTakeVM explorerTakeVM) => _takes.Add(explorerTakeVM);
+
+    public void Remove(IExplorerTakeVM explorerTakeVM) => _takes.Remove(explorerTakeVM);
+
+    /// <summary>
     /// Disposing the source list and then the subscription ends the binding to FilteredTakes.
     /// </summary>
     public void Dispose()

@@ -10,7 +10,7 @@ public sealed class SettingArrayStringDesignVM : SettingDesignVM, ISettingExArra
    {
       // Next(10) gives 0 to 9 items, so an empty array can also come up.
       int size = DesignRandom.Random.Next(10);
-      Value = Enumerable.Range(0, size).Select(_ => DesignRandom.Random.NextString(10)).ToArray();
+      Value = Enumerable.Range(0, size).Select(_ => DesignRandom.Random.NextString(10, true)).ToArray();
    }
 
    public string[] Value { get; set; }

@@ -3,6 +3,7 @@ using System.Reactive;
 using ReactiveUI;
 using MelraLin.Utils.Extensions;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
+using TelnoRen.ViewModel.Interfaces.Settings;
 
 namespace TelnoRen.ViewModel.Design
 {

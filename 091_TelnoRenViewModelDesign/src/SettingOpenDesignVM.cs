@@ -1,6 +1,7 @@
 using MelraLin.Utils.Extensions;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
+using TelnoRen.ViewModel.Interfaces.Settings;
 
 namespace TelnoRen.ViewModel.Design
 {

@@ -14,7 +14,7 @@ namespace TelnoRen.ViewModel.Design
         {
             // The value is ten random characters, so a layout can be checked against text of a
             // realistic length; it changes on every construction.
-            Value = DesignRandom.Random.NextString(10);
+            Value = DesignRandom.Random.NextString(10, true);
         }
         public string Value { get; set; }
 

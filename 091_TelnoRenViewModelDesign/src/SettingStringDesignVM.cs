@@ -8,7 +8,7 @@ public sealed class SettingStringDesignVM : SettingDesignVM, ISettingExValueStri
    public SettingStringDesignVM()
    {
       // A random string of 10 characters, long enough to check that the text field fits.
-      Value = DesignRandom.Random.NextString(10);
+      Value = DesignRandom.Random.NextString(10, true);
    }
 
    public string Value { get; set; }

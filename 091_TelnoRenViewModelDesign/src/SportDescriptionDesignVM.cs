@@ -34,4 +34,9 @@ public sealed partial class SportDescriptionDesignVM : ReactiveObject, ISportDes
     public void ResetSelectItemRequested()
     {
     }
+
+    /// <summary>
+    /// Two sport descriptions are equal when they wrap the same SportDescription.
+    /// </summary>
+    public bool Equals(ISportDescriptionVM other) => other is not null && (ReferenceEquals(this, other) || Equals(SportDescription, other.SportDescription));
 }

@@ -26,7 +26,7 @@ namespace TelnoRen.ViewModel.Design
         public SwingExplorerDesignVM()
         {
             PreviewControl = new ExplorerPreviewControlDesignVM();
-            StudentsList = new SelectStudentGroupDesignVM();
+            StudentsList = new Users.SelectStudentGroupDesignVM();
             SwingExplorerOnline = new SwingExplorerOnlineDesignVM();
             SwingExplorerLessons = new SwingExplorerLessonsDesignVM();
 
@@ -40,7 +40,7 @@ namespace TelnoRen.ViewModel.Design
 
             // FirstOrDefault covers a sample session with no takes. In that case nothing is
             // selected and SelectedItems stays null.
-            IExplorerTakeVM? selectedTake = _sessions.Items[0].Takes.Items.FirstOrDefault();
+            IExplorerTakeVM? selectedTake = _sessions.Items.First().Takes.Items.FirstOrDefault();
             if (selectedTake != null)
             {
                 // The same take goes into both lists, so total and visible counts are both 1.
@@ -55,8 +55,8 @@ namespace TelnoRen.ViewModel.Design
             
             // Both drop targets show the same first take, and both are null if the session has
             // none.
-            TakeDropA = new TakeDropDesignVM {Take = _sessions.Items[0].Takes.Items.FirstOrDefault()};
-            TakeDropB = new TakeDropDesignVM {Take = _sessions.Items[0].Takes.Items.FirstOrDefault()};
+            TakeDropA = new TakeDropDesignVM {Take = _sessions.Items.First().Takes.Items.FirstOrDefault()};
+            TakeDropB = new TakeDropDesignVM {Take = _sessions.Items.First().Takes.Items.FirstOrDefault()};
 
             // This runs after the sessions are added. Connect replays the two existing sessions,
             // so SortedSessions is already filled when the constructor returns. The subscription
@@ -224,6 +224,11 @@ namespace TelnoRen.ViewModel.Design
         public ReadOnlyObservableCollection<IExplorerTakeVM> SelectedItems { get; }
         public IExplorerTakeVM? LastSelectedItem { get; }
         public event System.Collections.Specialized.NotifyCollectionChangedEventHandler? SelectionChanged;
+        
+        public void SelectItem(IExplorerTakeVM item) { }
+        public void ToggleItemSelection(IExplorerTakeVM item) { }
+        public void SelectRange(IExplorerTakeVM fromItem, IExplorerTakeVM toItem, IEnumerable<IExplorerTakeVM> availableItems) { }
+        public void SelectAll(IEnumerable<IExplorerTakeVM> items) { }
         
         #endregion
         

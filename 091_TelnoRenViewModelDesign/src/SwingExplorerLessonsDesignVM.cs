@@ -63,6 +63,10 @@ namespace TelnoRen.ViewModel.Design
         
         public ICommand? OpenLessonCommand { get; set; }
 
+        public ICommand? CloseCommand { get; set; }
+
+        public bool CanOpen { get; set; } = true;
+
         public ReadOnlyObservableCollection<ILessonVM> Lessons => _lessons;
         
         public string SearchText { get; set; }

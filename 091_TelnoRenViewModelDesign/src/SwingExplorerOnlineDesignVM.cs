@@ -31,7 +31,7 @@ namespace TelnoRen.ViewModel.Design
             // changes. WPF requires bound collection changes on the UI thread, so the changes are
             // delivered on the main thread scheduler.
             _cds.Add(_videos.Connect()
-                     .ObserveOn(RxSchedulers.MainThreadScheduler)
+                     .ObserveOn(RxApp.MainThreadScheduler)
                      .Bind(out _videosProp)
                      .Subscribe());
 
@@ -97,6 +97,25 @@ namespace TelnoRen.ViewModel.Design
         {
             _videos?.Dispose();
             _cds.Dispose();
+        }
+
+        /// <summary>
+        /// Dragging and dropping do nothing in the design-time instance.
+        /// </summary>
+        public void DragOver(TelnoRen.Model.Interfaces.Interaction.DragDrop.IDropInfo dropInfo)
+        {
+        }
+
+        public void Drop(TelnoRen.Model.Interfaces.Interaction.DragDrop.IDropInfo dropInfo)
+        {
+        }
+
+        public void DragStarted(TelnoRen.Model.Interfaces.Interaction.DragDrop.IDragInfo dragInfo)
+        {
+        }
+
+        public void DragStopped(TelnoRen.Model.Interfaces.Interaction.DragDrop.IDragInfo dragInfo)
+        {
         }
     }
 }

@@ -12,6 +12,7 @@ using TelnoRen.Model.Interfaces.Platform;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.ContextMenu;
 using UnitsNet;
+using RatingEnum = MelraLin.DomainModel.Core.RatingEnum;
 
 namespace TelnoRen.ViewModel.Design
 {

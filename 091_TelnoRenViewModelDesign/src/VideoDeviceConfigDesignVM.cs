@@ -7,10 +7,11 @@ using MelraLin.Collect.Core.Video;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils.Extensions;
 using MelraLin.Video.Core;
-using MelraLin.WpfFramework.Mvvm;
 using TelnoRen.ViewModel.Design.Settings.Camera;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using TelnoRen.ViewModel.Interfaces.Windows;
+using ICameraSettingsEntryPointGreyConfigVM = TelnoRen.ViewModel.Interfaces.ICameraSettingsEntryPointGreyConfigVM;
+using CameraAngleEnum = MelraLin.Collect.Core.Video.CameraAngleEnum;
 
 namespace TelnoRen.ViewModel.Design;
 
@@ -42,13 +43,13 @@ public class VideoDeviceConfigDesignVM : IVideoDeviceConfigVM
       HalconVM = new CameraConfigSettingsHalconDesignVM();
       DebugCamVM = new CameraConfigSettingsDebugCamDesignVM();
 
-      // AnyAngle is dropped from the choices, so the random pick below can never land on it.
-      AvailableCameraAngles = Enum.GetValues<CameraAngleEnum>().ExceptOne(CameraAngleEnum.AnyAngle).ToList();
+      // Unknown is dropped from the choices, so the random pick below can never land on it.
+      AvailableCameraAngles = Enum.GetValues<CameraAngleEnum>().ExceptOne(CameraAngleEnum.Unknown).ToList();
       // The angle is random, so the designer can show a different angle on each load.
       CameraAngle = AvailableCameraAngles.GetRandomElement();
-      // Unknown stays in the list, so this flag can come out false and the unset state also gets
+      // NotSet stays in the list, so this flag can come out false and the unset state also gets
       // shown.
-      IsCameraAngleSet = CameraAngle != CameraAngleEnum.Unknown;
+      IsCameraAngleSet = CameraAngle != CameraAngleEnum.NotSet;
 
       VideoDelayMilliSeconds = 50;
    }

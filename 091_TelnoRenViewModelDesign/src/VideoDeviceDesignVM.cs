@@ -12,6 +12,7 @@ using ReactiveUI;
 using System.Threading.Tasks;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
+using CameraAngleEnum = MelraLin.Collect.Core.Video.CameraAngleEnum;
 
 namespace TelnoRen.ViewModel.Design
 {

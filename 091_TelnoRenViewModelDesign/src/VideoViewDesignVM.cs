@@ -3,6 +3,7 @@ using System.Windows.Input;
 using DynamicData;
 using MotionCatalyst.Settings.Gui;
 using TelnoRen.ViewModel.Interfaces;
+using ViewAnglesEnum = TelnoRen.ViewModel.Interfaces.ViewAnglesEnum;
 
 namespace TelnoRen.ViewModel.Design
 {
@@ -36,7 +37,7 @@ namespace TelnoRen.ViewModel.Design
             ShowPlaybackWindows = true;
             ShowCaptureWindows = false;
             // The two-angle layout matches the two windows added to each list.
-            AngleCount = ViewAnglesEnum.DownTheLineAndFaceOn;
+            AngleCount = ViewAnglesEnum.Dual;
             IsScreenCaptureRecording = true;
 
         }

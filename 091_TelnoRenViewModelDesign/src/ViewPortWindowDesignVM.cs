@@ -84,6 +84,7 @@ namespace TelnoRen.ViewModel.Design
         }
 
         public event System.Action PositionChanged;
+        public event System.Action<IViewPortWindowVM> ShowQuickConfigDialog;
         public IZoomVM Zoom { get; set; }
         public ViewPort ViewPort { get; set; }
         public IDataVisualsViewPortVM DataVisualsViewPortVM { get; set; }

@@ -10,7 +10,7 @@ namespace TelnoRen.ViewModel.Design
     {
         public double Zoom { get; set; } = 1;
 
-        public VideoZoomModeEnum ViewPortZoomMode { get; set; } = VideoZoomModeEnum.Fit;
+        public VideoZoomModeEnum ViewPortZoomMode { get; set; } = VideoZoomModeEnum.ZoomFit;
 
         public ICommand ZoomInCommand { get; } = new DelegateCommand(() => { });
 

@@ -13,4 +13,7 @@ public enum ActivityFeatureEnum
     Core = 1 << 3,
     // 110 State/SportActivityModel: the activities offered for recording are the listed ones.
     Recordable = Listable,
+    // 021 Analysis/ViewPortStatusPanelVM: activities a Kendo take does not offer in its activity list (besides the
+    // take's own); set on no activity yet.
+    Feat1 = 1 << 4,
 }

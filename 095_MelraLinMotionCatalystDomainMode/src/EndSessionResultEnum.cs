@@ -9,5 +9,11 @@ public enum EndSessionResultEnum
     DeleteAllSwings,
     KeepTouchedSwings,
     KeepRatedSwings,
-    Cancel
+    Cancel,
+    // Names of 071 Dialogs/EndSessionDialogVM for the same results (aliases).
+    KeptAllSwings = KeepAllSwings,
+    DeletedAllSwings = DeleteAllSwings,
+    KeptTouchedSwings = KeepTouchedSwings,
+    KeptRatedRecordings = KeepRatedSwings,
+    Cancelled = Cancel,
 }

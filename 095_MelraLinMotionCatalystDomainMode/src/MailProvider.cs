@@ -19,6 +19,11 @@ namespace MelraLin.MotionCatalyst.DomainModel
         AOL = Aol,
         // Names 110 Services/Email/MailService uses (smtp.live.com, smtp.office365.com).
         Hotmail = Outlook,
-        Microsoft365 = Office365
+        Microsoft365 = Office365,
+        // 071 Dialogs/LessonPreviewDialogVM: a user-configured (manual) SMTP account.
+        Custom = Manual,
+        // 071 General/MailSettingsVM: the providers signed in through OAuth (Gmail via GoogleSettings, Office365 via Microsoft365Settings).
+        Google = Gmail,
+        Microsoft = Office365
     }
 }

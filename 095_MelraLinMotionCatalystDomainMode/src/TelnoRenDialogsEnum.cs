@@ -49,5 +49,32 @@ namespace MelraLin.MotionCatalyst.DomainModel
         LaunchMonitorLicenseDialog = Error,
         CheckStudentDialog = Warning,
         OpenFailed = Error,
+        // 021 Dialogs/DialogsVM (the current dialog service): its names for the members above (aliases),
+        // then the two kinds the interfaces' TelnoRen.ViewModel.Interfaces.TelnoRenDialogsEnum adds (new).
+        WarningMessage = Warning,
+        InfoMessage = Info,
+        ErrorMessage = Error,
+        FileUiDialog = FileBrowser,
+        BrowseDirectoryDialog = BrowseDirectory,
+        ExportData = ExportDataDialog,
+        Bodyweight = BodyweightDialog,
+        DataSharingConsentDialog = DataSharingConsent,
+        DownloadableContentDialog = PromoteDownloadableRecording,
+        PrivacyDialog = Privacy,
+        Library = CalibrationSensorPlateFailedRetry + 1,
+        Capture,
+        // 071 Dialogs/LessonPreviewDialogVM: error message box when the saved file's folder cannot be opened (alias).
+        OpenSettingsFolderError = Error,
+        // 021 Settings/Hardware/DeviceLayoutComponentDetectionVM, 071 Windows/DebugViewer/StressTestingVM: OK-only error
+        // message boxes; 071 TelnoRenVM: the license dialog (aliases).
+        TelnoRenFeatureNotAvailable = Error,
+        DebugCaptureFailed = Error,
+        LicenseInformation = License,
+        // 071 General/TakeVM: the plain OK message box it reports a failed raw data export in (alias).
+        GenericMessage = MessageDialog,
+        // 071 Library/ExplorerMenuVM: OK box refusing to delete the active user; 071 Users/SelectStudentOrGroupVM: OK box
+        // for a failed delete (aliases).
+        CannotDeleteActiveStudent = Warning,
+        InformationErrorDialog = Error,
     }
 }

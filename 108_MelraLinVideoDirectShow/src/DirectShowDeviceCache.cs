@@ -21,7 +21,7 @@ public static class DirectShowDeviceCache
     }
 
     public static bool TryGet(
-        VideoSourceDirectShow videoSource,
+        VideoSource videoSource, // any DirectShow source (this part's or 064's VideoSourceDirectShow): only its identifier is used
         out IDictionary<int, MediaTypeDS> mediaTypes,
         out System.Collections.Generic.Dictionary<int, VideoStreamConfigCaps> videoStreamConfigCaps)
     {

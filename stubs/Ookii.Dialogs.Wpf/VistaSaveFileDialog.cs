@@ -14,6 +14,9 @@ public class VistaSaveFileDialog
 	/// <summary>The chosen file, or the preset name before the dialog is shown.</summary>
 	public string FileName { get; set; }
 
+	/// <summary>Folder the dialog opens in (empty: the system's choice).</summary>
+	public string InitialDirectory { get; set; }
+
 	/// <summary>Extension added to a typed file name that has none.</summary>
 	public string DefaultExt { get; set; }
 
@@ -30,6 +33,7 @@ public class VistaSaveFileDialog
 		{
 			Title = Title,
 			FileName = FileName ?? string.Empty,
+			InitialDirectory = InitialDirectory ?? string.Empty,
 			DefaultExt = DefaultExt ?? string.Empty,
 			Filter = Filter ?? string.Empty
 		};

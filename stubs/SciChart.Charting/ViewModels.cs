@@ -5,38 +5,41 @@ using SciChart.Data.Model;
 
 namespace SciChart.Charting.Model.ChartSeries
 {
-    /// <summary>View model of one series of a chart.</summary>
+    /// <summary>View model of one series of a chart: its data, whether it is shown, selected, and how opaque.</summary>
     public interface IRenderableSeriesViewModel
     {
+        SciChart.Charting.Model.DataSeries.IDataSeries DataSeries { get; set; }
+
+        bool IsVisible { get; set; }
+
+        bool IsSelected { get; set; }
+
+        double Opacity { get; set; }
     }
 
-    /// <summary>View model of one axis of a chart.</summary>
+    /// <summary>View model of one axis of a chart: its id (series and annotations name the axis they use), visibility and grid lines.</summary>
     public interface IAxisViewModel
     {
+        string Id { get; set; }
+
+        System.Windows.Visibility Visibility { get; set; }
+
+        bool DrawMajorGridLines { get; set; }
+
+        bool DrawMinorGridLines { get; set; }
     }
 
-    /// <summary>View model of one annotation of a chart.</summary>
+    /// <summary>View model of one annotation of a chart; StyleKey names the style its view takes, IsHidden hides it.</summary>
     public interface IAnnotationViewModel
     {
+        string StyleKey { get; }
+
+        bool IsHidden { get; set; }
     }
 
-    /// <summary>View model of an annotation whose look the application supplies; the anchor points say which point of it sits on its coordinates.</summary>
-    public class CustomAnnotationViewModel : BindableObject, IAnnotationViewModel
+    /// <summary>View model of an annotation whose look the application supplies; the anchor points (BaseAnnotationViewModel) say which point of it sits on its coordinates.</summary>
+    public class CustomAnnotationViewModel : BaseAnnotationViewModel
     {
-        private SciChart.Charting.Visuals.Annotations.VerticalAnchorPoint _verticalAnchorPoint;
-        private SciChart.Charting.Visuals.Annotations.HorizontalAnchorPoint _horizontalAnchorPoint;
-
-        public SciChart.Charting.Visuals.Annotations.VerticalAnchorPoint VerticalAnchorPoint
-        {
-            get => _verticalAnchorPoint;
-            set => SetValue(ref _verticalAnchorPoint, value, nameof(VerticalAnchorPoint));
-        }
-
-        public SciChart.Charting.Visuals.Annotations.HorizontalAnchorPoint HorizontalAnchorPoint
-        {
-            get => _horizontalAnchorPoint;
-            set => SetValue(ref _horizontalAnchorPoint, value, nameof(HorizontalAnchorPoint));
-        }
     }
 }
 

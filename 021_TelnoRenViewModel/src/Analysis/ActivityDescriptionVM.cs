@@ -22,10 +22,10 @@ namespace TelnoRen.ViewModel.Analysis
         /// <summary>
         /// HasFlag is true only when every bit of the flag is set in Features.
         /// </summary>
-        public bool SportRelatedActivity => _activityDescription.Features.HasFlag(ActivityFeatureEnum.SportRelated);
-        public bool AssessmentRelated => _activityDescription.Features.HasFlag(ActivityFeatureEnum.AssessmentRelated);
-        public bool IsListable => _activityDescription.Features.HasFlag(ActivityFeatureEnum.IsListable);
-        public bool IsCore => _activityDescription.Features.HasFlag(ActivityFeatureEnum.IsCore);
+        public bool SportRelatedActivity => _activityDescription.Features.HasFlag(ActivityFeatureEnum.Sport);
+        public bool AssessmentRelated => _activityDescription.Features.HasFlag(ActivityFeatureEnum.Assessment);
+        public bool IsListable => _activityDescription.Features.HasFlag(ActivityFeatureEnum.Listable);
+        public bool IsCore => _activityDescription.Features.HasFlag(ActivityFeatureEnum.Core);
 
         /// <summary>
         /// Static object.Equals handles null on either side before calling the overridden Equals.

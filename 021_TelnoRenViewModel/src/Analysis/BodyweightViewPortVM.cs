@@ -16,6 +16,8 @@ using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using UnitsNet;
 using UnitsNet.Units;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 namespace TelnoRen.ViewModel.Analysis
 {
@@ -51,7 +53,7 @@ namespace TelnoRen.ViewModel.Analysis
             systemStateModel
                 .SystemStateObservable
                 .CombineLatest(weightObservable, (state, weight) => (state, weight))
-                .Where(w => w.state == SystemStateEnum.PlaybackMode)
+                .Where(w => w.state == SystemStateEnum.Playback)
                 .Subscribe(onNext => HandleNewPlaybackWeight(onNext.weight))
                 .AddTo(_cds);
 
@@ -64,7 +66,7 @@ namespace TelnoRen.ViewModel.Analysis
                     .SystemStateObservable
                     .CombineLatest(weightObservable, (state, weight) => (state, weight))
                     .ObserveOn(schedulers.UiDispatcher)
-                    .Where(w => w.state == SystemStateEnum.LiveCaptureMode)
+                    .Where(w => w.state == SystemStateEnum.Capture)
                     .Subscribe(onNext => HandleNewLiveWeight(onNext.weight))
                     .AddTo(_cds);
             }
@@ -185,7 +187,7 @@ namespace TelnoRen.ViewModel.Analysis
 
             // The shown weight is not set here; it updates when the model publishes the saved
             // weight.
-            _userWeightModel.SaveWeightForViewPort(_viewPort, newWeight);
+            _userWeightModel.SaveWeightForViewPort((TelnoRen.Model.Interfaces.ViewPort)_viewPort, newWeight);
             ShowEditBodyweight = false;
         }
 

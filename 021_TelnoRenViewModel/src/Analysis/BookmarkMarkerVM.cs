@@ -20,7 +20,7 @@ namespace TelnoRen.ViewModel.Analysis
                 Name = bookmark.Name;
                 TypeID = bookmark.TypeID;
                 // A default bookmark exists but is shown as an empty button.
-                State = isDefault ? BookmarkButtonState.Empty : BookmarkButtonState.Filled;
+                State = isDefault ? BookmarkButtonState.Default : BookmarkButtonState.Analyzed;
                 // Moves the bookmark into timeline time, e.g. a bookmark at 2 s with a 5 s offset
                 // sits at 7 s.
                 Time = bookmark.Time + timeLineOffset;

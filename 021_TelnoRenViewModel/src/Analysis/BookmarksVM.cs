@@ -24,6 +24,8 @@ using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.Model.Analysis;
 using ObservableExtensions = TelnoRen.Utilities.ObservableExtensions;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 namespace TelnoRen.ViewModel.Analysis;
 
@@ -158,15 +160,15 @@ public sealed partial class BookmarksVM : ReactiveObject, IBookmarksVM
         _showMarkersAProp = _playbackModel.ActivePlaybackTakeA
             .Select(v => v.Take != null)
             .ToProperty(this, vm => vm.ShowMarkersA);
-        // Markers for B show only if B has a take and the view mode is one of the two dual modes,
+        // Markers for B show only if B has a take and the view mode is one of the two dual modes (Compare, Overlay),
         // so B's markers stay hidden in single view.
         _showMarkersBProp = _playbackModel.ActivePlaybackTakeB
             .Select(v => v.Take != null)
             .CombineLatest(analysisViewModeModel.AnalysisViewMode,
                 (takeNotNull, viewMode) =>
                     takeNotNull &&
-                    (viewMode == MotionCatalyst.Settings.Gui.ViewMode.SyncDual ||
-                     viewMode == MotionCatalyst.Settings.Gui.ViewMode.AsyncDual))
+                    (viewMode == MotionCatalyst.Settings.Gui.ViewMode.Compare ||
+                     viewMode == MotionCatalyst.Settings.Gui.ViewMode.Overlay))
             .ToProperty(this, vm => vm.ShowMarkersB);
     }
 
@@ -293,9 +295,9 @@ public sealed partial class BookmarksVM : ReactiveObject, IBookmarksVM
     {
         switch (currentstate)
         {
-            // Entering analysis or display always relocks the markers. Capture leaves the lock as
+            // Entering analysis (Playback) or display (Initialized, no take) always relocks the markers. Capture leaves the lock as
             // it is, and any other state throws.
-            case SystemStateEnum.Analyzing or SystemStateEnum.Display:
+            case SystemStateEnum.Playback or SystemStateEnum.Initialized:
                 IsUnlocked = false;
                 break;
             case SystemStateEnum.Capture:
@@ -316,7 +318,7 @@ public sealed partial class BookmarksVM : ReactiveObject, IBookmarksVM
 
     public void SetBookmarks(
         ViewPort ownerViewPort,
-        params (Guid BookmarkTypeID, TimeSpan Time)[] bookmarksTypeIdAndTime)
+        params (Guid bookmarkTypeID, TimeSpan bookmarkPosition)[] bookmarksTypeIdAndTime)
     {
         //we have to remove the timeline offset to make it sync across timelines
         var viewPortSyncOffset = ownerViewPort switch
@@ -330,7 +332,7 @@ public sealed partial class BookmarksVM : ReactiveObject, IBookmarksVM
         // coordinates, so the last offset seen for that viewport is subtracted. Example: with
         // offset A at 2s, a marker dropped at 5.5s on timeline A is saved as 3.5s.
         var correctedBookmarksTypeAndTime = bookmarksTypeIdAndTime
-            .Select(v => (v.BookmarkTypeID, Time: v.Time - viewPortSyncOffset))
+            .Select(v => (BookmarkTypeID: v.bookmarkTypeID, Time: v.bookmarkPosition - viewPortSyncOffset))
             .ToArray();
 
         // The save runs off the calling thread and the method returns at once. A failure is

@@ -22,6 +22,8 @@ using TelnoRen.Utilities.Threads;
 using TelnoRen.ViewModel.General;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Users;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 namespace TelnoRen.ViewModel.Analysis;
 
@@ -124,12 +126,12 @@ public sealed partial class ChangeStudentViewPortStatusPanelVM : ReactiveObject,
         // and re-runs once.
         SearchText = string.Empty;
 
-        // The change control is shown only in Analysis state with a take loaded.
+        // The change control is shown only in Analysis (Playback) state with a take loaded.
         // DistinctUntilChanged skips repeated states so the flag is not recomputed needlessly.
         systemStateModel.SystemStateObservable
             .DistinctUntilChanged()
             .CombineLatest(activeTakeObservable, (state, take) => (state, take))
-            .Subscribe(res => ShowChangeUserSelector = res is { state: SystemStateEnum.Analysis, take.Take: not null })
+            .Subscribe(res => ShowChangeUserSelector = res is { state: SystemStateEnum.Playback, take.Take: not null })
             .AddTo(_cds);
     }
 
@@ -208,7 +210,7 @@ public sealed partial class ChangeStudentViewPortStatusPanelVM : ReactiveObject,
         {
             if (CurrentStudentOrGroup.StudentID != null)
             {
-                await _studentsAndGroupsModel.ChangeStudentForTake(_currentTakeEntry.Take.Entity, _currentTakeEntry.ViewPort,
+                await _studentsAndGroupsModel.ChangeStudentForTake(_currentTakeEntry.Take.Entity, (TelnoRen.Model.Interfaces.ViewPort)_currentTakeEntry.ViewPort,
                     CurrentStudentOrGroup.StudentID.Value, true);
             }
         }

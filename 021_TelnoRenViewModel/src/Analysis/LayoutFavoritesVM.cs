@@ -16,6 +16,7 @@ using TelnoRen.Model.Interfaces.Layout;
 using TelnoRen.ViewModel.Interfaces;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using TelnoRen.ViewModel.Interfaces.Settings;
+using ViewAnglesEnum = TelnoRen.ViewModel.Interfaces.ViewAnglesEnum;
 
 namespace TelnoRen.ViewModel.Analysis;
 
@@ -218,20 +219,20 @@ public sealed class LayoutFavoritesVM : ReactiveObject, ILayoutFavoritesVM
             .ToList();
 
         // Get preferred angle mode from current selected screen layout
-        var angleMode = _multiViewVM.SelectedScreenLayout?.ViewMode ?? ViewAnglesEnum.SingleCamera;
+        var angleMode = _multiViewVM.SelectedScreenLayout?.ViewMode ?? ViewAnglesEnum.Single;
 
         CameraAngleEnum[] cameraOrder = null;
-        // Camera order is captured only for multi-camera modes. For SingleCamera and NoCamera it
+        // Camera order is captured only for multi-camera modes. For Single and None it
         // stays null. Windows without a video source are skipped, so the array can be shorter than
         // the window count.
-        if (angleMode != ViewAnglesEnum.SingleCamera && angleMode != ViewAnglesEnum.NoCamera)
+        if (angleMode != ViewAnglesEnum.Single && angleMode != ViewAnglesEnum.None)
         {
             var playbackWindowVMs = _multiViewVM.VideoViewA?.ReorderedWindowOrder?.ReorderedPlaybackWindowVMs;
             if (playbackWindowVMs?.Count > 0)
             {
                 cameraOrder = playbackWindowVMs
                     .Where(vm => vm?.VideoSource != null)
-                    .Select(vm => vm.VideoSource.CameraAngle)
+                    .Select(vm => (CameraAngleEnum)vm.VideoSource.CameraAngle)
                     .ToArray();
             }
             else
@@ -240,7 +241,7 @@ public sealed class LayoutFavoritesVM : ReactiveObject, ILayoutFavoritesVM
             }
         }
 
-        var success = _layoutFavoritesModel.AddSavedLayout(NewLayoutName, currentViewMode, dataBoxEntries, angleMode, cameraOrder);
+        var success = _layoutFavoritesModel.AddSavedLayout(NewLayoutName, currentViewMode, dataBoxEntries, (MotionCatalyst.Settings.Gui.ViewAnglesEnum)angleMode, cameraOrder);
         if (success)
         {
             var savedLayouts = _layoutFavoritesModel.GetSavedLayouts();

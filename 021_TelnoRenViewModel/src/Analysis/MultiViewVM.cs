@@ -11,13 +11,12 @@ using System.Windows.Input;
 using Autofac.Features.AttributeFilters;
 using DynamicData;
 using DynamicData.Binding;
-using MelraLin.DomainModel.Results;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.MotionCatalyst.DomainModel.Capture;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Utils.Rx;
 using MelraLin.Video.Core.Playback;
-using MelraLin.WPF.DragDrop;
+using TelnoRen.Model.Interfaces.Interaction.DragDrop;
 using MelraLin.WpfFramework.VM;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
@@ -47,7 +46,11 @@ using MotionCatalyst.Settings;
 using MotionCatalyst.Settings.Gui;
 using MotionCatalyst.Settings.Program;
 using TelnoRen.Installation.Info;
-using TelnoRen.Model.Interfaces.Entities.Wrappers;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
+using ViewAnglesEnum = TelnoRen.ViewModel.Interfaces.ViewAnglesEnum;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
+using ModelViewPort = TelnoRen.Model.Interfaces.ViewPort;
+using DragDropEffects = TelnoRen.Model.Interfaces.Interaction.DragDrop.DragDropEffects;
 
 namespace TelnoRen.ViewModel.Analysis
 {
@@ -115,7 +118,7 @@ namespace TelnoRen.ViewModel.Analysis
             IWorkModel workModel,
             ICaptureModel captureModel,
             IPlaybackModel playbackModel,
-            LessonScreenCaptureModel lessonScreenCaptureModel,
+            ILessonScreenCaptureModel lessonScreenCaptureModel,
             ISettingsModel settingsModel,
             IBookmarksVM bookmarksVM,
             IAnalysisViewModeModel analysisViewModeModel,
@@ -163,9 +166,9 @@ namespace TelnoRen.ViewModel.Analysis
             {
                 IsEnabled = true
             };
-            _2CamerasScreenLayoutItem = new ScreenLayoutItemVM(ViewAnglesEnum.Two, "2 Cameras");
-            _3CamerasScreenLayoutItem = new ScreenLayoutItemVM(ViewAnglesEnum.Three, "3 Cameras");
-            _4CamerasScreenLayoutItem = new ScreenLayoutItemVM(ViewAnglesEnum.Four, "4 Cameras");
+            _2CamerasScreenLayoutItem = new ScreenLayoutItemVM(ViewAnglesEnum.Dual, "2 Cameras");
+            _3CamerasScreenLayoutItem = new ScreenLayoutItemVM(ViewAnglesEnum.Triple, "3 Cameras");
+            _4CamerasScreenLayoutItem = new ScreenLayoutItemVM(ViewAnglesEnum.Quadruple, "4 Cameras");
 
             AngleModes = new ObservableCollection<IScreenLayoutItemVM>
             {
@@ -224,7 +227,7 @@ namespace TelnoRen.ViewModel.Analysis
 
             // whenever we switch to the buffering state, reset the displayed angles
             _subscriptions.Add(captureVideoSources.CombineLatest(systemState)
-                .Where(tuple => tuple.Item2 == SystemStateEnum.Buffering)
+                .Where(tuple => tuple.Item2 == SystemStateEnum.Capture)
                 .Subscribe(_ =>
                 {
                     RefreshAvailableViewAngles();
@@ -282,15 +285,15 @@ namespace TelnoRen.ViewModel.Analysis
             this.WhenAnyValue(vm => vm.Mode)
                 .Subscribe(value =>
                 {
-                    // The quick start menu is shown only in HotBench mode.
-                    ShowQuickStartMenu = value == AnalysisModeEnum.HotBench;
+                    // The quick start menu is shown only in the neutral (hot bench, no take) mode.
+                    ShowQuickStartMenu = value == AnalysisModeEnum.Neutral;
                     RefreshAvailableViewAngles();
                 }).AddTo(_subscriptions);
 
             this.WhenAnyValue(a => a.MultiViewMode).Subscribe(value =>
             {
                 // Leaving LaunchMonitor mode also hides the launch monitor view.
-                if (value != MultiViewModeEnum.LaunchMonitor)
+                if (value != MultiViewModeEnum.LaunchMonitorView)
                 {
                     ShowLaunchMonitorView = false;
                 }
@@ -313,37 +316,37 @@ namespace TelnoRen.ViewModel.Analysis
                 switch (_analysisViewMode.ViewMode)
                 {
                     case ViewMode.Undefined:
-                        _playbackModel.SetViewPortVisible(ViewPort.A, true);
-                        _playbackModel.SetViewPortVisible(ViewPort.B, false);
+                        _playbackModel.SetViewPortVisible(ModelViewPort.A, true);
+                        _playbackModel.SetViewPortVisible(ModelViewPort.B, false);
                         VideoViewA.Opacity = 1;
                         VideoViewB.Opacity = 0;
                         break;
                     case ViewMode.SingleSwing:
-                        _playbackModel.SetViewPortVisible(ViewPort.A, true);
-                        _playbackModel.SetViewPortVisible(ViewPort.B, false);
+                        _playbackModel.SetViewPortVisible(ModelViewPort.A, true);
+                        _playbackModel.SetViewPortVisible(ModelViewPort.B, false);
                         VideoViewA.Opacity = 1;
                         VideoViewB.Opacity = 0;
                         break;
                     case ViewMode.DataCentric:
-                        _playbackModel.SetViewPortVisible(ViewPort.A, true);
-                        _playbackModel.SetViewPortVisible(ViewPort.B, false);
+                        _playbackModel.SetViewPortVisible(ModelViewPort.A, true);
+                        _playbackModel.SetViewPortVisible(ModelViewPort.B, false);
                         VideoViewA.Opacity = 1;
                         VideoViewB.Opacity = 0;
                         break;
                     case ViewMode.Compare:
-                        _playbackModel.SetViewPortVisible(ViewPort.A, true);
-                        _playbackModel.SetViewPortVisible(ViewPort.B, true);
+                        _playbackModel.SetViewPortVisible(ModelViewPort.A, true);
+                        _playbackModel.SetViewPortVisible(ModelViewPort.B, true);
                         VideoViewA.Opacity = 1;
                         VideoViewB.Opacity = 1;
                         break;
                     case ViewMode.Overlay:
-                        _playbackModel.SetViewPortVisible(ViewPort.A, true);
-                        _playbackModel.SetViewPortVisible(ViewPort.B, true);
+                        _playbackModel.SetViewPortVisible(ModelViewPort.A, true);
+                        _playbackModel.SetViewPortVisible(ModelViewPort.B, true);
                         this.SetViewPortOpacity(_opacitySliderValue);
                         break;
                     case ViewMode.Detailed:
-                        _playbackModel.SetViewPortVisible(ViewPort.A, true);
-                        _playbackModel.SetViewPortVisible(ViewPort.B, false);
+                        _playbackModel.SetViewPortVisible(ModelViewPort.A, true);
+                        _playbackModel.SetViewPortVisible(ModelViewPort.B, false);
                         VideoViewA.Opacity = 1;
                         VideoViewB.Opacity = 0;
                         break;
@@ -390,8 +393,8 @@ namespace TelnoRen.ViewModel.Analysis
         {
             switch (viewMode)
             {
-                case ViewMode.SingleSwing when systemState == SystemStateEnum.Buffering:
-                case ViewMode.DataCentric when systemState == SystemStateEnum.Buffering:
+                case ViewMode.SingleSwing when systemState == SystemStateEnum.Capture:
+                case ViewMode.DataCentric when systemState == SystemStateEnum.Capture:
                     MotionCaptureMenuMargin = new Thickness(10, 0, 0, 150);
                     break;
                 default:
@@ -416,7 +419,7 @@ namespace TelnoRen.ViewModel.Analysis
                 }
                 if (value.HasValue)
                 {
-                    _playbackModel.SelectedViewPort = value.Value;
+                    _playbackModel.SelectedViewPort = (ModelViewPort)value.Value;
                     switch (value.Value)
                     {
                         case ViewPort.A:
@@ -562,10 +565,10 @@ namespace TelnoRen.ViewModel.Analysis
                             // A. An unknown element name opens nothing.
                             case QuickStartElementName:
                             case ViewPortAElementName:
-                                await _workModel.OpenTakeAsync(ViewPort.A, fromTakeVM.TakeID);
+                                await _workModel.OpenTakeAsync(ModelViewPort.A, fromTakeVM.TakeID);
                                 break;
                             case ViewPortBElementName:
-                                await _workModel.OpenTakeAsync(ViewPort.B, fromTakeVM.TakeID);
+                                await _workModel.OpenTakeAsync(ModelViewPort.B, fromTakeVM.TakeID);
                                 break;
                         }
                     }
@@ -621,10 +624,10 @@ namespace TelnoRen.ViewModel.Analysis
                     case ViewPortAElementName:
                         // Opening runs on the thread pool so the take load does not block the UI
                         // thread that received the drop.
-                        await Task.Run(() => _workModel.OpenTakeAsync(ViewPort.A, lastImportedTakeId));
+                        await Task.Run(() => _workModel.OpenTakeAsync(ModelViewPort.A, lastImportedTakeId));
                         break;
                     case ViewPortBElementName:
-                        await Task.Run(() => _workModel.OpenTakeAsync(ViewPort.B, lastImportedTakeId));
+                        await Task.Run(() => _workModel.OpenTakeAsync(ModelViewPort.B, lastImportedTakeId));
                         break;
                     default:
                         Log.VM.Warn("Unknown UI element name of drag'n'drop destination: " + dropInfo.VisualElementName);
@@ -737,7 +740,7 @@ namespace TelnoRen.ViewModel.Analysis
         /// </summary>
         private void SetViewModeBasedOnSystemState(IViewModeEntryVM viewMode)
         {
-            if (_systemStateModel.SystemState == SystemStateEnum.Buffering)
+            if (_systemStateModel.SystemState == SystemStateEnum.Capture)
             {
                 PreviousBufferingMode = viewMode;
             }
@@ -926,8 +929,8 @@ namespace TelnoRen.ViewModel.Analysis
         {
             return systemState switch
             {
-                SystemStateEnum.HotBench => AnalysisModeEnum.HotBench,
-                SystemStateEnum.Buffering => AnalysisModeEnum.Capture,
+                SystemStateEnum.Initialized => AnalysisModeEnum.Neutral,
+                SystemStateEnum.Capture => AnalysisModeEnum.Buffering,
                 SystemStateEnum.Playback => AnalysisModeEnum.Playback,
                 _ => throw new NotImplementedException("SystemStateEnum: " + systemState)
             };
@@ -966,7 +969,7 @@ namespace TelnoRen.ViewModel.Analysis
             // verify it is IDataObject - because takes also implement IDataObject, very confusing...
             if (dropInfo.Data is ITakeVM)
             {
-                dropInfo.DropTargetAdorner = DropTargetAdorners.Highlight;
+                dropInfo.DropTargetAdorner = DropTargetAdornerType.Highlight;
                 dropInfo.ActiveEffects = DragDropEffects.Copy;
             }
             else if (dropInfo.Data is IDataObject dataObject)
@@ -1076,16 +1079,16 @@ namespace TelnoRen.ViewModel.Analysis
             {
                 case ViewMode.Undefined:
                 case ViewMode.SingleSwing:
-                    MultiViewMode = HideDataboxes ? MultiViewModeEnum.Single : MultiViewModeEnum.SingleSwing;
+                    MultiViewMode = HideDataboxes ? MultiViewModeEnum.SingleSwingJustVideo : MultiViewModeEnum.SingleSwing;
                     break;
                 case ViewMode.Compare:
-                    MultiViewMode = HideDataboxes ? MultiViewModeEnum.Dual : MultiViewModeEnum.DualSwing;
+                    MultiViewMode = HideDataboxes ? MultiViewModeEnum.TwoSwingJustVideo : MultiViewModeEnum.TwoSwing;
                     break;
                 case ViewMode.DataCentric:
-                    MultiViewMode = HideDataboxes ? MultiViewModeEnum.SingleMotion : MultiViewModeEnum.MotionCapture;
+                    MultiViewMode = HideDataboxes ? MultiViewModeEnum.LargeDataBoxJustVideo : MultiViewModeEnum.LargeDataBox;
                     break;
                 case ViewMode.Overlay:
-                    MultiViewMode = MultiViewModeEnum.Overlay;
+                    MultiViewMode = MultiViewModeEnum.VideoOverlayMode;
                     break;
                 case ViewMode.Detailed:
                     MultiViewMode = MultiViewModeEnum.Detailed;
@@ -1143,20 +1146,20 @@ namespace TelnoRen.ViewModel.Analysis
                             case ViewMode.Detailed:
                                 if (entryA.Take != null)
                                 {
-                                    camCount = entryA.Take.Entity.Data.Video.Count;
+                                    camCount = entryA.Take.Entity.Data.Videos.Count;
                                 }
 
                                 break;
                             case ViewMode.Compare:
                                 if (entryA.Take != null)
                                 {
-                                    camCount = entryA.Take.Entity.Data.Video.Count;
+                                    camCount = entryA.Take.Entity.Data.Videos.Count;
                                 }
 
                                 PlaybackModelTakeEntry entryB = _playbackModel.ActivePlaybackTakeB.Value;
                                 if (entryB.Take != null)
                                 {
-                                    camCount = System.Math.Max(camCount, entryB.Take.Entity.Data.Video.Count);
+                                    camCount = System.Math.Max(camCount, entryB.Take.Entity.Data.Videos.Count);
                                 }
 
                                 break;
@@ -1165,7 +1168,7 @@ namespace TelnoRen.ViewModel.Analysis
                         }
                     }
                     break;
-                case SystemStateEnum.Buffering:
+                case SystemStateEnum.Capture:
                     camCount = _captureModel.CaptureSources.Items.Count(v => v is ICaptureModelSourceVideo);
                     break;
             }
@@ -1181,24 +1184,24 @@ namespace TelnoRen.ViewModel.Analysis
         {
             switch (single)
             {
-                case ViewAnglesEnum.Unknown:
+                case ViewAnglesEnum.None:
                     break;
                 case ViewAnglesEnum.Single:
                     _2CamerasScreenLayoutItem.IsEnabled = false;
                     _3CamerasScreenLayoutItem.IsEnabled = false;
                     _4CamerasScreenLayoutItem.IsEnabled = false;
                     break;
-                case ViewAnglesEnum.Two:
+                case ViewAnglesEnum.Dual:
                     _2CamerasScreenLayoutItem.IsEnabled = true;
                     _3CamerasScreenLayoutItem.IsEnabled = false;
                     _4CamerasScreenLayoutItem.IsEnabled = false;
                     break;
-                case ViewAnglesEnum.Three:
+                case ViewAnglesEnum.Triple:
                     _2CamerasScreenLayoutItem.IsEnabled = true;
                     _3CamerasScreenLayoutItem.IsEnabled = true;
                     _4CamerasScreenLayoutItem.IsEnabled = false;
                     break;
-                case ViewAnglesEnum.Four:
+                case ViewAnglesEnum.Quadruple:
                     _2CamerasScreenLayoutItem.IsEnabled = true;
                     _3CamerasScreenLayoutItem.IsEnabled = true;
                     _4CamerasScreenLayoutItem.IsEnabled = true;
@@ -1219,7 +1222,7 @@ namespace TelnoRen.ViewModel.Analysis
             ViewAnglesEnum maxAngles = GetMaxAngles();
             if (SelectedScreenLayout == null)
             {
-                if (systemState == SystemStateEnum.Buffering || systemState == SystemStateEnum.Playback)
+                if (systemState == SystemStateEnum.Capture || systemState == SystemStateEnum.Playback)
                 {
                     // This goes through SetSelectedScreenLayoutInternal, which writes the backing
                     // field; that still raises PropertyChanged, so the SelectedScreenLayout
@@ -1243,17 +1246,17 @@ namespace TelnoRen.ViewModel.Analysis
             IScreenLayoutItemVM layoutItem;
             switch (desiredViewAngles)
             {
-                case ViewAnglesEnum.Unknown:
+                case ViewAnglesEnum.None:
                 case ViewAnglesEnum.Single:
                     layoutItem = _1CameraScreenLayoutItem;
                     break;
-                case ViewAnglesEnum.Two:
+                case ViewAnglesEnum.Dual:
                     layoutItem = _2CamerasScreenLayoutItem;
                     break;
-                case ViewAnglesEnum.Three:
+                case ViewAnglesEnum.Triple:
                     layoutItem = _3CamerasScreenLayoutItem;
                     break;
-                case ViewAnglesEnum.Four:
+                case ViewAnglesEnum.Quadruple:
                     layoutItem = _4CamerasScreenLayoutItem;
                     break;
                 default:
@@ -1300,7 +1303,7 @@ namespace TelnoRen.ViewModel.Analysis
             // If no layout item matches the saved angle mode, the selection becomes null and
             // RefreshAvailableViewAngles then picks one from the available maximum during
             // buffering or playback.
-            IScreenLayoutItemVM? angleItemVm = AngleModes.FirstOrDefault(f => f.ViewMode == savedLayout.AngleMode);
+            IScreenLayoutItemVM? angleItemVm = AngleModes.FirstOrDefault(f => f.ViewMode == (ViewAnglesEnum)savedLayout.AngleMode);
             this.RaiseAndSetIfChanged(ref _selectedScreenLayout, angleItemVm);
             RefreshAvailableViewAngles();
             this.RaisePropertyChanged(nameof(SelectedScreenLayout));
@@ -1315,8 +1318,8 @@ namespace TelnoRen.ViewModel.Analysis
             // Camera order only matters with more than one angle, so Single and Unknown layouts
             // skip it.
             if (savedLayout.PreferredCameraOrder != null
-                && savedLayout.AngleMode != ViewAnglesEnum.Single
-                && savedLayout.AngleMode != ViewAnglesEnum.Unknown)
+                && (ViewAnglesEnum)savedLayout.AngleMode != ViewAnglesEnum.Single
+                && (ViewAnglesEnum)savedLayout.AngleMode != ViewAnglesEnum.None)
             {
                 // With no active student, right-handed ordering is used.
                 bool isLeftHanded = this._activeStudentService.ActiveStudent?.IsLeftHanded ?? false;
@@ -1411,7 +1414,7 @@ namespace TelnoRen.ViewModel.Analysis
                 // working list so a repeated source angle can never place the same window twice.
                 var window = targetWindows
                     .WhereNotNull()
-                    .FirstOrDefault(w => w.VideoSource.CameraAngle == angle);
+                    .FirstOrDefault(w => (int)w.VideoSource.CameraAngle == (int)angle);
 
                 if (window != null)
                 {
@@ -1426,7 +1429,7 @@ namespace TelnoRen.ViewModel.Analysis
             if (targetVideoView.ReorderedWindowOrder != null)
             {
                 targetVideoView.ReorderedWindowOrder.ReorderedPlaybackWindowVMs = reorderedWindows;
-                targetVideoView.ReorderAngles(updateCollectionsWithLatest: true);
+                targetVideoView.ReorderAngles();
             }
         }
 
@@ -1483,7 +1486,7 @@ namespace TelnoRen.ViewModel.Analysis
             {
                 var window = windows
                     .WhereNotNull()
-                    .FirstOrDefault(w => w.VideoSource.CameraAngle == angle);
+                    .FirstOrDefault(w => (int)w.VideoSource.CameraAngle == (int)angle);
 
                 if (window != null)
                 {

@@ -115,14 +115,14 @@ public sealed class TakeDataSourceCaptureVM : ReactiveObject, ITakeDataSourceCap
 		switch (takeCaptureSourceEntryState)
 		{
 			case TakeCaptureSourceEntryState.NotStarted: return "Not started";
-			case TakeCaptureSourceEntryState.Collecting: return "Collecting";
-			case TakeCaptureSourceEntryState.Collected: return "Collected";
-			case TakeCaptureSourceEntryState.Encoding: return "Encoding";
-			case TakeCaptureSourceEntryState.Encoded: return "Encoded";
+			case TakeCaptureSourceEntryState.CaptureCollecting: return "Collecting";
+			case TakeCaptureSourceEntryState.CaptureCollected: return "Collected";
+			case TakeCaptureSourceEntryState.CaptureSerializing: return "Encoding";
+			case TakeCaptureSourceEntryState.CaptureSerialized: return "Encoded";
 			case TakeCaptureSourceEntryState.Saving: return "Saving";
 			case TakeCaptureSourceEntryState.TimedOut: return "Timed out";
-			// Exception and Cancelled show the enum member name as is.
-			case TakeCaptureSourceEntryState.Exception:
+			// Failed and Cancelled show the enum member name as is.
+			case TakeCaptureSourceEntryState.Failed:
 			case TakeCaptureSourceEntryState.Cancelled:
 				return takeCaptureSourceEntryState.ToString();
 			case TakeCaptureSourceEntryState.Finished: return "Finished";

@@ -35,6 +35,10 @@ using TelnoRen.Utilities;
 using ExtendedObservable = System.ObservableExtensions;
 using TelnoRen.ViewModel.General;
 using TelnoRen.ViewModel.Interfaces;
+using ViewPort = TelnoRen.Model.Interfaces.ViewPort;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
+using TakeTypeEnum = MelraLin.MotionCatalyst.DomainModel.TakeTypeEnum;
+using RatingEnum = MelraLin.DomainModel.Core.RatingEnum;
 
 namespace TelnoRen.ViewModel.Analysis;
 
@@ -172,7 +176,7 @@ public sealed partial class ViewPortStatusPanelVM : ReactiveObject, IViewPortSta
             .AddTo(_subscriptions);
 
         _listableActivities = ActivityDescription.Activities
-            .Where(activities => activities.Value.Features.HasFlag(ActivityFeatureEnum.Capturable))
+            .Where(activities => activities.Value.Features.HasFlag(ActivityFeatureEnum.Recordable))
             .OrderBy(p => p.Value.Description)
             .Select(activity => new ActivityDescriptionVM(activity.Value)).ToList<IActivityDescriptionVM>();
 
@@ -188,7 +192,7 @@ public sealed partial class ViewPortStatusPanelVM : ReactiveObject, IViewPortSta
             .Subscribe(c => ShowActivitySelector = c != SystemStateEnum.Capture
                                                    || !productModel.Product.Value
                                                        .HasFlag(MotionCatalystLicense.LicenseProducts
-                                                           .TelnoRenBasic))
+                                                           .TelnoRenCore))
             .AddTo(_subscriptions);
 
         // The tree is filled from the club source's thread, but the bound collection is read by
@@ -346,7 +350,7 @@ public sealed partial class ViewPortStatusPanelVM : ReactiveObject, IViewPortSta
 
     private void SaveSport(int takeId, SportEnum sport)
     {
-        _ = _unitOfWork.Do(db => db.UpdateSportForTake(takeId, sport));
+        _unitOfWork.Do(db => db.UpdateSportForTake(takeId, sport));
 
         // SaveSport raises ShowClubSelector again after the generated setter has already done so;
         // the second notice is harmless.

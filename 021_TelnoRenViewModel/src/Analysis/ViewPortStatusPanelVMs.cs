@@ -10,6 +10,7 @@ using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.State;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Analysis;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
 
 
 namespace TelnoRen.ViewModel.Analysis;
@@ -45,7 +46,7 @@ public sealed class ViewPortStatusPanelVMs : ReactiveObject, IViewPortStatusPane
         ViewPortA = new ViewPortStatusPanelVM(workModel,
                                               activeStudentService,
                                               systemStateModel,
-                                              ViewPort.A,
+                                              TelnoRen.Model.Interfaces.ViewPort.A,
                                               productModel,
                                               sportActivityModel,
                                               playbackModel,
@@ -59,7 +60,7 @@ public sealed class ViewPortStatusPanelVMs : ReactiveObject, IViewPortStatusPane
         ViewPortB = new ViewPortStatusPanelVM(workModel,
                                               activeStudentService,
                                               systemStateModel,
-                                              ViewPort.B,
+                                              TelnoRen.Model.Interfaces.ViewPort.B,
                                               productModel,
                                               sportActivityModel,
                                               playbackModel,

@@ -9,7 +9,6 @@ using MelraLin.Utils.Extensions;
 using MotionCatalyst.Settings.Hardware;
 using ReactiveUI;
 using TelnoRen.Model.Analysis.DataViews;
-using TelnoRen.Model.Analysis.ViewModels;
 using TelnoRen.Model.Hardware;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Utilities;

@@ -21,6 +21,9 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reactive.Linq;
+using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
+using TelnoRen.Model.Entities.TestSets;
+using TestSet = MelraLin.MotionCatalyst.DomainModel.Entities.TestSets.TestSet;
 
 namespace TelnoRen.ViewModel.Assessment
 {
@@ -31,7 +34,7 @@ namespace TelnoRen.ViewModel.Assessment
     public class CreateOrEditTestSetVM
         : ReactiveObject, IDisposable, ICreateOrEditTestSetVM
     {
-        private readonly IDbRepository _repository;
+        private readonly IUnitOfWork _repository;
         private bool _isDisposed;
         private readonly ReadOnlyObservableCollection<IActivitySelectableItem> _selected;
         private readonly ReadOnlyObservableCollection<IActivitySelectableItem> _notSelected;
@@ -44,7 +47,7 @@ namespace TelnoRen.ViewModel.Assessment
         private readonly DisposableGroup _cds = new DisposableGroup();
         private readonly AsyncLock _asyncLock = new AsyncLock();
 
-        public CreateOrEditTestSetVM(IDbRepository repository)
+        public CreateOrEditTestSetVM(IUnitOfWork repository)
         {
             _repository = repository;
             _selectedSourceList = new SourceList<IActivitySelectableItem>();
@@ -257,7 +260,7 @@ namespace TelnoRen.ViewModel.Assessment
                                 Name = Name,
                                 Description = Description
                             });
-                            db.SetActivitiesIntoTestSet(saved.id, activities);
+                            db.SetActivitiesIntoTestSet(saved.Id, activities);
                         }
                         else
                         {

@@ -254,8 +254,8 @@ public class RecordingVM: ReactiveObject, IRecordingVM, IDisposable
             {
                 // Every second above zero plays a beep. Reaching zero plays the done sound once,
                 // and negative values play nothing.
-                if (v > 0) _soundPlayerService.PlaySound(SoundType.CountdownBeep);
-                if (v == 0) _soundPlayerService.PlaySound(SoundType.CountdownDone);
+                if (v > 0) _soundPlayerService.PlaySound(SoundType.CaptureCountdownTimer);
+                if (v == 0) _soundPlayerService.PlaySound(SoundType.CaptureCountdownTimerDone);
             });
     }
 
@@ -327,22 +327,22 @@ public class RecordingVM: ReactiveObject, IRecordingVM, IDisposable
             .ToProperty(this, p => p.CurrentMode, false)
             .AddTo(_cds);
 
-        // This only emits at EndOfSession. The new-athlete option shows when the current group has
+        // This only emits at Finished (end of session). The new-athlete option shows when the current group has
         // no next student, and it keeps its last value until the next end of session.
         _showNewAthleteOptionProp = _assessmentModel.RecordingMode
-            .WhereNotNull()
-            .Where(w => w == RecordingModeEnum.EndOfSession)
+            .Where(v => v != null)
+            .Where(w => w == RecordingModeEnum.Finished)
             .Select(_ => !activeStudentService.CheckNextStudentOnCurrentGroup())
             .Catch<bool, Exception>(e =>
             {
                 Log.VM.Error(e, "Error assigning show new athlete flag.");
                 return Observable.Empty<bool>();
             })
-            .ToProperty(this, p => p.ShowNewAthleteOption, false);
+            .ToProperty(this, p => p.ShowNewAthleteOption, initialValue: false);
 
         // Null entries are filtered out, so CurrentActivity keeps the previous activity. The name,
         // trigger and take properties instead map a null entry to null or false.
-        _currentActivityProp = _assessmentModel.CurrentEntry.WhereNotNull()
+        _currentActivityProp = _assessmentModel.CurrentEntry.Where(v => v != null)
             .Select(s => s.Activity)
             .Catch<ActivityEnum, Exception>(e =>
             {
@@ -365,7 +365,7 @@ public class RecordingVM: ReactiveObject, IRecordingVM, IDisposable
         // Sampling caps the rate of UI updates from the capture model at one every 100 ms.
         _canTriggerProp = startCaptureModel.CanStartNewCapture
             .SampleResponsive(100.ms())
-            .ToProperty(this, vm => vm.CanTrigger, false);
+            .ToProperty(this, vm => vm.CanTrigger, initialValue: false);
 
         _countdownTimeLeftProp = countdownTriggerModel.CountdownTimeLeft
             .ToProperty(this, vm => vm.CountdownTimeLeft, false);
@@ -377,7 +377,7 @@ public class RecordingVM: ReactiveObject, IRecordingVM, IDisposable
                 Log.VM.Error(e, "Error assigning countdown flag.");
                 return Observable.Empty<bool>();
             })
-            .ToProperty(this, p => p.IsCountdownTrigger, false)
+            .ToProperty(this, p => p.IsCountdownTrigger, initialValue: false)
             .AddTo(_cds);
 
         // When the entry has no countdown trigger, or there is no entry, the text is the fixed
@@ -462,7 +462,7 @@ public class RecordingVM: ReactiveObject, IRecordingVM, IDisposable
                 Log.VM.Error(e, "Error computing target reached flag.");
                 return Observable.Empty<bool>();
             })
-            .ToProperty(this, p => p.HasReachedTarget, false)
+            .ToProperty(this, p => p.HasReachedTarget, initialValue: false)
             .AddTo(_cds);
 
         // The subscription is made last, after every property exists, so a countdown event never

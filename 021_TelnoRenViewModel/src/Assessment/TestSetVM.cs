@@ -64,7 +64,7 @@ namespace TelnoRen.ViewModel.Assessment
             get;
         }
 
-        private static IEnumerable<ActivityEnum> AllTestSetActivities => ActivityDescription.Activities.Where(f => f.Value.Features.HasFlag(ActivityFeatureEnum.AssessmentRelated)).Select(s => s.Value.Activity);
+        private static IEnumerable<ActivityEnum> AllTestSetActivities => ActivityDescription.Activities.Where(f => f.Value.Features.HasFlag(ActivityFeatureEnum.Assessment)).Select(s => s.Value.Activity);
 
         /// <summary>
         /// A lone activity gets Order 0, and repeats get 1..n in list order, e.g. three copies

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reactive.Disposables;
 using System.Threading.Tasks;
+using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Rx;
@@ -59,6 +60,7 @@ using TelnoRen.ViewModel.Interfaces.Dialogs.Users;
 using TelnoRen.ViewModel.Interfaces.Dialogs.Users.Events;
 using TelnoRen.ViewModel.Interfaces.Users;
 using Log = MotionCatalyst.Logging.Log;
+using TelnoRenDialogsEnum = MelraLin.MotionCatalyst.DomainModel.TelnoRenDialogsEnum;
 
 namespace TelnoRen.ViewModel.Dialogs
 {
@@ -88,7 +90,7 @@ namespace TelnoRen.ViewModel.Dialogs
         private readonly ISelectStudentOrGroupDialogVM _selectStudentOrGroupVM;
         private readonly IImportVideoVM _importVideoVM;
         private readonly IFeatureFlagsModel _featureFlagsModel;
-        private readonly IDbRepository _repository;
+        private readonly IUnitOfWork _repository;
         private readonly ISchedulers _schedulers;
         private readonly ITsvDataExporter _tsvDataExporter;
         private readonly IPleaseWaitModel _pleaseWaitModel;
@@ -148,7 +150,7 @@ namespace TelnoRen.ViewModel.Dialogs
             ISelectStudentOrGroupDialogVM selectStudentOrGroupVM,
             IImportVideoVM importVideoVM,
             IFeatureFlagsModel featureFlagsModel,
-            IDbRepository repository,
+            IUnitOfWork repository,
             ITsvDataExporter tsvDataExporter,
             IPleaseWaitModel pleaseWaitModel,
             IActiveStudentService activeStudentService,
@@ -305,6 +307,15 @@ namespace TelnoRen.ViewModel.Dialogs
         public IDisposable OpenNewDialog(TelnoRenDialogsEnum dialogType)
         {
             return new DialogHelper(dialogType, this);
+        }
+
+        /// <summary>
+        /// The views name the dialog by the interfaces' kind (TelnoRen.ViewModel.Interfaces); each
+        /// kind has a member of the same name in the dialog kinds tracked here.
+        /// </summary>
+        IDisposable IDialogsVM.OpenNewDialog(TelnoRen.ViewModel.Interfaces.TelnoRenDialogsEnum dialogType)
+        {
+            return OpenNewDialog(Enum.Parse<TelnoRenDialogsEnum>(dialogType.ToString()));
         }
 
         /// <summary>

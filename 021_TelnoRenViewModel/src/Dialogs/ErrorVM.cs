@@ -2,7 +2,6 @@ using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
 using TelnoRen.Common;
 using TelnoRen.Model.State;
-using TelnoRen.Present.Common;
 using TelnoRen.Common.Commands;
 using TelnoRen.ViewModel.Interfaces;
 

@@ -2,6 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Reactive.Linq;
 using System.Windows.Input;
+using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
 using MelraLin.MotionCatalyst.DomainModel.Export.RawData;
 using MelraLin.Utils.Rx;
 using MelraLin.WpfFramework.VM;
@@ -26,7 +27,7 @@ namespace TelnoRen.ViewModel.Dialogs;
 public sealed class ExportDataDialogVM : ViewModelDialogBase, IExportDataDialogVM
 {
     private readonly IPleaseWaitModel _pleaseWaitModel;
-    private readonly IDbRepository _repository;
+    private readonly IUnitOfWork _repository;
     private readonly ISettingsModel _settingsModel;
     private readonly ITsvDataExporter _tsvDataExporter;
 
@@ -200,7 +201,7 @@ public sealed class ExportDataDialogVM : ViewModelDialogBase, IExportDataDialogV
     /// </summary>
     public ICommand ExportCommand => _exportCommand ??= new DelegateCommand(TriggerExport);
 
-    public ExportDataDialogVM(int[] takesId, IFeatureFlagsModel featureFlagsModel, IPleaseWaitModel pleaseWaitModel, IDbRepository repository, ISettingsModel settingsModel, ITsvDataExporter tsvDataExporter, ITakeStatsModel takeStatsModel)
+    public ExportDataDialogVM(int[] takesId, IFeatureFlagsModel featureFlagsModel, IPleaseWaitModel pleaseWaitModel, IUnitOfWork repository, ISettingsModel settingsModel, ITsvDataExporter tsvDataExporter, ITakeStatsModel takeStatsModel)
     {
         ArgumentNullException.ThrowIfNull(pleaseWaitModel);
         ArgumentNullException.ThrowIfNull(repository);
@@ -265,8 +266,8 @@ public sealed class ExportDataDialogVM : ViewModelDialogBase, IExportDataDialogV
     {
         // Take file wins whenever it is checked. In every other case, including when neither
         // option is checked, the recording goes out as video only.
-        var exportAs = _isRecordingTakeFileChecked.Value ? DatabaseExportWorker.ExportAs.TakeFile : DatabaseExportWorker.ExportAs.VideoOnly;
-        var typeText = exportAs == DatabaseExportWorker.ExportAs.TakeFile ? "take file" : "video only";
+        var exportAs = _isRecordingTakeFileChecked.Value ? DatabaseExportWorker.ExportAs.TakeFiles : DatabaseExportWorker.ExportAs.VideoFiles;
+        var typeText = exportAs == DatabaseExportWorker.ExportAs.TakeFiles ? "take file" : "video only";
         var exportRecordingWorker = new DatabaseExportWorker(exportFolderPath, exportAs, _repository, _takesId);
         var progress = new Progress<double>();
         // RunAsync is called here, so the worker starts at once. The please-wait model receives
@@ -289,7 +290,7 @@ public sealed class ExportDataDialogVM : ViewModelDialogBase, IExportDataDialogV
     {
         var tsvDataTypeEnum = GetTsvTypesToExport();
         // This passes the stored grouping field, not the masked property getter.
-        return _tsvDataExporter.ExportAsync(exportFolderPath, _takesId, tsvDataTypeEnum, _isGroupKeyMetricsOneFileChecked.Value);
+        return [_tsvDataExporter.ExportAsync(exportFolderPath, _takesId, tsvDataTypeEnum, _isGroupKeyMetricsOneFileChecked.Value)];
     }
 
     private TsvDataTypeEnum GetTsvTypesToExport()

@@ -1,10 +1,8 @@
-using LightingControl;
 using TelnoRen.Common.Interfaces;
 using TelnoRen.Model.ProgramSettings;
 using TelnoRen.Model.ProgramSettings.Video;
 using TelnoRen.Model.State;
 using TelnoRen.Video.Interfaces;
-using TelnoRen.ViewModel.Interfaces.Activation;
 
 namespace TelnoRen.ViewModel.Dialogs
 {      

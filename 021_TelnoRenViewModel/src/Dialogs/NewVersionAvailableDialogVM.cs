@@ -6,6 +6,7 @@ using TelnoRen.Licensing.Core.Api.v2.Dto;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces;
+using BrowserHelper = TelnoRen.Utilities.BrowserHelper;
 
 namespace TelnoRen.ViewModel.Dialogs
 {

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using DynamicData;
 using DynamicData.Binding;
+using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
 using MelraLin.MotionCatalyst.DomainModel.Entities;
 using MelraLin.ObvaNex.Dto;
 using MelraLin.ObvaNex.Dto.Enums;
@@ -15,7 +16,10 @@ using MelraLin.WpfFramework.VM;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings.Program;
 using TelnoRen.Model.Interfaces;
+using TelnoRen.Model.Entities.Lessons;
+using TelnoRen.Model.Entities.Students;
 using TelnoRen.Model.Interfaces.FeatureFlags;
+using IMessageDialogService = TelnoRen.Model.Interfaces.Platform.IMessageDialogService;
 using TelnoRen.Model.Interfaces.Persistence.DB;
 using TelnoRen.Model.Online;
 using TelnoRen.Model.Persistence.Cache;
@@ -40,7 +44,7 @@ namespace TelnoRen.ViewModel.Dialogs
         private readonly OnlineCacheModel _onlineCacheModel;
         private readonly IStudentsAndGroupsModel _studentsAndGroupsModel;
         private readonly GeneralSettings _generalSettings;
-        private readonly IDbRepository _repository;
+        private readonly IUnitOfWork _repository;
         private ICommand _acceptSelectedInboxMessageShareRequestCommand;
         private ICommand _discardSelectedInboxMessageCommand;
         private ICommand _importSelectedInboxMessageCommand;
@@ -55,6 +59,7 @@ namespace TelnoRen.ViewModel.Dialogs
         private readonly IActiveStudentService _activeStudentService;
         private readonly ICreateOrEditStudentVM _createOrEditStudentVM;
         private readonly IFeatureFlagsModel _featureFlagsModel;
+        private readonly IMessageDialogService _messageDialogService;
         private readonly DisposableGroup _cd = new DisposableGroup();
 
         public ObvaNexInboxVM(
@@ -62,10 +67,11 @@ namespace TelnoRen.ViewModel.Dialogs
             OnlineCacheModel onlineCacheModel,
             IStudentsAndGroupsModel studentsAndGroupsModel,
             GeneralSettings generalSettings,
-            IDbRepository repository,
+            IUnitOfWork repository,
             IActiveStudentService activeStudentService,
             ICreateOrEditStudentVM createOrEditStudentVM,
-            IFeatureFlagsModel featureFlagsModel)
+            IFeatureFlagsModel featureFlagsModel,
+            IMessageDialogService messageDialogService)
         {
             _onlineModel = onlineModel;
             _generalSettings = generalSettings;
@@ -75,6 +81,7 @@ namespace TelnoRen.ViewModel.Dialogs
             _studentsAndGroupsModel = studentsAndGroupsModel;
             _createOrEditStudentVM = createOrEditStudentVM;
             _featureFlagsModel = featureFlagsModel;
+            _messageDialogService = messageDialogService;
 
             // The cache stream is moved to the UI thread before projection because CreateVM and
             // Bind touch UI-bound state; the list is ordered newest first by sent date, and the
@@ -140,7 +147,7 @@ namespace TelnoRen.ViewModel.Dialogs
                                                                                                                                           }
                                                                                                                                           catch (Exception)
                                                                                                                                           {
-                                                                                                                                              MessageDialog.Current.ShowErrorDialog("Accepting share request failed", "Accepting share request failed due to an unknown error.");
+                                                                                                                                              _messageDialogService.ShowErrorDialog("Accepting share request failed", "Accepting share request failed due to an unknown error.");
                                                                                                                                               throw;
                                                                                                                                           }
                                                                                                                                       }));
@@ -153,7 +160,7 @@ namespace TelnoRen.ViewModel.Dialogs
                                                                                                                                                    }
                                                                                                                                                    catch (Exception)
                                                                                                                                                    {
-                                                                                                                                                       MessageDialog.Current.ShowErrorDialog("Declining share request failed", "Declining share request failed due to an unknown error.");
+                                                                                                                                                       _messageDialogService.ShowErrorDialog("Declining share request failed", "Declining share request failed due to an unknown error.");
                                                                                                                                                        throw;
                                                                                                                                                    }
                                                                                                                                                }));
@@ -205,7 +212,7 @@ namespace TelnoRen.ViewModel.Dialogs
                                                                                  }
                                                                                  catch (Exception)
                                                                                  {
-                                                                                     MessageDialog.Current.ShowErrorDialog("Update failed", "Update failed due to an unknown error.");
+                                                                                     _messageDialogService.ShowErrorDialog("Update failed", "Update failed due to an unknown error.");
                                                                                      throw;
                                                                                  }
                                                                              }));

@@ -18,6 +18,7 @@ using MelraLin.Utils;
 using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
 using TelnoRen.Model.Entities.Students;
 using Student = MelraLin.MotionCatalyst.DomainModel.Entities.Students.Student;
+using IMessageDialogService = TelnoRen.Model.Interfaces.Platform.IMessageDialogService;
 
 namespace TelnoRen.ViewModel.Dialogs;
 
@@ -31,6 +32,7 @@ public sealed class QuickEmailVM : ViewModelDialogBase, IQuickEmailVM, IDataErro
     private readonly ISettingsModel _settingsModel;
     private readonly IUnitOfWork _repository;
     private readonly IApplicationPaths _applicationPaths;
+    private readonly IMessageDialogService _messageDialogService;
     private ICommand _cancelCommand;
     private string _emailBody;
     private string _emailCc;
@@ -46,8 +48,10 @@ public sealed class QuickEmailVM : ViewModelDialogBase, IQuickEmailVM, IDataErro
         IMailSettingsVM mailSettingsVM,
         ISettingsModel settingsModel,
         IUnitOfWork repository,
-        IApplicationPaths applicationPaths)
+        IApplicationPaths applicationPaths,
+        IMessageDialogService messageDialogService)
     {
+        _messageDialogService = messageDialogService;
         _mailSettingsVM = mailSettingsVM ?? throw new ArgumentNullException(nameof(mailSettingsVM));
         _repository = repository ?? throw new ArgumentNullException(nameof(repository));
         _applicationPaths = applicationPaths ?? throw new ArgumentNullException(nameof(applicationPaths));
@@ -250,7 +254,7 @@ public sealed class QuickEmailVM : ViewModelDialogBase, IQuickEmailVM, IDataErro
             }
             catch(Exception)
             {
-                MessageDialog.Current.ShowErrorDialog("Unknown error", "Failed to send email.");
+                _messageDialogService.ShowErrorDialog("Unknown error", "Failed to send email.");
                 throw;
             }
             

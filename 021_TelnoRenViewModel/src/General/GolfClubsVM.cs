@@ -1,11 +1,16 @@
 using System.Collections.ObjectModel;
 using System.Reactive;
+using System.Reactive.Linq;
 using DynamicData;
 using DynamicData.Alias;
+using MelraLin.DomainModel.Core;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Golf;
+using ReactiveUI;
 using TelnoRen.Utilities;
 using TelnoRen.Model.Interfaces;
+using TelnoRen.Model.Interfaces.Entities.Extensions;
 using TelnoRen.ViewModel.Interfaces;
+using TelnoRen.ViewModel.ContextMenu;
 using TelnoRen.ViewModel.Interfaces.ContextMenu;
 using Club = MelraLin.MotionCatalyst.DomainModel.Entities.Golf.Club;
 
@@ -37,7 +42,7 @@ public sealed class GolfClubsVM : IGolfClubsVM
         ArgumentNullException.ThrowIfNull(golfClubsModel);
         AllClubs = golfClubsModel.AllClubs
             .Connect()
-            .Transform(v => new GolfClubVM(v))
+            .Transform(v => (IGolfClubVM)new GolfClubVM(v))
             .Sort(Comparer<IGolfClubVM>.Create((a, b) =>
                 {
                     // When both names start with a digit they sort naturally ascending, so "3

@@ -1,3 +1,4 @@
+using MelraLin.DomainModel.Core;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Students;
 using ReactiveUI;
 using Splat;
@@ -28,6 +29,34 @@ public sealed class StudentOrGroupVM : ReactiveObject, IStudentOrGroupVM, IEnabl
         HasSportsAssociated = false;
     }
         
+    public StudentOrGroupVM(
+        Student student,
+        MotionCatalyst.Settings.Program.GeneralSettings generalSettings
+        ) : this(student.Id, null, student.FullName, GetStudentShortName(student), student.Handedness?.ToString(), student.Handicap,
+                 student.Email, (int)Math.Round(student.FootLength.Millimeters),
+                 student.CenterOfMass?.Z is Length comZ ? (int)Math.Round(comZ.Millimeters) : null, generalSettings)
+    {
+        StudentDetails = new StudentDetails
+        {
+            FirstName = student.FirstName,
+            LastName = student.LastName,
+            BirthYear = student.BirthYear,
+            Handicap = student.Handicap,
+            Phone = student.Phone,
+            Email = student.Email,
+            Address = student.Address,
+            Address2 = student.Address2,
+            Address3 = student.Address3,
+            FootLengthMm = (int)Math.Round(student.FootLength.Millimeters),
+            IsReadOnly = student.ReadOnly
+        };
+        // The sport flags decide which details the selection screen shows; sports not loaded count as none.
+        IsGolfRelated = student.Sports?.Any(s => s.Sport == SportEnum.Golf) == true;
+        IsBaseballRelated = student.Sports?.Any(s => s.Sport == SportEnum.Baseball) == true;
+        IsSkiJumpRelated = student.Sports?.Any(s => s.Sport == SportEnum.SkiJump) == true;
+        HasSportsAssociated = student.Sports?.Any() == true;
+    }
+
     private StudentOrGroupVM(
         int? studentID,
         int? groupID,

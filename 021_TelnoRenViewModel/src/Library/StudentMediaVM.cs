@@ -53,7 +53,7 @@ public sealed class StudentMediaVM
 		// Changes reach the bound collection on the UI dispatcher, so TakesToExport can lag behind
 		// _takesToExport right after an edit. Every change set recomputes the button state and the
 		// counters.
-		_ = _cd.Add(_takesToExport.Connect()
+		_cd.Add(_takesToExport.Connect()
 			.ObserveOn(schedulers.UiDispatcher)
 			.Bind(out _takesToExportCollection)
 			.Do(_ => TakesToExportCollectionChanged())
@@ -281,7 +281,7 @@ public sealed class StudentMediaVM
 			// view. For example, group "Ann" at index 1 with 2 items gets a third item and is
 			// still at index 1.
 			_ = _takesToExport.Remove(itemToListFor);
-			_ = itemToListFor.Items.Add(itemToAdd);
+			itemToListFor.Items.Add(itemToAdd);
 			_takesToExport.Insert(existingPosition, itemToListFor);
 		}
 	}
@@ -305,7 +305,7 @@ public sealed class StudentMediaVM
 		HashSet<int> existingIds;
 		try
 		{
-			existingIds = _unitOfWork.DoReadOnly(_ => _.TakeRepository.ExistingTakeIds(listedIds));
+			existingIds = _unitOfWork.DoReadOnly(db => db.Takes.Where(t => listedIds.Contains(t.Id)).Select(t => t.Id).ToHashSet());
 		}
 		catch (Exception ex)
 		{
@@ -333,7 +333,7 @@ public sealed class StudentMediaVM
 			return;
 		}
 
-		_ = Messenger.Default.Send(new ShowExportDataDialogMessage(takeIdsToExport));
+		Messenger.Default.Send(new ShowExportDataDialogMessage(takeIdsToExport));
 	}
 
 	public bool IsListEmpty

@@ -16,7 +16,7 @@ using MelraLin.ObvaNex.Dto;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Rx;
 using MelraLin.WpfFramework.Dialogs;
-using MelraLin.WpfFramework.MultiSelect;
+using TelnoRen.Model.Interfaces.Interaction.MultiSelect;
 using MelraLin.WpfFramework.VM;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings;
@@ -31,7 +31,7 @@ using TelnoRen.Model.Export.RawData;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Analytics;
 using TelnoRen.Model.Interfaces.Content;
-using TelnoRen.Model.Interfaces.Entities.Wrappers;
+using TelnoRen.Model.Interfaces.Wrappers;
 using TelnoRen.Model.Interfaces.FeatureFlags;
 using TelnoRen.Model.Interfaces.FeatureFlags.Categories.Activities;
 using TelnoRen.Model.Interfaces.Messages;
@@ -51,6 +51,18 @@ using TelnoRen.ViewModel.Interfaces.Library;
 using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Users;
 using TelnoRen.ViewModel.Library.Filters;
+using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
+using MelraLin.MotionCatalyst.DomainModel.Entities.Sessions;
+using MelraLin.MotionCatalyst.DomainModel.Entities.Students;
+using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
+using TelnoRen.Model.Entities.Sessions;
+using TelnoRen.Model.Entities.Takes;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
+using ISession = MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession;
+using MelraLin.MotionCatalyst.Contexts.Interfaces;
+using TelnoRen.Model.Interfaces.Station;
+using TelnoRenDialogsEnum = MelraLin.MotionCatalyst.DomainModel.TelnoRenDialogsEnum;
+using BrowserHelper = TelnoRen.Utilities.BrowserHelper;
 
 namespace TelnoRen.ViewModel.Library;
 
@@ -60,7 +72,9 @@ public class SwingExplorerVM : ViewModelDialogReactiveBase, ISwingExplorerVM, IM
 
 	private readonly TelnoRenOnlineModel _onlineModel;
 
-	private readonly IDbRepository _repository;
+	private readonly IUnitOfWork _repository;
+
+	private readonly TelnoRen.Model.Interfaces.Platform.IMessageDialogService _messageDialogService;
 
 	private readonly OnlineCacheModel _onlineCacheModel;
 
@@ -472,9 +486,10 @@ public class SwingExplorerVM : ViewModelDialogReactiveBase, ISwingExplorerVM, IM
 	public event Action<ISessionVM> SelectedSessionChanged;
 	public event Action<ILessonPreviewDialogVM> ShowLessonPreviewDialog;
 
-	public SwingExplorerVM(ISettingsModel settingsModel, PersistenceModel persistenceModel, WorkModel workModel, ISelectStudentOrGroupVM selectStudent, IPlaybackModel playback, IDialogsVM dialogsVM, IApplicationPaths applicationPaths, UnitValueVMFactory unitVMFactory, TelnoRenOnlineModel onlineModel, IDbRepository repository, TaskModel taskModel, ILicensedProductModel productModel, OnlineCacheModel onlineCacheModel, IStudentsAndGroupsModel studentsAndGroupsModel, TsvDataExporter tsvDataExporter, ISearchFiltersVM searchFiltersVM, IMailSettingsVM mailSettingsVM, IActiveStudentService activeStudentService, IStackModel stackModel, IGolfClubsVM golfClubsVM, ISchedulers schedulers, ICreateOrEditStudentVM createOrEditStudentVM, ISportActivityModel sportActivityModel, IFeatureFlagsModel featureFlagsModel, IGolfClubsVM goldClubsVM, IActivityFlagsModel activityFlagsModel, ILicenseService licenseService, IEmailProviderFactory emailProviderFactory, ICollectAnalyticsFactory collectAnalyticsFactory, INotificationSettingsVM notificationSettingsVM, IDownloadableRecordingModel downloadableRecordingModel)
+	public SwingExplorerVM(ISettingsModel settingsModel, PersistenceModel persistenceModel, WorkModel workModel, ISelectStudentOrGroupVM selectStudent, IPlaybackModel playback, IDialogsVM dialogsVM, IApplicationPaths applicationPaths, UnitValueVMFactory unitVMFactory, TelnoRenOnlineModel onlineModel, IUnitOfWork repository, TaskModel taskModel, ILicensedProductModel productModel, OnlineCacheModel onlineCacheModel, IStudentsAndGroupsModel studentsAndGroupsModel, TsvDataExporter tsvDataExporter, ISearchFiltersVM searchFiltersVM, IMailSettingsVM mailSettingsVM, IActiveStudentService activeStudentService, IStackModel stackModel, IGolfClubsVM golfClubsVM, ISchedulers schedulers, ICreateOrEditStudentVM createOrEditStudentVM, ISportActivityModel sportActivityModel, IFeatureFlagsModel featureFlagsModel, IGolfClubsVM goldClubsVM, IActivityFlagsModel activityFlagsModel, ILicenseService licenseService, IEmailProviderFactory emailProviderFactory, ICollectAnalyticsFactory collectAnalyticsFactory, INotificationSettingsVM notificationSettingsVM, IDownloadableRecordingModel downloadableRecordingModel, TelnoRen.Model.Interfaces.Platform.IMessageDialogService messageDialogService, IApplicationModel applicationModel, IStationModel stationModel)
 	{
 		_repository = repository ?? throw new ArgumentNullException("repository");
+		_messageDialogService = messageDialogService;
 		_onlineCacheModel = onlineCacheModel;
 		_activeStudentService = activeStudentService ?? throw new ArgumentNullException("activeStudentService");
 		_stackModel = stackModel ?? throw new ArgumentNullException("stackModel");
@@ -488,15 +503,15 @@ public class SwingExplorerVM : ViewModelDialogReactiveBase, ISwingExplorerVM, IM
 		ShowShop = productModel.ProductType == MotionCatalystLicense.LicenseProducts.Trial;
 		StudentMedia = new StudentMediaVM(repository, schedulers);
 		ImportVideo = new ImportVideoVM(studentsAndGroupsModel, repository, _settingsModel.General, activeStudentService, createOrEditStudentVM, featureFlagsModel);
-		ExplorerMenu = new ExplorerMenuVM(this, StudentMedia, persistenceModel, workModel, dialogsVM, tsvDataExporter, repository, activeStudentService, stackModel, sportActivityModel, schedulers);
+		ExplorerMenu = new ExplorerMenuVM(this, StudentMedia, persistenceModel, workModel, dialogsVM, tsvDataExporter, repository, activeStudentService, stackModel, sportActivityModel, schedulers, messageDialogService, Messenger.Default, applicationModel);
 		PreviewControl = new ExplorerPreviewControlVM(settingsModel, this);
 		SearchFilter = new SearchFilterVM(searchFiltersVM, this, unitVMFactory, sportActivityModel, workModel, goldClubsVM, productModel, activityFlagsModel, licenseService);
 		TakeDropA = new TakeDropVM(this);
 		TakeDropB = new TakeDropVM(this);
 		NotificationSettings = notificationSettingsVM;
 		SwingExplorerOnline = new SwingExplorerOnlineVM(schedulers);
-		SwingExplorerLessons = new SwingExplorerLessonsVM(_repository, onlineModel, _settingsModel, mailSettingsVM, applicationPaths, taskModel, activeStudentService, productModel, emailProviderFactory, collectAnalyticsFactory);
-		_vmFactory = new TakeRelatedViewModelFactory(this, settingsModel, repository, workModel, activeStudentService, unitVMFactory, tsvDataExporter, dialogsVM, searchFiltersVM, playback, stackModel, golfClubsVM);
+		SwingExplorerLessons = new SwingExplorerLessonsVM(_repository, onlineModel, _settingsModel, mailSettingsVM, applicationPaths, taskModel, activeStudentService, productModel, emailProviderFactory, collectAnalyticsFactory, messageDialogService);
+		_vmFactory = new TakeRelatedViewModelFactory(this, settingsModel, repository, workModel, activeStudentService, unitVMFactory, tsvDataExporter, dialogsVM, searchFiltersVM, playback, stackModel, golfClubsVM, messageDialogService, studentsAndGroupsModel, stationModel);
 		// An empty comparer refined by date descending puts the newest session first. Binding
 		// happens on the UI scheduler because sessions are added from async code.
 		_sessions.Connect().Sort(ComparerExtensions.ThenByDescending(CompositeComparer<ISessionVM>.Empty, new ValueComparer<ISessionVM>(v => v.Date)))
@@ -504,24 +519,24 @@ public class SwingExplorerVM : ViewModelDialogReactiveBase, ISwingExplorerVM, IM
 			.Bind(out _sortedSessions)
 			.Subscribe()
 			.AddTo(_subscriptions);
-		Observable.FromEvent<ITakeInfo>(delegate(Action<ITakeInfo> add)
+		Observable.FromEvent<Take>(delegate(Action<Take> add)
 		{
 			repository.UpdatedTake += add;
-		}, delegate(Action<ITakeInfo> remove)
+		}, delegate(Action<Take> remove)
 		{
 			repository.UpdatedTake -= remove;
-		}).SubCatchLog(delegate(ITakeInfo takeInfo)
+		}).SubCatchLog(delegate(Take takeInfo)
 		{
 			// The take view model is updated in place from the database, so the list is not
 			// rebuilt when a single take changes.
 			foreach (ISessionVM session in _sessions.Items)
 			{
-				IExplorerTakeVM takeVm = session.Takes.Items.FirstOrDefault((IExplorerTakeVM f) => f.TakeID == takeInfo.id);
+				IExplorerTakeVM takeVm = session.Takes.Items.FirstOrDefault((IExplorerTakeVM f) => f.TakeID == takeInfo.Id);
 				if (takeVm != null)
 				{
-					_repository.Do(delegate(IDbContext db)
+					_repository.Do(delegate(IScDbContext db)
 					{
-						Take dbTake = db.GetTake(takeInfo.id);
+						Take dbTake = db.GetTake(takeInfo.Id);
 						takeVm.Activity = dbTake.Activity;
 						// A shaft name that does not parse, case-insensitively, as a
 						// PelviRaShaftEnum value clears the shaft to null.
@@ -602,7 +617,7 @@ public class SwingExplorerVM : ViewModelDialogReactiveBase, ISwingExplorerVM, IM
 	{
 		// Only the drop target for the viewport whose take closed is cleared; every viewport other
 		// than A maps to TakeDropB.
-		if (args.ViewPort == ViewPort.A)
+		if (args.ViewPort == TelnoRen.Model.Interfaces.ViewPort.A)
 		{
 			TakeDropA.Take = null;
 		}
@@ -683,7 +698,7 @@ public class SwingExplorerVM : ViewModelDialogReactiveBase, ISwingExplorerVM, IM
 		}
 	}
 
-	private void OnRepositoryAddedSession(IStudentOrGroupSession session, Student student)
+	private void OnRepositoryAddedSession(ISession session, Student student)
 	{
 		try
 		{
@@ -714,44 +729,44 @@ public class SwingExplorerVM : ViewModelDialogReactiveBase, ISwingExplorerVM, IM
 		}
 	}
 
-	private IStudentOrGroupVM GetStudentOrGroupVmForSession(IStudentOrGroupSession session)
+	private IStudentOrGroupVM GetStudentOrGroupVmForSession(ISession session)
 	{
 		ArgumentNullException.ThrowIfNull(session, "session");
-		StudentSession studentSession = session as StudentSession;
-		GroupSession groupSession = session as GroupSession;
+		SessionStudent studentSession = session as SessionStudent;
+		SessionGroup groupSession = session as SessionGroup;
 		IStudentOrGroupVM result = null;
 		if (studentSession != null)
 		{
 			if (studentSession.Student != null)
 			{
-				result = StudentsList.GetStudentVm(studentSession.Student.id);
+				result = StudentsList.GetStudentVm(studentSession.Student.Id);
 			}
 		}
 		else if (groupSession != null)
 		{
-			result = StudentsList.GetGroupVm(groupSession.StudentGroup.id);
+			result = StudentsList.GetGroupVm(groupSession.StudentGroup.Id);
 		}
 		return result;
 	}
 
-	private void OnRepositoryDeletedSession(IStudentOrGroupSession session, List<int> ints)
+	private void OnRepositoryDeletedSession(ISession session, List<int> ints)
 	{
-		GroupSession groupSession = session as GroupSession;
-		StudentSession studentSession = session as StudentSession;
+		SessionGroup groupSession = session as SessionGroup;
+		SessionStudent studentSession = session as SessionStudent;
 		if (studentSession != null)
 		{
 			lock (_sessions)
 			{
 				// Remove is called with whatever FirstOrDefault returns, including null when the
 				// session is not loaded.
-				_sessions.Remove(_sessions.Items.FirstOrDefault((ISessionVM s) => s.StudentSessionId == studentSession.id));
+				_sessions.Remove(_sessions.Items.FirstOrDefault((ISessionVM s) => s.StudentSessionId == studentSession.Id));
 			}
 		}
 		if (groupSession != null)
 		{
 			lock (_sessions)
 			{
-				_sessions.Remove(_sessions.Items.FirstOrDefault((ISessionVM s) => s.GroupSessionId == groupSession.id));
+				_sessions.Remove(_sessions.Items.FirstOrDefault((ISessionVM s) => s.GroupSessionId == groupSession.Id));
 			}
 		}
 	}
@@ -775,14 +790,14 @@ public class SwingExplorerVM : ViewModelDialogReactiveBase, ISwingExplorerVM, IM
 		throw new ArgumentException("At least one ID must be non-null.", "studentSessionId");
 	}
 
-	private void WorkspaceActiveStudentGroupChanged(IStudentGroupInfo studentGroup)
+	private void WorkspaceActiveStudentGroupChanged(StudentGroup studentGroup)
 	{
-		SelectedStudentOrGroup = ((studentGroup == null) ? null : StudentsList.GetGroupVm(studentGroup.id));
+		SelectedStudentOrGroup = ((studentGroup == null) ? null : StudentsList.GetGroupVm(studentGroup.Id));
 	}
 
-	private void WorkspaceActiveStudentChanged(IStudentInfo student)
+	private void WorkspaceActiveStudentChanged(Student student)
 	{
-		SelectedStudentOrGroup = ((student == null) ? null : StudentsList.GetStudentVm(student.id));
+		SelectedStudentOrGroup = ((student == null) ? null : StudentsList.GetStudentVm(student.Id));
 	}
 
 	private async Task UpdateSessionsForSelectedStudentOrGroupAsync(CancellationToken cancellationToken)
@@ -917,11 +932,11 @@ public class SwingExplorerVM : ViewModelDialogReactiveBase, ISwingExplorerVM, IM
 		{
 			if (takeA != null)
 			{
-				openTasks.Add(Task.Run(async () => await _workModel.OpenTakeAsync(ViewPort.A, takeA.TakeID)));
+				openTasks.Add(Task.Run(async () => await _workModel.OpenTakeAsync(TelnoRen.Model.Interfaces.ViewPort.A, takeA.TakeID)));
 			}
 			if (takeB != null)
 			{
-				openTasks.Add(Task.Run(async () => await _workModel.OpenTakeAsync(ViewPort.B, takeB.TakeID)));
+				openTasks.Add(Task.Run(async () => await _workModel.OpenTakeAsync(TelnoRen.Model.Interfaces.ViewPort.B, takeB.TakeID)));
 			}
 		}
 		else if (_selectedTakes.Count > 0)
@@ -1007,11 +1022,11 @@ public class SwingExplorerVM : ViewModelDialogReactiveBase, ISwingExplorerVM, IM
 		{
 			// Each take is loaded with its video and data one by one, in selection order, together
 			// with its share permission. All of this happens before the upload dialog is shown.
-			Take take = await _repository.DoReadOnlyAsync((IDbContext db) => db.GetTakeWithVideoAndData(takeId)).ConfigureAwait(continueOnCapturedContext: false);
+			Take take = await _repository.DoReadOnlyAsync((IScDbContext db) => db.GetTakeWithVideoAndData(takeId)).ConfigureAwait(continueOnCapturedContext: false);
 			bool canShare = await CanShareTake(take);
 			takes.Add((take, canShare));
 		}
-		UploadTakesToObvaNexDialogVM uploadTakesToObvaNexDialogVM = new UploadTakesToObvaNexDialogVM(_onlineModel, takes.AsReadOnly());
+		UploadTakesToObvaNexDialogVM uploadTakesToObvaNexDialogVM = new UploadTakesToObvaNexDialogVM(_onlineModel, takes.AsReadOnly(), 0, _messageDialogService);
 		this.ShowOnlineUploadDialog?.Invoke(uploadTakesToObvaNexDialogVM);
 	}
 
@@ -1179,10 +1194,11 @@ public class SwingExplorerVM : ViewModelDialogReactiveBase, ISwingExplorerVM, IM
 			{
 				rangeTakes.Add(allVisibleTakesAcrossAllSessions[i]);
 			}
-			// EditDiff makes the selection exactly the range. Takes selected earlier outside the
+			// This makes the selection exactly the range. Takes selected earlier outside the
 			// range are dropped, and takes already inside it are kept rather than removed and
 			// re-added.
-			_selectedTakes.EditDiff(rangeTakes);
+			foreach (IExplorerTakeVM take in _selectedTakes.Except(rangeTakes).ToList()) _selectedTakes.Remove(take);
+			foreach (IExplorerTakeVM take in rangeTakes.Except(_selectedTakes).ToList()) _selectedTakes.Add(take);
 			LastSelectedTake = targetItem;
 			UpdateVisibleSelections();
 			NotifySelectionChanged();
@@ -1318,7 +1334,7 @@ public class SwingExplorerVM : ViewModelDialogReactiveBase, ISwingExplorerVM, IM
 			// ClearAllSelections must therefore stay after the repository call, or nothing would
 			// be deleted.
 			IEnumerable<int> takeIdsToDelete = _selectedTakes.Select((IExplorerTakeVM v) => v.TakeID);
-			_repository.Do(delegate(IDbContext ctx)
+			_repository.Do(delegate(IScDbContext ctx)
 			{
 				ctx.DeleteTakes(takeIdsToDelete);
 				// Sessions left without takes are removed in the same unit of work as the takes.
@@ -1349,24 +1365,24 @@ public class SwingExplorerVM : ViewModelDialogReactiveBase, ISwingExplorerVM, IM
 
 	public void DeleteSession(int? studentSessionId, int? groupSessionId)
 	{
-		IStudentOrGroupSession activeSession = _activeStudentService.ActiveSession;
-		StudentSession studentSession = activeSession as StudentSession;
-		GroupSession groupSession;
+		ISession activeSession = _activeStudentService.ActiveSession;
+		SessionStudent studentSession = activeSession as SessionStudent;
+		SessionGroup groupSession;
 		// The session that is currently active cannot be deleted. A session is allowed only if it
 		// matches neither the active student session nor the active group session.
-		if ((studentSession == null || !(studentSessionId == studentSession.id)) && ((groupSession = activeSession as GroupSession) == null || !(groupSessionId == groupSession.id)))
+		if ((studentSession == null || !(studentSessionId == studentSession.Id)) && ((groupSession = activeSession as SessionGroup) == null || !(groupSessionId == groupSession.Id)))
 		{
 			// If both ids are given, both sessions are deleted, each in its own repository call.
 			if (studentSessionId.HasValue)
 			{
-				_repository.Do(delegate(IDbContext db)
+				_repository.Do(delegate(IScDbContext db)
 				{
 					db.DeleteStudentSession(studentSessionId.Value);
 				});
 			}
 			if (groupSessionId.HasValue)
 			{
-				_repository.Do(delegate(IDbContext db)
+				_repository.Do(delegate(IScDbContext db)
 				{
 					db.DeleteGroupSession(groupSessionId.Value);
 				});
@@ -1405,7 +1421,7 @@ public class SwingExplorerVM : ViewModelDialogReactiveBase, ISwingExplorerVM, IM
 		if (take != null)
 		{
 			RaiseCloseDialog();
-			return Task.Run(async () => await _workModel.OpenTakeAsync(viewport, take.TakeID));
+			return Task.Run(async () => await _workModel.OpenTakeAsync((TelnoRen.Model.Interfaces.ViewPort)viewport, take.TakeID));
 		}
 		return Task.CompletedTask;
 	}
@@ -1423,15 +1439,15 @@ public class SwingExplorerVM : ViewModelDialogReactiveBase, ISwingExplorerVM, IM
 			// below.
 			if (selectedTakes.Count == 1)
 			{
-				await Task.Run(async () => await _workModel.OpenTakeAsync(ViewPort.A, selectedTakes[0].TakeID));
+				await Task.Run(async () => await _workModel.OpenTakeAsync(TelnoRen.Model.Interfaces.ViewPort.A, selectedTakes[0].TakeID));
 			}
 			else if (selectedTakes.Count == 2)
 			{
-				await Task.WhenAll(Task.Run(async () => await _workModel.OpenTakeAsync(ViewPort.A, selectedTakes[0].TakeID)), Task.Run(async () => await _workModel.OpenTakeAsync(ViewPort.B, selectedTakes[1].TakeID)));
+				await Task.WhenAll(Task.Run(async () => await _workModel.OpenTakeAsync(TelnoRen.Model.Interfaces.ViewPort.A, selectedTakes[0].TakeID)), Task.Run(async () => await _workModel.OpenTakeAsync(TelnoRen.Model.Interfaces.ViewPort.B, selectedTakes[1].TakeID)));
 			}
 			else
 			{
-				await Task.Run(async () => await _workModel.OpenTakeAsync(ViewPort.A, selectedTakes[0].TakeID));
+				await Task.Run(async () => await _workModel.OpenTakeAsync(TelnoRen.Model.Interfaces.ViewPort.A, selectedTakes[0].TakeID));
 			}
 			_stackModel.Add(selectedTakes.Select((IExplorerTakeVM t) => t.TakeID));
 		}

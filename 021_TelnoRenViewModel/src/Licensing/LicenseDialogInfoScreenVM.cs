@@ -78,17 +78,17 @@ public sealed class LicenseDialogInfoScreenVM : ReactiveObject,
         // The current Value is passed as the initial value, so the property is correct before the
         // observable emits.
         _licenseHasNumCamerasProp =
-            numVideoCameras.ToProperty(this, vm => vm.LicenseHasNumCameras, numVideoCameras.Value);
+            numVideoCameras.ToProperty(this, vm => vm.LicenseHasNumCameras, initialValue: numVideoCameras.Value);
 
         IObservableProperty<bool> areSensorPlatesSupported = productModel.Features.Hardware.AreSensorPlatesSupported;
         _licenseHasSensorPlateProp =
             areSensorPlatesSupported.ToProperty(this, vm => vm.LicenseHasSensorPlate,
-                areSensorPlatesSupported.Value);
+                initialValue: areSensorPlatesSupported.Value);
 
         IObservableProperty<bool> areLaunchMonitorsSupported = productModel.Features.LaunchMonitors.AreSupported;
         _licenseHasLaunchMonitorProp =
             areLaunchMonitorsSupported.ToProperty(this, vm => vm.LicenseHasLaunchMonitor,
-                areLaunchMonitorsSupported.Value);
+                initialValue: areLaunchMonitorsSupported.Value);
     }
 
     /// <summary>
@@ -98,12 +98,12 @@ public sealed class LicenseDialogInfoScreenVM : ReactiveObject,
     /// </summary>
     private void LicenseServiceOnLicenseVerificationChanged(LicenseVerification licenseVerification)
     {
-        if (licenseVerification.Status == LicenseStatus.InvalidLicense)
+        if (licenseVerification.Status == LicenseStatus.LicenseInvalid)
         {
             LicenseErrorCodeExplanation = "Invalid license";
             LicenseErrorCode = 0;
             ShowInformationForSupport = false;
-            SetState(LicenseInfoStatesEnum.LicenseError);
+            SetState(LicenseInfoStatesEnum.WarnInvalidLicense);
         }
     }
 
@@ -167,11 +167,11 @@ public sealed class LicenseDialogInfoScreenVM : ReactiveObject,
         try
         {
             // While a server check runs, the progress symbol and "contacting" text take over and
-            // the state becomes Remote. The result-based texts below are applied on a later call,
+            // the state becomes WaitingState. The result-based texts below are applied on a later call,
             // once the check has finished.
             if (_licenseService.IsRemoteVerificationActive)
             {
-                SetState(LicenseInfoStatesEnum.Remote);
+                SetState(LicenseInfoStatesEnum.WaitingState);
                 LicenseVerificationState = "Verifying license...";
                 DialogSignSymbol = LicenseDialogSignSymbol.RemoteCheckProgressIndicator;
                 ShowRemoteStateText = true;
@@ -194,17 +194,17 @@ public sealed class LicenseDialogInfoScreenVM : ReactiveObject,
 
             switch (_licenseService.RemoteVerificationState)
             {
-                // A request still marked as sent once the check is no longer active is reported
-                // the same way as a timeout.
-                case RemoteVerificationStateEnum.RequestSentToServer:
+                // A stored (not fresh) response once the check is no longer active is reported
+                // the same way as no response.
+                case RemoteVerificationStateEnum.UsingStoredResponse:
                     ShowRemoteStateText = true;
                     RemoteVerificationState = $"No response from license server";
                     break;
-                case RemoteVerificationStateEnum.RequestTimedOut:
+                case RemoteVerificationStateEnum.NoResponse:
                     ShowRemoteStateText = true;
                     RemoteVerificationState = $"No response from license server";
                     break;
-                case RemoteVerificationStateEnum.ResponseReceived:
+                case RemoteVerificationStateEnum.ReceivedResponse:
                     ShowRemoteStateText = false;
                     RemoteVerificationState = $"Received response from license server";
                     break;
@@ -457,7 +457,7 @@ public sealed class LicenseDialogInfoScreenVM : ReactiveObject,
 
         // Support information is shown only for a general licence error when an owner is known. An
         // empty owner leaves the flag as it was.
-        if (newLicenseState == LicenseInfoStatesEnum.LicenseError && !string.IsNullOrEmpty(LicenseOwner))
+        if (newLicenseState == LicenseInfoStatesEnum.WarnInvalidLicense && !string.IsNullOrEmpty(LicenseOwner))
         {
             ShowInformationForSupport = true;
         }
@@ -474,14 +474,14 @@ public sealed class LicenseDialogInfoScreenVM : ReactiveObject,
 
         LicenseInfoStatesEnum newLicenseState = LicenseService.GetLicenseState(_licenseService);
 
-        if (newLicenseState == LicenseInfoStatesEnum.ProductNotSupported)
+        if (newLicenseState == LicenseInfoStatesEnum.WarnProductNotSupported)
         {
             // The message is filled with the products the licence grants and the name of the
             // running product.
             ProductNotSupportedErrorText = (string)Loc.Service.GetFormattedString(@"License.Error.WrongProduct", license.Products, IsTelnoRen ? "TelnoRen" : "MotionCatalyst");
         }
 
-        if (newLicenseState == LicenseInfoStatesEnum.ObsoleteLicenseError)
+        if (newLicenseState == LicenseInfoStatesEnum.WarnIllegalVersionState)
         {
             IllegalVersionErrorText = (string)Loc.Service.GetFormattedString(@"License.Error.VersionTooOld", LicenseLegalVersion, CurrentVersion);
         }

@@ -64,7 +64,7 @@ public sealed class VideoEncodingBenchmarkEntry : IDisposable
         CancellationToken ct = default)
     {
         var encodeTasks = Enumerable.Range(0, _concurrency)
-            .Select(_ => _videoEncoderPerformanceTester.Encode(subProgress, ct))
+            .Select(_ => _videoEncoderPerformanceTester.Encode(_frames, Profile, subProgress, ct))
             .ToArray();
 
         // If any encode fails or is cancelled, the await throws and Results keeps its previous

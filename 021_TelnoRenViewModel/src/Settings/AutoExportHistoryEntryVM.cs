@@ -39,7 +39,7 @@ public sealed class AutoExportHistoryEntryVM : IAutoExportHistoryEntryVM
         {
             AutoExportOperationType.ExportTake => "Export Take",
             AutoExportOperationType.ExportRawData => "Export Raw Data",
-            AutoExportOperationType.ImportHistoryEntry => "Import",
+            AutoExportOperationType.ImportTake => "Import",
             _ => "Unknown"
         };
 

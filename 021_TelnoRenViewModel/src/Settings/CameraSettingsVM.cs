@@ -15,6 +15,7 @@ using TelnoRen.Model.Interfaces;
 using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
+using Threads = TelnoRen.Utilities.Threads;
 
 namespace TelnoRen.ViewModel.Settings;
 

@@ -18,7 +18,6 @@ using TelnoRen.Model.Entities;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Entities;
 using TelnoRen.Model.Interfaces.State;
-using TelnoRen.ViewModel.Controller.Wpf;
 using TelnoRen.ViewModel.Interfaces.Windows;
 
 namespace TelnoRen.ViewModel.Windows

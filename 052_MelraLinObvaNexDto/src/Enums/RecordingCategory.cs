@@ -26,5 +26,24 @@ namespace MelraLin.ObvaNex.Dto.Enums
 
         // Advertising
         Advertising = 400,
+
+        // Names the recording dialogs of TelnoRen.ViewModel (021/071 ObvaNexInboxMessageVM,
+        // ObvaNexInboxVM, ObvaNexExplorerVM, ObvaNexRecordingVM) use. Aliases where the same category
+        // is above (the inbox shows Event/Match as "Practice Event"/"Practice Match").
+        Undefined = None,
+        Event = SportsPracticeEvent,
+        Match = SportsPracticeMatch,
+        Lesson = EducationalLesson,
+        Drill = EducationalDrill,
+
+        // Golf recording kinds with no group above: new values of their own.
+        Swing = 1000,
+        Session = 1001,
+        Practice = 1002,
+        Impact = 1003,
+        SwingDrillYou = 1004,
+        SwingDrillInstructor = 1005,
+        PuttingDrill = 1006,
+        VIDEO_SWING = Swing,
     }
 }

@@ -7,6 +7,10 @@ namespace MelraLin.ObvaNex.Dto.Enums
     {
         Community = 0,
         PromotionalOffer = 1,
-        Store = 2
+        Store = 2,
+        // Sources the recording explorer of TelnoRen.ViewModel (071 ObvaNexExplorerVM) lists apart:
+        // swings from the cloud recorder and tour swings (new values).
+        CloudRecorder = 3,
+        GolfTour = 4,
     }
 }

@@ -7,5 +7,7 @@ namespace MelraLin.Collect.Core.ForcePlate {
         Unknown,
         DeviceLost,
         ZeroSetFailed,
+        // 021 Dialogs/SensorPlateConfiguration/ForcePlateStatusVM's name (alias).
+        NoError = OK,
     }
 }

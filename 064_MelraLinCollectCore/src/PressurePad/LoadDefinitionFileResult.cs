@@ -20,4 +20,9 @@ public enum LoadDefinitionFileResult
     DefinitionFileForOtherDevice,
     // 077 Collect/PressurePadStreamerTakeDriven: a device that loads no definition file (alias).
     UnsupportedFile = NotSupported,
+    // 071 Dialogs/SensorPlateConfiguration/PressurePadCalibrationVM's names (aliases).
+    Exception = UnknownError,
+    UnsupportedByDevice = NotSupported,
+    ErrorParsingXml = InvalidCalibrationFile,
+    FileForOtherDevice = DefinitionFileForOtherDevice,
 }

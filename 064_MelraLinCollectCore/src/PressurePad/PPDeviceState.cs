@@ -11,5 +11,7 @@ public enum PPDeviceState
     Idle,
     ZeroSetting,
     Measuring,
-    Error
+    Error,
+    // 021 Dialogs/SensorPlateConfiguration/SensorPlateConfigurationDialogVM's name (alias).
+    Failed = Error
 }

@@ -21,13 +21,14 @@ using System.Threading.Tasks;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Video;
-using TelnoRen.Model.Interfaces.Swings;
 using MelraLin.Video.GUI;
-using TelnoRen.Model.Interfaces.FeatureFlags.Enums;
 using static MelraLin.MotionCatalyst.DomainModel.TelnoRenDialogsEnum;
 using TelnoRen.ViewModel.Dialogs;
 using TelnoRen.Utilities;
 using System.Reactive.Linq;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 
 namespace TelnoRen.ViewModel.Analysis
 {
@@ -95,9 +96,9 @@ namespace TelnoRen.ViewModel.Analysis
             _multiView.VideoViewA.ViewPortWindowsChanged += HandleViewPortWindowsAChanged;
             _multiView.VideoViewB.ViewPortWindowsChanged += HandleViewPortWindowsBChanged;
 
-            // Setting through the property, not the field, runs the full Live setup and stops
+            // Setting through the property, not the field, runs the full Neutral setup and stops
             // buffering at construction.
-            Mode = AnalysisModeEnum.Live;
+            Mode = AnalysisModeEnum.Neutral;
         }
 
         public IAnalysisCaptureVM AnalysisCapture { get; }
@@ -110,7 +111,7 @@ namespace TelnoRen.ViewModel.Analysis
                 // The databox visibility of Playback or Capture is remembered before leaving it,
                 // so returning to either restores the user's choice; Live always forces them
                 // hidden and is not recorded.
-                if (_mode != AnalysisModeEnum.Live && _mode != default)
+                if (_mode != AnalysisModeEnum.Neutral && _mode != default)
                 {
                     _previewHideDataboxesValue = _multiView.HideDataboxes;
                 }
@@ -133,7 +134,7 @@ namespace TelnoRen.ViewModel.Analysis
                     case SystemStateEnum.Capture:
                         // A Preview view mode is never restored for capture; the first licensed
                         // main layout is used instead.
-                        _multiView.AnalysisViewMode = _multiView.PreviousBufferingMode.ViewMode != ViewMode.Preview
+                        _multiView.AnalysisViewMode = _multiView.PreviousBufferingMode.ViewMode != ViewMode.Video
                             ? _multiView.PreviousBufferingMode
                             : GetDefaultViewModeAvailable();
                         break;
@@ -145,7 +146,7 @@ namespace TelnoRen.ViewModel.Analysis
 
                 switch (value)
                 {
-                    case AnalysisModeEnum.Live:
+                    case AnalysisModeEnum.Neutral:
                         AnalysisCapture.IsArmButtonChecked = false;
                         _multiView.HideDataboxes = true;
                         _multiView.VideoViewA.ShowCaptureWindows = false;
@@ -169,10 +170,10 @@ namespace TelnoRen.ViewModel.Analysis
                         _playback.Enable();
                         _toolsVM.IsEnabled = true;
                         break;
-                    case AnalysisModeEnum.Capture:
+                    case AnalysisModeEnum.Buffering:
                         // Biomech analysis is not kept while capturing; it is replaced by the
                         // first licensed main layout.
-                        if (_multiView.AnalysisViewMode.ViewMode == ViewMode.BiomechAnalysis)
+                        if (_multiView.AnalysisViewMode.ViewMode == ViewMode.Analysis)
                         {
                             _multiView.AnalysisViewMode = GetDefaultViewModeAvailable();
                         }
@@ -194,9 +195,9 @@ namespace TelnoRen.ViewModel.Analysis
 
                 // Manually execute so that buttons, etc, ain't messed up when disabled
                 // since the change in state above won't trigger any changed event.
-                HandleViewPortWindowsAChanged(ViewPort.ViewPortA);
+                HandleViewPortWindowsAChanged(ViewPort.A);
 
-                var startBuffering = value == AnalysisModeEnum.Capture;
+                var startBuffering = value == AnalysisModeEnum.Buffering;
                 // Fire-and-forget: the setter returns before buffering starts or stops, and
                 // failures come back later by forcing Mode to Live. Every non-Capture mode,
                 // including Playback, stops buffering.
@@ -205,14 +206,14 @@ namespace TelnoRen.ViewModel.Analysis
         }
 
         /// <summary>
-        /// Picks Single, then Detailed, then DataCentric, by license flag; throws when none is
+        /// Picks SingleSwing, then Detailed, then DataCentric, by license flag; throws when none is
         /// licensed, which surfaces through the Mode setter.
         /// </summary>
         private IViewModeEntryVM GetDefaultViewModeAvailable()
         {
             if (_dataBoxLayoutFlagsModel.IsSingleAvailable.Value)
             {
-                return _multiView.GetViewModeFromEnum(ViewMode.Single);
+                return _multiView.GetViewModeFromEnum(ViewMode.SingleSwing);
             }
             
             if (_dataBoxLayoutFlagsModel.IsDetailedAvailable.Value)
@@ -259,10 +260,10 @@ namespace TelnoRen.ViewModel.Analysis
                 case AnalysisModeEnum.Playback:
                     _playbackModel.Pause();
                     break;
-                case AnalysisModeEnum.Capture:
+                case AnalysisModeEnum.Buffering:
                     _systemStateModel.StopCapture();
                     break;
-                case AnalysisModeEnum.Live:
+                case AnalysisModeEnum.Neutral:
                     // Do nothing.
                     break;
                 default:
@@ -313,7 +314,7 @@ namespace TelnoRen.ViewModel.Analysis
                     return;
                 }
                 
-                _multiView.SyncAngleOrderBetweenViewPorts(ViewPort.ViewPortA);
+                _multiView.SyncAngleOrderBetweenViewPorts(ViewPort.A);
             }
             
             finally
@@ -360,7 +361,7 @@ namespace TelnoRen.ViewModel.Analysis
                     return;
                 }
                 
-                _multiView.SyncAngleOrderBetweenViewPorts(ViewPort.ViewPortB);
+                _multiView.SyncAngleOrderBetweenViewPorts(ViewPort.B);
             }
             finally
             {
@@ -394,7 +395,7 @@ namespace TelnoRen.ViewModel.Analysis
                     await _captureModel.StopBufferingAsync().ConfigureAwait(false);
                 }
             }
-            catch (CaptureModelExceptionType e) when (e.ExceptionType == CaptureModelExceptionTypeEnum.NoCaptureSourcesEnabled)
+            catch (CaptureModelExceptionType e) when (e.ExceptionType == CaptureModelExceptionTypeEnum.NoCaptureSourceEnabled)
             {
                 // This happens when the user have switched stations that's missing controllers from the one being worked with.
                 // at this point the user would have been asked if he wanted to proceed. Since this is the answer to the question, naturally the 
@@ -407,20 +408,21 @@ namespace TelnoRen.ViewModel.Analysis
                 // Falling back to Live re-enters the Mode setter, which starts another
                 // stop-buffering call; buffering is expected to tolerate being stopped when
                 // already stopped.
-                Mode = AnalysisModeEnum.Live;
+                Mode = AnalysisModeEnum.Neutral;
                 _systemStateModel.StopCapture();
 
                 Log.VM
                     .Warn(e, "Failed to start/stop buffering");
 
 				// Only this failure shows a dialog; the other failures below are just logged after
-				// falling back to Live.
+				// falling back to Neutral.
 				_messenger.Send(new TelnoRenDialogMessage( "No capture sources enabled",
-				"You do not have any capture sources enabled.\nPlease go to Settings - Hardware or Settings - Cameras to enable capture sources."));
+				"You do not have any capture sources enabled.\nPlease go to Settings - Hardware or Settings - Cameras to enable capture sources.",
+				MelraLin.MotionCatalyst.DomainModel.TelnoRenDialogsEnum.Error));
             }
             catch (CaptureModelExceptionType e)
             {
-                Mode = AnalysisModeEnum.Live;
+                Mode = AnalysisModeEnum.Neutral;
                 _systemStateModel.StopCapture();
 
                 Log.VM
@@ -428,7 +430,7 @@ namespace TelnoRen.ViewModel.Analysis
             }
             catch (CalibrationCouldNotStartException e)
             {
-                Mode = AnalysisModeEnum.Live;
+                Mode = AnalysisModeEnum.Neutral;
                 _systemStateModel.StopCapture();
 
                 Log.VM
@@ -436,7 +438,7 @@ namespace TelnoRen.ViewModel.Analysis
             }
             catch (PressurePadConnectNoReplyException e)
             {
-                Mode = AnalysisModeEnum.Live;
+                Mode = AnalysisModeEnum.Neutral;
                 _systemStateModel.StopCapture();
 
                 Log.VM
@@ -444,17 +446,17 @@ namespace TelnoRen.ViewModel.Analysis
             }
             catch (AudioTriggerDeviceException e)
             {
-                Mode = AnalysisModeEnum.Live;
+                Mode = AnalysisModeEnum.Neutral;
                 _systemStateModel.StopCapture();
 
                 Log.VM
                     .Warn(e, "Failed to start buffering since the microphone did not start");
             }
-            catch (VideoException e) when (e.ErrorType is VideoErrorEnum.GivenCnqKeyOutOfBounds
-                                               or VideoErrorEnum.ProcessAngleLayoutOutOfBounds
-                                               or VideoErrorEnum.DuplicateCameraPlacementFound)
+            catch (VideoException e) when (e.ErrorType is VideoErrorEnum.ArgumentOutOfRange
+                                               or VideoErrorEnum.ConfigurationError
+                                               or VideoErrorEnum.VideoInputInUse)
             {
-                Mode = AnalysisModeEnum.Live;
+                Mode = AnalysisModeEnum.Neutral;
                 _systemStateModel.StopCapture();
 
                 Log.VM
@@ -462,7 +464,7 @@ namespace TelnoRen.ViewModel.Analysis
             }
             catch (Exception e)
             {
-                Mode = AnalysisModeEnum.Live;
+                Mode = AnalysisModeEnum.Neutral;
                 _systemStateModel.StopCapture();
 
                 Log.VM

@@ -44,6 +44,8 @@ using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Users;
 using TelnoRen.ViewModel.Users;
 using TelnoRen.ViewModel.Windows.DebugViewer2;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
+using ViewPort = TelnoRen.Model.Interfaces.ViewPort;
 
 namespace TelnoRen.ViewModel.Analysis;
 
@@ -150,14 +152,14 @@ public sealed class AnalysisVM : ReactiveObject, IAnalysisVM, IDisposable
 
         AnalysisLessonRecording = analysisLessonRecordingVM;
         this.Tools = toolsVM;
-        this.Tools.AddViewPort(MultiView.VideoViewA, ViewPort.VideoViewA);
-        this.Tools.AddViewPort(MultiView.VideoViewB, ViewPort.VideoViewB);
+        this.Tools.AddViewPort(MultiView.VideoViewA, MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort.A);
+        this.Tools.AddViewPort(MultiView.VideoViewB, MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort.B);
         Mail = mailVM;
         MouseCursorNotification = mouseCursorVM;
         Hotkey = hotKeyVM;
         ObvaNexLoginVM = obvaNexCurrentLoginVM;
         Sync = syncToolVM;
-        CurrentMultiViewModeEnum = MultiViewModeEnum.OneViewPort;
+        CurrentMultiViewModeEnum = MultiViewModeEnum.SingleSwing;
 
         // The capture state and the latest active capture are combined, but only the capture
         // decides the result: capturing is true exactly while LatestActiveCapture is non-null. The
@@ -170,12 +172,12 @@ public sealed class AnalysisVM : ReactiveObject, IAnalysisVM, IDisposable
         }); 
         _isCapturingProp = isCapturingSource.ToProperty(this, v => v.IsCapturing);
 
-        // Buffering means not capturing while the capture model is Buffering or Frozen. For
-        // example, Frozen with no active capture gives true, and Frozen with an active capture
+        // Buffering means not capturing while the capture model is Buffering or ReadyToCapture. For
+        // example, ReadyToCapture with no active capture gives true, and with an active capture
         // gives false.
         var isCapturingSource2 = isCapturingSource
             .CombineLatest(captureModel.CurrentState, (a, b) => new { CaptureState = b, IsCapturing = a })
-            .Select(v => !v.IsCapturing && (v.CaptureState == CaptureModelState.Buffering || v.CaptureState == CaptureModelState.Frozen))
+            .Select(v => !v.IsCapturing && (v.CaptureState == CaptureModelState.Buffering || v.CaptureState == CaptureModelState.ReadyToCapture))
             .Catch((Exception e) =>
             {
                 Log.VM.Error(e, "Error when determining whether we are buffering or not");
@@ -230,7 +232,7 @@ public sealed class AnalysisVM : ReactiveObject, IAnalysisVM, IDisposable
         {
             if (_playbackModel.ActivePlaybackTakeA.Value.Take != null)
             {
-                await _workModel.CloseTakeAsync(ViewPort.VideoViewA);
+                await _workModel.CloseTakeAsync(ViewPort.A);
             }
         });
 
@@ -248,14 +250,14 @@ public sealed class AnalysisVM : ReactiveObject, IAnalysisVM, IDisposable
     {
         switch (currentState)
         {
-            case SystemStateEnum.Capturing:
-                _analysisModeVM.Mode = AnalysisModeEnum.Capture;
+            case SystemStateEnum.Capture:
+                _analysisModeVM.Mode = AnalysisModeEnum.Buffering;
                 break;
-            case SystemStateEnum.Idle:
+            case SystemStateEnum.Initialized:
                 _systemStateModel.StopCapture();
-                _analysisModeVM.Mode = AnalysisModeEnum.Menu;
+                _analysisModeVM.Mode = AnalysisModeEnum.Neutral;
                 break;
-            case SystemStateEnum.Viewing:
+            case SystemStateEnum.Playback:
                 _systemStateModel.StopCapture();
                 _analysisModeVM.Mode = AnalysisModeEnum.Playback;
                 break;
@@ -275,7 +277,7 @@ public sealed class AnalysisVM : ReactiveObject, IAnalysisVM, IDisposable
         _captureModel.StopBufferingAsync().ForgetAsync();
         _settingsModel.Gui.Save();
         MultiView.AnalysisViewMode = MultiView.GetViewModeFromEnum(_settingsModel.Gui.ViewModePlayback);
-        _analysisModeVM.Mode = AnalysisModeEnum.Menu;
+        _analysisModeVM.Mode = AnalysisModeEnum.Neutral;
         _analysisPlaybackModel.ClearCache();
         // TouchedTakesInSession is locked because the work model owns it and it may be touched
         // from other threads. The lock is taken on the collection itself.
@@ -290,7 +292,7 @@ public sealed class AnalysisVM : ReactiveObject, IAnalysisVM, IDisposable
     /// </summary>
     private void HandleWorkspaceTakeOpened(TakeOpenedEventArgs args)
     {
-        if (_systemStateModel.SystemState == SystemStateEnum.Capturing)
+        if (_systemStateModel.SystemState == SystemStateEnum.Capture)
         {
             _systemStateModel.StopCapture();
         }
@@ -298,20 +300,20 @@ public sealed class AnalysisVM : ReactiveObject, IAnalysisVM, IDisposable
         var viewport = args.ViewPort;
 
         // Opening a take in view B widens a single-view layout to its two-view counterpart.
-        // OneViewPort becomes SideBySide and DiscreteOneViewPort becomes Discrete. Any new enum
+        // SingleSwing becomes TwoSwing and SingleSwingJustVideo becomes TwoSwingJustVideo. Any new enum
         // value throws here until it is mapped.
-        if (viewport == ViewPort.VideoViewB)
+        if (viewport == ViewPort.B)
         {
             switch (CurrentMultiViewModeEnum)
             {
-                case MultiViewModeEnum.OneViewPort:
-                    CurrentMultiViewModeEnum = MultiViewModeEnum.SideBySide;
+                case MultiViewModeEnum.SingleSwing:
+                    CurrentMultiViewModeEnum = MultiViewModeEnum.TwoSwing;
                     break;
-                case MultiViewModeEnum.DiscreteOneViewPort:
-                    CurrentMultiViewModeEnum = MultiViewModeEnum.Discrete;
+                case MultiViewModeEnum.SingleSwingJustVideo:
+                    CurrentMultiViewModeEnum = MultiViewModeEnum.TwoSwingJustVideo;
                     break;
-                case MultiViewModeEnum.SideBySide:
-                case MultiViewModeEnum.Discrete:
+                case MultiViewModeEnum.TwoSwing:
+                case MultiViewModeEnum.TwoSwingJustVideo:
                     break;
                 default:
                     throw new NotImplementedException("MultiViewModeEnum: " + CurrentMultiViewModeEnum);
@@ -325,19 +327,19 @@ public sealed class AnalysisVM : ReactiveObject, IAnalysisVM, IDisposable
         // never changes the multi-view mode.
         switch (viewport)
         {
-            case ViewPort.VideoViewA:
+            case ViewPort.A:
                 MultiView.VideoViewA.OpenTake();
                 break;
-            case ViewPort.VideoViewB:
+            case ViewPort.B:
                 MultiView.VideoViewB.OpenTake();
                 break;
         }
         this.Tools.IsEnabled = true;
 
         // If we switched view, we stay in fullscreen mode, otherwise we switch to split screen
-        if (ViewPort.VideoViewB == viewport && MultiView.AnalysisViewMode.ViewMode != ViewMode.Fit)
+        if (ViewPort.B == viewport && MultiView.AnalysisViewMode.ViewMode != ViewMode.SingleSwing)
         {
-            MultiView.AnalysisViewMode = MultiView.GetViewModeFromEnum(ViewMode.Split);
+            MultiView.AnalysisViewMode = MultiView.GetViewModeFromEnum(ViewMode.Compare);
         }
     }
 
@@ -349,16 +351,16 @@ public sealed class AnalysisVM : ReactiveObject, IAnalysisVM, IDisposable
     {
         switch (args.ViewPort)
         {
-            case ViewPort.VideoViewA:
+            case ViewPort.A:
                 MultiView.VideoViewA.CloseTake();
                 break;
-            case ViewPort.VideoViewB:
+            case ViewPort.B:
                 MultiView.VideoViewB.CloseTake();
                 break;
         }
         if (_playbackModel.ActivePlaybackTakeA.Value.Take == null && _playbackModel.ActivePlaybackTakeB.Value.Take == null)
         {
-            _analysisModeVM.Mode = AnalysisModeEnum.Menu;
+            _analysisModeVM.Mode = AnalysisModeEnum.Neutral;
             this.Tools.IsEnabled = false;
         }
     }
@@ -541,7 +543,7 @@ public sealed class AnalysisVM : ReactiveObject, IAnalysisVM, IDisposable
                 }
 
                 break;
-            case AnalysisModeEnum.Capture:
+            case AnalysisModeEnum.Buffering:
             {
                 if (captureElement != null)
                 {

@@ -78,7 +78,7 @@ public sealed class DataBoxSlotVM : ReactiveObject, IDataBoxSlotVM
         var cameraCandidateTypeObs = videoViewWindowOrderVM
                 .WhenAnyValue(vm => vm.CurrentReorderedWindowVMs)
                 .Select(l => l?.Count > 0 ? l[0] : null)
-                .Select(v => v?.VideoSource.CameraAngle ?? CameraAngleEnum.ThreeD);
+                .Select(v => v is null ? CameraAngleEnum.NotSet : (CameraAngleEnum)v.VideoSource.CameraAngle);
 
         var dataBoxLayoutObs = analysisViewModeModel
             .AnalysisViewMode
@@ -114,7 +114,7 @@ public sealed class DataBoxSlotVM : ReactiveObject, IDataBoxSlotVM
             .ObserveOn(schedulers.UiDispatcher)
             .SubscribeOn(schedulers.UiDispatcher)
             .Synchronize(this)
-            .SubCatchLog(v => _header.Show(v.dataBoxEntryVM, v.availableEntries)));
+            .SubCatchLog(v => _header.Show(v.SelectedEntry, v.AvailableEntries)));
 
         // Subscribe to dataBox changes to store the layout request and current view preferences
         _cds.Add(this.WhenAnyValue(vm => vm.DataBox)
@@ -176,7 +176,7 @@ public sealed class DataBoxSlotVM : ReactiveObject, IDataBoxSlotVM
                         dataBoxToSubscribe
                             .WhenAnyValue(vm => vm.SelectedSubView)
                             .Skip(1) // First notification should not store anything
-                            .WhereNotNull()
+                            .Where(v => v != null)
                             .SubCatchLog(_ =>
                                     businessLogic.SaveDataBoxLayout(index, viewPort, dataBoxToSubscribe.Type, dataBoxToSubscribe.SelectedSubView?.Name, dataBoxToSubscribe.SelectedCardsLayout?.CardsLayout, dataBoxKeyMetrics?.PreferredMetrics.ToList(), (dataBoxMultipleGraphs as IDataBoxGraphVM)?.SeriesFilter.ToList()))
                             .AddTo(cds);
@@ -184,7 +184,7 @@ public sealed class DataBoxSlotVM : ReactiveObject, IDataBoxSlotVM
                     // Subscribe to cards layout changes to store layout-requests
                     dataBoxToSubscribe
                         .WhenAnyValue(vm => vm.SelectedCardsLayout)
-                        .WhereNotNull()
+                        .Where(v => v != null)
                         .DistinctUntilChanged()
                         .Skip(1) // First notification should not store anything
                         .SubCatchLog(_ =>
@@ -253,11 +253,11 @@ public sealed class DataBoxSlotVM : ReactiveObject, IDataBoxSlotVM
     private DataBoxLayout GetDataBoxLayout(ViewMode viewMode) =>
         viewMode switch
         {
-            ViewMode.Stats or ViewMode.Complementary or ViewMode.StrokesSingle => DataBoxLayout.Default,
-            ViewMode.TrajectoriesFrontDownRange when _index == 0 => DataBoxLayout.KeyMetrics,
-            ViewMode.TrajectoriesFrontDownRange => DataBoxLayout.Default,
-            ViewMode.TrajectoriesTopView => DataBoxLayout.GraphsLarge,
-            ViewMode.TrajectoriesSideView => DataBoxLayout.Default,
+            ViewMode.SingleSwing or ViewMode.Compare or ViewMode.Overlay => DataBoxLayout.Default,
+            ViewMode.DataCentric when _index == 0 => DataBoxLayout.KeyMetrics,
+            ViewMode.DataCentric => DataBoxLayout.Default,
+            ViewMode.Detailed => DataBoxLayout.GraphsLarge,
+            ViewMode.Analysis => DataBoxLayout.Default,
             _ => throw new ArgumentOutOfRangeException()
         };
 }

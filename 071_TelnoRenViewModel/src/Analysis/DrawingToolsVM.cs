@@ -20,8 +20,11 @@ using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Analysis.DataVisuals.MotionCapture;
 using TelnoRen.Model.Interfaces.State;
 using TelnoRen.ViewModel.Interfaces;
-using TelnoRen.ViewModel.Interfaces.Classification;
 using TelnoRen.Utilities;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
+using Color = System.Windows.Media.Color;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
+using System.Reactive.Linq;
 
 #endregion
 
@@ -403,7 +406,7 @@ public sealed class DrawingToolsVM : ReactiveObject, IDrawingToolsVM, IDisposabl
                 case DrawingToolsLineThicknessEnum.Medium:
                     ForAllViewPorts(a => a.DrawingThickness = 2.5);
                     break;
-                case DrawingToolsLineThicknessEnum.Thick:
+                case DrawingToolsLineThicknessEnum.Fat:
                     ForAllViewPorts(a => a.DrawingThickness = 5);
                     break;
                 default:
@@ -516,17 +519,17 @@ public sealed class DrawingToolsVM : ReactiveObject, IDrawingToolsVM, IDisposabl
 
     /// <summary>
     /// Capture and playback keep separate histories, so an undo only reverts actions recorded in
-    /// the current state. Idle returns null, and any other state value throws.
+    /// the current state. Initialized (no take) returns null, and any other state value throws.
     /// </summary>
     List<UndoEntry>? GetUndoHistory(SystemStateEnum state)
     {
         switch(state)
         {
-            case SystemStateEnum.Capturing:
+            case SystemStateEnum.Capture:
                 return _undoHistoryCapture;
             case SystemStateEnum.Playback:
                 return _undoHistoryPlayback;
-            case SystemStateEnum.Idle:
+            case SystemStateEnum.Initialized:
                 return null;
             default:
                 throw new ArgumentOutOfRangeException();

@@ -3,7 +3,6 @@ using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Students;
 using MelraLin.MotionCatalyst.DomainModel.Export.RawData;
-using MelraLin.MotionCatalyst.DomainModel.Takes;
 using MelraLin.Utils;
 using GalaSoft.MvvmLight.Messaging;
 using TelnoRen.Model.Entities.Takes;
@@ -31,7 +30,6 @@ using TelnoRen.ViewModel.ContextMenu;
 using TelnoRen.ViewModel.General;
 using System.Reactive.Linq;
 using TelnoRen.ViewModel.Interfaces.Analysis;
-using TelnoRen.ViewModel.Interfaces.Analysis.Events;
 using MotionCatalyst.Logging;
 
 namespace TelnoRen.ViewModel.Analysis
@@ -331,19 +329,19 @@ namespace TelnoRen.ViewModel.Analysis
                 var take = _unitOfWorkField.DoReadOnly(db => db.GetTakeWithVideoAndData(TakeID));
                 if (take == null)
                 {
-                    Log.VM.Warn("Cannot reassign: take {TakeId} not found", TakeID);
+                    Log.VM.Warn($"Cannot reassign: take {TakeID} not found");
                     return;
                 }
 
                 // Use the existing infrastructure: StudentsAndGroupsModel.ChangeStudentForTake
-                await _studentsAndGroupsModel.ChangeStudentForTake(take, ViewPort.Down, studentId, true);
+                await _studentsAndGroupsModel.ChangeStudentForTake(take, TelnoRen.Model.Interfaces.ViewPort.A, studentId, true);
 
                 // Update StationId to match the new student's station
                 UpdateStationIdForPlayer(studentId);
             }
             catch (Exception ex)
             {
-                Log.VM.Error(ex, "Failed to reassign take {0} to student {1}", TakeID, studentId);
+                Log.VM.Error(ex, $"Failed to reassign take {TakeID} to student {studentId}");
             }
         }
 
@@ -398,13 +396,12 @@ namespace TelnoRen.ViewModel.Analysis
                     _stationModel.Stations.Items.FirstOrDefault(s => s.Id == oldStationId.Value)?.Name ?? "Unknown";
                 var newStationName = _stationModel.Stations.Items.FirstOrDefault(s => s.Id == newStationId)?.Name ?? "Unknown";
 
-                Log.VM.Info("Take {TakeId} reassigned from station '{OldStation}' to '{NewStation}'",
-                    TakeID, oldStationName, newStationName);
+                Log.VM.Info($"Take {TakeID} reassigned from station '{oldStationName}' to '{newStationName}'");
                 _stationModel.EventLog.Log(StationEventType.Info, $"Take {TakeID} reassigned from '{oldStationName}' to '{newStationName}'");
             }
             catch (Exception ex)
             {
-                Log.VM.Error(ex, "Failed to reassign take {0} to station {1}", TakeID, newStationId);
+                Log.VM.Error(ex, $"Failed to reassign take {TakeID} to station {newStationId}");
             }
         }
 

@@ -8,12 +8,14 @@ using MotionCatalyst.Settings;
 using MotionCatalyst.Settings.Program;
 using ReactiveUI;
 using TelnoRen.Licensing.Core;
-using TelnoRen.Model.Exceptions;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.Win32.Windowing;
+using Monitor = MelraLin.Win32.InteropHelpers.Monitor;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
+using ViewPort = TelnoRen.Model.Interfaces.ViewPort;
 
 namespace TelnoRen.ViewModel.Analysis
 {
@@ -178,14 +180,14 @@ namespace TelnoRen.ViewModel.Analysis
             // Any other system state leaves State as it was.
             switch (systemState)
             {
-                case SystemStateEnum.Stopped:
-                    State = StudentScreenStateEnum.NoActiveTake.ToString();
+                case SystemStateEnum.Initialized:
+                    State = StudentScreenStateEnum.Logo.ToString();
                     break;
-                case SystemStateEnum.Captured:
-                    State = StudentScreenStateEnum.ShowingTakeData.ToString();
+                case SystemStateEnum.Playback:
+                    State = StudentScreenStateEnum.Playback.ToString();
                     break;
-                case SystemStateEnum.WaitingForCapture:
-                    State = StudentScreenStateEnum.CaptureData.ToString();
+                case SystemStateEnum.Capture:
+                    State = StudentScreenStateEnum.Capture.ToString();
                     break;
             }
         }
@@ -196,19 +198,19 @@ namespace TelnoRen.ViewModel.Analysis
         private void TakeOpened(TakeOpenedEventArgs args)
         {
             // only in single mode, in multi-mode we have at least 2 simultaneous videos, no single readout
-            if (args.ViewPort != ViewPortEnum.Single)
+            if (args.ViewPort != ViewPort.A)
                 return;
 
-            State = StudentScreenStateEnum.ShowingTakeData.ToString();
+            State = StudentScreenStateEnum.Playback.ToString();
         }
 
         private void TakeClosed(TakeClosedEventArgs args)
         {
             // only in single mode, in multi-mode we have at least 2 simultaneous videos, no single readout
-            if (args.ViewPort != ViewPortEnum.Single)
+            if (args.ViewPort != ViewPort.A)
                 return;
 
-            State = StudentScreenStateEnum.NoActiveTake.ToString();
+            State = StudentScreenStateEnum.Logo.ToString();
         }
 
         private void WorkspaceSystemStateChanged(SystemStateEnum systemState)

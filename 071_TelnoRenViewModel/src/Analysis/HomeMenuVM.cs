@@ -9,20 +9,15 @@ using System.Windows.Input;
 using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
 using GalaSoft.MvvmLight.Messaging;
 using MelraLin.DomainModel;
-using MelraLin.DomainModel.Interfaces.Analysis;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
-using MelraLin.MotionCatalyst.DomainModel.Analysis.Options.Capture;
 using MelraLin.MotionCatalyst.DomainModel.Collect;
-using MelraLin.MotionCatalyst.DomainModel.Enums;
 using MelraLin.MotionCatalyst.DomainModel.Video;
-using MelraLin.MotionCatalyst.Settings.CaptureOptions;
 using MelraLin.Video.Filtering;
 using MotionCatalyst.Logging;
 using ReactiveUI;
 using TelnoRen.Model;
 using TelnoRen.Model.Entities.Takes;
-using TelnoRen.Model.Exceptions;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Capture;
 using TelnoRen.Model.Interfaces.Messages;
@@ -99,13 +94,13 @@ namespace TelnoRen.ViewModel.Analysis
             {
                 try
                 {
-                    if (!await workModel.CheckBlockingTasksAsync(StateChangeOperationEnum.Settings))
+                    if (!await workModel.CheckBlockingTasksAsync(StateChangeOperationEnum.All))
                         return;
 
                     systemStateModel.StopCapture();
 
                     // A null message, as from the menu button, opens the Motion category.
-                    settingsVM.ChangeSettings(osm?.CategoryToOpen ?? SettingsCategory.Motion);
+                    settingsVM.ChangeSettings(osm?.CategoryToOpen ?? SettingsCategory.MotionCapture);
 
                     ShowSettings?.Invoke(settingsVM);
                 }
@@ -171,7 +166,7 @@ namespace TelnoRen.ViewModel.Analysis
                 Log.VM.Debug("End session button clicked");
 
                 // Nothing happens if blocking tasks refuse to close the loaded data.
-                if (!await _workModel.CheckBlockingTasksAsync(StateChangeOperationEnum.CloseLoadedData))
+                if (!await _workModel.CheckBlockingTasksAsync(StateChangeOperationEnum.CloseTake))
                     return;
 
                 // No active session counts as no takes, and in that case the session ends without
@@ -182,8 +177,8 @@ namespace TelnoRen.ViewModel.Analysis
 
                 if (hasTakes)
                 {
-                    // Capture is stopped before the dialog only in CirrusCamera mode.
-                    if (_analysisModeVM.Mode == AnalysisModeEnum.CirrusCamera)
+                    // Capture is stopped before the dialog only in Buffering (capture) mode.
+                    if (_analysisModeVM.Mode == AnalysisModeEnum.Buffering)
                     {
                         _systemStateModel.StopCapture();
                     }

@@ -8,7 +8,6 @@ using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
 using ReactiveUI;
 using TelnoRen.Model.Interfaces;
-using TelnoRen.Model.Interfaces.Exceptions;
 using TelnoRen.Model.Interfaces.Messages;
 using TelnoRen.Model.Interfaces.Platform;
 using TelnoRen.Utilities;
@@ -60,7 +59,7 @@ namespace TelnoRen.ViewModel.Analysis
             Failed = true;
 
             string title = Loc.Service.GetString("Dialog.Import.Title.Error");
-            Messenger.Default.Send(new TelnoRenDialogMessage(title, errorMessage, MessageBoxButton.OK, TelnoRenDialogsEnum.NotifyMessage));
+            Messenger.Default.Send(new TelnoRenDialogMessage(title, errorMessage, MessageBoxButton.OK, MelraLin.MotionCatalyst.DomainModel.TelnoRenDialogsEnum.Error));
         }
         private readonly ReadOnlyObservableCollection<IImportExportErrorVM> _failedItemsCollection;
 
@@ -208,7 +207,7 @@ namespace TelnoRen.ViewModel.Analysis
         {
             // The view switches to progress mode before work starts, so early worker events land
             // on the progress view.
-            StateChanged?.Invoke(WaitDialogViewMode.Progress);
+            StateChanged?.Invoke(WaitDialogViewMode.Status);
             return _worker.RunAsync();
         }
 

@@ -15,9 +15,9 @@ namespace TelnoRen.ViewModel.Analysis
         public MeasureToolsGroupVM()
         {
             ToolGroup = new ObservableCollection<IDrawingToolVM>{
-                    new DrawingToolVM(DrawingTool.MeasureAbsoluteReference, "Set reference", "Set reference"),
-                    new DrawingToolVM(DrawingTool.MeasureLength, "Measure length", "Measure length"),
-                    new DrawingToolVM(DrawingTool.MeasureCircle, "Measure diameter", "Measure diameter"),
+                    new DrawingToolVM(DrawingTool.ReferenceMeasure, "Set reference", "Set reference"),
+                    new DrawingToolVM(DrawingTool.LineMeasure, "Measure length", "Measure length"),
+                    new DrawingToolVM(DrawingTool.DiameterMeasure, "Measure diameter", "Measure diameter"),
                 };
             _selectedTool = ToolGroup[0];
         }

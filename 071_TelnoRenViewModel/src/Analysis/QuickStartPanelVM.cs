@@ -29,6 +29,7 @@ using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Settings;
 using UnitsNet.Units;
 using TelnoRen.Model.Persistence.DB;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 namespace TelnoRen.ViewModel.Analysis
 {
@@ -187,15 +188,15 @@ namespace TelnoRen.ViewModel.Analysis
 
         private void ApplyStateChange(SystemStateEnum currentState)
         {
-            // States other than Live, Playback and Analysis leave IsVisible unchanged.
+            // States other than Initialized, Playback and Capture leave IsVisible unchanged.
             switch (currentState)
             {
-                case SystemStateEnum.Live:
+                case SystemStateEnum.Initialized:
                     IsVisible = true;
                     break;
                 
                 case SystemStateEnum.Playback:
-                case SystemStateEnum.Analysis:
+                case SystemStateEnum.Capture:
                     IsVisible = false;
                     break;
             }

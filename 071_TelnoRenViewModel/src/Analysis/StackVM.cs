@@ -27,6 +27,7 @@ using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.ContextMenu;
 using TelnoRen.ViewModel.Interfaces.Library;
 using TelnoRen.ViewModel.Library;
+using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
 
 namespace TelnoRen.ViewModel.Analysis
 {
@@ -107,9 +108,9 @@ namespace TelnoRen.ViewModel.Analysis
                               // (case ignored) leaves the shaft as null instead of throwing.
                               takeToEdit.PelviRaShaft =
                                   Enum.TryParse(take.ShaftFitting?.Shaft, ignoreCase: true, 
-                                                out DomainModel.Analysis.ShaftFitting.PelviRa.PelviRaShaftEnum shaft)
+                                                out MelraLin.MotionCatalyst.DomainModel.Analysis.ShaftFitting.PelviRa.PelviRaShaftEnum shaft)
                                       ? shaft
-                                      : default(DomainModel.Analysis.ShaftFitting.PelviRa.PelviRaShaftEnum?);
+                                      : default(MelraLin.MotionCatalyst.DomainModel.Analysis.ShaftFitting.PelviRa.PelviRaShaftEnum?);
                           });
                       })
                       .AddTo(_subs);
@@ -266,7 +267,7 @@ namespace TelnoRen.ViewModel.Analysis
         {
             // The open runs on the thread pool so the caller's thread is not blocked while the
             // take loads.
-            return Task.Run(() => _workModel.OpenTakeAsync(default(ViewPort), takeID, false));
+            return Task.Run(() => _workModel.OpenTakeAsync(default(TelnoRen.Model.Interfaces.ViewPort), takeID, false));
         }
 
         public void StartDrag(IDragInfo dragInfo)
@@ -286,12 +287,11 @@ namespace TelnoRen.ViewModel.Analysis
             // The take ids are copied into an array for the worker, so later changes to the
             // caller's list do not change what is exported.
             var export = new DatabaseExportWorker(new System.IO.DirectoryInfo(selectedPath),
-                                                  DatabaseExportWorker.ExportAs.Organized,
+                                                  DatabaseExportWorker.ExportAs.TakeFiles,
                                                   _unitOfWork,
                                                   takeIds.ToArray());
 
-            var exportPleaseWaitVm = new ExportPleaseWaitVM(export, _schedulers, _messageDialogService,
-                                                            _applicationModel);
+            var exportPleaseWaitVm = new ExportPleaseWaitVM(export, _schedulers);
             return exportPleaseWaitVm;
         }
 
@@ -309,7 +309,7 @@ namespace TelnoRen.ViewModel.Analysis
             return Takes.Count > 0;
         }
 
-        private void OnRepositoryStudentDeleted(DomainModel.Entities.Students.Student student, List<int> takes)
+        private void OnRepositoryStudentDeleted(MelraLin.MotionCatalyst.DomainModel.Entities.Students.Student student, List<int> takes)
         {
             // Takes are removed only when the deleted student had at least one session; a null
             // student or one without sessions leaves the stack unchanged.

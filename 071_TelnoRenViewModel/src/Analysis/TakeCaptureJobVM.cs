@@ -33,6 +33,9 @@ using TelnoRen.Model.Interfaces.Platform;
 using TelnoRen.ViewModel.Helpers;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.Utilities;
+using RatingEnum = MelraLin.DomainModel.Core.RatingEnum;
+using InstantReplaySettings = MotionCatalyst.Settings.InstantReplaySettings;
+using CameraAngleEnum = MelraLin.MotionCatalyst.DomainModel.Video.CameraAngleEnum;
 
 namespace TelnoRen.ViewModel.Analysis;
 
@@ -116,7 +119,7 @@ public sealed class TakeCaptureJobVM : ReactiveObject, ITakeCaptureVM
             this.RaiseAndSetIfChanged(ref _rating, value);
             if (_takeCaptureJob.TakeSerializeModel is not null)
             {
-                _takeCaptureJob.TakeSerializeModel.Rating = _rating;
+                _takeCaptureJob.TakeSerializeModel.Rating = (TelnoRen.Model.Interfaces.RatingEnum)_rating;
             }
         }
     }
@@ -128,7 +131,7 @@ public sealed class TakeCaptureJobVM : ReactiveObject, ITakeCaptureVM
     /// </summary>
     public ICommand FinishInstantReplay => _keepTakeCommand ??= ReactiveCommand.Create(() =>
     {
-        _takeCaptureJob.TakeSerializeModel?.CompleteReplay(ActionToPerformWithTake.Keep);
+        _takeCaptureJob.TakeSerializeModel?.CompleteReplay(ActionToPerformWithTake.Save);
     });
 
     private ICommand? _deleteTakeCommand;
@@ -245,7 +248,7 @@ public sealed class TakeCaptureJobVM : ReactiveObject, ITakeCaptureVM
         _canPlaybackProp = takeCaptureJob
             .TakeCaptureStateModel
             .State
-            .Select(v => v is TakeCaptureModelStateEnum.Replaying or TakeCaptureModelStateEnum.SavingStarted or TakeCaptureModelStateEnum.SavingProgress or TakeCaptureModelStateEnum.CompleteReplay)
+            .Select(v => v is TakeCaptureModelStateEnum.StartedSerialize or TakeCaptureModelStateEnum.StartedSave or TakeCaptureModelStateEnum.SerializeFinished or TakeCaptureModelStateEnum.Completed)
             .ToProperty(this, vm => vm.CanPlayback);
 
         // The player is shown only when playback is allowed and the buffer has been fully
@@ -293,7 +296,7 @@ if (_takeCaptureJob.TakeSerializeModel is null){ return;}
             // CompleteCapture opens it later.
             if (_take != null)
             {
-                await _workModel.OpenTakeAsync(ViewPort.Primary, _take.Id);
+                await _workModel.OpenTakeAsync(TelnoRen.Model.Interfaces.ViewPort.A, _take.Id);
             }
             else
             {
@@ -334,7 +337,7 @@ if (_takeCaptureJob.TakeSerializeModel is null){ return;}
         {
             ctx.DeleteTake(_take!.Id);
             ctx.DeleteEmptySessions(_activeStudentService.GetSessionsInUse());
-        }, strategy: SessionFlushAction.PauseAutoDetectChanges, level: IsolationLevel.Unspecified);
+        }, flushAction: SessionFlushAction.Never, txIsolationLevel: IsolationLevel.Unspecified);
     }
 
     /// <summary>
@@ -399,10 +402,9 @@ if (_takeCaptureJob.TakeSerializeModel is null){ return;}
     {
         switch (state)
         {
-            case TakeCaptureModelStateEnum.Gathering:
-            case TakeCaptureModelStateEnum.Replaying:
-            case TakeCaptureModelStateEnum.SavingStarted:
-            case TakeCaptureModelStateEnum.SavingProgress:
+            case TakeCaptureModelStateEnum.StartedSerialize:
+            case TakeCaptureModelStateEnum.StartedSave:
+            case TakeCaptureModelStateEnum.SerializeFinished:
                 IsFailed = false;
                 break;
             // On a throw from CompleteCapture, the break skips auto-export and leaves State and
@@ -425,16 +427,16 @@ if (_takeCaptureJob.TakeSerializeModel is null){ return;}
                 State = state.ToString();
                 IsFailed = false;
                 break;
-            case TakeCaptureModelStateEnum.CompleteReplay:
+            case TakeCaptureModelStateEnum.Completed:
                 // Take actions are shown only in Coach session mode with a persisting capture
                 // mode. CaptureOnly always hides them.
                 switch (_settingsModel.Capture.CaptureMode)
                 {
-                    case CaptureModeEnum.CaptureOnly:
+                    case CaptureModeEnum.MultiCapture:
                         State = $"{TakeCaptureModelStateEnum.SavingFinished}HideActions";
                         break;
-                    case CaptureModeEnum.TakeWithPersistence or CaptureModeEnum.StudentSwingOnly:
-                        State = _sessionMode == SessionModeEnum.Coach
+                    case CaptureModeEnum.MultiCaptureWithReplay or CaptureModeEnum.SingleCapture:
+                        State = _sessionMode == SessionModeEnum.Analysis
                             ? $"{TakeCaptureModelStateEnum.SavingFinished}ShowActions"
                             : $"{TakeCaptureModelStateEnum.SavingFinished}HideActions";
                         break;
@@ -445,15 +447,15 @@ if (_takeCaptureJob.TakeSerializeModel is null){ return;}
                 }
                 IsFailed = false;
                 break;
-            case TakeCaptureModelStateEnum.WaitingForRequest:
-            case TakeCaptureModelStateEnum.Capturing:
-            case TakeCaptureModelStateEnum.CaptureFinished:
+            case TakeCaptureModelStateEnum.NotStarted:
+            case TakeCaptureModelStateEnum.StartedGathering:
+            case TakeCaptureModelStateEnum.GatherFinished:
                 State = state.ToString();
                 IsFailed = false;
                 break;
             // All terminal states other than a successful save are shown to the view as the single
             // state "Failed".
-            case TakeCaptureModelStateEnum.Finished or TakeCaptureModelStateEnum.RecordedEmpty or TakeCaptureModelStateEnum.Cancelled or TakeCaptureModelStateEnum.Failed or TakeCaptureModelStateEnum.TimedOut:
+            case TakeCaptureModelStateEnum.FailedToSave or TakeCaptureModelStateEnum.FailedToGather or TakeCaptureModelStateEnum.Canceled or TakeCaptureModelStateEnum.FailedUnknown or TakeCaptureModelStateEnum.FailedTimeout or TakeCaptureModelStateEnum.FailedToSerialize:
                 State = "Failed";
                 IsFailed = true;
                 break;
@@ -487,13 +489,13 @@ if (_takeCaptureJob.TakeSerializeModel is null){ return;}
                 return;
             }
 
-            // Right-handed takes prefer DtL and all others DtR, with FO as the second choice. The
+            // Right-handed takes prefer FaceOnLeft and all others FaceOnRight, with FaceOn as the second choice. The
             // first clip in that order supplies the thumbnail.
             var firstAngleAllowed = capturedTake.ResolvedHandedness is Handedness.RightHanded
-                ? CameraAngleEnum.DtL
-                : CameraAngleEnum.DtR;
+                ? CameraAngleEnum.FaceOnLeft
+                : CameraAngleEnum.FaceOnRight;
 
-            var allowedTypes = new[] { firstAngleAllowed, CameraAngleEnum.FO };
+            var allowedTypes = new[] { firstAngleAllowed, CameraAngleEnum.FaceOn };
             List<VideoClip> clips = _take.Data.Videos.SortObjectsByAngleOrder(a => a.AngleOrName.ParseCameraAngle(),
                 allowedTypes);
 
@@ -522,8 +524,8 @@ if (_takeCaptureJob.TakeSerializeModel is null){ return;}
                     {
                         ctx.DeleteTake(_take.Id);
                         ctx.DeleteEmptySessions(_activeStudentService.GetSessionsInUse());
-                    }, strategy: SessionFlushAction.PauseAutoDetectChanges,
-                        level: IsolationLevel.Unspecified);
+                    }, flushAction: SessionFlushAction.Never,
+                        txIsolationLevel: IsolationLevel.Unspecified);
                     break;
                 case TakeActionEnum.None:
                     break;
@@ -556,9 +558,9 @@ if (_takeCaptureJob.TakeSerializeModel is null){ return;}
 
                 // A missing export folder is shown as a warning and not as an error. Other results
                 // are not reported.
-                if (result is AutoExportResult.SkippedNoExportFolder)
+                if (result is AutoExportResult.NoExportFolderConfigured)
                 {
-                    Log.VM.Warn("Auto-export skipped for take {takeId}, no export folder is configured", take.Id);
+                    Log.VM.Warn($"Auto-export skipped for take {take.Id}, no export folder is configured");
                     _toastVM.ShowToast(new ToastOptions
                     {
                         Text = Loc.Service.GetString("Toast.AutoExport.NoExportFolder"),
@@ -569,7 +571,7 @@ if (_takeCaptureJob.TakeSerializeModel is null){ return;}
             }
             catch (Exception exc)
             {
-                Log.VM.Error(exc, "Auto-export failed for take {takeId}", take.Id);
+                Log.VM.Error(exc, $"Auto-export failed for take {take.Id}");
                 _toastVM.ShowToast(new ToastOptions
                 {
                     Text = Loc.Service.GetString("Toast.AutoExport.Failed"),

@@ -37,14 +37,14 @@ namespace TelnoRen.ViewModel.Analysis
                         // The query is lazy: it reads the list and each window's camera angle when
                         // enumerated, not now, so later reordering shows up in the result. Null
                         // slots are skipped; a null VideoSource would throw during enumeration.
-                        return       _viewPortB.ReorderedPlaybackWindowVMs.Where(a => a != null).Select(a => a.VideoSource.CameraAngle);
+                        return       _viewPortB.ReorderedPlaybackWindowVMs.Where(a => a != null).Select(a => (CameraAngleEnum)a.VideoSource.CameraAngle);
                     }
 
                     break;
                 case ViewPort.B:
                     if (_viewPortA.ReorderedPlaybackWindowVMs != null && _viewPortA.ReorderedPlaybackWindowVMs.Count > 0)
                     {
-                        return _viewPortA.ReorderedPlaybackWindowVMs.Where(a => a != null).Select(a => a.VideoSource.CameraAngle);
+                        return _viewPortA.ReorderedPlaybackWindowVMs.Where(a => a != null).Select(a => (CameraAngleEnum)a.VideoSource.CameraAngle);
                     }
 
 

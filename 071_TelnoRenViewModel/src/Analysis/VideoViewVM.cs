@@ -60,6 +60,12 @@ using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Platform;
 using TelnoRen.ViewModel.Interfaces.Windows;
 using wf = MelraLin.WpfFramework.Controls.Drawing;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
+using Color = System.Windows.Media.Color;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
+using DrawingTool = MelraLin.MotionCatalyst.DomainModel.Analysis.Drawing.DrawingTool;
+using ToolChangedEventHandler = MelraLin.MotionCatalyst.DomainModel.Analysis.Drawing.ToolChangedEventHandler;
+using ViewAnglesEnum = TelnoRen.ViewModel.Interfaces.ViewAnglesEnum;
 
 namespace TelnoRen.ViewModel.Analysis
 {
@@ -71,7 +77,7 @@ namespace TelnoRen.ViewModel.Analysis
             ICaptureModel captureModel,
             IActiveCaptureModel activeCaptureModel,
             ViewPort viewPort,
-            LessonScreenCaptureModel lessonScreenCaptureModel,
+            ILessonScreenCaptureModel lessonScreenCaptureModel,
             IActiveSensorPlateLayoutModel activeSensorPlateLayoutModel,
             IAnalysisPlaybackModel analysisPlaybackModel,
             ICurrentCaptureParametersModel currentCaptureParametersModel,
@@ -138,7 +144,7 @@ namespace TelnoRen.ViewModel.Analysis
 
             OpenCameraSettingsCommand = ReactiveCommand.Create(OpenCameraSettings);
 
-            var drawControlsFactory = new DrawControlsFactory(this, _settingsModel, toastVM, dispatcherService);
+            var drawControlsFactory = new DrawControlsFactory(this, _settingsModel, toastVM);
             var captureDrawControlsLazy = new Lazy<List<DrawControl>>(() => drawControlsFactory.Create("Capture", 4));
             _playbackDrawControlsLazy = new Lazy<List<DrawControl>>(() => drawControlsFactory.Create("Playback", 4));
 
@@ -168,7 +174,7 @@ namespace TelnoRen.ViewModel.Analysis
                   {
                       var angles = windows
                         .Where(w => w != null)
-                        .Select(w => w.VideoSource.CameraAngle)
+                        .Select(w => (MelraLin.MotionCatalyst.DomainModel.Video.CameraAngleEnum)w.VideoSource.CameraAngle)
                         .ToArray();
 
                       // A non-empty list of only null windows yields no angles, and saving an
@@ -209,8 +215,8 @@ namespace TelnoRen.ViewModel.Analysis
                   {
                       VideoSourceIdentifier = v.VideoSource.Identifier,
                       ViewPort = _viewPort,
-                      CameraAngle = v.VideoSource.CameraAngle,
-                      State = SystemStateEnum.Playback,
+                      CameraAngle = (MelraLin.MotionCatalyst.DomainModel.Video.CameraAngleEnum)v.VideoSource.CameraAngle,
+                      State = MelraLin.MotionCatalyst.DomainModel.Analysis.SystemStateEnum.Playback,
                       VideoRotation = v.VideoSource.SettingsCommon.Rotate
                   };
 
@@ -300,14 +306,14 @@ namespace TelnoRen.ViewModel.Analysis
                   {
                       VideoSourceIdentifier = source.VideoSource.Identifier,
                       ViewPort = _viewPort,
-                      State = SystemStateEnum.Playback,
-                      CameraAngle = source.VideoSource.CameraAngle,
+                      State = MelraLin.MotionCatalyst.DomainModel.Analysis.SystemStateEnum.Playback,
+                      CameraAngle = (MelraLin.MotionCatalyst.DomainModel.Video.CameraAngleEnum)source.VideoSource.CameraAngle,
                       VideoRotation = source.VideoSource.SettingsCommon.Rotate
                   },
                   SortIndex = source.Position % 4
               })
               .ToCollection()
-              .Subscribe(calibration => calibrationModel.Initialize(_viewPort, SystemStateEnum.Playback, calibration))
+              .Subscribe(calibration => calibrationModel.Initialize(_viewPort, MelraLin.MotionCatalyst.DomainModel.Analysis.SystemStateEnum.Playback, calibration))
               .AddTo(_subscriptions);
 
             // Only view port A builds capture windows; any other port gets a fixed empty
@@ -386,14 +392,14 @@ namespace TelnoRen.ViewModel.Analysis
                           {
                               VideoSourceIdentifier = source.VideoDevice.VideoSource.Identifier,
                               ViewPort = _viewPort,
-                              State = SystemStateEnum.Capture,
-                              CameraAngle = source.VideoDevice.VideoSource.CameraAngle,
+                              State = MelraLin.MotionCatalyst.DomainModel.Analysis.SystemStateEnum.Capture,
+                              CameraAngle = (MelraLin.MotionCatalyst.DomainModel.Video.CameraAngleEnum)source.VideoDevice.VideoSource.CameraAngle,
                               VideoRotation = source.VideoDevice.VideoSource.SettingsCommon.Rotate
                           },
                           SortIndex = index
                       });
 
-                      calibrationModel.Initialize(_viewPort, SystemStateEnum.Capture, calibration);
+                      calibrationModel.Initialize(_viewPort, MelraLin.MotionCatalyst.DomainModel.Analysis.SystemStateEnum.Capture, calibration);
                   })
                   .AddTo(_subscriptions);
             }
@@ -409,7 +415,7 @@ namespace TelnoRen.ViewModel.Analysis
             // If the recording-state stream faults, the error is logged and the property keeps its
             // last value instead of throwing on the UI.
             _isScreenCaptureRecordingProp = lessonScreenCaptureModel.State
-              .Select(v => v == LessonCaptureStateEnum.Running)
+              .Select(v => v == LessonCaptureStateEnum.Started)
               .Catch((Exception e) =>
               {
                   Log.VM.Error(e, "Error when determining the value for the IsScreenCaptureRecording property");
@@ -457,7 +463,7 @@ namespace TelnoRen.ViewModel.Analysis
         private readonly Lazy<List<DrawControl>> _playbackDrawControlsLazy;
         private List<DrawControl> _playbackDrawControls;
         private bool _suppressViewPortWindowsChangedEvent;
-        private ViewAnglesEnum _angleCount = ViewAnglesEnum.One;
+        private ViewAnglesEnum _angleCount = ViewAnglesEnum.Single;
         private readonly IPoseModel _sharedPoseModel = new PoseModel();
 
         #endregion Members
@@ -602,7 +608,7 @@ namespace TelnoRen.ViewModel.Analysis
         {
             var systemState = _systemStateModel.SystemState;
             var vmList = GetViewPortVms(systemState);
-            // A null list (the Disabled state) leaves drawings untouched.
+            // A null list (the Initialized state, no take) leaves drawings untouched.
             if (vmList is null) return;
 
             foreach (var window in vmList)
@@ -613,7 +619,7 @@ namespace TelnoRen.ViewModel.Analysis
 
         public void OpenTake()
         {
-            var vss = _playbackModel.GetVideoSources(_viewPort);
+            var vss = _playbackModel.GetVideoSources((TelnoRen.Model.Interfaces.ViewPort)_viewPort);
             // Draw controls are re-matched to the new take's camera angles before the sources
             // change, using the current sources as the old layout.
             _playbackDrawControls = DrawControlsFactory.ReSyncByCameraAngles(
@@ -663,6 +669,10 @@ namespace TelnoRen.ViewModel.Analysis
             }
         }
 
+        // The windows' drawing controllers report WPF drawing tools; OnToolChanged subscribers get the
+        // view model's tool.
+        private void HandleDrawingControllerToolChanged(wf.DrawingTool tool) => OnToolChanged?.Invoke(tool.ToDomainDrawingTool());
+
         private void OnViewPortWindowsChanged(List<IViewPortWindowVM> oldVms, List<IViewPortWindowVM> newVms)
         {
             var removedVMs = oldVms.Except(newVms).ToList();
@@ -671,13 +681,13 @@ namespace TelnoRen.ViewModel.Analysis
             foreach (var vm in removedVMs)
             {
                 vm.DrawingController.UndoEntryAdded -= UndoActionAdded;
-                vm.DrawingController.ToolChangedEvent -= OnToolChanged;
+                vm.DrawingController.ToolChangedEvent -= HandleDrawingControllerToolChanged;
             }
 
             foreach (var vm in addedVMs)
             {
                 vm.DrawingController.UndoEntryAdded += UndoActionAdded;
-                vm.DrawingController.ToolChangedEvent += OnToolChanged;
+                vm.DrawingController.ToolChangedEvent += HandleDrawingControllerToolChanged;
             }
         }
 
@@ -745,13 +755,13 @@ namespace TelnoRen.ViewModel.Analysis
                             // so it relies on the enum values matching angle counts.
                             return (ViewAnglesEnum)_captureModel.CaptureSources.Items.Count(v => v is ICaptureModelSourceVideo);
                         case ViewPort.B:
-                            return ViewAnglesEnum.One;
+                            return ViewAnglesEnum.Single;
                     }
                     break;
                 case SystemStateEnum.Playback:
                     // In comparison mode both takes count and the larger one wins. Example: take A
                     // with 3 videos and take B with 2 gives 3.
-                    if (_settingsModel.Gui.ViewModePlayback == ViewMode.Comparison)
+                    if (_settingsModel.Gui.ViewModePlayback == ViewMode.Compare)
                     {
                         var takeA = _playbackModel.ActivePlaybackTakeA.Value.Take;
                         var takeB = _playbackModel.ActivePlaybackTakeB.Value.Take;
@@ -773,7 +783,7 @@ namespace TelnoRen.ViewModel.Analysis
                     break;
             }
 
-            return ViewAnglesEnum.One;
+            return ViewAnglesEnum.Single;
         }
 
         #endregion Backing Fields
@@ -790,7 +800,7 @@ namespace TelnoRen.ViewModel.Analysis
             {
                 // In the comparison modes zoom reaches every playback window; otherwise it reaches
                 // only windows whose view port is A.
-                if (_settingsModel.Gui.ViewModePlayback is ViewMode.Comparison or ViewMode.ComparisonTwoAngles)
+                if (_settingsModel.Gui.ViewModePlayback is ViewMode.Compare or ViewMode.Overlay)
                 {
                     foreach (var vm in PlaybackWindowVMs)
                     {
@@ -814,13 +824,13 @@ namespace TelnoRen.ViewModel.Analysis
 
         private IEnumerable<IViewPortWindowVM> GetViewPortVms(SystemStateEnum systemState)
         {
-            // Capture and Playback return their window lists; Disabled returns null; any other
+            // Capture and Playback return their window lists; Initialized (no take) returns null; any other
             // state throws.
             return systemState switch
             {
                 SystemStateEnum.Capture => CaptureWindowVMs,
                 SystemStateEnum.Playback => PlaybackWindowVMs,
-                SystemStateEnum.Disabled => null,
+                SystemStateEnum.Initialized => null,
                 _ => throw new ArgumentOutOfRangeException()
             };
         }
@@ -870,7 +880,7 @@ namespace TelnoRen.ViewModel.Analysis
             public int Compare(ICaptureModelSourceVideo a, ICaptureModelSourceVideo b)
             {
                 var isLeftHanded = _activeStudentService.ActiveStudent?.Handedness == Handedness.Left;
-                var allAngles = _videoDevices.Items.Select(v => v.VideoDevice.VideoSource.CameraAngle).ToArray();
+                var allAngles = _videoDevices.Items.Select(v => (MelraLin.MotionCatalyst.DomainModel.Video.CameraAngleEnum)v.VideoDevice.VideoSource.CameraAngle).ToArray();
                 var specificOrdering = _guiSettings.GetSpecificOrdering(isLeftHanded, allAngles);
                 var aRank = CameraAngleSorter.GetAngleOrderRank(a.VideoDevice.VideoSource.CameraAngle, specificOrdering);
                 var bRank = CameraAngleSorter.GetAngleOrderRank(b.VideoDevice.VideoSource.CameraAngle, specificOrdering);
@@ -903,7 +913,7 @@ namespace TelnoRen.ViewModel.Analysis
             {
                 if (a is null || b is null) return 0;
                 var isLeftHanded = _activeStudentService.ActiveStudent?.Handedness == Handedness.Left;
-                var allAngles = _playbackModel.GetVideoSources(_viewPort).Select(v => v.Value.CameraAngle).ToArray();
+                var allAngles = _playbackModel.GetVideoSources((TelnoRen.Model.Interfaces.ViewPort)_viewPort).Select(v => (MelraLin.MotionCatalyst.DomainModel.Video.CameraAngleEnum)v.Value.CameraAngle).ToArray();
                 var anglesMoved = _videoViewPortsWindowOrderVM.GetPlaybackVideoAnglesOrder(_viewPort)?.ToArray();
                 var specificOrdering = anglesMoved is { Length: > 0 }
                   ? anglesMoved

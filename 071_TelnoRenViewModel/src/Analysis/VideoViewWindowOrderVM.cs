@@ -9,6 +9,8 @@ using TelnoRen.ViewModel.Interfaces;
 using IViewPortWindowCaptureVM = TelnoRen.ViewModel.Interfaces.IViewPortWindowCaptureVM;
 using IViewPortWindowVM        = TelnoRen.ViewModel.Interfaces.IViewPortWindowVM;
 using IVideoViewWindowOrderVM  = TelnoRen.ViewModel.Interfaces.IVideoViewWindowOrderVM;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 namespace TelnoRen.ViewModel.Analysis;
 
@@ -40,14 +42,14 @@ public sealed class VideoViewWindowOrderVM : ReactiveObject, IDisposable, IVideo
                                  .DistinctUntilChanged()
                                  .Select(v => v switch
                                               {
-                                                  SystemStateEnum.Unconnected => Observable.Return(
+                                                  SystemStateEnum.Initialized => Observable.Return(
                                                                                      (List<IViewPortWindowVM>
                                                                                           ?) null),
 
                                                   SystemStateEnum.Capture => this
                                                                             .WhenAnyValue(vm => vm
                                                                                 .ReorderedCaptureWindowVMs),
-                                                  SystemStateEnum.PlayBack => this
+                                                  SystemStateEnum.Playback => this
                                                                               .WhenAnyValue(vm => vm
                                                                                .ReorderedPlaybackWindowVMs),
                                                   _ => throw new ArgumentOutOfRangeException(nameof(v), v, null)

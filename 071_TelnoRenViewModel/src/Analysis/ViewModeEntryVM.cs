@@ -7,6 +7,7 @@ using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.FeatureFlags;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.Utilities;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 namespace TelnoRen.ViewModel.Analysis;
 
@@ -62,8 +63,8 @@ public sealed class ViewModeEntryVM : ReactiveObject, IViewModeEntryVM, IDisposa
 
     private bool IsAvailableForCapture(ViewMode viewMode)
     {
-        // Pin point and trajectory modes are the only ones hidden during capture.
-        return viewMode is not ViewMode.CapturePinPoint and not ViewMode.Trajectories;
+        // The two-take modes (Compare, Overlay) are the only ones hidden during capture.
+        return viewMode is not ViewMode.Compare and not ViewMode.Overlay;
     }
 
     private bool _isDisposed;

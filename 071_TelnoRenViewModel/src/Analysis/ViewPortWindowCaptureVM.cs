@@ -25,6 +25,7 @@ using System.Windows;
 using System.Windows.Input;
 using IViewPortWindowCaptureVM      = TelnoRen.ViewModel.Interfaces.IViewPortWindowCaptureVM;
 using VideoFilterProcessingStateModel = TelnoRen.Model.Calibration.VideoFilterProcessingStateModel;
+using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals;
 
 namespace TelnoRen.ViewModel.Analysis;
 
@@ -96,7 +97,7 @@ public sealed class ViewPortWindowCaptureVM : ViewPortWindowVM, TelnoRen.ViewMod
     }
 
     public ViewPortWindowCaptureVM(VideoViewVM                      videoViewVM,
-        IViewPortVM                      viewPortVM,
+        IDataVisualsViewPortVM           dataVisualsViewPortVM,
         ICaptureModelSourceVideo         captureSource,
         IActiveCaptureModel              activeCaptureModel,
         ISettingsModel                   settingsModel,
@@ -109,12 +110,9 @@ public sealed class ViewPortWindowCaptureVM : ViewPortWindowVM, TelnoRen.ViewMod
         ISubjectFocusModelFactory        subjectFocusModelFactory,
         IToastVM                         toastVM,
         IMessageDialogService            messageDialogService) :
-        base(viewPortVM, toastVM, videoViewVM, viewPort, drawControl,
-                    MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.DataVisualViewIdentifier.FromViewPort(
-                        captureSource.VideoDevice.VideoSource,
-                        viewPort,
-                        MelraLin.MotionCatalyst.DomainModel.Analysis.SystemStateEnum.Capture),
-                    shaderCompiler)
+        base(captureSource.VideoDevice.VideoSource, settingsModel.General, viewPort, drawControl,
+                    dataVisualsViewPortVM, shaderCompiler, captureSource.VideoFrameDistributor,
+                    null, toastVM)
     {
         CaptureSource = captureSource;
         _videoViewVM      = videoViewVM;
@@ -130,27 +128,22 @@ public sealed class ViewPortWindowCaptureVM : ViewPortWindowVM, TelnoRen.ViewMod
         // job or no player, zero is fed instead, which lets buffering be set up again. Switch
         // drops the duration stream of a replaced job.
         _subscriptions.Add(_activeCaptureSub = activeCaptureModel
-                                              .ActiveCaptureJobObservable
+                                              .LatestActiveCapture
                                               .Select(v => v?.TakeGatherModel?.ReplayPlayer?.PlaybackService
                                                            .Duration
                                                           ?? Observable.Return(TimeSpan.Zero))
                                               .Switch()
-                                              .CatchLog()
                                               .SubCatchLog(UpdateVideoSinkBuffering));
 
-        // Sink processing is configured before the window is positioned and the canvas is told its
-        // size.
-        CaptureSource.ConfigureVideoSinkProcessing();
+        // The encoding sink is registered before the canvas is bound to the video size.
+        _sinkEncodingReg = CaptureSource.AddVideoSinkEncoding((VideoWithOverlayItemsControl)VideoImageControl);
 
         PositionChanged +=  videoViewVM.HandleViewPortWindowPositionChanged;
         DrawingController.UndoEntryAdded += onUndoActionAdded;
         _disposeAction                   =  decrementViewPortIndex;
 
-        RecenterWindow();
-
-
-        // The canvas is told its size after recentering, so drawing uses the final window layout.
-        drawControl.NotifyCanvasSizeChanged();
+        // The canvas follows the size of the video element, so drawing uses the window layout.
+        drawControl.BindSizeToElement(VideoImageControl);
     }
 
     public IVideoDeviceConfigVM CreateConfigVM()

@@ -130,7 +130,7 @@ public sealed class ViewPortWindowCaptureVMFactory
         // from DataVisualViewIdentifier.FromViewPort with the same source, view port and state.
         var dataVisualsViewIdentifier = new MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.DataVisualViewIdentifier
         {
-            CameraAngle = captureSource.VideoDevice.VideoSource.CameraAngle,
+            CameraAngle = (MelraLin.MotionCatalyst.DomainModel.Video.CameraAngleEnum)captureSource.VideoDevice.VideoSource.CameraAngle,
             ViewPort    = viewPort,
             State       = MelraLin.MotionCatalyst.DomainModel.Analysis.SystemStateEnum.Capture,
             VideoSourceIdentifier = captureSource.VideoDevice.VideoSource.Identifier,

@@ -26,6 +26,7 @@ using DynamicData.Kernel;
 
 using System.Collections.Generic;
 using IVideoSink = MelraLin.Video.Core.IVideoSink;
+using TelnoRen.ViewModel.Helpers;
 
 namespace TelnoRen.ViewModel.Analysis;
 
@@ -69,12 +70,12 @@ public sealed class ViewPortWindowPlaybackVM : ViewPortWindowVM, IViewPortWindow
 
         DrawingController.DrawingColor = videoViewVM.DrawingColor;
         DrawingController.DrawingThickness = videoViewVM.DrawingThickness;
-        DrawingController.DrawingTool = videoViewVM.DrawingTool;
+        DrawingController.DrawingTool = videoViewVM.DrawingTool.ToWpfDrawingTool();
         PositionChanged += videoViewVM.HandleViewPortWindowPositionChanged;
         // The same list instance is handed to ReleaseSinks on dispose, so it is kept in a field.
         _registeredSinks = new IVideoSink[]
         {
-            VideoImageControl,
+            (IVideoSink)VideoImageControl,
         };
         _playbackModel.SetSinks(positionTag, _registeredSinks);
 
@@ -103,13 +104,13 @@ public sealed class ViewPortWindowPlaybackVM : ViewPortWindowVM, IViewPortWindow
         var hasMocap = videoSource.IsMotionCaptureEnabled;
         Zoom.HasMocapData = hasMocap;
         
-        // SubjectFocus is never inherited directly: it is mapped to Original here and entered only
+        // SubjectFocus is never inherited directly: it is mapped to ZoomFree here and entered only
         // once the first position sample arrives.
         if (hasMocap)
         {
             // There's mocap data - start from the inherited mode and let the subscriptions switch to Subject Focus
             Zoom.ViewPortZoomMode = videoViewVM.ViewPortZoomMode == VideoZoomModeEnum.SubjectFocus 
-                ? VideoZoomModeEnum.Original  // Fallback if they had SubjectFocus selected
+                ? VideoZoomModeEnum.ZoomFree  // Fallback if they had SubjectFocus selected
                 : videoViewVM.ViewPortZoomMode;
             
             SetupSubjectFocusSubscription(motionCapturePlaybackModel, poseModel, dataVisualViewIdentifier, schedulers);
@@ -118,7 +119,7 @@ public sealed class ViewPortWindowPlaybackVM : ViewPortWindowVM, IViewPortWindow
         {
             // No mocap data - use inherited zoom mode (but SubjectFocus isn't available)
             Zoom.ViewPortZoomMode = videoViewVM.ViewPortZoomMode == VideoZoomModeEnum.SubjectFocus 
-                ? VideoZoomModeEnum.Original  // SubjectFocus not available without data
+                ? VideoZoomModeEnum.ZoomFree  // SubjectFocus not available without data
                 : videoViewVM.ViewPortZoomMode;
         }
     }
@@ -140,10 +141,10 @@ public sealed class ViewPortWindowPlaybackVM : ViewPortWindowVM, IViewPortWindow
                 var hasData = positionDataOpt.HasValue;
                 Zoom.HasMocapData = hasData;
                 
-                // Data is no longer available AND we're using SubjectFocus -> fall back to Original
+                // Data is no longer available AND we're using SubjectFocus -> fall back to ZoomFree
                 if (!hasData && Zoom.ViewPortZoomMode == VideoZoomModeEnum.SubjectFocus)
                 {
-                    Zoom.ViewPortZoomMode = VideoZoomModeEnum.Original;
+                    Zoom.ViewPortZoomMode = VideoZoomModeEnum.ZoomFree;
                 }
             })
             .AddTo(_subscriptions);
@@ -160,8 +161,8 @@ public sealed class ViewPortWindowPlaybackVM : ViewPortWindowVM, IViewPortWindow
                 // Update subject focus rect regardless of zoom mode (mode will enable it when ready)
                 UpdateSubjectFocusRect(poseModel, positionData);
                 
-                // Enable SubjectFocus mode only if we were in Original mode (fallback), not if user explicitly chose a different mode
-                if (Zoom.ViewPortZoomMode == VideoZoomModeEnum.Original)
+                // Enable SubjectFocus mode only if we were in ZoomFree mode (fallback), not if user explicitly chose a different mode
+                if (Zoom.ViewPortZoomMode == VideoZoomModeEnum.ZoomFree)
                     Zoom.ViewPortZoomMode = VideoZoomModeEnum.SubjectFocus;
             })
             .AddTo(_subscriptions);
@@ -194,9 +195,9 @@ public sealed class ViewPortWindowPlaybackVM : ViewPortWindowVM, IViewPortWindow
         // A padding of 0.2 widens the tracked bounds; with no phase times the whole sample is
         // aggregated.
         var boundingBox = poseModel.GetAggregatedBoundingBox(
-            poseData: positionData,
-            phaseStartTime: null,
-            phaseEndTime: null,
+            positionData: positionData,
+            startTime: null,
+            endTime: null,
             padding: 0.2f);
         
         if (!boundingBox.HasValue)

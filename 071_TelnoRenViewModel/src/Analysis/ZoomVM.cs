@@ -41,7 +41,7 @@ namespace TelnoRen.ViewModel.Analysis
         {
             _toastVM = toastVM;
             Zoom = 1;
-            ViewPortZoomMode = VideoZoomModeEnum.Contain;
+            ViewPortZoomMode = VideoZoomModeEnum.ZoomFit;
         }
 
         public double Zoom
@@ -81,10 +81,10 @@ namespace TelnoRen.ViewModel.Analysis
             {
                 // When the mode is already Contain, it briefly switches to Cover so that the final
                 // assignment is a real change. That forces listeners to re-fit.
-                if (ViewPortZoomMode == VideoZoomModeEnum.Contain)
-                    ViewPortZoomMode = VideoZoomModeEnum.Cover;
+                if (ViewPortZoomMode == VideoZoomModeEnum.ZoomFit)
+                    ViewPortZoomMode = VideoZoomModeEnum.ZoomFree;
 
-                ViewPortZoomMode = VideoZoomModeEnum.Contain;
+                ViewPortZoomMode = VideoZoomModeEnum.ZoomFit;
             }));
 
         public ICommand ZoomFillCommand => _zoomFillCommand ??
@@ -92,10 +92,10 @@ namespace TelnoRen.ViewModel.Analysis
             {
                 // This uses the same trick as ZoomFit: switching through Cover makes selecting
                 // None again raise a change.
-                if (ViewPortZoomMode == VideoZoomModeEnum.None)
-                    ViewPortZoomMode = VideoZoomModeEnum.Cover;
+                if (ViewPortZoomMode == VideoZoomModeEnum.ZoomFill)
+                    ViewPortZoomMode = VideoZoomModeEnum.ZoomFree;
 
-                ViewPortZoomMode = VideoZoomModeEnum.None;
+                ViewPortZoomMode = VideoZoomModeEnum.ZoomFill;
             }));
 
         public ICommand ZoomToLevelCommand => _zoomToLevelCommand ??
@@ -107,7 +107,7 @@ namespace TelnoRen.ViewModel.Analysis
                 // Pressing subject focus while it is active turns it off to Cover. Without mocap
                 // data the mode stays as it is and a toast is shown, if a toast model was given.
                 if (ViewPortZoomMode == VideoZoomModeEnum.SubjectFocus)
-                    ViewPortZoomMode = VideoZoomModeEnum.Cover;
+                    ViewPortZoomMode = VideoZoomModeEnum.ZoomFree;
                 else if (!HasMocapData)
                 {
                     _toastVM?.ShowToast("Subject Focus requires mocap data. This take does not have mocap tracking available.");

@@ -16,7 +16,6 @@ using TelnoRen.Model.Analysis;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Assessment;
 using TelnoRen.Model.Interfaces.Capture;
-using TelnoRen.Model.Interfaces.Events;
 using TelnoRen.Model.Interfaces.State;
 using TelnoRen.Model.Persistence.Cache;
 using TelnoRen.ViewModel.Analysis;
@@ -24,6 +23,8 @@ using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Assessment;
 using TelnoRen.ViewModel.Interfaces.Platform;
 using TelnoRen.ViewModel.Windows.DebugViewer2;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
+using ViewPort = TelnoRen.Model.Interfaces.ViewPort;
 
 namespace TelnoRen.ViewModel.Assessment;
 

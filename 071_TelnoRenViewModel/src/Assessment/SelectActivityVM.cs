@@ -13,13 +13,14 @@ using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.Utils.Rx;
 using MotionCatalyst.Logging;
 using ReactiveUI;
-using SciChart.Core.Extensions;
+using MelraLin.Utils.Extensions;
 using TelnoRen.Model.Entities.Activities;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.State;
 using TelnoRen.Utilities;
 using System.ComponentModel;
 using TelnoRen.ViewModel.Interfaces.Assessment;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 namespace TelnoRen.ViewModel.Assessment
 {

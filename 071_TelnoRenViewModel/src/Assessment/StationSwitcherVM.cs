@@ -235,7 +235,7 @@ public sealed class StationSwitcherVM : ReactiveObject, IStationSwitcherVM, IDis
 
         var cycleStationCmd = ReactiveCommand.Create(() =>
         {
-            stationModel.SwitchStation(StationSwitchReason.ManualCycle);
+            stationModel.SwitchStation(StationSwitchReason.Manual);
         }, dropDownAllowed);
 
         // Has no availability gate, so the command can run regardless of capture or switching

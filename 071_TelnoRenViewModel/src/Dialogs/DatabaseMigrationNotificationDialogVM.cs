@@ -20,7 +20,7 @@ namespace TelnoRen.ViewModel.Dialogs
     #region Constructors
 
     public DatabaseMigrationNotificationDialogVM(MigrationManager migrationManager, int migrationFromVersion, int migrationToVersion, TimeSpan totalTimeEstimate)
-      : base(new ShowPleaseWaitDialogMessage(MessageHeaderText, MessageBodyText, "Please wait..."))
+      : base(new ShowPleaseWaitDialogMessage(MessageHeaderText, MessageBodyText, "Please wait..."), isProgressIndeterminate: false)
     {
       _migrationManager = migrationManager;
       _migrationFromVersion = migrationFromVersion;
@@ -28,7 +28,7 @@ namespace TelnoRen.ViewModel.Dialogs
 
       // Progress events can arrive far more often than the text refreshes, so debug logging is
       // limited to at most one entry per half second.
-      _logThrottler = new Throttler(minInterval: TimeSpan.FromSeconds(0.5));
+      _logThrottler = new Throttler(maxOccurrences: null, minTimeBetween: TimeSpan.FromSeconds(0.5));
       _migrationManager.MigrationFailed += MigrationManagerMigrationFailed;
       _migrationManager.MigrationCompleted += MigrationManagerMigrationCompleted;
       _migrationManager.MigrationStepStarted += MigrationManagerMigrationUpdated;

@@ -13,7 +13,6 @@ using Autofac;
 using ReactiveUI;
 
 using MelraLin.WpfFramework.VM;
-using MelraLin.MotionCatalyst.Utilities;
 
 using MotionCatalyst.Settings.Program;
 

@@ -18,7 +18,7 @@ using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
 using MelraLin.WpfFramework.VM;
 using MelraLin.MotionCatalyst.Contexts.Interfaces;
 using System.Data;
-using MelraLin.MotionCatalyst.Utilities;
+using ISession = MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession;
 
 /// <summary>
 /// Decides what happens to the ending session's takes. Take IDs are collected first and then

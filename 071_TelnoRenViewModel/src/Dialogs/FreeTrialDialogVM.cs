@@ -3,6 +3,7 @@ using MelraLin.WpfFramework.VM;
 using ReactiveUI;
 using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces;
+using BrowserHelper = TelnoRen.Utilities.BrowserHelper;
 
 namespace TelnoRen.ViewModel.Dialogs
 {

@@ -41,6 +41,7 @@ namespace TelnoRen.ViewModel.Dialogs
     using System.Windows.Input;
 
     using UnitsNet;
+    using TelnoRenDialogsEnum = MelraLin.MotionCatalyst.DomainModel.TelnoRenDialogsEnum;
 
     public sealed class LessonPreviewDialogVM : ViewModelDialogBase, ILessonPreviewDialogVM
     {
@@ -426,7 +427,7 @@ namespace TelnoRen.ViewModel.Dialogs
                      var message = new TelnoRenDialogMessage(
                          "Could not open folder",
                          $"Could not open directory: {System.IO.Path.GetDirectoryName(savedFilePath)}",
-                         MessageBoxButton.Ok,
+                         MessageBoxButton.OK,
                          TelnoRenDialogsEnum.OpenSettingsFolderError);
 
                      Messenger.Default.Send(message);

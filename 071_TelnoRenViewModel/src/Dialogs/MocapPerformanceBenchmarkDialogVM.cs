@@ -282,12 +282,12 @@ public sealed class MocapPerformanceBenchmarkDialogVM : ViewModelDialogReactiveB
                             batchResults.Add((name, fps));
 
                             var result = new MocapBenchmarkResult(
-                                ExecutionProvider: ep,
-                                StrategyName: displayName,
-                                BatchSize: batchSize,
-                                BatchMode: batchMode,
-                                FPS: fps,
-                                IsWinner: false);
+                                executionProvider: ep,
+                                strategyName: displayName,
+                                batchSize: batchSize,
+                                batchMode: batchMode,
+                                fps: fps,
+                                isWinner: false);
 
                             allResults.Add(result);
                             _results.Add(result);
@@ -301,11 +301,11 @@ public sealed class MocapPerformanceBenchmarkDialogVM : ViewModelDialogReactiveB
                             Log.VM.Warn(ex, $"Benchmark failed for {name} batch {batchSize} EP {ep}");
 
                             var errorResult = new MocapBenchmarkResult(
-                                ExecutionProvider: ep,
-                                StrategyName: displayName,
-                                BatchSize: batchSize,
-                                BatchMode: batchMode,
-                                Exception: ex);
+                                executionProvider: ep,
+                                strategyName: displayName,
+                                batchSize: batchSize,
+                                batchMode: batchMode,
+                                exception: ex);
 
                             allResults.Add(errorResult);
                             _results.Add(errorResult);
@@ -522,12 +522,12 @@ public sealed class MocapPerformanceBenchmarkDialogVM : ViewModelDialogReactiveB
                     // Winner flag is rebuilt by name match against the saved winner, since
                     // IsWinner itself is not stored.
                     displayResults.Add(new MocapBenchmarkResult(
-                        ExecutionProvider: ep,
-                        StrategyName: strategyName,
-                        BatchSize: batchSize,
-                        BatchMode: batchMode,
-                        FPS: fps,
-                        IsWinner: strategyName == entry.Winner));
+                        executionProvider: ep,
+                        strategyName: strategyName,
+                        batchSize: batchSize,
+                        batchMode: batchMode,
+                        fps: fps,
+                        isWinner: strategyName == entry.Winner));
                 }
             }
 

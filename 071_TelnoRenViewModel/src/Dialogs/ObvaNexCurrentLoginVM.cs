@@ -122,7 +122,7 @@ public sealed partial class ObvaNexCurrentLoginVM : ReactiveObject, IObvaNexCurr
                 {
                     // The task is not awaited, so the command finishes at once; errors are logged
                     // here because nothing else observes them.
-                    _ = LoginAsync().OnError((Exception x) => Log.VM.Error(x, $"LoginAsync failed"));
+                    LoginAsync().OnError((Exception x) => Log.VM.Error(x, $"LoginAsync failed"));
                 }
             );
         }

@@ -34,6 +34,8 @@ using TelnoRen.ViewModel.Interfaces.Users;
 using TelnoRen.ViewModel.Library;
 using static MotionCatalyst.Logging.Log;
 using static TelnoRen.Utilities.Threads.ThreadingDiscipline;
+using SportEnum = MelraLin.DomainModel.Core.SportEnum;
+using RecordingType = TelnoRen.ViewModel.Interfaces.RecordingType;
 
 namespace TelnoRen.ViewModel.Dialogs
 {

@@ -1,5 +1,6 @@
 using System.Runtime.CompilerServices;
 using MotionCatalyst.Logging;
+using MotionCatalyst.Settings;
 using MotionCatalyst.Settings.Program;
 using ReactiveUI;
 using TelnoRen.Model.Online;
@@ -7,6 +8,7 @@ using TelnoRen.Utilities;
 using TelnoRen.ViewModel.General;
 using TelnoRen.ViewModel.Interfaces;
 using Log = MotionCatalyst.Logging.Log;
+using BrowserHelper = TelnoRen.Utilities.BrowserHelper;
 
 namespace TelnoRen.ViewModel.Dialogs;
 
@@ -14,7 +16,7 @@ namespace TelnoRen.ViewModel.Dialogs;
 /// Login dialog for the online account; prefills and saves remembered credentials through the
 /// settings, and closes itself only after a successful login.
 /// </summary>
-public sealed class ObvaNexLoginVM : GenericLoginVM, IObvaNexLoginDialogVM
+public sealed class ObvaNexLoginVM : GenericLoginVM, IObvaNexLoginDialogVM, IDisposable
 {
     private readonly GeneralSettings _settings;
     private readonly TelnoRenOnlineModel _onlineModel;

@@ -8,6 +8,8 @@ using ReactiveUI;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Platform;
 using TelnoRen.ViewModel.Interfaces;
+using MelraLin.Networking;
+using RecordingCategory = MelraLin.ObvaNex.Dto.Enums.RecordingCategory;
 
 namespace TelnoRen.ViewModel.Dialogs;
 

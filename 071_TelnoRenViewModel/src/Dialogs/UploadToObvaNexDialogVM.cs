@@ -5,7 +5,6 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using MelraLin.ObvaNex.Dto;
-using TelnoRen.Licensing.Core.Services;
 using TelnoRen.Model.Interfaces.Platform;
 using MotionCatalyst.Logging;
 using TelnoRen.Model.Online;

@@ -204,7 +204,7 @@ public sealed class UploadToYouTubeDialogVM : ViewModelDialogBase, IUploadToYouT
       IsUploading = true;
       var threadId = new YouTubeTask(_emailProviderFactory, _settingsModel.General, MediaPath, _lessonName, _studentName, _description, recipients, VideoPrivacy);
       // Analytics are recorded only when the task reports completion, not when it is queued.
-      threadId.TaskCompleted += (_, _) => _shareCollectAnalytics.CollectMethodAsync(ShareCollectMethodEnum.YouTube);
+      threadId.TaskCompleted += (_, _) => _shareCollectAnalytics.CollectMethodAsync(ShareCollectMethodEnum.Youtube);
       _tasksModel.AddTask(threadId);
       UploadStarted?.Invoke();
     }

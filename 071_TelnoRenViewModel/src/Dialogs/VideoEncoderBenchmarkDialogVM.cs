@@ -250,7 +250,7 @@ namespace TelnoRen.ViewModel.Dialogs
 							// slot, and the collator would combine their values with Max.
 							var progressSub = collator.CreateProgress(benchmarkEntry.Category + benchmarkEntry.Profile.Name);
 							var result = await benchmarkEntry.Run(
-								progress: progressSub,
+								subProgress: progressSub,
 								ct: ct);
 
 							_results.Add(result);

@@ -1,3 +1,4 @@
+using System.IO;
 using TelnoRen.Installation.Info;
 using TelnoRen.Model.Services.Email.Providers.Microsoft365;
 using TelnoRen.ViewModel.Interfaces;

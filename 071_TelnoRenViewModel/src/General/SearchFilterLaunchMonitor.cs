@@ -43,7 +43,7 @@ namespace TelnoRen.ViewModel.General
                 {
                     // for better UI and less code duplication - we compare with units
                     var carryUnitValue =
-                        _unitValueVMFactory.Length.GetLaunchMonitorDistanceUnitValue(vm.ValuesForFiltering.Carry);
+                        _unitValueVMFactory.Length.GetLaunchMonitorDistanceUnitValue(vm.ValuesForFiltering.Carry, title: "");
                     return IsBetween(IntervalStart, IntervalStop,
                         carryUnitValue.ValueInUnit);
                 }

@@ -31,6 +31,10 @@ using TelnoRen.ViewModel.ContextMenu;
 using TelnoRen.ViewModel.General.Notifications;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.ContextMenu;
+using RatingEnum = MelraLin.DomainModel.Core.RatingEnum;
+using TelnoRenDialogsEnum = MelraLin.MotionCatalyst.DomainModel.TelnoRenDialogsEnum;
+using DirectoryInfo = System.IO.DirectoryInfo;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
 
 namespace TelnoRen.ViewModel.General;
 
@@ -276,7 +280,7 @@ public abstract partial class TakeVM : ReactiveObject, ITakeVM
         ThumbnailURI = thumbnailUri;
         Summary = summary ?? throw new ArgumentNullException(nameof(summary));
         Comment = take.Comments;
-        _rating = take.Rating;
+        _rating = (RatingEnum)take.Rating;
         Sport = take.Sport;
         Activity = take.Activity;
         SessionMode = take.SessionMode;
@@ -463,7 +467,7 @@ public abstract partial class TakeVM : ReactiveObject, ITakeVM
 
         try
         {
-            await _tsvDataExporter.ExportAsync(exportDir, takeIds, typesToExport)
+            await _tsvDataExporter.ExportAsync(exportDir, takeIds, typesToExport, exportSingleKeyMetricsFile: false)
                 .ConfigureAwait(continueOnCapturedContext: false);
 
             var sb = new StringBuilder();
@@ -484,7 +488,7 @@ public abstract partial class TakeVM : ReactiveObject, ITakeVM
             Log.VM.Error(ex, "Failed to export recordings as raw data");
 
             Messenger.Default.Send(new TelnoRenDialogMessage("Error exporting recordings", ex.Message,
-                type: TelnoRenDialogsEnum.GenericMessage));
+                dialog: TelnoRenDialogsEnum.GenericMessage));
         }
         finally
         {
@@ -561,7 +565,7 @@ public abstract partial class TakeVM : ReactiveObject, ITakeVM
     /// <param name="viewPort">The viewport to open the take in.</param>
     /// <returns>A Task representing the asynchronous operation.</returns>
     protected Task OpenTakeAsync(ViewPort viewPort) =>
-        Task.Run(() => _workModel.OpenTakeAsync(viewPort, TakeID));
+        Task.Run(() => _workModel.OpenTakeAsync((TelnoRen.Model.Interfaces.ViewPort)viewPort, TakeID));
 
     /// <summary>
     /// Disposes the resources used by the object.

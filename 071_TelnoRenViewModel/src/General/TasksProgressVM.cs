@@ -12,7 +12,7 @@ using MotionCatalyst.Settings;
 using ReactiveUI;
 using TelnoRen.Installation.Info;
 using TelnoRen.Model.Interfaces;
-using TelnoRen.Model.Interfaces.Platform.Loc;
+using static TelnoRen.Model.Interfaces.Platform.Loc;
 using TelnoRen.Model.State;
 using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces;

@@ -47,6 +47,8 @@ using TelnoRen.ViewModel.Interfaces.Library;
 using TelnoRen.ViewModel.Interfaces.Users;
 using TelnoRen.ViewModel.Users;
 using UnitsNet;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
+using TelnoRenDialogsEnum = MelraLin.MotionCatalyst.DomainModel.TelnoRenDialogsEnum;
 
 namespace TelnoRen.ViewModel.Library;
 
@@ -439,8 +441,7 @@ public sealed class ExplorerMenuVM : ReactiveObject, IExplorerMenuVM, IDisposabl
         var msg = new TelnoRenQuestionDialogMessage("Clear Export List?",
                                                          "Are you sure you want to clear the export list?",
                                                          MessageBoxButton.YesNo,
-                                                         msgAction,
-                                                         notifyTaskCompletion: false);
+                                                         msgAction);
 
         _messenger.Send(msg);
     }
@@ -477,8 +478,7 @@ public sealed class ExplorerMenuVM : ReactiveObject, IExplorerMenuVM, IDisposabl
         var msg = new TelnoRenQuestionDialogMessage("Delete Session?",
                                                          "Are you sure you want to delete this session and all its recordings?",
                                                          MessageBoxButton.YesNo,
-                                                         msgAction,
-                                                         notifyTaskCompletion: false);
+                                                         msgAction);
 
         _messenger.Send(msg);
     }
@@ -522,8 +522,7 @@ public sealed class ExplorerMenuVM : ReactiveObject, IExplorerMenuVM, IDisposabl
 
         var msg = new TelnoRenQuestionDialogMessage("Delete user?",
                                                          "Are you sure you want to delete the selected user?",
-                                                         MessageBoxButton.YesNo, msgAction,
-                                                         notifyTaskCompletion: false);
+                                                         MessageBoxButton.YesNo, msgAction);
 
         _messenger.Send(msg);
     }
@@ -602,8 +601,8 @@ public sealed class ExplorerMenuVM : ReactiveObject, IExplorerMenuVM, IDisposabl
                                                          message,
                                                          MessageBoxButton.YesNoCancel,
                                                          msgAction,
-                                                         notifyTaskCompletion: false,
-                                                         customButtonText: ["Group and recordings", "Only group",
+                                                         false,
+                                                         ["Group and recordings", "Only group",
                                                                             "Cancel"]);
 
         _messenger.Send(msg);
@@ -665,8 +664,7 @@ public sealed class ExplorerMenuVM : ReactiveObject, IExplorerMenuVM, IDisposabl
 
         var msg = new TelnoRenQuestionDialogMessage("Delete Recording(s)?",
                                                          ExplorerDeleteQuestion.For(takeIdsToDelete.Count),
-                                                         MessageBoxButton.YesNo, msgAction,
-                                                         notifyTaskCompletion: false);
+                                                         MessageBoxButton.YesNo, msgAction);
 
         _messenger.Send(msg);
     }
@@ -797,9 +795,9 @@ public sealed class ExplorerMenuVM : ReactiveObject, IExplorerMenuVM, IDisposabl
             throw new TakeExportException("ExportWorkerVM: Error while parsing take", e);
         }
 
-        var dbExportWorker = new DatabaseExportWorker(mainExportDir, DatabaseExportWorker.ExportAs.Take, _unitOfWork,
+        var dbExportWorker = new DatabaseExportWorker(mainExportDir, DatabaseExportWorker.ExportAs.TakeFiles, _unitOfWork,
                                                       subFolder, takeIds);
-        return new ExportPleaseWaitVM(dbExportWorker, _schedulers, _messageDialogService, _applicationModel);
+        return new ExportPleaseWaitVM(dbExportWorker, _schedulers);
     }
 
     private bool IsSingleTakeSelected()
@@ -814,13 +812,13 @@ public sealed class ExplorerMenuVM : ReactiveObject, IExplorerMenuVM, IDisposabl
 
     private void OpenLeft()
     {
-        _ = SwingExplorerVM.OpenTakeAsync(ViewPort.Left, SwingExplorerVM.LastSelectedTake)
+        _ = SwingExplorerVM.OpenTakeAsync(ViewPort.A, SwingExplorerVM.LastSelectedTake)
                            .ForgetAsync();
     }
 
     private void OpenRight()
     {
-        _ = SwingExplorerVM.OpenTakeAsync(ViewPort.Right, SwingExplorerVM.LastSelectedTake)
+        _ = SwingExplorerVM.OpenTakeAsync(ViewPort.B, SwingExplorerVM.LastSelectedTake)
                            .ForgetAsync();
     }
 

@@ -32,6 +32,7 @@ using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Library;
 using TelnoRen.ViewModel.Helpers;
 using Logging = MotionCatalyst.Logging;
+using CameraAngleEnum = MelraLin.Collect.Core.Video.CameraAngleEnum;
 #nullable enable
 namespace TelnoRen.ViewModel.Library;
 /// <summary>
@@ -125,7 +126,7 @@ public sealed class TakeRelatedViewModelFactory : ITakeRelatedViewModelFactory
         // The clip source is built lazily; the colour correction and transform work below runs
         // only when a view model asks for the video. When the take has no clips, both the factory
         // and the thumbnail path stay null.
-        var fallBackVideoClip = fallbackVideoClipFile is null ? null : () => CreateVideoSourceFromVideoClip(fallbackVideoClipFile);
+        Func<IVideoSource>? fallBackVideoClip = fallbackVideoClipFile is null ? null : () => CreateVideoSourceFromVideoClip(fallbackVideoClipFile);
 
         var launchMonitorSummary = GetLaunchMonitorSummary(take);
         var sensorPlateSummary = GetSensorPlateSummary();
@@ -179,7 +180,7 @@ public sealed class TakeRelatedViewModelFactory : ITakeRelatedViewModelFactory
         try
         {
             var ccmFilterSettings = videoSourceVideoClip.SettingsCommon.ColorCorrectionMatrixFilterSettings;
-            var sensorType = videoClip.ConfigurePlaybackCcm(ccmFilterSettings, useRetroactiveCorrection: _settingsModel.General.UseRetroactiveCcmCorrection);
+            var sensorType = videoClip.ConfigurePlaybackCcm(ccmFilterSettings, useRetroactiveCcmCorrection: _settingsModel.General.UseRetroactiveCcmCorrection);
 
             if (ccmFilterSettings.Enabled)
             {
@@ -247,12 +248,12 @@ public sealed class TakeRelatedViewModelFactory : ITakeRelatedViewModelFactory
         var session = new SessionVM(
             _swingExplorerVM,
             new List<IExplorerTakeVM>(),
-            expand: expand,
+            isExpanded: expand,
             studentSessionId: s.Id,
             groupSessionId: null,
             type: s.Type,
             date: s.SessionDate,
-            parentViewModelFactory: vmFactory,
+            vmFactory: vmFactory,
             searchFiltersVM: _searchFiltersVM,
             unitOfWork: _unitOfWork,
             playbackModel: _playbackModel,
@@ -275,12 +276,12 @@ public sealed class TakeRelatedViewModelFactory : ITakeRelatedViewModelFactory
         var session = new SessionVM(
             _swingExplorerVM,
             new List<IExplorerTakeVM>(),
-            expand: expand,
+            isExpanded: expand,
             studentSessionId: null,
             groupSessionId: groupSessionId,
             type: groupSession.Type,
             date: groupSession.GroupSessionDate,
-            parentViewModelFactory: this,
+            vmFactory: this,
             searchFiltersVM: _searchFiltersVM,
             unitOfWork: _unitOfWork,
             playbackModel: _playbackModel,
@@ -329,7 +330,7 @@ public sealed class TakeRelatedViewModelFactory : ITakeRelatedViewModelFactory
         var videoClips = GetVideoClipsOrderedByAngle(take, take.IsStudentLeftHanded);
         VideoClip? fallbackVideoClipFile = videoClips.FirstOrDefault();
         string? thumbnailFilePath = fallbackVideoClipFile?.ThumbnailFilePathAbsolute;
-        var fallBackVideoClip = fallbackVideoClipFile is null ? null : () => CreateVideoSourceFromVideoClip(fallbackVideoClipFile);
+        Func<IVideoSource>? fallBackVideoClip = fallbackVideoClipFile is null ? null : () => CreateVideoSourceFromVideoClip(fallbackVideoClipFile);
 
         var launchMonitorSummary = GetLaunchMonitorSummary(take);
         var sensorPlateSummary = GetSensorPlateSummary();
@@ -357,13 +358,13 @@ public sealed class TakeRelatedViewModelFactory : ITakeRelatedViewModelFactory
         // right, so the preferred view faces the same side of the swing for both. The sort is
         // stable, and the name only breaks ties, so clips at the same angle keep a predictable
         // order.
-        CameraAngleEnum selectedAngle = isGolferLeftHanded ? CameraAngleEnum.Left : CameraAngleEnum.Right;
+        CameraAngleEnum selectedAngle = isGolferLeftHanded ? CameraAngleEnum.FaceOnLeft : CameraAngleEnum.FaceOnRight;
 
         return CameraAngleSorter.SortObjectsByAngleOrderStable(
             take.VideoClips,
             a => a.AngleOrName.ParseCameraAngle(),
             a => a.Name ?? string.Empty,
-            [selectedAngle, CameraAngleEnum.HighDown]);
+            [selectedAngle, CameraAngleEnum.TopDown]);
     }
 
     private static TakeDataSummary.SensorPlateSummary GetSensorPlateSummary()
@@ -394,14 +395,13 @@ public sealed class TakeRelatedViewModelFactory : ITakeRelatedViewModelFactory
             ballSpeed: take.BallSpeed,
             clubSpeed: take.ClubSpeed);
 
-        // Only club speed is flagged as club-head speed; ball speed below uses the same converter
-        // without the flag.
-        var clubSpeedUnitValue = _unitVMFactory.Speed.GetLaunchMonitorSpeedUnitValue(take.ClubSpeed, isClubHead: true);
-        var spinRateUnitValue = _unitVMFactory.Spin.GetSpinUnitValue(ballSpinInfo?.SpinRate);
-        var smashFactorUnitValue = _unitVMFactory.Numbers.GetUnitValue(smashFactor);
-        var launchAngleUnitValue = _unitVMFactory.Angle.GetAngleUnitValue(take.LaunchAngle);
-        var carryUnitValue = _unitVMFactory.Length.GetLaunchMonitorDistanceUnitValue(take.Carry);
-        var ballSpeedUnitValue = _unitVMFactory.Speed.GetLaunchMonitorSpeedUnitValue(take.BallSpeed);
+        // Club speed and ball speed use the same launch monitor speed converter.
+        var clubSpeedUnitValue = _unitVMFactory.Speed.GetLaunchMonitorSpeedUnitValue(take.ClubSpeed, title: "");
+        var spinRateUnitValue = _unitVMFactory.Spin.GetSpinUnitValue(ballSpinInfo?.SpinRate, title: "");
+        var smashFactorUnitValue = _unitVMFactory.Numbers.GetUnitValue(smashFactor, title: "", decimals: 2);
+        var launchAngleUnitValue = _unitVMFactory.Angle.GetAngleUnitValue(take.LaunchAngle, title: "");
+        var carryUnitValue = _unitVMFactory.Length.GetLaunchMonitorDistanceUnitValue(take.Carry, title: "");
+        var ballSpeedUnitValue = _unitVMFactory.Speed.GetLaunchMonitorSpeedUnitValue(take.BallSpeed, title: "");
 
         return new TakeDataSummary.LaunchMonitorSummary(
             clubSpeedUnitValue,

@@ -17,6 +17,7 @@ using TelnoRen.Utilities;
 using TelnoRen.Licensing.Core;
 using TelnoRen.Utilities.Threads;
 using Splat;
+using BrowserHelper = TelnoRen.Utilities.BrowserHelper;
 
 namespace TelnoRen.ViewModel.Licensing
 {
@@ -90,7 +91,7 @@ namespace TelnoRen.ViewModel.Licensing
             // anything else goes to the info screen.
             if (!_licenseService.HasInstalledLicense())
             {
-                SetState(LicenseDialogStatesEnum.NewLicense);
+                SetState(LicenseDialogStatesEnum.NewLicenseState);
             }
             else if (_licenseService.IsTrial())
             {
@@ -107,16 +108,16 @@ namespace TelnoRen.ViewModel.Licensing
                 // of the countdown, so the problem is shown there.
                 if (_licenseService?.RemoteCheckResponse?.License.VerificationCode > 200)
                 {
-                    SetState(LicenseDialogStatesEnum.Info);
+                    SetState(LicenseDialogStatesEnum.InfoState);
                 }
                 else
                 {
-                    SetState(LicenseDialogStatesEnum.Trial);
+                    SetState(LicenseDialogStatesEnum.TrialState);
                 }
             }
             else
             {
-                SetState(LicenseDialogStatesEnum.Info);
+                SetState(LicenseDialogStatesEnum.InfoState);
             }
 
             DialogUnloaded += HandleDialogUnloaded;
@@ -168,7 +169,7 @@ namespace TelnoRen.ViewModel.Licensing
 
         public ICommand InstallLicenseCommand => _installLicenseCommand ??= ReactiveCommand.Create(() =>
         {
-	        SetState(LicenseDialogStatesEnum.InstallLicense);
+	        SetState(LicenseDialogStatesEnum.NewUserState);
         });
 
         public ICommand InstallNewLicenseCommand => _installNewLicenseCommand ??= ReactiveCommand.Create(() =>
@@ -179,7 +180,7 @@ namespace TelnoRen.ViewModel.Licensing
 
 	        // Switches to the info screen before the check finishes; the result arrives later
 	        // through IsLicenseValid.
-	        SetState(LicenseDialogStatesEnum.Info);
+	        SetState(LicenseDialogStatesEnum.InfoState);
 
 	        // The task is not awaited; TaskUtils.OnError logs any failure so it does not pass
 	        // unnoticed.
@@ -256,15 +257,15 @@ namespace TelnoRen.ViewModel.Licensing
                                                                {
                                                                    if (!_licenseService.HasInstalledLicense())
                                                                    {
-                                                                       SetState(LicenseDialogStatesEnum.NewLicense);
+                                                                       SetState(LicenseDialogStatesEnum.NewLicenseState);
                                                                    }
                                                                    else if (_licenseService.IsTrial())
                                                                    {
-                                                                       SetState(LicenseDialogStatesEnum.Trial);
+                                                                       SetState(LicenseDialogStatesEnum.TrialState);
                                                                    }
                                                                    else
                                                                    {
-                                                                       SetState(LicenseDialogStatesEnum.Info);
+                                                                       SetState(LicenseDialogStatesEnum.InfoState);
                                                                    }
                                                                });
 
@@ -304,7 +305,7 @@ namespace TelnoRen.ViewModel.Licensing
 
         private void OnNewScreenVMOnOkButtonClicked()
         {
-            SetState(LicenseDialogStatesEnum.Info);
+            SetState(LicenseDialogStatesEnum.InfoState);
         }
 
         /// <summary>
@@ -328,24 +329,24 @@ namespace TelnoRen.ViewModel.Licensing
             {
                 // On the info screen the label depends on the inner screen state, so InfoScreenVM
                 // StateChanged must refresh it.
-                if (_stateEnum == LicenseDialogStatesEnum.Info)
+                if (_stateEnum == LicenseDialogStatesEnum.InfoState)
                 {
                     return InfoScreenVM.State switch
                     {
-                        LicenseInfoStatesEnum.None => "OK",
-                        LicenseInfoStatesEnum.Trial => "OK",
-                        LicenseInfoStatesEnum.Warning => "OK",
-                        LicenseInfoStatesEnum.Error => "OK",
+                        LicenseInfoStatesEnum.NoWarning => "OK",
+                        LicenseInfoStatesEnum.WarnLicenseSoonExpireState => "OK",
+                        LicenseInfoStatesEnum.WarnUpdatesSoonExpireState => "OK",
+                        LicenseInfoStatesEnum.WarnInvalidLicense => "OK",
                         _ => "Close"
                     };
                 }
 
                 return _stateEnum switch
                 {
-                    LicenseDialogStatesEnum.Trial => "OK",
-                    LicenseDialogStatesEnum.NewLicense => "OK",
-                    LicenseDialogStatesEnum.Info => "OK",
-                    LicenseDialogStatesEnum.Warning => "OK",
+                    LicenseDialogStatesEnum.TrialState => "OK",
+                    LicenseDialogStatesEnum.NewLicenseState => "OK",
+                    LicenseDialogStatesEnum.InfoState => "OK",
+                    LicenseDialogStatesEnum.WarnReboot => "OK",
                     _ => "Close"
                 };
             }
@@ -353,7 +354,7 @@ namespace TelnoRen.ViewModel.Licensing
 
         public bool IsCloseButtonDefault
         {
-            get { return _stateEnum != LicenseDialogStatesEnum.InstallLicense; }
+            get { return _stateEnum != LicenseDialogStatesEnum.NewUserState; }
         }
 
         /// <summary>

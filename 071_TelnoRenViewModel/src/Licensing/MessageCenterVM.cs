@@ -9,13 +9,11 @@ using MelraLin.Collect.Core.LaunchMonitor;
 using MelraLin.DomainModel.Collect.LaunchMonitor;
 using MotionCatalyst.Logging;
 using ReactiveUI;
-using TelnoRen.Cameras;
 using TelnoRen.Licensing;
 using TelnoRen.Licensing.Core;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.Utilities;
 using TelnoRen.Model.Interfaces;
-using TelnoRen.ViewModel.Cameras;
 using TelnoRen.Model.Interfaces.Platform;
 using Math = System.Math;
 
@@ -23,7 +21,7 @@ namespace TelnoRen.ViewModel.Licensing
 {
     /// <summary>
     /// Gives one message-bar state: licence problems first, then an unlicensed SkyTrak launch
-    /// monitor, and None otherwise.
+    /// monitor, and NoWarning otherwise.
     /// </summary>
     public class MessageCenterVM : ReactiveObject, IMessageCenterVM
     {
@@ -62,15 +60,14 @@ namespace TelnoRen.ViewModel.Licensing
                         .Select(v => v.Count > 0)
                         .SubCatchLog(SetLaunchMonitorState));
 
-            // Take all license states that should be shown on a Message bar
+            // Take all license states that should be shown on a Message bar (the warning states its
+            // view has)
             var msgBarStates = new List<LicenseInfoStatesEnum>
             {
-                LicenseInfoStatesEnum.Warning,
-                LicenseInfoStatesEnum.Error,
-                LicenseInfoStatesEnum.NotValidYet,
-                LicenseInfoStatesEnum.Expired,
-                LicenseInfoStatesEnum.Trial,
-                LicenseInfoStatesEnum.UpdateIsExpired
+                LicenseInfoStatesEnum.WarnUpdatesSoonExpireState,
+                LicenseInfoStatesEnum.WarnUpdatesExpiredState,
+                LicenseInfoStatesEnum.WarnLicenseSoonExpireState,
+                LicenseInfoStatesEnum.WarnNewVersionState
             };
 
             // Day counts are filled before the first state is set, so the bar never shows stale
@@ -81,7 +78,7 @@ namespace TelnoRen.ViewModel.Licensing
             // At startup only states in the list reach the bar; LicenseChanged later passes any
             // state through.
             var initialState = msgBarStates.Contains(savedState) ? 
-                savedState : LicenseInfoStatesEnum.None;
+                savedState : LicenseInfoStatesEnum.NoWarning;
             SetLicenseState(initialState);
         }
 
@@ -93,7 +90,7 @@ namespace TelnoRen.ViewModel.Licensing
 
         private void SetLaunchMonitorState(bool anySkyTrakNotLicensed)
         {
-            // The empty string means no launch monitor message; State then falls back to None.
+            // The empty string means no launch monitor message; State then falls back to NoWarning.
             LmState = anySkyTrakNotLicensed ? SkyTrakNotLicensed : "";
         }
 
@@ -175,12 +172,12 @@ namespace TelnoRen.ViewModel.Licensing
         public string State
         {
             // A licence state takes priority; the launch monitor message appears only when the
-            // licence state is None.
+            // licence state is NoWarning.
             get
             {
-                if (LicenseStateEnum == LicenseInfoStatesEnum.None)
+                if (LicenseStateEnum == LicenseInfoStatesEnum.NoWarning)
                 {
-                    return !string.IsNullOrWhiteSpace(LmState) ? LmState : LicenseInfoStatesEnum.None.ToString();
+                    return !string.IsNullOrWhiteSpace(LmState) ? LmState : LicenseInfoStatesEnum.NoWarning.ToString();
                 }
 
                 return LicenseStateEnum.ToString();

@@ -42,6 +42,7 @@ using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Users;
 
 using UnitsNet;
+using TakeTypeEnum = MelraLin.MotionCatalyst.DomainModel.TakeTypeEnum;
 
 namespace TelnoRen.ViewModel.Menu;
 
@@ -528,6 +529,27 @@ public sealed partial class MainMenuVM : ReactiveObject, IMainMenuVM, ICanCloseV
             return;
 
         NavigateToNextView(MenuViewEnum.EditGroup);
+    }
+
+    /// <summary>
+    /// After a student or group is saved, the menu goes back past the choose/create screens to the
+    /// selection screen (or Startup) the editor was reached from; without one in the history it
+    /// returns to Startup.
+    /// </summary>
+    private void PostSaveUser()
+    {
+        MenuViewEnum[] selectionViews =
+        [
+            MenuViewEnum.Startup, MenuViewEnum.AssessmentMode, MenuViewEnum.AnalyzeMode, MenuViewEnum.SwingMode,
+            MenuViewEnum.ImportMode
+        ];
+        if (!_navigationHistoryViews.Any(selectionViews.Contains))
+        {
+            NavigateToStartupView();
+            return;
+        }
+
+        NavigateToPreviousView(selectionViews);
     }
 
     /// <summary>

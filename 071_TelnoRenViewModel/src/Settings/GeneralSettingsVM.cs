@@ -3,6 +3,8 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Humanizer;
@@ -20,6 +22,9 @@ using Splat;
 using TelnoRen.Licensing;
 using TelnoRen.Licensing.Core;
 using TelnoRen.Model.Interfaces.Platform;
+using TelnoRen.Installation.Info;
+using TelnoRen.Model.Interfaces;
+using TelnoRen.Model.Interfaces.State;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
@@ -57,6 +62,145 @@ namespace TelnoRen.ViewModel.Settings
         bool _isLicenseExpired;
         string _state;
 
+        public GeneralSettingsVM(
+            IDialogsVM dialogsVM,
+            ISettingsModel settings,
+            ILicensedProductModel productModel,
+            ISportActivityModel sportActivityModel,
+            ILicenseService licenseService,
+            IApplicationPaths applicationPaths,
+            MoveDatabaseService moveDatabaseService,
+            IMessageDialogService messageDialogService,
+            ISoundPlayerService soundPlayerService,
+            ILessonSharingSettingsVM lessonSharingSettings)
+        {
+            ArgumentNullException.ThrowIfNull(settings);
+            ArgumentNullException.ThrowIfNull(productModel);
+            ArgumentNullException.ThrowIfNull(sportActivityModel);
+            ArgumentNullException.ThrowIfNull(applicationPaths);
+            ArgumentNullException.ThrowIfNull(lessonSharingSettings);
+
+            _dialogsVM = dialogsVM;
+            _licenseService = licenseService ?? throw new ArgumentNullException(nameof(licenseService));
+            _moveDatabaseService = moveDatabaseService;
+            _messageDialogService = messageDialogService;
+            _soundPlayerService = soundPlayerService;
+            _generalSettings = settings.General;
+            _guiSettings = settings.Gui;
+            _notificationSettings = settings.Notifications;
+            _cd = new TelnoRen.Utilities.DisposableGroup();
+
+            // The lesson sharing page builds the branding view model and gets the Google account view
+            // model; this page shows the same two instances.
+            LessonBrandingSettings = lessonSharingSettings.LessonBrandingSettings;
+            GoogleSettings = lessonSharingSettings.GoogleSettings;
+
+            _unitSystem = _generalSettings.Units;
+
+            UnitSystemsList = new ObservableCollection<TextItemVM<UnitSystemType>>
+            {
+                new(UnitSystemType.Metric, "Metric (m, km/h)"),
+                new(UnitSystemType.Imperial, "Imperial (yd, mph)")
+            };
+
+            LaunchMonitorSpeedUnitsList = new ObservableCollection<TextItemVM<LaunchMonitorSpeedUnit>>
+            {
+                new(LaunchMonitorSpeedUnit.KilometerPerHour, "Kilometers per hour (km/h)"),
+                new(LaunchMonitorSpeedUnit.MilePerHour, "Miles per hour (mph)")
+            };
+
+            LaunchMonitorDistanceUnitsList = new ObservableCollection<TextItemVM<LaunchMonitorDistanceUnit>>
+            {
+                new(LaunchMonitorDistanceUnit.MeterOrCentimeter, "Meters (m) or centimeters (cm)"),
+                new(LaunchMonitorDistanceUnit.YardOrFoot, "Yards (yd) or feet (ft)")
+            };
+
+            // The three countdown sounds a capture can use; each item plays its own sample.
+            SoundTypesList = new ObservableCollection<ISoundItemVM>
+            {
+                new SoundItemVM(SoundType.CaptureCountdownTimer, "Standard", soundPlayerService),
+                new SoundItemVM(SoundType.CaptureCountdownTimerBell, "Soft bell", soundPlayerService),
+                new SoundItemVM(SoundType.CaptureCountdownTimerXylo, "Xylophone", soundPlayerService)
+            };
+
+            // First throws if a saved value matches no list entry, so every value that can be
+            // saved must be listed above.
+            _selectedUnitSystem = UnitSystemsList.First(x => x.Item == _generalSettings.Units);
+            _selectedLaunchMonitorSpeedUnit = LaunchMonitorSpeedUnitsList.First(x => x.Item == _generalSettings.LaunchMonitorSpeedUnit);
+            _selectedLaunchMonitorDistanceUnit = LaunchMonitorDistanceUnitsList.First(x => x.Item == _generalSettings.LaunchMonitorDistanceUnit);
+            _selectedSound = SoundTypesList.First(x => x.SoundType == _generalSettings.SoundType);
+
+            SubfolderOptionsList = new ObservableCollection<TextItemVM<AutoExportSubfolderOption>>
+            {
+                new(AutoExportSubfolderOption.None, "None"),
+                new(AutoExportSubfolderOption.ByDate, "By date"),
+                new(AutoExportSubfolderOption.ByRecordingName, "By recording name"),
+                new(AutoExportSubfolderOption.ByDateAndRecordingName, "By date and recording name"),
+            };
+
+            var autoExportSettings = _generalSettings.AutoExport;
+            _autoExportTakeFilesEnabled = autoExportSettings.AutoExportTakeFilesEnabled;
+            _autoExportRawDataEnabled = autoExportSettings.AutoExportRawDataEnabled;
+            _takeExportFolderPath = autoExportSettings.TakeExportFolderPath;
+            _rawDataExportFolderPath = autoExportSettings.RawDataExportFolderPath;
+            _selectedTakeExportSubfolderOption = SubfolderOptionsList.First(x => x.Item == autoExportSettings.TakeExportSubfolderOption);
+            _selectedRawDataExportSubfolderOption = SubfolderOptionsList.First(x => x.Item == autoExportSettings.RawDataExportSubfolderOption);
+            _rawDataOptionRawDataChecked = autoExportSettings.RawDataOptionRawDataChecked;
+            _rawDataOptionKeyMetricsChecked = autoExportSettings.RawDataOptionKeyMetricsChecked;
+            _rawDataOptionPressureDataChecked = autoExportSettings.RawDataOptionPressureDataChecked;
+            _rawDataOptionGroupKeyMetricsChecked = autoExportSettings.RawDataOptionGroupKeyMetricsChecked;
+            _autoImportEnabled = autoExportSettings.AutoImportEnabled;
+            _importWatchFolderPath = autoExportSettings.ImportWatchFolderPath;
+            _showImportNotifications = autoExportSettings.ShowImportNotifications;
+
+            LanguagesList = CreateLanguagesList();
+            _selectedLanguage = GetInitialLanguageSelection();
+
+            // A culture change made elsewhere moves the selection to the new culture and refreshes
+            // the localized "System" entry.
+            EventHandler<CultureInfo> onCultureChanged = (_, culture) =>
+            {
+                SyncSelectedLanguageFromCulture(culture);
+                UpdateLocalizedStrings();
+            };
+            Loc.Service.CultureChanged += onCultureChanged;
+            _cd.Add(Disposable.Create(() => Loc.Service.CultureChanged -= onCultureChanged));
+
+            _licenseService.LicenseChanged += LicenseService_LicenseChanged;
+            _licenseService.RemoteCheckEvent += LicenseService_OnRemoteCheckEvent;
+            _cd.Add(Disposable.Create(() =>
+            {
+                _licenseService.LicenseChanged -= LicenseService_LicenseChanged;
+                _licenseService.RemoteCheckEvent -= LicenseService_OnRemoteCheckEvent;
+            }));
+            // State and IsLicenseExpired start from the installed license.
+            LicenseService_LicenseChanged();
+
+            var databaseDir = applicationPaths.DatabaseDir;
+            DatabaseLocationText = $"Path: {databaseDir.FullName}";
+            DatabaseSizeAndFreeSpaceText = "Calculating...";
+            // Directory size results are cached for 30 minutes; the same cache is passed to the move
+            // service.
+            _databaseDirSizeCache = new DirectorySizeCache(databaseDir, TimeSpan.FromMinutes(30));
+            Task.Run(async () =>
+            {
+                DatabaseSizeAndFreeSpaceText =
+                    await GetDatabaseSizeAndFreeSpaceStringAsync(databaseDir, _databaseDirSizeCache).ConfigureAwait(false);
+            }).ForgetAsync(e => Log.VM.Error(e, "Failed to get database size/free space"));
+
+            // Launch monitor units are shown only while the licensed product includes SET and the
+            // current sport is golf.
+            _showLaunchMonitorUnits = productModel.Product
+                .CombineLatest(sportActivityModel.Sport,
+                    (product, sport) => product.HasFlag(MotionCatalystLicense.LicenseProducts.SET) && sport == SportEnum.Golf)
+                .Catch((Exception e) =>
+                {
+                    Log.VM.Error(e, "Error when determining whether to show the launch monitor units or not");
+                    return Observable.Empty<bool>();
+                })
+                .ToProperty(this, vm => vm.ShowLaunchMonitorUnits);
+        }
+
         private void UpdateLocalizedStrings()
         {
             UpdateLanguagesListLocalizedStrings();
@@ -80,9 +224,9 @@ namespace TelnoRen.ViewModel.Settings
         void LicenseService_OnRemoteCheckEvent(LicenseService.RemoteCheckEventType obj)
         {
             // The reference id only comes from the remote check response, so it is refreshed only
-            // when a check reports an update.
-            if (obj == LicenseService.RemoteCheckEventType.Update)
-                RaisePropertyChanged(nameof(LicenseReferenceId));
+            // when a check completes.
+            if (obj == LicenseService.RemoteCheckEventType.Completed)
+                this.RaisePropertyChanged(nameof(LicenseReferenceId));
         }
 
         readonly TelnoRen.Utilities.DisposableGroup _cd;
@@ -104,11 +248,11 @@ namespace TelnoRen.ViewModel.Settings
 
         void LicenseService_LicenseChanged()
         {
-            // Any license change resets State, which replaces the CheckingForNewVersion state set
+            // Any license change resets State, which replaces the WaitingState set
             // by CheckUpdatesCommand.
             State = _licenseService.IsNewVersionAvailable()
-                ? LicenseInfoStatesEnum.IsNewVersionOnline.ToString()
-                : LicenseInfoStatesEnum.IsLicenseOK.ToString();
+                ? LicenseInfoStatesEnum.WarnNewVersionState.ToString()
+                : LicenseInfoStatesEnum.NoWarning.ToString();
 
             // Either kind of expiry counts, so an expired updates period is flagged even while the
             // license itself is valid.
@@ -171,7 +315,7 @@ namespace TelnoRen.ViewModel.Settings
         public ICommand CheckUpdatesCommand => _checkUpdatesCommand ??=
             ReactiveCommand.Create(() =>
         {
-            State = LicenseInfoStatesEnum.CheckingForNewVersion.ToString();
+            State = LicenseInfoStatesEnum.WaitingState.ToString();
             _licenseService.StartRemoteCheck();
         });
 
@@ -191,7 +335,7 @@ namespace TelnoRen.ViewModel.Settings
                 _notificationSettings.UpdateAndSaveIfNeeded(v => v.NotifyBetaVersions, value);
                 // The event is raised by hand because the value lives in the settings object, not
                 // in a field this class can compare.
-                RaisePropertyChanged();
+                this.RaisePropertyChanged();
             }
         }
 
@@ -220,15 +364,15 @@ namespace TelnoRen.ViewModel.Settings
                 SelectedLaunchMonitorDistanceUnit = value.Item switch
                 {
                     UnitSystemType.Imperial => LaunchMonitorDistanceUnitsList.First(x =>
-                        x.Item == LaunchMonitorDistanceUnit.Yard),
-                    _ => LaunchMonitorDistanceUnitsList.First(x => x.Item == LaunchMonitorDistanceUnit.Meter)
+                        x.Item == LaunchMonitorDistanceUnit.YardOrFoot),
+                    _ => LaunchMonitorDistanceUnitsList.First(x => x.Item == LaunchMonitorDistanceUnit.MeterOrCentimeter)
                 };
 
                 SelectedLaunchMonitorSpeedUnit = value.Item switch
                 {
                     UnitSystemType.Imperial => LaunchMonitorSpeedUnitsList.First(x =>
-                        x.Item == LaunchMonitorSpeedUnit.MilesPerHour),
-                    _ => LaunchMonitorSpeedUnitsList.First(x => x.Item == LaunchMonitorSpeedUnit.KilometersPerHour)
+                        x.Item == LaunchMonitorSpeedUnit.MilePerHour),
+                    _ => LaunchMonitorSpeedUnitsList.First(x => x.Item == LaunchMonitorSpeedUnit.KilometerPerHour)
                 };
             }
         }
@@ -269,7 +413,7 @@ namespace TelnoRen.ViewModel.Settings
             set
             {
                 _guiSettings.UpdateAndSaveIfNeeded(v => v.ReopenLastStudent, value);
-                RaisePropertyChanged();
+                this.RaisePropertyChanged();
             }
         }
 
@@ -279,7 +423,7 @@ namespace TelnoRen.ViewModel.Settings
             set
             {
                 _guiSettings.UpdateAndSaveIfNeeded(v => v.RestoreStackContents, value);
-                RaisePropertyChanged();
+                this.RaisePropertyChanged();
             }
         }
 
@@ -289,7 +433,7 @@ namespace TelnoRen.ViewModel.Settings
             set
             {
                 _guiSettings.UpdateAndSaveIfNeeded(v => v.ReopenLastTake, value);
-                RaisePropertyChanged();
+                this.RaisePropertyChanged();
             }
         }
 

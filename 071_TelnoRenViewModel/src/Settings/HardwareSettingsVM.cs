@@ -94,8 +94,8 @@ namespace TelnoRen.ViewModel.Settings
             // A trigger type present in the available flags is both shown and turned on. One that
             // is absent is hidden and turned off. Each assignment goes through a setter that
             // saves.
-            ShowJumpOffTrigger = captureParameters.AvailableTriggerTypes.HasFlag(TriggerTypesEnum.JumpOff);
-            UseJumpOffTrigger = captureParameters.AvailableTriggerTypes.HasFlag(TriggerTypesEnum.JumpOff);
+            ShowJumpOffTrigger = captureParameters.AvailableTriggerTypes.HasFlag(TriggerTypesEnum.ForceJumpOff);
+            UseJumpOffTrigger = captureParameters.AvailableTriggerTypes.HasFlag(TriggerTypesEnum.ForceJumpOff);
 
             ShowForcePeakTrigger = captureParameters.AvailableTriggerTypes.HasFlag(TriggerTypesEnum.ForcePeak);
             UseForcePeakTrigger = captureParameters.AvailableTriggerTypes.HasFlag(TriggerTypesEnum.ForcePeak);

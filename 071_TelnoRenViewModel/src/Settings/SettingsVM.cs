@@ -81,7 +81,7 @@ namespace TelnoRen.ViewModel.Settings
                 case SettingsCategory.Screen:
                     ActiveSettingsStateVM = ScreenSettings;
                     break;
-                case SettingsCategory.Camera:
+                case SettingsCategory.Cameras:
                     ActiveSettingsStateVM = CameraSettings;
                     break;
                 case SettingsCategory.VideoCapture:
@@ -102,7 +102,7 @@ namespace TelnoRen.ViewModel.Settings
 
             // Leaving the camera page closes every camera. The returned task is not awaited, so
             // closing finishes in the background and its errors are not seen here.
-            if (ActiveSettings != SettingsCategory.Camera)
+            if (ActiveSettings != SettingsCategory.Cameras)
             {
                 CameraSettings?.CloseAllCamerasAsync();
             }
@@ -132,7 +132,7 @@ namespace TelnoRen.ViewModel.Settings
         private ICommand _selectScreenCommand;
 
         public ICameraSettingsVM CameraSettings { get; }
-        public ICommand SelectCameraCommand => _selectCameraCommand ?? (_selectCameraCommand = ReactiveCommand.Create(() => ChangeSettings(SettingsCategory.Camera)));
+        public ICommand SelectCameraCommand => _selectCameraCommand ?? (_selectCameraCommand = ReactiveCommand.Create(() => ChangeSettings(SettingsCategory.Cameras)));
         private ICommand _selectCameraCommand;
 
         public IHardwareSettingsVM HardwareSettings { get; }

@@ -580,8 +580,7 @@ public sealed partial class CreateOrEditStudentVM : ViewModelDialogReactiveBase,
 
     private bool ValidateExisting()
     {
-        // Deleted students are included, so a name held by a deleted record also blocks saving.
-        var studentExistingWithName = _unitOfWork.DoReadOnly(db => db.TryGetStudentByName(CurrentStudent.FirstName, CurrentStudent.LastName, excludeDeletedStudents: false));
+        var studentExistingWithName = _unitOfWork.DoReadOnly(db => db.TryGetStudentByName(CurrentStudent.FirstName, CurrentStudent.LastName));
 
         // Finding the student being edited under its own name is allowed.
         if (studentExistingWithName is not null && studentExistingWithName.Id != CurrentStudent.Id)

@@ -32,6 +32,7 @@ using TelnoRen.ViewModel.Interfaces.Assessment;
 using TelnoRen.ViewModel.Interfaces.Users;
 using System.Data;
 using System.Windows.Input;
+using TelnoRenDialogsEnum = MelraLin.MotionCatalyst.DomainModel.TelnoRenDialogsEnum;
 
 namespace TelnoRen.ViewModel.Users {
     public sealed class SelectStudentOrGroupVM : ReactiveObject, ISelectStudentOrGroupVM, IDisposable {
@@ -144,7 +145,7 @@ namespace TelnoRen.ViewModel.Users {
         public event Action<CreateOrEditGroupMessage> EditGroupViewRequested = a => {};
 
         public ICommand EditStudentOrGroupViewCommand => _editStudentOrGroupViewCommand ??=
-             ReactiveCommand.Create(EditSelectedStudentOrGroup, this.WhenAnyValue(vm => vm.SelectedItem, item => item != null));
+             ReactiveCommand.Create(EditSelectedStudentOrGroup, this.WhenAnyValue(vm => vm.SelectedItem, (Func<IStudentOrGroupVM, bool>)(item => item != null)));
 
         private void EditSelectedStudentOrGroup() {
             var studentOrGroupSnapshot = SelectedItem;
@@ -197,7 +198,7 @@ namespace TelnoRen.ViewModel.Users {
             var (canDelete, studentName, groupName) = await CanStudentLeaveAllHisGroupsAsync(unitOfWork, studentId);
             if (!canDelete) {
                 GalaSoft.MvvmLight.Messaging.NotificationMessageAction<MessageBoxResult> messageAction = new(string.Empty, _ => { });
-                var question = new TelnoRenQuestionDialogMessage("Cannot delete user", $"Cannot delete {studentName} as that would leave {groupName} empty", messageAction: messageAction);
+                var question = new TelnoRenQuestionDialogMessage("Cannot delete user", $"Cannot delete {studentName} as that would leave {groupName} empty", MessageBoxButton.OK, messageAction);
                 Messenger.Default.Send(question);
                 return false;
             }
@@ -463,7 +464,7 @@ namespace TelnoRen.ViewModel.Users {
 
             // The command can run only while something is selected.
             _deleteStudentGroupCommand = ReactiveCommand.CreateFromTask(_ => DeleteStudentGroupAsync(), 
-                this.WhenAnyValue(v => v.SelectedItem, vm => vm != null));
+                this.WhenAnyValue(v => v.SelectedItem, (Func<IStudentOrGroupVM, bool>)(vm => vm != null)));
 
             // Exactly one branding flag is true at a time, and ski jumping selects the ski jump
             // branding.

@@ -14,5 +14,12 @@ public enum LessonCaptureStateEnum
     SavingFailed,
     SavingFinished,
     Canceled,
-    Error
+    Error,
+
+    // Name 021 MultiViewVM uses for the same state (capture failed; ErrorMessage tells why). ToString may print the alias.
+    Failed = Error,
+
+    // State 071 AnalysisLessonRecordingVM handles: recording goes on but the screen is not captured. Set by no model
+    // yet: LessonScreenCaptureModel reports it through its ScreenNotRecorded stream and stays Started.
+    ScreenNotRecorded = 10
 }

@@ -45,6 +45,7 @@ namespace TelnoRen.Model.LessonCapture;
 ///     captured lesson.
 /// </summary>
 public sealed partial class LessonScreenCaptureModel :
+    ILessonScreenCaptureModel,
     IDisposable
 {
     /// <summary>

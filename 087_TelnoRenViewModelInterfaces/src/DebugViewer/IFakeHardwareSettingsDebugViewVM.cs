@@ -36,8 +36,8 @@ public interface IFakeHardwareSettingsDebugViewVM : IReactiveObject, INotifyProp
     /// The simulated plate version is chosen from this list and stored in
     /// SelectedSimulatedSensorPlateVersions.
     /// </summary>
-    ReadOnlyObservableCollection<ISensorPlateVersionSelectorVM> AvailableSimulatedSensorPlateVersions { get; }
-    ISensorPlateVersionSelectorVM SelectedSimulatedSensorPlateVersions { get; set; }
+    ReadOnlyObservableCollection<Settings.Hardware.ISensorPlateVersionSelectorVM> AvailableSimulatedSensorPlateVersions { get; }
+    Settings.Hardware.ISensorPlateVersionSelectorVM SelectedSimulatedSensorPlateVersions { get; set; }
 
     /// <summary>
     /// The camera count and the enable flag are separate settings, so a count can be kept while the

@@ -14,7 +14,12 @@ public enum BenchmarkStrategyFilter
     /// </summary>
     Both,
     ZeroCopyOnly,
-    CpuCopyOnly
+    CpuCopyOnly,
+    // 071 Dialogs/MocapPerformanceBenchmarkDialogVM's names (aliases): GPU = the zero-copy strategy,
+    // CPU = the CPU-copy strategy.
+    All = Both,
+    GpuOnly = ZeroCopyOnly,
+    CpuOnly = CpuCopyOnly
 }
 
 /// <summary>

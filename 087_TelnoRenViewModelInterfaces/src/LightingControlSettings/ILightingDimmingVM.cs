@@ -13,7 +13,7 @@ public interface ILightingDimmingVM
     /// <summary>
     /// The percentage is held as uint within the entry's min and max, so it can never be negative.
     /// </summary>
-    SettingsEntryMinMaxValueVM<uint> DimPercentage { get; }
+    Settings.Camera.SettingsEntryMinMaxValueVM<uint> DimPercentage { get; }
 
     void ResetToDefaults();
 }

@@ -38,5 +38,18 @@ public enum ChartColorEnum
     Aqua,
     JadeTeal,
     Amber,
-    SkyBlue
+    SkyBlue,
+
+    // Series colours 071 DataBoxes/GraphColorBrushes maps to fill/stroke brushes, and the colour
+    // 021 GraphParamsExtensions gives the combined (scale-only, not drawn) series.
+    Blue2 = 32,
+    Teal2,
+    Magenta,
+    Green2,
+    Green3,
+    LightGrey,
+    Green4,
+    Orange2,
+    Red2,
+    Color03_MainSeries
 }

@@ -15,4 +15,7 @@ public enum MessageBoxResult
     Yes = 6,
     /// <summary>The result value of the message box is No.</summary>
     No = 7,
+
+    // Name 071 General/TasksProgressVM uses (alias).
+    Ok = OK,
 }

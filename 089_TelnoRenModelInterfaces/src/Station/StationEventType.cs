@@ -20,4 +20,6 @@ public enum StationEventType
     OverrideActivated = OverrideSet,
     AutoSwitch = 9,
     StationHardwareDegraded = 10,
+    // A plain informational entry (071 ExplorerTakeVM: a take moved to another station).
+    Info = 11,
 }

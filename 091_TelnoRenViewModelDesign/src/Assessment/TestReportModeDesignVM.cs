@@ -1,10 +1,8 @@
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Analysis;
-using TelnoRen.ViewModel.Interfaces.Analysis.Playback;
 using TelnoRen.ViewModel.Interfaces.Assessment;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals;
-using TelnoRen.Model.Interfaces.MotionCapture;
 
 namespace TelnoRen.ViewModel.Design.Assessment;
 

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnitsNet;
+using MelraLin.MotionCatalyst.DomainModel.Types;
 
 namespace TelnoRen.ViewModel.Design.DataBoxes
 {

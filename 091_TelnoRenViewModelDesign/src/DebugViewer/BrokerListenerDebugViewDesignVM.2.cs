@@ -8,7 +8,7 @@ namespace TelnoRen.ViewModel.Design.DebugViewer;
 /// <summary>
 /// Starts with no listeners, and it has no command or topic set.
 /// </summary>
-public sealed class BrokerListenerDebugViewDesignVM : IBrokerListenerDebugViewVM
+public sealed partial class BrokerListenerDebugViewDesignVM : IBrokerListenerDebugViewVM
 {
     public ICommand ListenCommand { get; }
 

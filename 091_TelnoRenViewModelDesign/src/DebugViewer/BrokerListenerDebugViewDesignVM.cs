@@ -10,7 +10,7 @@ namespace TelnoRen.ViewModel.Design.DebugViewer;
 /// <summary>
 /// Design-time broker listener panel shown as running with a fixed pipe name.
 /// </summary>
-public sealed class BrokerListenerDebugViewDesignVM : IBrokerListenerDebugViewVM
+public sealed partial class BrokerListenerDebugViewDesignVM : IBrokerListenerDebugViewVM
 {
     public bool IsRunning => true;
 

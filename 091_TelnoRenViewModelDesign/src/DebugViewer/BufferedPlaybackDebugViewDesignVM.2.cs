@@ -1,21 +1,17 @@
-using TelnoRen.Licensing.Feature;
 
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.DebugViewer;
 
-using TelnoRen.ViewModel.Interfaces.Trigger.PlaybackVideo;
 
 using System.Collections.ObjectModel;
 using System.Windows.Input;
-using TelnoRen.ViewModel.Interfaces.Trigger.Buffer;
-using TelnoRen.ViewModel.Interfaces.Trigger.Haptics;
 
 namespace TelnoRen.ViewModel.Design.DebugViewer;
 
 /// <summary>
 /// All members stay null, so every bound command is inert and the sub-panels have no data.
 /// </summary>
-public sealed class BufferedPlaybackDebugViewDesignVM : IBufferedPlaybackDebugVM
+public sealed partial class BufferedPlaybackDebugViewDesignVM : IBufferedPlaybackDebugVM
 {
     public ReadOnlyObservableCollection<IPlaybackSourceVM> PlaybackSources { get; private set; }
 

@@ -11,7 +11,7 @@ namespace TelnoRen.ViewModel.Design.DebugViewer;
 /// Fixed playback cache statistics; the totals agree: 1247 hits + 83 misses = 1330 requests, and
 /// 1247/1330 gives 93.8%.
 /// </summary>
-public sealed class BufferedPlaybackDebugViewDesignVM : ReactiveObject, IBufferedPlaybackDebugVM
+public sealed partial class BufferedPlaybackDebugViewDesignVM : ReactiveObject, IBufferedPlaybackDebugVM
 {
     public BufferedPlaybackDebugViewDesignVM() { }
     public int ActiveBufferCount => 2;

@@ -5,7 +5,6 @@ using MelraLin.MotionCatalyst.DomainModel.Video;
 
 using TelnoRen.Model.Interfaces;
 
-using TelnoRen.Utilities.DataStructures;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.DebugViewer;
 

@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.Collect.Core.PressurePad;
 using TelnoRen.ViewModel.Interfaces.DebugViewer;
-using MelraLin.WPF.VM;
 using System.Collections.ObjectModel;
+using TelnoRen.ViewModel.Interfaces;
 
 namespace TelnoRen.ViewModel.Design.DebugViewer;
 
@@ -11,7 +11,7 @@ namespace TelnoRen.ViewModel.Design.DebugViewer;
 /// Sample custom hardware debug settings. The property setters go through SetValue so change
 /// notification works during editing at design time.
 /// </summary>
-public class CustomHardwareSettingsDebugViewDesignVM : ViewModelBase, ICustomHardwareSettingsDebugViewVM
+public class CustomHardwareSettingsDebugViewDesignVM : ViewModelBase, ICustomHardwareSettingsDebugViewVM, IPressurePadMultiplierSettingsVM, IPressureNoiseFilterSettingsVM
 {
     private int _t1;
     private int _t2;
@@ -80,14 +80,14 @@ public class CustomHardwareSettingsDebugViewDesignVM : ViewModelBase, ICustomHar
     /// Both device lists are built empty in the constructor, yet the "any selected" flags are set
     /// true. That makes the detail panels visible without any device to pick.
     /// </summary>
-    public ReadOnlyObservableCollection<IForcePlateDevice> ForcePlates { get; }
-    public ReadOnlyObservableCollection<IPressurePadDevice> PressurePlates { get; }
+    public ReadOnlyObservableCollection<IForcePlateDebugSettingsVM> ForcePlates { get; }
+    public ReadOnlyObservableCollection<IPressurePlateDebugSettingsVM> PressurePlates { get; }
 
     /// <summary>
     /// No setter raises change notification here, and both selections start as null.
     /// </summary>
-    public IForcePlateDevice SelectedForcePlate { get; set; }
-    public IPressurePadDevice SelectedPressurePlate { get; set; }
+    public IForcePlateDebugSettingsVM SelectedForcePlate { get; set; }
+    public IPressurePlateDebugSettingsVM SelectedPressurePlate { get; set; }
     public bool IsAnyForcePlateSelected { get; }
     public bool IsAnyPressurePlateSelected { get; }
 
@@ -121,6 +121,18 @@ public class CustomHardwareSettingsDebugViewDesignVM : ViewModelBase, ICustomHar
         set => SetValue(ref _usePressurePadMultipliers, value);
     }
 
+    /// <summary>
+    /// The multiplier and noise filter panels bind to this view model's own sample values; the
+    /// threshold panel stays null. The live/playback noise and threshold switches start off.
+    /// </summary>
+    public IPressurePadMultiplierSettingsVM PressurePadMultiplierSettings => this;
+    public IPressureNoiseFilterSettingsVM DebugPressureFilterNoiseSettings => this;
+    public IPressureThresholdFilterSettingsVM DebugPressureFilterThresholdSettings { get; }
+    public bool UseDebugLiveCustomPressurePadFilterNoise { get; set; }
+    public bool UseDebugPlaybackCustomPressurePadFilterNoise { get; set; }
+    public bool UseDebugLiveCustomPressurePadFilterThreshold { get; set; }
+    public bool UseDebugPlaybackCustomPressurePadFilterThreshold { get; set; }
+
     public CustomHardwareSettingsDebugViewDesignVM()
     {
         // Sample thresholds with T2 twelve times T1. The fields left unset, such as the filter
@@ -136,8 +148,8 @@ public class CustomHardwareSettingsDebugViewDesignVM : ViewModelBase, ICustomHar
         RightPadCenterMultiplier = 2.5d;
         RightPadEdgeMultiplier = 1.5d;
         UsePressurePadMultipliers = true;
-        ForcePlates = new ReadOnlyObservableCollection<IForcePlateDevice>(new ObservableCollection<IForcePlateDevice>(new List<IForcePlateDevice>()));
-        PressurePlates = new ReadOnlyObservableCollection<IPressurePadDevice>(new ObservableCollection<IPressurePadDevice>(new List<IPressurePadDevice>()));
+        ForcePlates = new ReadOnlyObservableCollection<IForcePlateDebugSettingsVM>(new ObservableCollection<IForcePlateDebugSettingsVM>(new List<IForcePlateDebugSettingsVM>()));
+        PressurePlates = new ReadOnlyObservableCollection<IPressurePlateDebugSettingsVM>(new ObservableCollection<IPressurePlateDebugSettingsVM>(new List<IPressurePlateDebugSettingsVM>()));
         IsAnyForcePlateSelected = true;
         IsAnyPressurePlateSelected = true;
     }

@@ -1,9 +1,7 @@
 using System.Windows.Input;
 
-using MelraLin.MotionCatalyst.DomainModel.Video.Data;
 
 using TelnoRen.ViewModel.Interfaces.DebugViewer;
-using TelnoRen.ViewModel.Interfaces.DebugViewer.DataDump;
 
 namespace TelnoRen.ViewModel.Design.DebugViewer;
 

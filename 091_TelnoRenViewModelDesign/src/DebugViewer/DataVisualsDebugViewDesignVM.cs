@@ -1,7 +1,6 @@
 using HelixToolkit.Wpf;
 
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture;
-using MelraLin.MotionCatalyst.DomainModel.Video.MotionCapture.WhamMonocular.Constants;
 
 using TelnoRen.ViewModel.Interfaces.DebugViewer;
 using System.Windows.Input;

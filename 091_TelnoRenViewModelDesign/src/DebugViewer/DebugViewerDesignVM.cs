@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using MotionCatalyst.Settings.UI;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.DebugViewer;
 using ReactiveUI;

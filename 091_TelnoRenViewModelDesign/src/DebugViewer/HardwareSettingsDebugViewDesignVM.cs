@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 
-using MotionCatalyst.Settings.UI;
 
 using ReactiveUI;
 

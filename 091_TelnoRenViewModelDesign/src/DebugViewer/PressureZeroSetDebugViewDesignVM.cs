@@ -24,7 +24,7 @@ public sealed class PressureZeroSetDebugViewDesignVM : IPressureZeroSetDebugView
     /// Non-default sample values let the baseline mode, duration and thresholds show real numbers
     /// instead of zeros in the designer.
     /// </summary>
-    public BaselineCaptureMode SelectedBaselineType { get; set; } = BaselineCaptureMode.MeanOfWholeTake;
+    public BaselineCaptureMode SelectedBaselineType { get; set; } = BaselineCaptureMode.Auto;
     public double BaselineDurationSeconds { get; set; } = 2.0;
 
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using MelraLin.WpfFramework.VM;
-using MelraLin.WpfFramework.VM.Validation;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces;
 

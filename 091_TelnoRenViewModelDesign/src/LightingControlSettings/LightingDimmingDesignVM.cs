@@ -1,5 +1,5 @@
 using System.Reactive.Disposables;
-using TelnoRen.ViewModel.Interfaces;
+using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using TelnoRen.ViewModel.Interfaces.LightingControlSettings;
 
 namespace TelnoRen.ViewModel.Design.LightingControlSettings;
@@ -20,7 +20,7 @@ public class LightingDimmingDesignVM : ILightingDimmingVM
         IsDimmableLightsConnected = true;
         // The sample sits on the slider's grid: 0 to 50 in steps of 10 gives six positions, and 30
         // is the fourth.
-        DimPercentage = new SettingsEntryMinMaxValueVM<uint>
+        DimPercentage = new SettingsEntryUIntVM
         {
             Enabled = true, Increment = 10, Min = 0, Max = 50, Value = 30
         };

@@ -28,9 +28,9 @@ public class AutoExportSettingsDesignVM : ReactiveObject, IAutoExportSettingsVM
 
         PostImportActionsList = new ObservableCollection<TextItemVM<PostImportAction>>(
         [
-            new TextItemVM<PostImportAction>(PostImportAction.RememberAndIgnore,
+            new TextItemVM<PostImportAction>(PostImportAction.RememberAndSkip,
                 "Remember and don't import again"),
-            new TextItemVM<PostImportAction>(PostImportAction.MoveToImported, "Move to Imported folder"),
+            new TextItemVM<PostImportAction>(PostImportAction.MoveToImportedFolder, "Move to Imported folder"),
             new TextItemVM<PostImportAction>(PostImportAction.Delete, "Delete")
         ]);
 

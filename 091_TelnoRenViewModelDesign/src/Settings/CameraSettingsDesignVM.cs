@@ -9,6 +9,7 @@ using MelraLin.Utils.Extensions;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
+using CameraAngleEnum = MelraLin.Collect.Core.Video.CameraAngleEnum;
 
 namespace TelnoRen.ViewModel.Design.Settings;
 
@@ -33,19 +34,19 @@ public sealed class CameraSettingsDesignVM : ReactiveObject, ICameraSettingsVM
         {
             new VideoDeviceDesignVM(false)
             {
-                CameraAngle = CameraAngleEnum.Other,
+                CameraAngle = CameraAngleEnum.NotSet,
                 CanBeEnabled = true,
                 IsCameraAngleSet = false,
             },
             new VideoDeviceDesignVM(false)
             {
-                CameraAngle = CameraAngleEnum.Face,
+                CameraAngle = CameraAngleEnum.FaceOn,
                 CanBeEnabled = true,
                 IsCameraAngleSet = true,
             },
             new VideoDeviceDesignVM(true)
             {
-                CameraAngle = CameraAngleEnum.Face,
+                CameraAngle = CameraAngleEnum.FaceOn,
                 CanBeEnabled = true,
                 IsCameraAngleSet = true
             }

@@ -31,6 +31,12 @@ public class GeneralSettingsDesignVM : ReactiveObject, IGeneralSettingsVM
     public string DatabaseSizeAndFreeSpaceText => "Size: 250 GB (53 GB remaining)";
     public string State { get; set; }
 
+    /// <summary>
+    /// The same sample sections the lesson sharing page shows.
+    /// </summary>
+    public TelnoRen.ViewModel.Interfaces.Settings.LessonSharing.ILessonBrandingSettingsVM LessonBrandingSettings { get; } = new LessonSharing.LessonBrandingSettingsDesignVM();
+    public IGoogleSettingsVM GoogleSettings { get; } = new OAuthLoginAndProfileInfoDesignVM();
+
     public ObservableCollection<TextItemVM<LaunchMonitorDistanceUnit>>
         LaunchMonitorDistanceUnitsList { get; }
 
@@ -73,25 +79,25 @@ public class GeneralSettingsDesignVM : ReactiveObject, IGeneralSettingsVM
 
         LaunchMonitorSpeedUnitsList = new ObservableCollection<TextItemVM<LaunchMonitorSpeedUnit>>
         {
-            new TextItemVM<LaunchMonitorSpeedUnit>(LaunchMonitorSpeedUnit.KilometersPerHour,
+            new TextItemVM<LaunchMonitorSpeedUnit>(LaunchMonitorSpeedUnit.KilometerPerHour,
                 "Kilometers per hour (km/h)"),
-            new TextItemVM<LaunchMonitorSpeedUnit>(LaunchMonitorSpeedUnit.MilesPerHour, "Miles per hour (mph)")
+            new TextItemVM<LaunchMonitorSpeedUnit>(LaunchMonitorSpeedUnit.MilePerHour, "Miles per hour (mph)")
         };
 
         LaunchMonitorDistanceUnitsList = new ObservableCollection<TextItemVM<LaunchMonitorDistanceUnit>>
         {
-            new TextItemVM<LaunchMonitorDistanceUnit>(LaunchMonitorDistanceUnit.MetersOrCentimeters,
+            new TextItemVM<LaunchMonitorDistanceUnit>(LaunchMonitorDistanceUnit.MeterOrCentimeter,
                 "Meters (m) or centimeters (cm)"),
-            new TextItemVM<LaunchMonitorDistanceUnit>(LaunchMonitorDistanceUnit.YardsOrFeet,
+            new TextItemVM<LaunchMonitorDistanceUnit>(LaunchMonitorDistanceUnit.YardOrFoot,
                 "Yards (yd) or feet (ft)")
         };
 
 
         // The first sound becomes the selection, so Standard shows as chosen.
         SoundTypesList = new ObservableCollection<ISoundItemVM>([
-            new SoundItemDesignVM(SoundType.Priority, "Standard"),
-            new SoundItemDesignVM(SoundType.SoftType, "Soft bell"),
-            new SoundItemDesignVM(SoundType.Mallet, "Xylophone")
+            new SoundItemDesignVM(SoundType.CaptureCountdownTimer, "Standard"),
+            new SoundItemDesignVM(SoundType.CaptureCountdownTimerBell, "Soft bell"),
+            new SoundItemDesignVM(SoundType.CaptureCountdownTimerXylo, "Xylophone")
         ]);
 
         // English is first and becomes the selected language; each label pairs the native name

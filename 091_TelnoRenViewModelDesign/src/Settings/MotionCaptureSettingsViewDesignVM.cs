@@ -17,7 +17,7 @@ public sealed class MotionCaptureSettingsViewDesignVM : IMotionCaptureSettingsVi
     /// editing this class.
     /// </summary>
     public PreprocessingStrategyEnum[] PreprocessingStrategies { get; } = Enum.GetValues<PreprocessingStrategyEnum>();
-    public PersonDetectModelEnum PersonDetectModel { get; set; } = PersonDetectModelEnum.Fasterrcnn;
+    public PersonDetectModelEnum PersonDetectModel { get; set; } = PersonDetectModelEnum.Medium;
     public PersonDetectModelEnum[] PersonDetectModels { get; } = Enum.GetValues<PersonDetectModelEnum>();
 
     public MotionCaptureSettingsViewDesignVM()

@@ -1,6 +1,4 @@
 using TelnoRen.Model.Interfaces.Messages;
-using TelnoRen.Model.Interfaces.Messages.Google;
-using TelnoRen.Model.Interfaces.Messages.MailClient;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.SetupWizard;
 

@@ -1,10 +1,6 @@
 using System.Windows.Input;
 using MelraLin.Collect.Core.LaunchMonitor;
 using MelraLin.MotionCatalyst.DomainModel;
-using MelraLin.MotionCatalyst.DomainModel.Entities.Analysis;
-using MelraLin.MotionCatalyst.DomainModel.Files;
-using MelraLin.Win32.Networking;
-using MelraLin.Utils.VM;
 using TelnoRen.ViewModel.Interfaces.SetupWizard;
 
 namespace TelnoRen.ViewModel.Design.SetupWizard

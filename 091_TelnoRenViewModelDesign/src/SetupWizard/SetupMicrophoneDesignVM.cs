@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using MelraLin.MotionCatalyst.DomainModel.Files;
 using TelnoRen.ViewModel.Interfaces.SetupWizard;
 
 namespace TelnoRen.ViewModel.Design.SetupWizard

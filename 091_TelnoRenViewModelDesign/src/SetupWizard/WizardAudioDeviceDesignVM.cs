@@ -1,5 +1,5 @@
 using System.Windows.Input;
-using MelraLin.Win32.Audio;
+using TelnoRen.Utilities.Audio;
 using TelnoRen.ViewModel.Interfaces.SetupWizard;
 
 namespace TelnoRen.ViewModel.Design.SetupWizard;

@@ -28,10 +28,10 @@ namespace TelnoRen.ViewModel.Design.Windows
 			var serie2 = new OxyPlot.Series.LineSeries() { Title = "Force-2" };
 			// The string splits on "; " into pairs and each pair on ",", so "3,4" becomes the
 			// point (3 s, 4 N).
-			serie1.Points.AddAll("0,0; 1,1; 2,1; 3,4; 4,2"
-				.ParseGroups((int seconds, int newtons) => new DataPoint(seconds, newtons), "; ", ","));
-			serie2.Points.AddAll("0,4; 1,3; 2,4; 3,3; 4,4"
-				.ParseGroups((int seconds, int newtons) => new DataPoint(seconds, newtons), "; ", ","));
+			serie1.Points.AddAll(StringUtils.ParseGroups("0,0; 1,1; 2,1; 3,4; 4,2",
+				(int seconds, int newtons) => new DataPoint(seconds, newtons), "; ", ","));
+			serie2.Points.AddAll(StringUtils.ParseGroups("0,4; 1,3; 2,4; 3,3; 4,4",
+				(int seconds, int newtons) => new DataPoint(seconds, newtons), "; ", ","));
 
 			// A single plot holds both series, sharing the Time and Distance axes by key.
 			var plots = new[]

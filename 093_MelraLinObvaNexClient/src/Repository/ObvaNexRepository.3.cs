@@ -27,7 +27,7 @@ namespace MelraLin.ObvaNex.Client.Repository
             return client.VerifyResponse(response, nameof(GetRecordingForUserAsync));
         }
 
-        public async Task<RecordingDto> GetRecordingFromIdAsync(int recordingId, CancellationToken cancellationToken, bool includeUserRelations)
+        public async Task<RecordingDto> GetRecordingFromIdAsync(int recordingId, CancellationToken cancellationToken = default, bool includeUserRelations = true)
         {
             this._logger.TraceFormat($"GetRecordingFromIdAsync(): RecordingID {recordingId}");
 

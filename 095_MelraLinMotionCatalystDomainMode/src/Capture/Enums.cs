@@ -22,6 +22,10 @@ namespace MelraLin.MotionCatalyst.DomainModel.Capture
         CaptureRunning = Capture,
         Capturing = Capture,
         Busy = Capture,
+        // Names 021 Analysis/MultiViewVM uses: a capture starting or running, and no capture or buffering at all.
+        CaptureStarting = Capture,
+        CaptureStarted = Capture,
+        Idle = Stopped,
     }
 
     /// <summary>

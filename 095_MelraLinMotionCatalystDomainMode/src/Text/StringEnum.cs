@@ -30,4 +30,19 @@ public static class StringEnum
 
 		return null;
 	}
+
+	/// <summary>
+	/// The member of T whose string value (GetStringValue) is the given text, compared without
+	/// regard to case; a text no member carries is parsed as a member name.
+	/// </summary>
+	public static T Parse<T>(this string value) where T : struct, Enum
+	{
+		foreach (var member in Enum.GetValues<T>())
+		{
+			if (string.Equals(member.GetStringValue(), value, StringComparison.OrdinalIgnoreCase))
+				return member;
+		}
+
+		return Enum.Parse<T>(value, true);
+	}
 }

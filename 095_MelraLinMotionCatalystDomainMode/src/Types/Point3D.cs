@@ -13,11 +13,11 @@ public readonly struct Point3D : IEquatable<Point3D>
         Z = z;
     }
 
-    public double X { get; }
+    public double X { get; init; }
 
-    public double Y { get; }
+    public double Y { get; init; }
 
-    public double Z { get; }
+    public double Z { get; init; }
 
     public static Point3D operator +(Point3D p, Vector3D v) => new(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
 

@@ -35,6 +35,27 @@ namespace MelraLin.MotionCatalyst.DomainModel.Video
         [System.ComponentModel.DataAnnotations.Display(Name = "Right 3D rear")]
         Right3dRear = 13,
         [System.ComponentModel.DataAnnotations.Display(Name = "Mirror")]
-        Mirror = 14
+        Mirror = 14,
+        // The main (default) camera view the sensor plate configuration preview uses (021
+        // SensorPlateConfigurationDialogVM).
+        [System.ComponentModel.DataAnnotations.Display(Name = "Main")]
+        Main = 15,
+        // Camera positions around the plate that 071 DataBoxPressureAndStanceBase turns the
+        // pressure view by (front left 90, front right 180, others 0). 18 on, clear of the 064
+        // twin's 15-17.
+        [System.ComponentModel.DataAnnotations.Display(Name = "Front left")]
+        FrontLeft = 18,
+        [System.ComponentModel.DataAnnotations.Display(Name = "Front center")]
+        FrontCenter = 19,
+        [System.ComponentModel.DataAnnotations.Display(Name = "Front right")]
+        FrontRight = 20,
+        [System.ComponentModel.DataAnnotations.Display(Name = "Side left")]
+        SideLeft = 21,
+        [System.ComponentModel.DataAnnotations.Display(Name = "Side right")]
+        SideRight = 22,
+        [System.ComponentModel.DataAnnotations.Display(Name = "Back left")]
+        BackLeft = 23,
+        [System.ComponentModel.DataAnnotations.Display(Name = "Back right")]
+        BackRight = 24
     }
 }

@@ -3,6 +3,7 @@ using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using MelraLin.Utils.Extensions;
+using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces;
 
 namespace MelraLin.WpfFramework.VM;
@@ -10,9 +11,10 @@ namespace MelraLin.WpfFramework.VM;
 /// <summary>
 /// Base of the dialog view models that raise PropertyChanged themselves. The window asks to close
 /// through CloseDialog and reports loading through NotifyDialogLoaded; with HideOnClose a close
-/// from the window only hides the dialog.
+/// from the window only hides the dialog. It is an IReactiveObject too, so the subclasses can use
+/// ReactiveUI's this.RaiseAndSetIfChanged / WhenAnyValue on their own properties.
 /// </summary>
-public abstract class ViewModelDialogBase : INotifyPropertyChanged, IDialogVM
+public abstract class ViewModelDialogBase : INotifyPropertyChanged, IDialogVM, IReactiveObject
 {
     private readonly DialogState _dialog;
 
@@ -22,6 +24,12 @@ public abstract class ViewModelDialogBase : INotifyPropertyChanged, IDialogVM
     }
 
     public event PropertyChangedEventHandler? PropertyChanged;
+
+    public event PropertyChangingEventHandler? PropertyChanging;
+
+    void IReactiveObject.RaisePropertyChanging(PropertyChangingEventArgs args) => PropertyChanging?.Invoke(this, args);
+
+    void IReactiveObject.RaisePropertyChanged(PropertyChangedEventArgs args) => PropertyChanged?.Invoke(this, args);
 
     public event Action? CloseDialog
     {

@@ -86,7 +86,9 @@ namespace MotionCatalyst.Settings.Gui
         TorquePlate_Y,
         VerticalForceMax,
         WeightedStance,
-        
-        
+
+        // Graph series 021 BaseDataBoxGraphVM keeps out of the absolute key metrics (percentage
+        // only); no model entry reports it yet.
+        Pedometry,
     }
 }

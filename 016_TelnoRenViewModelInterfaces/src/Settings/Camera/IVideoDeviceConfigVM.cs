@@ -1,6 +1,6 @@
 using MelraLin.Collect.Core.Video;
 using MelraLin.MotionCatalyst.DomainModel.Video;
-using CameraAngleEnum = MelraLin.MotionCatalyst.DomainModel.Video.CameraAngleEnum;
+using CameraAngleEnum = MelraLin.Collect.Core.Video.CameraAngleEnum;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -16,11 +16,12 @@ using MelraLin.Collect.Core.SensorPlate.Versions;
 using MelraLin.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.MotionCatalyst.DomainModel.Entities;
+using MelraLin.MotionCatalyst.DomainModel.Entities.Bookmarks;
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.TimeLine;
 using MelraLin.Utils;
 using MelraLin.Utils.Rx;
-using MelraLin.Utils.Types;
+using TimeInterval = MelraLin.Utils.Types.TimeInterval; // only this type: MelraLin.Utils.Types.TimeSample<> would clash with the DomainModel one GraphParams holds
 using MelraLin.WpfFramework.VM;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings;
@@ -1167,7 +1168,7 @@ internal abstract class BaseDataBoxGraphVM : BaseDataBoxVM, IDataBoxGraphVM
             return;
         }
 
-        var firstYAxis = _yAxesSource.Items[0];
+        var firstYAxis = _yAxesSource.Items.First();
         firstYAxis.DrawMajorGridLines = isVisible;
         firstYAxis.DrawMinorGridLines = isVisible;
     }

@@ -2,11 +2,7 @@ using MelraLin.DomainModel.Core;
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.MotionCatalyst.DomainModel.Utils;
 using MelraLin.TimeLine;
-using MelraLin.Utils.Database;
-using MelraLin.Utils.DataTypes.Interfaces;
 using MelraLin.Utils.Extensions;
-using MelraLin.Utils.Threading;
-using MelraLin.Utils.Types.Atomic;
 using MelraLin.Utils.Types.Extensions;
 using MathNet.Numerics.Interpolation;
 using MoreLinq.Extensions;
@@ -16,12 +12,9 @@ using ReactiveUI;
 using System.Reactive.Linq;
 using TelnoRen.Model.Analysis.Helpers;
 using TelnoRen.Model.Interfaces.Analysis.DataViews;
-using TelnoRen.Model.Interfaces.Organizations;
-using TelnoRen.Model.Interfaces.SpatialMath;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Extensions;
 using TelnoRen.Utilities.Geometry;
-using TelnoRen.Utilities.HelperDelegated;
 using TelnoRen.ViewModel.Interfaces;
 using System.Collections.Frozen;
 using System.Collections.ObjectModel;
@@ -33,7 +26,7 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs;
 /// Base view model for center-of-pressure trace overlays rendered in graph views.
 /// Provides per-foot (left / right) and bilateral trace samples sourced from the center-of-pressure channel.
 /// </summary>
-internal abstract class CenterOfPressureTraceBaseVM : ReactiveObject, ICenterOfPressureTraceVM
+internal abstract class CenterOfPressureTraceBaseVM : ReactiveObject, ICenterOfPressureTraceVM, IPlateLayoutEntryVM
 {
     /// <inheritdoc />
     public CopTraceTypeEnum TraceType { get; }
@@ -95,9 +88,9 @@ internal abstract class CenterOfPressureTraceBaseVM : ReactiveObject, ICenterOfP
     {
         return TraceType switch
         {
-            CopTraceTypeEnum.LeftFootCenter => "Left Foot COP Path",
-            CopTraceTypeEnum.RightFootCenter => "Right Foot COP Path",
-            CopTraceTypeEnum.FullPlateCop => "Center COP Path",
+            CopTraceTypeEnum.LeftFoot => "Left Foot COP Path",
+            CopTraceTypeEnum.RightFoot => "Right Foot COP Path",
+            CopTraceTypeEnum.Center => "Center COP Path",
             _ => $"{TraceType} COP Path"
         };
     }
@@ -113,9 +106,9 @@ internal abstract class CenterOfPressureTraceBaseVM : ReactiveObject, ICenterOfP
         var backFootName = GraphEntryTitleHelper.GetForcePlateBackName(sport);
         return TraceType switch
         {
-            CopTraceTypeEnum.LeftFootCenter => $"{frontFootName} Foot COP Path",
-            CopTraceTypeEnum.RightFootCenter => $"{backFootName} Foot COP Path",
-            CopTraceTypeEnum.FullPlateCop => "Center COP Path",
+            CopTraceTypeEnum.LeftFoot => $"{frontFootName} Foot COP Path",
+            CopTraceTypeEnum.RightFoot => $"{backFootName} Foot COP Path",
+            CopTraceTypeEnum.Center => "Center COP Path",
             _ => $"{TraceType} COP Path"
         };
     }
@@ -179,9 +172,9 @@ internal abstract class CenterOfPressureTraceBaseVM : ReactiveObject, ICenterOfP
         var backFootName = GraphEntryTitleHelper.GetForcePlateBackName(sport);
         return traceType switch
         {
-            CopTraceTypeEnum.LeftFootCenter => $"{frontFootName} Foot COP Path",
-            CopTraceTypeEnum.RightFootCenter => $"{backFootName} Foot COP Path",
-            CopTraceTypeEnum.FullPlateCop => "Center COP Path",
+            CopTraceTypeEnum.LeftFoot => $"{frontFootName} Foot COP Path",
+            CopTraceTypeEnum.RightFoot => $"{backFootName} Foot COP Path",
+            CopTraceTypeEnum.Center => "Center COP Path",
             _ => $"{traceType} COP Path"
         };
     }
@@ -195,9 +188,9 @@ internal abstract class CenterOfPressureTraceBaseVM : ReactiveObject, ICenterOfP
     {
         return traceType switch
         {
-            CopTraceTypeEnum.LeftFootCenter => (CopSample sample) => sample?.Stance?.LeftFootCenter,
-            CopTraceTypeEnum.RightFootCenter => (CopSample sample) => sample?.Stance?.RightFootCenter,
-            CopTraceTypeEnum.FullPlateCop => (CopSample sample) => sample?.Cop,
+            CopTraceTypeEnum.LeftFoot => (CopSample sample) => sample?.Stance?.LeftFootCenter,
+            CopTraceTypeEnum.RightFoot => (CopSample sample) => sample?.Stance?.RightFootCenter,
+            CopTraceTypeEnum.Center => (CopSample sample) => sample?.Cop,
             _ => (CopSample sample) => sample?.Cop
         };
     }

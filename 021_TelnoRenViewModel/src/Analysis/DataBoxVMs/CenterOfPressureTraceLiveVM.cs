@@ -245,7 +245,7 @@ internal sealed class CenterOfPressureTraceLiveVM : CenterOfPressureTraceBaseVM
         var visualData = new CenterOfPressureTraceVisualData(
             staticPathSamples,
             copView.AreaRect,
-            PreCacheMode.Disabled,
+            PreCacheMode.None,
             traceLabel,
             samples);
 

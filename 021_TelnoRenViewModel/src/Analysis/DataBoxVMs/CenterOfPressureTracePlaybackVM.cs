@@ -229,9 +229,8 @@ internal sealed class CenterOfPressureTracePlaybackVM : CenterOfPressureTraceBas
 
             return new CenterOfPressureTraceVisualData( trace
                                                       , copView.AreaRect
-                                                      , PreCacheMode.LoadOnConstruction
+                                                      , PreCacheMode.PreCache
                                                       , label
-                                                      , CalibrationMarkers: null
                                                       );
         }
     }

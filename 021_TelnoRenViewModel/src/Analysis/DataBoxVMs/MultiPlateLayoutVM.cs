@@ -8,7 +8,7 @@ using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Ref;
 using TelnoRen.ViewModel.Interfaces;
-using static MotionCatalyst.Settings.Program;
+using MotionCatalyst.Settings.Program;
 using static TelnoRen.Utilities.DisposableExtensions;
 using static TelnoRen.Utilities.ObservableExtensions;
 using static System.Reactive.Linq.Observable;
@@ -55,6 +55,17 @@ internal sealed class MultiPlateLayoutVM : ReactiveObject, IMultiPlateLayoutVM
         _layoutEntriesSource.Connect().ToCollection();
 
     public double Rotation { get; }
+
+    public void Dispose()
+    {
+        // Extra calls do nothing.
+        if (_isDisposed)
+            return;
+
+        _isDisposed = true;
+        _cds.Dispose();
+        _layoutEntriesSource.Dispose();
+    }
 
     /// <summary>
     /// Lazy sequence: entries are created when AddRange enumerates them, each tagged with its

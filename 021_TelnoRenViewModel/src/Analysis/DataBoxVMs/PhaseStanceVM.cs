@@ -21,7 +21,7 @@ using TelnoRen.ViewModel.Interfaces.Settings.Hardware;
 
 namespace TelnoRen.ViewModel.Analysis.DataBoxVMs;
 
-public sealed class PhaseStanceVM : ReactiveObject, IPhaseStanceVM
+public sealed class PhaseStanceVM : ReactiveObject, IPhaseStanceVM, IPlateLayoutEntryVM
 {
     private readonly ObservableAsPropertyHelper<RectWithUnits> _boundsProp;
 
@@ -46,13 +46,13 @@ public sealed class PhaseStanceVM : ReactiveObject, IPhaseStanceVM
         
         switch (stanceDisplayMode)
         {
-            case StanceDetailsDisplayMode.Position:
-            case StanceDetailsDisplayMode.Timeline:
+            case StanceDetailsDisplayMode.LockToFirstPhase:
+            case StanceDetailsDisplayMode.LockToCurrentPhase:
                 return currentPhaseStance;
-            case StanceDetailsDisplayMode.MouseCursor:
+            case StanceDetailsDisplayMode.UnlockedCurrentStance:
                 // Live Position and Timeline both show the current phase stance; MouseCursor shows
                 // the stance of the newest pressure sample, or none when there are no samples.
-                return (copView.Value.CopSamples.LastOrDefault()?.Stance).ToOptional();
+                return Optional.Some(copView.Value.CopSamples.LastOrDefault()?.Stance);
             default:
                 // A display mode added to the enum must be handled here, or the combined stream
                 // fails with this exception.
@@ -79,13 +79,13 @@ public sealed class PhaseStanceVM : ReactiveObject, IPhaseStanceVM
 
         switch (stanceDisplayMode)
         {
-            case StanceDetailsDisplayMode.Position:
+            case StanceDetailsDisplayMode.LockToFirstPhase:
                 // Position mode always shows the stance of phase 0, whatever the timeline
                 // position.
                 var phaseStance = phaseStanceResult.Value.GetPhaseStanceForPhase(0);
-                return (phaseStance?.Stance).ToOptional();
+                return Optional.Some(phaseStance?.Stance);
             
-            case StanceDetailsDisplayMode.Timeline:
+            case StanceDetailsDisplayMode.LockToCurrentPhase:
                 var stanceForPos = phaseStanceResult.Value.GetPhaseStanceForTime(state.Pos);
                 if (null == stanceForPos)
                 {
@@ -93,14 +93,14 @@ public sealed class PhaseStanceVM : ReactiveObject, IPhaseStanceVM
                     // tick count is nearest the timeline position.
                     var stance = copView.Value.CopSamples.BinarySearchNearestBy(v => v.Time.Ticks, state.Pos.Ticks);
 
-                    return stance.Stance.ToOptional();
+                    return Optional.Some(stance.Stance);
                 }
                 
-                return (stanceForPos.Value.Stance).ToOptional();
+                return Optional.Some(stanceForPos.Value.Stance);
 
-            case StanceDetailsDisplayMode.MouseCursor:
+            case StanceDetailsDisplayMode.UnlockedCurrentStance:
                 var st = copView.Value.CopSamples.BinarySearchNearestBy(v => v.Time.Ticks, state.Pos.Ticks);
-                return st.Stance.ToOptional();
+                return Optional.Some(st.Stance);
             default:
                 throw new ArgumentOutOfRangeException(nameof(stanceDisplayMode), stanceDisplayMode, null);
         }
@@ -138,13 +138,13 @@ public sealed class PhaseStanceVM : ReactiveObject, IPhaseStanceVM
             {
                 Log.VM.Error(e, "Exception when getting CoP trace visual data");
 
-                return Observable.Empty<PhaseStanceVisualData?>();
+                return Observable.Empty<PhaseStanceVisualData>();
             })
             .Replay(1)
             .RefCount();
 
 
-        _dataProp = vis.Select(a => !analysis.IsDisposed && !_isDisposed ? a : null).WhereNotNull()
+        _dataProp = vis.Where(_ => !analysis.IsDisposed && !_isDisposed).Select(a => (PhaseStanceVisualData?)a)
             .Catch((System.Exception e) =>
             {
                 Log.VM.Error(e, "Exception when getting trace visual data");
@@ -154,7 +154,6 @@ public sealed class PhaseStanceVM : ReactiveObject, IPhaseStanceVM
 
         var boundsObs = analysis.CoPView
             .Select(a => !analysis.IsDisposed && !_isDisposed ? a : default)
-            .WhereNotNull()
             .SelectOr(v => v.AreaRect, () => default(RectWithUnits))
             .DistinctUntilChanged()
             .Catch((System.Exception e) =>

@@ -24,7 +24,7 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs;
 /// Shared state for pressure maps: bounds follow the pad's sensitive area, position follows the
 /// timeline, and colour snapping comes from the weight-shift data box settings.
 /// </summary>
-public abstract class PressureMapBaseVM : ReactiveObject, IPressureMapVM
+public abstract class PressureMapBaseVM : ReactiveObject, IPressureMapVM, IPlateLayoutEntryVM
 {
     private readonly GuiSettings _guiSettings;
 

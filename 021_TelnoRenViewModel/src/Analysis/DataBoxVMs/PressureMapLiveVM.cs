@@ -60,32 +60,32 @@ public sealed class PressureMapLiveVM : PressureMapBaseVM
                     ppView.Percentile10_90);
                 var timeSample = new MelraLin.MotionCatalyst.DomainModel.Types.TimeSample<PressureDataVisualFrameData>(pressureSample.Time, frameData);
 
-                // IsSettled is always false for live data because the frame list is replaced on
+                // PreCacheData is always false for live data because the frame list is replaced on
                 // every update.
                 return new PressureVisualHostData(
-                    IsLive: true,
-                    IsSettled: false,
+                    IsLiveData: true,
+                    PreCacheData: false,
                     ppView.Percentile10_90,
                     new List<MelraLin.MotionCatalyst.DomainModel.Types.TimeSample<PressureDataVisualFrameData>>
                     {
                         timeSample
                     });
-            })
+            }, (PressureVisualHostData)null)
             .ToProperty(
                 this,
                 vm => vm.PressureData,
-                schedulers.UiDispatcher);
+                scheduler: schedulers.UiDispatcher);
 
         // Rect and rotation change far less often than samples; DistinctUntilChanged stops a new
         // interframe value, and its property notification, on every frame.
         _interframeDataProp = pressurePadView
             .ObserveOn(schedulers.Default)
-            .SelectOr(ppView => new PressureDataVisualInterframeData(ppView.SensitiveAreaRect, ppView.Rotation))
+            .SelectOr(ppView => new PressureDataVisualInterframeData(ppView.SensitiveAreaRect, ppView.Rotation), (PressureDataVisualInterframeData)null)
             .DistinctUntilChanged()
             .ToProperty(
                 this,
                 vm => vm.InterFrameData,
-                schedulers.UiDispatcher);
+                scheduler: schedulers.UiDispatcher);
     }
     
     public override PressureVisualHostData PressureData => _dataProp.Value;

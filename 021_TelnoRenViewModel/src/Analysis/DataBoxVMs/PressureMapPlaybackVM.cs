@@ -76,7 +76,7 @@ public sealed class PressureMapPlaybackVM : PressureMapBaseVM
                 var isSettled = data.Count < 800;
 
                 return new PressureVisualHostData(
-                    IsLive: false,
+                    IsLiveData: false,
                     isSettled,
                     ppView.Percentile10_90,
                     data);
@@ -95,7 +95,7 @@ public sealed class PressureMapPlaybackVM : PressureMapBaseVM
                 if (ppView is null)
                     return null;
                 return new PressureDataVisualInterframeData(ppView.SensitiveAreaRect, ppView.Rotation);
-            })
+            }, (PressureDataVisualInterframeData)null)
             .DistinctUntilChanged()
             .ToProperty(
                 this,

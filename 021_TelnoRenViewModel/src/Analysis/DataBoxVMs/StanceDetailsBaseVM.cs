@@ -54,10 +54,10 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
                    .Select(mode => @"Stance Width - " + mode.GetStringValue())
                    .ToProperty(this, vm => vm.StanceWidthText, scheduler: schedulers.UiDispatcher);
 
-            // Passing null for the unit system and decimals leaves both to the factory's format
+            // Passing null for the unit system leaves it (and the decimals) to the factory's format
             // function.
             var stanceWidthFormatFunction = unitValueVMFactory.Length
-                .GetStanceWidthStringFormatFunction(unitSystemType: null, decimals: null);
+                .GetStanceWidthStringFormatFunction(unitSystemType: null);
 
             // A missing sample gives a null string rather than a formatted zero width.
             _stanceWidth = stanceWidthSampleObs.Select(v => !v.HasValue ? null : stanceWidthFormatFunction(v.Value.StanceWidth))
@@ -106,7 +106,7 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
             // Unlike the fraction properties, a missing sample or ratio gives null here, so the
             // display can tell "no data" apart from a genuine 0.
             _weightPercentageLeftFootText = optionalCopSample
-                .SelectOr(static v => v.LeftRightDistribution == null ? (double?)null : v.LeftRightDistribution.Value.DecimalFractions, null)
+                .SelectOr(static v => v.LeftRightDistribution == null ? (double?)null : v.LeftRightDistribution.Value.DecimalFractions, (double?)null)
                 .DistinctUntilChanged()
                 .Catch<double?, Exception>(e =>
                 {
@@ -116,7 +116,7 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
                 .ToProperty(this, vm => vm.WeightPercentageLeftFoot, scheduler: schedulers.UiDispatcher);
 
             _weightPercentageRightFootText = optionalCopSample
-                .SelectOr(v => v.LeftRightDistribution == null || v.LeftRightDistribution is not { } leftDist ? (double?)null : 1 - (leftDist.DecimalFractions), null)
+                .SelectOr(v => v.LeftRightDistribution == null || v.LeftRightDistribution is not { } leftDist ? (double?)null : 1 - (leftDist.DecimalFractions), (double?)null)
                 .DistinctUntilChanged()
                 .Catch<double?, Exception>(e =>
                 {

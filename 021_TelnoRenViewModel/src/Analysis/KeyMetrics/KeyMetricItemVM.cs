@@ -47,12 +47,12 @@ public sealed class KeyMetricItemVM : ReactiveObject, IKeyMetricItemVM
         Description = metric.Definition.Description;
         Value = metric.GetResultString(unitSystem, bodyWeight, normalize, "s2");
         Category = GetCategoryDisplayName(metric.Definition);
-        // Only a missing locating marker or a running calculation count as HasError. The Error
+        // Only a warning (e.g. a missing locating marker) or a metric not yet calculated count as HasError. The Error
         // state gets a description but not the error flag.
-        HasError = metric.State.State is MetricStateEnum.LocatingMarkerMissing or MetricStateEnum.Calculating;
+        HasError = metric.State.State is MetricStateEnum.Warning or MetricStateEnum.NotInitialized;
         HasErrorDescription = metric.State.State is 
-                                  MetricStateEnum.LocatingMarkerMissing or 
-                                  MetricStateEnum.Calculating or 
+                                  MetricStateEnum.Warning or 
+                                  MetricStateEnum.NotInitialized or 
                                   MetricStateEnum.Error;
         if (HasErrorDescription)
             ErrorDescription = metric.State.Description;
@@ -75,7 +75,7 @@ public sealed class KeyMetricItemVM : ReactiveObject, IKeyMetricItemVM
     }
 
     /// <summary>
-    /// Only the first category is used. An empty list, Other, or any value not listed below all map
+    /// Only the first category is used. An empty list, None, or any value not listed below all map
     /// to the "Other" label.
     /// </summary>
     private static string GetCategoryDisplayName(IMetricDefinition metric)
@@ -87,7 +87,7 @@ public sealed class KeyMetricItemVM : ReactiveObject, IKeyMetricItemVM
         
         var key = metric.Categories[0] switch
         {
-            MetricCategoryEnum.Other =>            "DataBox.KeyMetrics.Category.Other",
+            MetricCategoryEnum.None =>             "DataBox.KeyMetrics.Category.Other",
             MetricCategoryEnum.Timing =>           "DataBox.KeyMetrics.Category.Timing",
             MetricCategoryEnum.Force =>             "DataBox.KeyMetrics.Category.Force",
             MetricCategoryEnum.Pressure =>         "DataBox.KeyMetrics.Category.Pressure",

@@ -49,7 +49,7 @@ namespace TelnoRen.ViewModel.Analysis.Menu
 				.CombineLatest(
 					workSessionModel.SessionMode,
 					countdownTriggerModel.CountdownTimeLeft.Select(v => v > TimeSpan.Zero),
-					(sessionMode, countdownTimeLeft) => sessionMode == SessionModeEnum.Capture && countdownTimeLeft)
+					(sessionMode, countdownTimeLeft) => sessionMode == SessionModeEnum.Analysis && countdownTimeLeft)
 				.ToProperty(this, vm => vm.ShowCountdownTimeLeft, initialValue: false);
 
 			// The start-capture state passes through SampleResponsive with a 100 ms interval
@@ -105,17 +105,17 @@ namespace TelnoRen.ViewModel.Analysis.Menu
 
 		/// <summary>
 		/// The selected sound is read on every tick, so a settings change during a countdown takes
-		/// effect on the next second. Any name other than the two listed falls back to the hand
-		/// clap pair.
+		/// effect on the next second. Any name other than the two listed falls back to the xylophone
+		/// pair.
 		/// </summary>
 		private SoundType GetSoundType(bool stopping) => (_generalSettingsVM.SelectedSound.SoundName, stopping) switch
 		{
-			("Standard", false) => SoundType.ConfirmChoice,
-			("Soft bell", false) => SoundType.SoftBell,
-			(_, false) => SoundType.HandClap,
-			("Standard", true) => SoundType.EscapeKey,
-			("Soft bell", true) => SoundType.SoftBellReverse,
-			(_, true) => SoundType.HandClapReverse
+			("Standard", false) => SoundType.CaptureCountdownTimer,
+			("Soft bell", false) => SoundType.CaptureCountdownTimerBell,
+			(_, false) => SoundType.CaptureCountdownTimerXylo,
+			("Standard", true) => SoundType.CaptureCountdownTimerDone,
+			("Soft bell", true) => SoundType.CaptureCountdownTimerBellDone,
+			(_, true) => SoundType.CaptureCountdownTimerXyloDone
 		};
 
 		public void PlayCountdownSound()

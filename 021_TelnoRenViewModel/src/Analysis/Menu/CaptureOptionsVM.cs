@@ -25,7 +25,8 @@ using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using TelnoRen.ViewModel.Interfaces.Settings.Hardware;
-using TelnoRen.ViewModel.ViewModel.Settings;
+using TelnoRen.ViewModel.Settings;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 namespace TelnoRen.ViewModel.Analysis.Menu
 {
@@ -33,7 +34,7 @@ namespace TelnoRen.ViewModel.Analysis.Menu
 	/// View model for the capture options menu. It mirrors capture, hardware and general settings
 	/// into bindable properties and writes user changes straight back to those settings.
 	/// </summary>
-	public sealed class CaptureOptionsVM : ReactiveObject, ICaptureOptionsVM, IHandleValueChangedHandler<long, string>
+	public sealed class CaptureOptionsVM : ReactiveObject, ICaptureOptionsVM, TelnoRen.ViewModel.Interfaces.Settings.IHandleValueChangedHandler<long, string>
 	{
 		private readonly BehaviorSubject<CaptureModeEnum> _captureMode;
 		private readonly ObservableAsPropertyHelper<CaptureModeEnum> _captureModeProp;
@@ -151,7 +152,7 @@ namespace TelnoRen.ViewModel.Analysis.Menu
 			// The subject starts with the saved mode, so its first value already matches the
 			// settings. DistinctUntilChanged stops repeated assignments of the same mode from
 			// triggering another save.
-			_subscriptions.Add(_captureMode.DistinctUntilChanged().SubCatchLog(v => _settingsModel.Capture.UpdateAndSaveIfNeeded(v2 => v2.CaptureMode, v), Log.VM));
+			_subscriptions.Add(_captureMode.DistinctUntilChanged().SubCatchLog(v => _settingsModel.Capture.UpdateAndSaveIfNeeded(v2 => v2.CaptureMode, v)));
 
 			_triggerMic.AudioValueChanged += TriggerMicOnAudioValueChanged;
 			_systemStateModel.SystemStateChanged += OnSystemStateChanged;
@@ -209,7 +210,7 @@ namespace TelnoRen.ViewModel.Analysis.Menu
 
 		private void OnOpenAutoExportSettings()
 		{
-			Messenger.Default.Send(new OpenSettingsMenuMessage(SettingsCategory.Export));
+			Messenger.Default.Send(new OpenSettingsMenuMessage(SettingsCategory.AutoExport));
 		}
 
 		/// <summary>
@@ -415,7 +416,7 @@ namespace TelnoRen.ViewModel.Analysis.Menu
 		{
 			// Reset MicVolume to zero whenever we are NOT recording,
 			// so the volume bar does not show stale values outside of recording.
-			if (currentstate != SystemStateEnum.Recording)
+			if (currentstate != SystemStateEnum.Capture)
 			{
 				CurrentMicVolume = 0;
 			}

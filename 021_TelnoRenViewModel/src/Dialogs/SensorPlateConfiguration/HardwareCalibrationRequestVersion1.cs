@@ -19,7 +19,7 @@ public sealed class HardwareCalibrationRequestVersion1
     /// <param name="hardwareType">Hardware to request calibration information for.</param>
     /// <param name="hardwareVersion">Version of the hardware.</param>
     /// <param name="serialNumbers">Serial-numbers of the hardware.</param>
-    public HardwareCalibrationRequestVersion1(HardwareType hardwareType, int hardwareVersion, string[] serialNumbers)
+    public HardwareCalibrationRequestVersion1(HardwareType hardwareType, int hardwareVersion, params string[] serialNumbers)
     {
         // Public readonly fields rather than properties carry the request data; RequestVersion is
         // always 1 from its initializer.

@@ -6,4 +6,6 @@ namespace TelnoRen.ViewModel.Dialogs.SensorPlateConfiguration;
 public enum HardwareType
 {
     MotionPlate = 1,
+    // 071 PressurePadCalibrationVM's name for the same calibration request kind (the older copy sends MotionPlate).
+    Sensora = MotionPlate,
 }

@@ -31,7 +31,7 @@ using System.Windows.Input;
 
 namespace TelnoRen.ViewModel.Dialogs.SensorPlateConfiguration
 {
-    public class SensorPlateConfigurationDialogVM : ViewModelDialogReactiveBase, ISensorPlateConfigurationDialogVM
+    public class SensorPlateConfigurationDialogVM : ViewModelDialogReactiveBase, ISensorPlateConfigurationDialogVM, IDisposable
     {
         private readonly AnalysisLiveSourceFromDeviceFactory _analysisLiveSourceFactory;
         private readonly DisposableGroup _cd = new DisposableGroup();

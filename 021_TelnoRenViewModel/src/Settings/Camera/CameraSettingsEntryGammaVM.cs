@@ -113,7 +113,7 @@ public sealed class CameraSettingsEntryGammaVM
 		{
 			_videoSource.SettingsCommon.GammaFilterSettings.Gamma = value;
 			// Any manual gamma edit forces power mode, since only that mode uses the gamma value.
-			_videoSource.SettingsCommon.GammaFilterSettings.TransferMode = GammaTransferMode.Power;
+			_videoSource.SettingsCommon.GammaFilterSettings.TransferMode = GammaTransferMode.PowerLaw;
 			_videoSource.UpdateProcessingTransforms();
 		}
 	}
@@ -122,18 +122,18 @@ public sealed class CameraSettingsEntryGammaVM
 	{
 		switch (preset)
 		{
-			case GammaPreset.Dim:
-				_videoSource.SettingsCommon.GammaFilterSettings.TransferMode = GammaTransferMode.Dim;
+			case GammaPreset.Srgb:
+				_videoSource.SettingsCommon.GammaFilterSettings.TransferMode = GammaTransferMode.Srgb;
 				ShowCustomGammaInput = false;
 				break;
 
-			case GammaPreset.Standard:
-				_videoSource.SettingsCommon.GammaFilterSettings.TransferMode = GammaTransferMode.Standard;
+			case GammaPreset.Rec709:
+				_videoSource.SettingsCommon.GammaFilterSettings.TransferMode = GammaTransferMode.Rec709;
 				ShowCustomGammaInput = false;
 				break;
 
-			case GammaPreset.Mild:
-				_videoSource.SettingsCommon.GammaFilterSettings.TransferMode = GammaTransferMode.Power;
+			case GammaPreset.PowerLaw125:
+				_videoSource.SettingsCommon.GammaFilterSettings.TransferMode = GammaTransferMode.PowerLaw;
 				// Settings and the entry are both set; the entry's own change callback may arrive
 				// with updating set and is then skipped.
 				_videoSource.SettingsCommon.GammaFilterSettings.Gamma = 1.25f;
@@ -141,24 +141,24 @@ public sealed class CameraSettingsEntryGammaVM
 				ShowCustomGammaInput = false;
 				break;
 
-			case GammaPreset.Medium:
-				_videoSource.SettingsCommon.GammaFilterSettings.TransferMode = GammaTransferMode.Power;
+			case GammaPreset.PowerLaw16:
+				_videoSource.SettingsCommon.GammaFilterSettings.TransferMode = GammaTransferMode.PowerLaw;
 				_videoSource.SettingsCommon.GammaFilterSettings.Gamma = 1.6f;
 				Gamma.Value = 1.6f;
 				ShowCustomGammaInput = false;
 				break;
 
-			case GammaPreset.Strong:
-				_videoSource.SettingsCommon.GammaFilterSettings.TransferMode = GammaTransferMode.Power;
+			case GammaPreset.PowerLaw22:
+				_videoSource.SettingsCommon.GammaFilterSettings.TransferMode = GammaTransferMode.PowerLaw;
 				_videoSource.SettingsCommon.GammaFilterSettings.Gamma = 2.2f;
 				Gamma.Value = 2.2f;
 				ShowCustomGammaInput = false;
 				break;
 
-			case GammaPreset.Custom:
+			case GammaPreset.CustomPowerLaw:
 				// Power mode with whatever gamma is current, so switching to Custom keeps the last
 				// preset's value as a starting point.
-				_videoSource.SettingsCommon.GammaFilterSettings.TransferMode = GammaTransferMode.Power;
+				_videoSource.SettingsCommon.GammaFilterSettings.TransferMode = GammaTransferMode.PowerLaw;
 				// Keep current gamma value
 				ShowCustomGammaInput = true;
 				break;
@@ -174,23 +174,23 @@ public sealed class CameraSettingsEntryGammaVM
 
 		switch (transferMode)
 		{
-			case GammaTransferMode.Dim:
-				return GammaPreset.Dim;
+			case GammaTransferMode.Srgb:
+				return GammaPreset.Srgb;
 
-			case GammaTransferMode.Standard:
-				return GammaPreset.Standard;
+			case GammaTransferMode.Rec709:
+				return GammaPreset.Rec709;
 
-			case GammaTransferMode.Power:
-				// Tolerance of 0.01 absorbs float rounding; e.g. 1.255 still reads as Mild, while
+			case GammaTransferMode.PowerLaw:
+				// Tolerance of 0.01 absorbs float rounding; e.g. 1.255 still reads as PowerLaw125, while
 				// 1.27 becomes Custom.
-				if (Math.Abs(gamma - 1.25f) < 0.01f) return GammaPreset.Mild;
-				if (Math.Abs(gamma - 1.6f) < 0.01f) return GammaPreset.Medium;
-				if (Math.Abs(gamma - 2.2f) < 0.01f) return GammaPreset.Strong;
-				return GammaPreset.Custom;
+				if (Math.Abs(gamma - 1.25f) < 0.01f) return GammaPreset.PowerLaw125;
+				if (Math.Abs(gamma - 1.6f) < 0.01f) return GammaPreset.PowerLaw16;
+				if (Math.Abs(gamma - 2.2f) < 0.01f) return GammaPreset.PowerLaw22;
+				return GammaPreset.CustomPowerLaw;
 
-			// Unknown transfer modes fall back to the Dim preset.
+			// Unknown transfer modes fall back to the Srgb preset.
 			default:
-				return GammaPreset.Dim;
+				return GammaPreset.Srgb;
 		}
 	}
 
@@ -200,7 +200,7 @@ public sealed class CameraSettingsEntryGammaVM
 		// Written to the field, not the property, so ApplyPreset is not run and the settings are
 		// left as found; the change is then announced by hand.
 		_selectedPreset = DetermineCurrentPreset();
-		ShowCustomGammaInput = _selectedPreset == GammaPreset.Custom;
+		ShowCustomGammaInput = _selectedPreset == GammaPreset.CustomPowerLaw;
 		this.RaisePropertyChanged(nameof(SelectedPreset));
 	}
 

@@ -160,9 +160,9 @@ ICameraSettingsEntryTemporalDenoiseVM,
 
             // user changed a value -> switch to Manual
             if (!this._isApplyingProfile &&
-                this._settings.Profile != VideoTemporalDenoiseProfileEnum.Manual)
+                this._settings.Profile != VideoTemporalDenoiseProfileEnum.Custom)
             {
-                this._settings.Profile = VideoTemporalDenoiseProfileEnum.Manual;
+                this._settings.Profile = VideoTemporalDenoiseProfileEnum.Custom;
                 // The profile entry is rebuilt rather than updated, so the Profile property
                 // changes identity and PropertyChanged must be raised for views to pick up the new
                 // instance.
@@ -196,9 +196,9 @@ ICameraSettingsEntryTemporalDenoiseVM,
 
             // user changed a value -> switch to Manual
             if (!this._isApplyingProfile &&
-                this._settings.Profile != VideoTemporalDenoiseProfileEnum.Manual)
+                this._settings.Profile != VideoTemporalDenoiseProfileEnum.Custom)
             {
-                this._settings.Profile = VideoTemporalDenoiseProfileEnum.Manual;
+                this._settings.Profile = VideoTemporalDenoiseProfileEnum.Custom;
                 this._profile = new SettingsEntryEnumerationVM<VideoTemporalDenoiseProfileEnum>(
                        this,
                        this._settings.Profile);
@@ -236,7 +236,7 @@ ICameraSettingsEntryTemporalDenoiseVM,
                 
                 // Choosing Manual only records the profile and keeps the current values; any other
                 // profile overwrites them with its preset.
-                if (profile != VideoTemporalDenoiseProfileEnum.Manual)
+                if (profile != VideoTemporalDenoiseProfileEnum.Custom)
                 {
                     // Set before ApplyProfile so that the values pushed back into the entries by
                     // UpdateAllFromSettings are not taken as user edits that would flip the

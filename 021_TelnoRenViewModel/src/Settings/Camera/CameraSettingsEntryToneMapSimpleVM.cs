@@ -3,7 +3,6 @@ using System.Windows.Input;
 using MelraLin.Collect.Core.Video;
 using MelraLin.Video.Core;
 using MotionCatalyst.Logging;
-using TelnoRen.Model.Interfaces.Settings.Camera;
 using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using ReactiveUI;
@@ -38,7 +37,7 @@ public sealed class CameraSettingsEntryToneMapSimpleVM :
     /// </summary>
     private readonly bool _constructionComplete;
 
-    private ToneMapSimplePreset _selectedPreset = ToneMapSimplePreset.Indoor;
+    private ToneMapSimplePreset _selectedPreset = ToneMapSimplePreset.IndoorStudio;
 
     public CameraSettingsEntryToneMapSimpleVM(
         VideoSource videoSource,
@@ -258,12 +257,12 @@ public sealed class CameraSettingsEntryToneMapSimpleVM :
             // change notification and pushes the transforms. It also clears
             // _userExplicitlyDisabled, because value is true.
             Enable = true;
-            // Upgrade to LogDomain if currently algorithm 1 or lower
-            if (_videoSource.SettingsCommon.LocalToneMapFilterSettings.Algorithm == VideoLocalToneMapFilter.Mode.Simple ||
-                _videoSource.SettingsCommon.LocalToneMapFilterSettings.Algorithm == VideoLocalToneMapFilter.Mode.Unsharp)
+            // Upgrade to GuidedBase if currently algorithm 1 or lower
+            if (_videoSource.SettingsCommon.LocalToneMapFilterSettings.Algorithm == VideoLocalToneMapFilter.Mode.Disabled ||
+                _videoSource.SettingsCommon.LocalToneMapFilterSettings.Algorithm == VideoLocalToneMapFilter.Mode.LogBaseGaussian)
             {
                 _videoSource.SettingsCommon.LocalToneMapFilterSettings.Algorithm =
-                    VideoLocalToneMapFilter.Mode.LogDomain;
+                    VideoLocalToneMapFilter.Mode.GuidedBase;
             }
         }
     }
@@ -300,13 +299,13 @@ public sealed class CameraSettingsEntryToneMapSimpleVM :
             var presetValues = ToneMapSimpleController.GetPresetValues(preset);
 
             // Update UI values through the platform's preset logic
-            Brightness.Value = presetValues.Brightness;
-            ShadowLift.Value = presetValues.ShadowLift;
-            HighlightRecovery.Value = presetValues.HighlightRecovery;
-            LocalContrast.Value = presetValues.LocalContrast;
+            Brightness.Value = presetValues.exposureEv;
+            ShadowLift.Value = presetValues.shadowLift;
+            HighlightRecovery.Value = presetValues.highlightCompress;
+            LocalContrast.Value = presetValues.localContrast;
 
-            // Use LogDomain (Algorithm=2)
-            _videoSource.SettingsCommon.LocalToneMapFilterSettings.Algorithm = VideoLocalToneMapFilter.Mode.LogDomain;
+            // Use GuidedBase (Algorithm=2)
+            _videoSource.SettingsCommon.LocalToneMapFilterSettings.Algorithm = VideoLocalToneMapFilter.Mode.GuidedBase;
         }
         finally
         {
@@ -325,27 +324,27 @@ public sealed class CameraSettingsEntryToneMapSimpleVM :
         try
         {
             // Reset to Indoor preset values
-            var presetValues = ToneMapSimpleController.GetPresetValues(ToneMapSimplePreset.Indoor);
-            Brightness.Value = presetValues.Brightness;
-            ShadowLift.Value = presetValues.ShadowLift;
-            HighlightRecovery.Value = presetValues.HighlightRecovery;
-            LocalContrast.Value = presetValues.LocalContrast;
+            var presetValues = ToneMapSimpleController.GetPresetValues(ToneMapSimplePreset.IndoorStudio);
+            Brightness.Value = presetValues.exposureEv;
+            ShadowLift.Value = presetValues.shadowLift;
+            HighlightRecovery.Value = presetValues.highlightCompress;
+            LocalContrast.Value = presetValues.localContrast;
             // The field is set directly so that the SelectedPreset setter's ApplyPreset does not
             // run a second time. The notification that follows refreshes the UI.
-            _selectedPreset = ToneMapSimplePreset.Indoor;
+            _selectedPreset = ToneMapSimplePreset.IndoorStudio;
             this.RaisePropertyChanged(nameof(SelectedPreset));
 
             // Apply default values to settings
             _videoSource.SettingsCommon.ToneMapFilterSettings.Exposure =
-                ToneMapSimpleController.EvStopsToMultiplier(presetValues.Brightness);
+                ToneMapSimpleController.EvStopsToMultiplier(presetValues.exposureEv);
             _videoSource.SettingsCommon.LocalToneMapFilterSettings.ShadowBoost =
-                ToneMapSimpleController.PercentToNormalized(presetValues.ShadowLift);
+                ToneMapSimpleController.PercentToNormalized(presetValues.shadowLift);
             _videoSource.SettingsCommon.LocalToneMapFilterSettings.HighlightCompress =
-                ToneMapSimpleController.PercentToHighlightCompress(presetValues.HighlightRecovery);
+                ToneMapSimpleController.PercentToHighlightCompress(presetValues.highlightCompress);
             _videoSource.SettingsCommon.LocalToneMapFilterSettings.Strength =
-                ToneMapSimpleController.PercentToNormalized(presetValues.LocalContrast);
-            // Use LogDomain (Algorithm=2)
-            _videoSource.SettingsCommon.LocalToneMapFilterSettings.Algorithm = VideoLocalToneMapFilter.Mode.LogDomain;
+                ToneMapSimpleController.PercentToNormalized(presetValues.localContrast);
+            // Use GuidedBase (Algorithm=2)
+            _videoSource.SettingsCommon.LocalToneMapFilterSettings.Algorithm = VideoLocalToneMapFilter.Mode.GuidedBase;
             // Reset clears a manual disable, so later shadow, highlight or contrast edits can
             // auto-enable the filter again. It does not change Enable itself.
             _userExplicitlyDisabled = false;

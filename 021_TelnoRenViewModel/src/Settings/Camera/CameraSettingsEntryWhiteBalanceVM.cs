@@ -78,7 +78,7 @@ public sealed class CameraSettingsEntryWhiteBalanceVM : ReactiveObject, ICameraS
 
         _isAutoMode = IsAutoModeEnum(_videoWhiteBalanceFilterSettings.Mode);
         _isManualGainsMode = _videoWhiteBalanceFilterSettings.Mode == WhiteBalanceMode.ManualGains;
-        _isManualKelvinMode = _videoWhiteBalanceFilterSettings.Mode == WhiteBalanceMode.KelvinTint;
+        _isManualKelvinMode = _videoWhiteBalanceFilterSettings.Mode == WhiteBalanceMode.ManualKelvinTint;
 
         // Sync auto mode to Continuous on startup if WB mode is Auto
         if (_isAutoMode)
@@ -197,12 +197,12 @@ public sealed class CameraSettingsEntryWhiteBalanceVM : ReactiveObject, ICameraS
     public List<KeyValuePair<string, string>> AutoModeOptions { get; } = [
         new(WhiteBalanceMode.GrayWorld.ToString(), "Gray World"),
         new(WhiteBalanceMode.ShadesOfGray.ToString(), "Shades of Gray"),
-        new(WhiteBalanceMode.WhitePatchRetinex.ToString(), "White Patch")
+        new(WhiteBalanceMode.WhitePatchPercentile.ToString(), "White Patch")
     ];
 
     public List<KeyValuePair<string, string>> ManualModeOptions { get; } = [
         new(WhiteBalanceMode.ManualGains.ToString(), "Manual Gains"),
-        new(WhiteBalanceMode.KelvinTint.ToString(), "Kelvin/Tint")
+        new(WhiteBalanceMode.ManualKelvinTint.ToString(), "Kelvin/Tint")
     ];
 
     public SettingsEntryEnumerationVM<WhiteBalanceMode> AutoAlgorithm => _autoAlgorithm;
@@ -334,7 +334,7 @@ public sealed class CameraSettingsEntryWhiteBalanceVM : ReactiveObject, ICameraS
                 {
                     _isAutoMode = false;
                     _isManualGainsMode = false;
-                    _manualMode.Value = WhiteBalanceMode.KelvinTint.ToString();
+                    _manualMode.Value = WhiteBalanceMode.ManualKelvinTint.ToString();
                     UpdateModeFromToggle();
                     this.RaisePropertyChanged(nameof(IsAutoMode));
                     this.RaisePropertyChanged(nameof(IsManualGainsMode));
@@ -442,7 +442,7 @@ public sealed class CameraSettingsEntryWhiteBalanceVM : ReactiveObject, ICameraS
     public bool ShowMinkowskiP => _autoAlgorithm.Value == WhiteBalanceMode.ShadesOfGray.ToString();
 
     /// <summary>Show WhitePatchPercent slider when the auto algorithm is white patch.</summary>
-    public bool ShowWhitePatchPercent => _autoAlgorithm.Value == WhiteBalanceMode.WhitePatchRetinex.ToString();
+    public bool ShowWhitePatchPercent => _autoAlgorithm.Value == WhiteBalanceMode.WhitePatchPercentile.ToString();
 
     /// <summary>True when the selected Kelvin preset is custom.</summary>
     public bool IsCustomKelvin => _selectedKelvinPreset?.IsCustom ?? false;
@@ -479,10 +479,10 @@ public sealed class CameraSettingsEntryWhiteBalanceVM : ReactiveObject, ICameraS
     public static string GetModeDisplayName(WhiteBalanceMode mode) => mode switch
     {
         WhiteBalanceMode.ManualGains => "Manual Gains",
-        WhiteBalanceMode.KelvinTint => "Kelvin/Tint",
+        WhiteBalanceMode.ManualKelvinTint => "Kelvin/Tint",
         WhiteBalanceMode.GrayWorld => "Gray World",
         WhiteBalanceMode.ShadesOfGray => "Shades of Gray",
-        WhiteBalanceMode.WhitePatchRetinex => "White Patch",
+        WhiteBalanceMode.WhitePatchPercentile => "White Patch",
         _ => mode.ToString()
     };
 
@@ -616,7 +616,7 @@ public sealed class CameraSettingsEntryWhiteBalanceVM : ReactiveObject, ICameraS
         _videoWhiteBalanceFilterSettings.Mode = tag;
         bool isAutoNow = IsAutoModeEnum(tag);
         bool isManualNow = tag == WhiteBalanceMode.ManualGains;
-        bool isKelvinTintNow = tag == WhiteBalanceMode.KelvinTint;
+        bool isKelvinTintNow = tag == WhiteBalanceMode.ManualKelvinTint;
 
         bool changed = false;
         if (isAutoNow != _isAutoMode)
@@ -647,7 +647,7 @@ public sealed class CameraSettingsEntryWhiteBalanceVM : ReactiveObject, ICameraS
         }
 
         // Update gains display when entering Kelvin/Tint mode
-        if (tag == WhiteBalanceMode.KelvinTint)
+        if (tag == WhiteBalanceMode.ManualKelvinTint)
             UpdateGainsFromKelvinTint();
 
         this.RaisePropertyChanged(nameof(ShowMinkowskiP));
@@ -715,7 +715,7 @@ public sealed class CameraSettingsEntryWhiteBalanceVM : ReactiveObject, ICameraS
         }
         else if (_isManualKelvinMode)
         {
-            _videoWhiteBalanceFilterSettings.Mode = WhiteBalanceMode.KelvinTint;
+            _videoWhiteBalanceFilterSettings.Mode = WhiteBalanceMode.ManualKelvinTint;
             UpdateGainsFromKelvinTint();
         }
 
@@ -726,7 +726,7 @@ public sealed class CameraSettingsEntryWhiteBalanceVM : ReactiveObject, ICameraS
     {
         return mode == WhiteBalanceMode.GrayWorld ||
                mode == WhiteBalanceMode.ShadesOfGray ||
-               mode == WhiteBalanceMode.WhitePatchRetinex;
+               mode == WhiteBalanceMode.WhitePatchPercentile;
     }
 
     /// <summary>
@@ -872,7 +872,7 @@ public sealed class CameraSettingsEntryWhiteBalanceVM : ReactiveObject, ICameraS
         // Update mode flags
         _isAutoMode = IsAutoModeEnum(_videoWhiteBalanceFilterSettings.Mode);
         _isManualGainsMode = _videoWhiteBalanceFilterSettings.Mode == WhiteBalanceMode.ManualGains;
-        _isManualKelvinMode = _videoWhiteBalanceFilterSettings.Mode == WhiteBalanceMode.KelvinTint;
+        _isManualKelvinMode = _videoWhiteBalanceFilterSettings.Mode == WhiteBalanceMode.ManualKelvinTint;
         _isContinuousUpdate = _videoWhiteBalanceFilterSettings.AutoSamplingMode == WhiteBalanceAutoSamplingMode.Continuous;
 
         // Update display booleans

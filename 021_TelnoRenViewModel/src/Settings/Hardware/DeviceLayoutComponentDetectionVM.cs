@@ -15,6 +15,8 @@ using TelnoRen.Model.Interfaces.Platform;
 using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Settings.Hardware;
+using IDeviceLayoutComponentDetectionVM = TelnoRen.ViewModel.Interfaces.Settings.Hardware.IDeviceLayoutComponentDetectionVM;
+using TelnoRenDialogsEnum = MelraLin.MotionCatalyst.DomainModel.TelnoRenDialogsEnum;
 
 namespace TelnoRen.ViewModel.Settings.Hardware;
 
@@ -147,7 +149,7 @@ public sealed class DeviceLayoutComponentDetectionVM : ReactiveObject, IDeviceLa
 
                     // Reached only after a successful detection; a failure skips the sound and
                     // goes straight to the finally block.
-                    this._soundPlayerService.PlaySound(SoundType.Finished);
+                    this._soundPlayerService.PlaySound(SoundType.Success);
                 }
                 finally
                 {

@@ -9,6 +9,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
+using MotionCatalyst.Settings;
 
 namespace TelnoRen.ViewModel.Settings.Hardware;
 

@@ -9,7 +9,7 @@ using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals;
 using MotionCatalyst.Logging;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
-using TelnoRen.Licensing.Core.MotionCatalystLicense;
+using static TelnoRen.Licensing.Core.MotionCatalystLicense;
 using TelnoRen.Model.Analysis.SensorPlate;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Analysis.SensorPlate;
@@ -484,13 +484,13 @@ namespace TelnoRen.ViewModel.Settings.Hardware
          }
 
          LengthUnit stanceWidthUnit = FormatConfigFactory.Length.GetStanceWidthUnit();
-         // Together maps to 0 and Separate to the version maximum. Custom keeps the current gap,
+         // Narrow (together) maps to 0 and Wide (separate) to the version maximum. Custom keeps the current gap,
          // and Gap's setter raises no change for an equal value. Any other enum value throws on
          // the subscription thread.
          Gap = position switch
                {
-                  SensorPlatesPositionEnum.Together => Length.Zero.As(stanceWidthUnit),
-                  SensorPlatesPositionEnum.Separate => customGapSensorPlateVersion.MaximumGap.As(stanceWidthUnit),
+                  SensorPlatesPositionEnum.Narrow => Length.Zero.As(stanceWidthUnit),
+                  SensorPlatesPositionEnum.Wide => customGapSensorPlateVersion.MaximumGap.As(stanceWidthUnit),
                   SensorPlatesPositionEnum.Custom   => Gap,
                   _ => throw new ArgumentOutOfRangeException(nameof(position), position, "Position of plates not handled.")
                };

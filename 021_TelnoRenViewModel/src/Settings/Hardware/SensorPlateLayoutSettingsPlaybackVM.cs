@@ -167,13 +167,13 @@ namespace TelnoRen.ViewModel.Settings.Hardware
                 var stanceWidthUnit = FormatConfigFactory.Length.GetStanceWidthUnit();
                 this.RaiseAndSetIfChanged(ref _position, value);
 
-                // Picking a layout drives Gap, so Together stores MaximumGap and Apart stores
+                // Picking a layout drives Gap, so Narrow (together) stores MaximumGap and Wide (apart) stores
                 // zero. Any other value leaves Gap unchanged.
-                if (_position == SensorPlatesPositionEnum.Together)
+                if (_position == SensorPlatesPositionEnum.Narrow)
                 {
                     Gap = MaximumGap;
                 }
-                else if (_position == SensorPlatesPositionEnum.Apart)
+                else if (_position == SensorPlatesPositionEnum.Wide)
                 {
                     Gap = Length.Zero.As(stanceWidthUnit);
                 }

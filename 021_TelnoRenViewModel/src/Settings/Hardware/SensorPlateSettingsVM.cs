@@ -28,6 +28,7 @@ using TelnoRen.Model.Interfaces.Station;
 using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces.Settings.Hardware;
 using TelnoRen.ViewModel.Utilities;
+using SensorPlateSelectionBusinessLogic = TelnoRen.Model.Capture.BusinessLogic.SensorPlateSelectionBusinessLogic;
 
 namespace TelnoRen.ViewModel.Settings.Hardware
 {
@@ -152,7 +153,7 @@ namespace TelnoRen.ViewModel.Settings.Hardware
                     // of the stream only to trigger a recompute; its value is discarded and read
                     // again from StationConfiguration.
                     PlateConfigurationSource = v.configSource;
-                    IsUseDetectedMode = v.configSource == ConfigurationSource.Detected;
+                    IsUseDetectedMode = v.configSource == ConfigurationSource.UseDetected;
                     IsOverrideMode = v.configSource == ConfigurationSource.Override;
                     UpdateState(v.allDevices, v.detectedDevices, v.availableDevices, v.selectedVersion?.Version);
                     return Unit.Default;
@@ -177,7 +178,7 @@ namespace TelnoRen.ViewModel.Settings.Hardware
                     // throttled stream above only catches up after 250 ms and only once every
                     // input has emitted.
                     PlateConfigurationSource = source;
-                    IsUseDetectedMode = source == ConfigurationSource.Detected;
+                    IsUseDetectedMode = source == ConfigurationSource.UseDetected;
                     IsOverrideMode = source == ConfigurationSource.Override;
                 })
                 .AddTo(_subscriptions);
@@ -336,7 +337,7 @@ namespace TelnoRen.ViewModel.Settings.Hardware
             private set => this.RaiseAndSetIfChanged(ref _isMultiStationSetupSuggested, value);
         }
 
-        private ConfigurationSource _plateConfigurationSource = ConfigurationSource.Detected;
+        private ConfigurationSource _plateConfigurationSource = ConfigurationSource.UseDetected;
         public ConfigurationSource PlateConfigurationSource
         {
             get => _plateConfigurationSource;
@@ -487,7 +488,7 @@ namespace TelnoRen.ViewModel.Settings.Hardware
         {
             // The source is switched before the detected version is applied, so the model applies
             // it while already in detected mode.
-            _stationModel.SetPlateConfigurationSource(ConfigurationSource.Detected);
+            _stationModel.SetPlateConfigurationSource(ConfigurationSource.UseDetected);
             _configModel.ApplyDetectedVersion();
         }
 
@@ -546,12 +547,12 @@ namespace TelnoRen.ViewModel.Settings.Hardware
                     allDevices.Count,
                     StationConfiguration.IsMultiStationEnabled,
                     numDevicesExpected,
-                    SensorPlateParticipation.Primary);
+                    SensorPlateParticipation.Enabled);
 
                 var selectedValidVersion = validationResult.SelectedVersion;
 
                 IsMultiStationSetupSuggested = validationResult.Issues.Any(i =>
-                    i.Code == ValidationIssueCode.MultiStationSetupSuggested);
+                    i.Code == ValidationIssueCode.MultiStationSetupRequired);
 
                 // Only issues that carry a message key become visible errors. Issue codes without
                 // a key, such as the multi-station suggestion, can still drive flags like the one

@@ -7,7 +7,7 @@ using DynamicData;
 using ReactiveUI;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Analysis.SensorPlate;
-using TelnoRen.Model.Interfaces.Platform.Loc;
+using Loc = TelnoRen.Model.Interfaces.Platform.Loc;
 using TelnoRen.Model.Interfaces.Station;
 using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces.Settings.Hardware;

@@ -157,7 +157,7 @@ public sealed class StationCalibrationVM
 
                 // Captured before the per-device commands run, because afterwards the devices may
                 // already report calibrated.
-                var wasFullyCalibrated = connectedDevices.All(d => d.IsCalibrated == ThreeState.Yes);
+                var wasFullyCalibrated = connectedDevices.All(d => d.IsCalibrated == ThreeState.Success);
 
                 IsSensorPlateCalibrating = true;
                 _calibrationTimeoutSub?.Dispose();
@@ -239,7 +239,7 @@ public sealed class StationCalibrationVM
             .Filter(d => d.IsConnected)
             .ToCollection()
             .Where(devices => IsSensorPlateCalibrating && devices.Count > 0)
-            .Where(devices => devices.All(d => d.IsCalibrated == ThreeState.Yes))
+            .Where(devices => devices.All(d => d.IsCalibrated == ThreeState.Success))
             .ObserveOn(uiScheduler)
             .Subscribe(_ =>
             {
@@ -495,7 +495,7 @@ public sealed class StationCalibrationVM
         // Returns false when no device matches the tab's assignments, so a station with no present
         // hardware is never treated as calibrated.
         return stationDevices.Any() && stationDevices.All(vm =>
-            vm.IsCalibrated == ThreeState.Yes);
+            vm.IsCalibrated == ThreeState.Success);
     }
 
     /// <summary>

@@ -359,7 +359,7 @@ public sealed class StationDeviceListVM : ReactiveObject, IStationDeviceListVM
                         .ToList();
                     // A station whose assigned devices are all undetected is not ready, even
                     // though it has assignments.
-                    return detected.Count > 0 && detected.All(vm => vm.IsCalibrated == ThreeState.True);
+                    return detected.Count > 0 && detected.All(vm => vm.IsCalibrated == ThreeState.Success);
                 });
                 IsAllStationsReady = any;
             })

@@ -13,6 +13,7 @@ using TelnoRen.ViewModel.Interfaces.Settings.LessonSharing;
 using TelnoRen.ViewModel.Interfaces.Settings.Screen;
 using TelnoRen.ViewModel.Settings.Screen;
 using System.Reactive.Concurrency;
+using MotionCatalyst.Settings;
 
 namespace TelnoRen.ViewModel.Settings.LessonSharing;
 

@@ -33,6 +33,8 @@ using TelnoRen.ViewModel.Interfaces.DebugViewer;
 using TelnoRen.ViewModel.Interfaces.Settings.Hardware;
 using Unit = System.Reactive.Unit;
 using Length2d = MelraLin.MotionCatalyst.DomainModel.Types.Length2d;
+using ISensorPlateVersionSelectorVM = TelnoRen.ViewModel.Interfaces.Settings.Hardware.ISensorPlateVersionSelectorVM;
+using IHardwareSystemSimulatedConnectivityService = TelnoRen.Model.Interfaces.IHardwareSystemSimulatedConnectivityService;
 
 namespace TelnoRen.ViewModel.Windows.DebugViewer
 {
@@ -440,7 +442,7 @@ namespace TelnoRen.ViewModel.Windows.DebugViewer
             {
                 // Loaded takes always get no id and are marked right-handed. The take is named
                 // after the file.
-                _hardwareSystemTakes.ConnectivityService.AddTake(new TestTakeInfo(null, file.Name, TestTakeSwingType.RightHanded, file));
+                _hardwareSystemTakes.ConnectivityService.AddTake(new TestTakeInfo(null, file.Name, TestTakeSwingType.Normal, file));
             }
         }
 
@@ -491,9 +493,9 @@ namespace TelnoRen.ViewModel.Windows.DebugViewer
                 // Choosing a plate version by hand switches the station to manual plate
                 // configuration. The current source is checked first so an unchanged source is not
                 // set again.
-                if (_stationModel.PlateConfigurationSource.Latest() != ConfigurationSource.Manual)
+                if (_stationModel.PlateConfigurationSource.Latest() != ConfigurationSource.Override)
                 {
-                    _stationModel.SetPlateConfigurationSource(ConfigurationSource.Manual);
+                    _stationModel.SetPlateConfigurationSource(ConfigurationSource.Override);
                 }
             }
         }

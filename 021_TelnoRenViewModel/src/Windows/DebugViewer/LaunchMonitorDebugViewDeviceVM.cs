@@ -14,6 +14,8 @@ using TelnoRen.Model.Interfaces.Entities.Extensions;
 using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces.DebugViewer;
 using LaunchData = MelraLin.MotionCatalyst.DomainModel.Entities.LaunchMonitors.LaunchData;
+using StrokeConditions = MelraLin.Collect.Core.LaunchMonitor.StrokeConditions;
+using StrokeData = MelraLin.Collect.Core.LaunchMonitor.StrokeData;
 
 namespace TelnoRen.ViewModel.Windows.DebugViewer;
 

@@ -5,6 +5,7 @@ using TelnoRen.Utilities;
 using TelnoRen.Utilities.Audio;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.SetupWizard;
+using MelraLin.Utils;
 
 namespace TelnoRen.ViewModel.Wizards.SetupWizard
 {

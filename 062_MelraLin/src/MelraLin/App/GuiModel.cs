@@ -13,7 +13,6 @@ using MelraLin.Collect.Core.Calibration;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Collect.Calibration;
-using MelraLin.MotionCatalyst.DomainModel.Windows;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Rx;
 using MelraLin.WpfFramework.Dialogs;
@@ -25,25 +24,20 @@ using MotionCatalyst.Present.Dialogs;
 using MotionCatalyst.Present.StudentWindow;
 using MotionCatalyst.Present.Windows;
 using MotionCatalyst.Settings;
-using MotionCatalyst.Settings.DomainModel.Windows;
 using TelnoRen.Licensing;
 using TelnoRen.Licensing.Core;
 using TelnoRen.Licensing.Core.Api.v2.Dto;
 using TelnoRen.Model;
 using TelnoRen.Model.Interfaces;
-using TelnoRen.Model.Interfaces.Persistence.System;
 using TelnoRen.Model.Interfaces.Platform;
-using TelnoRen.Model.Interfaces.Windows;
 using TelnoRen.Model.Notifications;
 using TelnoRen.Model.Persistence.DB;
-using TelnoRen.Model.Persistence.System;
 using TelnoRen.Model.Windows;
 using TelnoRen.ViewModel;
 using TelnoRen.ViewModel.Dialogs;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Windows;
 using TelnoRen.ViewModel.Licensing;
-using TelnoRen.ViewModel.Persistence.System;
 using TelnoRen.ViewModel.Windows;
 using MelraLin.WpfFramework.Managers;
 using MelraLin.WpfFramework.Controls;
@@ -253,7 +247,7 @@ namespace MelraLin.App
                 //
                 //  This waits for the window to exit.
                 //
-                _applicationModel.SetApplicationState(ApplicationState.Running);
+                _applicationModel.SetApplicationState(ApplicationState.Started);
                 // Blocks until the main window closes; ShowDialog runs a nested dispatcher loop,
                 // so the student screen, the wait dialog and the license event keep working while
                 // it is up.
@@ -521,18 +515,18 @@ namespace MelraLin.App
                         $"Calibrated the sensor plates on startup.");
                     break;
 
-                case CalibrationEndedResult.Noop:
+                case CalibrationEndedResult.Skipped:
                     Log.Collect.Info(
                         $"No sensor plate needed calibration on startup.");
                     break;
 
-                case CalibrationEndedResult.CalibrationNeededBeforeCalculation:
+                case CalibrationEndedResult.AutoFailedSilentlyOnUnableToDetectLoad:
                     Log.Collect.Info(
                         $"Startup calibration skipped: a sensor plate has no valid stored zero level, " +
                         $"so load on it cannot be detected. The user is asked to calibrate when capture starts.");
                     break;
 
-                case CalibrationEndedResult.PlateHasLoads:
+                case CalibrationEndedResult.LoadDetected:
                     Log.Collect.Info(
                         $"Startup calibration skipped: load was detected on a sensor plate. " +
                         $"The user is asked to calibrate when capture starts.");
@@ -569,10 +563,10 @@ namespace MelraLin.App
             {
                 var licenseFaulted = new[]
                 {
-                    LicenseInfoStatesEnum.Warning, LicenseInfoStatesEnum.Unverified,
-                    LicenseInfoStatesEnum.TooMuchCPUs,
-                    LicenseInfoStatesEnum.Revoked, LicenseInfoStatesEnum.Paused, LicenseInfoStatesEnum.Expired,
-                    LicenseInfoStatesEnum.InstallationExpired
+                    LicenseInfoStatesEnum.WarnInvalidLicense, LicenseInfoStatesEnum.WarnLicenseServerUnreachable,
+                    LicenseInfoStatesEnum.WarnIllegalVersionState,
+                    LicenseInfoStatesEnum.WarnProductNotSupported, LicenseInfoStatesEnum.WarnLicenseExpiredState,
+                    LicenseInfoStatesEnum.WarnNoLicenseInstalled
                 }.Contains(LicenseService.GetLicenseState(licensingService));
 
                 // The dialog is shown when the license is invalid or in one of the faulted states,

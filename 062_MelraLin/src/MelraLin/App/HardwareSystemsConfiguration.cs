@@ -27,6 +27,7 @@ using TelnoRen.Model.Collect;
 using TelnoRen.Model.Collect.Video;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Utilities.Time;
+using ISystemComponent = MelraLin.MotionCatalyst.DomainModel.ISystemComponent;
 
 namespace MelraLin.App;
 
@@ -59,7 +60,7 @@ public static class HardwareSystemsConfiguration
             // These settings values are read once here and captured, so the singleton sees the
             // values that held at registration, not later edits.
             var axioForceSettings = settingsModel.Hardware.SensorPlate.AxioForce;
-            var precisionClockType = settingsModel.General.PrecisionClockType;
+            var precisionClockType = (MelraLin.Collect.AxioForce.PrecisionClockType)settingsModel.General.PrecisionClockType;
             // Registered with an explicit lambda because the settings object, clock type, path and
             // driver inspector are plain values, not container services. The extra
             // As<IAxioForceDiagnostics> exposes the same singleton to diagnostics consumers.

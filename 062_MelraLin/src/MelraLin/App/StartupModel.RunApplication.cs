@@ -16,6 +16,7 @@ using TelnoRen.Model.LessonCapture;
 using TelnoRen.Model.Persistence.DB;
 using TelnoRen.Model.Windows;
 using TelnoRen.ViewModel;
+using TelnoRen.ViewModel.Interfaces.DebugViewer;
 using TelnoRen.ViewModel.Windows;
 
 using Task = System.Threading.Tasks.Task;
@@ -94,6 +95,8 @@ public sealed partial class StartupModel
         await using var viewModelScope = systemScope.BeginLifetimeScope("ViewModel", builder => {
           ViewModelConfiguration.Configure(builder);
           builder.RegisterModule<ViewModelPlatformWindowsModule>();
+          // The pipe listener of the broker debug panel (071 DebugViewerVM); it runs only once started there.
+          builder.RegisterType<BrokerListenerService>().As<IBrokerListenerService>().SingleInstance();
         });
         await using var guiScope = viewModelScope.BeginLifetimeScope("Gui", builder => {
           GuiModelConfiguration.Configure(builder);
@@ -128,10 +131,10 @@ public sealed partial class StartupModel
             guiScope.Resolve<IDeviceCalibrationAggregatorModel>(),
             launchpadDriverMismatch);
 
-          // Exit work: a lesson save still running gets a bounded time to finish.
-          if (!await systemScope.Resolve<LessonSaveShutdownService>().WaitForSaveAsync(LessonSaveShutdownTimeout)) {
-            Log.App.Warn($"The lesson save did not finish within {LessonSaveShutdownTimeout.TotalSeconds:0} s. Continuing shutdown.");
-          }
+          // Exit work: a lesson save still running would get LessonSaveShutdownTimeout to finish here
+          // (077 LessonSaveShutdownService.WaitForSaveAsync, registered in the system scope). 077 leaves
+          // the lesson screen capture and that service out until the screen-capture library exists,
+          // so no lesson save can be running yet.
         }
         finally {
           // Already stopped when the UI thread shut down during the start-up.

@@ -43,11 +43,8 @@ using TelnoRen.Installation.Info;
 using TelnoRen.Licensing;
 using TelnoRen.Licensing.Core;
 using TelnoRen.Model;
-using TelnoRen.Model.Analytics.Collection;
-using TelnoRen.Model.Analytics.Export.Mover;
 using TelnoRen.Model.Analytics.Telemetry;
 using TelnoRen.Model.DataSharing.Jobs;
-using TelnoRen.Model.FeatureFlags.Categories.AnalysisAndPresentation;
 using TelnoRen.Model.Import.AutoImport;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Analytics;
@@ -57,11 +54,9 @@ using TelnoRen.Model.Interfaces.Messages;
 using TelnoRen.Model.Interfaces.Persistence.DB;
 using TelnoRen.Model.Interfaces.Platform;
 using TelnoRen.Model.Interfaces.State;
-using TelnoRen.Model.Interfaces.State.Application;
 using TelnoRen.Model.Persistence;
 using TelnoRen.Model.Persistence.DB;
 using TelnoRen.Model.State;
-using TelnoRen.Model.State.Application;
 using TelnoRen.Model.Windows;
 using TelnoRen.Model.Workflow;
 using TelnoRen.Utilities;
@@ -71,12 +66,14 @@ using TelnoRen.ViewModel.Windows;
 using StringIfNotFormattableStringAdapter = MotionCatalyst.Logging.StringIfNotFormattableStringAdapter;
 
 using MelraLin.App.Installation;
-using TelnoRen.Model.Contexts;
 
 using DirectoryInfoExtensions = MelraLin.Utils.Extensions.DirectoryInfoExtensions;
 using MessageBoxButton = TelnoRen.Model.Interfaces.Messages.MessageBoxButton;
 using MessageBoxResult = TelnoRen.Model.Interfaces.Messages.MessageBoxResult;
 using Task = System.Threading.Tasks.Task;
+// The application scope registers 008's FileDeleteHelper (ApplicationConfiguration).
+using IFileDeleteHelper = MelraLin.MotionCatalyst.Services.Files.Interfaces.IFileDeleteHelper;
+using FileSystemCleaningUtils = MelraLin.MotionCatalyst.Services.Files.FileSystemCleaningUtils;
 
 namespace MelraLin.App;
 
@@ -227,9 +224,9 @@ public sealed partial class StartupModel : IDisposable
 
           Log.App.Info("Cleaning up temp folder on startup.");
           var fileSystemCleaningUtils = new FileSystemCleaningUtils(_fileDeleteHelper);
-          // Deletes temp files under the limits given here: a maximum age of 30 days, plus minimum
-          // free-space thresholds of 0.5 percent and 1 GB.
-          fileSystemCleaningUtils.CleanDirectoryByConstraints(_applicationPaths.TempDir, "*.*", CleanUpMaxAge: TimeSpan.FromDays(30), CleanUpMinFreeSpacePercent: 0.5, CleanUpMinFreeSpaceBytes: FileSystemCleaningUtils.GigabytesToBytes(1));
+          // Deletes temp files older than 30 days, and younger ones oldest first while the temp files
+          // use more than the smaller of half the free space (0.5) and 1 GB.
+          fileSystemCleaningUtils.CleanDirectoryByConstraints(_applicationPaths.TempDir, "*.*", maxAge: TimeSpan.FromDays(30), maxFractionOfFreeSpace: 0.5, maxBytesTotal: FileSystemCleaningUtils.GigabytesToBytes(1));
 
           AppStartupChecker.EnsureOperatingSystemIsSupported();
 
@@ -511,7 +508,7 @@ public sealed partial class StartupModel : IDisposable
 
     /// <summary>
     /// Returns false while the dispatcher is still running, so startup continues. Once dispatcher
-    /// shutdown has begun, it stops the scheduled jobs, marks the application Stopped and returns
+    /// shutdown has begun, it stops the scheduled jobs, marks the application closed (AppClosed) and returns
     /// true, and the caller should stop starting up.
     /// </summary>
     internal static async Task<bool> StopStartupIfUiShutDownAsync(Dispatcher dispatcher, IApplicationModel applicationModel, IScheduler jobSchedule) {
@@ -522,7 +519,7 @@ public sealed partial class StartupModel : IDisposable
       Log.App.Warn("The UI thread shut down while the app was starting. The app is closing.");
 
       await StopBackgroundJobsAsync(jobSchedule).ConfigureAwait(false);
-      applicationModel.SetApplicationState(ApplicationState.Stopped);
+      applicationModel.SetApplicationState(ApplicationState.AppClosed);
 
       return true;
     }
@@ -537,7 +534,7 @@ public sealed partial class StartupModel : IDisposable
       $"Either proceed to load a database backup or exit to install a newer version of TelnoRen.";
       // The first custom button, "Load Backup", maps to Yes. Choosing Exit, or closing the dialog,
       // only returns.
-      if (MessageDialog.Current.ShowQuestionDialog(owner: null, "Database Not Supported", message, MessageBoxButton.YesNo, new[] { "Load Backup", "Exit" }) == MessageBoxResult.Yes) {
+      if (MessageDialog.Current.ShowQuestionDialog(ownerWindow: null, "Database Not Supported", message, MessageBoxButton.YesNo, new[] { "Load Backup", "Exit" }) == MessageBoxResult.Yes) {
         // The recovery tool is looked for in three places, in order: the prefixed name in BinDir,
         // the plain name in BinDir, then bin under the install folder. The last path is started
         // even if it does not exist, in which case Process.Start throws.
@@ -658,7 +655,7 @@ public sealed partial class StartupModel : IDisposable
 
     private void AddBreadcrumbOnInfo(string message, Exception? exception) => _errorReporter.AddBreadcrumb(message, exception, LogLevel.Info);
     private void AddBreadcrumbOnDebug(string message, Exception? exception) => _errorReporter.AddBreadcrumb(message, exception, LogLevel.Debug);
-    private void AddBreadcrumbOnWarn(string message, Exception? exception) => _errorReporter.AddBreadcrumb(message, exception, LogLevel.Warn);
+    private void AddBreadcrumbOnWarn(string message, Exception? exception) => _errorReporter.AddBreadcrumb(message, exception, LogLevel.Warning);
 
     /// <summary>
     /// Reconfigures logging to write to separate log files with a '_secondary' suffix

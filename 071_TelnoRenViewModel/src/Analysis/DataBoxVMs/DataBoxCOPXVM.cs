@@ -1,11 +1,9 @@
 using System;
 using ReactiveUI;
 using MelraLin.MotionCatalyst.DomainModel;
-using MelraLin.MotionCatalyst.DomainModel.Analysis.Metadata;
 using TelnoRen.Model.Analysis.Entries.Forces;
 using MelraLin.Utils.Rx;
 using MotionCatalyst.Settings;
-using TelnoRen.Model.Analysis.Entries.COP;
 using TelnoRen.Model.Gui;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.ViewModel.Analysis.UnitValue;

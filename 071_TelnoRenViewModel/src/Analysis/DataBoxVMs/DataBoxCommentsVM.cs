@@ -1,3 +1,6 @@
+using System;
+using System.Reactive.Linq;
+using MelraLin.Utils.Rx;
 using ReactiveUI;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.ViewModel.Interfaces;
@@ -17,6 +20,41 @@ internal sealed class DataBoxCommentsVM
     private bool _isDisposed;
 
     private readonly DisposableGroup _cds;
+
+    /// <summary>The comment text last read from or saved to the entry; an edit equal to it is not saved again.</summary>
+    private string? _savedText;
+
+    /// <summary>
+    /// The box shows the entry's saved comment and saves each edit once typing has paused for half a second.
+    /// </summary>
+    public DataBoxCommentsVM(Ref<IAnalysisEntryComments> analysisEntry, IObservable<DataBoxLayout> layoutObs,
+        ISchedulers schedulers)
+        : base(analysisEntry.Cast<IAnalysisEntry>(), layoutObs, schedulers)
+    {
+        _cds = new DisposableGroup();
+
+        analysisEntry.Value.CommentText
+            .ObserveOn(schedulers.UiDispatcher)
+            .SubCatchLog(text =>
+            {
+                _savedText = text;
+                Text = text;
+            })
+            .AddTo(_cds);
+
+        this.WhenAnyValue(vm => vm.Text)
+            .Throttle(TimeSpan.FromMilliseconds(500), schedulers.Default)
+            .ObserveOn(schedulers.UiDispatcher)
+            .Where(text => IsActive(text) && text != _savedText)
+            .SubCatchLog(text =>
+            {
+                _savedText = text;
+                analysisEntry.Value.Save(text);
+            })
+            .AddTo(_cds);
+
+        IsReady = true;
+    }
 
     public override bool HasHelp => true;
 

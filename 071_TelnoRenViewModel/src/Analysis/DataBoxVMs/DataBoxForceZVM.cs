@@ -1,7 +1,6 @@
 using System;
 using ReactiveUI;
 using MelraLin.MotionCatalyst.DomainModel;
-using MelraLin.MotionCatalyst.DomainModel.Analysis.Metadata;
 using TelnoRen.Model.Analysis.Entries.Forces;
 using MelraLin.Utils.Rx;
 using MotionCatalyst.Settings;

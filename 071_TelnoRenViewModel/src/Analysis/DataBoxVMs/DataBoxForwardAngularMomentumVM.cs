@@ -1,10 +1,9 @@
 using System;
 using ReactiveUI;
 using MelraLin.MotionCatalyst.DomainModel;
-using MelraLin.MotionCatalyst.DomainModel.Analysis.Metadata;
 using MelraLin.Utils.Extensions;
+using MelraLin.Utils.Rx;
 using MotionCatalyst.Settings;
-using TelnoRen.Model.Analysis.Entries.CenterOfMass;
 using TelnoRen.Model.Gui;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.ViewModel.Analysis.UnitValue;
@@ -35,7 +34,7 @@ internal sealed class DataBoxForwardAngularMomentumVM : BaseDataBoxGraphVM,
     /// </summary>
     public IUnitValueVM<TelnoRen.Model.Interfaces.Analysis.DataViews.AngularMomentum.AngularMomentumValue> Max =>
         KeyMetrics
-            .GetOrDefault(1, new UnitValuePercentageAbsoluteVM(new UnitValueEmptyVM<TelnoRen.Model.Interfaces.Analysis.DataViews.AngularMomentum.AngularMomentumValue>(), new UnitValueEmptyVM<TelnoRen.Model.Interfaces.Analysis.DataViews.AngularMomentum.AngularMomentumValue>()))
+            .GetOrDefault(1, new UnitValuePercentageAbsoluteVM(new UnitValueEmptyVM<TelnoRen.Model.Interfaces.Analysis.DataViews.AngularMomentum.AngularMomentumValue>(string.Empty), new UnitValueEmptyVM<TelnoRen.Model.Interfaces.Analysis.DataViews.AngularMomentum.AngularMomentumValue>(string.Empty)))
             .Percentage as IUnitValueVM<TelnoRen.Model.Interfaces.Analysis.DataViews.AngularMomentum.AngularMomentumValue>;
     /// <summary>
     /// Same pattern as Max, using key metric 2 for the timing of the peak. A type mismatch gives
@@ -44,7 +43,7 @@ internal sealed class DataBoxForwardAngularMomentumVM : BaseDataBoxGraphVM,
     public IUnitValueVM<TimeSpan> MaxTiming =>
         KeyMetrics
             .GetOrDefault(2,
-                new UnitValuePercentageAbsoluteVM(new UnitValueEmptyVM<TimeSpan>(),
-                    new UnitValueEmptyVM<TimeSpan>()))
+                new UnitValuePercentageAbsoluteVM(new UnitValueEmptyVM<TimeSpan>(string.Empty),
+                    new UnitValueEmptyVM<TimeSpan>(string.Empty)))
             .Percentage as IUnitValueVM<TimeSpan>;
 }

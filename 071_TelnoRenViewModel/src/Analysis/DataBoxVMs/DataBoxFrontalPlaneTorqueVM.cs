@@ -1,13 +1,11 @@
 using System;
 using ReactiveUI;
 using MelraLin.MotionCatalyst.DomainModel;
-using MelraLin.MotionCatalyst.DomainModel.Analysis.Metadata;
 using TelnoRen.Model.Analysis.Entries.SensorPlate;
 using MelraLin.Utils.Rx;
 using MotionCatalyst.Settings;
 using TelnoRen.Model.Gui;
 using TelnoRen.Model.Interfaces.Analysis;
-using TelnoRen.Model.Interfaces.Analysis.DataViews.Torque;
 using TelnoRen.ViewModel.Analysis.UnitValue;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.Utilities;

@@ -3,6 +3,8 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
 using System.Reactive;
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -15,11 +17,14 @@ using MelraLin.MotionCatalyst.DomainModel.Analysis.KeyMetrics;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.KeyMetrics.Data;
 using MelraLin.MotionCatalyst.DomainModel.Export.RawData;
 using MotionCatalyst.Logging;
+using MotionCatalyst.Settings;
 using MotionCatalyst.Settings.Gui;
+using MelraLin.Utils.Rx;
 using ReactiveUI;
 using TelnoRen.Model.Export.RawData;
 using TelnoRen.Model.Gui;
 using TelnoRen.Model.Interfaces;
+using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Export.RawData;
 using TelnoRen.Model.Interfaces.Gui;
 using TelnoRen.Model.Interfaces.Messages;
@@ -32,6 +37,7 @@ using TelnoRen.ViewModel.Interfaces.Analysis.DataBoxes;
 using TelnoRen.ViewModel.Interfaces.Analysis.KeyMetrics;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Ref;
+using TelnoRenDialogsEnum = MelraLin.MotionCatalyst.DomainModel.TelnoRenDialogsEnum;
 
 namespace TelnoRen.ViewModel.Analysis.DataBoxVMs;
 
@@ -53,6 +59,135 @@ internal sealed class DataBoxKeyMetricsVM : BaseDataBoxVM, IDataBoxKeyMetricsVM{
     private bool _isBodyWeightNormalized;
     private readonly int _takeId;
     private ReactiveCommand<Unit, Unit> _toggleBodyWeightNormalizationCommand;
+
+    private readonly SourceList<IKeyMetricItemVM> _allMetricsSource = new();
+    private ObservableCollection<AnalysisEntryMetrics> _preferredMetrics;
+
+    /// <summary>
+    /// AllMetrics holds one item per metric of the entry (normalized to the user's body weight
+    /// while IsBodyWeightNormalized is set and a weight is known); Metrics is the cards' subset:
+    /// the preferred metrics of the current activity first (in their order), then the rest, as
+    /// many as the selected cards layout has cards. The stored preferences (metrics, cards layout)
+    /// come from the slot's AnalysisEntryAndPreferences.
+    /// </summary>
+    public DataBoxKeyMetricsVM(
+        Ref<IAnalysisEntryKeyMetrics> analysisEntry,
+        Ref<AnalysisEntryAndPreferences> analysisEntryAndPreferences,
+        IObservable<DataBoxLayout> layoutObs,
+        ISchedulers schedulers,
+        ISettingsModel settingsModel,
+        IDialogsVM dialogsVM,
+        ITsvDataExporter tsvDataExporter)
+        : base(analysisEntry.Cast<IAnalysisEntry>(), layoutObs, schedulers)
+    {
+        _cds = new DisposableGroup();
+        _dialogsVM = dialogsVM;
+        _tsvDataExporter = tsvDataExporter;
+        var entry = analysisEntry.Value;
+        _takeId = entry.TakeId;
+        var preferences = analysisEntryAndPreferences.Value;
+        _preferredMetrics = new ObservableCollection<AnalysisEntryMetrics>(preferences?.Metrics ?? []);
+
+        var cardsLayouts = new ObservableCollection<ICardsLayoutEntryVM>
+        {
+            new DataboxCardsLayoutVM(CardsLayoutEnum.FourCards, "DataBox.CardsLayout.FourCards"),
+            new DataboxCardsLayoutVM(CardsLayoutEnum.SixCards, "DataBox.CardsLayout.SixCards"),
+            new DataboxCardsLayoutVM(CardsLayoutEnum.EightCards, "DataBox.CardsLayout.EightCards"),
+        };
+        CardsLayout = new ReadOnlyObservableCollection<ICardsLayoutEntryVM>(cardsLayouts);
+        var storedLayout = preferences?.MetricsCardsLayout ?? CardsLayoutEnum.SixCards;
+        SelectedCardsLayout = cardsLayouts.FirstOrDefault(l => l.CardsLayout == storedLayout) ?? cardsLayouts[1];
+        // Each press selects the next layout, after the last the first again.
+        SwitchCardsLayoutCommand = ReactiveCommand.Create(() =>
+            SelectedCardsLayout = cardsLayouts[(cardsLayouts.IndexOf(SelectedCardsLayout) + 1) % cardsLayouts.Count]);
+
+        _allMetricsSource.Connect()
+            .ObserveOn(schedulers.UiDispatcher)
+            .Bind(out _allMetrics)
+            .Subscribe()
+            .AddTo(_cds);
+
+        entry.Metrics.Connect()
+            .QueryWhenChanged()
+            .CombineLatest(entry.UserWeight.StartWith((UnitsNet.Mass?)null),
+                this.WhenAnyValue(vm => vm.IsBodyWeightNormalized),
+                (metrics, weight, normalize) => metrics
+                    .Select(m => (IKeyMetricItemVM) new KeyMetricItemVM(m, settingsModel.General.Units, weight, normalize && weight.HasValue))
+                    .ToList())
+            .SubCatchLog(items => _allMetricsSource.Edit(list =>
+            {
+                list.Clear();
+                list.AddRange(items);
+            }))
+            .AddTo(_cds);
+
+        var allMetricsObs = _allMetricsSource.Connect().QueryWhenChanged();
+        var preferredObs = this.WhenAnyValue(vm => vm.PreferredMetrics)
+            .Select(c => c is null
+                ? Observable.Return<IEnumerable<AnalysisEntryMetrics>>([])
+                : Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
+                        h => c.CollectionChanged += h, h => c.CollectionChanged -= h)
+                    .Select(_ => (IEnumerable<AnalysisEntryMetrics>)c)
+                    .StartWith(c))
+            .Switch();
+
+        _metricsProp = allMetricsObs
+            .CombineLatest(entry.Activity, preferredObs,
+                this.WhenAnyValue(vm => vm.SelectedCardsLayout),
+                SelectShownMetrics)
+            .ObserveOn(schedulers.UiDispatcher)
+            .ToProperty(this, vm => vm.Metrics,
+                new ReadOnlyObservableCollection<IKeyMetricItemVM>(new ObservableCollection<IKeyMetricItemVM>()))
+            .AddTo(_cds);
+
+        _isBusyProp = entry.IsBusy
+            .ObserveOn(schedulers.UiDispatcher)
+            .ToProperty(this, vm => vm.IsBusy)
+            .AddTo(_cds);
+
+        // The warning shows once the analysis is done and left no metric.
+        _showNoDataWarning = allMetricsObs
+            .CombineLatest(entry.IsBusy.StartWith(false), (metrics, busy) => !busy && metrics.Count == 0)
+            .ObserveOn(schedulers.UiDispatcher)
+            .ToProperty(this, vm => vm.ShowNoDataWarning)
+            .AddTo(_cds);
+
+        _showExportKeyMetrics = allMetricsObs
+            .Select(metrics => metrics.Count > 0)
+            .ObserveOn(schedulers.UiDispatcher)
+            .ToProperty(this, vm => vm.ShowExportKeyMetrics)
+            .AddTo(_cds);
+
+        _canNormalizeToBodyWeight = entry.UserWeight
+            .Select(weight => weight.HasValue)
+            .ObserveOn(schedulers.UiDispatcher)
+            .ToProperty(this, vm => vm.CanNormalizeToBodyWeight)
+            .AddTo(_cds);
+
+        entry.AnalysisResultCode
+            .SubCatchLog(code => _analysisResultCode = code)
+            .AddTo(_cds);
+
+        IsReady = true;
+
+        UpdateLocalizedStrings();
+        Loc.Service.CultureChanged += OnCultureChanged;
+    }
+
+    private static ReadOnlyObservableCollection<IKeyMetricItemVM> SelectShownMetrics(
+        IReadOnlyCollection<IKeyMetricItemVM> all, ActivityEnum activity,
+        IEnumerable<AnalysisEntryMetrics> preferred, ICardsLayoutEntryVM? layout)
+    {
+        var count = (int)(layout?.CardsLayout ?? CardsLayoutEnum.SixCards);
+        var preferredIds = preferred.FirstOrDefault(p => p.Activity == activity)?.Metrics;
+        var shown = preferredIds is null
+            ? all
+            : preferredIds.Select(id => all.FirstOrDefault(m => m.Id == id))
+                .Where(m => m is not null)
+                .Concat(all.Where(m => !preferredIds.Contains(m.Id)));
+
+        return new ReadOnlyObservableCollection<IKeyMetricItemVM>(new ObservableCollection<IKeyMetricItemVM>(shown.Take(count)));
+    }
 
     private void OnCultureChanged(object sender, CultureInfo cultureInfo){
         UpdateLocalizedStrings();
@@ -88,7 +223,7 @@ internal sealed class DataBoxKeyMetricsVM : BaseDataBoxVM, IDataBoxKeyMetricsVM{
 
     public ReadOnlyObservableCollection<IKeyMetricItemVM> Metrics => _metricsProp.Value;
 
-    public ObservableCollection<AnalysisEntryMetrics> PreferredMetrics{get;set;}
+    public ObservableCollection<AnalysisEntryMetrics> PreferredMetrics{get => _preferredMetrics;set => this.RaiseAndSetIfChanged(ref _preferredMetrics, value);}
 
     public override ReadOnlyObservableCollection<ICardsLayoutEntryVM> CardsLayout{get;}
 
@@ -142,7 +277,7 @@ internal sealed class DataBoxKeyMetricsVM : BaseDataBoxVM, IDataBoxKeyMetricsVM{
         } catch(Exception ex){
             Log.VM.Error(ex, "Failed to export key metrics");
             // The exception message goes to the user through the messenger dialog.
-            Messenger.Default.Send(new TelnoRenDialogMessage("Error exporting recordings", ex.Message));
+            Messenger.Default.Send(new TelnoRenDialogMessage("Error exporting recordings", ex.Message, TelnoRenDialogsEnum.Error));
         } finally{
             // The exporter is cleared after both success and failure, so no state carries over to
             // the next export.
@@ -191,6 +326,9 @@ internal sealed class DataBoxKeyMetricsVM : BaseDataBoxVM, IDataBoxKeyMetricsVM{
             _showExportKeyMetrics.Dispose();
             _canNormalizeToBodyWeight.Dispose();
             _cds.Dispose();
+            _allMetricsSource.Dispose();
+            Loc.Service.CultureChanged -= OnCultureChanged;
+            foreach (var layout in CardsLayout.OfType<IDisposable>()) layout.Dispose();
         } finally{
             base.Dispose();
             _isDisposed = true;

@@ -484,13 +484,13 @@ internal sealed class DataBoxLaunchMonitorVM : BaseDataBoxVM, IDataBoxLaunchMoni
     private IUnitValueVM<Length> GetCarry(StrokeData strokeData)
     {
         var carryPart1 = _unitValueVMFactory.Length.GetLaunchMonitorDistanceUnitValue(
-            unitsValue: strokeData.LandingFlatImpact?.Carry,
-            label: "Carry");
+            meters: strokeData.LandingFlatImpact?.Carry,
+            title: "Carry");
 
         // A negative carry is replaced with an empty value rather than being shown.
         if (carryPart1.OriginalValue < Length.Zero)
         {
-            var carryPart2 = new UnitValueEmptyVM<Length>();
+            var carryPart2 = new UnitValueEmptyVM<Length>(string.Empty);
             return carryPart2;
         }
 
@@ -622,8 +622,8 @@ internal sealed class DataBoxLaunchMonitorVM : BaseDataBoxVM, IDataBoxLaunchMoni
     {
         // The 150 and 300 labels go through the distance factory, so they are shown in the current
         // unit system.
-        TrajectoryGraphMidLabel = _unitValueVMFactory.Length.GetLaunchMonitorDistanceUnitValue(unitsValue: 150, label: "");
-        TrajectoryGraphEndLabel = _unitValueVMFactory.Length.GetLaunchMonitorDistanceUnitValue(unitsValue: 300, label: "");
+        TrajectoryGraphMidLabel = _unitValueVMFactory.Length.GetLaunchMonitorDistanceUnitValue(meters: 150, title: "");
+        TrajectoryGraphEndLabel = _unitValueVMFactory.Length.GetLaunchMonitorDistanceUnitValue(meters: 300, title: "");
 
         var ballTrajectory = GetBallTrajectoryWithOriginStart(_takeDataFiles.TryGetBallTrajectory(data.BallTrajectoryFilePathAbsolute));
         BallTrajectoryPoints = ballTrajectory;
@@ -681,7 +681,7 @@ internal sealed class DataBoxLaunchMonitorVM : BaseDataBoxVM, IDataBoxLaunchMoni
                 launch.SmashFactor,
                 launch.BallSpeed.HasValue ? Speed.FromMetersPerSecond(launch.BallSpeed.Value) : null,
                 launch.ClubSpeed.HasValue ? Speed.FromMetersPerSecond(launch.ClubSpeed.Value) : null),
-            "Smash Factor");
+            "Smash Factor", 2);
 
         // ClubPath is set last. Each club setter raises HasClubData, so the last raise happens
         // once every club value is in place.
@@ -693,14 +693,14 @@ internal sealed class DataBoxLaunchMonitorVM : BaseDataBoxVM, IDataBoxLaunchMoni
         if (strokeData.LandingTotal != null)
         {
             LandingTotal = _unitValueVMFactory.Length.GetLaunchMonitorDistanceUnitValue(
-                unitsValue: strokeData.LandingTotal.Carry,
-                label: "Distance");
+                meters: strokeData.LandingTotal.Carry,
+                title: "Distance");
 
             // Roll is total distance minus the flat-impact carry. For example, 230 − 210 gives 20.
             // If there is no flat impact, the nullable subtraction gives null.
             var roll = _unitValueVMFactory.Length.GetLaunchMonitorDistanceUnitValue(
-                unitsValue: strokeData.LandingTotal.Carry - strokeData.LandingFlatImpact?.Carry,
-                label: "Roll");
+                meters: strokeData.LandingTotal.Carry - strokeData.LandingFlatImpact?.Carry,
+                title: "Roll");
 
             Roll = roll;
 
@@ -731,9 +731,9 @@ internal sealed class DataBoxLaunchMonitorVM : BaseDataBoxVM, IDataBoxLaunchMoni
             // The distance itself is shown unsigned.
             var offlineSideString = (strokeData.LandingFlatImpact.Side < 0 ? " L" : " R");
             var offlineCarry = _unitValueVMFactory.Length.GetLaunchMonitorDistanceUnitValue(
-                unitsValue: strokeData.LandingFlatImpact.Side.HasValue ? Math.Abs(strokeData.LandingFlatImpact.Side.Value) : null,
-                label: "Offline Carry",
-                postLabel: offlineSideString);
+                meters: strokeData.LandingFlatImpact.Side.HasValue ? Math.Abs(strokeData.LandingFlatImpact.Side.Value) : null,
+                title: "Offline Carry",
+                unitSuffix: offlineSideString);
 
             Side = offlineCarry;
         }
@@ -754,7 +754,7 @@ internal sealed class DataBoxLaunchMonitorVM : BaseDataBoxVM, IDataBoxLaunchMoni
 
         var maxY = ballTrajectoryPoints.Select(p => p.Y).Max();
         MaxHeight = _unitValueVMFactory.Length.GetLaunchMonitorDistanceUnitValue(
-            unitsValue: maxY,
-            label: "Max Height");
+            meters: maxY,
+            title: "Max Height");
     }
 }

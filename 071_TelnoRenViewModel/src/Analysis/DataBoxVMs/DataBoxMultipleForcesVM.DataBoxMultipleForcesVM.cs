@@ -28,7 +28,7 @@ internal sealed class DataBoxMultipleForcesVM : BaseDataBoxGraphVM, IDataBoxMult
         // Set before the option is built so the graph matches the option's initial value of true.
         IsGridLineVisible = true;
 
-        var gridOption = new DataBoxOptionBoolVM(b => IsGridLineVisible = b, "Show gridlines", initialValue: true);
+        var gridOption = new DataBoxOptionBoolVM(b => IsGridLineVisible = b, "Show gridlines", isChecked: true);
         // Phase highlighting follows the HighlightPhasesInGraphs GUI setting rather than a local
         // value.
         var phasesOption = new DataBoxOptionSettingsBoolVM<GuiSettings>(b => ArePhasesHighlighted = b,
@@ -38,8 +38,7 @@ internal sealed class DataBoxMultipleForcesVM : BaseDataBoxGraphVM, IDataBoxMult
 
         AddOptionGroup(
             "Display options",
-            [gridOption, phasesOption],
-            expanded: true);
+            [gridOption, phasesOption]);
     }
 
     public override bool ShowPopupButton => true;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Windows.Input;
+using DynamicData;
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.TimeLine;
 using MelraLin.Utils;

@@ -17,15 +17,11 @@ using TelnoRen.Model.Hardware;
 using TelnoRen.Model.UnitValue;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Analysis.SensorPlate;
-using TelnoRen.Model.Playback.Analysis;
-using TelnoRen.ViewModel.Playback.Analysis;
 using TelnoRen.Utilities.Ref;
 using System.Windows.Input;
-using MelraLin.DomainModel.Utils.Rx;
 using MelraLin.Utils.Rx;
 using ReactiveUI;
 using DynamicData;
-using TelnoRen.UI.Utils;
 
 namespace TelnoRen.ViewModel.Analysis.DataBoxVMs;
 
@@ -63,7 +59,7 @@ internal sealed class DataBoxPressureAndStancePlaybackVM : DataBoxPressureAndSta
 
         // The rotation is passed to the stance details as an observable angle in degrees, so the
         // details follow any later change to Rotation.
-        _stanceDetails = new StanceDetailsPlaybackVM(analysisEntry.Value, unitValueVMFactory, analysisEntry.Value.State, analysisEntry.Value.CoPView, WhenAnyValue(vm => vm.Rotation).Select(v => Angle.FromDegrees(v)), _guiSettings, schedulers );
+        _stanceDetails = new StanceDetailsPlaybackVM(analysisEntry.Value, unitValueVMFactory, analysisEntry.Value.State, analysisEntry.Value.CoPView, this.WhenAnyValue(vm => vm.Rotation).Select(v => Angle.FromDegrees(v)), _guiSettings, schedulers );
 
         //
         // Add the new CoP plate and the pressure map if needed
@@ -166,7 +162,7 @@ internal sealed class DataBoxPressureAndStancePlaybackVM : DataBoxPressureAndSta
         // The current SelectedSubView becomes the option's initial value. The cast assumes every
         // sub view is a PerspectiveSubView.
         var orientationOptions = new DataBoxOptionObjectEnumVM<PerspectiveSubView>(value => SelectedSubView = value, SubViews.Cast<PerspectiveSubView>().ToArray(), value => value.Name, "View perspective", (PerspectiveSubView)SelectedSubView);
-        _subs.Add(WhenAnyValue(vm => vm.SelectedSubView).Cast<PerspectiveSubView>().Subscribe(selectedView =>
+        _subs.Add(this.WhenAnyValue(vm => vm.SelectedSubView).Cast<PerspectiveSubView>().Subscribe(selectedView =>
         {
             // This check stops a loop: when the option itself sets SelectedSubView, ObjectValue
             // already matches, so it is not written back a second time.

@@ -80,7 +80,7 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
 
             // Bodyweight comes from the status panel of whichever viewport this analysis belongs
             // to; any viewport other than A uses B. The choice is fixed at construction.
-            _bodyWeightViewPortVM = analysisEntry.Value.ViewPort == ViewPortEnum.ViewPortA
+            _bodyWeightViewPortVM = analysisEntry.Value.ViewPort == MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort.A
                 ? viewPortStatusPanel.ViewPortA.BodyweightViewPort
                 : viewPortStatusPanel.ViewPortB.BodyweightViewPort;
 
@@ -176,7 +176,7 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
 
         private void UpdateLocalizedStrings()
         {
-            _title = Loc.Service.GetString(Loc.DataBox.Title.ShaftFitting);
+            _title = Loc.Service.GetString("DataBox.Title.ShaftFitting");
             // Name has no setter of its own, so the change is raised here for the title to
             // refresh.
             this.RaisePropertyChanged(nameof(Name));

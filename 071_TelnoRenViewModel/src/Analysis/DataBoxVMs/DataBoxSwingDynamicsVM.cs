@@ -1,6 +1,5 @@
 using System;
 using DynamicData.Kernel;
-using MelraLin.MotionCatalyst.Model.Interfaces;
 using MelraLin.Utils;
 using MelraLin.Utils.Profiling;
 using MelraLin.Utils.Rx;
@@ -13,7 +12,6 @@ using TelnoRen.Model.Interfaces.Analysis.Activities.GolfSwing;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Ref;
 using TelnoRen.ViewModel.Analysis.UnitValue;
-using TelnoRen.ViewModel.Core;
 using TelnoRen.ViewModel.Interfaces;
 using System.Reactive;
 using System.Reactive.Linq;
@@ -46,7 +44,7 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
 
 		public DataBoxSwingDynamicsVM(
 			Ref<IAnalysisEntryGolfSwingDynamics> analysisEntry,
-			IObservable<DataBoxLayout?> layoutObs,
+			IObservable<DataBoxLayout> layoutObs,
 			ISchedulers schedulers)
 			: base(
 				analysisEntry.Cast<IAnalysisEntry>(),

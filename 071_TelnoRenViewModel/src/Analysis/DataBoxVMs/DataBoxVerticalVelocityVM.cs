@@ -18,7 +18,7 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
 			Ref<IAnalysisEntryGraphVerticalVelocity> analysisEntry,
 			UnitValueVMFactory unitValueVMFactory,
 			ISchedulers schedulers,
-			IObservable<DataBoxLayout?> layoutObs,
+			IObservable<DataBoxLayout> layoutObs,
 			ISettingsModel settingsModel) 
 			: base(
 				schedulers, 

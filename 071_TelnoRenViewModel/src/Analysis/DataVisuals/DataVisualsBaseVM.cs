@@ -52,8 +52,8 @@ public abstract class DataVisualsBaseVM : ReactiveObject
     private static Point3D ProjectToPlane(Point3D point, CameraAngleEnum cameraAngle) => cameraAngle switch
     {
         CameraAngleEnum.FaceOn => point with { X = 0 },
-        CameraAngleEnum.Overhead or CameraAngleEnum.Unknown => point with { Z = 0 },
-        CameraAngleEnum.Behind => point with { Z = 0 },
+        CameraAngleEnum.TopDown or CameraAngleEnum.Unknown => point with { Z = 0 },
+        CameraAngleEnum.Rear => point with { Z = 0 },
         _ => point with { Z = 0 } // Default behavior: Treat Z as the ground plane
     };
 }

@@ -79,14 +79,14 @@ public sealed class DataVisualsSettingsVM : ReactiveObject, IDataVisualsSettings
         // The popup shows only while calibration status is Unknown and calibration is not set up.
         // Either condition alone hides it.
         _showIntroductionPopupObs = calibrationModel.IsSetUp.CombineLatest(calibrationModel.CalibrationStatus,
-                (isSetup, status) => status == CalibrationStatusEnum.Unknown && isSetup == false)
+                (isSetup, status) => status == CalibrationStatusEnum.NotStarted && isSetup == false)
             .ToProperty(this, vm => vm.ShowIntroductionPopup)
             .AddTo(_cds);
 
         // Settings show once set up, unless calibration is required. For example, IsSetUp=true
         // with status CalibrationRequired gives false.
         _showSettingsObs = calibrationModel.IsSetUp.CombineLatest(calibrationModel.CalibrationStatus,
-                (isSetup, status) => status != CalibrationStatusEnum.CalibrationRequired && isSetup)
+                (isSetup, status) => status != CalibrationStatusEnum.NotStarted && isSetup)
             .ToProperty(this, vm => vm.ShowSettings)
             .AddTo(_cds);
     }

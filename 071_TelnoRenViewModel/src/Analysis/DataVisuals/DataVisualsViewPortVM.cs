@@ -223,6 +223,25 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals
             ApplyVideoTransforms();
         }
 
+        /// <summary>
+        /// Rotation turns the overlay in the image plane, that is about the camera's viewing
+        /// direction; mirror and flip reflect it along the image's horizontal and vertical axes,
+        /// which are axis-aligned for every camera angle.
+        /// </summary>
+        private static (Vector3D rotationAxis, Vector3D mirrorScale, Vector3D flipScale) GetTransformsForCameraAngle(CameraAngleEnum cameraAngle)
+        {
+            var look = DataVisualUtils.GetCameraLookDirection(cameraAngle).ToVector3D();
+            var up = DataVisualUtils.GetCameraUpDirection(cameraAngle).ToVector3D();
+            var horizontal = Vector3D.CrossProduct(look, up);
+            return (look, ReflectionScaleAlong(horizontal), ReflectionScaleAlong(up));
+        }
+
+        private static Vector3D ReflectionScaleAlong(Vector3D axis)
+        {
+            if (axis.LengthSquared > 0) axis.Normalize();
+            return new Vector3D(1 - 2 * Math.Abs(axis.X), 1 - 2 * Math.Abs(axis.Y), 1 - 2 * Math.Abs(axis.Z));
+        }
+
         private void ApplyVideoTransforms()
         {
             var transformGroup = new Transform3DCollection();

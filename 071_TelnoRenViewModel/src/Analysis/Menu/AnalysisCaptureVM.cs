@@ -39,6 +39,8 @@ using TelnoRen.Model.Interfaces.Export.AutoExport;
 using TelnoRen.Model.Interfaces.Platform;
 using TelnoRen.Model.Interfaces.State;
 using TelnoRen.Model.Interfaces.Station;
+using IStartCaptureModel = TelnoRen.Model.Interfaces.IStartCaptureModel;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 
 namespace TelnoRen.ViewModel.Analysis.Menu
@@ -138,8 +140,8 @@ namespace TelnoRen.ViewModel.Analysis.Menu
             var canTriggerOnCapture = workModel.SessionMode.CombineLatest(
                     assessmentModel.RecordingMode,
                     (sessionMode, assessmentRecordingMode) =>
-                        sessionMode != SessionModeEnum.Assess
-                        || assessmentRecordingMode is RecordingModeEnum.TimedRecording or RecordingModeEnum.SpecificSwing);
+                        sessionMode != SessionModeEnum.Assessment
+                        || assessmentRecordingMode is RecordingModeEnum.Current or RecordingModeEnum.Redo);
             _showManualTriggerButtonProp = currentCaptureParametersModel.CurrentCaptureParameters
                 .Select(v => v.AvailableTriggerTypes.HasFlag(TriggerTypesEnum.Manual))
                 .CombineLatest(canTriggerOnCapture, (manualTriggerAvailable, canTriggerOnCapture) => manualTriggerAvailable && canTriggerOnCapture)
@@ -338,7 +340,7 @@ namespace TelnoRen.ViewModel.Analysis.Menu
                     .SampleResponsive(1.s())
                     .SubCatchLog(_ =>
                     {
-                        _soundPlayerService.PlaySound(SoundType.Click3);
+                        _soundPlayerService.PlaySound(SoundType.CaptureReady);
                     }));
 
 
@@ -401,11 +403,11 @@ namespace TelnoRen.ViewModel.Analysis.Menu
                                               .Select(v => v?.TakeGatherModel.GatherProgressDurationRemaining ?? Observable.Return(TimeSpan.Zero))
                                               .Switch()
                                               .DistinctUntilChanged();
-            // With no active job the state counts as Waiting, so GetCaptureStateString reports
+            // With no active job the state counts as NotStarted, so GetCaptureStateString reports
             // buffering or ready.
             var state = activeCaptureModel.LatestActiveCapture
                                    .DistinctUntilChanged()
-                                   .Select(v => v?.TakeCaptureStateModel.State ?? Observable.Return(TakeCaptureModelStateEnum.Waiting))
+                                   .Select(v => v?.TakeCaptureStateModel.State ?? Observable.Return(TakeCaptureModelStateEnum.NotStarted))
                                    .Switch()
                                    .DistinctUntilChanged();
 
@@ -554,38 +556,38 @@ namespace TelnoRen.ViewModel.Analysis.Menu
         {
             switch (state)
             {
-                case TakeCaptureModelStateEnum.Waiting:
+                case TakeCaptureModelStateEnum.NotStarted:
                     if (fillBufferDurationRemaining <= TimeSpan.Zero)
                     {
                         return "Ready to capture";
                     }
                     return $"Buffering {Math.Ceiling(fillBufferDurationRemaining.TotalSeconds):F0}s";
-                case TakeCaptureModelStateEnum.Gathering:
+                case TakeCaptureModelStateEnum.StartedGathering:
                     if (gatherProgressDurationRemaining <= TimeSpan.Zero)
                     {
                         return "Recording";
                     }
                     return $"Recording {Math.Ceiling(gatherProgressDurationRemaining.TotalSeconds):F0}s";
-                case TakeCaptureModelStateEnum.Waitingdecisionbuffered:
+                case TakeCaptureModelStateEnum.GatherFinished:
                     return "Recording";
-                case TakeCaptureModelStateEnum.Encoding:
-                case TakeCaptureModelStateEnum.Encodingprovisional:
+                case TakeCaptureModelStateEnum.StartedSerialize:
+                case TakeCaptureModelStateEnum.SerializeFinished:
                     return "Encoding";
-                case TakeCaptureModelStateEnum.Encoded:
-                case TakeCaptureModelStateEnum.Waitingencode:
-                case TakeCaptureModelStateEnum.Encodingexport:
+                case TakeCaptureModelStateEnum.StartedSave:
+                case TakeCaptureModelStateEnum.SavingFinished:
+                case TakeCaptureModelStateEnum.Completed:
                     return "Recording complete";
-                case TakeCaptureModelStateEnum.FailedTerminationingError:
+                case TakeCaptureModelStateEnum.FailedUnknown:
                     return "Recording failed";
-                case TakeCaptureModelStateEnum.FailedInternalError:
+                case TakeCaptureModelStateEnum.FailedTimeout:
                     return "Recording timed out";
-                case TakeCaptureModelStateEnum.FailedToSaveTake:
+                case TakeCaptureModelStateEnum.FailedToSave:
                     return "Recording failed to save";
-                case TakeCaptureModelStateEnum.FailedUserCancelation:
+                case TakeCaptureModelStateEnum.Canceled:
                     return "Recording canceled";
-                case TakeCaptureModelStateEnum.FailedRecording:
+                case TakeCaptureModelStateEnum.FailedToGather:
                     return "Recording failed";
-                case TakeCaptureModelStateEnum.EncodingExportingFailed:
+                case TakeCaptureModelStateEnum.FailedToSerialize:
                     return "Encoding failed";
                 default:
                     // An unknown job state throws inside the CombineLatest selector, which ends
@@ -743,11 +745,11 @@ namespace TelnoRen.ViewModel.Analysis.Menu
         {
             switch (state)
             {
-                case TakeCaptureModelStateEnum.FailedTerminationingError:
-                case TakeCaptureModelStateEnum.FailedInternalError:
-                case TakeCaptureModelStateEnum.FailedToSaveTake:
-                case TakeCaptureModelStateEnum.FailedRecording:
-                case TakeCaptureModelStateEnum.EncodingExportingFailed:
+                case TakeCaptureModelStateEnum.FailedUnknown:
+                case TakeCaptureModelStateEnum.FailedTimeout:
+                case TakeCaptureModelStateEnum.FailedToSave:
+                case TakeCaptureModelStateEnum.FailedToGather:
+                case TakeCaptureModelStateEnum.FailedToSerialize:
                     if (IsExitingWorkSession)
                     {
                         break;
@@ -755,23 +757,23 @@ namespace TelnoRen.ViewModel.Analysis.Menu
 
                     _soundPlayerService.PlaySound(SoundType.Error);
                     break;
-                case TakeCaptureModelStateEnum.Waiting:
+                case TakeCaptureModelStateEnum.NotStarted:
                     break;
-                case TakeCaptureModelStateEnum.Gathering:
+                case TakeCaptureModelStateEnum.StartedGathering:
                     break;
-                case TakeCaptureModelStateEnum.Waitingdecisionbuffered:
+                case TakeCaptureModelStateEnum.GatherFinished:
                     break;
-                case TakeCaptureModelStateEnum.Encoding:
+                case TakeCaptureModelStateEnum.StartedSerialize:
                     break;
-                case TakeCaptureModelStateEnum.Encodingprovisional:
+                case TakeCaptureModelStateEnum.SerializeFinished:
                     break;
-                case TakeCaptureModelStateEnum.Encoded:
+                case TakeCaptureModelStateEnum.StartedSave:
                     break;
-                case TakeCaptureModelStateEnum.Waitingencode:
+                case TakeCaptureModelStateEnum.SavingFinished:
                     break;
-                case TakeCaptureModelStateEnum.Encodingexport:
+                case TakeCaptureModelStateEnum.Completed:
                     break;
-                case TakeCaptureModelStateEnum.FailedUserCancelation:
+                case TakeCaptureModelStateEnum.Canceled:
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(state), state, null);
@@ -919,7 +921,7 @@ namespace TelnoRen.ViewModel.Analysis.Menu
 
         /// <summary>
         /// Without a student, arming is refused: the button is unchecked again and the student
-        /// picker is requested. The Error state restarts capture just as Stopped does.
+        /// picker is requested. Playback starts capture just as Initialized does.
         /// </summary>
         private void ToggleArm()
         {
@@ -933,11 +935,11 @@ namespace TelnoRen.ViewModel.Analysis.Menu
             }
             switch (_systemStateModel.SystemState)
             {
-                case SystemStateEnum.Stopped:
-                case SystemStateEnum.Error:
+                case SystemStateEnum.Initialized:
+                case SystemStateEnum.Playback:
                     _systemStateModel.StartCapture();
                     break;
-                case SystemStateEnum.Started:
+                case SystemStateEnum.Capture:
                     _systemStateModel.StopCapture();
                     break;
                 default:

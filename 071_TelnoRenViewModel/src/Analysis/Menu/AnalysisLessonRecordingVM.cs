@@ -35,6 +35,8 @@ using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Dialogs;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Library;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 namespace TelnoRen.ViewModel.Analysis.Menu
 {
@@ -49,7 +51,7 @@ namespace TelnoRen.ViewModel.Analysis.Menu
         private readonly ReactiveUI.ObservableAsPropertyHelper<bool> _canStopOrPauseProp;
         private readonly ReactiveUI.ObservableAsPropertyHelper<string> _durationProp;
         private readonly ReactiveUI.ObservableAsPropertyHelper<bool> _isLessonRecordVisibleProp;
-        private readonly LessonScreenCaptureModel _lessonScreenCaptureModel;
+        private readonly ILessonScreenCaptureModel _lessonScreenCaptureModel;
         private readonly IMailSettingsVM _mailSettingsVM;
         private readonly IPlaybackModel _playbackModel;
         private readonly IUnitOfWork _unitOfWork;
@@ -71,7 +73,7 @@ namespace TelnoRen.ViewModel.Analysis.Menu
         private readonly DisposableGroup _subscriptions = new DisposableGroup();
 
         public AnalysisLessonRecordingVM(
-            LessonScreenCaptureModel lessonScreenCaptureModel,
+            ILessonScreenCaptureModel lessonScreenCaptureModel,
             IWorkModel workModel,
             ISettingsModel settingsModel,
             TelnoRenOnlineModel telnoRenOnlineModel,
@@ -154,7 +156,7 @@ namespace TelnoRen.ViewModel.Analysis.Menu
                 .ToProperty(this, vm => vm.Duration);
 
             _canStopOrPauseProp = _lessonScreenCaptureModel.State
-                .Select(v => v is LessonCaptureStateEnum.Recording or LessonCaptureStateEnum.Paused or LessonCaptureStateEnum.ScreenNotRecorded)
+                .Select(v => v is LessonCaptureStateEnum.Started or LessonCaptureStateEnum.Paused or LessonCaptureStateEnum.ScreenNotRecorded)
                 .Catch<bool, Exception>(e =>
                 {
                     Log.VM.Error(e, "Error when determining whether we can stop or pause the lesson recording");
@@ -283,7 +285,7 @@ namespace TelnoRen.ViewModel.Analysis.Menu
                     var messageDialogResult = _messageDialogService.ShowWarningDialog(
                         Loc.Service.GetString("Warning.Title.LessonCapture"),
                         Loc.Service.GetString("Warning.Message.MicrophoneDisconnected"),
-                        MessageBoxButton.OkCancel);
+                        MessageBoxButton.OKCancel);
 
                     if (messageDialogResult != MessageBoxResult.OK)
                     {
@@ -452,7 +454,7 @@ namespace TelnoRen.ViewModel.Analysis.Menu
         private string FormatDuration(TimeSpan t)
         {
             if (_lessonScreenCaptureModel is not null
-                && _lessonScreenCaptureModel.State.Value is LessonCaptureStateEnum.Recording or LessonCaptureStateEnum.Paused)
+                && _lessonScreenCaptureModel.State.Value is LessonCaptureStateEnum.Started or LessonCaptureStateEnum.Paused)
             {
                 var hh = t.Hours * 60 + t.Minutes;
                 return $"{hh:D2}:{t.Seconds:D2}";
@@ -472,8 +474,8 @@ namespace TelnoRen.ViewModel.Analysis.Menu
         {
             switch (state)
             {
-                case LessonCaptureStateEnum.Initialized:
-                    // Back in Initialized, playback is paused and the panel is collapsed by Reset,
+                case LessonCaptureStateEnum.Stopped:
+                    // Back in Stopped, playback is paused and the panel is collapsed by Reset,
                     // ready for a new lesson.
                     IsCapturePaused = false;
                     _playbackModel.Pause();
@@ -487,7 +489,7 @@ namespace TelnoRen.ViewModel.Analysis.Menu
                     this.RaisePropertyChanged(nameof(CanStopOrPause));
                     IsReady = false;
                     break;
-                case LessonCaptureStateEnum.Recording:
+                case LessonCaptureStateEnum.Started:
                     IsCapturePaused = false;
                     this.RaisePropertyChanged(nameof(CanStopOrPause));
                     IsReady = true;
@@ -496,13 +498,14 @@ namespace TelnoRen.ViewModel.Analysis.Menu
                     this.RaisePropertyChanged(nameof(CanStopOrPause));
                     IsReady = true;
                     break;
-                // Only SavingStarted opens the saving dialog. Later Saving and Saved states just
-                // clear IsReady, so the dialog opens once per save.
-                case LessonCaptureStateEnum.SavingStarted:
+                // Only Saving opens the saving dialog. The states that end a save just clear
+                // IsReady, so the dialog opens once per save.
+                case LessonCaptureStateEnum.Saving:
                     HandleSavingStarted();
                     break;
-                case LessonCaptureStateEnum.Saving:
-                case LessonCaptureStateEnum.Saved:
+                case LessonCaptureStateEnum.SavingAborted:
+                case LessonCaptureStateEnum.SavingFailed:
+                case LessonCaptureStateEnum.SavingFinished:
                     IsReady = false;
                     break;
                 case LessonCaptureStateEnum.Error:
@@ -510,7 +513,7 @@ namespace TelnoRen.ViewModel.Analysis.Menu
                     // the capture model's thread.
                     _schedulers.UiDispatcher.Schedule(WarnIfScreenWasNotRecorded);
                     break;
-                case LessonCaptureStateEnum.Cancelled:
+                case LessonCaptureStateEnum.Canceled:
                     this.RaisePropertyChanged(nameof(CanStopOrPause));
                     Reset();
                     break;
@@ -628,7 +631,7 @@ namespace TelnoRen.ViewModel.Analysis.Menu
         {
             // Only a running or paused recording is stopped when the session ends. In every other
             // state only the view state is reset.
-            if (_lessonScreenCaptureModel.State.Value is LessonCaptureStateEnum.Recording or LessonCaptureStateEnum.Paused)
+            if (_lessonScreenCaptureModel.State.Value is LessonCaptureStateEnum.Started or LessonCaptureStateEnum.Paused)
             {
                 // Not awaited, because the event handler is synchronous. RethrowExceptions keeps a
                 // fault in the stop from being lost silently.

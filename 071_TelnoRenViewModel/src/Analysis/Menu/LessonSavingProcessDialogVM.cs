@@ -10,9 +10,7 @@ using System.Windows.Input;
 using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Lessons;
 using TelnoRen.Model.Entities.Lessons;
-using TelnoRen.Model.Interfaces.Lessons;
 using TelnoRen.Model.Interfaces.Platform;
-using TelnoRen.Utilities.PathNaming;
 using TelnoRen.ViewModel.Library;
 
 namespace TelnoRen.ViewModel.Analysis.Menu;
@@ -25,7 +23,7 @@ public sealed class LessonSavingProcessDialogVM : ViewModelDialogBase, IProcessi
     readonly DisposableGroup _subscriptions = new();
 
     readonly AnalysisLessonRecordingVM _analysisLessonRecordingVM;
-    readonly LessonScreenCaptureModel _lessonScreenCaptureModel;
+    readonly ILessonScreenCaptureModel _lessonScreenCaptureModel;
     readonly IUnitOfWork _unitOfWork;
 
     ICommand? _cancelCommand;
@@ -33,7 +31,7 @@ public sealed class LessonSavingProcessDialogVM : ViewModelDialogBase, IProcessi
     string? _message;
     bool _isDisposed;
 
-    public LessonSavingProcessDialogVM(LessonScreenCaptureModel lessonScreenCaptureModel, AnalysisLessonRecordingVM analysisLessonRecordingVM, IUnitOfWork unitOfWork)
+    public LessonSavingProcessDialogVM(ILessonScreenCaptureModel lessonScreenCaptureModel, AnalysisLessonRecordingVM analysisLessonRecordingVM, IUnitOfWork unitOfWork)
     {
         CanCancel = true;
         IsIndeterminate = false;
@@ -113,19 +111,19 @@ public sealed class LessonSavingProcessDialogVM : ViewModelDialogBase, IProcessi
     {
         switch (lessonCaptureStateEnum)
         {
-            case LessonCaptureStateEnum.CanceledDiscarded:
+            case LessonCaptureStateEnum.SavingAborted:
             case LessonCaptureStateEnum.Error:
-            case LessonCaptureStateEnum.Discarded:
+            case LessonCaptureStateEnum.SavingFailed:
                 RaiseCloseDialog();
                 break;
-            case LessonCaptureStateEnum.Finished:
-                // A Finished state is expected to come with LastFinishedLessonId set; the
+            case LessonCaptureStateEnum.SavingFinished:
+                // A SavingFinished state is expected to come with LastFinishedLessonId set; the
                 // null-forgiving Value throws if it is missing.
                 HandleFinished(_lessonScreenCaptureModel.LastFinishedLessonId!.Value);
                 break;
-            case LessonCaptureStateEnum.Idle:
-            case LessonCaptureStateEnum.Ready:
-            case LessonCaptureStateEnum.Recording:
+            case LessonCaptureStateEnum.Stopped:
+            case LessonCaptureStateEnum.Starting:
+            case LessonCaptureStateEnum.Started:
             case LessonCaptureStateEnum.Paused:
             // States before and during saving leave the dialog open; any state not listed here
             // throws.

@@ -2,7 +2,6 @@
 
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.Utils.Rx;
-using MelraLin.WpfFramework.Commanding;
 
 using MotionCatalyst.Settings;
 
@@ -18,6 +17,7 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Reactive.Linq;
 using System.Windows.Input;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
 
 #endregion
 
@@ -110,9 +110,9 @@ public class ToolsVM : ReactiveObject, IToolsVM, IDisposable
   private void FitAllVideos()
     {
     foreach (var videoView in _viewPorts.Values)
-      videoView.ViewPortZoomMode = VideoZoomModeEnum.Fit;
+      videoView.ViewPortZoomMode = VideoZoomModeEnum.ZoomFit;
 
-    CurrentZoomMode = VideoZoomModeEnum.Fit;
+    CurrentZoomMode = VideoZoomModeEnum.ZoomFit;
     }
 
   public ICommand FitVideosCommand => ReactiveCommand.Create(FitAllVideos);
@@ -120,9 +120,9 @@ public class ToolsVM : ReactiveObject, IToolsVM, IDisposable
   private void FillAllVideos()
     {
     foreach (var videoView in _viewPorts.Values)
-      videoView.ViewPortZoomMode = VideoZoomModeEnum.Fill;
+      videoView.ViewPortZoomMode = VideoZoomModeEnum.ZoomFill;
 
-    CurrentZoomMode = VideoZoomModeEnum.Fill;
+    CurrentZoomMode = VideoZoomModeEnum.ZoomFill;
     }
 
   public ICommand FillVideosCommand => ReactiveCommand.Create(FillAllVideos);
@@ -156,8 +156,8 @@ public class ToolsVM : ReactiveObject, IToolsVM, IDisposable
       }
     }
 
-  public bool IsZoomModeFill => CurrentZoomMode == VideoZoomModeEnum.Fill;
-  public bool IsZoomModeFit => CurrentZoomMode == VideoZoomModeEnum.Fit;
+  public bool IsZoomModeFill => CurrentZoomMode == VideoZoomModeEnum.ZoomFill;
+  public bool IsZoomModeFit => CurrentZoomMode == VideoZoomModeEnum.ZoomFit;
   public bool IsZoomModeSubjectFocus => CurrentZoomMode == VideoZoomModeEnum.SubjectFocus;
 
   /// <summary>
@@ -207,8 +207,8 @@ public class ToolsVM : ReactiveObject, IToolsVM, IDisposable
       // Subscribe to collection changes to handle dynamic window additions/removals
       System.Reactive.Linq.Observable
         .FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
-          h => videoView.PlaybackWindowVMs.CollectionChanged += h,
-          h => videoView.PlaybackWindowVMs.CollectionChanged -= h)
+          h => ((INotifyCollectionChanged)videoView.PlaybackWindowVMs).CollectionChanged += h,
+          h => ((INotifyCollectionChanged)videoView.PlaybackWindowVMs).CollectionChanged -= h)
         .Subscribe(e =>
           {
           switch (e.EventArgs.Action)

@@ -15,6 +15,7 @@ using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces.Dialogs.Analysis;
 using UnitsNet;
 using UnitsNet.Units;
+using ViewPort = TelnoRen.Model.Interfaces.ViewPort;
 
 namespace TelnoRen.ViewModel.Dialogs.Analysis;
 

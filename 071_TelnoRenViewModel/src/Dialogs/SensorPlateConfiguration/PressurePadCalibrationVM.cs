@@ -398,7 +398,7 @@ namespace TelnoRen.ViewModel.Dialogs.SensorPlateConfiguration
 					return;
 				}
 
-				if (calibrationFileInfo.ReturnCode != HardwareCalibrationReturnCode.OK)
+				if (calibrationFileInfo.ReturnCode != HardwareCalibrationRequestReturnCode.OK)
 				{
 					Log.VM.Error("Return code indicated error with request: " + calibrationFileInfo.ReturnCode);
 					_dialogsVM.ShowUserChoiceDialog("Download Error", $"An error occurred downloading the calibration file. Please try again.\r\n\r\nTechnical info:\r\nReturn code: {calibrationFileInfo.ReturnCode}\r\nMessage: {calibrationFileInfo.Message}", MessageBoxButton.OK);
@@ -457,11 +457,11 @@ namespace TelnoRen.ViewModel.Dialogs.SensorPlateConfiguration
 		}
 		private void PressurePadDeviceOnErrorInstallingDefinitionFile(object sender, ErrorInstallingDefinitionFileEventArgs args)
 		{
-			_dialogsVM.ShowUserChoiceDialog("Calibration Install Error", PressurePadNotification.GetInstallCalibrationErrorMessage(args.InstallResult));
+			_dialogsVM.ShowUserChoiceDialog("Calibration Install Error", PressurePadNotification.GetInstallCalibrationErrorMessage(args.InstallResult), MessageBoxButton.OK);
 		}
 		private void PressurePadDeviceOnErrorLoadingDefinitionFile(object sender, ErrorLoadingCalibrationEventArgs args)
 		{
-			_dialogsVM.ShowUserChoiceDialog("Calibration Load Error", PressurePadNotification.GetLoadCalibrationErrorMessage(args.LoadResult));
+			_dialogsVM.ShowUserChoiceDialog("Calibration Load Error", PressurePadNotification.GetLoadCalibrationErrorMessage(args.LoadResult), MessageBoxButton.OK);
 		}
 		private void ResetConfigurationDialogToDefaults()
 		{

@@ -14,6 +14,7 @@ using TelnoRen.Model.Interfaces.FeatureFlags.Categories.Activities;
 using TelnoRen.Model.Interfaces.State;
 using TelnoRen.Utilities;
 using TelnoRen.Licensing;
+using TelnoRen.Licensing.Core;
 using TelnoRen.ViewModel.Analysis;
 using TelnoRen.ViewModel.General;
 using TelnoRen.ViewModel.Interfaces;

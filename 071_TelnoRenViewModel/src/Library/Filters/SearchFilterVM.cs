@@ -8,7 +8,6 @@ using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Analysis.UnitValue;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Library.Filters;
-using TelnoRen.ViewModel.Interfaces.Library.Filters.Ratings;
 using TelnoRen.ViewModel.Interfaces.Settings.Hardware;
 using System;
 using System.Reactive.Linq;

@@ -75,7 +75,7 @@ namespace TelnoRen.ViewModel.Library.Filters
 
             // Realize the filtered ShaftFittings.
             shaftFittingCache.Connect()
-                .Filter(filterController: searchTest, reapplyFilter: searchTextStream)
+                .Filter(predicateChanged: searchTest, reapplyFilter: searchTextStream)
                 .SortAndBind(out _filteredShaftFittings, sortingStrategy)
                 .Do(UpdateSelectedShaft)
                 .DisposeMany()

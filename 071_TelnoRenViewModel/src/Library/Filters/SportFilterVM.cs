@@ -80,7 +80,7 @@ namespace TelnoRen.ViewModel.Library.Filters
 
             // Realize the filtered sports.
             _cds.Add(sportCache.Connect()
-                .Filter(filterController: searchTest, reapplyFilter: searchTextStream)
+                .Filter(predicateChanged: searchTest, reapplyFilter: searchTextStream)
                 .SortAndBind(out _filteredSports, sortingStrategy)
                 .Do(UpdateSelectedSport)
                 .DisposeMany()

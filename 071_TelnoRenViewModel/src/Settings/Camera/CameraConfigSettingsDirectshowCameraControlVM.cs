@@ -39,13 +39,13 @@ public sealed class CameraConfigSettingsDirectshowCameraControlVM : ReactiveObje
 
         // Each CreateSettingsVM call also adds the row to _settings, so the order of these lines
         // is the order rows are refreshed in UpdateAsync.
-        Exposure = CreateSettingsVM("Exposure", DirectshowSettingMode.CameraControlExposure, DirectshowSettingInt.CameraControlExposure);
-        Focus = CreateSettingsVM("Focus", DirectshowSettingMode.CameraControlFocus, DirectshowSettingInt.CameraControlFocus);
-        Iris = CreateSettingsVM("Iris", DirectshowSettingMode.CameraControlIris, DirectshowSettingInt.CameraControlIris);
-        Pan = CreateSettingsVM("Pan", DirectshowSettingMode.CameraControlPan, DirectshowSettingInt.CameraControlPan);
-        Roll = CreateSettingsVM("Roll", DirectshowSettingMode.CameraControlRoll, DirectshowSettingInt.CameraControlRoll);
-        Tilt = CreateSettingsVM("Tilt", DirectshowSettingMode.CameraControlTilt, DirectshowSettingInt.CameraControlTilt);
-        Zoom = CreateSettingsVM("Zoom", DirectshowSettingMode.CameraControlZoom, DirectshowSettingInt.CameraControlZoom);
+        Exposure = CreateSettingsVM("Exposure", DirectshowSettingMode.CameraControl_Exposure, DirectshowSettingInt.CameraControl_Exposure);
+        Focus = CreateSettingsVM("Focus", DirectshowSettingMode.CameraControl_Focus, DirectshowSettingInt.CameraControl_Focus);
+        Iris = CreateSettingsVM("Iris", DirectshowSettingMode.CameraControl_Iris, DirectshowSettingInt.CameraControl_Iris);
+        Pan = CreateSettingsVM("Pan", DirectshowSettingMode.CameraControl_Pan, DirectshowSettingInt.CameraControl_Pan);
+        Roll = CreateSettingsVM("Roll", DirectshowSettingMode.CameraControl_Roll, DirectshowSettingInt.CameraControl_Roll);
+        Tilt = CreateSettingsVM("Tilt", DirectshowSettingMode.CameraControl_Tilt, DirectshowSettingInt.CameraControl_Tilt);
+        Zoom = CreateSettingsVM("Zoom", DirectshowSettingMode.CameraControl_Zoom, DirectshowSettingInt.CameraControl_Zoom);
     }
 
     public ICameraConfigSettingsDirectshowCameraControlSettingVM Exposure { get; }
@@ -153,7 +153,7 @@ public sealed class CameraConfigSettingsDirectshowCameraControlVM : ReactiveObje
         {
             if (_videoDevice.GetConfig() is IDirectshowConfigurator configurator)
             {
-                await configurator.RunSettingCommandAsync(DirectshowSettingCommand.CameraControlDefaults);
+                await configurator.RunSettingCommandAsync(DirectshowSettingCommand.CameraControl_RestoreDefaults);
             }
             // Rows are re-read even when the device has no DirectShow configurator; UpdateAsync
             // then leaves them unchanged.
@@ -169,13 +169,13 @@ public sealed class CameraConfigSettingsDirectshowCameraControlVM : ReactiveObje
     {
         switch (k)
         {
-            case DirectshowSettingInt.CameraControlExposure: _videoSource.SettingsDirectShow.CameraControlExposure = v; break;
-            case DirectshowSettingInt.CameraControlFocus: _videoSource.SettingsDirectShow.CameraControlFocus = v; break;
-            case DirectshowSettingInt.CameraControlIris: _videoSource.SettingsDirectShow.CameraControlIris = v; break;
-            case DirectshowSettingInt.CameraControlPan: _videoSource.SettingsDirectShow.CameraControlPan = v; break;
-            case DirectshowSettingInt.CameraControlRoll: _videoSource.SettingsDirectShow.CameraControlRoll = v; break;
-            case DirectshowSettingInt.CameraControlTilt: _videoSource.SettingsDirectShow.CameraControlTilt = v; break;
-            case DirectshowSettingInt.CameraControlZoom: _videoSource.SettingsDirectShow.CameraControlZoom = v; break;
+            case DirectshowSettingInt.CameraControl_Exposure: _videoSource.SettingsDirectShow.CameraControlExposure = v; break;
+            case DirectshowSettingInt.CameraControl_Focus: _videoSource.SettingsDirectShow.CameraControlFocus = v; break;
+            case DirectshowSettingInt.CameraControl_Iris: _videoSource.SettingsDirectShow.CameraControlIris = v; break;
+            case DirectshowSettingInt.CameraControl_Pan: _videoSource.SettingsDirectShow.CameraControlPan = v; break;
+            case DirectshowSettingInt.CameraControl_Roll: _videoSource.SettingsDirectShow.CameraControlRoll = v; break;
+            case DirectshowSettingInt.CameraControl_Tilt: _videoSource.SettingsDirectShow.CameraControlTilt = v; break;
+            case DirectshowSettingInt.CameraControl_Zoom: _videoSource.SettingsDirectShow.CameraControlZoom = v; break;
             // Only the seven camera-control tags are handled; any other tag throws.
             default: throw new ArgumentOutOfRangeException(nameof(k));
         }
@@ -185,13 +185,13 @@ public sealed class CameraConfigSettingsDirectshowCameraControlVM : ReactiveObje
     {
         switch (k)
         {
-            case DirectshowSettingMode.CameraControlExposure: _videoSource.SettingsDirectShow.CameraControlExposureFlag = v ? "Auto" : "Manual"; break;
-            case DirectshowSettingMode.CameraControlFocus: _videoSource.SettingsDirectShow.CameraControlFocusFlag = v ? "Auto" : "Manual"; break;
-            case DirectshowSettingMode.CameraControlIris: _videoSource.SettingsDirectShow.CameraControlIrisFlag = v ? "Auto" : "Manual"; break;
-            case DirectshowSettingMode.CameraControlPan: _videoSource.SettingsDirectShow.CameraControlPanFlag = v ? "Auto" : "Manual"; break;
-            case DirectshowSettingMode.CameraControlRoll: _videoSource.SettingsDirectShow.CameraControlRollFlag = v ? "Auto" : "Manual"; break;
-            case DirectshowSettingMode.CameraControlTilt: _videoSource.SettingsDirectShow.CameraControlTiltFlag = v ? "Auto" : "Manual"; break;
-            case DirectshowSettingMode.CameraControlZoom: _videoSource.SettingsDirectShow.CameraControlZoomFlag = v ? "Auto" : "Manual"; break;
+            case DirectshowSettingMode.CameraControl_Exposure: _videoSource.SettingsDirectShow.CameraControlExposureFlag = v ? "Auto" : "Manual"; break;
+            case DirectshowSettingMode.CameraControl_Focus: _videoSource.SettingsDirectShow.CameraControlFocusFlag = v ? "Auto" : "Manual"; break;
+            case DirectshowSettingMode.CameraControl_Iris: _videoSource.SettingsDirectShow.CameraControlIrisFlag = v ? "Auto" : "Manual"; break;
+            case DirectshowSettingMode.CameraControl_Pan: _videoSource.SettingsDirectShow.CameraControlPanFlag = v ? "Auto" : "Manual"; break;
+            case DirectshowSettingMode.CameraControl_Roll: _videoSource.SettingsDirectShow.CameraControlRollFlag = v ? "Auto" : "Manual"; break;
+            case DirectshowSettingMode.CameraControl_Tilt: _videoSource.SettingsDirectShow.CameraControlTiltFlag = v ? "Auto" : "Manual"; break;
+            case DirectshowSettingMode.CameraControl_Zoom: _videoSource.SettingsDirectShow.CameraControlZoomFlag = v ? "Auto" : "Manual"; break;
             // Flags are stored as the strings "Auto" or "Manual", the same strings sent to the
             // device.
             default: throw new ArgumentOutOfRangeException(nameof(k));

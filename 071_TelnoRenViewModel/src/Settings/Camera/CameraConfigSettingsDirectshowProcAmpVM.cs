@@ -31,17 +31,17 @@ public sealed class CameraConfigSettingsDirectshowProcAmpVM : ReactiveObject,
         _videoDevice = videoDevice;
         _videoSource = videoSource;
 
-        Brightness = CreateSettingsVM("Brightness", DirectshowSettingMode.ProcAmpBrightness, DirectshowSettingInt.ProcAmpBrightness);
-        Contrast = CreateSettingsVM("Contrast", DirectshowSettingMode.ProcAmpContrast, DirectshowSettingInt.ProcAmpContrast);
-        Hue = CreateSettingsVM("Hue", DirectshowSettingMode.ProcAmpHue, DirectshowSettingInt.ProcAmpHue);
-        Saturation = CreateSettingsVM("Saturation", DirectshowSettingMode.ProcAmpSaturation, DirectshowSettingInt.ProcAmpSaturation);
+        Brightness = CreateSettingsVM("Brightness", DirectshowSettingMode.Procamp_Brightness, DirectshowSettingInt.Procamp_Brightness);
+        Contrast = CreateSettingsVM("Contrast", DirectshowSettingMode.Procamp_Contrast, DirectshowSettingInt.Procamp_Contrast);
+        Hue = CreateSettingsVM("Hue", DirectshowSettingMode.Procamp_Hue, DirectshowSettingInt.Procamp_Hue);
+        Saturation = CreateSettingsVM("Saturation", DirectshowSettingMode.Procamp_Saturation, DirectshowSettingInt.Procamp_Saturation);
         // The row for sharpness is labelled "EdgeEnhancement".
-        Sharpness = CreateSettingsVM("EdgeEnhancement", DirectshowSettingMode.ProcAmpSharpness, DirectshowSettingInt.ProcAmpSharpness);
-        Gamma = CreateSettingsVM("Gamma", DirectshowSettingMode.ProcAmpGamma, DirectshowSettingInt.ProcAmpGamma);
-        WhiteBalance = CreateSettingsVM("White Balance", DirectshowSettingMode.ProcAmpWhiteBalance, DirectshowSettingInt.ProcAmpWhiteBalance);
-        BacklightCompensation = CreateSettingsVM("Backlight Comp", DirectshowSettingMode.ProcAmpBacklightCompensation, DirectshowSettingInt.ProcAmpBacklightCompensation);
+        Sharpness = CreateSettingsVM("EdgeEnhancement", DirectshowSettingMode.Procamp_Sharpness, DirectshowSettingInt.Procamp_Sharpness);
+        Gamma = CreateSettingsVM("Gamma", DirectshowSettingMode.Procamp_Gamma, DirectshowSettingInt.Procamp_Gamma);
+        WhiteBalance = CreateSettingsVM("White Balance", DirectshowSettingMode.Procamp_WhiteBalance, DirectshowSettingInt.Procamp_WhiteBalance);
+        BacklightCompensation = CreateSettingsVM("Backlight Comp", DirectshowSettingMode.Procamp_BacklightCompensation, DirectshowSettingInt.Procamp_BacklightCompensation);
         // ColorEnable has no row, although UpdateSettings accepts its tags.
-        Gain = CreateSettingsVM("Gain", DirectshowSettingMode.ProcAmpGain, DirectshowSettingInt.ProcAmpGain);
+        Gain = CreateSettingsVM("Gain", DirectshowSettingMode.Procamp_Gain, DirectshowSettingInt.Procamp_Gain);
     }
 
     public ICameraConfigSettingsDirectshowProcAmpSettingVM Brightness { get; }
@@ -131,7 +131,7 @@ public sealed class CameraConfigSettingsDirectshowProcAmpVM : ReactiveObject,
         {
             // Without a DirectShow configurator nothing is reset and no refresh runs.
             if (_videoDevice.GetConfig() is not IDirectshowConfigurator configurator) return;
-            await configurator.RunSettingCommandAsync(DirectshowSettingCommand.ProcAmpDefaults);
+            await configurator.RunSettingCommandAsync(DirectshowSettingCommand.Procamp_RestoreDefaults);
             // Rows are re-read only after the device has applied its defaults.
             Update();
         }
@@ -145,16 +145,16 @@ public sealed class CameraConfigSettingsDirectshowProcAmpVM : ReactiveObject,
     {
         switch (k)
         {
-            case DirectshowSettingInt.ProcAmpBrightness: _videoSource.SettingsDirectShow.ProcAmpBrightness = v; break;
-            case DirectshowSettingInt.ProcAmpContrast: _videoSource.SettingsDirectShow.ProcAmpContrast = v; break;
-            case DirectshowSettingInt.ProcAmpHue: _videoSource.SettingsDirectShow.ProcAmpHue = v; break;
-            case DirectshowSettingInt.ProcAmpSaturation: _videoSource.SettingsDirectShow.ProcAmpSaturation = v; break;
-            case DirectshowSettingInt.ProcAmpSharpness: _videoSource.SettingsDirectShow.ProcAmpSharpness = v; break;
-            case DirectshowSettingInt.ProcAmpGamma: _videoSource.SettingsDirectShow.ProcAmpGamma = v; break;
-            case DirectshowSettingInt.ProcAmpColorEnable: _videoSource.SettingsDirectShow.ProcAmpColorEnable = v; break;
-            case DirectshowSettingInt.ProcAmpWhiteBalance: _videoSource.SettingsDirectShow.ProcAmpWhiteBalance = v; break;
-            case DirectshowSettingInt.ProcAmpBacklightCompensation: _videoSource.SettingsDirectShow.ProcAmpBacklightCompensation = v; break;
-            case DirectshowSettingInt.ProcAmpGain: _videoSource.SettingsDirectShow.ProcAmpGain = v; break;
+            case DirectshowSettingInt.Procamp_Brightness: _videoSource.SettingsDirectShow.ProcAmpBrightness = v; break;
+            case DirectshowSettingInt.Procamp_Contrast: _videoSource.SettingsDirectShow.ProcAmpContrast = v; break;
+            case DirectshowSettingInt.Procamp_Hue: _videoSource.SettingsDirectShow.ProcAmpHue = v; break;
+            case DirectshowSettingInt.Procamp_Saturation: _videoSource.SettingsDirectShow.ProcAmpSaturation = v; break;
+            case DirectshowSettingInt.Procamp_Sharpness: _videoSource.SettingsDirectShow.ProcAmpSharpness = v; break;
+            case DirectshowSettingInt.Procamp_Gamma: _videoSource.SettingsDirectShow.ProcAmpGamma = v; break;
+            case DirectshowSettingInt.Procamp_ColorEnable: _videoSource.SettingsDirectShow.ProcAmpColorEnable = v; break;
+            case DirectshowSettingInt.Procamp_WhiteBalance: _videoSource.SettingsDirectShow.ProcAmpWhiteBalance = v; break;
+            case DirectshowSettingInt.Procamp_BacklightCompensation: _videoSource.SettingsDirectShow.ProcAmpBacklightCompensation = v; break;
+            case DirectshowSettingInt.Procamp_Gain: _videoSource.SettingsDirectShow.ProcAmpGain = v; break;
             // Only the ProcAmp tags are handled; any other tag throws.
             default: throw new ArgumentOutOfRangeException(nameof(k));
         }
@@ -164,16 +164,16 @@ public sealed class CameraConfigSettingsDirectshowProcAmpVM : ReactiveObject,
     {
         switch (k)
         {
-            case DirectshowSettingMode.ProcAmpBrightness: _videoSource.SettingsDirectShow.ProcAmpBrightnessFlag = v ? "Auto" : "Manual"; break;
-            case DirectshowSettingMode.ProcAmpContrast: _videoSource.SettingsDirectShow.ProcAmpContrastFlag = v ? "Auto" : "Manual"; break;
-            case DirectshowSettingMode.ProcAmpHue: _videoSource.SettingsDirectShow.ProcAmpHueFlag = v ? "Auto" : "Manual"; break;
-            case DirectshowSettingMode.ProcAmpSaturation: _videoSource.SettingsDirectShow.ProcAmpSaturationFlag = v ? "Auto" : "Manual"; break;
-            case DirectshowSettingMode.ProcAmpSharpness: _videoSource.SettingsDirectShow.ProcAmpSharpnessFlag = v ? "Auto" : "Manual"; break;
-            case DirectshowSettingMode.ProcAmpGamma: _videoSource.SettingsDirectShow.ProcAmpGammaFlag = v ? "Auto" : "Manual"; break;
-            case DirectshowSettingMode.ProcAmpColorEnable: _videoSource.SettingsDirectShow.ProcAmpColorEnableFlag = v ? "Auto" : "Manual"; break;
-            case DirectshowSettingMode.ProcAmpWhiteBalance: _videoSource.SettingsDirectShow.ProcAmpWhiteBalanceFlag = v ? "Auto" : "Manual"; break;
-            case DirectshowSettingMode.ProcAmpBacklightCompensation: _videoSource.SettingsDirectShow.ProcAmpBacklightCompensationFlag = v ? "Auto" : "Manual"; break;
-            case DirectshowSettingMode.ProcAmpGain: _videoSource.SettingsDirectShow.ProcAmpGainFlag = v ? "Auto" : "Manual"; break;
+            case DirectshowSettingMode.Procamp_Brightness: _videoSource.SettingsDirectShow.ProcAmpBrightnessFlag = v ? "Auto" : "Manual"; break;
+            case DirectshowSettingMode.Procamp_Contrast: _videoSource.SettingsDirectShow.ProcAmpContrastFlag = v ? "Auto" : "Manual"; break;
+            case DirectshowSettingMode.Procamp_Hue: _videoSource.SettingsDirectShow.ProcAmpHueFlag = v ? "Auto" : "Manual"; break;
+            case DirectshowSettingMode.Procamp_Saturation: _videoSource.SettingsDirectShow.ProcAmpSaturationFlag = v ? "Auto" : "Manual"; break;
+            case DirectshowSettingMode.Procamp_Sharpness: _videoSource.SettingsDirectShow.ProcAmpSharpnessFlag = v ? "Auto" : "Manual"; break;
+            case DirectshowSettingMode.Procamp_Gamma: _videoSource.SettingsDirectShow.ProcAmpGammaFlag = v ? "Auto" : "Manual"; break;
+            case DirectshowSettingMode.Procamp_ColorEnable: _videoSource.SettingsDirectShow.ProcAmpColorEnableFlag = v ? "Auto" : "Manual"; break;
+            case DirectshowSettingMode.Procamp_WhiteBalance: _videoSource.SettingsDirectShow.ProcAmpWhiteBalanceFlag = v ? "Auto" : "Manual"; break;
+            case DirectshowSettingMode.Procamp_BacklightCompensation: _videoSource.SettingsDirectShow.ProcAmpBacklightCompensationFlag = v ? "Auto" : "Manual"; break;
+            case DirectshowSettingMode.Procamp_Gain: _videoSource.SettingsDirectShow.ProcAmpGainFlag = v ? "Auto" : "Manual"; break;
             // Flags are stored as the strings "Auto" or "Manual", the same strings sent to the
             // device.
             default: throw new ArgumentOutOfRangeException(nameof(k));

@@ -26,6 +26,10 @@ using TelnoRen.Model.Interfaces.Platform;
 using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using Vanara.PInvoke;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
+using VideoException = MelraLin.Video.Core.VideoException;
+using CrossbarRouting = MelraLin.MotionCatalyst.DomainModel.Video.CrossbarRouting;
+using DirectShowMediaTypeConnectionEum = MelraLin.MotionCatalyst.DomainModel.Video.DirectShowMediaTypeConnectionEum;
 
 namespace TelnoRen.ViewModel.Settings.Camera;
 
@@ -234,7 +238,7 @@ public sealed class CameraConfigSettingsDirectshowVM :
             }
             else
             {
-                VideoSource.SettingsDirectShow.MediaTypeConnection = DirectShowMediaTypeConnectionEum.Auto;
+                VideoSource.SettingsDirectShow.MediaTypeConnection = DirectShowMediaTypeConnectionEum.Automatic;
             }
 
             this.RaisePropertyChanged();

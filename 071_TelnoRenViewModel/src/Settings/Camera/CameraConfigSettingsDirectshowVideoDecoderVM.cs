@@ -31,15 +31,15 @@ public sealed class CameraConfigSettingsDirectshowVideoDecoderVM :
         _videoDevice = videoDevice;
         _videoSource = videoSource;
         TVFormat = new SettingsEntryEnumerationVM<DirectshowSettingMode>(
-            this, DirectshowSettingMode.VideoDecoderTVFormat);
+            this, DirectshowSettingMode.VideoDecoder_TVFormat);
         VCRInput = new SettingsEntryBoolVM<DirectshowSettingInt>(
-            this, DirectshowSettingInt.VideoDecoderVCRInput);
+            this, DirectshowSettingInt.VideoDecoder_VCRInput);
         OutputEnable = new SettingsEntryBoolVM<DirectshowSettingInt>(
-            this, DirectshowSettingInt.VideoDecoderOutputEnable);
+            this, DirectshowSettingInt.VideoDecoder_OutputEnable);
         SignalDetected = new SettingsEntryBoolVM<DirectshowSettingInt>(
-            this, DirectshowSettingInt.VideoDecoderSignalDetected);
+            this, DirectshowSettingInt.VideoDecoder_SignalDetected);
         LinesDetected = new SettingsEntryIntVM<DirectshowSettingInt>(
-            this, DirectshowSettingInt.VideoDecoderLinesDetected);
+            this, DirectshowSettingInt.VideoDecoder_LinesDetected);
     }
     public SettingsEntryEnumerationVM TVFormat { get; }
     public SettingsEntryBoolVM VCRInput { get; }
@@ -54,7 +54,7 @@ public sealed class CameraConfigSettingsDirectshowVideoDecoderVM :
     {
         switch (k)
         {
-            case DirectshowSettingMode.VideoDecoderTVFormat:
+            case DirectshowSettingMode.VideoDecoder_TVFormat:
                 _videoSource.SettingsDirectShow.VideoDecoderTVFormat = v;
                 break;
         }
@@ -64,10 +64,10 @@ public sealed class CameraConfigSettingsDirectshowVideoDecoderVM :
     {
         switch (k)
         {
-            case DirectshowSettingInt.VideoDecoderOutputEnable:
+            case DirectshowSettingInt.VideoDecoder_OutputEnable:
                 _videoSource.SettingsDirectShow.VideoDecoderOutputEnable = v;
                 break;
-            case DirectshowSettingInt.VideoDecoderVCRInput:
+            case DirectshowSettingInt.VideoDecoder_VCRInput:
                 _videoSource.SettingsDirectShow.VideoDecoderVCRInput = v;
                 break;
         }

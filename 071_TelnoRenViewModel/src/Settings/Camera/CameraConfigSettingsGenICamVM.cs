@@ -227,7 +227,7 @@ public sealed class CameraConfigSettingsGenICamVM : ReactiveObject, ICameraSetti
     /// <summary>
     /// Only Debug counts as guru mode. This is also the only level that lifts the exposure cap.
     /// </summary>
-    public bool IsGuruMode => CameraSettingsMode == CameraHardwareSettingsLevel.Debug;
+    public bool IsGuruMode => CameraSettingsMode == CameraHardwareSettingsLevel.Guru;
 
     public SettingsEntryDoubleVM WhiteBalanceAutoDamping => _whiteBalanceAutoDamping;
 

@@ -174,7 +174,7 @@ namespace TelnoRen.ViewModel.Settings.Camera
             GainAutoRate = CreateValueVM(ProsilicaUIntValueSetting.GainAutoRate);
             GainAutoTarget = CreateValueVM(ProsilicaUIntValueSetting.GainAutoTarget);
 
-            WhiteBalanceMode = CreateListVM(ProsilicaModeValueSetting.WhiteBalanceMode);
+            WhiteBalanceMode = CreateListVM(ProsilicaModeValueSetting.WhiteBalance);
             WhiteBalanceBlueValue = CreateValueVM(ProsilicaUIntValueSetting.WhiteBalanceBlueValue);
             WhiteBalanceRedValue = CreateValueVM(ProsilicaUIntValueSetting.WhiteBalanceRedValue);
             WhiteBalanceAutoTolerance = CreateValueVM(ProsilicaUIntValueSetting.WhiteBalanceAutoTolerance);
@@ -562,7 +562,7 @@ namespace TelnoRen.ViewModel.Settings.Camera
                     _gigeSettings.GainMode = v;
                     return;
 
-                case ProsilicaModeValueSetting.WhiteBalanceMode:
+                case ProsilicaModeValueSetting.WhiteBalance:
                     _gigeSettings.WhiteBalanceMode = v;
                     return;
 

@@ -18,6 +18,7 @@ using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using TelnoRen.Utilities;
 using VideoSourceUEye = MelraLin.Collect.Core.Video.VideoSourceUEye;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 
 namespace TelnoRen.ViewModel.Settings.Camera
 {
@@ -46,24 +47,24 @@ namespace TelnoRen.ViewModel.Settings.Camera
                 _videoDevice = videoDevice;
                 _videoSource = (VideoSourceUEye)videoSource;
 
-                PixelClock = CreateValueVM(UEyeIntValueSetting.PixelClock);
+                PixelClock = CreateValueVM(UEyeIntValueSetting.PixelClockValue);
                 ExposureMode = CreateListVM(UEyeModeValueSetting.ExposureMode);
-                ExposureValue = CreateValueVM(UEyeDoubleSettingValue.Exposure);
+                ExposureValue = CreateValueVM(UEyeDoubleSettingValue.ExposureValue);
                 ExposureAutoMax = CreateValueVM(UEyeDoubleSettingValue.ExposureAutoMax);
-                BrightnessAutoReference = CreateValueVM(UEyeIntValueSetting.BrightnessControlReference);
+                BrightnessAutoReference = CreateValueVM(UEyeIntValueSetting.BrightnessAutoReference);
                 FrameRateMode = CreateListVM(UEyeModeValueSetting.FrameRateMode);
-                FrameRateValue = CreateValueVM(UEyeDoubleSettingValue.FrameRate);
-                WhiteBalanceMode = CreateListVM(UEyeModeValueSetting.WhiteBalance);
+                FrameRateValue = CreateValueVM(UEyeDoubleSettingValue.FrameRateValue);
+                WhiteBalanceMode = CreateListVM(UEyeModeValueSetting.WhiteBalanceMode);
                 AutoWhiteBalanceRedOffset = CreateValueVM(UEyeIntValueSetting.AutoWhiteBalanceRedOffset);
                 AutoWhiteBalanceBlueOffset = CreateValueVM(UEyeIntValueSetting.AutoWhiteBalanceBlueOffset);
                 WhiteBalanceColorGainRedValue = CreateValueVM(UEyeIntValueSetting.WhiteBalanceColorGainRedValue);
                 WhiteBalanceColorGainGreenValue = CreateValueVM(UEyeIntValueSetting.WhiteBalanceColorGainGreenValue);
                 WhiteBalanceColorGainBlueValue = CreateValueVM(UEyeIntValueSetting.WhiteBalanceColorGainBlueValue);
 
-                MasterGainMode = CreateListVM(UEyeModeValueSetting.MasterGain);
-                MasterGainValue = CreateValueVM(UEyeIntValueSetting.MasterGain);
+                MasterGainMode = CreateListVM(UEyeModeValueSetting.MasterGainMode);
+                MasterGainValue = CreateValueVM(UEyeIntValueSetting.MasterGainValue);
 
-                Sharpness = CreateValueVM(UEyeIntValueSetting.Filtering);
+                Sharpness = CreateValueVM(UEyeIntValueSetting.EdgeEnhancement);
 
                 RegionXValue = CreateValueVM(UEyeUIntValueSetting.RegionX);
                 RegionYValue = CreateValueVM(UEyeUIntValueSetting.RegionY);
@@ -196,21 +197,21 @@ namespace TelnoRen.ViewModel.Settings.Camera
                 // next refresh match the modes just read.
                 UpdateSetting(configIds, ExposureMode, UEyeModeValueSetting.ExposureMode, a => {_videoSource.SettingsUEye.ExposureMode = a;});
                 UpdateSetting(configIds, FrameRateMode, UEyeModeValueSetting.FrameRateMode, a => {_videoSource.SettingsUEye.FrameRateMode = a;});
-                UpdateSetting(configIds, WhiteBalanceMode, UEyeModeValueSetting.WhiteBalance, a => {_videoSource.SettingsUEye.WhiteBalanceMode = a;});
-                UpdateSetting(configIds, MasterGainMode, UEyeModeValueSetting.MasterGain, a => {_videoSource.SettingsUEye.MasterGainMode = a;});
+                UpdateSetting(configIds, WhiteBalanceMode, UEyeModeValueSetting.WhiteBalanceMode, a => {_videoSource.SettingsUEye.WhiteBalanceMode = a;});
+                UpdateSetting(configIds, MasterGainMode, UEyeModeValueSetting.MasterGainMode, a => {_videoSource.SettingsUEye.MasterGainMode = a;});
                 
-                UpdateSetting(configIds, PixelClock, UEyeIntValueSetting.PixelClock);
-                UpdateSetting(configIds, ExposureValue, UEyeDoubleSettingValue.Exposure);
+                UpdateSetting(configIds, PixelClock, UEyeIntValueSetting.PixelClockValue);
+                UpdateSetting(configIds, ExposureValue, UEyeDoubleSettingValue.ExposureValue);
                 UpdateSetting(configIds, ExposureAutoMax, UEyeDoubleSettingValue.ExposureAutoMax);
-                UpdateSetting(configIds, BrightnessAutoReference, UEyeIntValueSetting.BrightnessControlReference);
-                UpdateSetting(configIds, FrameRateValue, UEyeDoubleSettingValue.FrameRate);
+                UpdateSetting(configIds, BrightnessAutoReference, UEyeIntValueSetting.BrightnessAutoReference);
+                UpdateSetting(configIds, FrameRateValue, UEyeDoubleSettingValue.FrameRateValue);
                 UpdateSetting(configIds, AutoWhiteBalanceBlueOffset, UEyeIntValueSetting.AutoWhiteBalanceBlueOffset);
                 UpdateSetting(configIds, AutoWhiteBalanceRedOffset, UEyeIntValueSetting.AutoWhiteBalanceRedOffset);
                 UpdateSetting(configIds, WhiteBalanceColorGainRedValue, UEyeIntValueSetting.WhiteBalanceColorGainRedValue);
                 UpdateSetting(configIds, WhiteBalanceColorGainGreenValue, UEyeIntValueSetting.WhiteBalanceColorGainGreenValue);
                 UpdateSetting(configIds, WhiteBalanceColorGainBlueValue, UEyeIntValueSetting.WhiteBalanceColorGainBlueValue);
-                UpdateSetting(configIds, MasterGainValue, UEyeIntValueSetting.MasterGain);
-                UpdateSetting(configIds, Sharpness, UEyeIntValueSetting.Filtering);
+                UpdateSetting(configIds, MasterGainValue, UEyeIntValueSetting.MasterGainValue);
+                UpdateSetting(configIds, Sharpness, UEyeIntValueSetting.EdgeEnhancement);
                 UpdateSetting(configIds, RegionHeightValue, UEyeUIntValueSetting.RegionHeight);
                 UpdateSetting(configIds, RegionWidthValue, UEyeUIntValueSetting.RegionWidth);
                 UpdateSetting(configIds, RegionXValue, UEyeUIntValueSetting.RegionX);
@@ -294,10 +295,10 @@ namespace TelnoRen.ViewModel.Settings.Camera
         {
             switch (setting)
             {
-                case UEyeDoubleSettingValue.FrameRate:
+                case UEyeDoubleSettingValue.FrameRateValue:
                     _videoSource.SettingsUEye.FrameRate = value;
                     break;
-                case UEyeDoubleSettingValue.Exposure:
+                case UEyeDoubleSettingValue.ExposureValue:
                     _videoSource.SettingsUEye.ExposureValue = value;
                     break;
                 case UEyeDoubleSettingValue.ExposureAutoMax:
@@ -318,10 +319,10 @@ namespace TelnoRen.ViewModel.Settings.Camera
                 case UEyeModeValueSetting.FrameRateMode:
                     _videoSource.SettingsUEye.FrameRateMode = value;
                     break;
-                case UEyeModeValueSetting.MasterGain:
+                case UEyeModeValueSetting.MasterGainMode:
                     _videoSource.SettingsUEye.MasterGainMode = value;
                     break;
-                case UEyeModeValueSetting.WhiteBalance:
+                case UEyeModeValueSetting.WhiteBalanceMode:
                     _videoSource.SettingsUEye.WhiteBalanceMode = value;
                     break;
                 default:
@@ -333,10 +334,10 @@ namespace TelnoRen.ViewModel.Settings.Camera
         {
             switch (setting)
             {
-                case UEyeIntValueSetting.PixelClock:
+                case UEyeIntValueSetting.PixelClockValue:
                     _videoSource.SettingsUEye.PixelClock = value;
                     break;
-                case UEyeIntValueSetting.MasterGain:
+                case UEyeIntValueSetting.MasterGainValue:
                     _videoSource.SettingsUEye.MasterGainValue = value;
                     break;
                 case UEyeIntValueSetting.AutoWhiteBalanceRedOffset:
@@ -354,15 +355,10 @@ namespace TelnoRen.ViewModel.Settings.Camera
                 case UEyeIntValueSetting.WhiteBalanceColorGainBlueValue:
                     _videoSource.SettingsUEye.WhiteBalanceColorGainBlueValue = value;
                     break;
-                case UEyeIntValueSetting.Filtering:
-                    // Filtering is stored in the EdgeEnhancement field, the same field that the
-                    // EdgeEnhancement case writes.
-                    _videoSource.SettingsUEye.EdgeEnhancement = value;
-                    break;
                 case UEyeIntValueSetting.EdgeEnhancement:
                     _videoSource.SettingsUEye.EdgeEnhancement = value;
                     break;
-                case UEyeIntValueSetting.BrightnessControlReference:
+                case UEyeIntValueSetting.BrightnessAutoReference:
                     _videoSource.SettingsUEye.BrightnessAutoReference = value;
                     break;
                 default:
@@ -420,7 +416,7 @@ namespace TelnoRen.ViewModel.Settings.Camera
                 // starts, so the search runs on a freshly opened device.
                 await _videoDevice.CloseAsync();
                 await _videoDevice.OpenAsync();
-                ((IUEyeConfigurator)_videoDevice.GetConfig()).StartAction(UEyeActionSetting.FindPixelClockRange);
+                ((IUEyeConfigurator)_videoDevice.GetConfig()).StartAction(UEyeActionSetting.StartPixelClockAutoCalculation);
             }
             catch (VideoException e) when (e.ErrorType == VideoErrorEnum.CannotOpen)
             {

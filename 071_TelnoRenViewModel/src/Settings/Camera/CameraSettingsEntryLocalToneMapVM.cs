@@ -158,7 +158,7 @@ namespace TelnoRen.ViewModel.Settings.Camera
                 this.RaiseAndSetIfChanged(ref _preset, value);
                 _videoSource.SettingsCommon.LocalToneMapFilterSettings.Preset = value;
 
-                if (value != VideoLocalToneMapFilter.Preset.None)
+                if (value != VideoLocalToneMapFilter.Preset.Custom)
                 {
                     ApplyPreset(value);
                 }
@@ -183,12 +183,12 @@ namespace TelnoRen.ViewModel.Settings.Camera
                     Log.VM.Info("LocalToneMapVM.Algorithm: Settings updated, calling UpdateProcessingTransforms");
                     _videoSource.UpdateProcessingTransforms();
                     // Switching algorithm clears preset
-                    if (_preset != VideoLocalToneMapFilter.Preset.None)
+                    if (_preset != VideoLocalToneMapFilter.Preset.Custom)
                     {
                         // The field is written directly, not through the Preset setter, so
                         // clearing the preset does not run ApplyPreset again.
-                        _preset = VideoLocalToneMapFilter.Preset.None;
-                        _videoSource.SettingsCommon.LocalToneMapFilterSettings.Preset = VideoLocalToneMapFilter.Preset.None;
+                        _preset = VideoLocalToneMapFilter.Preset.Custom;
+                        _videoSource.SettingsCommon.LocalToneMapFilterSettings.Preset = VideoLocalToneMapFilter.Preset.Custom;
                         this.RaisePropertyChanged(nameof(Preset));
                     }
                 }
@@ -325,10 +325,10 @@ namespace TelnoRen.ViewModel.Settings.Camera
         /// </summary>
         private void MarkAsCustom()
         {
-            if (_preset != VideoLocalToneMapFilter.Preset.None)
+            if (_preset != VideoLocalToneMapFilter.Preset.Custom)
             {
-                _preset = VideoLocalToneMapFilter.Preset.None;
-                _videoSource.SettingsCommon.LocalToneMapFilterSettings.Preset = VideoLocalToneMapFilter.Preset.None;
+                _preset = VideoLocalToneMapFilter.Preset.Custom;
+                _videoSource.SettingsCommon.LocalToneMapFilterSettings.Preset = VideoLocalToneMapFilter.Preset.Custom;
                 this.RaisePropertyChanged(nameof(Preset));
             }
         }

@@ -96,7 +96,7 @@ public sealed class CameraSettingsEntryToneMapVM : ReactiveObject, ICameraSettin
             _videoSource.SettingsCommon.ToneMapFilterSettings.Preset = value;
 
             // Choosing Custom keeps the current slider values and only records the preset.
-            if (value != VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom)
+            if (value != VideoToneMapFilter.ToneMapPreset.Custom)
             {
                 ApplyPreset(value);
             }
@@ -115,10 +115,10 @@ public sealed class CameraSettingsEntryToneMapVM : ReactiveObject, ICameraSettin
             _videoSource.UpdateProcessingTransforms();
 
             // Mode changed manually - revert to Custom preset
-            if (_preset != VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom)
+            if (_preset != VideoToneMapFilter.ToneMapPreset.Custom)
             {
-                _preset = VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom;
-                _videoSource.SettingsCommon.ToneMapFilterSettings.Preset = VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom;
+                _preset = VideoToneMapFilter.ToneMapPreset.Custom;
+                _videoSource.SettingsCommon.ToneMapFilterSettings.Preset = VideoToneMapFilter.ToneMapPreset.Custom;
                 this.RaisePropertyChanged(nameof(Preset));
             }
         }
@@ -161,10 +161,10 @@ public sealed class CameraSettingsEntryToneMapVM : ReactiveObject, ICameraSettin
                 _videoSource.UpdateProcessingTransforms();
 
                 // Manual exposure change - revert to Custom preset
-                if (_preset != VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom)
+                if (_preset != VideoToneMapFilter.ToneMapPreset.Custom)
                 {
-                    _preset = VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom;
-                    _videoSource.SettingsCommon.ToneMapFilterSettings.Preset = VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom;
+                    _preset = VideoToneMapFilter.ToneMapPreset.Custom;
+                    _videoSource.SettingsCommon.ToneMapFilterSettings.Preset = VideoToneMapFilter.ToneMapPreset.Custom;
                     this.RaisePropertyChanged(nameof(Preset));
                 }
                 break;
@@ -172,10 +172,10 @@ public sealed class CameraSettingsEntryToneMapVM : ReactiveObject, ICameraSettin
                 _videoSource.SettingsCommon.ToneMapFilterSettings.WhitePoint = value;
                 _videoSource.UpdateProcessingTransforms();
 
-                if (_preset != VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom)
+                if (_preset != VideoToneMapFilter.ToneMapPreset.Custom)
                 {
-                    _preset = VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom;
-                    _videoSource.SettingsCommon.ToneMapFilterSettings.Preset = VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom;
+                    _preset = VideoToneMapFilter.ToneMapPreset.Custom;
+                    _videoSource.SettingsCommon.ToneMapFilterSettings.Preset = VideoToneMapFilter.ToneMapPreset.Custom;
                     this.RaisePropertyChanged(nameof(Preset));
                 }
                 break;
@@ -184,10 +184,10 @@ public sealed class CameraSettingsEntryToneMapVM : ReactiveObject, ICameraSettin
                 _videoSource.SettingsCommon.ToneMapFilterSettings.HighlightDesatStrength = value / 100.0f;
                 _videoSource.UpdateProcessingTransforms();
 
-                if (_preset != VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom)
+                if (_preset != VideoToneMapFilter.ToneMapPreset.Custom)
                 {
-                    _preset = VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom;
-                    _videoSource.SettingsCommon.ToneMapFilterSettings.Preset = VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom;
+                    _preset = VideoToneMapFilter.ToneMapPreset.Custom;
+                    _videoSource.SettingsCommon.ToneMapFilterSettings.Preset = VideoToneMapFilter.ToneMapPreset.Custom;
                     this.RaisePropertyChanged(nameof(Preset));
                 }
                 break;
@@ -195,10 +195,10 @@ public sealed class CameraSettingsEntryToneMapVM : ReactiveObject, ICameraSettin
                 _videoSource.SettingsCommon.ToneMapFilterSettings.HighlightCompress = value / 100.0f;
                 _videoSource.UpdateProcessingTransforms();
 
-                if (_preset != VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom)
+                if (_preset != VideoToneMapFilter.ToneMapPreset.Custom)
                 {
-                    _preset = VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom;
-                    _videoSource.SettingsCommon.ToneMapFilterSettings.Preset = VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom;
+                    _preset = VideoToneMapFilter.ToneMapPreset.Custom;
+                    _videoSource.SettingsCommon.ToneMapFilterSettings.Preset = VideoToneMapFilter.ToneMapPreset.Custom;
                     this.RaisePropertyChanged(nameof(Preset));
                 }
                 break;
@@ -206,10 +206,10 @@ public sealed class CameraSettingsEntryToneMapVM : ReactiveObject, ICameraSettin
                 _videoSource.SettingsCommon.ToneMapFilterSettings.ShadowBoost = value / 100.0f;
                 _videoSource.UpdateProcessingTransforms();
 
-                if (_preset != VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom)
+                if (_preset != VideoToneMapFilter.ToneMapPreset.Custom)
                 {
-                    _preset = VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom;
-                    _videoSource.SettingsCommon.ToneMapFilterSettings.Preset = VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom;
+                    _preset = VideoToneMapFilter.ToneMapPreset.Custom;
+                    _videoSource.SettingsCommon.ToneMapFilterSettings.Preset = VideoToneMapFilter.ToneMapPreset.Custom;
                     this.RaisePropertyChanged(nameof(Preset));
                 }
                 break;
@@ -217,10 +217,10 @@ public sealed class CameraSettingsEntryToneMapVM : ReactiveObject, ICameraSettin
                 _videoSource.SettingsCommon.ToneMapFilterSettings.GlobalContrast = value;
                 _videoSource.UpdateProcessingTransforms();
 
-                if (_preset != VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom)
+                if (_preset != VideoToneMapFilter.ToneMapPreset.Custom)
                 {
-                    _preset = VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom;
-                    _videoSource.SettingsCommon.ToneMapFilterSettings.Preset = VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom;
+                    _preset = VideoToneMapFilter.ToneMapPreset.Custom;
+                    _videoSource.SettingsCommon.ToneMapFilterSettings.Preset = VideoToneMapFilter.ToneMapPreset.Custom;
                     this.RaisePropertyChanged(nameof(Preset));
                 }
                 break;
@@ -228,10 +228,10 @@ public sealed class CameraSettingsEntryToneMapVM : ReactiveObject, ICameraSettin
                 _videoSource.SettingsCommon.ToneMapFilterSettings.GlobalPivot = value;
                 _videoSource.UpdateProcessingTransforms();
 
-                if (_preset != VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom)
+                if (_preset != VideoToneMapFilter.ToneMapPreset.Custom)
                 {
-                    _preset = VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom;
-                    _videoSource.SettingsCommon.ToneMapFilterSettings.Preset = VideoToneMapFilter.ToneMapPreset.VideoToneMapFilter_Custom;
+                    _preset = VideoToneMapFilter.ToneMapPreset.Custom;
+                    _videoSource.SettingsCommon.ToneMapFilterSettings.Preset = VideoToneMapFilter.ToneMapPreset.Custom;
                     this.RaisePropertyChanged(nameof(Preset));
                 }
                 break;

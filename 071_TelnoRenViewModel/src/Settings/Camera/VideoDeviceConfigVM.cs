@@ -40,6 +40,8 @@ using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 
 using UnitsNet;
 using UnitsNet.NumberExtensions.NumberToBitRate;
+using CameraAngleEnum = MelraLin.Collect.Core.Video.CameraAngleEnum;
+using ICameraSettingsEntryPointGreyConfigVM = TelnoRen.ViewModel.Interfaces.ICameraSettingsEntryPointGreyConfigVM;
 
 
 public sealed class VideoDeviceConfigVM : ViewModelDialogReactiveBase, IVideoDeviceConfigVM
@@ -198,7 +200,7 @@ public sealed class VideoDeviceConfigVM : ViewModelDialogReactiveBase, IVideoDev
 
     this._isCameraAngleSetProp = this
       .WhenAnyValue(v => v.VideoSource.CameraAngle)
-      .Select(v => v != CameraAngleEnum.Unset)
+      .Select(v => v != CameraAngleEnum.NotSet)
       .Catch<bool, Exception>(
         e =>
         {
@@ -226,10 +228,10 @@ public sealed class VideoDeviceConfigVM : ViewModelDialogReactiveBase, IVideoDev
       DebugVM = null;
     }
 
-    // Disabled is left out of the picker list. A source can still end up Disabled through the
+    // Unknown is left out of the picker list. A source can still end up Unknown through the
     // setter, which then also turns it off.
     this.AvailableCameraAngles = Enum
-                                 .GetValues<CameraAngleEnum>().ExceptOne(CameraAngleEnum.Disabled)
+                                 .GetValues<CameraAngleEnum>().ExceptOne(CameraAngleEnum.Unknown)
                                  .ToList();
   }
 
@@ -322,15 +324,15 @@ public sealed class VideoDeviceConfigVM : ViewModelDialogReactiveBase, IVideoDev
   public bool IsCameraAngleSet => this._isCameraAngleSetProp?.Value ?? false;
   public CameraAngleEnum CameraAngle
   {
-    // Before the helper exists or has emitted a value, the angle reads as Unset.
-    get => this._cameraAngleProp?.Value ?? CameraAngleEnum.Unset;
+    // Before the helper exists or has emitted a value, the angle reads as NotSet.
+    get => this._cameraAngleProp?.Value ?? CameraAngleEnum.NotSet;
 
-    // Choosing Unset or Disabled also switches the source off. Choosing a real angle afterwards
+    // Choosing NotSet or Unknown also switches the source off. Choosing a real angle afterwards
     // does not switch it back on.
     set
     {
       this.VideoSource.CameraAngle = value;
-      if (value is CameraAngleEnum.Unset or CameraAngleEnum.Disabled)
+      if (value is CameraAngleEnum.NotSet or CameraAngleEnum.Unknown)
       {
         this.VideoSource.IsEnabled = false;
       }

@@ -7,7 +7,6 @@ using ReactiveUI;
 using Splat;
 using MelraLin.Collect.Core.LaunchMonitor;
 using MelraLin.DomainModel.Collect.LaunchMonitor;
-using MelraLin.Utils.Fp;
 using MelraLin.Utils.Rx;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Platform;
@@ -21,6 +20,7 @@ using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows.Input;
+using ILaunchMonitorSettingsEntryVM = TelnoRen.ViewModel.Interfaces.Settings.Hardware.ILaunchMonitorSettingsEntryVM;
 
 namespace TelnoRen.ViewModel.Settings.Hardware
 {

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using MelraLin.MotionCatalyst.Contexts.Interfaces.Settings;
 using ReactiveUI;
 using TelnoRen.Installation.Info;
 using MotionCatalyst.Logging;

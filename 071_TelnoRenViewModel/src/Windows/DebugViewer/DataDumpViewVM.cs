@@ -13,6 +13,7 @@ using ReactiveUI;
 using System.Reactive;
 using System.Windows.Input;
 using System.IO;
+using ViewPort = TelnoRen.Model.Interfaces.ViewPort;
 
 namespace TelnoRen.ViewModel.Windows.DebugViewer;
 
@@ -146,6 +147,6 @@ public sealed class DataDumpViewVM(
             return Task.FromResult(entryA.Take);
         }
 
-        return _workModel.OpenTakeAsync(ViewPort.VMA, takeId);
+        return _workModel.OpenTakeAsync(ViewPort.A, takeId);
     }
 }

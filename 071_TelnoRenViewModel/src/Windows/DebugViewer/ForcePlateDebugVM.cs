@@ -21,6 +21,7 @@ using MelraLin.Utils.Types.Extensions;
 using MotionCatalyst.Logging;
 using TelnoRen.Utilities;
 using DisposableGroup = TelnoRen.Utilities.DisposableGroup;
+using ForceSample = MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate.ForceSample;
 
 namespace TelnoRen.ViewModel.Windows.DebugViewer;
 

@@ -29,6 +29,10 @@ using TelnoRen.Utilities.Time;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.DebugViewer;
 using Timer = System.Timers.Timer;
+using IStartCaptureModel = TelnoRen.Model.Interfaces.IStartCaptureModel;
+using PrecisionClockSystemClock = MelraLin.Video.DirectShow.Clock.PrecisionClockSystemClock;
+using TelnoRenDialogsEnum = MelraLin.MotionCatalyst.DomainModel.TelnoRenDialogsEnum;
+using ViewPort = TelnoRen.Model.Interfaces.ViewPort;
 #nullable enable
 namespace TelnoRen.ViewModel.Windows.DebugViewer;
 
@@ -126,7 +130,7 @@ public sealed class StressTestingVM : ReactiveObject, IStressTestingVM, IDisposa
                 {
                     // The take is chosen at random on every tick, so one take can be opened many
                     // times in a row.
-                    await workModel.OpenTakeAsync(ViewPort.Main, stackModel.StackTakes.Items.GetRandomElement());
+                    await workModel.OpenTakeAsync(ViewPort.A, stackModel.StackTakes.Items.GetRandomElement());
                 }
                 catch (Exception)
                 {
@@ -345,7 +349,7 @@ public sealed class StressTestingVM : ReactiveObject, IStressTestingVM, IDisposa
                 {
                     try
                     {
-                        await _workModel.OpenTakeAsync(ViewPort.Main, _stackModel.StackTakes.Items.GetRandomElement());
+                        await _workModel.OpenTakeAsync(ViewPort.A, _stackModel.StackTakes.Items.GetRandomElement());
                         CompletedOpens++;
                     }
                     catch (Exception)

@@ -4,7 +4,7 @@ using MelraLin.MotionCatalyst.DomainModel;
 using TelnoRen.Model;
 using TelnoRen.Model.Report;
 using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
-using TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Golf;
+using static TelnoRen.Model.Interfaces.Analysis.Bookmarks.BookmarkPresets.Golf;
 using System;
 using System.Drawing;
 using System.Linq;
@@ -13,7 +13,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using MelraLin.Video.Branding.GUIRenderer;
-using TelnoRen.ViewModel.Windows.Analysis.ForcePlate.CenterOfPressure.Components.CenterOfPressures;
 
 namespace TelnoRen.ViewModel.Windows.DebugViewer
 {

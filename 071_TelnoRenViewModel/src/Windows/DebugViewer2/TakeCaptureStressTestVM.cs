@@ -60,13 +60,13 @@ namespace TelnoRen.ViewModel.Windows.DebugViewer2
 		{
 			// Arming is requested once; the loop only waits for the armed state, it never re-arms.
 			_analysisCaptureVM.ToggleArmCommand.Execute(null);
-			_analysisCaptureVM.CaptureOptions.CaptureMode = CaptureModeEnum.Continuous;
+			_analysisCaptureVM.CaptureOptions.CaptureMode = CaptureModeEnum.MultiCapture;
 
 			while (!_isDisposed && !_workSessionEnding)
 			{
 				// Waits for the next Armed state; if capture never returns to Armed, this await
 				// does not complete.
-				await _captureModel.CurrentState.FirstAsync(state => state == CaptureModelState.Armed);
+				await _captureModel.CurrentState.FirstAsync(state => state == CaptureModelState.Buffering_ReadyToCapture);
 
 				while (!_isDisposed && !_workSessionEnding)
 				{

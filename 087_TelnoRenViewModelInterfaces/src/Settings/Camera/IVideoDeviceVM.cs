@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Input;
 using MelraLin.Collect.Core.Video;
 using MelraLin.MotionCatalyst.DomainModel.Video;
-using CameraAngleEnum = MelraLin.MotionCatalyst.DomainModel.Video.CameraAngleEnum;
+using CameraAngleEnum = MelraLin.Collect.Core.Video.CameraAngleEnum;
 using ReactiveUI;
 
 namespace TelnoRen.ViewModel.Interfaces.Settings.Camera;

@@ -28,5 +28,14 @@ public enum ShaftFittingStageEnum
     RecordingResultTooShort,
     LoadingPelviRaResults,
     CalculatingAndStoringPelviRaResults,
-    CalculateAndStorageFailed
+    CalculateAndStorageFailed,
+
+    // Stages 071 DataBoxShaftFittingVM tests: Idle is its starting stage (the model's Initial);
+    // the rest are set by no model yet (Summary..Apply and ToleranceMode show the logo, Complete
+    // the re-run button; Summary must stay before Apply).
+    Idle = Initial,
+    Summary = 23,
+    Apply,
+    ToleranceMode,
+    Complete
 }

@@ -14,9 +14,9 @@ namespace TelnoRen.ViewModel.Design.Dialogs.Analysis
         public BodyweightDialogDesignVM()
         {
             StudentName = "Fake Student";
-            // Zero progress pairs with the RelaxReady stage so the bar starts empty.
+            // Zero progress pairs with the Initialized stage so the bar starts empty.
             WeighingProgress = 0.0;
-            WeighingStage = WeighingStageEnum.RelaxReady;
+            WeighingStage = WeighingStageEnum.Initialized;
             // Both commands are null, so the dialog buttons do nothing.
             CloseDialogAndOverrideCommand = null;
             ExitCaptureCommand = null;

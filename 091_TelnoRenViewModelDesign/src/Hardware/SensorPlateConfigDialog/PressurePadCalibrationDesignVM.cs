@@ -7,6 +7,7 @@ using ReactiveUI;
 using TelnoRen.Collect.HardwareVersions;
 using TelnoRen.Installation.Info;
 using TelnoRen.ViewModel.Interfaces.Hardware.SensorPlateConfigDialog;
+using DynamicData;
 
 namespace TelnoRen.ViewModel.Design.Hardware.SensorPlateConfigDialog;
 
@@ -44,7 +45,7 @@ public sealed class PressurePadCalibrationDesignVM : ReactiveObject, IPressurePa
         var pads = new DynamicData.SourceList<IPressurePadDevice>();
         pads.Add(device);
 
-        SelectedPressurePad = pads.Items[0];
+        SelectedPressurePad = pads.Items.First();
     }
 
     /// <summary>

@@ -8,6 +8,7 @@ using TelnoRen.Model.ProgramSettings;
 using TelnoRen.ViewModel.Interfaces.Hardware.SensorPlateConfigDialog;
 using System.Linq;
 using System.Windows.Input;
+using DynamicData;
 
 namespace TelnoRen.ViewModel.Design.Hardware.SensorPlateConfigDialog
 {
@@ -30,15 +31,14 @@ namespace TelnoRen.ViewModel.Design.Hardware.SensorPlateConfigDialog
 			this.IsDownloadEnabled = true;
 			this.IsUsageDiagnosticsEnabled = false;
 
-			var schedulerProvider = new SchedulerProvider();
-			// Connectivity is given an empty hardware system list, so it has no real pad to reach.
-			var conn = new DeviceConnectivityPressurePad(schedulerProvider, System.Array.Empty<IHardwareSystemPressurePad>());
-			var settings = new SettingsModel();
+			// Connectivity is given an empty connectivity list, so it has no real pad to reach.
+			var conn = new PressureDeviceConnectivityModel([]);
+			var settings = new MotionCatalyst.Settings.SettingsModel();
 			// Application paths are rooted in the temp directory.
 			IApplicationPaths paths = ApplicationPaths.FromTempDir();
 
-			var deviceId = new PressurePadIdentifier("test", PressurePadDeviceType.V1Test);
-			var pressurePad = new PressurePadDevice(conn, settings.Hardware, paths, deviceId, schedulerProvider);
+			var deviceId = new PressurePadIdentifier("test", PressurePadDeviceType.TestDeviceMp4);
+			var pressurePad = new PressurePadDevice(deviceId, conn, settings.Hardware, paths);
 			// The pad is placed in a source list and read back as the single item. The selected
 			// pad is therefore never null, and IsPressurePadSelected is true.
 			var allPressurePads = new DynamicData.SourceList<MelraLin.Collect.Core.PressurePad.IPressurePadDevice>();
@@ -84,6 +84,15 @@ namespace TelnoRen.ViewModel.Design.Hardware.SensorPlateConfigDialog
 		public IPressurePadDevice SelectedPressurePad { get; set; }
 
 		public ICommand UninstallCalibrationFileCommand { get; private set; }
+
+		/// <summary>
+		/// Design-time instance browses and downloads nothing.
+		/// </summary>
+		public void BrowseCalibrationFile()
+		{
+		}
+
+		public System.Threading.Tasks.Task DownloadCalibrationFileAsync() => System.Threading.Tasks.Task.CompletedTask;
 
 		public void Dispose()
 		{

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using MelraLin.Collect.Core.Video;
-using TelnoRen.ViewModel.Design.Video;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 
 namespace TelnoRen.ViewModel.Design.Settings.Camera;

@@ -5,6 +5,6 @@ namespace TelnoRen.ViewModel.Design.Settings.Hardware;
 /// <summary>
 /// Empty because the interface requires no members here.
 /// </summary>
-public sealed class DeviceLayoutComponentDetectionDesignVM : IDeviceLayoutComponentDetectionVM
+public sealed partial class DeviceLayoutComponentDetectionDesignVM : IDeviceLayoutComponentDetectionVM
 {
 }

@@ -1,5 +1,4 @@
 using System.Reactive.Linq;
-using MelraLin.Collect.Core.Data;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces.Settings.Hardware;
 
@@ -8,7 +7,7 @@ namespace TelnoRen.ViewModel.Design.Settings.Hardware;
 /// <summary>
 /// Design-time detection sample that previews the completed state rather than the running one.
 /// </summary>
-public sealed class DeviceLayoutComponentDetectionDesignVM : IDeviceLayoutComponentDetectionVM
+public sealed partial class DeviceLayoutComponentDetectionDesignVM : IDeviceLayoutComponentDetectionVM
 {
     public DeviceLayoutComponentDetectionDesignVM()
     {

@@ -15,6 +15,7 @@ using MotionCatalyst.Settings.Hardware;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.DebugViewer;
 using TelnoRen.ViewModel.Interfaces.Settings.Hardware;
+using ISensorPlateVersionSelectorVM = TelnoRen.ViewModel.Interfaces.Settings.Hardware.ISensorPlateVersionSelectorVM;
 
 namespace TelnoRen.ViewModel.Design.Settings.Hardware
 {
@@ -36,8 +37,8 @@ namespace TelnoRen.ViewModel.Design.Settings.Hardware
          // FileInfo only wraps the string.
          this._takes = new ReadOnlyObservableCollection<TestTakeInfo>(new ObservableCollection<TestTakeInfo>
          {
-            new TestTakeInfo(1, "test", TestTakeSwingType.Driver, new FileInfo("file path")),
-            new TestTakeInfo(2, "test2", TestTakeSwingType.Driver, new FileInfo("file path 2"))
+            new TestTakeInfo(1, "test", TestTakeSwingType.Normal, new FileInfo("file path")),
+            new TestTakeInfo(2, "test2", TestTakeSwingType.Normal, new FileInfo("file path 2"))
          });
          this.AvailableSimulatedSensorPlateVersions = new ReadOnlyObservableCollection<ISensorPlateVersionSelectorVM>(new ObservableCollection<ISensorPlateVersionSelectorVM>
          {
@@ -80,9 +81,9 @@ namespace TelnoRen.ViewModel.Design.Settings.Hardware
       /// </summary>
       public ReadOnlyObservableCollection<IForcePlateSimulationModeVM> ForcePlateSimulationVMs { get; } = new ReadOnlyObservableCollection<IForcePlateSimulationModeVM>(new ObservableCollection<IForcePlateSimulationModeVM>
       {
-         new ForcePlateSimulationModeDesignVM(0, "Plate 0", ForcePlateSimulationMode.FlatPlate),
-         new ForcePlateSimulationModeDesignVM(1, "Plate 1", ForcePlateSimulationMode.Silent),
-         new ForcePlateSimulationModeDesignVM(2, "Plate 2", ForcePlateSimulationMode.Counter),
+         new ForcePlateSimulationModeDesignVM(0, "Plate 0", ForcePlateSimulationMode.StaticStanding),
+         new ForcePlateSimulationModeDesignVM(1, "Plate 1", ForcePlateSimulationMode.NoLoad),
+         new ForcePlateSimulationModeDesignVM(2, "Plate 2", ForcePlateSimulationMode.Random),
       });
       /// <summary>
       /// A single pad in Calibration mode, the mode that shows both the foot and the stance
@@ -90,7 +91,7 @@ namespace TelnoRen.ViewModel.Design.Settings.Hardware
       /// </summary>
       public ReadOnlyObservableCollection<IPressurePadSimulationModeVM> PressurePadSimulationVMs { get; } = new ReadOnlyObservableCollection<IPressurePadSimulationModeVM>(new ObservableCollection<IPressurePadSimulationModeVM>
       {
-         new PressurePadSimulationModeDesignVM(0, "Pad 0", PressurePadSimulationMode.Calibration),
+         new PressurePadSimulationModeDesignVM(0, "Pad 0", PressurePadSimulationMode.BothFeet),
       });
       public ReadOnlyObservableCollection<ISensorPlateVersionSelectorVM> AvailableSimulatedSensorPlateVersions { get; }
       public ISensorPlateVersionSelectorVM SelectedSimulatedSensorPlateVersions { get; set; }

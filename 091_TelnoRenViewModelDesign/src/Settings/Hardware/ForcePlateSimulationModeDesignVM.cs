@@ -13,10 +13,10 @@ namespace TelnoRen.ViewModel.Design.Settings.Hardware
    public sealed class ForcePlateSimulationModeDesignVM : ReactiveObject, IForcePlateSimulationModeVM
    {
       /// <summary>
-      /// Parameterless form for designer instantiation; it uses the FlatPlate layout for plate 0.
+      /// Parameterless form for designer instantiation; it uses the StaticStanding mode for plate 0.
       /// </summary>
       public ForcePlateSimulationModeDesignVM()
-         : this(0, "Plate 0", MotionCatalyst.Settings.Hardware.ForcePlateSimulationMode.FlatPlate)
+         : this(0, "Plate 0", MotionCatalyst.Settings.Hardware.ForcePlateSimulationMode.StaticStanding)
       {
       }
 
@@ -38,16 +38,16 @@ namespace TelnoRen.ViewModel.Design.Settings.Hardware
          // holds.
          var presetNames = ForcePlateSimulationPresets.All.Select(p => p.PresetName).ToList();
          this.AvailablePresets = new ReadOnlyObservableCollection<string>(new ObservableCollection<string>(presetNames));
-         // Mass shows for FlatPlate and BarbellSled; every other mode hides it.
-         this.ShowMassControls = mode == MotionCatalyst.Settings.Hardware.ForcePlateSimulationMode.FlatPlate ||
-                                 mode == MotionCatalyst.Settings.Hardware.ForcePlateSimulationMode.BarbellSled;
-         this.ShowCopControls = mode == MotionCatalyst.Settings.Hardware.ForcePlateSimulationMode.FlatPlate;
-         // Frequency is shared by Sine and BarbellSled, but its amplitude unit differs: newtons
-         // for Sine, kgf for BarbellSled.
-         this.ShowFrequencyControls = mode == MotionCatalyst.Settings.Hardware.ForcePlateSimulationMode.Sine ||
-                                      mode == MotionCatalyst.Settings.Hardware.ForcePlateSimulationMode.BarbellSled;
-         this.ShowAmplitudeNewtons = mode == MotionCatalyst.Settings.Hardware.ForcePlateSimulationMode.Sine;
-         this.ShowAmplitudeKgf = mode == MotionCatalyst.Settings.Hardware.ForcePlateSimulationMode.BarbellSled;
+         // Mass shows for StaticStanding and SinusoidalZWithMass; every other mode hides it.
+         this.ShowMassControls = mode == MotionCatalyst.Settings.Hardware.ForcePlateSimulationMode.StaticStanding ||
+                                 mode == MotionCatalyst.Settings.Hardware.ForcePlateSimulationMode.SinusoidalZWithMass;
+         this.ShowCopControls = mode == MotionCatalyst.Settings.Hardware.ForcePlateSimulationMode.StaticStanding;
+         // Frequency is shared by SinusoidalAllChannels and SinusoidalZWithMass, but its amplitude unit differs: newtons
+         // for SinusoidalAllChannels, kgf for SinusoidalZWithMass.
+         this.ShowFrequencyControls = mode == MotionCatalyst.Settings.Hardware.ForcePlateSimulationMode.SinusoidalAllChannels ||
+                                      mode == MotionCatalyst.Settings.Hardware.ForcePlateSimulationMode.SinusoidalZWithMass;
+         this.ShowAmplitudeNewtons = mode == MotionCatalyst.Settings.Hardware.ForcePlateSimulationMode.SinusoidalAllChannels;
+         this.ShowAmplitudeKgf = mode == MotionCatalyst.Settings.Hardware.ForcePlateSimulationMode.SinusoidalZWithMass;
       }
 
       public int PlateIndex { get; }

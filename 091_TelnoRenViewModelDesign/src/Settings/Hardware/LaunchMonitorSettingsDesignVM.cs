@@ -35,10 +35,10 @@ namespace TelnoRen.ViewModel.Design.Settings.Hardware
          this.IsUseAsTriggerChecked = true;
          this.ShowLaunchMonitorOptions = true;
          this.SelectedDevice = new LaunchMonitorSettingsDesignEntryVM(LaunchMonitorTypeEnum.BriteTixKit);
-         this.BriteTixKitLocation = BriteTixKitLocationSetting.Outdoors;
+         this.BriteTixKitLocation = BriteTixKitLocationSetting.OutdoorRange;
          this.BriteTixKitNormalizationEnabled = true;
-         this.BriteTixKitIndoorBallType = BriteTixKitBallTypeSetting.LiteMyBallV3;
-         this.BriteTixKitOutdoorBallType = BriteTixKitBallTypeSetting.LiteMyBallV3;
+         this.BriteTixKitIndoorBallType = BriteTixKitBallTypeSetting.Premium;
+         this.BriteTixKitOutdoorBallType = BriteTixKitBallTypeSetting.Premium;
          this.TriggerDelayMs = 1500;
          // None is skipped so the list holds only real device types.
          foreach (var enumValue in Enum.GetValues<LaunchMonitorTypeEnum>().Where(v => v != LaunchMonitorTypeEnum.None))

@@ -13,11 +13,11 @@ namespace TelnoRen.ViewModel.Design.Settings.Hardware
    public sealed class PressurePadSimulationModeDesignVM : ReactiveObject, IPressurePadSimulationModeVM
    {
       /// <summary>
-      /// Parameterless form for the designer; Calibration is the mode that shows both the foot and
+      /// Parameterless form for the designer; BothFeet is the mode that shows both the foot and
       /// the stance controls.
       /// </summary>
       public PressurePadSimulationModeDesignVM()
-         : this(0, "Pad 0", MotionCatalyst.Settings.Hardware.PressurePadSimulationMode.Calibration)
+         : this(0, "Pad 0", MotionCatalyst.Settings.Hardware.PressurePadSimulationMode.BothFeet)
       {
       }
 
@@ -38,12 +38,12 @@ namespace TelnoRen.ViewModel.Design.Settings.Hardware
          this.AvailableModes = new ReadOnlyObservableCollection<MotionCatalyst.Settings.Hardware.PressurePadSimulationMode>(new ObservableCollection<MotionCatalyst.Settings.Hardware.PressurePadSimulationMode>(allModes));
          var presetNames = PressurePadSimulationPresets.All.Select(p => p.PresetName).ToList();
          this.AvailablePresets = new ReadOnlyObservableCollection<string>(new ObservableCollection<string>(presetNames));
-         // Foot controls show for ProStudio, SingleFoot and Calibration; stance controls only for
-         // Calibration.
-         this.ShowFootControls = mode == MotionCatalyst.Settings.Hardware.PressurePadSimulationMode.ProStudio ||
-                                 mode == MotionCatalyst.Settings.Hardware.PressurePadSimulationMode.SingleFoot ||
-                                 mode == MotionCatalyst.Settings.Hardware.PressurePadSimulationMode.Calibration;
-         this.ShowStanceControls = mode == MotionCatalyst.Settings.Hardware.PressurePadSimulationMode.Calibration;
+         // Foot controls show for RightFootOnly, LeftFootOnly and BothFeet; stance controls only for
+         // BothFeet.
+         this.ShowFootControls = mode == MotionCatalyst.Settings.Hardware.PressurePadSimulationMode.RightFootOnly ||
+                                 mode == MotionCatalyst.Settings.Hardware.PressurePadSimulationMode.LeftFootOnly ||
+                                 mode == MotionCatalyst.Settings.Hardware.PressurePadSimulationMode.BothFeet;
+         this.ShowStanceControls = mode == MotionCatalyst.Settings.Hardware.PressurePadSimulationMode.BothFeet;
       }
 
       public int PadIndex { get; }

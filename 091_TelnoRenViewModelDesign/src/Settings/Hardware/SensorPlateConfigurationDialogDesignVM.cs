@@ -1,8 +1,6 @@
 using MelraLin.Collect.Core.PressurePad;
-using MelraLin.Collect.Core.Ambient;
 using MelraLin.Collect.PressurePad;
 using MelraLin.MotionCatalyst.DomainModel.Utils;
-using MelraLin.WpfFramework.Pad;
 using MelraLin.WpfFramework.VM;
 using MotionCatalyst.Settings;
 using TelnoRen.Installation.Info;
@@ -15,7 +13,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using DynamicData;
 using TelnoRen.Collect.HardwareVersions;
-using MelraLin.Collect.Core.Hardware;
 namespace TelnoRen.ViewModel.Design.Settings.Hardware;
 
 public class SensorPlateConfigurationDialogDesignVM : ViewModelDialogBase, ISensorPlateConfigurationDialogVM
@@ -54,9 +51,9 @@ public class SensorPlateConfigurationDialogDesignVM : ViewModelDialogBase, ISens
         var connModel = new PressureDeviceConnectivityModel(Array.Empty<MelraLin.Collect.Core.PressurePad.IHardwareSystemPressurePad>());
         var emptySettings = new SettingsModel();
         var paths = ApplicationPaths.FromTempDir();
-        var pressureId = new PressurePadIdentifier("test", PressurePadDeviceType.pad_21x15);
+        var pressureId = new PressurePadIdentifier("test", PressurePadDeviceType.TestDeviceMp4);
         var ppDev = new PressurePadDevice(pressureId, connModel, emptySettings.Hardware, paths);
-        var pressureId2 = new PressurePadIdentifier("test", PressurePadDeviceType.pad_21x15);
+        var pressureId2 = new PressurePadIdentifier("test", PressurePadDeviceType.TestDeviceMp4);
         var ppDev2 = new PressurePadDevice(pressureId2, connModel, emptySettings.Hardware, paths);
         
         var source = new SourceList<IPressurePadDevice>();

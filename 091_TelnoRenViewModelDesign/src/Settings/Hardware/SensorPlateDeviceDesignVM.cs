@@ -3,10 +3,8 @@ using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.Collect.Core.SensorPlate.Versions;
 using MelraLin.MotionCatalyst.DomainModel;
-using MelraLin.MotionCatalyst.DomainModel.IO.Input.File;
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.MotionCatalyst.DomainModel.Utils;
-using MelraLin.WpfFramework.Pad;
 using MelraLin.WpfFramework.VM;
 using ReactiveUI;
 using TelnoRen.Collect.HardwareVersions;
@@ -23,7 +21,6 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Windows.Input;
-using MelraLin.Collect.Core.Hardware;
 using Splat;
 
 namespace TelnoRen.ViewModel.Design.Settings.Hardware;
@@ -92,7 +89,7 @@ public sealed class SensorPlateDeviceDesignVM : ReactiveObject, ISensorPlateDevi
         // describes a combined multi-plate setup.
         DescAndDevices = new SensorPlateDeviceWithHardwareDevices(new SensorPlateDeviceMultiPlate(sensorPlateVersion,
         [
-            new SensorPlateDevicePressurePadWithVersion(new PressurePadIdentifier("test", PressurePadDeviceType.pad_21x15), sensorPlateVersion)
+            new SensorPlateDevicePressurePadWithVersion(new PressurePadIdentifier("test", PressurePadDeviceType.TestDeviceMp4), sensorPlateVersion)
         ], [
             new SensorPlateDeviceForcePlate(new ForcePlateIdentifier())
         ]), sensorPlateVersion, []);

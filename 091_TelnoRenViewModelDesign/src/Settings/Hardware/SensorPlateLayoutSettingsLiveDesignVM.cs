@@ -12,7 +12,7 @@ public sealed class SensorPlateLayoutSettingsLiveDesignVM : ReactiveObject, ISen
 		UnitMetricLabel = "";
 		Gap = 0;
 		MaximumGap = 0;
-		Position = SensorPlatesPositionEnum.None;
+		Position = SensorPlatesPositionEnum.Narrow;
 		SupportsCustomPosition = false;
 		// Layout and SelectedDeviceLayout stay null, so bindings on these must cope with null.
 		Layout = null;

@@ -47,8 +47,8 @@ public sealed class SensorPlateVersionSelectorDesignVM(ISensorPlateVersion senso
 		var releaseYear = _sensorPlateVersion.ReleaseDate.Year;
 		// Convert.ToInt32 rounds to the nearest even number on a half, so 50.5 becomes 50 and 51.5
 		// becomes 52.
-		int width = Convert.ToInt32(d.Centimeters.X);
-		int depth = Convert.ToInt32(d.Centimeters.Y);
+		int width = Convert.ToInt32(d.X.Centimeters);
+		int depth = Convert.ToInt32(d.Y.Centimeters);
 		return $"{_sensorPlateVersion.Name} - {width}x{depth} cm{cellStr} ({releaseYear})";
 	}
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Immutable;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
-using MelraLin.Collect.Core.Hardware.ForcePlateSquad.Models;
 using MelraLin.MotionCatalyst.DomainModel.Protocol;
 using MotionCatalyst.Settings.Program;
 using ReactiveUI;
@@ -44,7 +43,7 @@ public sealed class StationConfigurationDesignVM : IStationConfigurationVM, IDis
         });
 
     public IStationTabVM? SelectedStationTab { get; set; }
-    public StationSwitchMode SwitchMode { get; set; } = StationSwitchMode.AutoDetect;
+    public StationSwitchMode SwitchMode { get; set; } = StationSwitchMode.Automatic;
 
     /// <summary>
     /// Every command is a no-op so buttons render enabled in the designer without touching
@@ -81,9 +80,9 @@ public sealed class StationConfigurationDesignVM : IStationConfigurationVM, IDis
     public string CalibrationStatusText => "Calibration: 45 days ago";
     public bool ShowCalibrationWarning => true;
     /// <summary>
-    /// Warning staleness matches ShowCalibrationWarning being true and the 45-day status text.
+    /// Recommended staleness matches ShowCalibrationWarning being true and the 45-day status text.
     /// </summary>
-    public CalibrationStaleness ActiveCalibrationStaleness => CalibrationStaleness.Warning;
+    public CalibrationStaleness ActiveCalibrationStaleness => CalibrationStaleness.Recommended;
 
     public int StationCount => 2;
     public int EffectiveStationCount => 2;
@@ -127,7 +126,7 @@ public sealed class StationConfigurationDesignVM : IStationConfigurationVM, IDis
     public SetupStepState SetupStepVersion => SetupStepState.Complete;
     public SetupStepState SetupStepDetect => SetupStepState.Complete;
     public SetupStepState SetupStepAssign => SetupStepState.Active;
-    public SetupStepState SetupStepCalibrate => SetupStepState.Locked;
+    public SetupStepState SetupStepCalibrate => SetupStepState.Pending;
     public bool IsSensorPlateCalibrating => false;
     public string SetupGuidanceText => "Assign plates — step on a plate to assign it to this station.";
     /// <summary>

@@ -12,7 +12,7 @@ public sealed class AudioDeviceDesignVM : ReactiveObject, IAudioDeviceVM
 {
     public AudioDeviceDesignVM(string id, string name)
     {
-        Identifier = new AudioDeviceIdentifier(id, AudioDeviceTypeEnum.Capture);
+        Identifier = new AudioDeviceIdentifier(id, AudioDeviceTypeEnum.CoreAudio);
         Name = name;
         // Device stays null, so the IAudioDevice Equals overload always returns false here.
         Device = null;

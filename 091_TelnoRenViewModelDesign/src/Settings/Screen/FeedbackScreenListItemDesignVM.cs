@@ -1,5 +1,6 @@
 using MelraLin.Win32.Windowing;
 using TelnoRen.ViewModel.Interfaces.Settings.Screen;
+using Monitor = MelraLin.Win32.InteropHelpers.Monitor;
 
 namespace TelnoRen.ViewModel.Design.Settings.Screen;
 

@@ -18,5 +18,8 @@ namespace MelraLin.MotionCatalyst.DomainModel.Analysis.PersonWeight
         ExitSuccess = Finished,
         /// <summary>The person stepped on; waiting for the load to settle before weighing.</summary>
         SteadyingEntry = 4,
+        // Names of 071 Dialogs/Analysis/BodyweightDialogVM (aliases): no weighing running, weighing succeeded.
+        NoWeighing = NotStarted,
+        Success = Finished,
     }
 }

@@ -29,6 +29,14 @@ namespace MelraLin.MotionCatalyst.DomainModel.Export.RawData
             | CoPVelocity | VerticalForceByPressure | Video | Metadata | DeviceLayout,
         All = RawData | KeyMetrics | PressureData,
         // 110 Export/RawData/TsvDataExporter. ToString may print an alias.
-        ForceData = Force
+        ForceData = Force,
+        // 021 Dialogs/ExportDataDialogVM's names for its three data options (raw data, key metrics,
+        // pressure data). ToString may print an alias.
+        AllRawData = RawData,
+        AllKeyMetrics = KeyMetrics,
+        ClubPresetData = PressureData,
+        // 071 Library/ExplorerMenuVM's explorer export (with the single key metrics file): every kind above; this
+        // enum holds no computed-only kinds to leave out. ToString may print an alias.
+        AllNonComputed = All
     }
 }

@@ -77,9 +77,19 @@ namespace TelnoRen.Model.Analysis.Helpers
     /// <summary>
     /// Title of the horizontal axis between the feet, e.g. "(Lead/Trail)" for golf.
     /// </summary>
-    public static string GetAxisXTitle(SportEnum sport)
+    public static string GetAxisXTitle(this SportEnum sport)
     {
       return "(" + GetForcePlateFrontName(sport) + "/" + GetForcePlateBackName(sport) + ")";
+    }
+
+    /// <summary>
+    /// Title of the horizontal axis across the feet, e.g. "(Toe/Heel)" for golf, "(Left/Right)" otherwise.
+    /// </summary>
+    public static string GetAxisYTitle(this SportEnum sport)
+    {
+      return IsGolf(sport)
+        ? "(" + Resolve("ForcePlate.Axis.Toe", "Toe") + "/" + Resolve("ForcePlate.Axis.Heel", "Heel") + ")"
+        : "(" + Resolve("ForcePlate.Name.Left", "Left") + "/" + Resolve("ForcePlate.Name.Right", "Right") + ")";
     }
 
     private static bool IsGolf(SportEnum sport)

@@ -5,5 +5,9 @@ public enum LiveAnalysisFailureEnum
     DeviceNotConnected,
     DeviceLayoutConfigurationProblem,
     SensorPlateNotReady,
-    CheckFailed
+    CheckFailed,
+    // 021 Dialogs/SensorPlateConfiguration/SensorPlateConfigurationDialogVM: the sensor plate did not
+    // start capturing (timed out / failed its poll), i.e. it is not ready (aliases).
+    SensorPlateStartCaptureTimeoutFailure = SensorPlateNotReady,
+    SensorPlateStartCapturePoll = SensorPlateNotReady
 }

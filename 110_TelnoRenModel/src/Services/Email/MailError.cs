@@ -15,4 +15,7 @@ public enum MailError
     InvalidEmail,
     MailboxInactive,
     BadLogin,
+
+    // Name 071 General/MailSettingsVM uses for a test mail that failed for an unexpected reason. ToString may print the alias.
+    Unknown = UnknownError,
 }

@@ -51,6 +51,38 @@ public sealed class YouTubeService
         return new YouTubeVideoUploadJob(this, file, title, description, privacy, categoryId, tags?.ToArray() ?? [], progress, cancellationToken);
     }
 
+    /// <summary>
+    /// True when Google accepts the held tokens and they grant the upload scope; false when they are
+    /// refused or Google cannot be reached.
+    /// </summary>
+    public async Task<bool> TestAuthenticationAsync(CancellationToken cancellationToken = default)
+    {
+        try
+        {
+            var accessToken = await CreateCredential().GetAccessTokenForRequestAsync(null, cancellationToken).ConfigureAwait(false);
+            using var http = new HttpClient();
+            using var response = await http.GetAsync("https://oauth2.googleapis.com/tokeninfo?access_token=" + Uri.EscapeDataString(accessToken),
+                cancellationToken).ConfigureAwait(false);
+            if (!response.IsSuccessStatusCode)
+            {
+                return false;
+            }
+
+            using var json = JsonDocument.Parse(await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false));
+            return json.RootElement.TryGetProperty("scope", out var scope)
+                   && scope.ValueKind == JsonValueKind.String
+                   && NeededScopes.All(s => scope.GetString().Split(' ').Contains(s));
+        }
+        catch (TokenResponseException)
+        {
+            return false;
+        }
+        catch (HttpRequestException)
+        {
+            return false;
+        }
+    }
+
     internal ICredential CreateCredential()
     {
         var flow = new GoogleAuthorizationCodeFlow(new GoogleAuthorizationCodeFlow.Initializer

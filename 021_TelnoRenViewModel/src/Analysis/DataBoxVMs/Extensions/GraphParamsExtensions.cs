@@ -2,7 +2,7 @@ using MelraLin.DomainModel.Core;
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using MelraLin.Utils;
 using MelraLin.Utils.Extensions;
-using MelraLin.Utils.Types;
+using TimeInterval = MelraLin.Utils.Types.TimeInterval; // only this type: MelraLin.Utils.Types.TimeSample<> would clash with the DomainModel one GraphParams holds
 using MelraLin.Utils.Types.Extensions;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings.Gui;
@@ -228,8 +228,9 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs.Extensions
 
             var gcC = new GraphParamsChart(
                 string.Empty,
-                firstGp?.Chart.Type ?? ChartTypeEnum.Area,
-                ChartColorEnum.Color03_MainSeries
+                firstGp?.Chart.Type ?? ChartTypeEnum.Mountain,
+                ChartColorEnum.Color03_MainSeries,
+                firstGp?.Chart.DataBoxType ?? default
             );
             var gcP = new GraphParamsPercentage(
                 cp,

@@ -127,9 +127,9 @@ public static class CalibrationHelper
             // Meters are added to pixel coordinates here without conversion by pixelsPerMeter.
             return parameters.CameraAngle switch
             {
-                CameraAngleEnum.FacingRight => (float)(rectCalibration.LeftSide.X + frontPlateLayout.Anchor.X.Meters),
-                CameraAngleEnum.FacingLeft => (float)(rectCalibration.RightSide.X - frontPlateLayout.Anchor.X.Meters),
-                CameraAngleEnum.BehindLeftShoulder => (float)(rectCalibration.TopSide.Y + frontPlateLayout.Anchor.Y.Meters),
+                CameraAngleEnum.Left3dRear => (float)(rectCalibration.LeftSide.X + frontPlateLayout.Anchor.X.Meters),
+                CameraAngleEnum.Right3dRear => (float)(rectCalibration.RightSide.X - frontPlateLayout.Anchor.X.Meters),
+                CameraAngleEnum.Rear => (float)(rectCalibration.TopSide.Y + frontPlateLayout.Anchor.Y.Meters),
                 _ => throw new ArgumentOutOfRangeException(nameof(parameters.CameraAngle), parameters.CameraAngle, "Unexpected camera angle")
             };
         }
@@ -137,9 +137,9 @@ public static class CalibrationHelper
         double halfPlate = GetHalfPlateInMeters(parameters.SensorPlateVersionWithLayout.DeviceLayout.GetRectGlobalForce(parameters.SensorPlateVersionWithLayout.Version, frontPlateLayout), parameters.CameraAngle, pixelsPerMeter);
         return parameters.CameraAngle switch
         {
-            CameraAngleEnum.FacingRight => (float)(rectCalibration.LeftSide.X + halfPlate),
-            CameraAngleEnum.FacingLeft => (float)(rectCalibration.RightSide.X - halfPlate),
-            CameraAngleEnum.BehindLeftShoulder => (float)(rectCalibration.TopSide.Y + halfPlate),
+            CameraAngleEnum.Left3dRear => (float)(rectCalibration.LeftSide.X + halfPlate),
+            CameraAngleEnum.Right3dRear => (float)(rectCalibration.RightSide.X - halfPlate),
+            CameraAngleEnum.Rear => (float)(rectCalibration.TopSide.Y + halfPlate),
             _ => throw new ArgumentOutOfRangeException(nameof(parameters.CameraAngle), parameters.CameraAngle, "Unexpected camera angle")
         };
     }
@@ -155,9 +155,9 @@ public static class CalibrationHelper
             // Mirror of the front-plate logic: measured inward from the opposite edge.
             return parameters.CameraAngle switch
             {
-                CameraAngleEnum.FacingRight => (float)(rectCalibration.RightSide.X - backPlateLayout.Anchor.X.Meters),
-                CameraAngleEnum.FacingLeft => (float)(rectCalibration.LeftSide.X + backPlateLayout.Anchor.X.Meters),
-                CameraAngleEnum.BehindLeftShoulder => (float)(rectCalibration.BottomSide.Y - backPlateLayout.Anchor.Y.Meters),
+                CameraAngleEnum.Left3dRear => (float)(rectCalibration.RightSide.X - backPlateLayout.Anchor.X.Meters),
+                CameraAngleEnum.Right3dRear => (float)(rectCalibration.LeftSide.X + backPlateLayout.Anchor.X.Meters),
+                CameraAngleEnum.Rear => (float)(rectCalibration.BottomSide.Y - backPlateLayout.Anchor.Y.Meters),
                 _ => throw new ArgumentOutOfRangeException(nameof(parameters.CameraAngle), parameters.CameraAngle, "Unexpected camera angle")
             };
         }
@@ -165,9 +165,9 @@ public static class CalibrationHelper
         double halfPlate = GetHalfPlateInMeters(parameters.SensorPlateVersionWithLayout.DeviceLayout.GetRectGlobalForce(parameters.SensorPlateVersionWithLayout.Version, backPlateLayout), parameters.CameraAngle, pixelsPerMeter);
         return parameters.CameraAngle switch
         {
-            CameraAngleEnum.FacingRight => (float)(rectCalibration.RightSide.X - halfPlate),
-            CameraAngleEnum.FacingLeft => (float)(rectCalibration.LeftSide.X + halfPlate),
-            CameraAngleEnum.BehindLeftShoulder => (float)(rectCalibration.BottomSide.Y - halfPlate),
+            CameraAngleEnum.Left3dRear => (float)(rectCalibration.RightSide.X - halfPlate),
+            CameraAngleEnum.Right3dRear => (float)(rectCalibration.LeftSide.X + halfPlate),
+            CameraAngleEnum.Rear => (float)(rectCalibration.BottomSide.Y - halfPlate),
             _ => throw new ArgumentOutOfRangeException(nameof(parameters.CameraAngle), parameters.CameraAngle, "Unexpected camera angle")
         };
     }
@@ -227,7 +227,7 @@ public static class CalibrationHelper
 
     private static bool IsPlateViewedHorizontally(CameraAngleEnum cameraAngle)
     {
-        return cameraAngle is CameraAngleEnum.FacingLeft or CameraAngleEnum.FacingRight;
+        return cameraAngle is CameraAngleEnum.Right3dRear or CameraAngleEnum.Left3dRear;
     }
 
     /// <summary>
@@ -240,9 +240,9 @@ public static class CalibrationHelper
         float y = centerOfPlate.Y - origin.Y;
         return cameraAngleEnum switch
         {
-            CameraAngleEnum.BehindLeftShoulder => new(0, y, -x),
-            CameraAngleEnum.FacingLeft => new(-x, y, 0),
-            CameraAngleEnum.FacingRight => new(x, y, 0),
+            CameraAngleEnum.Rear => new(0, y, -x),
+            CameraAngleEnum.Right3dRear => new(-x, y, 0),
+            CameraAngleEnum.Left3dRear => new(x, y, 0),
             _ => throw new ArgumentOutOfRangeException(nameof(cameraAngleEnum), cameraAngleEnum, "Unexpected camera angle")
         };
     }
@@ -267,6 +267,6 @@ public static class CalibrationHelper
     /// <returns>True if calibration is supported, false otherwise</returns>
     public static bool IsCalibrationSupported(this CameraAngleEnum cameraAngle)
     {
-        return cameraAngle is CameraAngleEnum.FacingLeft or CameraAngleEnum.FacingRight or CameraAngleEnum.BehindLeftShoulder;
+        return cameraAngle is CameraAngleEnum.Right3dRear or CameraAngleEnum.Left3dRear or CameraAngleEnum.Rear;
     }
 }

@@ -91,7 +91,7 @@ public sealed partial class MotionCaptureCoMSettingsVM : ReactiveObject, IMotion
         // These weighing stages hide the CoM settings while a weighing is running.
         // DistinctUntilChanged stops repeated stages from re-triggering the visibility update.
         IObservable<bool> isWeighingInProgressObservable = userWeightModel.WeighingStage
-            .Select(weighingStage => weighingStage is WeighingStageEnum.BaseLineDataCapture or WeighingStageEnum.NormalizeDataCapture or WeighingStageEnum.WaitingForUser)
+            .Select(weighingStage => weighingStage is WeighingStageEnum.Initialized or WeighingStageEnum.InProgress or WeighingStageEnum.SteadyingEntry)
             .DistinctUntilChanged();
 
         // CombineLatest emits nothing until the saved settings, the mocap flag and the weighing
@@ -100,7 +100,7 @@ public sealed partial class MotionCaptureCoMSettingsVM : ReactiveObject, IMotion
             settingsModel.MotionCaptureSettings.GetSavedObservable().CombineLatest(
                 motionCaptureSettingsModel.IsMocapAvailableAndChecked,
                 isWeighingInProgressObservable,
-                selector: (moCapSettings, moCapEnabled, isWeighingInProgress) => moCapEnabled &&
+                resultSelector: (moCapSettings, moCapEnabled, isWeighingInProgress) => moCapEnabled &&
                                                                                  moCapSettings.MotionCaptureTools.IsCenterOfMassChecked &&
                                                                                  !isWeighingInProgress);
 
@@ -228,7 +228,7 @@ public sealed partial class MotionCaptureCoMSettingsVM : ReactiveObject, IMotion
     private void Save()
     {
         // The weight is passed as currently displayed, in the selected unit.
-        _motionCaptureCoMSettingsModel.Save(_viewPort, StudentGender, StudentWeight);
+        _motionCaptureCoMSettingsModel.Save((TelnoRen.Model.Interfaces.ViewPort)_viewPort, StudentGender, StudentWeight);
     }
 
     public void Dispose()

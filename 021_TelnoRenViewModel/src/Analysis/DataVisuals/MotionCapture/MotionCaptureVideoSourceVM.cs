@@ -28,7 +28,7 @@ public sealed class MotionCaptureVideoSourceVM : ReactiveObject, IMotionCaptureV
         IsCalibrated = videoSource.SettingsCommon.LensIntrinsicsCorrectFilterSettings.Enabled;
         // The tooltip text is a fixed English literal, not a localized string.
         LensCorrectionToolTip = IsCalibrated ? "Lens Correction active" : "Lens Correction is missing";
-        IsMotionCaptureSupported = AllowedCameraAngles.Allowed(videoSource.CameraAngle);
+        IsMotionCaptureSupported = AllowedCameraAngles.Allowed((MelraLin.MotionCatalyst.DomainModel.Video.CameraAngleEnum)videoSource.CameraAngle);
     }
 
     public bool IsMotionCaptureSupported { get; }

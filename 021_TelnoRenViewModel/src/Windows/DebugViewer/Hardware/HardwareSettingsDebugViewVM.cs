@@ -13,6 +13,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Reactive.Linq;
+using MotionCatalyst.Settings;
 
 namespace TelnoRen.ViewModel.Windows.DebugViewer.Hardware
 {

@@ -2,6 +2,7 @@ using MelraLin.Collect.Core.PressurePad;
 using MotionCatalyst.Settings.Hardware;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces.DebugViewer;
+using MotionCatalyst.Settings;
 
 namespace TelnoRen.ViewModel.Windows.DebugViewer.Hardware;
 

@@ -1,7 +1,6 @@
 using CliFx;
 using CliFx.Binding;
 using CliFx.Infrastructure;
-using MelraLin.Collect.Core.Collectors.Files;
 using MelraLin.MotionCatalyst.Contexts;
 using MelraLin.MotionCatalyst.Contexts.Interceptors;
 using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
@@ -12,7 +11,6 @@ using MelraLin.MotionCatalyst.DomainModel.Export.RawData;
 using MelraLin.MotionCatalyst.Services.Files;
 using MelraLin.MotionCatalyst.Services.Files.FileStorage;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces;
-using MelraLin.Utils.Logging.Providers;
 using MelraLin.Utils.Rx;
 using Microsoft.EntityFrameworkCore;
 using MotionCatalyst.Settings;
@@ -35,7 +33,6 @@ using TelnoRen.Model.Interfaces.FeatureFlags.Categories.Activities;
 using TelnoRen.Model.Persistence;
 using TelnoRen.Model.Persistence.Export;
 using TelnoRen.Model.State;
-using TelnoRen.Utilities.Tools.Logging.Providers;
 using CtActivities = TelnoRen.Model.FeatureFlags.Categories.Activities;
 
 namespace MelraLin.App.Commands
@@ -77,7 +74,7 @@ namespace MelraLin.App.Commands
 
             IConnectionStringProvider connectionStringProvider = new SqliteConnectionStringProvider(appPaths);
             var databaseSeeder = new DatabaseSeeder();
-            var databaseManager = new DatabaseManager(appPaths, isCompactAndRepair: true);
+            var databaseManager = new DatabaseManager(appPaths, true);
             var fileInterceptor = new ScDbContextFileInterceptor();
             // The migrations history table name must match the one the product's migrations
             // expect, or the initializer would not recognize the schema it has already applied.
@@ -100,7 +97,7 @@ namespace MelraLin.App.Commands
             // settings directory that exists.
             settings.Save();
 
-            using var product = new ProductModel();
+            using var product = new ProductModel(TelnoRen.Licensing.Core.MotionCatalystLicense.LicenseProducts.MotionCatalyst);
 
             var keyMetricsFlagsModel = new KeyMetricsFlagsModel(product);
             IActivityFlagsModel activityFlags = new ActivityFlagsModel(new GolfActivityFlagsModel(), new BaseballFlagsModel(), new SoftballFlagsModel(), new BalanceActivityFlagsModel(), new JumpActivityFlagsModel(), new OtherActivityFlagsModel(), new SkiActivityFlagsModel(), new StrengthActivityFlagsModel());
@@ -144,9 +141,9 @@ namespace MelraLin.App.Commands
                 var importedTake = importer.Import(new FileInfo(takeFilePath));
                 if (importedTake != null)
                 {
-                    // Every imported take is forced to Technique, whatever type the file carried.
-                    importedTake.Type = TakeTypeEnum.Technique;
-                    ctx.AddNewTakeAndCreateStudentAndSessionIfNotFound(ctx.GetDefaultInstructor().Id, importedTake);
+                    // Every imported take is forced to ImportedFromTake, whatever type the file carried.
+                    importedTake.Type = MelraLin.MotionCatalyst.DomainModel.TakeTypeEnum.ImportedFromTake;
+                    ctx.AddNewTakeAndCreateStudentAndSessionIfNotFound(ctx.GetDefaultInstructor().Id, importedTake, int.MaxValue);
                 }
                 return importedTake;
             });
@@ -154,7 +151,7 @@ namespace MelraLin.App.Commands
 
             // If the importer returns null, the lambda returns null and this dereference throws.
             // In directory mode that lands in the general catch and is reported as a failure.
-            await exporter.ExportAsync(takeDirInfo, [take.Id], dataTypes);
+            await exporter.ExportAsync(takeDirInfo, [take.Id], dataTypes, false);
         }
 
         private async Task ConvertTakesInDirectory(IUnitOfWork unitOfWork, TakeImporter importer, string directoryPath, ITsvDataExporter exporter, TsvDataTypeEnum dataTypes, bool recursive, IConsole console)

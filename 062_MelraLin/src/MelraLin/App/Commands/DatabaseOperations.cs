@@ -174,7 +174,7 @@ namespace MelraLin.App.Commands
 							}
 						}
 					}
-				}, SessionFlushAction.FlushIfNecessary, System.Data.IsolationLevel.Unspecified).ConfigureAwait(false);
+				}, SessionFlushAction.Auto, System.Data.IsolationLevel.Unspecified).ConfigureAwait(false);
 
 				var exportInterval = DateTime.Now - exportAllStart;
 				Console.WriteLine("Exported {3} takes in {0} hours, {1} minutes and {2} seconds.", exportInterval.Hours, exportInterval.Minutes, exportInterval.Seconds, numExported);
@@ -251,11 +251,11 @@ namespace MelraLin.App.Commands
 									var take = importer.Import(takeFile);
 									if (take != null)
 									{
-										take.Type = TakeTypeEnum.Swing;
+										take.Type = TakeTypeEnum.ImportedFromTake;
 										// Each imported take is attached to the default
 										// instructor. The student and session are created when no
 										// matching ones exist.
-										ctx.AddNewTakeAndCreateStudentAndSessionIfNotFound(ctx.GetDefaultInstructor().Id, take);
+										ctx.AddNewTakeAndCreateStudentAndSessionIfNotFound(ctx.GetDefaultInstructor().Id, take, int.MaxValue);
 									}
 									var endTime = DateTime.Now;
 									var lastDuration = endTime - startTime;
@@ -273,7 +273,7 @@ namespace MelraLin.App.Commands
 									Console.WriteLine();
 								}
 							}
-						}, SessionFlushAction.FlushIfNecessary, System.Data.IsolationLevel.Unspecified)
+						}, SessionFlushAction.Auto, System.Data.IsolationLevel.Unspecified)
 						.ConfigureAwait(false);
 					// This prints even when individual takes failed, since those failures are
 					// caught per file.
@@ -288,6 +288,109 @@ namespace MelraLin.App.Commands
 			{
 				applicationPaths?.Dispose();
 			}
+		}
+
+		/// <summary>
+		///     Import the takes of one database file into another. Every take of the source is
+		///     exported to a take file in a temporary directory and imported from there into the
+		///     destination, as export-all and import-all do, so the destination matches or creates
+		///     the student and session of each take. A take that fails is reported and the others go on.
+		/// </summary>
+		/// <param name="destinationDatabaseFile">The database file the takes are added to.</param>
+		/// <param name="sourceDatabaseFile">The database file the takes are read from; it is not changed.</param>
+		public static void ImportDb(string destinationDatabaseFile, string sourceDatabaseFile)
+		{
+			ImportDbAsync(destinationDatabaseFile, sourceDatabaseFile).GetAwaiter().GetResult();
+		}
+
+		private static async Task ImportDbAsync(string destinationDatabaseFile, string sourceDatabaseFile)
+		{
+			foreach (var databaseFile in new[] { sourceDatabaseFile, destinationDatabaseFile })
+			{
+				if (!File.Exists(databaseFile))
+				{
+					throw new FileNotFoundException("Database file not found: " + databaseFile, databaseFile);
+				}
+			}
+
+			using var applicationPaths = ApplicationPaths.FromRegistry(new AppRegistryService());
+			var transferDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ImportDb_" + Guid.NewGuid().ToString("N")));
+			try
+			{
+				var source = await OpenDatabaseFileAsync(applicationPaths, sourceDatabaseFile).ConfigureAwait(false);
+				var takeFiles = new List<FileInfo>();
+				await source.DoAsync(ctx =>
+				{
+					takeFiles.Clear();
+					foreach (var student in ctx.Students.All().ToArray())
+					{
+						foreach (var session in student.Sessions)
+						{
+							foreach (var take in session.Takes)
+							{
+								// One folder per take, so takes with the same file name do not overwrite each other.
+								var exported = TakeExporter.Export(take, transferDir.CreateSubdirectory(takeFiles.Count.ToString()));
+								if (exported == null)
+								{
+									Console.WriteLine("Failed to export take {0} of {1}, see the log for the cause.", take.Id, student.FullName);
+									continue;
+								}
+								takeFiles.Add(exported);
+							}
+						}
+					}
+				}).ConfigureAwait(false);
+				Console.WriteLine("Found {0} takes to be imported.", takeFiles.Count);
+
+				var destination = await OpenDatabaseFileAsync(applicationPaths, destinationDatabaseFile).ConfigureAwait(false);
+				var fileStorage = new FileStorageService(applicationPaths);
+				var fileDeleteHelper = GetFileDeleteHelper();
+				var importer = TakeImporterFactory.Create(fileDeleteHelper, new TakeDataFilesService(fileStorage, fileDeleteHelper), fileStorage);
+				var imported = 0;
+				foreach (var takeFile in takeFiles)
+				{
+					try
+					{
+						var take = importer.Import(takeFile);
+						if (take == null)
+						{
+							Console.WriteLine("Failed to import " + takeFile.Name);
+							continue;
+						}
+						take.Type = TakeTypeEnum.ImportedFromTake;
+						await destination.DoAsync(ctx =>
+							ctx.AddNewTakeAndCreateStudentAndSessionIfNotFound(ctx.GetDefaultInstructor().Id, take, int.MaxValue, takeFile)).ConfigureAwait(false);
+						imported++;
+					}
+					catch (Exception e)
+					{
+						Console.WriteLine("Failed to import " + takeFile.Name + ": " + e.Message);
+					}
+				}
+				Console.WriteLine("Imported {0} of {1} takes.", imported, takeFiles.Count);
+			}
+			finally
+			{
+				transferDir.Delete(true);
+			}
+		}
+
+		/// <summary>
+		///     A unit of work on the given database file, brought to the current schema.
+		/// </summary>
+		private static async Task<EfUnitOfWork> OpenDatabaseFileAsync(IApplicationPaths applicationPaths, string databaseFile)
+		{
+			var connectionStringProvider = new CustomSqliteConnectionStringProvider(databaseFile);
+			var builder = new DbContextOptionsBuilder<ScDbContext>();
+			builder.UseSqlite(connectionStringProvider.GetConnectionString());
+			var sessionSaveInterceptor = new ScDbContextEventInterceptor();
+			builder.AddInterceptors(new ScDbContextFileInterceptor(), sessionSaveInterceptor);
+			var unitOfWork = new EfUnitOfWork(builder.Options, applicationPaths.DatabaseDir);
+			unitOfWork.ConnectToInterceptor(sessionSaveInterceptor);
+			await new DatabaseInitializer(applicationPaths, connectionStringProvider, unitOfWork, new DatabaseSeeder(), new DatabaseManager(applicationPaths, true))
+				.InitializeAsync()
+				.ConfigureAwait(false);
+			return unitOfWork;
 		}
 	}
 }

@@ -54,7 +54,7 @@ public sealed partial class ExportDiffTakesCommand : ICommand
             // Then export the differential takes
             await DifferentialDatabaseOperations.ExportDiffAsync(
                 OtherDatabaseFile.FullName, CurrentDatabaseFile.FullName, 
-                DestinationDir.FullName, recurseSubDirs: true);
+                DestinationDir.FullName, checkVideoFiles: true);
             
             await console.Output.WriteLineAsync("Differential export completed successfully.");
         }

@@ -73,7 +73,7 @@ public partial class ImportTakesCommand : ICommand
             // Step 4: Create IScDbContext
             var connectionStringProvider = new SqliteConnectionStringProvider(appPaths);
             var seeder = new TelnoRen.Model.Persistence.DatabaseSeeder();
-            var initializer = new DatabaseManager(appPaths, includeLatestSnapshot: true);
+            var initializer = new DatabaseManager(appPaths, true);
             var fileInterceptor = new ScDbContextFileInterceptor(serviceProvider: null);
             
             var optionsBuilder = new Microsoft.EntityFrameworkCore.DbContextOptionsBuilder<ScDbContext>();
@@ -127,8 +127,8 @@ public partial class ImportTakesCommand : ICommand
                         continue;
                     }
                     
-                    // Ensure the take type is Practice (not CoachVideo) so it passes type filtering
-                    take.Type = MelraLin.MotionCatalyst.DomainModel.TakeTypeEnum.Practice;
+                    // The take is marked as imported from a take file
+                    take.Type = MelraLin.MotionCatalyst.DomainModel.TakeTypeEnum.ImportedFromTake;
                     
                     // Import takes through the database context
                     // First get the default instructor, create one if needed

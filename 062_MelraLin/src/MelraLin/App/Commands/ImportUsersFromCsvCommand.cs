@@ -13,6 +13,7 @@ using MelraLin.MotionCatalyst.Contexts;
 using MelraLin.MotionCatalyst.Contexts.Interceptors;
 using MelraLin.MotionCatalyst.Contexts.Persistence;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Students;
+using MelraLin.MotionCatalyst.DomainModel.Protocol;
 using Microsoft.EntityFrameworkCore;
 using MotionCatalyst.Installation.Windows;
 using TelnoRen.Installation.Info;
@@ -55,7 +56,7 @@ public partial class ImportUsersFromCsvCommand : ICommand
             Directory.CreateDirectory(paths.DatabaseDir.FullName);
 
         var connectionStringProvider = new SqliteConnectionStringProvider(paths);
-        var databaseManager = new DatabaseManager(paths, openFullyWhenCheckingIntegrityAndOptimizing: true);
+        var databaseManager = new DatabaseManager(paths, true);
         var optionsBuilder = new DbContextOptionsBuilder<ScDbContext>()
             .UseSqlite(connectionStringProvider.GetConnectionString(), options =>
             {
@@ -137,15 +138,19 @@ public partial class ImportUsersFromCsvCommand : ICommand
                 throw new CommandException($"Line {csv.Parser.RawRow}: FirstName and LastName are required.");
 
             var leftHanded = Field(csv, "LeftHanded");
-            students.Add(new Student(
-                firstName,
-                lastName,
-                Field(csv, "BirthYear"),
-                Field(csv, "Handicap"),
-                Field(csv, "Phone"),
-                Field(csv, "Email"),
-                leftHanded is not null && (leftHanded == "1" || bool.TryParse(leftHanded, out var b) && b),
-                Field(csv, "Address") ?? string.Empty));
+            students.Add(new Student
+            {
+                FirstName = firstName,
+                LastName = lastName,
+                BirthYear = Field(csv, "BirthYear"),
+                Handicap = Field(csv, "Handicap"),
+                Phone = Field(csv, "Phone"),
+                Email = Field(csv, "Email"),
+                // Without the column the handedness stays unset.
+                Handedness = leftHanded is null ? null
+                    : leftHanded == "1" || bool.TryParse(leftHanded, out var b) && b ? Handedness.Left : Handedness.Right,
+                Address = Field(csv, "Address") ?? string.Empty,
+            });
         }
         return students.ToArray();
     }

@@ -100,7 +100,7 @@ public partial class ImportVideosCommand : ICommand
 
             var connectionStringProvider = new SqliteConnectionStringProvider(paths);
             var databaseSeeder = new DatabaseSeeder();
-            var databaseManager = new DatabaseManager(paths, openFullyWhenCheckingIntegrityAndOptimizing: true);
+            var databaseManager = new DatabaseManager(paths, true);
             var fileInterceptor = new ScDbContextFileInterceptor();
             var optionsBuilder = new DbContextOptionsBuilder<ScDbContext>()
                 .UseSqlite(connectionStringProvider.GetConnectionString(), options =>
@@ -165,9 +165,10 @@ public partial class ImportVideosCommand : ICommand
 
                     var take = await importer.ImportVideoClipAsTakeAsync(
                         videoFile.FullName,
-                        takeType: TakeTypeEnum.StationaryTrack,
-                        targetUser: targetStudent,
-                        sport: sportEnum).ConfigureAwait(false);
+                        takeType: TakeTypeEnum.Local,
+                        student: targetStudent,
+                        sessionDate: null,
+                        sportId: sportEnum).ConfigureAwait(false);
 
                     // A null take is counted as a failure and nothing is saved for that file.
                     if (take is null)

@@ -121,7 +121,7 @@ public partial class CalibrationVM : ReactiveObject, ICalibrationVM, IDisposable
         // Every status except None, whether Automatic or Manual, counts as in progress. This
         // drives the IsInProgress state.
         _isCalibrationInProgressProp = calibrationModel.CalibrationStatus
-            .Select(w => w != CalibrationStatusEnum.None)
+            .Select(w => w != CalibrationStatusEnum.NotStarted)
             .ToProperty(this, vm => vm.IsInProgress)
             .AddTo(_cds);
 

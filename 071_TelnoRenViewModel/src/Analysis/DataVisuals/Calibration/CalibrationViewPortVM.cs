@@ -4,13 +4,10 @@ using System.Windows.Input;
 using DynamicData;
 using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.Calibration;
-using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.Calibration.Calculation;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Rx;
 using MelraLin.Utils.Types;
-using MelraLin.Utils.Types.Geometry;
-using MelraLin.Utils.Types.Rx;
 using MotionCatalyst.Logging;
 using ReactiveUI;
 using TelnoRen.Model.Analysis.DataVisuals.Calibration;
@@ -24,6 +21,9 @@ using MelraLin.MotionCatalyst.DomainModel.Video;
 using System.Reactive.Linq;
 using System.Reactive.Concurrency;
 using System.Threading;
+using ICalibrationResults = TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.Calibration.ICalibrationResults;
+using SystemStateEnum = MelraLin.MotionCatalyst.DomainModel.Analysis.SystemStateEnum;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
 
 namespace TelnoRen.ViewModel.Analysis.DataVisuals.Calibration;
 
@@ -69,7 +69,7 @@ public sealed class CalibrationViewPortVM : ReactiveObject, ICalibrationViewPort
         // by moving the correct points around a lot and seeing if the calibration ends up finishing with all
         // correct points.
 
-        ((identifier.ViewPort == CalibrationViewPortEnum.A
+        ((identifier.ViewPort == ViewPort.A
                 ? calibrationModel.CalibrationProgressViewPortA
                 : calibrationModel.CalibrationProgressViewPortB)
             .Connect()
@@ -167,7 +167,7 @@ public sealed class CalibrationViewPortVM : ReactiveObject, ICalibrationViewPort
         switch (_identifier.State)
         {
             case SystemStateEnum.Playback:
-                if (_identifier.ViewPort == CalibrationViewPortEnum.A)
+                if (_identifier.ViewPort == ViewPort.A)
                 {
                     return _playbackSensorPlateLayoutModel.SensorPlateVersionWithLayoutA;
                 }
@@ -176,7 +176,7 @@ public sealed class CalibrationViewPortVM : ReactiveObject, ICalibrationViewPort
                     return _playbackSensorPlateLayoutModel.SensorPlateVersionWithLayoutB;
                 }
 
-            case SystemStateEnum.Active:
+            case SystemStateEnum.Capture:
                 return _activeSensorPlateLayoutModel.SensorPlateVersionWithLayoutLive;
 
             default:
@@ -242,19 +242,19 @@ public sealed class CalibrationViewPortVM : ReactiveObject, ICalibrationViewPort
     {
         switch (cameraAngle)
         {
-            case CameraAngleEnum.Face:
+            case CameraAngleEnum.FaceOn:
                 return (0, 0);
-            case CameraAngleEnum.PerpendicularRight:
+            case CameraAngleEnum.FaceOnRight:
                 return (0, 0);
-            case CameraAngleEnum.PerpendicularLeft:
+            case CameraAngleEnum.FaceOnLeft:
                 return (90, 0);
-            case CameraAngleEnum.Overhead:
+            case CameraAngleEnum.TopDown:
                 return (-90, -90);
-            case CameraAngleEnum.PerspectiveLeft:
+            case CameraAngleEnum.Left3dRear:
                 return (0, 0);
-            case CameraAngleEnum.PerspectiveRight:
+            case CameraAngleEnum.Right3dRear:
                 return (180, 0);
-            case CameraAngleEnum.Perspective:
+            case CameraAngleEnum.Rear:
                 return (0, 0);
             default:
                 throw new ArgumentOutOfRangeException(nameof(cameraAngle), cameraAngle,

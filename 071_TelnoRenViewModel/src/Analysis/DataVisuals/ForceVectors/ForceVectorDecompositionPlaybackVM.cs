@@ -20,7 +20,7 @@ public sealed class ForceVectorDecompositionPlaybackVM : ForceVectorDecompositio
         : base(forceVectorSettingsModel, calibrationViewPortVM, identifier, schedulers, sportObservable, motionCaptureViewPortVM)
     {
         // Get unified force data for decomposition - select data matching this viewport identifier
-        var unifiedData = identifier.ViewPort == MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.ViewPortEnum.A
+        var unifiedData = identifier.ViewPort == MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort.A
             ? forceVectorModel.UnifiedForceDataA
             : forceVectorModel.UnifiedForceDataB;
 

@@ -25,6 +25,9 @@ using UnitsNet;
 using Point3D = MelraLin.MotionCatalyst.DomainModel.Types.Point3D;
 using Vector3D = MelraLin.MotionCatalyst.DomainModel.Types.Vector3D;
 using Size = MelraLin.Utils.Types.Size;
+using ReactiveUI;
+using MelraLin.MotionCatalyst.DomainModel.Analysis;
+using System.Reactive.Linq;
 
 namespace TelnoRen.ViewModel.Analysis.DataVisuals.ForceVectors;
 
@@ -107,7 +110,7 @@ public abstract class ForceVectorDecompositionVM : DataVisualsBaseVM, IForceVect
                 calibrationViewPortVM.CalibrationCompleteObs,
                 (showDecomposition, showForceVectors, isEnabled, calibrationComplete) =>
                     showDecomposition & showForceVectors & isEnabled & calibrationComplete)
-            .ToProperty(this, vm => vm.ShowForceVectorDecomposition, false)
+            .ToProperty(this, vm => vm.ShowForceVectorDecomposition, initialValue: false)
             .AddTo(_subscriptions);
 
         // Combined force vector visibility (no direct visibility, handled through unified stream)
@@ -120,19 +123,19 @@ public abstract class ForceVectorDecompositionVM : DataVisualsBaseVM, IForceVect
         // Component X visibility computed observable
         _showComponentXProp = this
             .WhenAnyValue(vm => vm.ShowForceVectorDecomposition)
-            .ToProperty(this, vm => vm.ShowComponentX, false)
+            .ToProperty(this, vm => vm.ShowComponentX, initialValue: false)
             .AddTo(_subscriptions);
 
         // Component Y visibility computed observable
         _showComponentYProp = this
             .WhenAnyValue(vm => vm.ShowForceVectorDecomposition)
-            .ToProperty(this, vm => vm.ShowComponentY, false)
+            .ToProperty(this, vm => vm.ShowComponentY, initialValue: false)
             .AddTo(_subscriptions);
 
         // Component Z visibility computed observable
         _showComponentZProp = this
             .WhenAnyValue(vm => vm.ShowForceVectorDecomposition)
-            .ToProperty(this, vm => vm.ShowComponentZ, false)
+            .ToProperty(this, vm => vm.ShowComponentZ, initialValue: false)
             .AddTo(_subscriptions);
 
         // After computing combined predicates above...
@@ -407,9 +410,9 @@ public abstract class ForceVectorDecompositionVM : DataVisualsBaseVM, IForceVect
         // tooltip texts for that view.
         return cameraAngle switch
         {
-            CameraAngleEnum.Behind => (data.PercentageZ, data.PercentageY, data.PercentageX),
-            CameraAngleEnum.Overhead => (data.PercentageX, data.PercentageY, data.PercentageZ),
-            CameraAngleEnum.Downline => (data.PercentageX, data.PercentageY, data.PercentageZ),
+            CameraAngleEnum.Rear => (data.PercentageZ, data.PercentageY, data.PercentageX),
+            CameraAngleEnum.Right3dRear => (data.PercentageX, data.PercentageY, data.PercentageZ),
+            CameraAngleEnum.Left3dRear => (data.PercentageX, data.PercentageY, data.PercentageZ),
             _ => (data.PercentageX, data.PercentageY, data.PercentageZ)
         };
     }
@@ -610,7 +613,7 @@ public abstract class ForceVectorDecompositionVM : DataVisualsBaseVM, IForceVect
     {
         var cameraAngle = Identifier.CameraAngle;
         // Camera angles without a defined look direction never hide an axis.
-        if (cameraAngle is CameraAngleEnum.Unknown or CameraAngleEnum.Unset or CameraAngleEnum.Aerial)
+        if (cameraAngle is CameraAngleEnum.Unknown or CameraAngleEnum.NotSet or CameraAngleEnum.TopDown)
         {
             return false;
         }
@@ -625,7 +628,7 @@ public abstract class ForceVectorDecompositionVM : DataVisualsBaseVM, IForceVect
             _ => new Vector3D(0, 0, 0)
         };
 
-        var vec = DataVisualUtils.AdjustForCameraAngle(cameraAngle, unit.X, unit.Y, unit.Z).Adapt();
+        var vec = DataVisualUtils.AdjustForCameraAngle(cameraAngle, unit.X, unit.Y, unit.Z).ToVector3D().Adapt();
         var cam = new Vector3D(camLook.X, camLook.Y, camLook.Z);
         // An axis within about 37° of the viewing direction (|cos| > 0.8) is nearly edge-on to the
         // camera and would collapse to a short stub, so it is hidden.
@@ -670,8 +673,8 @@ public abstract class ForceVectorDecompositionVM : DataVisualsBaseVM, IForceVect
         // to the third slot.
         return cameraAngle switch
         {
-            CameraAngleEnum.Downline or CameraAngleEnum.Overhead => (baseX, "Z (Vertical)", baseY),
-            CameraAngleEnum.Behind => (baseY, "Z (Vertical)", baseX),
+            CameraAngleEnum.Left3dRear or CameraAngleEnum.Right3dRear => (baseX, "Z (Vertical)", baseY),
+            CameraAngleEnum.Rear => (baseY, "Z (Vertical)", baseX),
             CameraAngleEnum.FaceOn => (baseX, baseY, "Z (Vertical)"),
             _ => (baseX, "Z (Vertical)", baseY) // Front default
         };
@@ -683,9 +686,9 @@ public abstract class ForceVectorDecompositionVM : DataVisualsBaseVM, IForceVect
         // each axis keeps its colour across views.
         return cameraAngle switch
         {
-            CameraAngleEnum.Downline or CameraAngleEnum.Overhead => (PinkColor, TealColor, GreenColor),
+            CameraAngleEnum.Left3dRear or CameraAngleEnum.Right3dRear => (PinkColor, TealColor, GreenColor),
 
-            CameraAngleEnum.Behind => (GreenColor, TealColor, PinkColor),
+            CameraAngleEnum.Rear => (GreenColor, TealColor, PinkColor),
 
             CameraAngleEnum.FaceOn => (PinkColor, GreenColor, TealColor),
 

@@ -77,7 +77,8 @@ public sealed class ForcesPerFootVM : ReactiveObject, IForcesPerFootVM
             }
 
             this.RaiseAndSetIfChanged(ref _isChecked, value);
-            this.RaisePropertyChanged(nameof(Color));
+            this.RaisePropertyChanged(nameof(LeftColor));
+            this.RaisePropertyChanged(nameof(RightColor));
         }
     }
 

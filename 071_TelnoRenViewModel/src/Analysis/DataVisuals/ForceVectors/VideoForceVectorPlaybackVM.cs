@@ -23,7 +23,7 @@ public sealed class VideoForceVectorPlaybackVM : VideoForceVectorVM
         : base(forceVectorSettingsModel, calibrationModel, calibrationViewPortVM, identifier, schedulers, sportObservable)
     {
         // Viewport A reads stream A; every other viewport value reads stream B.
-        var source = identifier.ViewPort == ViewPortEnum.A
+        var source = identifier.ViewPort == MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort.A
                          ? forceVectorModel.UnifiedForceDataA
                          : forceVectorModel.UnifiedForceDataB;
 

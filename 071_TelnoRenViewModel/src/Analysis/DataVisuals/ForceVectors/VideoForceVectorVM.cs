@@ -13,12 +13,13 @@ using Point3DExtensions = TelnoRen.ViewModel.Extensions.Point3DExtensions;
 using Color = System.Windows.Media.Color;
 using TelnoRen.Utilities;
 using TelnoRen.Model.Analysis.Helpers;
-using TelnoRen.ViewModel.Analysis.Calibration.Core;
 using TelnoRen.Model.Interfaces.Analysis.DataVisuals;
 using TelnoRen.Model.Interfaces.Analysis.DataVisuals.Calibration;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.Calibration;
 using TelnoRen.Model.Interfaces.Analysis.DataVisuals.ForceVectors;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.ForceVectors;
+using ICalibrationResults = TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.Calibration.ICalibrationResults;
+using Types = MelraLin.MotionCatalyst.DomainModel.Types;
 
 namespace TelnoRen.ViewModel.Analysis.DataVisuals.ForceVectors;
 

@@ -19,6 +19,7 @@ using TelnoRen.ViewModel.Extensions;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.Calibration;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.FrontalPlaneMomentArm;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.MotionCapture;
+using Length = UnitsNet.Length;
 
 namespace TelnoRen.ViewModel.Analysis.DataVisuals.FrontalPlaneMomentArm;
 

@@ -241,13 +241,12 @@ public static class MomentArmVisualizationHelper
         if (momentArmDir.Length < 1e-6)
         {
             // Fallback: offset along X
-            var fallbackPoint = projectionPoint;
-            // The domain Point3D is assigned a field by field here, so only the copy's X changes.
-            fallbackPoint.X = projectionPoint.X + 0.03;
+            // The domain Point3D is immutable: the copy gets only X changed.
+            var fallbackPoint = projectionPoint with { X = projectionPoint.X + 0.03 };
             return fallbackPoint;
         }
 
-        momentArmDir.Normalize();
+        momentArmDir = momentArmDir.Normalized();
 
         // Offset for the label
         var labelOffset = 0.075;

@@ -37,6 +37,8 @@ using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.MotionCapture;
 using Loc = TelnoRen.Model.Interfaces.Platform.Loc;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 namespace TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture;
 
@@ -96,7 +98,7 @@ public sealed partial class MotionCaptureSettingsVM : ReactiveObject, IMotionCap
     [Reactive] public partial bool IsErrorPopupToggleChecked { get; set; }
     [Reactive] public partial bool IsCameraListVisiblePlayback { get; set; }
 
-    private MotionCaptureStageEnum _mocapStage = MotionCaptureStageEnum.ProcessMocap;
+    private MotionCaptureStageEnum _mocapStage = MotionCaptureStageEnum.PlaybackProcessing;
 
     public MotionCaptureSettingsVM(
         IMotionCaptureSettingsModel motionCaptureSettingsModel,
@@ -267,7 +269,7 @@ public sealed partial class MotionCaptureSettingsVM : ReactiveObject, IMotionCap
         systemStateModel.SystemStateObservable
             .Subscribe(v =>
             {
-                var isInPlayback = v == SystemStateEnum.PlaybackWorkSession;
+                var isInPlayback = v == SystemStateEnum.Playback;
                 IsInPlayback = isInPlayback;
 
                 VideoSources = isInPlayback ? videoSourcesPlayback : videoSourcesLive;
@@ -302,18 +304,18 @@ public sealed partial class MotionCaptureSettingsVM : ReactiveObject, IMotionCap
         // and calibration flag keep their previous values.
         if (take?.Take is not null)
         {
-            var hasMocapData = take.Value.Take.DataFromFiles.MotionCaptureDataList?.Count > 0;
+            var hasMocapData = take.Take.DataFromFiles.MotionCaptureDataList?.Count > 0;
             MocapStatusText = hasMocapData ? "Reprocess Mocap" : "Process Mocap";
 
             // The stage chosen here is what analytics later report for the run, so it must be set
             // before ProcessMotionCapture reads it.
-            _mocapStage = hasMocapData ? MotionCaptureStageEnum.ReprocessMocap : MotionCaptureStageEnum.ProcessMocap;
+            _mocapStage = hasMocapData ? MotionCaptureStageEnum.PlaybackReprocessing : MotionCaptureStageEnum.PlaybackProcessing;
 
             IsCameraListVisiblePlayback = hasMocapData;
             // Calibration counts as missing only when the take has no mocap data. A take whose
             // entity yields no video list is treated as missing calibration through the ?? true
             // fallback.
-            IsMissingCameraCalibration = !hasMocapData & (take.Value.Take?.Entity.Data.Videos.Any(
+            IsMissingCameraCalibration = !hasMocapData & (take.Take?.Entity.Data.Videos.Any(
                 clip => clip.LensIntrinsicsCorrection is null) ?? true);
         }
     }
@@ -330,7 +332,7 @@ public sealed partial class MotionCaptureSettingsVM : ReactiveObject, IMotionCap
             return;
         }
 
-        var sources = _playbackModel.GetVideoSources(viewPort).Values
+        var sources = _playbackModel.GetVideoSources((TelnoRen.Model.Interfaces.ViewPort)viewPort).Values
             .Select(source => (MotionCaptureVideoSourceVM)new MotionCaptureVideoSourceVM(source, _unitOfWork))
             .ToList();
 
@@ -358,7 +360,9 @@ public sealed partial class MotionCaptureSettingsVM : ReactiveObject, IMotionCap
             ProcessingTitle,
             ProcessingMessage,
             _cts,
-            StateChangeOperationEnum.CaptureAndMocap))
+            StateChangeOperationEnum.StartCapture,
+            TelnoRen.Model.Interfaces.Messages.MessageBoxButton.OK,
+            MelraLin.MotionCatalyst.DomainModel.TelnoRenDialogsEnum.Warning))
         {
             // Only viewports A and B can be processed; any other value throws before any work
             // starts.
@@ -380,14 +384,14 @@ public sealed partial class MotionCaptureSettingsVM : ReactiveObject, IMotionCap
             {
                 var skippingStrategy = new EveryFrameDetectionStrategy();
                 var personPoseDetectConfig = new PersonPoseDetectConfig(skippingStrategy,
-                    takeToProcess.Value.Take.Entity.Activity.ToSelectionStrategy(),
+                    takeToProcess.Take.Entity.Activity.ToSelectionStrategy(),
                     _motionCaptureSettingsModel.DetectionConfidenceThreshold.Value,
                     _motionCaptureSettingsModel.JointConfidenceThreshold.Value);
 
                 var token = _cts.Token;
 
                 var hadEligibleVideos = await _motionCaptureTakeCaptureModel.ProcessMotionCapture(
-                    takeToProcess.Value.Take,
+                    takeToProcess.Take,
                     personPoseDetectConfig,
                     _progress.ToProgress(),
                     token).ConfigureAwait(false);
@@ -403,8 +407,8 @@ public sealed partial class MotionCaptureSettingsVM : ReactiveObject, IMotionCap
                     {
                         // Reload the take in its updated state so the view model reflects current data.
                         await _workModel.OpenTakeAsync(
-                            ViewPortToProcess,
-                            takeToProcess.Value.Take.Id,
+                            (TelnoRen.Model.Interfaces.ViewPort)ViewPortToProcess,
+                            takeToProcess.Take.Id,
                             true);
 
                         // This is checked only after the reload, so it reflects the take as
@@ -418,7 +422,7 @@ public sealed partial class MotionCaptureSettingsVM : ReactiveObject, IMotionCap
                     }
 
                     await analytics
-                        .CollectMocapAsync(takeToProcess.Value.Take.Entity, _mocapStage)
+                        .CollectMocapAsync(takeToProcess.Take.Entity, _mocapStage, CollectStatusEnum.Completed)
                         .ConfigureAwait(false);
                 }
 
@@ -427,7 +431,7 @@ public sealed partial class MotionCaptureSettingsVM : ReactiveObject, IMotionCap
             catch (OperationCanceledException)
             {
                 await analytics
-                    .CollectMocapAsync(takeToProcess.Value.Take.Entity, _mocapStage, CollectStatusEnum.Cancel)
+                    .CollectMocapAsync(takeToProcess.Take.Entity, _mocapStage, CollectStatusEnum.Canceled)
                     .ConfigureAwait(false);
 
                 throw;
@@ -435,7 +439,7 @@ public sealed partial class MotionCaptureSettingsVM : ReactiveObject, IMotionCap
             catch (Exception)
             {
                 await analytics
-                    .CollectMocapAsync(takeToProcess.Value.Take.Entity, _mocapStage, CollectStatusEnum.Error)
+                    .CollectMocapAsync(takeToProcess.Take.Entity, _mocapStage, CollectStatusEnum.Failed)
                     .ConfigureAwait(false);
 
                 throw;

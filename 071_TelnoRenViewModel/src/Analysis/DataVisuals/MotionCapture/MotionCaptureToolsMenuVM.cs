@@ -164,7 +164,7 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture
         public bool IsJointAngleButtonChecked
         {
             get => _isJointAngleButtonChecked;
-            set => UpdateActiveTool(MotionCaptureToolsEnum.JointAngles, _isJointAngleButtonChecked, value);
+            set => UpdateActiveTool(MotionCaptureToolsEnum.JointAngle, _isJointAngleButtonChecked, value);
         }
 
         /// <summary>
@@ -173,7 +173,7 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture
         public bool IsJointTraceButtonChecked
         {
             get => _isJointTraceButtonChecked;
-            set => UpdateActiveTool(MotionCaptureToolsEnum.JointTraces, _isJointTraceButtonChecked, value);
+            set => UpdateActiveTool(MotionCaptureToolsEnum.JointTrace, _isJointTraceButtonChecked, value);
         }
 
         /// <summary>
@@ -191,7 +191,7 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture
         public bool IsMoveJointButtonChecked
         {
             get => _isMoveJointButtonChecked;
-            set => UpdateActiveTool(MotionCaptureToolsEnum.MoveJoints, _isMoveJointButtonChecked, value);
+            set => UpdateActiveTool(MotionCaptureToolsEnum.MoveJoint, _isMoveJointButtonChecked, value);
         }
 
         #endregion Public Properties
@@ -209,16 +209,16 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture
             {
                 case MotionCaptureToolsEnum.None:
                     break;
-                case MotionCaptureToolsEnum.JointAngles:
+                case MotionCaptureToolsEnum.JointAngle:
                     IsJointAngleButtonChecked = !IsJointAngleButtonChecked;
                     break;
-                case MotionCaptureToolsEnum.JointTraces:
+                case MotionCaptureToolsEnum.JointTrace:
                     IsJointTraceButtonChecked = !IsJointTraceButtonChecked;
                     break;
                 case MotionCaptureToolsEnum.ConnectJoints:
                     IsConnectJointsButtonChecked = !IsConnectJointsButtonChecked;
                     break;
-                case MotionCaptureToolsEnum.MoveJoints:
+                case MotionCaptureToolsEnum.MoveJoint:
                     IsMoveJointButtonChecked = !IsMoveJointButtonChecked;
                     break;
                 default:
@@ -246,11 +246,11 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture
         {
             _isConnectJointsButtonChecked = activeTool == MotionCaptureToolsEnum.ConnectJoints;
             this.RaisePropertyChanged(nameof(IsConnectJointsButtonChecked));
-            _isJointAngleButtonChecked = activeTool == MotionCaptureToolsEnum.JointAngles;
+            _isJointAngleButtonChecked = activeTool == MotionCaptureToolsEnum.JointAngle;
             this.RaisePropertyChanged(nameof(IsJointAngleButtonChecked));
-            _isJointTraceButtonChecked = activeTool == MotionCaptureToolsEnum.JointTraces;
+            _isJointTraceButtonChecked = activeTool == MotionCaptureToolsEnum.JointTrace;
             this.RaisePropertyChanged(nameof(IsJointTraceButtonChecked));
-            _isMoveJointButtonChecked = activeTool == MotionCaptureToolsEnum.MoveJoints;
+            _isMoveJointButtonChecked = activeTool == MotionCaptureToolsEnum.MoveJoint;
             this.RaisePropertyChanged(nameof(IsMoveJointButtonChecked));
         }
 

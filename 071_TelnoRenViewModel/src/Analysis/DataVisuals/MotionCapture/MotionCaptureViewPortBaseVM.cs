@@ -243,7 +243,7 @@ public abstract partial class MotionCaptureViewPortBaseVM :
                        .IsLoading
                        .Throttle(TimeSpan.FromSeconds(10), schedulers.Default)
                        .Select(isLoading => isLoading)
-                       .ToProperty(this, vm => vm.IsLoading, false)
+                       .ToProperty(this, vm => vm.IsLoading, initialValue: false)
                        .AddTo(_cds);
 
         // Same 10 second throttle as IsLoading, applied to the long-loading flag.
@@ -251,7 +251,7 @@ public abstract partial class MotionCaptureViewPortBaseVM :
                            .IsLongLoading
                            .Throttle(TimeSpan.FromSeconds(10), schedulers.Default)
                            .Select(isLoading => isLoading)
-                           .ToProperty(this, vm => vm.IsLongLoading, false)
+                           .ToProperty(this, vm => vm.IsLongLoading, initialValue: false)
                            .AddTo(_cds);
 
         _activeToolObs = motionCaptureToolsMenuModel.ActiveTool
@@ -267,7 +267,7 @@ public abstract partial class MotionCaptureViewPortBaseVM :
                             showMotionCaptureObs,
                             (isVisible, isEnabled, showMotionCapture) => (isVisible, isEnabled, showMotionCapture))
                        .Select(onNext => onNext is { Item2: true, Item1: true, Item3: true })
-                       .ToProperty(this, vm => vm.IsVisible, false)
+                       .ToProperty(this, vm => vm.IsVisible, initialValue: false)
                        .AddTo(_cds);
 
         _isHitTestVisibleObs = motionCaptureViewPortModel

@@ -32,7 +32,7 @@ public sealed partial class SkeletonDataVisualsVM
 
     private void HandleActiveToolChange(MotionCaptureToolsEnum activeTool)
     {
-        if (activeTool == MotionCaptureToolsEnum.ConnectedjointLine)
+        if (activeTool == MotionCaptureToolsEnum.ConnectJoints)
         {
             return;
         }
@@ -83,7 +83,7 @@ public sealed partial class SkeletonDataVisualsVM
                     // Removing from the dictionary alone does not remove the visuals from the
                     // collection. The removal also leaves Visual.Children through
                     // OnCollectionChanged.
-                    _visualCollection.RemoveAll(toRemove);
+                    _visualCollection.RemoveAll(visual => toRemove.Contains(visual));
                     _connectedJointsVisuals.Clear();
                     break;
                 }

@@ -82,7 +82,7 @@ public sealed partial class SkeletonDataVisualsVM
                     // (Removing from the dictionary alone does not remove the visuals we map to from the visual
                     //  collection)
                     var toRemove = _visualCollection.OfType<FastAngleArcVisual3D>().ToList();
-                    _visualCollection.RemoveAll(toRemove);
+                    _visualCollection.RemoveAll(visual => toRemove.Contains(visual));
                     _angleVisuals.Clear();
                     break;
                 }

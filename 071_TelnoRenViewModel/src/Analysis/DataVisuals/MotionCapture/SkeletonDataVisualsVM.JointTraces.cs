@@ -55,7 +55,7 @@ public sealed partial class SkeletonDataVisualsVM
                     // (Removing from the dictionaries alone does not remove the visuals we map to from the visual
                     //  collection)
                     var toRemove = _visualCollection.OfType<CombinedLinesVisual3D>().ToList();
-                    _visualCollection.RemoveAll(toRemove);
+                    _visualCollection.RemoveAll(visual => toRemove.Contains(visual));
                     foreach (var item in _jointTraceTrajectoryObservables.Values)
                     {
                         item.Dispose();

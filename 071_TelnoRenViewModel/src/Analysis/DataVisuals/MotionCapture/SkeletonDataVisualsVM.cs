@@ -310,7 +310,7 @@ public sealed partial class SkeletonDataVisualsVM : ReactiveObject, ISkeletonDat
 
     private void OnMouseDownEvent(Halpe26Keypoint joint)
     {
-        // CenterOfMass ignores clicks because its visual is driven by the reactive stream. Any
+        // MoveJoint ignores clicks here: the joint visuals handle the drag themselves. Any
         // unknown tool throws.
         switch (_motionCaptureToolsMenuModel.ActiveTool.Value)
         {
@@ -320,11 +320,11 @@ public sealed partial class SkeletonDataVisualsVM : ReactiveObject, ISkeletonDat
             case MotionCaptureToolsEnum.JointTrace:
                 HandleMouseDownForJointTrace(joint);
                 break;
-            case MotionCaptureToolsEnum.ConnectedjointLine:
+            case MotionCaptureToolsEnum.ConnectJoints:
                 HandleMouseDownForConnectedJoints(joint);
                 break;
             case MotionCaptureToolsEnum.None:
-            case MotionCaptureToolsEnum.CenterOfMass:
+            case MotionCaptureToolsEnum.MoveJoint:
                 return;
             default:
                 throw new ArgumentOutOfRangeException();

@@ -11,8 +11,9 @@ using TelnoRen.Model.Interfaces.Analysis.DataVisuals.PressureDistribution;
 using TelnoRen.Model.Interfaces.State;
 using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.Calibration;
-using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.Content;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.MotionCapture;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
 
 namespace TelnoRen.ViewModel.Analysis.DataVisuals.PressureDistribution
 {
@@ -47,8 +48,8 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.PressureDistribution
                     pressureDistributionSettingsModel.IsDataAvailable, CalibrationViewPortVM.CalibrationResults,
                     (currentState, showPressureDistribution, isDataAvailable, calibrationResults) =>
                         (currentState, showPressureDistribution, isDataAvailable, calibrationResults))
-                .Select(obs => identifier.ViewPort == DataVisualViewPortEnum.Primary && obs.showPressureDistribution && obs.isDataAvailable
-                     && obs.currentState == SystemStateEnum.Stopped &&
+                .Select(obs => identifier.ViewPort == ViewPort.A && obs.showPressureDistribution && obs.isDataAvailable
+                     && obs.currentState == SystemStateEnum.Capture &&
                      obs.calibrationResults is not null);
 
             // Live centre-of-pressure samples are throttled to about one every 16 ms, roughly 60

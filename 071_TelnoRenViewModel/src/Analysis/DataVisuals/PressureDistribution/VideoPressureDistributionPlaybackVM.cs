@@ -14,6 +14,8 @@ using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.MotionCapture;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.PressureDistribution;
 using System.Reactive.Linq;
 using static TelnoRen.Model.Interfaces.Analysis.DataVisuals.PressureDistribution.IPressureDistributionModel;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
 
 namespace TelnoRen.ViewModel.Analysis.DataVisuals.PressureDistribution
 {
@@ -49,7 +51,7 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.PressureDistribution
                 (currentState, showPressureDistribution, isDataAvailable, calibrationResults) => 
                     (currentState, showPressureDistribution, isDataAvailable, calibrationResults))
                 .Select(obs =>
-                Identifier.ViewPort == viewPort && obs.showPressureDistribution && obs.isDataAvailable && obs.currentState == SystemStateEnum.DataViewing && obs.calibrationResults != null
+                Identifier.ViewPort == viewPort && obs.showPressureDistribution && obs.isDataAvailable && obs.currentState == SystemStateEnum.Playback && obs.calibrationResults != null
                 );
 
             // Samples are throttled to one emission per 16 ms on the default scheduler, so the UI

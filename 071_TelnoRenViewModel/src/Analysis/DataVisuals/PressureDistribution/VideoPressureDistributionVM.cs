@@ -21,6 +21,7 @@ using Color = MotionCatalyst.Settings.Color;
 using Size = MelraLin.Utils.Types.Size;
 using Size3D = System.Windows.Media.Media3D.Size3D;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.PressureDistribution;
+using TelnoRen.ViewModel.Extensions;
 
 namespace TelnoRen.ViewModel.Analysis.DataVisuals.PressureDistribution;
 
@@ -229,8 +230,8 @@ public abstract partial class VideoPressureDistributionVM : DataVisualsBaseVM, I
     private void Initialize()
     {
         // don't display if not down the line
-        if (Identifier.CameraAngle != CameraAngleEnum.BehindPlayer &&
-            Identifier.CameraAngle != CameraAngleEnum.BehindCatcher) return;
+        if (Identifier.CameraAngle != CameraAngleEnum.Rear &&
+            Identifier.CameraAngle != CameraAngleEnum.StraightOn) return;
         PressureDistributionVisual.Children.Add(RightExternalRectangle);
         PressureDistributionVisual.Children.Add(LeftExternalRectangle);
         PressureDistributionVisual.Children.Add(RightInternalBox);
@@ -411,6 +412,25 @@ public abstract partial class VideoPressureDistributionVM : DataVisualsBaseVM, I
         LeftSideTextBlock.Padding = padding;
         RightPercentageTextBlock.Padding = padding;
         LeftPercentageTextBlock.Padding = padding;
+    }
+
+    /// <summary>
+    /// Scene positions of the calibration's bottom corners, placed like the other overlays
+    /// (relative to the camera position, normalised to the origin). The right foot is at the
+    /// bottom-right corner; for a left-handed player the corners swap.
+    /// </summary>
+    private static (Point3D rightCorner, Point3D leftCorner) GetCornerPoints(bool isLeftHanded, ICalibrationResults calibrationResults)
+    {
+        var cameraPosition = calibrationResults.CameraPosition;
+
+        Point3D ToScene(MelraLin.Utils.Types.Vector3 corner) =>
+            NormalizePosition(new MelraLin.MotionCatalyst.DomainModel.Types.Point3D(
+                    corner.X - cameraPosition.X, corner.Y - cameraPosition.Y, corner.Z - cameraPosition.Z),
+                calibrationResults.Origin).Adapt();
+
+        var bottomRight = ToScene(calibrationResults.CalibrationBottomRight);
+        var bottomLeft = ToScene(calibrationResults.CalibrationBottomLeft);
+        return isLeftHanded ? (bottomLeft, bottomRight) : (bottomRight, bottomLeft);
     }
 
     private void UpdateRectangle(Size3D internalBoxSize, Point3D corner, HelixRectangleVisual3D rectangle

@@ -39,7 +39,7 @@ public sealed class LightingControlSettingsVM : ReactiveObject, ILightingControl
         _dialogs = dialogs ?? throw new ArgumentException("dialogs");
 
         // Follows the licensing feature stream and reads false until that stream produces a value.
-        _isLightingControlVisibleProp = productModel.Features.Hardware.IsLightingControlSupported.ToProperty(this, vm => vm.ShowLightingOptions, false);
+        _isLightingControlVisibleProp = productModel.Features.Hardware.IsLightingControlSupported.ToProperty(this, vm => vm.ShowLightingOptions, initialValue: false);
 
         LightingDimmingControls = new LightingDimmingVM(settings, model);
         // The manual controls get the same dimming instance, so both views see one dim level.

@@ -19,9 +19,9 @@ public interface ICalibrationViewPortVM : IReactiveObject, IDisposable
     int CameraHeading { get; }
     int CameraAttitude { get; }
     bool CalibrationInProgress { get; }
-    Point3D CameraPosition { get; }
-    DelegateCommand<System.Windows.Input.MouseEventArgs> CalibrationClickCommand { get; }
-    ReadOnlyObservableCollection<Ellipse> Markers { get; }
+    MelraLin.Utils.Types.Vector3 CameraPosition { get; }
+    System.Windows.Input.ICommand CalibrationClickCommand { get; }
+    ReadOnlyObservableCollection<CalibrationMarker> Markers { get; }
     /// <summary>
     /// Emits a bool when calibration finishes.
     /// </summary>

@@ -68,7 +68,7 @@ public sealed class MotionCaptureSettingsDesignVM : ReactiveObject, IMotionCaptu
     /// designer sets it.
     /// </summary>
     public IList<string?> InitializationErrors { get; } = new List<string?>();
-    public ViewPort? ViewPortToProcess { get; set; }
+    public ViewPort ViewPortToProcess { get; set; }
     public bool HasInitializationError { get; set; }
     public bool IsErrorPopupToggleChecked { get; set; } = false;
 

@@ -94,6 +94,17 @@ public sealed class MotionCaptureViewPortDesignVM : ReactiveObject, IMotionCaptu
     public void UpdateOverlayTransforms( bool isMirrored, bool isFlipped, double deltaRotation )
     { }
 
+    /// <summary>
+    /// Stays null, so the view keeps its own camera.
+    /// </summary>
+    public System.Windows.Media.Media3D.Camera DefaultCamera { get; }
+
+    /// <summary>
+    /// Does nothing; IsSkeletonVisible is fixed in this sample.
+    /// </summary>
+    public void RefreshSkeletonVisibility()
+    { }
+
     public void Dispose()
     { }
 }

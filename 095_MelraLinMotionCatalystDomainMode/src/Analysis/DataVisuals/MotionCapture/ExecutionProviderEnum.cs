@@ -9,6 +9,9 @@ namespace MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture
         CPU = 0,
         DirectML = 1,
         TensorRT = 2,
-        CUDA = 3
+        CUDA = 3,
+        // The provider is chosen automatically (071 Dialogs/MocapPerformanceBenchmarkDialogVM then
+        // benchmarks only the current one). New value.
+        AUTO = 4
     }
 }

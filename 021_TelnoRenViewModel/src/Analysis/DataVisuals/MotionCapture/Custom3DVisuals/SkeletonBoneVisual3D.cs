@@ -13,6 +13,9 @@ using System.Text;
 
 namespace TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture.Custom3DVisuals
 {
+    // The Material.Icons package (through 109) puts a root namespace Material that would hide WPF's type.
+    using Material = System.Windows.Media.Media3D.Material;
+
     public sealed class SkeletonBoneVisual3D
         : LinesVisual3D, IVisual3DTooltip, IVisual3DMouseHoverEvents, IVisual3DDefaultColor
     {

@@ -9,6 +9,9 @@ using TelnoRen.Model.Persistence;
 
 namespace MelraLin.App.Commands.DifferentialTakeExporter;
 
+// Inside namespace MelraLin, "Take" alone is namespace MelraLin.Take (022); the entity is meant.
+using Take = MelraLin.MotionCatalyst.DomainModel.Entities.Takes.Take;
+
 /// <summary>
 /// Finds the takes present in a second database but absent from the current one, matching takes by
 /// date and id rather than by row identity.

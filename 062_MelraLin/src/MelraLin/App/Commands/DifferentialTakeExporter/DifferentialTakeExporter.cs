@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using MelraLin.MotionCatalyst.Contexts;
-using MelraLin.MotionCatalyst.Contexts.Factory;
 using MelraLin.MotionCatalyst.Contexts.Interceptors;
 using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
 using MelraLin.MotionCatalyst.Contexts.Persistence;
@@ -50,7 +49,7 @@ public static class DifferentialTakeExporter
 
         var connectionStringProvider = new CustomSqliteConnectionStringProvider(otherDbPath);
         var seeder = new DatabaseSeeder();
-        var fileManager = new DatabaseManager(paths, isReadOnly: true);
+        var fileManager = new DatabaseManager(paths, true);
 
         var interceptor = new ScDbContextFileInterceptor(null);
         var optionsBuilder = new DbContextOptionsBuilder<ScDbContext>();

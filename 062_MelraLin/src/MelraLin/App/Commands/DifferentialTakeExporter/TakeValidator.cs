@@ -6,6 +6,9 @@ using MelraLin.MotionCatalyst.DomainModel.Entities.Videos;
 
 namespace MelraLin.App.Commands.DifferentialTakeExporter;
 
+// Inside namespace MelraLin, "Take" alone is namespace MelraLin.Take (022); the entity is meant.
+using Take = MelraLin.MotionCatalyst.DomainModel.Entities.Takes.Take;
+
 /// <summary>
 /// Reports whether every video file of a take exists on disk, caching the answer for the process
 /// lifetime.

@@ -9,6 +9,8 @@ using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.MotionCapture;
 
 namespace TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture.Custom3DVisuals;
+// The Material.Icons package (through 109) puts a root namespace Material that would hide WPF's type.
+using Material = System.Windows.Media.Media3D.Material;
 
 /// <summary>
 /// A checkered sphere whose material is brightened with an emissive overlay while the pointer is

@@ -11,6 +11,7 @@ using TelnoRen.Model.Interfaces.Analysis.DataVisuals.MotionCapture;
 using TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture.Custom3DVisuals.Helpers;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.MotionCapture;
+using Quaternion = System.Windows.Media.Media3D.Quaternion;
 
 namespace TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture.Custom3DVisuals;
 

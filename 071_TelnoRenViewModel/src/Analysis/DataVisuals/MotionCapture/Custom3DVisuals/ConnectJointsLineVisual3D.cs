@@ -264,7 +264,7 @@ public sealed class ConnectJointsLineVisual3D :
     {
         // Change cursor to "hand" only in editing mode, and
         // "normal" in viewing mode for the cursor goes the arrow
-        if (activeTool != MotionCaptureToolsEnum.Scroll)
+        if (activeTool != MotionCaptureToolsEnum.None)
             viewPortUserControl.Cursor = Cursors.Hand;
 
         // Highlight with a brightened, slightly emissive material.
@@ -282,7 +282,7 @@ public sealed class ConnectJointsLineVisual3D :
     public void OnMouseLeave(UserControl viewPortUserControl,
         MotionCaptureToolsEnum activeTool)
     {
-        if (activeTool != MotionCaptureToolsEnum.Scroll)
+        if (activeTool != MotionCaptureToolsEnum.None)
             viewPortUserControl.Cursor = Cursors.Arrow;
 
         // Restore the pre-allocated default material — no new allocation.

@@ -322,7 +322,7 @@ public sealed class FastAngleArcVisual3D : ModelVisual3D, IVisual3DTooltip
             {
                 CameraAngleEnum.DownTheLine => new Vector3D(-1, 0, 0),  // Y-Z plane
                 CameraAngleEnum.FaceOn => new Vector3D(0, 0, 1),      // X-Y plane
-                CameraAngleEnum.Overhead => new Vector3D(0, -1, 0),      // X-Z plane
+                CameraAngleEnum.TopDown => new Vector3D(0, -1, 0),      // X-Z plane
                 _ => new Vector3D(0, 0, 1)  // Default to X-Y plane
             };
         }

@@ -12,6 +12,8 @@ using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals;
 using TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.MotionCapture;
 
 namespace TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture.Custom3DVisuals;
+// The Material.Icons package (through 109) puts a root namespace Material that would hide WPF's type.
+using Material = System.Windows.Media.Media3D.Material;
 
 /// <summary>
 /// Joint marker: a sphere with a torus border. The hover circle and glow ring are created only when
@@ -175,7 +177,7 @@ public sealed class SkeletonJointVisual3D
 
         // The highlight and glow always apply. The hand cursor and hover circle appear only when a
         // tool other than Default is active.
-        if (activeTool != MotionCaptureToolsEnum.Default)
+        if (activeTool != MotionCaptureToolsEnum.None)
         {
             viewPortUserControl.Cursor = Cursors.Hand;
             UpdateCircleVisual(true);
@@ -192,7 +194,7 @@ public sealed class SkeletonJointVisual3D
         // they are and only the glow ring is hidden.
         RemoveHoverEffect();
 
-        if (activeTool != MotionCaptureToolsEnum.Default)
+        if (activeTool != MotionCaptureToolsEnum.None)
         {
             viewPortUserControl.Cursor = Cursors.Arrow;
             UpdateCircleVisual(false);

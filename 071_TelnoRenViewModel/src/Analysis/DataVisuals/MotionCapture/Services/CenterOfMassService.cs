@@ -54,8 +54,8 @@ public sealed class CenterOfMassService : IDisposable
         return Observable.FromEvent(eh => kinematic.JointsChanged += eh, eh => kinematic.JointsChanged -= eh).StartWith(Unit.Default)
             .CombineLatest
                 (
-                    _coMSettingsModel.TryGetStudentGenderByViewPort(viewPort),
-                    _coMSettingsModel.TryGetStudentWeightByViewPort(viewPort),
+                    _coMSettingsModel.TryGetStudentGenderByViewPort((TelnoRen.Model.Interfaces.ViewPort)viewPort),
+                    _coMSettingsModel.TryGetStudentWeightByViewPort((TelnoRen.Model.Interfaces.ViewPort)viewPort),
                     settingsChanged.StartWith(Unit.Default),
                     (_, gender, weight,_ ) =>
                     {
@@ -105,8 +105,8 @@ public sealed class CenterOfMassService : IDisposable
         
         // Reads Value from the gender and weight sources directly, so this relies on them already
         // holding a current value rather than waiting for one.
-        var gender = _coMSettingsModel.TryGetStudentGenderByViewPort(viewPort).Value;
-        var weight = _coMSettingsModel.TryGetStudentWeightByViewPort(viewPort).Value;
+        var gender = _coMSettingsModel.TryGetStudentGenderByViewPort((TelnoRen.Model.Interfaces.ViewPort)viewPort).Value;
+        var weight = _coMSettingsModel.TryGetStudentWeightByViewPort((TelnoRen.Model.Interfaces.ViewPort)viewPort).Value;
         
         var com = CalculateCenterOfMass(viewPort, kinematic, gender, weight);
         // Overwrites whatever the stream last cached for this viewport; the next stream emission

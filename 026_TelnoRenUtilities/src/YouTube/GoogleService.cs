@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using Google.Apis.Auth.OAuth2;
+using Google.Apis.Auth.OAuth2.Flows;
+using Google.Apis.Auth.OAuth2.Responses;
+
+namespace TelnoRen.Utilities.YouTube;
+
+/// <summary>
+/// Google OAuth steps shared by the Google services: turns the authorization code of a sign-in into
+/// the user's tokens.
+/// </summary>
+public static class GoogleService
+{
+	/// <summary>
+	/// redirectUri must be the one the code was requested with. Throws TokenResponseException when
+	/// Google refuses the code.
+	/// </summary>
+	public static async Task<IGoogleOAuthCredentialsUser> GetUserCredentialsFromAuthCodeAsync(IGoogleOAuthCredentialsApp credentialsApp,
+		string authCode, string redirectUri, IEnumerable<string> scopes, CancellationToken cancellationToken = default)
+	{
+		ArgumentNullException.ThrowIfNull(credentialsApp);
+		ArgumentNullException.ThrowIfNull(authCode);
+
+		var flow = new GoogleAuthorizationCodeFlow(new GoogleAuthorizationCodeFlow.Initializer {
+			ClientSecrets = new ClientSecrets {
+				ClientId = credentialsApp.ClientID,
+				ClientSecret = credentialsApp.ClientSecret,
+			},
+			Scopes = scopes,
+		});
+
+		TokenResponse token = await flow.ExchangeCodeForTokenAsync("me", authCode, redirectUri, cancellationToken).ConfigureAwait(false);
+		DateTime? expires = token.ExpiresInSeconds is long seconds ? token.IssuedUtc.AddSeconds(seconds) : null;
+		return new GoogleCredentialsUser(token.AccessToken, token.RefreshToken, expires, token.Scope);
+	} // GetUserCredentialsFromAuthCodeAsync
+
+} // class : GoogleService
