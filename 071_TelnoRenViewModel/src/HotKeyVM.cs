@@ -205,24 +205,24 @@ namespace TelnoRen.ViewModel
             globalHotkeys.Add(new HotkeyInfo(Key.O, ModifierKeys.Control, "Open Explorer", OpenSwingExplorer));
 
             globalHotkeys.Add(new HotkeyInfo(Key.F1, "Single View", () =>
-                GoToViewMode(_viewModes.FirstOrDefault(v => v.ViewMode == ViewMode.FrameByFrame)),
-                canExecute: () => CheckCanChangeViewport(_viewModes.FirstOrDefault(v => v.ViewMode == ViewMode.FrameByFrame))));
+                GoToViewMode(_viewModes.FirstOrDefault(v => v.ViewMode == ViewMode.SingleSwing)),
+                canExecute: () => CheckCanChangeViewport(_viewModes.FirstOrDefault(v => v.ViewMode == ViewMode.SingleSwing))));
 
             globalHotkeys.Add(new HotkeyInfo(Key.F2, "Large Databox View", () =>
                 GoToViewMode(_viewModes.FirstOrDefault(v => v.ViewMode == ViewMode.Detailed && v.IsEnabled)),
                 canExecute: () => CheckCanChangeViewport(_viewModes.FirstOrDefault(v => v.ViewMode == ViewMode.Detailed))));
 
             globalHotkeys.Add(new HotkeyInfo(Key.F3, "Compare View", () =>
-                GoToViewMode(_viewModes.FirstOrDefault(v => v.ViewMode == ViewMode.Comparison)),
-                canExecute: () => CheckCanChangeViewport(_viewModes.FirstOrDefault(v => v.ViewMode == ViewMode.Comparison))));
+                GoToViewMode(_viewModes.FirstOrDefault(v => v.ViewMode == ViewMode.Compare)),
+                canExecute: () => CheckCanChangeViewport(_viewModes.FirstOrDefault(v => v.ViewMode == ViewMode.Compare))));
 
             globalHotkeys.Add(new HotkeyInfo(Key.F4, "Video Overlay View", () =>
-                GoToViewMode(_viewModes.FirstOrDefault(v => v.ViewMode == ViewMode.VideoOverlay)),
-                canExecute: () => CheckCanChangeViewport(_viewModes.FirstOrDefault(v => v.ViewMode == ViewMode.VideoOverlay))));
+                GoToViewMode(_viewModes.FirstOrDefault(v => v.ViewMode == ViewMode.Overlay)),
+                canExecute: () => CheckCanChangeViewport(_viewModes.FirstOrDefault(v => v.ViewMode == ViewMode.Overlay))));
 
             globalHotkeys.Add(new HotkeyInfo(Key.F5, "Detailed Data View", () =>
-                GoToViewMode(_viewModes.FirstOrDefault(v => v.ViewMode == ViewMode.DetailedData)),
-                canExecute: () => CheckCanChangeViewport(_viewModes.FirstOrDefault(v => v.ViewMode == ViewMode.DetailedData))));
+                GoToViewMode(_viewModes.FirstOrDefault(v => v.ViewMode == ViewMode.DataCentric)),
+                canExecute: () => CheckCanChangeViewport(_viewModes.FirstOrDefault(v => v.ViewMode == ViewMode.DataCentric))));
 
             globalHotkeys.Add(new HotkeyInfo(Key.PageDown, ModifierKeys.Control, "Next saved layout", CycleToNextLayout, canExecute: HasSavedLayouts));
             globalHotkeys.Add(new HotkeyInfo(Key.PageUp, ModifierKeys.Control, "Previous saved layout", CycleToPreviousLayout, canExecute: HasSavedLayouts));

@@ -29,6 +29,7 @@ using TelnoRen.Model.Interfaces.Station;
 using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Settings.Hardware;
+using MelraLin.Utils.Extensions;
 
 namespace TelnoRen.ViewModel
 {
@@ -255,7 +256,7 @@ namespace TelnoRen.ViewModel
                         {
                             return (ThreeState.Success, CalibrationOk);
                         }
-                        if (v.Any(o => o == HardwareDeviceCalibrationState.Old))
+                        if (v.Any(o => o == HardwareDeviceCalibrationState.CalibrationTooOld))
                         {
                             return (ThreeState.Warning, CalibrationTooOld);
                         }
@@ -314,9 +315,9 @@ namespace TelnoRen.ViewModel
                     return v.Select(x => x switch
                     {
                         HardwareDeviceCalibrationState.NotCalibrated => CalibrationWarningNotCalibrated,
-                        HardwareDeviceCalibrationState.Old => CalibrationWarningTooOld,
+                        HardwareDeviceCalibrationState.CalibrationTooOld => CalibrationWarningTooOld,
                         _ => null,
-                    }).Where(x => x != null).Select(text => new Warning(text, WarningTypeEnum.Custom)).Distinct().ToArray();
+                    }).Where(x => x != null).Select(text => new Warning(text, WarningTypeEnum.SensorPlateDevice, false)).Distinct().ToArray();
                 })
                 .Catch((Exception e) =>
                 {
@@ -396,12 +397,12 @@ namespace TelnoRen.ViewModel
             string[] buttons;
             switch (consentType)
             {
-                case ForcedCalibrationUserConsentType.ShowPolitePleaseWaitText:
+                case ForcedCalibrationUserConsentType.BeginForcedAfterAutoFailure:
                     title = Loc.Service.GetString("SensorPlate.Error.CalibrationFailed");
                     text = "Failed to calibrate the sensor plate. Please make sure nothing is on top of it, then retry.\n\nYou will not be able to use the sensor plate without calibrating it first.";
                     buttons = ["Yes, nothing is on the plate", "Use old calibration"];
                     break;
-                case ForcedCalibrationUserConsentType.ShowOnlyIsCalibratedText:
+                case ForcedCalibrationUserConsentType.BeginForcedImmediately:
                     title = Loc.Service.GetString("SensorPlate.Status.Calibrating");
                     text = "In order to calibrate the sensor plate, please confirm there is nothing on top of the sensor plate.\n\nYou will not be able to use the sensor plate without calibrating it first.";
                     buttons = ["Yes, nothing is on the plate", "Do not calibrate"];

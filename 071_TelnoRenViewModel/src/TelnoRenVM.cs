@@ -262,7 +262,7 @@ namespace TelnoRen.ViewModel
                     ActiveScreenState = TelnoRenProgramStateEnum.Assessment;
                     _systemStateModel.StartCapture();
                     break;
-                case SessionModeEnum.SkillsTest:
+                case SessionModeEnum.TestResult:
                     ActiveScreenState = TelnoRenProgramStateEnum.TestReportMode;
                     break;
                 default:
@@ -364,10 +364,10 @@ namespace TelnoRen.ViewModel
             var state = LicenseService.GetLicenseState(_licenseService);
             // These states count as a license problem even when IsValid returns true, so the
             // license dialog can appear for a license that is still usable.
-            bool show = state == LicenseInfoStatesEnum.ValidCallingHome ||
-                        state == LicenseInfoStatesEnum.UnknownConnectionError ||
-                        state == LicenseInfoStatesEnum.UnknownNoLockKeyFound ||
-                        state == LicenseInfoStatesEnum.UnknownInvalidResponse;
+            bool show = state == LicenseInfoStatesEnum.WarnLicenseServerUnreachable ||
+                        state == LicenseInfoStatesEnum.WarnLicenseServerUnreachable ||
+                        state == LicenseInfoStatesEnum.WarnNoLicenseInstalled ||
+                        state == LicenseInfoStatesEnum.WarnInvalidLicense;
 
             if (show || !_licenseService.IsValid())
             {
@@ -383,7 +383,7 @@ namespace TelnoRen.ViewModel
                 {
                     Log.VM.Info("Presenting new version available dialog.");
                     Messenger.Default.Send(new TelnoRenDialogMessage(
-                        "New version available", Loc.Service.GetFormattedString("Dialog.NewVersion.Available", ProductInformation.ProductName)));
+                        "New version available", Loc.Service.GetFormattedString("Dialog.NewVersion.Available", ProductInformation.ProductName), TelnoRenDialogsEnum.NewVersionAvailable));
                 }
                 else
                 {

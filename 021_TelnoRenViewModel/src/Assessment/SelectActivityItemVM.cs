@@ -49,7 +49,7 @@ public sealed partial class SelectActivityItemVM : ReactiveObject, ISelectActivi
     /// </summary>
     public SelectActivityItemVM(bool showExtraInfo)
     {
-        Group = ActivityGroupEnum.Empty;
+        Group = ActivityGroupEnum.Other;
         ShowExtraInfo = showExtraInfo;
         IsEnabled = true;
     }

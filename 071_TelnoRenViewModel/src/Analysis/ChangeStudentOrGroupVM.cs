@@ -41,6 +41,8 @@ using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Users;
 using TelnoRen.ViewModel.Users;
 using DialogMessage = TelnoRen.Model.Interfaces.Messages.TelnoRenDialogMessage;
+using ISession = MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession;
+using TelnoRenDialogsEnum = MelraLin.MotionCatalyst.DomainModel.TelnoRenDialogsEnum;
 
 namespace TelnoRen.ViewModel.Analysis
 {
@@ -241,7 +243,7 @@ namespace TelnoRen.ViewModel.Analysis
                 Messenger.Default.Send(new DialogMessage("Golfer group is empty",
                     "Please add users to the golfer group before starting a new session",
                     MessageBoxButton.OK,
-                    TelnoRenDialogsEnum.EmptyGroup));
+                    TelnoRenDialogsEnum.Warning));
                 return false;
             }
            
@@ -538,7 +540,7 @@ namespace TelnoRen.ViewModel.Analysis
             string message = target.IsGroup
                  ? Loc.Service.GetString("Error.Message.FailedToDeleteGroup")
                  : Loc.Service.GetString("Error.Message.FailedToDeleteUser");
-            Messenger.Default.Send(new DialogMessage(title, message, MessageBoxButton.OK, TelnoRenDialogsEnum.DeleteFailed, null, e));
+            Messenger.Default.Send(new DialogMessage(title, message, MessageBoxButton.OK, TelnoRenDialogsEnum.Error, null, e));
 
         }
 
@@ -667,7 +669,7 @@ namespace TelnoRen.ViewModel.Analysis
                 title = Loc.Service.GetString("Explorer.Dialog.CannotDeleteActiveUser.Title");
                 text = Loc.Service.GetString("Explorer.Dialog.CannotDeleteActiveUser.Message");
             }
-            Messenger.Default.Send(new DialogMessage(title, text, MessageBoxButton.OK, TelnoRenDialogsEnum.CannotDeleteActive));
+            Messenger.Default.Send(new DialogMessage(title, text, MessageBoxButton.OK, TelnoRenDialogsEnum.CannotDeleteActiveStudent));
         }
 
         /// <summary>
@@ -962,10 +964,10 @@ namespace TelnoRen.ViewModel.Analysis
                     {
                         switch (result)
                         {
-                            case EndSessionResultEnum.SaveAndEndSession:
-                            case EndSessionResultEnum.EndWithoutSaving:
-                            case EndSessionResultEnum.EndRecording:
-                            case EndSessionResultEnum.SaveAndStartRecordingNow:
+                            case EndSessionResultEnum.KeepAllSwings:
+                            case EndSessionResultEnum.DeleteAllSwings:
+                            case EndSessionResultEnum.KeepTouchedSwings:
+                            case EndSessionResultEnum.KeepRatedSwings:
                                 if (newStudentOrGroup != null && newStudentOrGroup.IsGroup)
                                 {
                                     _activeStudentService.CurrentSessionType =

@@ -206,10 +206,10 @@ public sealed class StationSwitcherVM : ReactiveObject, IStationSwitcherVM, IDis
                 .ObserveOn(uiScheduler)
                 .ToProperty(this, vm => vm.ShowError);
 
-        // Set only while the model reports NoStationAvailable. Any other state hides the banner.
+        // Set only while the model reports AllStationsUnhealthy. Any other state hides the banner.
         _showAllStationsUnhealthyBannerProp =
             stationModel.SwitchStatus
-                .Select(s => s.State == StationSwitchState.NoStationAvailable)
+                .Select(s => s.State == StationSwitchState.AllStationsUnhealthy)
                 .ObserveOn(uiScheduler)
                 .ToProperty(this, vm => vm.ShowAllStationsUnhealthyBanner);
 
@@ -217,7 +217,7 @@ public sealed class StationSwitcherVM : ReactiveObject, IStationSwitcherVM, IDis
         // Uses the active station's StationReadiness from StationStates.
         stationModel.StationStates
             .ForActiveStation()
-            .Select(s => s?.Health.Readiness ?? StationReadiness.Unknown)
+            .Select(s => s?.Health.Readiness ?? StationReadiness.NotReady)
             .CombineLatest(stationModel.IsSwitchingStationObs, (readiness, switching) => (readiness, switching))
             .Where(x => !x.switching)
             .Select(x => x.readiness)

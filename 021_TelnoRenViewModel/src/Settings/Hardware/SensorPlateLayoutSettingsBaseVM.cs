@@ -58,11 +58,11 @@ public abstract partial class SensorPlateLayoutSettingsBaseVM : ReactiveObject, 
         {
             return sensorPlateWithCustomGap switch
             {
-                SensorPlateVersion33_PressurePlateDual => SensorPlateWithCustomGapType.PressurePlate,
-                SensorPlateVersion34_ForcePlateDual3540 => SensorPlateWithCustomGapType.ForcePlate,
-                SensorPlateVersion39_AxioForceLaunchPadDual => SensorPlateWithCustomGapType.ForcePlate,
-                SensorPlateVersion41_AxioForceLaunchPadLiteDual => SensorPlateWithCustomGapType.ForcePlate,
-                SensorPlateVersion43_AxioForceLaunchPadXLDual => SensorPlateWithCustomGapType.ForcePlate,
+                SensorPlateVersion33_PressurePlateDual => SensorPlateWithCustomGapType.Mat,
+                SensorPlateVersion34_ForcePlateDual3540 => SensorPlateWithCustomGapType.Bracket,
+                SensorPlateVersion39_AxioForceLaunchPadDual => SensorPlateWithCustomGapType.Bracket,
+                SensorPlateVersion41_AxioForceLaunchPadLiteDual => SensorPlateWithCustomGapType.Bracket,
+                SensorPlateVersion43_AxioForceLaunchPadXLDual => SensorPlateWithCustomGapType.Bracket,
                 _ => throw new ArgumentOutOfRangeException(nameof(sensorPlateWithCustomGap))
             };
         }

@@ -472,7 +472,7 @@ namespace TelnoRen.ViewModel.Settings.Hardware
             return;
          }
 
-         _sensorPlateLayoutSettingsModel.UpdateTakeGapByViewPortState(ViewPortStateEnum.Individual, valueInMillimeters);
+         _sensorPlateLayoutSettingsModel.UpdateTakeGapByViewPortState(ViewPortStateEnum.Live, valueInMillimeters);
       }
 
       private void UpdateGapBasedOnPosition(SensorPlatesPositionEnum position, ISensorPlateVersion sensorPlateVersion)

@@ -95,14 +95,14 @@ public sealed class SensorPlateVersionsVM : ReactiveObject, ISensorPlateVersions
         get => _selectedSensorPlateVersionProp.Value;
         set
         {
-            // Choosing "None" records Other; a real version or a null value asks for inference
+            // Choosing "None" records ExplicitNone; a real version or a null value asks for inference
             // from the device.
             var intent = (value is not null && value.Version is null)
-                ? Model.Interfaces.Hardware.UserVersionIntent.Other
-                : Model.Interfaces.Hardware.UserVersionIntent.InferFromDevice;
+                ? Model.Interfaces.Hardware.UserVersionIntent.ExplicitNone
+                : Model.Interfaces.Hardware.UserVersionIntent.SelectVersion;
 
             // The amplifier serial is only looked up when a real version is being set.
-            var serial = intent == Model.Interfaces.Hardware.UserVersionIntent.InferFromDevice
+            var serial = intent == Model.Interfaces.Hardware.UserVersionIntent.SelectVersion
                 ? PickAmplifierSerial()
                 : null;
 

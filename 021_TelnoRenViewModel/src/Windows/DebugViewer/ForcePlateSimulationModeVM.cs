@@ -185,16 +185,16 @@ public sealed class ForcePlateSimulationModeVM : ReactiveObject, TelnoRen.ViewMo
 
     /// <summary>
     /// Mass shows for StaticOffCenter and Hit, centre of pressure only for StaticOffCenter,
-    /// frequency for Sinusoidal and Hit; the amplitude unit is newtons for Sinusoidal and kgf for
-    /// Hit. Any other mode hides all of them.
+    /// frequency for SinusoidalAllChannels and SinusoidalZWithMass; the amplitude unit is newtons for
+    /// SinusoidalAllChannels and kgf for SinusoidalZWithMass. Any other mode hides all of them.
     /// </summary>
     private void UpdateVisibility(ForcePlateSimulationMode mode)
     {
-        ShowMassControls = mode is ForcePlateSimulationMode.StaticOffCenter or ForcePlateSimulationMode.Hit;
-        ShowCopControls = mode == ForcePlateSimulationMode.StaticOffCenter;
-        ShowFrequencyControls = mode is ForcePlateSimulationMode.Sinusoidal or ForcePlateSimulationMode.Hit;
-        ShowAmplitudeNewtons = mode == ForcePlateSimulationMode.Sinusoidal;
-        ShowAmplitudeKgf = mode == ForcePlateSimulationMode.Hit;
+        ShowMassControls = mode is ForcePlateSimulationMode.StaticStanding or ForcePlateSimulationMode.SinusoidalZWithMass;
+        ShowCopControls = mode == ForcePlateSimulationMode.StaticStanding;
+        ShowFrequencyControls = mode is ForcePlateSimulationMode.SinusoidalAllChannels or ForcePlateSimulationMode.SinusoidalZWithMass;
+        ShowAmplitudeNewtons = mode == ForcePlateSimulationMode.SinusoidalAllChannels;
+        ShowAmplitudeKgf = mode == ForcePlateSimulationMode.SinusoidalZWithMass;
     }
 
     /// <summary>

@@ -194,12 +194,12 @@ public sealed class PressurePadSimulationModeVM : ReactiveObject, IPressurePadSi
    /// </summary>
    private void UpdateVisibility(PressurePadSimulationMode mode)
    {
-      // Foot and CoP controls show in Single, Stance and StanceSlider modes; stance width controls
-      // show only in StanceSlider.
-      ShowFootControls = mode is PressurePadSimulationMode.Single
-                                 or PressurePadSimulationMode.Stance
-                                 or PressurePadSimulationMode.StanceSlider;
-      ShowStanceControls = mode == PressurePadSimulationMode.StanceSlider;
+      // Foot and CoP controls show in the one-foot and both-feet modes; stance width controls
+      // show only with both feet.
+      ShowFootControls = mode is PressurePadSimulationMode.LeftFootOnly
+                                 or PressurePadSimulationMode.RightFootOnly
+                                 or PressurePadSimulationMode.BothFeet;
+      ShowStanceControls = mode == PressurePadSimulationMode.BothFeet;
    }
 
    /// <summary>

@@ -38,9 +38,9 @@ namespace TelnoRen.ViewModel.Settings.Camera
 
         public ObservableCollection<string> DeviceSettingsVisibility { get; } = new()
         {
-            HSettingVisibility.MoreSettings.ToString(),
-            HSettingVisibility.WriteableSettings.ToString(),
-            HSettingVisibility.Standard.ToString(),
+            HSettingVisibility.Expert.ToString(),
+            HSettingVisibility.Guru.ToString(),
+            HSettingVisibility.Beginner.ToString(),
         };
 
         private readonly HalconConfigurator _configurator;

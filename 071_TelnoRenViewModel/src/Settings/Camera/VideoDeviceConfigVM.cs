@@ -634,7 +634,7 @@ public sealed class VideoDeviceConfigVM : ViewModelDialogReactiveBase, IVideoDev
   /// </summary>
   private static (bool, string?) ShowWarningForDeviceSpeedSelector(string? usbSpeed, long gigESpeed)
   {
-    const string standardSpeed = nameof(DeviceCurrentSpeedEnum.Standard);
+    const string standardSpeed = nameof(DeviceCurrentSpeedEnum.SuperSpeed);
     var usbSpeedNormal = usbSpeed is not null && string.Compare(usbSpeed, standardSpeed, CultureInfo.CurrentCulture, CompareOptions.IgnoreCase | CompareOptions.IgnoreSymbols) == 0;
     if (usbSpeed is not null && !usbSpeedNormal)
     {

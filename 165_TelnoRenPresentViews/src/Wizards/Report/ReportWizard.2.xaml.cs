@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using TelnoRen.ViewModel.Wizards.Report;
 using TelnoRen;
 
 

@@ -1,13 +1,13 @@
 using System.Windows;
 using System.Windows.Controls;
-using TelnoRen.ViewModel.Wizards.Report;
+using TelnoRen.ViewModel.Interfaces;
 
 namespace TelnoRen.Present.Views.Wizards.Report
 {
     public partial class ReportWizardStep1 : UserControl
     {
         
-        private ReportWizardStep1VM vm = null;
+        private IReportWizardStep1VM vm = null;
 
         public ReportWizardStep1()
         {
@@ -23,7 +23,7 @@ namespace TelnoRen.Present.Views.Wizards.Report
         {
             // DataContext is read on every check, so a context replaced after load is still
             // honoured.
-            vm = this.DataContext as ReportWizardStep1VM;
+            vm = this.DataContext as IReportWizardStep1VM;
 
             RadioButton rb = sender as RadioButton;
 

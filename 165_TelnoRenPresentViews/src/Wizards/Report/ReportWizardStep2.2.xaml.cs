@@ -1,12 +1,12 @@
 using System.Windows;
 using System.Windows.Controls;
-using TelnoRen.ViewModel.Wizards.Report;
+using TelnoRen.ViewModel.Interfaces;
 
 namespace TelnoRen.Present.Views.Wizards.Report
 {
     public partial class ReportWizardStep2 : UserControl
     {
-        private ReportWizardStep2VM vm;
+        private IReportWizardStep2VM vm;
 
         public ReportWizardStep2()
         {
@@ -17,7 +17,7 @@ namespace TelnoRen.Present.Views.Wizards.Report
         {
             // DataContext is read on every event, so a view model set or replaced after
             // construction is still the one updated.
-            vm = DataContext as ReportWizardStep2VM;
+            vm = DataContext as IReportWizardStep2VM;
             var radioButton = sender as RadioButton;
             if (radioButton != null && vm != null)
             {

@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using TelnoRen.ViewModel;
-using TelnoRen.ViewModel.Wizards.Report;
 
 namespace TelnoRen.Present.Views.Wizards.Report
 {

@@ -1,4 +1,3 @@
-using TelnoRen.ViewModel.Wizards.Report;
 using System.Windows.Controls;
 
 

@@ -26,7 +26,7 @@ public sealed class DebugPressureFilterThresholdSettingsVM : ReactiveObject, IPr
         {
             // Setting a value also switches the filter type to Custom, so editing the number alone
             // is enough to make it take effect.
-            _debugSettings.CustomFilterTypeThreshold = PressureThresholdFilterTypeEnum.Custom;
+            _debugSettings.CustomFilterTypeThreshold = PressureThresholdFilterTypeEnum.KilogramsForce;
             _debugSettings.CustomFilterValueThreshold = value;
             _debugSettings.Save();
             this.RaisePropertyChanged(nameof(Value));

@@ -30,7 +30,7 @@ namespace TelnoRen.ViewModel.Windows.DebugViewer.Hardware
             {
                 // Filter type and the on flag are set together, so the type is Custom exactly when
                 // the filter is on and None when off.
-                _deviceSettings.CustomFilterTypeThreshold = value ? PressureThresholdFilterTypeEnum.Custom : PressureThresholdFilterTypeEnum.None;
+                _deviceSettings.CustomFilterTypeThreshold = value ? PressureThresholdFilterTypeEnum.KilogramsForce : PressureThresholdFilterTypeEnum.None;
                 _deviceSettings.UseCustomFilterThreshold = value;
                 _hardwareSettings.Save();
                 this.RaisePropertyChanged();

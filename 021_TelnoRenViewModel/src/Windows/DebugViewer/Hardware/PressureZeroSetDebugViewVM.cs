@@ -180,8 +180,8 @@ public sealed partial class PressureZeroSetDebugViewVM
             {
                 BaselineCalculationMethod.Median => "Robust against outliers (recommended)",
                 BaselineCalculationMethod.Mean => "Sensitive to all values, good for stable environments",
-                BaselineCalculationMethod.TrimmedMean => "More aggressive noise removal",
-                BaselineCalculationMethod.WinsorizedMean => "Very aggressive noise removal (use with caution)",
+                BaselineCalculationMethod.Percentile25 => "More aggressive noise removal",
+                BaselineCalculationMethod.Percentile10 => "Very aggressive noise removal (use with caution)",
                 _ => "Unknown method"
             }}");
             // The labels change at 0.1 and 0.2. For example, 0.15 reads "Strict" and 0.2 reads
