@@ -38,7 +38,7 @@ namespace TelnoRen.ViewModel
         {
             // Load take for playback.
             await 
-                workModel.OpenTakeAsync(ViewPort.Production, takeId, false);
+                workModel.OpenTakeAsync(ViewPort.A, takeId, false);
 
             // Make sure the playback isn't looping.
             playback.LoopPlayback = false;

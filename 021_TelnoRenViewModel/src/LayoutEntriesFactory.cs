@@ -230,7 +230,7 @@ namespace TelnoRen.ViewModel
 					slot,
 					stationId,
 					connectedDeviceIds: connectedDeviceIds,
-					sideName: sideName);
+					displayName: sideName);
 			}).WhereNotNull();
 		}
 

@@ -15,6 +15,7 @@ using TelnoRen.Model.Collect;
 using TelnoRen.Model.Setup;
 using TelnoRen.ViewModel.Interfaces;
 using MelraLin.Collect;
+using BalancePlateVersionEnum = MelraLin.Collect.Core.PressurePad.BalancePlateVersionEnum;
 
 // ReSharper disable ArrangeThisQualifier
 
@@ -107,9 +108,9 @@ namespace TelnoRen.ViewModel
         private static bool CanUseDeviceWithPressurePadInSetup(IPressurePadDevice pressurePadDevice, PressurePadInfo pressurePadInSetup)
         {
             return
-                TypeSwitch.ReturnOn(pressurePadInSetup.PressurePadVersion)
-                          .Case<PressurePadVersion06_SensorEdge_BalancePlate2_980By500>(_ => BalancePlateVersionDetector.IsBalancePlate2(pressurePadDevice.Identifier))
-                          .Case<PressurePadVersion10_SensorEdge_BalancePlate3_986By505>(_ => BalancePlateVersionDetector.IsBalancePlate3(pressurePadDevice.Identifier))
+                TypeSwitch.ReturnOn<PressurePadVersion, bool>(pressurePadInSetup.Version)
+                          .Case<PressurePadVersion06_SensorEdge_BalancePlate2_980By500>(_ => BalancePlateVersionDetector.DetectBalancePlateVersion(pressurePadDevice.Identifier, null) == BalancePlateVersionEnum.BP2)
+                          .Case<PressurePadVersion10_SensorEdge_BalancePlate3_986By505>(_ => BalancePlateVersionDetector.DetectBalancePlateVersion(pressurePadDevice.Identifier, null) == BalancePlateVersionEnum.BP3)
                           .Default(true)
                           .Result;
         }

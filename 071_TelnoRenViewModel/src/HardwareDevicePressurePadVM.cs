@@ -42,7 +42,7 @@ namespace TelnoRen.ViewModel {
                 settings.Hardware, 
                 applicationPaths, 
                 _messageDialogService,
-                pressurePadCalibrationUrl: "http://downloads.vendor.example/get_calibration.php",
+                apiBaseUrl: "http://downloads.vendor.example/get_calibration.php",
                 pressurePadDevicesModel: pressurePadDevicesModel);
             DeviceStatus = new PressurePadStatusVM(dataDevice);
             TransformationVM = new HardwareDeviceTransformationPressurePadVM(dataDevice, settings.Hardware);

@@ -428,7 +428,7 @@ namespace TelnoRen.ViewModel
             // Alt+P case! P is returned for SystemKey in this case. (Try using Key.P and ModifierKeys.Alt)
             var key = modifiers == ModifierKeys.Alt ? keyEventArgs.SystemKey : keyEventArgs.Key;
 
-            var pressedHotkey = new HotkeyInfo(key, modifiers);
+            var pressedHotkey = new HotkeyInfo(key, modifiers, null, null);
 
             // The set of hotkeys is chosen from the system state at the moment the key is pressed.
             // Exit gets only the global keys, and Playback and Capture each add their own list.
@@ -753,7 +753,7 @@ namespace TelnoRen.ViewModel
             int takeId = _stackVM.Takes.Select(t => t.TakeID).ToList().FirstOrDefault();
             if (takeId != 0)
             {
-                _workModel?.OpenTakeAsync(viewPort, takeId, fromSwingStack: false);
+                _workModel?.OpenTakeAsync(viewPort, takeId);
             }
         }
 

@@ -26,7 +26,7 @@ using VideoException = MelraLin.Video.Core.VideoException;
 
 namespace TelnoRen.ViewModel;
 
-public sealed partial class VideoDeviceConfigDialogVM : ViewModelDialogReactiveBase, IVideoDeviceConfigDialogVM
+public sealed partial class VideoDeviceConfigDialogVM : ViewModelDialogReactiveBase, IVideoDeviceConfigDialogVM, IDisposable
 {
     private readonly IVideoDevice _device;
     private readonly VideoWithOverlayItemsControl _videoSinkElement;

@@ -104,7 +104,19 @@ namespace HalconDotNet
 
         public string S => First as string ?? throw new InvalidCastException("The tuple value is not a string");
 
-        public object O => First;
+        /// <summary>
+        /// The first value; setting it makes the tuple that single value (int, long, double or string).
+        /// </summary>
+        public object O
+        {
+            get => First;
+            set
+            {
+                if (value is not (int or long or double or string))
+                    throw new ArgumentException($"A tuple holds int, long, double or string values, not {value?.GetType().Name ?? "null"}", nameof(value));
+                _values = [value];
+            }
+        }
 
         public int[] IArr => _values.Select(ToInt).ToArray();
 

@@ -93,7 +93,7 @@ public class ActivityInfoVM : ReactiveObject, IActivityInfoVM
         SelectedSubView = _availableSubViews.FirstOrDefault(s => s.HighLightAll)??_availableSubViews.FirstOrDefault();
         // Rotation is set without a change notification, so bindings see it only when they next
         // read it.
-        Rotation = dataView.DeviceLayout?.Rotation?.Value.Degrees??0;
+        Rotation = dataView.DeviceLayout?.Rotation.Value.Degrees??0;
     }
 
     private string GetActivityDescription(ITakeWithData take)

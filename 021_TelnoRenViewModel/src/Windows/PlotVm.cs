@@ -30,7 +30,7 @@ namespace TelnoRen.ViewModel.Windows
 
         public PlotModel Model { get; }
 
-        public PlotVM(PlotModel model, IPlaybackModel playbackModel, IObservable<Optional<TakeAnalysis>> analysisObs, IObservable<bool> enablePosition)
+        public PlotVM(PlotModel model, IPlaybackModel playbackModel, IObservable<Optional<ITakeAnalysis>> analysisObs, IObservable<bool> enablePosition)
         {
             Model = model;
             var positionAnnotation = new LineAnnotation { Color = OxyColors.Red, Type = LineAnnotationType.Vertical };

@@ -92,7 +92,7 @@ namespace TelnoRen.ViewModel.Windows
                                             forcePlateView.DeviceId,
                                             forcePlateView.LayoutDeviceId,
                                             forcePlateView.LayoutName,
-                                            forcePlateView.PhysicalLayoutRect);
+                                            forcePlateView.TotalAreaRect);
 
                                         list.Add(newView);
                                     }
@@ -117,7 +117,7 @@ namespace TelnoRen.ViewModel.Windows
                 .SelectOpt(cop =>
                     cop.CenterOfPressure.Select(v =>
                         v.Convert(c =>
-                            c.CenterOfPressure.Downsample(REDUCED_SAMPLING_FREQUENCY).ToArray())));
+                            c.CopSamples.Where(s => s.Cop.HasValue).Select(s => new TimeSample<Length2d>(s.Time, s.Cop!.Value)).ToList().Downsample(REDUCED_SAMPLING_FREQUENCY).ToArray())));
             
             // All three sources must emit once before any graphs appear; afterwards a change in
             // any one rebuilds the whole array. Missing sources yield no plots, except a missing

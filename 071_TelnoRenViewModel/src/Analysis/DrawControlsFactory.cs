@@ -10,6 +10,7 @@ using MelraLin.WpfFramework.Controls.Drawing;
 using MotionCatalyst.Settings;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Platform;
+using CameraAngleEnum = MelraLin.Collect.Core.Video.CameraAngleEnum;
 
 namespace TelnoRen.ViewModel.Analysis
 {

@@ -291,7 +291,8 @@ namespace TelnoRen.ViewModel.Analysis
                                                   _unitOfWork,
                                                   takeIds.ToArray());
 
-            var exportPleaseWaitVm = new ExportPleaseWaitVM(export, _schedulers);
+            var exportPleaseWaitVm = new ExportPleaseWaitVM(export, _schedulers, _messageDialogService,
+                                                            _applicationModel);
             return exportPleaseWaitVm;
         }
 

@@ -144,7 +144,7 @@ namespace TelnoRen.ViewModel.Analysis
 
             OpenCameraSettingsCommand = ReactiveCommand.Create(OpenCameraSettings);
 
-            var drawControlsFactory = new DrawControlsFactory(this, _settingsModel, toastVM);
+            var drawControlsFactory = new DrawControlsFactory(this, _settingsModel, toastVM, dispatcherService);
             var captureDrawControlsLazy = new Lazy<List<DrawControl>>(() => drawControlsFactory.Create("Capture", 4));
             _playbackDrawControlsLazy = new Lazy<List<DrawControl>>(() => drawControlsFactory.Create("Playback", 4));
 

@@ -132,7 +132,7 @@ public class AssessmentVM : ReactiveObject, IAssessmentVM, IDisposable
         // Analysis and tools are turned off only when neither viewport still has a take open.
         if (_playbackModel.ActivePlaybackTakeA.Value.Take == null && _playbackModel.ActivePlaybackTakeB.Value.Take == null)
         {
-            _analysisModeVM.Mode = AnalysisModeEnum.AnalysisDisabled;
+            _analysisModeVM.Mode = AnalysisModeEnum.Neutral;
             Tools.IsEnabled = false;
         }
     }
@@ -145,26 +145,26 @@ public class AssessmentVM : ReactiveObject, IAssessmentVM, IDisposable
             _systemStateModel.StopCapture();
         }
         ViewPort viewPort = args.ViewPort;
-        // A take opened in B needs a split layout: FullA becomes MultiViewSideA, FullB becomes
-        // MultiViewSideABuffering, and split modes are left as they are.
+        // A take opened in B needs a split layout: SingleSwing becomes TwoSwing, SingleSwingJustVideo
+        // becomes TwoSwingJustVideo, and split modes are left as they are.
         if (viewPort == ViewPort.B)
         {
             switch (CurrentMultiViewMode)
             {
-            case MultiViewModeEnum.MultiViewSideA:
-            case MultiViewModeEnum.MultiViewSideABuffering:
+            case MultiViewModeEnum.TwoSwing:
+            case MultiViewModeEnum.TwoSwingJustVideo:
                 break;
-            case MultiViewModeEnum.FullA:
-                CurrentMultiViewMode = MultiViewModeEnum.MultiViewSideA;
+            case MultiViewModeEnum.SingleSwing:
+                CurrentMultiViewMode = MultiViewModeEnum.TwoSwing;
                 break;
-            case MultiViewModeEnum.FullB:
-                CurrentMultiViewMode = MultiViewModeEnum.MultiViewSideABuffering;
+            case MultiViewModeEnum.SingleSwingJustVideo:
+                CurrentMultiViewMode = MultiViewModeEnum.TwoSwingJustVideo;
                 break;
             default:
                 throw new NotImplementedException("MultiViewModeEnum: " + CurrentMultiViewMode);
             }
         }
-        _analysisModeVM.Mode = AnalysisModeEnum.AnalysisNonReplay;
+        _analysisModeVM.Mode = AnalysisModeEnum.Playback;
         switch (viewPort)
         {
         case ViewPort.A:
@@ -175,10 +175,10 @@ public class AssessmentVM : ReactiveObject, IAssessmentVM, IDisposable
             break;
         }
         Tools.IsEnabled = true;
-        // Viewport B switches to the bottom split view unless the scorecard is showing.
-        if (viewPort == ViewPort.B && MultiView.AnalysisViewMode.ViewMode != ViewMode.ScoreCard)
+        // Viewport B switches to the compare view unless the data-centric view is showing.
+        if (viewPort == ViewPort.B && MultiView.AnalysisViewMode.ViewMode != ViewMode.DataCentric)
         {
-            MultiView.AnalysisViewMode = MultiView.GetViewModeFromEnum(ViewMode.MultiViewSideBottom);
+            MultiView.AnalysisViewMode = MultiView.GetViewModeFromEnum(ViewMode.Compare);
         }
     }
 
@@ -189,26 +189,26 @@ public class AssessmentVM : ReactiveObject, IAssessmentVM, IDisposable
         // Leaving non-replay analysis for buffering records the current view mode so it can be
         // restored later.
         case SystemStateEnum.Buffering:
-            if (_analysisModeVM.Mode == AnalysisModeEnum.AnalysisNonReplay)
+            if (_analysisModeVM.Mode == AnalysisModeEnum.Playback)
             {
                 MultiView.PreviousPlaybackMode = MultiView.AnalysisViewMode;
             }
-            _analysisModeVM.Mode = AnalysisModeEnum.AnalysisBuffering;
+            _analysisModeVM.Mode = AnalysisModeEnum.Buffering;
             break;
         // Entering capture stops it immediately, and analysis is disabled.
         case SystemStateEnum.Capture:
             _systemStateModel.StopCapture();
-            _analysisModeVM.Mode = AnalysisModeEnum.AnalysisDisabled;
+            _analysisModeVM.Mode = AnalysisModeEnum.Neutral;
             break;
         case SystemStateEnum.Playback:
             // Leaving buffering for playback records the buffering view mode before analysis
             // returns to non-replay.
-            if (_analysisModeVM.Mode == AnalysisModeEnum.AnalysisBuffering)
+            if (_analysisModeVM.Mode == AnalysisModeEnum.Buffering)
             {
                 MultiView.PreviousBufferingMode = MultiView.AnalysisViewMode;
             }
             _systemStateModel.StopCapture();
-            _analysisModeVM.Mode = AnalysisModeEnum.AnalysisNonReplay;
+            _analysisModeVM.Mode = AnalysisModeEnum.Playback;
             break;
         default:
             throw new ArgumentOutOfRangeException("currentState", currentState, null);
@@ -224,7 +224,7 @@ public class AssessmentVM : ReactiveObject, IAssessmentVM, IDisposable
         this.ExistAssessmentRequested?.Invoke();
         _settingsModel.Gui.Save();
         MultiView.AnalysisViewMode = MultiView.GetViewModeFromEnum(_settingsModel.Gui.ViewModePlayback);
-        _analysisModeVM.Mode = AnalysisModeEnum.AnalysisDisabled;
+        _analysisModeVM.Mode = AnalysisModeEnum.Neutral;
         _analysisPlaybackModel.ClearCache();
         // The set is locked on itself, so any other code that touches it must lock the same
         // object.
@@ -258,7 +258,7 @@ public class AssessmentVM : ReactiveObject, IAssessmentVM, IDisposable
         StationSwitcher = stationSwitcher;
         // Capturing means an active capture job exists; the state is combined in only to
         // re-evaluate on every state change.
-        captureModel.State.CombineLatest(captureModel.ActiveCapture, (CaptureModelState state, ITakeCaptureJob activeCapture) => new { State = state, ActiveCapture = activeCapture })
+        captureModel.CurrentState.CombineLatest(activeCaptureModel.LatestActiveCapture, (CaptureModelState state, ITakeCaptureJob activeCapture) => new { State = state, ActiveCapture = activeCapture })
             .Select(a => a.ActiveCapture != null)
             .Catch((Exception e) =>
             {
@@ -268,10 +268,10 @@ public class AssessmentVM : ReactiveObject, IAssessmentVM, IDisposable
             .StartWith(false)
             .DistinctUntilChanged()
             .ToProperty(this, (AssessmentVM x) => x.IsCapturing, out _isCapturingProp, false, false, schedulers.UiDispatcher);
-        // Buffering, including BufferingRetry, counts only while not capturing, so the two flags
+        // Buffering, including ReadyToCapture, counts only while not capturing, so the two flags
         // are never true together.
-        this.WhenAnyValue((AssessmentVM x) => x.IsCapturing).CombineLatest(captureModel.State, (bool isCapturing, CaptureModelState captureModelState) => new { CaptureState = captureModelState, IsCapturing = isCapturing })
-            .Select(a => !a.IsCapturing && (a.CaptureState == CaptureModelState.Buffering || a.CaptureState == CaptureModelState.BufferingRetry))
+        this.WhenAnyValue((AssessmentVM x) => x.IsCapturing).CombineLatest(captureModel.CurrentState, (bool isCapturing, CaptureModelState captureModelState) => new { CaptureState = captureModelState, IsCapturing = isCapturing })
+            .Select(a => !a.IsCapturing && (a.CaptureState == CaptureModelState.Buffering || a.CaptureState == CaptureModelState.ReadyToCapture))
             .Catch((Exception e) =>
             {
                 Log.VM.Error(e, "Error when determining whether we are buffering or not");

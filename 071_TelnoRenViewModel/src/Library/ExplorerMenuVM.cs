@@ -797,7 +797,7 @@ public sealed class ExplorerMenuVM : ReactiveObject, IExplorerMenuVM, IDisposabl
 
         var dbExportWorker = new DatabaseExportWorker(mainExportDir, DatabaseExportWorker.ExportAs.TakeFiles, _unitOfWork,
                                                       subFolder, takeIds);
-        return new ExportPleaseWaitVM(dbExportWorker, _schedulers);
+        return new ExportPleaseWaitVM(dbExportWorker, _schedulers, _messageDialogService, _applicationModel);
     }
 
     private bool IsSingleTakeSelected()

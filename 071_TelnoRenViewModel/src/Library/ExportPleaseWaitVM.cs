@@ -11,14 +11,14 @@ using System;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Reactive.Concurrency;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using MelraLin.Utils.Rx;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using MelraLin.WpfFramework.Interfaces;
 using MotionCatalyst.Logging;
-using MotionCatalyst.Utilities;
 using ReactiveUI;
 using TelnoRen.ViewModel.Interfaces.Windows;
-using TelnoRen.ViewModel.VmMessages;
 using TelnoRen.Utilities;
 using MelraLin.WpfFramework.VM;
 
@@ -52,6 +52,41 @@ public sealed class ExportPleaseWaitVM : ViewModelDialogBase, IProcessingPleaseW
     public bool ShowErrorReport { get; set; }
 
     public ReadOnlyObservableCollection<IImportExportErrorVM> FailedItems => _failedItemsCollection;
+
+    public ExportPleaseWaitVM(DatabaseExportWorker worker, ISchedulers schedulers, IMessageDialogService messageDialogService,
+        IApplicationModel applicationModel)
+    {
+        _worker = worker;
+        _messageDialogService = messageDialogService;
+        _failedItems = new SourceList<IImportExportErrorVM>();
+        _cds = new DisposableGroup();
+
+        // Read before the start message, so it shows the worker's total before any progress.
+        TotalItems = _worker.NumWorkItems;
+        UpdateLocalizedStrings();
+        Loc.Service.CultureChanged += (_, _) => UpdateLocalizedStrings();
+
+        _worker.ItemStarted += WorkerOnItemStarted;
+        _worker.ItemComplete += WorkerOnItemComplete;
+        _worker.Failed += WorkerOnFailed;
+        // Cancelling is only offered once the worker has actually started.
+        _worker.Started += delegate { CanCancel = true; };
+        _worker.CancelStarted += delegate { Message = Loc.Service.GetString("Dialog.Export.Message.Cancelling"); };
+        // Both cancellation and normal completion close the dialog and disable cancel first.
+        _worker.CancelCompleted += Close;
+        _worker.Completed += delegate { Close(); };
+
+        // An export still running when the program exits is cancelled.
+        applicationModel.ApplicationExiting += _worker.Cancel;
+        _cds.Add(Disposable.Create(() => applicationModel.ApplicationExiting -= _worker.Cancel));
+
+        // Failed items are bound on the UI dispatcher so the collection can be changed from worker
+        // threads.
+        _cds.Add(_failedItems.Connect()
+            .ObserveOn(schedulers.UiDispatcher)
+            .Bind(out _failedItemsCollection)
+            .Subscribe());
+    }
 
     private void UpdateLocalizedStrings()
     {

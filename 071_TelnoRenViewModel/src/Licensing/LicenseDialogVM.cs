@@ -26,7 +26,7 @@ namespace TelnoRen.ViewModel.Licensing
 	/// installed licence and asks the application to exit if the dialog unloads without a valid
 	/// licence.
 	/// </summary>
-	public sealed class LicenseDialogVM : ViewModelDialogBase, ILicenseDialogVM
+	public sealed class LicenseDialogVM : ViewModelDialogBase, ILicenseDialogVM, IDisposable
     {
         /// <summary>
         /// Holds every event subscription made in the constructor so that Dispose removes them all

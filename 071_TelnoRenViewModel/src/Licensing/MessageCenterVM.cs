@@ -55,7 +55,7 @@ namespace TelnoRen.ViewModel.Licensing
 
             // Keeps only SkyTrak devices whose receiver reports not licensed; true whenever at
             // least one such device exists.
-            _cds.Add(lms.FilterOnObservable(v => v.Receiver.IsLicensed.Select(a => !a))
+            _cds.Add(lms.FilterOnObservable(v => v.Receiver is MelraLin.Collect.Core.IHardwareWithLicenseState licensed ? licensed.IsLicensed.Select(a => !a) : Observable.Return(false))
                         .ToCollection()
                         .Select(v => v.Count > 0)
                         .SubCatchLog(SetLaunchMonitorState));

@@ -37,6 +37,8 @@ using TelnoRen.Utilities;
 using Vanara.PInvoke;
 using Log = MotionCatalyst.Logging.Log;
 using Monitor = MelraLin.Win32.InteropHelpers.Monitor;
+using Size = MelraLin.Utils.Types.Size;
+using VideoErrorEnum = MelraLin.Video.Core.VideoErrorEnum;
 
 namespace TelnoRen.Model.LessonCapture;
 
@@ -73,7 +75,7 @@ public sealed partial class LessonScreenCaptureModel :
             {
                 // A report can arrive after teardown has disposed the target; that case is handled
                 // below.
-                target.Report(value);
+                ((IProgress<double>)target).Report(value);
             }
             catch (ObjectDisposedException)
             {
@@ -549,7 +551,11 @@ public sealed partial class LessonScreenCaptureModel :
 
                 _lessonTask = _workModel.RegisterBlockingTask(
                     "Please stop lesson capture before ending session",
-                    "There is a lesson recording currently in progress, please stop it before ending the session.");
+                    "There is a lesson recording currently in progress, please stop it before ending the session.",
+                    null,
+                    StateChangeOperationEnum.EndSession,
+                    TelnoRen.Model.Interfaces.Messages.MessageBoxButton.OK,
+                    MelraLin.MotionCatalyst.DomainModel.TelnoRenDialogsEnum.Error);
 
                 // The flags are reset before capture starts, so availability events from the new
                 // capture are never cleared afterwards.

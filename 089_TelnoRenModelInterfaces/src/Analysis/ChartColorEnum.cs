@@ -25,21 +25,6 @@ public enum ChartColorEnum
     Carrot,
     BloodOrange,
 
-    // Colours 110 Entries/ChartStyleHelper assigns per data box.
-    BrightPink = 19,
-    VividBlue,
-    HotCoral,
-    MidnightPurple,
-    Pumpkin,
-    LimeGreen,
-    Periwinkle,
-    ChartreuseLime,
-    Crimson,
-    Aqua,
-    JadeTeal,
-    Amber,
-    SkyBlue,
-
     // Series colours 071 DataBoxes/GraphColorBrushes maps to fill/stroke brushes, and the colour
     // 021 GraphParamsExtensions gives the combined (scale-only, not drawn) series.
     Blue2 = 32,
@@ -51,5 +36,21 @@ public enum ChartColorEnum
     Green4,
     Orange2,
     Red2,
-    Color03_MainSeries
+    Color03_MainSeries,
+
+    // Names 110 Entries/ChartStyleHelper gives the same series colours (aliases of the
+    // GraphColorBrushes names, matched by colour), so the brushes find them.
+    BrightPink = Magenta,
+    VividBlue = Blue2,
+    HotCoral = Orange2,
+    MidnightPurple = Purple,
+    Pumpkin = Orange,
+    LimeGreen = Green2,
+    Periwinkle = Pink,
+    ChartreuseLime = Green4,
+    Crimson = Red,
+    Aqua = Teal2,
+    JadeTeal = Teal,
+    Amber = Yellow,
+    SkyBlue = Blue,
 }

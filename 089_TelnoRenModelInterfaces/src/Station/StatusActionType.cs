@@ -18,4 +18,17 @@ public enum StatusActionType
     SelectLayout = 9,
     AutoSetup = 10,
     AutoAssign = 11,
+    // Names 021 Settings/Hardware/StationConfigurationVM and StationStatusActionDispatcher use: aliases of
+    // the members above (ToString may print an alias), then the actions only the view offers (new).
+    ConfigureDevice = Configure,
+    ConfigureStation = SetPositions,
+    CalibrateDevice = Calibrate,
+    ViewLayout = SelectLayout,
+    Detect = DetectDevices,
+    RedoConnectionCheck = CheckConnection,
+    /// <summary>No action to offer; emitted by no model yet.</summary>
+    None = AutoAssign + 1,
+    ConfigurePosition,
+    ExpandPositions,
+    ExpandCard,
 }

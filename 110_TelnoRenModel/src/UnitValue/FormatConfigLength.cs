@@ -24,7 +24,7 @@ public sealed class FormatConfigLength
     /// The edit callback rebuilds a Length from the entered number in the unit shown.
     /// </summary>
     public UnitValueFormatConfigWithUnits<Length, LengthUnit> GetDistanceFormatConfig(LengthUnit toUnit,
-        CultureInfo culture)
+        CultureInfo culture, string? unitSuffix = null)
     {
         culture ??= FormatConfigFactory.DefaultCulture;
 
@@ -32,7 +32,7 @@ public sealed class FormatConfigLength
             (v, u) => v?.As(u),
             (v, u, _) => Length.From(v, u),
             (v, u, c) => v?.As(u).ToStringWithNDecimals(100, c),
-            culture);
+            culture, unitSuffix: unitSuffix);
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using TelnoRen.Common;
 using TelnoRen.Model.Interfaces;
+using TelnoRen.Services.Logging;
 
 namespace TelnoRen.Present.GUI.Dialogs
 {
@@ -39,7 +40,7 @@ namespace TelnoRen.Present.GUI.Dialogs
             // that only removes items logs nothing.
             if (e.AddedItems.Count > 0)
             {
-                Log.Print("List selection changed. Student fullname: " + ((ISession)e.AddedItems[0]).Student.FullName);
+                Log.Present.Debug("List selection changed. Student fullname: " + ((ISession)e.AddedItems[0]).Student.FullName);
             }
         }
 
@@ -52,10 +53,10 @@ namespace TelnoRen.Present.GUI.Dialogs
             {
                 var session = e.NewValue as ISession;
                 if (session != null) 
-                    Log.Print(session.Student.FullName);
+                    Log.Present.Debug(session.Student.FullName);
             }
             else
-                Log.Print("Sessions == 0");
+                Log.Present.Debug("Sessions == 0");
         }
     }
 }

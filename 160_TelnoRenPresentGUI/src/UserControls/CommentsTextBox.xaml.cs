@@ -1,4 +1,3 @@
-using System.Net.Configuration;
 using System.Windows.Controls;
 
 namespace TelnoRen.Present.GUI.UserControls

@@ -1,4 +1,4 @@
-using TelnoRen.Common;
+using TelnoRen.Common.Interfaces;
 
 namespace TelnoRen.Present.GUI.UserControls
 {

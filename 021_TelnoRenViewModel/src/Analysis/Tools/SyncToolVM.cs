@@ -23,6 +23,8 @@ using TelnoRen.Model.Interfaces.State;
 using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.Utilities;
 using TelnoRen.Utilities.Threads;
+using SystemStateEnum = TelnoRen.Model.Interfaces.SystemStateEnum;
+using ViewPort = MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort;
 
 namespace TelnoRen.ViewModel.Analysis.Tools;
 

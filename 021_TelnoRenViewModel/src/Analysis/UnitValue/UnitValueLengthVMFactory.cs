@@ -60,28 +60,28 @@ public sealed class UnitValueLengthVMFactory
 
     ///         Retrieve a UnitValueVM for LaunchMonitor Distnace (i.e. Carry Distance), in the distance unit that has been
     ///         specified for the LaunchMonitor
-    public IUnitValueVM<Length> GetLaunchMonitorDistanceUnitValue(Length? distance, string title, System.Globalization.CultureInfo culture = null)
+    public IUnitValueVM<Length> GetLaunchMonitorDistanceUnitValue(Length? distance, string title, System.Globalization.CultureInfo culture = null, string unitSuffix = null)
     {
         // The launch monitor unit can depend on the value, so it is looked up with the distance. A
         // null distance uses the default length, and the empty check comes after this lookup.
         var lengthUnit = _formatConfig.GetLaunchMonitorLengthUnit(distance ?? default);
 
-        return GetDistanceUnitValue(distance, lengthUnit, title, culture);
+        return GetDistanceUnitValue(distance, lengthUnit, title, culture, unitSuffix);
     }
 
     ///         Retrieve a UnitValueVM for LaunchMonitor Distnace (i.e. Carry Distance), in the distance unit that has been
     ///         specified for the LaunchMonitor
     public IUnitValueVM<Length> GetLaunchMonitorDistanceUnitValue(double? meters, string title, System.Globalization.CultureInfo culture = null, string unitSuffix = null)
     {
-        // Treats the number as meters. unitSuffix is accepted here but is not passed on.
+        // Treats the number as meters. unitSuffix is shown after the unit (e.g. " L" for the side).
         var distance = meters != null ? Length.FromMeters(meters.Value) : default(Length?);
 
-        return GetLaunchMonitorDistanceUnitValue(distance, title, culture);
+        return GetLaunchMonitorDistanceUnitValue(distance, title, culture, unitSuffix);
     }
 
     ///         Use the UnitsNetUnitValueProvider to calculate the UnitValue for Distance, using UnitsNet to calculate the correct value based on the
     ///         UnitSystem that is currently selected.
-    private IUnitValueVM<Length> GetDistanceUnitValue(Length? distance, LengthUnit toUnit, string title, System.Globalization.CultureInfo culture = null)
+    private IUnitValueVM<Length> GetDistanceUnitValue(Length? distance, LengthUnit toUnit, string title, System.Globalization.CultureInfo culture = null, string unitSuffix = null)
     {
         // A missing distance becomes the dash item and is never formatted.
         if (!distance.HasValue)
@@ -91,7 +91,7 @@ public sealed class UnitValueLengthVMFactory
 
         try
         {
-            var formatConfig = _formatConfig.GetDistanceFormatConfig(toUnit, culture);
+            var formatConfig = _formatConfig.GetDistanceFormatConfig(toUnit, culture, unitSuffix);
 
             return new UnitValueUnitSystemVM<Length, LengthUnit>(title,
                                              distance.Value,

@@ -38,6 +38,7 @@ namespace TelnoRen.ViewModel.Analysis.UnitValue
             Speed = new UnitValueSpeedVMFactory(formatConfigFactory.Speed);
             Spin = new UnitValueSpinVMFactory();
             Torque = new UnitValueTorqueVMFactory(formatConfigFactory.Torque);
+            AngularMomentum = new UnitValueAngularMomentumVMFactory(formatConfigFactory.AngularMomentum);
         }
 
         public UnitValueAngleVMFactory Angle { get; }
@@ -46,6 +47,7 @@ namespace TelnoRen.ViewModel.Analysis.UnitValue
         public UnitValueSpeedVMFactory Speed { get; }
         public UnitValueSpinVMFactory Spin { get; }
         public UnitValueTorqueVMFactory Torque { get; }
+        public UnitValueAngularMomentumVMFactory AngularMomentum { get; }
         public UnitValueNumbersVMFactory Numbers { get; }
         public UnitValueDurationVMFactory Duration { get; }
 
@@ -98,6 +100,10 @@ namespace TelnoRen.ViewModel.Analysis.UnitValue
                         return torque.Decimals is null
                             ? Torque.GetTorqueUnitValue(torque.Value, torque.Title)
                             : Torque.GetTorqueUnitValue(torque.Value, torque.Title, decimals: torque.Decimals.Value);
+                    }
+                case UnitValueAngularMomentum angularMomentum:
+                    {
+                        return AngularMomentum.GetAngularMomentumUnitValue(angularMomentum.Value, angularMomentum.Title, angularMomentum.IsReady);
                     }
                 case UnitValueForceFactor torqueForceFactor:
                     {

@@ -269,7 +269,7 @@ public sealed class PlateAssignmentVM : ReactiveObject, IPlateAssignmentVM, IDis
             }
             // MoveIfNeeded takes the plate from another station if required. No layout position is
             // given, so the plate is bound at station level.
-            var result = _stationModel.AssignForcePlateToStationWithResult(tab.StationId, identifier, null, AssignmentConflictPolicy.MoveIfNeeded);
+            var result = _stationModel.AssignForcePlateToStationWithResult(tab.StationId, identifier, null, AssignmentConflictPolicy.MoveWithWarning);
             HandleManualAssignmentResult(result);
             _ensureStationDeviceLayout();
         });
@@ -300,7 +300,7 @@ public sealed class PlateAssignmentVM : ReactiveObject, IPlateAssignmentVM, IDis
                     tab.StationId,
                     assignment.DeviceIdentifier,
                     assignment.LayoutPositionId,
-                    AssignmentConflictPolicy.MoveIfNeeded);
+                    AssignmentConflictPolicy.MoveWithWarning);
             }
             else
             {
@@ -308,7 +308,7 @@ public sealed class PlateAssignmentVM : ReactiveObject, IPlateAssignmentVM, IDis
                     tab.StationId,
                     assignment.DeviceIdentifier,
                     assignment.LayoutPositionId,
-                    AssignmentConflictPolicy.MoveIfNeeded);
+                    AssignmentConflictPolicy.MoveWithWarning);
             }
             HandleManualAssignmentResult(result);
 
@@ -392,14 +392,14 @@ public sealed class PlateAssignmentVM : ReactiveObject, IPlateAssignmentVM, IDis
             .AddTo(_subscriptions);
 
         // Configuration state of the active sensor plate; treated as correct when none is supplied.
-        var configState = configurationState ?? Observable.Return(SensorPlateConfigurationState.Correct);
+        var configState = configurationState ?? Observable.Return(SensorPlateConfigurationState.Stable);
 
         // Severity used to tint the mismatch badge; null when no badge tint applies.
         _mismatchSeverityProp = configState
             .Select(s => s switch
             {
-                SensorPlateConfigurationState.Mismatch         => (StatusSeverity?)StatusSeverity.Danger,
-                SensorPlateConfigurationState.RequiresRescan   => (StatusSeverity?)StatusSeverity.Warning,
+                SensorPlateConfigurationState.MismatchDetected         => (StatusSeverity?)StatusSeverity.Error,
+                SensorPlateConfigurationState.CleanResetRequired   => (StatusSeverity?)StatusSeverity.Warning,
                 _                                              => null,
             })
             .ObserveOn(uiScheduler)
@@ -1003,9 +1003,9 @@ public sealed class PlateAssignmentVM : ReactiveObject, IPlateAssignmentVM, IDis
             AreAllSlotsFilled = PlateSlots.Count >= requiredCount;
             SlotDisplayMode = requiredCount switch
             {
-                2 => SlotDisplayMode.Radio,
-                > 1 => SlotDisplayMode.Group,
-                _ => SlotDisplayMode.SingleToggle,
+                2 => SlotDisplayMode.Dual,
+                > 1 => SlotDisplayMode.Multi,
+                _ => SlotDisplayMode.Single,
             };
             // This overrides the switch result: any version with one or zero positions shows no
             // position selector.
@@ -1027,7 +1027,7 @@ public sealed class PlateAssignmentVM : ReactiveObject, IPlateAssignmentVM, IDis
             {
                 SlotDeviceOptions = BuildStationDeviceOptions(version);
                 SlotDisplayMode = SlotDeviceOptions.Count >= 2
-                    ? SlotDisplayMode.Radio : SlotDisplayMode.SingleToggle;
+                    ? SlotDisplayMode.Dual : SlotDisplayMode.Single;
                 AreAllSlotsFilled = SlotDeviceOptions.All(o => o.SelectedDeviceId != null);
                 // In multi-station mode every tab is expected to take numFP plates. For example, 2
                 // tabs × 1 plate flags excess from 3 connected plates.
@@ -1037,7 +1037,7 @@ public sealed class PlateAssignmentVM : ReactiveObject, IPlateAssignmentVM, IDis
             {
                 SlotDeviceOptions = BuildStationDeviceOptions(version);
                 SlotDisplayMode = SlotDeviceOptions.Count >= 2
-                    ? SlotDisplayMode.Radio : SlotDisplayMode.SingleToggle;
+                    ? SlotDisplayMode.Dual : SlotDisplayMode.Single;
                 AreAllSlotsFilled = SlotDeviceOptions.All(o => o.SelectedDeviceId != null);
                 ExcessPlatesDetected = true;
             }
@@ -1068,7 +1068,7 @@ public sealed class PlateAssignmentVM : ReactiveObject, IPlateAssignmentVM, IDis
         // Pad options still need a visible selector when force plates need none.
         if (SlotDisplayMode == SlotDisplayMode.None && PressurePadSlotOptions.Count > 0)
         {
-            SlotDisplayMode = SlotDisplayMode.SingleToggle;
+            SlotDisplayMode = SlotDisplayMode.Single;
         }
 
         // Refresh all-station slot groups for cross-station device locking.
@@ -1315,14 +1315,14 @@ public sealed class PlateAssignmentVM : ReactiveObject, IPlateAssignmentVM, IDis
     private static string MapBlockersToText(AssignmentBlockers blockers)
     {
         // The checks run in a fixed order, and only the first blocker that is set is reported. For
-        // example, NoVersion together with NoDevices shows only the NoVersion text.
-        if (blockers.HasFlag(AssignmentBlockers.NoVersion))
+        // example, NoConfiguredPlateVersion together with NoConnectedPlates shows only the first text.
+        if (blockers.HasFlag(AssignmentBlockers.NoConfiguredPlateVersion))
             return Loc.Service.GetString("Settings.SensorPlate.Scan.Disabled.NoVersion");
-        if (blockers.HasFlag(AssignmentBlockers.NoLayout))
+        if (blockers.HasFlag(AssignmentBlockers.NoDeviceLayout))
             return Loc.Service.GetString("Settings.SensorPlate.Scan.Disabled.NoLayout");
-        if (blockers.HasFlag(AssignmentBlockers.NoDevices))
+        if (blockers.HasFlag(AssignmentBlockers.NoConnectedPlates))
             return Loc.Service.GetString("Settings.SensorPlate.Scan.Disabled.NoDevices");
-        if (blockers.HasFlag(AssignmentBlockers.Participation))
+        if (blockers.HasFlag(AssignmentBlockers.SensorPlateParticipationDisabled))
             return Loc.Service.GetString("Settings.SensorPlate.Scan.Disabled.Participation");
         if (blockers.HasFlag(AssignmentBlockers.Busy))
             return Loc.Service.GetString("Settings.SensorPlate.Scan.Disabled.Busy");
@@ -1344,10 +1344,10 @@ public sealed class PlateAssignmentVM : ReactiveObject, IPlateAssignmentVM, IDis
         System.Windows.Input.ICommand? dismissCommand = null)
     {
         // A null workflow is treated as Idle. Idle combined with a running scan is shown as
-        // Starting, covering the gap before the service reports Detecting.
+        // WaitingForStepOn, covering the gap before the service reports Detecting.
         var phase = (workflow?.State ?? StationAssignmentWorkflowState.Idle) switch
         {
-            StationAssignmentWorkflowState.Idle => isBusy ? DetectionOverlayPhase.Starting : DetectionOverlayPhase.Idle,
+            StationAssignmentWorkflowState.Idle => isBusy ? DetectionOverlayPhase.WaitingForStepOn : DetectionOverlayPhase.Idle,
             StationAssignmentWorkflowState.Detecting => DetectionOverlayPhase.Detecting,
             StationAssignmentWorkflowState.TimedOut => DetectionOverlayPhase.TimedOut,
             StationAssignmentWorkflowState.Failed => DetectionOverlayPhase.Failed,
@@ -1359,11 +1359,11 @@ public sealed class PlateAssignmentVM : ReactiveObject, IPlateAssignmentVM, IDis
 
         var severity = phase switch
         {
-            DetectionOverlayPhase.Idle or DetectionOverlayPhase.Starting or DetectionOverlayPhase.Detecting or DetectionOverlayPhase.Committing
+            DetectionOverlayPhase.Idle or DetectionOverlayPhase.WaitingForStepOn or DetectionOverlayPhase.Detecting or DetectionOverlayPhase.Committing
                 => StatusSeverity.Info,
             DetectionOverlayPhase.Failed or DetectionOverlayPhase.TimedOut => StatusSeverity.Warning,
-            DetectionOverlayPhase.Cancelled => StatusSeverity.Danger,
-            DetectionOverlayPhase.Complete => StatusSeverity.Success,
+            DetectionOverlayPhase.Cancelled => StatusSeverity.Error,
+            DetectionOverlayPhase.Complete => StatusSeverity.Ready,
             _ => StatusSeverity.Info,
         };
 
@@ -1385,7 +1385,7 @@ public sealed class PlateAssignmentVM : ReactiveObject, IPlateAssignmentVM, IDis
         var (headline, detail, a1, a2) = phase switch
         {
             DetectionOverlayPhase.Idle =>  (string.Empty, string.Empty, (OverlayAction?)null, (OverlayAction?)null),
-            DetectionOverlayPhase.Starting => (Loc.Service.GetString("Settings.SensorPlate.Detection.WaitingForStepOn.Headline"), Loc.Service.GetString("Settings.SensorPlate.Detection.WaitingForStepOn.Detail"), cancel, (OverlayAction?)null),
+            DetectionOverlayPhase.WaitingForStepOn => (Loc.Service.GetString("Settings.SensorPlate.Detection.WaitingForStepOn.Headline"), Loc.Service.GetString("Settings.SensorPlate.Detection.WaitingForStepOn.Detail"), cancel, (OverlayAction?)null),
             DetectionOverlayPhase.Detecting => (Loc.Service.GetString("Settings.SensorPlate.Detection.Detecting.Headline"), Loc.Service.GetString("Settings.SensorPlate.Detection.Detecting.Detail"), cancel, (OverlayAction?)null),
             DetectionOverlayPhase.Committing => (Loc.Service.GetString("Settings.SensorPlate.Detection.Committing.Headline"), Loc.Service.GetString("Settings.SensorPlate.Detection.Committing.Detail"), (OverlayAction?)null, (OverlayAction?)null),
             DetectionOverlayPhase.Failed => (Loc.Service.GetString("Settings.SensorPlate.Detection.Failed.Headline"), Loc.Service.GetString("Settings.SensorPlate.Detection.Failed.Detail"), retry, dismiss),
@@ -1395,7 +1395,7 @@ public sealed class PlateAssignmentVM : ReactiveObject, IPlateAssignmentVM, IDis
             _ =>  (string.Empty, string.Empty, (OverlayAction?)null, (OverlayAction?)null),
         };
 
-        return new DetectionOverlayState(phase, severity, headline, detail, a1, a2, showSpinner);
+        return new DetectionOverlayState(phase, severity, headline, detail, a1, a2, showSpinner, null, null);
     }
 
     public void Dispose()

@@ -369,7 +369,7 @@ namespace TelnoRen.ViewModel.Settings.Hardware
                                                                       capturedActiveStationId == selectedTab.StationId;
                                        if (tabMatchesActiveStation || _stationModel == null)
                                        {
-                                          _activeSensorPlateLayoutModel.CreateAndSetDeviceLayoutSettings(v.version!, deviceLayout, saveSettingsBefore: true);
+                                          _activeSensorPlateLayoutModel.CreateAndSetDeviceLayoutSettings(v.version!, deviceLayout);
                                        }
                                        else
                                        {

@@ -74,7 +74,7 @@ namespace TelnoRen.ViewModel.Settings.Hardware
             // Repeats whenever general settings are saved as well as when the gap changes, so a
             // new length unit re-expresses the same gap in that unit.
             sensorPlateLayoutSettingsModel
-                .GetCustomPlaybackGap(analysisEntryPressureAndStance.ViewPort)
+                .GetCustomPlaybackGap((TelnoRen.Model.Interfaces.ViewPort)analysisEntryPressureAndStance.ViewPort)
                 .CombineLatest(settingsModel.General.GetSavedObservable(), (customGap, _) => customGap)
                 .ObserveOn(schedulers.UiDispatcher)
                 .DistinctUntilChanged()

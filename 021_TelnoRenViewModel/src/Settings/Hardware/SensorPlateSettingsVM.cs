@@ -75,7 +75,7 @@ namespace TelnoRen.ViewModel.Settings.Hardware
             _configModel = configModel;
 
             // Use default scheduler if none provided
-            uiScheduler ??= ReactiveUI.RxSchedulers.MainThreadScheduler;
+            uiScheduler ??= RxSchedulers.MainThreadScheduler;
 
             // Initialize commands
             SwitchToUseDetectedCommand = ReactiveCommand.Create(SwitchToUseDetected);

@@ -45,8 +45,8 @@ public sealed class SensorPlateVersionSelectorVM : ReactiveObject, ISensorPlateV
         if (_sensorPlateVersion.ForcePlate is not null && _sensorPlateVersion.NumForcePlates > 1)
         {
             length2d = _sensorPlateVersion.ForcePlate.TotalArea;
-            double xCm = length2d.Centimeters.X;
-            double yCm = length2d.Centimeters.Y;
+            double xCm = length2d.X.Centimeters;
+            double yCm = length2d.Y.Centimeters;
             return $"{_sensorPlateVersion.Name} - {xCm:N1}x{yCm:N1} cm{versionType} ({year})";
         }
 
@@ -55,16 +55,16 @@ public sealed class SensorPlateVersionSelectorVM : ReactiveObject, ISensorPlateV
             // Dual pad layouts show the size of the left sensor only, and assume the layout also
             // implements IDualSensorPlateLayout.
             length2d = ((MelraLin.Collect.Core.SensorPlate.IDualSensorPlateLayout)pressureLayout).LeftSensorTotalAreaRect.Dimensions;
-            double xCm = length2d.Centimeters.X;
-            double yCm = length2d.Centimeters.Y;
+            double xCm = length2d.X.Centimeters;
+            double yCm = length2d.Y.Centimeters;
             return $"{_sensorPlateVersion.Name} - {xCm:N1}x{yCm:N1} cm{versionType} ({year})";
         }
 
         else
         {
             // Single plates round to whole centimetres, e.g. 48.6 x 40.2 becomes "49x40 cm".
-            int xCm= Convert.ToInt32(length2d.Centimeters.X);
-            int yCm = Convert.ToInt32(length2d.Centimeters.Y);
+            int xCm= Convert.ToInt32(length2d.X.Centimeters);
+            int yCm = Convert.ToInt32(length2d.Y.Centimeters);
             return $"{_sensorPlateVersion.Name} - {xCm}x{yCm} cm{versionType} ({year})";
         }
     }

@@ -143,7 +143,7 @@ public sealed class StationCalibrationVM
                 }
             },
             canConfigure,
-            scheduler: null);
+            outputScheduler: null);
 
         _calibrateSensorPlateCommand = ReactiveCommand.Create(
             () =>
@@ -205,7 +205,7 @@ public sealed class StationCalibrationVM
                 }
             },
             canConfigure,
-            scheduler: null);
+            outputScheduler: null);
 
         _diagnosticsSensorPlateCommand = ReactiveCommand.Create(
             () =>
@@ -219,7 +219,7 @@ public sealed class StationCalibrationVM
                 }
             },
             canRunDiagnostics,
-            scheduler: null);
+            outputScheduler: null);
 
         // Log any exceptions thrown by commands
         new[]
@@ -471,8 +471,8 @@ public sealed class StationCalibrationVM
         CalibrationStatusText = worstStaleness switch
         {
             CalibrationStaleness.Current => "Calibration: Current",
-            CalibrationStaleness.Stale => Loc.Service.GetString("Settings.Station.CalibrationStale"),
-            CalibrationStaleness.HardwareChanged => Loc.Service.GetString("Settings.Station.CalibrationHardwareChanged"),
+            CalibrationStaleness.Recommended => Loc.Service.GetString("Settings.Station.CalibrationStale"),
+            CalibrationStaleness.Mandatory => Loc.Service.GetString("Settings.Station.CalibrationHardwareChanged"),
             _ => string.Empty
         };
     }

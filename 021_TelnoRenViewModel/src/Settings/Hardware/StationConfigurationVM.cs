@@ -375,7 +375,7 @@ public sealed class StationConfigurationVM : ReactiveObject, IStationConfigurati
 
         var isSingleStationModeObs = this.WhenAnyValue(x => x.IsDualHandednessMode, isDual => !isDual);
 
-        _addStationCommand = ReactiveCommand.Create(() => _stationModel.AddStation(), isSingleStationModeObs);
+        _addStationCommand = ReactiveCommand.Create(() => { _stationModel.AddStation(); }, isSingleStationModeObs);
         _removeStationCommand = ReactiveCommand.Create(() =>
         {
             var tab = SelectedStationTab;
@@ -1408,14 +1408,14 @@ public sealed class StationConfigurationVM : ReactiveObject, IStationConfigurati
 
         if (participation == SensorPlateParticipation.Disabled)
         {
-            ValidationState = PlateValidationState.Warning;
+            ValidationState = PlateValidationState.Info;
             _validationMessagesList.Add(Loc.Service.GetString("Settings.Station.SensorPlatesDisabledForCapture"));
             return;
         }
 
         if (versionWithLayout?.Version is null)
         {
-            ValidationState = PlateValidationState.NoSelection;
+            ValidationState = PlateValidationState.Checking;
             _validationMessagesList.Add("Waiting for version selection…");
             return;
         }
@@ -1424,7 +1424,7 @@ public sealed class StationConfigurationVM : ReactiveObject, IStationConfigurati
 
         if (!hasDevices || devices.Count == 0)
         {
-            ValidationState = PlateValidationState.NotReady;
+            ValidationState = PlateValidationState.Checking;
             var hasAssignedPlates = SelectedStationTab?.AssignedForcePlates?.Count > 0
                                    || SelectedStationTab?.AssignedPressurePads?.Count > 0;
             _validationMessagesList.Add(hasAssignedPlates
@@ -1433,11 +1433,11 @@ public sealed class StationConfigurationVM : ReactiveObject, IStationConfigurati
             return;
         }
 
-        // Check connectivity first — disconnected hardware shows gray, not red
+        // Check connectivity first — disconnected hardware shows Checking (gray), not Error (red)
         var disconnectedDevices = devices.Where(d => !d.IsConnected).ToList();
         if (disconnectedDevices.Count > 0)
         {
-            ValidationState = PlateValidationState.NotReady;
+            ValidationState = PlateValidationState.Checking;
             foreach (var d in disconnectedDevices)
                 _validationMessagesList.Add($"⚠ {d.Name}: disconnected");
             return;
@@ -1458,19 +1458,19 @@ public sealed class StationConfigurationVM : ReactiveObject, IStationConfigurati
 
         if (detectedVersion is not null && versionWithLayout.Version.Equals(detectedVersion))
         {
-            ValidationState = PlateValidationState.Green;
+            ValidationState = PlateValidationState.Valid;
             _validationMessagesList.Add($"✓ {matchCount} plate{(matchCount != 1 ? "s" : "")} detected — matches {versionName}");
         }
         else if (detectedVersion is not null)
         {
             var detectedName = detectedVersion.Name ?? "unknown";
-            ValidationState = PlateValidationState.Red;
+            ValidationState = PlateValidationState.Error;
             _validationMessagesList.Add(
                 $"⚠ {matchCount} plate{(matchCount != 1 ? "s" : "")} detected ({detectedName}) — does not match {versionName}");
         }
         else
         {
-            ValidationState = PlateValidationState.Green;
+            ValidationState = PlateValidationState.Valid;
             _validationMessagesList.Add($"✓ {matchCount} plate{(matchCount != 1 ? "s" : "")} detected");
         }
     }
@@ -1496,8 +1496,8 @@ public sealed class StationConfigurationVM : ReactiveObject, IStationConfigurati
         ShowCalibrationWarning = finalWorst != CalibrationStaleness.Current;
         CalibrationStatusText = finalWorst switch
         {
-            CalibrationStaleness.StaleVersionOrLayout => Loc.Service.GetString("Settings.Station.CalibrationStale"),
-            CalibrationStaleness.StaleHardware => Loc.Service.GetString("Settings.Station.CalibrationHardwareChanged"),
+            CalibrationStaleness.Recommended => Loc.Service.GetString("Settings.Station.CalibrationStale"),
+            CalibrationStaleness.Mandatory => Loc.Service.GetString("Settings.Station.CalibrationHardwareChanged"),
             _ => string.Empty,
         };
         // NeedsRecalibration is only cleared here, once every station reports Current. Assignment

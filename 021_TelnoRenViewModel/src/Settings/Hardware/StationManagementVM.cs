@@ -91,7 +91,7 @@ namespace TelnoRen.ViewModel.Settings.Hardware
             _switchMode = stationModel.SwitchMode;
             _isMultiStationUserEnabled = stationModel.IsMultiStationUserEnabled;
             _configuration = stationModel.Configuration;
-            _isDualHandednessMode = _configuration == StationConfiguration.LeftAndRight;
+            _isDualHandednessMode = _configuration == StationConfiguration.DualHandedness;
 
             var scheduler = RxSchedulers.MainThreadScheduler;
 
@@ -187,7 +187,7 @@ namespace TelnoRen.ViewModel.Settings.Hardware
             // Adding and removing stations are both blocked while in left/right mode.
             var canAdd = this.WhenAnyValue(x => x.IsDualHandednessMode, isDual => !isDual);
 
-            _addStationCommand = ReactiveCommand.Create(() => stationModel.AddStation(), canAdd);
+            _addStationCommand = ReactiveCommand.Create(() => { stationModel.AddStation(); }, canAdd);
             _removeStationCommand = ReactiveCommand.Create(() =>
             {
                 // Read the cached tab rather than subscribing here, so the command acts on the tab
@@ -244,7 +244,7 @@ namespace TelnoRen.ViewModel.Settings.Hardware
                 if (value)
                 {
                     // Turning on the toggle → immediately apply DualHandedness
-                    Configuration = StationConfiguration.LeftAndRight;
+                    Configuration = StationConfiguration.DualHandedness;
                 }
                 else
                 {
@@ -266,7 +266,7 @@ namespace TelnoRen.ViewModel.Settings.Hardware
                 _stationModel.ApplyConfiguration(value);
 
                 this.RaiseAndSetIfChanged(ref _configuration, value);
-                IsDualHandednessMode = value == StationConfiguration.LeftAndRight;
+                IsDualHandednessMode = value == StationConfiguration.DualHandedness;
                 // Goes through the SwitchMode setter, which pushes the value back to the model
                 // only when it differs.
                 SwitchMode = _stationModel.SwitchMode;
@@ -388,7 +388,7 @@ namespace TelnoRen.ViewModel.Settings.Hardware
             else
             {
                 // Entering left/right mode is applied without asking.
-                Configuration = StationConfiguration.LeftAndRight;
+                Configuration = StationConfiguration.DualHandedness;
             }
         }
 

@@ -311,8 +311,8 @@ public sealed class StationTabVM : ReactiveObject, IStationTabVM, IDisposable
     private static string ComputeWarningText(CalibrationStaleness staleness) =>
         staleness switch
         {
-            CalibrationStaleness.Stale => Loc.Service.GetString("Settings.Station.CalibrationStale"),
-            CalibrationStaleness.HardwareChanged => Loc.Service.GetString("Settings.Station.CalibrationHardwareChanged"),
+            CalibrationStaleness.Recommended => Loc.Service.GetString("Settings.Station.CalibrationStale"),
+            CalibrationStaleness.Mandatory => Loc.Service.GetString("Settings.Station.CalibrationHardwareChanged"),
             _ => string.Empty,
         };
 

@@ -249,7 +249,7 @@ public sealed class LaunchMonitorDebugViewDeviceVM : ReactiveObject, ILaunchMoni
 
       // The conversion result may be null, and each section below is skipped when its part is
       // null.
-      StrokeData? strokeData = _device.Receiver.StrokeData
+      var strokeData = _device.Receiver.StrokeData
                                       .ToEntity();
       AppendLandingData(sb, "Landing data flat impact", strokeData?.LandingFlatImpact);
       AppendLandingData(sb, "Landing data total", strokeData?.LandingTotal);

@@ -606,7 +606,7 @@ namespace TelnoRen.ViewModel.Settings.Camera
                     "Failed to set ROI",
                     "Failed to set the configured ROI",
                     MessageBoxButton.OK,
-                    MelraLin.MotionCatalyst.DomainModel.TelnoRenDialogsEnum.ErrorDialog));
+                    MelraLin.MotionCatalyst.DomainModel.TelnoRenDialogsEnum.Error));
         }
     }
 }

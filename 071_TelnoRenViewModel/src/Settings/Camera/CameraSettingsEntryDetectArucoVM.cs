@@ -36,6 +36,43 @@ public sealed class CameraSettingsEntryDetectArucoVM
     private ICommand? _resetToDefaultsCommand;
     private bool _drawCalibrationPoints;
 
+    /// <summary>
+    /// The toggles edit the source's detection filter settings (a source without any gets
+    /// defaults); the calibration state, error and coverage follow the camera calibration model on
+    /// the UI thread.
+    /// </summary>
+    public CameraSettingsEntryDetectArucoVM(
+        VideoSource videoSource,
+        VideoCaptureSettings videoCaptureSettings,
+        ICameraCalibrationModel cameraCalibrationModel)
+    {
+        _videoSource = videoSource ?? throw new ArgumentNullException(nameof(videoSource));
+        _videoCaptureSettings = videoCaptureSettings ?? throw new ArgumentNullException(nameof(videoCaptureSettings));
+        ArgumentNullException.ThrowIfNull(cameraCalibrationModel);
+
+        _filterSettings = _videoSource.SettingsCommon.DetectArucoFilterSettings ??= new VideoDetectArucoFilterSettings();
+        _drawMarkerIds = _filterSettings.DrawMarkerIds;
+        _drawCalibrationPoints = _filterSettings.DrawCalibrationPoints;
+        UpdateValuesFromVideoSource();
+
+        _isCalibratingProp = cameraCalibrationModel.IsCalibrating
+            .ObserveOn(RxSchedulers.MainThreadScheduler)
+            .ToProperty(this, vm => vm.IsCalibrating);
+
+        // No error is shown until a calibration run has produced one.
+        _currentCalibrationErrorProp = cameraCalibrationModel.CurrentCalibrationReprojectionError
+            .Select(error => error.HasValue ? error.Value.ToString("0.###") : string.Empty)
+            .ObserveOn(RxSchedulers.MainThreadScheduler)
+            .ToProperty(this, vm => vm.CurrentCalibrationError, initialValue: string.Empty);
+
+        _currentCoverageProp = cameraCalibrationModel.CurrentCoverage
+            .ObserveOn(RxSchedulers.MainThreadScheduler)
+            .ToProperty(this, vm => vm.CurrentCoverage);
+
+        StartCalibrationCommand = ReactiveCommand.Create(cameraCalibrationModel.StartCalibration);
+        StopCalibrationCommand = ReactiveCommand.Create(cameraCalibrationModel.StopCalibration);
+    }
+
     public bool IsCalibrating => _isCalibratingProp.Value;
 
     public string CurrentCalibrationError => _currentCalibrationErrorProp.Value;

@@ -54,7 +54,7 @@ namespace TelnoRen.ViewModel.Settings.Camera
                     toastVM.ShowToast(string.Format(_cameraDisconnectedFormat, v.VideoSource.Name, v.VideoSource.CameraAngle)))
                 .OnItemAdded(v =>
                     toastVM.ShowToast(string.Format(_cameraConnectedFormat, v.VideoSource.Name, v.VideoSource.CameraAngle)))
-                .Transform(videoDevice => new VideoDeviceVM(videoDevice, settings.Video, settings.General, settings.Debug, settings.Gui, v => ShowConfigDialog(v), shaderCompiler, schedulers, _messageDialogService))
+                .Transform(videoDevice => (IVideoDeviceVM)new VideoDeviceVM(videoDevice, settings.Video, settings.General, settings.Debug, settings.Gui, v => ShowConfigDialog(v), shaderCompiler, schedulers, _messageDialogService))
                 .DisposeMany()
                 .Sort(SortExpressionComparer<IVideoDeviceVM>.Ascending(t => t.VideoSource.Name).ThenByAscending(t => t.VideoSource.Identifier))
                 .AsObservableList();

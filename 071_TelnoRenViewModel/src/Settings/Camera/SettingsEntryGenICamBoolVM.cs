@@ -10,6 +10,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
+using TelnoRen.ViewModel.Analysis;
 
 namespace TelnoRen.ViewModel.Settings.Camera
 {
@@ -78,7 +79,7 @@ namespace TelnoRen.ViewModel.Settings.Camera
 
             Observable.FromEvent<Action<bool, bool>, Tuple<bool, bool>>(conv => (d, b) => conv(Tuple.Create(d, b)),
                 h => ValueChanged += h, h => ValueChanged -= h)
-                .WithLatestFrom(booleanNodeObservable.WhereNotNull(), (newValue, setting) =>
+                .WithLatestFrom(booleanNodeObservable.Where(v => v != null), (newValue, setting) =>
                 {
                     // A read-only node is left untouched, but the value still flows on, so the UI
                     // keeps what the user chose.

@@ -9,6 +9,7 @@ using System;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
+using TelnoRen.ViewModel.Analysis;
 
 namespace TelnoRen.ViewModel.Settings.Camera
 {
@@ -108,7 +109,7 @@ namespace TelnoRen.ViewModel.Settings.Camera
             Observable.FromEvent<Action<string, bool>, Tuple<string, bool>>((conv) => (d, b) => conv(Tuple.Create(d, b)),
                 (h) => ValueChanged += h,
                 (h) => ValueChanged -= h)
-                .WithLatestFrom(s.WhereNotNull(),
+                .WithLatestFrom(s.Where(v => v != null),
                     (newValue, setting) =>
                     {
                         if (setting.IsWritable)

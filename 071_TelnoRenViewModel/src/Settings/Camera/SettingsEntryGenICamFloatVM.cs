@@ -19,6 +19,7 @@ using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 
 using static MelraLin.Utils.Extensions.ObservableExtensions;
+using TelnoRen.ViewModel.Analysis;
 
 namespace TelnoRen.ViewModel.Settings.Camera
 {
@@ -129,7 +130,7 @@ namespace TelnoRen.ViewModel.Settings.Camera
                     conv => (d,b) => conv(Tuple.Create(d, b)),
                     h => ValueChanged += h,
                     h => ValueChanged -= h)
-                .WithLatestFrom(setting.WhereNotNull(), (newValue, setting) =>
+                .WithLatestFrom(setting.Where(v => v != null), (newValue, setting) =>
                 {
                     // Edits to a read-only node are dropped silently but still pass through as the
                     // emitted value.

@@ -10,6 +10,7 @@ using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using MelraLin.Utils.Extensions;
+using TelnoRen.ViewModel.Analysis;
 
 namespace TelnoRen.ViewModel.Settings.Camera;
 
@@ -142,7 +143,7 @@ public sealed class SettingsEntryGenICamIntegerVM : SettingsEntryLongVM, IDispos
                 UpdateFromNode((IGenICamNodeInteger?)v);
                 return Unit.Default;
             })
-            .RetryWithBackoffStrategy(backoffStrategy: n => MelraLin.Utils.Extensions.ObservableExtensions.ExponentialBackoff(n))
+            .RetryWithBackoffStrategy(strategy: n => MelraLin.Utils.Extensions.ObservableExtensions.ExponentialBackoff(n))
             .Catch<Unit, Exception>(e =>
             {
                 Log.VM.Warn(e, "Failed to read from settings node");
@@ -156,7 +157,7 @@ public sealed class SettingsEntryGenICamIntegerVM : SettingsEntryLongVM, IDispos
                 conv => (d, b) => conv(Tuple.Create(d, b)),
                 h => ValueChanged += h,
                 h => ValueChanged -= h)
-            .WithLatestFrom(setting.WhereNotNull(), (newValue, setting) =>
+            .WithLatestFrom(setting.Where(v => v != null), (newValue, setting) =>
             {
                 // On read-only nodes the change stays in the view model only and nothing is
                 // written.
@@ -175,7 +176,7 @@ public sealed class SettingsEntryGenICamIntegerVM : SettingsEntryLongVM, IDispos
                 }
                 return newValue.Item1;
             })
-            .RetryWithBackoffStrategy(backoffStrategy: n => MelraLin.Utils.Extensions.ObservableExtensions.ExponentialBackoff(n))
+            .RetryWithBackoffStrategy(strategy: n => MelraLin.Utils.Extensions.ObservableExtensions.ExponentialBackoff(n))
             .Catch<long, Exception>(e =>
             {
                 Log.VM.Warn(e, "Failed to write to settings node");

@@ -8,9 +8,9 @@ namespace TelnoRen.ViewModel.Settings.Screen;
 
 public sealed class FeedbackScreenListItemVM : IFeedbackScreenListItemVM
 {
-    public FeedbackScreenListItemVM(Monitor monitor, Action<IFeedbackScreenListItemVM> onClick)
+    public FeedbackScreenListItemVM(MelraLin.Win32.Windowing.Monitor monitor, Action<IFeedbackScreenListItemVM> onClick)
     {
-        Monitor = monitor;
+        Monitor = monitor.InteropMonitor;
         // Monitor numbers start at zero, so the label is shifted by one: monitor 0 shows as
         // "Display 1".
         Name = $"Display {monitor.Number + 1}";

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.Utils.Types.Extensions;
 using MotionCatalyst.Settings.Hardware;
+using Humanizer;
 
 namespace TelnoRen.ViewModel.Windows.DebugViewer;
 

@@ -109,7 +109,7 @@ public class DebugViewerVM : ReactiveObject, IDebugViewerVM
                                                                    hardwareSystemTakes,
                                                                    hardwareSystemSimulated,
                                                                    stationModel,
-                                                                   resetSimInventory: () =>
+                                                                   resetInventory: () =>
                                                                    {
                                                                        simDeviceInventory.ResetInventory();
                                                                        foreach (var station in stationModel.Stations.Items)

@@ -30,7 +30,7 @@ public sealed class ForesightDebuggingVM : ReactiveObject, IForeSightDebuggingVM
         // Only Foresight monitors whose receiver is the simulator type are kept, so the cast in
         // Transform cannot fail; the list follows monitors as they connect and disconnect.
         _foresightCaptureSources = devicesToCaptureModel.LaunchMonitors.Connect()
-            .Where(v => v.Identifier.Type == LaunchMonitorTypeEnum.Foresight && v.Receiver is Receiver)
+            .Filter(v => v.Identifier.Type == LaunchMonitorTypeEnum.Foresight && v.Receiver is Receiver)
             .Transform(v => (Receiver)v.Receiver!)
             .AsObservableList();
     }

@@ -39,7 +39,7 @@ public sealed class HardwareDeviceDebugViewVM : ReactiveObject, IHardwareStatusD
                 return v switch
                 {
                     IHardwareDeviceForcePlateVM forcePlateVM =>
-                        new ForcePlateDebugVM(forcePlateVM, settings),
+                        (IDeviceStatusDebugViewVM)new ForcePlateDebugVM(forcePlateVM, settings),
                     IHardwareDevicePressurePadVM pressurePadVM =>
                         new DeviceStatusDebugViewPressurePadVM(pressurePadVM),
                     _ => throw new ArgumentOutOfRangeException(nameof(v))

@@ -155,7 +155,7 @@ public sealed class StressTestingVM : ReactiveObject, IStressTestingVM, IDisposa
             {
                 try
                 {
-                    foreach (var viewPort in Enum.GetValues<ViewPort>())
+                    foreach (var viewPort in Enum.GetValues<MelraLin.MotionCatalyst.DomainModel.Analysis.ViewPort>())
                     {
                         // Only slots 0 to 3 of each viewport are visited; Get may return null for
                         // a slot, and such slots are skipped.
@@ -283,7 +283,7 @@ public sealed class StressTestingVM : ReactiveObject, IStressTestingVM, IDisposa
                     // replaced in the running task. The lambda reads the field, so toggling
                     // quickly can hand a task the newer token.
                     _actionTaskCts = new CancellationTokenSource();
-                    _ = Task.Run(async () =>
+                    Task.Run(async () =>
                     {
                         await PerformActions(_actionTaskCts.Token);
 

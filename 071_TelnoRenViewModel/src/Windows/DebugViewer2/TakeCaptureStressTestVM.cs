@@ -89,13 +89,13 @@ namespace TelnoRen.ViewModel.Windows.DebugViewer2
 				// takes are counted too.
 				await captureJob.TakeCaptureStateModel.State.FirstAsync
 				(
-					state => state == TakeCaptureModelStateEnum.ExportCompleted
-						|| state == TakeCaptureModelStateEnum.ImportCompleted
-						|| state == TakeCaptureModelStateEnum.Aborted
-						|| state == TakeCaptureModelStateEnum.ExportCommandNotFound
-						|| state == TakeCaptureModelStateEnum.ExportCurrentRecordingError
-						|| state == TakeCaptureModelStateEnum.ImportImporterNotFound
-						|| state == TakeCaptureModelStateEnum.ImportImporterError
+					state => state == TakeCaptureModelStateEnum.Completed
+						|| state == TakeCaptureModelStateEnum.Canceled
+						|| state == TakeCaptureModelStateEnum.FailedUnknown
+						|| state == TakeCaptureModelStateEnum.FailedTimeout
+						|| state == TakeCaptureModelStateEnum.FailedToSave
+						|| state == TakeCaptureModelStateEnum.FailedToGather
+						|| state == TakeCaptureModelStateEnum.FailedToSerialize
 				);
 
 				_takesCaptured++;

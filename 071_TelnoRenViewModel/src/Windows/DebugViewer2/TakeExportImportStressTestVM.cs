@@ -55,7 +55,7 @@ namespace TelnoRen.ViewModel.Windows.DebugViewer2
 			var pleaseWaitVm = _stackVM.StartNewExportSession
 			(
 				takeIds: new List<int>() { take.TakeID },
-				directoryPath: @"C:\if\takes\exported"
+				selectedPath: @"C:\if\takes\exported"
 			);
 
 			using(pleaseWaitVm)

@@ -16,23 +16,23 @@ namespace TelnoRen.Model.Analysis.Entries
         /// </summary>
         public static ChartColorEnum GetChartColor(this DataBoxType dataBoxType)
         {
-            // FaceTimeStability and LowBackStabilityFixed share Periwinkle.
+            // TorquePlateZ and TorquePerson share Periwinkle.
             return dataBoxType switch
             {
-                DataBoxType.ImpactLoading => ChartColorEnum.BrightPink,
-                DataBoxType.LoadingRate => ChartColorEnum.VividBlue,
-                DataBoxType.VerticalForceMax => ChartColorEnum.HotCoral,
-                DataBoxType.WeightedStance => ChartColorEnum.MidnightPurple,
-                DataBoxType.LeftRightLoading => ChartColorEnum.Pumpkin,
-                DataBoxType.FootPresentation => ChartColorEnum.LimeGreen,
-                DataBoxType.FaceTimeStability => ChartColorEnum.Periwinkle,
-                DataBoxType.LowBackStabilityFixed => ChartColorEnum.Periwinkle,
-                DataBoxType.PhaseStiffness => ChartColorEnum.ChartreuseLime,
-                DataBoxType.TempoRatio => ChartColorEnum.Crimson,
-                DataBoxType.ImpactTime => ChartColorEnum.Aqua,
-                DataBoxType.InitialHighPoint => ChartColorEnum.JadeTeal,
-                DataBoxType.KinematicSequence => ChartColorEnum.Amber,
-                DataBoxType.HeadStability => ChartColorEnum.SkyBlue,
+                DataBoxType.ForceX => ChartColorEnum.BrightPink,
+                DataBoxType.ForceY => ChartColorEnum.VividBlue,
+                DataBoxType.GraphForceZ => ChartColorEnum.HotCoral,
+                DataBoxType.TorquePlate_X => ChartColorEnum.MidnightPurple,
+                DataBoxType.TorquePlate_Y => ChartColorEnum.Pumpkin,
+                DataBoxType.FrontalPlaneTorque => ChartColorEnum.LimeGreen,
+                DataBoxType.TorquePlateZ => ChartColorEnum.Periwinkle,
+                DataBoxType.TorquePerson => ChartColorEnum.Periwinkle,
+                DataBoxType.COPX => ChartColorEnum.ChartreuseLime,
+                DataBoxType.COPY => ChartColorEnum.Crimson,
+                DataBoxType.COP_VelocityX => ChartColorEnum.Aqua,
+                DataBoxType.VerticalForceByPressure => ChartColorEnum.JadeTeal,
+                DataBoxType.VerticalVelocity => ChartColorEnum.Amber,
+                DataBoxType.ForwardAngularMomentum => ChartColorEnum.SkyBlue,
                 _ => throw new NotImplementedException()
             };
         }

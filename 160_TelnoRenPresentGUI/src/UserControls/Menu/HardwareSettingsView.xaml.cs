@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using TelnoRen.ViewModel.Interfaces;
+using TelnoRen.ViewModel.Interfaces.Settings;
 
 namespace TelnoRen.Present.GUI.UserControls.Menu
 {

@@ -15,19 +15,19 @@ public sealed class LightingAutomaticModeVM : ReactiveObject, ILightingAutomatic
 
         // Duration range 4 to 20 seconds in steps of 2, i.e. 4, 6, … 20.
         AutoDimDurationSeconds = new SliderVM<double>(
-            MinimumValue: 4,
-            MaximumValue: 20,
-            StepFrequency: 2,
-            UseFractionalPart: true,
+            minValue: 4,
+            maxValue: 20,
+            increment: 2,
+            isEnabled: true,
             backingProperty: autoDimSeconds_
         );
 
         // Delay range 0 to 5 seconds in tenth-second steps.
         AutoDimDelaySeconds = new SliderVM<double>(
-            MinimumValue: 0,
-            MaximumValue: 5,
-            StepFrequency: 0.1,
-            UseFractionalPart: true,
+            minValue: 0,
+            maxValue: 5,
+            increment: 0.1,
+            isEnabled: true,
             backingProperty: autoDimDelaySeconds_
         );
     }

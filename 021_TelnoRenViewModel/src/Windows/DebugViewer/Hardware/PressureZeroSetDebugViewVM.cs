@@ -362,12 +362,12 @@ public sealed partial class PressureZeroSetDebugViewVM
             if (UseManualConfig)
             {
                 var aggressiveConfig = CreateBaselineConfigFromSettings();
-                // Frames are read 100 ms apart during a manual capture.
-                SelectedPressurePadDevice.ZeroSetCapture.CaptureZeroSetBaseline(millisecondDelayBetweenFrames: 100, aggressiveConfig);
+                // A manual capture takes 100 samples.
+                SelectedPressurePadDevice.ZeroSetCapture.CaptureZeroSetBaseline(sampleCount: 100, aggressiveConfig);
             }
             else
             {
-                SelectedPressurePadDevice.ZeroSetCapture.CaptureZeroSetBaseline(millisecondDelayBetweenFrames: 100);
+                SelectedPressurePadDevice.ZeroSetCapture.CaptureZeroSetBaseline(sampleCount: 100);
             }
 
             // Update the analysis display

@@ -98,23 +98,22 @@ public sealed class LightingControlSettingsVM : ReactiveObject, ILightingControl
 
     private void ModelOnError(object sender, LightingControlErrorEventArgs args)
     {
-        // A null args or missing ErrorInfo clears the error. An error with no message shows
+        // A null args or one without IsError clears the error. An error with no message shows
         // "Unknown error".
-        HasError = args?.ErrorInfo != null;
-        var errorText = HasError ? args?.ErrorInfo?.Message : "No error.";
+        HasError = args?.IsError == true;
+        var errorText = HasError ? args?.ErrorMessage : "No error.";
 
         if (errorText == null)
             errorText = "Unknown error";
 
         LightsErrorText = errorText;
 
-        // Without an error there is nothing to log, because the second condition cannot hold when
-        // ErrorInfo is null.
-        if(HasError || args?.ErrorInfo?.Exception != null)
+        // Without an error or an exception there is nothing to log.
+        if(HasError || args?.Exception != null)
         {
-            if (args?.ErrorInfo?.Exception != null)
+            if (args?.Exception != null)
             {
-                Log.VM.Warn(args.ErrorInfo.Exception, $"LightControl error message: {LightsErrorText}");
+                Log.VM.Warn(args.Exception, $"LightControl error message: {LightsErrorText}");
             }
             else
             {

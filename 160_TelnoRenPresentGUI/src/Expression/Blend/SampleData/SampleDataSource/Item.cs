@@ -6,7 +6,7 @@ namespace Expression.Blend.SampleData.SampleDataSource
     /// <summary>
     /// A sample row for the designer; setters raise PropertyChanged only when the value differs.
     /// </summary>
-    public class Item : INotifyPropertyChanged
+    internal class Item : INotifyPropertyChanged
     {
         #region INotifyPropertyChanged
 

@@ -5,7 +5,7 @@ namespace Expression.Blend.SampleData.SampleDataSource
     /// <summary>
     /// An observable list of sample items for design-time binding.
     /// </summary>
-    public class ItemCollection : ObservableCollection<Item>
+    internal class ItemCollection : ObservableCollection<Item>
     {
         public ItemCollection()
         {

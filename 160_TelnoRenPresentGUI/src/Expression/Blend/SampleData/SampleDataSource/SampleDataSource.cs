@@ -7,7 +7,7 @@ namespace Expression.Blend.SampleData.SampleDataSource
     /// <summary>
     /// Design-time data; loads its XAML only when that resource is in the assembly.
     /// </summary>
-    public class SampleDataSource : INotifyPropertyChanged
+    internal class SampleDataSource : INotifyPropertyChanged
     {
         #region INotifyPropertyChanged
 

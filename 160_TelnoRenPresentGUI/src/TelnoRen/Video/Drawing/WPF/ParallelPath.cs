@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Media;
 using TelnoRen.Present.GUI.Drawing;
+using TelnoRen.Present.MyControls.Drawing;
 using System.Windows.Shapes;
 using System.Collections.Generic;
 
