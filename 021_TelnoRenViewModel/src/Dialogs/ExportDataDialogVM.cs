@@ -247,12 +247,12 @@ public sealed class ExportDataDialogVM : ViewModelDialogBase, IExportDataDialogV
         // DirectoryInfo only wraps the path. Nothing here checks that the folder exists.
         var exportFolderPath = new DirectoryInfo(exportPath);
 
-        // Both export groups are created and started before anything is awaited, so the recording
+        // The checked export groups are created and started before anything is awaited, so the recording
         // export and the data export run at the same time.
         List<Task> tasks =
         [
-            .. HandleExportRecording(exportFolderPath),
-            .. HandleExportRawData(exportFolderPath)
+            .. IsExportRecordingChecked ? HandleExportRecording(exportFolderPath) : [],
+            .. IsExportRawDataChecked ? HandleExportRawData(exportFolderPath) : []
         ];
 
         // Awaiting WhenAll rethrows an exception if any export task faults. This happens only

@@ -131,10 +131,11 @@ public sealed partial class StartupModel
             guiScope.Resolve<IDeviceCalibrationAggregatorModel>(),
             launchpadDriverMismatch);
 
-          // Exit work: a lesson save still running would get LessonSaveShutdownTimeout to finish here
-          // (077 LessonSaveShutdownService.WaitForSaveAsync, registered in the system scope). 077 leaves
-          // the lesson screen capture and that service out until the screen-capture library exists,
-          // so no lesson save can be running yet.
+          // Exit work: a lesson save still running gets LessonSaveShutdownTimeout to finish here
+          // (077 LessonSaveShutdownService, registered in the system scope by 077's assembly scan).
+          if (!await systemScope.Resolve<LessonSaveShutdownService>().WaitForSaveAsync(LessonSaveShutdownTimeout)) {
+            Log.App.Warn($"The lesson save did not finish within {LessonSaveShutdownTimeout.TotalSeconds:0} s. Continuing shutdown.");
+          }
         }
         finally {
           // Already stopped when the UI thread shut down during the start-up.

@@ -1,0 +1,91 @@
+using System.Reactive.Linq;
+using DynamicData;
+using MelraLin.DomainModel.Core;
+using MotionCatalyst.Settings.Program;
+using TelnoRen.Model.Entities.Students;
+using TelnoRen.Model.Interfaces.Messages.Users;
+using TelnoRen.Model.Interfaces.Platform;
+using TelnoRen.Model.Interfaces.State;
+using TelnoRen.Model.State;
+using TelnoRen.ViewModel.Interfaces;
+using TelnoRen.ViewModel.Users;
+using Xunit;
+
+namespace MotionCatalyst.Tests.TelnoRenViewModel;
+
+/// <summary>
+/// Job G2: a user is created and edited through CreateOrEditStudentVM over the program's SQLite database (EF unit of work,
+/// ActiveStudentService for the instructor); the sport model, toasts and message dialogs are recording doubles.
+/// </summary>
+public sealed class CreateOrEditStudentVMTests : IDisposable
+{
+    private readonly TestDatabase _db;
+    private readonly IMessageDialogService _dialogs = Fake.Of<IMessageDialogService>();
+    private readonly CreateOrEditStudentVM _vm;
+    private int _postSaves;
+
+    public CreateOrEditStudentVMTests()
+    {
+        VmTestEnvironment.Init();
+        _db = new TestDatabase();
+        var activeStudent = new ActiveStudentService(_db.UnitOfWork)
+        {
+            ActiveInstructorId = _db.UnitOfWork.DoReadOnly(ctx => ctx.Instructors.First().Id)
+        };
+        var sports = Fake.Of<ISportActivityModel>(("LicensedSports", new SourceList<SportEnum>()),
+                                                  ("SupportsSportActivitySelector", Observable.Return(true)));
+        _vm = new CreateOrEditStudentVM(new GeneralSettings(), _db.UnitOfWork, activeStudent, sports, Fake.Of<IToastVM>(), _dialogs);
+        _vm.PostSaveStudentRequested += () => _postSaves++;
+    }
+
+    public void Dispose()
+    {
+        _vm.Dispose();
+        _db.Dispose();
+    }
+
+    private void CreateStudent(string firstName, string lastName)
+    {
+        _vm.StartMode(new CreateOrEditStudentMessage());
+        _vm.FirstName = firstName;
+        _vm.LastName = lastName;
+        _vm.SaveCommand.Execute(null);
+    }
+
+    [Fact]
+    public void NewUser_IsSavedWithItsSports_ThenEditedInPlace()
+    {
+        _vm.StartMode(new CreateOrEditStudentMessage());
+        _vm.FirstName = " Ada ";
+        _vm.LastName = "Lovelace";
+        _vm.AddOrRemoveSelectedSport(_vm.Sports.First(s => s.Sport == SportEnum.Golf));
+        _vm.SaveCommand.Execute(null);
+
+        var saved = _db.UnitOfWork.DoReadOnly(ctx => ctx.TryGetStudentByName("Ada", "Lovelace"));
+        Assert.NotNull(saved);
+        Assert.Equal([SportEnum.Golf], _db.UnitOfWork.DoReadOnly(ctx => ctx.GetStudent(saved!.Id).Sports.Select(s => s.Sport).ToList()));
+        Assert.Equal(1, _postSaves);
+
+        _vm.StartMode(new CreateOrEditStudentMessage(saved!.Id));
+        Assert.Equal("Ada", _vm.FirstName);
+        _vm.LastName = "King";
+        _vm.SaveCommand.Execute(null);
+
+        var edited = _db.UnitOfWork.DoReadOnly(ctx => ctx.TryGetStudentByName("Ada", "King"));
+        Assert.Equal(saved.Id, edited?.Id);
+        Assert.Null(_db.UnitOfWork.DoReadOnly(ctx => ctx.TryGetStudentByName("Ada", "Lovelace")));
+        Assert.Equal(2, _postSaves);
+    }
+
+    [Fact]
+    public void SecondUserWithTheSameName_IsRefusedWithAMessage()
+    {
+        CreateStudent("Ada", "Lovelace");
+
+        CreateStudent("Ada", "Lovelace ");
+
+        Assert.Equal(1, _db.UnitOfWork.DoReadOnly(ctx => ctx.Students.Count(s => s.FirstName == "Ada")));
+        Assert.Equal(1, _postSaves);
+        Assert.Equal("ShowInfoDialog", Assert.Single(Fake.Of(_dialogs).Calls).Name);
+    }
+}
