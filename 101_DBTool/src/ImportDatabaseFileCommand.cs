@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using ManyConsole;
+using MelraLin.App.Commands;
 
 namespace DBTool
 {

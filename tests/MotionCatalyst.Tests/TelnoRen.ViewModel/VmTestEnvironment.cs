@@ -27,7 +27,8 @@ internal static class VmTestEnvironment
             if (!Log.IsInitialized) Log.Init(new LoggingService(LoggingService.LogServiceType.Broker));
             Loc.Initialize(Fake.Of<ILocalizationService>(
                 ("GetString", (Func<object?[], object?>)(a => a[0])),
-                ("GetFormattedString", (Func<object?[], object?>)(a => a[0]))));
+                ("GetFormattedString", (Func<object?[], object?>)(a => a[0])),
+                ("AvailableCultures", new[] { new System.Globalization.CultureInfo("en") })));
             try { _ = ThreadingDiscipline.UiScheduler; }
             catch (InvalidOperationException) { ThreadingDiscipline.Initialize(Environment.CurrentManagedThreadId, ImmediateScheduler.Instance); }
         }

@@ -1,11 +1,14 @@
 namespace MelraLin.DomainModel.Core;
 
 /// <summary>
-/// A sport a take, student or activity belongs to. SYSTEM_DEFAULT (0) is written when no sport was chosen; the numbers are stored, so new members go at the end.
+/// A sport a take, student or activity belongs to. Other (0, also SYSTEM_DEFAULT) is written when no sport was chosen, as in the
+/// older MelraLin.Common and ObvaNex enums; SportDescription.Sports lists Other..Fitness (0..40), and view models index arrays of
+/// that length by these numbers. The numbers are stored, so new members go at the end.
 /// </summary>
 public enum SportEnum
 {
-    SYSTEM_DEFAULT = 0,
+    Other = 0,
+    SYSTEM_DEFAULT = Other,
     Golf = 1,
     Archery = 2,
     Badminton,
@@ -46,10 +49,9 @@ public enum SportEnum
     Skateboard,
     SkiJump,
     Fitness,
-    Other,
 
     // Further sports named by the protocol, licence and view code.
-    Kendo,
+    Kendo = 42,
     BaseballPitch,
     BaseballBatAndPitch,
     Pickleball,
