@@ -1,14 +1,7 @@
 // Implementation part of the [Reactive] partial properties of SelectActivityItemVM (what ReactiveUI.SourceGenerators would emit;
 // the generator is not referenced: its output is checked in). Each setter raises PropertyChanged on change.
 using ReactiveUI;
-using TelnoRen.ViewModel.Analysis;
-using TelnoRen.ViewModel.Interfaces;
-using TelnoRen.ViewModel.Interfaces.Assessment;
 using MelraLin.MotionCatalyst.DomainModel;
-using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
-using ReactiveUI.SourceGenerators;
-using TelnoRen.Model.Entities.Activities;
-using TelnoRen.Utilities;
 
 namespace TelnoRen.ViewModel.Assessment;
 

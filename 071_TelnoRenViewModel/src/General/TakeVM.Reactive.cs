@@ -1,38 +1,9 @@
 // Implementation part of the [Reactive] partial properties of TakeVM (what ReactiveUI.SourceGenerators would emit;
 // the generator is not referenced: its output is checked in). Each setter raises PropertyChanged on change.
-using System.Collections.ObjectModel;
-using System.Data;
-using System.Diagnostics.CodeAnalysis;
-using System.Globalization;
-using System.Reactive.Disposables;
-using System.Text;
-using GalaSoft.MvvmLight.Messaging;
-using MelraLin.Collect.Core.Video;
-using MelraLin.DomainModel.Collect.LaunchMonitor;
 using MelraLin.DomainModel.Core;
-using MelraLin.MotionCatalyst.Contexts.Interfaces;
-using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
-using MelraLin.MotionCatalyst.DomainModel;
-using MelraLin.MotionCatalyst.DomainModel.Analysis;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.ShaftFitting.PelviRa;
-using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
-using MelraLin.MotionCatalyst.DomainModel.Export.RawData;
-using MotionCatalyst.Logging;
 using ReactiveUI;
-using ReactiveUI.SourceGenerators;
-using TelnoRen.Model.Entities.Sessions;
-using TelnoRen.Model.Entities.Takes;
-using TelnoRen.Model.Export.RawData;
 using TelnoRen.Model.Interfaces;
-using TelnoRen.Model.Interfaces.Export.RawData;
-using TelnoRen.Model.Interfaces.Messages;
-using TelnoRen.Model.Interfaces.Persistence.DB;
-using TelnoRen.Model.Interfaces.State;
-using TelnoRen.Model.Interfaces.Wrappers;
-using TelnoRen.ViewModel.ContextMenu;
-using TelnoRen.ViewModel.General.Notifications;
-using TelnoRen.ViewModel.Interfaces;
-using TelnoRen.ViewModel.Interfaces.ContextMenu;
 
 namespace TelnoRen.ViewModel.General;
 

@@ -187,7 +187,7 @@ namespace MotionCatalyst.Tests.VideoFFmpeg
             }
         }
 
-        private static string? FindTool(string name)
+        internal static string? FindTool(string name)
         {
             foreach (var dir in (Environment.GetEnvironmentVariable("PATH") ?? "").Split(Path.PathSeparator, StringSplitOptions.RemoveEmptyEntries))
             {
@@ -200,7 +200,7 @@ namespace MotionCatalyst.Tests.VideoFFmpeg
             return null;
         }
 
-        private static void RunFFmpeg(string ffmpeg, string arguments)
+        internal static void RunFFmpeg(string ffmpeg, string arguments)
         {
             using var process = Process.Start(new ProcessStartInfo(ffmpeg, "-y " + arguments) { UseShellExecute = false })!;
             process.WaitForExit();

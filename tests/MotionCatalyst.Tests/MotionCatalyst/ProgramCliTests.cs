@@ -15,7 +15,7 @@ namespace MotionCatalyst.Tests.ProgramCli
     /// (-d/--hiveDir). Only commands that load no WPF are run; the default command (start the GUI) is not.
     /// </summary>
     [Collection(nameof(ProgramCliTests))]
-    public sealed class ProgramCliTests : IDisposable
+    public sealed partial class ProgramCliTests : IDisposable
     {
         private readonly DirectoryInfo _root = Directory.CreateTempSubdirectory("mc_cli_");
 

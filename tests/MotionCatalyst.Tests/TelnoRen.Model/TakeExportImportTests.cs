@@ -33,7 +33,7 @@ public sealed class TakeExportImportTests : IDisposable
     /// (the program ships it there); it only runs it for a clip without size or duration, and these takes have no clips.
     /// The machine's ffprobe is linked there when it has one, else an empty file stands in for it.
     /// </summary>
-    private static void EnsureFfprobeBesideTheProgram()
+    internal static void EnsureFfprobeBesideTheProgram()
     {
         var target = Path.Combine(AppContext.BaseDirectory, "ffprobe.exe");
         if (File.Exists(target)) return;

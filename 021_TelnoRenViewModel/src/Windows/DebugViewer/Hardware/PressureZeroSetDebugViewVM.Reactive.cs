@@ -1,24 +1,8 @@
 // Implementation part of the [Reactive] partial properties of PressureZeroSetDebugViewVM (what ReactiveUI.SourceGenerators would emit;
 // the generator is not referenced: its output is checked in). Each setter raises PropertyChanged on change.
-using System.Collections.ObjectModel;
-using System.Reactive;
-using System.Reactive.Linq;
-using System.Text;
-using System.Windows.Input;
-using DynamicData;
-using DynamicData.Binding;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.MotionCatalyst.DomainModel.Collect.SensorPlate;
-using MelraLin.Utils.Extensions;
-using MotionCatalyst.Logging;
 using ReactiveUI;
-using ReactiveUI.SourceGenerators;
-using TelnoRen.Model;
-using TelnoRen.Model.Interfaces;
-using TelnoRen.Utilities;
-using TelnoRen.Utilities.Math;
-using TelnoRen.Utilities.Threads;
-using TelnoRen.ViewModel.Interfaces.DebugViewer;
 
 namespace TelnoRen.ViewModel.Windows.DebugViewer.Hardware;
 
