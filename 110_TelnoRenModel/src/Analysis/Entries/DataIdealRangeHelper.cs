@@ -16,21 +16,21 @@ namespace TelnoRen.Model.Analysis.Entries
         /// <summary>
         /// Ranges are keyed by type, axis and activity together, so the same type on another axis
         /// or activity has no range. For example, 0.18.PlusMinus(0.05) covers values around 0.18
-        /// with a tolerance of 0.05, while PhaseStiffness and KinematicSequence give explicit
+        /// with a tolerance of 0.05, while COPX and KinematicSequence give explicit
         /// bounds.
         /// </summary>
         private static readonly Dictionary<(DataBoxType, AxisEnum, ActivityEnum), MinMaxValue<double>> IdealRanges = new()
         {
             {
-                (DataBoxType.ImpactLoading, AxisEnum.X, ActivityEnum.Swing),
+                (DataBoxType.ForceX, AxisEnum.X, ActivityEnum.Swing),
                 0.18.PlusMinus(0.05)
             },
-            { (DataBoxType.LoadingRate, AxisEnum.Y, ActivityEnum.Swing), 0.18.PlusMinus(0.07) },
-            { (DataBoxType.VerticalForceMax, AxisEnum.Z, ActivityEnum.Swing), 1.8.PlusMinus(0.2) },
-            { (DataBoxType.InitialHighPoint, AxisEnum.Z, ActivityEnum.Swing), 1.8.PlusMinus(0.2) },
-            { (DataBoxType.FaceTimeStability, AxisEnum.Z, ActivityEnum.Swing), 1.51.PlusMinus(0.34) },
+            { (DataBoxType.ForceY, AxisEnum.Y, ActivityEnum.Swing), 0.18.PlusMinus(0.07) },
+            { (DataBoxType.GraphForceZ, AxisEnum.Z, ActivityEnum.Swing), 1.8.PlusMinus(0.2) },
+            { (DataBoxType.VerticalForceByPressure, AxisEnum.Z, ActivityEnum.Swing), 1.8.PlusMinus(0.2) },
+            { (DataBoxType.TorquePlateZ, AxisEnum.Z, ActivityEnum.Swing), 1.51.PlusMinus(0.34) },
             { (DataBoxType.LowBackStabilityFixed, AxisEnum.Z, ActivityEnum.Putting), 10.0.PlusMinus(5.0) },
-            { (DataBoxType.PhaseStiffness, AxisEnum.X, ActivityEnum.Swing), new MinMaxValue<double>(10.0, 13.0) },
+            { (DataBoxType.COPX, AxisEnum.X, ActivityEnum.Swing), new MinMaxValue<double>(10.0, 13.0) },
             {
                 (DataBoxType.KinematicSequence, AxisEnum.Z, ActivityEnum.Swing),
                 new MinMaxValue<double>(0.0, 4.0)

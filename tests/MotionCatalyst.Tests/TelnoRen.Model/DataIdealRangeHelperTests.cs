@@ -1,0 +1,37 @@
+using MelraLin.DomainModel.Core;
+using MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate;
+using MotionCatalyst.Settings.Gui;
+using TelnoRen.Model.Analysis.Entries;
+using TelnoRen.Model.Interfaces.Analysis;
+using TelnoRen.Utilities.Geometry;
+using Xunit;
+
+namespace MotionCatalyst.Tests.TelnoRenModel;
+
+/// <summary>
+/// The AnalysisEntryGraph* entries ask DataIdealRangeHelper for the ideal band under their own DataBoxType and axis:
+/// each swing range the helper defines must be found under the type and axis its graph entry passes.
+/// </summary>
+public sealed class DataIdealRangeHelperTests
+{
+    private sealed class WeightView : IForcePlateViewBase
+    {
+        public IReadOnlyList<ForceSample> Data => Array.Empty<ForceSample>();
+        public string LayoutName => "";
+        public RectWithUnits TotalAreaRect => default;
+        public bool IsLeftHanded => false;
+        public BodyMeasurementTypeEnum BodyMeasurementType => BodyMeasurementTypeEnum.Weight;
+    }
+
+    [Theory]
+    [InlineData(DataBoxType.ForceX, AxisEnum.X)]
+    [InlineData(DataBoxType.ForceY, AxisEnum.Y)]
+    [InlineData(DataBoxType.GraphForceZ, AxisEnum.Z)]
+    [InlineData(DataBoxType.TorquePlateZ, AxisEnum.Z)]
+    [InlineData(DataBoxType.VerticalForceByPressure, AxisEnum.Z)]
+    [InlineData(DataBoxType.COPX, AxisEnum.X)]
+    public void GraphEntryTypeFindsItsSwingIdealRange(DataBoxType graphType, AxisEnum axis)
+    {
+        Assert.NotNull(DataIdealRangeHelper.GetIdealRange(graphType, axis, ActivityEnum.Swing, new WeightView()));
+    }
+}
