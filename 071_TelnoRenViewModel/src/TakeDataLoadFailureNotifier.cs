@@ -7,60 +7,61 @@ using TelnoRen.Model.Interfaces.Wrappers;
 using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces;
 
-namespace TelnoRen.ViewModel;
-
-/// <summary>
-/// Tells the user when a take opened for playback (view port A or B) lost part of its device data:
-/// the take still opens, but the force or pressure data of the files listed in
-/// <see cref="TakeData.LoadFailures"/> could not be read, so graphs and visuals built on them stay
-/// empty. ViewModelConfiguration creates it at container build (AutoActivate).
-/// </summary>
-internal sealed class TakeDataLoadFailureNotifier : IDisposable
+namespace TelnoRen.ViewModel
 {
-    private readonly IToastVM _toastVM;
-    private readonly DisposableGroup _cd = new();
-    private bool _isDisposed;
-
-    public TakeDataLoadFailureNotifier(IPlaybackModel playbackModel, IToastVM toastVM)
+    /// <summary>
+    /// Tells the user when a take opened for playback (view port A or B) lost part of its device data:
+    /// the take still opens, but the force or pressure data of the files listed in
+    /// <see cref="TakeData.LoadFailures"/> could not be read, so graphs and visuals built on them stay
+    /// empty. ViewModelConfiguration creates it at container build (AutoActivate).
+    /// </summary>
+    internal sealed class TakeDataLoadFailureNotifier : IDisposable
     {
-        ArgumentNullException.ThrowIfNull(playbackModel);
-        _toastVM = toastVM ?? throw new ArgumentNullException(nameof(toastVM));
+        private readonly IToastVM _toastVM;
+        private readonly DisposableGroup _cd = new();
+        private bool _isDisposed;
 
-        // Each newly opened take is checked once; closing a view port (a null entry) says nothing.
-        _cd.Add(playbackModel.ActivePlaybackTakeA
-            .Merge(playbackModel.ActivePlaybackTakeB)
-            .Where(entry => entry?.Take != null)
-            .Select(entry => entry!.Take)
-            .DistinctUntilChanged()
-            .ObserveOn(RxSchedulers.MainThreadScheduler)
-            .Subscribe(Notify, e => Log.VM.Error(e, "Error while watching opened takes for data load failures")));
-    }
-
-    private void Notify(ITakeWithData take)
-    {
-        var failures = take.DataFromFiles?.LoadFailures;
-        if (failures == null || failures.Count == 0)
+        public TakeDataLoadFailureNotifier(IPlaybackModel playbackModel, IToastVM toastVM)
         {
-            return;
+            ArgumentNullException.ThrowIfNull(playbackModel);
+            _toastVM = toastVM ?? throw new ArgumentNullException(nameof(toastVM));
+
+            // Each newly opened take is checked once; closing a view port (a null entry) says nothing.
+            _cd.Add(playbackModel.ActivePlaybackTakeA
+                .Merge(playbackModel.ActivePlaybackTakeB)
+                .Where(entry => entry?.Take != null)
+                .Select(entry => entry!.Take)
+                .DistinctUntilChanged()
+                .ObserveOn(RxSchedulers.MainThreadScheduler)
+                .Subscribe(Notify, e => Log.VM.Error(e, "Error while watching opened takes for data load failures")));
         }
 
-        foreach (var failure in failures)
+        private void Notify(ITakeWithData take)
         {
-            Log.VM.Warn($"Take {take.Entity?.Id}: {failure.Kind} file not loaded ({failure.Reason}): {failure.FilePath}");
+            var failures = take.DataFromFiles?.LoadFailures;
+            if (failures == null || failures.Count == 0)
+            {
+                return;
+            }
+
+            foreach (var failure in failures)
+            {
+                Log.VM.Warn($"Take {take.Entity?.Id}: {failure.Kind} file not loaded ({failure.Reason}): {failure.FilePath}");
+            }
+
+            var kinds = string.Join(", ", failures.Select(f => f.Kind).Distinct());
+            _toastVM.ShowToast($"Some data of this recording could not be loaded ({kinds}); it is shown without it.");
         }
 
-        var kinds = string.Join(", ", failures.Select(f => f.Kind).Distinct());
-        _toastVM.ShowToast($"Some data of this recording could not be loaded ({kinds}); it is shown without it.");
-    }
-
-    public void Dispose()
-    {
-        if (_isDisposed)
+        public void Dispose()
         {
-            return;
-        }
+            if (_isDisposed)
+            {
+                return;
+            }
 
-        _isDisposed = true;
-        _cd.Dispose();
+            _isDisposed = true;
+            _cd.Dispose();
+        }
     }
 }

@@ -16,14 +16,11 @@ public sealed class SingleInstanceProcess : IDisposable
     public SingleInstanceProcess(string instanceName)
     {
         ArgumentException.ThrowIfNullOrEmpty(instanceName);
-        InstanceName = instanceName;
         // A mutex name may not hold path separators; the rest of the name is kept as it is.
         var mutexName = "Local\\" + instanceName.Replace('\\', '_').Replace('/', '_').Replace(':', '_');
         _mutex = new Mutex(false, mutexName, out var createdNew);
         IsOnlyInstance = createdNew;
     }
-
-    public string InstanceName { get; }
 
     /// <summary>True when no other process held the instance name when this one was made.</summary>
     public bool IsOnlyInstance { get; }

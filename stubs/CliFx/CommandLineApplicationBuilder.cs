@@ -9,7 +9,6 @@ namespace CliFx
     public sealed class CommandLineApplicationBuilder
     {
         private readonly List<CommandDescriptor> _commands = new();
-        private IConsole _console;
 
         public CommandLineApplicationBuilder AddCommand(CommandDescriptor descriptor)
         {
@@ -21,12 +20,6 @@ namespace CliFx
             return this;
         }
 
-        public CommandLineApplicationBuilder UseConsole(IConsole console)
-        {
-            _console = console ?? throw new ArgumentNullException(nameof(console));
-            return this;
-        }
-
-        public CommandLineApplication Build() => new(_commands, _console ?? new SystemConsole());
+        public CommandLineApplication Build() => new(_commands, new SystemConsole());
     }
 }

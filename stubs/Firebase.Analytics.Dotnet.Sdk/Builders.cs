@@ -1,35 +1,23 @@
-// Stand-in for Firebase.Analytics.Dotnet.Sdk: builds the analytics requests the program collects and sends nothing.
+// Stand-in for Firebase.Analytics.Dotnet.Sdk: takes the analytics requests the program collects and sends nothing.
 using System;
-using System.Collections.Generic;
 using System.Threading.Tasks;
-using Firebase.Analytics.Dotnet.Sdk.Models;
 
 namespace Firebase.Analytics.Dotnet.Sdk
 {
     public static class Builders
     {
-        /// <summary>One collect request: events with their parameters and user properties.</summary>
+        /// <summary>One collect request: events with their parameters and user properties (kept nowhere).</summary>
         public class CollectRequestBuilder
         {
-            public CollectRequestBuilder(Options options) { Options = options; }
-
-            public Options Options { get; }
-            public string UserId { get; private set; }
-            public List<EventDetails> Events { get; } = new List<EventDetails>();
-            public UserProperties Properties { get; } = new UserProperties();
-
             public CollectRequestBuilder AddEvent(string name, Action<EventDetails> details)
             {
-                var e = new EventDetails(name);
-                details?.Invoke(e);
-                Events.Add(e);
+                details?.Invoke(new EventDetails());
                 return this;
             }
 
             public CollectRequestBuilder AddUserProperties(string userId, Action<UserProperties> details)
             {
-                UserId = userId;
-                details?.Invoke(Properties);
+                details?.Invoke(new UserProperties());
                 return this;
             }
 
@@ -39,26 +27,12 @@ namespace Firebase.Analytics.Dotnet.Sdk
 
         public class EventDetails
         {
-            public EventDetails(string name) { Name = name; }
-            public string Name { get; }
-            public Dictionary<string, object> Params { get; } = new Dictionary<string, object>();
-
-            public EventDetails WithParam(string name, object value)
-            {
-                Params[name] = value;
-                return this;
-            }
+            public EventDetails WithParam(string name, object value) => this;
         }
 
         public class UserProperties
         {
-            public Dictionary<string, string> Values { get; } = new Dictionary<string, string>();
-
-            public UserProperties With(string name, string value)
-            {
-                Values[name] = value;
-                return this;
-            }
+            public UserProperties With(string name, string value) => this;
         }
     }
 }

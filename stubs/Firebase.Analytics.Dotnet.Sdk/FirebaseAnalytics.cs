@@ -1,6 +1,5 @@
 // Stand-in for Firebase.Analytics.Dotnet.Sdk: builds the analytics requests the program collects and sends nothing.
 using System;
-using System.Threading.Tasks;
 using Firebase.Analytics.Dotnet.Sdk.Models;
 
 namespace Firebase.Analytics.Dotnet.Sdk
@@ -12,20 +11,16 @@ namespace Firebase.Analytics.Dotnet.Sdk
     }
 
     /// <summary>
-    /// Analytics client. Unregistered it has no options; Register takes the cache and credentials. Nothing is ever sent.
+    /// Analytics client. Register takes the cache and credentials. Nothing is ever sent.
     /// </summary>
     public class FirebaseAnalytics : IFirebaseAnalytics
     {
-        public Options Options { get; private set; }
-
         public FirebaseAnalytics Register(Action<Options> configure)
         {
-            var options = new Options("default");
-            configure?.Invoke(options);
-            Options = options;
+            configure?.Invoke(new Options("default"));
             return this;
         }
 
-        public Builders.CollectRequestBuilder Get() => new Builders.CollectRequestBuilder(Options);
+        public Builders.CollectRequestBuilder Get() => new Builders.CollectRequestBuilder();
     }
 }

@@ -3,9 +3,8 @@ namespace Firebase.Analytics.Dotnet.Sdk.Models
 {
     public class Options
     {
-        public Options(string name) { Name = name; }
+        public Options(string name) { }
 
-        public string Name { get; }
         public CacheOptions Cache { get; } = new CacheOptions();
         public CredentialsOptions Credentials { get; set; }
 
@@ -18,16 +17,7 @@ namespace Firebase.Analytics.Dotnet.Sdk.Models
 
         public class CredentialsOptions
         {
-            public CredentialsOptions(string appId, string apiSecret, string appInstanceId)
-            {
-                AppId = appId;
-                ApiSecret = apiSecret;
-                AppInstanceId = appInstanceId;
-            }
-
-            public string AppId { get; }
-            public string ApiSecret { get; }
-            public string AppInstanceId { get; }
+            public CredentialsOptions(string appId, string apiSecret, string appInstanceId) { }
         }
     }
 }

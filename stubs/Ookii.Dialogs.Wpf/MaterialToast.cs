@@ -37,7 +37,6 @@ public class MaterialToast : ContentControl
 	public MaterialToast(Border host, MaterialToastLocationEnum location)
 	{
 		_host = host;
-		Location = location;
 		Template = CreateTemplate();
 		Padding = new Thickness(12, 8, 8, 8);
 		Margin = new Thickness(0, 0, 0, 24);
@@ -50,8 +49,6 @@ public class MaterialToast : ContentControl
 				HideToast();
 		};
 	}
-
-	public MaterialToastLocationEnum Location { get; }
 
 	/// <summary>Brush of the strip on the toast's left edge.</summary>
 	public Brush MaterialAccentBrush

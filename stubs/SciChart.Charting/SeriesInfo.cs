@@ -13,8 +13,6 @@ namespace SciChart.Charting.Visuals.RenderableSeries
 
         public IRenderableSeries RenderableSeries { get; }
 
-        public IComparable XValue { get; set; }
-
         public IComparable YValue { get; set; }
 
         public int DataSeriesIndex { get; set; }

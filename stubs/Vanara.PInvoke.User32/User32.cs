@@ -54,9 +54,6 @@ namespace Vanara.PInvoke
         [Flags]
         public enum WindowPlacementFlags : uint
         {
-            WPF_SETMINPOSITION = 0x0001,
-            WPF_RESTORETOMAXIMIZED = 0x0002,
-            WPF_ASYNCWINDOWPLACEMENT = 0x0004,
         }
 
         /// <summary>Show state and the minimized, maximized and restored positions of a window.</summary>
@@ -134,11 +131,7 @@ namespace Vanara.PInvoke
         public enum MB_FLAGS : uint
         {
             MB_OK = 0x00000000,
-            MB_OKCANCEL = 0x00000001,
-            MB_YESNO = 0x00000004,
             MB_ICONERROR = 0x00000010,
-            MB_ICONWARNING = 0x00000030,
-            MB_ICONINFORMATION = 0x00000040,
             MB_SETFOREGROUND = 0x00010000,
             MB_TOPMOST = 0x00040000,
         }

@@ -55,7 +55,6 @@ namespace TelnoRen.Video.IDS.Interop
         {
             NO_SUCCESS = -1,
             SUCCESS = 0,
-            INVALID_CAMERA_HANDLE = 1,
         }
 
         /// <summary>The commands of is_AOI, is_Exposure, is_PixelClock, is_EdgeEnhancement, is_HotPixel and is_ImageFormat.</summary>

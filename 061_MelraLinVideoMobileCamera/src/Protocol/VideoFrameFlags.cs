@@ -6,9 +6,6 @@ namespace MelraLin.Video.MobileCamera.Protocol;
 /// </summary>
 public static class VideoFrameFlags
 {
-    /// <summary>Bit 0: the frame is part of a high-frame-rate segment.</summary>
-    public const byte Hfr = 0x01;
-
     /// <summary>Bit 1: the frame data is HEVC (H.265) rather than H.264.</summary>
     public const byte IsHevc = 0x02;
 }

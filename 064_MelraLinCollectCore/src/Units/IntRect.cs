@@ -1,11 +1,9 @@
-using System;
-
 namespace MelraLin.Collect.Core.Units {
     /// <summary>
     /// An integer rectangle on a sensor grid (columns x rows). Left/Top are inclusive,
     /// Right/Bottom exclusive (Right = Left + Width, Bottom = Top + Height).
     /// </summary>
-    public readonly struct IntRect : IEquatable<IntRect> {
+    public readonly struct IntRect {
         public static readonly IntRect Empty = new IntRect(0, 0, 0, 0);
 
         public IntRect(int left, int top, int width, int height) {
@@ -27,22 +25,6 @@ namespace MelraLin.Collect.Core.Units {
 
         public static IntRect FromLTRB(int left, int top, int right, int bottom) {
             return new IntRect(left, top, right - left, bottom - top);
-        }
-
-        public bool Equals(IntRect other) {
-            return Left == other.Left && Top == other.Top && Width == other.Width && Height == other.Height;
-        }
-
-        public override bool Equals(object obj) {
-            return obj is IntRect other && Equals(other);
-        }
-
-        public override int GetHashCode() {
-            return HashCode.Combine(Left, Top, Width, Height);
-        }
-
-        public override string ToString() {
-            return $"{{X={Left}, Y={Top}, Width={Width}, Height={Height}}}";
         }
     }
 }

@@ -17,7 +17,6 @@ namespace TelnoRen.ViewModel.Library;
 /// </summary>
 public sealed class SwingExplorerOnlineVM : ReactiveObject, ISwingExplorerOnlineVM
 {
-    private readonly ISchedulers _schedulers;
     private string _existingUsername;
     private string _existingPassword;
     private string _existingEmail;
@@ -28,7 +27,7 @@ public sealed class SwingExplorerOnlineVM : ReactiveObject, ISwingExplorerOnline
 
     public SwingExplorerOnlineVM(ISchedulers schedulers)
     {
-        _schedulers = schedulers ?? throw new ArgumentNullException(nameof(schedulers));
+        ArgumentNullException.ThrowIfNull(schedulers);
         var never = Observable.Return(false);
         SignUpCommand = ReactiveCommand.Create(() => { }, never);
         LogOutCommand = ReactiveCommand.Create(() => { }, never);

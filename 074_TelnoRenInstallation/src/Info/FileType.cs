@@ -6,15 +6,10 @@ namespace TelnoRen.Installation.Info
     /// </summary>
     public sealed class FileType
     {
-        public FileType(string description, IReadOnlyList<string> extensions)
+        public FileType(string description, params string[] extensions)
         {
             Description = description;
             Extensions = extensions ?? Array.Empty<string>();
-        }
-
-        public FileType(string description, params string[] extensions)
-            : this(description, (IReadOnlyList<string>)extensions)
-        {
         }
 
         public string Description { get; }

@@ -2,7 +2,7 @@ using MotionCatalyst.Logging;
 
 namespace TelnoRen.Model.LessonCapture;
 
-// H-SC: the save step that StopAndStartSaveAsync starts (its call names it; the tree held no body for it).
+// The save step that StopAndStartSaveAsync starts (its call names it; the tree held no body for it).
 public sealed partial class LessonScreenCaptureModel
 {
     /// <summary>

@@ -152,7 +152,6 @@ namespace TelnoRen.Model.Capture
 
 		public Ref<MelraLin.Collect.Core.Video.IVideoFramesForInterval> VideoCaptureData { get; }
 		public Ref<MelraLin.Collect.Core.Video.IVideoFramesForInterval> DataVideo => VideoCaptureData;
-		public IReadOnlyList<IVideoSink>? Sinks => _sinks;
 		public TimeSpan Resolution { get; }
 		public TimeSpan Duration { get; }
 

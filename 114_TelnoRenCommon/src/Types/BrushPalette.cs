@@ -16,8 +16,6 @@ namespace TelnoRen.Common.Types
             _brushes = brushes;
         }
 
-        public int Count => _brushes.Length;
-
         /// <summary>
         /// Steps evenly spaced colors from <paramref name="from"/> to <paramref name="to"/> (both included; at least two).
         /// </summary>

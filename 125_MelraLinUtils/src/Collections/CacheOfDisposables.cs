@@ -18,8 +18,6 @@ namespace MelraLin.Utils.Collections
 
         public IReadOnlyCollection<TValue> Values => _items.Values;
 
-        public IReadOnlyCollection<TKey> Keys => _items.Keys;
-
         public Optional<TValue> Lookup(TKey key)
         {
             return _items.TryGetValue(key, out var value) ? Optional.Some(value) : Optional<TValue>.None;

@@ -6,6 +6,31 @@ using TelnoRen.Utilities.ASSERT;
 namespace TelnoRen.Model.Persistence.FileStorage.LegacyDeserializers
 {
     [Serializable]
+    public class LegacyV1_PressureSample : LegacyV1_IPressureSample, ICloneable
+    {
+        public Object Clone()
+        {
+            var clone = new LegacyV1_PressureSample();
+
+            clone.CellSpacingMetersX = CellSpacingMetersX;
+            clone.CellSpacingMetersY = CellSpacingMetersY;
+
+            clone.Data = (int[,])Data.Clone();
+            clone.TimeStamp = TimeStamp;
+
+            return clone;
+        }
+
+        public double CellSpacingMetersX { get; set; }
+        public double CellSpacingMetersY { get; set; }
+
+        public int Rows { get { return Data.GetLength(0); } }
+        public int Columns { get { return Data.GetLength(1); } }
+        public TimeSpan TimeStamp { get; set; }
+        public int[,] Data { get; set; }
+    }
+
+    [Serializable]
     public class LegacyV1_PressureData
     {
         [OptionalField(VersionAdded=2)]

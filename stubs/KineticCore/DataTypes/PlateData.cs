@@ -80,16 +80,10 @@ namespace KineticCore.DataTypes
         public CollectionParams(float weight, float sampleRate, float diagnosticLevel, float value4, float value5, float value6, bool doAutodetectWeight)
         {
             Weight = weight;
-            SampleRate = sampleRate;
-            DiagnosticLevel = diagnosticLevel;
-            Values = new[] { value4, value5, value6 };
             AutoDetectWeight = doAutodetectWeight;
         }
 
         public float Weight { get; set; }
         public bool AutoDetectWeight { get; set; }
-        public float SampleRate { get; }
-        public float DiagnosticLevel { get; }
-        public float[] Values { get; }
     }
 }

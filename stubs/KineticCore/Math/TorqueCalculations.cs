@@ -13,6 +13,5 @@ namespace KineticCore.Math
     public class TorqueDualCalculations : TorqueCalculations
     {
         public float[] RearCOPX { get; init; } = System.Array.Empty<float>();
-        public float[] RearCOPY { get; init; } = System.Array.Empty<float>();
     }
 }

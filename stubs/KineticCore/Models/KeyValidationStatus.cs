@@ -4,7 +4,6 @@ namespace KineticCore.Models
     public enum KeyValidationStatus
     {
         Success,
-        InvalidKey,
         ValidationUnavailable,
     }
 }

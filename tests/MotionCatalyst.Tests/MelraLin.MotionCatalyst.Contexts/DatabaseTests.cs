@@ -63,14 +63,16 @@ namespace MotionCatalyst.Tests.Contexts
 
         private string ConnectionString => new SqliteConnectionStringProvider(_paths).GetConnectionString();
 
+        private EfUnitOfWork NewUnitOfWork() => NewUnitOfWork(_paths);
+
         /// <summary>The unit of work as the CLI commands build it.</summary>
-        private EfUnitOfWork NewUnitOfWork()
+        internal static EfUnitOfWork NewUnitOfWork(ApplicationPaths paths)
         {
             var builder = new DbContextOptionsBuilder<ScDbContext>();
-            builder.UseSqlite(ConnectionString);
+            builder.UseSqlite(new SqliteConnectionStringProvider(paths).GetConnectionString());
             var eventInterceptor = new ScDbContextEventInterceptor();
             builder.AddInterceptors(new ScDbContextFileInterceptor(), eventInterceptor);
-            var unitOfWork = new EfUnitOfWork(builder.Options, _paths.DatabaseDir);
+            var unitOfWork = new EfUnitOfWork(builder.Options, paths.DatabaseDir);
             unitOfWork.ConnectToInterceptor(eventInterceptor);
             return unitOfWork;
         }

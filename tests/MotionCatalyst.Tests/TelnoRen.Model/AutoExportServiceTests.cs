@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
 using MelraLin.MotionCatalyst.DomainModel.Export.RawData;
 using MelraLin.MotionCatalyst.Services.Files.FileStorage;
@@ -208,16 +209,16 @@ public sealed class AutoExportServiceTests : IDisposable
         public void Clear() { }
     }
 
-    private sealed class FakeHistory : IAutoExportHistoryService
+    internal sealed class FakeHistory : IAutoExportHistoryService
     {
-        public readonly List<(AutoExportOperationType Type, string FileName, bool Success, string Error)> Entries = new();
+        public readonly ConcurrentQueue<(AutoExportOperationType Type, string FileName, bool Success, string Error)> Entries = new();
 
         public event Action<AutoExportHistoryEntry> HistoryEntryAdded { add { } remove { } }
         public event Action HistoryCleared { add { } remove { } }
 
         public AutoExportHistoryEntry RecordOperation(AutoExportOperationType operationType, string fileName, bool success, string errorDetails = null)
         {
-            Entries.Add((operationType, fileName, success, errorDetails));
+            Entries.Enqueue((operationType, fileName, success, errorDetails));
             return null;
         }
 
@@ -225,7 +226,7 @@ public sealed class AutoExportServiceTests : IDisposable
         public int ClearHistory() => 0;
     }
 
-    private sealed class FakeSettings : ISettingsModel
+    internal sealed class FakeSettings : ISettingsModel
     {
         public GeneralSettings General { get; } = new();
         public DirectoryInfo SettingsDirectory => null;

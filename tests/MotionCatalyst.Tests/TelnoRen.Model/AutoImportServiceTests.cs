@@ -4,12 +4,6 @@ using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces.FileStorage;
 using MotionCatalyst.Logging;
-using MotionCatalyst.Settings;
-using MotionCatalyst.Settings.Capture;
-using MotionCatalyst.Settings.Hardware;
-using MotionCatalyst.Settings.Program;
-using MotionCatalyst.Settings.Video;
-using TelnoRen.Licensing.Core;
 using TelnoRen.Model.Import.AutoImport;
 using TelnoRen.Model.Interfaces.Export.AutoExport;
 using Xunit;
@@ -31,7 +25,7 @@ public sealed class AutoImportServiceTests : IDisposable
 
     private readonly DirectoryInfo _root = Directory.CreateTempSubdirectory("ht2_autoimport_");
     private readonly List<string> _calls = new();
-    private readonly ImportHistory _history = new();
+    private readonly AutoExportServiceTests.FakeHistory _history = new();
 
     public AutoImportServiceTests()
     {
@@ -44,7 +38,7 @@ public sealed class AutoImportServiceTests : IDisposable
     public void Dispose() => _root.Delete(recursive: true);
 
     private AutoImportService CreateService() => new(
-        new ImportSettings(),
+        new AutoExportServiceTests.FakeSettings(),
         CallRecorder.Create<IUnitOfWork>(_calls),
         CallRecorder.Create<IFileDeleteHelper>(_calls),
         CallRecorder.Create<ITakeDataFilesService>(_calls),
@@ -109,44 +103,5 @@ public sealed class AutoImportServiceTests : IDisposable
             var type = targetMethod.ReturnType;
             return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
         }
-    }
-
-    private sealed class ImportHistory : IAutoExportHistoryService
-    {
-        public readonly ConcurrentQueue<(AutoExportOperationType Type, string FileName, bool Success, string Error)> Entries = new();
-
-        public event Action<AutoExportHistoryEntry> HistoryEntryAdded { add { } remove { } }
-        public event Action HistoryCleared { add { } remove { } }
-
-        public AutoExportHistoryEntry RecordOperation(AutoExportOperationType operationType, string fileName, bool success, string errorDetails = null)
-        {
-            Entries.Enqueue((operationType, fileName, success, errorDetails));
-            return null;
-        }
-
-        public IReadOnlyList<AutoExportHistoryEntry> GetHistory(int maxEntries = 100) => Array.Empty<AutoExportHistoryEntry>();
-        public int ClearHistory() => 0;
-    }
-
-    private sealed class ImportSettings : ISettingsModel
-    {
-        public GeneralSettings General { get; } = new();
-        public DirectoryInfo SettingsDirectory => null;
-        public CaptureSettings Capture => null;
-        public DebugSettings Debug => null;
-        public GuiSettings Gui => null;
-        public PrivacySettings Privacy => null;
-        public HardwareSettings Hardware => null;
-        public LessonSettings Lesson => null;
-        public MailSettings Mail => null;
-        public NotificationSettings Notifications => null;
-        public VideoCaptureSettings Video => null;
-        public WindowSettings Windows => null;
-        public DeviceLayoutSettings DeviceLayout => null;
-        public MotionCaptureSettings MotionCaptureSettings => null;
-        public StationSettings Station => null;
-        public StationCalibrationSettings StationCalibration => null;
-        public void Save() { }
-        public void SetDefaultSettingsForBranding(MotionCatalystLicense.LicenseSoftwareBranding licenseInformationBranding) { }
     }
 }

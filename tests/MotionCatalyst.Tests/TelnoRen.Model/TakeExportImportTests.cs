@@ -7,6 +7,7 @@ using MelraLin.MotionCatalyst.Services.Files;
 using MelraLin.MotionCatalyst.Services.Files.FileStorage;
 using TelnoRen.Installation.Info;
 using MotionCatalyst.Logging;
+using MotionCatalyst.Tests.VideoFFmpeg;
 using TelnoRen.Model.Persistence.Export;
 using Xunit;
 
@@ -37,8 +38,7 @@ public sealed class TakeExportImportTests : IDisposable
     {
         var target = Path.Combine(AppContext.BaseDirectory, "ffprobe.exe");
         if (File.Exists(target)) return;
-        var installed = (Environment.GetEnvironmentVariable("PATH") ?? "").Split(Path.PathSeparator)
-            .Select(dir => Path.Combine(dir, "ffprobe")).FirstOrDefault(File.Exists);
+        var installed = VideoProbeTests.FindTool("ffprobe");
         try
         {
             if (installed != null) File.CreateSymbolicLink(target, installed);

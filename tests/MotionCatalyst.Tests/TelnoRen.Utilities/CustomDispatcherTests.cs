@@ -16,7 +16,7 @@ namespace MotionCatalyst.Tests.Utilities
             Log.Init(new LoggingService(LoggingService.LogServiceType.Broker));
         }
 
-        private sealed class Worker : CustomDispatcher
+        internal sealed class Worker : CustomDispatcher
         {
             public readonly List<string> Log = new();
             public readonly List<Exception> Errors = new();

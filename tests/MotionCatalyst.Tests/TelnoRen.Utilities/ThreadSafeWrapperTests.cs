@@ -1,5 +1,4 @@
 using MotionCatalyst.Logging;
-using TelnoRen.Utilities.Threads.CustomDispatcher;
 using TelnoRen.Utilities.Threads.ThreadSafeWrapper;
 using Xunit;
 
@@ -47,30 +46,21 @@ namespace MotionCatalyst.Tests.Utilities
             public void Fail() => throw new InvalidOperationException("no camera");
         }
 
-        private sealed class Owner : CustomDispatcher
-        {
-            public Thread Thread;
-            public Owner() : base("owner") => Invoke(new Action(Create));
-            protected override void Create() => Thread = System.Threading.Thread.CurrentThread;
-            protected override void Destroy() { }
-            protected override bool HandleException(Exception e) => true;
-        }
-
         [Fact]
         public void Calls_run_on_the_owners_thread_and_overloads_and_results_pass_through()
         {
-            using var owner = new Owner();
+            using var owner = new CustomDispatcherTests.Worker();
             var wrapped = Wrapper.Create<IRecorder>(new Recorder(), owner);
 
             Assert.Equal(5, wrapped.Add(2, 3));
             Assert.Equal("ab", wrapped.Add("a", "b"));
-            Assert.Same(owner.Thread, wrapped.Where());
+            Assert.Same(owner.CreatedOn, wrapped.Where());
         }
 
         [Fact]
         public void A_readonly_member_runs_on_the_callers_thread_and_a_posted_one_returns_at_once_with_the_default()
         {
-            using var owner = new Owner();
+            using var owner = new CustomDispatcherTests.Worker();
             var recorder = new Recorder();
             var wrapped = Wrapper.Create<IRecorder>(recorder, owner);
 
@@ -78,13 +68,13 @@ namespace MotionCatalyst.Tests.Utilities
             Assert.Equal(0, wrapped.Posted());
 
             Assert.True(SpinWait.SpinUntil(() => { lock (recorder.Posts) return recorder.Posts.Count == 1; }, 5000));
-            Assert.Same(owner.Thread, recorder.Posts[0]);
+            Assert.Same(owner.CreatedOn, recorder.Posts[0]);
         }
 
         [Fact]
         public void The_wrapped_objects_exception_reaches_the_caller_as_itself()
         {
-            using var owner = new Owner();
+            using var owner = new CustomDispatcherTests.Worker();
             var wrapped = Wrapper.Create<IRecorder>(new Recorder(), owner);
 
             var ex = Assert.Throws<InvalidOperationException>(() => wrapped.Fail());
@@ -94,7 +84,7 @@ namespace MotionCatalyst.Tests.Utilities
         [Fact]
         public void An_object_without_one_of_the_interfaces_members_cannot_be_wrapped()
         {
-            using var owner = new Owner();
+            using var owner = new CustomDispatcherTests.Worker();
 
             Assert.Throws<MissingMethodException>(() => Wrapper.Create<IRecorder>(new object(), owner));
         }

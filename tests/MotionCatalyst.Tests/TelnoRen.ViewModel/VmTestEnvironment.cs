@@ -1,10 +1,8 @@
 using System.Reactive.Concurrency;
-using MelraLin.MotionCatalyst.Contexts;
-using MelraLin.MotionCatalyst.Contexts.Interceptors;
 using MelraLin.MotionCatalyst.Contexts.Persistence;
 using Microsoft.Data.Sqlite;
-using Microsoft.EntityFrameworkCore;
 using MotionCatalyst.Logging;
+using MotionCatalyst.Tests.Contexts;
 using TelnoRen.Installation.Info;
 using TelnoRen.Model.Interfaces.Platform;
 using TelnoRen.Model.Persistence;
@@ -46,20 +44,9 @@ internal sealed class TestDatabase : IDisposable
     {
         Paths = new ApplicationPaths(Path.Combine(_root.FullName, "database"), Path.Combine(_root.FullName, "data"),
                                      Path.Combine(_root.FullName, "install"), Path.Combine(_root.FullName, "database", "TelnoRenDB.s3db"));
-        UnitOfWork = NewUnitOfWork();
-        new DatabaseInitializer(Paths, new SqliteConnectionStringProvider(Paths), NewUnitOfWork(), new DatabaseSeeder(), new DatabaseManager(Paths))
+        UnitOfWork = DatabaseTests.NewUnitOfWork(Paths);
+        new DatabaseInitializer(Paths, new SqliteConnectionStringProvider(Paths), DatabaseTests.NewUnitOfWork(Paths), new DatabaseSeeder(), new DatabaseManager(Paths))
             .InitializeAsync().GetAwaiter().GetResult();
-    }
-
-    private EfUnitOfWork NewUnitOfWork()
-    {
-        var builder = new DbContextOptionsBuilder<ScDbContext>();
-        builder.UseSqlite(new SqliteConnectionStringProvider(Paths).GetConnectionString());
-        var eventInterceptor = new ScDbContextEventInterceptor();
-        builder.AddInterceptors(new ScDbContextFileInterceptor(), eventInterceptor);
-        var unitOfWork = new EfUnitOfWork(builder.Options, Paths.DatabaseDir);
-        unitOfWork.ConnectToInterceptor(eventInterceptor);
-        return unitOfWork;
     }
 
     public void Dispose()

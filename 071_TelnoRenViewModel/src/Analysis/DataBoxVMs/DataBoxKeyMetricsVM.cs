@@ -78,8 +78,7 @@ internal sealed class DataBoxKeyMetricsVM : BaseDataBoxVM, IDataBoxKeyMetricsVM{
         ISettingsModel settingsModel,
         IDialogsVM dialogsVM,
         ITsvDataExporter tsvDataExporter)
-        : base(analysisEntry.Cast<IAnalysisEntry>(), layoutObs, schedulers)
-    {
+        : base(analysisEntry.Cast<IAnalysisEntry>(), layoutObs, schedulers){
         _cds = new DisposableGroup();
         _dialogsVM = dialogsVM;
         _tsvDataExporter = tsvDataExporter;
@@ -176,8 +175,7 @@ internal sealed class DataBoxKeyMetricsVM : BaseDataBoxVM, IDataBoxKeyMetricsVM{
 
     private static ReadOnlyObservableCollection<IKeyMetricItemVM> SelectShownMetrics(
         IReadOnlyCollection<IKeyMetricItemVM> all, ActivityEnum activity,
-        IEnumerable<AnalysisEntryMetrics> preferred, ICardsLayoutEntryVM? layout)
-    {
+        IEnumerable<AnalysisEntryMetrics> preferred, ICardsLayoutEntryVM layout){
         var count = (int)(layout?.CardsLayout ?? CardsLayoutEnum.SixCards);
         var preferredIds = preferred.FirstOrDefault(p => p.Activity == activity)?.Metrics;
         var shown = preferredIds is null
@@ -328,7 +326,7 @@ internal sealed class DataBoxKeyMetricsVM : BaseDataBoxVM, IDataBoxKeyMetricsVM{
             _cds.Dispose();
             _allMetricsSource.Dispose();
             Loc.Service.CultureChanged -= OnCultureChanged;
-            foreach (var layout in CardsLayout.OfType<IDisposable>()) layout.Dispose();
+            foreach(var layout in CardsLayout.OfType<IDisposable>()) layout.Dispose();
         } finally{
             base.Dispose();
             _isDisposed = true;

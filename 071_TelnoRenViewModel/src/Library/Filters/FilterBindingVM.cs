@@ -7,7 +7,7 @@ namespace TelnoRen.ViewModel.Library.Filters
 {
    /// <summary>
    /// One range slider of the launch monitor filter: RangeStart/RangeStop bound the slider, the Selected values are
-   /// the chosen span. Decimals and Step are the precision and step the slider shows and moves the values by.
+   /// the chosen span. The creator also names the slider's precision (decimals) and step, which nothing reads.
    /// </summary>
    public sealed class FilterBindingVM : ReactiveObject, IFilterBindingVM
    {
@@ -21,13 +21,7 @@ namespace TelnoRen.ViewModel.Library.Filters
       public FilterBindingVM(ILaunchMonitorFilterVM parent, int decimals, double step)
       {
          _parent = parent ?? throw new ArgumentNullException(nameof(parent));
-         Decimals = decimals;
-         Step = step;
       }
-
-      public int Decimals { get; }
-
-      public double Step { get; }
 
       public double RangeStart
       {

@@ -11,22 +11,12 @@ namespace MelraLin.Win32.Interop.Win32;
 /// "OK" before it goes on. Without the argument nothing happens; a failed hand-shake ends the
 /// process, since the broker is waiting for an answer the process cannot give.
 /// </summary>
-public sealed class BrokerHandshakeContext
+public static class BrokerHandshakeContext
 {
     public const string PipeArgument = "--broker-pipe";
     public const int ExitCodeHandshakeFailed = 3;
 
     private static readonly TimeSpan HandshakeTimeout = TimeSpan.FromSeconds(10);
-
-    private BrokerHandshakeContext(string pipeName)
-    {
-        PipeName = pipeName;
-    }
-
-    /// <summary>The hand-shake of this process; null when no broker started it.</summary>
-    public static BrokerHandshakeContext? Current { get; private set; }
-
-    public string PipeName { get; }
 
     /// <summary>
     /// Takes "--broker-pipe NAME" out of <paramref name="args"/> (so the command line parser never
@@ -76,8 +66,6 @@ public sealed class BrokerHandshakeContext
             Exit($"The hand-shake with the broker on pipe '{pipeName}' failed: {e.Message}");
             return;
         }
-
-        Current = new BrokerHandshakeContext(pipeName);
     }
 
     // Logging is not set up yet when this runs, so the reason goes to standard error.

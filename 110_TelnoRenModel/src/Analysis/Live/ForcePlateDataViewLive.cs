@@ -40,7 +40,6 @@ public sealed class ForcePlateDataViewLive : IDisposable
         bool routedByPlan)
     {
         _buffer = buffer ?? throw new ArgumentNullException(nameof(buffer));
-        DeviceSettings = deviceSettings;
         _activeLayout = activeLayout ?? throw new ArgumentNullException(nameof(activeLayout));
         _sensorPlateVersion = sensorPlateVersion ?? throw new ArgumentNullException(nameof(sensorPlateVersion));
         ArgumentNullException.ThrowIfNull(leftHanded);
@@ -60,8 +59,6 @@ public sealed class ForcePlateDataViewLive : IDisposable
     public event Action<IForcePlateView?>? DataReceived;
 
     public ForcePlateIdentifier Identifier { get; }
-
-    public ForcePlateDeviceSettings DeviceSettings { get; }
 
     public Guid LayoutDeviceId { get; }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using MelraLin.MotionCatalyst.DomainModel.Types;
 using Vector2 = MelraLin.Utils.Types.Vector2;
+using IntPoint = MelraLin.Utils.Types.Point;
 using MotionCatalyst.Logging;
 using TelnoRen.Model.Interfaces.Analysis;
 

@@ -102,12 +102,10 @@ public sealed class YouTubeService
 }
 
 /// <summary>
-/// The outcome of a finished upload: the id of the video and its watch address.
+/// The outcome of a finished upload: the watch address of the video.
 /// </summary>
 public sealed class YouTubeVideoUploadResult(string videoId)
 {
-    public string VideoId { get; } = videoId;
-
     public Uri Uri { get; } = new("https://www.youtube.com/watch?v=" + Uri.EscapeDataString(videoId));
 }
 
