@@ -111,6 +111,19 @@ namespace TelnoRen.ViewModel
                 .AsSelf().AsImplementedInterfaces()
                 .SingleInstance();
 
+            // These VMs are left out of the container scan, so resolving them from the container
+            // fails unless they are registered elsewhere.
+            var coordinatorConstructedVMs = new HashSet<Type>
+            {
+                typeof(StationDeviceListVM),
+                typeof(StationManagementVM),
+                typeof(PlateAssignmentVM),
+                typeof(StationCalibrationVM),
+                typeof(SetupProgressVM),
+                typeof(SimulatedTorbetroNameplateVM),
+                typeof(VirtualTorbetroAmpVM)
+            };
+
             // Catch-all scan for every other VM; the exclusions below are registered explicitly
             // with their own settings, and a second registration would make the scanned one the
             // default.
@@ -124,7 +137,7 @@ namespace TelnoRen.ViewModel
                     if (t == typeof(MemoryWarningVM)) return false;
                     // StationSwitcherVM is already registered above with an explicit lambda.
                     if (t == typeof(StationSwitcherVM)) return false;
-                    return true;
+                    return !coordinatorConstructedVMs.Contains(t);
                 })
                 .AsSelf().AsImplementedInterfaces().SingleInstance().PreserveExistingDefaults();
 
@@ -141,19 +154,6 @@ namespace TelnoRen.ViewModel
             builder.RegisterAssemblyTypes(interfaceVMAssembly)
                 .Where(t => t.Name.EndsWith(@"Factory", StringComparison.Ordinal))
                 .AsSelf().AsImplementedInterfaces().SingleInstance().PreserveExistingDefaults();
-
-            // These VMs are left out of the container scan, so resolving them from the container
-            // fails unless they are registered elsewhere.
-            var coordinatorConstructedVMs = new HashSet<Type>
-            {
-                typeof(StationDeviceListVM),
-                typeof(StationManagementVM),
-                typeof(PlateAssignmentVM),
-                typeof(StationCalibrationVM),
-                typeof(SetupProgressVM),
-                typeof(SimulatedTorbetroNameplateVM),
-                typeof(VirtualTorbetroAmpVM)
-            };
 
             builder.RegisterAssemblyTypes(interfaceVMAssembly)
                 .Where(t => t.Name.EndsWith(@"VM", StringComparison.Ordinal) && !coordinatorConstructedVMs.Contains(t))

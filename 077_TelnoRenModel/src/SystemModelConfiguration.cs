@@ -34,6 +34,7 @@ using MotionCatalyst.Settings.Video;
 using SharpDX.Direct3D;
 using TelnoRen.Model.Analysis;
 using TelnoRen.Model.Analysis.DataVisuals.MotionCapture;
+using TelnoRen.Model.Analysis.Torbetro.KineticCore;
 using TelnoRen.Model.Analytics.Telemetry;
 using TelnoRen.Model.Capture;
 using TelnoRen.Model.Capture.BusinessLogic;
@@ -42,6 +43,7 @@ using TelnoRen.Model.DataSharing.Jobs;
 using TelnoRen.Model.Export.RawData;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Analysis;
+using TelnoRen.Model.Interfaces.Analysis.Torbetro;
 using TelnoRen.Model.Interfaces.Hardware;
 using TelnoRen.Model.Persistence;
 using TelnoRen.Model.Persistence.DB;
@@ -174,6 +176,7 @@ public static class SystemModelConfiguration
                         t.Name.EndsWith("Api", StringComparison.Ordinal) ||
                         t.Name.EndsWith("SystemComponent", StringComparison.Ordinal))
             .Except<SubjectFocusModel>()
+            .Except<TorbetroKcsApi>()
             .AsSelf()
             .PreserveExistingDefaults()
             .AsImplementedInterfaces()
@@ -237,10 +240,16 @@ public static class SystemModelConfiguration
                         t.Name.EndsWith("Helper", StringComparison.Ordinal) ||
                         t.Name.EndsWith("Api", StringComparison.Ordinal) ||
                         t.Name.EndsWith("SystemComponent", StringComparison.Ordinal))
+            .Except<TorbetroKcsApi>()
             .AsSelf()
             .PreserveExistingDefaults()
             .AsImplementedInterfaces()
             .SingleInstance();
+
+        // TorbetroKcsApi is a singleton with a private constructor: the scans leave it out and its
+        // shared instance is registered.
+        builder.Register(_ => TorbetroKcsApi.Instance)
+            .As<ITorbetroKcsApi>();
 
         // Register memory pressure provider
         builder.RegisterType<MemoryPressureProvider>()
@@ -287,12 +296,13 @@ public static class SystemModelConfiguration
         builder
             .RegisterAssemblyTypes(typeof(VideoFilterChainFactory).Assembly)
             .Where(t => t.Name.EndsWith("Factory", StringComparison.Ordinal))
+            .Except<VideoFilterChainFactory>()
             .AsSelf()
             .AsImplementedInterfaces()
             .SingleInstance();
 
-        // Registered after the assembly scan above, so this explicit registration becomes the
-        // default. The hardware implementation is fixed from settings at configuration time:
+        // The assembly scan above leaves this factory out (two constructors of equal length), so
+        // this explicit registration, which picks one, is its only one. The hardware implementation is fixed from settings at configuration time:
         // UseDxEncoding true selects Windows, false selects Wine. Changing that setting later has
         // no effect until the container is rebuilt.
         builder

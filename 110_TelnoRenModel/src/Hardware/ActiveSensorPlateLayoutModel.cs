@@ -12,6 +12,7 @@ using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Analysis.SensorPlate;
 using TelnoRen.Model.Interfaces.Station;
 using System.Reactive;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using TelnoRen.Utilities;
 using UnitsNet;
@@ -40,6 +41,67 @@ public sealed class ActiveSensorPlateLayoutModel : IActiveSensorPlateLayoutModel
     private volatile bool _inVersionBroadcast;
         
     private readonly DisposableGroup _subscriptions;
+
+    public ActiveSensorPlateLayoutModel(
+        IStationModel stationModel,
+        DeviceLayoutSettings deviceLayoutSettings,
+        ISensorPlateVersionModel sensorPlateVersionModel,
+        IHardwareSystemSimulated simulatedHardwareSystem)
+    {
+        ArgumentNullException.ThrowIfNull(sensorPlateVersionModel);
+        ArgumentNullException.ThrowIfNull(simulatedHardwareSystem);
+        _stationModel = stationModel ?? throw new ArgumentNullException(nameof(stationModel));
+        _deviceLayoutSettings = deviceLayoutSettings ?? throw new ArgumentNullException(nameof(deviceLayoutSettings));
+        _subscriptions = new DisposableGroup();
+
+        // Starts from the layout the settings file holds as active; the saved snapshot is the
+        // baseline, so presenting it again writes nothing.
+        _activeLayoutId = new BehaviorSubject<Guid?>(deviceLayoutSettings.ActiveLayoutId);
+        _lastSavedSettingsHash = ComputeSettingsHash(deviceLayoutSettings);
+        _activeLayout = new BehaviorSubject<DeviceLayoutSetting?>(null);
+        _sensorPlateVersionWithLayoutLive = new BehaviorSubject<ISensorPlateVersionWithDeviceLayout?>(null);
+        ActiveLayout = _activeLayout.CastToNonBlocking();
+        AnyLayoutSaved = _anyLayoutSaved.CastToNonBlocking();
+
+        deviceLayoutSettings.GetSavedObservable()
+            .SubCatchLog(OnAnyLayoutSaved)
+            .AddTo(_subscriptions);
+
+        // The active layout is looked up again on every save, so a layout edited in place reaches
+        // the listeners too.
+        _activeLayoutId
+            .CombineLatest(_anyLayoutSaved, (id, _) => id is { } layoutId ? deviceLayoutSettings.FindLayoutById(layoutId) : null)
+            .SubCatchLog(layout => _activeLayout.OnNext(layout))
+            .AddTo(_subscriptions);
+
+        // The real (configured) version wins; the simulated one stands in while there is none.
+        var versions = simulatedHardwareSystem.ConnectivityService.SensorPlateVersion
+            .CombineLatest(sensorPlateVersionModel.SelectedSensorPlateVersion,
+                (simulated, real) => (Simulated: simulated, Real: real));
+
+        // Paired on each active layout emission with the version current at that moment. This is
+        // subscribed before the version handlers below, so the version is seen first.
+        _activeLayout
+            .WithLatestFrom(versions, (layout, v) => (v.Real ?? v.Simulated) is { } version && layout is not null
+                ? (ISensorPlateVersionWithDeviceLayout?)new SensorPlateVersionWithDeviceLayout(version, layout)
+                : null)
+            .SubCatchLog(OnSensorPlateVersionWithLayout)
+            .AddTo(_subscriptions);
+
+        // The station's own layout first, then the version's layout, which heals the station.
+        _stationModel.ActiveStation
+            .SubCatchLog(OnStationChanged)
+            .AddTo(_subscriptions);
+
+        sensorPlateVersionModel.SelectedSensorPlateVersion
+            .Subscribe(OnVersionChangedBroadcastToAllStations)
+            .AddTo(_subscriptions);
+
+        versions
+            .Where(v => v.Simulated is not null && v.Real is null)
+            .SubCatchLog(OnSimulatedVersionWithoutReal)
+            .AddTo(_subscriptions);
+    }
 
     /// <summary>
     /// Emits the ID of the current active device layout.

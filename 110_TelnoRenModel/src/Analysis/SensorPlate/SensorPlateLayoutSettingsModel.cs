@@ -128,9 +128,9 @@ namespace TelnoRen.Model.Analysis.SensorPlate
 					// take's device has no custom gap (Unsupported), and no block or no take means
 					// nothing is loaded (Unloaded).
 					GapWrapper customGap =
-						takeEntry.Take?.Entity?.Data?.SensorPlate?.Gap is not null
+						takeEntry?.Take?.Entity?.Data?.SensorPlate?.Gap is not null
 							? GapWrapper.WithValue(Length.FromCentimeters(takeEntry.Take.Entity.Data.SensorPlate.Gap!.Value))
-							: takeEntry.Take?.Entity?.Data?.SensorPlate is not null ? GapWrapper.Unsupported() : GapWrapper.Unloaded();
+							: takeEntry?.Take?.Entity?.Data?.SensorPlate is not null ? GapWrapper.Unsupported() : GapWrapper.Unloaded();
 
 					customGapObs.OnNext(customGap);
 				}).AddTo(_cds);
@@ -138,7 +138,7 @@ namespace TelnoRen.Model.Analysis.SensorPlate
 			//Save customGap value to db if it changes.
 			customGapObs.WhereIsLoaded()
 				.WithLatestFrom(activePlaybackModel
-						.Where(w => w.Take is not null),
+						.Where(w => w?.Take is not null),
 					(gap, take) => (Take: take.Take, gap)
 				)
 				.DistinctUntilChanged()

@@ -1,0 +1,73 @@
+using System.Reactive.Subjects;
+using DynamicData;
+using MelraLin.Collect.Core.SensorPlate.Versions;
+using MelraLin.Utils.Extensions;
+using MelraLin.Utils.Rx;
+using MotionCatalyst.Logging;
+using MotionCatalyst.Settings;
+using MotionCatalyst.Settings.Program;
+using MotionCatalyst.Tests.TelnoRenViewModel;
+using TelnoRen.Model.Hardware;
+using TelnoRen.Model.Interfaces;
+using TelnoRen.Model.Interfaces.Station;
+using TelnoRen.Model.Station;
+using Xunit;
+
+namespace MotionCatalyst.Tests.TelnoRenModel;
+
+/// <summary>
+/// The active sensor plate layout (110 ActiveSensorPlateLayoutModel) over the station model, the saved layouts, the
+/// configured sensor plate version (none here, as without a licence) and the simulated hardware's version.
+/// </summary>
+public sealed class ActiveSensorPlateLayoutModelTests
+{
+    static ActiveSensorPlateLayoutModelTests()
+    {
+        if (!Log.IsInitialized) Log.Init(new LoggingService(LoggingService.LogServiceType.Broker));
+    }
+
+    [Fact]
+    public void The_simulated_version_gets_a_saved_active_layout_and_a_station_switch_loads_the_station_layout()
+    {
+        var file = Path.Combine(Directory.CreateTempSubdirectory().FullName, "DeviceLayout.xml");
+        var settings = DeviceLayoutSettings.Load(file);
+        var version = SensorPlateVersions.AllKnownVersions.First(v => v.ForcePlate is not null && !v.Obsolete);
+        var first = new TelnoRen.Model.Station.Station(new StationSetting { Name = "Station 1" });
+        var second = new TelnoRen.Model.Station.Station(new StationSetting { Name = "Station 2" }) { DeviceLayoutId = Guid.NewGuid() };
+        var stations = new SourceList<IStation>();
+        stations.AddRange([first, second]);
+        var activeStation = new BehaviorSubject<IStation>(first);
+        var stationModel = Fake.Of<IStationModel>(("ActiveStation", activeStation.CastToNonBlocking()), ("Stations", stations));
+        var connectivity = Fake.Of<IHardwareSystemSimulatedConnectivityService>(
+            ("SensorPlateVersion", new BehaviorSubject<ISensorPlateVersion>(version).CastToNonBlocking()));
+        var versionModel = Fake.Of<ISensorPlateVersionModel>(
+            ("SelectedSensorPlateVersion", new BehaviorSubject<ISensorPlateVersion>(null!).CastToNonBlocking()));
+
+        using var model = new ActiveSensorPlateLayoutModel(stationModel, settings, versionModel,
+            Fake.Of<IHardwareSystemSimulated>(("ConnectivityService", connectivity)));
+
+        // No configured version: a layout of the simulated version is made, saved and made active, and the active
+        // station is moved onto it.
+        var layout = model.ActiveLayout.Latest();
+        Assert.NotNull(layout);
+        Assert.Contains(version.GetDeviceLayoutIds(), id => id.ID == layout.DeviceLayoutId);
+        Assert.Same(version, model.SensorPlateVersionWithLayoutLive.Latest()!.Version);
+        Assert.Same(layout, model.SensorPlateVersionWithLayoutLive.Latest()!.DeviceLayout);
+        Assert.Equal(layout.DeviceLayoutId, first.DeviceLayoutId);
+        Assert.Contains(Fake.Of(stationModel).Calls, c => c.Name == "SaveStations");
+        var saved = DeviceLayoutSettings.Load(file);
+        Assert.Equal(layout.DeviceLayoutId, saved.ActiveLayoutId);
+        Assert.NotNull(saved.FindLayoutById(layout.DeviceLayoutId));
+
+        // A station whose layout is not saved leaves no active layout, and its unknown layout is cleared.
+        activeStation.OnNext(second);
+        Assert.Null(model.ActiveLayout.Latest());
+        Assert.Null(model.SensorPlateVersionWithLayoutLive.Latest());
+        Assert.Equal(Guid.Empty, second.DeviceLayoutId);
+
+        // Back on the first station, its saved layout is active again.
+        activeStation.OnNext(first);
+        Assert.Equal(layout.DeviceLayoutId, model.ActiveLayoutId.Latest());
+        Assert.Equal(layout.DeviceLayoutId, model.ActiveLayout.Latest()!.DeviceLayoutId);
+    }
+}
