@@ -162,7 +162,7 @@ namespace TelnoRen.ViewModel
         private void CloseTake()
         {
             // ViewPort A wins when both viewports hold a take. B is closed only when A is empty.
-            if (_playbackModel.ActivePlaybackTakeA.Value.Take != null)
+            if (_playbackModel.ActivePlaybackTakeA.Value?.Take != null)
             {
                 // Closing runs fire-and-forget. Failures are only logged and are not reported back
                 // to the hotkey.
@@ -170,7 +170,7 @@ namespace TelnoRen.ViewModel
                     .CloseTakeAsync(ViewPort.A)
                     .ForgetAsync(e => Log.VM.Error(e));
             }
-            else if (_playbackModel.ActivePlaybackTakeB.Value.Take != null)
+            else if (_playbackModel.ActivePlaybackTakeB.Value?.Take != null)
             {
                 _workModel
                     .CloseTakeAsync(ViewPort.B)

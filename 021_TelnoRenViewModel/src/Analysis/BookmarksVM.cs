@@ -158,12 +158,12 @@ public sealed partial class BookmarksVM : ReactiveObject, IBookmarksVM
             .SubCatchLog(v => v.Bookmarks.ResetBookmarks()));
 
         _showMarkersAProp = _playbackModel.ActivePlaybackTakeA
-            .Select(v => v.Take != null)
+            .Select(v => v?.Take != null)
             .ToProperty(this, vm => vm.ShowMarkersA);
         // Markers for B show only if B has a take and the view mode is one of the two dual modes (Compare, Overlay),
         // so B's markers stay hidden in single view.
         _showMarkersBProp = _playbackModel.ActivePlaybackTakeB
-            .Select(v => v.Take != null)
+            .Select(v => v?.Take != null)
             .CombineLatest(analysisViewModeModel.AnalysisViewMode,
                 (takeNotNull, viewMode) =>
                     takeNotNull &&

@@ -107,14 +107,14 @@ public sealed partial class ChangeStudentViewPortStatusPanelVM : ReactiveObject,
         // has no take until both a student and a loaded take have appeared.
         this.WhenPropertyChanged(vm => vm.CurrentStudentOrGroup)
             .CombineLatest(activeTakeObservable, (studentID, take) => (studentID: studentID.Value?.StudentID, take))
-            .Where(v => (v.studentID is not null && v.take.Take != null))
+            .Where(v => (v.studentID is not null && v.take?.Take != null))
             .ObserveOn(ThreadingDiscipline.UiScheduler)
             .SubCatchLog(v => _currentTakeEntry = v.take)
             .AddTo(_cds);
 
         // Only events with a loaded take update the owner. Events without a take leave the
         // previous owner shown.
-        activeTakeObservable.Where(v => v.Take is not null)
+        activeTakeObservable.Where(v => v?.Take is not null)
             .ObserveOn(ThreadingDiscipline.UiScheduler)
             .Subscribe(take =>
             {
@@ -206,7 +206,7 @@ public sealed partial class ChangeStudentViewPortStatusPanelVM : ReactiveObject,
     private async void HandleSaveNewStudentCommand()
     {
         CurrentStudentOrGroup = SelectedItem;
-        if (CurrentStudentOrGroup is not null && _currentTakeEntry.Take is not null)
+        if (CurrentStudentOrGroup is not null && _currentTakeEntry?.Take is not null)
         {
             if (CurrentStudentOrGroup.StudentID != null)
             {

@@ -1144,20 +1144,20 @@ namespace TelnoRen.ViewModel.Analysis
                             case ViewMode.DataCentric:
                             case ViewMode.Overlay:
                             case ViewMode.Detailed:
-                                if (entryA.Take != null)
+                                if (entryA?.Take != null)
                                 {
                                     camCount = entryA.Take.Entity.Data.Videos.Count;
                                 }
 
                                 break;
                             case ViewMode.Compare:
-                                if (entryA.Take != null)
+                                if (entryA?.Take != null)
                                 {
                                     camCount = entryA.Take.Entity.Data.Videos.Count;
                                 }
 
                                 PlaybackModelTakeEntry entryB = _playbackModel.ActivePlaybackTakeB.Value;
-                                if (entryB.Take != null)
+                                if (entryB?.Take != null)
                                 {
                                     camCount = System.Math.Max(camCount, entryB.Take.Entity.Data.Videos.Count);
                                 }
@@ -1277,7 +1277,7 @@ namespace TelnoRen.ViewModel.Analysis
         /// </summary>
         private void WorkspaceTakeClosed(TakeClosedEventArgs takeClosedEventArgs)
         {
-            if ((_playbackModel.ActivePlaybackTakeA.Value.Take == null) && (_playbackModel.ActivePlaybackTakeB.Value.Take == null))
+            if ((_playbackModel.ActivePlaybackTakeA.Value?.Take == null) && (_playbackModel.ActivePlaybackTakeB.Value?.Take == null))
             {
                 ShowQuickStartMenu = true;
             }

@@ -233,12 +233,12 @@ public sealed partial class ViewPortStatusPanelVM : ReactiveObject, IViewPortSta
                 case SystemStateEnum.Playback:
                     if (_viewPort == ViewPort.A)
                     {
-                        if (_playbackModel.ActivePlaybackTakeA.Value.Take != null)
+                        if (_playbackModel.ActivePlaybackTakeA.Value?.Take != null)
                             SaveSport(_playbackModel.ActivePlaybackTakeA.Value.Take.Id, _selectedSport!.Sport);
                     }
                     else if (_viewPort == ViewPort.B)
                     {
-                        if (_playbackModel.ActivePlaybackTakeB.Value.Take != null)
+                        if (_playbackModel.ActivePlaybackTakeB.Value?.Take != null)
                             SaveSport(_playbackModel.ActivePlaybackTakeB.Value.Take.Id, _selectedSport!.Sport);
                     }
 
@@ -266,12 +266,12 @@ public sealed partial class ViewPortStatusPanelVM : ReactiveObject, IViewPortSta
                 case SystemStateEnum.Playback:
                     if (_viewPort == ViewPort.A)
                     {
-                        if (_playbackModel.ActivePlaybackTakeA.Value.Take != null)
+                        if (_playbackModel.ActivePlaybackTakeA.Value?.Take != null)
                             SaveActivity(_playbackModel.ActivePlaybackTakeA.Value.Take.Id, _selectedActivity!.Activity);
                     }
                     else if (_viewPort == ViewPort.B)
                     {
-                        if (_playbackModel.ActivePlaybackTakeB.Value.Take != null)
+                        if (_playbackModel.ActivePlaybackTakeB.Value?.Take != null)
                             SaveActivity(_playbackModel.ActivePlaybackTakeB.Value.Take.Id, _selectedActivity!.Activity);
                     }
 
@@ -426,7 +426,7 @@ public sealed partial class ViewPortStatusPanelVM : ReactiveObject, IViewPortSta
         IsInPlaybackMode = true;
         ShowRating = true;
 
-        var takeWithData = takeEntry.Take;
+        var takeWithData = takeEntry?.Take;
         StatusVisible = takeWithData == null;
 
         if (takeWithData == null)
@@ -487,8 +487,8 @@ public sealed partial class ViewPortStatusPanelVM : ReactiveObject, IViewPortSta
 
     private void SaveRating(RatingEnum value)
     {
-        var takeA = _playbackModel.ActivePlaybackTakeA.Value.Take?.Entity;
-        var takeB = _playbackModel.ActivePlaybackTakeB.Value.Take?.Entity;
+        var takeA = _playbackModel.ActivePlaybackTakeA.Value?.Take?.Entity;
+        var takeB = _playbackModel.ActivePlaybackTakeB.Value?.Take?.Entity;
 
         // When this pane has no open take, the rating is only changed in the view.
         if (_viewPort == ViewPort.A && takeA != null)
@@ -550,8 +550,8 @@ public sealed partial class ViewPortStatusPanelVM : ReactiveObject, IViewPortSta
     /// </summary>
     private void SaveClub()
     {
-        var takeA = _playbackModel.ActivePlaybackTakeA.Value.Take?.Entity;
-        var takeB = _playbackModel.ActivePlaybackTakeB.Value.Take?.Entity;
+        var takeA = _playbackModel.ActivePlaybackTakeA.Value?.Take?.Entity;
+        var takeB = _playbackModel.ActivePlaybackTakeB.Value?.Take?.Entity;
         
         switch (_systemStateModel.SystemState)
         {
@@ -592,8 +592,8 @@ public sealed partial class ViewPortStatusPanelVM : ReactiveObject, IViewPortSta
         var takeInfo = args.Take;
         // The && operators bind tighter than ||, so this reads: ignore changes to takes that are
         // not open in this pane.
-        if (_viewPort == ViewPort.A && takeInfo.Id != _playbackModel.ActivePlaybackTakeA.Value.Take?.Id ||
-            _viewPort == ViewPort.B && takeInfo.Id != _playbackModel.ActivePlaybackTakeB.Value.Take?.Id)
+        if (_viewPort == ViewPort.A && takeInfo.Id != _playbackModel.ActivePlaybackTakeA.Value?.Take?.Id ||
+            _viewPort == ViewPort.B && takeInfo.Id != _playbackModel.ActivePlaybackTakeB.Value?.Take?.Id)
             return;
 
         // The take can be changed, or deleted, before the event arrives, so names are re-read from

@@ -230,7 +230,7 @@ public sealed class AnalysisVM : ReactiveObject, IAnalysisVM, IDisposable
         // Closes only the take in view A, and does nothing when view A has no take.
         closeTakeCommand = ReactiveCommand.CreateFromTask(async () =>
         {
-            if (_playbackModel.ActivePlaybackTakeA.Value.Take != null)
+            if (_playbackModel.ActivePlaybackTakeA.Value?.Take != null)
             {
                 await _workModel.CloseTakeAsync(ViewPort.A);
             }
@@ -358,7 +358,7 @@ public sealed class AnalysisVM : ReactiveObject, IAnalysisVM, IDisposable
                 MultiView.VideoViewB.CloseTake();
                 break;
         }
-        if (_playbackModel.ActivePlaybackTakeA.Value.Take == null && _playbackModel.ActivePlaybackTakeB.Value.Take == null)
+        if (_playbackModel.ActivePlaybackTakeA.Value?.Take == null && _playbackModel.ActivePlaybackTakeB.Value?.Take == null)
         {
             _analysisModeVM.Mode = AnalysisModeEnum.Neutral;
             this.Tools.IsEnabled = false;

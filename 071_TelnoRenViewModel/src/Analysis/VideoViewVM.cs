@@ -763,8 +763,8 @@ namespace TelnoRen.ViewModel.Analysis
                     // with 3 videos and take B with 2 gives 3.
                     if (_settingsModel.Gui.ViewModePlayback == ViewMode.Compare)
                     {
-                        var takeA = _playbackModel.ActivePlaybackTakeA.Value.Take;
-                        var takeB = _playbackModel.ActivePlaybackTakeB.Value.Take;
+                        var takeA = _playbackModel.ActivePlaybackTakeA.Value?.Take;
+                        var takeB = _playbackModel.ActivePlaybackTakeB.Value?.Take;
                         var countA = takeA?.Entity.Data.Videos.Count ?? 0;
                         var countB = takeB?.Entity.Data.Videos.Count ?? 0;
                         return (ViewAnglesEnum)Math.Max(countA, countB);
@@ -772,11 +772,11 @@ namespace TelnoRen.ViewModel.Analysis
                     switch (_viewPort)
                     {
                         case ViewPort.A:
-                            var takeWithDataA = _playbackModel.ActivePlaybackTakeA.Value.Take;
+                            var takeWithDataA = _playbackModel.ActivePlaybackTakeA.Value?.Take;
                             if (takeWithDataA != null) return (ViewAnglesEnum)takeWithDataA.Entity.Data.Videos.Count;
                             break;
                         case ViewPort.B:
-                            var takeWithDataB = _playbackModel.ActivePlaybackTakeB.Value.Take;
+                            var takeWithDataB = _playbackModel.ActivePlaybackTakeB.Value?.Take;
                             if (takeWithDataB != null) return (ViewAnglesEnum)takeWithDataB.Entity.Data.Videos.Count;
                             break;
                     }

@@ -130,7 +130,7 @@ public class AssessmentVM : ReactiveObject, IAssessmentVM, IDisposable
             throw new ArgumentOutOfRangeException();
         }
         // Analysis and tools are turned off only when neither viewport still has a take open.
-        if (_playbackModel.ActivePlaybackTakeA.Value.Take == null && _playbackModel.ActivePlaybackTakeB.Value.Take == null)
+        if (_playbackModel.ActivePlaybackTakeA.Value?.Take == null && _playbackModel.ActivePlaybackTakeB.Value?.Take == null)
         {
             _analysisModeVM.Mode = AnalysisModeEnum.Neutral;
             Tools.IsEnabled = false;

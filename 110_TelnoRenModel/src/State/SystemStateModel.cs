@@ -77,7 +77,7 @@ public sealed class SystemStateModel(IPlaybackModel playbackModel)
     {
         // Closing a take ends the session only when neither playback slot A nor B still holds a
         // take; otherwise the state stays as it was.
-        if (_playbackModel.ActivePlaybackTakeA.Value.Take == null && _playbackModel.ActivePlaybackTakeB.Value.Take == null)
+        if (_playbackModel.ActivePlaybackTakeA.Value?.Take == null && _playbackModel.ActivePlaybackTakeB.Value?.Take == null)
         {
             SystemState = SystemStateEnum.NoSession;
         }
@@ -99,7 +99,7 @@ public sealed class SystemStateModel(IPlaybackModel playbackModel)
 
         // With no take loaded in either slot there is nothing to review, so the session ends
         // instead of going idle.
-        if (_playbackModel.ActivePlaybackTakeA.Value.Take == null && _playbackModel.ActivePlaybackTakeB.Value.Take == null)
+        if (_playbackModel.ActivePlaybackTakeA.Value?.Take == null && _playbackModel.ActivePlaybackTakeB.Value?.Take == null)
         {
             SystemState = SystemStateEnum.NoSession;
             return;

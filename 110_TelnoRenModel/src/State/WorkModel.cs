@@ -729,7 +729,7 @@ public sealed class WorkModel : IWorkModel
 
         // NotifyCloseTake fires only when both viewports are empty. While one take remains open,
         // the state stays the same.
-        if (_playback.ActivePlaybackTakeA.Value.Take == null && _playback.ActivePlaybackTakeB.Value.Take == null)
+        if (_playback.ActivePlaybackTakeA.Value?.Take == null && _playback.ActivePlaybackTakeB.Value?.Take == null)
             _systemStateModel.NotifyCloseTake();
     }
 
@@ -880,7 +880,7 @@ public sealed class WorkModel : IWorkModel
 
             // The same take in the same viewport is not reloaded unless force is set. In Record
             // state it is only brought back from the live view.
-            if (alreadyOpenTake.Take?.Id == takeID && !force)
+            if (alreadyOpenTake?.Take?.Id == takeID && !force)
             {
                 await ShowRegisteredTakeAsync(viewPort, takeID);
                 return alreadyOpenTake.Take;

@@ -90,8 +90,8 @@ public class SyncToolVM : ReactiveObject, ISyncToolVM
                     h => systemStateModel.SystemStateChanged += h,
                     h => systemStateModel.SystemStateChanged -= h);
 
-        var playbackTakeA = playbackModel.ActivePlaybackTakeA.Select(v => v.Take).DistinctUntilChanged();
-        var playbackTakeB = playbackModel.ActivePlaybackTakeB.Select(v => v.Take).DistinctUntilChanged();
+        var playbackTakeA = playbackModel.ActivePlaybackTakeA.Select(v => v?.Take).DistinctUntilChanged();
+        var playbackTakeB = playbackModel.ActivePlaybackTakeB.Select(v => v?.Take).DistinctUntilChanged();
 
         // Null takes are filtered out, so the same-sport flag keeps its last value when a take is
         // unloaded. The null checks in canSync cover that case.

@@ -142,7 +142,7 @@ public sealed class DataDumpViewVM(
         // Reuses the take already open in viewport A instead of opening it again.
         var entryA = _playbackModel!.ActivePlaybackTakeA.Value;
 
-        if (entryA.Take?.Id == takeId)
+        if (entryA?.Take?.Id == takeId)
         {
             return Task.FromResult(entryA.Take);
         }

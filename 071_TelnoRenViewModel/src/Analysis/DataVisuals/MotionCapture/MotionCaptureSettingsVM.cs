@@ -169,7 +169,7 @@ public sealed partial class MotionCaptureSettingsVM : ReactiveObject, IMotionCap
             .ToProperty(this, vm => vm.IsMocapButtonVisible);
 
         _hasTakeOpenInViewPortBProp = playbackModel.ActivePlaybackTakeB
-            .Select(v => v.Take is not null)
+            .Select(v => v?.Take is not null)
             .ToProperty(this, vm => vm.HasTakeOpenInViewPortB);
 
         // Status is recomputed whenever the active takes or the selected viewport change. It runs

@@ -58,7 +58,7 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.PressureDistribution
             // thread sees at most about 60 updates a second however fast COP samples arrive;
             // Sample drops intermediate values and forwards only the latest.
             _ = isEnabledObs.CombineLatest(activePlaybackTake, copSampleObs, (isEnabled, take, cop) => (isEnabled, take, cop))
-                .Where(res => res.isEnabled && res.take.Take != null)
+                .Where(res => res.isEnabled && res.take?.Take != null)
                 .Sample(TimeSpan.FromMilliseconds(16), Schedulers.Default)
                 .ObserveOn(Schedulers.UiDispatcher)
                 .SubCatchLog(onNext =>
@@ -71,7 +71,7 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.PressureDistribution
             // Position and size are recomputed whenever enablement, the take, the calibration or
             // the size setting changes. It is not sampled, because these change rarely.
             _ = isEnabledObs.CombineLatest(activePlaybackTake, CalibrationViewPortVM.CalibrationResults, PressureDistributionSettingsModel.Size, (isEnabled, take, calibrationResults, size) => (isEnabled, take, calibrationResults, size))
-                .Where(res => res.isEnabled && res.take.Take != null)
+                .Where(res => res.isEnabled && res.take?.Take != null)
                 .ObserveOn(Schedulers.UiDispatcher)
                 .SubCatchLog(res =>
                 {
@@ -81,7 +81,7 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.PressureDistribution
             // Material updates depend only on colour and transparency, while the take is still
             // combined in so that loading a take re-applies them.
             _ = isEnabledObs.CombineLatest(activePlaybackTake, PressureDistributionSettingsModel.Color, PressureDistributionSettingsModel.Transparency, (isEnabled, take, color, transparency) => (isEnabled, take, color, transparency))
-                .Where(res => res.isEnabled && res.take.Take != null)
+                .Where(res => res.isEnabled && res.take?.Take != null)
                 .ObserveOn(Schedulers.UiDispatcher)
                 .SubCatchLog(onNext =>
                 {

@@ -601,8 +601,8 @@ public sealed class CalibrationModel : ICalibrationModel, IDisposable
         {
             var take = result.Key switch
             {
-                ViewPort.A => _playbackModel.ActivePlaybackTakeA.Value.Take,
-                ViewPort.B => _playbackModel.ActivePlaybackTakeB.Value.Take,
+                ViewPort.A => _playbackModel.ActivePlaybackTakeA.Value?.Take,
+                ViewPort.B => _playbackModel.ActivePlaybackTakeB.Value?.Take,
                 _ => throw new ArgumentOutOfRangeException()
             };
 
@@ -673,8 +673,8 @@ public sealed class CalibrationModel : ICalibrationModel, IDisposable
     {
         var videos = identifier.ViewPort switch
                      {
-                         ViewPort.A => _playbackModel.ActivePlaybackTakeA.Value.Take?.Entity.Data.Videos,
-                         ViewPort.B => _playbackModel.ActivePlaybackTakeB.Value.Take?.Entity.Data.Videos,
+                         ViewPort.A => _playbackModel.ActivePlaybackTakeA.Value?.Take?.Entity.Data.Videos,
+                         ViewPort.B => _playbackModel.ActivePlaybackTakeB.Value?.Take?.Entity.Data.Videos,
                          _ => throw new ArgumentOutOfRangeException()
                      };
         // The clip is matched by its absolute file path against the identifier's video source.

@@ -145,7 +145,7 @@ namespace TelnoRen.Model.Analysis.DataVisuals.ForceVectors
         private static bool IsEnabledPlayback(bool enabledInSettings,
             PlaybackModelTakeEntry takeA,
             PlaybackModelTakeEntry takeB)
-            => enabledInSettings && (takeA.Take?.HasForceData()  == true || takeB.Take?.HasForceData()  == true);
+            => enabledInSettings && (takeA?.Take?.HasForceData()  == true || takeB?.Take?.HasForceData()  == true);
 
         /// <summary>
         /// Repeated calls do nothing. The flag is set in finally so that, if a dispose throws

@@ -185,13 +185,13 @@ namespace TelnoRen.Model.Analysis.DataVisuals.MotionCapture
         {
             // Each part of the path may be missing. A missing take gives null gender and weight,
             // which the update methods treat as not required for gender.
-            var studentGenderA = takeA.Take?.Entity.Session?.Student?.Gender;
-            var studentWeightA = takeA.Take?.Entity.UserWeight;
+            var studentGenderA = takeA?.Take?.Entity.Session?.Student?.Gender;
+            var studentWeightA = takeA?.Take?.Entity.UserWeight;
             UpdateGenderPlaybackMode(ViewPort.A, studentGenderA);
             UpdateWeight(ViewPort.A, studentWeightA);
 
-            var studentGenderB = takeB.Take?.Entity.Session?.Student?.Gender;
-            var studentWeightB = takeB.Take?.Entity.UserWeight;
+            var studentGenderB = takeB?.Take?.Entity.Session?.Student?.Gender;
+            var studentWeightB = takeB?.Take?.Entity.UserWeight;
             UpdateGenderPlaybackMode(ViewPort.B, studentGenderB);
             UpdateWeight(ViewPort.B, studentWeightB);
         }
@@ -200,19 +200,19 @@ namespace TelnoRen.Model.Analysis.DataVisuals.MotionCapture
         {
             // Matching is by Id, so the saved student's gender wins over the copy still held in
             // the take entity.
-            var studentGenderA = takeA.Take?.Entity.Session?.Student?.Id == updatedStudent.Id
+            var studentGenderA = takeA?.Take?.Entity.Session?.Student?.Id == updatedStudent.Id
                 ? updatedStudent.Gender
-                : takeA.Take?.Entity.Session?.Student?.Gender;
+                : takeA?.Take?.Entity.Session?.Student?.Gender;
 
             UpdateGenderPlaybackMode(ViewPort.A, studentGenderA);
-            UpdateWeight(ViewPort.A, takeA.Take?.Entity.UserWeight);
+            UpdateWeight(ViewPort.A, takeA?.Take?.Entity.UserWeight);
 
-            var studentGenderB = takeB.Take?.Entity.Session?.Student?.Id == updatedStudent.Id
+            var studentGenderB = takeB?.Take?.Entity.Session?.Student?.Id == updatedStudent.Id
                 ? updatedStudent.Gender
-                : takeB.Take?.Entity.Session?.Student?.Gender;
+                : takeB?.Take?.Entity.Session?.Student?.Gender;
 
             UpdateGenderPlaybackMode(ViewPort.B, studentGenderB);
-            UpdateWeight(ViewPort.B, takeB.Take?.Entity.UserWeight);
+            UpdateWeight(ViewPort.B, takeB?.Take?.Entity.UserWeight);
         }
 
         private void SaveStudentGenderCaptureMode(GenderEnum? studentGender)
@@ -240,7 +240,7 @@ namespace TelnoRen.Model.Analysis.DataVisuals.MotionCapture
         private void SaveStudentGenderPlaybackMode(ViewPort viewPort, GenderEnum? studentGender)
         {
             var take = _playbackModel.TryGetTakeFromViewPort(viewPort);
-            if (take.Take?.Entity.Session?.Student == null)
+            if (take?.Take?.Entity.Session?.Student == null)
             {
                 return;
             }
@@ -276,7 +276,7 @@ namespace TelnoRen.Model.Analysis.DataVisuals.MotionCapture
 
             var take = _playbackModel.TryGetTakeFromViewPort(viewPort);
             // Gender is flagged only when a take is actually loaded in this view.
-            var isRequired = studentGender == null && take.Take != null;
+            var isRequired = studentGender == null && take?.Take != null;
             var viewPortProperties = viewPort switch
             {
                 ViewPort.A => _viewPortA,
@@ -311,7 +311,7 @@ namespace TelnoRen.Model.Analysis.DataVisuals.MotionCapture
             if (viewPort == ViewPort.B)
             {
                 var takeB = _playbackModel.TryGetTakeFromViewPort(viewPort);
-                isRequired = isRequired && takeB.Take != null;
+                isRequired = isRequired && takeB?.Take != null;
             }
 
             Publish(() =>

@@ -230,7 +230,7 @@ public sealed partial class MotionCapturePlaybackModel : IMotionCapturePlaybackM
     {
         // Null when there is no take or no data list. This becomes None downstream, not an error.
         return activePlaybackObs
-            .Select(entry => entry.Take?.DataFromFiles.MotionCaptureDataList?
+            .Select(entry => entry?.Take?.DataFromFiles.MotionCaptureDataList?
                 .FirstOrDefault(f => f.HasSameIdentifier(identifier)))
             .Select(motionData => Optional<MotionCaptureData>.ToOptional(motionData));
     }

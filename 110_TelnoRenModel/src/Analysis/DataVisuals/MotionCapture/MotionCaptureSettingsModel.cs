@@ -178,7 +178,7 @@ public sealed class MotionCaptureSettingsModel : IMotionCaptureSettingsModel
                 _isMocapButtonEnabled.OnNext(isRunning);
                 break;
             case SystemStateEnum.REVIEW:
-                _isMocapButtonEnabled.OnNext(takeA.Take is not null || takeB.Take is not null);
+                _isMocapButtonEnabled.OnNext(takeA?.Take is not null || takeB?.Take is not null);
                 break;
             default:
                 // An unknown state throws inside the subscription. This reaches the source's error

@@ -114,8 +114,8 @@ public sealed class PressureDistributionSettingsModel : IPressureDistributionSet
     /// </summary>
     private static bool IsDataAvailablePlayback(PlaybackModelTakeEntry takeA, PlaybackModelTakeEntry takeB)
     {
-        return (takeA.Take != null && takeA.Take.HasCoPDistributionData())
-            || (takeB.Take != null && takeB.Take.HasCoPDistributionData());
+        return (takeA?.Take != null && takeA.Take.HasCoPDistributionData())
+            || (takeB?.Take != null && takeB.Take.HasCoPDistributionData());
     }
 
     public void Dispose()
