@@ -1,4 +1,5 @@
 using System;
+using System.Reactive.Linq;
 using Autofac;
 using GalaSoft.MvvmLight.Messaging;
 using MelraLin.Collect.LaunchMonitor;
@@ -21,6 +22,8 @@ using MelraLin.Video.Filtering;
 using MelraLin.Video.Filtering.DirectX;
 using MelraLin.Video.FFmpeg;
 using MelraLin.Video.FFMS2;
+using MelraLin.Video.ML.MotionCapture;
+using MelraLin.Video.ML.PersonPose;
 using MelraLin.Video.ML.Plate;
 using MelraLin.Win32.CustomDispatcher;
 using MelraLin.Win32.SystemEnvironment;
@@ -45,6 +48,7 @@ using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Analysis.Torbetro;
 using TelnoRen.Model.Interfaces.Hardware;
+using TelnoRen.Model.Interfaces.State;
 using TelnoRen.Model.Persistence;
 using TelnoRen.Model.Persistence.DB;
 using TelnoRen.Installation.Info;
@@ -177,6 +181,7 @@ public static class SystemModelConfiguration
                         t.Name.EndsWith("SystemComponent", StringComparison.Ordinal))
             .Except<SubjectFocusModel>()
             .Except<TorbetroKcsApi>()
+            .Except<MotionCaptureSettingsModel>()
             .AsSelf()
             .PreserveExistingDefaults()
             .AsImplementedInterfaces()
@@ -241,6 +246,7 @@ public static class SystemModelConfiguration
                         t.Name.EndsWith("Api", StringComparison.Ordinal) ||
                         t.Name.EndsWith("SystemComponent", StringComparison.Ordinal))
             .Except<TorbetroKcsApi>()
+            .Except<MotionCaptureSettingsModel>()
             .AsSelf()
             .PreserveExistingDefaults()
             .AsImplementedInterfaces()
@@ -250,6 +256,19 @@ public static class SystemModelConfiguration
         // shared instance is registered.
         builder.Register(_ => TorbetroKcsApi.Instance)
             .As<ITorbetroKcsApi>();
+
+        // MotionCaptureSettingsModel takes the streams of the state models, not the models: the
+        // scans leave it out and it is handed them here.
+        builder.Register(c => new MotionCaptureSettingsModel(
+                c.Resolve<ISystemStateModel>().SystemStateObservable,
+                c.Resolve<IPlaybackModel>().ActivePlaybackTakeA,
+                c.Resolve<IPlaybackModel>().ActivePlaybackTakeB,
+                c.Resolve<IInstantReplayStateModel>().IsActive.Select(isActive => new InstantReplayState(isActive)),
+                c.Resolve<MotionCaptureSettings>(),
+                c.Resolve<IAnalysisLiveModel>()))
+            .AsSelf()
+            .AsImplementedInterfaces()
+            .SingleInstance();
 
         // Register memory pressure provider
         builder.RegisterType<MemoryPressureProvider>()
@@ -330,11 +349,16 @@ public static class SystemModelConfiguration
             .AsImplementedInterfaces()
             .SingleInstance();
 
+        // The scan leaves out the encoding model and the person-pose detector: their owners and
+        // factories make them with new, over services that only the factories can build (model
+        // definitions, batch size).
         builder
             .RegisterAssemblyTypes(typeof(PlateBoundingBoxDetectorService).Assembly)
             .Where(t => t.Name.EndsWith("Model", StringComparison.Ordinal) ||
                         t.Name.EndsWith("Service", StringComparison.Ordinal) ||
                         t.Name.EndsWith("Factory", StringComparison.Ordinal))
+            .Except<MotionCaptureEncodingModel>()
+            .Except<PersonPoseDetectorService>()
             .AsSelf()
             .AsImplementedInterfaces()
             .SingleInstance();
