@@ -29,7 +29,13 @@ namespace MotionCatalyst.Tests.ProgramCli
         {
             // The exporter probes clips with ffprobe beside the program (see TakeExportImportTests).
             TakeExportImportTests.EnsureFfprobeBesideTheProgram();
-            var work = _root.CreateSubdirectory("work_" + dirName);
+            var take = MakeTakeEntity(_root.CreateSubdirectory("work_" + dirName));
+            return TakeExporter.Export(take, _root.CreateSubdirectory(dirName), "swing.take");
+        }
+
+        /// <summary>The take entity, its force plate file written into <paramref name="work"/>.</summary>
+        internal static Take MakeTakeEntity(DirectoryInfo work)
+        {
             var channels = new[] { 0, 1, 2, 3, 4, 5 };
             var frames = Enumerable.Range(1, FrameCount)
                 .Select(i => new RawForceSample(channels, channels.Select(c => (float)(c * 10 + i)).ToArray(), TimeSpan.FromMilliseconds(i)))
@@ -53,7 +59,7 @@ namespace MotionCatalyst.Tests.ProgramCli
             // A single force plate setup, so that the raw data export has a plate layout for the recording.
             take.Data.SensorPlate = new() { Version = 36 };
             take.Data.ForcePlates.Add(new PlateFile { FilePathAbsolute = forceFile, ForcePlateId = new ForcePlateIdentifier("FP1", ForcePlateDeviceType.Torbetro).ToStringId() });
-            return TakeExporter.Export(take, _root.CreateSubdirectory(dirName), "swing.take");
+            return take;
         }
 
         private object QueryHive(string sql)

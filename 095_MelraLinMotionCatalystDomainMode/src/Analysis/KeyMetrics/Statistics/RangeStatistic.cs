@@ -16,10 +16,8 @@ public sealed record RangeStatistic(
     IPointOfInterest Start,
     IPointOfInterest End,
     TimeSpan? Index,
-    IMetricDataSource DataSource) : BaseStatistic(Result, Definition)
+    IMetricDataSource DataSource) : IndexedStatistic(Result, Definition, Index, DataSource)
 {
     public IPointOfInterest Start { get;  } = Start;
     public IPointOfInterest End { get;  } = End;
-    public TimeSpan? Index { get;  } = Index;
-    public IMetricDataSource DataSource { get;  } = DataSource;
 }

@@ -1,0 +1,91 @@
+using MelraLin.DomainModel.Core;
+using MelraLin.MotionCatalyst.DomainModel;
+using MelraLin.MotionCatalyst.Services.Files;
+using MelraLin.MotionCatalyst.Services.Files.FileStorage;
+using MotionCatalyst.Logging;
+using MotionCatalyst.Settings;
+using MotionCatalyst.Tests.ProgramCli;
+using MotionCatalyst.Tests.TelnoRenViewModel;
+using TelnoRen.Model;
+using TelnoRen.Model.Analysis;
+using TelnoRen.Model.Entities.Lessons;
+using TelnoRen.Model.Entities.Takes;
+using TelnoRen.Model.Analysis.KeyMetrics;
+using TelnoRen.Model.Analysis.Torbetro.KineticCore;
+using TelnoRen.Model.Export.RawData.FileWriters;
+using TelnoRen.Model.FeatureFlags;
+using TelnoRen.Model.FeatureFlags.Categories;
+using TelnoRen.Model.FeatureFlags.Categories.Activities;
+using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
+using TelnoRen.Model.Wrappers;
+using UnitsNet;
+using Xunit;
+using LicenseProducts = TelnoRen.Licensing.Core.MotionCatalystLicense.LicenseProducts;
+
+namespace MotionCatalyst.Tests.TelnoRenModel;
+
+/// <summary>
+/// The key metrics of a take: the definitions of the shipped catalog (095 Foundation.Catalog.Metrics) as
+/// MetricDefinitionLoaderService reads them, computed by the take's analysis and written by the key-metrics TSV writer.
+/// </summary>
+public sealed class KeyMetricsTests
+{
+    static KeyMetricsTests()
+    {
+        // A refused batch is logged through the Model logger, which the program sets up at start.
+        if (!Log.IsInitialized) Log.Init(new LoggingService(LoggingService.LogServiceType.Broker));
+    }
+
+    private const string PeakForce = """
+        { "locations": [ "Total" ], "dataSources": [ { "provider": "Force", "dataSource": "ForceZ" } ], "metricCalculation": "Max", "categories": [ "Force" ] }
+        """;
+
+    [Fact]
+    public void LoadFromJson_ADefinitionItCannotConvert_RefusesTheWholeBatch()
+    {
+        var loader = new MetricDefinitionLoaderService();
+
+        Assert.Equal("Total_Force_ForceZ_Max", Assert.Single(loader.LoadFromJson($"[{PeakForce}]")).Id);
+        // A definition with no category list cannot be converted: the batch comes back empty, not only without it.
+        Assert.Empty(loader.LoadFromJson($$"""{ "metrics": [ {{PeakForce}}, { "metricCalculation": "Min", "categories": null } ] }"""));
+    }
+
+    [Fact]
+    public async Task The_catalog_metrics_of_a_golf_swing_are_computed_from_its_force_data()
+    {
+        using var db = new TestDatabase();
+        var work = Directory.CreateDirectory(Path.Combine(db.Paths.TempDir.FullName, "work"));
+        // A golf swing whose bookmarks take in the three force frames (1 to 3 ms): take-away 1 ms, top 2 ms, impact 4 ms.
+        var take = ProgramCliTests.MakeTakeEntity(work);
+        var swing = BookmarkPresets.Golf.GolfSwing3PointsPreset;
+        take.Activity = ActivityEnum.Golf;
+        take.Bookmarks = [swing.StartOfTakeAway.Create(TimeSpan.FromMilliseconds(1)), swing.TopOfSwing.Create(TimeSpan.FromMilliseconds(2)), swing.Impact.Create(TimeSpan.FromMilliseconds(4))];
+        db.UnitOfWork.Do(ctx => ctx.AddNewTakeAndCreateStudentAndSessionIfNotFound(ctx.GetDefaultInstructor().Id, take, int.MaxValue));
+        var files = new TakeDataFilesService(new FileStorageService(db.Paths), FileDeleteHelper.CreateWithoutRetry());
+        var takeWithData = files.GetTakeWithData(take);
+        // The flags as the program builds them before a licence is applied (convert-take-to-raw-data).
+        using var product = new ProductModel(LicenseProducts.MotionCatalyst);
+        var featureFlags = new FeatureFlagsModel(new DrawingToolFlagsModel(), new LicenseFlagsModel(product), new LessonFlagsModel(), new HardwareFlagsModel(), new UsersFlagsModel(), new BrandingFlagsModel(), new LaunchMonitorFlagsModel(), new KeyMetricsFlagsModel(product), new AnalysisFlagsModel(),
+            new ActivityFlagsModel(new GolfActivityFlagsModel(), new BaseballFlagsModel(), new SoftballFlagsModel(), new BalanceActivityFlagsModel(), new JumpActivityFlagsModel(), new OtherActivityFlagsModel(), new SkiActivityFlagsModel(), new StrengthActivityFlagsModel()),
+            new DataBoxLayoutFlagsModel(), new DataSharingFlagsModel(), new ComponentFlagsModel());
+
+        // The program's registry is made at start, long before a take is analysed; lookups wait for its definitions.
+        var registry = new MetricRegistryModel(new MetricDefinitionLoaderService());
+        await registry.WaitForInitializationAsync();
+
+        using var analysis = new TakeAnalysis(takeWithData, new SettingsModel(db.Paths.SettingsDir), new SchedulerProvider(), db.UnitOfWork,
+            new AnalysisFactory(featureFlags), registry, new MetricProviderFactory());
+        // The metrics are computed in the background; the timing, which reads the peak, comes last.
+        bool Computed(string id) => analysis.Metrics.MetricsCombined.Lookup(id) is { HasValue: true } metric && metric.Value.TryGetResult<IQuantity>() is not null;
+        for (var i = 0; i < 200 && !Computed("Impact_Metric_Total_Force_ForceZ_Max_Timing"); i++)
+            await Task.Delay(50);
+        await KeyMetricsTsv.Write(analysis.Metrics, work, UnitSystemType.Metric);
+
+        var file = Assert.Single(work.GetFiles("*key-metrics*.tsv"));
+        var rows = File.ReadAllLines(file.FullName).Select(l => l.Split('\t')).ToDictionary(r => r[0], r => r[1..]);
+        // The largest Fz of the swing, 23 N, and when it came: 1 ms before impact.
+        Assert.Equal("N", rows["Total ForceZ Max"][0]);
+        Assert.Equal(23, double.Parse(rows["Total ForceZ Max"][1], System.Globalization.CultureInfo.InvariantCulture), 9);
+        Assert.Equal(new[] { "ms", "-1" }, rows["Impact Total_Force_ForceZ_Max Timing"]);
+    }
+}
