@@ -108,7 +108,7 @@ namespace MelraLin.Video.Core
 		AudioSourceDeviceConnectionFailed = CouldNotConnectToAudioSource,
 		AudioCaptureDeviceNotFoundError = AudioSourceNotFound,
 		// Names 071 VideoDeviceConfigDialogVM and Settings/Camera/CameraConfigSettings{DirectShow,UEye}VM catch
-		// (aliases of the reasons the device layer raises), then two reasons no part raises yet (new).
+		// (aliases of the reasons the device layer raises), then two reasons no part raises (new).
 		ConnectionFailed = CouldNotConnectToVideoSource,
 		CannotOpen = StreamerOpenFailedException,
 		StartFailed = StreamerStartFailedException,

@@ -365,7 +365,6 @@ namespace TelnoRen.ViewModel
             // These states count as a license problem even when IsValid returns true, so the
             // license dialog can appear for a license that is still usable.
             bool show = state == LicenseInfoStatesEnum.WarnLicenseServerUnreachable ||
-                        state == LicenseInfoStatesEnum.WarnLicenseServerUnreachable ||
                         state == LicenseInfoStatesEnum.WarnNoLicenseInstalled ||
                         state == LicenseInfoStatesEnum.WarnInvalidLicense;
 

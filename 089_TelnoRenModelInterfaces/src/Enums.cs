@@ -47,12 +47,12 @@ namespace TelnoRen.Model.Interfaces
 
         /// <summary>
         /// Live buffering before a capture (071 Assessment/AssessmentVM, 021 AnalysisModeVM keep the
-        /// view mode apart from Capture); set by no model yet.
+        /// view mode apart from Capture); set by no model.
         /// </summary>
         Buffering = 5,
 
         /// <summary>
-        /// An assessment under way (071 Assessment/SelectActivityVM); set by no model yet.
+        /// An assessment under way (071 Assessment/SelectActivityVM); set by no model.
         /// </summary>
         Assessing = 6
     }

@@ -118,7 +118,7 @@ namespace TelnoRen.Model.Interfaces {
         CodecNotSupportedByHardware = 3,
         Other = 4,
         // 071 Menu/VideoEncoderSettingsVM (HasNvidiaDriverWarning): the NVIDIA hardware encoder is busy with other
-        // sessions; set by no model yet.
+        // sessions; set by no model.
         NvidiaHardwareEncodeInUse = 5,
     }
 }

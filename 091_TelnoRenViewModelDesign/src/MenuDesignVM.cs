@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Input;
 using TelnoRen.ViewModel.Interfaces;
-using TelnoRen.ViewModel.Interfaces.Settings;
-using TelnoRen.ViewModel.Interfaces.Users;
 
 namespace TelnoRen.ViewModel.Design
 {

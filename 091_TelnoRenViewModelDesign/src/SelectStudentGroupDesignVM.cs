@@ -6,7 +6,6 @@ using System.Windows.Input;
 using DynamicData;
 using TelnoRen.Model.ProgramSettings.Program;
 using TelnoRen.ViewModel.Interfaces;
-using TelnoRen.ViewModel.Interfaces.Users;
 
 namespace TelnoRen.ViewModel.Design
 {

@@ -14,10 +14,10 @@ public enum ActivityFeatureEnum
     // 110 State/SportActivityModel: the activities offered for recording are the listed ones.
     Recordable = Listable,
     // 021 Analysis/ViewPortStatusPanelVM: activities a Kendo take does not offer in its activity list (besides the
-    // take's own); set on no activity yet.
+    // take's own); set on no activity.
     Feat1 = 1 << 4,
     // Activities the capture program (Collect) and the viewer offer; 071 Assessment/SelectActivityVM promotes the
-    // ones with both to an unlicensed product. New flag bits, set on no ActivityDescription yet.
+    // ones with both to an unlicensed product. New flag bits, set on no ActivityDescription.
     Collect = 1 << 5,
     Viewer = 1 << 6,
 }

@@ -28,9 +28,9 @@ namespace MelraLin.MotionCatalyst.DomainModel
         Video = 12,
         // A take auto-imported for learning (077 Import/AutoImport/AutoImportService).
         Learning = 13,
-        // A demo take, shown read-only (021 Analysis/ViewPortStatusPanelVM); set by no importer yet.
+        // A demo take, shown read-only (021 Analysis/ViewPortStatusPanelVM); set by no importer.
         Demo = 14,
-        // A temporary take of an import that is not kept (071 Menu/MainMenuVM does not change view for it); set by no importer yet.
+        // A temporary take of an import that is not kept (071 Menu/MainMenuVM does not change view for it); set by no importer.
         TemTempTake = 15,
     }
 }

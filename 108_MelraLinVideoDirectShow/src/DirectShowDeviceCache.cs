@@ -20,8 +20,9 @@ public static class DirectShowDeviceCache
         Cache[(VideoSourceIdentifier)videoSource] = (mediaTypes, videoStreamConfigCaps);
     }
 
+    // videoSource: any DirectShow source (this part's or 064's VideoSourceDirectShow); only its identifier is used.
     public static bool TryGet(
-        VideoSource videoSource, // any DirectShow source (this part's or 064's VideoSourceDirectShow): only its identifier is used
+        VideoSource videoSource,
         out IDictionary<int, MediaTypeDS> mediaTypes,
         out System.Collections.Generic.Dictionary<int, VideoStreamConfigCaps> videoStreamConfigCaps)
     {

@@ -120,7 +120,7 @@ namespace TelnoRen.Present.Report
 
             // HEADER
             // instructor
-            gfx.DrawString("Instructor:", new XFont("Segoe UI", 10,XFontStyleEx.Bold), XBrushes.Black, XUnit.FromMillimeter(130), XUnit.FromMillimeter(7));
+            gfx.DrawString("Instructor:", new XFont("Segoe UI", 10,XFontStyle.Bold), XBrushes.Black, XUnit.FromMillimeter(130), XUnit.FromMillimeter(7));
             
             // name
             gfx.DrawString(report.Instructor.FirstName + " " + report.Instructor.LastName, new XFont("Segoe UI", 10), XBrushes.Black, XUnit.FromMillimeter(130), XUnit.FromMillimeter(12));
@@ -176,9 +176,9 @@ namespace TelnoRen.Present.Report
                 analysis = SessionReport.Create(_analysisModel, report.Session);
             }
 
-            XFont title = new XFont("Segoe UI",12,XFontStyleEx.Bold);
-            XFont font = new XFont("Segoe UI", 12, XFontStyleEx.Regular);
-            XFont pfont = new XFont("Segoe UI", 10, XFontStyleEx.Regular);
+            XFont title = new XFont("Segoe UI",12,XFontStyle.Bold);
+            XFont font = new XFont("Segoe UI", 12, XFontStyle.Regular);
+            XFont pfont = new XFont("Segoe UI", 10, XFontStyle.Regular);
             switch (box)
             {
                 case ReportData.DataBoxes.Rhythm:
@@ -400,7 +400,7 @@ namespace TelnoRen.Present.Report
             // Draw Note Box
             //Draw Border Line
             gfx.DrawLine(XPens.Black, XUnit.FromMillimeter(105), XUnit.FromMillimeter(7), XUnit.FromMillimeter(164), XUnit.FromMillimeter(7));
-            gfx.DrawString("Notes", new XFont("Segoe UI", 12, XFontStyleEx.Bold), XBrushes.Black, XUnit.FromMillimeter(107), XUnit.FromMillimeter(6));
+            gfx.DrawString("Notes", new XFont("Segoe UI", 12, XFontStyle.Bold), XBrushes.Black, XUnit.FromMillimeter(107), XUnit.FromMillimeter(6));
 
 
             gfx.Dispose();

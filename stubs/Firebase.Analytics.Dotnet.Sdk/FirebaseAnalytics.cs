@@ -1,4 +1,4 @@
-// Stand-in for Firebase.Analytics.Dotnet.Sdk: builds the analytics requests the program collects and sends nothing.
+// Stand-in for Firebase.Analytics.Dotnet.Sdk: takes the analytics requests the program collects, keeps nothing and sends nothing.
 using System;
 using Firebase.Analytics.Dotnet.Sdk.Models;
 

@@ -25,15 +25,10 @@ namespace Itenso.Windows.Controls.ListViewLayout
 			_listView.SizeChanged += (s, e) => Refresh();
 		}
 
-		public ListView ListView
-		{
-			get { return _listView; }
-		}
-
 		/// <summary>
 		/// Fits the columns to the list's current width; a list without a GridView or without columns is left alone.
 		/// </summary>
-		public void Refresh()
+		private void Refresh()
 		{
 			var gridView = _listView.View as GridView;
 			if (gridView == null || gridView.Columns.Count == 0 || _listView.ActualWidth <= 0)

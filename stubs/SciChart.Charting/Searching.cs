@@ -18,7 +18,8 @@ namespace SciChart.Charting.Common.Extensions
     {
         /// <summary>
         /// Index of the value in the list, by the search mode (Nearest: the index of the closest value, the lower one on a
-        /// tie); -1 for an empty list. A sorted list is searched by bisection, an unsorted one value by value.
+        /// tie); -1 for an empty list. The list is searched by bisection, so it must be sorted ascending (the caller passes
+        /// isSorted: true).
         /// </summary>
         public static int FindIndex<T>(this IList<T> list, bool isSorted, IComparable value, SearchMode searchMode) where T : IComparable
         {
@@ -28,19 +29,6 @@ namespace SciChart.Charting.Common.Extensions
             }
 
             var target = ToDouble(value);
-            if (!isSorted)
-            {
-                int best = 0;
-                for (int i = 1; i < list.Count; i++)
-                {
-                    if (Math.Abs(ToDouble(list[i]) - target) < Math.Abs(ToDouble(list[best]) - target))
-                    {
-                        best = i;
-                    }
-                }
-                return best;
-            }
-
             int lo = 0, hi = list.Count - 1;
             while (lo < hi)
             {

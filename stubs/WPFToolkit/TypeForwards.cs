@@ -6,4 +6,3 @@ using System.Windows;
 [assembly: TypeForwardedTo(typeof(VisualStateManager))]
 [assembly: TypeForwardedTo(typeof(VisualStateGroup))]
 [assembly: TypeForwardedTo(typeof(VisualState))]
-[assembly: TypeForwardedTo(typeof(VisualTransition))]

@@ -15,10 +15,9 @@ namespace TelnoRen.ViewModel.DataSharing;
 /// the privacy settings (DataSharing.Consented: null = not asked yet, true = opted in, false =
 /// opted out), which the data sharing model reads before collecting anything.
 /// </summary>
-public sealed class DataSharingConsentVM : ReactiveObject, IDataSharingConsentVM, IDisposable
+public sealed class DataSharingConsentVM : ReactiveObject, IDataSharingConsentVM
 {
     private readonly ISettingsModel _settingsModel;
-    private readonly IDisposable _isEnabledSubscription;
     private bool _isEnabled;
     private bool _isAccepted;
 
@@ -27,7 +26,7 @@ public sealed class DataSharingConsentVM : ReactiveObject, IDataSharingConsentVM
         _settingsModel = settingsModel ?? throw new ArgumentNullException(nameof(settingsModel));
         ArgumentNullException.ThrowIfNull(dataSharingFlags);
 
-        _isEnabledSubscription = dataSharingFlags.IsEnabled.Subscribe(v => IsEnabled = v);
+        dataSharingFlags.IsEnabled.Subscribe(v => IsEnabled = v);
 
         // Consenting needs the acceptance box ticked; declining or stopping is always possible.
         ConsentCommand = ReactiveCommand.Create(
@@ -92,6 +91,4 @@ public sealed class DataSharingConsentVM : ReactiveObject, IDataSharingConsentVM
         else
             OnDecline?.Invoke(this, EventArgs.Empty);
     }
-
-    public void Dispose() => _isEnabledSubscription.Dispose();
 }

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
-using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using DynamicData;
 using DynamicData.Binding;
 using MelraLin.MotionCatalyst.DomainModel.Entities;
-using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
 using MelraLin.Utils;
 using MelraLin.Utils.Rx;
 using MelraLin.WpfFramework.Dialogs;

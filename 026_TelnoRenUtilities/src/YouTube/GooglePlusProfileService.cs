@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text.Json;
-using System.Threading;
 using System.Threading.Tasks;
 using Google.Apis.Auth.OAuth2;
-using Google.Apis.Auth.OAuth2.Flows;
 using Google.Apis.Auth.OAuth2.Responses;
 
 namespace TelnoRen.Utilities.YouTube;
@@ -49,29 +47,23 @@ public sealed class GooglePlusProfileService
 	/// Throws TokenResponseException when the tokens are refused and HttpRequestException when the
 	/// profile cannot be read.
 	/// </summary>
-	public async Task<GoogleUserInfo> GetGoogleUserInfoAsync(CancellationToken cancellationToken = default)
+	public async Task<GoogleUserInfo> GetGoogleUserInfoAsync()
 	{
-		var flow = new GoogleAuthorizationCodeFlow(new GoogleAuthorizationCodeFlow.Initializer {
-			ClientSecrets = new ClientSecrets {
-				ClientId = _credentialsApp.ClientID,
-				ClientSecret = _credentialsApp.ClientSecret,
-			},
-			Scopes = NeededScopes,
-		});
+		var flow = GoogleService.CreateAuthorizationCodeFlow(_credentialsApp, NeededScopes);
 		// The refresh token lets the flow get a new access token when the stored one has expired.
 		var credential = new UserCredential(flow, "me", new TokenResponse {
 			AccessToken = _credentialsUser.AccessToken,
 			RefreshToken = _credentialsUser.RefreshToken,
 		});
-		string accessToken = await credential.GetAccessTokenForRequestAsync(UserInfoUrl, cancellationToken).ConfigureAwait(false);
+		string accessToken = await credential.GetAccessTokenForRequestAsync(UserInfoUrl).ConfigureAwait(false);
 
 		using var http = new HttpClient();
 		http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
 		http.DefaultRequestHeaders.UserAgent.ParseAdd(Uri.EscapeDataString(_applicationName));
-		using HttpResponseMessage response = await http.GetAsync(UserInfoUrl, cancellationToken).ConfigureAwait(false);
+		using HttpResponseMessage response = await http.GetAsync(UserInfoUrl).ConfigureAwait(false);
 		response.EnsureSuccessStatusCode();
 
-		using JsonDocument json = JsonDocument.Parse(await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false));
+		using JsonDocument json = JsonDocument.Parse(await response.Content.ReadAsStringAsync().ConfigureAwait(false));
 		JsonElement root = json.RootElement;
 		string picture = GetString(root, "picture");
 		return new GoogleUserInfo(GetString(root, "name"), GetString(root, "email"),

@@ -19,22 +19,30 @@ public static class GoogleService
 	/// Google refuses the code.
 	/// </summary>
 	public static async Task<IGoogleOAuthCredentialsUser> GetUserCredentialsFromAuthCodeAsync(IGoogleOAuthCredentialsApp credentialsApp,
-		string authCode, string redirectUri, IEnumerable<string> scopes, CancellationToken cancellationToken = default)
+		string authCode, string redirectUri, IEnumerable<string> scopes)
 	{
 		ArgumentNullException.ThrowIfNull(credentialsApp);
 		ArgumentNullException.ThrowIfNull(authCode);
 
-		var flow = new GoogleAuthorizationCodeFlow(new GoogleAuthorizationCodeFlow.Initializer {
+		var flow = CreateAuthorizationCodeFlow(credentialsApp, scopes);
+
+		TokenResponse token = await flow.ExchangeCodeForTokenAsync("me", authCode, redirectUri, CancellationToken.None).ConfigureAwait(false);
+		DateTime? expires = token.ExpiresInSeconds is long seconds ? token.IssuedUtc.AddSeconds(seconds) : null;
+		return new GoogleCredentialsUser(token.AccessToken, token.RefreshToken, expires, token.Scope);
+	} // GetUserCredentialsFromAuthCodeAsync
+
+	/// <summary>
+	/// The authorization code flow of the application's OAuth client for the given scopes.
+	/// </summary>
+	internal static GoogleAuthorizationCodeFlow CreateAuthorizationCodeFlow(IGoogleOAuthCredentialsApp credentialsApp, IEnumerable<string> scopes)
+	{
+		return new GoogleAuthorizationCodeFlow(new GoogleAuthorizationCodeFlow.Initializer {
 			ClientSecrets = new ClientSecrets {
 				ClientId = credentialsApp.ClientID,
 				ClientSecret = credentialsApp.ClientSecret,
 			},
 			Scopes = scopes,
 		});
-
-		TokenResponse token = await flow.ExchangeCodeForTokenAsync("me", authCode, redirectUri, cancellationToken).ConfigureAwait(false);
-		DateTime? expires = token.ExpiresInSeconds is long seconds ? token.IssuedUtc.AddSeconds(seconds) : null;
-		return new GoogleCredentialsUser(token.AccessToken, token.RefreshToken, expires, token.Scope);
-	} // GetUserCredentialsFromAuthCodeAsync
+	} // CreateAuthorizationCodeFlow
 
 } // class : GoogleService

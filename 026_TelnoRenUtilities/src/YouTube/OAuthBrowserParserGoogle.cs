@@ -41,7 +41,7 @@ public sealed class OAuthBrowserParserGoogle
 
 	// Instance methods
 
-	public async Task ShowOAuthWindow(CancellationToken cancellationToken = default)
+	public async Task ShowOAuthWindow()
 	{
 		AuthCode = null;
 		var receiver = new LocalServerCodeReceiver();
@@ -56,7 +56,7 @@ public sealed class OAuthBrowserParserGoogle
 			Prompt = "consent",
 		};
 
-		AuthorizationCodeResponseUrl response = await receiver.ReceiveCodeAsync(request, cancellationToken).ConfigureAwait(false);
+		AuthorizationCodeResponseUrl response = await receiver.ReceiveCodeAsync(request, CancellationToken.None).ConfigureAwait(false);
 		if (string.IsNullOrEmpty(response.Error))
 		{
 			AuthCode = response.Code;

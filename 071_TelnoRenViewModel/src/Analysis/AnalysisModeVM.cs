@@ -108,8 +108,8 @@ namespace TelnoRen.ViewModel.Analysis
             get => _mode;
             set
             {
-                // The databox visibility of Playback or Capture is remembered before leaving it,
-                // so returning to either restores the user's choice; Live always forces them
+                // The databox visibility of Playback or Buffering is remembered before leaving it,
+                // so returning to either restores the user's choice; Neutral always forces them
                 // hidden and is not recorded.
                 if (_mode != AnalysisModeEnum.Neutral && _mode != default)
                 {
@@ -199,7 +199,7 @@ namespace TelnoRen.ViewModel.Analysis
 
                 var startBuffering = value == AnalysisModeEnum.Buffering;
                 // Fire-and-forget: the setter returns before buffering starts or stops, and
-                // failures come back later by forcing Mode to Live. Every non-Capture mode,
+                // failures come back later by forcing Mode to Neutral. Every non-Buffering mode,
                 // including Playback, stops buffering.
                 StartStopBufferingAsync(startBuffering);
             }
@@ -405,7 +405,7 @@ namespace TelnoRen.ViewModel.Analysis
                     return;
                 }
 
-                // Falling back to Live re-enters the Mode setter, which starts another
+                // Falling back to Neutral re-enters the Mode setter, which starts another
                 // stop-buffering call; buffering is expected to tolerate being stopped when
                 // already stopped.
                 Mode = AnalysisModeEnum.Neutral;

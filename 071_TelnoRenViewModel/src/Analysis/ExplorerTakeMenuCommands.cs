@@ -11,7 +11,6 @@ namespace TelnoRen.ViewModel.Analysis
     public sealed class ExplorerTakeMenuCommands
     {
         private readonly Action _addSessionToExportListAction;
-        private readonly Action<ITakeVM> _addTakeToExportListAction;
         private readonly Action<int?, int?> _deleteSessionAction;
         private readonly Action _addSessionToStackAction;
 
@@ -22,7 +21,7 @@ namespace TelnoRen.ViewModel.Analysis
             Action addSessionToStackAction)
         {
             _addSessionToExportListAction = addSessionToExportListAction ?? throw new ArgumentNullException(nameof(addSessionToExportListAction));
-            _addTakeToExportListAction = addTakeToExportListAction ?? throw new ArgumentNullException(nameof(addTakeToExportListAction));
+            ArgumentNullException.ThrowIfNull(addTakeToExportListAction);
             _deleteSessionAction = deleteSessionAction ?? throw new ArgumentNullException(nameof(deleteSessionAction));
             _addSessionToStackAction = addSessionToStackAction ?? throw new ArgumentNullException(nameof(addSessionToStackAction));
         }
@@ -31,8 +30,6 @@ namespace TelnoRen.ViewModel.Analysis
         /// Adds the session the take belongs to to the export list.
         /// </summary>
         public void AddParentSessionToExportList() => _addSessionToExportListAction();
-
-        public void AddTakeToExportList(ITakeVM takeVm) => _addTakeToExportListAction(takeVm);
 
         public void DeleteSession(int? studentSessionId, int? groupSessionId) => _deleteSessionAction(studentSessionId, groupSessionId);
 

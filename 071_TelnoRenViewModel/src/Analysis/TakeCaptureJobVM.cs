@@ -428,8 +428,8 @@ if (_takeCaptureJob.TakeSerializeModel is null){ return;}
                 IsFailed = false;
                 break;
             case TakeCaptureModelStateEnum.Completed:
-                // Take actions are shown only in Coach session mode with a persisting capture
-                // mode. CaptureOnly always hides them.
+                // Take actions are shown only in Analysis session mode with a persisting capture
+                // mode. MultiCapture always hides them.
                 switch (_settingsModel.Capture.CaptureMode)
                 {
                     case CaptureModeEnum.MultiCapture:

@@ -79,7 +79,7 @@ namespace TelnoRen.ViewModel.Analysis
         public ICommand ZoomFitCommand => _zoomFitCommand ??
             (_zoomFitCommand = ReactiveCommand.Create(() =>
             {
-                // When the mode is already Contain, it briefly switches to Cover so that the final
+                // When the mode is already ZoomFit, it briefly switches to ZoomFree so that the final
                 // assignment is a real change. That forces listeners to re-fit.
                 if (ViewPortZoomMode == VideoZoomModeEnum.ZoomFit)
                     ViewPortZoomMode = VideoZoomModeEnum.ZoomFree;
@@ -90,8 +90,8 @@ namespace TelnoRen.ViewModel.Analysis
         public ICommand ZoomFillCommand => _zoomFillCommand ??
             (_zoomFillCommand = ReactiveCommand.Create(() =>
             {
-                // This uses the same trick as ZoomFit: switching through Cover makes selecting
-                // None again raise a change.
+                // This uses the same trick as ZoomFit: switching through ZoomFree makes selecting
+                // ZoomFill again raise a change.
                 if (ViewPortZoomMode == VideoZoomModeEnum.ZoomFill)
                     ViewPortZoomMode = VideoZoomModeEnum.ZoomFree;
 
@@ -104,7 +104,7 @@ namespace TelnoRen.ViewModel.Analysis
         public ICommand ZoomSubjectFocusCommand => _zoomSubjectFocusCommand ??
             (_zoomSubjectFocusCommand = ReactiveCommand.Create(() =>
             {
-                // Pressing subject focus while it is active turns it off to Cover. Without mocap
+                // Pressing subject focus while it is active turns it off to ZoomFree. Without mocap
                 // data the mode stays as it is and a toast is shown, if a toast model was given.
                 if (ViewPortZoomMode == VideoZoomModeEnum.SubjectFocus)
                     ViewPortZoomMode = VideoZoomModeEnum.ZoomFree;

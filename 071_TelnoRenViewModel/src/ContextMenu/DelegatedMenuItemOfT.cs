@@ -14,9 +14,5 @@ public class DelegatedMenuItem<TTag> : DelegatedMenuItem, IDelegatedMenuItem<TTa
         base.Tag = tag;
     }
 
-    public new TTag Tag
-    {
-        get => (TTag)base.Tag;
-        set => base.Tag = value;
-    }
+    public new TTag Tag => (TTag)base.Tag;
 }

@@ -13,7 +13,7 @@ namespace TelnoRen.ViewModel.General;
 /// One entry of the task progress dialog: mirrors a TaskModel task's progress, speed and state, and cancels,
 /// pauses/resumes or retries it. An entry made for a task the model no longer holds starts finished.
 /// </summary>
-public sealed class UploadTaskVM : ReactiveObject, IUploadTaskVM, IDisposable
+public sealed class UploadTaskVM : ReactiveObject, IUploadTaskVM
 {
     private readonly TaskModel _taskModel;
     private int _progress;
@@ -27,7 +27,6 @@ public sealed class UploadTaskVM : ReactiveObject, IUploadTaskVM, IDisposable
     private bool _canPause;
     private bool _isPaused;
     private bool _isFinished;
-    private bool _isDisposed;
 
     public UploadTaskVM(TaskModel taskModel, ITask task)
     {
@@ -59,15 +58,10 @@ public sealed class UploadTaskVM : ReactiveObject, IUploadTaskVM, IDisposable
         RetryCommand = ReactiveCommand.CreateFromTask(RetryAsync);
         RemoveFromHistoryCommand = ReactiveCommand.Create(() => RemoveFromHistory?.Invoke(this));
         RequestNavigateCommand = ReactiveCommand.Create(OpenStatusUri);
-        OpenSettingsCommand = ReactiveCommand.Create(() => OpenSettingsRequested?.Invoke(this));
+        OpenSettingsCommand = ReactiveCommand.Create(() => { });
     }
 
     public event Action<IUploadTaskVM>? RemoveFromHistory;
-
-    /// <summary>
-    /// Raised by OpenSettingsCommand; the owner shows the settings that fix the task's issue (mail, YouTube...).
-    /// </summary>
-    public event Action<IUploadTaskVM>? OpenSettingsRequested;
 
     public ITask Task { get; }
 
@@ -237,23 +231,5 @@ public sealed class UploadTaskVM : ReactiveObject, IUploadTaskVM, IDisposable
     {
         HasIssue = true;
         IsFinished = true;
-    }
-
-    public void Dispose()
-    {
-        if (_isDisposed)
-            return;
-        _isDisposed = true;
-
-        Task.ProgressChanged -= OnProgressChanged;
-        Task.TimeRemainingChanged -= OnTimeRemainingChanged;
-        Task.UploadSpeedChanged -= OnUploadSpeedChanged;
-        Task.IsIndeterminateChanged -= OnIsIndeterminateChanged;
-        Task.CanCancelChanged -= OnCanCancelChanged;
-        Task.CanPauseChanged -= OnCanPauseChanged;
-        Task.TotalSizeChanged -= OnTotalSizeChanged;
-        Task.TaskCompleted -= OnTaskCompleted;
-        Task.TaskCancelled -= OnTaskCancelled;
-        Task.TaskFailed -= OnTaskFailed;
     }
 }

@@ -19,7 +19,7 @@ public enum LessonCaptureStateEnum
     // Name 021 MultiViewVM uses for the same state (capture failed; ErrorMessage tells why). ToString may print the alias.
     Failed = Error,
 
-    // State 071 AnalysisLessonRecordingVM handles: recording goes on but the screen is not captured. Set by no model
-    // yet: LessonScreenCaptureModel reports it through its ScreenNotRecorded stream and stays Started.
+    // State 071 AnalysisLessonRecordingVM handles: recording goes on but the screen is not captured. Set by no model:
+    // LessonScreenCaptureModel reports it through its ScreenNotRecorded stream and stays Started.
     ScreenNotRecorded = 10
 }

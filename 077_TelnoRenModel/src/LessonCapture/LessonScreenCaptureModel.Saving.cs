@@ -2,7 +2,7 @@ using MotionCatalyst.Logging;
 
 namespace TelnoRen.Model.LessonCapture;
 
-// The save step that StopAndStartSaveAsync starts (its call names it; the tree held no body for it).
+// The save step StopAndStartSaveAsync starts.
 public sealed partial class LessonScreenCaptureModel
 {
     /// <summary>

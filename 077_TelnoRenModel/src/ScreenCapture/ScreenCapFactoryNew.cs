@@ -24,7 +24,7 @@ public sealed class ScreenCapFactoryNew : IScreenCaptureServiceFactory
     public ScreenCapFactoryNew(
         IPrecisionClockFactory precisionClockFactory,
         int framesPerSecond,
-        DebugSettings debugSettings, // no debug switch of this pipeline exists yet
+        DebugSettings debugSettings, // no debug switch of this pipeline exists
         VideoFramesEncoderFactory videoFramesEncoderFactory,
         FFEncoderOptions? videoEncoderOptions,
         FFEncoderOptions? audioEncoderOptions,

@@ -9,6 +9,7 @@ using MelraLin.Video.Encoding;
 using MelraLin.Video.FFmpeg;
 using MelraLin.Video.FFmpeg.Encoder.Profiles;
 using MotionCatalyst.Logging;
+using TelnoRen.Utilities.Interop.Win32;
 using TelnoRen.Utilities.Ref;
 using TelnoRen.Utilities.Time;
 using Size = MelraLin.Utils.Types.Size;
@@ -310,7 +311,7 @@ internal sealed class ScreenCaptureRecordingNew : IScreenCaptureService
             _top = top;
             _width = width;
             _height = height;
-            _screenDc = GetDC(IntPtr.Zero);
+            _screenDc = User32.GetDC(IntPtr.Zero);
             if (_screenDc == IntPtr.Zero)
             {
                 throw new VideoException(VideoErrorEnum.VideoSourceNotFound, "The screen cannot be read (GetDC failed)");
@@ -336,7 +337,7 @@ internal sealed class ScreenCaptureRecordingNew : IScreenCaptureService
         }
 
         /// <summary>False when the screen cannot be read now.</summary>
-        public bool Read() => BitBlt(_memoryDc, 0, 0, _width, _height, _screenDc, _left, _top, SrcCopy | CaptureBlt);
+        public bool Read() => Gdi32.BitBlt(_memoryDc, 0, 0, _width, _height, _screenDc, _left, _top, SrcCopy | CaptureBlt);
 
         public unsafe void CopyTo(IntPtr destination, int destinationLineSize)
         {
@@ -369,7 +370,7 @@ internal sealed class ScreenCaptureRecordingNew : IScreenCaptureService
 
             if (_screenDc != IntPtr.Zero)
             {
-                ReleaseDC(IntPtr.Zero, _screenDc);
+                User32.ReleaseDC(IntPtr.Zero, _screenDc);
             }
         }
 
@@ -389,12 +390,6 @@ internal sealed class ScreenCaptureRecordingNew : IScreenCaptureService
             public uint biClrImportant;
         }
 
-        [DllImport("user32.dll")]
-        private static extern IntPtr GetDC(IntPtr hWnd);
-
-        [DllImport("user32.dll")]
-        private static extern int ReleaseDC(IntPtr hWnd, IntPtr hDc);
-
         [DllImport("gdi32.dll")]
         private static extern IntPtr CreateCompatibleDC(IntPtr hDc);
 
@@ -403,10 +398,6 @@ internal sealed class ScreenCaptureRecordingNew : IScreenCaptureService
 
         [DllImport("gdi32.dll")]
         private static extern IntPtr SelectObject(IntPtr hDc, IntPtr obj);
-
-        [DllImport("gdi32.dll")]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        private static extern bool BitBlt(IntPtr destDc, int x, int y, int width, int height, IntPtr srcDc, int srcX, int srcY, uint rop);
 
         [DllImport("gdi32.dll")]
         [return: MarshalAs(UnmanagedType.Bool)]

@@ -8,8 +8,7 @@ namespace MelraLin.Video.ScreenCapture;
 /// with it (null for none) and the file the recording is written to.
 /// </summary>
 /// <remarks>
-/// Declared here and not in 013 MelraLin.Video.Common (the owner the plan names): the monitor type,
-/// MelraLin.Win32.InteropHelpers.Monitor, lives in 105 MelraLin.Wpf.Framework, which references 013.
+/// Here, not in 013: its Monitor type is in 105, which references 013 (through 089).
 /// </remarks>
 public sealed class StartArgs
 {

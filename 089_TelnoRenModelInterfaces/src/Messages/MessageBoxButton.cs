@@ -16,7 +16,6 @@ public enum MessageBoxButton
 
     // Names the 071 view models use (aliases; ToString may print them). None: no buttons asked for, the plain OK box
     // (0, so 'None | OkCancel' is OkCancel); YesYesNoNoNo: three buttons with custom texts answered Yes/No/Cancel.
-    Ok = OK,
     OkCancel = OKCancel,
     None = OK,
     YesYesNoNoNo = YesNoCancel,

@@ -26,7 +26,7 @@ public enum StatusActionType
     ViewLayout = SelectLayout,
     Detect = DetectDevices,
     RedoConnectionCheck = CheckConnection,
-    /// <summary>No action to offer; emitted by no model yet.</summary>
+    /// <summary>No action to offer; emitted by no model.</summary>
     None = AutoAssign + 1,
     ConfigurePosition,
     ExpandPositions,

@@ -76,7 +76,7 @@ namespace MotionCatalyst.Settings.Gui
         TorquePlate_Y,
 
         // Graph series 021 BaseDataBoxGraphVM keeps out of the absolute key metrics (percentage
-        // only); no model entry reports it yet.
+        // only); no model entry reports it.
         Pedometry,
     }
 }

@@ -82,9 +82,9 @@ namespace TelnoRen.Present.Report.XForms {
                 gfx.DrawLine(XPens.Black, 86 + xspace, 152, 149 + xspace, 152);
                 gfx.DrawLine(XPens.Black, 171 + xspace, 152, 234 + xspace, 152);
 
-                XFont xTitle = new XFont("Arial", 12, XFontStyleEx.Bold);
-                XFont xswingTitle = new XFont("Arial", 10, XFontStyleEx.Regular);
-                XFont xmeasure = new XFont("Arial", 8, XFontStyleEx.Regular);
+                XFont xTitle = new XFont("Arial", 12, XFontStyle.Bold);
+                XFont xswingTitle = new XFont("Arial", 10, XFontStyle.Regular);
+                XFont xmeasure = new XFont("Arial", 8, XFontStyle.Regular);
                 gfx.DrawString("Back Swing", xswingTitle, XBrushes.Black, 5 + xspace, 164);
                 gfx.DrawString("Impact", xswingTitle, XBrushes.Black, 100 + xspace, 164);
                 gfx.DrawString("Final", xswingTitle, XBrushes.Black, 190 + xspace, 164);

@@ -1,4 +1,3 @@
-using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Subjects;
 using DynamicData;
@@ -7,7 +6,6 @@ using MelraLin.Collect.AxioForce.PInvoke;
 using MelraLin.Collect.AxioForce.Wrappers;
 using MelraLin.Collect.AxioForce.Wrappers.ClockSync;
 using MelraLin.Collect.Core.ForcePlate;
-using MelraLin.Utils.Rx;
 using MelraLin.Win32.DeviceManagement;
 using MelraLin.Win32.SystemEnvironment;
 using MotionCatalyst.Logging;
@@ -26,17 +24,6 @@ namespace MotionCatalyst.Tests.Collect.AxioForce
         {
             // Device changes, start failures and SDK warnings are logged through the Collect logger; the first set-up wins.
             Log.Init(new LoggingService(LoggingService.LogServiceType.Broker));
-        }
-
-        private sealed class ImmediateSchedulers : ISchedulers
-        {
-            public IScheduler CurrentThread => Scheduler.CurrentThread;
-            public IScheduler Dispatcher => Scheduler.Immediate;
-            public IScheduler UiDispatcher => Scheduler.Immediate;
-            public IScheduler Immediate => Scheduler.Immediate;
-            public IScheduler NewThread => Scheduler.Immediate;
-            public TaskScheduler TaskScheduler => TaskScheduler.Default;
-            public IScheduler Default => Scheduler.Immediate;
         }
 
         /// <summary>The USB devices Windows reports, filtered the way the device model filters them.</summary>

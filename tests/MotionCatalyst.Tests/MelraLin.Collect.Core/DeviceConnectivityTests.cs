@@ -1,7 +1,5 @@
-using System.Reactive.Concurrency;
 using DynamicData;
 using MelraLin.Collect.Core;
-using MelraLin.Utils.Rx;
 using Xunit;
 
 namespace MotionCatalyst.Tests.Collect.Core
@@ -56,17 +54,6 @@ namespace MotionCatalyst.Tests.Collect.Core
 
         private sealed class Connectivity(params HwSystem[] systems)
             : DeviceConnectivityBase<string, DeviceId, string>(systems, new ImmediateSchedulers());
-
-        private sealed class ImmediateSchedulers : ISchedulers
-        {
-            public IScheduler CurrentThread => Scheduler.CurrentThread;
-            public IScheduler Dispatcher => Scheduler.Immediate;
-            public IScheduler UiDispatcher => Scheduler.Immediate;
-            public IScheduler Immediate => Scheduler.Immediate;
-            public IScheduler NewThread => Scheduler.Immediate;
-            public TaskScheduler TaskScheduler => TaskScheduler.Default;
-            public IScheduler Default => Scheduler.Immediate;
-        }
 
         [Fact]
         public void A_device_is_available_while_any_system_reports_it()

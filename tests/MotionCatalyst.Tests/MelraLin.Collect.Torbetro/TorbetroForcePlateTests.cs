@@ -8,7 +8,6 @@ using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.Collect.Torbetro;
 using MelraLin.Collect.Torbetro.Wrappers;
 using MelraLin.MotionCatalyst.DomainModel.Types;
-using MelraLin.Utils.Rx;
 using MelraLin.Win32.DeviceManagement;
 using MelraLin.Win32.SystemEnvironment;
 using MotionCatalyst.Logging;
@@ -26,17 +25,6 @@ namespace MotionCatalyst.Tests.Collect.Torbetro
         {
             // Skipped frames, device status and state errors are logged through the Collect logger; the first set-up wins.
             Log.Init(new LoggingService(LoggingService.LogServiceType.Broker));
-        }
-
-        private sealed class ImmediateSchedulers : ISchedulers
-        {
-            public IScheduler CurrentThread => Scheduler.CurrentThread;
-            public IScheduler Dispatcher => Scheduler.Immediate;
-            public IScheduler UiDispatcher => Scheduler.Immediate;
-            public IScheduler Immediate => Scheduler.Immediate;
-            public IScheduler NewThread => Scheduler.Immediate;
-            public TaskScheduler TaskScheduler => TaskScheduler.Default;
-            public IScheduler Default => Scheduler.Immediate;
         }
 
         private sealed class NoUsbDevices : IWindowsDeviceModel

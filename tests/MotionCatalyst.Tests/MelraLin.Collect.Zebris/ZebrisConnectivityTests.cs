@@ -1,9 +1,7 @@
-using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using DynamicData;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.Collect.Zebris;
-using MelraLin.Utils.Rx;
 using MelraLin.Win32.DeviceManagement;
 using MelraLin.Win32.SystemEnvironment;
 using MotionCatalyst.Logging;
@@ -19,17 +17,6 @@ namespace MotionCatalyst.Tests.Collect.Zebris
         {
             // The streamer factory logs through the Collect logger; the first set-up wins.
             Log.Init(new LoggingService(LoggingService.LogServiceType.Broker));
-        }
-
-        private sealed class ImmediateSchedulers : ISchedulers
-        {
-            public IScheduler CurrentThread => Scheduler.CurrentThread;
-            public IScheduler Dispatcher => Scheduler.Immediate;
-            public IScheduler UiDispatcher => Scheduler.Immediate;
-            public IScheduler Immediate => Scheduler.Immediate;
-            public IScheduler NewThread => Scheduler.Immediate;
-            public TaskScheduler TaskScheduler => TaskScheduler.Default;
-            public IScheduler Default => Scheduler.Immediate;
         }
 
         /// <summary>Windows device list the test fills; the service's filter is applied as Windows would.</summary>

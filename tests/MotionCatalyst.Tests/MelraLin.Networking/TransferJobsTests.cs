@@ -39,16 +39,10 @@ namespace MotionCatalyst.Tests.MelraLinNetworking
                     // next job does not start before it.
                     if (_deliveredReports != null)
                     {
-                        await WaitUntil(() => _deliveredReports() > before);
+                        await Wait.Until(() => _deliveredReports() > before);
                     }
                 }
             }
-        }
-
-        private static async Task WaitUntil(Func<bool> condition)
-        {
-            for (var i = 0; i < 500 && !condition(); i++) await Task.Delay(10);
-            Assert.True(condition());
         }
 
         [Fact]
@@ -130,7 +124,7 @@ namespace MotionCatalyst.Tests.MelraLinNetworking
             composite.AddJob(p => factory.UploadFile(new Uri("http://127.0.0.1/b"), new DiskFile(dir.File("b.bin", new byte[300])), "PUT", p));
 
             await composite.Start();
-            await WaitUntil(() => { lock (overall.Reports) return overall.Reports.Count == 4; });
+            await Wait.Until(() => { lock (overall.Reports) return overall.Reports.Count == 4; });
 
             lock (overall.Reports)
             {

@@ -1,10 +1,8 @@
-using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using DirectShowLib;
 using DynamicData;
 using MelraLin.Collect.Core.Video;
 using MelraLin.DomainModel.Video;
-using MelraLin.Utils.Rx;
 using MelraLin.Utils.Types;
 using MelraLin.Video.Core;
 using MelraLin.Video.DirectShow;
@@ -142,17 +140,6 @@ namespace MotionCatalyst.Tests.VideoDirectShow
             public bool DebugDirectshowVerboseIC { get; set; }
             public TimeSpan DVDelay { get; set; }
             public string OverrideScreenCaptureWmEncProfile { get; set; }
-        }
-
-        private sealed class ImmediateSchedulers : ISchedulers
-        {
-            public IScheduler CurrentThread => Scheduler.CurrentThread;
-            public IScheduler Dispatcher => Scheduler.Immediate;
-            public IScheduler UiDispatcher => Scheduler.Immediate;
-            public IScheduler Immediate => Scheduler.Immediate;
-            public IScheduler NewThread => Scheduler.Immediate;
-            public TaskScheduler TaskScheduler => TaskScheduler.Default;
-            public IScheduler Default => Scheduler.Immediate;
         }
     }
 }

@@ -1,12 +1,10 @@
 using System.Net;
-using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Runtime.InteropServices;
 using DynamicData;
 using MelraLin.Collect.Core.Video;
 using MelraLin.DomainModel.Video;
-using MelraLin.Utils.Rx;
 using MelraLin.Video.MVS;
 using MelraLin.Win32.DeviceManagement;
 using MelraLin.Win32.SystemEnvironment;
@@ -140,17 +138,6 @@ namespace MotionCatalyst.Tests.Video.MVS
                 Func<DeviceInfo, bool> filter = null) => Observable.Never<IChangeSet<DeviceInfo>>();
 
             public void Dispose() { }
-        }
-
-        private sealed class ImmediateSchedulers : ISchedulers
-        {
-            public IScheduler CurrentThread => Scheduler.CurrentThread;
-            public IScheduler Dispatcher => Scheduler.Immediate;
-            public IScheduler UiDispatcher => Scheduler.Immediate;
-            public IScheduler Immediate => Scheduler.Immediate;
-            public IScheduler NewThread => Scheduler.Immediate;
-            public TaskScheduler TaskScheduler => TaskScheduler.Default;
-            public IScheduler Default => Scheduler.Immediate;
         }
     }
 }

@@ -1,9 +1,8 @@
 using MelraLin.DomainModel.Core;
-using MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate;
 using MotionCatalyst.Settings.Gui;
+using MotionCatalyst.Tests.TelnoRenViewModel;
 using TelnoRen.Model.Analysis.Entries;
 using TelnoRen.Model.Interfaces.Analysis;
-using TelnoRen.Utilities.Geometry;
 using Xunit;
 
 namespace MotionCatalyst.Tests.TelnoRenModel;
@@ -14,15 +13,6 @@ namespace MotionCatalyst.Tests.TelnoRenModel;
 /// </summary>
 public sealed class DataIdealRangeHelperTests
 {
-    private sealed class WeightView : IForcePlateViewBase
-    {
-        public IReadOnlyList<ForceSample> Data => Array.Empty<ForceSample>();
-        public string LayoutName => "";
-        public RectWithUnits TotalAreaRect => default;
-        public bool IsLeftHanded => false;
-        public BodyMeasurementTypeEnum BodyMeasurementType => BodyMeasurementTypeEnum.Weight;
-    }
-
     [Theory]
     [InlineData(DataBoxType.ForceX, AxisEnum.X)]
     [InlineData(DataBoxType.ForceY, AxisEnum.Y)]
@@ -32,6 +22,7 @@ public sealed class DataIdealRangeHelperTests
     [InlineData(DataBoxType.COPX, AxisEnum.X)]
     public void GraphEntryTypeFindsItsSwingIdealRange(DataBoxType graphType, AxisEnum axis)
     {
-        Assert.NotNull(DataIdealRangeHelper.GetIdealRange(graphType, axis, ActivityEnum.Swing, new WeightView()));
+        var weightView = Fake.Of<IForcePlateViewBase>(("BodyMeasurementType", BodyMeasurementTypeEnum.Weight));
+        Assert.NotNull(DataIdealRangeHelper.GetIdealRange(graphType, axis, ActivityEnum.Swing, weightView));
     }
 }

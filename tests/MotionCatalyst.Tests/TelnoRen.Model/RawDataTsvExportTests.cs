@@ -50,7 +50,7 @@ public sealed class RawDataTsvExportTests : IDisposable
         Assert.Equal(new[] { "Time", "Fx", "Fy", "Fz", "Mx", "My", "Mz", "CopX", "CopY" }, rows[0]);
         Assert.Equal(3, rows.Length);
         // Numbers with a dot whatever the locale; CoP = (-My/Fz, Mx/Fz) in metres. (The Time column is not checked: the
-        // "s.fffff" format TsvWriter means for it is not applied, see the H-T2 report.)
+        // "s.fffff" format TsvWriter means for it is not applied.)
         Assert.Equal(new[] { "1", "-2", "500", "25", "-50", "0.5", "0.1", "0.05" }, rows[1][1..]);
         Assert.Equal(new[] { "NaN", "NaN" }, rows[2][7..]);
     }

@@ -14,7 +14,7 @@ using Xunit;
 namespace MotionCatalyst.Tests.TelnoRenViewModel;
 
 /// <summary>
-/// Job G2: a user is created and edited through CreateOrEditStudentVM over the program's SQLite database (EF unit of work,
+/// A user is created and edited through CreateOrEditStudentVM over the program's SQLite database (EF unit of work,
 /// ActiveStudentService for the instructor); the sport model, toasts and message dialogs are recording doubles.
 /// </summary>
 public sealed class CreateOrEditStudentVMTests : IDisposable

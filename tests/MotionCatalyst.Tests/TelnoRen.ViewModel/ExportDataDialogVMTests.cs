@@ -13,7 +13,7 @@ using Xunit;
 namespace MotionCatalyst.Tests.TelnoRenViewModel;
 
 /// <summary>
-/// Job G12: the export dialog's options, seeded from and saved to the program's settings files, become the export call
+/// The export dialog's options, seeded from and saved to the program's settings files, become the export call
 /// (ExportDataDialogVM over the real SettingsModel; the TSV exporter and the please-wait list are recording doubles).
 /// </summary>
 public sealed class ExportDataDialogVMTests : IDisposable

@@ -18,7 +18,7 @@ using Xunit;
 namespace MotionCatalyst.Tests.TelnoRenViewModel;
 
 /// <summary>
-/// Job G19: a choice on the general settings page is written to the settings files at once and is there on the next start
+/// A choice on the general settings page is written to the settings files at once and is there on the next start
 /// (GeneralSettingsVM over the real SettingsModel in a folder; licence, sound, dialogs and lesson sharing are doubles).
 /// </summary>
 public sealed class GeneralSettingsVMTests : IDisposable

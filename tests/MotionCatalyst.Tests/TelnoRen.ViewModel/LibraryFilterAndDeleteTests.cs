@@ -25,7 +25,7 @@ using RatingEnum = MelraLin.DomainModel.Core.RatingEnum;
 namespace MotionCatalyst.Tests.TelnoRenViewModel;
 
 /// <summary>
-/// Job G10: a library session (SessionVM) shows the recordings that pass the filters ticked in the rating and session-mode
+/// A library session (SessionVM) shows the recordings that pass the filters ticked in the rating and session-mode
 /// filter VMs (through the shared SearchFiltersVM), and a recording deleted through its take VM (StackTakeVM, confirmed in the
 /// question dialog) leaves the program's SQLite database, with its session if that is left empty, and the library list.
 /// The recordings of the filter test, the explorer, playback, station, stack and work models are recording doubles.
@@ -122,7 +122,7 @@ public sealed class LibraryFilterAndDeleteTests : IDisposable
         {
             var take = NewTakeVM(id);
             take.DeleteTakeCommand.Execute(null);
-            await WaitUntil(() => _db.UnitOfWork.DoReadOnly(ctx => ctx.Takes.Find(id)) == null);
+            await Wait.Until(() => _db.UnitOfWork.DoReadOnly(ctx => ctx.Takes.Find(id)) == null);
         }
 
         Assert.Equal(2, asked);
@@ -130,7 +130,7 @@ public sealed class LibraryFilterAndDeleteTests : IDisposable
         // The session that still holds a recording stays; the emptied one is gone.
         Assert.Equal([kept], _db.UnitOfWork.DoReadOnly(ctx => ctx.SessionStudents.Where(s => s.Id == kept || s.Id == emptied).Select(s => s.Id).ToArray()));
         // The library hears of the deletes from the unit of work's events.
-        await WaitUntil(() => Shown(library).Length == 1);
+        await Wait.Until(() => Shown(library).Length == 1);
         Assert.Equal([takeIds[1]], Shown(library));
     }
 
@@ -141,11 +141,5 @@ public sealed class LibraryFilterAndDeleteTests : IDisposable
                                Fake.Of<IWorkModel>(("GetSessionsInUse", Array.Empty<MelraLin.MotionCatalyst.DomainModel.Entities.Sessions.ISession>())),
                                Fake.Of<IGolfClubsVM>(("AllClubs", new DynamicData.SourceList<IGolfClubVM>())), Fake.Of<ITsvDataExporter>(),
                                Fake.Of<IDialogsVM>(), _playback, _db.UnitOfWork, Fake.Of<IStackModel>(), Fake.Of<ISettingsModel>());
-    }
-
-    private static async Task WaitUntil(Func<bool> condition)
-    {
-        for (var i = 0; i < 200 && !condition(); i++) await Task.Delay(25);
-        Assert.True(condition());
     }
 }

@@ -21,7 +21,7 @@ using Xunit;
 namespace MotionCatalyst.Tests.TelnoRenViewModel;
 
 /// <summary>
-/// Job G2 (select): users and groups of the program's SQLite database are listed by SelectStudentOrGroupVM over the real
+/// Users and groups of the program's SQLite database are listed by SelectStudentOrGroupVM over the real
 /// StudentsAndGroupsModel, narrowed by the search text, and the chosen one becomes active through ActiveStudentService when
 /// SelectStudentOrGroupDialogVM starts the session. Licence flags, sport, work/stack models and dialogs are recording doubles.
 /// </summary>

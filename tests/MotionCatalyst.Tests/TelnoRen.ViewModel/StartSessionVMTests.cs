@@ -16,7 +16,7 @@ using Xunit;
 namespace MotionCatalyst.Tests.TelnoRenViewModel;
 
 /// <summary>
-/// Job G1: the main menu starts an Analysis or an Assessment session for the chosen user or group through StartSessionVM,
+/// The main menu starts an Analysis or an Assessment session for the chosen user or group through StartSessionVM,
 /// over the program's SQLite database and its ActiveStudentService; the work model (whose session mode switches the main
 /// screen), the sport/activity model and the message dialogs are recording doubles.
 /// </summary>

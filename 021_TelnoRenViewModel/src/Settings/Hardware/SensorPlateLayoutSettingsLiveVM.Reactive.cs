@@ -5,11 +5,11 @@ using TelnoRen.ViewModel.Interfaces.Settings.Hardware;
 
 namespace TelnoRen.ViewModel.Settings.Hardware
 {
-    partial class SensorPlateLayoutSettingsLiveVM
-    {
-        public partial IDeviceLayoutSelectorVM[] DeviceLayouts { get => field; private set => this.RaiseAndSetIfChanged(ref field, value); }
-        public partial bool ShowLayoutSelector { get => field; set => this.RaiseAndSetIfChanged(ref field, value); }
-        public partial bool ShowGapLabel { get => field; private set => this.RaiseAndSetIfChanged(ref field, value); }
-        public partial IDeviceLayoutSelectorVM SelectedDeviceLayout { get => field; set => this.RaiseAndSetIfChanged(ref field, value); }
-    }
+   partial class SensorPlateLayoutSettingsLiveVM
+   {
+      public partial IDeviceLayoutSelectorVM[] DeviceLayouts { get => field; private set => this.RaiseAndSetIfChanged(ref field, value); }
+      public partial bool ShowLayoutSelector { get => field; set => this.RaiseAndSetIfChanged(ref field, value); }
+      public partial bool ShowGapLabel { get => field; private set => this.RaiseAndSetIfChanged(ref field, value); }
+      public partial IDeviceLayoutSelectorVM SelectedDeviceLayout { get => field; set => this.RaiseAndSetIfChanged(ref field, value); }
+   }
 }

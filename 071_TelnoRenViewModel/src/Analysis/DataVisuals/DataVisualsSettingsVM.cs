@@ -76,15 +76,15 @@ public sealed class DataVisualsSettingsVM : ReactiveObject, IDataVisualsSettings
         // Moment arm availability follows force-vector data, not a separate moment-arm source.
         _isMomentArmDataAvailableObs = forceVectorSettingsModel.IsDataAvailable.ToProperty(this, vm => vm.IsMomentArmAvailableInDataVisualsMenu).AddTo(_cds);
         
-        // The popup shows only while calibration status is Unknown and calibration is not set up.
+        // The popup shows only while calibration status is NotStarted and calibration is not set up.
         // Either condition alone hides it.
         _showIntroductionPopupObs = calibrationModel.IsSetUp.CombineLatest(calibrationModel.CalibrationStatus,
                 (isSetup, status) => status == CalibrationStatusEnum.NotStarted && isSetup == false)
             .ToProperty(this, vm => vm.ShowIntroductionPopup)
             .AddTo(_cds);
 
-        // Settings show once set up, unless calibration is required. For example, IsSetUp=true
-        // with status CalibrationRequired gives false.
+        // Settings show once set up, unless calibration status is NotStarted. For example, IsSetUp=true
+        // with status NotStarted gives false.
         _showSettingsObs = calibrationModel.IsSetUp.CombineLatest(calibrationModel.CalibrationStatus,
                 (isSetup, status) => status != CalibrationStatusEnum.NotStarted && isSetup)
             .ToProperty(this, vm => vm.ShowSettings)

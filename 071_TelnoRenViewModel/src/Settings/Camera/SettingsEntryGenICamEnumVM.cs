@@ -9,7 +9,6 @@ using System;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
-using TelnoRen.ViewModel.Analysis;
 
 namespace TelnoRen.ViewModel.Settings.Camera
 {

@@ -19,7 +19,6 @@ using TelnoRen.ViewModel.Interfaces;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 
 using static MelraLin.Utils.Extensions.ObservableExtensions;
-using TelnoRen.ViewModel.Analysis;
 
 namespace TelnoRen.ViewModel.Settings.Camera
 {

@@ -10,7 +10,6 @@ using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Interfaces.Settings;
 using TelnoRen.ViewModel.Interfaces.Settings.Camera;
 using MelraLin.Utils.Extensions;
-using TelnoRen.ViewModel.Analysis;
 
 namespace TelnoRen.ViewModel.Settings.Camera;
 

@@ -31,7 +31,7 @@ public enum ShaftFittingStageEnum
     CalculateAndStorageFailed,
 
     // Stages 071 DataBoxShaftFittingVM tests: Idle is its starting stage (the model's Initial);
-    // the rest are set by no model yet (Summary..Apply and ToleranceMode show the logo, Complete
+    // the rest are set by no model (Summary..Apply and ToleranceMode show the logo, Complete
     // the re-run button; Summary must stay before Apply).
     Idle = Initial,
     Summary = 23,

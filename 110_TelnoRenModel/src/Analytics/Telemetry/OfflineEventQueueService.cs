@@ -3,6 +3,7 @@
 using System.Text.Json;
 using MotionCatalyst.Logging;
 using TelnoRen.Installation.Info;
+using TelnoRen.Utilities;
 
 namespace TelnoRen.Model.Analytics.Telemetry;
 
@@ -74,11 +75,8 @@ public sealed class OfflineEventQueueService : IOfflineEventQueueService
                 }
 
                 Directory.CreateDirectory(Path.GetDirectoryName(_file)!);
-                // Written beside the file and then moved over it, so a crash mid-write leaves the
-                // previous queue readable.
-                var temp = _file + ".tmp";
-                File.WriteAllText(temp, JsonSerializer.Serialize(_events.ToArray()));
-                File.Move(temp, _file, overwrite: true);
+                // Replaced whole, so a crash mid-write leaves the previous queue readable.
+                DurableFileWrite.WriteAllText(_file, JsonSerializer.Serialize(_events.ToArray()));
             }
             catch (Exception e) when (e is IOException or UnauthorizedAccessException)
             {

@@ -55,20 +55,20 @@ public sealed class YouTubeService
     /// True when Google accepts the held tokens and they grant the upload scope; false when they are
     /// refused or Google cannot be reached.
     /// </summary>
-    public async Task<bool> TestAuthenticationAsync(CancellationToken cancellationToken = default)
+    public async Task<bool> TestAuthenticationAsync()
     {
         try
         {
-            var accessToken = await CreateCredential().GetAccessTokenForRequestAsync(null, cancellationToken).ConfigureAwait(false);
+            var accessToken = await CreateCredential().GetAccessTokenForRequestAsync().ConfigureAwait(false);
             using var http = new HttpClient();
-            using var response = await http.GetAsync("https://oauth2.googleapis.com/tokeninfo?access_token=" + Uri.EscapeDataString(accessToken),
-                cancellationToken).ConfigureAwait(false);
+            using var response = await http.GetAsync("https://oauth2.googleapis.com/tokeninfo?access_token=" + Uri.EscapeDataString(accessToken))
+                .ConfigureAwait(false);
             if (!response.IsSuccessStatusCode)
             {
                 return false;
             }
 
-            using var json = JsonDocument.Parse(await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false));
+            using var json = JsonDocument.Parse(await response.Content.ReadAsStringAsync().ConfigureAwait(false));
             return json.RootElement.TryGetProperty("scope", out var scope)
                    && scope.ValueKind == JsonValueKind.String
                    && NeededScopes.All(s => scope.GetString().Split(' ').Contains(s));

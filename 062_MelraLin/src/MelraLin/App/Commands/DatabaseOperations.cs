@@ -297,7 +297,7 @@ namespace MelraLin.App.Commands
 		///     the student and session of each take. A take that fails is reported and the others go on.
 		/// </summary>
 		/// <param name="destinationDatabaseFile">The database file the takes are added to.</param>
-		/// <param name="sourceDatabaseFile">The database file the takes are read from; it is not changed.</param>
+		/// <param name="sourceDatabaseFile">The database file the takes are read from.</param>
 		public static void ImportDb(string destinationDatabaseFile, string sourceDatabaseFile)
 		{
 			ImportDbAsync(destinationDatabaseFile, sourceDatabaseFile).GetAwaiter().GetResult();

@@ -12,7 +12,7 @@ using MelraLin.WpfFramework.Helpers;
 using TelnoRen.Model.Interfaces.Analysis.DataVisuals.MotionCapture;
 
 namespace TelnoRen.ViewModel.Analysis.DataVisuals.ForceVectors;
-// The Material.Icons package (through 109) puts a root namespace Material that would hide WPF's type.
+// The Material.Icons package puts a root namespace Material that would hide WPF's type.
 using Material = System.Windows.Media.Media3D.Material;
 
 /// <summary>

@@ -3,7 +3,7 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 
 namespace TelnoRen.ViewModel.Analysis.DataVisuals.ForceVectors;
-// The Material.Icons package (through 109) puts a root namespace Material that would hide WPF's type.
+// The Material.Icons package puts a root namespace Material that would hide WPF's type.
 using Material = System.Windows.Media.Media3D.Material;
 
 /// <summary>

@@ -14,7 +14,7 @@ using Point3D = System.Windows.Media.Media3D.Point3D;
 using UserControl = System.Windows.Controls.UserControl;
 
 namespace TelnoRen.ViewModel.Analysis.DataVisuals.PressureDistribution;
-// The Material.Icons package (through 109) puts a root namespace Material that would hide WPF's type.
+// The Material.Icons package puts a root namespace Material that would hide WPF's type.
 using Material = System.Windows.Media.Media3D.Material;
 
 /// <summary>

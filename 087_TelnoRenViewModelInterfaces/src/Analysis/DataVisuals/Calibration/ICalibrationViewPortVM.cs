@@ -1,8 +1,5 @@
 using System.Collections.ObjectModel;
-using System.Windows.Media.Media3D;
-using System.Windows.Shapes;
 using MelraLin.Utils.Rx;
-using MelraLin.WpfFramework.VM;
 using ReactiveUI;
 
 namespace TelnoRen.ViewModel.Interfaces.Analysis.DataVisuals.Calibration;

@@ -2,7 +2,7 @@ using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 
-namespace TelnoRen.ViewModel.Analysis;
+namespace TelnoRen.ViewModel;
 
 /// <summary>
 /// Operator for streams of disposable view models where each value replaces the previous one.
