@@ -37,9 +37,10 @@ namespace MelraLin.MotionCatalyst.DomainModel.Video
         [System.ComponentModel.DataAnnotations.Display(Name = "Mirror")]
         Mirror = 14,
         // The main (default) camera view the sensor plate configuration preview uses (021
-        // SensorPlateConfigurationDialogVM).
+        // SensorPlateConfigurationDialogVM); 25, clear of the 064 twin's 15-17, which 071
+        // VideoViewVM casts to this enum by number.
         [System.ComponentModel.DataAnnotations.Display(Name = "Main")]
-        Main = 15,
+        Main = 25,
         // Camera positions around the plate that 071 DataBoxPressureAndStanceBase turns the
         // pressure view by (front left 90, front right 180, others 0). 18 on, clear of the 064
         // twin's 15-17.
