@@ -1,5 +1,5 @@
 // Stand-in for Xceed.Wpf.Toolkit (commercial WPF control library): a plain button that opens a popup holding
-// its DropDownContent below itself; clicking it toggles IsOpen, and Opened/Closed are raised as IsOpen changes.
+// its DropDownContent (with the button's data context) below itself; clicking it toggles IsOpen, and Opened/Closed are raised as IsOpen changes.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -27,6 +27,8 @@ namespace Xceed.Wpf.Toolkit
     {
       _popup = new Popup { Child = _popupHost, PlacementTarget = this, Placement = PlacementMode.Bottom, StaysOpen = false };
       _popup.Closed += ( s, e ) => IsOpen = false;
+      // The popup is not in this control's tree, so its content gets the button's data context from here.
+      _popupHost.SetBinding( DataContextProperty, new System.Windows.Data.Binding( nameof( DataContext ) ) { Source = this } );
     }
 
     public object DropDownContent

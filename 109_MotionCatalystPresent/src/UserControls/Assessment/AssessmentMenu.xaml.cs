@@ -1,4 +1,5 @@
 using System.Windows;
+using MelraLin.MotionCatalyst.DomainModel;
 using System.Windows.Controls;
 using MelraLin.WpfFramework.Managers;
 using MotionCatalyst.Present.Dialogs;
@@ -37,6 +38,7 @@ namespace MotionCatalyst.Present.UserControls.Assessment
 			_viewModel.HomeMenu.ShowSettings += ShowSettingsDialog;
 			_viewModel.HomeMenu.ShowHelp += ShowHelpDialog;
 			_viewModel.HomeMenu.ShowAbout += ShowAboutDialog;
+			_viewModel.HomeMenu.ShowEndSessionDialog += ShowEndSessionDialog;
 		}
 
 		
@@ -51,6 +53,7 @@ namespace MotionCatalyst.Present.UserControls.Assessment
 			_viewModel.HomeMenu.ShowSettings -= ShowSettingsDialog;
 			_viewModel.HomeMenu.ShowHelp -= ShowHelpDialog;
 			_viewModel.HomeMenu.ShowAbout -= ShowAboutDialog;
+			_viewModel.HomeMenu.ShowEndSessionDialog -= ShowEndSessionDialog;
 			_viewModel = null;
 		}
 
@@ -74,6 +77,21 @@ namespace MotionCatalyst.Present.UserControls.Assessment
 		{
 			using var win = WindowManager.Instance.CreateChildWindow<HelpDialog, IHelpVM>(this, helpVM);
 			win.ShowDialog();
+		}
+
+		/// <summary>
+		/// Exit from the home menu waits for this answer; the dialog is made on the UI thread.
+		/// </summary>
+		private void ShowEndSessionDialog(IEndSessionDialogVM vm, Action<EndSessionResultEnum> callback)
+		{
+			if (!Dispatcher.CheckAccess())
+			{
+				_ = Dispatcher.BeginInvoke(() => ShowEndSessionDialog(vm, callback));
+				return;
+			}
+			using var win = WindowManager.Instance.CreateChildWindow<EndSessionDialog, IEndSessionDialogVM>(this, vm);
+			win.ShowDialog();
+			callback(vm.Result);
 		}
 
 		private void ShowSettingsDialog(ISettingsVM settingsVM)
