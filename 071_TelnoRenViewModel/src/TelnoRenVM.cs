@@ -145,6 +145,11 @@ namespace TelnoRen.ViewModel
             ActiveScreenState = TelnoRenProgramStateEnum.Menu;
         }
 
+        private void OnTestReportMode_OnExitTestReportModeRequested()
+        {
+            ActiveScreenState = TelnoRenProgramStateEnum.Menu;
+        }
+
         public object ActiveScreenStateVM
         {
             get => _activeScreenStateVM;
@@ -223,7 +228,13 @@ namespace TelnoRen.ViewModel
                         ActiveScreenStateVM = assessment; 
                         break;
                     case TelnoRenProgramStateEnum.TestReportMode:
-                        ActiveScreenStateVM = _testReportModeLazy.Value;
+                        var testReportMode = _testReportModeLazy.Value;
+                        if (!_testReportModeEventSubscribed)
+                        {
+                            testReportMode.ExitTestReportModeRequested += OnTestReportMode_OnExitTestReportModeRequested;
+                            _testReportModeEventSubscribed = true;
+                        }
+                        ActiveScreenStateVM = testReportMode;
                         break;
                     case TelnoRenProgramStateEnum.Help:
                         ActiveScreenStateVM = Help;
@@ -322,7 +333,7 @@ namespace TelnoRen.ViewModel
                 // Subscriptions are removed first so no session or license callback can change
                 // screen state while teardown proceeds.
                 _cds.Dispose();
-                // IsValueCreated guards against building the Analysis or Assessment view model
+                // IsValueCreated guards against building the Analysis, Assessment or test report view model
                 // just to unsubscribe from it.
                 if (_analysisLazy.IsValueCreated)
                 {
@@ -331,6 +342,10 @@ namespace TelnoRen.ViewModel
                 if (_assessmentLazy.IsValueCreated)
                 {
                     _assessmentLazy.Value.ExistAssessmentRequested -= OnAssessment_OnExistAssessmentRequested;
+                }
+                if (_testReportModeLazy.IsValueCreated)
+                {
+                    _testReportModeLazy.Value.ExitTestReportModeRequested -= OnTestReportMode_OnExitTestReportModeRequested;
                 }
                 _licenseService.RemoteVerificationChanged -= RemoteVerificationChanged;
                 _persistenceModel.Error -= OnDatabaseError;
@@ -408,6 +423,7 @@ namespace TelnoRen.ViewModel
         private readonly Lazy<IHelpVM> _helpLazy;
         private bool _analysisEventSubscribed;
         private bool _assessmentEventSubscribed;
+        private bool _testReportModeEventSubscribed;
         private bool _isDisposed;
     }
 }

@@ -6,7 +6,10 @@ using System.Windows.Controls;
 using MelraLin.WpfFramework.Managers;
 
 
+using MelraLin.MotionCatalyst.DomainModel;
+
 using TelnoRen.ViewModel.Interfaces;
+using TelnoRen.ViewModel.Interfaces.Assessment;
 using TelnoRen.ViewModel.Interfaces.Windows;
 
 using MelraLin.WpfFramework;
@@ -16,11 +19,35 @@ using MotionCatalyst.Present.Dialogs;
 public sealed partial class TestReportModeMenu
 {
     /// <summary>
-    /// Only loads the XAML; menu content and actions come from the markup and its bound data
-    /// context.
+    /// Loads the XAML; menu content and actions come from the markup and its bound data
+    /// context, and the end-session question from the handler below.
     /// </summary>
     public TestReportModeMenu()
     {
         this.InitializeComponent();
+        DataContextChanged += ViewDataContextChanged;
+    }
+
+    private void ViewDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+    {
+        if (e.OldValue is ITestReportModeVM oldViewModel)
+            oldViewModel.HomeMenu.ShowEndSessionDialog -= ShowEndSessionDialog;
+        if (e.NewValue is ITestReportModeVM newViewModel)
+            newViewModel.HomeMenu.ShowEndSessionDialog += ShowEndSessionDialog;
+    }
+
+    /// <summary>
+    /// The home menu's Exit waits for this answer before it ends the session; the dialog is made on the UI thread.
+    /// </summary>
+    private void ShowEndSessionDialog(IEndSessionDialogVM vm, Action<EndSessionResultEnum> callback)
+    {
+        if (!Dispatcher.CheckAccess())
+        {
+            _ = Dispatcher.BeginInvoke(() => ShowEndSessionDialog(vm, callback));
+            return;
+        }
+        using var win = WindowManager.Instance.CreateChildWindow<EndSessionDialog, IEndSessionDialogVM>(this, vm);
+        win.ShowDialog();
+        callback(vm.Result);
     }
 }
