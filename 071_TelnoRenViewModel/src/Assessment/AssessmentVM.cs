@@ -248,6 +248,9 @@ public class AssessmentVM : ReactiveObject, IAssessmentVM, IDisposable
         Stack = stack;
         Tools = tools;
         Recording = recording;
+        // The recording screen asks its host to open the report: the main window shows the report
+        // screen for the TestResult session mode, and the report lists the active session's takes.
+        Recording.OnViewReportRequested += () => _workModel.StartWorkSession(SessionModeEnum.TestResult);
         HotKey = hotKey;
         AssessmentCapture = analysisCaptureVM;
         HomeMenu = homeMenuVM;

@@ -4,7 +4,8 @@ namespace MelraLin.WpfFramework.VM;
 
 /// <summary>
 /// ICommand that runs an action; without a canExecute function the command is always enabled.
-/// CanExecuteChanged is raised by RaiseCanExecuteChanged, so the view asks CanExecute again.
+/// The view asks CanExecute again on RaiseCanExecuteChanged and, as its callers expect (most of
+/// them never raise it), on WPF's own requery after input and focus changes.
 /// </summary>
 public class DelegateCommand : ICommand
 {
@@ -28,7 +29,23 @@ public class DelegateCommand : ICommand
         _canExecute = canExecute;
     }
 
-    public event EventHandler? CanExecuteChanged;
+    private EventHandler? _canExecuteChanged;
+
+    public event EventHandler? CanExecuteChanged
+    {
+        add
+        {
+            _canExecuteChanged += value;
+            if (_canExecute != null)
+                CommandManager.RequerySuggested += value;
+        }
+        remove
+        {
+            _canExecuteChanged -= value;
+            if (_canExecute != null)
+                CommandManager.RequerySuggested -= value;
+        }
+    }
 
     public bool CanExecute(object? parameter) => _canExecute == null || _canExecute(parameter);
 
@@ -41,7 +58,7 @@ public class DelegateCommand : ICommand
             _execute(parameter);
     }
 
-    public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+    public void RaiseCanExecuteChanged() => _canExecuteChanged?.Invoke(this, EventArgs.Empty);
 }
 
 /// <summary>

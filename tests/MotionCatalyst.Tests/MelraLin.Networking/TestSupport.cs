@@ -69,20 +69,25 @@ namespace MotionCatalyst.Tests.MelraLinNetworking
     /// </summary>
     internal sealed class LoopbackHttpServer : IDisposable
     {
-        private readonly HttpListener _listener = new();
+        private HttpListener _listener = new();
         private readonly Func<RecordedRequest, (int status, string contentType, byte[] body)> _handler;
         private readonly Task _loop;
 
         public LoopbackHttpServer(Func<RecordedRequest, (int status, string contentType, byte[] body)> handler)
         {
             _handler = handler;
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            BaseUrl = $"http://127.0.0.1:{port}/";
-            _listener.Prefixes.Add(BaseUrl);
-            _listener.Start();
+            // The probed port can be taken by a test running alongside before the listener binds it: probe again.
+            for (var attempt = 1; ; attempt++)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                BaseUrl = $"http://127.0.0.1:{port}/";
+                _listener.Prefixes.Add(BaseUrl);
+                try { _listener.Start(); break; }
+                catch (HttpListenerException) when (attempt < 5) { _listener.Close(); _listener = new HttpListener(); }
+            }
             _loop = Task.Run(Loop);
         }
 
