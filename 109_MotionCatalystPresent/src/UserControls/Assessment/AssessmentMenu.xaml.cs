@@ -79,20 +79,8 @@ namespace MotionCatalyst.Present.UserControls.Assessment
 			win.ShowDialog();
 		}
 
-		/// <summary>
-		/// Exit from the home menu waits for this answer; the dialog is made on the UI thread.
-		/// </summary>
 		private void ShowEndSessionDialog(IEndSessionDialogVM vm, Action<EndSessionResultEnum> callback)
-		{
-			if (!Dispatcher.CheckAccess())
-			{
-				_ = Dispatcher.BeginInvoke(() => ShowEndSessionDialog(vm, callback));
-				return;
-			}
-			using var win = WindowManager.Instance.CreateChildWindow<EndSessionDialog, IEndSessionDialogVM>(this, vm);
-			win.ShowDialog();
-			callback(vm.Result);
-		}
+			=> EndSessionDialog.Ask(this, vm, callback);
 
 		private void ShowSettingsDialog(ISettingsVM settingsVM)
 		{

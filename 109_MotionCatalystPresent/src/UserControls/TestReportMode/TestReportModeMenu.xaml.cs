@@ -36,18 +36,6 @@ public sealed partial class TestReportModeMenu
             newViewModel.HomeMenu.ShowEndSessionDialog += ShowEndSessionDialog;
     }
 
-    /// <summary>
-    /// The home menu's Exit waits for this answer before it ends the session; the dialog is made on the UI thread.
-    /// </summary>
     private void ShowEndSessionDialog(IEndSessionDialogVM vm, Action<EndSessionResultEnum> callback)
-    {
-        if (!Dispatcher.CheckAccess())
-        {
-            _ = Dispatcher.BeginInvoke(() => ShowEndSessionDialog(vm, callback));
-            return;
-        }
-        using var win = WindowManager.Instance.CreateChildWindow<EndSessionDialog, IEndSessionDialogVM>(this, vm);
-        win.ShowDialog();
-        callback(vm.Result);
-    }
+        => EndSessionDialog.Ask(this, vm, callback);
 }
