@@ -8,10 +8,15 @@ namespace TelnoRen.ViewModel.Interfaces
     public interface IMailVM : IDisposable
     {
         /// <summary>
-        /// Raised when sending mail fails, so the view can show a failure dialog. The view model
-        /// itself owns no dialog.
+        /// Raised when sending mail fails, so the view can show a failure dialog for EmailFailed.
+        /// The view model itself owns no dialog.
         /// </summary>
         event Action ShowMailFailedDialog;
+        /// <summary>
+        /// The failure dialog's view model for the last mail that failed; set before
+        /// ShowMailFailedDialog is raised.
+        /// </summary>
+        IEmailFailedDialogVM EmailFailed { get; }
         /// <summary>
         /// Name of the visual state the view should switch to. It is a plain string, so it must
         /// match a state name defined in the view.

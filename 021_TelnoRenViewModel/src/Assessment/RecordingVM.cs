@@ -39,6 +39,9 @@ public class RecordingVM: ReactiveObject, IRecordingVM, IDisposable
         get => CaptureOptions.CountdownSelected;
         set
         {
+            // A list that loses its selection (deselect, items or data context reset) sends null;
+            // CaptureOptions reads Time from the entry, so the current choice is kept instead.
+            if (value is null) return;
             CaptureOptions.CountdownSelected = value;
             // Pushing the new time re-runs the trigger description, which combines the current
             // entry with this subject. Setting CaptureOptions directly skips that and leaves the

@@ -208,6 +208,16 @@ public class SwingExplorerVM : ViewModelDialogReactiveBase, ISwingExplorerVM, IM
 			if (_selectedStudentOrGroup != value)
 			{
 				this.RaiseAndSetIfChanged(ref _selectedStudentOrGroup, value, "SelectedStudentOrGroup");
+				// A selection made here rather than in one of the two lists (the active student, a new
+				// session, the list's first entry) is shown in the list it belongs to.
+				if (value != _selectedRegularStudentOrGroup && value != _selectedDownloadableStudent)
+				{
+					bool downloadable = value != null && StudentsList.SortedDownloadableContents.Contains(value);
+					_selectedRegularStudentOrGroup = downloadable ? null : value;
+					_selectedDownloadableStudent = downloadable ? value : null;
+					this.RaisePropertyChanged("SelectedRegularStudentOrGroup");
+					this.RaisePropertyChanged("SelectedDownloadableStudent");
+				}
 				// Changing the student or group drops every take selection and the selected
 				// session, because they belong to the previous entry.
 				ClearAllSelections();

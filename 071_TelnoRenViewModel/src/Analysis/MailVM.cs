@@ -63,7 +63,7 @@ public class MailVM : ReactiveObject, IMailVM
             .Connect()
             .ObserveOn(schedulers.UiDispatcher)
             .Bind(out _activeMailsCollection)
-            .Subscribe());
+            .Subscribe(_ => this.RaisePropertyChanged(nameof(ActiveMailsCount))));
 
         _lessonDialogVisible = false;
    }
@@ -71,11 +71,12 @@ public class MailVM : ReactiveObject, IMailVM
     public ReadOnlyObservableCollection<MessageInformation> ActiveMails => _activeMailsCollection;
 
     /// <summary>
-    /// Does not raise a property change when the count changes.
+    /// Raises a property change when the count changes, once the list change reaches the UI
+    /// dispatcher.
     /// </summary>
     public int ActiveMailsCount => ActiveMails.Count;
 
-    public EmailFailedDialogVM EmailFailed { get; private set; }
+    public IEmailFailedDialogVM EmailFailed { get; private set; }
 
     public string VisualState
     {

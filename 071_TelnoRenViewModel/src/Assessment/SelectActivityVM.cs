@@ -89,7 +89,8 @@ namespace TelnoRen.ViewModel.Assessment
                 .Filter(item => item.Activity is { SportRelatedActivity: true } && item.IsEnabled)
                 .Filter(_filterSubject)
                 .Bind(out _sportActivities)
-                .Do(_ => _hasSportAssociated = _sportActivities.Count > 0)
+                // Through the setter, so the view's sport list follows the flag.
+                .Do(_ => HasSportAssociated = _sportActivities.Count > 0)
                 .Subscribe()
                 .AddTo(_cds);
 

@@ -102,7 +102,7 @@ public class TasksProgressVM : ViewModelDialogBase, ITasksProgressVM, IDisposabl
         // UploadTaskVM that is separate from the Tasks binding. The timer is re-evaluated after
         // every change set has been bound.
         _cds.Add(_tasks.Connect()
-            .Transform(v => (IUploadTaskVM)new UploadTaskVM(_taskModel, v))
+            .Transform(v => (IUploadTaskVM)new UploadTaskVM(_taskModel, v, SettingsOpenerFor(v)))
             .ObserveOn(schedulers.UiDispatcher)
             .Bind(out _activeUploadsProp)
             .Do(_ => StartOrStopUpdateTimer())
@@ -428,6 +428,16 @@ public class TasksProgressVM : ViewModelDialogBase, ITasksProgressVM, IDisposabl
         ShowYouTubeSettingsDialog?.Invoke(GoogleSettings);
     }
 
+    /// <summary>
+    /// The settings a task's Open Settings shows: mail for an email, YouTube for a YouTube upload; other kinds have none.
+    /// </summary>
+    private Action? SettingsOpenerFor(ITask task) => task.Type switch
+    {
+        TaskType.Email => OpenMailSettings,
+        TaskType.ScViewerUpload => OpenYouTubeSettings,
+        _ => null
+    };
+
     private void TaskCompleted(ITask task, string s)
     {
         // A fresh view model is created here rather than reusing the one in ActiveUploads. That
@@ -449,7 +459,7 @@ public class TasksProgressVM : ViewModelDialogBase, ITasksProgressVM, IDisposabl
 
     private void TaskFailed(ITask task, string message, string errorLink)
     {
-        var taskVM = new UploadTaskVM(_taskModel, task);
+        var taskVM = new UploadTaskVM(_taskModel, task, SettingsOpenerFor(task));
         taskVM.RemoveFromHistory += RemoveFinishedUploadTaskFromHistory;
         taskVM.StatusMessage = message;
         taskVM.StatusUri = errorLink;

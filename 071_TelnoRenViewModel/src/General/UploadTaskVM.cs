@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Reactive;
+using System.Reactive.Linq;
 using System.Windows.Input;
 using Humanizer;
 using ReactiveUI;
@@ -11,7 +12,8 @@ namespace TelnoRen.ViewModel.General;
 
 /// <summary>
 /// One entry of the task progress dialog: mirrors a TaskModel task's progress, speed and state, and cancels,
-/// pauses/resumes or retries it. An entry made for a task the model no longer holds starts finished.
+/// pauses/resumes or retries it. An entry made for a task the model no longer holds starts finished. OpenSettingsCommand
+/// runs the owner's openSettings (the settings that fix the task's issue); without one it cannot execute.
 /// </summary>
 public sealed class UploadTaskVM : ReactiveObject, IUploadTaskVM
 {
@@ -28,7 +30,7 @@ public sealed class UploadTaskVM : ReactiveObject, IUploadTaskVM
     private bool _isPaused;
     private bool _isFinished;
 
-    public UploadTaskVM(TaskModel taskModel, ITask task)
+    public UploadTaskVM(TaskModel taskModel, ITask task, Action? openSettings = null)
     {
         _taskModel = taskModel ?? throw new ArgumentNullException(nameof(taskModel));
         Task = task ?? throw new ArgumentNullException(nameof(task));
@@ -58,7 +60,7 @@ public sealed class UploadTaskVM : ReactiveObject, IUploadTaskVM
         RetryCommand = ReactiveCommand.CreateFromTask(RetryAsync);
         RemoveFromHistoryCommand = ReactiveCommand.Create(() => RemoveFromHistory?.Invoke(this));
         RequestNavigateCommand = ReactiveCommand.Create(OpenStatusUri);
-        OpenSettingsCommand = ReactiveCommand.Create(() => { });
+        OpenSettingsCommand = ReactiveCommand.Create(openSettings ?? (() => { }), Observable.Return(openSettings is not null));
     }
 
     public event Action<IUploadTaskVM>? RemoveFromHistory;

@@ -174,8 +174,13 @@ public sealed class VideoEncoderSettingsVM : ReactiveUI.ReactiveObject, IVideoEn
     {
         get => _selectedEncoderProfileProp.Value;
         // The setter does not change the property directly. It asks the model, and the getter
-        // changes only when the model's stream emits. A null value throws here.
-        set => _model.SelectEncoderProfile(value.Profile);
+        // changes only when the model's stream emits. A null value (a combo box clears its
+        // selection while its list is rebuilt) selects nothing.
+        set
+        {
+            if (value is not null)
+                _model.SelectEncoderProfile(value.Profile);
+        }
     }
 
     /// <summary>

@@ -455,14 +455,13 @@ namespace TelnoRen.ViewModel.Settings
             {
                 await _moveDatabaseService.MoveDatabaseAsync(_databaseDirSizeCache);
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                // The dialog text is fixed English rather than a localized string. Rethrowing lets
-                // the ReactiveCommand surface the failure through ThrownExceptions after the user
-                // has been told.
+                // The dialog text is fixed English rather than a localized string. The failure is
+                // logged, not rethrown: nothing observes the command's ThrownExceptions, and ReactiveUI
+                // would rethrow it on the UI thread.
+                Log.VM.Error(e, "Failed to move database");
                 _messageDialogService.ShowErrorDialog("Failed to move database", "Failed to move database, unknown error.");
-
-                throw;
             }
         });
 

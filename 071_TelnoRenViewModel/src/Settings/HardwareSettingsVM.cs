@@ -120,7 +120,7 @@ namespace TelnoRen.ViewModel.Settings
             get => _showJumpOffTrigger;
             set
             {
-                _showJumpOffTrigger = value;
+                this.RaiseAndSetIfChanged(ref _showJumpOffTrigger, value);
                 _captureSettings.UpdateAndSaveIfNeeded(v => v.ShowJumpOffTriggerOption, value);
             }
         }
@@ -130,7 +130,7 @@ namespace TelnoRen.ViewModel.Settings
             get => _useForcePeakTrigger;
             set
             {
-                _useForcePeakTrigger = value;
+                this.RaiseAndSetIfChanged(ref _useForcePeakTrigger, value);
                 _captureSettings.UpdateAndSaveIfNeeded(v => v.UseForcePeakTrigger, value);
             }
         }
@@ -140,7 +140,7 @@ namespace TelnoRen.ViewModel.Settings
             get => _showForcePeakTrigger;
             set
             {
-                _showForcePeakTrigger = value;
+                this.RaiseAndSetIfChanged(ref _showForcePeakTrigger, value);
                 _captureSettings.UpdateAndSaveIfNeeded(v => v.ShowForcePeakTriggerOption, value);
             }
         }
@@ -160,7 +160,7 @@ namespace TelnoRen.ViewModel.Settings
             get => _showCopDistributionShiftTrigger;
             set
             {
-                _showCopDistributionShiftTrigger = value;
+                this.RaiseAndSetIfChanged(ref _showCopDistributionShiftTrigger, value);
                 _captureSettings.UpdateAndSaveIfNeeded(v => v.ShowCopDistributionShiftOption, value);
             }
         }

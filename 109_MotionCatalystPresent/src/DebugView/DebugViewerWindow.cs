@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.IO;
 using MelraLin.WpfFramework.Controls;
 using MelraLin.WpfFramework.Managers;
@@ -37,6 +38,16 @@ public sealed partial class DebugViewerWindow : CustomWindow, IBindWindow<IDebug
     {
         vm.FakeHardwareSettings.LoadFileDialogEvent -= HandleOpenNewFileBrowserDialogs;
         vm.LaunchMonitor.BrowseDirectoryDialogEvent -= HandleBrowseDirectoryDialog;
+    }
+
+    /// <summary>
+    /// Runs the view model's WindowClosingCommand as the window closes (the X button; the
+    /// Ctrl+Shift+D toggle only hides it).
+    /// </summary>
+    private void OnClosing(object? sender, CancelEventArgs e)
+    {
+        if (DataContext is IDebugViewerVM vm && vm.WindowClosingCommand.CanExecute(null))
+            vm.WindowClosingCommand.Execute(null);
     }
 
     private void HandleBrowseDirectoryDialog(object? sender, OpenBrowseDirectoryDialogEventArgs? args)

@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Threading.Tasks;
 using System.Windows.Controls;
@@ -78,6 +79,37 @@ namespace MotionCatalyst.Present.Dialogs
                 : MessageDialog.Current.ShowQuestionDialog(GetWindow(this), "Delete videos?",
                             "This will delete the videos from the Online database. Any videos owned by you will also be deleted from those the videos have been shared with!",
                             MessageBoxButton.YesNoCancel) == MessageBoxResult.Yes;
+        }
+
+        /// <summary>
+        /// A ListBox's SelectedItems cannot bind, so each explorer list hands its selection changes to the
+        /// explorer's collection for that category (the download and delete of the selection read it).
+        /// </summary>
+        private void SwingsListBoxSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (DataContext is IObvaNexDialogVM vm)
+                CopySelectionChange(e, vm.ExplorerVM.SelectedRecordings);
+        }
+
+        private void LessonsListBoxSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (DataContext is IObvaNexDialogVM vm)
+                CopySelectionChange(e, vm.ExplorerVM.SelectedLessons);
+        }
+
+        private void TourSwingsListBoxSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (DataContext is IObvaNexDialogVM vm)
+                CopySelectionChange(e, vm.ExplorerVM.SelectedTourSwings);
+        }
+
+        private static void CopySelectionChange(SelectionChangedEventArgs e, ObservableCollection<IObvaNexRecordingVM> selected)
+        {
+            foreach (var item in e.RemovedItems.OfType<IObvaNexRecordingVM>())
+                selected.Remove(item);
+            foreach (var item in e.AddedItems.OfType<IObvaNexRecordingVM>())
+                if (!selected.Contains(item))
+                    selected.Add(item);
         }
 
         /// <summary>

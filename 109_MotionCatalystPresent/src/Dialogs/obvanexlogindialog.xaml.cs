@@ -15,15 +15,31 @@ namespace MotionCatalyst.Present.Dialogs
             InitializeComponent();
         }
 
+        private IObvaNexLoginDialogVM _vm;
+
         /// <summary>
-        /// Nothing is subscribed here, so Unbind has nothing to detach.
+        /// A PasswordBox cannot bind, so the box starts with the view model's (remembered) password and
+        /// hands each change back to it; Unbind detaches the handler.
         /// </summary>
         public void Bind(IObvaNexLoginDialogVM viewModel)
         {
+            _vm = viewModel;
+            LoginPasswordBox.Password = viewModel.Password ?? string.Empty;
+            LoginPasswordBox.PasswordChanged += LoginPasswordBoxPasswordChanged;
         }
 
         public void Unbind(IObvaNexLoginDialogVM viewModel)
         {
+            LoginPasswordBox.PasswordChanged -= LoginPasswordBoxPasswordChanged;
+            _vm = null;
+        }
+
+        private void LoginPasswordBoxPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (_vm != null)
+            {
+                _vm.Password = LoginPasswordBox.Password;
+            }
         }
     }
 }

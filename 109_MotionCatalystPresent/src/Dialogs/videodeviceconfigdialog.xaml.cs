@@ -29,11 +29,12 @@ public sealed partial class AdvancedCameraSettingsDialog : IBindWindow<IVideoDev
 	public void Unbind(IVideoDeviceConfigDialogVM oldVM){}
 	
 	/// <summary>
-	/// A text change is cancelled when the box's current text does not parse as an int.
+	/// Only digits and the minus sign can be typed (the delay runs from -400 to 400 ms); the typed
+	/// text is checked, so an empty box accepts its first digit.
 	/// </summary>
 	void TextBoxPreviewTextInput(object sender, TextCompositionEventArgs e)
 	{
-		if (!int.TryParse(DelayValue.Text, out int _))
+		if (!e.Text.All(c => char.IsDigit(c) || c == '-'))
 			e.Handled = true;
 	}
 	

@@ -15,6 +15,7 @@ using TelnoRen.Model.Interfaces.Import.AutoImport;
 using TelnoRen.Model.LessonCapture;
 using TelnoRen.Model.Persistence.DB;
 using TelnoRen.Model.Windows;
+using TelnoRen.Model.Workflow;
 using TelnoRen.ViewModel;
 using TelnoRen.ViewModel.Interfaces.DebugViewer;
 using TelnoRen.ViewModel.Windows;
@@ -114,6 +115,11 @@ public sealed partial class StartupModel
 
           // Resolved on the UI thread: the GUI scope captures Dispatcher.CurrentDispatcher.
           var telnoRenVM = app.Dispatcher.Invoke(() => guiScope.Resolve<TelnoRenVM>());
+
+          // The workflow rules of the model and GUI scans (109's debug viewer on Ctrl+Shift+D and
+          // take-analysis window, 110's reopening of the last student and take, the SensorEdge
+          // calibration restore) start here, on the UI thread; the GUI scope disposes them.
+          app.Dispatcher.Invoke(() => guiScope.Resolve<WorkflowContainer>().Init());
 
           // Take files: the one given on the command line ("ImportTakeFilePath"), and those that
           // second instances hand over while the app runs.

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using ReactiveUI;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.Utils.Extensions;
@@ -23,6 +24,12 @@ internal sealed class DataBoxForwardAngularMomentumVM : BaseDataBoxGraphVM,
         IObservable<DataBoxLayout> layoutObs, ISettingsModel settingsModel)
         : base(schedulers, settingsModel, layoutObs, unitValueVMFactory, analysisEntry.Cast<IAnalysisEntryGraphBase>())
     {
+        // Max and MaxTiming are read from the key metrics, so a new set of key metrics changes them.
+        ((INotifyCollectionChanged)KeyMetrics).CollectionChanged += (_, _) =>
+        {
+            this.RaisePropertyChanged(nameof(Max));
+            this.RaisePropertyChanged(nameof(MaxTiming));
+        };
     }
 
     public override bool HasHelp => true;

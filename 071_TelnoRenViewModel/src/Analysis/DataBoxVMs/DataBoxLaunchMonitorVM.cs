@@ -81,6 +81,8 @@ internal sealed class DataBoxLaunchMonitorVM : BaseDataBoxVM, IDataBoxLaunchMoni
     private IUnitValueVM<Angle> _swingPlaneHorizontal;
     private IUnitValueVM<Angle> _swingPlaneVertical;
     private string _trajectoryCurveClassification;
+    private IUnitValueVM<Length> _trajectoryGraphEndLabel;
+    private IUnitValueVM<Length> _trajectoryGraphMidLabel;
 
     public DataBoxLaunchMonitorVM(
         Ref<IAnalysisEntryLaunchMonitor> analysisEntry,
@@ -387,9 +389,20 @@ internal sealed class DataBoxLaunchMonitorVM : BaseDataBoxVM, IDataBoxLaunchMoni
         set => this.RaiseAndSetIfChanged(ref _trajectoryCurveClassification, value);
     }
 
-    public IUnitValueVM<Length> TrajectoryGraphEndLabel { get; set; }
+    /// <summary>
+    /// Set with each shot's trajectory; the change is raised so the trajectory's distance scale shows the new labels.
+    /// </summary>
+    public IUnitValueVM<Length> TrajectoryGraphEndLabel
+    {
+        get => _trajectoryGraphEndLabel;
+        set => this.RaiseAndSetIfChanged(ref _trajectoryGraphEndLabel, value);
+    }
 
-    public IUnitValueVM<Length> TrajectoryGraphMidLabel { get; set; }
+    public IUnitValueVM<Length> TrajectoryGraphMidLabel
+    {
+        get => _trajectoryGraphMidLabel;
+        set => this.RaiseAndSetIfChanged(ref _trajectoryGraphMidLabel, value);
+    }
 
     public UnitSystemType UnitSystem => _settingsModel.General.Units;
 

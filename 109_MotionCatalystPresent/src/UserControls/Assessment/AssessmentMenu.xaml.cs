@@ -27,7 +27,7 @@ namespace MotionCatalyst.Present.UserControls.Assessment
 		}
 
 		/// <summary>
-		/// Subscribes to the home menu dialog events; binding twice without Unbind would subscribe
+		/// Subscribes to the home menu, online login and hot key dialog events; binding twice without Unbind would subscribe
 		/// the handlers twice.
 		/// </summary>
 		public void Bind(IAssessmentVM newValue)
@@ -39,6 +39,9 @@ namespace MotionCatalyst.Present.UserControls.Assessment
 			_viewModel.HomeMenu.ShowHelp += ShowHelpDialog;
 			_viewModel.HomeMenu.ShowAbout += ShowAboutDialog;
 			_viewModel.HomeMenu.ShowEndSessionDialog += ShowEndSessionDialog;
+			_viewModel.ObvaNexLogin.ShowLoginDialogAsync += ShowLoginDialogAsync;
+			_viewModel.ObvaNexLogin.ShowObvaNexDialog += ShowObvaNexDialog;
+			_viewModel.HotKey.ShowSwitchStudentOrGroupDropdownEvent += ShowSelectStudentOrGroup;
 		}
 
 		
@@ -54,6 +57,9 @@ namespace MotionCatalyst.Present.UserControls.Assessment
 			_viewModel.HomeMenu.ShowHelp -= ShowHelpDialog;
 			_viewModel.HomeMenu.ShowAbout -= ShowAboutDialog;
 			_viewModel.HomeMenu.ShowEndSessionDialog -= ShowEndSessionDialog;
+			_viewModel.ObvaNexLogin.ShowLoginDialogAsync -= ShowLoginDialogAsync;
+			_viewModel.ObvaNexLogin.ShowObvaNexDialog -= ShowObvaNexDialog;
+			_viewModel.HotKey.ShowSwitchStudentOrGroupDropdownEvent -= ShowSelectStudentOrGroup;
 			_viewModel = null;
 		}
 
@@ -81,6 +87,29 @@ namespace MotionCatalyst.Present.UserControls.Assessment
 
 		private void ShowEndSessionDialog(IEndSessionDialogVM vm, Action<EndSessionResultEnum> callback)
 			=> EndSessionDialog.Ask(this, vm, callback);
+
+		private async Task ShowLoginDialogAsync(IObvaNexLoginDialogVM vm)
+		{
+			using var win = WindowManager.Instance.CreateChildWindow<ObvaNexLoginDialog, IObvaNexLoginDialogVM>(this, vm);
+			await win.ShowDialogAsync();
+		}
+
+		private void ShowObvaNexDialog(IObvaNexDialogVM vm)
+		{
+			using var win = WindowManager.Instance.CreateChildWindow<ObvaNexDialog, IObvaNexDialogVM>(this, vm, WindowProperties.SizeRelativeToParentLargeHideMinimize);
+			win.ShowDialog();
+		}
+
+		/// <summary>
+		/// The capture hot key asks for a student when none is active. The assessment has no
+		/// student drop-down, so the recording's athlete choice opens the student or group dialog.
+		/// </summary>
+		private void ShowSelectStudentOrGroup()
+		{
+			var command = _viewModel?.Recording.NewAthleteCommand;
+			if (command?.CanExecute(null) == true)
+				command.Execute(null);
+		}
 
 		private void ShowSettingsDialog(ISettingsVM settingsVM)
 		{

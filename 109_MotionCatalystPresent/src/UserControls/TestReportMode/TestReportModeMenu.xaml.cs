@@ -20,7 +20,7 @@ public sealed partial class TestReportModeMenu
 {
     /// <summary>
     /// Loads the XAML; menu content and actions come from the markup and its bound data
-    /// context, and the end-session question from the handler below.
+    /// context, and the end-session question and the online dialogs from the handlers below.
     /// </summary>
     public TestReportModeMenu()
     {
@@ -31,11 +31,31 @@ public sealed partial class TestReportModeMenu
     private void ViewDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
         if (e.OldValue is ITestReportModeVM oldViewModel)
+        {
             oldViewModel.HomeMenu.ShowEndSessionDialog -= ShowEndSessionDialog;
+            oldViewModel.ObvaNexLogin.ShowLoginDialogAsync -= ShowLoginDialogAsync;
+            oldViewModel.ObvaNexLogin.ShowObvaNexDialog -= ShowObvaNexDialog;
+        }
         if (e.NewValue is ITestReportModeVM newViewModel)
+        {
             newViewModel.HomeMenu.ShowEndSessionDialog += ShowEndSessionDialog;
+            newViewModel.ObvaNexLogin.ShowLoginDialogAsync += ShowLoginDialogAsync;
+            newViewModel.ObvaNexLogin.ShowObvaNexDialog += ShowObvaNexDialog;
+        }
     }
 
     private void ShowEndSessionDialog(IEndSessionDialogVM vm, Action<EndSessionResultEnum> callback)
         => EndSessionDialog.Ask(this, vm, callback);
+
+    private async Task ShowLoginDialogAsync(IObvaNexLoginDialogVM vm)
+    {
+        using var dialog = WindowManager.Instance.CreateChildWindow<ObvaNexLoginDialog, IObvaNexLoginDialogVM>(this, vm);
+        await dialog.ShowDialogAsync();
+    }
+
+    private void ShowObvaNexDialog(IObvaNexDialogVM vm)
+    {
+        using var dialog = WindowManager.Instance.CreateChildWindow<ObvaNexDialog, IObvaNexDialogVM>(this, vm, WindowProperties.SizeRelativeToParentLargeHideMinimize);
+        dialog.ShowDialog();
+    }
 }

@@ -1,6 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using MotionCatalyst.Present.UserControls.Assessment;
+using TelnoRen.ViewModel.Interfaces.Assessment;
 
 namespace MotionCatalyst.Present.UserControls.Views;
 
@@ -13,5 +15,15 @@ public sealed partial class AssessmentView : UserControl
     public AssessmentView()
     {
         InitializeComponent();
+    }
+
+    /// <summary>
+    /// The wheel over the videos steps frames through the assessment's hot keys. It arrives here
+    /// only when nothing inside handled it (Ctrl+wheel zooms in the view port).
+    /// </summary>
+    private void MultiViewMouseWheel(object sender, MouseWheelEventArgs e)
+    {
+        if (DataContext is IAssessmentVM vm && vm.HotKey.MouseWheel.CanExecute(e))
+            vm.HotKey.MouseWheel.Execute(e);
     }
 }

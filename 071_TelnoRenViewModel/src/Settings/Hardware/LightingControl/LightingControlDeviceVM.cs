@@ -64,7 +64,11 @@ namespace TelnoRen.ViewModel.Settings.Hardware.LightingControl
             set
             {
                 // Writes straight into the settings, so a selection takes effect without a
-                // separate save.
+                // separate save. Null is not a choice (the empty entry means no port): a bound
+                // selector sends it when RefreshComPorts clears the list, and the stored port must
+                // survive that to be re-selected.
+                if (value is null)
+                    return;
                 _settings.ComPort = value;
                 this.RaisePropertyChanged();
             }

@@ -3,16 +3,14 @@ using System.Windows.Controls;
 namespace MotionCatalyst.Present.UserControls.DataBoxes.Graph
 {
     /// <summary>
-    /// The graph of a data box: the background (scale and grid) with the data series drawn over it.
+    /// The graph of a data box: the series filter, the rescale button and the plate layout over the background (scale and
+    /// grid), the data series and the chart (DataBoxGraphUserControl.xaml).
     /// </summary>
-    public sealed class DataBoxGraphUserControl : UserControl
+    public sealed partial class DataBoxGraphUserControl : UserControl
     {
         public DataBoxGraphUserControl()
         {
-            var layoutRoot = new Grid();
-            layoutRoot.Children.Add(new GraphBackgroundVisualHost());
-            layoutRoot.Children.Add(new GraphVisualHost());
-            Content = layoutRoot;
+            InitializeComponent();
         }
     }
 }
