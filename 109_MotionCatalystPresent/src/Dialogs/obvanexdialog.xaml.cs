@@ -19,6 +19,15 @@ namespace MotionCatalyst.Present.Dialogs
         }
 
         /// <summary>
+        /// Shows the online dialog that a menu's online entry asks for (IObvaNexCurrentLoginVM.ShowObvaNexDialog).
+        /// </summary>
+        public static void Show(System.Windows.DependencyObject owner, IObvaNexDialogVM vm)
+        {
+            using var win = WindowManager.Instance.CreateChildWindow<ObvaNexDialog, IObvaNexDialogVM>(owner, vm, WindowProperties.SizeRelativeToParentLargeHideMinimize);
+            win.ShowDialog();
+        }
+
+        /// <summary>
         /// Every handler attached here must be detached in Unbind with the same delegate, or the
         /// view models keep this window alive and raise dialogs on a closed owner.
         /// </summary>

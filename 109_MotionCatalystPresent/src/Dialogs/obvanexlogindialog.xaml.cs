@@ -18,6 +18,15 @@ namespace MotionCatalyst.Present.Dialogs
         private IObvaNexLoginDialogVM _vm;
 
         /// <summary>
+        /// Shows the login that a menu's online entry asks for (IObvaNexCurrentLoginVM.ShowLoginDialogAsync).
+        /// </summary>
+        public static async System.Threading.Tasks.Task ShowAsync(DependencyObject owner, IObvaNexLoginDialogVM vm)
+        {
+            using var win = WindowManager.Instance.CreateChildWindow<ObvaNexLoginDialog, IObvaNexLoginDialogVM>(owner, vm);
+            await win.ShowDialogAsync();
+        }
+
+        /// <summary>
         /// A PasswordBox cannot bind, so the box starts with the view model's (remembered) password and
         /// hands each change back to it; Unbind detaches the handler.
         /// </summary>

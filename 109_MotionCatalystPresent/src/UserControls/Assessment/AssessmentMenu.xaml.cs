@@ -88,17 +88,9 @@ namespace MotionCatalyst.Present.UserControls.Assessment
 		private void ShowEndSessionDialog(IEndSessionDialogVM vm, Action<EndSessionResultEnum> callback)
 			=> EndSessionDialog.Ask(this, vm, callback);
 
-		private async Task ShowLoginDialogAsync(IObvaNexLoginDialogVM vm)
-		{
-			using var win = WindowManager.Instance.CreateChildWindow<ObvaNexLoginDialog, IObvaNexLoginDialogVM>(this, vm);
-			await win.ShowDialogAsync();
-		}
+		private Task ShowLoginDialogAsync(IObvaNexLoginDialogVM vm) => ObvaNexLoginDialog.ShowAsync(this, vm);
 
-		private void ShowObvaNexDialog(IObvaNexDialogVM vm)
-		{
-			using var win = WindowManager.Instance.CreateChildWindow<ObvaNexDialog, IObvaNexDialogVM>(this, vm, WindowProperties.SizeRelativeToParentLargeHideMinimize);
-			win.ShowDialog();
-		}
+		private void ShowObvaNexDialog(IObvaNexDialogVM vm) => ObvaNexDialog.Show(this, vm);
 
 		/// <summary>
 		/// The capture hot key asks for a student when none is active. The assessment has no

@@ -47,15 +47,7 @@ public sealed partial class TestReportModeMenu
     private void ShowEndSessionDialog(IEndSessionDialogVM vm, Action<EndSessionResultEnum> callback)
         => EndSessionDialog.Ask(this, vm, callback);
 
-    private async Task ShowLoginDialogAsync(IObvaNexLoginDialogVM vm)
-    {
-        using var dialog = WindowManager.Instance.CreateChildWindow<ObvaNexLoginDialog, IObvaNexLoginDialogVM>(this, vm);
-        await dialog.ShowDialogAsync();
-    }
+    private Task ShowLoginDialogAsync(IObvaNexLoginDialogVM vm) => ObvaNexLoginDialog.ShowAsync(this, vm);
 
-    private void ShowObvaNexDialog(IObvaNexDialogVM vm)
-    {
-        using var dialog = WindowManager.Instance.CreateChildWindow<ObvaNexDialog, IObvaNexDialogVM>(this, vm, WindowProperties.SizeRelativeToParentLargeHideMinimize);
-        dialog.ShowDialog();
-    }
+    private void ShowObvaNexDialog(IObvaNexDialogVM vm) => ObvaNexDialog.Show(this, vm);
 }
