@@ -21,7 +21,7 @@ namespace TelnoRen.Model.Interfaces
         Live = Capture,
 
         /// <summary>
-        /// A pinned take beside the capture (data boxes in Pinned mode); set by no model yet.
+        /// A pinned take beside the capture (data boxes in Pinned mode); set by no model.
         /// </summary>
         Pinned = 3,
 
@@ -37,7 +37,7 @@ namespace TelnoRen.Model.Interfaces
 
         /// <summary>
         /// Live view with the capture stopped (ForceVectorSettingsModel shows it with the live
-        /// flag, apart from Playback); set by no model yet.
+        /// flag, apart from Playback); set by no model.
         /// </summary>
         Stopped = 4,
 

@@ -114,7 +114,7 @@ namespace TelnoRen.Model.Interfaces {
         NvidiaDriverOutdated,
         HardwareNotPresent,
         SelfTestInterrupted,
-        // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+        // Names the TelnoRen.Model code uses (new values).
         CodecNotSupportedByHardware = 3,
         Other = 4,
         // 071 Menu/VideoEncoderSettingsVM (HasNvidiaDriverWarning): the NVIDIA hardware encoder is busy with other

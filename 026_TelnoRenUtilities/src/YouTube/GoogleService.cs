@@ -34,7 +34,7 @@ public static class GoogleService
 	/// <summary>
 	/// The authorization code flow of the application's OAuth client for the given scopes.
 	/// </summary>
-	internal static GoogleAuthorizationCodeFlow CreateAuthorizationCodeFlow(IGoogleOAuthCredentialsApp credentialsApp, IEnumerable<string> scopes)
+	public static GoogleAuthorizationCodeFlow CreateAuthorizationCodeFlow(IGoogleOAuthCredentialsApp credentialsApp, IEnumerable<string> scopes)
 	{
 		return new GoogleAuthorizationCodeFlow(new GoogleAuthorizationCodeFlow.Initializer {
 			ClientSecrets = new ClientSecrets {

@@ -13,7 +13,7 @@ public enum StatusActionType
     CheckConnection,
     SwitchToAutoDetect,
     Configure,
-    // Names the TelnoRen.Model code uses: aliases of the members above, then new values.
+    // Names the TelnoRen.Model code uses (new values).
     LocateFile = 8,
     SelectLayout = 9,
     AutoSetup = 10,

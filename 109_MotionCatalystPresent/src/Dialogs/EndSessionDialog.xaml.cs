@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
-using MelraLin.WpfFramework.Managers;
 using MelraLin.MotionCatalyst.DomainModel;
+using MelraLin.WpfFramework.Managers;
 using TelnoRen.ViewModel.Interfaces;
 
 namespace MotionCatalyst.Present.Dialogs;

@@ -10,17 +10,17 @@ namespace MotionCatalyst.Present.Dialogs
 {
     public sealed partial class ObvaNexLoginDialog : CustomWindow, IBindWindow<IObvaNexLoginDialogVM>
     {
+        private IObvaNexLoginDialogVM _vm;
+
         public ObvaNexLoginDialog()
         {
             InitializeComponent();
         }
 
-        private IObvaNexLoginDialogVM _vm;
-
         /// <summary>
         /// Shows the login that a menu's online entry asks for (IObvaNexCurrentLoginVM.ShowLoginDialogAsync).
         /// </summary>
-        public static async System.Threading.Tasks.Task ShowAsync(DependencyObject owner, IObvaNexLoginDialogVM vm)
+        public static async Task ShowAsync(DependencyObject owner, IObvaNexLoginDialogVM vm)
         {
             using var win = WindowManager.Instance.CreateChildWindow<ObvaNexLoginDialog, IObvaNexLoginDialogVM>(owner, vm);
             await win.ShowDialogAsync();

@@ -29,8 +29,7 @@ public sealed partial class AdvancedCameraSettingsDialog : IBindWindow<IVideoDev
 	public void Unbind(IVideoDeviceConfigDialogVM oldVM){}
 	
 	/// <summary>
-	/// Only digits and the minus sign can be typed (the delay runs from -400 to 400 ms); the typed
-	/// text is checked, so an empty box accepts its first digit.
+	/// Only digits and the minus sign can be typed (the delay runs from -400 to 400 ms).
 	/// </summary>
 	void TextBoxPreviewTextInput(object sender, TextCompositionEventArgs e)
 	{

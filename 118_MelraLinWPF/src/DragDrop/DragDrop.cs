@@ -16,8 +16,7 @@ namespace MelraLin.WPF.DragDrop
 {
     /// <summary>
     /// Attached properties that hand WPF's drag and drop to the view models' IDragSource and
-    /// IDropTarget. A handler left unset is the element's DataContext when that implements the
-    /// interface. While a drag started here runs, every shown drop target whose handler is an
+    /// IDropTarget. While a drag started here runs, every shown drop target whose handler is an
     /// IDropTargetEx is told DragStarted and, when it ends, DragStopped (the view models show their
     /// drop zones in between).
     /// </summary>
@@ -112,12 +111,6 @@ namespace MelraLin.WPF.DragDrop
             }
         }
 
-        private static IDragSource DragHandlerOf(UIElement element) =>
-            GetDragHandler(element) ?? (element as FrameworkElement)?.DataContext as IDragSource;
-
-        private static IDropTarget DropHandlerOf(UIElement element) =>
-            GetDropHandler(element) ?? (element as FrameworkElement)?.DataContext as IDropTarget;
-
         private static DependencyObject ParentOf(DependencyObject d) =>
             d is Visual || d is Visual3D ? VisualTreeHelper.GetParent(d) : LogicalTreeHelper.GetParent(d);
 
@@ -184,8 +177,8 @@ namespace MelraLin.WPF.DragDrop
                 return;
 
             s_mouseDownElement = null;
-            var dragInfo = new DragInfo(element, s_mouseDownItem, s_mouseDownCollection);
-            IDragSource handler = DragHandlerOf(element);
+            var dragInfo = new DragInfo(s_mouseDownItem, s_mouseDownCollection);
+            IDragSource handler = GetDragHandler(element);
             if (handler != null)
                 handler.StartDrag(dragInfo);
             else
@@ -227,7 +220,7 @@ namespace MelraLin.WPF.DragDrop
             foreach (WeakReference<UIElement> reference in s_dropTargets)
             {
                 if (reference.TryGetTarget(out UIElement element) && PresentationSource.FromVisual(element) != null &&
-                    DropHandlerOf(element) is IDropTargetEx target && !targets.Contains(target))
+                    GetDropHandler(element) is IDropTargetEx target && !targets.Contains(target))
                     targets.Add(target);
             }
             return targets;
@@ -280,7 +273,7 @@ namespace MelraLin.WPF.DragDrop
 
         private static void DropTargetDragEnter(object sender, DragEventArgs e)
         {
-            if (sender is not UIElement element || DropHandlerOf(element) is not IDropTarget handler)
+            if (sender is not UIElement element || GetDropHandler(element) is not IDropTarget handler)
                 return;
 
             TargetState state = StateOf(element);
@@ -298,7 +291,7 @@ namespace MelraLin.WPF.DragDrop
 
         private static void DropTargetDragOver(object sender, DragEventArgs e)
         {
-            if (sender is not UIElement element || DropHandlerOf(element) is not IDropTarget handler)
+            if (sender is not UIElement element || GetDropHandler(element) is not IDropTarget handler)
                 return;
 
             TargetState state = StateOf(element);
@@ -317,7 +310,7 @@ namespace MelraLin.WPF.DragDrop
         /// </summary>
         private static void DropTargetDragLeave(object sender, DragEventArgs e)
         {
-            if (sender is not UIElement element || DropHandlerOf(element) is not IDropTarget handler)
+            if (sender is not UIElement element || GetDropHandler(element) is not IDropTarget handler)
                 return;
 
             TargetState state = StateOf(element);
@@ -337,7 +330,7 @@ namespace MelraLin.WPF.DragDrop
 
         private static void DropTargetDrop(object sender, DragEventArgs e)
         {
-            if (sender is not UIElement element || DropHandlerOf(element) is not IDropTarget handler)
+            if (sender is not UIElement element || GetDropHandler(element) is not IDropTarget handler)
                 return;
 
             TargetState state = StateOf(element);

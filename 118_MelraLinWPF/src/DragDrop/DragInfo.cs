@@ -1,7 +1,5 @@
 using System.Collections;
-using System.Windows;
 using TelnoRen.Model.Interfaces.Interaction.DragDrop;
-using DragDropEffects = TelnoRen.Model.Interfaces.Interaction.DragDrop.DragDropEffects;
 
 namespace MelraLin.WPF.DragDrop
 {
@@ -12,9 +10,8 @@ namespace MelraLin.WPF.DragDrop
     /// </summary>
     public class DragInfo : IDragInfo
     {
-        public DragInfo(UIElement visualSource, object sourceItem, IEnumerable sourceCollection)
+        public DragInfo(object sourceItem, IEnumerable sourceCollection)
         {
-            VisualSource = visualSource;
             SourceItem = sourceItem;
             SourceCollection = sourceCollection;
             SourceItems = sourceItem != null ? new[] { sourceItem } : new object[0];
@@ -41,10 +38,5 @@ namespace MelraLin.WPF.DragDrop
         public bool ShowDragAdorner { get; set; }
 
         public string VisualElementName { get; set; }
-
-        /// <summary>
-        /// The element the drag started from.
-        /// </summary>
-        public UIElement VisualSource { get; }
     }
 }

@@ -8,14 +8,11 @@ using MotionCatalyst.Tests.ProgramCli;
 using MotionCatalyst.Tests.TelnoRenViewModel;
 using TelnoRen.Model;
 using TelnoRen.Model.Analysis;
+using TelnoRen.Model.Analysis.KeyMetrics;
 using TelnoRen.Model.Entities.Lessons;
 using TelnoRen.Model.Entities.Takes;
-using TelnoRen.Model.Analysis.KeyMetrics;
-using TelnoRen.Model.Analysis.Torbetro.KineticCore;
 using TelnoRen.Model.Export.RawData.FileWriters;
 using TelnoRen.Model.FeatureFlags;
-using TelnoRen.Model.FeatureFlags.Categories;
-using TelnoRen.Model.FeatureFlags.Categories.Activities;
 using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
 using TelnoRen.Model.Wrappers;
 using UnitsNet;
@@ -65,9 +62,7 @@ public sealed class KeyMetricsTests
         var takeWithData = files.GetTakeWithData(take);
         // The flags as the program builds them before a licence is applied (convert-take-to-raw-data).
         using var product = new ProductModel(LicenseProducts.MotionCatalyst);
-        var featureFlags = new FeatureFlagsModel(new DrawingToolFlagsModel(), new LicenseFlagsModel(product), new LessonFlagsModel(), new HardwareFlagsModel(), new UsersFlagsModel(), new BrandingFlagsModel(), new LaunchMonitorFlagsModel(), new KeyMetricsFlagsModel(product), new AnalysisFlagsModel(),
-            new ActivityFlagsModel(new GolfActivityFlagsModel(), new BaseballFlagsModel(), new SoftballFlagsModel(), new BalanceActivityFlagsModel(), new JumpActivityFlagsModel(), new OtherActivityFlagsModel(), new SkiActivityFlagsModel(), new StrengthActivityFlagsModel()),
-            new DataBoxLayoutFlagsModel(), new DataSharingFlagsModel(), new ComponentFlagsModel());
+        var featureFlags = FeatureFlagsModelFactory.Create(product);
 
         // The program's registry is made at start, long before a take is analysed; lookups wait for its definitions.
         var registry = new MetricRegistryModel(new MetricDefinitionLoaderService());
@@ -77,8 +72,7 @@ public sealed class KeyMetricsTests
             new AnalysisFactory(featureFlags), registry, new MetricProviderFactory());
         // The metrics are computed in the background; the timing, which reads the peak, comes last.
         bool Computed(string id) => analysis.Metrics.MetricsCombined.Lookup(id) is { HasValue: true } metric && metric.Value.TryGetResult<IQuantity>() is not null;
-        for (var i = 0; i < 200 && !Computed("Impact_Metric_Total_Force_ForceZ_Max_Timing"); i++)
-            await Task.Delay(50);
+        await Wait.Until(() => Computed("Impact_Metric_Total_Force_ForceZ_Max_Timing"));
         await KeyMetricsTsv.Write(analysis.Metrics, work, UnitSystemType.Metric);
 
         var file = Assert.Single(work.GetFiles("*key-metrics*.tsv"));

@@ -1,6 +1,6 @@
 using System.Windows;
-using MelraLin.MotionCatalyst.DomainModel;
 using System.Windows.Controls;
+using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.WpfFramework.Managers;
 using MotionCatalyst.Present.Dialogs;
 using TelnoRen.ViewModel.Interfaces;

@@ -3,7 +3,6 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Text.Json;
 using Google.Apis.Auth.OAuth2;
-using Google.Apis.Auth.OAuth2.Flows;
 using Google.Apis.Auth.OAuth2.Responses;
 using MelraLin.Networking;
 
@@ -85,11 +84,7 @@ public sealed class YouTubeService
 
     internal ICredential CreateCredential()
     {
-        var flow = new GoogleAuthorizationCodeFlow(new GoogleAuthorizationCodeFlow.Initializer
-        {
-            ClientSecrets = new ClientSecrets { ClientId = _credentialsApp.ClientID, ClientSecret = _credentialsApp.ClientSecret },
-            Scopes = NeededScopes,
-        });
+        var flow = GoogleService.CreateAuthorizationCodeFlow(_credentialsApp, NeededScopes);
         // The refresh token lets the flow get a new access token when the stored one has expired.
         return new UserCredential(flow, "me", new TokenResponse
         {
