@@ -321,9 +321,10 @@ public static class SystemModelConfiguration
             .SingleInstance();
 
         // The assembly scan above leaves this factory out (two constructors of equal length), so
-        // this explicit registration, which picks one, is its only one. The hardware implementation
-        // is fixed from settings at configuration time: UseDxEncoding true selects Windows, false
-        // selects Wine. Changing that setting later has no effect until the container is rebuilt.
+        // this explicit registration, which picks one, is its only one. The hardware
+        // implementation is fixed from settings at configuration time:
+        // UseDxEncoding true selects Windows, false selects Wine. Changing that setting later has
+        // no effect until the container is rebuilt.
         builder
             .RegisterType<VideoFilterChainFactory>()
             .UsingConstructor(typeof(IShaderCompiler),

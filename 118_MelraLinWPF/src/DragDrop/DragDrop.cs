@@ -271,13 +271,21 @@ namespace MelraLin.WPF.DragDrop
             e.Effects = effects;
         }
 
-        private static void DropTargetDragEnter(object sender, DragEventArgs e)
+        private static void DropTargetDragEnter(object sender, DragEventArgs e) => DragOverTarget(sender, e, true);
+
+        private static void DropTargetDragOver(object sender, DragEventArgs e) => DragOverTarget(sender, e, false);
+
+        /// <summary>
+        /// DragOver for DragEnter and DragOver; on a DragEnter that is not just a move between the
+        /// target's children, an IDropTargetEnter is told DragEnter after it.
+        /// </summary>
+        private static void DragOverTarget(object sender, DragEventArgs e, bool isEnterEvent)
         {
             if (sender is not UIElement element || GetDropHandler(element) is not IDropTarget handler)
                 return;
 
             TargetState state = StateOf(element);
-            bool entered = !state.Inside;
+            bool entered = isEnterEvent && !state.Inside;
             state.Inside = true;
             state.LeavePending = false;
 
@@ -285,21 +293,6 @@ namespace MelraLin.WPF.DragDrop
             handler.DragOver(dropInfo);
             if (entered && handler is IDropTargetEnter enterHandler)
                 enterHandler.DragEnter(dropInfo);
-            ApplyEffects(e, dropInfo);
-            e.Handled = true;
-        }
-
-        private static void DropTargetDragOver(object sender, DragEventArgs e)
-        {
-            if (sender is not UIElement element || GetDropHandler(element) is not IDropTarget handler)
-                return;
-
-            TargetState state = StateOf(element);
-            state.Inside = true;
-            state.LeavePending = false;
-
-            DropInfo dropInfo = CreateDropInfo(element, e);
-            handler.DragOver(dropInfo);
             ApplyEffects(e, dropInfo);
             e.Handled = true;
         }
