@@ -88,9 +88,28 @@ public sealed class MicCaptureDirectSound : IAudioDeviceStreamer, IDisposable
     /// </summary>
     public IDisposable Start(AudioSamplesCallback callback)
     {
-        StartInternal(callback);
+        MicCaptureDirectSoundAcquisitionScope? startedScope;
+        using (_syncRoot.EnterScope())
+        {
+            StartInternal(callback);
+            startedScope = _directSoundAcquisitionScope;
+        }
 
-        return Disposable.Create(Stop);
+        return Disposable.Create(() => StopIfCurrent(startedScope));
+    }
+
+    /// <summary>
+    /// Stops capture only while the given scope is still the running one.
+    /// </summary>
+    private void StopIfCurrent(MicCaptureDirectSoundAcquisitionScope? scope)
+    {
+        using (_syncRoot.EnterScope())
+        {
+            if (scope is not null && ReferenceEquals(_directSoundAcquisitionScope, scope))
+            {
+                Stop();
+            }
+        }
     }
 
     private void StartInternal(AudioSamplesCallback callback)
