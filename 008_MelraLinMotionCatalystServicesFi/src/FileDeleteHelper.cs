@@ -133,9 +133,9 @@ public sealed class FileDeleteHelper(FileInfo? pendingDirectoriesList = null, Fi
             try
             {
                 directory.Refresh();
-                // Delete(true) runs only on an empty directory. If any file was locked, or
+                // Delete(true) runs only when no files remain in the tree. If any file was locked, or
                 // deleting fails, control falls through and the directory is queued.
-                if (directory.GetFileSystemInfos().Length == 0)
+                if (directory.GetFiles("*", SearchOption.AllDirectories).Length == 0)
                 {
                     directory.Delete(true);
                     Log.General.Debug($"Deleted directory: {directory.FullName}");
