@@ -70,7 +70,7 @@ public static class MotionCaptureDataSerializer
     try
     {
       // File.Create truncates an existing file. If serialization fails partway, a partial file may
-      // remain and the error is only logged, never rethrown.
+      // remain; the error is logged and rethrown.
       using var fileStream = File.Create(filePath);
       Serializer.Serialize(fileStream, data);
     }
@@ -79,6 +79,7 @@ public static class MotionCaptureDataSerializer
 #pragma warning restore CA1031
     {
       Log.Model.Error(e, $"Failed to serialize to file: {filePath}");
+      throw;
     }
   }
 
