@@ -21,19 +21,18 @@ public static class PressureDataSerializerConverter
   {
     var list = new List<Func<PressureSample, PressureSample>>();
 
-    // Order matters: delegates combined with + run in the order added, so for version 2 only the
+    // Order matters: converters are chained in the order added, so for version 2 only the
     // unit fix runs, and for versions 0 and 1 the BrisaVo-pad rewrite runs before the
     // left-handed flip.
     V2UnitFix(serializationVersion, list);
     V1BrisaVoUnitAndScaleCorrection(pressurePadIdentifier, serializationVersion, list);
     V0LeftHandedRotationCorrection(serializationVersion, dataIsLeftHanded, list);
 
-    // Combining delegates with + keeps only the last converter's return value, so each converter
-    // must change the sample it is given or the result is lost; with no converters the shared
-    // identity delegate is returned.
+    // Each converter receives the sample returned by the one before it; with no converters the
+    // shared identity delegate is returned.
     return list.Count <= 0
       ? DoNothing 
-      : list.Aggregate((funcTotal, func) => funcTotal + func);
+      : list.Aggregate((funcTotal, func) => sample => func(funcTotal(sample)));
   }
 
   private static readonly Func<PressureSample, PressureSample> DoNothing = sample => sample;
@@ -49,8 +48,7 @@ public static class PressureDataSerializerConverter
     {
       converters.Add(sample =>
       {
-        // Rotates the sample's data in place and returns the same instance, so the change survives
-        // even though the combined delegate discards this return value.
+        // Rotates the sample's data in place and returns the same instance.
         sample.Data.FlipMirrorRotate(false, false, true);
         return sample;
       });
@@ -67,8 +65,7 @@ public static class PressureDataSerializerConverter
     if (pressurePadIdentifier != null && pressurePadIdentifier.Type == PressurePadDeviceType.BrisaVo &&
         serializationVersion < 2)
     {
-      // Builds a new sample, so this result reaches the caller only when it is the last converter
-      // in the list.
+      // Builds a new sample, which is passed on to the next converter in the list.
       converters.Add(v => new PressureSample(v.Data, v.CellSpacing, PressureUnit.PoundForcePerSquareInch, 200, v.Time));
     }
   }
