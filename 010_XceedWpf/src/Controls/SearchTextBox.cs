@@ -620,6 +620,7 @@ namespace Xceed.Wpf.Controls
       // shown again as plain search text.
       return ( ( filterExpression != null )
           && ( filterExpression.FilterOperator == FilterOperator.Contains )
+          && ( m_cachedFilterFieldNames != null )
           && ( m_cachedFilterFieldNames.Contains( filterExpression.MemberName ) )
           && ( filterExpression.IsCaseSensitive == this.IsCaseSensitive ) );
     }
