@@ -149,13 +149,13 @@ namespace Xceed.Wpf.Data
             // count, so the override of CanCount switches this path on.
             if( countFunction != null && this.CanCount )
             {
-                FilterExpressionBase expression = filterRequest.Expression;
+                FilterExpressionBase expression = ( filterRequest != null ) ? filterRequest.Expression : null;
                 // Single throws unless the count function names exactly one source property.
                 string propertyName = countFunction.GetSourcePropertyNames().Single();
                 Type propertyType = this.GetElementMemberType( propertyName );
 
-                // A nullable member needs an explicit null test: counting with nulls ORs in
-                // "member equals null", counting without them ANDs in "member not equal null". A
+                // A nullable member needs an explicit null test: counting with nulls and no request
+                // filter uses "member equals null", counting without them ANDs in "member not equal null". A
                 // non-nullable member counts every row that matches the request filter.
                 if( DataUtils.IsNullableType( propertyType ) )
                 {
@@ -165,9 +165,8 @@ namespace Xceed.Wpf.Data
 
                         if( expression != null )
                         {
-                            // The null test is ORed with the request filter here, so the count
-                            // covers the filtered rows plus every row whose member is null.
-                            expression = new OrFilterExpression( equalsNullExpression, expression );
+                            // The request filter is kept as is, so the count covers only the
+                            // filtered rows, whether or not their member is null.
                         }
                         else
                         {
