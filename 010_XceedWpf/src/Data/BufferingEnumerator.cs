@@ -648,7 +648,7 @@ namespace Xceed.Wpf.Data
             this.SetRunningOperation( null );
           }
 
-          if( m_disposed || ( result == null ) )
+          if( m_disposed )
             return new DependentCallResult();
 
           this.StartNextQuery();
