@@ -305,6 +305,8 @@ namespace Xceed.Wpf.Data
     /// </summary>
     internal void InvalidateCountInformation( bool beforeFirstToFirstItemReliable = false, bool afterLastToLastItemReliable = false )
     {
+      lock( this.SyncRoot )
+      {
       if( !beforeFirstToFirstItemReliable || !afterLastToLastItemReliable )
       {
         if( ( m_firstItemOffset != null ) && !m_firstItemOffset.IsEstimate )
@@ -345,6 +347,7 @@ namespace Xceed.Wpf.Data
       }
 
       this.UpdateCountInformation( m_firstItemOffset, m_totalItemCount );
+      }
     }
 
     /// <summary>
