@@ -452,6 +452,7 @@ namespace Xceed.Wpf.Data
       resetAsyncResult.ValidateCallEnd( ResetCallId );
 
       m_currentPosition = SourcePosition.BeforeFirst;
+      this.SetCountValues( new RelativeOffset( 0, ReferencePoint.BeforeFirst ), null );
       var results = resetAsyncResult.GetCallResult<ResetResult>();
 
       return results;
