@@ -252,11 +252,19 @@ namespace Xceed.Wpf.Data
 
       if( firstPosition.IsBeforeFirst )
       {
-        return -1;
+        return ( secondPosition.IsBeforeFirst ) ? 0 : -1;
       }
       else if( firstPosition.IsAfterLast )
       {
+        return ( secondPosition.IsAfterLast ) ? 0 : 1;
+      }
+      else if( secondPosition.IsBeforeFirst )
+      {
         return 1;
+      }
+      else if( secondPosition.IsAfterLast )
+      {
+        return -1;
       }
 
       ItemPosition firstItemPosition = firstPosition as ItemPosition;
