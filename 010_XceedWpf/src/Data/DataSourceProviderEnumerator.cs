@@ -426,6 +426,9 @@ namespace Xceed.Wpf.Data
       asyncResult.ValidateCallEnd( DataSourceProviderEnumerator<T>.JumpMoveAndFetchOneWayCallId );
 
       DataQueryResult dataResult = asyncResult.GetCallResult<DataQueryResult>();
+      if( dataResult == null )
+        return null;
+
       long? actualMoveCount = null;
       SourcePosition startPositionObject = asyncResult.SourcePosition;
       SourcePosition endPositionObject = asyncResult.SourcePosition; // By default, we return the same start position.
