@@ -92,15 +92,15 @@ namespace Xceed.Wpf.Data
       if (operand1Type == operand2Type)
         return compareFunction(source, constant);
 
-      // A null constant is typed object. A nullable source compares with it directly. Otherwise
-      // the source is lifted, for example int to int?, so it can be compared with null.
+      // A null constant is typed object, so it is retyped to the source type when the source accepts
+      // null. Otherwise the source is lifted, for example int to int?, so it can be compared with null.
       if (value == null)
       {
-        if (DataUtils.IsNullableType(operand1Type))
-          return compareFunction(source, constant);
+        if (DataUtils.IsNullableType(operand1Type) || !operand1Type.IsValueType)
+          return compareFunction(source, Expression.Constant(null, operand1Type));
 
         Type nullableOperand1Type = typeof(Nullable<>).MakeGenericType(operand1Type);
-        return compareFunction(Expression.Convert(source, nullableOperand1Type), constant);
+        return compareFunction(Expression.Convert(source, nullableOperand1Type), Expression.Constant(null, nullableOperand1Type));
       }
 
       if (operand1Type == typeof(object))
