@@ -411,6 +411,7 @@ namespace Xceed.Wpf.Data
           {
             moveCount = initialMoveCount;
             fetchCount = 0;
+            remainingMoveCount = 0;
           }
           else
           {
