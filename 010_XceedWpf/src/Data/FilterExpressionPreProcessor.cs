@@ -179,8 +179,19 @@ namespace Xceed.Wpf.Data
     protected internal override void Visit( NotFilterExpression expression )
     {
       this.Visit( expression.ChildExpression );
-      // A TargetAll or TargetNone verdict from the child has no expression; neither branch below
-      // runs, so the child's verdict is kept uninverted.
+      // A TargetAll or TargetNone verdict from the child has no expression; it is inverted here.
+      if( m_result.Target == PreProcessResult.TargetAll )
+      {
+        m_result = FilterExpressionPreProcessorResult.TargetNone;
+        return;
+      }
+
+      if( m_result.Target == PreProcessResult.TargetNone )
+      {
+        m_result = FilterExpressionPreProcessorResult.TargetAll;
+        return;
+      }
+
       var childExpression = m_result.Expression;
 
       if( childExpression == expression.ChildExpression )
