@@ -427,9 +427,10 @@ namespace Xceed.Wpf.Data
         // if groups not changed, don't take additional actions
         if( ( oldPath.Depth >= groupCount ) && ( DataPath.AreSameItems( oldPath.Path, newDataPath.Path, groupCount ) ) )
         {
-          // This returns from inside the loop, so later changed items are left to the base
-          // handling.
-          return base.TransformDataSourceChangedEventArgsItemsChanged( context, e );
+          // Only this item gets the base handling (a re-sort within its group); the loop goes on
+          // with the next changed item.
+          base.TransformDataSourceChangedEventArgsItemsChanged( context, new DataSourceChangedEventArgs( new[] { changedInfo } ) );
+          continue;
         }
 
         if( ( cachedPath == null ) && ( oldPath.Depth >= groupCount ) )
