@@ -181,18 +181,30 @@ namespace Xceed.Wpf.Data
       if( ritems == null )
         return false;
 
+      int otherHashCode;
+      bool otherIsCollapsedByDefault;
+      DataPath[] otherItems;
+
+      // The other collection is read under its own lock only, so both locks are never held together.
+      lock( ritems.m_syncRoot )
+      {
+        otherHashCode = ritems.GetHashCode();
+        otherIsCollapsedByDefault = ritems.m_isCollapsedByDefault;
+        otherItems = ritems.m_items.ToArray();
+      }
+
       lock( m_syncRoot )
       {
-        if( ritems.GetHashCode() != this.GetHashCode() )
+        if( otherHashCode != this.GetHashCode() )
           return false;
 
-        if( ritems.m_isCollapsedByDefault != this.m_isCollapsedByDefault ||
-            ritems.m_items.Count != this.m_items.Count )
+        if( otherIsCollapsedByDefault != this.m_isCollapsedByDefault ||
+            otherItems.Length != this.m_items.Count )
         {
           return false;
         }
 
-        foreach( DataPath item in ritems )
+        foreach( DataPath item in otherItems )
         {
           if( !this.m_items.Contains( item ) )
             return false;
