@@ -379,8 +379,8 @@ namespace Xceed.Wpf.Data
           // The outer enumerator stays on the level that owns the current inner enumerator, so the
           // level's default matches the path.
           GroupState stateToUse = m_groupCollectionsEnumerator.Current.IsCollapsedByDefault
-            ? GroupState.Collapsed
-            : GroupState.Expanded;
+            ? GroupState.Expanded
+            : GroupState.Collapsed;
 
           return new GroupExpansionState( m_groupsEnumerator.Current, stateToUse );
         }
