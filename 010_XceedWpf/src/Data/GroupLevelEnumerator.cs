@@ -1998,6 +1998,7 @@ namespace Xceed.Wpf.Data
     {
       // Clear the cache
       this.m_subCountCache.Clear();
+      this.m_subGroupCountsCache.Clear();
 
       return new DataSourceChangedEventArgs[] { e };
     }
@@ -2157,7 +2158,7 @@ namespace Xceed.Wpf.Data
 
         newItemToAdd = newItem;
       }
-      else if( newIsCollapsedPath )
+      else if( newIsCollapsedPath && !oldIsCollapsedPath )
       {
         if( newCollapsedGroupCount == 1 )
           newItemToAdd = newCollapsedPath;
@@ -2215,8 +2216,8 @@ namespace Xceed.Wpf.Data
       for( int i = 0; i < groupNames.Length; i++ )
       {
         string groupName = groupNames[ i ];
-        object oldValue = null;
-        bool foundValue = false;
+        bool foundValue = ( i < path.Depth );
+        object oldValue = foundValue ? path[ i ].Data : null;
 
         foreach( PropertyChangedDescription changedProperty in itemChangedInfo.ChangedProperties )
         {
@@ -2240,7 +2241,7 @@ namespace Xceed.Wpf.Data
 
       // recompose the group if the old item is a header/footer item
       if( ( oldDepth == groupNames.Length )
-       && ( oldDepth == ( path.Depth + 1 ) ) )
+       && ( ( oldDepth + 1 ) == path.Depth ) )
       {
         oldItems[ oldDepth ] = path[ oldDepth ];
         oldDepth++;
