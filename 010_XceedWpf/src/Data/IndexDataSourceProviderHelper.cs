@@ -89,6 +89,10 @@ namespace Xceed.Wpf.Data
       {
         queryResult.AddDependentCall( this.FindGroupStartIndex( jumpRequest, sortRequest, filterRequest, context ) );
       }
+      else
+      {
+        queryResult.AddDependentCall( this.GetStartIndex( sortRequest, filterRequest, context ) );
+      }
 
       // Must be last: it reads StartIndex and DataSourceSize written by the calls queued above.
       queryResult.AddDependentCall( IndexDataSourceProviderHelper.GetItemsCount( context ) );
