@@ -173,7 +173,7 @@ namespace Xceed.Wpf.Data
 
       // Removals are raised before additions so listeners drop stale items before new ones arrive;
       // both use the indexes computed under the lock.
-      foreach( var item in itemsRemoved )
+      foreach( var item in itemsRemoved.OrderByDescending( p => p.Key ) )
       {
         NotifyCollectionChangedEventArgs e = new NotifyCollectionChangedEventArgs(
           NotifyCollectionChangedAction.Remove, item.Value, item.Key );
