@@ -94,11 +94,11 @@ namespace Xceed.Wpf.Data
       if( dataItem == null )
         return;
 
-      // Equal sort keys may match a different item than the one given, so a failed search falls
-      // back to a linear IndexOf scan.
+      // Equal sort keys may match a different item than the one given, so a failed or mismatched
+      // search falls back to a linear IndexOf scan.
       int itemIndex = m_dataSource.BinarySearch( dataItem, m_configuration.ItemComparer );
 
-      if( itemIndex < 0 )
+      if( ( itemIndex < 0 ) || ( !object.Equals( m_dataSource[ itemIndex ], dataItem ) ) )
       {
         itemIndex = m_dataSource.IndexOf( dataItem );
 
