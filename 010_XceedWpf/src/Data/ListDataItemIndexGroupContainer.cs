@@ -348,6 +348,8 @@ namespace Xceed.Wpf.Data
 
       int groupIndex;
       bool groupValueFound = this.FindGroupIndex( groupValue.Value, reverseOrder, skipStartingItem, out groupIndex );
+      if( !groupValueFound && reverseOrder )
+        groupIndex--;
 
       var groupCountTail = groupCount.Next;
       bool countFound = false;
@@ -414,8 +416,10 @@ namespace Xceed.Wpf.Data
 
         // Skipping is left to the child, so here the search locates the group itself even when
         // skipStartingItem is set.
-        this.FindGroupIndex(
+        bool groupValueFound = this.FindGroupIndex(
           groupValue.Value, reverseOrder, false, out groupIndex ); //We don't want to skip the first match of itemIndex
+        if( !groupValueFound && reverseOrder )
+          groupIndex--;
 
         // When groupValue lies past the filter group in the walk direction, the filter group holds
         // nothing to count.
@@ -425,7 +429,7 @@ namespace Xceed.Wpf.Data
 
         // When groupValue sits in an earlier group, the whole filter group is in range, so it is
         // counted from its edge with no skip.
-        if( filterGroupIndex != groupIndex )
+        if( !groupValueFound || filterGroupIndex != groupIndex )
         {
           groupValueTail = null;
           skipStartingItem = false;
