@@ -373,7 +373,7 @@ namespace Xceed.Wpf.Data
             else
             {
               // After the end is treated as greater than the target, so the search moves lower.
-              compareResult = 1;
+              compareResult = -1;
             }
           }
           else
