@@ -87,8 +87,8 @@ namespace Xceed.Wpf.Data.Stats
 					switch( m_resultType )
 					{
 						case TypeCode.Double:
-							double leftValueDouble = Convert.ToDouble( m_values[ ( count / 2 ) - 1 ] );
-							double rightValueDouble = Convert.ToDouble( m_values[ ( count / 2 ) ] );
+							double leftValueDouble = MedianFunction.ToDoubleValue( m_values[ ( count / 2 ) - 1 ] );
+							double rightValueDouble = MedianFunction.ToDoubleValue( m_values[ ( count / 2 ) ] );
 							result = ( leftValueDouble + rightValueDouble ) / 2;
 							break;
 
@@ -108,6 +108,14 @@ namespace Xceed.Wpf.Data.Stats
 			}
 
 			return new StatResult( result );
+		}
+
+		private static double ToDoubleValue( object value )
+		{
+			if( value is char )
+				return ( double )( char )value;
+
+			return Convert.ToDouble( value );
 		}
 
 		private void AddValueSorted( object value )
