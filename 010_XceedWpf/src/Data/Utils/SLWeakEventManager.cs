@@ -245,14 +245,21 @@ namespace Xceed.Wpf.Data.Utils
 
     private static void Cleanup()
     {
-      // Cleanup locks on Managers, while delivery locks on each manager, so the two are not
-      // mutually exclusive.
+      // Cleanup locks on each manager while it edits that manager's entries, as delivery does.
+      List<SLWeakEventManager> managers;
+
       lock( Managers )
+      {
+        managers = new List<SLWeakEventManager>( Managers.Values );
+      }
+
       {
         List<WeakReference> removeList = new List<WeakReference>();
 
-        foreach( SLWeakEventManager manager in Managers.Values )
+        foreach( SLWeakEventManager manager in managers )
         {
+          lock( manager )
+          {
           removeList.Clear();
 
           foreach( KeyValuePair<WeakReference, List<WeakReference>> pair in manager.m_dictionary )
@@ -293,10 +300,18 @@ namespace Xceed.Wpf.Data.Utils
           foreach( WeakReference reference in removeList )
           {
             manager.m_dictionary.Remove( reference );
+
+            object target = reference.Target;
+            if( target != null )
+              manager.StopListening( target );
+          }
           }
         }
 
-        CleanupDispatcherOperation = null;
+        lock( Managers )
+        {
+          CleanupDispatcherOperation = null;
+        }
       }
     }
 
