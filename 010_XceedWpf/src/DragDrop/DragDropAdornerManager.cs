@@ -119,6 +119,7 @@ namespace Xceed.Wpf.DragDrop
 
 		private void PrepareAdornerWorker( DragDropContext dragContext, MouseEventArgs e )
 		{
+			DragDropContext previousDragContext = m_dragContext;
 			m_dragContext = dragContext;
 			m_draggedElement = dragContext.DraggedElement;
 
@@ -164,7 +165,9 @@ namespace Xceed.Wpf.DragDrop
 
 				// ClearDraggedPopup closes the old window and nulls it, so CreateDragDropContainer
 				// below builds a fresh one.
+				m_dragContext = previousDragContext;
 				ClearDraggedPopup();
+				m_dragContext = dragContext;
 			}
 
 			CreateDragDropContainer();
