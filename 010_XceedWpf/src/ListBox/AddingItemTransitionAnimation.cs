@@ -257,7 +257,7 @@ namespace Xceed.Wpf.ListBox
       {
         Point absoluteOffset = container.AbsoluteOffset;
 
-        if( ( absoluteOffset.X == double.NaN ) || ( absoluteOffset.Y == double.NaN ) )
+        if( !double.IsNaN( absoluteOffset.X ) && !double.IsNaN( absoluteOffset.Y ) )
         {
           double absoluteElementHeight = container.AbsoluteElementHeight;
           double absoluteElementWidth = container.AbsoluteElementWidth;
