@@ -631,7 +631,7 @@ namespace Xceed.Wpf.ListBox
           {
             if( container.IsSelected )
             {
-              if( this.GetCalculatedCanDrag() )
+              if( container.GetCalculatedCanDrag() )
               {
                 if( siblingDraggedElements == null )
                   siblingDraggedElements = new List<FrameworkElement>();
