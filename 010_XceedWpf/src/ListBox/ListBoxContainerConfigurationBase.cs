@@ -69,7 +69,7 @@ namespace Xceed.Wpf.ListBox
     {
       get
       {
-        return ( bool )this.GetValue( IsStickyProperty );
+        return this.CanStick && ( bool )this.GetValue( IsStickyProperty );
       }
       set
       {
