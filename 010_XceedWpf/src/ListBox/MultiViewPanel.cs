@@ -368,7 +368,7 @@ namespace Xceed.Wpf.ListBox
       // At this point, the Container's position corresponds to its center.
       // We move it back to its top-left to match the standard positioning.
 
-      if( MultiViewPanel.GetActiveView( this ) is PathView )
+      if( this.GetActiveViewOnListBox() is PathView )
       {
         var position = container.AbsoluteOffset;
         var size = container.Configuration.CachedSize;
