@@ -2661,7 +2661,7 @@ namespace Xceed.Wpf.ListBox
         var dataSource = listBox.DataSourceWrapper;
         var dataSourceEnumerator = listBox.DataSourceEnumeratorWrapper;
 
-        if( dataSourceEnumerator.IsCachingEnumerator )
+        if( ( dataSourceEnumerator != null ) && dataSourceEnumerator.IsCachingEnumerator )
         {
           // Lets the caching enumerator keep every item while both layout walks move back and
           // forth; the size is reduced once the walk length is known.
@@ -3721,7 +3721,7 @@ namespace Xceed.Wpf.ListBox
 
         // A focused container can be left out of the mapping, so it is checked as a fallback.
         ListBoxContainer focusedContainer = m_panel.SelectionAndFocusManager.FindFocusedContainer();
-        if( ( focusedContainer != null ) && ( focusedContainer.DataPath.Equals( dataPath ) ) )
+        if( ( focusedContainer != null ) && ( focusedContainer.DataPath != null ) && ( focusedContainer.DataPath.Equals( dataPath ) ) )
         {
           return focusedContainer;
         }
