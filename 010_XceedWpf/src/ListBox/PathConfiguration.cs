@@ -367,11 +367,14 @@ namespace Xceed.Wpf.ListBox
     }
 
     /// <summary>
-    /// Needs a non-null PathGeometry for its Bounds; EndInitCore checks this, but a later change to
-    /// null fails here.
+    /// Needs a non-null PathGeometry for its Bounds; EndInitCore checks this, and while it is null
+    /// the current function is kept until a geometry is set.
     /// </summary>
     private void UpdatePositioningFunction()
     {
+      if( this.PathGeometry == null )
+        return;
+
       this.PositioningFunction = new PathPositioning( this.PointsOnFlattenedPathGeometry,
          this.PathGeometry.Bounds, this.PathPadding, this.PathStretch, this.ContainerOrientation,
          this.ContainerPadding, this.StartOffset );
