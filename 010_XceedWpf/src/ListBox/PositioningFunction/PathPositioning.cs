@@ -520,8 +520,8 @@ namespace Xceed.Wpf.ListBox.PositioningFunction
             }
             else
             {              
-               modelToRenderTransformOffsetX = m_padding.Left + ( m_pathBound.X * stretchXScale );               
-               modelToRenderTransformOffsetY = m_padding.Top + ( m_pathBound.Y * stretchYScale );
+               modelToRenderTransformOffsetX = m_padding.Left - ( m_pathBound.X * stretchXScale );               
+               modelToRenderTransformOffsetY = m_padding.Top - ( m_pathBound.Y * stretchYScale );
             }
 
             Matrix matrix = new Matrix( stretchXScale, 0, 0, stretchYScale, modelToRenderTransformOffsetX, modelToRenderTransformOffsetY );
