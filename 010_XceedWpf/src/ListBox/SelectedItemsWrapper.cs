@@ -366,9 +366,6 @@ namespace Xceed.Wpf.ListBox
       {
         object removed = m_selectedItems[index];
 
-        m_selectedItems.RemoveAt( index );
-        m_selectedItemsLookup.Remove( removed );
-
         //If the listbox is using unresolved filters, it might not be able to
         //unselect correctly, since it cannot unselect an item that does not exist
         //in the bound data.
@@ -379,6 +376,9 @@ namespace Xceed.Wpf.ListBox
 
         if(dsw.IsPrimaryKeyVolatile)
           throw new NotSupportedException("SelectedItems is read-only for the current data source.");
+
+        m_selectedItems.RemoveAt( index );
+        m_selectedItemsLookup.Remove( removed );
 
         IList<SelectionRange> ranges = m_listBox.SelectedRanges;
 
@@ -431,8 +431,6 @@ namespace Xceed.Wpf.ListBox
 
           if( value != null )
             this.Insert( index, value );
-
-          RaiseChangedEventsAndUpdateSelectionProperties( new NotifyCollectionChangedEventArgs( NotifyCollectionChangedAction.Replace, value, oldValue, index ) );
         }
       }
     }
