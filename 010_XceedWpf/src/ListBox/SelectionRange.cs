@@ -107,6 +107,9 @@ namespace Xceed.Wpf.ListBox {
             m_selectionType = selectionRange.SelectionType;
             m_isSingleItem = selectionRange.m_isSingleItem;
 
+            this.StartRangeInfos.IsInclusive = selectionRange.StartRangeInfos.IsInclusive;
+            this.EndRangeInfos.IsInclusive = selectionRange.EndRangeInfos.IsInclusive;
+
             if( !selectionRange.SelectFromStart ) {
                 StartRangeDictionary startRange = selectionRange.StartRangeInfos;
 
@@ -311,24 +314,19 @@ namespace Xceed.Wpf.ListBox {
         }
 
         public override int GetHashCode() {
-            // Throws when a bound lacks a key for any sort description, and a null key value
-            // throws as well, so hashing is only meaningful on a range whose bounds have been
-            // filled, as Freeze does. A range with no sort descriptions hashes to 17.
+            // A bound that lacks a key for a sort description, or holds a null key value, adds
+            // nothing to the hash. A range with no sort descriptions hashes to 17.
             int hash = 17;
 
             foreach( SortDescription sortDescription in SortDescriptions ) {
                 hash ^= sortDescription.GetHashCode();
 
                 object value;
-                if( !this.StartRangeInfos.TryGetValue( sortDescription.PropertyName, out value ) )
-                    throw new InvalidOperationException( "The data in the SelectionRange is not consistent." );
+                if( this.StartRangeInfos.TryGetValue( sortDescription.PropertyName, out value ) && ( value != null ) )
+                    hash ^= value.GetHashCode();
 
-                hash ^= value.GetHashCode();
-
-                if( !this.EndRangeInfos.TryGetValue( sortDescription.PropertyName, out value ) )
-                    throw new InvalidOperationException( "The data in the SelectionRange is not consistent." );
-
-                hash ^= value.GetHashCode();
+                if( this.EndRangeInfos.TryGetValue( sortDescription.PropertyName, out value ) && ( value != null ) )
+                    hash ^= value.GetHashCode();
             }
 
             return hash;
