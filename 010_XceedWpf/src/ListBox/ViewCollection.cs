@@ -145,7 +145,7 @@ namespace Xceed.Wpf.ListBox
 
       base.SetItem( index, item );
 
-      if( ( this.ActiveView == null ) || ( !this.ActiveView.IsActiveView ) )
+      if( ( this.ActiveView == null ) || ( this.ActiveView == existingItem ) || ( !this.ActiveView.IsActiveView ) )
       {
         this.ActiveView = item;
       }
