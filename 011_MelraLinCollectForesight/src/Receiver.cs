@@ -595,12 +595,9 @@ public sealed class Receiver : ILaunchMonitorReceiver
 
     private static double CalculateTotalSpinRate(SpinData s)
     {
-        double spinAxisHoriztonal = MathUtils.ToDegrees(Math.Atan2(s.SideSpinRPM, s.BackSpinRPM));
-        double? spinAxisVertical = MathUtils.ToRadians(spinAxisHoriztonal);
-        // With the numbers above, 500 / sin(9.46°) is about 3041 rpm, the same as sqrt(500² +
-        // 3000²). When sidespin is 0 the sine is 0 and the result is NaN, and Sanitize turns that
-        // into null.
-        return Math.Abs(s.SideSpinRPM / Math.Sin((double)spinAxisVertical));
+        // With the numbers above, sqrt(500² + 3000²) is about 3041 rpm. When sidespin is 0 the
+        // result equals the backspin.
+        return Math.Sqrt((double)s.SideSpinRPM * s.SideSpinRPM + (double)s.BackSpinRPM * s.BackSpinRPM);
     }
 
 

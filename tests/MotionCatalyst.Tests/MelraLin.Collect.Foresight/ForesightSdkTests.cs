@@ -87,11 +87,11 @@ namespace MotionCatalyst.Tests.Collect.Foresight
         }
 
         [Fact]
-        public void Zero_side_spin_leaves_the_total_spin_rate_unset()
+        public void Zero_side_spin_gives_the_backspin_as_total_spin_rate()
         {
             var launch = Receiver.ConvertFromForesightTypes(Ball(), null, Spin(3000f, 0f), Air()).LaunchData;
 
-            Assert.Null(launch.SpinRate);
+            Assert.Equal(3000, launch.SpinRate);
             Assert.Equal(0, launch.SpinAxisVertical);
         }
 
