@@ -75,15 +75,14 @@ namespace TelnoRen.Present.GUI.Resources.ValueConverters
                 object theParameter,
                 System.Globalization.CultureInfo theCulture)
             {
-                // Only a null array is checked. An array with fewer than two entries throws
-                // IndexOutOfRangeException below.
-                if (theValues == null)
+                // A null array or a null first entry gives blank text. An array with fewer than two
+                // entries throws IndexOutOfRangeException below.
+                if (theValues == null || theValues[0] == null)
                 {
                     return String.Empty;
                 }
 
-                // A null first entry fails this type test, and calling GetType on it in the
-                // message then throws NullReferenceException instead.
+                // A first entry of any other type fails this type test.
                 if (!(theValues[0] is Double))
                 {
                     throw new Exception("Source value was expected to be double, but was " +
@@ -142,9 +141,8 @@ namespace TelnoRen.Present.GUI.Resources.ValueConverters
                 object theParameter, 
                 System.Globalization.CultureInfo theCulture)
             {
-                // Only the array is null-checked. A null first entry reaches GetType in the
-                // message below and throws NullReferenceException.
-                if (theValues == null)
+                // A null array or a null first entry gives blank text.
+                if (theValues == null || theValues[0] == null)
                 {
                     return String.Empty;
                 }
