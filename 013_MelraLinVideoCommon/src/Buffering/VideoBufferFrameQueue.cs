@@ -204,7 +204,7 @@ public sealed class VideoBufferFrameQueue : IVideoBufferFrameQueue< IVideoFrame 
             using ( var frame = this._queue.RemoveFromFront() )
             {
                 var newMediaTime = frame.Value.MediaTimeStart;
-                currentDuration += newMediaTime - mediaTime;
+                currentDuration += this._queue.Count > 0 ? this._queue[ 0 ].Value.MediaTimeStart - newMediaTime : TimeSpan.Zero;
                 mediaTime       =  newMediaTime;
             }
         }
