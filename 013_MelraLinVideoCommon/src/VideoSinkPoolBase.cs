@@ -351,10 +351,10 @@ namespace MelraLin.Video.Common
 
         public TimeInterval IntervalToCapture { get; }
 
-        public Task AwaitStop(CancellationToken ct)
+        public async Task AwaitStop(CancellationToken ct)
         {
-            using var a = ct.Register(_tcs.SetCanceled);
-            return _tcs.Task;
+            using var a = ct.Register(() => _tcs.TrySetCanceled());
+            await _tcs.Task;
         }
 
         public bool ShouldStop(TimeInterval currentTimeInterval)
