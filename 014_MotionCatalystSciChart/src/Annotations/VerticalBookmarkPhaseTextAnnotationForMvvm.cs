@@ -12,6 +12,10 @@ public sealed class VerticalBookmarkPhaseTextAnnotationForMvvm : TextAnnotationF
     {
         base.PlaceAnnotation(coordinates);
         IAnnotationCanvas? canvas = GetCanvas(AnnotationCanvas);
+        if (canvas is null)
+        {
+            return;
+        }
         // Overrides the base Top, so the annotation's own Y coordinates have no effect on vertical
         // placement.
         SetValue(Canvas.TopProperty, canvas.ActualHeight - (ActualHeight / 2));
