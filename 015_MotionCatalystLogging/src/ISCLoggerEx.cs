@@ -9,7 +9,7 @@ public static class ISCLoggerEx
 
     /// <summary>
     /// The continuation runs whether the task succeeds, faults or is cancelled, and the returned
-    /// task is the continuation, so callers awaiting it do not see the original task's exception.
+    /// task completes as the original task did, so callers awaiting it see its exception.
     /// </summary>
     public static Task DebugTimedAsync(this ISCLogger logger, Task task,
         LogTimedHandler handler, string startVerb, string endVerb)
@@ -25,8 +25,8 @@ public static class ISCLoggerEx
 
             logger.Debug($"{handler(endVerb)} ({duration}).");
 
-            return;
-        });
+            return _;
+        }).Unwrap();
     }
 
     /// <summary>
