@@ -85,8 +85,8 @@ public static class ISCLoggerExtensions
         /// </summary>
         public void Debug(StringIfNotFormattableStringAdapter message,
             [CallerLineNumber] int callerLineNumber = default,
-            [CallerFilePath] string? callerFilePath = default,
-            [CallerMemberName] string? methodName = default)
+            [CallerMemberName] string? methodName = default,
+            [CallerFilePath] string? callerFilePath = default)
         {
             if (IsDebugEnabled)
             {
