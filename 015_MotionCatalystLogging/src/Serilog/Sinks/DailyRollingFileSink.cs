@@ -72,11 +72,15 @@ internal sealed class DailyRollingFileSink : ILogEventSink, IDisposable
     {
         lock (this._lock)
         {
-            if (this._disposed || this._writer == null)
+            if (this._disposed)
                 return;
 
             try
             {
+                // Reopen the file if an earlier roll left no open writer
+                if (this._writer == null)
+                    this._writer = this.OpenAppendFile();
+
                 // Check for day transition
                 string currentDate = this._dateProvider();
                 // Dates are compared as yyyyMMdd strings, so the first event after midnight moves
@@ -91,6 +95,7 @@ internal sealed class DailyRollingFileSink : ILogEventSink, IDisposable
                     // Roll to new file at day transition
                     this._writer.Flush();
                     this._writer.Dispose();
+                    this._writer = null;
 
                     LogFileRoller.RollToDateBackup(
                         this._activeFilePath,
@@ -120,6 +125,7 @@ internal sealed class DailyRollingFileSink : ILogEventSink, IDisposable
                 {
                     this._writer.Flush();
                     this._writer.Dispose();
+                    this._writer = null;
 
                     LogFileRoller.RollToDateBackup(
                         this._activeFilePath,
