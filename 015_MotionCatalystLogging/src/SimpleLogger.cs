@@ -292,8 +292,7 @@ namespace MotionCatalyst.Logging
         }
         private void LogInternal(string level, string message, Exception e)
         {
-            // The message is escaped but the exception text is not, so braces in a stack trace
-            // reach Log unchanged.
+            // The message and the exception text are both escaped before they reach Log.
             Log($"{TimeString}{level} {message.StringFormatEscape()}\n{GetExceptionText(e)}");
         }
         private void LogInternal(string level, string message)
@@ -315,7 +314,7 @@ namespace MotionCatalyst.Logging
         {
             // A null exception gives an empty second line, not the text "null".
             if (e == null) return "";
-            return e.ToString();
+            return e.ToString().StringFormatEscape();
         }
     }
 }
