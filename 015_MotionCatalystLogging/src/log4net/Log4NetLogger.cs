@@ -143,7 +143,7 @@ public sealed class Log4NetLogger : ScLoggerBase, ISCLogger
                 if (IsValidFormatSpecifier(content))
                 {
                     // Parse the index (digits before optional ':')
-                    int colonIndex = content.IndexOf(':');
+                    int colonIndex = content.IndexOfAny(',', ':');
                     ReadOnlySpan<char> indexSpan = colonIndex >= 0 ? content.Slice(0, colonIndex) : content;
 
                     // TryParse fails when the digits overflow int. In that case the group falls
@@ -172,8 +172,8 @@ public sealed class Log4NetLogger : ScLoggerBase, ISCLogger
                         // Copy format portion (e.g., ":F2") if present
                         if (colonIndex >= 0)
                         {
-                            // The slice starts at the colon, so ":F2" is copied whole, keeping the
-                            // user's format string after the new index.
+                            // The slice starts at the comma or colon, so ",5" or ":F2" is copied
+                            // whole, keeping the user's alignment and format after the new index.
                             ReadOnlySpan<char> formatPortion = content.Slice(colonIndex);
                             formatPortion.CopyTo(buffer.Slice(destIndex));
                             destIndex += formatPortion.Length;
@@ -291,8 +291,8 @@ public sealed class Log4NetLogger : ScLoggerBase, ISCLogger
     /// </summary>
     private static bool IsValidFormatSpecifier(ReadOnlySpan<char> content)
     {
-        // Examples: "12" and "1:N2" return true. "" and "A1B2" return false, and so does "0,5",
-        // because only digits or a colon may follow the leading digits.
+        // Examples: "12", "1:N2" and "0,5" return true. "" and "A1B2" return false, because only
+        // digits, an alignment or a colon may follow the leading digits.
         if (content.Length == 0)
             return false;
 
@@ -312,6 +312,19 @@ public sealed class Log4NetLogger : ScLoggerBase, ISCLogger
         // If we're at a colon, check if we have at least one digit before it
         if (i > 0 && i < content.Length && content[i] == ':')
             return true;
+
+        // An alignment such as ",5" or ",-5" may follow the index, then the end or a colon
+        if (content[i] == ',')
+        {
+            int j = i + 1;
+            if (j < content.Length && content[j] == '-')
+                j++;
+            int digitsStart = j;
+            while (j < content.Length && content[j] >= '0' && content[j] <= '9')
+                j++;
+            if (j > digitsStart && (j == content.Length || content[j] == ':'))
+                return true;
+        }
 
         return false;
     }
