@@ -15,7 +15,7 @@ public sealed class RelativePathConverter : ValueConverter<string, string>
     { }
 
     /// <summary>
-    /// A path outside baseDir is stored as null, so the path is lost on save.
+    /// A path outside baseDir is stored as an absolute path.
     /// </summary>
     private static string? ToRelative(string? absolutePath, DirectoryInfo baseDir)
     {
@@ -31,7 +31,7 @@ public sealed class RelativePathConverter : ValueConverter<string, string>
 
         if (!normalizedAbsolutePath.StartsWith(baseDirectoryPath, StringComparison.OrdinalIgnoreCase))
         {
-            return null;
+            return normalizedAbsolutePath;
         }
 
         return Path.GetRelativePath(baseDir.FullName, normalizedAbsolutePath);
