@@ -70,7 +70,11 @@ public sealed class CustomDbSet<T> : ICustomDbSet<T> where T : class
         T? existing = Find(keyValue);
         if (existing is not null)
         {
-            // A tracked instance other than item with the same key makes Update throw.
+            // A tracked instance other than item with the same key is detached so Update can track item.
+            if (!ReferenceEquals(existing, item))
+            {
+                _dbSet.Entry(existing).State = EntityState.Detached;
+            }
             Update(item);
         }
         else
