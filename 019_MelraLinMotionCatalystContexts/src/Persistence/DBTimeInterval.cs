@@ -73,7 +73,7 @@ namespace MelraLin.MotionCatalyst.Contexts.Persistence
 
 			if (value == null)
 			{
-				parameter.Value = null;
+				parameter.Value = DBNull.Value;
 			}
 			else
 			{
