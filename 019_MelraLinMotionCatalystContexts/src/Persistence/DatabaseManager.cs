@@ -23,7 +23,7 @@ namespace MelraLin.MotionCatalyst.Contexts.Persistence
 		private IApplicationPaths _applicationPaths;
 		/// <summary>
 		/// When false, an outdated database is only logged and left unmigrated, and the
-		/// orphaned-row cleanup still runs.
+		/// orphaned-row cleanup is skipped for it.
 		/// </summary>
 		private bool _migrateOnVerify;
 		/// <summary>
@@ -319,6 +319,14 @@ namespace MelraLin.MotionCatalyst.Contexts.Persistence
 			// Migrations run before the cleanup because the cleanup queries tables in their
 			// migrated shape.
 			await ApplyMigrationsAsync(dataSource, filepath);
+			if (!_migrateOnVerify)
+			{
+				using var versionDb = new NativeDB(dataSource);
+				if (GetDatabaseVersion(versionDb) < MigrationManager.DatabaseVersion)
+				{
+					return false;
+				}
+			}
 			return DeleteOrphanedRowsUnlessLocked(dataSource);
 		}
 
