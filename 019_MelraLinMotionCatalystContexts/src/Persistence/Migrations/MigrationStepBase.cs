@@ -132,7 +132,7 @@ public abstract class MigrationStepBase : IDisposable
 
     double GetProgress(TimeSpan estimatedTimeRemaining)
     {
-        if (_itemCount == 1)
+        if (_itemCount <= 1)
         {
             return MathUtils.InvLerp(estimatedTimeRemaining.TotalSeconds,  EstimatedDuration.TotalSeconds, 0d);
         }
