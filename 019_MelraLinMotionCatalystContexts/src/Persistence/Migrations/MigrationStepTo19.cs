@@ -133,13 +133,13 @@ namespace MelraLin.MotionCatalyst.Contexts.Persistence.Migrations
                                             // locale. Everything before the last "kg" is the
                                             // number.
                                             float value = (float)Convert.ToDouble(sample.Substring(0, index).Trim(), culture);
-                                            // The time is whole milliseconds in Int16, so any
-                                            // value above 32767 ms throws.
-                                            short ms = Convert.ToInt16(time, culture);
+                                            // The time is whole milliseconds in Int32.
+                                            int ms = Convert.ToInt32(time, culture);
                                             muxer.EnqueueChannelSamples(channel, new[] { new TimeSample<float>(TimeSpan.FromMilliseconds(ms), value) });
                                         }
                                     } catch(Exception ex) {
-                                        Log.Model.Debug(ex, "Invalid value when converting old force plate data");
+                                        Log.Model.Error(ex, "Invalid value when converting old force plate data");
+                                        throw;
                                     }
                                 }
                             }
@@ -226,8 +226,10 @@ namespace MelraLin.MotionCatalyst.Contexts.Persistence.Migrations
                 bf.Serialize(stream, obj);
             } catch(DirectoryNotFoundException ex) {
                 Log.Model.Error(ex, "Directory not found for file: " + filepath);
+                throw;
             } catch(Exception ex) {
                 Log.Model.Error(ex, "Serializing of file: " + filepath + " failed");
+                throw;
             }
         }
     }
