@@ -37,7 +37,9 @@ internal sealed class MigrationStepTo30 : MigrationStepBase
             {
                 int takeId = reader.GetInt32(reader.GetOrdinal("TakeID"));
                 int swingPhase = reader.GetInt32(reader.GetOrdinal("SwingPhase"));
-                string tmp = TryFixColumn(reader.GetString(reader.GetOrdinal("TimeInterval")));
+                string tmp = reader.IsDBNull(reader.GetOrdinal("TimeInterval"))
+                    ? null
+                    : TryFixColumn(reader.GetString(reader.GetOrdinal("TimeInterval")));
                 if (tmp == null) // Can't be fixed!
                     toDelete.Add(Tuple.Create(takeId, swingPhase));
                 else
