@@ -53,8 +53,8 @@ internal sealed class MigrationStepTo36 : MigrationStepBase
         var start = DateTime.UtcNow;
 
         // Batches of 100 keep each "in @takeIds" list short, since Dapper expands it into one
-        // parameter per id. Club points and take rows are loaded only for ids in the ball list.
-        foreach (var takeIds in ballTakeIds.Batch(100))
+        // parameter per id. Points and take rows are loaded for every id in either list.
+        foreach (var takeIds in ballTakeIds.Union(clubTakeIds).Batch(100))
         {
             takeIdToBallTrajectory.AddAll(QueryBallTrajectoryForTakes(conn, takeIds));
             takeIdToClubTrajectory.AddAll(QueryClubTrajectoryForTakes(conn, takeIds));
