@@ -104,10 +104,10 @@ internal sealed class MigrationStepTo38 : MigrationStepBase
     {
         return new[] {
                 // Ball flight paths.
-                "select distinct substr(BallTrajectoryFilePath, 0, instr(BallTrajectoryFilePath, '\\golfers\\')) from LaunchMonitorData;",
+                "select distinct substr(replace(BallTrajectoryFilePath, '/', '\\'), 0, instr(replace(BallTrajectoryFilePath, '/', '\\'), '\\golfers\\')) from LaunchMonitorData;",
 
                 // Club path.
-                "select distinct substr(ClubTrajectoryFilePath, 0, instr(ClubTrajectoryFilePath, '\\golfers\\')) from LaunchMonitorData;",
+                "select distinct substr(replace(ClubTrajectoryFilePath, '/', '\\'), 0, instr(replace(ClubTrajectoryFilePath, '/', '\\'), '\\golfers\\')) from LaunchMonitorData;",
             }
             .SelectMany(DB.ExecuteQueryToStrings)
             .Where(path => !string.IsNullOrWhiteSpace(path) && Path.IsPathRooted(path))
