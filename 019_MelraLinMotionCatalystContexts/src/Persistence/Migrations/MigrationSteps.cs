@@ -415,9 +415,9 @@ ALTER TABLE VideoClip ADD TotalFrames INTEGER NOT NULL DEFAULT 0;
         ADD HardwareDataID INT;
 
         UPDATE MotionCapture
-        SET HardwareDataID = vc.HardwareDataID
-        FROM MotionCapture mc
-        JOIN VideoClip vc ON mc.VideoClipID = vc.VideoClipID;
+        SET HardwareDataID = (SELECT vc.HardwareDataID
+        FROM VideoClip vc
+        WHERE vc.VideoClipID = MotionCapture.VideoClipID);
 
         ALTER TABLE MotionCapture
         DROP COLUMN VideoClipID;
