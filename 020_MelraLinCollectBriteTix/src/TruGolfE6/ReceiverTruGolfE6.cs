@@ -1,3 +1,4 @@
+using System.Xml;
 using System.Xml.XPath;
 using MelraLin.Collect.Core.LaunchMonitor;
 using MotionCatalyst.Logging;
@@ -23,7 +24,8 @@ public sealed class ReceiverTruGolfE6 : LaunchMonitorNetworkReceiverBase
         try
         {
             using var reader = new StringReader(message);
-            var doc = new XPathDocument(reader);
+            using var xmlReader = XmlReader.Create(reader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null });
+            var doc = new XPathDocument(xmlReader);
             var nav = doc.CreateNavigator();
             // Both nodes are looked up at the document root, so one message holding both raises
             // the begin states and then the complete data in order.
