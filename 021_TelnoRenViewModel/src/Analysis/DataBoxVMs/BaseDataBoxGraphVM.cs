@@ -1008,7 +1008,7 @@ internal abstract class BaseDataBoxGraphVM : BaseDataBoxVM, IDataBoxGraphVM
                              DataBoxType = graphParams.Chart.DataBoxType,
                              Description = graphParams.Chart.Title,
                              Color       = GraphColorBrushes.GetChartStrokeBrush(graphParams.Chart.Color).Color,
-                             SeriesIndex = new List<int> { _seriesFilterSource.Count },
+                             SeriesIndex = new List<int> { _chartSeriesSource.Count - 1 },
                              IsChecked   = dataBoxLayoutFiltersEntry?.IsChecked ?? true,
                          };
 
@@ -1043,9 +1043,10 @@ internal abstract class BaseDataBoxGraphVM : BaseDataBoxVM, IDataBoxGraphVM
 
         var filter = new SeriesGraphFilterVM
                          {
+                             DataBoxType = graphParams.Chart.DataBoxType,
                              Description = graphParams.Chart.Title,
                              Color = GraphColorBrushes.GetChartStrokeBrush(graphParams.Chart.Color).Color,
-                             SeriesIndex = [_seriesFilterSource.Count, _seriesFilterSource.Count + 1],
+                             SeriesIndex = [_chartSeriesSource.Count - 2, _chartSeriesSource.Count - 1],
                              IsChecked   = dataBoxLayoutFiltersEntry?.IsChecked ?? true,
                          };
 
