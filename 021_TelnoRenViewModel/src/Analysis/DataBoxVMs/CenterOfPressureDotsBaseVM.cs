@@ -37,10 +37,6 @@ public abstract class CenterOfPressureDotsBaseVM : ReactiveObject, ICenterOfPres
     {
         _guiSettings = guiSettings ?? throw new ArgumentNullException(nameof(guiSettings));
         ZIndex = zIndex;
-        // Assigning true writes straight into the shared GUI settings, so creating any instance
-        // switches per-foot CoP display on in WeightShiftDataBox for everything reading that
-        // setting.
-        ShowCopPerFoot = true;
     }
 
     /// <summary>
