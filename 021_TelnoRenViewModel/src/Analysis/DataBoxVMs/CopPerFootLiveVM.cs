@@ -68,7 +68,7 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
 			// Bounds come from the same stream as Data; a null item gives the default rect rather
 			// than a null.
 			_boundsProp = dataObs
-					.Select( v => v?.Rect ?? default )
+					.Select( v => v?.AreaRect ?? default )
 					.Catch( ( Exception e ) =>
 					{
 						VM.Error( e, "Error when determining the bounds to use" );
