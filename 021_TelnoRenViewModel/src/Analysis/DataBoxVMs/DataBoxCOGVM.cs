@@ -308,6 +308,11 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
 
         void OnLivePressureDataViewCopViewChanged(object sender, EventArgs e)
         {
+            if (Mode != DataBoxPresentationMode.Live)
+            {
+                return;
+            }
+
             // A live motion plate that is reporting centre-of-pressure samples takes precedence,
             // so updates from the pressure pad are ignored while the plate has data.
             if (_analysisModel.LiveMotionPlateDataView != null &&
@@ -673,6 +678,10 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
                 };
 
                 baseStance = SwingAnalysis.DataView.PressurePad.BaseStance;
+            }
+            else
+            {
+                Pressure = null;
             }
 
             if (baseStance != null && baseStance.IsValid)
