@@ -33,6 +33,7 @@ internal sealed class DataBoxPressureAndStanceLiveVM : DataBoxPressureAndStanceB
     private bool _isDisposed;
     private readonly StanceDetailsLiveVM _stanceDetails;
     private readonly DisposableGroup _subs = new();
+    private readonly CenterOfPressureTraceLiveVM[] _copTraces;
 
     public DataBoxPressureAndStanceLiveVM(
         Ref<IAnalysisEntryPressureAndStanceLive> analysisEntry,
@@ -89,6 +90,7 @@ internal sealed class DataBoxPressureAndStanceLiveVM : DataBoxPressureAndStanceB
         var leftFootTrace = new CenterOfPressureTraceLiveVM(guiSettings, analysisEntry.Value, CopTraceTypeEnum.Left, 50);
         var rightFootTrace = new CenterOfPressureTraceLiveVM(guiSettings, analysisEntry.Value, CopTraceTypeEnum.Right, 60);
         var centerTrace = new CenterOfPressureTraceLiveVM(guiSettings, analysisEntry.Value, CopTraceTypeEnum.Center, 70);
+        _copTraces = [leftFootTrace, rightFootTrace, centerTrace];
 
         //combined COP path
         if (guiSettings.WeightShiftDataBox.ShowCombinedCopPath)
@@ -240,8 +242,13 @@ internal sealed class DataBoxPressureAndStanceLiveVM : DataBoxPressureAndStanceB
         {
             _subs.Dispose();
 
-            // Only layers still in the list are disposed here. A foot or combined trace that the
-            // settings have removed is not reached by this loop.
+            // Traces that the settings have removed from the list are disposed first; the loop
+            // below then disposes the layers still in the list.
+            foreach (var removedTrace in _copTraces.Where(t => !LayoutEntriesSource.Items.Contains(t)).OfType<IDisposable>())
+            {
+                removedTrace.Dispose();
+            }
+
             foreach (var disposableEntry in LayoutEntriesSource.Items.OfType<IDisposable>())
             {
                 disposableEntry.Dispose();
