@@ -1,4 +1,5 @@
 using System;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows.Input;
 using DynamicData;
@@ -73,6 +74,7 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
 				throw new ArgumentNullException("unitValueVMFactory");
 			}
 			_guiSettings = settingsModel.Gui;
+			_stanceDetailsDisplayMode = _guiSettings.PressureAndStanceStanceDetailsDisplayMode;
 			SensorPlateLayoutSettings = new SensorPlateLayoutSettingsPlaybackVM(formatConfigFactory, settingsModel, sensorPlateLayoutSettingsModel, analysisEntry.Value, schedulers);
 			// Rotation is a value in degrees and is turned into a UnitsNet Angle here. For
 			// example, 90 becomes Angle.FromDegrees(90).
@@ -150,6 +152,18 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
 					// result is copied with ToArray before RemoveMany changes the list it was read
 					// from.
 					LayoutEntriesSource.RemoveMany(LayoutEntriesSource.Items.OfType<CenterOfPressureTracePlaybackVM>().Where((CenterOfPressureTracePlaybackVM trace) => trace.TraceType == CopTraceTypeEnum.CenterOfPressure).ToArray());
+				}
+			}));
+			// Traces that are not in the list at dispose time are disposed here; the others are
+			// disposed with the list items.
+			_subs.Add(Disposable.Create(delegate
+			{
+				foreach (CenterOfPressureTracePlaybackVM trace in new[] { leftFootTrace, rightFootTrace, centerTrace })
+				{
+					if (!LayoutEntriesSource.Items.Contains(trace))
+					{
+						(trace as IDisposable)?.Dispose();
+					}
 				}
 			}));
 			HasOptionsOther = true;
