@@ -136,8 +136,8 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
             var maxForceSample = spinKickData.First();
             maxForceTiming = maxForceSample.Time;
             maxForce = minForce = spinKickData.First().Value;
-            // The bound is Count - 1, so the last sample is never examined.
-            for (int i = 0; i < spinKickData.Count - 1; i++)
+            // Every sample, including the last, is examined.
+            for (int i = 0; i < spinKickData.Count; i++)
                 if (spinKickData[i].Value > maxForce)
                 {
                     maxForce = spinKickData[i].Value;
