@@ -68,7 +68,9 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
             var xtimes = samples.Select(v => v.Time.TotalSeconds).ToList();
 
 
-            var interpolation = MathNet.Numerics.Interpolation.CubicSpline.InterpolateAkima(xtimes, samples.Select(v => v.Data));
+            var interpolation = samples.Count < 5
+                ? MathNet.Numerics.Interpolation.CubicSpline.InterpolateNatural(xtimes, samples.Select(v => v.Data))
+                : MathNet.Numerics.Interpolation.CubicSpline.InterpolateAkima(xtimes, samples.Select(v => v.Data));
 
             var start = samples.First().Time;
             var lastTime = samples.Last().Time;
