@@ -114,6 +114,7 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxes
             // The union of the two sources. For viewports other than the left one, the live side
             // is an always empty change set, so only playback entries appear.
             AllEntries = liveEntries.Or(playbackEntries).AsObservableList();
+            _cds.Add(AllEntries);
 
             // Selecting entries for each slot
             var entryForSlot = AllEntries.Connect()
@@ -138,9 +139,10 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxes
 
                         return indexDataBoxTuple;
                     })
-                .CreateChangeSetFromCollection(v => v.Index, new ValueComparer<(int Index, AnalysisEntryAndSubView)>(v => v.Item2.AnalysisEntry)).Transform(v => v.Item2);
+                .CreateChangeSetFromCollection(v => v.Index, new ValueComparer<(int Index, AnalysisEntryAndSubView)>(v => v.Item2)).Transform(v => v.Item2);
 
             EntryForSlot = entryForSlot.AsObservableCache();
+            _cds.Add(EntryForSlot);
         }
 
         private void UpdatePreferredDataBoxesWithDefaultIfEmpty(
