@@ -194,6 +194,7 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxes
                 .AsObservableList();
 
             _availableDataBoxes = analysisList;
+            _cds.Add(analysisList);
         }
 
         public IObservableList<IDataBoxVM> AvailableDataBoxes => _availableDataBoxes;
