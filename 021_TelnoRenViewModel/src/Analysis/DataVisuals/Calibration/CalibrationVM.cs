@@ -58,10 +58,10 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.Calibration
             _multiViewVM = multiViewVM;
 
             // These two subscriptions only track whether each port has any calibration at all.
-            // They are kept apart from the Bind pipelines so the flags follow the raw change sets.
+            // They are kept apart from the Bind pipelines so the flags follow the source collections.
             calibrationModel.CalibrationProgressViewPortA.Connect()
                 .ObserveOn(schedulers.UiDispatcher)
-                .Select(calibration => calibration.Any())
+                .QueryWhenChanged(items => items.Count > 0)
                 .SubCatchLog(any =>
                 {
                     HasViewPortAData = any;
@@ -70,7 +70,7 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.Calibration
             
             calibrationModel.CalibrationProgressViewPortB.Connect()
                 .ObserveOn(schedulers.UiDispatcher)
-                .Select(calibration => calibration.Any())
+                .QueryWhenChanged(items => items.Count > 0)
                 .SubCatchLog(any =>
                 {
                     HasViewPortBData = any;
