@@ -401,6 +401,7 @@ public sealed class FastAngleArcVisual3D : ModelVisual3D, IVisual3DTooltip
         _translateTransform.OffsetX = Center.X;
         _translateTransform.OffsetY = Center.Y;
         _translateTransform.OffsetZ = Center.Z;
+        UpdateVisual();
     }
 
     private void UpdateScale()
