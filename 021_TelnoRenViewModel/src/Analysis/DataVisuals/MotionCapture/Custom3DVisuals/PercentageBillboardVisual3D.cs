@@ -77,8 +77,9 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture.Custom3DVisuals
         public PercentageBillboardVisual3D()
             : base(new BillboardVisualCache(MinPercentage, MaxPercentage))
         {
-            // Forces the initial render. The default value 0 equals LastValue 0, but ForceUpdate
-            // is false, so this call returns early unless a style change happened first.
+            // Forces the initial render. The default value 0 equals LastValue 0, so ForceUpdate
+            // is set to keep this call from returning early.
+            ForceUpdate = true;
             UpdateVisual();
         }
 
