@@ -51,13 +51,13 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture.Custom3DVisuals
                 Thickness = Thickness
             };
 
-            // Combine all three lines into a single model group
+            // Model group for this visual's own content
             var group = new Model3DGroup();
-            // Only the line models are reused. The LinesVisual3D instances are not added as
-            // children, so their thickness updates will not reach this group.
-            group.Children.Add(_xAxisLine.Content);
-            group.Children.Add(_yAxisLine.Content);
-            group.Children.Add(_zAxisLine.Content);
+            // The LinesVisual3D instances are added as children so they attach to the viewport
+            // and generate their screen-space line geometry.
+            Children.Add(_xAxisLine);
+            Children.Add(_yAxisLine);
+            Children.Add(_zAxisLine);
 
             Content = group;
         }
