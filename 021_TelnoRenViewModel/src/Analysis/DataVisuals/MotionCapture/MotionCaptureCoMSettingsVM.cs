@@ -130,7 +130,7 @@ public sealed partial class MotionCaptureCoMSettingsVM : ReactiveObject, IMotion
             .AddTo(_cds);
 
         studentWeightObservable.ObserveOn(schedulers.UiDispatcher)
-            .Subscribe(studentWeight => StudentWeight = studentWeight == null ? (double?) null : studentWeight.Value.ToUnit(_massUnit).Kilograms)
+            .Subscribe(studentWeight => StudentWeight = studentWeight == null ? (double?) null : studentWeight.Value.As(_massUnit))
             .AddTo(_cds);
 
         // There is no ObserveOn here, so UpdateMassUnit runs on whichever thread SelectedMassUnit
