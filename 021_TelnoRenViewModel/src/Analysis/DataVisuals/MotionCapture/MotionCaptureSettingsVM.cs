@@ -324,7 +324,7 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture
 				.AddTo(_cds);
 
 			// Each live camera VM is rebuilt when its lens-correction Enabled setting or camera
-			// angle changes, and the replaced VM is disposed via the true flag on Transform.
+			// angle changes (the true flag on Transform).
 			video
 				.ObserveOn(schedulers.UiDispatcher)
 				.Transform(v => ((ICaptureModelSourceVideo)v).VideoDevice.VideoSource)
@@ -451,6 +451,8 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture
                     return;
                 }
 
+                var mocapStage = _mocapStage;
+
                 try
                 {
 					var detectionStrategy = new EveryFrameDetectionStrategy();
@@ -476,20 +478,20 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture
 						_motionCaptureSettingsModel.SetShowMotionCaptureInSettings(true, true);
 					}
 
-					// _mocapStage was set by the last UpdateMocapStatus call, so a take that
+					// mocapStage was taken before processing started, so a take that
 					// already had mocap data is reported as a reprocess.
-					await analytics.CollectMocapAsync(takeToProcess.Value.Take.Entity, _mocapStage,
+					await analytics.CollectMocapAsync(takeToProcess.Value.Take.Entity, mocapStage,
 						CollectStatusEnum.Success).ConfigureAwait(false);
                 }
                 catch (OperationCanceledException)
                 {
-                    await analytics.CollectMocapAsync(takeToProcess.Value.Take.Entity, _mocapStage,
+                    await analytics.CollectMocapAsync(takeToProcess.Value.Take.Entity, mocapStage,
                         CollectStatusEnum.Canceled).ConfigureAwait(false);
                     throw;
                 }
                 catch (Exception)
                 {
-                    await analytics.CollectMocapAsync(takeToProcess.Value.Take.Entity, _mocapStage,
+                    await analytics.CollectMocapAsync(takeToProcess.Value.Take.Entity, mocapStage,
                         CollectStatusEnum.Failure).ConfigureAwait(false);
                     throw;
                 }
