@@ -345,10 +345,10 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.PressureDistribution
             // Restore original material
             if (_originalMaterial != null)
             {
-                BoxModel.Material = _originalMaterial;
+                BoxModel.Material = Material;
                 // An explicit BackMaterial still wins over the restored front material, matching
                 // UpdateMaterial.
-                BoxModel.BackMaterial = BackMaterial ?? _originalMaterial;
+                BoxModel.BackMaterial = BackMaterial ?? Material;
             }
 
             _originalMaterial = null;
