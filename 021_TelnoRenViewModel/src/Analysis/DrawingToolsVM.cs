@@ -615,6 +615,7 @@ namespace TelnoRen.ViewModel.Analysis
         {
             // Only Golf and Tennis enable the sway tool. Every other sport hides it.
             ShowSwayTool = sportEnum == MelraLin.DomainModel.Core.SportEnum.Golf || sportEnum == MelraLin.DomainModel.Core.SportEnum.Tennis;
+            this.RaisePropertyChanged(nameof(IsSwayFigureVisible));
         }
 
         private void ForAllViewPorts(Action<IVideoViewVM> act)
@@ -750,6 +751,7 @@ namespace TelnoRen.ViewModel.Analysis
                     this.RaisePropertyChanged(nameof(IsTextEnabled));
                     this.RaisePropertyChanged(nameof(IsFreehandEnabled));
                     this.RaisePropertyChanged(nameof(IsZoomEnabled));
+                    this.RaisePropertyChanged(nameof(IsSwayEnabled));
 
                     DrawingToolChanged?.Invoke(value);
                 }
@@ -771,7 +773,7 @@ namespace TelnoRen.ViewModel.Analysis
                     return;
                 }
 
-                videoView.DrawingColor = Colors.Yellow;
+                videoView.DrawingColor = _drawingColor;
                 videoView.DrawingTool = DefaultTool;
                 // 2.5 is the same width that DrawingThickness gives for Medium.
                 videoView.DrawingThickness = 2.5;
