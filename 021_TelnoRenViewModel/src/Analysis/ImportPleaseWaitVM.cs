@@ -109,11 +109,12 @@ namespace TelnoRen.ViewModel.Analysis
         /// </summary>
         private void WorkerOnCompleted(IList<Take> completedItems, UnitsNet.Ratio progress)
         {
-            // Reads the bound collection, so failures not yet dispatched to the UI thread are not
+            // Reads the source list, so failures not yet dispatched to the UI thread are also
             // counted.
-            if (FailedItems.Count > 0)
+            var failedItems = _failedItems.Items.ToList();
+            if (failedItems.Count > 0)
             {
-                Log.VM.Warn($"Failed to import {FailedItems.Count} of {_worker.NumWorkItems} takes.");
+                Log.VM.Warn($"Failed to import {failedItems.Count} of {_worker.NumWorkItems} takes.");
 
                 var numCompleted = completedItems.Count;
                 var numTotal = _worker.NumWorkItems;
@@ -129,7 +130,7 @@ namespace TelnoRen.ViewModel.Analysis
             }
 
             var completedItemIds = completedItems.Select(take => take.id).ToList();
-            var failedItemNames = FailedItems.Select(x => x.Filename).ToList();
+            var failedItemNames = failedItems.Select(x => x.Filename).ToList();
             _resultTcs.SetResult(new ImportPleaseWaitResult(completedItemIds, failedItemNames));
         }
 
