@@ -294,8 +294,8 @@ public sealed class LayoutFavoritesVM : ReactiveObject, ILayoutFavoritesVM
             message,
             TelnoRen.Model.Interfaces.Messages.MessageBoxButton.YesNo);
 
-        // Only an explicit No aborts the delete. Any other result goes ahead with it.
-        if (userChoice == TelnoRen.Model.Interfaces.Messages.MessageBoxResult.No)
+        // Only an explicit Yes goes ahead with the delete. Any other result aborts it.
+        if (userChoice != TelnoRen.Model.Interfaces.Messages.MessageBoxResult.Yes)
         {
             return;
         }
@@ -306,6 +306,7 @@ public sealed class LayoutFavoritesVM : ReactiveObject, ILayoutFavoritesVM
             // The view-model list is changed only if the model removal succeeded, which keeps the
             // two in step.
             _savedLayoutsSource.Remove(layoutVM);
+            this.RaisePropertyChanged(nameof(CanAddNewLayout));
             _layoutFavoritesModel.SaveChanges();
 
             // Fire-and-forget: Track layout deleted event for analytics
