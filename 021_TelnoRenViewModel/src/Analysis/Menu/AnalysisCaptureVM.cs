@@ -142,7 +142,7 @@ public sealed class AnalysisCaptureVM : ReactiveObject, IAnalysisCaptureVM, IDis
                                              .SubCatchLog(TakeCaptureModelOnStateChanged));
 
         // Each new capture job gets a fresh TakeCaptureJobVM, and the previous one is released
-        // only when the job becomes null. Synchronize on _syncRoot keeps this handler from
+        // once it is replaced or the job becomes null. Synchronize on _syncRoot keeps this handler from
         // interleaving with the arm-state and State handlers, which share the same lock.
         _subscriptions.Add(activeCaptureModel.LatestActiveCapture
                                              .DistinctUntilChanged()
@@ -162,6 +162,7 @@ public sealed class AnalysisCaptureVM : ReactiveObject, IAnalysisCaptureVM, IDis
                                                       return;
                                                   }
 
+                                                  var replacedCaptureVM = (IDisposable?)ActiveCaptureVM;
                                                   ActiveCaptureVM = new TakeCaptureJobVM(takeCaptureJob,
                                                                                          activeCaptureModel,
                                                                                          _workModel,
@@ -169,6 +170,7 @@ public sealed class AnalysisCaptureVM : ReactiveObject, IAnalysisCaptureVM, IDis
                                                                                          settingsModel,
                                                                                          dbRepository,
                                                                                          instantReplaySettings);
+                                                  replacedCaptureVM?.Dispose();
                                                   ShowCaptureProgress = true;
                                               })
                     );
@@ -459,6 +461,7 @@ public sealed class AnalysisCaptureVM : ReactiveObject, IAnalysisCaptureVM, IDis
             _isReadyToCapture.Dispose();
 
             _subscriptions.Dispose();
+            ((IDisposable?)_activeCaptureVM)?.Dispose();
             _canManualTriggerProperty.Dispose();
             _workModel.WorkSessionEnding -= WorkspaceWorkSessionEnding;
             _workModel.WorkSessionEndedEvent -= WorkModelOnWorkSessionEndedEvent;
