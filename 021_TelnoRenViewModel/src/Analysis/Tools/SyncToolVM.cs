@@ -236,6 +236,7 @@ public class SyncToolVM : ReactiveObject, ISyncToolVM
             if (value is SyncToolEntryVM { IsSelected: true })
             {
                 ResetSync();
+                value = null;
             }
             else
             {
