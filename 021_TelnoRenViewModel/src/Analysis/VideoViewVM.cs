@@ -414,7 +414,7 @@ public sealed class VideoViewVM : ReactiveObject, IVideoViewVM
         {
             // Counter that hands out capture draw controls in creation order. It rises with each
             // window created and is stepped back when a window reports a position change. It is
-            // never reset on removal, so it can exceed 3 and index past the four draw controls.
+            // never reset on removal, so it can exceed 3; the draw control is picked modulo 4.
             var viewPortIndex = 0;
             var captureModelSourceVideoDevices = captureModel.CaptureSources
                 .Connect()
@@ -439,7 +439,7 @@ public sealed class VideoViewVM : ReactiveObject, IVideoViewVM
                             this, 
                             captureModelSourceVideo, 
                             viewPort, 
-                            captureDrawControls[viewPortIndex], 
+                            captureDrawControls[viewPortIndex % 4], 
                             (o, n, a) => UndoActionAdded?.Invoke(o, n, a),
                             ViewPortWindowPositionChanged
                             );
