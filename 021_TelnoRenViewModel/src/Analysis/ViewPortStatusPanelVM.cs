@@ -158,11 +158,12 @@ public sealed partial class ViewPortStatusPanelVM : ReactiveObject, IViewPortSta
             (playbackA, playbackB) => viewPort == ViewPort.A ? playbackA : playbackB);
 
         // Playback info updates on each change of this pane's take while the state is Playback.
-        // CombineLatest keeps the last Playback state, so a take change arriving later still
-        // updates the strip.
+        // CombineLatest keeps the last state, so a take change arriving later updates the strip
+        // only while the state is still Playback.
         _systemStateModel.SystemStateObservable
-            .Where(state => state == SystemStateEnum.Playback)
-            .CombineLatest(activePlayback, (_, takeEntry) => takeEntry)
+            .CombineLatest(activePlayback, (state, takeEntry) => (state, takeEntry))
+            .Where(current => current.state == SystemStateEnum.Playback)
+            .Select(current => current.takeEntry)
             .Subscribe(UpdateInfoForPlayback)
             .AddTo(_subscriptions);
 
@@ -427,7 +428,7 @@ public sealed partial class ViewPortStatusPanelVM : ReactiveObject, IViewPortSta
         ShowRating = true;
 
         var takeWithData = takeEntry?.Take;
-        StatusVisible = takeWithData == null;
+        StatusVisible = takeWithData != null;
 
         if (takeWithData == null)
             return;
