@@ -250,15 +250,18 @@ public abstract class ViewPortWindowVM : ReactiveObject, IViewPortWindowVM
         get => _videoRotateAngle = VideoSource.SettingsCommon.Rotate;
         protected set
         {
-            // The change is raised before the source is updated. Handlers that read the getter at
-            // this moment still see the old source value.
-            this.RaiseAndSetIfChanged(ref _videoRotateAngle, value);
-
-            if (VideoSource.SettingsCommon.Rotate == (Int32)value) return;
+            // The change is raised once the source holds the value, so handlers that read the
+            // getter at this moment see the new source value.
+            if (VideoSource.SettingsCommon.Rotate == (Int32)value)
+            {
+                this.RaiseAndSetIfChanged(ref _videoRotateAngle, value);
+                return;
+            }
 
             // Stored as an Int32, so any fraction is dropped. Repeated ±90 steps are not wrapped,
             // so rotating left from 0 stores -90.
             VideoSource.SettingsCommon.Rotate = (Int32)value;
+            this.RaiseAndSetIfChanged(ref _videoRotateAngle, value);
             // After the source changes, the processing transforms are rebuilt and the sink
             // redraws, so the frame reflects the change at once. The overlay then gets all three
             // transforms, so drawings stay lined up with the video.
