@@ -20,7 +20,11 @@ public sealed class ActivitySelectableItem: ReactiveObject, IActivitySelectableI
     public int Order
     {
         get => _order;
-        set => this.RaiseAndSetIfChanged(ref _order, value);
+        set
+        {
+            this.RaiseAndSetIfChanged(ref _order, value);
+            this.RaisePropertyChanged(nameof(DescriptionWithOrder));
+        }
     }
     public string? Description => Item.Description;
     public ActivityGroupEnum Group => Item.Group;
