@@ -1,3 +1,4 @@
+using System.Reactive.Linq;
 using ReactiveUI;
 using TelnoRen.ViewModel.Analysis;
 using TelnoRen.ViewModel.Interfaces;
@@ -36,9 +37,10 @@ public sealed partial class SelectActivityItemVM : ReactiveObject, ISelectActivi
         ShowExtraInfo = false;
         Group = IsFavorite ? ActivityGroupEnum.Favorites : Activity.Group; // the FAVORITE GROUP.
 
-        // WhenAnyValue emits the current value straight away, so UpdateFavorite runs once during
-        // construction and writes the initial favourite state through the unit of work.
+        // WhenAnyValue emits the current value straight away; that first value is skipped so
+        // construction writes nothing through the unit of work.
         this.WhenAnyValue(v => v.IsFavorite)
+           .Skip(1)
            .Subscribe(UpdateFavorite)
            .AddTo(_cds);
     }
