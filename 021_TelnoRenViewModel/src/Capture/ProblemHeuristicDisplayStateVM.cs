@@ -58,6 +58,10 @@ public sealed class ProblemHeuristicDisplayStateVM : ReactiveObject, IProblemHeu
             .Where(detected => !detected && _isDismissed)
             .Subscribe(_ => displayStateService.ClearOnResolve(heuristic.HeuristicId))
             .AddTo(_disposables);
+
+        heuristic.WhenAnyValue(h => h.IsProblemDetected)
+            .Subscribe(_ => this.RaisePropertyChanged(nameof(IsVisible)))
+            .AddTo(_disposables);
     }
 
     public ICaptureModelProblemHeuristic Heuristic { get; }
@@ -81,8 +85,7 @@ public sealed class ProblemHeuristicDisplayStateVM : ReactiveObject, IProblemHeu
     }
 
     /// <summary>
-    /// Only IsDismissed notifies IsVisible here; a change in IsProblemDetected alone raises no
-    /// IsVisible change from this class.
+    /// IsVisible is notified when IsDismissed or the heuristic's IsProblemDetected changes.
     /// </summary>
     public bool IsVisible => Heuristic.IsProblemDetected && !IsDismissed;
 
