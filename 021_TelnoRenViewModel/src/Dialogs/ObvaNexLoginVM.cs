@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 
 /// <summary>
 /// Login dialog view model that preloads remembered credentials and, on success, saves the username
-/// and encrypted password to settings.
+/// and, when remembering is on, the encrypted password to settings.
 /// </summary>
 public sealed class ObvaNexLoginVM : GenericLoginVM, IObvaNexLoginDialogVM
 {
@@ -93,7 +93,8 @@ public sealed class ObvaNexLoginVM : GenericLoginVM, IObvaNexLoginDialogVM
             // Credentials are written and saved only after a successful login, so a failed attempt
             // leaves the stored values unchanged.
             _settings.ObvaNexUsername = Username;
-            _settings.SetOnlinePasswordEncrypted(Password);
+            if (RememberLoginDetails)
+                _settings.SetOnlinePasswordEncrypted(Password);
             _settings.Save();
 
             RaiseCloseDialog();
