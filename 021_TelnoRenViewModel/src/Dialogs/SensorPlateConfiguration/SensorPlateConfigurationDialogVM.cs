@@ -220,6 +220,14 @@ namespace TelnoRen.ViewModel.Dialogs.SensorPlateConfiguration
                 // disposed next.
                 _analysisLiveModel.Stop();
 
+                foreach (var dataDevice in SensorPlateDeviceVM.HardwareDevices.Select(v => v.DataDevice))
+                {
+                    if (dataDevice is IPressurePadDevice m)
+                    {
+                        m.StateChanged -= OnPressurePadDevice_OnStateChanged;
+                    }
+                }
+
                 _sensorPlateNameProp.Dispose();
                 _hasErrorMessageProp.Dispose();
                 _errorMessageProp.Dispose();
@@ -390,7 +398,7 @@ namespace TelnoRen.ViewModel.Dialogs.SensorPlateConfiguration
 
         /// <summary>
         /// async void because this is an event handler. A Failed state from any pressure pad stops
-        /// the whole preview, and StopPreviewInternalAsync logs its own errors instead of throwing.
+        /// the whole preview, and errors from stopping are logged here instead of thrown.
         /// </summary>
         private async void OnPressurePadDevice_OnStateChanged(
             IPressurePadDevice sender,
@@ -398,7 +406,14 @@ namespace TelnoRen.ViewModel.Dialogs.SensorPlateConfiguration
         {
             if (args.State == PPDeviceState.Failed)
             {
-                await StopPreviewInternalAsync();
+                try
+                {
+                    await StopPreviewInternalAsync();
+                }
+                catch (Exception e)
+                {
+                    Log.VM.Error(e, "Error stopping preview.");
+                }
             }
         }
 
