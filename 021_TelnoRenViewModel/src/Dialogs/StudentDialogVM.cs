@@ -400,7 +400,7 @@ namespace TelnoRen.ViewModel.Dialogs
                         {
                             // The dialog stays open after this message so a different name can be
                             // entered.
-                            StudentToEditOrCreate = _studentToEditOrCreate;
+                            StudentToEditOrCreate = null;
                             MessageDialog.Current.ShowInfoDialog(null, "User already exists",
                                 "A user " + existingStudentWithSameName.FirstName + " " +
                                 existingStudentWithSameName.LastName +
