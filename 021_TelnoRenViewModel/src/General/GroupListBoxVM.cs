@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Collections.Specialized;
+using System.Collections.Generic;
 using TelnoRen.Common;
 using TelnoRen.LightWeightViewModel;
 using TelnoRen.Model.Interfaces;
@@ -183,8 +184,8 @@ namespace TelnoRen.ViewModel.General
         #region Initialization Methods
 
         /// <summary>
-        /// Adds view models only for groups not yet listed and never removes any, so groups of an
-        /// earlier instructor stay in the list. Each group already listed is reselected in turn, so
+        /// Adds view models only for groups not yet listed and removes those of an earlier
+        /// instructor. Each group already listed is reselected in turn, so
         /// the last match wins.
         /// </summary>
         private void UpdateGroups()
@@ -195,6 +196,7 @@ namespace TelnoRen.ViewModel.General
 
                 IListCollection<IStudentGroup> studentGroups = _stateModel.Workspace.ActiveInstructor.Groups;
                 bool groupAdd = true;
+                var currentGroups = new List<GroupVM>();
                 foreach (StudentGroup studentGroup in studentGroups)
                 {
                     groupAdd = true;
@@ -205,6 +207,7 @@ namespace TelnoRen.ViewModel.General
                             if (tmpGroup.StudentGroup == studentGroup)
                             {
                                 SelectedGroup = tmpGroup;
+                                currentGroups.Add(tmpGroup);
                                 groupAdd = false;
                             }
                         }
@@ -216,8 +219,14 @@ namespace TelnoRen.ViewModel.General
                                                   StudentGroup = studentGroup
                                               };
                             Groups.Add(groupVM);
+                            currentGroups.Add(groupVM);
                         }
                     }
+                }
+                if (Groups != null)
+                {
+                    foreach (var staleGroup in Groups.Where(g => !currentGroups.Contains(g)).ToList())
+                        Groups.Remove(staleGroup);
                 }
                 FilteredGroups.Refresh();
             }
