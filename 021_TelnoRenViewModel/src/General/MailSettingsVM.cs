@@ -73,9 +73,9 @@ public sealed class MailSettingsVM : ViewModelDialogReactiveBase, IDataErrorInfo
         _canSendTestEmailProperty = canTestEmailObservable
             .ToProperty(this, vm => vm.CanSendTestEmail);
 
-        // The token is read when the command runs, from the _cts the previous run left behind. A
-        // token source created inside TestMailSettingsAsync does not reach the send already in
-        // progress.
+        // The token is read when the command runs, from the _cts the previous run left behind. The
+        // send itself uses the token source created inside TestMailSettingsAsync, which
+        // CancelTestMail signals.
         _testMailSettingsCommand = ReactiveCommand.CreateFromTask(async _ => await TestMailSettingsAsync(_cts?.Token ?? default), canTestEmailObservable);
         _cds.Add(_testMailSettingsCommand.ThrownExceptions
             .Subscribe(e => Log.VM.Error(e, "Exception when testing mail settings")));
@@ -261,7 +261,7 @@ public sealed class MailSettingsVM : ViewModelDialogReactiveBase, IDataErrorInfo
                 // On success the settings are saved automatically through
                 // MailServiceSendMailCompleted. MailException carries a MailError for the user;
                 // any other exception becomes MailError.Other and is logged.
-                await MailClient.SendTestMailAsync(emailProvider, Email, productName + " Test Email", "Test of " + productName + " lesson email", token);
+                await MailClient.SendTestMailAsync(emailProvider, Email, productName + " Test Email", "Test of " + productName + " lesson email", _cts.Token);
                 MailServiceSendMailCompleted();
             }
             catch (MailException e)
@@ -301,9 +301,9 @@ public sealed class MailSettingsVM : ViewModelDialogReactiveBase, IDataErrorInfo
     {
         IsTesting = false;
         TestSuccessful = true;
+        _mailSettings.PassedTesting = true;
         SaveMailSettings();
         TestMailResponse = "Congratulations, you are now ready to send lessons to your students" + "\n" + "Settings was automatically saved";
-        _mailSettings.PassedTesting = true;
     }
 
     /// <summary>
