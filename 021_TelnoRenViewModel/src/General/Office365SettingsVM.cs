@@ -95,7 +95,7 @@ namespace TelnoRen.ViewModel.General
 
 					await UpdateProfileInfoAsync();
 				}
-				catch (MsalException ex2)
+				catch (Exception ex2)
 				{
 					Log.VM.Warn($"Error Acquiring Office 365 Token:\n\r{ex2}");
 					return false;
@@ -166,13 +166,13 @@ namespace TelnoRen.ViewModel.General
 
 		protected override async Task<bool> CheckAuthenticateAsync()
 		{
-			var accounts = await _clientApp.GetAccountsAsync();
-
-			// This is the same account choice as in AuthenticateAsync, but any failure returns
-			// false here without prompting.
-			var firstAccount = _mailSettings.Office365TokenCache is not null && accounts is not null ? accounts.FirstOrDefault() : null;
 			try
 			{
+				var accounts = await _clientApp.GetAccountsAsync();
+
+				// This is the same account choice as in AuthenticateAsync, but any failure returns
+				// false here without prompting.
+				var firstAccount = _mailSettings.Office365TokenCache is not null && accounts is not null ? accounts.FirstOrDefault() : null;
 				var result = await _clientApp.AcquireTokenSilent(_scopes, firstAccount).ExecuteAsync();
 				_mailSettings.Office365AccessToken = result.AccessToken;
 				_mailSettings.Email = result.Account.Username;
