@@ -53,7 +53,7 @@ namespace TelnoRen.ViewModel.General
             // The bound collection is filled on the UI scheduler, so ActiveJobs must only be read
             // from the UI thread.
             _subs.Add(jobs.ObserveOn(ThreadingDiscipline.UiScheduler).Bind(out _jobs)
-                .Subscribe());
+                .Subscribe(_ => this.RaisePropertyChanged(nameof(ShowTotalProgress))));
             // Each property below logs an error in its source and then completes, so from then on
             // it holds its last value instead of faulting the binding.
             _isVisibleProp = jobsModel.Jobs.CountChanged.Select(v => v > 0).Catch<bool, Exception>(e =>
@@ -94,7 +94,9 @@ namespace TelnoRen.ViewModel.General
             // The sum is only meaningful when every job reports progress. One indeterminate job
             // blanks the total, for example 90 s plus 30 s shows as "2 minutes", but 90 s plus an
             // unknown shows nothing.
-            _totalTimeRemainingProp = jobs.ToCollection().Select(v =>
+            _totalTimeRemainingProp = jobs
+                .AutoRefreshOnObservable(t => t.WhenAnyValue(x => x.RemainingTimeValue, x => x.IsIndeterminate))
+                .ToCollection().Select(v =>
             {
                 if (v.Count == 0 || v.Any(t => t.IsIndeterminate))
                 {
@@ -108,14 +110,16 @@ namespace TelnoRen.ViewModel.General
             }).ToProperty(this, vm => vm.TotalTimeRemaining);
             // A plain average gives each job equal weight: jobs at 20 and 80 show 50 whatever
             // their size.
-            _totalProgressProp = jobs.ToCollection().Select(v =>
+            _totalProgressProp = jobs
+                .AutoRefreshOnObservable(t => t.WhenAnyValue(x => x.ProgressPercent))
+                .ToCollection().Select(v =>
             {
                 if (v.Count == 0)
                 {
                     return 0;
                 }
-                // Each job's value is read only when the collection changes, so later progress
-                // updates of a job do not refresh this total.
+                // Each job's value is read again when the collection changes or when that job's
+                // progress changes.
                 return v.Average(t => t.ProgressPercent);
             }).Catch<double, Exception>(e =>
             {
