@@ -242,9 +242,8 @@ namespace TelnoRen.ViewModel.General {
 
             TimeRemaining = remainingTime.ToTimeRemainingString(1, UnitStringRepresentation.Long, TimeSpanUnit.Days, TimeSpanUnit.Seconds);
             RaisePropertyChanged(nameof(AnyTimeRemaining));
-            // With every task indeterminate the denominator is zero; the double division gives
-            // NaN, and the check below only resets it when the list is empty.
-            CurrentProgress = (int) (((double) currentTasks / denominator) * 100);
+            // With every task indeterminate the denominator is zero, so progress is shown as zero.
+            CurrentProgress = denominator == 0 ? 0 : (int) (((double) currentTasks / denominator) * 100);
 
             if(Tasks.Count == 0)
                 CurrentProgress = 0;
