@@ -123,11 +123,16 @@ namespace TelnoRen.ViewModel
                             (IHardwareDeviceCalibrate)dataDevice, settings.Hardware, this._calibrationInput);
                     goto case DeviceType.PressurePad;
 
-                // For ForcePlate and PressurePad, _sensorPlateCalibrationModel is never assigned,
-                // so the CalibrationState access below requires one of the cases above to have run
-                // first.
+                // For ForcePlate and PressurePad, _sensorPlateCalibrationModel is assigned here
+                // when none of the cases above has run first.
                 case DeviceType.ForcePlate:
                 case DeviceType.PressurePad:
+                    if (this._sensorPlateCalibrationModel == null)
+                    {
+                        this._sensorPlateCalibrationModel = new SensorPlateCalibrationModel(
+                            (IHardwareDeviceCalibrate)dataDevice, settings.Hardware, this._calibrationInput);
+                    }
+
                     this._isConnectedProp = dataDevice
                         .WhenAnyValue(v => v.IsConnected)
                         .ToProperty(this, vm => vm.IsConnected);
