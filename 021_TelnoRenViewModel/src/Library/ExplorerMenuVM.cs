@@ -137,8 +137,7 @@ public sealed class ExplorerMenuVM : ReactiveObject,
 
         //Setup UI Observables
         _recentSwingsEnabledProp =
-            this.WhenAnyValue(v => v.RecentSwings)
-            .Count()
+            _recentSwingsSource.CountChanged
             .Select(v => v > 0)
             .Catch((Exception e)=>
             {
@@ -379,7 +378,6 @@ public sealed class ExplorerMenuVM : ReactiveObject,
                 {
                     if (result != MessageBoxResult.Yes) return;
                     await DeleteStudentCallbackAsync(result);
-                    MessageDialog.Current.ShowInfoDialog("User deleted", "User deleted successfully");
                 }
                 catch (Exception)
                 {
@@ -417,11 +415,12 @@ public sealed class ExplorerMenuVM : ReactiveObject,
         }
 
         // A further repository check may veto the deletion; when it returns false the method
-        // returns quietly and the caller still shows the success dialog.
+        // returns quietly without a success dialog.
         if (!await SelectStudentOrGroupVM.CanDeleteStudentAsync(_repository, selectedStudentId))
             return;
 
-        await _repository.DoAsync(db => db.DeleteStudent(selectedStudentId)).ConfigureAwait(false);
+        await _repository.DoAsync(db => db.DeleteStudent(selectedStudentId));
+        MessageDialog.Current.ShowInfoDialog("User deleted", "User deleted successfully");
     }
 
     private async void DeleteGroupAsync()
@@ -436,7 +435,6 @@ public sealed class ExplorerMenuVM : ReactiveObject,
                     // anything else, such as Cancel or closing the dialog, does nothing.
                     if (result != MessageBoxResult.Yes && result != MessageBoxResult.No) return;
                     await DeleteGroupCallbackAsync(result);
-                    MessageDialog.Current.ShowInfoDialog("Group deleted", "Group deleted successfully");
                 }
                 catch (Exception)
                 {
@@ -496,7 +494,8 @@ public sealed class ExplorerMenuVM : ReactiveObject,
                 ctx.DeleteEmptySessions();
             });
 
-        await _repository.DoAsync(db => db.DeleteStudentGroup(selectedGroupId)).ConfigureAwait(false);
+        await _repository.DoAsync(db => db.DeleteStudentGroup(selectedGroupId));
+        MessageDialog.Current.ShowInfoDialog("Group deleted", "Group deleted successfully");
     }
 
     private void DeleteRecording()
