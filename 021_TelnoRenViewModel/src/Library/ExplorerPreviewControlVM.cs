@@ -50,8 +50,9 @@ public sealed class ExplorerPreviewControlVM : ViewModelBase, IExplorerPreviewCo
 
         try
         {
-            // Disposing the subject completes the throttle; a pending comment save may still fire
+            // Completing the subject flushes the throttle, so a pending comment save fires
             // before the subscription is removed.
+            _commentsChanged.OnCompleted();
             _commentsChanged.Dispose();
             _cd.Dispose();
         }
