@@ -111,7 +111,7 @@ namespace TelnoRen.ViewModel.Library.Filters
 
         public void Dispose()
         {
-            ((IDisposable)_searchFiltersVM)?.Dispose();            
+            ResetFilters();
         }
     }
 }
