@@ -451,7 +451,7 @@ namespace TelnoRen.ViewModel.Library
         {
             IStudentGroupVM studentGroup = LibraryVM.SelectedItem;
             // Takes are added session by session in the order the group lists them.
-            foreach (ITake take in studentGroup.Sessions.SelectMany(session => session.Takes))
+            foreach (ITake take in studentGroup.Sessions.Where(session => session.Takes != null).SelectMany(session => session.Takes))
             {
                 _studentMediaVM.AddTake(take, -1);
             }
@@ -466,6 +466,7 @@ namespace TelnoRen.ViewModel.Library
 
         void AddSessionToList()
         {
+            if (LibraryVM.SelectedSession.Takes == null) return;
             foreach (TakeVM take in LibraryVM.SelectedSession.Takes)
             {
                 _studentMediaVM.AddTake(take.Take, -1);                
