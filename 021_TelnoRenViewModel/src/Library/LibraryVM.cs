@@ -567,18 +567,17 @@ namespace TelnoRen.ViewModel.Library
 					removeSession = sessionVM;
 				}
 
-				// Takes in either drop slot are cleared when they belong to any loaded session,
-				// whether or not it is the deleted one.
-				if (TakeDropA.Take != null || TakeDropB.Take != null)
+				// Takes in either drop slot are cleared when they belong to the deleted session.
+				if (sessionVM == removeSession && (TakeDropA.Take != null || TakeDropB.Take != null))
 				{
 					foreach (TakeVM takeVM in sessionVM.Takes)
 					{
-						if (takeVM.Take.Equals(TakeDropA.Take))
+						if (TakeDropA.Take != null && takeVM.Take.Equals(TakeDropA.Take.Take))
 						{
 							TakeDropA.Take = null;
 						}
 
-						if (takeVM.Take.Equals(TakeDropB.Take))
+						if (TakeDropB.Take != null && takeVM.Take.Equals(TakeDropB.Take.Take))
 						{
 							TakeDropB.Take = null;
 						}
