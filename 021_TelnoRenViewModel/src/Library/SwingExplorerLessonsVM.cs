@@ -167,6 +167,7 @@ namespace TelnoRen.ViewModel.Library
             set
             {
                 _searchText = value;
+                _currentPage = 0;
 
                 TaskUtils.RethrowExceptions(UpdateLessonsAsync(_searchText));
             }
@@ -183,8 +184,7 @@ namespace TelnoRen.ViewModel.Library
             {
                 // The count checked here is the one left by the previous query, so the page resets
                 // to the first one when the last result fitted on a single page. A new search or a
-                // new instructor then starts at page one rather than at a page that may no longer
-                // exist.
+                // new instructor resets the page to the first one before the load starts.
                 if (_numberOfAvailableLessons <= _pageSize)
                 {
                     _currentPage = 0;
@@ -283,6 +283,7 @@ namespace TelnoRen.ViewModel.Library
         {
             // A change of instructor reloads with no filter, but _searchText keeps its previous
             // value for later page changes.
+            _currentPage = 0;
             TaskUtils.RethrowExceptions(UpdateLessonsAsync(string.Empty));
         }
 
