@@ -131,7 +131,7 @@ namespace TelnoRen.ViewModel.Menu.CameraSettingsViewModels
         /// Handles the Auto/Manual switch of one entry: true is stored and sent as "Auto", false as
         /// "Manual".
         /// </summary>
-        public void ValueChanged(bool value, DirectshowSettingMode tag, bool updating)
+        public async void ValueChanged(bool value, DirectshowSettingMode tag, bool updating)
         {
             // The saved settings are written even during a refresh, so values read back from the
             // device also end up stored.
@@ -141,7 +141,14 @@ namespace TelnoRen.ViewModel.Menu.CameraSettingsViewModels
             if (updating)
                 return;
 
-            ((IDirectshowConfigurator)_videoDevice.GetConfig()).SetModeSettingValueAsync(tag, value ? "Auto" : "Manual");
+            try
+            {
+                await ((IDirectshowConfigurator)_videoDevice.GetConfig()).SetModeSettingValueAsync(tag, value ? "Auto" : "Manual");
+            }
+            catch (Exception x)
+            {
+                Log.VM.Error(x);
+            }
 
             // After a mode change every entry is read again, since switching between Auto and
             // Manual can change the value the device reports.
@@ -180,12 +187,22 @@ namespace TelnoRen.ViewModel.Menu.CameraSettingsViewModels
         }
 
         /// <summary>
-        /// The device reset is not awaited, so the refresh that follows can start before the
-        /// defaults are applied.
+        /// The device reset is awaited, so the refresh that follows reads the applied defaults.
         /// </summary>
-        private void HandleRestoreDefaultsCommand()
+        private async void HandleRestoreDefaultsCommand()
         {
-            (_videoDevice.GetConfig() as IDirectshowConfigurator)?.RunSettingCommandAsync(DirectshowSettingCommand.DefaultVideoProcAmp);
+            var configurator = _videoDevice.GetConfig() as IDirectshowConfigurator;
+            if (configurator != null)
+            {
+                try
+                {
+                    await configurator.RunSettingCommandAsync(DirectshowSettingCommand.DefaultVideoProcAmp);
+                }
+                catch (Exception x)
+                {
+                    Log.VM.Error(x);
+                }
+            }
 
             Update(false);
         }
