@@ -207,31 +207,45 @@ namespace TelnoRen.ViewModel.Menu.CameraSettingsViewModels
         /// Stores the new TV format, sends it to the device unless the value came from a refresh,
         /// and then reads every option again.
         /// </summary>
-        public void ValueChanged(string value, DirectshowSettingMode tag, bool updating)
+        public async void ValueChanged(string value, DirectshowSettingMode tag, bool updating)
         {
             UpdateSettings(tag, value);
 
             if (updating)
                 return;
 
-            ((IDirectshowConfigurator)_videoDevice.GetConfig()).SetModeSettingValueAsync(tag, value);
+            try
+            {
+                await ((IDirectshowConfigurator)_videoDevice.GetConfig()).SetModeSettingValueAsync(tag, value);
+            }
+            catch (Exception x)
+            {
+                Log.VM.Error(x);
+            }
 
             Update();
         }
 
-        public void ValueChanged(bool value, DirectshowSettingInt tag, bool updating)
+        public async void ValueChanged(bool value, DirectshowSettingInt tag, bool updating)
         {
             UpdateSettings(tag, value);
 
             if (updating)
                 return;
 
-            ((IDirectshowConfigurator)_videoDevice.GetConfig()).SetIntSettingValueAsync(tag, value ? 1 : 0);
+            try
+            {
+                await ((IDirectshowConfigurator)_videoDevice.GetConfig()).SetIntSettingValueAsync(tag, value ? 1 : 0);
+            }
+            catch (Exception x)
+            {
+                Log.VM.Error(x);
+            }
 
             Update();
         }
 
-        public void ValueChanged(int value, DirectshowSettingInt tag, bool updating)
+        public async void ValueChanged(int value, DirectshowSettingInt tag, bool updating)
         {
             // An int value is saved as a switch, where only 1 counts as true.
             UpdateSettings(tag, value == 1);    // Only for Output Enable and VCR Input
@@ -239,7 +253,14 @@ namespace TelnoRen.ViewModel.Menu.CameraSettingsViewModels
             if (updating)
                 return;
 
-            ((IDirectshowConfigurator)_videoDevice.GetConfig()).SetIntSettingValueAsync(tag, value);
+            try
+            {
+                await ((IDirectshowConfigurator)_videoDevice.GetConfig()).SetIntSettingValueAsync(tag, value);
+            }
+            catch (Exception x)
+            {
+                Log.VM.Error(x);
+            }
 
             Update();
         }
