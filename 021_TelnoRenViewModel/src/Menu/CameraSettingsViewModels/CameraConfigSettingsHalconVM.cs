@@ -48,13 +48,13 @@ namespace TelnoRen.ViewModel.Menu.CameraSettingsViewModels
             _filter = new BehaviorSubject<Func<HalconSettingVM, bool>>(Filter);
 
             // The first filter is re-applied each time a new predicate is pushed into _filter.
-            // AutoRefresh re-evaluates the second filter when a setting's properties change, so
+            // AutoRefresh re-evaluates both filters when a setting's properties change, so
             // toggling IsEnabled updates the list without a reload. Binding happens on the UI
             // scheduler because the view observes the collection.
             _subscriptions.Add(
                 _deviceSettingsInternal.Connect()
-                    .Filter(_filter)
                     .AutoRefresh()
+                    .Filter(_filter)
                     .Filter(FilterByVisibility)
                     .ObserveOn(ThreadingDiscipline.UiScheduler)
                     .Transform(v => (ISettingExVM)v)
@@ -177,7 +177,7 @@ namespace TelnoRen.ViewModel.Menu.CameraSettingsViewModels
         {
             if (obj is HalconSettingVM settingVm)
             {
-                if (_deviceSettingsCategoriesSelected == "Only enabled")
+                if (_showOnlyEnabled)
                 {
                     return settingVm.IsEnabled;
                 }
