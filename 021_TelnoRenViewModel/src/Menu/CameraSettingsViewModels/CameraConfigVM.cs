@@ -154,6 +154,8 @@ namespace TelnoRen.ViewModel.Menu.CameraSettingsViewModels
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
+                // The Ximea panel has no settings, so there is nothing to update.
+                case VideoSourceType.Ximea:
                 case VideoSourceType.Invalid:
                     break;
             }
@@ -204,7 +206,8 @@ namespace TelnoRen.ViewModel.Menu.CameraSettingsViewModels
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
-                // The warning keeps its previous value for this type.
+                // The warning keeps its previous value for these types.
+                case VideoSourceType.Ximea:
                 case VideoSourceType.PointGrey: // Note: For the time being there are no exposure concerns with Point Grey
                     break;
             }
