@@ -53,11 +53,11 @@ namespace TelnoRen.ViewModel.Menu.CameraSettingsViewModels
 			node
 				.Select(v =>
 				{
-					// A null node yields nothing here, so the entry keeps its last state rather
-					// than being marked unavailable.
+					// A null node is passed on as null, so the entry is marked unavailable and
+					// disabled.
 					if (v == null)
 					{
-						return Observable.Empty<INode>();
+						return Observable.Return<INode>(null);
 					}
 
 					// Each non-null node is followed through its Updated event, and StartWith
