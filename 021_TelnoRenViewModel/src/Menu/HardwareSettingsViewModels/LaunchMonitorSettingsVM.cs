@@ -134,6 +134,18 @@ namespace TelnoRen.ViewModel.Menu.HardwareSettingsViewModels
 		{
 			IsLaunchMonitorEnabled = _settings.LaunchMonitor.IsEnabled;
 			IsUseAsTriggerChecked = _settings.LaunchMonitor.UseAsTrigger;
+
+			// The stored values already match, so the setters return early; notify and update
+			// the device model here.
+			this.RaisePropertyChanged(nameof(IsLaunchMonitorEnabled));
+			this.RaisePropertyChanged(nameof(IsUseAsTriggerChecked));
+
+			if (DeviceModel != null)
+			{
+				DeviceModel.IsEnabled = _settings.LaunchMonitor.IsEnabled;
+
+				UpdateConnectivity(DeviceModel);
+			}
 		}
 
 		#endregion
