@@ -95,12 +95,12 @@ namespace TelnoRen.ViewModel.Menu.HardwareSettingsViewModels
                     allDeviceVMs,
                     isSensorPlateCorrectForFilteredDevice) =>
                 {
-                    // This takes the first device of any kind, not the composite one. On an empty
-                    // list it is null and the check below throws, unless an earlier condition is
-                    // already false and short-circuits it.
-                    var sensorPlateDevice = allDeviceVMs.FirstOrDefault();
+                    // This takes the first composite device; when none is present it is null and
+                    // component detection is not offered.
+                    var sensorPlateDevice = allDeviceVMs.FirstOrDefault(d => d is ICompositeHardwareDeviceVM);
                     return isSensorPlateCorrectForFilteredDevice && 
                              hwDevices.Count > 1 &&
+                             sensorPlateDevice != null &&
                              DoesDeviceSupportComponentDetection(sensorPlateDevice);
                 });
 
