@@ -172,9 +172,9 @@ namespace TelnoRen.ViewModel.Menu.HardwareSettingsViewModels
             set { 
                 _stanceIsEnabled = value;
                 OnPropertyChanged("StanceIsEnabled");
-                // This writes to the pad captured in the constructor, not the current Model. After
-                // a PressurePadChanged swap the two can differ.
-                _deviceModel.IsEnabled = value;
+                // This writes to the current Model, so it follows a PressurePadChanged swap.
+                var model = Model;
+                if (model != null) model.IsEnabled = value;
             }
         }
 
@@ -260,7 +260,8 @@ namespace TelnoRen.ViewModel.Menu.HardwareSettingsViewModels
         private void Connect()
         {
             Common.Log.Debug("User requests pressure pad to update its connectivity.");
-            _deviceModel.UpdateConnectivity();
+            var model = Model;
+            if (model != null) model.UpdateConnectivity();
         }
     }
 }
