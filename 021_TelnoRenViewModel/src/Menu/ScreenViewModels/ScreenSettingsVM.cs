@@ -71,7 +71,7 @@ namespace TelnoRen.ViewModel.Menu.ScreenViewModels
 
 			AudioScreenCaptureDevices = new AudioScreenCaptureDevicesVM(settingsModel.Hardware, audioDevicesModel, ThreadingDiscipline.Instance.MainUiThreadScheduler);
 
-			// Setting this on construction also saves the general settings and raises
+			// Setting this on construction also saves the window settings and raises
 			// UseFullscreen before any handler can be attached.
 			FullScreenEnabled = _settingsModel.Windows.MainWindowFullScreen;
 
@@ -140,7 +140,7 @@ namespace TelnoRen.ViewModel.Menu.ScreenViewModels
 				SetValue(ref _fullScreenEnabled, value);
 
 				_settingsModel.Windows.MainWindowFullScreen = value;
-				_generalSettingsModel.Save();
+				_settingsModel.Windows.Save();
 
 				OnFullScreenEvent(value);
 			}
