@@ -52,10 +52,9 @@ namespace TelnoRen.ViewModel
                 .OnItemRemoved(OnDeviceRemoved)
                 .Bind(out this._pressurePadDevices, 25).Subscribe()
             );
-            // This initial pick reads the unfiltered list directly. A device at the matching
-            // address can be selected here even if the version filter would hide it from
-            // PressurePadDevices.
-            this.SelectedDevice = pressurePadDevices.Items.FirstOrDefault(v => v.Address.Equals(pressurePadInfo.Address));
+            // This initial pick reads the source list directly and applies the same version
+            // filter as PressurePadDevices.
+            this.SelectedDevice = pressurePadDevices.Items.FirstOrDefault(v => v.Address.Equals(pressurePadInfo.Address) && CanUseDeviceWithPressurePadInSetup(v, pressurePadInfo));
         }
 
         public string Name => this._pressurePadInfo.Name;
