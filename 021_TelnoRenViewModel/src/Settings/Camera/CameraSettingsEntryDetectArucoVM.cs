@@ -182,6 +182,7 @@ public sealed class CameraSettingsEntryDetectArucoVM : ReactiveObject, ICameraSe
         // view model must both point at the new instance or later setters would edit a detached
         // copy.
         _videoSource.SettingsCommon.DetectArucoFilterSettings = _filterSettings = new VideoDetectArucoFilterSettings();
+        UpdateValuesFromVideoSource();
         _videoSource.UpdateProcessingTransforms();
 
         _videoCaptureSettings.Save();
@@ -207,5 +208,11 @@ public sealed class CameraSettingsEntryDetectArucoVM : ReactiveObject, ICameraSe
 
         _drawExtraInfo = _filterSettings.DrawExtraInfo;
         this.RaisePropertyChanged(nameof(DrawExtraInfo));
+
+        _drawMarkerIds = _filterSettings.DrawMarkerIds;
+        this.RaisePropertyChanged(nameof(DrawMarkerIds));
+
+        _drawCalibrationPoints = _filterSettings.DrawCalibrationPoints;
+        this.RaisePropertyChanged(nameof(DrawCalibrationPoints));
     }
 }
