@@ -1,5 +1,6 @@
 using System;
 using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using System.Windows.Input;
 using MelraLin.Collect.Core.Video;
 using MelraLin.Video.Filtering.DirectX;
@@ -25,6 +26,7 @@ public sealed class CameraSettingsEntryIntrinsicsCorrectVM : ReactiveObject, ICa
     private readonly VideoSource _videoSource;
     private readonly VideoCaptureSettings _videoCaptureSettings;
     private VideoLensIntrinsicsCorrectFilterSettings _settings;
+    private readonly BehaviorSubject<VideoLensIntrinsicsCorrectFilterSettings> _settingsSubject;
     private readonly ObservableAsPropertyHelper<bool> _isCalibratingObs;
     private readonly ObservableAsPropertyHelper<bool> _hasCalibrationObs;
     private readonly ObservableAsPropertyHelper<DateTime?> _calibrationDateObs;
@@ -36,14 +38,16 @@ public sealed class CameraSettingsEntryIntrinsicsCorrectVM : ReactiveObject, ICa
         _videoSource = videoSource;
         _videoCaptureSettings = videoCaptureSettings;
         _settings = videoSource.SettingsCommon.LensIntrinsicsCorrectFilterSettings;
+        _settingsSubject = new BehaviorSubject<VideoLensIntrinsicsCorrectFilterSettings>(_settings);
         // These go through the setters, so construction itself rebuilds transforms and saves once
         // per property.
         Enable = _settings.Enabled;
         ShowGrid = _settings.ShowGrid;
 
         _isCalibratingObs = cameraCalibrationModel.IsCalibrating.ToProperty(this, v => v.IsCalibrating);
-        _hasCalibrationObs = _settings.WhenAnyValue(x => x.HasCalibration).ToProperty(this, x => x.HasCalibration);
-        _calibrationDateObs = _settings.WhenAnyValue(x => x.CalibrationDate)
+        _hasCalibrationObs = _settingsSubject.Select(s => s.WhenAnyValue(x => x.HasCalibration)).Switch()
+            .ToProperty(this, x => x.HasCalibration);
+        _calibrationDateObs = _settingsSubject.Select(s => s.WhenAnyValue(x => x.CalibrationDate)).Switch()
             .ToProperty(this, x => x.CalibrationDate);
         // Derived from CalibrationDate, so CalibrationDateString follows it without its own
         // subscription.
@@ -74,6 +78,7 @@ public sealed class CameraSettingsEntryIntrinsicsCorrectVM : ReactiveObject, ICa
         // Re-read the settings reference so later setters modify the instance the video source
         // currently uses.
         _settings = _videoSource.SettingsCommon.LensIntrinsicsCorrectFilterSettings;
+        _settingsSubject.OnNext(_settings);
 
         _enable = _settings.Enabled;
         this.RaisePropertyChanged(nameof(Enable));
@@ -162,5 +167,6 @@ public sealed class CameraSettingsEntryIntrinsicsCorrectVM : ReactiveObject, ICa
         _hasCalibrationObs.Dispose();
         _calibrationDateObs.Dispose();
         _calibrationDateStringObs.Dispose();
+        _settingsSubject.Dispose();
     }
 }
