@@ -71,11 +71,11 @@ public sealed class CameraSettingsEntryMirrorRotateVM
 		get => _flipImage = VideoSource.SettingsCommon.Flip;
 		set
 		{
-			var previousValue = _flipImage;
+			var previousValue = _flipImage = VideoSource.SettingsCommon.Flip;
 			this.RaiseAndSetIfChanged(ref _flipImage, value);
 			// Writes and refreshes only on a real change, avoiding a needless transform rebuild
 			// when bindings set the same value.
-			if (!Equals(previousValue, _flipImage))
+			if (!Equals(previousValue, value))
 			{
 				VideoSource.SettingsCommon.Flip = value;
 				VideoSource.UpdateProcessingTransforms();
