@@ -297,7 +297,15 @@ IHandleValueChangedHandler<string, DenoiseProfile>
     {
         _settings.ResetToDefaults();
         _videoSource.UpdateProcessingTransforms();
-        UpdateAllFromSettings();
+        _isApplyingProfile = true;
+        try
+        {
+            UpdateAllFromSettings();
+        }
+        finally
+        {
+            _isApplyingProfile = false;
+        }
     }
 
     /// <summary>
@@ -307,7 +315,15 @@ IHandleValueChangedHandler<string, DenoiseProfile>
     {
         _settings.ApplyProfile();
         _videoSource.UpdateProcessingTransforms();
-        UpdateAllFromSettings();
+        _isApplyingProfile = true;
+        try
+        {
+            UpdateAllFromSettings();
+        }
+        finally
+        {
+            _isApplyingProfile = false;
+        }
     }
 
     /// <summary>
