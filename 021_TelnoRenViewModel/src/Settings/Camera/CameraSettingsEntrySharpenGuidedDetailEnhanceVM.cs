@@ -218,11 +218,19 @@ namespace TelnoRen.ViewModel.Settings.Camera
 
         void ResetToDefaults()
         {
-            // Unlike a preset change, this path does not raise the profile flag. If the reset
-            // values differ from the entries, the refresh below may mark the profile Custom.
+            // As with a preset change, this path raises the profile flag, so the refresh below
+            // does not mark the profile Custom.
             _settings.ResetToDefaults();
             _videoSource.UpdateProcessingTransforms();
-            UpdateAllFromSettings();
+            _isApplyingProfile = true;
+            try
+            {
+                UpdateAllFromSettings();
+            }
+            finally
+            {
+                _isApplyingProfile = false;
+            }
         }
 
         void UpdateAllFromSettings()
