@@ -111,7 +111,15 @@ namespace TelnoRen.ViewModel.Settings.Camera
             // Transforms are updated before the sliders are refreshed, so the video reflects the
             // defaults even if a slider update fails.
             _videoSource.UpdateProcessingTransforms();
-            UpdateAllFromSettings();
+            _isApplyingProfile = true;
+            try
+            {
+                UpdateAllFromSettings();
+            }
+            finally
+            {
+                _isApplyingProfile = false;
+            }
         }
 
         private void UpdateAllFromSettings()
