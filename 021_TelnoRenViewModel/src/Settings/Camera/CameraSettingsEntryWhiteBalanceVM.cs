@@ -841,9 +841,12 @@ public sealed class CameraSettingsEntryWhiteBalanceVM : ReactiveObject, ICameraS
 
         // Recreate child ViewModels to reflect new default values
         _mode = new SettingsEntryEnumerationVM<WhiteBalanceMode>(this, _videoWhiteBalanceFilterSettings.Mode);
-        // The auto algorithm is seeded from the default Mode even when that mode is a manual one.
-        // In that case a later Enum.Parse of this value yields the manual mode.
-        _autoAlgorithm = new SettingsEntryEnumerationVM<WhiteBalanceMode>(this, _videoWhiteBalanceFilterSettings.Mode);
+        // The auto algorithm is seeded from the default Mode when that mode is an auto one, and
+        // otherwise falls back to ShadesOfGray, as in the constructor.
+        _autoAlgorithm = new SettingsEntryEnumerationVM<WhiteBalanceMode>(this,
+            IsAutoModeEnum(_videoWhiteBalanceFilterSettings.Mode)
+                ? _videoWhiteBalanceFilterSettings.Mode
+                : WhiteBalanceMode.ShadesOfGray);
         _manualMode = new SettingsEntryEnumerationVM<WhiteBalanceMode>(this, WhiteBalanceMode.ManualGains);
 
         _autoSamplingMode =
@@ -861,8 +864,12 @@ public sealed class CameraSettingsEntryWhiteBalanceVM : ReactiveObject, ICameraS
         GainR.Value = _videoWhiteBalanceFilterSettings.GainR;
         GainG.Value = _videoWhiteBalanceFilterSettings.GainG;
         GainB.Value = _videoWhiteBalanceFilterSettings.GainB;
+        Kelvin.Updating = true;
         Kelvin.Value = _videoWhiteBalanceFilterSettings.Kelvin;
+        Kelvin.Updating = false;
+        TintDuv.Updating = true;
         TintDuv.Value = _videoWhiteBalanceFilterSettings.TintDuv;
+        TintDuv.Updating = false;
         Shoulder.Value = _videoWhiteBalanceFilterSettings.Shoulder;
         Strength.Value = _videoWhiteBalanceFilterSettings.Strength;
         MinkowskiP.Value = _videoWhiteBalanceFilterSettings.MinkowskiP;
