@@ -65,8 +65,9 @@ public sealed class VideoDeviceConfigVM : ViewModelDialogReactiveBase, IVideoDev
                     (VideoSourceDirectShow)VideoSource);
                 break;
             case VideoSourceTypeEnum.ProsilicaGigE:
-                ProsilicaVM = new CameraConfigSettingsProsilicaVM(VideoDevice, VideoSource);
-                CameraRoiSettingsVM = new CameraConfigSettingsProsilicaVM(VideoDevice, VideoSource);
+                var prosilicaVM = new CameraConfigSettingsProsilicaVM(VideoDevice, VideoSource);
+                ProsilicaVM = prosilicaVM;
+                CameraRoiSettingsVM = prosilicaVM;
                 break;
             case VideoSourceTypeEnum.PointGrey:
                 PointGreyVM = new CameraConfigSettingsPointgreyVM(VideoDevice, VideoSource);
@@ -152,6 +153,9 @@ public sealed class VideoDeviceConfigVM : ViewModelDialogReactiveBase, IVideoDev
                     return HalconVM;
                 case VideoSourceTypeEnum.Debug:
                     return DebugCamVM;
+                case VideoSourceTypeEnum.GenICam:
+                case VideoSourceTypeEnum.Spinnaker:
+                    return GenICamVM;
                 default: throw new ArgumentOutOfRangeException();
                 case VideoSourceTypeEnum.Blank:
                     return null;
@@ -417,7 +421,7 @@ public sealed class VideoDeviceConfigVM : ViewModelDialogReactiveBase, IVideoDev
         bool isSuperSpeed = usbSpeed != null && string.Compare(usbSpeed, superSpeed, CultureInfo.CurrentCulture,
             CompareOptions.IgnoreCase | CompareOptions.IgnoreSymbols) == 0;
 
-        if (usbSpeed != null && !isSuperSpeed)
+        if (!string.IsNullOrEmpty(usbSpeed) && !isSuperSpeed)
         {
             return (true, usbSpeed);
         }
@@ -426,7 +430,7 @@ public sealed class VideoDeviceConfigVM : ViewModelDialogReactiveBase, IVideoDev
             UnitsNet.BitRate gigESpeedValue = gigESpeed > 10000 ? gigESpeed.BitsPerSecond() : gigESpeed.MegabitsPerSecond();
             if (gigESpeedValue.ToUnit(UnitsNet.Units.BitRateUnit.MegabitPerSecond) <= UnitsNet.BitRate.FromMegabitsPerSecond(100))
             {
-                return (true, UnitsNet.BitRate.FromMegabitsPerSecond(Math.Floor(gigESpeed * 0.00001)).ToString());
+                return (true, UnitsNet.BitRate.FromMegabitsPerSecond(Math.Floor(gigESpeedValue.MegabitsPerSecond)).ToString());
             }
         }
 
