@@ -877,14 +877,13 @@ public sealed class StationConfigurationVM : ReactiveObject, IStationConfigurati
     {
         get => _isMultiStationUserEnabled;
         // Turning the user flag on switches to DualHandedness through the Configuration setter.
-        // Turning it off applies Single on the model directly, leaving _configuration unchanged
-        // here.
+        // Turning it off applies Single through the Configuration setter as well.
         set
         {
             if (_isMultiStationUserEnabled == value) return;
             this.RaiseAndSetIfChanged(ref _isMultiStationUserEnabled, value);
             if (value) Configuration = StationConfiguration.DualHandedness;
-            else _stationModel.ApplyConfiguration(StationConfiguration.Single);
+            else Configuration = StationConfiguration.Single;
         }
     }
 
@@ -922,7 +921,7 @@ public sealed class StationConfigurationVM : ReactiveObject, IStationConfigurati
             if (_isSuppressingTabSwitch) return;
 
             // During a baseline run, a tab change is deferred to a confirmation dialog and the
-            // current selection stays in place. Only a Yes result applies the requested tab,
+            // current selection stays in place. Only an OK result applies the requested tab,
             // through OnBaselineSwitchDialogResult.
             if (_isBaselineInProgress && _selectedStationTab != null)
             {
@@ -1272,9 +1271,9 @@ public sealed class StationConfigurationVM : ReactiveObject, IStationConfigurati
 
     private void OnBaselineSwitchDialogResult(MessageBoxResult result, IStationTabVM previousTab, IStationTabVM? requestedTab)
     {
-        // The dialog is sent with OkCancel buttons, but only MessageBoxResult.Yes applies the
+        // The dialog is sent with OkCancel buttons, and only MessageBoxResult.OK applies the
         // switch. Any other result keeps the previous tab.
-        if (result == MessageBoxResult.Yes)
+        if (result == MessageBoxResult.OK)
         {
             _isSuppressingTabSwitch = true;
             try
@@ -1297,7 +1296,7 @@ public sealed class StationConfigurationVM : ReactiveObject, IStationConfigurati
         {
             var remove = new GalaSoft.MvvmLight.Messaging.NotificationMessageAction<MessageBoxResult>(
                 string.Empty,
-                result => { if (result == MessageBoxResult.Yes) Configuration = StationConfiguration.Single; });
+                result => { if (result == MessageBoxResult.OK) Configuration = StationConfiguration.Single; });
 
             Messenger.Default.Send(new TelnoRenQuestionDialogMessage(
                 "Remove Station",
