@@ -248,7 +248,7 @@ namespace TelnoRen.ViewModel.Settings.Hardware
                 }
                 else
                 {
-                    _stationModel.ApplyConfiguration(StationConfiguration.SingleStation);
+                    Configuration = StationConfiguration.SingleStation;
                 }
             }
         }
