@@ -293,6 +293,8 @@ public sealed class MotionCaptureSettingsViewVM : ReactiveObject, IMotionCapture
 
     private void UpdateDownloadStatus(bool isDownloading, int progress, string statusText)
     {
+        if (_isDisposed)
+            return;
         // The flag is pushed only when it changes, which avoids re-running the CombineLatest
         // behind NeedsComponentDownload on every progress tick. Progress and text are pushed every
         // time.
@@ -304,6 +306,8 @@ public sealed class MotionCaptureSettingsViewVM : ReactiveObject, IMotionCapture
 
     private void FinishDownload(string message)
     {
+        if (_isDisposed)
+            return;
         _downloadProgressTextSubject.OnNext(message);
         // The progress value is left as it was, so after a failure or cancel the bar keeps its
         // last percentage.
@@ -328,7 +332,7 @@ public sealed class MotionCaptureSettingsViewVM : ReactiveObject, IMotionCapture
             .ObserveOn(_schedulers.UiDispatcher)
             .Subscribe(p =>
             {
-                if (_downloadTasks == null || _downloadTasks.Count == 0) return;
+                if (_downloadTasks == null || _downloadTasks.Count == 0 || !_isDownloadingSubject.Value) return;
 
                 // With several tasks the overall figure is the integer mean of every task's
                 // current progress, not the sampled value. For example, tasks at 40 and 85 give
@@ -435,6 +439,7 @@ public sealed class MotionCaptureSettingsViewVM : ReactiveObject, IMotionCapture
         {
             return;
         }
+        _isDisposed = true;
         CleanupDownloadTasks().ForgetAsync(e => Log.VM.Error(e, "Failed to cancel component download"));
         _cds.Dispose();
         _isLoadingObs.Dispose();
@@ -450,6 +455,5 @@ public sealed class MotionCaptureSettingsViewVM : ReactiveObject, IMotionCapture
         _isDownloadingObs.Dispose();
         _downloadProgressObs.Dispose();
         _downloadProgressTextObs.Dispose();
-        _isDisposed = true;
     }
 }
