@@ -174,7 +174,13 @@ namespace TelnoRen.ViewModel.Users {
             }
             // The dialog closes and listeners are notified only after the save returns without
             // throwing.
-            PersistOnDatabase();
+            try {
+                PersistOnDatabase();
+            }
+            catch (Exception exception) {
+                SaveException(exception);
+                return;
+            }
             RaiseCloseDialog();
             PostSaveGroupRequested?.Invoke();
         }
