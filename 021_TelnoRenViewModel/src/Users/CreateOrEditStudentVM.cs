@@ -51,6 +51,7 @@ public sealed partial class CreateOrEditStudentVM : ViewModelDialogReactiveBase,
     private string _title;
     private readonly GeneralSettings _generalSettings;
     private readonly TelnoRen.ViewModel.Interfaces.IToastVM _toastVM;
+    private bool _persistFailed;
 
 
     // threading
@@ -542,6 +543,11 @@ public sealed partial class CreateOrEditStudentVM : ViewModelDialogReactiveBase,
         }
 
         PersistOnDatabase();
+        if (_persistFailed)
+        {
+            return;
+        }
+
         RaiseCloseDialog();
         this.PostSaveStudentRequested?.Invoke();
     }
@@ -584,6 +590,7 @@ public sealed partial class CreateOrEditStudentVM : ViewModelDialogReactiveBase,
     private void PersistOnDatabase()
     {
         var instructorId = _activeStudentService.ActiveInstructorId;
+        _persistFailed = false;
         try
         {
             _dbRepository.Do(db =>
@@ -607,6 +614,7 @@ public sealed partial class CreateOrEditStudentVM : ViewModelDialogReactiveBase,
         }
         catch (Exception ex)
         {
+            _persistFailed = true;
             Log.VM.Error(ex, "Error saving student.");
             MessageDialog.Current.ShowErrorDialog(
                 "Error on save",
@@ -682,10 +690,11 @@ public sealed partial class CreateOrEditStudentVM : ViewModelDialogReactiveBase,
             _selectedSports.Add(sportVM);
         }
 
-        // Clearing the search text reapplies the filter. This is what moves a just-toggled sport
+        // Clearing the search text and reapplying the filter is what moves a just-toggled sport
         // out of the available list or back into it, since the filter also excludes sports that
         // are already selected.
         this.SportsSearchText = string.Empty;
+        _filterReapplySubject.OnNext(System.Reactive.Unit.Default);
         this.RaisePropertyChanged("SortedSelectedSports");
     }
 
