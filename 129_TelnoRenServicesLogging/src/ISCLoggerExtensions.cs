@@ -76,11 +76,9 @@ namespace TelnoRen.Services.Logging
             public void Debug(
                 StringIfNotFormattableStringAdapter message,
                 [CallerLineNumber] int callerLineNumber = 0,
-                [CallerFilePath] string callerFilePath = null,
-                [CallerMemberName] string methodName = null)
+                [CallerMemberName] string methodName = null,
+                [CallerFilePath] string callerFilePath = null)
             {
-                // Arguments are passed in the order line, member, file to match the wrapped
-                // logger's parameter order, even though this overload declares file before member.
                 _logger.Debug(_prefix + message,
                     callerLineNumber,
                     methodName,
