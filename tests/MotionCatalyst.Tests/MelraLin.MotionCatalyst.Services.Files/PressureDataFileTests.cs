@@ -72,6 +72,8 @@ namespace MotionCatalyst.Tests.Services.Files
         // Version 0 stored left-handed recordings turned by 180 degrees.
         [InlineData(0, PressurePadDeviceType.Tactilus, true, PressureUnit.Kilopascal, 2.0, true)]
         [InlineData(1, PressurePadDeviceType.Tactilus, true, PressureUnit.Kilopascal, 2.0, false)]
+        // Both corrections apply: the BrisaVo unit and scale, and the turn.
+        [InlineData(0, PressurePadDeviceType.BrisaVo, true, PressureUnit.PoundForcePerSquareInch, 200.0, true)]
         public void Files_of_older_versions_are_corrected_when_read(int version, PressurePadDeviceType padType, bool leftHanded,
             PressureUnit expectedUnit, double expectedScale, bool expectedRotated)
         {
