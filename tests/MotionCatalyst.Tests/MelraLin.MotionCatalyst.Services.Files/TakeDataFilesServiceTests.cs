@@ -1,5 +1,6 @@
 using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.Collect.Core.LaunchMonitor;
+using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture;
 using MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Lessons;
 using MelraLin.MotionCatalyst.Services.Files;
@@ -109,6 +110,14 @@ namespace MotionCatalyst.Tests.Services.Files
             Assert.Equal(storedRotation, read.Data.RotationCcw.Degrees);
             Assert.Equal(frames, read.Data.GetFrames());
             Assert.Equal("layout-1", read.LayoutId);
+        }
+
+        [Fact]
+        public void A_motion_capture_file_that_cannot_be_written_fails_the_save()
+        {
+            var path = new FileInfo(Path.Combine(_folder.Root.FullName, "missing", "take.pbuf"));
+
+            Assert.Throws<DirectoryNotFoundException>(() => _service.SaveMotionCaptureDataToFile(new MotionCaptureData(), path));
         }
 
         [Fact]
