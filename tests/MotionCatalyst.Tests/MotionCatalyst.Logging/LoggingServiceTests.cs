@@ -75,6 +75,7 @@ namespace MotionCatalyst.Tests.Logging
             try
             {
                 service.CreateLogger("Tool").Warn("braces {kept} as written");
+                service.CreateLogger("Tool").Error(new FormatException("unexpected {token}"), "parse failed");
             }
             finally
             {
@@ -83,6 +84,7 @@ namespace MotionCatalyst.Tests.Logging
 
             Assert.Contains("WARN", output.ToString());
             Assert.Contains("braces {kept} as written", output.ToString());
+            Assert.Contains("unexpected {token}", output.ToString());
         }
 
         [Theory]
