@@ -56,6 +56,7 @@ namespace TelnoRen.Model.Analysis.DataVisuals.MotionCapture.Serialization
             catch (Exception e)
             {
                 MotionCatalyst.Logging.Log.Model.Error(e, $"Failed to serialize to file: {filePath}");
+                throw;
             }
         }
 
