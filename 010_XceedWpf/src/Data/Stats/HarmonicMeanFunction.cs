@@ -76,7 +76,7 @@ namespace Xceed.Wpf.Data.Stats
 			switch( m_accumulationType )
 			{
 				case TypeCode.Double:
-					double doubleValue = Convert.ToDouble( values[ 0 ] );
+					double doubleValue = ( values[ 0 ] is char ) ? ( char )values[ 0 ] : Convert.ToDouble( values[ 0 ] );
 
 					// Zero would make the reciprocal infinite and negative values are outside the
 					// harmonic mean, so both throw.
