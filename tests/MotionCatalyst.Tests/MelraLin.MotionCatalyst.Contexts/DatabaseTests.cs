@@ -245,6 +245,23 @@ namespace MotionCatalyst.Tests.Contexts
         }
 
         [Fact]
+        public async Task A_media_path_outside_the_database_folder_is_kept_on_save()
+        {
+            await InitializeAsync();
+            var outside = Path.Combine(_root.FullName, "elsewhere", "lesson.mp4");
+            var inside = Path.Combine(_paths.DatabaseDir.FullName, "Lessons", "lesson.jpg");
+
+            var lessonId = await NewUnitOfWork().DoAsync(ctx => ctx.Lessons.AddAndSaveChanges(new Lesson
+            {
+                Title = "Grip", Comment = "", VideoFilenameRaw = outside, ThumbnailFilenameRaw = inside,
+                Instructor = ctx.Instructors.Single(i => i.Username == "admin"),
+            }).Entity.Id);
+
+            var read = NewUnitOfWork().DoReadOnly(ctx => ctx.Lessons.Single(l => l.Id == lessonId));
+            Assert.Equal((outside, inside), (read.VideoFilenameRaw, read.ThumbnailFilenameRaw));
+        }
+
+        [Fact]
         public async Task Deleting_a_take_removes_its_hardware_data_and_bookmarks_with_it()
         {
             await InitializeAsync();
