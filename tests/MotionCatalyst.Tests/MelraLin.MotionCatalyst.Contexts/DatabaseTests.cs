@@ -262,6 +262,17 @@ namespace MotionCatalyst.Tests.Contexts
         }
 
         [Fact]
+        public async Task Upserting_a_detached_copy_of_a_stored_row_updates_the_row()
+        {
+            await InitializeAsync();
+            var studentId = await NewUnitOfWork().DoAsync(ctx => ctx.Students.AddAndSaveChanges(new Student { FirstName = "Old", LastName = "Name" }).Entity.Id);
+
+            await NewUnitOfWork().DoAsync(ctx => ctx.Students.UpsertAndSaveChanges(new Student { Id = studentId, FirstName = "New", LastName = "Name" }));
+
+            Assert.Equal("New", NewUnitOfWork().DoReadOnly(ctx => ctx.Students.Single(s => s.Id == studentId).FirstName));
+        }
+
+        [Fact]
         public async Task Deleting_a_take_removes_its_hardware_data_and_bookmarks_with_it()
         {
             await InitializeAsync();
