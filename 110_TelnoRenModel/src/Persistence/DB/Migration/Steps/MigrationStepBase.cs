@@ -117,13 +117,12 @@ namespace TelnoRen.Model.Persistence.DB.Migration.Steps
 
 		private double GetProgress(TimeSpan estimatedTimeRemaining)
 		{
-			// A single item gives no useful count ratio, so progress is taken from elapsed time
-			// against EstimatedDuration instead.
-			if (_itemCount == 1)
+			// No item or a single item gives no useful count ratio, so progress is taken from elapsed
+			// time against EstimatedDuration instead.
+			if (_itemCount <= 1)
 			{
 				return MathUtils.InvLerp(estimatedTimeRemaining.TotalSeconds, EstimatedDuration.TotalSeconds, 0);
 			}
-			// With no items registered, _itemCount is 0 and both bounds are equal.
 			return MathUtils.InvLerp(RemainingItemCount, _itemCount, 0);
 		}
 
