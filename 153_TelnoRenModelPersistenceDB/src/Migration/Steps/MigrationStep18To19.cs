@@ -148,20 +148,20 @@ namespace TelnoRen.Model.Persistence.DB.Migration.Steps
                                             double kgValue = Convert.ToDouble(valueAsString, culture);
 
                                             // Time value in milliseconds.
-                                            int timeInMilliseconds = Convert.ToInt16(milliSecondsAsStr, culture);
+                                            int timeInMilliseconds = Convert.ToInt32(milliSecondsAsStr, culture);
 
                                             DataInfo dataInfo = new DataInfo(SIUnitTypes.Kilograms, kgValue, TimeSpan.FromMilliseconds(timeInMilliseconds));
                                             plate1Data.Add(dataInfo);
                                         }
-                                        // A channel is added only if every line parses. One bad
-                                        // line drops the whole channel and only logs at debug
-                                        // level.
+                                        // A channel is added only if every line parses; a bad
+                                        // line aborts the step.
                                         forcePlateData.AddData(channel, plate1Data);
 
                                     }
                                     catch (Exception e1)
                                     {
-                                        Log.Model.Debug("Invalid value when converting old force plate data." + e1);
+                                        Log.Model.Error("Invalid value when converting old force plate data." + e1);
+                                        throw;
                                     }
                                 }
                             }
@@ -180,8 +180,6 @@ namespace TelnoRen.Model.Persistence.DB.Migration.Steps
                             // quotes are doubled.
                             string updateTakeCommand = "UPDATE HardwareData SET ForcePlateDataFilePath=\"" + fpPath.Replace("\"", "\"\"") + "\" WHERE HardwareDataID = " + takeId;
                             DB.ExecuteNonQuery(updateTakeCommand);
-                            // Serialize logs errors instead of throwing, so the column can point
-                            // at a file that was never written.
                             Serialize(forcePlateData, fpPath);
                         }
                     }
@@ -268,10 +266,12 @@ namespace TelnoRen.Model.Persistence.DB.Migration.Steps
             catch (DirectoryNotFoundException e)
             {
                 Log.Model.Error("Directory not found for file: " + filepath + "\nException: " + e);
+                throw;
             }
             catch (Exception e)
             {
                 Log.Model.Error("Serializing of file: " + filepath + " failed\nException: " + e);
+                throw;
             }
         }
 
