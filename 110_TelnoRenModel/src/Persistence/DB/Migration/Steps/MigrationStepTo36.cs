@@ -105,7 +105,7 @@ DROP TABLE ClubTrajectoryPoint;
 			
 			// Ids are sent in groups of 100 so each "in @takeIds" list stays bounded; 250 ids give
 			// batches of 100, 100 and 50.
-			foreach (var batch in takeIdsWithBallTrajectory.Batch(100))
+			foreach (var batch in takeIdsWithBallTrajectory.Union(takeIdsWithClubTrajectory).Batch(100))
 			{
 				AddAll(takeIdToBallTrajectory, QueryBallTrajectoryForTakes(conn, batch));
 				AddAll(takeIdToClubTrajectory, QueryClubTrajectoryForTakes(conn, batch));
