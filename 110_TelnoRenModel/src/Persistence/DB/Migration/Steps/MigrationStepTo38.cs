@@ -89,8 +89,8 @@ set ClubTrajectoryFilePath = replace(replace(ClubTrajectoryFilePath, '/', '\'), 
         // empty string, which the filter drops along with relative paths.
         return new[]
                {
-                   "select distinct substr(BallTrajectoryFilePath, 0, instr(BallTrajectoryFilePath, '\\golfers\\')) from LaunchMonitorData;",
-                   "select distinct substr(ClubTrajectoryFilePath, 0, instr(ClubTrajectoryFilePath, '\\golfers\\')) from LaunchMonitorData;"
+                   "select distinct substr(replace(BallTrajectoryFilePath, '/', '\\'), 0, instr(replace(BallTrajectoryFilePath, '/', '\\'), '\\golfers\\')) from LaunchMonitorData;",
+                   "select distinct substr(replace(ClubTrajectoryFilePath, '/', '\\'), 0, instr(replace(ClubTrajectoryFilePath, '/', '\\'), '\\golfers\\')) from LaunchMonitorData;"
                }.SelectMany( DB.ExecuteQueryToStrings )
                 .Where( path => !string.IsNullOrWhiteSpace( path ) && Path.IsPathRooted( path ) )
                 .Distinct()
