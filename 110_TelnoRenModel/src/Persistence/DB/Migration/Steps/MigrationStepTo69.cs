@@ -16,9 +16,9 @@ namespace TelnoRen.Model.Persistence.DB.Migration.Steps
         ADD HardwareDataID INT;
 
         UPDATE MotionCapture
-        SET HardwareDataID = vc.HardwareDataID
-        FROM MotionCapture mc
-        JOIN VideoClip vc ON mc.VideoClipID = vc.VideoClipID;
+        SET HardwareDataID = (SELECT vc.HardwareDataID
+        FROM VideoClip vc
+        WHERE vc.VideoClipID = MotionCapture.VideoClipID);
 
         ALTER TABLE MotionCapture
         DROP COLUMN VideoClipID;
