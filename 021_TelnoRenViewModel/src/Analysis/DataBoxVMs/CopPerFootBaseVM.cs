@@ -14,15 +14,9 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
 	/// </summary>
 	public abstract class CopPerFootBaseVM : ReactiveObject, ICopPerFootVM
 	{
-		/// <summary>
-		/// The constructor forces ShowCopPerFoot to true in the shared GUI settings, overriding any
-		/// saved value each time an instance is created.
-		/// </summary>
 		protected CopPerFootBaseVM(GuiSettings guiSettings)
 		{
 			_guiSettings = guiSettings ?? throw new ArgumentNullException(nameof(guiSettings));
-
-			ShowCopPerFoot = true;
 		}
 
 		private readonly GuiSettings _guiSettings;
