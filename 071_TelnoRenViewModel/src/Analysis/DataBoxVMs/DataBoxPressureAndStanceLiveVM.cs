@@ -34,6 +34,7 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
         private bool _isDisposed;
         private readonly StanceDetailsLiveVM                _stanceDetails;
         private readonly DisposableGroup              _subs = new DisposableGroup();
+        private readonly CenterOfPressureTraceLiveVM[]  _copTraces;
 
         public DataBoxPressureAndStanceLiveVM(
             Ref<IAnalysisEntryPressureAndStanceLive>   analysisEntry,
@@ -85,6 +86,7 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
             var leftFootTrace = new CenterOfPressureTraceLiveVM(guiSettings, analysisEntry.Value, CopTraceTypeEnum.LeftFoot, 50);
             var rightFootTrace = new CenterOfPressureTraceLiveVM(guiSettings, analysisEntry.Value, CopTraceTypeEnum.RightFoot, 60);
             var centerTrace = new CenterOfPressureTraceLiveVM(guiSettings, analysisEntry.Value, CopTraceTypeEnum.Center, 70);
+            _copTraces = [leftFootTrace, rightFootTrace, centerTrace];
             
             // Startup adds use the current settings. The subscriptions below handle later changes.
             if (guiSettings.WeightShiftDataBox.ShowCombinedCopPath)
@@ -225,8 +227,13 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
                 // Subscriptions go first so a settings change during teardown cannot add a trace
                 // back into the source while it is being disposed.
                 _subs.Dispose();
-                // Only overlays still in the source at this point are disposed. A trace removed by
-                // a path setting is not in Items, so this loop does not reach it.
+                // Traces that a path setting has removed from the source are disposed first; the
+                // loop below then disposes the overlays still in the source.
+                foreach (var removedTrace in _copTraces.Where(t => !LayoutEntriesSource.Items.Contains(t)))
+                {
+                    removedTrace.Dispose();
+                }
+
                 foreach (var disposable in LayoutEntriesSource.Items.OfType<IDisposable>())
                 {
                     disposable.Dispose();
