@@ -32,6 +32,7 @@ internal sealed class DataBoxPressureAndStancePlaybackVM : DataBoxPressureAndSta
     private readonly StanceDetailsPlaybackVM _stanceDetails;
     private StanceDetailsDisplayMode _stanceDetailsDisplayMode;
     private readonly PhaseStanceVM _phaseStance;
+    private readonly CenterOfPressureTracePlaybackVM[] _copTraces;
 
     private readonly ISchedulers _schedulers;
 
@@ -54,6 +55,7 @@ internal sealed class DataBoxPressureAndStancePlaybackVM : DataBoxPressureAndSta
         ArgumentNullException.ThrowIfNull(unitValueVMFactory);
         _schedulers = schedulers;
         _guiSettings = settingsModel.Gui;
+        _stanceDetailsDisplayMode = _guiSettings.PressureAndStanceStanceDetailsDisplayMode;
 
         SensorPlateLayoutSettings = new SensorPlateLayoutSettingsPlaybackVM(formatConfigFactory, settingsModel, sensorPlateLayoutSettingsModel, analysisEntry.Value, schedulers);
 
@@ -96,6 +98,7 @@ internal sealed class DataBoxPressureAndStancePlaybackVM : DataBoxPressureAndSta
         var leftFootTrace = new CenterOfPressureTracePlaybackVM(_guiSettings, analysisEntry.Value.State, analysisEntry.Value, CopTraceTypeEnum.LeftFoot, 50, schedulers);
         var rightFootTrace = new CenterOfPressureTracePlaybackVM(_guiSettings, analysisEntry.Value.State, analysisEntry.Value, CopTraceTypeEnum.RightFoot, 60, schedulers);
         var centerTrace = new CenterOfPressureTracePlaybackVM(_guiSettings, analysisEntry.Value.State, analysisEntry.Value, CopTraceTypeEnum.Center, 70, schedulers);
+        _copTraces = [leftFootTrace, rightFootTrace, centerTrace];
 
         if (_guiSettings.WeightShiftDataBox.ShowCombinedCopPath)
             LayoutEntriesSource.Add(centerTrace);
@@ -217,8 +220,11 @@ internal sealed class DataBoxPressureAndStancePlaybackVM : DataBoxPressureAndSta
             // disposal cannot add traces back into the list.
             _subs.Dispose();
 
-            // Each layout entry that is IDisposable is disposed here. Foot or centre traces that
-            // were switched off are no longer in the list, so they are not disposed by this loop.
+            // Foot or centre traces that were switched off are no longer in the list, so they are
+            // disposed here; each layout entry that is IDisposable is disposed by the loop below.
+            foreach (var removedTrace in _copTraces.Where(t => !LayoutEntriesSource.Items.Contains(t)))
+                removedTrace.Dispose();
+
             foreach(var ly in LayoutEntriesSource.Items.OfType<IDisposable>())
                 ly.Dispose();
 
