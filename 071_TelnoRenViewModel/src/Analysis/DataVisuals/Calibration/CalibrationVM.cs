@@ -54,7 +54,7 @@ public partial class CalibrationVM : ReactiveObject, ICalibrationVM, IDisposable
 
         calibrationModel.CalibrationProgressViewPortA.Connect()
             .ObserveOn(schedulers.UiDispatcher)
-            .Select(calibration => calibration.Any())
+            .QueryWhenChanged(items => items.Count > 0)
             .SubCatchLog(any => { HasViewPortAData = any; })
             .AddTo(_cds);
 
@@ -62,7 +62,7 @@ public partial class CalibrationVM : ReactiveObject, ICalibrationVM, IDisposable
 
         calibrationModel.CalibrationProgressViewPortB.Connect()
             .ObserveOn(schedulers.UiDispatcher)
-            .Select(calibration => calibration.Any())
+            .QueryWhenChanged(items => items.Count > 0)
             .SubCatchLog(any => { HasViewPortBData = any; })
             .AddTo(_cds);
 
