@@ -66,6 +66,9 @@ public sealed class PercentageBillboardVisual3D : NumericBillboardVisual3D {
     /// The cache is given the range 0..100, matching the coerced Value range.
     /// </summary>
     public PercentageBillboardVisual3D() : base(new BillboardVisualCache(0, 100)) {
+        // The default value 0 equals LastValue 0, so ForceUpdate keeps this first render from
+        // returning early.
+        ForceUpdate = true;
         UpdateVisual();
     }
 
