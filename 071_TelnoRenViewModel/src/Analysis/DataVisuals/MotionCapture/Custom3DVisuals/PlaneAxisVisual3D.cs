@@ -34,14 +34,11 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture.Custom3DVisuals 
                 Thickness = Thickness
             };
 
-            // Only the line Content models are grouped into this visual; the LinesVisual3D objects
-            // themselves are never added as children.
-            Model3DGroup axisGroup = new Model3DGroup();
-            axisGroup.Children.Add(_xAxisLine.Content);
-            axisGroup.Children.Add(_yAxisLine.Content);
-            axisGroup.Children.Add(_zAxisLine.Content);
-
-            Content = axisGroup;
+            // The LinesVisual3D objects are added as children, so they attach to the viewport and
+            // generate their screen-space line geometry.
+            Children.Add(_xAxisLine);
+            Children.Add(_yAxisLine);
+            Children.Add(_zAxisLine);
         }
     }
 }
