@@ -380,6 +380,10 @@ public sealed partial class MotionCaptureSettingsVM : ReactiveObject, IMotionCap
                 return true;
             }
 
+            // Taken before processing: the reopen below runs UpdateMocapStatus, which switches
+            // _mocapStage to reprocessing once the take has mocap data.
+            var mocapStage = _mocapStage;
+
             try
             {
                 var skippingStrategy = new EveryFrameDetectionStrategy();
@@ -422,7 +426,7 @@ public sealed partial class MotionCaptureSettingsVM : ReactiveObject, IMotionCap
                     }
 
                     await analytics
-                        .CollectMocapAsync(takeToProcess.Take.Entity, _mocapStage, CollectStatusEnum.Completed)
+                        .CollectMocapAsync(takeToProcess.Take.Entity, mocapStage, CollectStatusEnum.Completed)
                         .ConfigureAwait(false);
                 }
 
@@ -431,7 +435,7 @@ public sealed partial class MotionCaptureSettingsVM : ReactiveObject, IMotionCap
             catch (OperationCanceledException)
             {
                 await analytics
-                    .CollectMocapAsync(takeToProcess.Take.Entity, _mocapStage, CollectStatusEnum.Canceled)
+                    .CollectMocapAsync(takeToProcess.Take.Entity, mocapStage, CollectStatusEnum.Canceled)
                     .ConfigureAwait(false);
 
                 throw;
@@ -439,7 +443,7 @@ public sealed partial class MotionCaptureSettingsVM : ReactiveObject, IMotionCap
             catch (Exception)
             {
                 await analytics
-                    .CollectMocapAsync(takeToProcess.Take.Entity, _mocapStage, CollectStatusEnum.Failed)
+                    .CollectMocapAsync(takeToProcess.Take.Entity, mocapStage, CollectStatusEnum.Failed)
                     .ConfigureAwait(false);
 
                 throw;
