@@ -203,8 +203,8 @@ public class FastBoxVisual3D : ModelVisual3D, IDisposable, IVisual3DTooltip,
         // Restore original material
         if (_originalMaterial != null)
         {
-            BoxModel.Material = _originalMaterial;
-            BoxModel.BackMaterial = BackMaterial ?? _originalMaterial;
+            BoxModel.Material = Material;
+            BoxModel.BackMaterial = BackMaterial ?? Material;
         }
 
         _originalMaterial = null;
