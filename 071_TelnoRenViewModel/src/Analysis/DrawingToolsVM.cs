@@ -352,9 +352,9 @@ public sealed class DrawingToolsVM : ReactiveObject, IDrawingToolsVM, IDisposabl
 
     private void OnSportChanged(SportEnum sportEnum)
     {
-        // ShowSwayTool feeds IsSwayFigureVisible, but this method raises no change for
-        // IsSwayFigureVisible itself.
+        // ShowSwayTool feeds IsSwayFigureVisible, so its change is raised here too.
         ShowSwayTool = sportEnum == SportEnum.Golf || sportEnum == SportEnum.Pickleball;
+        this.RaisePropertyChanged(nameof(IsSwayFigureVisible));
     }
 
     void ForAllViewPorts(Action<IVideoViewVM> act)
@@ -468,9 +468,9 @@ public sealed class DrawingToolsVM : ReactiveObject, IDrawingToolsVM, IDisposabl
                 return;
             }
             
-            // A new view port gets fixed starting values, not the current DrawingColor,
-            // DrawingTool or DrawingThickness of this view model.
-            videoView.DrawingColor = Colors.Yellow;
+            // A new view port gets the current DrawingColor, but fixed starting values for
+            // DrawingTool and DrawingThickness.
+            videoView.DrawingColor = _drawingColor;
             videoView.DrawingTool = DefaultTool;
             videoView.DrawingThickness = 2.5;
             
