@@ -116,11 +116,12 @@ namespace TelnoRen.ViewModel.Analysis
 
         private void WorkerOnCompleted(IList<Take> completedItems, Ratio progress)
         {
-            // Reads the UI-bound collection, which is filled via ObserveOn(UiDispatcher), so
-            // failures still queued on the dispatcher are not counted yet.
-            if (FailedItems.Any())
+            // Reads the source list, not the UI-bound collection filled via ObserveOn(UiDispatcher),
+            // so failures still queued on the dispatcher are counted too.
+            var failedItems = _failedItems.Items.ToList();
+            if (failedItems.Any())
             {
-                Log.VM.Warn($"Failed to import {FailedItems.Count} of {_worker.NumWorkItems} takes.");
+                Log.VM.Warn($"Failed to import {failedItems.Count} of {_worker.NumWorkItems} takes.");
 
                 // show error message but do not close dialog
                 var successfulTake = completedItems.Count;
@@ -139,7 +140,7 @@ namespace TelnoRen.ViewModel.Analysis
             // The result is set on both paths, so Result completes whether the dialog closes or
             // stays on the summary. SetResult throws if Completed is raised a second time.
             var takeIds = completedItems.Select(take => take.Id).ToList();
-            var failedIds = FailedItems.Select<IImportExportErrorVM, string>(x => x.Filename).ToList();
+            var failedIds = failedItems.Select<IImportExportErrorVM, string>(x => x.Filename).ToList();
             _resultTcs.SetResult(new ImportPleaseWaitResult(takeIds, failedIds));
         }
 
