@@ -244,8 +244,6 @@ namespace TelnoRen.ViewModel.Analysis
             }
             protected set
             {
-                this.RaiseAndSetIfChanged(ref _videoRotateAngle, value);
-
                 // The value is truncated to int for storage. For example, 45.7 is stored as 45,
                 // and the comparison uses that truncated value.
                 if (VideoSource.SettingsCommon.Rotate != (int)value)
@@ -258,6 +256,9 @@ namespace TelnoRen.ViewModel.Analysis
 
                     DataVisualsViewPortVM?.UpdateVideoTransforms(IsVideoMirrored, IsVideoFlipped, value);
                 }
+
+                // Raised once the source holds the value, so handlers reading the getter see it.
+                this.RaiseAndSetIfChanged(ref _videoRotateAngle, value);
             }
         }
 
