@@ -85,10 +85,11 @@ public sealed class ObvaNexLoginVM : GenericLoginVM, IObvaNexLoginDialogVM, IDis
             IsLoginInProgress = false;
             IsLoginSuccess = true;
             Log.VM.Info($"TryLogin succeeded ({Username})");
-            // Username and password are saved after every successful login, whatever the
-            // remember-login setting is.
+            // The username is saved after every successful login; the password only when
+            // remember-login is on.
             _settings.ObvaNexUsername = Username;
-            _settings.SetOnlinePasswordEncrypted(Password);
+            if (RememberLoginDetails)
+                _settings.SetOnlinePasswordEncrypted(Password);
             _settings.Save();
             RaiseCloseDialog();
         }
