@@ -50,7 +50,8 @@ public sealed class MailSettingsVM : ViewModelDialogReactiveBase, IDataErrorInfo
         _testMailSettingsCommand = ReactiveCommand.CreateFromTask(async _ =>
         {
             // Passes the token of the previous source, or None before the first test;
-            // TestMailSettingsAsync then replaces _cts.
+            // TestMailSettingsAsync then replaces _cts, and the send uses the new one, which
+            // CancelTestMail signals.
             await TestMailSettingsAsync(_cts?.Token ?? CancellationToken.None);
         }, shouldEnableTest);
 
@@ -259,7 +260,7 @@ public sealed class MailSettingsVM : ViewModelDialogReactiveBase, IDataErrorInfo
                     Email,
                     Loc.Service.GetFormattedString("Settings.Email.TestEmailSubject", ProductInformation.ProductName),
                     Loc.Service.GetFormattedString("Settings.Email.TestEmailBody", ProductInformation.ProductName),
-                    token);
+                    _cts.Token);
                 // Success also saves the settings; the message below tells the user so.
                 MailServiceSendMailCompleted();
                 return;
@@ -303,10 +304,10 @@ public sealed class MailSettingsVM : ViewModelDialogReactiveBase, IDataErrorInfo
     {
         IsTesting = false;
         TestSuccessful = true;
+        _mailSettings.PassedTesting = true;
         SaveMailSettings();
         TestMailResponse = "Congratulations, you are now ready to send lessons to your students\n" +
                            "Settings was automatically saved";
-        _mailSettings.PassedTesting = true;
     }
 
     private bool SaveMailSettings()
