@@ -85,7 +85,7 @@ namespace TelnoRen.ViewModel.General
                     _mailSettings.Save();
                     await UpdateProfileInfoAsync();
                 }
-                catch (MsalException exception)
+                catch (Exception exception)
                 {
                     Log.VM.Warn($"Error Acquiring Microsoft 365 Token:\n\r{exception}");
                     return false;
@@ -174,13 +174,13 @@ namespace TelnoRen.ViewModel.General
             var app = _authService.GetClientApplication();
             IAccount? cachedAccount = null;
 
-            var accounts = await app.GetAccountsAsync();
-            cachedAccount = _mailSettings.Office365TokenCache != null
-                ? accounts?.FirstOrDefault(a => a.Username.Equals(_mailSettings.Email))
-                : null;
-
             try
             {
+                var accounts = await app.GetAccountsAsync();
+                cachedAccount = _mailSettings.Office365TokenCache != null
+                    ? accounts?.FirstOrDefault(a => a.Username.Equals(_mailSettings.Email))
+                    : null;
+
                 var result = await _authService.AcquireTokenSilentAsync(cachedAccount);
                 _mailSettings.Office365AccessToken = result.AccessToken;
                 _mailSettings.Email = result.Account.Username;
