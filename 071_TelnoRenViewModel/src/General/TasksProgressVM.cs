@@ -355,9 +355,8 @@ public class TasksProgressVM : ViewModelDialogBase, ITasksProgressVM, IDisposabl
         this.RaisePropertyChanged(nameof(AnyTimeRemaining));
 
         // For example, totals of 150 out of 300 give 50. When no task is determinate, maxProgress
-        // is 0, the division yields NaN or infinity, and the cast produces an unspecified integer.
-        // The reset below covers only an empty list.
-        CurrentProgress = (int) ((double) totalProgress / maxProgress * 100);
+        // is 0, so progress is shown as zero.
+        CurrentProgress = maxProgress == 0 ? 0 : (int) ((double) totalProgress / maxProgress * 100);
 
         if (Tasks.Count == 0)
         {
