@@ -127,11 +127,9 @@ public sealed class ExplorerMenuVM : ReactiveObject, IExplorerMenuVM, IDisposabl
         _exportStudentsCommand = ReactiveCommand.CreateFromTask(async () => { await ExportStudentsAsync(); },
                                                                 Observable.Return(true));
 
-        // Count() on WhenAnyValue emits only when the source completes, so this property gets a
-        // value only after that point and not on each change to RecentSwings. A failure is logged
-        // and the stream ends, which leaves the property at its default of false.
-        _recentSwingsEnabledProp = this.WhenAnyValue(v => v.RecentSwings)
-                                       .Count()
+        // Follows the number of recent swings. A failure is logged and the stream ends, which
+        // leaves the property at its last value.
+        _recentSwingsEnabledProp = _recentSwingsSource.CountChanged
                                        .Select(v => v > 0)
                                        .Catch<bool, Exception>(e =>
                                                                {
@@ -511,7 +509,6 @@ public sealed class ExplorerMenuVM : ReactiveObject, IExplorerMenuVM, IDisposabl
                     return;
 
                 await DeleteStudentCallbackAsync(result);
-                _messageDialogService.ShowInfoDialog("User deleted", "User deleted successfully");
             }
             catch (Exception e)
             {
@@ -552,12 +549,12 @@ public sealed class ExplorerMenuVM : ReactiveObject, IExplorerMenuVM, IDisposabl
         }
 
         // The shared check on SelectStudentOrGroupVM can veto the deletion. When it does, the
-        // method returns quietly, and the caller still shows the success dialog.
+        // method returns quietly without a success dialog.
         if (!await SelectStudentOrGroupVM.CanDeleteStudentAsync(_unitOfWork, selectedStudentId.Value))
             return;
 
-        await _unitOfWork.DoAsync(db => db.DeleteStudent(selectedStudentId.Value))
-                         .ConfigureAwait(false);
+        await _unitOfWork.DoAsync(db => db.DeleteStudent(selectedStudentId.Value));
+        _messageDialogService.ShowInfoDialog("User deleted", "User deleted successfully");
     }
 
     private async void DeleteGroupAsync()
@@ -573,7 +570,6 @@ public sealed class ExplorerMenuVM : ReactiveObject, IExplorerMenuVM, IDisposabl
                     return;
 
                 await DeleteGroupCallbackAsync(result);
-                _messageDialogService.ShowInfoDialog("Group deleted", "Group deleted successfully");
             }
             catch (Exception e)
             {
@@ -643,8 +639,8 @@ public sealed class ExplorerMenuVM : ReactiveObject, IExplorerMenuVM, IDisposabl
                                       });
         }
 
-        await _unitOfWork.DoAsync(db => db.DeleteStudentGroup(selectedGroupId.Value))
-                         .ConfigureAwait(false);
+        await _unitOfWork.DoAsync(db => db.DeleteStudentGroup(selectedGroupId.Value));
+        _messageDialogService.ShowInfoDialog("Group deleted", "Group deleted successfully");
     }
 
     private void DeleteRecording()
