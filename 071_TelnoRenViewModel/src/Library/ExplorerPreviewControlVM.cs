@@ -57,6 +57,9 @@ public sealed class ExplorerPreviewControlVM : ReactiveObject, IExplorerPreviewC
         // Dispose returns at once.
         try
         {
+            // Completing the subject flushes the throttle, so a pending comment save fires
+            // before the subscription is removed.
+            _commentsChanged.OnCompleted();
             _commentsChanged.Dispose();
             _cd.Dispose();
         }
