@@ -104,12 +104,12 @@ namespace TelnoRen.ViewModel.Library.Filters
         }
 
         /// <summary>
-        /// Disposes the shared search filters instance given in the constructor, not an object this
-        /// class created.
+        /// Removes this filter's criteria from the shared search filters given in the constructor,
+        /// which stay in use by others.
         /// </summary>
         public void Dispose()
         {
-            ((IDisposable)_searchFiltersVM)?.Dispose();
+            ResetFilters();
         }
     }
 }
