@@ -152,6 +152,7 @@ namespace TelnoRen.ViewModel.Library {
             get { return _searchText; }
             set {
                 _searchText = value;
+                _currentPage = 0;
                 TaskUtils.RethrowExceptions(RequestLessonsUpdate(_searchText));
             }
         }
@@ -246,6 +247,7 @@ namespace TelnoRen.ViewModel.Library {
         /// The query uses an empty search, but _searchText keeps its value.
         /// </summary>
         private void WorkspaceOnActiveInstructorChanged(int instructorId) {
+            _currentPage = 0;
             TaskUtils.RethrowExceptions(RequestLessonsUpdate(string.Empty));
         }
 
