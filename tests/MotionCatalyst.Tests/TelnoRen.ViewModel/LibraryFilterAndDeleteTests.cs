@@ -134,6 +134,17 @@ public sealed class LibraryFilterAndDeleteTests : IDisposable
         Assert.Equal([takeIds[1]], Shown(library));
     }
 
+    /// <summary>A comment typed in the library preview reaches its recording even when the preview closes before the save delay.</summary>
+    [Fact]
+    public void PreviewComment_IsSaved_WhenThePreviewClosesRightAfterTyping()
+    {
+        var take = Fake.Of<IExplorerTakeVM>();
+        var preview = new ExplorerPreviewControlVM(Fake.Of<ISettingsModel>(), Fake.Of<ISwingExplorerVM>(("LastSelectedTake", take)));
+        preview.Comment = "Good tempo";
+        preview.Dispose();
+        Assert.Contains(Fake.Of(take).Calls, c => c.Name == "SaveComment" && (string?)c.Args[0] == "Good tempo");
+    }
+
     private StackTakeVM NewTakeVM(int takeId)
     {
         var take = _db.UnitOfWork.DoReadOnly(ctx => ctx.GetTakeResult(takeId));
