@@ -93,9 +93,9 @@ public sealed class CameraSettingsEntryMirrorRotateVM
 		get => _mirrorImage = VideoSource.SettingsCommon.Mirror;
 		set
 		{
-			var previousValue = _mirrorImage;
+			var previousValue = _mirrorImage = VideoSource.SettingsCommon.Mirror;
 			this.RaiseAndSetIfChanged(ref _mirrorImage, value);
-			if (!Equals(previousValue, _mirrorImage))
+			if (!Equals(previousValue, value))
 			{
 				VideoSource.SettingsCommon.Mirror = value;
 				VideoSource.UpdateProcessingTransforms();
