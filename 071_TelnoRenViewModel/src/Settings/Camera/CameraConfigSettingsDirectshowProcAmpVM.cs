@@ -84,7 +84,7 @@ public sealed class CameraConfigSettingsDirectshowProcAmpVM : ReactiveObject,
         }
     }
 
-    public void ValueChanged(bool value, DirectshowSettingMode tag, bool updating)
+    public async void ValueChanged(bool value, DirectshowSettingMode tag, bool updating)
     {
         // The stored settings are written even while updating, so they also follow values read
         // back from the device.
@@ -92,13 +92,13 @@ public sealed class CameraConfigSettingsDirectshowProcAmpVM : ReactiveObject,
         // Changes raised by a row refresh are not pushed back to the camera.
         if (updating) return;
 
-        ((IDirectshowConfigurator)_videoDevice.GetConfig()!).SetModeSettingValueAsync(tag, value ? "Auto" : "Manual").ForgetAsync(e =>
+        await ((IDirectshowConfigurator)_videoDevice.GetConfig()!).SetModeSettingValueAsync(tag, value ? "Auto" : "Manual").ForgetAsync(e =>
         {
             Log.VM.Warn(e, "Failed to set mode setting value");
         });
 
-        // The refresh starts without waiting for the mode change to finish, so it may read values
-        // from before the switch.
+        // The refresh starts once the mode change has finished, so it reads values from after the
+        // switch.
         Update(updating);
     }
 
