@@ -170,7 +170,7 @@ public sealed class CameraConfigSettingsDirectshowVideoDecoderVM :
         }
     }
 
-    public void ValueChanged(string value, DirectshowSettingMode tag, bool updating)
+    public async void ValueChanged(string value, DirectshowSettingMode tag, bool updating)
     {
         // The stored settings are updated even while refreshing from the device, so they follow
         // the device values.
@@ -178,27 +178,27 @@ public sealed class CameraConfigSettingsDirectshowVideoDecoderVM :
         // During a refresh the value came from the device, so writing it back would be redundant
         // and would start another refresh.
         if (updating) return;
-        ((IDirectshowConfigurator)_videoDevice.GetConfig()).SetModeSettingValueAsync(tag, value).
+        await ((IDirectshowConfigurator)_videoDevice.GetConfig()).SetModeSettingValueAsync(tag, value).
             ForgetAsync( e => { Log.VM.Warn(e,"Failed to set mode sitting value"); });
-        // Update runs without waiting for the write to finish, so it may read the old value first.
+        // Update runs once the write has finished, so it reads the new value.
         Update();
     }
-    public void ValueChanged(bool value, DirectshowSettingInt tag, bool updating)
+    public async void ValueChanged(bool value, DirectshowSettingInt tag, bool updating)
     {
         UpdateSettings(tag, value);
         if (updating) return;
-        ((IDirectshowConfigurator)_videoDevice.GetConfig()).SetIntSettingValueAsync(tag, value ? 1 : 0).
+        await ((IDirectshowConfigurator)_videoDevice.GetConfig()).SetIntSettingValueAsync(tag, value ? 1 : 0).
             ForgetAsync( e => { Log.VM.Warn(e,"Failed to set int sitting value"); });
         Update();
     }
 
-    public void ValueChanged(int value, DirectshowSettingInt tag, bool updating)
+    public async void ValueChanged(int value, DirectshowSettingInt tag, bool updating)
     {
         // Only OutputEnable and VCRInput are stored, so this has no effect for LinesDetected; the
         // value is stored as 1 meaning true.
         UpdateSettings(tag, value == 1);
         if (updating) return;
-        ((IDirectshowConfigurator)_videoDevice.GetConfig()).SetIntSettingValueAsync(tag, value).
+        await ((IDirectshowConfigurator)_videoDevice.GetConfig()).SetIntSettingValueAsync(tag, value).
             ForgetAsync( e => { Log.VM.Warn(e,"Failed to set int sitting value"); });
         Update();
     }
