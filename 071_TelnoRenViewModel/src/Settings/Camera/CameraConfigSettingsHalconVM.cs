@@ -60,12 +60,12 @@ namespace TelnoRen.ViewModel.Settings.Camera
             _filter = new BehaviorSubject<Func<HalconSettingVM, bool>>(Filter);
 
             // Each _filter emission re-runs the first filter over the whole list. AutoRefresh
-            // re-runs the second filter when an item's property changes. ObserveOn comes before
+            // re-runs both filters when an item's property changes. ObserveOn comes before
             // Bind so the bound collection only changes on the UI thread.
             _subscriptions.Add(
                 _deviceSettingsInternal.Connect()
-                    .Filter(_filter)
                     .AutoRefresh()
+                    .Filter(_filter)
                     .Filter(FilterByVisibility)
                     .ObserveOn(ThreadingDiscipline.UiScheduler)
                     .Transform(v => (ISettingExVM)v)
@@ -176,7 +176,7 @@ namespace TelnoRen.ViewModel.Settings.Camera
         {
             if (obj is HalconSettingVM halconVm)
             {
-                if (_deviceSettingsCategoriesSelected == "Only enabled")
+                if (_showOnlyEnabled)
                     return halconVm.IsEnabled;
 
                 var visibility = Enum.Parse<HSettingVisibility>(_deviceSettingsCategoriesSelected);
