@@ -119,18 +119,19 @@ namespace TelnoRen.ViewModel.Settings.Hardware
             // when the value is unchanged, so this does not save.
             IsLaunchMonitorEnabled = settings.LaunchMonitor.IsEnabled;
 
-            // Keeps the view in step when the settings change elsewhere; DistinctUntilChanged
-            // drops repeats of the same value.
+            // Keeps the view in step when the settings change elsewhere: the setters would see the
+            // stored value already and return early, so the change is raised here directly.
+            // DistinctUntilChanged drops repeats of the same value.
             settings
                 .GetReactiveProperty(v => v.LaunchMonitor.IsEnabled)
                 .DistinctUntilChanged()
-                .Subscribe(v => IsLaunchMonitorEnabled = v)
+                .Subscribe(_ => this.RaisePropertyChanged(nameof(IsLaunchMonitorEnabled)))
                 .AddTo(_subscriptions);
 
             settings
                 .GetReactiveProperty(v => v.LaunchMonitor.UseAsTrigger)
                 .DistinctUntilChanged()
-                .Subscribe(v => IsUseAsTriggerChecked = v)
+                .Subscribe(_ => this.RaisePropertyChanged(nameof(IsUseAsTriggerChecked)))
                 .AddTo(_subscriptions);
 
             // A combined observable that determines if a particular launch monitor type is available
