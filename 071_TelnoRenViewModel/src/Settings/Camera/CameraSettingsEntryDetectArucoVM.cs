@@ -51,8 +51,6 @@ public sealed class CameraSettingsEntryDetectArucoVM
         ArgumentNullException.ThrowIfNull(cameraCalibrationModel);
 
         _filterSettings = _videoSource.SettingsCommon.DetectArucoFilterSettings ??= new VideoDetectArucoFilterSettings();
-        _drawMarkerIds = _filterSettings.DrawMarkerIds;
-        _drawCalibrationPoints = _filterSettings.DrawCalibrationPoints;
         UpdateValuesFromVideoSource();
 
         _isCalibratingProp = cameraCalibrationModel.IsCalibrating
@@ -236,14 +234,14 @@ public sealed class CameraSettingsEntryDetectArucoVM
     {
         _videoSource.SettingsCommon.DetectArucoFilterSettings =
             _filterSettings = new VideoDetectArucoFilterSettings();
+        UpdateValuesFromVideoSource();
         _videoSource.UpdateProcessingTransforms();
         _videoCaptureSettings.Save();
     }
 
     /// <summary>
     /// Assigns the backing fields directly and raises change notifications, so the setters'
-    /// transform update and save are not triggered. DrawMarkerIds and DrawCalibrationPoints are not
-    /// refreshed here.
+    /// transform update and save are not triggered.
     /// </summary>
     private void UpdateValuesFromVideoSource()
     {
@@ -261,5 +259,11 @@ public sealed class CameraSettingsEntryDetectArucoVM
         
         _drawExtraInfo = _filterSettings.DrawExtraInfo;
         this.RaisePropertyChanged(nameof(DrawExtraInfo));
+
+        _drawMarkerIds = _filterSettings.DrawMarkerIds;
+        this.RaisePropertyChanged(nameof(DrawMarkerIds));
+
+        _drawCalibrationPoints = _filterSettings.DrawCalibrationPoints;
+        this.RaisePropertyChanged(nameof(DrawCalibrationPoints));
     }
 }
