@@ -1,6 +1,7 @@
 using System;
 using System.Reactive;
 using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using System.Windows.Input;
 using MelraLin.Collect.Core.Video;
 using MelraLin.Video.Filtering.DirectX;
@@ -29,6 +30,7 @@ public sealed class CameraSettingsEntryIntrinsicsCorrectVM
     private ICommand? _resetToDefaultsCommand;
     private bool _showGrid;
     private VideoLensIntrinsicsCorrectFilterSettings _settings;
+    private readonly BehaviorSubject<VideoLensIntrinsicsCorrectFilterSettings> _settingsSubject;
     private readonly ObservableAsPropertyHelper<bool> _hasCalibrationObs;
     private readonly ObservableAsPropertyHelper<DateTime?> _calibrationDateObs;
     private readonly ObservableAsPropertyHelper<string> _calibrationDateStringObs;
@@ -42,6 +44,7 @@ public sealed class CameraSettingsEntryIntrinsicsCorrectVM
         _videoCaptureSettings = videoCaptureSettings;
 
         _settings = videoSource.SettingsCommon.LensIntrinsicsCorrectFilterSettings;
+        _settingsSubject = new BehaviorSubject<VideoLensIntrinsicsCorrectFilterSettings>(_settings);
         // These go through the setters, so constructing the entry already applies transforms and
         // saves the settings once each.
         Enable = _settings.Enabled;
@@ -50,12 +53,13 @@ public sealed class CameraSettingsEntryIntrinsicsCorrectVM
         _isCalibratingObs = cameraCalibrationModel.IsCalibrating
             .ToProperty(this, v => v.IsCalibrating);
 
-        _hasCalibrationObs = _settings
-            .WhenAnyValue(x => x.HasCalibration)
+        // Both follow whichever settings instance the source currently holds.
+        _hasCalibrationObs = _settingsSubject
+            .Select(s => s.WhenAnyValue(x => x.HasCalibration)).Switch()
             .ToProperty(this, x => x.HasCalibration);
 
-        _calibrationDateObs = _settings
-            .WhenAnyValue(x => x.CalibrationDate)
+        _calibrationDateObs = _settingsSubject
+            .Select(s => s.WhenAnyValue(x => x.CalibrationDate)).Switch()
             .ToProperty(this, x => x.CalibrationDate);
 
         // Derived from this view model's CalibrationDate rather than from the settings, so it
@@ -85,6 +89,7 @@ public sealed class CameraSettingsEntryIntrinsicsCorrectVM
         // The settings object is fetched again because the source may hold a new instance after a
         // save.
         _settings = _videoSource.SettingsCommon.LensIntrinsicsCorrectFilterSettings;
+        _settingsSubject.OnNext(_settings);
         _enable = _settings.Enabled;
         this.RaisePropertyChanged(nameof(Enable));
         _showGrid = _settings.ShowGrid;
@@ -169,5 +174,6 @@ public sealed class CameraSettingsEntryIntrinsicsCorrectVM
         _hasCalibrationObs.Dispose();
         _calibrationDateObs.Dispose();
         _calibrationDateStringObs.Dispose();
+        _settingsSubject.Dispose();
     }
 }
