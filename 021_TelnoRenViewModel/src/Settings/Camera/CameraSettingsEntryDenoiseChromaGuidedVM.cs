@@ -325,10 +325,17 @@ public sealed class CameraSettingsEntryDenoiseChromaGuidedVM :
 
         _videoSource.UpdateProcessingTransforms();
 
-        // The transforms are rebuilt before the controls refresh; _isApplyingProfile is not set
-        // here, so the refresh can mark the profile Custom if the defaults name a different
-        // profile.
-        UpdateAllFromSettings();
+        // The transforms are rebuilt before the controls refresh; _isApplyingProfile is set
+        // meanwhile, so the refresh does not mark the reset profile Custom.
+        _isApplyingProfile = true;
+        try
+        {
+            UpdateAllFromSettings();
+        }
+        finally
+        {
+            _isApplyingProfile = false;
+        }
     }
 
     private void UpdateAllFromSettings()
