@@ -228,7 +228,15 @@ public sealed class CameraSettingsEntrySharpenAdaptiveEdgeAwareVM
 	{
 		_settings.ResetToDefaults();
 		_videoSource.UpdateProcessingTransforms();
-		UpdateAllFromSettings();
+		_isApplyingProfile = true;
+		try
+		{
+			UpdateAllFromSettings();
+		}
+		finally
+		{
+			_isApplyingProfile = false;
+		}
 	}
 
 	/// <summary>
