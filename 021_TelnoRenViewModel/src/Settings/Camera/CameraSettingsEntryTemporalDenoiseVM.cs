@@ -259,15 +259,23 @@ ICameraSettingsEntryTemporalDenoiseVM,
         }
 
         /// <summary>
-        /// Transforms are updated right after the reset; the entries are then refreshed, and any
-        /// ValueChanged calls that refresh triggers may update them again and can switch the
-        /// profile to Manual, since the applying-profile flag is not set here.
+        /// Transforms are updated right after the reset; the entries are then refreshed with the
+        /// applying-profile flag set, so the ValueChanged calls that refresh triggers keep the
+        /// reset profile.
         /// </summary>
         private void ResetToDefaults()
         {
             this._settings.ResetToDefaults();
             this._videoSource.UpdateProcessingTransforms();
-            this.UpdateAllFromSettings();
+            this._isApplyingProfile = true;
+            try
+            {
+                this.UpdateAllFromSettings();
+            }
+            finally
+            {
+                this._isApplyingProfile = false;
+            }
         }
 
         /// <summary>
