@@ -151,8 +151,9 @@ public sealed class VideoDeviceConfigVM : ViewModelDialogReactiveBase, IVideoDev
         this.DirectShowVM = new CameraConfigSettingsDirectshowVM(this.VideoDevice, (VideoSourceDirectShow)this.VideoSource, this._messageDialogService);
         break;
       case VideoSourceTypeEnum.ProsilicaGigE:
-        this.ProsilicaVM = new CameraConfigSettingsProsilicaVM(this.VideoDevice, this.VideoSource);
-        this.CameraRoiSettingsVM = new CameraConfigSettingsProsilicaVM(this.VideoDevice, this.VideoSource);
+        var prosilicaVM = new CameraConfigSettingsProsilicaVM(this.VideoDevice, this.VideoSource);
+        this.ProsilicaVM = prosilicaVM;
+        this.CameraRoiSettingsVM = prosilicaVM;
         break;
       case VideoSourceTypeEnum.PointGrey:
         this.PointGreyVM = new CameraConfigSettingsPointgreyVM(this.VideoDevice, this.VideoSource);
@@ -257,6 +258,9 @@ public sealed class VideoDeviceConfigVM : ViewModelDialogReactiveBase, IVideoDev
           return this.HalconVM;
         case VideoSourceTypeEnum.DebugCam:
           return this.DebugCamVM;
+        case VideoSourceTypeEnum.GenICam:
+        case VideoSourceTypeEnum.FlyCapture2:
+          return this.GenICamVM;
         case VideoSourceTypeEnum.None:
           return null;
         default: throw new ArgumentOutOfRangeException();
@@ -636,7 +640,7 @@ public sealed class VideoDeviceConfigVM : ViewModelDialogReactiveBase, IVideoDev
   {
     const string standardSpeed = nameof(DeviceCurrentSpeedEnum.SuperSpeed);
     var usbSpeedNormal = usbSpeed is not null && string.Compare(usbSpeed, standardSpeed, CultureInfo.CurrentCulture, CompareOptions.IgnoreCase | CompareOptions.IgnoreSymbols) == 0;
-    if (usbSpeed is not null && !usbSpeedNormal)
+    if (!string.IsNullOrEmpty(usbSpeed) && !usbSpeedNormal)
     {
       return (true, usbSpeed);
     }
@@ -653,7 +657,7 @@ public sealed class VideoDeviceConfigVM : ViewModelDialogReactiveBase, IVideoDev
       var speedInMegaBitsPerSecond = linkSpeed.ToUnit(UnitsNet.Units.BitRateUnit.MegabitPerSecond);
       if (speedInMegaBitsPerSecond <= 100.MegabitsPerSecond())
       {
-        var text = Math.Floor(gigESpeed / 100000.0).MegabitsPerSecond().ToString();
+        var text = Math.Floor(speedInMegaBitsPerSecond.MegabitsPerSecond).MegabitsPerSecond().ToString();
         return (true, text);
       }
     }
