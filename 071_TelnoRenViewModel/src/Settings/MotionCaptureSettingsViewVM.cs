@@ -390,6 +390,8 @@ public sealed class MotionCaptureSettingsViewVM : ReactiveObject, IMotionCapture
 
     private void UpdateDownloadStatus(bool isDownloading, int progress, string statusText)
     {
+        if (_isDisposed)
+            return;
         // Update subjects - observable helpers will automatically update properties and notify UI
         // Avoid redundant updates if value hasn't changed (prevents extra notifications)
         if (_isDownloadingSubject.Value != isDownloading)
@@ -400,6 +402,8 @@ public sealed class MotionCaptureSettingsViewVM : ReactiveObject, IMotionCapture
 
     private void FinishDownload(string message)
     {
+        if (_isDisposed)
+            return;
         // Update subjects - observable helpers will automatically update properties
         // Set directly to false since we're explicitly finishing the download
         _downloadProgressTextSubject.OnNext(message);
@@ -426,7 +430,7 @@ public sealed class MotionCaptureSettingsViewVM : ReactiveObject, IMotionCapture
             .ObserveOn(_schedulers.UiDispatcher)
             .Subscribe(p =>
             {
-                if (_downloadTasks == null || _downloadTasks.Count == 0)
+                if (_downloadTasks == null || _downloadTasks.Count == 0 || !_isDownloadingSubject.Value)
                     return;
 
                 // With several tasks, progress is the truncated mean of every task's Progress, not
@@ -519,9 +523,10 @@ public sealed class MotionCaptureSettingsViewVM : ReactiveObject, IMotionCapture
         // Repeated calls do nothing, so the subjects and helpers are never disposed twice.
         if (_isDisposed)
             return;
+        _isDisposed = true;
 
         // Task cleanup runs without being awaited, so cancellation callbacks can arrive after the
-        // subjects below have been disposed.
+        // subjects below have been disposed; the flag set above makes them return early.
         CleanupDownloadTasks().ForgetAsync(e => Log.VM.Error(e, "Failed to cancel component download"));
 
         _cds.Dispose();
@@ -540,7 +545,5 @@ public sealed class MotionCaptureSettingsViewVM : ReactiveObject, IMotionCapture
         _isDownloadingObs.Dispose();
         _downloadProgressObs.Dispose();
         _downloadProgressTextObs.Dispose();
-
-        _isDisposed = true;
     }
 }
