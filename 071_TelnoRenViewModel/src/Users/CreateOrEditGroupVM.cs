@@ -223,9 +223,17 @@ namespace TelnoRen.ViewModel.Users
             // current values.
             if (!CanSave()) { return; }
             if (!ValidateExisting()) { return; }
-            PersistOnDatabase();
-            // The dialog closes only after the write returns. A failure inside PersistOnDatabase
-            // is not caught in this method.
+            // The dialog closes only after the write returns. A failed write is logged and shown,
+            // and the dialog stays open.
+            try
+            {
+                PersistOnDatabase();
+            }
+            catch (Exception ex)
+            {
+                SaveException(ex);
+                return;
+            }
             RaiseCloseDialog();
             PostSaveGroupRequested?.Invoke();
         }
