@@ -542,8 +542,11 @@ public sealed partial class CreateOrEditStudentVM : ViewModelDialogReactiveBase,
                 return;
             }
 
-            // The dialog closes and post-save listeners run only after this call returns.
-            PersistOnDatabase();
+            // The dialog closes and post-save listeners run only after the write succeeds.
+            if (!PersistOnDatabase())
+            {
+                return;
+            }
 
             RaiseCloseDialog();
 
@@ -593,7 +596,7 @@ public sealed partial class CreateOrEditStudentVM : ViewModelDialogReactiveBase,
         return true;
     }
 
-    private void PersistOnDatabase()
+    private bool PersistOnDatabase()
     {
         var instructorId = _activeStudentService.ActiveInstructorId;
 
@@ -617,10 +620,12 @@ public sealed partial class CreateOrEditStudentVM : ViewModelDialogReactiveBase,
                     // sports are attached. The sports are stored in the sorted selected order.
                     db.SetSportsIntoStudents(CurrentStudent.Id, SortedSelectedSports.Select(c => c.Sport).ToList());
                 });
+            return true;
         }
         catch (Exception e)
         {
             HandleSaveError(e);
+            return false;
         }
     }
 
@@ -699,9 +704,10 @@ public sealed partial class CreateOrEditStudentVM : ViewModelDialogReactiveBase,
             _selectedSports.Add(sportVM);
         }
 
-        // Clears the search once a choice is made, which also reapplies the filter when text had
-        // been entered.
+        // Clears the search once a choice is made and reapplies the filter, which moves the toggled
+        // sport out of the available list or back into it.
         SportsSearchText = string.Empty;
+        _filterReapplySubject.OnNext(Unit.Default);
         this.RaisePropertyChanged(nameof(SortedSelectedSports));
     }
 
