@@ -1,5 +1,6 @@
 using System.Reactive.Linq;
 using DynamicData;
+using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
 using MelraLin.DomainModel.Core;
 using MotionCatalyst.Settings.Program;
 using TelnoRen.Model.Entities.Students;
@@ -87,5 +88,25 @@ public sealed class CreateOrEditStudentVMTests : IDisposable
         Assert.Equal(1, _db.UnitOfWork.DoReadOnly(ctx => ctx.Students.Count(s => s.FirstName == "Ada")));
         Assert.Equal(1, _postSaves);
         Assert.Equal("ShowInfoDialog", Assert.Single(Fake.Of(_dialogs).Calls).Name);
+    }
+
+    [Fact]
+    public void FailedDatabaseWrite_KeepsTheDialogOpenWithAnError()
+    {
+        var dialogs = Fake.Of<IMessageDialogService>();
+        var failingDb = Fake.Of<IUnitOfWork>(("Do", (Func<object?[], object?>)(_ => throw new InvalidOperationException("database is locked"))));
+        var sports = Fake.Of<ISportActivityModel>(("LicensedSports", new SourceList<SportEnum>()),
+                                                  ("SupportsSportActivitySelector", Observable.Return(true)));
+        using var vm = new CreateOrEditStudentVM(new GeneralSettings(), failingDb, Fake.Of<TelnoRen.Model.Interfaces.IActiveStudentService>(), sports, Fake.Of<IToastVM>(), dialogs);
+        var postSaves = 0;
+        vm.PostSaveStudentRequested += () => postSaves++;
+
+        vm.StartMode(new CreateOrEditStudentMessage());
+        vm.FirstName = "Ada";
+        vm.LastName = "Lovelace";
+        vm.SaveCommand.Execute(null);
+
+        Assert.Equal(0, postSaves);
+        Assert.Equal("ShowErrorDialog", Assert.Single(Fake.Of(dialogs).Calls).Name);
     }
 }
