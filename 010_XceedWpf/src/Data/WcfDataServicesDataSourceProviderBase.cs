@@ -194,12 +194,10 @@ namespace Xceed.Wpf.Data
       {
         if( countFunction.IncludeNullValues )
         {
-          // Including nulls ORs "property == null" with the existing filter, e.g. filter A becomes
-          // (P == null) OR A.
+          // Including nulls keeps an existing filter as it is, so only the filtered rows are
+          // counted; without one, "property == null" is used.
           var filterExpression = new FilterExpression( propertyName, FilterOperator.Equal, null );
-          if( filter != null )
-            filter = new OrFilterExpression( filterExpression, filter );
-          else
+          if( filter == null )
             filter = filterExpression;
         }
         else
