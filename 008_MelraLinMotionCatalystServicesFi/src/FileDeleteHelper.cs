@@ -133,8 +133,8 @@ public sealed class FileDeleteHelper(FileInfo? pendingDirectoriesList = null, Fi
             try
             {
                 directory.Refresh();
-                // Delete(true) runs only when no files remain in the tree. If any file was locked, or
-                // deleting fails, control falls through and the directory is queued.
+                // Delete(true) runs only when no files remain in the tree. If any file was locked,
+                // or deleting fails, control falls through and the directory is queued.
                 if (directory.GetFiles("*", SearchOption.AllDirectories).Length == 0)
                 {
                     directory.Delete(true);

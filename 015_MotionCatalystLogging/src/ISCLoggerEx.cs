@@ -19,13 +19,13 @@ public static class ISCLoggerEx
         // The handler is called twice, once per verb, to build the start and end messages.
         logger.Debug($"{handler(startVerb)}...");
 
-        return task.ContinueWith(_ =>
+        return task.ContinueWith(t =>
         {
             string duration = GetDurationText(start);
 
             logger.Debug($"{handler(endVerb)} ({duration}).");
 
-            return _;
+            return t;
         }).Unwrap();
     }
 

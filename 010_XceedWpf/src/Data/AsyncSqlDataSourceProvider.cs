@@ -155,20 +155,18 @@ namespace Xceed.Wpf.Data
                 Type propertyType = this.GetElementMemberType( propertyName );
 
                 // A nullable member needs an explicit null test: counting with nulls and no request
-                // filter uses "member equals null", counting without them ANDs in "member not equal null". A
-                // non-nullable member counts every row that matches the request filter.
+                // filter uses "member equals null", counting without them ANDs in "member not
+                // equal null". A non-nullable member counts every row that matches the request
+                // filter.
                 if( DataUtils.IsNullableType( propertyType ) )
                 {
                     if( countFunction.IncludeNullValues )
                     {
                         var equalsNullExpression = new FilterExpression( propertyName, FilterOperator.Equal, null );
 
-                        if( expression != null )
-                        {
-                            // The request filter is kept as is, so the count covers only the
-                            // filtered rows, whether or not their member is null.
-                        }
-                        else
+                        // A request filter is kept as is, so the count covers only the filtered
+                        // rows, whether or not their member is null.
+                        if( expression == null )
                         {
                             expression = equalsNullExpression;
                         }

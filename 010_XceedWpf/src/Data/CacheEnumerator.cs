@@ -307,46 +307,46 @@ namespace Xceed.Wpf.Data
     {
       lock( this.SyncRoot )
       {
-      if( !beforeFirstToFirstItemReliable || !afterLastToLastItemReliable )
-      {
-        if( ( m_firstItemOffset != null ) && !m_firstItemOffset.IsEstimate )
+        if( !beforeFirstToFirstItemReliable || !afterLastToLastItemReliable )
         {
-          bool offsetToBeforeFirst = ( m_firstItemOffset.ReferencePosition == ReferencePoint.BeforeFirst );
-          // An offset measured from a boundary declared reliable is kept exact; only offsets
-          // toward an unreliable boundary are rebased or turned into estimates.
-          if( !( ( beforeFirstToFirstItemReliable && offsetToBeforeFirst )
-            || ( afterLastToLastItemReliable && !offsetToBeforeFirst ) ) )
+          if( ( m_firstItemOffset != null ) && !m_firstItemOffset.IsEstimate )
           {
-            if( ( m_totalItemCount != null ) && !m_totalItemCount.IsEstimate )
+            bool offsetToBeforeFirst = ( m_firstItemOffset.ReferencePosition == ReferencePoint.BeforeFirst );
+            // An offset measured from a boundary declared reliable is kept exact; only offsets
+            // toward an unreliable boundary are rebased or turned into estimates.
+            if( !( ( beforeFirstToFirstItemReliable && offsetToBeforeFirst )
+              || ( afterLastToLastItemReliable && !offsetToBeforeFirst ) ) )
             {
-              // The cache's first item sits at distance v from one end, so from the other end it
-              // is total - v + 1; with 100 items and 5 from BeforeFirst it becomes 96 from
-              // AfterLast.
-              RelativeOffset newFirstItemOffset = new RelativeOffset( m_totalItemCount.Value - m_firstItemOffset.Value + 1L, offsetToBeforeFirst ? ReferencePoint.AfterLast : ReferencePoint.BeforeFirst );
+              if( ( m_totalItemCount != null ) && !m_totalItemCount.IsEstimate )
+              {
+                // The cache's first item sits at distance v from one end, so from the other end it
+                // is total - v + 1; with 100 items and 5 from BeforeFirst it becomes 96 from
+                // AfterLast.
+                RelativeOffset newFirstItemOffset = new RelativeOffset( m_totalItemCount.Value - m_firstItemOffset.Value + 1L, offsetToBeforeFirst ? ReferencePoint.AfterLast : ReferencePoint.BeforeFirst );
 
-              m_firstItemOffset = newFirstItemOffset;
+                m_firstItemOffset = newFirstItemOffset;
 
-              // After rebasing toward the other end, the offset is still marked as an estimate
-              // when that end is itself unreliable.
-              if( ( !beforeFirstToFirstItemReliable && ( m_firstItemOffset.ReferencePosition == ReferencePoint.BeforeFirst ) )
-                || ( !afterLastToLastItemReliable && ( m_firstItemOffset.ReferencePosition == ReferencePoint.AfterLast ) ) )
+                // After rebasing toward the other end, the offset is still marked as an estimate
+                // when that end is itself unreliable.
+                if( ( !beforeFirstToFirstItemReliable && ( m_firstItemOffset.ReferencePosition == ReferencePoint.BeforeFirst ) )
+                  || ( !afterLastToLastItemReliable && ( m_firstItemOffset.ReferencePosition == ReferencePoint.AfterLast ) ) )
+                {
+                  m_firstItemOffset = m_firstItemOffset.ToEstimate();
+                }
+              }
+              else
               {
                 m_firstItemOffset = m_firstItemOffset.ToEstimate();
               }
             }
-            else
-            {
-              m_firstItemOffset = m_firstItemOffset.ToEstimate();
-            }
           }
+
+          // Whenever either boundary is unreliable, the total count can no longer be trusted as
+          // exact.
+          m_totalItemCount = m_totalItemCount.ToEstimate();
         }
 
-        // Whenever either boundary is unreliable, the total count can no longer be trusted as
-        // exact.
-        m_totalItemCount = m_totalItemCount.ToEstimate();
-      }
-
-      this.UpdateCountInformation( m_firstItemOffset, m_totalItemCount );
+        this.UpdateCountInformation( m_firstItemOffset, m_totalItemCount );
       }
     }
 

@@ -92,8 +92,9 @@ namespace Xceed.Wpf.Data
       if (operand1Type == operand2Type)
         return compareFunction(source, constant);
 
-      // A null constant is typed object, so it is retyped to the source type when the source accepts
-      // null. Otherwise the source is lifted, for example int to int?, so it can be compared with null.
+      // A null constant is typed object, so it is retyped to the source type when the source
+      // accepts null. Otherwise the source is lifted, for example int to int?, so it can be
+      // compared with null.
       if (value == null)
       {
         if (DataUtils.IsNullableType(operand1Type) || !operand1Type.IsValueType)

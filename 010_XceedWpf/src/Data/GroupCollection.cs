@@ -185,7 +185,8 @@ namespace Xceed.Wpf.Data
       bool otherIsCollapsedByDefault;
       DataPath[] otherItems;
 
-      // The other collection is read under its own lock only, so both locks are never held together.
+      // The other collection is read under its own lock only, so both locks are never held
+      // together.
       lock( ritems.m_syncRoot )
       {
         otherHashCode = ritems.GetHashCode();

@@ -2158,11 +2158,6 @@ namespace Xceed.Wpf.Data
 
         newItemToAdd = newItem;
       }
-      else if( newIsCollapsedPath && !oldIsCollapsedPath )
-      {
-        if( newCollapsedGroupCount == 1 )
-          newItemToAdd = newCollapsedPath;
-      }
       else if( !object.Equals( collapsedPath, newCollapsedPath ) )
       {
         if( collapsedCount == 0 )

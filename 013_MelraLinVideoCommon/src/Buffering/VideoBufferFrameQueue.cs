@@ -205,7 +205,6 @@ public sealed class VideoBufferFrameQueue : IVideoBufferFrameQueue< IVideoFrame 
             {
                 var newMediaTime = frame.Value.MediaTimeStart;
                 currentDuration += this._queue.Count > 0 ? this._queue[ 0 ].Value.MediaTimeStart - newMediaTime : TimeSpan.Zero;
-                mediaTime       =  newMediaTime;
             }
         }
 

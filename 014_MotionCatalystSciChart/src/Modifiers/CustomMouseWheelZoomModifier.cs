@@ -38,8 +38,9 @@ public sealed class CustomMouseWheelZoomModifier : MouseWheelZoomModifier
                     // One wheel notch (delta 120) gives a step of -1; positive delta zooms in.
                     double direction = -e.Delta / (double)120;
                     Point ep = GetPointRelativeTo(e.MousePoint, ModifierSurface);
-                    // XDirection applies to this zoom only; the previous direction is restored after it.
-                    var previousDirection = XyDirection;
+                    // XDirection applies to this zoom only; the previous direction is restored
+                    // after it.
+                    XyDirection previousDirection = XyDirection;
                     SetCurrentValue(XyDirectionProperty, XyDirection.XDirection);
                     PerformZoom(ep, direction);
                     SetCurrentValue(XyDirectionProperty, previousDirection);

@@ -142,9 +142,9 @@ public sealed class Log4NetLogger : ScLoggerBase, ISCLogger
                 // Check if this looks like a valid format specifier (starts with digit)
                 if (IsValidFormatSpecifier(content))
                 {
-                    // Parse the index (digits before optional ':')
-                    int colonIndex = content.IndexOfAny(',', ':');
-                    ReadOnlySpan<char> indexSpan = colonIndex >= 0 ? content.Slice(0, colonIndex) : content;
+                    // Parse the index (digits before an optional ',' or ':')
+                    int separatorIndex = content.IndexOfAny(',', ':');
+                    ReadOnlySpan<char> indexSpan = separatorIndex >= 0 ? content.Slice(0, separatorIndex) : content;
 
                     // TryParse fails when the digits overflow int. In that case the group falls
                     // through and is copied unchanged.
@@ -169,12 +169,12 @@ public sealed class Log4NetLogger : ScLoggerBase, ISCLogger
                             destIndex += indexStr.Length;
                         }
 
-                        // Copy format portion (e.g., ":F2") if present
-                        if (colonIndex >= 0)
+                        // Copy alignment/format portion (e.g., ",5" or ":F2") if present
+                        if (separatorIndex >= 0)
                         {
                             // The slice starts at the comma or colon, so ",5" or ":F2" is copied
                             // whole, keeping the user's alignment and format after the new index.
-                            ReadOnlySpan<char> formatPortion = content.Slice(colonIndex);
+                            ReadOnlySpan<char> formatPortion = content.Slice(separatorIndex);
                             formatPortion.CopyTo(buffer.Slice(destIndex));
                             destIndex += formatPortion.Length;
                         }
@@ -250,7 +250,8 @@ public sealed class Log4NetLogger : ScLoggerBase, ISCLogger
                     continue;
                 }
 
-                // Check if this is a valid format specifier (index only, or index:format)
+                // Check if this is a valid format specifier (index only, index:format or
+                // index,alignment)
                 ReadOnlySpan<char> content = formatSpan.Slice(srcIndex + 1, closeBrace - srcIndex - 1);
                 // Real placeholders such as {0} or {1:N2} are kept so the user's arguments still
                 // bind.
@@ -287,7 +288,8 @@ public sealed class Log4NetLogger : ScLoggerBase, ISCLogger
 
     /// <summary>
     ///     Checks if the content inside braces is a valid format specifier.
-    ///     Valid formats: index only (0, 1) or index:format (0:N2, 1:F2)
+    ///     Valid formats: index only (0, 1), index:format (0:N2, 1:F2) or index,alignment
+    ///     (0,5, 1,-8:F2)
     /// </summary>
     private static bool IsValidFormatSpecifier(ReadOnlySpan<char> content)
     {

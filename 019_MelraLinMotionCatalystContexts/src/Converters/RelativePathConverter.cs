@@ -4,7 +4,8 @@ namespace MelraLin.MotionCatalyst.Contexts.Converters;
 
 /// <summary>
 /// Converts file paths to be relative when storing in the database.
-/// In-memory properties contain absolute paths; database stores paths relative to the application folder.
+/// In-memory properties contain absolute paths; database stores paths under the application folder
+/// relative to it, and any other path as absolute.
 /// </summary>
 public sealed class RelativePathConverter : ValueConverter<string, string>
 {
@@ -48,7 +49,7 @@ public sealed class RelativePathConverter : ValueConverter<string, string>
             return null;
         }
 
-        // If already absolute (legacy data), return as-is
+        // If already absolute (legacy data or a path outside baseDir), return as-is
         if (Path.IsPathRooted(relativePath))
         {
             return relativePath;

@@ -318,14 +318,9 @@ namespace MelraLin.MotionCatalyst.Contexts.Persistence
 
 			// Migrations run before the cleanup because the cleanup queries tables in their
 			// migrated shape.
-			await ApplyMigrationsAsync(dataSource, filepath);
-			if (!_migrateOnVerify)
+			if (!await ApplyMigrationsAsync(dataSource, filepath))
 			{
-				using var versionDb = new NativeDB(dataSource);
-				if (GetDatabaseVersion(versionDb) < MigrationManager.DatabaseVersion)
-				{
-					return false;
-				}
+				return false;
 			}
 			return DeleteOrphanedRowsUnlessLocked(dataSource);
 		}
@@ -427,7 +422,8 @@ namespace MelraLin.MotionCatalyst.Contexts.Persistence
 			}
 		}
 
-		private async System.Threading.Tasks.Task ApplyMigrationsAsync(string dataSource, string filepath)
+		/// <returns>False when the database is outdated and left unmigrated.</returns>
+		private async System.Threading.Tasks.Task<bool> ApplyMigrationsAsync(string dataSource, string filepath)
 		{
 			Log.Model.Info("Checking legacy database migrations");	
 
@@ -452,7 +448,7 @@ namespace MelraLin.MotionCatalyst.Contexts.Persistence
 				if (!_migrateOnVerify)
 				{
 					Log.Model.Warn("Database version is outdated but migration is disabled");
-					return;
+					return false;
 				}
 
 				Log.Model.Info($"Database migration required from v{dbVersion} to v{MigrationManager.DatabaseVersion}");
@@ -481,6 +477,7 @@ namespace MelraLin.MotionCatalyst.Contexts.Persistence
 			{
 				Log.Model.Info("Database version is up to date, no legacy migrations needed");
 			}
+			return true;
 		}
 
 		private string GetBackupPath(string filepath, string versionText, string filenameTag)

@@ -17,7 +17,7 @@ public sealed class BriteTixTruGolfE6DataParser
   /// <summary>
   /// DTDs are ignored and no resolver is set, so incoming XML never loads external entities.
   /// </summary>
-  private static readonly XmlReaderSettings XmlSettings = new XmlReaderSettings
+  internal static readonly XmlReaderSettings XmlSettings = new XmlReaderSettings
   {
     DtdProcessing = DtdProcessing.Ignore,
     XmlResolver = null

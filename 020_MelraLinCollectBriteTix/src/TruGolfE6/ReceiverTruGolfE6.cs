@@ -24,7 +24,7 @@ public sealed class ReceiverTruGolfE6 : LaunchMonitorNetworkReceiverBase
         try
         {
             using var reader = new StringReader(message);
-            using var xmlReader = XmlReader.Create(reader, new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null });
+            using var xmlReader = XmlReader.Create(reader, BriteTixTruGolfE6DataParser.XmlSettings);
             var doc = new XPathDocument(xmlReader);
             var nav = doc.CreateNavigator();
             // Both nodes are looked up at the document root, so one message holding both raises

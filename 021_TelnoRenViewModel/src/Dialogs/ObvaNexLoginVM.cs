@@ -94,7 +94,9 @@ public sealed class ObvaNexLoginVM : GenericLoginVM, IObvaNexLoginDialogVM
             // leaves the stored values unchanged.
             _settings.ObvaNexUsername = Username;
             if (RememberLoginDetails)
+            {
                 _settings.SetOnlinePasswordEncrypted(Password);
+            }
             _settings.Save();
 
             RaiseCloseDialog();

@@ -185,8 +185,7 @@ namespace TelnoRen.ViewModel.General
 
         /// <summary>
         /// Adds view models only for groups not yet listed and removes those of an earlier
-        /// instructor. Each group already listed is reselected in turn, so
-        /// the last match wins.
+        /// instructor. Each group already listed is reselected in turn, so the last match wins.
         /// </summary>
         private void UpdateGroups()
         {
@@ -226,7 +225,9 @@ namespace TelnoRen.ViewModel.General
                 if (Groups != null)
                 {
                     foreach (var staleGroup in Groups.Where(g => !currentGroups.Contains(g)).ToList())
+                    {
                         Groups.Remove(staleGroup);
+                    }
                 }
                 FilteredGroups.Refresh();
             }

@@ -73,9 +73,9 @@ public sealed class MailSettingsVM : ViewModelDialogReactiveBase, IDataErrorInfo
         _canSendTestEmailProperty = canTestEmailObservable
             .ToProperty(this, vm => vm.CanSendTestEmail);
 
-        // The token is read when the command runs, from the _cts the previous run left behind. The
-        // send itself uses the token source created inside TestMailSettingsAsync, which
-        // CancelTestMail signals.
+        // The token read here, from the _cts the previous run left behind, is no longer used: the
+        // send uses the token source created inside TestMailSettingsAsync, which CancelTestMail
+        // signals.
         _testMailSettingsCommand = ReactiveCommand.CreateFromTask(async _ => await TestMailSettingsAsync(_cts?.Token ?? default), canTestEmailObservable);
         _cds.Add(_testMailSettingsCommand.ThrownExceptions
             .Subscribe(e => Log.VM.Error(e, "Exception when testing mail settings")));

@@ -96,36 +96,40 @@ namespace TelnoRen.ViewModel.General
             // unknown shows nothing.
             _totalTimeRemainingProp = jobs
                 .AutoRefreshOnObservable(t => t.WhenAnyValue(x => x.RemainingTimeValue, x => x.IsIndeterminate))
-                .ToCollection().Select(v =>
-            {
-                if (v.Count == 0 || v.Any(t => t.IsIndeterminate))
+                .ToCollection()
+                .Select(v =>
                 {
-                    return "";
-                }
-                return TimeSpan.FromTicks(v.Sum(t => t.RemainingTimeValue.Ticks)).Humanize(2);
-            }).Catch<string, Exception>(e =>
-            {
-                Log.VM.Error(e,"Error when retrieving the total time remaining");
-                return Observable.Empty<string>();
-            }).ToProperty(this, vm => vm.TotalTimeRemaining);
+                    if (v.Count == 0 || v.Any(t => t.IsIndeterminate))
+                    {
+                        return "";
+                    }
+                    return TimeSpan.FromTicks(v.Sum(t => t.RemainingTimeValue.Ticks)).Humanize(2);
+                })
+                .Catch<string, Exception>(e =>
+                {
+                    Log.VM.Error(e,"Error when retrieving the total time remaining");
+                    return Observable.Empty<string>();
+                }).ToProperty(this, vm => vm.TotalTimeRemaining);
             // A plain average gives each job equal weight: jobs at 20 and 80 show 50 whatever
             // their size.
             _totalProgressProp = jobs
                 .AutoRefreshOnObservable(t => t.WhenAnyValue(x => x.ProgressPercent))
-                .ToCollection().Select(v =>
-            {
-                if (v.Count == 0)
+                .ToCollection()
+                .Select(v =>
                 {
-                    return 0;
-                }
-                // Each job's value is read again when the collection changes or when that job's
-                // progress changes.
-                return v.Average(t => t.ProgressPercent);
-            }).Catch<double, Exception>(e =>
-            {
-                Log.VM.Error(e,"Error when retrieving the total progress");
-                return Observable.Empty<double>();
-            }).ToProperty(this, vm => vm.TotalProgress);
+                    if (v.Count == 0)
+                    {
+                        return 0;
+                    }
+                    // Each job's value is read again when the collection changes or when that
+                    // job's progress changes.
+                    return v.Average(t => t.ProgressPercent);
+                })
+                .Catch<double, Exception>(e =>
+                {
+                    Log.VM.Error(e,"Error when retrieving the total progress");
+                    return Observable.Empty<double>();
+                }).ToProperty(this, vm => vm.TotalProgress);
         }
         #endregion
         #region Implementation of IPleaseWaitForJobsDialogVM

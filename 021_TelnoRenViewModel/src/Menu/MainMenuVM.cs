@@ -428,8 +428,8 @@ namespace TelnoRen.ViewModel.Menu
         private void StartSession()
         {
             // The assessment flow passes through SelectGroup or SelectTestSet, so finding either in
-            // the back history picks an assessment session. The history is cleared whenever the menu returns to
-            // Startup, so only the current flow counts.
+            // the back history picks an assessment session. The history is cleared whenever the
+            // menu returns to Startup, so only the current flow counts.
             if (!_navigationHistoryViews.Contains(MenuViewEnum.SelectGroup) && !_navigationHistoryViews.Contains(MenuViewEnum.SelectTestSet))
             {
 

@@ -89,7 +89,9 @@ public sealed class ObvaNexLoginVM : GenericLoginVM, IObvaNexLoginDialogVM, IDis
             // remember-login is on.
             _settings.ObvaNexUsername = Username;
             if (RememberLoginDetails)
+            {
                 _settings.SetOnlinePasswordEncrypted(Password);
+            }
             _settings.Save();
             RaiseCloseDialog();
         }

@@ -163,8 +163,9 @@ namespace TelnoRen.ViewModel.Library {
 
         /// <summary>
         /// The page is reset to the first one when the last known total fits on a single page. This
-        /// keeps a deletion or a narrower search from leaving the list on an empty page. The total
-        /// starts at 0, so the first request always asks for page 0.
+        /// keeps a deletion from leaving the list on an empty page; a new search or a new
+        /// instructor resets the page before calling here. The total starts at 0, so the first
+        /// request always asks for page 0.
         /// </summary>
         private Task RequestLessonsUpdate(string searchText) {
             if(_numberOfAvailableLessons <= _pageSize) {

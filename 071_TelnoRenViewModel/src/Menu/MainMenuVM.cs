@@ -459,10 +459,10 @@ public sealed partial class MainMenuVM : ReactiveObject, IMainMenuVM, ICanCloseV
             return;
         }
 
-        // The assessment path is chosen by whether AssessmentMode or SelectTestSet (reached straight
-        // from Startup when user selection is skipped) is anywhere in the back history, not by the
-        // current view. That history is cleared only in NavigateToStartupView, so it must still
-        // hold the entries from this flow here.
+        // The assessment path is chosen by whether AssessmentMode or SelectTestSet (reached
+        // straight from Startup when user selection is skipped) is anywhere in the back history,
+        // not by the current view. That history is cleared only in NavigateToStartupView, so it
+        // must still hold the entries from this flow here.
         if (_navigationHistoryViews.Contains(MenuViewEnum.AssessmentMode) || _navigationHistoryViews.Contains(MenuViewEnum.SelectTestSet))
         {
             // If we do not have a test set, we cannot start an assessment session

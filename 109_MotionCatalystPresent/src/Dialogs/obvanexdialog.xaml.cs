@@ -58,13 +58,7 @@ namespace MotionCatalyst.Present.Dialogs
         /// The login window is awaited rather than shown modally, and is disposed once it closes,
         /// even if showing it throws.
         /// </summary>
-        private async Task HandleShowLoginDialogAsync(IObvaNexLoginDialogVM obj)
-        {
-            using (var dialog = WindowManager.Instance.CreateChildWindow<ObvaNexLoginDialog, IObvaNexLoginDialogVM>(this, obj))
-            {
-                await dialog.ShowDialogAsync();
-            }
-        }
+        private Task HandleShowLoginDialogAsync(IObvaNexLoginDialogVM obj) => ObvaNexLoginDialog.ShowAsync(this, obj);
          
         /// <summary>
         /// Only Yes confirms; No and Cancel, and closing the box, all count as declining to act.

@@ -75,10 +75,7 @@ public sealed partial class AnalysisMenu : IBindUserControl<IAnalysisVM>
         dialog.ShowDialog();
     }
 
-    async Task HandleShowLoginDialogAsync(IObvaNexLoginDialogVM vm) {
-        using var dialog = WindowManager.Instance.CreateChildWindow<ObvaNexLoginDialog, IObvaNexLoginDialogVM>(this, vm);
-        await dialog.ShowDialogAsync();
-    }
+    Task HandleShowLoginDialogAsync(IObvaNexLoginDialogVM vm) => ObvaNexLoginDialog.ShowAsync(this, vm);
 
     void StudentChecked(object sender, RoutedEventArgs e) {
         StudentListPopup.IsOpen = true;
@@ -150,11 +147,7 @@ public sealed partial class AnalysisMenu : IBindUserControl<IAnalysisVM>
         _vm!.AnalysisLessonRecording.DialogActive = false;
     }
 
-    void HandleShowObvaNexDialog(IObvaNexDialogVM vm) {
-        using (var dialog = WindowManager.Instance.CreateChildWindow<ObvaNexDialog, IObvaNexDialogVM>(this, vm, WindowProperties.SizeRelativeToParentLargeHideMinimize)) {
-            dialog.ShowDialog();
-        }
-    }
+    void HandleShowObvaNexDialog(IObvaNexDialogVM vm) => ObvaNexDialog.Show(this, vm);
 
     void HandleShowTasksProgressDialog(ITasksProgressVM vm) {
         using var dialog = WindowManager.Instance.CreateChildWindow<TasksProgressDialog, ITasksProgressVM>(this, vm);

@@ -1,9 +1,10 @@
 using System.Reactive.Linq;
 using DynamicData;
-using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
 using MelraLin.DomainModel.Core;
+using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
 using MotionCatalyst.Settings.Program;
 using TelnoRen.Model.Entities.Students;
+using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Messages.Users;
 using TelnoRen.Model.Interfaces.Platform;
 using TelnoRen.Model.Interfaces.State;
@@ -25,6 +26,10 @@ public sealed class CreateOrEditStudentVMTests : IDisposable
     private readonly CreateOrEditStudentVM _vm;
     private int _postSaves;
 
+    private static ISportActivityModel NewSportModel() =>
+        Fake.Of<ISportActivityModel>(("LicensedSports", new SourceList<SportEnum>()),
+                                     ("SupportsSportActivitySelector", Observable.Return(true)));
+
     public CreateOrEditStudentVMTests()
     {
         VmTestEnvironment.Init();
@@ -33,9 +38,7 @@ public sealed class CreateOrEditStudentVMTests : IDisposable
         {
             ActiveInstructorId = _db.UnitOfWork.DoReadOnly(ctx => ctx.Instructors.First().Id)
         };
-        var sports = Fake.Of<ISportActivityModel>(("LicensedSports", new SourceList<SportEnum>()),
-                                                  ("SupportsSportActivitySelector", Observable.Return(true)));
-        _vm = new CreateOrEditStudentVM(new GeneralSettings(), _db.UnitOfWork, activeStudent, sports, Fake.Of<IToastVM>(), _dialogs);
+        _vm = new CreateOrEditStudentVM(new GeneralSettings(), _db.UnitOfWork, activeStudent, NewSportModel(), Fake.Of<IToastVM>(), _dialogs);
         _vm.PostSaveStudentRequested += () => _postSaves++;
     }
 
@@ -93,20 +96,16 @@ public sealed class CreateOrEditStudentVMTests : IDisposable
     [Fact]
     public void FailedDatabaseWrite_KeepsTheDialogOpenWithAnError()
     {
-        var dialogs = Fake.Of<IMessageDialogService>();
         var failingDb = Fake.Of<IUnitOfWork>(("Do", (Func<object?[], object?>)(_ => throw new InvalidOperationException("database is locked"))));
-        var sports = Fake.Of<ISportActivityModel>(("LicensedSports", new SourceList<SportEnum>()),
-                                                  ("SupportsSportActivitySelector", Observable.Return(true)));
-        using var vm = new CreateOrEditStudentVM(new GeneralSettings(), failingDb, Fake.Of<TelnoRen.Model.Interfaces.IActiveStudentService>(), sports, Fake.Of<IToastVM>(), dialogs);
-        var postSaves = 0;
-        vm.PostSaveStudentRequested += () => postSaves++;
+        using var vm = new CreateOrEditStudentVM(new GeneralSettings(), failingDb, Fake.Of<IActiveStudentService>(), NewSportModel(), Fake.Of<IToastVM>(), _dialogs);
+        vm.PostSaveStudentRequested += () => _postSaves++;
 
         vm.StartMode(new CreateOrEditStudentMessage());
         vm.FirstName = "Ada";
         vm.LastName = "Lovelace";
         vm.SaveCommand.Execute(null);
 
-        Assert.Equal(0, postSaves);
-        Assert.Equal("ShowErrorDialog", Assert.Single(Fake.Of(dialogs).Calls).Name);
+        Assert.Equal(0, _postSaves);
+        Assert.Equal("ShowErrorDialog", Assert.Single(Fake.Of(_dialogs).Calls).Name);
     }
 }

@@ -28,6 +28,7 @@ namespace MotionCatalyst.Tests.TelnoRenViewModel;
 /// A library session (SessionVM) shows the recordings that pass the filters ticked in the rating and session-mode
 /// filter VMs (through the shared SearchFiltersVM), and a recording deleted through its take VM (StackTakeVM, confirmed in the
 /// question dialog) leaves the program's SQLite database, with its session if that is left empty, and the library list.
+/// A comment typed in the library preview (ExplorerPreviewControlVM) reaches its recording when the preview closes.
 /// The recordings of the filter test, the explorer, playback, station, stack and work models are recording doubles.
 /// </summary>
 public sealed class LibraryFilterAndDeleteTests : IDisposable

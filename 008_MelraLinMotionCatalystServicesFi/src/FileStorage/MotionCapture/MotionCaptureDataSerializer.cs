@@ -74,9 +74,7 @@ public static class MotionCaptureDataSerializer
       using var fileStream = File.Create(filePath);
       Serializer.Serialize(fileStream, data);
     }
-#pragma warning disable CA1031
     catch (Exception e)
-#pragma warning restore CA1031
     {
       Log.Model.Error(e, $"Failed to serialize to file: {filePath}");
       throw;

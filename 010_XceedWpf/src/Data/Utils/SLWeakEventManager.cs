@@ -253,13 +253,12 @@ namespace Xceed.Wpf.Data.Utils
         managers = new List<SLWeakEventManager>( Managers.Values );
       }
 
-      {
-        List<WeakReference> removeList = new List<WeakReference>();
+      List<WeakReference> removeList = new List<WeakReference>();
 
-        foreach( SLWeakEventManager manager in managers )
+      foreach( SLWeakEventManager manager in managers )
+      {
+        lock( manager )
         {
-          lock( manager )
-          {
           removeList.Clear();
 
           foreach( KeyValuePair<WeakReference, List<WeakReference>> pair in manager.m_dictionary )
@@ -305,13 +304,12 @@ namespace Xceed.Wpf.Data.Utils
             if( target != null )
               manager.StopListening( target );
           }
-          }
         }
+      }
 
-        lock( Managers )
-        {
-          CleanupDispatcherOperation = null;
-        }
+      lock( Managers )
+      {
+        CleanupDispatcherOperation = null;
       }
     }
 

@@ -142,8 +142,9 @@ public sealed class AnalysisCaptureVM : ReactiveObject, IAnalysisCaptureVM, IDis
                                              .SubCatchLog(TakeCaptureModelOnStateChanged));
 
         // Each new capture job gets a fresh TakeCaptureJobVM, and the previous one is released
-        // once it is replaced or the job becomes null. Synchronize on _syncRoot keeps this handler from
-        // interleaving with the arm-state and State handlers, which share the same lock.
+        // once it is replaced or the job becomes null. Synchronize on _syncRoot keeps this
+        // handler from interleaving with the arm-state and State handlers, which share the same
+        // lock.
         _subscriptions.Add(activeCaptureModel.LatestActiveCapture
                                              .DistinctUntilChanged()
                                              .Synchronize(_syncRoot)

@@ -177,7 +177,8 @@ public class ToolsVM : ReactiveObject, IToolsVM
             _isColorVisibleProp.Dispose();
             _isZoomVisibleProp.Dispose();
 
-            // The cursor last given to the panel is shared with the views, so the panel only lets go of it.
+            // The cursor last given to the panel is shared with the views, so the panel only lets
+            // go of it.
             _cursor = null;
             _cds?.Dispose();
         }

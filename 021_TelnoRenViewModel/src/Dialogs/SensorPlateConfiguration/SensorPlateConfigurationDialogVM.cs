@@ -220,13 +220,7 @@ namespace TelnoRen.ViewModel.Dialogs.SensorPlateConfiguration
                 // disposed next.
                 _analysisLiveModel.Stop();
 
-                foreach (var dataDevice in SensorPlateDeviceVM.HardwareDevices.Select(v => v.DataDevice))
-                {
-                    if (dataDevice is IPressurePadDevice m)
-                    {
-                        m.StateChanged -= OnPressurePadDevice_OnStateChanged;
-                    }
-                }
+                DetachPressurePadStateHandlers();
 
                 _sensorPlateNameProp.Dispose();
                 _hasErrorMessageProp.Dispose();
@@ -355,7 +349,7 @@ namespace TelnoRen.ViewModel.Dialogs.SensorPlateConfiguration
 
                             if (dataDevice is IPressurePadDevice m)
                             {
-                                // This subscription is removed only in StopPreviewInternalAsync.
+                                // This subscription is removed in StopPreviewInternalAsync and Dispose.
                                 // Starting twice without stopping attaches the handler a second
                                 // time.
                                 m.StateChanged += OnPressurePadDevice_OnStateChanged;
@@ -417,6 +411,21 @@ namespace TelnoRen.ViewModel.Dialogs.SensorPlateConfiguration
             }
         }
 
+        /// <summary>
+        /// Detaches the handler added for each pressure pad when preview started. Otherwise a later
+        /// Failed state would stop a preview that this dialog no longer owns.
+        /// </summary>
+        private void DetachPressurePadStateHandlers()
+        {
+            foreach (var dataDevice in SensorPlateDeviceVM.HardwareDevices.Select(v => v.DataDevice))
+            {
+                if (dataDevice is IPressurePadDevice m)
+                {
+                    m.StateChanged -= OnPressurePadDevice_OnStateChanged;
+                }
+            }
+        }
+
         public Task StopPreviewInternalAsync()
         {
             try
@@ -434,16 +443,7 @@ namespace TelnoRen.ViewModel.Dialogs.SensorPlateConfiguration
                     // handlers to detach and no sources to dispose.
                     if (_startScopes != null)
                     {
-                        foreach (var dataDevice in SensorPlateDeviceVM.HardwareDevices.Select(v => v.DataDevice))
-                        {
-                            if (dataDevice is IPressurePadDevice m)
-                            {
-                                // Detaches the handler added for each pressure pad when preview
-                                // started. Otherwise a later Failed state would stop a preview
-                                // that this dialog no longer owns.
-                                m.StateChanged -= OnPressurePadDevice_OnStateChanged;
-                            }
-                        }
+                        DetachPressurePadStateHandlers();
 
                         foreach (var v in _startScopes)
                         {

@@ -175,18 +175,7 @@ namespace TelnoRen.ViewModel.Menu.CameraSettingsViewModels
 
         private bool FilterByVisibility(ISettingExVM obj)
         {
-            if (obj is HalconSettingVM settingVm)
-            {
-                if (_showOnlyEnabled)
-                {
-                    return settingVm.IsEnabled;
-                }
-
-                var vis = (HSettingVisibility) Enum.Parse(typeof(HSettingVisibility), _deviceSettingsCategoriesSelected);
-                return settingVm.Visibility <= vis;
-            }
-
-            return false;
+            return Filter(obj);
         }
 
         private void UpdateDeviceSettings(HalconDeviceConfigurator deviceConfigurator)

@@ -127,8 +127,9 @@ namespace TelnoRen.ViewModel.Menu.HardwareSettingsViewModels
 		#region Event handlers
 
 		/// <summary>
-		/// Raised when the stored settings change elsewhere. The handler pushes both flags back
-		/// through their setters so the device model and the view stay in step.
+		/// Raised when the stored settings change elsewhere. The setters return early because the
+		/// stored values already match, so the handler raises both flags and updates the device
+		/// model itself.
 		/// </summary>
 		private void LaunchMonitor_SettingsChanged()
 		{

@@ -65,9 +65,8 @@ public sealed class VideoDeviceConfigVM : ViewModelDialogReactiveBase, IVideoDev
                     (VideoSourceDirectShow)VideoSource);
                 break;
             case VideoSourceTypeEnum.ProsilicaGigE:
-                var prosilicaVM = new CameraConfigSettingsProsilicaVM(VideoDevice, VideoSource);
-                ProsilicaVM = prosilicaVM;
-                CameraRoiSettingsVM = prosilicaVM;
+                ProsilicaVM = new CameraConfigSettingsProsilicaVM(VideoDevice, VideoSource);
+                CameraRoiSettingsVM = ProsilicaVM;
                 break;
             case VideoSourceTypeEnum.PointGrey:
                 PointGreyVM = new CameraConfigSettingsPointgreyVM(VideoDevice, VideoSource);

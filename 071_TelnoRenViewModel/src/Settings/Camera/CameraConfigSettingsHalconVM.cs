@@ -172,19 +172,8 @@ namespace TelnoRen.ViewModel.Settings.Camera
             return false;
         }
 
-        private bool FilterByVisibility(ISettingExVM obj)
-        {
-            if (obj is HalconSettingVM halconVm)
-            {
-                if (_showOnlyEnabled)
-                    return halconVm.IsEnabled;
-
-                var visibility = Enum.Parse<HSettingVisibility>(_deviceSettingsCategoriesSelected);
-                return halconVm.Visibility <= visibility;
-            }
-
-            return false;
-        }
+        // Same rule as Filter; AutoRefresh re-runs it when an item's property changes.
+        private bool FilterByVisibility(ISettingExVM obj) => Filter(obj);
 
         private void UpdateDeviceSettings(HalconDeviceConfigurator deviceConfigurator)
         {

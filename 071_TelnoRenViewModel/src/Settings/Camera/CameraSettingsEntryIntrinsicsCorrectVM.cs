@@ -55,11 +55,13 @@ public sealed class CameraSettingsEntryIntrinsicsCorrectVM
 
         // Both follow whichever settings instance the source currently holds.
         _hasCalibrationObs = _settingsSubject
-            .Select(s => s.WhenAnyValue(x => x.HasCalibration)).Switch()
+            .Select(s => s.WhenAnyValue(x => x.HasCalibration))
+            .Switch()
             .ToProperty(this, x => x.HasCalibration);
 
         _calibrationDateObs = _settingsSubject
-            .Select(s => s.WhenAnyValue(x => x.CalibrationDate)).Switch()
+            .Select(s => s.WhenAnyValue(x => x.CalibrationDate))
+            .Switch()
             .ToProperty(this, x => x.CalibrationDate);
 
         // Derived from this view model's CalibrationDate rather than from the settings, so it

@@ -151,9 +151,7 @@ public sealed class VideoDeviceConfigVM : ViewModelDialogReactiveBase, IVideoDev
         this.DirectShowVM = new CameraConfigSettingsDirectshowVM(this.VideoDevice, (VideoSourceDirectShow)this.VideoSource, this._messageDialogService);
         break;
       case VideoSourceTypeEnum.ProsilicaGigE:
-        var prosilicaVM = new CameraConfigSettingsProsilicaVM(this.VideoDevice, this.VideoSource);
-        this.ProsilicaVM = prosilicaVM;
-        this.CameraRoiSettingsVM = prosilicaVM;
+        this.CameraRoiSettingsVM = this.ProsilicaVM = new CameraConfigSettingsProsilicaVM(this.VideoDevice, this.VideoSource);
         break;
       case VideoSourceTypeEnum.PointGrey:
         this.PointGreyVM = new CameraConfigSettingsPointgreyVM(this.VideoDevice, this.VideoSource);

@@ -27,8 +27,8 @@ namespace MotionCatalyst.Present.UserControls.Assessment
 		}
 
 		/// <summary>
-		/// Subscribes to the home menu, online login and hot key dialog events; binding twice without Unbind would subscribe
-		/// the handlers twice.
+		/// Subscribes to the home menu, online login and hot key dialog events; binding twice
+		/// without Unbind would subscribe the handlers twice.
 		/// </summary>
 		public void Bind(IAssessmentVM newValue)
 		{

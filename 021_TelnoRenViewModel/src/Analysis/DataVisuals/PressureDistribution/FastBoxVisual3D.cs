@@ -342,7 +342,7 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.PressureDistribution
 
             _isHovered = false;
 
-            // Restore original material
+            // Restore the current (non-hover) material
             if (_originalMaterial != null)
             {
                 BoxModel.Material = Material;

@@ -200,11 +200,10 @@ public class FastBoxVisual3D : ModelVisual3D, IDisposable, IVisual3DTooltip,
 
         _isHovered = false;
 
-        // Restore original material
+        // Put back the current Material/BackMaterial (they may have changed while hovered)
         if (_originalMaterial != null)
         {
-            BoxModel.Material = Material;
-            BoxModel.BackMaterial = BackMaterial ?? Material;
+            UpdateMaterial();
         }
 
         _originalMaterial = null;
