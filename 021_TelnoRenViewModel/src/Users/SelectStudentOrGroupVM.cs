@@ -623,8 +623,10 @@ public sealed class SelectStudentOrGroupVM : ReactiveObject, ISelectStudentOrGro
             this.RaiseAndSetIfChanged(ref _showImportToolbar, value);
 
             // Pushes to a subject that no pipeline here subscribes to. The import state is read by
-            // FilterByText, but the main list is re-filtered only by _filterReapplySubject.
+            // FilterByText, and the main list is re-filtered only by _filterReapplySubject, so that
+            // subject is pushed as well.
             _filterReapplyOnlyStudents.OnNext(Unit.Default);
+            _filterReapplySubject.OnNext(Unit.Default);
 
             if (value)
                 ShowNextViewToolbar = false;
