@@ -76,8 +76,7 @@ namespace TelnoRen.ViewModel.Windows.DebugViewer
 				})
 				.ToProperty(this, vm => vm.IsAnyPressurePlateSelected));
 
-			// DisposeMany disposes each device item when it leaves the change set or the
-			// subscription ends.
+			// The device items belong to the shared device models and are not disposed here.
 			var forcePlateDeviceChanges = forcePlateDevicesModel.Devices
 				.Connect()
 				.ObserveOn(ThreadingDiscipline.UiScheduler)
@@ -85,8 +84,7 @@ namespace TelnoRen.ViewModel.Windows.DebugViewer
 				{
 					Log.VM.Error(e, $"Error when listening on the force plate device model");
 					return Observable.Empty<IChangeSet<IForcePlateDevice>>();
-				})
-				.DisposeMany();
+				});
 
 			_disposables.Add(forcePlateDeviceChanges
 				.WhereNotNull()
@@ -106,8 +104,7 @@ namespace TelnoRen.ViewModel.Windows.DebugViewer
 				{
 					Log.VM.Error(e, $"Error when listening on the pressure plate device model");
 					return Observable.Empty<IChangeSet<IPressurePadDevice>>();
-				})
-				.DisposeMany();
+				});
 
 			_disposables.Add(pressurePlateDeviceChanges
 				.WhereNotNull()
@@ -208,11 +205,14 @@ namespace TelnoRen.ViewModel.Windows.DebugViewer
 
 			_disposables.Add(_maxDistanceCentimeters);
 
-			// Snapshot of the devices present at construction, paired with the selection. While
-			// nothing is selected, the current device is pushed back into the selection subject.
-			// DistinctUntilChanged then lets that device through, so the first device becomes the
-			// selection. With no devices nothing is emitted and the property stays null.
-			_selectedForcePlateProp = forcePlateDevicesModel.Devices.Items.ToObservable()
+			// The latest device of the list, re-read on every list change, paired with the
+			// selection. While nothing is selected, the current device is pushed back into the
+			// selection subject. DistinctUntilChanged then lets that device through, so it becomes
+			// the selection. With no devices nothing is emitted and the property stays null until
+			// a device connects.
+			_selectedForcePlateProp = forcePlateDevicesModel.Devices.Connect()
+				.Select(_ => forcePlateDevicesModel.Devices.Items.LastOrDefault())
+				.Where(d => d != null)
 				.CombineLatest(_selectedForcePlateSubject.DistinctUntilChanged(), (m, l) =>
 				{
 					// A null selection, including one set by the UI, is replaced by the latest
@@ -225,7 +225,16 @@ namespace TelnoRen.ViewModel.Windows.DebugViewer
 						return m;
 					}
 
-					var deviceSettings = GetForcePlateDeviceSettings(l);
+					ForcePlateDeviceSettings deviceSettings;
+					try
+					{
+						deviceSettings = GetForcePlateDeviceSettings(l);
+					}
+					catch (NotFoundException e)
+					{
+						Log.VM.Error(e, $"Error when reading the settings of the selected force plate");
+						return l;
+					}
 					// Convert.ToInt32 rounds half to even, so a stored delay of 12.5 ms shows as
 					// 12 and 13.5 ms shows as 14.
 					var delay = Convert.ToInt32(deviceSettings.ConstantDelayToSubtract.TotalMilliseconds);
@@ -244,7 +253,9 @@ namespace TelnoRen.ViewModel.Windows.DebugViewer
 
 			// Same auto-select scheme as the force plate above. A null selection falls back to a
 			// device, and every filter value is reset to -1 until that device's settings are read.
-			_selectedPressurePlateProp = pressurePadDevicesModel.Devices.Items.ToObservable()
+			_selectedPressurePlateProp = pressurePadDevicesModel.Devices.Connect()
+				.Select(_ => pressurePadDevicesModel.Devices.Items.LastOrDefault())
+				.Where(d => d != null)
 				.CombineLatest(_selectedPressurePlateSubject.DistinctUntilChanged(), (m, l) =>
 				{
 					if (l == null)
@@ -258,16 +269,25 @@ namespace TelnoRen.ViewModel.Windows.DebugViewer
 						return m;
 					}
 
-					var deviceSettings = GetPressurePlateDeviceSettings(l);
+					PressurePadDeviceSettings deviceSettings;
+					try
+					{
+						deviceSettings = GetPressurePlateDeviceSettings(l);
+					}
+					catch (NotFoundException e)
+					{
+						Log.VM.Error(e, $"Error when reading the settings of the selected pressure plate");
+						return l;
+					}
 					// The flag travels as an int so that -1 can mean "no value": 0 is false and 1
 					// is true.
 					_useCustomPressurePadFilterSubject.OnNext(Convert.ToInt32(deviceSettings.UseCustomFilterSettings));
 					_t1Subject.OnNext(deviceSettings.AreaNoiseFilter2D.T1);
 					_t2Subject.OnNext(deviceSettings.AreaNoiseFilter2D.T2);
 					_minCountSubject.OnNext(deviceSettings.AreaNoiseFilter2D.MinAboveThresholdCount);
-					// AreaSizeMeters feeds the MaxDistanceCentimeters property as it stands, with
-					// no unit conversion.
-					_maxDistanceCentimetersSubject.OnNext(deviceSettings.AreaNoiseFilter2D.AreaSizeMeters);
+					// AreaSizeMeters is converted to centimetres for the MaxDistanceCentimeters
+					// property.
+					_maxDistanceCentimetersSubject.OnNext(deviceSettings.AreaNoiseFilter2D.AreaSizeMeters * 100.0);
 
 					return l;
 				})
@@ -366,12 +386,12 @@ namespace TelnoRen.ViewModel.Windows.DebugViewer
 		
 		public int MaxDistanceCentimeters
 		{
-			// Reads AreaSizeMeters rounded to a whole number, using the same rounding as T1.
+			// Reads AreaSizeMeters in centimetres rounded to a whole number, using the same rounding as T1.
 			get => Convert.ToInt32(_maxDistanceCentimeters.Value);
 			set
 			{
 				var pressurePadDeviceSettings = GetPressurePlateDeviceSettings(SelectedPressurePlate);
-				pressurePadDeviceSettings.AreaNoiseFilter2D.AreaSizeMeters = value;
+				pressurePadDeviceSettings.AreaNoiseFilter2D.AreaSizeMeters = value / 100.0;
 				_hardwareSettings.Save();
 				_maxDistanceCentimetersSubject.OnNext(value);
 				this.RaisePropertyChanged(nameof(MaxDistanceCentimeters));
