@@ -69,8 +69,7 @@ public abstract class DeviceStatusDebugViewVM : ReactiveObject, IDeviceStatusDeb
         // and must not be read in that case.
         if (monitor == null) return;
 
-        // These handlers are never detached in Dispose, so the monitor keeps this instance
-        // reachable.
+        // These handlers are detached in Dispose.
         monitor.DuplicateTimestampsDetected += MonitorOnDuplicateTimestampsDetected;
         monitor.SampleBatchReceived += MonitorOnSampleBatchReceived;
     }
@@ -87,6 +86,12 @@ public abstract class DeviceStatusDebugViewVM : ReactiveObject, IDeviceStatusDeb
 
         try
         {
+            if (_monitor != null)
+            {
+                _monitor.DuplicateTimestampsDetected -= MonitorOnDuplicateTimestampsDetected;
+                _monitor.SampleBatchReceived -= MonitorOnSampleBatchReceived;
+            }
+
             _isEnabledProp?.Dispose();
             _isConnectedProp.Dispose();
         }
