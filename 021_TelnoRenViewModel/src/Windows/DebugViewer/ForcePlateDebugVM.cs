@@ -197,7 +197,7 @@ public sealed class ForcePlateDebugVM : DeviceStatusDebugViewForcePlateVM, IForc
         // Downsample incoming frames
         var downsampledNewFrames =
             data
-                .Skip(decimationFactor)
+                .Skip((data.Count - 1) % decimationFactor)
                 .TakeEvery(decimationFactor)
                 .ToList();
 
