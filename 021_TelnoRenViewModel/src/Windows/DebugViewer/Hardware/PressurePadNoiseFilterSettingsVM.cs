@@ -73,7 +73,7 @@ namespace TelnoRen.ViewModel.Windows.DebugViewer.Hardware
         {
             // Stored in metres, shown in centimetres: 0.3 m reads as 30 and writing 30 stores 0.3
             // m.
-            get => (int)(_deviceSettings.CustomFilterValueNoise.AreaSizeMeters * 100d);
+            get => (int)Math.Round(_deviceSettings.CustomFilterValueNoise.AreaSizeMeters * 100d);
             set
             {
                 _deviceSettings.CustomFilterValueNoise = _deviceSettings.CustomFilterValueNoise with
