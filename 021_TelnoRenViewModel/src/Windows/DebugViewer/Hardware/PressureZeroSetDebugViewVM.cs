@@ -321,15 +321,15 @@ public sealed partial class PressureZeroSetDebugViewVM
             // Create and apply the configuration
             if (UseManualConfig)
             {
-                // With manual config on, the duration is passed through the built config, and only
-                // in Auto mode. The standard branch passes it directly.
+                // The duration is passed through the built config, and only in Auto mode. The
+                // standard branch builds its config the same way.
                 var aggressiveConfig = CreateBaselineConfigFromSettings();
                 SelectedPressurePadDevice.ZeroSetCapture.StartZeroSetBaseline(aggressiveConfig);
                 Log.VM.Info($"Applied aggressive baseline configuration: {ConfigSummary}");
             }
             else
             {
-                SelectedPressurePadDevice.ZeroSetCapture.StartZeroSetBaseline(BaselineDurationSeconds);
+                SelectedPressurePadDevice.ZeroSetCapture.StartZeroSetBaseline(CreateBaselineConfigFromSettings());
             }
             
             // In Manual mode, starting does not capture anything. CaptureManualBaselineCommand has
