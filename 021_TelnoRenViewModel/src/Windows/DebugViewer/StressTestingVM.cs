@@ -65,8 +65,8 @@ public sealed class StressTestingVM : ReactiveObject, IStressTestingVM
         // starts a capture when the model last reported it could.
         var canStartCapture = false;
         _cds.Add(startCaptureModel.CanStartNewCapture.Subscribe(v => canStartCapture = v));
-        // The async lambda is passed as an Action, so it becomes async void: only
-        // CaptureModelException is caught, and any other exception escapes on the timer thread.
+        // The async lambda is passed as an Action, so it becomes async void: every exception is
+        // caught here, since none may escape on the timer thread.
         IntervalTestingCapture = new IntervalBasedStressTestingActionVM(async clock =>
         {
             if (canStartCapture)
@@ -86,6 +86,11 @@ public sealed class StressTestingVM : ReactiveObject, IStressTestingVM
                         "Capture failed", 
                         "Unable to capture, error message is: " + e.Message + ". Check log file for stack trace");
                     Messenger.Default.Send(io);
+                }
+                catch (Exception e)
+                {
+                    DisableIntervalTesting(IntervalTestingCapture);
+                    Log.VM.Error(e, "Capture failed");
                 }
             }
         });
@@ -161,8 +166,8 @@ public sealed class StressTestingVM : ReactiveObject, IStressTestingVM
     public IIntervalBasedStressTestingActionVM IntervalTestingCaptureChangeActivity { get; }
     public IMixedCaptureAndPlaybackTestingVM MixedCaptureAndPlaybackTesting { get; }
     /// <summary>
-    /// Idempotent: only the startCaptureModel subscription is released here; the child action view
-    /// models are not disposed by this method.
+    /// Idempotent: releases the startCaptureModel subscription and disposes the child action view
+    /// models.
     /// </summary>
     public void Dispose()
     {
@@ -170,6 +175,11 @@ public sealed class StressTestingVM : ReactiveObject, IStressTestingVM
         try
         {
             _cds.Dispose();
+            (IntervalTestingCapture as IDisposable)?.Dispose();
+            (IntervalTestingCaptureChangeActivity as IDisposable)?.Dispose();
+            (IntervalTestingPlaybackOpenTake as IDisposable)?.Dispose();
+            (ChangeDataBoxSelection as IDisposable)?.Dispose();
+            (MixedCaptureAndPlaybackTesting as IDisposable)?.Dispose();
         }
         finally
         {
