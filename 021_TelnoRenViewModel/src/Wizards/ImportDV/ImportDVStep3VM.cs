@@ -490,8 +490,8 @@ namespace TelnoRen.ViewModel.Wizards.ImportDV
             // The timer is stopped before the graph is released so a tick cannot read from a
             // disposed worker.
             _timeUpdateTimer.Stop();
-            ResetVideoStream();
             Stop();
+            ResetVideoStream();
         }
 
         private void TimeUpdateTimerElapsed(object sender, ElapsedEventArgs e)
@@ -555,8 +555,9 @@ namespace TelnoRen.ViewModel.Wizards.ImportDV
 
         private void Impact()
         {
-            // Assumes the tape graph exists. Impacts are appended in the order the button is
+            // Does nothing without a tape graph. Impacts are appended in the order the button is
             // pressed.
+            if (_dvTapeControl == null || _dvTapeControl.Worker == null) return;
             TimeSpan time = _dvTapeControl.Worker.TapePosition;
             _spans.Add(time);
             Log.VM.Debug("Import impact at: " + time);
