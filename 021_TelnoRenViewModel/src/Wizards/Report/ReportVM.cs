@@ -428,9 +428,9 @@ namespace TelnoRen.ViewModel.Wizards.Report
             Step[_viewDescription].Included = false;
             SwitchVisibilityState(_viewDescription, false);
 
-            // With type NONE, Save location was skipped on the way forward, so Back returns
-            // straight to Media content.
-            if (_viewDescription == ViewDescription.Summary && _reportType == ReportType.NONE)
+            // For types other than disk/USB and PDF, Save location was skipped on the way forward,
+            // so Back returns straight to Media content.
+            if (_viewDescription == ViewDescription.Summary && _reportType != ReportType.DISKUSB && _reportType != ReportType.PDF)
                 _viewDescription = ViewDescription.MediaContent;
             else
                 --_viewDescription;
