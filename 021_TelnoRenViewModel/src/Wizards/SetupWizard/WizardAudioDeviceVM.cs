@@ -92,7 +92,9 @@ namespace TelnoRen.ViewModel.Wizards.SetupWizard
 
         public void StopRecording()
         {
-            // Assumes Record was called first, since _capture is null otherwise.
+            // Nothing to stop unless Record was called first, since _capture is null otherwise.
+            if (_capture == null)
+                return;
             _capture.Stop();
             _capture.AudioValueChanged -= CaptureAudioValueChanged;
             DisposeUtils.Dispose(ref _capture);
