@@ -621,6 +621,7 @@ public sealed partial class AcquisitionScope : ICameraAcquisitionScope, IDisposa
         }
         catch (VideoBufferPoolClosedException)
         {
+            _stopThread = true;
             _camera.MV_CC_StopGrabbing_NET();
         }
         catch (Exception e)
@@ -629,6 +630,7 @@ public sealed partial class AcquisitionScope : ICameraAcquisitionScope, IDisposa
             // raw buffer has either been released by SkipIfIncomplete or was never wrapped.
             nativeImage?.Dispose();
             Log.Video.Error(e, "Unknown error");
+            _stopThread = true;
             _camera.MV_CC_StopGrabbing_NET();
         }
     }
