@@ -72,7 +72,7 @@ internal static class AdcBitDepthSelection {
         string name = entryName ?? "";
         // Checked from widest to narrowest because a name can contain several digits;
         // "Range0[0,1023]" holds "10" but not "12", giving 10.
-        if (name.Contains("12", StringComparison.Ordinal)) {
+        if (name.Contains("12", StringComparison.Ordinal) || name.Contains("4095", StringComparison.Ordinal)) {
             return 12;
         }
 
@@ -80,9 +80,9 @@ internal static class AdcBitDepthSelection {
             return 10;
         }
 
-        // Matches a lone '8' digit anywhere, so any name with an 8 and no "12" or "10" counts as
-        // 8-bit.
-        if (name.Contains('8')) {
+        // Matches a lone '8' digit or "255" anywhere, so any such name with no "12", "4095" or "10"
+        // counts as 8-bit.
+        if (name.Contains('8') || name.Contains("255", StringComparison.Ordinal)) {
             return 8;
         }
 
