@@ -176,7 +176,6 @@ public sealed class Connectivity : IHardwareSystemConnectivityServiceVideo, IDis
         if (vsImp.SettingsMVS.DeepUpdateVersion < 2)
         {
             deepUpdate = true;
-            vsImp.SettingsMVS.DeepUpdateVersion = 2;
         }
 
         if (deepUpdate)
@@ -187,6 +186,9 @@ public sealed class Connectivity : IHardwareSystemConnectivityServiceVideo, IDis
             var modelName = GetModelNameFromDeviceInfo(deviceInfo);
 
             VideoSourceDefaults.ApplyDefaultFiltersForRawBayerCamera(vsImp, modelName);
+
+            if (vsImp.SettingsMVS.DeepUpdateVersion < 2)
+                vsImp.SettingsMVS.DeepUpdateVersion = 2;
         }
 
         vsImp.UpdateProcessingTransforms();
