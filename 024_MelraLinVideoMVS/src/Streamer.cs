@@ -70,7 +70,7 @@ namespace MelraLin.Video.MVS
             try
             {
                 // Create global configurator that survives across start/stop cycles
-                _configurator = new Configurator(_camera, id, CurrentState.Select(v => v != StreamerState.Open ? OpenScope : null).CastToNonBlocking());
+                _configurator = new Configurator(_camera, id, CurrentState.Select(v => v != StreamerState.Closed ? OpenScope : null).CastToNonBlocking());
             }
             catch
             {
