@@ -122,8 +122,8 @@ internal sealed class TimestampStrategy : SimpleCameraSystemTimeOffsetTimestampS
 	{
 		public TimeContextUSB3(MyCamera camera, OpenScope openScope)
 		{
-			// The USB node name differs from GigE, but its value is used exactly like the GigE
-			// tick frequency.
+			// The USB node name differs from GigE, and its value is the duration of one tick in
+			// nanoseconds rather than a tick frequency.
 			var tickFreq = openScope.GenApiDescription.GetInteger("DeviceTimestampIncrement");
 			var mvccIntvalueEx = new MyCamera.MVCC_INTVALUE_EX();
 			VideoExceptionMVS.ThrowIfError(camera.MV_CC_GetIntValueEx_NET(tickFreq.Name, ref mvccIntvalueEx), nameof(camera.MV_CC_GetIntValueEx_NET));
@@ -132,10 +132,10 @@ internal sealed class TimestampStrategy : SimpleCameraSystemTimeOffsetTimestampS
 
 		public TimeSpan ParseCameraTime(ulong cameraTimestamp)
 		{
-			return TimeSpan.FromTicks((long)(((UInt128)cameraTimestamp * (UInt128)TimeSpan.TicksPerSecond) / (UInt128)(ulong)_tickFreq));
+			return TimeSpan.FromTicks((long)(((UInt128)cameraTimestamp * (UInt128)(ulong)_tickFreq) / (UInt128)(ulong)TimeSpan.NanosecondsPerTick));
 		}
 
-		/// <summary>Tick frequency of Timestamp, unit HZ</summary>
+		/// <summary>Duration of one Timestamp tick, unit ns</summary>
 		private readonly long _tickFreq;
 	}
 
