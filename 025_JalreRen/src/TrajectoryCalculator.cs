@@ -56,10 +56,9 @@ namespace JalreRen
             Velocity = vel * 88.0 / 60.0;
             LaunchAngle = lAngle / 180.0 * Pi;
             DispAngle = 0.0;
-            // Converts rpm to rad/s by multiplying by 2/60, so 4151 rpm becomes about 138.4 rad/s,
-            // a factor of Pi smaller than 2*Pi/60 would give.
-            BackSpin = bs * 2.0 / 60.0;
-            SideSpin = ss * 2.0 / 60.0;
+            // Converts rpm to rad/s by multiplying by 2*Pi/60, so 4151 rpm becomes about 434.7 rad/s.
+            BackSpin = bs * 2.0 * Pi / 60.0;
+            SideSpin = ss * 2.0 * Pi / 60.0;
             Riflespin = 0;
 
             Temp = 70;
@@ -107,12 +106,12 @@ namespace JalreRen
             double PrelVel = Math.Sqrt(
                 Math.Pow(Y[4] + Wind[1], 2) + Math.Pow(Y[5] + Wind[2], 2) + Math.Pow(Y[6] + Wind[3], 2));
             // Spin is held constant through the flight, so Wtot is the launch spin magnitude; with
-            // all spin zero, the axis terms below divide by zero.
+            // all spin zero, the lift direction below is left at zero.
             double Wtot = Math.Sqrt(Math.Pow(Wx, 2) + Math.Pow(Wy, 2) + Math.Pow(Wz, 2));
 
             double RE = PrelVel * BallDiam / Visc / 100000.0;
-            // Spin ratio is surface speed over air speed; with 138.4 rad/s and 139.3 ft/s it is
-            // about 0.07.
+            // Spin ratio is surface speed over air speed; with 434.7 rad/s and 139.3 ft/s it is
+            // about 0.22.
             double SpinRat = Wtot * Conversions.ToDouble(BallDiam) / 2.0 / Conversions.ToDouble(PrelVel);
             double Spin = (Wtot / 2.0 / Pi) * 60.0;
 
@@ -128,9 +127,12 @@ namespace JalreRen
 
             // Cross product of the unit spin axis and the unit velocity gives the lift direction,
             // perpendicular to travel.
-            Wind2[1] = (Wy / Wtot * T[3] - Wz / Wtot * T[2]);
-            Wind2[2] = (Wz / Wtot * T[1] - Wx / Wtot * T[3]);
-            Wind2[3] = (Wx / Wtot * T[2] - Wy / Wtot * T[1]);
+            if (Wtot > 0)
+            {
+                Wind2[1] = (Wy / Wtot * T[3] - Wz / Wtot * T[2]);
+                Wind2[2] = (Wz / Wtot * T[1] - Wx / Wtot * T[3]);
+                Wind2[3] = (Wx / Wtot * T[2] - Wy / Wtot * T[1]);
+            }
 
             F[1] = Y[4];
             F[2] = Y[5];
@@ -211,7 +213,7 @@ namespace JalreRen
                 {
                     count = count + 1;
                     //post record
-                    double[] x = { ((count - 1) / 10.0), ((double)IC[1] / 3.0), (double)IC[2], ((double)IC[3] / 3.0), 0.0 };
+                    double[] x = { ((count - 1) * h), ((double)IC[1] / 3.0), (double)IC[2], ((double)IC[3] / 3.0), 0.0 };
                     dataList.Add(x);
                 }
                 TrajEqu(t, IC, d1Y);

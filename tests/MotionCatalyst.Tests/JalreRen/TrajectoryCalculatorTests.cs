@@ -19,6 +19,15 @@ namespace MotionCatalyst.Tests.JalreRen
         }
 
         [Fact]
+        public void Point_times_advance_one_integration_step_of_1_120_second()
+        {
+            var points = new TrajectoryCalculator().GetTrajectoryData(95, 21, 0, 4151, -300);
+
+            Assert.Equal(1 / 120.0, points[1][0] - points[0][0], 6);
+            Assert.InRange(points[^1][0], 1, 10);
+        }
+
+        [Fact]
         public void Side_spin_curves_the_flight_to_its_side()
         {
             var left = new TrajectoryCalculator().GetTrajectoryData(95, 21, 0, 4151, -600);
