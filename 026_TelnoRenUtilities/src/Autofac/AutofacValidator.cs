@@ -55,7 +55,7 @@ namespace TelnoRen.Utilities.Autofac
             foreach (var registration in _registry.Registrations)
             {
                 foreach (var service in registration.Services.OfType<IServiceWithType>()
-                             .Where(x => x.ServiceType.Namespace != null))
+                             .Where(x => x.ServiceType.Namespace != null && !(x is KeyedService)))
                 {
                     // A service with several implementations gets one list, but Validate resolves
                     // it only once.
