@@ -112,6 +112,6 @@ public sealed class EnumerableSequenceEqualsComparer<Y, T> : IEqualityComparer<Y
             return obj.GetHashCode();
 
         // Seed 17, times 23 per element: an int sequence [1,2] gives (17*23+1)*23+2 = 9018.
-        return caster.Cast<object>().Select(e => e.GetHashCode()).Aggregate(17, (a, b) => a * 23 + b);
+        return caster.Cast<object>().Select(e => e?.GetHashCode() ?? 0).Aggregate(17, (a, b) => a * 23 + b);
     }
 }
