@@ -123,9 +123,10 @@ public sealed class FileCopyHelper
         long totalBytes = 0;
         long totalSize = GetTotalSize(files.Keys);
 
-        Parallel.ForEach(files, (currentFile) =>
+        ParallelLoopResult result = Parallel.ForEach(files, (currentFile, loopState) =>
         {
             byte[] buffer = new byte[1024 * 1024];
+            bool stopped = false;
 
             using (FileStream sourceFile = File.OpenRead(currentFile.Key))
             {
@@ -150,14 +151,30 @@ public sealed class FileCopyHelper
                         OnProgressChanged?.Invoke(percentage, ref cancel);
                         if (cancel)
                         {
-                            // This ends only this file's copy. Other files carry on, and
-                            // OnComplete is still raised.
-                            return;
+                            // This stops the whole batch. No further files start, and
+                            // OnComplete is not raised.
+                            loopState.Stop();
+                        }
+
+                        if (loopState.IsStopped)
+                        {
+                            stopped = true;
+                            break;
                         }
                     }
                 }
             }
+
+            if (stopped)
+            {
+                TryDeletePartialCopy(currentFile.Value);
+            }
         });
+
+        if (!result.IsCompleted)
+        {
+            throw new OperationCanceledException("Batch copy was cancelled");
+        }
 
         OnComplete?.Invoke();
     }
