@@ -323,27 +323,30 @@ public sealed class FileDeleteHelper : IFileDeleteHelper
 			return;
 		}
 
-		var targetPaths = GetPendingDeletionPaths(pathsPendingDeletionFile);
-
-		Log.Utilities.Info($"Deleting {targetPaths.Count} pending files and directories.");
-
-		// Paths are tried one by one; a path that fails stays in the list and is written back
-		// below.
-		var failedPaths = targetPaths.Where(path => TryDeletePath(path, true) is false).ToList();
-
-		// Whether we could or not delete everything, we still want to
-		// delete the old index file and write failed deletions to a new one.
-		SafeDeleteIndexFile(pathsPendingDeletionFile);
-
-		if (failedPaths.Count > 0)
+		lock (_syncRoot)
 		{
-			Log.Utilities.Warn($"{failedPaths.Count} paths could not be deleted. " + "Creating new pending list.");
+			var targetPaths = GetPendingDeletionPaths(pathsPendingDeletionFile);
 
-			AddPathsToPendingDeletionList(pathsPendingDeletionFile, failedPaths);
-		}
-		else
-		{
-			Log.Utilities.Info("All pending files and directories were successfully deleted.");
+			Log.Utilities.Info($"Deleting {targetPaths.Count} pending files and directories.");
+
+			// Paths are tried one by one; a path that fails stays in the list and is written back
+			// below.
+			var failedPaths = targetPaths.Where(path => TryDeletePath(path, true) is false).ToList();
+
+			// Whether we could or not delete everything, we still want to
+			// delete the old index file and write failed deletions to a new one.
+			SafeDeleteIndexFile(pathsPendingDeletionFile);
+
+			if (failedPaths.Count > 0)
+			{
+				Log.Utilities.Warn($"{failedPaths.Count} paths could not be deleted. " + "Creating new pending list.");
+
+				AddPathsToPendingDeletionList(pathsPendingDeletionFile, failedPaths);
+			}
+			else
+			{
+				Log.Utilities.Info("All pending files and directories were successfully deleted.");
+			}
 		}
 	}
 
@@ -526,14 +529,18 @@ public sealed class FileDeleteHelper : IFileDeleteHelper
 			successful.AddRange(result.Successful);
 			failed.AddRange(result.Failed);
 
-			if (Directory.GetFiles(directoryPath).Length == 0 &&
-				Directory.GetDirectories(directoryPath).Length == 0) {
-				Directory.Delete(directoryPath, false);
+			try {
+				if (Directory.GetFiles(directoryPath).Length == 0 &&
+					Directory.GetDirectories(directoryPath).Length == 0) {
+					Directory.Delete(directoryPath, false);
+					successful.Add(directoryPath);
+				}
+			} catch (Exception e) {
+				failed.Add(new TryDeleteResult.FailedResult(directoryPath, e));
 			}
 		}
 
-		// Nothing is ever added to the two lists, so the result is always empty and AllSuccess is
-		// always true.
+		// Removed folders are listed as successful and folders that could not be removed as failed.
 		return new TryDeleteResult(successful, failed);
 	}
 
