@@ -126,13 +126,13 @@ public readonly struct RectWithUnits : IEquatable<RectWithUnits>
 
     public RectWithUnits Rotate(Angle rotationCCw)
     {
-        var val = new RectWithUnits(Center.Rotate(rotationCCw), Size.Rotate(rotationCCw), Offset.Rotate(rotationCCw));
+        var val = new RectWithUnits(Center.Rotate(rotationCCw), Array.ConvertAll(Points, p => p.Rotate(rotationCCw)).GetMinAABB().Size, Offset.Rotate(rotationCCw));
         return val;
     }
 
     public RectWithUnits RotateAround(Length2d anchor,Angle rotationCCw)
     {
-        var val= new RectWithUnits(Center.RotateAround(anchor,rotationCCw), Size.Rotate(rotationCCw), Offset.Rotate(rotationCCw));
+        var val= new RectWithUnits(Center.RotateAround(anchor,rotationCCw), Array.ConvertAll(Points, p => p.RotateAround(anchor, rotationCCw)).GetMinAABB().Size, Offset.Rotate(rotationCCw));
         return val;
     }
 
