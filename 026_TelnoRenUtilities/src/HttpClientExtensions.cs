@@ -22,6 +22,7 @@ public static class HttpClientExtensions
         // than buffered in memory first.
         using (var response = await client.GetAsync(uri, HttpCompletionOption.ResponseHeadersRead, cancellationToken))
         {
+            response.EnsureSuccessStatusCode();
             var contentLength = response.Content.Headers.ContentLength;
             await using (var streamToReadFrom = await response.Content.ReadAsStreamAsync(cancellationToken))
             await using (var streamToWriteTo = saveToFile.Create())
