@@ -100,7 +100,7 @@ namespace TelnoRen.Utilities.Interop.Devices
                 = new DeviceClassInfo(
                     "GUID_DEVINTERFACE_USB_HUB",
                     "USB hubs",
-                    new Guid("{3ABF6F2D-71C4-462A-8A92-1E6861E6AF27}"),
+                    new Guid("{F18A0E88-C30C-11D0-8815-00A0C906BED8}"),
                     DeviceClassType.Interface);
             /// <summary>
             /// Volume devices.
