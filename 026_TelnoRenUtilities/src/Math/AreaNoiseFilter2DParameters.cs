@@ -33,10 +33,16 @@ public sealed record AreaNoiseFilter2DParameters
 		fz = values.ToArray();
 	}
 
+	private AreaNoiseFilter2DParameters(AreaNoiseFilter2DParameters original)
+	{
+		// Copies made by with-expressions get their own array.
+		fz = original.fz.ToArray();
+	}
+
 	public double T1
 	{
 		get => Parameters[IndexT1];
-		// Init setters write into the shared array, so they take effect after whichever
+		// Init setters write into this instance's array, so they take effect after whichever
 		// constructor ran.
 		init => Parameters[IndexT1] = value;
 	}
