@@ -40,6 +40,7 @@ public sealed class DescriptiveStatistics
 
 	public DescriptiveStatistics()
 	{
+		data = Array.Empty<double>();
 	}
 
 	public DescriptiveStatistics(double[] dataArray)
