@@ -62,8 +62,8 @@ namespace TelnoRen.Utilities.Math
                 //If the distance is equal to the combined radii then there is 
                 //one solution
 
-                intersection.InsertSolution(((x0_ - x1_) / (r0_ + r1_)) * r0_ + x1_,
-                    ((y0_ - y1_) / (r0_ + r1_)) * r0_ + y1_);
+                intersection.InsertSolution(((x0_ - x1_) / (r0_ + r1_)) * r1_ + x1_,
+                    ((y0_ - y1_) / (r0_ + r1_)) * r1_ + y1_);
             }
             else
             {
@@ -202,7 +202,8 @@ namespace TelnoRen.Utilities.Math
             {
                 //This means that the projected point meets exactly on the circumference of the
                 //circle, there is one intersect point, which is D;
-                intersection.InsertSolution(d);
+                if (ab_ac > 0 && ab_ac < ab.LengthSquared())
+                    intersection.InsertSolution(d);
                 return intersection;
             }
 
@@ -281,7 +282,8 @@ namespace TelnoRen.Utilities.Math
             {
                 //This means that the projected point meets exactly on the circumference of the
                 //circle, there is one intersect point, which is D;
-                intersection.InsertSolution(d);
+                if (ab_ac > 0)
+                    intersection.InsertSolution(d);
                 return intersection;
             }
 
