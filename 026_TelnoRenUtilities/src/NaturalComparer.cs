@@ -42,8 +42,8 @@ public sealed partial class NaturalComparer : Comparer<string>
                 return PartCompare(lefts[i], rights[i]);
         }
         if (rights.Length > lefts.Length)
-            return 1;
-        return lefts.Length > rights.Length ? -1 : 0;
+            return -1;
+        return lefts.Length > rights.Length ? 1 : 0;
     }
 
     private static int PartCompare(string left, string right)
