@@ -21,10 +21,15 @@ namespace TelnoRen.Utilities.Ref
 		{
 			// The callback runs while the last reference is still held. If it throws, the inner
 			// counter is not released.
-			if (_inner.Counter == 1)
-				_callback();
-			return _inner.Release();
+			lock (_releaseLock)
+			{
+				if (_inner.Counter == 1)
+					_callback();
+				return _inner.Release();
+			}
 		}
+
+		private readonly object _releaseLock = new object();
 
 		private ReferenceCounterBase _inner;
 
