@@ -11,6 +11,7 @@ public sealed class ReferenceCounterCallback(ReferenceCounterBase inner, Action 
     /// </summary>
     private ReferenceCounterBase _inner = inner;
     private Action _callback = callback;
+    private readonly object _releaseLock = new();
 
     /// <summary>
     /// Creates a new <see cref="ReferenceCounterBase"/> decorator, pooled when pooling is enabled.
@@ -39,11 +40,14 @@ public sealed class ReferenceCounterCallback(ReferenceCounterBase inner, Action 
 
     public override long Release()
     {
-        // The count is read first and the release happens afterwards, so with concurrent callers
-        // the callback can fire more than once or not at all; it runs before the inner release.
-        if (_inner.Counter == 1)
-            _callback();
+        // The check and the release run under one lock, so of concurrent releases only the one
+        // that finds the count at 1 runs the callback; it runs before the inner release.
+        lock (_releaseLock)
+        {
+            if (_inner.Counter == 1)
+                _callback();
 
-        return _inner.Release();
+            return _inner.Release();
+        }
     }
 }
