@@ -22,6 +22,7 @@ public sealed class ReferenceCounterDecoratorGeneric<TDecorator>
     /// </summary>
     private Action? _onReleaseToOne;
     private ReferenceCounterBase? _inner;
+    private readonly object _releaseLock = new();
 
     /// <summary>
     ///     Creates and returns a pooled instance configured with the given inner counter and callback.
@@ -83,22 +84,26 @@ public sealed class ReferenceCounterDecoratorGeneric<TDecorator>
     /// </summary>
     public override long Release()
     {
-        if (_inner == null)
-            return 0;
-
-        // The callback runs while inner still holds one reference, so the wrapped value is still
-        // alive when it executes.
-        if (_inner.Counter == 1)
-            _onReleaseToOne?.Invoke();
-
-        long value = _inner.Release();
-        if (value == 0)
+        long value;
+        lock (_releaseLock)
         {
-            // Fields are cleared before ReturnToPool so the pool never keeps the inner counter
-            // alive.
-            _inner = null;
-            _onReleaseToOne = null;
-            ReturnToPool();
+            if (_inner == null)
+                return 0;
+
+            // The callback runs while inner still holds one reference, so the wrapped value is still
+            // alive when it executes.
+            if (_inner.Counter == 1)
+                _onReleaseToOne?.Invoke();
+
+            value = _inner.Release();
+            if (value == 0)
+            {
+                // Fields are cleared before ReturnToPool so the pool never keeps the inner counter
+                // alive.
+                _inner = null;
+                _onReleaseToOne = null;
+                ReturnToPool();
+            }
         }
 
         return value;
