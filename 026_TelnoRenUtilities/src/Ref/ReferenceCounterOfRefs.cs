@@ -35,11 +35,16 @@ public sealed class ReferenceCounterRef<T0, T1> : ReferenceCounterBase
 
     public override bool TryUse()
     {
-        if (Interlocked.Increment(ref _counter) > 1L)
+        var count = Interlocked.Read(ref _counter);
+        while (count > 0L)
         {
-            return true;
+            var prior = Interlocked.CompareExchange(ref _counter, count + 1L, count);
+            if (prior == count)
+            {
+                return true;
+            }
+            count = prior;
         }
-        Interlocked.Decrement(ref _counter);
         return false;
     }
 
@@ -97,11 +102,16 @@ public sealed class ReferenceCounter2<T0, T1> : ReferenceCounterBase
 
     public override bool TryUse()
     {
-        if (Interlocked.Increment(ref _counter) > 1L)
+        var count = Interlocked.Read(ref _counter);
+        while (count > 0L)
         {
-            return true;
+            var prior = Interlocked.CompareExchange(ref _counter, count + 1L, count);
+            if (prior == count)
+            {
+                return true;
+            }
+            count = prior;
         }
-        Interlocked.Decrement(ref _counter);
         return false;
     }
 
