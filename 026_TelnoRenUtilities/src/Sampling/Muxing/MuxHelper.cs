@@ -107,6 +107,7 @@ public static class MuxHelper<TSample> where TSample : ITimeSample
 
         // Walk forward through anchor samples
         int lastMatchedAnchorIndex = -1;
+        int framesAtLastMatch = 0;
         for (int i = 0; i < anchorSamples.Count; i++)
         {
             var sample = anchorSamples[i];
@@ -114,6 +115,7 @@ public static class MuxHelper<TSample> where TSample : ITimeSample
 
             // Try to find a matching sample on every other channel within tolerance
             var frameSamples = new Dictionary<int, TSample> { [anchorChannel] = sample };
+            var matchedIndices = new Dictionary<int, int>();
             bool allMatched = true;
 
             foreach (var ch in channelsOrdered)
@@ -152,7 +154,7 @@ public static class MuxHelper<TSample> where TSample : ITimeSample
                 {
                     frameSamples[ch] = best;
                     // Each non-anchor sample goes into at most one matched frame.
-                    consumedIndices[ch] = bestIdx + 1; // consume past the matched sample
+                    matchedIndices[ch] = bestIdx + 1; // consume past the matched sample
                 }
                 else
                 {
@@ -169,6 +171,9 @@ public static class MuxHelper<TSample> where TSample : ITimeSample
                 var frameData = new FrameData<TSample>(sample.Time, new FrameData<TSample>(sample.Time, frameSamples));
                 newFrames.Add(frameData);
                 lastMatchedAnchorIndex = i;
+                framesAtLastMatch = newFrames.Count;
+                foreach (var m in matchedIndices)
+                    consumedIndices[m.Key] = m.Value;
             }
             else if (missingFrameStrategy == MissingFrameMuxStrategy.DuplicatePrevious && newFrames.Count > 0)
             {
@@ -179,6 +184,9 @@ public static class MuxHelper<TSample> where TSample : ITimeSample
             }
             // else: skip this anchor sample entirely
         }
+
+        // Anchor samples after the last match are retained, so frames built from them wait too.
+        newFrames.RemoveRange(framesAtLastMatch, newFrames.Count - framesAtLastMatch);
 
         // Retain unconsumed samples: anchor from last match + 1, others from their consumed position
         muxer.Clear();
