@@ -61,6 +61,11 @@ namespace TelnoRen.Utilities.Time
         /// </summary>
         private volatile bool _isInitialized;
         private readonly object _syncLock = new ();
+        /// <summary>
+        /// Set by SampleNewDiff on the calling thread when no sample could be collected.
+        /// </summary>
+        [ThreadStatic]
+        private static bool t_noSamples;
 
         /// <summary>
         /// Maximum sample delay (RTT/2) for samples to be included in the diff calculation.
@@ -112,6 +117,8 @@ namespace TelnoRen.Utilities.Time
             // Sampling runs outside the lock, so callers are not blocked while the clocks are
             // polled.
             var diff = SampleNewDiff(_systemClock, _cameraClock, samples, withWarmup: true);
+            if (t_noSamples)
+                return;
 
             lock (_syncLock)
             {
@@ -388,6 +395,7 @@ namespace TelnoRen.Utilities.Time
         {
             // Matches the warmup count used in SynchronizeAdaptive.
             var warmupCount = withWarmup ? 2 : 0;
+            t_noSamples = false;
             var timings = new List<(TimeSpan ts, TimeSpan delay)>(samples + warmupCount);
 
             for (int i = 0; i < warmupCount + samples; i++)
@@ -434,6 +442,7 @@ namespace TelnoRen.Utilities.Time
                     Log.Video.Warn("SampleNewDiff(): No samples available (warmup or regular), returning current Diff");
                     // Returning the current Diff keeps Resynchronize's lerp a no-op when no
                     // samples succeed.
+                    t_noSamples = true;
                     return Diff;
                 }
             }

@@ -37,6 +37,23 @@ namespace MotionCatalyst.Tests.MelraLinUtils
         }
 
         [Fact]
+        public void A_synchronize_that_got_no_sample_leaves_the_next_resynchronize_a_full_one()
+        {
+            // The camera clock can be read only once the camera runs; then it is 100 ms behind.
+            global::MotionCatalyst.Logging.Log.Init(new global::MotionCatalyst.Logging.LoggingService(global::MotionCatalyst.Logging.LoggingService.LogServiceType.Broker));
+            var cameraRunning = false;
+            var synchronizer = new TelnoRen.Utilities.Time.PrecisionClockSynchronizer(
+                () => TimeSpan.FromMilliseconds(1100),
+                () => cameraRunning ? TimeSpan.FromMilliseconds(1000) : throw new InvalidOperationException("camera not running"));
+            synchronizer.Synchronize();
+
+            cameraRunning = true;
+            synchronizer.Resynchronize();
+
+            Assert.Equal(100, synchronizer.Diff.TotalMilliseconds, 6);
+        }
+
+        [Fact]
         public void Peirces_criterion_drops_an_outlier_and_keeps_the_rest()
         {
             var samples = new[] { 10.0, 10.1, 9.9, 10.05, 9.95, 10.02, 9.98, 25.0 };
