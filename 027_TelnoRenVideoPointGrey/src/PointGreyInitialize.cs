@@ -66,9 +66,8 @@ namespace TelnoRen.Video.PointGrey
                     catch (Exception ex)
                     {
                         CanUseGUIAPI = false;
-                        // A GUI load failure aborts initialization too, but leaves _failed false,
-                        // so the next call tries again.
-                        throw new VideoException("Failed to load native GUI dlls", ex);
+                        // A GUI load failure only disables the gui api; initialization continues.
+                        Log.Video.Info("PointGreyInitialize: Failed to load native GUI dlls: " + ex.Message);
                     }
 
                     // Calling into the C library confirms the loaded DLLs actually work before
