@@ -41,6 +41,8 @@ namespace TelnoRen.Video.PointGrey {
           res = FlyCapture2_C.fc2CreateImage(ref dest);
           PointGreyError.ThrowExceptionForError(res);
           try {
+            res = FlyCapture2_C.fc2SetImageData(ref dest, toBuffer, toBufferSize);
+            PointGreyError.ThrowExceptionForError(res);
             res = FlyCapture2_C.fc2ConvertImage(ref source, ref dest);
             PointGreyError.ThrowExceptionForError(res);
           }
