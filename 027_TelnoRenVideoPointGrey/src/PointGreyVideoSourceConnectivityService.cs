@@ -20,6 +20,10 @@ namespace TelnoRen.Video.PointGrey
 
         private IntPtr _pRemovalCallbackHandle;
 
+        private fc2BusEventCallback _arrivalCallback;
+
+        private fc2BusEventCallback _removalCallback;
+
         private readonly ObservableCollection<VideoSource> InternalCameras;
         #endregion
 
@@ -67,10 +71,12 @@ namespace TelnoRen.Video.PointGrey
 
                 // The callbacks are registered before the first enumeration, so a camera plugged
                 // in meanwhile is still reported.
-                fcError = FlyCapture2_C.fc2RegisterCallback(_pContext, new fc2BusEventCallback(HandleCameraAdded), fc2BusCallbackType.FC2_ARRIVAL, IntPtr.Zero, ref _pArrivalCallbackHandle);
+                _arrivalCallback = new fc2BusEventCallback(HandleCameraAdded);
+                _removalCallback = new fc2BusEventCallback(HandleCameraRemoved);
+                fcError = FlyCapture2_C.fc2RegisterCallback(_pContext, _arrivalCallback, fc2BusCallbackType.FC2_ARRIVAL, IntPtr.Zero, ref _pArrivalCallbackHandle);
                 PointGreyError.ThrowExceptionForError(fcError);
 
-                fcError = FlyCapture2_C.fc2RegisterCallback(_pContext, new fc2BusEventCallback(HandleCameraRemoved), fc2BusCallbackType.FC2_REMOVAL, IntPtr.Zero, ref _pRemovalCallbackHandle);
+                fcError = FlyCapture2_C.fc2RegisterCallback(_pContext, _removalCallback, fc2BusCallbackType.FC2_REMOVAL, IntPtr.Zero, ref _pRemovalCallbackHandle);
                 PointGreyError.ThrowExceptionForError(fcError);
 
                 _created = true;
