@@ -40,10 +40,11 @@ public static class BallSpinCalculator
 
         var    totalSpin    = RotationalSpeed.FromRevolutionsPerMinute(totalSpinRpm);
 
+        // Angle.Zero is the other overload's yaw after its shift for the usual horizontal axis angle of 90 degrees.
         GetVectors(Angle.Zero, spinAxisRoll, out Vector3 spinAxis, out Vector3 forceVector);
 
-        // Unlike the other overload, these vectors are not converted by XnaToTrackManVector.
-        return new BallSpinInfo(spinAxis, spinAxisRoll, totalSpin, sideSpin, backSpin, forceVector);
+        // As in the other overload, these vectors are converted by XnaToTrackManVector.
+        return new BallSpinInfo(XnaToTrackManVector(spinAxis), spinAxisRoll, totalSpin, sideSpin, backSpin, XnaToTrackManVector(forceVector));
     }
 
     private static Vector3 XnaToTrackManVector(Vector3 xnaVector)
