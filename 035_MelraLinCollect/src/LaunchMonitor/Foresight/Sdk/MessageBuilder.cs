@@ -32,7 +32,7 @@ namespace MelraLin.Collect.LaunchMonitor.Foresight.Sdk
         {
             // Round-trips the chars through UTF-8 bytes. Trailing '\0' chars in the buffer survive
             // this, but the parser stops at the last '\n', so they are ignored.
-            var msg = new byte[msgFromSdk.Length];
+            var msg = new byte[_utf8.GetByteCount(msgFromSdk, 0, msgFromSdk.Length)];
             _utf8.GetBytes(msgFromSdk, 0, msgFromSdk.Length, msg, 0);
             var MsgStr = _utf8.GetString(msg);
 
