@@ -43,6 +43,7 @@ namespace MelraLin.Collect.LaunchMonitor.Foresight.Sim
         StreamReader _pipeReader;
         StreamWriter _pipeWriter;
         bool _runQueueThread;
+        string _serverName;
 
         public event Action<HeadMeasurementData> ReceivedHeadMeasurmentData;
         public event Action<ScreenImpactData> ReceivedScreenImpactData;
@@ -61,6 +62,10 @@ namespace MelraLin.Collect.LaunchMonitor.Foresight.Sim
         public ForesightClientListener(string serverName)
         {
             Initialize(serverName);
+
+            _queueHandleMsgThread = new Thread(QueueHandleMsgThread);
+            _runQueueThread = true;
+            _queueHandleMsgThread.Start();
         }
 
         /// <inheritdoc />
@@ -70,12 +75,18 @@ namespace MelraLin.Collect.LaunchMonitor.Foresight.Sim
 
             try
             {
+                Disconnect();
+
                 // The flag is cleared before Set so the woken thread finds it false and leaves the
                 // loop instead of waiting again.
                 _runQueueThread = false;
                 _queueEvent.Set();
 
-                _queueEvent.Dispose();
+                lock (_queueLock)
+                {
+                    _isDisposed = true;
+                    _queueEvent.Dispose();
+                }
             }
             finally
             {
@@ -87,7 +98,7 @@ namespace MelraLin.Collect.LaunchMonitor.Foresight.Sim
         {
             if (!_isInitialized)
             {
-                Initialize(".");
+                Initialize(_serverName);
             }
 
             var bRet = false;
@@ -272,24 +283,24 @@ namespace MelraLin.Collect.LaunchMonitor.Foresight.Sim
             var msgBldr = new MessageBuilder(new MessagePair("MSGID", shotDataID));
             msgBldr.AddMessagePair("SHOT_ID", shotData.ShotID.ToString());
             msgBldr.AddMessagePair("SIMSHOT", "1");
-            msgBldr.AddMessagePair("AZIMTHDEG", shotData.AzimuthDegrees.ToString("f2"));
-            msgBldr.AddMessagePair("BACKSPIN_SPIN", shotData.BackSpinRpm.ToString("f2"));
+            msgBldr.AddMessagePair("AZIMTHDEG", shotData.AzimuthDegrees.ToString("f2", CultureInfo.InvariantCulture));
+            msgBldr.AddMessagePair("BACKSPIN_SPIN", shotData.BackSpinRpm.ToString("f2", CultureInfo.InvariantCulture));
 
-            msgBldr.AddMessagePair("ELIVATDEG", shotData.ElevationDegrees.ToString("f2"));
+            msgBldr.AddMessagePair("ELIVATDEG", shotData.ElevationDegrees.ToString("f2", CultureInfo.InvariantCulture));
             msgBldr.AddMessagePair("LM_INDEX", shotData.LMIndex.ToString());
             msgBldr.AddMessagePair("MSEC_SINCE_CONTACT", shotData.MsSinceContact.ToString(CultureInfo.InvariantCulture));
-            msgBldr.AddMessagePair("SIDESPIN_SPIN", shotData.SideSpinRpm.ToString("f2"));
-            msgBldr.AddMessagePair("SPEED", shotData.SpeedMetersPerSecond.ToString("f2"));
+            msgBldr.AddMessagePair("SIDESPIN_SPIN", shotData.SideSpinRpm.ToString("f2", CultureInfo.InvariantCulture));
+            msgBldr.AddMessagePair("SPEED", shotData.SpeedMetersPerSecond.ToString("f2", CultureInfo.InvariantCulture));
 
-            msgBldr.AddMessagePair("X_STARTMETERS", shotData.XstartMeters.ToString("f2"));
-            msgBldr.AddMessagePair("Y_STARTMETERS", shotData.YstartMeters.ToString("f2"));
-            msgBldr.AddMessagePair("Z_STARTMETERS", shotData.ZstartMeters.ToString("f2"));
+            msgBldr.AddMessagePair("X_STARTMETERS", shotData.XstartMeters.ToString("f2", CultureInfo.InvariantCulture));
+            msgBldr.AddMessagePair("Y_STARTMETERS", shotData.YstartMeters.ToString("f2", CultureInfo.InvariantCulture));
+            msgBldr.AddMessagePair("Z_STARTMETERS", shotData.ZstartMeters.ToString("f2", CultureInfo.InvariantCulture));
             // Total spin is the vector length of side and back spin, e.g. side 300 and back 400
             // give 500. It is written back through ref, so the caller's ShotData carries the value
             // that was sent.
             shotData.TotalSpinRpm = Math.Sqrt(Math.Pow(shotData.SideSpinRpm, 2)
                                               + Math.Pow(shotData.BackSpinRpm, 2));
-            msgBldr.AddMessagePair("TOTALSPIN_SPIN", shotData.TotalSpinRpm.ToString("f2"));
+            msgBldr.AddMessagePair("TOTALSPIN_SPIN", shotData.TotalSpinRpm.ToString("f2", CultureInfo.InvariantCulture));
             return msgBldr.BuildMessage();
         }
 
@@ -397,6 +408,7 @@ namespace MelraLin.Collect.LaunchMonitor.Foresight.Sim
 
         void Initialize(string serverName)
         {
+            _serverName = serverName;
             // The receive pipe is always opened on the local machine whatever serverName is. Only
             // the transmit pipe follows serverName.
             _clientRxPipe = new NamedPipeClientStream(".",  // Use localhost = ".", can't use servername because it results in the pipe being
@@ -464,7 +476,8 @@ namespace MelraLin.Collect.LaunchMonitor.Foresight.Sim
                 Log.Collect.Debug("Setting event wait handle");
                 // The AutoResetEvent folds several Sets into one wake-up. That loses nothing
                 // because HandleNewMsg drains the whole queue each time.
-                _queueEvent.Set();
+                if (!_isDisposed)
+                    _queueEvent.Set();
             }
         }
 
