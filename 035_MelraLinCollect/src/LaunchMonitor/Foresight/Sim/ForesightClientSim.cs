@@ -396,10 +396,14 @@ namespace MelraLin.Collect.LaunchMonitor.Foresight.Sim
                 var lmIndex = lastModifiedFile.FullName == _fs1Info.FullName ? 0 : 1;
                 var helper = new ForeSightSimDataHelper();
 
-                // This writes the shared file data without taking _syncRoot; the out argument is
-                // only guarded by the CSV read lock.
-                if (helper.TryReadLastSimulatorFileShotData(lastModifiedFile, lmIndex, out _lastSimShotFileData))
+                // The shared file data is written under _syncRoot, and only after a successful read.
+                if (helper.TryReadLastSimulatorFileShotData(lastModifiedFile, lmIndex, out var simDataFromFile))
                 {
+                    lock (_syncRoot)
+                    {
+                        _lastSimShotFileData = simDataFromFile;
+                    }
+
                     SendTrackCompleteIfAllRequiredDataIsAvailable();
                 }
             }
@@ -448,7 +452,9 @@ namespace MelraLin.Collect.LaunchMonitor.Foresight.Sim
                 TrackerState = new TrackerState { StateString = "Tracking" };
                 // Restarting these one-shot timers for each shot gives a deadline: after it
                 // passes, the stroke is sent with whatever data has arrived.
+                _presentDataIfReadyTimer.Stop();
                 _presentDataIfReadyTimer.Start();
+                _tryReadFileTimer?.Stop();
                 _tryReadFileTimer?.Start();
             }
 
