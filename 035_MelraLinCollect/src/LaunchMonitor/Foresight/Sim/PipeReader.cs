@@ -73,6 +73,9 @@ namespace MelraLin.Collect.LaunchMonitor.Foresight.Sim
                 }
                 catch (Exception)
                 {
+                    if (m_ShutdownThread)
+                        break;
+                    throw;
                 }
             }
         }
