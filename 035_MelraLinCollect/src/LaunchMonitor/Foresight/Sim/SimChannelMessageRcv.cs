@@ -31,8 +31,8 @@ namespace MelraLin.Collect.LaunchMonitor.Foresight.Sim
             bool bTimeout = false;
             DateTime StartTime = DateTime.Now;
 
-            // m_WaitOK is never cleared on entry. After one successful wait, every later call
-            // returns true at once without waiting.
+            // m_WaitOK is cleared on entry so that each call waits for a new message.
+            m_WaitOK = false;
             while ((m_WaitOK == false) && (bTimeout == false))
             {
                 try
