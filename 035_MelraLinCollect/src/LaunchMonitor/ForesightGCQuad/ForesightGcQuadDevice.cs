@@ -240,7 +240,9 @@ namespace MelraLin.Collect.LaunchMonitor.ForesightGCQuad
             // Total spin is recovered from the sidespin component and the axis angle. For example,
             // side 1000 rpm and back 3000 rpm give an axis of about 18.43°, and 1000 / sin(18.43°)
             // is about 3162 rpm, which equals sqrt(1000² + 3000²).
-            var totalSpinRate = Math.Abs(s.SideSpinRPM / Math.Sin(spinAxisVerticalRadians));
+            var totalSpinRate = s.SideSpinRPM == 0
+                ? Math.Abs(s.BackSpinRPM)
+                : Math.Abs(s.SideSpinRPM / Math.Sin(spinAxisVerticalRadians));
             return totalSpinRate;
         }
 
