@@ -115,7 +115,7 @@ namespace MelraLin.Collect.LaunchMonitor.GaldaRio
                     // 0.3162 and rate 3162, which equals sqrt(1000² + 3000²).
                     var spinAxisVertical = (sidespinMod != null && backspinMod != null) ? MathUtils.ToDegrees(Math.Atan2(sidespinMod.Value, backspinMod.Value)) : (double?)null;
                     var spinAxisHorizontalRadians = spinAxisVertical != null ? MathUtils.ToRadians(spinAxisVertical.Value) : (double?)null;
-                    var calcSpinRate = (sidespinMod != null && spinAxisHorizontalRadians != null) ? Math.Abs((sidespinMod.Value / Math.Sin(spinAxisHorizontalRadians.Value))) : (double?)null;
+                    var calcSpinRate = (sidespinMod != null && spinAxisHorizontalRadians != null) ? (sidespinMod.Value == 0 ? Math.Abs(backspinMod.Value) : Math.Abs((sidespinMod.Value / Math.Sin(spinAxisHorizontalRadians.Value)))) : (double?)null;
 
                     // SpinAxisHorizontal is fixed at 90, and the spin rate is rounded to whole
                     // units.
