@@ -25,6 +25,8 @@ namespace MelraLin.Collect
 
         private readonly PressureDataProcessor _processor;
 
+        private readonly IPressureDataBuffer _buffer;
+
         private readonly PressurePadIdentifier _pressurePlateIdentifer;
 
         public PressureDataBufferFiltered(IPressureDataBuffer buffer, HardwareSettings hardwareSettings, DebugSettings debugSettings, Func<bool> isSubjectLeftHanded, PressurePadIdentifier pressurePlateIdentifier)
@@ -79,12 +81,14 @@ namespace MelraLin.Collect
 
             // Subscribe last, after the processor exists, so the handler never sees a null
             // processor.
+            this._buffer = buffer;
             buffer.LastDataSample += this.HandleNewLastDataSample;
         }
 
         /// <inheritdoc />
         public void Dispose()
         {
+            this._buffer.LastDataSample -= this.HandleNewLastDataSample;
         }
 
         private void HandleNewLastDataSample(PressureSample sample)
