@@ -239,11 +239,19 @@ namespace MelraLin.Collect.PressurePad
                         .ToList();
                 }
 
-                // Do not block the data transfer. Any blocking should be done in the service layer level.
-                _usageStatistics?.OnData(_streamer, sampleList);
+                lock (_streamer)
+                {
+                    if (ThreadSafeDisposeHelper.IsDisposedOrDisposing(ref _disposeStage))
+                    {
+                        return;
+                    }
 
-                // The monitor gets the sample timestamps only, and it gets them after correction.
-                _dataMonitor.OnBatchReceived(sampleList.Select(s => s.Time).ToList());
+                    // Do not block the data transfer. Any blocking should be done in the service layer level.
+                    _usageStatistics?.OnData(_streamer, sampleList);
+
+                    // The monitor gets the sample timestamps only, and it gets them after correction.
+                    _dataMonitor.OnBatchReceived(sampleList.Select(s => s.Time).ToList());
+                }
 
                 _buffer?.OnDataReceived(sampleList);
             }
