@@ -189,13 +189,14 @@ public sealed class PressurePadZeroSetManager : IPressurePadZeroSetCapture, IDis
             _processor?.StartBaselineCapture();
 
             _isCapturingBaseline = true;
+            var generation = ++_captureGeneration;
             // Start time and duration are stored before the background task is queued, because the
             // task reads them to work out when the window ends.
             _baselineCaptureStartTime = DateTime.UtcNow;
             _baselineCaptureDuration = duration;
 
             // Start automatic baseline collection in background
-            _ = Task.Run(async () => await CollectBaselineSamplesAsync(config));
+            _ = Task.Run(async () => await CollectBaselineSamplesAsync(config, generation));
         }
     }
 
@@ -534,7 +535,7 @@ public sealed class PressurePadZeroSetManager : IPressurePadZeroSetCapture, IDis
     /// <summary>
     /// Collects baseline samples over a specified duration
     /// </summary>
-    private async Task CollectBaselineSamplesAsync(BaselineConfig config)
+    private async Task CollectBaselineSamplesAsync(BaselineConfig config, int generation)
     {
         try
         {
@@ -548,7 +549,7 @@ public sealed class PressurePadZeroSetManager : IPressurePadZeroSetCapture, IDis
 
             // Reset, SetBaseline and Dispose clear _isCapturingBaseline, which stops the loop
             // early. With a 50 ms pause, a 2 s window takes about 40 reads.
-            while (DateTime.UtcNow < endTime && _isCapturingBaseline)
+            while (DateTime.UtcNow < endTime && _isCapturingBaseline && generation == _captureGeneration)
             {
                 var newSamples = _streamer.Read();
                 samples.AddRange(newSamples);
@@ -561,7 +562,7 @@ public sealed class PressurePadZeroSetManager : IPressurePadZeroSetCapture, IDis
             {
                 // A capture cancelled during the wait, or a window with no samples, leaves the
                 // baseline alone; the flag is still cleared below so a new capture can start.
-                if (_isCapturingBaseline && samples.Count > 0)
+                if (_isCapturingBaseline && generation == _captureGeneration && samples.Count > 0)
                 {
                     Log.Collect.Trace($"Collected {samples.Count} samples for baseline calculation on device {_identifier}");
 
@@ -600,8 +601,12 @@ public sealed class PressurePadZeroSetManager : IPressurePadZeroSetCapture, IDis
                 }
 
                 // Cleared on every exit path, including no samples or a cancel, so
-                // StartZeroSetBaseline will not refuse the next capture.
-                _isCapturingBaseline = false;
+                // StartZeroSetBaseline will not refuse the next capture, unless a newer capture
+                // now owns the flag.
+                if (generation == _captureGeneration)
+                {
+                    _isCapturingBaseline = false;
+                }
             }
         }
         catch (Exception ex)
@@ -610,7 +615,10 @@ public sealed class PressurePadZeroSetManager : IPressurePadZeroSetCapture, IDis
             // in place.
             using (_syncRoot.EnterScope())
             {
-                _isCapturingBaseline = false;
+                if (generation == _captureGeneration)
+                {
+                    _isCapturingBaseline = false;
+                }
             }
             Log.Collect.Error(ex, $"Error during automatic baseline capture for device {_identifier}");
         }
@@ -690,6 +698,7 @@ public sealed class PressurePadZeroSetManager : IPressurePadZeroSetCapture, IDis
     private BaselineConfig _config;
     private PressureZeroSetProcessor? _processor;
     private bool _isCapturingBaseline;
+    private int _captureGeneration;
     private DateTime _baselineCaptureStartTime;
     private double _baselineCaptureDuration;
     private bool _isDisposed;
