@@ -84,9 +84,9 @@ public sealed class DeviceCalibrationTaskFactoryForcePlate : DeviceCalibrationTa
         IZeroLevelInfo? storedZeroLevel,
         bool forced)
     {
-        // A disconnected plate is never calibrated, whatever its zero level method or the forced
+        // A disabled or disconnected plate is never calibrated, whatever its zero level method or the forced
         // flag.
-        if (!forcePlateDevice.IsConnected)
+        if (!forcePlateDevice.IsEnabled || !forcePlateDevice.IsConnected)
         {
             Log.Collect.Debug($"Skipping force plate. Enabled [{forcePlateDevice.IsEnabled}], connected [{forcePlateDevice.IsConnected}].");
             return CalibrationStrategy.Skip;
