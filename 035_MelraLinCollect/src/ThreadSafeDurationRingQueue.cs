@@ -31,8 +31,7 @@ public sealed class ThreadSafeDurationRingQueue<T> where T : ITimeSample
     }
 
     /// <summary>
-    /// With an empty queue, an empty array makes RemoveTooOldItems throw, because Last() needs an
-    /// item.
+    /// With an empty queue, an empty array leaves the queue empty.
     /// </summary>
     public void Enqueue(T[] items)
     {
@@ -130,6 +129,11 @@ public sealed class ThreadSafeDurationRingQueue<T> where T : ITimeSample
     /// </summary>
     private void RemoveTooOldItems()
     {
+        if (_list.Count == 0)
+        {
+            return;
+        }
+
         TimeSpan last = _list.Last().Time;
 
         while (last - _list.First().Time > _ringDuration)
