@@ -15,9 +15,10 @@ namespace MelraLin.Collect.Utils
 				// A null message function is a level-enabled probe, so nothing is logged.
 				if (func != null)
 				{
-					// The message is a composite format string, so literal braces without
-					// parameters make string.Format throw.
-					var message = string.Format(func(), parameters);
+					// The message is a composite format string only when parameters are supplied;
+					// otherwise it is logged as is, so literal braces are kept.
+					var text = func();
+					var message = parameters == null || parameters.Length == 0 ? text : string.Format(text, parameters);
 					{
 						switch (level)
 						{
