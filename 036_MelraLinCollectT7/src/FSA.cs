@@ -88,7 +88,7 @@ public static class FSA
             var tmp = new List<nint>();
             // Walks until the terminating zero entry, so a list with no devices yields an empty
             // Devices array.
-            for (var p = ptr; *p != nint.Zero; p++)
+            for (var p = ptr; p != null && *p != nint.Zero; p++)
             {
                 var t = *p;
                 // The loop condition already stops at zero, so every entry reaching here is
