@@ -73,12 +73,12 @@ public sealed class HardwareSystemConnectivityServiceBodiTrak
                 return [];
             }
 
-            // ToIdentifier can return null, which leaves a null entry in the array.
+            // ToIdentifier can return null; such entries are removed before the array is returned.
             var identifier = ToIdentifier(t7);
             pressurePadIdentifiers[i] = identifier;
         }
 
-        return pressurePadIdentifiers;
+        return Array.FindAll(pressurePadIdentifiers, id => id is not null);
     }
 
     #region IDevicesHardwareSystemConnectivityService<PressurePadIdentifier,IBodiTrak>
