@@ -175,10 +175,10 @@ namespace MelraLin.Collect.T7
                     {
                         var col = colIndex;
                         var row = rowIndex;
-                        // Each cell is multiplied by Maximum and then Minimum is subtracted. The
-                        // range is not applied as (max - min). For example, 0.5 with Minimum 10
-                        // and Maximum 100 gives 40. The cast to int truncates toward zero.
-                        var val = _readValues[row * Columns + col] * Maximum - Minimum;
+                        // Each cell is scaled by Maximum, as in T7DeviceConnection, so a zero
+                        // reading stays zero. For example, 0.5 with Maximum 100 gives 50. The
+                        // cast to int truncates toward zero.
+                        var val = _readValues[row * Columns + col] * Maximum;
                         data[colIndex, rowIndex] = (int)val;
                     }
                 }
