@@ -151,7 +151,10 @@ public sealed class GrabScope : IDisposable
                     HOperatorSet.GrabImageAsync(out var grabbedImage, _hOpenScope.AcqHandle, waitDuration.TotalMilliseconds);
                     // Once a stop is requested, the grabbed frame is not delivered.
                     if (_stopThread)
+                    {
+                        grabbedImage.Dispose();
                         return;
+                    }
 
                     HOperatorSet.GetImagePointer1(grabbedImage, out var imagePtr, out var type, out var width, out var height
                     );
@@ -194,6 +197,7 @@ public sealed class GrabScope : IDisposable
                         // never reaches the callback.
                         Log.Video.Warn($"Received frame with duplicate time, dropping it: {timeStamp}");
                         FramesDropped++;
+                        grabbedImage.Dispose();
                     }
                     else
                     {
@@ -207,6 +211,7 @@ public sealed class GrabScope : IDisposable
                         _callback(new Image
                         {
                             NewFramesDropped = newFramesDropped,
+                            HalconImage = grabbedImage,
                             BufPtr = imagePtr,
                             BufSize = imageSize,
                             Size = new Size(width, height),
@@ -308,6 +313,11 @@ public sealed class GrabScope : IDisposable
         ///     Number of frames dropped (increment), null if not supported by camera
         /// </summary>
         public uint? NewFramesDropped { get; internal set; }
+
+        /// <summary>
+        ///     The grabbed image that owns BufPtr; the receiver disposes it once it is done with the buffer
+        /// </summary>
+        public HObject HalconImage { get; internal set; }
 
         public IntPtr BufPtr { get; internal set; }
 

@@ -33,6 +33,10 @@ public sealed partial class GrabToSinkScope : IDisposable, ICameraAcquisitionSco
 
     private void HandleImage(GrabScope.Image obj)
     {
+        // The frame is copied into the pool below (canDelayCopy: false), so the grabbed image is
+        // released when this handler ends.
+        using var halconImage = obj.HalconImage;
+
         //Get time for frame using a synched clock
         var syncRes = _clockSync.Sync(obj);
         // A frame without a synchronized time is skipped and is not reported to the pool as
