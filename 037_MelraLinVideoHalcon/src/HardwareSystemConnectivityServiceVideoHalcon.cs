@@ -147,13 +147,16 @@ public sealed class HardwareSystemConnectivityServiceVideoHalcon : IHardwareSyst
 
     private void InitializeCameraList()
     {
-        try
+        foreach (var frameGrabber in _frameGrabbers.Values)
         {
-            foreach (var frameGrabber in _frameGrabbers.Values) frameGrabber.UpdateDevices();
-        }
-        catch (Exception e)
-        {
-            Log.Video.Error(e);
+            try
+            {
+                frameGrabber.UpdateDevices();
+            }
+            catch (Exception e)
+            {
+                Log.Video.Error(e);
+            }
         }
     }
 
