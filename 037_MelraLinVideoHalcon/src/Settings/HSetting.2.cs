@@ -68,8 +68,8 @@ public class HSetting<T> : HSetting, IDisposable
         if (Def.CanSet.HasValue && !Def.CanSet.Value)
             return false;
 
-        // Writes require Read access, not Write access.
-        if (!Access.Value.HasFlag(HSettingAccess.Read))
+        // Writes require Write access.
+        if (!Access.Value.HasFlag(HSettingAccess.Write))
             return false;
 
         _valueT.OnNext(value);
