@@ -101,10 +101,10 @@ public class HSettingDef : IEquatable<HSettingDef>
             // the serialized setting is from a device or some other place.
             var settingDefType = typeof(HSettingDef<>).MakeGenericType(serializedSetting.NetType);
             // Uses the (key, halconType, isEnabled) constructor of the generic definition with a
-            // null HALCON type, and IsEnabled is always false on this path.
+            // null HALCON type, and IsEnabled taken from the serialized setting.
             def = (HSettingDef)Activator.CreateInstance(
                 settingDefType,
-                serializedSetting.Key, null, false)!;
+                serializedSetting.Key, null, serializedSetting.IsEnabled)!;
             if (def == null)
                 throw new ArgumentException("Failed to create instance of type")
                     .AddData(settingDefType, "settingDef")
