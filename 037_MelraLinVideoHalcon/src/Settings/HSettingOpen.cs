@@ -65,12 +65,11 @@ public sealed class HSettingOpen<T> : HSettingOpenBase
                 .AddData(valueType, "settingDefType");
         }
 
-        // Unlike the other constructors, this Value is not locked, so it can still be written
-        // while the setting is locked.
-        Value = new ObservableProperty<T>(default!);
+        // Like the other constructors, this Value follows the setting's lock.
+        Value = new ObservablePropertyLocked<T>(default!, _isLocked);
 
-        // A null value cast to a value type T throws here.
-        _subscriptions.Add(_value.Subscribe(v => { Value.Value = (T)v!; }));
+        // A null untyped value becomes default(T).
+        _subscriptions.Add(_value.Subscribe(v => { Value.Value = v != null ? (T)v : default!; }));
 
         _subscriptions.Add(Value.Subscribe(v => { _value.OnNext(v); }));
     }
