@@ -17,6 +17,8 @@ public sealed class HalconSettingObservable<T> : ObservablePropertyLocked<T>
     private readonly IHalconTypeConverter<T> _typeConverter;
     private bool _isEnabled;
     private readonly IDisposable _isEnabledSubscription;
+    private bool _isReadOnly;
+    private readonly IDisposable _readOnlySubscription;
     private bool _isDisposed;
 
     public HalconSettingObservable(HOpenScopeBase openScope, HSettingDef def,
@@ -30,6 +32,7 @@ public sealed class HalconSettingObservable<T> : ObservablePropertyLocked<T>
         // Writes are skipped until this subscription has reported true, so a value pushed early
         // reaches observers but not the device.
         _isEnabledSubscription = isEnabledObservable.Subscribe(v => _isEnabled = v);
+        _readOnlySubscription = readOnlyEnableObservable?.Subscribe(v => _isReadOnly = v);
         _openScope = openScope ?? throw new ArgumentNullException(nameof(openScope));
         _access = access ?? throw new ArgumentNullException(nameof(access));
         // With no converter given, the default one is used, which casts single tuple values.
@@ -48,6 +51,7 @@ public sealed class HalconSettingObservable<T> : ObservablePropertyLocked<T>
         try
         {
             _isEnabledSubscription.Dispose();
+            _readOnlySubscription?.Dispose();
         }
         finally
         {
@@ -62,7 +66,8 @@ public sealed class HalconSettingObservable<T> : ObservablePropertyLocked<T>
     {
         // The device write comes first, so if SetParam throws, observers never see the rejected
         // value.
-        InternalWriteValue(value);
+        if (!_isReadOnly)
+            InternalWriteValue(value);
         base.OnNext(value);
     }
 
