@@ -69,11 +69,17 @@ namespace MelraLin.Networking.NetFx
                 // fail.
                 client.MaxResponseContentBufferSize = 65536;
 
+                // Headers that belong on the content rather than the request, applied once it exists.
+                var contentHeaders = new List<KeyValuePair<string, string>>();
+
                 if (customHeaders != null)
                 {
                     foreach (var keyValuePair in customHeaders)
                     {
-                        client.DefaultRequestHeaders.Add(keyValuePair.Key, keyValuePair.Value);
+                        if (!client.DefaultRequestHeaders.TryAddWithoutValidation(keyValuePair.Key, keyValuePair.Value))
+                        {
+                            contentHeaders.Add(keyValuePair);
+                        }
                     }
                 }
 
@@ -91,6 +97,12 @@ namespace MelraLin.Networking.NetFx
                         ContentLength = srcFile.Length
                     }
                 };
+
+                foreach (var keyValuePair in contentHeaders)
+                {
+                    contentStreamReader.Headers.Remove(keyValuePair.Key);
+                    contentStreamReader.Headers.TryAddWithoutValidation(keyValuePair.Key, keyValuePair.Value);
+                }
 
                 using (_networkActivityService.CreateScope())
                 {
@@ -115,10 +127,9 @@ namespace MelraLin.Networking.NetFx
                             response.EnsureSuccessStatusCode();
                             break;
                         }
-                        // Any method other than PUT or POST sends nothing and returns without
-                        // error.
+                        // Any method other than PUT or POST is rejected.
                         default:
-                            break;
+                            throw new ArgumentException("Unsupported HTTP method: " + httpMethod, nameof(httpMethod));
                     }
                 }
             }

@@ -183,15 +183,31 @@ namespace MotionCatalyst.Tests.MelraLinNetworkingNetFx
         }
 
         [Fact]
-        public async Task HttpClient_upload_sends_nothing_for_another_method()
+        public async Task HttpClient_upload_refuses_another_method_and_sends_nothing()
         {
             using var dir = new TempDir();
             using var server = Ok();
             var file = new DiskFile(dir.File("a.bin", Content));
 
-            await new FileUploadServiceHttpClientWin32().UploadFileAsync(new Uri(server.BaseUrl), file, null, "PATCH", null);
+            await Assert.ThrowsAsync<ArgumentException>(() =>
+                new FileUploadServiceHttpClientWin32().UploadFileAsync(new Uri(server.BaseUrl), file, null, "PATCH", null));
 
             Assert.Empty(server.Requests);
+        }
+
+        [Fact]
+        public async Task HttpClient_put_takes_a_given_content_type_over_the_file_extension()
+        {
+            using var dir = new TempDir();
+            using var server = Ok();
+            var file = new DiskFile(dir.File("take.txt", Content));
+            var headers = new Dictionary<string, string> { ["Content-Type"] = "application/x-take" };
+
+            await new FileUploadServiceHttpClientWin32().UploadFileAsync(new Uri(server.BaseUrl), file, headers, "PUT", null);
+
+            var req = Assert.Single(server.Requests);
+            Assert.Equal("application/x-take", req.Headers["Content-Type"]);
+            Assert.Equal(Content, req.Body);
         }
 
         [Fact]
