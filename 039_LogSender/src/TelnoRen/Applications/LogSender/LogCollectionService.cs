@@ -10,7 +10,7 @@ namespace TelnoRen.Applications.LogSender
 
     /// <summary>
     /// Gathers the newest log files and the settings XML files into one zip in a fresh temp folder,
-    /// all during construction; errors are shown in a message box rather than thrown.
+    /// all during construction; errors are shown in a message box, and loading errors are also rethrown.
     /// </summary>
     public class LogCollectionService : IDisposable
     {
@@ -73,9 +73,10 @@ namespace TelnoRen.Applications.LogSender
             }
             catch (Exception ex)
             {
-                // Both exceptions thrown above also end here, so they are shown, not passed to the
-                // caller.
+                // Both exceptions thrown above also end here, so they are shown and then passed to
+                // the caller.
                 MessageBox.Show(ex.ToString());
+                throw;
             }
         }
 

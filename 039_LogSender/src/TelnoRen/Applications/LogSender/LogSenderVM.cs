@@ -54,9 +54,10 @@ namespace TelnoRen.Applications.LogSender
                 // Loading builds the zip synchronously while the window is being constructed.
                 _logSender.LoadLogFiles();
 
-                FilesText = string.Format("Log files: {0}", _logSender.LogCollection.LogFiles.Count);
+                // LogCollection stays null when loading failed; that failure was already reported.
+                FilesText = string.Format("Log files: {0}", _logSender.LogCollection?.LogFiles.Count ?? 0);
 
-                var totalSizeMb = _logSender.LogCollection.TotalSizeMB;
+                var totalSizeMb = _logSender.LogCollection?.TotalSizeMB ?? 0;
                 // Below 1 MB the size is shown in kB: 0.5 MB gives "512 kB", 2.534 MB gives "2.53
                 // MB".
                 if (totalSizeMb < 1)
