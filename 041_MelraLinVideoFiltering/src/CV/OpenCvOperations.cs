@@ -58,7 +58,7 @@ public static class OpenCvOperations
         using var _1 = mat;
         // Normalize copies the pixels into a float image, so the wrapped Mat and the source frame
         // can be released after this call.
-        var imageNorm = Normalize(normalizationFilter, mat);
+        using var imageNorm = Normalize(normalizationFilter, mat);
 
         if (outputTensorFormat == ImagePixelFormatEnum.Float32)
         {
@@ -170,6 +170,11 @@ public static class OpenCvOperations
             _ => throw new ArgumentOutOfRangeException(nameof(outputTensorFormat), outputTensorFormat, null)
         };
 
+        foreach (var imageNorm in imagesNorm)
+        {
+            imageNorm.Dispose();
+        }
+
         return ret;
     }
 
@@ -241,7 +246,7 @@ public static class OpenCvOperations
     {
         // The Mat data is converted to float with no rescaling, so values stay in the 0..255
         // range.
-        var imageNorm = cvImage.ToImage<Rgb, float>();
+        using var imageNorm = cvImage.ToImage<Rgb, float>();
 
         var mean = normalizationFilter.Subtract;
         var std = normalizationFilter.Divide;
@@ -255,7 +260,8 @@ public static class OpenCvOperations
         var subract = new Rgb(mean.X * max_pixel_value, mean.Y * max_pixel_value, mean.Z * max_pixel_value);
         var divi = new Rgb(std.X * max_pixel_value, std.Y * max_pixel_value, std.Z * max_pixel_value);
 
-        return imageNorm.Sub(subract).Div(divi);
+        using var imageSub = imageNorm.Sub(subract);
+        return imageSub.Div(divi);
     }
 
     /// <summary>
