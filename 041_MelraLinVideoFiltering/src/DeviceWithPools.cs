@@ -305,10 +305,15 @@ namespace MelraLin.Video.Filtering
 
                     // Clean up D3D12 resources
                     _directFenceEvent?.Dispose();
+                    _directFenceEvent = null;
                     _directFence?.Dispose();
+                    _directFence = null;
                     _computeFenceEvent?.Dispose();
+                    _computeFenceEvent = null;
                     _computeFence?.Dispose();
+                    _computeFence = null;
                     _computeQueue?.Dispose();
+                    _computeQueue = null;
                     // The fields are nulled after dispose so the object reports no D3D12 support,
                     // and Dispose does not release these objects a second time.
                     _device12?.Dispose();
@@ -608,7 +613,7 @@ namespace MelraLin.Video.Filtering
             var heap = _device12.CreateHeap(new HeapDescription
             {
                 Alignment = heapAlignment,
-                Flags = HeapFlags.Shared,
+                Flags = textureDesc.Layout == TextureLayout.RowMajor ? HeapFlags.Shared | HeapFlags.SharedCrossAdapter : HeapFlags.Shared,
                 Properties = new HeapProperties(HeapType.Default, 1, 1),
                 SizeInBytes = heapSize,
             });
@@ -620,6 +625,8 @@ namespace MelraLin.Video.Filtering
             try
             {
                 Log.Video.Trace("CreateAliasedBufferAndTexture: Creating buffer...");
+                if (textureDesc.Layout == TextureLayout.RowMajor)
+                    bufferDesc.Flags |= ResourceFlags.AllowCrossAdapter;
                 // Buffer and texture are placed at the same offset on purpose, and the runtime
                 // lets them overlap, so every write through one changes the other.
                 bufferRes = _device12.CreatePlacedResource(
@@ -924,6 +931,9 @@ namespace MelraLin.Video.Filtering
             StagingTexture2DPool.Dispose();
             StagingBufferPool.Dispose();
             RenderTargetTexture2DPool.Dispose();
+
+            if (!_ownsDevice)
+                _device11On12?.Dispose();
 
             if (_ownsDevice)
             {
