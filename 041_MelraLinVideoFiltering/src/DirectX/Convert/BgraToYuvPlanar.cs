@@ -69,6 +69,7 @@ namespace MelraLin.Video.Filtering.DirectX.Convert
             if (!ConvertInfo.ConConvert(outputMediaType.VideoFormat))
                 throw new ArgumentException("Output video format is not supported", "outputMediaType");
 
+            OutputMediaType = outputMediaType;
             CreatePasses(outputMediaType);
             // This array holds the same pass instances as the list, and Passes hands out this
             // array itself.
@@ -150,19 +151,19 @@ namespace MelraLin.Video.Filtering.DirectX.Convert
                 case VideoPixelFormatEnum.YUV422P16LE:
                 case VideoPixelFormatEnum.YUV420P16LE:
                 case VideoPixelFormatEnum.YUV440P12LE:
+                case VideoPixelFormatEnum.YUV444P12LE:
+                case VideoPixelFormatEnum.YUV422P10LE:
+                case VideoPixelFormatEnum.YUV420P10LE:
+                case VideoPixelFormatEnum.YUV420P12LE:
+                case VideoPixelFormatEnum.YUV440P10LE:
                     // Each plane is a single-channel texture, so one channel of 16-bit unsigned
                     // normalized values holds a whole plane.
                     intermediateFormat = Format.R16_UNorm;
                     break;
 
                 case VideoPixelFormatEnum.YUV444P:
-                case VideoPixelFormatEnum.YUV444P12LE:
                 case VideoPixelFormatEnum.YUV422P:
-                case VideoPixelFormatEnum.YUV422P10LE:
                 case VideoPixelFormatEnum.YUV420P:
-                case VideoPixelFormatEnum.YUV420P10LE:
-                case VideoPixelFormatEnum.YUV420P12LE:
-                case VideoPixelFormatEnum.YUV440P10LE:
                     // A single 8-bit unsigned normalized channel per plane.
                     intermediateFormat = Format.R8_UNorm;
                     break;
