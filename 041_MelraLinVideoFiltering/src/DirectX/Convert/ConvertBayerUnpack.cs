@@ -154,7 +154,7 @@ public sealed class ConvertBayerUnpack : IConvert {
         }
 
         // Only the destination is used after this; Process reads from the buffer view, so with
-        // only this call the unpacker receives a null buffer.
+        // only this call Process throws.
         _input = srcTexture;
         _output = dstTexture;
     }
@@ -181,10 +181,10 @@ public sealed class ConvertBayerUnpack : IConvert {
     public void Process(DeviceContext context) {
         ArgumentNullException.ThrowIfNull(context, nameof(context));
 
-        // One of the two setters must have been called first, and the width, height and format
+        // SetBufferInput must have been called first, and the width, height and format
         // always come from the media type given at construction.
-        if (_inputBufferView == null && _input == null) {
-            throw new InvalidOperationException("No input set. Call SetBufferInput or SetInputOutput first.");
+        if (_inputBufferView == null) {
+            throw new InvalidOperationException("No input buffer set. Call SetBufferInput first.");
         }
         if (_output == null) {
             throw new InvalidOperationException("No output texture set.");
