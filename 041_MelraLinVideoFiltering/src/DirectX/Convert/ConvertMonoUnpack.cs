@@ -150,10 +150,10 @@ public sealed class ConvertMonoUnpack : IConvert, IDisposable
     {
         // The unordered access view created in Process uses R16_UNorm, so the destination must be
         // an R16 format that is compatible with that view.
-        if (format != Format.R16_UInt && format != Format.R16_UNorm && format != Format.R16_Typeless)
+        if (format != Format.R16_UNorm && format != Format.R16_Typeless)
         {
             throw new ArgumentException(
-                $"Output texture must be R16_Typeless, R16_UInt, or R16_UNorm, got: {format}");
+                $"Output texture must be R16_Typeless or R16_UNorm, got: {format}");
         }
     }
 
@@ -170,9 +170,9 @@ public sealed class ConvertMonoUnpack : IConvert, IDisposable
     {
         ArgumentNullException.ThrowIfNull(context);
 
-        if (_inputBufferView == null && _input == null)
+        if (_inputBufferView == null)
         {
-            throw new InvalidOperationException("No input set. Call SetBufferInput or SetInputOutput first.");
+            throw new InvalidOperationException("No input buffer set. Call SetBufferInput first.");
         }
 
         if (_output == null)
