@@ -46,6 +46,7 @@ public sealed class BgraToGray : EffectSinglePassDxShader, IOutput
     private readonly EffectTexture _texture;
 
     private bool _isDisposed;
+    private readonly ImagePixelFormatEnum _outputPixelFormat;
     private ShaderResourceView[] _pixelShaderResources;
     private readonly ShaderConstantBuffer<PassParameters> _passParameters;
         
@@ -76,6 +77,8 @@ public sealed class BgraToGray : EffectSinglePassDxShader, IOutput
             ImagePixelFormatEnum.gray12le => Format.R16_UNorm,
             var v => throw new System.ArgumentOutOfRangeException("imageFormatPixelFormat", "Pixel format not supported").AddData(v, "imageFormatPixelFormat"),
         };
+
+        this._outputPixelFormat = outputMediaType.ImageFormat.PixelFormat;
 
         // This sampler is replaced further down without being disposed first.
         this.SamplerState = new SharpDX.Direct3D11.SamplerState(device.Value, this._samplerStateDescription);
@@ -138,7 +141,7 @@ public sealed class BgraToGray : EffectSinglePassDxShader, IOutput
 
     public IEffectPassDxShaderWithInputResources[] Passes { get; }
     public override ImageFormat InputFormat => new(BGRA32, ColorRange.Jpeg, ColorSpace.Gbr);
-    public override ImageFormat OutputFormat => new(gray8, ColorRange.Jpeg, ColorSpace.Gbr);
+    public override ImageFormat OutputFormat => new(_outputPixelFormat, ColorRange.Jpeg, ColorSpace.Gbr);
     public override IShaderBuffer[] PixelShaderConstantBuffers { get; }
     public override ShaderResourceView[] PixelShaderResources => this._pixelShaderResources;
     public override RenderTargetView[] RenderTargets { get; }
