@@ -39,6 +39,7 @@ public sealed class BgraToYuvPacked : IOutput
         }
 
         _device = device;
+        OutputMediaType = outputMediaType;
         var pixFmtInfo = outputMediaType.GetPixFmtInfo();
         // Chroma planes use the format's subsampling shifts; for 4:2:0, 1920x1080 gives 960x540
         // and odd sizes round down, so 1921 gives 960.
@@ -48,7 +49,8 @@ public sealed class BgraToYuvPacked : IOutput
         var imageFormatPixelFormat = outputMediaType.ImageFormat.PixelFormat;
         var (yCopyFormat, uvCopyFormat) = imageFormatPixelFormat switch
         {
-            ImagePixelFormatEnum.NV12 or ImagePixelFormatEnum.P010LE => (Format.R8_UNorm, Format.R8G8_UNorm),
+            ImagePixelFormatEnum.NV12 => (Format.R8_UNorm, Format.R8G8_UNorm),
+            ImagePixelFormatEnum.P010LE => (Format.R16_UNorm, Format.R16G16_UNorm),
             _ => throw new ArgumentOutOfRangeException(nameof(imageFormatPixelFormat),
                     "Pixel format not supported")
                 .AddData(imageFormatPixelFormat, nameof(imageFormatPixelFormat))
