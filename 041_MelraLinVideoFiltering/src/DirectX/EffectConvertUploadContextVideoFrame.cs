@@ -30,7 +30,7 @@ public sealed class EffectConvertUploadContextVideoFrame : IDisposable
 	{
 		EffectConvert = effectConvert;
 		_inputTextures = new Texture2D[effectConvert.InputTextureConfig.Length];
-		_inputTextureView = new ShaderResourceView[effectConvert.InputTextureConfig.Length];
+		_inputTextureView = new ShaderResourceView[effectConvert.InputResourceViewConfig?.Length ?? effectConvert.InputTextureConfig.Length];
 
 		for (var i = 0; i < effectConvert.InputTextureConfig.Length; i++)
 		{
@@ -190,13 +190,17 @@ public sealed class EffectConvertUploadContextVideoFrame : IDisposable
 	}
 
 	/// <summary>
-	/// View and texture arrays have the same length, so one loop frees both.
+	/// View and texture arrays may differ in length, so each is freed in its own loop.
 	/// </summary>
 	public void Dispose()
 	{
 		for (var i = 0; i < _inputTextureView.Length; i++)
 		{
 			_inputTextureView[i]?.Dispose();
+		}
+
+		for (var i = 0; i < _inputTextures.Length; i++)
+		{
 			_inputTextures[i]?.Dispose();
 		}
 	}
