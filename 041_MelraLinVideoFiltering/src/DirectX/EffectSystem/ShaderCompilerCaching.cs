@@ -156,7 +156,14 @@ public sealed class ShaderCompilerCaching : IShaderCompiler
         using Mutex shaderFileMutex = new Mutex(false, @"Global\ShaderFileCache_" + key);
 
         // handles the application being run in several processes at once (system-wide named mutex)
-        shaderFileMutex.WaitOne();
+        try
+        {
+            shaderFileMutex.WaitOne();
+        }
+        catch (AbandonedMutexException)
+        {
+            // The previous owner exited without releasing; this thread now owns the mutex.
+        }
 
         // Everything below runs while holding a system-wide mutex for this key, so one thread or
         // process at a time reads, compiles or writes this file. Other keys are not blocked. The
