@@ -189,6 +189,7 @@ internal sealed class Blur : IEffectSimple
 			this._outputFormat = new ImageFormat(fmt, ColorRange.Full, ColorSpace.Unspecified);
 			this._passes[0].SetInputOutput(size, srcTexture, tempTexture);
 			this._passes[1].SetInputOutput(size, tempTexture, dstTexture);
+			this.Output = dstTexture;
 			// One texel in UV units, e.g. 1920x1080 gives (1/1920, 1/1080); both passes read the
 			// same buffer.
 			this._blurParameters.Value = new()
