@@ -1,6 +1,7 @@
 using MelraLin.MotionCatalyst.DomainModel.Video;
 using MelraLin.Video.Core;
 using MelraLin.Video.Filtering.DirectX.Convert;
+using MelraLin.Video.Filtering.DirectX.Effects;
 using SharpDX;
 using Xunit;
 
@@ -81,6 +82,19 @@ namespace MotionCatalyst.Tests.Video.Filtering
             Assert.Equal(0.5f, rgb.X, 4);
             Assert.Equal(0.7f, rgb.Y, 4);
             Assert.Equal(0.9f, rgb.Z, 4);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void A_6504_K_white_without_tint_is_already_D65_so_white_adaptation_leaves_colours_unchanged(bool bradford)
+        {
+            ColorScience.BuildAdaptationMatrix(6504f, 0f, bradford, out var row0, out var row1, out var row2);
+
+            var identity = new[] { 1f, 0f, 0f, 0f, 1f, 0f, 0f, 0f, 1f };
+            var actual = new[] { row0.X, row0.Y, row0.Z, row1.X, row1.Y, row1.Z, row2.X, row2.Y, row2.Z };
+            for (var i = 0; i < identity.Length; i++)
+                Assert.Equal(identity[i], actual[i], 2);
         }
 
         [Theory]

@@ -146,9 +146,9 @@ namespace MelraLin.Video.Filtering.DirectX.Effects
 		// CIE 1960 UCS <-> xy
 		private static (float x, float y) Uv1960ToXy(float u, float v)
 		{
-			float den = 6f * u - 16f * v + 12f;
-			float x = 9f * u / den;
-			float y = 4f * v / den;
+			float den = 2f * u - 8f * v + 4f;
+			float x = 3f * u / den;
+			float y = 2f * v / den;
 			return (x, y);
 		}
 
