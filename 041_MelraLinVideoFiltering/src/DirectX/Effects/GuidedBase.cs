@@ -147,9 +147,8 @@ internal sealed class GuidedBase : IEffectCombined
             // Texel step for the shaders, for example 1/1920 by 1/1080 for a 1920x1080 input.
             _env.Value = new Env { PixelSize = new Vector2(1f / sz.Width, 1f / sz.Height) };
 
-            // Scratch textures are created only on the first call and keep the first input's
-            // description, so a later input of a different size or format still renders into the
-            // old scratch textures.
+            // Scratch textures are created on the first call and recreated whenever the input's
+            // size or format changes.
             AllocateScratch(src);
 
             // Wire passes
@@ -176,6 +175,21 @@ internal sealed class GuidedBase : IEffectCombined
     private void AllocateScratch(IEffectTexture src)
     {
         var desc = src.Texture.Description;
+
+        if (_texI is not null)
+        {
+            var old = _texI.Texture.Description;
+            if (old.Width != desc.Width || old.Height != desc.Height || old.Format != desc.Format)
+            {
+                _texI.Dispose();
+                _texI2?.Dispose();
+                _meanI?.Dispose();
+                _meanII?.Dispose();
+                _ab?.Dispose();
+                _meanAB?.Dispose();
+                _texI = _texI2 = _meanI = _meanII = _ab = _meanAB = null;
+            }
+        }
 
         // Scratch textures share the input's description
         _texI  ??= new EffectTexture(_device.Share(), desc, true, null, default, true);
