@@ -123,7 +123,13 @@ internal sealed class LocalToneMap : IEffectCombined
         _combine!.SetParameters(cfg);
 
         if (cfg.Algorithm == VideoLocalToneMapFilter.Mode.None)
+        {
+            _lastTemporalBlend = cfg.TemporalBlend;
+            if (cfg.TemporalBlend <= 0f)
+                _hasHistory = false;
+            UpdateSubEffects();
             return;
+        }
 
         var baseRadius = ToTaps(cfg.BaseRadiusPx, width, height);
         var secondaryRadius = ToTaps(cfg.SecondaryRadiusPx, width, height);
@@ -137,6 +143,7 @@ internal sealed class LocalToneMap : IEffectCombined
                 {
                     if (_blur != null) _disposalQueue.Enqueue(_blur);
                     _blur = new Blur(_device.Share(), _compiler, baseRadius, baseRadius);
+                    UpdateSubEffects();
                 }
                 break;
 
@@ -164,8 +171,8 @@ internal sealed class LocalToneMap : IEffectCombined
         if (cfg.TemporalBlend <= 0f)
             _hasHistory = false;
 
-        // The list is rebuilt only on a mode or temporal toggle. The Blur radius path swaps _blur
-        // without calling UpdateSubEffects.
+        // The list is rebuilt here on a mode or temporal toggle. The Blur radius path rebuilds it
+        // when it swaps _blur.
         if (modeChanged || temporalChanged)
             UpdateSubEffects();
     }
