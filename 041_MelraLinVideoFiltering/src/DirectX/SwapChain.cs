@@ -86,6 +86,9 @@ public sealed class SwapChain : IDisposable
         Texture2DDescription texDesc,
         int count = 2)
     {
+        // The reference passed in is released when this method returns; each texture shares its own.
+        using var ownedDevice = deviceWithPools;
+
         // Returns null rather than throwing, so callers can fall back to the D3D11 constructor.
         if (!deviceWithPools.Value.SupportsZeroCopy)
         {
@@ -130,7 +133,7 @@ public sealed class SwapChain : IDisposable
     /// <summary>
     /// Gets the current D3D12 texture, or null if not D3D12-backed.
     /// </summary>
-    public EffectTextureD3D12? CurrentD3D12Texture => GetD3D12Texture(_current);
+    public EffectTextureD3D12? CurrentD3D12Texture => GetD3D12Texture((_current - 1 + _textures.Length) % _textures.Length);
 
     public Texture2DDescription Description { get; private set; }
     public int Count { get; }
