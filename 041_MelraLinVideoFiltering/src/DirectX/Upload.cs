@@ -49,7 +49,8 @@ public sealed class Upload : IUpload, IDisposable
         if (convertTarget.InputResourceConfig is { } resourceDescriptors)
         {
             _inputResources = new Resource[resourceDescriptors.Length];
-            _inputResourceViews = new ShaderResourceView[resourceDescriptors.Length];
+            _inputResourceViews = new ShaderResourceView[Math.Max(resourceDescriptors.Length,
+                convertTarget.InputResourceViewConfigs?.Length ?? 0)];
 
             var resourceViews = convertTarget.InputResourceViewConfigs;
             if (resourceViews != null && resourceViews.Length > 0)
@@ -91,7 +92,7 @@ public sealed class Upload : IUpload, IDisposable
             convertTarget.InputResourceViewConfig;
         {
             _inputResources = new Resource[_textureConfig.Length];
-            _inputResourceViews = new ShaderResourceView[_textureConfig.Length];
+            _inputResourceViews = new ShaderResourceView[Math.Max(_textureConfig.Length, resourceViews2?.Length ?? 0)];
 
             for (var i = 0; i < _textureConfig.Length; i++)
             {
