@@ -595,6 +595,16 @@ namespace MelraLin.Video.Filtering.DirectX
                         _deviceContext.Value
                             .ClearRenderTargetView(Output.RenderTarget, color);
                         _deviceContext.Value.Flush();
+
+                        if (_deviceContext.Value.TypeInfo == DeviceContextType.Deferred)
+                        {
+                            using var commandList = _deviceContext.Value.FinishCommandList(false);
+                            lock (_device.Value)
+                            {
+                                _device.Value.ImmediateContext.ExecuteCommandList(commandList, false);
+                                _device.Value.ImmediateContext.Flush();
+                            }
+                        }
                     }
                 }
             }
