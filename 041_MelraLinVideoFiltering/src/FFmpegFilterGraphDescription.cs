@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using MelraLin.Video.Core;
 
@@ -51,7 +52,7 @@ public struct FFmpegFilterGraphDescription : IEquatable<FFmpegFilterGraphDescrip
         {
             var hashCode = Transforms.GetHashCode();
             hashCode = (hashCode * 397) ^ (SrcMediaType?.GetHashCode() ?? 0);
-            hashCode = (hashCode * 397) ^ (DstVideoFormats?.GetHashCode() ?? 0);
+            hashCode = (hashCode * 397) ^ (DstVideoFormats?.Aggregate(0, (h, f) => (h * 397) ^ EqualityComparer<ImageFormat>.Default.GetHashCode(f)) ?? 0);
             hashCode = (hashCode * 397) ^ ScaleToRemoveAspectRatio.GetHashCode();
             return hashCode;
         }
