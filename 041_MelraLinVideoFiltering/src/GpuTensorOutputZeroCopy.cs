@@ -576,8 +576,8 @@ namespace MelraLin.Video.Filtering
 		}
 
 		/// <summary>
-		/// Fields are disposed but not cleared, so IsZeroCopyAvailable still depends on
-		/// _texturePasses being set to null.
+		/// Fields are disposed and cleared, so IsZeroCopyAvailable and the public properties
+		/// report no resources afterwards.
 		/// </summary>
 		private void DisposeAliasedResources()
 		{
@@ -591,9 +591,13 @@ namespace MelraLin.Video.Filtering
 			}
 
 			_wrappedD3D11Texture?.Dispose();
+			_wrappedD3D11Texture = null;
 			_d3d12AliasedTexture?.Dispose();
+			_d3d12AliasedTexture = null;
 			_d3d12OutputBuffer?.Dispose();
+			_d3d12OutputBuffer = null;
 			_d3d12OutputHeap?.Dispose();
+			_d3d12OutputHeap = null;
 		}
 
 		private void DisposeCudaSharedBuffer()
