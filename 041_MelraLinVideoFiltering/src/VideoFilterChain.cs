@@ -1,3 +1,5 @@
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.CompilerServices;
 using MelraLin.Video.Core;
 using MelraLin.Video.FFmpeg.Encoder;
 
@@ -27,12 +29,13 @@ public static class VideoFilterChain
     if (needDecoder)
     {
       // Note: Always follow this pattern, never create the new decoder before disposing the old one.
-      if (decoder is null)
+      if (!IsDecoderFor(decoder, inputPixelFormat))
       {
         decoder?.Dispose();
 
         // Create a new decoder with forced AnnexB
         decoder = new VideoStreamDecoder(VideoStreamDecoder.GetCodecId(inputPixelFormat));
+        DecoderInputFormats.AddOrUpdate(decoder, inputPixelFormat);
       }
     }
     else
@@ -59,12 +62,13 @@ public static class VideoFilterChain
     if (needDecoder)
     {
       // Note: Always follow this pattern, never create the new decoder before disposing the old one.
-      if (decoder is null)
+      if (!IsDecoderFor(decoder, inputPixelFormat))
       {
         decoder?.Dispose();
 
         // Create a new decoder with forced AnnexB
         decoder = new VideoStreamDecoder(VideoStreamDecoder.GetCodecId(inputPixelFormat));
+        DecoderInputFormats.AddOrUpdate(decoder, inputPixelFormat);
       }
       // The output takes the decoder's pixel format but keeps the input's size, flip flag and
       // pixel aspect ratio.
@@ -97,5 +101,13 @@ public static class VideoFilterChain
       default:
         return false;
     }
+  }
+
+  private static readonly ConditionalWeakTable<IVideoStreamDecoder, object> DecoderInputFormats = new();
+
+  private static bool IsDecoderFor([NotNullWhen(true)] IVideoStreamDecoder? decoder, ImagePixelFormatEnum pixelFormat)
+  {
+    // A decoder this helper did not create (e.g. one handed in by the caller) is kept.
+    return decoder is not null && (!DecoderInputFormats.TryGetValue(decoder, out var format) || format.Equals(pixelFormat));
   }
 }
