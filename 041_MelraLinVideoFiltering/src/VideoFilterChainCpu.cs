@@ -30,6 +30,7 @@ public sealed class VideoFilterChainCpu : IVideoFilterChain
   private VideoNormalizationFilter? _normalization;
   private readonly object _lock = new();
   private ImageProcessingTransforms _inputTransforms = ImageProcessingTransforms.Default;
+  private ImageFormat[] _outputFormats = Array.Empty<ImageFormat>();
 
   public VideoFilterChainCpu(bool scaleToRemoveNonSquarePixels = true)
   {
@@ -86,13 +87,14 @@ public sealed class VideoFilterChainCpu : IVideoFilterChain
     lock (_lock)
     {
       // Check if input has changed
-      if (inputMediaType.Equals(_inputMediaType) && _inputTransforms.Equals(inputTransforms))
+      if (inputMediaType.Equals(_inputMediaType) && _inputTransforms.Equals(inputTransforms) && _outputFormats.SequenceEqual(outputFormats))
         return false;
 
       Log.Video.Debug($"{inputMediaType}, Transforms: {inputTransforms}");
 
       _inputMediaType = inputMediaType;
       _inputTransforms = inputTransforms;
+      _outputFormats = outputFormats;
       
       // inputMediaType is replaced by the decoder's output type, so the graph is described for
       // decoded frames rather than encoded ones.
