@@ -56,6 +56,7 @@ public sealed partial class DxShaderRenderer(
                 // restart when the source changes.
                 var parameters = _shaderEffect?.Parameters.Value ?? new ShaderToyEffect.ShaderToyParameters();
                 _shaderEffect?.Dispose();
+                _shaderEffect = null;
 
                 UpdateShader(value, parameters);
             }
