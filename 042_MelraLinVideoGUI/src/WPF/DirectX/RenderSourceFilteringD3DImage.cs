@@ -72,7 +72,13 @@ internal sealed class RenderSourceFilteringD3DImage : ReactiveObject, IRenderSou
         get => _renderSource;
         // The setter casts, so any IRenderSource that is not a RenderSourceD3DImage throws here.
         // RaiseAndSetIfChanged notifies only when the instance actually changes.
-        private set => this.RaiseAndSetIfChanged(ref _renderSource, (RenderSourceD3DImage?)value);
+        private set
+        {
+            // The outgoing source stops reporting device loss to this instance once it is replaced.
+            if (_renderSource != null && !ReferenceEquals(_renderSource, value))
+                _renderSource.DeviceLost -= HandleDeviceLost;
+            this.RaiseAndSetIfChanged(ref _renderSource, (RenderSourceD3DImage?)value);
+        }
     }
 
     public void Dispose()
