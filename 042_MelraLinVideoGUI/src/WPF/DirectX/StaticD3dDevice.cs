@@ -57,7 +57,7 @@ static class StaticD3dDevice
         return;
       
       _device.Value.Value.SetLost();
-      _device = null;
+      ReleaseDevice();
     }
   }
 
