@@ -72,14 +72,10 @@ internal sealed partial class RenderSourceFilteringInteropBitmap : ReactiveObjec
         if (map.ViewHandle.IsInvalid)
             return;
 
-        // Writes zero to three bytes and 0xFF to the fourth of every 4-byte group across the whole
-        // section, giving black with full alpha in a 4-byte-per-pixel layout.
-        for (ulong i = 0; i < map.Size; i += 4)
+        // Writes zero to every byte across the whole section, giving black in the 6-byte RGB layout.
+        for (ulong i = 0; i < map.Size; i++)
         {
             Marshal.WriteByte(map.Buffer, (int)i, 0);
-            Marshal.WriteByte(map.Buffer, (int)(i + 1), 0);
-            Marshal.WriteByte(map.Buffer, (int)(i + 2), 0);
-            Marshal.WriteByte(map.Buffer, (int)(i + 3), 0xFF);
         }
 
         _renderSource?.Invalidate(Unit.Default);
@@ -141,7 +137,12 @@ internal sealed partial class RenderSourceFilteringInteropBitmap : ReactiveObjec
         // Waits at most one second for the lock; a timeout surfaces as a logged warning in the
         // caller.
         if (!_syncRoot.TryEnter(TimeSpan.FromSeconds(1)))
+        {
+            if (newRenderSource is not null)
+                RenderSource = newRenderSource;
+
             throw new TimeoutException("Timed out waiting for lock.");
+        }
 
         try
         {
