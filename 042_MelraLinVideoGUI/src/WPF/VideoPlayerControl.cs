@@ -407,6 +407,8 @@ public abstract class VideoPlayerControl : Control, IDisposable
                 throw new ArgumentOutOfRangeException(nameof(state));
         }
 
+        SetState(State);
+
         // The decrement is not in a finally block, so an unknown player state that throws above
         // leaves the counter raised and suppresses all later seeks and visual-state changes.
         Interlocked.Decrement(ref _isUpdatingState);
@@ -553,17 +555,17 @@ public sealed class VideoPlayerControlFile : VideoPlayerControl
         State = StateEnum.Loading;
         // The load behaviour is read before any await so a later change does not alter this load.
         var loadBehaviorEnum = LoadBehavior;
-        // Only one load runs at a time: the previous load is cancelled before a new token is made
-        // for this one.
-        if (LoadTaskCts != null)
+        // Only one load runs at a time: the previous load is cancelled before this one starts.
+        var previousCts = LoadTaskCts;
+        LoadTaskCts = new CancellationTokenSource();
+        var token = LoadTaskCts.Token;
+        if (previousCts != null)
         {
-            await LoadTaskCts.CancelAsync();
-            LoadTaskCts?.Dispose();
-            LoadTaskCts = null;
+            await previousCts.CancelAsync();
+            previousCts.Dispose();
         }
 
-        LoadTaskCts = new CancellationTokenSource();
-        await LoadAsync(null, new System.IO.FileInfo(value), loadBehaviorEnum, LoadTaskCts.Token);
+        await LoadAsync(null, new System.IO.FileInfo(value), loadBehaviorEnum, token);
     }
 
     public override void Dispose()
