@@ -212,7 +212,7 @@ public sealed class VideoPresenterRenderSource : VideoPresenterWPF, IVideoPresen
 
         UpdateExternalOverlaysTransforms(newFilterTransforms);
 
-        _imageFilterTransforms = value;
+        _imageFilterTransforms = newFilterTransforms;
     }
 
     private IVideoStreamDecoder? _decoder;
