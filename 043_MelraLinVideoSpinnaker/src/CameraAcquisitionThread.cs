@@ -309,7 +309,7 @@ namespace MelraLin.Video.Spinnaker
             bool shouldJoin;
             lock (_lifecycleGate)
             {
-                if (_isDisposed)
+                if (_isDisposed && _workerExited)
                 {
                     return true;
                 }
@@ -340,7 +340,15 @@ namespace MelraLin.Video.Spinnaker
                 {
                     // A failed start unblocks Start with the exception; the finally block still
                     // runs StopAcquisition.
-                    _startResult.SetValue(ex);
+                    if (!_startResult.HasValue)
+                    {
+                        _startResult.SetValue(ex);
+                    }
+                    else
+                    {
+                        Log.Video.Warn(
+                            $"Acquisition thread {_threadName} failed after signalling startup success: {ex}");
+                    }
                     return;
                 }
 
