@@ -615,6 +615,12 @@ public sealed partial class SpinnakerAcquisitionScope : ICameraAcquisitionScope,
                     $"frames on the network card or lower the camera's packet size.");
             }
 
+            if (!packetSizeNode.IsWritable)
+            {
+                Log.Video.Trace($"Camera packet size unchanged: {currentPacketSize} (node is read-only)");
+                return;
+            }
+
             var min = packetSizeNode.Min;
             var max = packetSizeNode.Max;
             // An increment is needed because a value between Min and Max is still rejected unless
