@@ -132,7 +132,7 @@ public sealed class VideoStreamerSpinnaker : VideoStreamerTypedBase<VideoSourceS
 	}
 
 	/// <summary>
-	/// Symbols that fail to parse or map throw ArgumentOutOfRangeException and are skipped, so
+	/// Symbols that fail to parse or map throw ArgumentException and are skipped, so
 	/// unknown formats never abort the listing.
 	/// </summary>
 	private static IReadOnlyList<ImagePixelFormatEnum> EnumerateAvailablePixelFormats(IManagedCamera camera)
@@ -168,7 +168,7 @@ public sealed class VideoStreamerSpinnaker : VideoStreamerTypedBase<VideoSourceS
 					}
 					formats.Add(format);
 				}
-				catch (ArgumentOutOfRangeException)
+				catch (ArgumentException)
 				{
 				}
 			}
