@@ -70,7 +70,7 @@ public sealed partial class ProsilicaGigEAcquisitionScope
             _cameraOpenScope.RegionHeight.Unlock();
         }
 
-        FreeAllEnqueuedFrames();
+        FreeAllEnqueuedFrames(disposing);
         _isDisposed = true;
     }
 }

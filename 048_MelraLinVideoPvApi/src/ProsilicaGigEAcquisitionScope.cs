@@ -304,10 +304,10 @@ public sealed partial class ProsilicaGigEAcquisitionScope : ICameraAcquisitionSc
     }
 
     /// <summary>
-    /// Frees every frame still queued. A failure on one frame is logged, and the remaining frames
-    /// are still freed.
+    /// Frees every frame still queued, and on an explicit Dispose also its image reference. A
+    /// failure on one frame is logged, and the remaining frames are still freed.
     /// </summary>
-    private void FreeAllEnqueuedFrames()
+    private void FreeAllEnqueuedFrames(bool disposing)
     {
         lock (_enqueuedBuffers)
         {
@@ -316,6 +316,8 @@ public sealed partial class ProsilicaGigEAcquisitionScope : ICameraAcquisitionSc
                 try
                 {
                     enqueuedFrame.Value.Pin.Dispose();
+                    if (disposing)
+                        enqueuedFrame.Value.Image.Dispose();
                     _queueCounter.Decrease();
                 }
                 catch (Exception ex)
@@ -402,11 +404,19 @@ public sealed partial class ProsilicaGigEAcquisitionScope : ICameraAcquisitionSc
             using var _ = _syncRoot.EnterScope();
             if (_isDisposed)
             {
+                foreach (var receivedFrame in receivedFrames)
+                {
+                    receivedFrame.Image.Dispose();
+                }
                 return;
             }
 
             if (_stoppingAcquisition)
             {
+                foreach (var receivedFrame in receivedFrames)
+                {
+                    receivedFrame.Image.Dispose();
+                }
                 return;
             }
 
