@@ -677,12 +677,21 @@ public sealed class ProsilicaGigECameraOpenScope : IProsilicaGigEConfigurator, I
 				break;
 			}
 		}
+		if (status != 0)
+		{
+			throw new VideoExceptionProsilicaGigE(VideoErrorEnum.CameraApiPropertyError, status,
+				"ProsilicaGigECamera.GetEnumAttribute: could not get " + key);
+		}
 		// The camera reports a comma-separated string. The first enum member, in declaration
 		// order, whose name equals a value or contains it, ignoring case, is returned.
 		var lookingFor = sb.ToString().Split(',');
 		var enumList = Enum.GetValues(typeof(T));
 		foreach (var validationValue in lookingFor)
 		{
+			if (validationValue.Trim().Length == 0)
+			{
+				continue;
+			}
 			foreach (T e in enumList)
 			{
 				if (e.ToString(CultureInfo.InvariantCulture).ToLower(CultureInfo.InvariantCulture).Equals(
@@ -693,11 +702,6 @@ public sealed class ProsilicaGigECameraOpenScope : IProsilicaGigEConfigurator, I
 					return e;
 				}
 			}
-		}
-		if (status != 0)
-		{
-			throw new VideoExceptionProsilicaGigE(VideoErrorEnum.CameraApiPropertyError, status,
-				"ProsilicaGigECamera.GetEnumAttribute: could not get " + key);
 		}
 		return null;
 	}
@@ -716,7 +720,7 @@ public sealed class ProsilicaGigECameraOpenScope : IProsilicaGigEConfigurator, I
 		{
 			var status = tErr.eErrBadParameter;
 			uint count;
-			for (count = 1024 + 1; count > sb.Capacity; sb = new StringBuilder(sb.Capacity * 2))
+			for (count = 1024 + 1; count >= sb.Capacity / 2; sb = new StringBuilder(sb.Capacity * 2))
 			{
 				status = Pv.AttrRangeEnum(Handle, key, sb, (uint)sb.Capacity, out count);
 				if (count < sb.Capacity)
