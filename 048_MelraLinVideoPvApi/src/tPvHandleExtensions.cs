@@ -91,12 +91,14 @@ public static class tPvHandleExtensions
     }
 
     /// <summary>
-    /// Reads Lo and then Hi with no latch in between, so a Lo rollover between the two reads can
-    /// give a value that is off by about 2^32 ticks.
+    /// Latches the camera time, then reads Lo and Hi from the same latched value.
     /// </summary>
     public static long GetCameraTime(this tPvHandle tPvHandle)
     {
         tErr errorCode;
+        if ((errorCode = Pv.CommandRun(tPvHandle, "TimeStampValueLatch")) != tErr.ePvErrSuccess)
+            throw new VideoExceptionProsilicaGigE(VideoErrorEnum.ConfigurationQueryError, errorCode,
+                "tPvHandleExtensions.GetCameraTime() failed");
         if ((errorCode = Pv.AttrUint32Get(tPvHandle, "TimeStampValueLo", out var pUint32Val1)) !=
             tErr.ePvErrSuccess)
             throw new VideoExceptionProsilicaGigE(VideoErrorEnum.ConfigurationQueryError, errorCode,
