@@ -50,7 +50,7 @@ namespace TelnoRen.Present.Dialogs
 
         private void MessageDialog_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (AllowDragMove)
+            if (AllowDragMove && e.ChangedButton == MouseButton.Left && e.ButtonState == MouseButtonState.Pressed)
             {
                 DragMove();
             }
