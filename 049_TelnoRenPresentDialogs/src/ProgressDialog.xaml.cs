@@ -73,13 +73,12 @@ namespace TelnoRen.Present.Dialogs {
         }
 
         /// <summary>
-        /// Builds and shows a separate instance rather than this one, and blocks until that
-        /// instance closes.
+        /// Sets up and shows this instance, and blocks until it closes.
         /// </summary>
         public void ShowProgressDialog(Window ownerWindow,string header, 
                 string content, MessageBoxButton messageBoxButton,
                 MessageBoxImage messageBoxImage) {
-            ProgressDialog newMessageBox = new ProgressDialog();
+            ProgressDialog newMessageBox = this;
             newMessageBox.options = messageBoxButton;
             newMessageBox.CollapseUnusedButtons(messageBoxButton);
             newMessageBox.ShowDescriptionImage(messageBoxImage);
