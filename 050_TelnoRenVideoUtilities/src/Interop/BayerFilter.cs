@@ -23,21 +23,40 @@ namespace TelnoRen.Video.Utilities.Interop
 			uint width, uint height, uint byte_order, dc1394color_coding_t source_coding, uint bits);
 
 		/// <summary>
-		/// Source and destination are passed by reference to an IntPtr, so the native side receives
-		/// the address of the managed pointer variable and not the buffer address itself.
+		/// Source and destination are taken by reference to an IntPtr, and the buffer addresses
+		/// they hold are what the native side receives.
 		/// </summary>
 		[DllImport(DLL_FILENAME, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
-		public static extern dc1394error_t dc1394_convert_to_RGB8(ref IntPtr src, ref IntPtr dest,
+		private static extern dc1394error_t dc1394_convert_to_RGB8(IntPtr src, IntPtr dest,
 			uint width, uint height, uint byte_order, dc1394color_coding_t source_coding, uint bits);
 
-		[DllImport(DLL_FILENAME, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
-		public static extern dc1394error_t dc1394_bayer_decoding_8bit(ref IntPtr bayer, ref IntPtr rgb,
-			uint width, uint height, dc1394color_filter_t tile, dc1394bayer_method_t method);
+		public static dc1394error_t dc1394_convert_to_RGB8(ref IntPtr src, ref IntPtr dest,
+			uint width, uint height, uint byte_order, dc1394color_coding_t source_coding, uint bits)
+		{
+			return dc1394_convert_to_RGB8(src, dest, width, height, byte_order, source_coding, bits);
+		}
 
 		[DllImport(DLL_FILENAME, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
-		public static extern dc1394error_t dc1394_bayer_decoding_16bit(ref IntPtr bayer, ref IntPtr rgb,
+		private static extern dc1394error_t dc1394_bayer_decoding_8bit(IntPtr bayer, IntPtr rgb,
+			uint width, uint height, dc1394color_filter_t tile, dc1394bayer_method_t method);
+
+		public static dc1394error_t dc1394_bayer_decoding_8bit(ref IntPtr bayer, ref IntPtr rgb,
+			uint width, uint height, dc1394color_filter_t tile, dc1394bayer_method_t method)
+		{
+			return dc1394_bayer_decoding_8bit(bayer, rgb, width, height, tile, method);
+		}
+
+		[DllImport(DLL_FILENAME, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
+		private static extern dc1394error_t dc1394_bayer_decoding_16bit(IntPtr bayer, IntPtr rgb,
 			uint width, uint height, dc1394color_filter_t tile,
 			dc1394bayer_method_t method, uint bits);
+
+		public static dc1394error_t dc1394_bayer_decoding_16bit(ref IntPtr bayer, ref IntPtr rgb,
+			uint width, uint height, dc1394color_filter_t tile,
+			dc1394bayer_method_t method, uint bits)
+		{
+			return dc1394_bayer_decoding_16bit(bayer, rgb, width, height, tile, method, bits);
+		}
 
 		[DllImport(DLL_FILENAME, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
 		public static extern dc1394error_t dc1394_get_color_coding_bit_size(dc1394color_coding_t color_coding, ref uint bits);
