@@ -96,10 +96,10 @@ namespace TelnoRen.Video.Utilities
                 {
                     // Intervals outside 0.5x to 1.5x of the overall average count as gaps and are
                     // dropped. With a 40 ms average, only intervals between 20 and 60 ms are kept.
-                    // If every interval is excluded, Average throws on the empty sequence.
+                    // If every interval is excluded, the result is zero.
                     _averageTimeDiffWithoutGaps =
                         TimeSpan.FromTicks(
-                            (long) TimeBetweenFrames.Select(a => a.Ticks).Where(b => b > 0.5*AverageTimeBetweenFrames.Ticks && b < 1.5*AverageTimeBetweenFrames.Ticks).Average());
+                            (long) TimeBetweenFrames.Select(a => a.Ticks).Where(b => b > 0.5*AverageTimeBetweenFrames.Ticks && b < 1.5*AverageTimeBetweenFrames.Ticks).DefaultIfEmpty().Average());
                 }
                 return _averageTimeDiffWithoutGaps.Value;
             }

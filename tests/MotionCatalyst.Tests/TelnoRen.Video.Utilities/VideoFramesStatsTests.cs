@@ -37,6 +37,17 @@ namespace MotionCatalyst.Tests.TelnoRenVideoUtilities
             Assert.Equal(TimeSpan.FromMilliseconds(60), stats.MaxTimeForFrameFluctuation);
         }
 
+        [Fact]
+        public void When_every_interval_is_a_gap_the_gap_free_figures_are_zero()
+        {
+            // Intervals 10 and 100: mean 55 ms; neither lies in (27.5, 82.5).
+            var stats = StatsOf(0, 10, 110);
+
+            Assert.Equal(TimeSpan.Zero, stats.AverageTimeBetweenFramesWithoutGaps);
+            Assert.Equal(0.0, stats.AverageFrameRateWithoutGaps);
+            Assert.Contains("3 Samples", stats.Analysis);
+        }
+
         [Theory]
         // Intervals 40, 40, 49: mean 43 ms, longest 6 ms above it, under the 8.6 ms limit.
         [InlineData(new[] { 0, 40, 80, 129 }, false)]
