@@ -73,7 +73,7 @@ internal sealed partial class AcquisitionPoll : IAcquisition
         try
         {
             // Waits at most 5 s for the loop to signal. A timeout is reported as TimeoutException.
-            _startRet.GetValue(new CancellationTokenSource(5.s()).Token);
+            PointGreyError.ThrowExceptionForError(_startRet.GetValue(new CancellationTokenSource(5.s()).Token));
         }
         catch (OperationCanceledException)
         {
