@@ -677,8 +677,8 @@ public class FlyCapture2_C
     /// Unlike its neighbours, this takes no context, so whatever it resets is not scoped to one
     /// camera handle.
     /// </summary>
-    [DllImport( FlyCapture2_C.DLL_NAME, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi,
-                ExactSpelling = true )]
+    [DllImport( FlyCapture2_C.DLL_NAME, EntryPoint = "fc2ResetStats", CallingConvention = CallingConvention.Cdecl,
+                CharSet = CharSet.Ansi, ExactSpelling = true )]
     [SuppressUnmanagedCodeSecurity]
     public static extern fc2Error ResetStats();
 
