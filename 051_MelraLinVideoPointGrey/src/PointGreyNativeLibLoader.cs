@@ -46,8 +46,8 @@ public static class PointGreyNativeLibLoader
 
                 try
                 {
-                    // A failure here also leaves _initialized false, but _failed is not set, so
-                    // the next call tries the whole sequence again.
+                    // These are optional. A failure here only disables the GUI API and
+                    // initialisation continues.
                     NativeLibLoader.LoadFromStandardPath(@"PointGrey\FlyCap2CameraControl_v140.dll", "dependencies");
                     NativeLibLoader.LoadFromStandardPath(@"PointGrey\FlyCapture2GUI_v140.dll", "dependencies");
                     NativeLibLoader.LoadFromStandardPath(@"PointGrey\FlyCapture2GUI_C_v140.dll", "dependencies");
@@ -56,7 +56,7 @@ public static class PointGreyNativeLibLoader
                 catch (Exception ex2)
                 {
                     CanUseGUIAPI = false;
-                    throw new Core.VideoException("Failed to load native GUI dlls", ex2);
+                    Log.Video.Warn(ex2, "Failed to load native GUI dlls");
                 }
 
 
