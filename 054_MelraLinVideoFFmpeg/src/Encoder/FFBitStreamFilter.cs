@@ -83,7 +83,7 @@ public sealed unsafe class FFBitStreamFilter : IDisposable
     /// </summary>
     /// <remarks>This method continuously retrieves packets from the bitstream filter until either no more
     /// packets are available at the moment or the end of the stream is reached. The callback is invoked for each
-    /// received packet. The packet is unreferenced once no further packet can be received.</remarks>
+    /// received packet. Each packet is unreferenced after its callback returns.</remarks>
     /// <param name="callback">The callback to invoke for each received packet.</param>
     /// <returns>A value indicating the result of the receive operation: <see
     /// cref="FFEncoderCodecContext.ReceivePacketResultEnum.NoneAvailableNow"/> if no packet is currently available, or
@@ -99,9 +99,10 @@ public sealed unsafe class FFBitStreamFilter : IDisposable
             {
                 while ((result = ffmpeg.av_bsf_receive_packet(_avbsfContext, &packet)) == 0)
                 {
-                    // The packet is valid only during the callback. The same struct is filled by
-                    // the next receive and unreferenced in the finally.
+                    // The packet is valid only during the callback. It is unreferenced before the
+                    // same struct is filled by the next receive.
                     callback(ref packet);
+                    ffmpeg.av_packet_unref(&packet);
                 }
 
                 // EAGAIN means the filter needs more input through Send.
