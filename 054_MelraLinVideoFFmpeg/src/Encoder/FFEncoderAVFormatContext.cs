@@ -54,10 +54,10 @@ public sealed unsafe partial class FFEncoderAVFormatContext : IDisposable
         {
             long value = 0;
             FFMpegHelper.ThrowExceptionForErr(ffmpeg.av_opt_get_int(this.Context, "max_interleave_delta", 0, &value));
-            return TimeSpan.FromTicks(value);
+            return TimeSpan.FromTicks(value * 10);
         }
 
-        set => FFMpegHelper.ThrowExceptionForErr(ffmpeg.av_opt_set_int(this.Context, "max_interleave_delta", value.Ticks, 0));
+        set => FFMpegHelper.ThrowExceptionForErr(ffmpeg.av_opt_set_int(this.Context, "max_interleave_delta", value.Ticks / 10, 0));
     }
 
     public bool AllowRawVfw
