@@ -187,7 +187,7 @@ namespace MelraLin.Video.FFmpeg.Encoder.Profiles
         public int GetRequiredTexturePoolSize()
         {
             // If not an NVENC codec, no pool needed
-            if (!VideoAvCodecName.Contains("nvenc", StringComparison.OrdinalIgnoreCase))
+            if (VideoAvCodecName == null || !VideoAvCodecName.Contains("nvenc", StringComparison.OrdinalIgnoreCase))
             {
                 // The check is a substring match on the encoder name, so h264_nvenc and hevc_nvenc
                 // both match.
