@@ -151,10 +151,13 @@ public static class FFNativeImageHelper
         {
             NativeBuffer? buff = null;
             // In paletted formats plane 1 holds the palette and not image data, so it is replaced
-            // with a shared generated palette.
-            if (i == 1 && imageDesc.IsPaletted())
+            // with a copy of a shared generated palette. PAL8 has no generated palette and keeps
+            // its own, which the source buffer holds at data[1].
+            if (i == 1 && imageDesc.IsPaletted() && ffmpegFormat != AVPixelFormat.AV_PIX_FMT_PAL8)
             {
-                buff = CreatePalette(ffmpegFormat);
+                var sharedPalette = CreatePalette(ffmpegFormat);
+                buff = new FFmpegNativeBuffer(256 * 4);
+                Buffer.MemoryCopy((void*)sharedPalette, (void*)buff, (long)buff.Size, (long)sharedPalette.Size);
                 bufSize[1] = (int)buff.Size;
                 data[1] = (byte*)(void*)buff;
             }
@@ -199,7 +202,12 @@ public static class FFNativeImageHelper
         {
             const int PALETTE_SIZE = 256 * 4;
             var palette = new FFmpegNativeBuffer(PALETTE_SIZE);
-            avpriv_set_systematic_pal2(palette, format);
+            var err = avpriv_set_systematic_pal2(palette, format);
+            if (err < 0)
+            {
+                palette.Dispose();
+                FFMpegHelper.ThrowExceptionForErr(err);
+            }
             return palette;
         });
     }
