@@ -352,7 +352,10 @@ public sealed class FFFilterVideo : IDisposable
                     throw new ArgumentOutOfRangeException();
             }
 
-            yadifFilterDescription += ":";
+            if (!yadifFilterDescription.EndsWith(':'))
+            {
+                yadifFilterDescription += ":";
+            }
             yadifFilterDescription += "deint=all";
 
             filters.Add(yadifFilterDescription);
