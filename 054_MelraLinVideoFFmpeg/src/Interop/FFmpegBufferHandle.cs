@@ -42,5 +42,6 @@ public sealed class FFmpegBufferHandle : SafeBufferReporting
 
         // The handle is replaced only after success; the old pointer may no longer be valid.
         SetHandle((nint)buffer);
+        Initialize(newSize);
     }
 }
