@@ -18,7 +18,7 @@ internal sealed unsafe class NativeBufferAVRef : NativeBuffer
         _ownRef = ffmpeg.av_buffer_ref(avBufferRef);
         // The handle is the data pointer, which may lie inside the referenced buffer.
         SetHandle((IntPtr)data);
-        Size = _ownRef->size;
+        Size = _ownRef->size - (ulong)(data - _ownRef->data);
     }
 
     protected override bool ReleaseHandle()
