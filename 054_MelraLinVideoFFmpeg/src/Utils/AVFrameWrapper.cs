@@ -203,7 +203,7 @@ public sealed unsafe partial class AVFrameWrapper : IDisposable
 		{
 			// Each plane starts at its last row and gets a negative stride. Example: height 480
 			// and line size 640 give a start offset of 640 × 479 = 306,560 and a stride of −640.
-			FlipFrame(ref data, ref lineSize, image.Size.Size.Height);
+			FlipFrame(ref data, ref lineSize, image.Size.Size.Height, desc);
 		}
 		if (swapUv)
 		{
@@ -358,12 +358,15 @@ public sealed unsafe partial class AVFrameWrapper : IDisposable
 		// Freed last: this handle keeps the callback alive while FFmpeg may still invoke it.
 		if (_freeBufferHandle.IsAllocated) { _freeBufferHandle.Free(); }
 	}
-	static void FlipFrame(ref Span<nint> data, ref Span<int> linesize, int height)
+	static void FlipFrame(ref Span<nint> data, ref Span<int> linesize, int height, AVPixFmtDescriptor desc)
 	{
 		// flip linesizes
 		for (sbyte i = 0; i < 4; i++)
 		{
-			data[i] += linesize[i] * (height - 1);
+			// The palette plane holds no rows and stays as it is; chroma planes 1 and 2 have fewer rows.
+			if (i == 1 && desc.IsPaletted()) { continue; }
+			var planeHeight = i is 1 or 2 ? -((-height) >> desc.log2_chroma_h) : height;
+			data[i] += linesize[i] * (planeHeight - 1);
 			linesize[i] = -linesize[i];
 		}
 	}
