@@ -280,13 +280,14 @@ namespace MelraLin.Video.FFmpeg.Utils
                 null, codec, AVCodecConfig.AV_CODEC_CONFIG_CHANNEL_LAYOUT, 0, &constraints, &count);
             if (res >= 0 && constraints != null && count > 0)
             {
-                // Entries are read as 64-bit masks and a zero mask is skipped.
-                ulong* layoutArray = (ulong*)constraints;
+                // Entries are layout structures; the mask of each native-order layout is kept and
+                // a zero mask is skipped.
+                AVChannelLayout* layoutArray = (AVChannelLayout*)constraints;
                 for (int i = 0; i < count; i++)
                 {
-                    if (layoutArray[i] != 0)
+                    if (layoutArray[i].order == AVChannelOrder.AV_CHANNEL_ORDER_NATIVE && layoutArray[i].u.mask != 0)
                     {
-                        layouts.Add(layoutArray[i]);
+                        layouts.Add(layoutArray[i].u.mask);
                     }
                 }
                 if (layouts.Count > 0)
