@@ -768,7 +768,7 @@ public static unsafe partial class FFMS2
 
     [DllImport(FFMS2_DLL_NAME, EntryPoint = "FFMS_WriteTimecodes", ExactSpelling = true, CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern int FFMS_WriteTimecodes(FFMS_Track* T, string TimecodeFile, ref FFMS_ErrorInfo ErrorInfo);
+    public static extern int FFMS_WriteTimecodes(FFMS_Track* T, [MarshalAs(UnmanagedType.LPUTF8Str)] string TimecodeFile, ref FFMS_ErrorInfo ErrorInfo);
 
     [DllImport(FFMS2_DLL_NAME, EntryPoint = "FFMS_MakeIndex", ExactSpelling = true, CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
     [Obsolete]
