@@ -356,6 +356,7 @@ public sealed class VideoDecoderFFMS2 : IDisposable
                             // discarded and rebuilt.
                             if (FFMS2.FFMS_IndexBelongsToFile(ind, _file.FullName, ref _ffmsErrorInfo) != 0)
                             {
+                                FFMS2.FFMS_DestroyIndex(ind);
                                 ind = null;
                             }
                         }
@@ -513,8 +514,8 @@ public sealed class VideoDecoderFFMS2 : IDisposable
             var frameCount = VideoProps->NumFrames;
             if (frameCount > 1 && Duration > TimeSpan.Zero)
             {
-                // Example: 300 frames over 9.98 s measures 30.06 fps, stored as 30060/1000.
-                var measuredFps = frameCount / Duration.TotalSeconds;
+                // Example: 300 frames over 9.98 s measures 29.96 fps, stored as 29960/1000.
+                var measuredFps = (frameCount - 1) / Duration.TotalSeconds;
                 var reportedFps = reportedRatio.Denominator > 0
                     ? (double)reportedRatio.Numerator / reportedRatio.Denominator
                     : 0d;
