@@ -340,11 +340,10 @@ public sealed class VideoDecoderFFmpeg : IDisposable
 
             // Receive decoded frame
             AVFrame* decodedFrame = _frame;
-            // Only one frame is received per packet sent; any further frames the decoder has
-            // queued are picked up on later iterations.
-            int receiveResult = ffmpeg.avcodec_receive_frame(_codecCtx, decodedFrame);
+            // Every frame the decoder has queued is received before the next packet is sent.
+            int receiveResult;
 
-            if (receiveResult == 0)
+            while ((receiveResult = ffmpeg.avcodec_receive_frame(_codecCtx, decodedFrame)) == 0)
             {
                 long pts = decodedFrame->pts != ffmpeg.AV_NOPTS_VALUE ? decodedFrame->pts : decodedFrame->best_effort_timestamp;
 
@@ -357,6 +356,11 @@ public sealed class VideoDecoderFFmpeg : IDisposable
 
                 // Clone the frame to give to caller
                 result = ffmpeg.av_frame_clone(decodedFrame);
+                break;
+            }
+
+            if (result != null)
+            {
                 break;
             }
             else if (receiveResult != ffmpeg.AVERROR(ffmpeg.EAGAIN)) // EAGAIN means need more packets
@@ -373,9 +377,17 @@ public sealed class VideoDecoderFFmpeg : IDisposable
             ffmpeg.avcodec_send_packet(_codecCtx, null); // Flush
             AVFrame* decodedFrame = _frame;
 
-            if (ffmpeg.avcodec_receive_frame(_codecCtx, decodedFrame) == 0)
+            while (ffmpeg.avcodec_receive_frame(_codecCtx, decodedFrame) == 0)
             {
+                long pts = decodedFrame->pts != ffmpeg.AV_NOPTS_VALUE ? decodedFrame->pts : decodedFrame->best_effort_timestamp;
+
+                if (pts < timestamp)
+                {
+                    continue;
+                }
+
                 result = ffmpeg.av_frame_clone(decodedFrame);
+                break;
             }
 
             // Reset decoder for next seek
