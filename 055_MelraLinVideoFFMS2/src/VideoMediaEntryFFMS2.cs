@@ -449,6 +449,7 @@ namespace MelraLin.Video.FFMS2
                     }
                 }
 
+                var releasedByScope = false;
                 try
                 {
                     bool hasTemporalFrames = previousFrame != null || next2Frame != null;
@@ -477,6 +478,7 @@ namespace MelraLin.Video.FFMS2
                     using var oldMediaFrame = mediaFrame;
                     using Ref<NativeImage>? prevToShare = previousFrame;
                     using Ref<NativeImage>? nextToShare = next2Frame;
+                    releasedByScope = true;
 
                     foreach (var videoSink in sinks)
                     {
@@ -516,9 +518,12 @@ namespace MelraLin.Video.FFMS2
 
                     // This may run after a presenter already took ownership of the frames; what
                     // that means for those references depends on Dispose in the reference type.
-                    mediaFrame.Dispose();
-                    previousFrame?.Dispose();
-                    next2Frame?.Dispose();
+                    if (!releasedByScope)
+                    {
+                        mediaFrame.Dispose();
+                        previousFrame?.Dispose();
+                        next2Frame?.Dispose();
+                    }
                 }
             }
         }
