@@ -385,6 +385,7 @@ public sealed class VideoMediaEntryFFmpeg : IMediaEntry, IDisposable
             }
 
             // Distribute frame to all sinks
+            bool released = false;
             try
             {
                 bool hasTemporal = frameBefore is not null || frameAfter is not null;
@@ -452,6 +453,7 @@ public sealed class VideoMediaEntryFFmpeg : IMediaEntry, IDisposable
                 }
                 finally
                 {
+                    released = true;
                     toDispose.Dispose();
                     // Temporal references are owned by each sink, but we still need to dispose originals
                     beforeToDispose?.Dispose();
@@ -461,9 +463,12 @@ public sealed class VideoMediaEntryFFmpeg : IMediaEntry, IDisposable
             catch (ObjectDisposedException)
             {
                 Log.Video.Warn("Skipped. Presenter was disposed.");
-                disposeFrame.Dispose();
-                frameBefore?.Dispose();
-                frameAfter?.Dispose();
+                if (!released)
+                {
+                    disposeFrame.Dispose();
+                    frameBefore?.Dispose();
+                    frameAfter?.Dispose();
+                }
             }
         }
     }
