@@ -104,38 +104,6 @@ namespace MelraLin.Collect.GaldaRioNew
         }
         
         /// <summary>
-        /// Only the last TCP device reported by the SDK is returned, since each loop pass
-        /// overwrites name, host and port; zero devices yields null.
-        /// </summary>
-        private static GaldaRioDeviceInfo? GetDeviceInfoForTcpDevice(SportIntfManager sdk)
-        {
-            int count = sdk.GetTcpDeviceCount();
-
-            if (count == 0)
-            {
-                return null;
-            }
-
-            String name = null!;
-            String host = null!;
-            uint port = 0;
-            
-            for (int i = 0; i < count; i++)
-            {
-                sdk.GetTcpDeviceName(i, out name);
-                sdk.GetTcpDeviceHost(i, out host);
-                sdk.GetTcpDevicePort(i, out port);
-            }
-            
-            return new GaldaRioDeviceInfo()
-            {
-                Name = name,
-                HostIp = host,
-                Port = port
-            };
-        }
-
-        /// <summary>
         /// Only starts a scan; results arrive later through the discovery events, which then
         /// refresh the list.
         /// </summary>
@@ -151,18 +119,35 @@ namespace MelraLin.Collect.GaldaRioNew
             if (_sdk == null)
                 return;
             
-            // A null result turns into a default struct, which the check below treats as nothing
-            // found.
-            var discoveredDevices = GetDeviceInfoForTcpDevice(_sdk).GetValueOrDefault();
+            // Default infos are skipped, and an empty result is treated as nothing found.
+            var discoveredDeviceInfos = new List<GaldaRioDeviceInfo>();
+            int count = _sdk.GetTcpDeviceCount();
 
-            if (discoveredDevices.IsDefault())
+            for (int i = 0; i < count; i++)
+            {
+                _sdk.GetTcpDeviceName(i, out String name);
+                _sdk.GetTcpDeviceHost(i, out String host);
+                _sdk.GetTcpDevicePort(i, out uint port);
+
+                var discoveredDevice = new GaldaRioDeviceInfo()
+                {
+                    Name = name,
+                    HostIp = host,
+                    Port = port
+                };
+
+                if (!discoveredDevice.IsDefault())
+                {
+                    discoveredDeviceInfos.Add(discoveredDevice);
+                }
+            }
+
+            if (discoveredDeviceInfos.Count == 0)
             {
                 return;
             }
 
-            var discoveredDeviceInfos = new List<GaldaRioDeviceInfo>() { discoveredDevices };
-
-            // EditDiff replaces the cache contents with this one device, removing entries whose
+            // EditDiff replaces the cache contents with these devices, removing entries whose
             // identifier no longer matches.
             lock (_devices)
             {
