@@ -244,8 +244,10 @@ public static class GaldaRioNewDataParser
 
         var spinAxisInRadians = MathUtils.ToRadians(spinAxis);
         // Total spin is |side / sin(axis)|, so 1000 / sin 18.4° gives about 3162 rpm; with zero
-        // side spin this is 0/0 and becomes NaN before sanitizing.
-        var spinRate = Math.Abs(golfResult.SideSpinRpm / Math.Sin(spinAxisInRadians));
+        // side spin the backspin magnitude is used.
+        var spinRate = golfResult.SideSpinRpm == 0
+            ? Math.Abs(golfResult.BackspinRpm)
+            : Math.Abs(golfResult.SideSpinRpm / Math.Sin(spinAxisInRadians));
         
         var launchData = new LaunchData
         {

@@ -192,11 +192,11 @@ namespace MotionCatalyst.Tests.Collect.GaldaRioNew
         }
 
         [Fact]
-        public void Without_side_spin_the_total_spin_rate_is_left_unset()
+        public void Without_side_spin_the_total_spin_rate_is_the_backspin()
         {
             var launch = GaldaRioNewDataParser.ParseLaunchData(Managed(Shot().Int(nameof(NativeGolfResult.SidespinRpm), 0)));
 
-            Assert.Null(launch.SpinRate);
+            Assert.Equal(3000, launch.SpinRate);
             Assert.Equal(0, launch.SpinAxisVertical);
         }
 
