@@ -1441,7 +1441,7 @@ namespace MelraLin.Collect.GaldaRioNew.GolfIntfLib.GaldaRio.GolfIntf
             // result that is later dropped has still been converted.
             GolfRealtimeResultHelper.GolfRealtimeResultFromNative(nativeRealtimeResult, out GolfRealtimeResult realtimeResult);
 
-            // context carries the GCHandle made in the constructor from GCHandle.Alloc(this).
+            // context carries the weak GCHandle made in the constructor from GCHandle.Alloc(this).
             // Converting it back recovers the same managed object, so the native side never needs
             // a real object pointer.
             GCHandle handle = GCHandle.FromIntPtr((IntPtr)context.ToPointer());
@@ -1568,6 +1568,7 @@ namespace MelraLin.Collect.GaldaRioNew.GolfIntfLib.GaldaRio.GolfIntf
             if (Dispatcher != null && OnGolfReprocessedFileParsedEvent != null)
                 Dispatcher.Invoke(OnGolfReprocessedFileParsedEvent, this, processingMode, sensorToTeeDistance, teeSurfaceHeight, airPressureBar, temperatureDegC, relativeHumidityPercentage, windSpeed, windDirectionAzimDeg, clubType, allowSlowClubSpeed, noOutdoorDirectSpinProcess, rangeBall, ballType, landingHeight, driverTeeHeight, targetRotationDeg);
         }
+        private GCHandle _clientHandle;
         public unsafe GolfIntfManager(IDispatcher dispatcher) : base(dispatcher)
         {
             if (!Loaded)
@@ -1575,7 +1576,8 @@ namespace MelraLin.Collect.GaldaRioNew.GolfIntfLib.GaldaRio.GolfIntf
 
             // A GCHandle to this instance becomes the context the library passes back on every
             // callback. Callbacks depend on this value; they do not use Handle.
-            nuint handleClient = (nuint)GCHandle.ToIntPtr(GCHandle.Alloc(this)).ToPointer();
+            _clientHandle = GCHandle.Alloc(this, GCHandleType.Weak);
+            nuint handleClient = (nuint)GCHandle.ToIntPtr(_clientHandle).ToPointer();
 
             // The four native constructors cover two options: whether a crash handler location is
             // given, and whether CoreApplicationReference is non-zero. Exactly one constructor is
@@ -1629,6 +1631,8 @@ namespace MelraLin.Collect.GaldaRioNew.GolfIntfLib.GaldaRio.GolfIntf
             Disarm();
             CloseConnection();
             _disposeGolfInstanceFunc(Handle);
+            if (_clientHandle.IsAllocated)
+                _clientHandle.Free();
         }
         #endregion
 
