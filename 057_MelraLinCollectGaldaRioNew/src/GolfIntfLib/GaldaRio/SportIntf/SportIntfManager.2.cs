@@ -53,7 +53,8 @@ namespace MelraLin.Collect.GaldaRioNew.GolfIntfLib.GaldaRio.SportIntf
             IntPtr dspSensorModelSupportsSensorActivationPtr = UnsafeNativeMethods.GetProcAddress(dllPointer, "dspSensorModelSupportsSensorActivation");
             // Any single missing export fails the whole load, because later calls through the
             // matching delegate field would have no target.
-            if ((getCoreApplicationReferencePtr == IntPtr.Zero) ||
+            if ((causeAccessViolationPtr == IntPtr.Zero) ||
+                (getCoreApplicationReferencePtr == IntPtr.Zero) ||
                 (setBypassNetworkProxyPtr == IntPtr.Zero) ||
                 (getCalibrationCameraConfigurationPtr == IntPtr.Zero) ||
                 (getCalibrationStillCameraConfigurationPtr == IntPtr.Zero) ||
@@ -204,7 +205,7 @@ namespace MelraLin.Collect.GaldaRioNew.GolfIntfLib.GaldaRio.SportIntf
             IntPtr dspPowerOffPtr = UnsafeNativeMethods.GetProcAddress(dllPointer, "dspPowerOff");
             IntPtr levelingPtr = UnsafeNativeMethods.GetProcAddress(dllPointer, "leveling");
             IntPtr dspConnectedPtr = UnsafeNativeMethods.GetProcAddress(dllPointer, "dspConnected");
-            IntPtr dspArmingPtr = UnsafeNativeMethods.GetProcAddress(dllPointer, "dspArmed");
+            IntPtr dspArmingPtr = UnsafeNativeMethods.GetProcAddress(dllPointer, "dspArming");
             IntPtr dspArmedPtr = UnsafeNativeMethods.GetProcAddress(dllPointer, "dspArmed");
             IntPtr dspTrackingPtr = UnsafeNativeMethods.GetProcAddress(dllPointer, "dspTracking");
             IntPtr dspTemperaturePtr = UnsafeNativeMethods.GetProcAddress(dllPointer, "dspTemperature");
