@@ -175,6 +175,7 @@ namespace MelraLin.Collect.GaldaRioNew.GolfIntfLib.GaldaRio.SportIntf
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         internal delegate void OpenTcpConnectionDelegate(nuint handle, ref byte deviceHost, int size, uint devicePort);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         internal delegate bool PowerSaveModeDelegate(nuint handle);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         internal delegate float RollDelegate(nuint handle);
