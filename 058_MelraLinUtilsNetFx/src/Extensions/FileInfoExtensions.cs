@@ -144,7 +144,8 @@ namespace MelraLin.Utils.NetFx.Extensions
             }
 
             // Appending the separator first keeps the result free of a leading backslash.
-            return path.Replace(dir.FullName.WithEnding("\\", StringComparison.OrdinalIgnoreCase), "");
+            var prefix = dir.FullName.WithEnding("\\", StringComparison.OrdinalIgnoreCase);
+            return path.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) ? path.Substring(prefix.Length) : path;
         }
 
         public static string RelativeToDir(this System.IO.FileInfo file, DirectoryInfo dir)
