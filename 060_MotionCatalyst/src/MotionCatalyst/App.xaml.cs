@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Reflection;
 using System.Windows;
 
@@ -10,8 +12,8 @@ namespace MotionCatalyst {
          // Closing every window does not end the process; only an explicit Shutdown call does.
          this.ShutdownMode = ShutdownMode.OnExplicitShutdown;
 
-         Assembly.LoadFrom(@"Xceed.Wpf.Toolkit.dll");
-         Assembly.LoadFrom(@"MotionCatalyst.Present.dll");
+         Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Xceed.Wpf.Toolkit.dll"));
+         Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"MotionCatalyst.Present.dll"));
 
          this.InitializeComponent();
       }
