@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using EF.Diagnostics.Profiling;
 using EF.Diagnostics.Profiling.Storages;
 using EF.Diagnostics.Profiling.Timings;
@@ -17,6 +18,10 @@ namespace MotionCatalyst.Profiling;
 public class NanoProfilerWrapper : IDotNetProfiler
 {
     private          ProfilingSession?               _session;
+    /// <summary>
+    /// Starts that joined a running session in this async flow; each such Stop only counts down.
+    /// </summary>
+    private readonly AsyncLocal<int>                 _joinedSessions = new();
     
     public NanoProfilerWrapper( Action<ITimingSession>? onSessionEnded = null )
     {
@@ -71,16 +76,22 @@ public class NanoProfilerWrapper : IDotNetProfiler
             ProfilingSession.Start( name );
             profilingSession = ProfilingSession.Current;            
         }
+        else
+        {
+            _joinedSessions.Value++;
+        }
 
         _session = profilingSession;
     }
     
     /// <summary>
-    /// discardResults is ignored. The session is always stopped and handed to storage.
+    /// discardResults is ignored. The session is stopped and handed to storage only by the Stop
+    /// that matches the Start which began it; a Stop matching a joining Start leaves it running.
     /// </summary>
     public void Stop( bool discardResults = false )
     {
-        ProfilingSession.Stop();
+        if( _joinedSessions.Value > 0 ) _joinedSessions.Value--;
+        else ProfilingSession.Stop();
         _session = null;
     }
     
