@@ -122,7 +122,7 @@ public sealed class CommandMessage : ControlMessage
 
          var commandStr = commandProp.GetString();
          // An unrecognised command string yields null instead of a message.
-         if (!Enum.TryParse<CommandType>(commandStr, out var command))
+         if (!Enum.TryParse<CommandType>(commandStr, true, out var command))
          {
             return null;
          }

@@ -198,6 +198,19 @@ namespace MotionCatalyst.Tests.MobileCamera
             Assert.Equal("no", json.GetProperty("rejectionReason").GetString());
         }
 
+        [Fact]
+        public async Task A_sent_command_reads_back_as_the_same_command()
+        {
+            await _connection.SendCommandAsync(CommandType.StartRecording, "hq");
+            var (type, json) = await PhoneReadControlAsync();
+
+            var message = ControlMessage.Deserialize([(byte)type, .. JsonSerializer.SerializeToUtf8Bytes(json)]);
+
+            var command = Assert.IsType<CommandMessage>(message);
+            Assert.Equal(CommandType.StartRecording, command.Command);
+            Assert.Equal("hq", command.Parameter);
+        }
+
         // ---- phone -> desktop ----
 
         [Fact]
