@@ -185,6 +185,10 @@ public sealed class QuicStreamHandler : IStreamHandler, IDisposable
     public async Task WriteMessageAsync(byte[] data, CancellationToken cancellationToken = default)
     {
         ObjectDisposedException.ThrowIf(_isDisposed, this);
+        if (data.Length == 0)
+        {
+            throw new ArgumentException("Message payload must not be empty.", nameof(data));
+        }
 
         await _writeLock.WaitAsync(cancellationToken).ConfigureAwait(false);
         try
