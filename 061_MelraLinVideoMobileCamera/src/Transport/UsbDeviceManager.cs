@@ -102,18 +102,20 @@ public sealed class UsbDeviceManager : IDisposable
         lock (_lock)
         {
             // The flag is set under the lock before subscribing, so two concurrent callers cannot
-            // both subscribe. If Subscribe fails, the flag stays set and a later call does not
+            // both subscribe. If Subscribe fails, the flag is cleared so a later call can
             // retry.
             if (_isMonitoring)
                 return;
             _isMonitoring = true;
         }
 
+        var subscribed = false;
         try
         {
             // Subscription comes before the device list, so a device plugged in between the two
             // steps is not missed, but it may be reported twice.
             NetUsbmux.Subscribe(OnDeviceEvent);
+            subscribed = true;
 
             // Report already connected devices
             var devices = GetConnectedDevices();
@@ -125,6 +127,13 @@ public sealed class UsbDeviceManager : IDisposable
         catch (Exception ex)
         {
             Log.Video.Warn(ex, "Error starting USB monitoring");
+            if (!subscribed)
+            {
+                lock (_lock)
+                {
+                    _isMonitoring = false;
+                }
+            }
             // Re-check usbmuxd state in case it just became unavailable
             _ = CheckUsbmuxdServiceAsync();
         }
