@@ -217,13 +217,13 @@ namespace MelraLin.App
 
             Log.App.Info($"Move file [{currentDbFile.FullName}] => [{newDbFile}], size [{currentDbFileSize}].");
 
-            // Shell dialogs may appear; with UICancelOption.DoNothing a cancelled move does not
-            // throw, and the registry is still updated.
+            // Shell dialogs may appear; with UICancelOption.ThrowException a cancelled move
+            // throws, so the registry is not updated.
             FileSystem.MoveFile(
                 currentDbFile.FullName,
                 newDbFile.FullName,
                 UIOption.AllDialogs,
-                UICancelOption.DoNothing);
+                UICancelOption.ThrowException);
         }
 
         private static void SetDatabaseFilePathInRegistry(FileInfo newDbFile)
