@@ -156,6 +156,25 @@ namespace MotionCatalyst.Tests.ProgramCli
         }
 
         [Fact]
+        public async Task Convert_take_to_raw_data_keeps_same_named_takes_of_subfolders_apart()
+        {
+            MakeTake(Path.Combine("takes", "a"));
+            // A take a minute later, so that it is not taken for the first one already imported.
+            var later = MakeTakeEntity(_root.CreateSubdirectory("work_b"));
+            later.Date = later.Date.AddMinutes(1);
+            TakeExporter.Export(later, _root.CreateSubdirectory(Path.Combine("takes", "b")), "swing.take");
+            var outDir = Path.Combine(_root.FullName, "raw");
+
+            var (exitCode, output, error) = await RunAsync("convert-take-to-raw-data", "-s", Path.Combine(_root.FullName, "takes"), "-d", outDir, "-r", "-p", "1");
+
+            Assert.True(exitCode == 0, error);
+            Assert.Contains("Processed 2 files", output);
+            // <dest>/<take path below the source folder>/...: one folder per take file.
+            Assert.Single(Directory.GetFiles(Path.Combine(outDir, "a", "swing"), "data-force-FP1.tsv", SearchOption.AllDirectories));
+            Assert.Single(Directory.GetFiles(Path.Combine(outDir, "b", "swing"), "data-force-FP1.tsv", SearchOption.AllDirectories));
+        }
+
+        [Fact]
         public async Task Import_videos_makes_a_take_per_clip_for_the_user()
         {
             var ffmpeg = VideoProbeTests.FindTool("ffmpeg");

@@ -182,9 +182,9 @@ namespace MelraLin.App.Commands
                 await semaphore.WaitAsync(token);
                 try
                 {
-                    var takeFileName = Path.GetFileNameWithoutExtension(takeFile);
-                    // The output folder comes from the file name alone, so takes with the same
-                    // name in different subfolders write into the same folder when recursive.
+                    var takeFileName = Path.ChangeExtension(Path.GetRelativePath(directoryPath, takeFile), null);
+                    // The output folder follows the file's path relative to the source folder, so
+                    // takes with the same name in different subfolders get separate folders.
                     var takeDirInfo = DestinationDir.CreateSubdirectory(takeFileName);
 
                     await ConvertSingleTakeFile(unitOfWork, importer, takeFile, exporter, dataTypes, takeDirInfo);
