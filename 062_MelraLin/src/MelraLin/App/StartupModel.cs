@@ -189,7 +189,7 @@ public sealed partial class StartupModel : IDisposable
           var app = await asyncApp.StartAsync();
 
           // Initialize ThemeManager dictionaries to dispatcher thread after app exists and async app has started (so required threads have been established)
-          await app.Dispatcher.InvokeAsync(async () => {
+          await await app.Dispatcher.InvokeAsync(async () => {
             await ThemeManager.SetProductModelAsync(singleInstanceScope.Resolve<IProductModel>());
             LoadBaseThemeResources();
           });
