@@ -14,10 +14,10 @@ public sealed class DualForcePlateLayout : IDualForcePlateLayout
         Length2d rightPlateSize,
         Length? gap = null)
     {
-        // Total X is both widths plus the gap. Y is the sum of both lengths, not the larger one.
+        // Total X is both widths plus the gap. Y is the larger of the two lengths.
         TotalArea = new Length2d(
             leftPlateSize.X + rightPlateSize.X + (gap ?? Length.Zero),
-            leftPlateSize.Y + rightPlateSize.Y);
+            leftPlateSize.Y > rightPlateSize.Y ? leftPlateSize.Y : rightPlateSize.Y);
 
 
         // The right plate centre is at -(rightWidth + gap) / 2. For example, a 50 cm plate with a
