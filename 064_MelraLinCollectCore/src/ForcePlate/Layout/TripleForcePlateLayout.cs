@@ -37,10 +37,10 @@ public sealed class TripleForcePlateLayout : IForcePlateLayout
         var centerY = -(backToFrontGap + backPlateSize.Y) / 2;
         BackSensorTotalAreaRect = SIRectangle.FromCentered(new Length2d(Length.Zero, centerY), backPlateSize.X, backPlateSize.Y);
 
-        // Both front plates are centred at half the longer front length, so a shorter plate does
-        // not touch the gap.
+        // Both front plates are centred at half the gap plus half the longer front length, so a
+        // shorter plate does not touch the gap.
         var widerSingleWidth = Length.FromMeters(Math.Max(frontLeftPlateSize.Y.Meters, frontRightPlateSize.Y.Meters));
-        var heightD = widerSingleWidth / 2;
+        var heightD = (backToFrontGap + widerSingleWidth) / 2;
 
         // The left plate is on positive X, as in the dual layout. The right plate mirrors it.
         var widthDL = (frontLeftPlateSize.X + lateralGap) / 2;
