@@ -100,7 +100,7 @@ public sealed class HardwareDataMonitor
                 AverageSamplesPerSecond = (_sampleTimeRingBuffer.Count - 1) / batchDuration.TotalSeconds;
 
             if (batchIntervalTime > TimeSpan.Zero)
-                AverageBatchesPerSecond = _batchTimeRingBuffer.Count / batchIntervalTime.TotalSeconds;
+                AverageBatchesPerSecond = (_batchTimeRingBuffer.Count - 1) / batchIntervalTime.TotalSeconds;
 
             // Before there is a batch interval, this uses the last computed batch rate, which
             // starts at zero.
@@ -111,7 +111,8 @@ public sealed class HardwareDataMonitor
             // until they return.
             SampleBatchReceived?.Invoke();
 
-            _recurringStats.Samples.AddRange(timestamps);
+            if (Log.Collect.IsDebugEnabled)
+                _recurringStats.Samples.AddRange(timestamps);
             LogStatsIfEnoughTimePassed(_recurringStats);
         }
         catch (Exception e)
