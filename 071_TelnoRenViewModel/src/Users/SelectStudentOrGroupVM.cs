@@ -579,9 +579,10 @@ namespace TelnoRen.ViewModel.Users {
             get => _showImportToolbar;
             set {
                 this.RaiseAndSetIfChanged(ref _showImportToolbar, value);
-                // This signal is raised on every change, but only the toolbar flag itself affects
-                // FilterByText.
+                // FilterByText reads the toolbar flag, and the lists are re-filtered only by
+                // _filterReapplySubject, so that subject is pushed as well.
                 _filterReapplyOnlyStudents.OnNext(Unit.Default);
+                _filterReapplySubject.OnNext(Unit.Default);
                 if (value)
                 {
                     ShowNextViewToolbar = false;

@@ -94,6 +94,17 @@ public sealed class SelectStudentOrGroupVMTests : IDisposable
         Assert.Equal(expected.Length == 1 ? expected[0] : null, _list.SelectedItem?.Name);
     }
 
+    /// <summary>Nothing is listed while the import toolbar is shown; hiding it lists everyone again.</summary>
+    [Fact]
+    public void ImportToolbar_EmptiesTheListUntilHidden()
+    {
+        _list.ShowImportToolbar = true;
+        Assert.Empty(Listed());
+
+        _list.ShowImportToolbar = false;
+        Assert.Equal(Everyone, Listed());
+    }
+
     [Fact]
     public void ChosenUser_BecomesTheActiveStudentOfANewSoloSession()
     {
