@@ -336,15 +336,19 @@ public abstract class DeviceStatusDebugViewVM : ReactiveObject, IDeviceStatusDeb
     }
 
     /// <summary>
-    /// Only the two property helpers are released. The handlers attached to the monitor stay
-    /// attached, so the monitor keeps this instance alive and its callbacks still schedule onto the
-    /// main thread after disposal.
+    /// Detaches the handlers from the monitor and releases the two property helpers.
     /// </summary>
     public virtual void Dispose()
     {
         if (_isDisposed) return;
         try
         {
+            if (_monitor != null)
+            {
+                _monitor.DuplicateTimestampsDetected -= MonitorOnDuplicateTimestampsDetected;
+                _monitor.SampleBatchReceived         -= MonitorOnSampleBatchReceived;
+            }
+
             _isEnabledProp?.Dispose();
             _isConnectedProp.Dispose();
         }
