@@ -170,10 +170,10 @@ public sealed class ForcePlateDebugVM : DeviceStatusDebugViewForcePlateVM, IForc
             // Bump divisor in case graph rendering max sample rate is set to a super high number
             divisor = Math.Max(1, divisor);
 
-            // Skip drops the first divisor samples of each batch before taking every divisor-th
-            // one, so a batch no longer than divisor adds nothing.
+            // Skip aligns the divisor-th samples so that the newest sample of each batch is kept,
+            // so every batch adds at least one point.
             var newSubset = data
-                .Skip(divisor)
+                .Skip((data.Count - 1) % divisor)
                 .TakeEvery(divisor)
                 .ToList();
 
