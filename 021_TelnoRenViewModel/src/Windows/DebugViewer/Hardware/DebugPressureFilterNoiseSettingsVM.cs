@@ -53,9 +53,9 @@ public sealed class DebugPressureFilterNoiseSettingsVM : ReactiveObject, IPressu
 
     public int MaxDistanceCentimeters
     {
-        // Stored in metres, shown in centimetres: 0.257 m reads as 25, and writing 25 stores 0.25
+        // Stored in metres, shown in centimetres: 0.25 m reads as 25, and writing 25 stores 0.25
         // m.
-        get => (int)(_debugSettings.CustomFilterValueNoise.AreaSizeMeters * 100d);
+        get => (int)Math.Round(_debugSettings.CustomFilterValueNoise.AreaSizeMeters * 100d);
         set
         {
             _debugSettings.CustomFilterValueNoise = _debugSettings.CustomFilterValueNoise with
