@@ -81,8 +81,8 @@ public sealed class StressTestingVM : ReactiveObject, IStressTestingVM, IDisposa
                 {
                     try
                     {
-                        // Any exception other than CaptureModelException escapes this handler and
-                        // does not disable the test.
+                        // The lambda is async void, so every exception is caught here and none
+                        // escapes on the timer thread.
                         await startCaptureModel.StartCaptureAsync(clock.GetTimeSpan());
                     }
                     catch (CaptureModelException e)
@@ -99,6 +99,11 @@ public sealed class StressTestingVM : ReactiveObject, IStressTestingVM, IDisposa
                             null,
                             null);
                         Messenger.Default.Send(message);
+                    }
+                    catch (Exception e)
+                    {
+                        DisableIntervalTesting(IntervalTestingCapture);
+                        Log.VM.Error(e, "Capture failed");
                     }
                 }
             });
@@ -191,7 +196,7 @@ public sealed class StressTestingVM : ReactiveObject, IStressTestingVM, IDisposa
 
     /// <summary>
     /// Safe to call more than once. The flag is set in finally, so a throwing dispose still counts
-    /// as done.
+    /// as done. The child test view models are disposed too, so their timers and loop stop.
     /// </summary>
     public void Dispose()
     {
@@ -203,6 +208,11 @@ public sealed class StressTestingVM : ReactiveObject, IStressTestingVM, IDisposa
         try
         {
             _cds.Dispose();
+            IntervalTestingCapture.Dispose();
+            IntervalTestingCaptureChangeActivity.Dispose();
+            IntervalTestingPlaybackOpenTake.Dispose();
+            ChangeDataBoxSelection.Dispose();
+            MixedCaptureAndPlaybackTesting.Dispose();
         }
         finally
         {
