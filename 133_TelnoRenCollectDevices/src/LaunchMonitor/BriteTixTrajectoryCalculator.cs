@@ -160,10 +160,12 @@ namespace TelnoRen.Collect.Devices.LaunchMonitor
 			bndSphUnitVec[2] = (Y[5] + Wind[2]) / VRel;
 			bndSphUnitVec[3] = (Y[6] + Wind[3]) / VRel;
 
-			// Lift acts along spin × velocity, both normalised; a zero Spin makes these terms NaN.
-			spnSphUnitVec[1] = Wy / Spin * bndSphUnitVec[3] - Wz / Spin * bndSphUnitVec[2];
-			spnSphUnitVec[2] = Wz / Spin * bndSphUnitVec[1] - Wx / Spin * bndSphUnitVec[3];
-			spnSphUnitVec[3] = Wx / Spin * bndSphUnitVec[2] - Wy / Spin * bndSphUnitVec[1];
+			// Lift acts along spin × velocity, both normalised; with zero Spin it is left at zero.
+			if (Spin > 0) {
+				spnSphUnitVec[1] = Wy / Spin * bndSphUnitVec[3] - Wz / Spin * bndSphUnitVec[2];
+				spnSphUnitVec[2] = Wz / Spin * bndSphUnitVec[1] - Wx / Spin * bndSphUnitVec[3];
+				spnSphUnitVec[3] = Wx / Spin * bndSphUnitVec[2] - Wy / Spin * bndSphUnitVec[1];
+			}
 
 			F[1] = Y[4];
 			F[2] = Y[5];
@@ -249,9 +251,8 @@ namespace TelnoRen.Collect.Devices.LaunchMonitor
 					var zpos = current[3] / 3;
 					var ypos = current[2];
 
-					// Stored time advances 0.1 per step while the integration step is 1/120 s, so
-					// stored times differ from flightTime.
-					var t = (count - 1.0) * 0.1;
+					// Stored time advances one integration step (1/120 s) per point.
+					var t = (count - 1.0) * TimeStepSize;
 
 					points.Add(new BallTrajectoryPoint { Time = t, X = xpos, Y = ypos, Z = zpos });
 					Log.Collect.DebugFormat("t: {0} x: {1} y: {2} z: {3}", flightTime, xpos, ypos, zpos);
