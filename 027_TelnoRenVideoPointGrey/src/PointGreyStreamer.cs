@@ -59,6 +59,8 @@ namespace TelnoRen.Video.PointGrey
         private IntPtr _pContextGige;
         private IntPtr _pRemovalCallbackHandle;
         private IntPtr _pArrivalCallbackHandle;
+        private fc2BusEventCallback _arrivalCallback;
+        private fc2BusEventCallback _removalCallback;
         private Thread _retrieveThread;
         private bool _runRetrieveLoop;
         private IPrecisionClock _systemClock;
@@ -470,9 +472,11 @@ namespace TelnoRen.Video.PointGrey
                     error = FlyCapture2_C.fc2CreateGigEContext(ref _pContextGige);
                     PointGreyError.ThrowExceptionForError(error);
 
+                    _arrivalCallback = HandleCameraConnected;
+                    _removalCallback = HandleCameraDisconnected;
                     error = FlyCapture2_C.fc2RegisterCallback(
                         _pContext,
-                        HandleCameraConnected,
+                        _arrivalCallback,
                         fc2BusCallbackType.FC2_ARRIVAL,
                         IntPtr.Zero,
                         ref _pArrivalCallbackHandle);
@@ -480,7 +484,7 @@ namespace TelnoRen.Video.PointGrey
 
                     error = FlyCapture2_C.fc2RegisterCallback(
                         _pContext,
-                        HandleCameraDisconnected,
+                        _removalCallback,
                         fc2BusCallbackType.FC2_REMOVAL,
                         IntPtr.Zero,
                         ref _pRemovalCallbackHandle);
