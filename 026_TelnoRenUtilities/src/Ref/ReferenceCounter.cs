@@ -45,11 +45,16 @@ public class ReferenceCounter<T> : ReferenceCounterBase where T : class, IDispos
 
     public override bool TryUse()
     {
-        if (Interlocked.Increment(ref _counter) > 1L)
+        var count = Interlocked.Read(ref _counter);
+        while (count > 0L)
         {
-            return true;
+            var prior = Interlocked.CompareExchange(ref _counter, count + 1L, count);
+            if (prior == count)
+            {
+                return true;
+            }
+            count = prior;
         }
-        Interlocked.Decrement(ref _counter);
         return false;
     }
 
