@@ -69,16 +69,20 @@ public sealed class ReferenceCounter2Pooled<T0, T1>
     }
 
     /// <summary>
-    /// Same check as Use, but reports a disposed instance with false instead of throwing.
+    /// Reports a disposed instance with false instead of throwing; a count of 0 is never raised,
+    /// so other threads do not see it briefly at 1.
     /// </summary>
     public override bool TryUse()
     {
-        // This also checks for disposed instances because even releasing too many times is not allowed
-        if (Interlocked.Increment(ref _counter) > 1)
-            return true;
+        long value;
+        do
+        {
+            value = Interlocked.Read(ref _counter);
+            if (value <= 0)
+                return false;
+        } while (Interlocked.CompareExchange(ref _counter, value + 1, value) != value);
 
-        Interlocked.Decrement(ref _counter); // Restore original state
-        return false;
+        return true;
     }
 
     public override long Release()
