@@ -29,7 +29,7 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxes
                 ? obj.GetHashCode()
                 : enumerable
                     .Cast<object>()
-                    .Select(e => e.GetHashCode())
+                    .Select(e => e?.GetHashCode() ?? 0)
                     .Aggregate(17, (a, b) => 23*a + b);
         }
     }
