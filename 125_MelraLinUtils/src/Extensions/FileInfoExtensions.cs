@@ -122,7 +122,8 @@ namespace MelraLin.Utils.Extensions
 			if (!path.IsSubPathOf(dir.FullName)) throw new ArgumentException("Path must be relative to directory.") { Data = { ["file"] = path, ["dir"] = dir } };
 			// dir's path gets a trailing backslash before removal, so C:\a\b.txt under C:\a gives
 			// b.txt with no leading separator.
-			return path.Replace(dir.FullName.WithEnding(@"\", StringComparison.OrdinalIgnoreCase), "");
+			var prefix = dir.FullName.WithEnding(@"\", StringComparison.OrdinalIgnoreCase);
+			return path.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) ? path.Substring(prefix.Length) : path;
 		}
 	
 		/// <inheritdoc cref="RelativeToDir(string, DirectoryInfo)" />
