@@ -77,10 +77,10 @@ namespace MotionCatalyst
 					// Explicit shutdown keeps the app alive with no windows open; it stops only
 					// through Dispose.
 					_app = new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
-                    // These assemblies are loaded from the current directory before the theme in
+                    // These assemblies are loaded from the application folder before the theme in
                     // Present is loaded by its component URI.
-                    Assembly.LoadFrom("Xceed.Wpf.Toolkit.NET5.dll");
-                    Assembly.LoadFrom("MotionCatalyst.Present.dll");
+                    Assembly.LoadFrom(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Xceed.Wpf.Toolkit.NET5.dll"));
+                    Assembly.LoadFrom(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MotionCatalyst.Present.dll"));
 					// https://www.pinvoke.net/default.aspx/shcore.setprocessdpiawareness
 					SHCore.SetProcessDpiAwareness(SHCore.PROCESS_DPI_AWARENESS.PROCESS_PER_MONITOR_DPI_AWARE);
 
