@@ -59,8 +59,8 @@ namespace MotionCatalyst
          _settingsModel = settingsModel ?? throw new ArgumentNullException(nameof(settingsModel));
 
 #if NETCOREAPP
-         Assembly.LoadFrom("Xceed.Wpf.Toolkit.NET5.dll");
-         Assembly.LoadFrom("MotionCatalyst.Present.dll");
+         Assembly.LoadFrom(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Xceed.Wpf.Toolkit.NET5.dll"));
+         Assembly.LoadFrom(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MotionCatalyst.Present.dll"));
          Application.Current.Resources.MergedDictionaries.Add(Application.LoadComponent(new Uri("MotionCatalyst.Present;component/themes/generic.xaml", UriKind.Relative)) as ResourceDictionary);
 #endif
 
