@@ -180,9 +180,9 @@ namespace MotionCatalyst
 
 			string sizeString = FileSize.ToShortString(Convert.ToUInt64(currentDbFile.Length));
 			Log.App.Info($"Move file [{currentDbFile.FullName}] => [{newDbFile}], size [{sizeString}].");
-			// Shows the system copy dialogs; if the user cancels, nothing is thrown and the
-			// registry is still updated afterwards.
-			FileSystem.MoveFile(currentDbFile.FullName, newDbFile.FullName, UIOption.AllDialogs, UICancelOption.DoNothing);
+			// Shows the system copy dialogs; if the user cancels, the move throws, so the registry
+			// is not updated.
+			FileSystem.MoveFile(currentDbFile.FullName, newDbFile.FullName, UIOption.AllDialogs, UICancelOption.ThrowException);
 		}
 
 		private static void SetDatabaseFilePathInRegistry(FileInfo newDbFile)
