@@ -51,16 +51,18 @@ public sealed class ReferenceCounterDebug : ReferenceCounterBase
 
     public override bool TryUse()
     {
-        var referenceCounter = Interlocked.Increment(ref _counter);
-        ShowDebugInfo(3, referenceCounter, 1);
-
-        // A result above 1 means at least one other reference was live.
-        if (referenceCounter > 1)
-            return true;
-
-        // The value shouldn't be used. Restore the counter
-        var ri = Interlocked.Decrement(ref _counter);
-        ShowDebugInfo(3, ri, -1);
+        // A count of 0 is never raised, so other threads do not see a released value briefly at 1.
+        var referenceCounter = Interlocked.Read(ref _counter);
+        while (referenceCounter > 0)
+        {
+            var prior = Interlocked.CompareExchange(ref _counter, referenceCounter + 1, referenceCounter);
+            if (prior == referenceCounter)
+            {
+                ShowDebugInfo(3, referenceCounter + 1, 1);
+                return true;
+            }
+            referenceCounter = prior;
+        }
 
         return false;
     }
