@@ -27,9 +27,8 @@ namespace MelraLin.Collect.ForesightGC2.Sdk
 		public MessageBuilder(char[] msgFromSdk)
 		{
 			// The char array is round-tripped through UTF-8 so the text is parsed as a string; the
-			// byte buffer is sized one byte per char, which holds only while every char encodes to
-			// a single byte.
-			byte[] bytes = new byte[msgFromSdk.Length];
+			// byte buffer is sized by the UTF-8 byte count, so chars of several bytes fit.
+			byte[] bytes = new byte[_utf8.GetByteCount(msgFromSdk, 0, msgFromSdk.Length)];
 			_utf8.GetBytes(msgFromSdk, 0, msgFromSdk.Length, bytes, 0);
 			string returnMsg = _utf8.GetString(bytes);
 

@@ -44,6 +44,15 @@ namespace MotionCatalyst.Tests.Collect.ForesightGC2
         }
 
         [Fact]
+        public void Message_with_a_non_ascii_value_is_parsed()
+        {
+            var message = Message("MSGID=PLAYER\nNAME=Jos\u00e9\n");
+
+            Assert.Equal("PLAYER", message.GetMessageID());
+            Assert.Equal("Jos\u00e9", message.GetMessageValue("NAME"));
+        }
+
+        [Fact]
         public void Club_message_without_the_extended_block_marks_those_values_not_available()
         {
             var club = Parser.ParseHeadMeasurementData(Message("SHOT_ID=3\nLM_INDEX=0\nCLUBSPEED_MPH=95.5\nFACE_T_DEG=-1\n"));
