@@ -103,7 +103,11 @@ namespace MelraLin.Collect.ForesightGC2.Sim
                 // The Set wakes the queue thread so it rechecks _runQueueThread and leaves its
                 // loop.
                 _queueEvent.Set();
-                _queueEvent.Dispose();
+                lock (_queueLock)
+                {
+                    _isDisposed = true;
+                    _queueEvent.Dispose();
+                }
 
 
                 _mPipeReaderThrd?.Dispose();
@@ -329,21 +333,21 @@ namespace MelraLin.Collect.ForesightGC2.Sim
             // Just always set sim shot flag. We don't know mode app is in.
             builder.AddMessagePair("SIMSHOT", "1");
             // "f2" writes two decimal places, for example 3.14159 becomes "3.14".
-            builder.AddMessagePair("AZIMTHDEG", shotData.AzimuthDegrees.ToString("f2"));
-            builder.AddMessagePair("BACKSPIN_SPIN", shotData.BackSpinRpm.ToString("f2"));
-            builder.AddMessagePair("ELIVATDEG", shotData.ElevationDegrees.ToString("f2"));
+            builder.AddMessagePair("AZIMTHDEG", shotData.AzimuthDegrees.ToString("f2", CultureInfo.InvariantCulture));
+            builder.AddMessagePair("BACKSPIN_SPIN", shotData.BackSpinRpm.ToString("f2", CultureInfo.InvariantCulture));
+            builder.AddMessagePair("ELIVATDEG", shotData.ElevationDegrees.ToString("f2", CultureInfo.InvariantCulture));
             builder.AddMessagePair("LM_INDEX", shotData.LMIndex.ToString());
             builder.AddMessagePair("MSEC_SINCE_CONTACT", shotData.MsSinceContact.ToString(CultureInfo.InvariantCulture));
-            builder.AddMessagePair("SIDESPIN_SPIN", shotData.SideSpinRpm.ToString("f2"));
-            builder.AddMessagePair("SPEED", shotData.SpeedMetersPerSecond.ToString("f2"));
-            builder.AddMessagePair("X_STARTMETERS", shotData.XstartMeters.ToString("f2"));
-            builder.AddMessagePair("Y_STARTMETERS", shotData.YstartMeters.ToString("f2"));
-            builder.AddMessagePair("Z_STARTMETERS", shotData.ZstartMeters.ToString("f2"));
+            builder.AddMessagePair("SIDESPIN_SPIN", shotData.SideSpinRpm.ToString("f2", CultureInfo.InvariantCulture));
+            builder.AddMessagePair("SPEED", shotData.SpeedMetersPerSecond.ToString("f2", CultureInfo.InvariantCulture));
+            builder.AddMessagePair("X_STARTMETERS", shotData.XstartMeters.ToString("f2", CultureInfo.InvariantCulture));
+            builder.AddMessagePair("Y_STARTMETERS", shotData.YstartMeters.ToString("f2", CultureInfo.InvariantCulture));
+            builder.AddMessagePair("Z_STARTMETERS", shotData.ZstartMeters.ToString("f2", CultureInfo.InvariantCulture));
             // Writes the combined spin back into the caller's ShotData through ref, so the caller
             // sees it after sending. For example, back 3000 and side 1000 rpm give sqrt(9,000,000
             // + 1,000,000) = 3162.28 rpm.
             shotData.TotalSpinRpm = Math.Sqrt(Math.Pow(shotData.SideSpinRpm, 2) + Math.Pow(shotData.BackSpinRpm, 2));
-            builder.AddMessagePair("TOTALSPIN_SPIN", shotData.TotalSpinRpm.ToString("f2"));
+            builder.AddMessagePair("TOTALSPIN_SPIN", shotData.TotalSpinRpm.ToString("f2", CultureInfo.InvariantCulture));
 
             return builder.BuildMessage();
         }
@@ -552,7 +556,8 @@ namespace MelraLin.Collect.ForesightGC2.Sim
                 Log.Collect.Trace("Setting event wait handle");
                 // An AutoResetEvent collapses several Sets into one wake-up. This is enough
                 // because HandleNewMsg drains the whole queue each time it wakes.
-                _queueEvent.Set();
+                if (!_isDisposed)
+                    _queueEvent.Set();
             }
         }
 
