@@ -359,7 +359,9 @@ namespace MelraLin.Collect.ForesightGC2.Sim
 				TrackerState = new TrackerState("Tracking");
 				// Both timers are one-shot, so each new shot message restarts the deadline and the
 				// poll.
+				_presentDataIfReadyTimer.Stop();
 				_presentDataIfReadyTimer.Start();
+				_tryReadFileTimer?.Stop();
 				_tryReadFileTimer?.Start();
 			}
 
