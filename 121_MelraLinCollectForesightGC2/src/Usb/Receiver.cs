@@ -299,7 +299,8 @@ public sealed class Receiver : ILaunchMonitorReceiver
             // Spin and head data are not reset here, so the data stored last, possibly from an
             // earlier shot, is combined with this shot.
             _shotInProgress = shotData;
-            // Start on a non-auto-reset timer that is already running resets its countdown.
+            // Start alone does not reset a timer that is already running, so it is stopped first.
+            _presentDataIfReadyTimer.Stop();
             _presentDataIfReadyTimer.Start();
         }
         var rawData = JsonConvert.SerializeObject(shotInfo);
