@@ -64,9 +64,11 @@ public sealed class PipeReader : BackgroundWorker
 			}			
 			catch 
 			{
-				// There is a bad race condition on shutdown where this can fire even when the pipe is closed
-				// Fortunately it passes through the while loop check and terminates
-				continue;
+				// There is a bad race condition on shutdown where this can fire even when the pipe is closed;
+				// any failure ends the loop and goes to the worker's RunWorkerCompleted error.
+				if (m_ShutdownThread)
+					break;
+				throw;
 			}			
 		}
 	}
