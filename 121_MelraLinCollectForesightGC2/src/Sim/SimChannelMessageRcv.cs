@@ -29,13 +29,13 @@ public class SimChannelMessageRcv
         bool QuitWait = false;
         var StartTime = DateTime.Now;
 
+        // m_WaitOK is cleared on entry so that each call waits for a new message.
+        m_WaitOK = false;
         while (m_WaitOK == false && QuitWait == false)
         {
             // Short sleep is to yield the CPU to other threads
             try 
             {
-	            // Once m_WaitOK becomes true it stays true, so later calls return true at once
-	            // without waiting until a timeout resets it.
 	            m_WaitOK = m_WaitEvnt.WaitOne(50, false);
             }
             catch (Exception)
