@@ -105,10 +105,9 @@ public sealed partial class GaldaRioDataParser : ILaunchMonitorDataParser {
                 : null;
 
             // Total spin is |sidespin / sin(axis)|; with 500 and 500 that is 500 / 0.7071, about
-            // 707. When sidespin is 0 the sine is 0 and the result is not finite, so it goes
-            // through the sanitizer before use.
+            // 707. When sidespin is 0 the sine is 0, so the backspin is the total.
             var computedSpinRate = sidespin != null && angle != null
-                ? (double?)Math.Abs(sidespin.Value / Math.Sin(angle.Value))
+                ? (double?)(sidespin.Value == 0 ? Math.Abs(backspin.Value) : Math.Abs(sidespin.Value / Math.Sin(angle.Value)))
                 : null;
 
             strokeData.LaunchData = new LaunchData {

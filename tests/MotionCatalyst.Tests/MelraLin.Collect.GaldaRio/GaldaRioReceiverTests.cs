@@ -72,8 +72,8 @@ namespace MotionCatalyst.Tests.Collect.GaldaRio
         [Theory]
         // A zero Mod value falls back to the Mag value of the same spin.
         [InlineData("<BackspinMod>0</BackspinMod><BackspinMag>3000</BackspinMag><SidespinMod>1000</SidespinMod>", 3162.0, 18.435)]
-        // Without side spin the total cannot be recovered from it: no spin rate, axis 0.
-        [InlineData("<BackspinMod>2500</BackspinMod><SidespinMod>0</SidespinMod><SidespinMag>0</SidespinMag>", null, 0.0)]
+        // Without side spin the total is the back spin, axis 0.
+        [InlineData("<BackspinMod>2500</BackspinMod><SidespinMod>0</SidespinMod><SidespinMag>0</SidespinMag>", 2500.0, 0.0)]
         // Without any spin values neither is known.
         [InlineData("", null, null)]
         public void Spin_rate_and_axis_come_from_the_side_and_back_components(string spin, double? rate, double? axis)
