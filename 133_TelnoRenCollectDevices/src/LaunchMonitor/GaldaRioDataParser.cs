@@ -126,9 +126,9 @@ namespace TelnoRen.Collect.Devices.LaunchMonitor
                 double degrees = MathUtils.ToDegrees(Math.Atan2(sideSpin, backSpin));
                 double radians = MathUtils.ToRadians(degrees);
                 // Total spin is recovered as side / sin(axis); with the numbers above that is 1000
-                // / 0.3162 = about 3162 rpm. When sideSpin is zero the sine is zero and the
-                // division gives NaN, not a number of spin.
-                double spin = Math.Abs(sideSpin / Math.Sin(radians));
+                // / 0.3162 = about 3162 rpm. When sideSpin is zero the sine is zero, so the
+                // backspin is the total.
+                double spin = sideSpin == 0 ? Math.Abs(backSpin) : Math.Abs(sideSpin / Math.Sin(radians));
 
                 ret.LaunchData = new LaunchData
                     {
