@@ -469,8 +469,8 @@ namespace TelnoRen.Collect.Devices.LaunchMonitor
       double calculatedSpinAxis = MathUtils.ToDegrees(Math.Atan2(_ballStart.SideSpinRpm, _ballStart.BackSpinRpm));
       double radians = MathUtils.ToRadians(calculatedSpinAxis);
       // Total spin is side / sin(axis); for the example above that is about 3162 rpm, the
-      // hypotenuse of 1000 and 3000. With zero side spin this works out as 0 / 0.
-      double calculatedSpinRate = Math.Abs(_ballStart.SideSpinRpm / Math.Sin(radians));
+      // hypotenuse of 1000 and 3000. With zero side spin the backspin is the total.
+      double calculatedSpinRate = _ballStart.SideSpinRpm == 0 ? Math.Abs(_ballStart.BackSpinRpm) : Math.Abs(_ballStart.SideSpinRpm / Math.Sin(radians));
 
       StrokeData = new StrokeData()
       {
