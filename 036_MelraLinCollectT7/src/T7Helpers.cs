@@ -26,7 +26,7 @@ namespace MelraLin.Collect.T7
                     var managedList = new List<nint>();
                     // The returned handles stay valid after the list is destroyed only if the SDK
                     // keeps device handles separately from the list.
-                    for (var entryPtr = nativeList; *entryPtr != null; ++entryPtr) // Expected to be null terminated list of device handles
+                    for (var entryPtr = nativeList; entryPtr != null && *entryPtr != null; ++entryPtr) // Expected to be null terminated list of device handles
                     {
                         managedList.Add((nint)(*entryPtr));
                     }
