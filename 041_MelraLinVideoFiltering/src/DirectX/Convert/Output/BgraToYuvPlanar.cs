@@ -124,6 +124,7 @@ public sealed class BgraToYuvPlanar : IOutput
             throw new ArgumentException("Output video format is not supported", nameof(outputMediaType));
         }
 
+        OutputMediaType = outputMediaType;
         CreatePasses(outputMediaType);
         // The array is fixed after construction, which is why Passes can hand it out directly
         // without copying.
