@@ -48,11 +48,17 @@ public sealed class FileUploadServiceHttpClientWin32 : IFileUploadService
         // inspected.
         client.MaxResponseContentBufferSize = 65536;
 
+        // Headers that belong on the content rather than the request, applied once it exists.
+        var contentHeaders = new List<KeyValuePair<string, string>>();
+
         if (customHeaders != null)
         {
             foreach (var kvp in customHeaders)
             {
-                client.DefaultRequestHeaders.Add(kvp.Key, kvp.Value);
+                if (!client.DefaultRequestHeaders.TryAddWithoutValidation(kvp.Key, kvp.Value))
+                {
+                    contentHeaders.Add(kvp);
+                }
             }
         }
 
@@ -71,10 +77,16 @@ public sealed class FileUploadServiceHttpClientWin32 : IFileUploadService
         // transfer.
         actionOfStreamContent.Headers.ContentLength = srcFile.Length;
 
+        foreach (var kvp in contentHeaders)
+        {
+            actionOfStreamContent.Headers.Remove(kvp.Key);
+            actionOfStreamContent.Headers.TryAddWithoutValidation(kvp.Key, kvp.Value);
+        }
+
         using var networkActivityScope = _networkActivityService.CreateScope();
 
-        // Method matching is exact and case-sensitive; any value other than "PUT" or "POST" sends
-        // nothing and returns without error.
+        // Method matching is exact and case-sensitive; any value other than "PUT" or "POST" is
+        // rejected.
         if (httpMethod == "PUT")
         {
             var putResponse = await client.SendAsync(new HttpRequestMessage(HttpMethod.Put, uploadUrl)
@@ -100,6 +112,10 @@ public sealed class FileUploadServiceHttpClientWin32 : IFileUploadService
                                                       cancellationToken);
 
             postResponse.EnsureSuccessStatusCode();
+        }
+        else
+        {
+            throw new ArgumentException("Unsupported HTTP method: " + httpMethod, nameof(httpMethod));
         }
     }
 

@@ -251,14 +251,15 @@ namespace MotionCatalyst.Tests.MelraLinNetworking
         }
 
         [Fact]
-        public async Task Http_upload_method_match_is_case_sensitive_and_anything_else_sends_nothing()
+        public async Task Http_upload_method_match_is_case_sensitive_and_anything_else_is_refused_unsent()
         {
             const string method = "put";
             using var server = new LoopbackHttpServer(_ => (200, null, null));
             using var dir = new TempDir();
             var src = new FileInfo(dir.File("a.txt", new byte[] { 1 }));
 
-            await new FileUploadServiceHttpClientWin32().UploadFileAsync(new Uri(server.BaseUrl + "b"), src, null, method);
+            await Assert.ThrowsAsync<ArgumentException>(() =>
+                new FileUploadServiceHttpClientWin32().UploadFileAsync(new Uri(server.BaseUrl + "b"), src, null, method));
 
             Assert.Empty(server.Requests);
         }
