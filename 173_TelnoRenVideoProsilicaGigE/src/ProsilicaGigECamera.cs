@@ -949,7 +949,7 @@ namespace TelnoRen.Video.Prosilica.GigE
                 // call is retried. The loop stops as soon as the reported length is below
                 // capacity.
                 for (Length = 1025;
-                     Length > str.Capacity;
+                     Length >= str.Capacity / 2;
                      str = new StringBuilder(str.Capacity*2))
                 {
                     error = Pv.AttrRangeEnum(Handle, key, str, (uint) str.Capacity, ref Length);
@@ -1025,11 +1025,17 @@ namespace TelnoRen.Video.Prosilica.GigE
                     if (length < (uint)str.Capacity)
                         break;
                 }
+                if (error != tErr.eErrSuccess)
+                {
+                    throw new VideoExceptionProsilicaGigE(error, string.Format("ProsilicaGigECamera.GetEnumAttribute: could not get {0}", key));
+                }
                 var varList = str.ToString().Split(new[] { ',' });
                 var enumList = Enum.GetValues(typeof(T));
 
                 foreach (string var in varList)
                 {
+                    if (var.Trim().Length == 0)
+                        continue;
                     foreach (T t in enumList)
                     {
                         if (t.ToString().ToLower().Equals(var.Trim().ToLower()) 
@@ -1038,11 +1044,6 @@ namespace TelnoRen.Video.Prosilica.GigE
                             return t;
                         }
                     }
-                }
-
-                if (error != tErr.eErrSuccess)
-                {
-                    throw new VideoExceptionProsilicaGigE(error, string.Format("ProsilicaGigECamera.GetEnumAttribute: could not get {0}", key));
                 }
             }
             return null;
