@@ -375,23 +375,48 @@ namespace MelraLin.Video.Filtering.Interop
       dc1394color_coding_t source_coding, UInt32 bits);
 
     [DllImport(DLL_FILENAME, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-    public static extern dc1394error_t dc1394_convert_to_RGB8(
-      ref IntPtr src, ref IntPtr dest,
+    private static extern dc1394error_t dc1394_convert_to_RGB8(
+      IntPtr src, IntPtr dest,
       UInt32 width, UInt32 height,
       UInt32 byte_order,
       dc1394color_coding_t source_coding, UInt32 bits);
 
+    public static dc1394error_t dc1394_convert_to_RGB8(
+      ref IntPtr src, ref IntPtr dest,
+      UInt32 width, UInt32 height,
+      UInt32 byte_order,
+      dc1394color_coding_t source_coding, UInt32 bits)
+    {
+      return dc1394_convert_to_RGB8(src, dest, width, height, byte_order, source_coding, bits);
+    }
+
     [DllImport(DLL_FILENAME, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-    public static extern dc1394error_t dc1394_bayer_decoding_8bit(
-      ref IntPtr bayer, ref IntPtr rgb,
+    private static extern dc1394error_t dc1394_bayer_decoding_8bit(
+      IntPtr bayer, IntPtr rgb,
       UInt32 width, UInt32 height,
       dc1394color_filter_t tile, dc1394bayer_method_t method);
 
-    [DllImport(DLL_FILENAME, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-    public static extern dc1394error_t dc1394_bayer_decoding_16bit(
+    public static dc1394error_t dc1394_bayer_decoding_8bit(
       ref IntPtr bayer, ref IntPtr rgb,
       UInt32 width, UInt32 height,
+      dc1394color_filter_t tile, dc1394bayer_method_t method)
+    {
+      return dc1394_bayer_decoding_8bit(bayer, rgb, width, height, tile, method);
+    }
+
+    [DllImport(DLL_FILENAME, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+    private static extern dc1394error_t dc1394_bayer_decoding_16bit(
+      IntPtr bayer, IntPtr rgb,
+      UInt32 width, UInt32 height,
       dc1394color_filter_t tile, dc1394bayer_method_t method, UInt32 bits);
+
+    public static dc1394error_t dc1394_bayer_decoding_16bit(
+      ref IntPtr bayer, ref IntPtr rgb,
+      UInt32 width, UInt32 height,
+      dc1394color_filter_t tile, dc1394bayer_method_t method, UInt32 bits)
+    {
+      return dc1394_bayer_decoding_16bit(bayer, rgb, width, height, tile, method, bits);
+    }
 
     [DllImport(DLL_FILENAME, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
     public static extern dc1394error_t dc1394_get_color_coding_bit_size(dc1394color_coding_t color_coding, ref uint bits);
