@@ -37,5 +37,6 @@ public sealed class FFmpegSafeBuffer : SafeBufferReporting
         }
 
         SetHandle(new IntPtr(newHandle));
+        Initialize(newSize);
     }
 }
