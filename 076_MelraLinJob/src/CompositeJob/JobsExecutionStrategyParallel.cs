@@ -47,14 +47,21 @@ namespace MelraLin.Job.CompositeJob
 
 		void ReportCompleted(IJob job, IProgress<ICompositeJobProgress> progress)
 		{
-			_inprogress.Remove(job);
-			_completed.Add(job);
+			// Jobs finish on parallel continuations, so the lists are changed under one lock.
+			lock (_inprogress)
+			{
+				_inprogress.Remove(job);
+				_completed.Add(job);
+			}
 			ReportProgress(progress);
 		}
 
 		void ReportInprogress(IJob job, IProgress<ICompositeJobProgress> progress)
 		{
-			_inprogress.Add(job);
+			lock (_inprogress)
+			{
+				_inprogress.Add(job);
+			}
 			ReportProgress(progress);
 		}
 
