@@ -56,7 +56,8 @@ namespace JalreRen
             Velocity = vel * 88.0 / 60.0;
             LaunchAngle = lAngle / 180.0 * Pi;
             DispAngle = 0.0;
-            // Converts rpm to rad/s by multiplying by 2*Pi/60, so 4151 rpm becomes about 434.7 rad/s.
+            // Converts rpm to rad/s by multiplying by 2*Pi/60, so 4151 rpm becomes about 434.7
+            // rad/s.
             BackSpin = bs * 2.0 * Pi / 60.0;
             SideSpin = ss * 2.0 * Pi / 60.0;
             Riflespin = 0;

@@ -69,7 +69,8 @@ namespace MelraLin.Networking.NetFx
                 // fail.
                 client.MaxResponseContentBufferSize = 65536;
 
-                // Headers that belong on the content rather than the request, applied once it exists.
+                // Headers that belong on the content rather than the request, applied once it
+                // exists.
                 var contentHeaders = new List<KeyValuePair<string, string>>();
 
                 if (customHeaders != null)

@@ -90,8 +90,8 @@ public sealed class ReferenceCounterDecoratorGeneric<TDecorator>
             if (_inner == null)
                 return 0;
 
-            // The callback runs while inner still holds one reference, so the wrapped value is still
-            // alive when it executes.
+            // The callback runs while inner still holds one reference, so the wrapped value is
+            // still alive when it executes.
             if (_inner.Counter == 1)
                 _onReleaseToOne?.Invoke();
 

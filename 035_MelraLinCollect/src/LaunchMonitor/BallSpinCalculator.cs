@@ -40,7 +40,8 @@ public static class BallSpinCalculator
 
         var    totalSpin    = RotationalSpeed.FromRevolutionsPerMinute(totalSpinRpm);
 
-        // Angle.Zero is the other overload's yaw after its shift for the usual horizontal axis angle of 90 degrees.
+        // Angle.Zero is the other overload's yaw after its shift for the usual horizontal axis
+        // angle of 90 degrees.
         GetVectors(Angle.Zero, spinAxisRoll, out Vector3 spinAxis, out Vector3 forceVector);
 
         // As in the other overload, these vectors are converted by XnaToTrackManVector.

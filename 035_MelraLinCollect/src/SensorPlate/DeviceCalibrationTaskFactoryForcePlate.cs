@@ -84,8 +84,8 @@ public sealed class DeviceCalibrationTaskFactoryForcePlate : DeviceCalibrationTa
         IZeroLevelInfo? storedZeroLevel,
         bool forced)
     {
-        // A disabled or disconnected plate is never calibrated, whatever its zero level method or the forced
-        // flag.
+        // A disabled or disconnected plate is never calibrated, whatever its zero level method or
+        // the forced flag.
         if (!forcePlateDevice.IsEnabled || !forcePlateDevice.IsConnected)
         {
             Log.Collect.Debug($"Skipping force plate. Enabled [{forcePlateDevice.IsEnabled}], connected [{forcePlateDevice.IsConnected}].");

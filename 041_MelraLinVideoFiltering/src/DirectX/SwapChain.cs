@@ -86,7 +86,8 @@ public sealed class SwapChain : IDisposable
         Texture2DDescription texDesc,
         int count = 2)
     {
-        // The reference passed in is released when this method returns; each texture shares its own.
+        // The reference passed in is released when this method returns; each texture shares its
+        // own.
         using var ownedDevice = deviceWithPools;
 
         // Returns null rather than throwing, so callers can fall back to the D3D11 constructor.

@@ -363,7 +363,8 @@ public sealed unsafe partial class AVFrameWrapper : IDisposable
 		// flip linesizes
 		for (sbyte i = 0; i < 4; i++)
 		{
-			// The palette plane holds no rows and stays as it is; chroma planes 1 and 2 have fewer rows.
+			// The palette plane holds no rows and stays as it is; chroma planes 1 and 2 have fewer
+			// rows.
 			if (i == 1 && desc.IsPaletted()) { continue; }
 			var planeHeight = i is 1 or 2 ? -((-height) >> desc.log2_chroma_h) : height;
 			data[i] += linesize[i] * (planeHeight - 1);

@@ -3,6 +3,7 @@ using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Math;
 using MelraLin.Utils.Time;
 using MelraLin.Utils.Types;
+using MotionCatalyst.Logging;
 using Xunit;
 
 namespace MotionCatalyst.Tests.MelraLinUtils
@@ -40,7 +41,7 @@ namespace MotionCatalyst.Tests.MelraLinUtils
         public void A_synchronize_that_got_no_sample_leaves_the_next_resynchronize_a_full_one()
         {
             // The camera clock can be read only once the camera runs; then it is 100 ms behind.
-            global::MotionCatalyst.Logging.Log.Init(new global::MotionCatalyst.Logging.LoggingService(global::MotionCatalyst.Logging.LoggingService.LogServiceType.Broker));
+            Log.Init(new LoggingService(LoggingService.LogServiceType.Broker));
             var cameraRunning = false;
             var synchronizer = new TelnoRen.Utilities.Time.PrecisionClockSynchronizer(
                 () => TimeSpan.FromMilliseconds(1100),

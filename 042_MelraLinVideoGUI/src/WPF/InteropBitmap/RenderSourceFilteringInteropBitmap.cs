@@ -72,7 +72,8 @@ internal sealed partial class RenderSourceFilteringInteropBitmap : ReactiveObjec
         if (map.ViewHandle.IsInvalid)
             return;
 
-        // Writes zero to every byte across the whole section, giving black in the 6-byte RGB layout.
+        // Writes zero to every byte across the whole section, giving black in the 6-byte RGB
+        // layout.
         for (ulong i = 0; i < map.Size; i++)
         {
             Marshal.WriteByte(map.Buffer, (int)i, 0);

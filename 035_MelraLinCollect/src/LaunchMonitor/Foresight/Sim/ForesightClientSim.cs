@@ -396,7 +396,8 @@ namespace MelraLin.Collect.LaunchMonitor.Foresight.Sim
                 var lmIndex = lastModifiedFile.FullName == _fs1Info.FullName ? 0 : 1;
                 var helper = new ForeSightSimDataHelper();
 
-                // The shared file data is written under _syncRoot, and only after a successful read.
+                // The shared file data is written under _syncRoot, and only after a successful
+                // read.
                 if (helper.TryReadLastSimulatorFileShotData(lastModifiedFile, lmIndex, out var simDataFromFile))
                 {
                     lock (_syncRoot)

@@ -10,7 +10,8 @@ namespace TelnoRen.Applications.LogSender
 
     /// <summary>
     /// Gathers the newest log files and the settings XML files into one zip in a fresh temp folder,
-    /// all during construction; errors are shown in a message box, and loading errors are also rethrown.
+    /// all during construction; errors are shown in a message box, and loading errors are also
+    /// rethrown.
     /// </summary>
     public class LogCollectionService : IDisposable
     {
