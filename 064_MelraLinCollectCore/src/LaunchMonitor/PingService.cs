@@ -38,8 +38,8 @@ public sealed class PingService : IPingService, IDisposable
     }
     /// <summary>
     /// Returns the endpoint itself on success so results from many parallel pings can be filtered
-    /// by non-null. A single Ping instance rejects overlapping async sends, and that exception
-    /// becomes null here.
+    /// by non-null. A single Ping instance rejects overlapping async sends, so each call uses its
+    /// own instance.
     /// </summary>
     public async Task<IPEndPoint?> TryPingAsync(IPEndPoint ipEndPoint)
     {
@@ -50,7 +50,8 @@ public sealed class PingService : IPingService, IDisposable
                 return ipEndPoint;
             }
 
-            PingReply reply = await _ping.SendPingAsync(ipEndPoint.Address, 100);
+            using Ping ping = new();
+            PingReply reply = await ping.SendPingAsync(ipEndPoint.Address, 100);
 
             if (reply is not null && reply.Status == IPStatus.Success)
             {
