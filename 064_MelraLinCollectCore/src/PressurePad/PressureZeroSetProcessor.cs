@@ -361,8 +361,8 @@ public sealed class PressureZeroSetProcessor
 
         if (!IsBaselineCaptured)
         {
-            // If validation fails, nothing is cleared; each later frame re-runs validation on the
-            // same full list without adding to it.
+            // If validation fails, the collected frames and start time are cleared so a fresh
+            // set is gathered from the next frame.
             if (minSamplesReached)
             {
                 if (ValidateBaselineSamples(_baselineSamples, Config.CorrectionParameters))
@@ -377,6 +377,8 @@ public sealed class PressureZeroSetProcessor
                 else
                 {
                     Collect.Trace($"Baseline samples failed validation - continuing collection. Current samples: {_baselineSamples.Count}");
+                    _baselineSamples.Clear();
+                    _baselineStartTime = null;
                 }
             }
             else
