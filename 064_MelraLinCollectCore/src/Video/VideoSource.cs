@@ -742,9 +742,8 @@ namespace MelraLin.Collect.Core.Video
             // Settings edits, including SetRotation, reach the live chain only through this
             // rebuild.
             var imageProcessingTransforms = CreateProcessingTransforms();
-            // LocalToneMapFilterSettings is read without a null check, so it must be set when this
-            // runs.
-            Log.Collect.Info($"UpdateProcessingTransforms: LocalToneMapFilter is {(imageProcessingTransforms.LocalToneMapFilter != null ? "set" : "null")}, LocalToneMapFilterSettings.Enabled = {SettingsCommon.LocalToneMapFilterSettings.Enabled}");
+            // LocalToneMapFilterSettings may be null here, and Enabled is then logged as empty.
+            Log.Collect.Info($"UpdateProcessingTransforms: LocalToneMapFilter is {(imageProcessingTransforms.LocalToneMapFilter != null ? "set" : "null")}, LocalToneMapFilterSettings.Enabled = {SettingsCommon.LocalToneMapFilterSettings?.Enabled}");
             // Replacing the whole object, rather than editing it, is what raises the change
             // notification for ImageSettingsTransforms.
             ImageSettingsTransforms = imageProcessingTransforms;
