@@ -15,8 +15,7 @@ public class VideoSourceDirectShow : VideoSource
     {
         Type = VideoSourceTypeEnum.DirectShow;
         SettingsDirectShow = new VideoSourceSettingsDirectShow();
-        // Only the parameterless constructor creates this dictionary; the identifier constructor
-        // leaves it null.
+        // Both the parameterless and the identifier constructor create this dictionary.
         PixelFormatReplacements = new Dictionary<ImagePixelFormatEnum, ImagePixelFormatEnum>();
     }
 
@@ -24,6 +23,7 @@ public class VideoSourceDirectShow : VideoSource
     {
         Type = VideoSourceTypeEnum.DirectShow;
         SettingsDirectShow = new VideoSourceSettingsDirectShow();
+        PixelFormatReplacements = new Dictionary<ImagePixelFormatEnum, ImagePixelFormatEnum>();
     }
 
     public VideoSourceDirectShow(FileInfo file) : this()
