@@ -89,7 +89,10 @@ public abstract class VideoStreamerTypedBase<TVideoSource, TOpenScope, TAcquisit
             VideoSource = (TVideoSource)videoSource;
 
             // Any previous open scope is released before its replacement is created.
+            AcquisitionScope?.Dispose();
+            AcquisitionScope = null;
             OpenScope?.Dispose();
+            OpenScope = null;
             OpenScope = CreateOpenScope((TVideoSource)videoSource);
             if (OpenScope is ICameraOpenScope cameraOpenScope)
             {
