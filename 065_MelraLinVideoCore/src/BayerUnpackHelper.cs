@@ -290,10 +290,10 @@ public static class BayerUnpackHelper
                 byte b2 = src[2];
 
                 // Here whole bytes hold the high 8 bits: b0 and b2. b1 splits into the low
-                // nibbles, the high half for pixel 0 and the low half for pixel 1. Example:
-                // b0=0xAB, b1=0xC0 gives 0xABC.
-                dst[0] = (ushort)((b0 << 4) | (b1 >> 4));
-                dst[1] = (ushort)((b2 << 4) | (b1 & 0x0F));
+                // nibbles, the low half for pixel 0 and the high half for pixel 1. Example:
+                // b0=0xAB, b1=0x0C gives 0xABC.
+                dst[0] = (ushort)((b0 << 4) | (b1 & 0x0F));
+                dst[1] = (ushort)((b2 << 4) | (b1 >> 4));
 
                 src += 3;
                 dst += 2;
@@ -306,7 +306,7 @@ public static class BayerUnpackHelper
                 byte b0 = src[0];
                 byte b1 = src[1];
 
-                dst[0] = (ushort)((b0 << 4) | (b1 >> 4));
+                dst[0] = (ushort)((b0 << 4) | (b1 & 0x0F));
             }
         }
     }
