@@ -125,7 +125,7 @@ namespace MelraLin.Video.Core.Extensions
 
         /// <summary>
         /// True when one sample does not fit in 8 bits, so it needs a 16-bit working buffer. Every
-        /// non-listed format, including GRAY16LE, returns false.
+        /// non-listed format returns false.
         /// </summary>
         public static bool Requires16BitProcessing(this ImagePixelFormatEnum pixelFormat)
         {
@@ -136,6 +136,7 @@ namespace MelraLin.Video.Core.Extensions
                 ImagePixelFormatEnum.GRAY12 or
                 ImagePixelFormatEnum.GRAY10Packed or
                 ImagePixelFormatEnum.GRAY12Packed or
+                ImagePixelFormatEnum.GRAY16LE or
                 
                 // Bayer 10-12 bit formats
                 ImagePixelFormatEnum.Bayer10_RGGB or ImagePixelFormatEnum.Bayer10_GRBG or
