@@ -97,7 +97,8 @@ public sealed class DxgiGpuMemoryProvider : IGpuMemoryProvider {
             // Query current memory usage via DXGI 1.4+ (Adapter3)
             // This returns the actual current budget-tracked usage
             ulong usedMemory;
-            if (_adapter is Adapter3 adapter3) {
+            using var adapter3 = _adapter.QueryInterfaceOrNull<Adapter3>();
+            if (adapter3 != null) {
                 try {
                     // Query local memory info - this is VRAM
                     var memInfo = adapter3.QueryVideoMemoryInfo(0, MemorySegmentGroup.Local);
