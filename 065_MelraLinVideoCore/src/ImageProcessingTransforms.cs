@@ -194,6 +194,8 @@ namespace MelraLin.Video.Core
             !Flip &&
             GammaFilter is null &&
             ColorSaturationFilter is null &&
+            ToneMapFilter is null &&
+            LocalToneMapFilter is null &&
             !Mirror &&
             RotateFilter is null &&
             ShowEdges is null &&
