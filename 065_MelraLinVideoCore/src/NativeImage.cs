@@ -92,9 +92,9 @@ public abstract class NativeImage : IEquatable<NativeImage>, ICancelable, IEnume
 
     public unsafe Span<T> GetBufferSpan<T>(int i)
     {
-        // The length uses the first plane's line size for every plane and multiplies by the size
-        // of T, so the count is in bytes times element size.
-        return new Span<T>((void*)GetBuffer(i), GetLineSize(0) * Size.Size.Height * Marshal.SizeOf<T>());
+        // The length uses the requested plane's line size and divides by the size of T, so the
+        // count is in elements of T.
+        return new Span<T>((void*)GetBuffer(i), GetLineSize(i) * Size.Size.Height / Marshal.SizeOf<T>());
     }
 
     /// <summary>
