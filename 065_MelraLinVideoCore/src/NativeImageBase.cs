@@ -46,9 +46,26 @@ namespace MelraLin.Video.Core
 
         public override int GetHashCode()
         {
-            // Hashes the array references, not their contents, so images that compare equal can
-            // hash differently.
-            return HashCode.Combine(Buffers, LineSizes, Size);
+            // Hashes the array contents in order, matching Equals.
+            var hash = new HashCode();
+            if (Buffers != null)
+            {
+                foreach (var buffer in Buffers)
+                {
+                    hash.Add(buffer);
+                }
+            }
+
+            if (LineSizes != null)
+            {
+                foreach (var lineSize in LineSizes)
+                {
+                    hash.Add(lineSize);
+                }
+            }
+
+            hash.Add(Size);
+            return hash.ToHashCode();
         }
         }
 }
