@@ -20,6 +20,7 @@ public static class VideoFileContainerFormatHelper
             VideoFileContainerFormat.Mp4 => ".mp4",
             VideoFileContainerFormat.Mkv => ".mkv",
             VideoFileContainerFormat.Y4M => ".y4m",
+            VideoFileContainerFormat.Nut => ".nut",
             _ => throw new ArgumentOutOfRangeException(nameof(fileContainerFormat), fileContainerFormat, null)
         };
     }
