@@ -39,7 +39,7 @@ namespace MelraLin.Video.Core
         public override bool Equals(object obj)
         {
             if (ReferenceEquals(null, obj)) return false;
-            return obj is MelraLin.Collect.Core.Video.VideoSourceIdentifier && Equals((MelraLin.Collect.Core.Video.VideoSourceIdentifier) obj);
+            return obj is VideoSourceAddress && Equals((VideoSourceAddress) obj);
         }
 
         public override int GetHashCode()
