@@ -33,6 +33,7 @@ namespace MelraLin.Video.GenICam.GenApi1
       [LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("Cachable", "http://www.genicam.org/GenApi/Version_1_0", LiquidTechnologies.XmlObjects.Attribution.LxValueType.Enumeration, LiquidTechnologies.XmlObjects.Attribution.XsdType.NMTOKEN, MinOccurs = 0, MaxOccurs = 1, Default = @"WriteThrough", WhiteSpace = LiquidTechnologies.XmlObjects.Attribution.WhiteSpaceType.Trim)]
       public CachingMode_TEnum? Cachable { get; set; }
 
+      [LiquidTechnologies.XmlObjects.Attribution.LxElementValueAttribute("Description", "http://www.genicam.org/GenApi/Version_1_0", LiquidTechnologies.XmlObjects.Attribution.LxValueType.Value, LiquidTechnologies.XmlObjects.Attribution.XsdType.String, MinOccurs = 0, MaxOccurs = 1)]
       public string? Description { get; set; }
 
       /// <summary>
