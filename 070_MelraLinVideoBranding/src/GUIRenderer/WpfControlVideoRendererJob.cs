@@ -135,17 +135,19 @@ public abstract class WpfControlVideoRendererJob : BaseProgressJob<double>
 
             global::MotionCatalyst.Logging.Log.Video.Info(
                 $"Rendering control {element.GetType().Name} (storyboard {_storyboardName})");
-            // The render scale passed here is always 1.0; RenderOptions.RenderScale is not used.
-            var frameRenderer = new WpfStoryboardFrameRenderer(element, _storyboardName, _renderOptions.RenderSize, 1.0, _renderOptions.FrameRate, _renderMediaType);
-            frameRenderer.Initialize();
-
-
-            // Published before the first frame, otherwise the encoder would stay blocked and never
-            // drain the channel.
-            storyboardTotalFrames.SetValue(frameRenderer.TotalFrames);
-
+            var totalFramesPublished = false;
             try
             {
+                // The render scale passed here is always 1.0; RenderOptions.RenderScale is not used.
+                var frameRenderer = new WpfStoryboardFrameRenderer(element, _storyboardName, _renderOptions.RenderSize, 1.0, _renderOptions.FrameRate, _renderMediaType);
+                frameRenderer.Initialize();
+
+
+                // Published before the first frame, otherwise the encoder would stay blocked and never
+                // drain the channel.
+                storyboardTotalFrames.SetValue(frameRenderer.TotalFrames);
+                totalFramesPublished = true;
+
                 while (frameRenderer.RenderFrame(out var videoFrameDisposable))
                 {
                     // TryWrite on the bounded channel of 5 returns false when it is full, and its
@@ -158,6 +160,10 @@ public abstract class WpfControlVideoRendererJob : BaseProgressJob<double>
             {
                 // Completing the writer in finally, also on cancel or error, lets the encoder's
                 // read loop end instead of waiting forever.
+                if (!totalFramesPublished)
+                {
+                    storyboardTotalFrames.SetValue(0);
+                }
                 channel.Writer.Complete();
             }
         }, cancellationToken);
