@@ -27,7 +27,7 @@ public sealed class LessonAnimationVM
             {
                 var bitmap = new BitmapImage();
                 bitmap.BeginInit();
-                bitmap.CreateOptions = BitmapCreateOptions.DelayCreation;
+                bitmap.CreateOptions = BitmapCreateOptions.DelayCreation | BitmapCreateOptions.IgnoreImageCache;
                 // OnLoad reads the whole file into memory, so the image file is not held open
                 // after loading.
                 bitmap.CacheOption = BitmapCacheOption.OnLoad;
