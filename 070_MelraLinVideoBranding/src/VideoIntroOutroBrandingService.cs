@@ -122,6 +122,20 @@ internal sealed class WpfAnimationJob : BaseProgressJob<double, FileInfo>
             var job = new FFmpegProcessEncodingService().CreateJob(silentAudioCommand, null, cancellationToken);
             await job.Start();
         }
+        catch
+        {
+            // A partly written clip at the cache path must not be reused as a cached file.
+            try
+            {
+                _clipWithSilentAudio.Delete();
+            }
+            catch (Exception ex)
+            {
+                Log.Video.Warn(ex, "Error deleting file: " + _clipWithSilentAudio.FullName);
+            }
+
+            throw;
+        }
         finally
         {
             // Runs after a failure as well, so the intermediate never stays in TempDirectory.
