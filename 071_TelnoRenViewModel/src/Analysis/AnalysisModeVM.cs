@@ -386,13 +386,13 @@ namespace TelnoRen.ViewModel.Analysis
             {
                 if (startBuffering)
                 {
-                    // ConfigureAwait(false) means the catch blocks, which set Mode and touch view
-                    // state, may run off the UI thread.
-                    await _captureModel.StartBufferingAsync().ConfigureAwait(false);
+                    // ConfigureAwait(true) keeps the catch blocks, which set Mode and touch view
+                    // state, on the UI thread.
+                    await _captureModel.StartBufferingAsync().ConfigureAwait(true);
                 }
                 else
                 {
-                    await _captureModel.StopBufferingAsync().ConfigureAwait(false);
+                    await _captureModel.StopBufferingAsync().ConfigureAwait(true);
                 }
             }
             catch (CaptureModelExceptionType e) when (e.ExceptionType == CaptureModelExceptionTypeEnum.NoCaptureSourceEnabled)
