@@ -380,7 +380,15 @@ namespace TelnoRen.ViewModel.Analysis
                                          && g.GroupID == _activeStudentService.ActiveStudentGroup.Id);
                 if (group != null)
                 {
-                    SelectedItem = group;
+                    if (_selectedItem != null && _selectedItem.IsGroup && _selectedItem.GroupID == group.GroupID)
+                    {
+                        SelectedGroupName = group.Name;
+                        ShowActiveItem(group);
+                    }
+                    else
+                    {
+                        SelectedItem = group;
+                    }
                 }
             }
             else if(_activeStudentService.ActiveStudent != null)
