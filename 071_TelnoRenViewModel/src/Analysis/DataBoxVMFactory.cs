@@ -77,17 +77,18 @@ namespace TelnoRen.ViewModel.Analysis
         }
 
         /// <summary>
-        /// Takes the first implemented interface whose name holds "IAnalysisEntry", skipping the
-        /// base, Playback and SensorPlate names; the result depends on interface order and on
-        /// naming, and is null when nothing matches.
+        /// Takes the most derived implemented interface whose name holds "IAnalysisEntry", skipping
+        /// the base, Playback and SensorPlate names; falls back to IAnalysisEntry when nothing
+        /// matches.
         /// </summary>
         private static Type FindMostDerivedAnalysisEntryInterface(IAnalysisEntry analysisEntry)
         {
-            // reversed logic here ... need to take the most derived interface ... find eg via "reflection + inheritance"
-            Type? foundType = analysisEntry.GetType().GetInterfaces().FirstOrDefault(v => v != typeof(IAnalysisEntry) && v != typeof(IDisposable) && !v.Name.Contains("Base") &&
-                v.Name.Contains("IAnalysisEntry") && !v.Name.Contains("IAnalysisEntryPlayback") && !v.Name.Contains("IAnalysisEntrySensorPlate"));
+            // take the most derived interface among the candidates via "reflection + inheritance"
+            Type[] candidates = analysisEntry.GetType().GetInterfaces().Where(v => v != typeof(IAnalysisEntry) && v != typeof(IDisposable) && !v.Name.Contains("Base") &&
+                v.Name.Contains("IAnalysisEntry") && !v.Name.Contains("IAnalysisEntryPlayback") && !v.Name.Contains("IAnalysisEntrySensorPlate")).ToArray();
+            Type? foundType = candidates.FirstOrDefault(c => !candidates.Any(o => o != c && c.IsAssignableFrom(o)));
 
-            return foundType;
+            return foundType ?? typeof(IAnalysisEntry);
         }
     }
 }
