@@ -60,11 +60,11 @@ public sealed class ClubPathVM: ReactiveUI.ReactiveObject, IClubPathVM, IDisposa
 		_horizontalSwingPlaneDegreesProp = vm.WhenAnyValue(v => v.SwingPlaneHorizontal).WhereNotDefault().Select(v => (double?)v.OriginalValue.Convert((a) => a.Degrees)).ToProperty(this, x => x.HorizontalSwingPlaneDegrees, scheduler: null);
 		// GetValueOrDefault after the null-forgiving operator gives an angle of 0 when
 		// OriginalValue is null. The line is then drawn unrotated rather than throwing.
-		IObservable<RotateTransform> horizontalSwingPlaneLineTransform = vm.WhenAnyValue(v => v.ClubPath).WhereNotDefault().Select(v => v.OriginalValue).Select(v => new RotateTransform(v!.GetValueOrDefault().Degrees)).Do(v => {
+		IObservable<RotateTransform> horizontalSwingPlaneLineTransform = vm.WhenAnyValue(v => v.SwingPlaneHorizontal).WhereNotDefault().Select(v => v.OriginalValue).Select(v => new RotateTransform(v!.GetValueOrDefault().Degrees)).Do(v => {
 			v.Freeze();
 		});
 		_horizontalSwingPlaneLineTransformProp = horizontalSwingPlaneLineTransform.ToProperty(this, x => x.HorizontalSwingPlaneLineTransform, scheduler: null);
-		_horizontalSwingPlaneValueTextProp = vm.WhenAnyValue(v => v.ClubPath).WhereNotDefault().Select(v => v.ToString()).ToProperty(this, x => x.HorizontalSwingPlaneValueText, scheduler: null);
+		_horizontalSwingPlaneValueTextProp = vm.WhenAnyValue(v => v.SwingPlaneHorizontal).WhereNotDefault().Select(v => v.ToString()).ToProperty(this, x => x.HorizontalSwingPlaneValueText, scheduler: null);
 
 
 
