@@ -63,8 +63,7 @@ internal sealed class DataBoxInternalKeyMetricsTableVM
         IsReady = false;
 
         UpdateLocalizedStrings();
-        // Subscribed after the first title update. This handler is never removed in Dispose, so
-        // the static service still references the instance afterwards.
+        // Subscribed after the first title update. This handler is removed in Dispose.
         Loc.Service.CultureChanged += OnCultureChanged;
     }
 
@@ -105,6 +104,7 @@ internal sealed class DataBoxInternalKeyMetricsTableVM
 
         try
         {
+            Loc.Service.CultureChanged -= OnCultureChanged;
             _isBusyProp.Dispose();
             _cds.Dispose();
         }
