@@ -160,11 +160,11 @@ public sealed class ArrowVisual3D : ModelVisual3D
         direction.Normalize();
 
         // Arrow head size - make it proportional to the arrow length
-        var headLength = Math.Max(length * 0.2, Diameter * 3);
+        var headLength = Math.Min(Math.Max(length * 0.2, Diameter * 3), length);
         var shaftEnd = endPoint - direction * headLength;
 
         // Update shaft path
-        _shaft.Path = new Point3DCollection { startPoint, shaftEnd };
+        _shaft.Path = headLength < length ? new Point3DCollection { startPoint, shaftEnd } : new Point3DCollection();
         _shaft.Diameter = Diameter;
 
         // Update arrow head geometry
