@@ -134,7 +134,7 @@ public sealed class FrontalPlaneMomentArmVM : DataVisualsBaseVM, IFrontalPlaneMo
             .CombineLatest(
                 _forceDataStream
                     .Where(d => d != null)
-                    .Throttle(TimeSpan.FromMilliseconds(16), _schedulers.UiDispatcher), // ~60 FPS
+                    .Sample(TimeSpan.FromMilliseconds(16), _schedulers.UiDispatcher), // ~60 FPS
                 (calibration, data) => (calibration, data))
             .DistinctUntilChanged()
             .CombineLatest(visibilitySettings,
@@ -291,10 +291,8 @@ public sealed class FrontalPlaneMomentArmVM : DataVisualsBaseVM, IFrontalPlaneMo
         var momentArmDistance = momentArmVector.Length;
 
         // Convert from pixels to real-world units using existing calibration
-        var originPoint = calibrationResults.Origin;
-        // Pixel distance times Origin.X divided by pixels per metre. Example: 200 px with Origin.X
-        // 1 and 400 px/m gives 0.5 m.
-        var distanceInMeters = momentArmDistance * originPoint.X / pixelsPerMeter;
+        // Pixel distance divided by pixels per metre. Example: 200 px at 400 px/m gives 0.5 m.
+        var distanceInMeters = momentArmDistance / pixelsPerMeter;
 
         // Calculate OBJECTIVE 3D sign-determining vector (Pure 3D math - no view-relative transformations)
         // No projection needed - stay in pure 3D space for objective sign calculation
