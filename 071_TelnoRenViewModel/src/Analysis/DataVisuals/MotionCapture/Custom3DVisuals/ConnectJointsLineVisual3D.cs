@@ -222,7 +222,7 @@ public sealed class ConnectJointsLineVisual3D :
         var parentOrigin = parent.PointToScreen(new Point(0, 0));
         // Projected points are relative to the viewport, so the canvas's screen offset is added
         // before they are used as canvas coordinates.
-        var offset = Point.Subtract(parentOrigin, viewportOrigin);
+        var offset = Point.Subtract(viewportOrigin, parentOrigin);
         
         // Position the tooltip - y axis (vertical) is positive here
         var left = position.X + offset.X - _removeTooltip.ActualWidth / 2; // Horizontally centered
