@@ -74,8 +74,10 @@ public sealed class PercentageBillboardVisual3D : NumericBillboardVisual3D {
 
     public PercentageBillboardVisual3D(int initialValue) : base(new BillboardVisualCache(0, 100)) {
         // Setting Value triggers the change callback, which renders; an initial value of 0 equals
-        // the default and raises no change, so nothing is rendered then.
+        // the default and raises no change, so the render is forced explicitly as well.
+        ForceUpdate = true;
         Value = initialValue;
+        UpdateVisual();
     }
 
     public void UpdateFromFraction(double fraction) {
