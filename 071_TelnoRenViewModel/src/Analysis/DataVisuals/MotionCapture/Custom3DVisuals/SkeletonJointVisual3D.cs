@@ -51,6 +51,7 @@ public sealed class SkeletonJointVisual3D
 
         Center = new Point3D(0, 0, 0);
         Radius = _scaledJointRadius;
+        _defaultColor = SkeletonUtil.JointNotSelectedCenterColor.Adapt();
         ThetaDiv = 10;
         PhiDiv = 6;
 
@@ -92,6 +93,7 @@ public sealed class SkeletonJointVisual3D
             // follows it instead of being overwritten by a plain material.
             if (_isHovered)
             {
+                _originalMaterial = new DiffuseMaterial(new SolidColorBrush(value));
                 ApplyHoverEffect();
             }
             else
