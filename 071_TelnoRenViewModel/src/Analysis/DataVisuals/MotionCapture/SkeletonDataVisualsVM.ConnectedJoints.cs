@@ -42,10 +42,9 @@ public sealed partial class SkeletonDataVisualsVM
             return;
         }
 
-        // Indexer throws if the pending joint is unmapped; it was mapped when picked through
+        // The pending joint may be unmapped by now; it was mapped when picked through
         // HandleMouseDownForConnectedJoints.
-        var joint = _skeletonJoints[_currentSelectedJoint.Value];
-        if (joint is not null)
+        if (_skeletonJoints.TryGetValue(_currentSelectedJoint.Value, out var joint) && joint is not null)
         {
             joint.IsSelected = false;
         }
@@ -109,26 +108,33 @@ public sealed partial class SkeletonDataVisualsVM
 
         var visual = new ConnectJointsLineVisual3D(connectedJoints, position1, position2, Kinematic.VisualScale);
         visual.RemoveConnectedJointsLinesRequested += HandleRemoveConnectedJointsLines;
-        // TryAdd keeps the first visual for a duplicate pair, but the second visual is still added
-        // to the collection and stays there with no dictionary entry.
-        _connectedJointsVisuals.TryAdd(connectedJoints, visual);
+        // TryAdd keeps the first visual for a duplicate pair, and the second visual is not added
+        // to the collection.
+        if (!_connectedJointsVisuals.TryAdd(connectedJoints, visual))
+        {
+            return;
+        }
         _visualCollection.Add(visual);
     }
 
     private void HandleRemoveConnectedJointsLines(ConnectedJointsStruct connectedJoints)
     {
         SetJointSelection(connectedJoints, isSelected: false);
-        // Removes only the visual; the pair stays in _selectedJointsToShowLine.
+        // Removes the visual, then the pair from _selectedJointsToShowLine.
         _visualCollection.Remove(_connectedJointsVisuals[connectedJoints]);
         _connectedJointsVisuals.Remove(connectedJoints);
+        _selectedJointsToShowLine.Remove(connectedJoints);
     }
 
     private void RemoveConnectedJointVisual(ConnectedJointsStruct connectedJoints)
     {
         SetJointSelection(connectedJoints, isSelected: false);
-        // Indexer throws if the pair has no visual; a Remove here must match an earlier Add.
-        _visualCollection.Remove(_connectedJointsVisuals[connectedJoints]);
-        _connectedJointsVisuals.Remove(connectedJoints);
+        // A pair may have no visual here if its visual was already removed.
+        if (_connectedJointsVisuals.TryGetValue(connectedJoints, out var visual))
+        {
+            _visualCollection.Remove(visual);
+            _connectedJointsVisuals.Remove(connectedJoints);
+        }
     }
 
     private void HandleMouseDownForConnectedJoints(Halpe26Keypoint joint)
