@@ -119,9 +119,13 @@ public sealed partial class SkeletonDataVisualsVM
             motionCaptureJointTrajectoryLiveModel.RemoveTrajectory(joint);
         }
 
-        // Throws if AddJointTrace skipped this joint, for example when it was unmapped or its
-        // visual was null.
-        _jointTraceTrajectoryObservables[joint].Dispose();
+        // Nothing to dispose if AddJointTrace skipped this joint, for example when it was unmapped or its
+        // visual was null, or when the joint was already removed.
+        if (_jointTraceTrajectoryObservables.TryGetValue(joint, out var disposable))
+        {
+            disposable.Dispose();
+        }
+
         _jointTraceTrajectoryObservables.Remove(joint);
         if (_jointTrajectoryVisuals.TryGetValue(joint, out var lines))
         {
