@@ -265,6 +265,7 @@ public sealed class LayoutFavoritesVM : ReactiveUI.ReactiveObject, ILayoutFavori
 
         // Remove from source list - this will automatically update the ObservableCollectionExtended
         _savedLayoutsSource.Remove(layoutVM);
+        this.RaisePropertyChanged(nameof(CanAddNewLayout));
 
         // Save changes to settings
         _layoutFavoritesModel.SaveChanges();
