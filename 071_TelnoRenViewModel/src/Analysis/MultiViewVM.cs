@@ -291,10 +291,10 @@ namespace TelnoRen.ViewModel.Analysis
 				RefreshDataBoxesVisible();
 			}).AddTo(_subscriptions);
 
-			// This runs on the default scheduler, not the UI thread. The switch reads the field,
+			// This runs on the UI dispatcher. The switch reads the field,
 			// which can differ from the emitted value if the property has been set again since.
 			this.WhenAnyValue(vm => vm.AnalysisViewMode)
-				.ObserveOn(schedulers.Default)
+				.ObserveOn(schedulers.UiDispatcher)
 				.Subscribe((IViewModeEntryVM viewModeEntryVM) =>
 				{
 					RefreshDataBoxesVisible();
@@ -354,7 +354,7 @@ namespace TelnoRen.ViewModel.Analysis
 			// state changes while the view mode stays the same.
 			this.WhenAnyValue(vm => vm.AnalysisViewMode)
 				.CombineLatest(_systemStateModel.SystemStateObservable, (analysisViewMode, systemState) => (analysisViewMode, systemState))
-				.ObserveOn(schedulers.Default)
+				.ObserveOn(schedulers.UiDispatcher)
 				.Subscribe(res => UpdateMargins(res.analysisViewMode.ViewMode, res.systemState))
 				.AddTo(_subscriptions);
 			
