@@ -120,6 +120,7 @@ public sealed class EndSessionDialogVM : ViewModelDialogBase, IEndSessionDialogV
 				_takesToDelete.AddRange(nonRated.Select(t => t.Id));
 			}
 
+			Result = EndSessionResultEnum.KeptRatedRecordings;
 			Close();
 		}
 	}
