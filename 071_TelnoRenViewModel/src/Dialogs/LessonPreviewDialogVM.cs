@@ -243,6 +243,8 @@ namespace TelnoRen.ViewModel.Dialogs
             catch (Exception ex)
             {
                 Log.VM.Error(ex, "Failed");
+
+                _messageDialogService.ShowErrorDialog("Error occurred", "An error occurred while trying to send the email.\n" + ex.Message);
             }
         }
 
@@ -260,7 +262,7 @@ namespace TelnoRen.ViewModel.Dialogs
                 return false;
 
             // Any provider other than the four listed and Custom throws here. The caller's
-            // catch-all logs it and the email is silently not sent.
+            // catch-all logs it, reports an error and the email is not sent.
             Information maxAttachmentSize = _settingsModel.Mail.MailProvider switch
             {
                 MailProvider.Office365 => MaxAttachmentSizeOffice365,
