@@ -449,6 +449,8 @@ public sealed class MocapPerformanceBenchmarkDialogVM : ViewModelDialogReactiveB
             };
 
             var successResults = results.Where(r => r.IsSuccess).ToList();
+            if (successResults.Count == 0)
+                return false;
 
             // One cache entry per EP and batch size. Failed runs are left out, so a combination
             // where every strategy failed gets no entry.
