@@ -180,8 +180,8 @@ public sealed class QuickEmailVM : ViewModelDialogBase, IQuickEmailVM, IDialogVM
 		_applicationPaths = applicationPaths ?? throw new ArgumentNullException("applicationPaths");
 		_settingsModel = settingsModel ?? throw new ArgumentNullException("settingsModel");
 		EmailTo = emailTo;
-		// Loading starts from the constructor without being awaited, so EmailTo and EmailCc can be
-		// replaced by saved values after construction.
+		// Loading starts from the constructor without being awaited, so EmailCc, and EmailTo when
+		// empty, can be replaced by saved values after construction.
 		TaskUtils.RethrowExceptions(InitAsync());
 	}
 
@@ -216,7 +216,7 @@ public sealed class QuickEmailVM : ViewModelDialogBase, IQuickEmailVM, IDialogVM
 			// Only the first line (To) and the second line (Cc) are used. A missing file gives an
 			// empty array, and a read failure is ignored so the form still opens.
 			var firstTwoLines = await Task.Run(() => _applicationPaths.RecentEmailsFile.Exists ? File.ReadAllLines(_applicationPaths.RecentEmailsFile.FullName) : []);
-			if (firstTwoLines.Length != 0 && !string.IsNullOrWhiteSpace(firstTwoLines[0]))
+			if (firstTwoLines.Length != 0 && !string.IsNullOrWhiteSpace(firstTwoLines[0]) && string.IsNullOrWhiteSpace(EmailTo))
 			{
 				EmailTo = firstTwoLines[0];
 			}
