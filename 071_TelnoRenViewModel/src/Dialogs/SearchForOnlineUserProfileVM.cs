@@ -153,12 +153,13 @@ internal sealed class SearchForOnlineUserProfileVM : ViewModelDialogBase, ISearc
 
     private async Task UpdateSearchTaskInternalAsync(string? value)
     {
+        var searchCancelTokenSource = _searchCancelTokenSource;
         try
         {
             // Asks for at most 100 users, starting at offset 0.
             var searchUsersResultDto = await _onlineModel.ObvaNexRepository.SearchUsersAsync(value,100, 0, _searchCancelTokenSource.Token);
-            // Set before the results are built, so IsSearching is still true after a cancel or an
-            // error.
+            // Set before the results are built; after a cancel or an error it is cleared below
+            // unless a newer search has started.
             IsSearching = false;
             var list = searchUsersResultDto.Data.Select(u => new ObvaNexUserProfileVM(u))
                 .ToList();
@@ -175,6 +176,13 @@ internal sealed class SearchForOnlineUserProfileVM : ViewModelDialogBase, ISearc
         catch (Exception ex)
         {
             Log.VM.Error(ex, $"Failed");
+        }
+        finally
+        {
+            if (ReferenceEquals(searchCancelTokenSource, _searchCancelTokenSource))
+            {
+                IsSearching = false;
+            }
         }
     }
 
