@@ -168,7 +168,10 @@ namespace TelnoRen.ViewModel.Dialogs.SensorPlateConfiguration
                 }
             });
 
-            var errorMessageObs = new SourceList<IHardwareDeviceStatusVM>()
+            var devicesStatus = new SourceList<IHardwareDeviceStatusVM>();
+            devicesStatus.AddRange(DevicesStatus);
+            _cd.Add(devicesStatus);
+            var errorMessageObs = devicesStatus
                 .Connect()
                 .AutoRefresh(v => v.ErrorMessage)
                 .Transform(v => v.ErrorMessage)
