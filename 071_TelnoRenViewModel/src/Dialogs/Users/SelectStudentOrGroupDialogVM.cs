@@ -96,6 +96,5 @@ public class SelectStudentOrGroupDialogVM : MelraLin.WpfFramework.VM.ViewModelDi
     public void Dispose()
     {
         ((IDisposable)SelectedStudentOrGroup)?.Dispose();
-        ((IDisposable)_activeStudentService)?.Dispose();
     }
 }
