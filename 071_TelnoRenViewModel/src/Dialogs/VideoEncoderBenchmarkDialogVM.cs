@@ -209,12 +209,13 @@ namespace TelnoRen.ViewModel.Dialogs
 					var benchmarkEntries = new List<VideoEncodingBenchmarkEntry>();
 
 					// Create testers - one per size since they encompass multiple concurrency levels
+					using var testers = new DisposableGroup();
 					foreach (var size in Sizes)
 					{
-						// Each tester is disposed when its loop iteration ends, before any entry
-						// runs, yet every entry built here keeps a reference to it. The run loop
-						// below depends on that reference still being usable.
-						using var tester = _factory.Create(BenchmarkFps, BenchmarkSeconds, size);
+						// Each tester is kept alive until the run loop below has finished,
+						// because every entry built here keeps a reference to it.
+						var tester = _factory.Create(BenchmarkFps, BenchmarkSeconds, size);
+						testers.Add(tester);
 
 						// Generate images (shared across all profiles/concurrency)
 						await tester.GenerateImages(ct);
@@ -238,9 +239,8 @@ namespace TelnoRen.ViewModel.Dialogs
 					{
 						try
 						{
-							// An OperationCanceledException thrown here is caught by the per-entry
-							// catch below. It is recorded as a failed result, so the loop goes on
-							// through every remaining entry instead of stopping.
+							// An OperationCanceledException thrown here after cancellation is not
+							// caught by the per-entry catch below, so the loop stops.
 							ct.ThrowIfCancellationRequested();
 
 							StatusMessage = $"Testing {benchmarkEntry.Profile.ProfileName} - {benchmarkEntry.Category}...";
@@ -258,7 +258,7 @@ namespace TelnoRen.ViewModel.Dialogs
 							// Update plot model incrementally
 							UpdatePlotModel(benchmarkEntries);
 						}
-						catch (Exception ex)
+						catch (Exception ex) when (ex is not OperationCanceledException || !ct.IsCancellationRequested)
 						{
 							Log.VM.Warn(ex, $"Failed to test encoder profile {benchmarkEntry.Profile.Name}");
 							// A failure is stored as a result that carries its exception. The
