@@ -222,9 +222,8 @@ namespace TelnoRen.ViewModel.Library
         public override void OnClosing(object? sender, CancelEventArgs e)
         {
             base.OnClosing(sender, e);
-            // A close from the window itself, not from Save or Cancel, counts as cancelled only
-            // when a student is selected; with nothing selected Cancelled keeps its current value.
-            if (!_isClosingProgrammatically && SelectedStudent is not null)
+            // A close from the window itself, not from Save or Cancel, counts as cancelled.
+            if (!_isClosingProgrammatically)
             {
                 Cancelled = true;
             }
