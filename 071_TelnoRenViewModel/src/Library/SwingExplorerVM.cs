@@ -603,7 +603,7 @@ namespace TelnoRen.ViewModel.Library
 			if (obj is IExplorerTakeVM take)
 				SelectTake(take);
 			else
-				_selectedTakes.Clear();
+				ClearAllSelections();
 		});
 
 		/// <summary>
