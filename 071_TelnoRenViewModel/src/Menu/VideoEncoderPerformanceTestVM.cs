@@ -99,8 +99,10 @@ namespace TelnoRen.ViewModel.Menu
 			{
 				var cts = new CancellationTokenSource();
 				// The new source is published before the old one is disposed, so Cancel always
-				// sees a live source and the previous run's token is released.
-				Interlocked.Exchange(ref _cts, cts).Dispose();
+				// sees a live source and the previous run is cancelled and its token released.
+				var previous = Interlocked.Exchange(ref _cts, cts);
+				previous.Cancel();
+				previous.Dispose();
 				StartPerformanceTestInternal(cts.Token);
 			});
 
@@ -168,12 +170,14 @@ namespace TelnoRen.ViewModel.Menu
 
 						_testResults.Clear();
 						var entryByCategory = new List<VideoEncodingBenchmarkEntry>();
+						using var testers = new DisposableGroup();
 						foreach (var size in imagesSizes)
 						{
 							var imageSize = size;
 							// Passed by ref, so the factory may change the requested size; a copy
 							// is used so the fixed array keeps its values.
-							using var performanceTester = _videoEncoderPerformanceTesterFactory.Create(fps, encodingTimesInMilliseconds, ref imageSize);
+							var performanceTester = _videoEncoderPerformanceTesterFactory.Create(fps, encodingTimesInMilliseconds, ref imageSize);
+							testers.Add(performanceTester);
 							// Test images are generated once per size and shared by all entries of
 							// that size; the tester must outlive those entries.
 							await performanceTester.GenerateImages(ct);
@@ -188,8 +192,8 @@ namespace TelnoRen.ViewModel.Menu
 								}
 							}
 						}
-						// Entries are disposed when the run ends, before the outer using has
-						// already disposed the testers that built them.
+						// Entries are disposed when the run ends, before the testers that
+						// built them.
 						using var _ = new DisposableGroup(entryByCategory);
 
 						// Create plot model
@@ -227,8 +231,7 @@ namespace TelnoRen.ViewModel.Menu
 					{
 						IsPerformanceTestRunning = false;
 					}
-				},
-				ct);
+				});
 		}
 
 		/// <summary>
