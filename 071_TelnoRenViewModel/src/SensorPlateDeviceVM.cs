@@ -325,12 +325,11 @@ namespace TelnoRen.ViewModel
                     return Observable.Empty<Warning[]>();
                 });
 
-            // The description's warnings appear first. Each calibration emission then replaces the
-            // whole array rather than adding to it, so after the first calibration update the
-            // description warnings are no longer shown.
-            var hasWarningsProp = Observable.Return<IReadOnlyCollection<Warning>>(DescAndDevices.Warnings)
-                .Merge(calibrationErrors)
-                .Select(v => v.ToArray());
+            // The description's warnings appear first. Each calibration emission is appended to
+            // them, so the description warnings stay shown after calibration updates.
+            var hasWarningsProp = calibrationErrors
+                .StartWith(Array.Empty<Warning>())
+                .Select(v => DescAndDevices.Warnings.Concat(v).ToArray());
             _warningsProp = hasWarningsProp
                 .Select(v => v.ToArray())
                 .ToProperty(this, vm => vm.Warnings, scheduler: RxSchedulers.MainThreadScheduler);
