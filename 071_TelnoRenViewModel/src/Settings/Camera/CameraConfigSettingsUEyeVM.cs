@@ -78,6 +78,7 @@ namespace TelnoRen.ViewModel.Settings.Camera
                 // during that time only refresh the Enabled states.
                 _sub.Add(videoDevice.WhenAnyValue(v => v.IsOpen)
                     .SwitchIf(() => Observable.Timer(delayTime, intervalTime))
+                    .ObserveOn(RxSchedulers.MainThreadScheduler)
                     .Subscribe(_ => Update()));
             }
         }
