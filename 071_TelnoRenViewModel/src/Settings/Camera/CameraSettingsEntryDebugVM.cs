@@ -34,6 +34,7 @@ public sealed class CameraSettingsEntryDebugVM
     private readonly VideoDeviceConfigVM _configVM;
     private ICommand? _saveRawFrameCommand;
     private Ref<IVideoFrame> _latestFrame;
+    private readonly object _frameLock = new();
     private readonly IDisposable? _frameSubscription;
 
     public CameraSettingsEntryDebugVM(VideoDeviceConfigVM configVM)
@@ -48,14 +49,17 @@ public sealed class CameraSettingsEntryDebugVM
             _frameSubscription = _configVM.VideoFrameDistributor.CurrentFrame
                 .Subscribe(frameRef =>
                 {
-                    // Dispose old frame reference
-                    if (_latestFrame.HasValue)
+                    lock (_frameLock)
                     {
-                        _latestFrame.Dispose();
+                        // Dispose old frame reference
+                        if (_latestFrame.HasValue)
+                        {
+                            _latestFrame.Dispose();
+                        }
+                        
+                        // Share new frame reference
+                        _latestFrame = frameRef.HasValue ? frameRef.Share() : default;
                     }
-                    
-                    // Share new frame reference
-                    _latestFrame = frameRef.HasValue ? frameRef.Share() : default;
                 });
         }
     }
@@ -72,6 +76,7 @@ public sealed class CameraSettingsEntryDebugVM
     /// </summary>
     private async Task SaveRawFrameAsync()
     {
+        Ref<IVideoFrame> heldFrame = default;
         try
         {
             // Check if camera is in raw mode
@@ -107,7 +112,16 @@ public sealed class CameraSettingsEntryDebugVM
             }
 
             // Get the frame and extract information
-            var frame = _latestFrame.Value;
+            lock (_frameLock)
+            {
+                heldFrame = _latestFrame.HasValue ? _latestFrame.Share() : default;
+            }
+            if (!heldFrame.HasValue)
+            {
+                Log.VM.Warn("Cannot save raw frame: no frame available");
+                return;
+            }
+            var frame = heldFrame.Value;
             var mediaType = frame.MediaType;
             var width = mediaType.Size.Width;
             var height = mediaType.Size.Height;
@@ -134,6 +148,13 @@ public sealed class CameraSettingsEntryDebugVM
         catch (Exception ex)
         {
             Log.VM.Error(ex, "Failed to save raw frame");
+        }
+        finally
+        {
+            if (heldFrame.HasValue)
+            {
+                heldFrame.Dispose();
+            }
         }
     }
     
