@@ -335,11 +335,12 @@ namespace TelnoRen.ViewModel.Settings.Camera
 
         private void ApplyPreset(VideoLocalToneMapFilter.Preset preset)
         {
-            // Algorithm is assigned first, through its setter, so its own save and transform
-            // update run before the sliders are filled.
+            // Algorithm is assigned first, directly rather than through its setter, so the chosen
+            // preset is kept. It is saved here and reaches the image with the final rebuild below.
             var filter = preset.ToFilter();
 
-            Algorithm = filter.Algorithm;
+            this.RaiseAndSetIfChanged(ref _algorithm, filter.Algorithm, nameof(Algorithm));
+            _videoSource.SettingsCommon.LocalToneMapFilterSettings.Algorithm = filter.Algorithm;
             BaseRadiusPx.Value = filter.BaseRadiusPx;
             Strength.Value = filter.Strength * 100f;
             DetailContrast.Value = filter.DetailContrast * 100f;
@@ -360,6 +361,11 @@ namespace TelnoRen.ViewModel.Settings.Camera
             // The stored balance is written as the raw fraction from the filter, the same unit
             // that ValueChanged produces after dividing by 100.
             _videoSource.SettingsCommon.LocalToneMapFilterSettings.LocalVsGlobalBalance = filter.LocalVsGlobalBalance;
+
+            // Filling the sliders above marks the setup as custom, so the chosen preset is set back.
+            _preset = preset;
+            _videoSource.SettingsCommon.LocalToneMapFilterSettings.Preset = preset;
+            this.RaisePropertyChanged(nameof(Preset));
 
             // One last rebuild so the settings written directly above reach the live image.
             _videoSource.UpdateProcessingTransforms();
