@@ -92,13 +92,16 @@ public sealed class CameraSettingsEntryToneMapVM : ReactiveObject, ICameraSettin
         {
             this.RaiseAndSetIfChanged(ref _preset, value);
             // The preset is stored before ApplyPreset runs; ApplyPreset then goes through the Mode
-            // setter, which sets the preset back to Custom.
+            // setter, which sets the preset back to Custom, so it is stored again afterwards.
             _videoSource.SettingsCommon.ToneMapFilterSettings.Preset = value;
 
             // Choosing Custom keeps the current slider values and only records the preset.
             if (value != VideoToneMapFilter.ToneMapPreset.Custom)
             {
                 ApplyPreset(value);
+                _preset = value;
+                _videoSource.SettingsCommon.ToneMapFilterSettings.Preset = value;
+                this.RaisePropertyChanged(nameof(Preset));
             }
         }
     }
