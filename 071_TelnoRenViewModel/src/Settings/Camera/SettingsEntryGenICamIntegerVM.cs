@@ -77,9 +77,9 @@ public sealed class SettingsEntryGenICamIntegerVM : SettingsEntryLongVM, IDispos
                 long inc = Increment.Value;
                 if (inc > 0)
                 {
-                    // The % operator keeps the sign of the dividend, so this truncates toward zero
-                    // rather than toward Min. With inc 4, 10 becomes 8 and -10 becomes -8.
-                    value -= value % inc;
+                    // The offset from Min is truncated toward zero, so the value lands on Min plus
+                    // whole steps. With Min 3 and inc 4, 10 becomes 7.
+                    value -= (value - (Min ?? 0)) % inc;
                 }
             }
             base.Value = value;
@@ -166,7 +166,7 @@ public sealed class SettingsEntryGenICamIntegerVM : SettingsEntryLongVM, IDispos
                     {
                         // This uses the same truncating snap as the Value setter, so the written
                         // value matches the displayed one.
-                        setting.Value = newValue.Item1 - (newValue.Item1 % Increment.Value);
+                        setting.Value = newValue.Item1 - ((newValue.Item1 - (Min ?? 0)) % Increment.Value);
                     }
                     else
                     {
