@@ -50,15 +50,21 @@ public sealed class LightingDimmingVM : ReactiveObject, ILightingDimmingVM
     }
 
     /// <summary>
-    /// Snaps any value to the nearest allowed step, e.g. 35 becomes 25 or 50 depending on how ties
-    /// are broken. The snapped value is written back, which raises ValueChanged again with a value
-    /// already in the list, so the loop ends.
+    /// Snaps any value to an allowed step: the next step in the direction of the change when there
+    /// is one, otherwise the nearest step. The snapped value is written back, which raises
+    /// ValueChanged again with a value already in the list, so the loop ends.
     /// </summary>
     private void DimPercentageOnValueChanged(uint value, bool updating)
     {
         if (!_validValues.Contains(value))
         {
-            value = BinarySearchUtils.BinarySearchNearest(_validValues, value);
+            var previous = _settings.DimPercentage;
+            if (value > previous && value < _validValues[^1])
+                value = _validValues.Find(v => v > value);
+            else if (value < previous && value > _validValues[0])
+                value = _validValues.FindLast(v => v < value);
+            else
+                value = BinarySearchUtils.BinarySearchNearest(_validValues, value);
         }
         _settings.DimPercentage = value;
 
