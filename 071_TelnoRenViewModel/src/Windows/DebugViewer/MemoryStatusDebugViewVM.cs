@@ -44,6 +44,7 @@ public sealed class MemoryStatusDebugViewVM : ReactiveObject, IMemoryStatusDebug
     /// </summary>
     private void Refresh()
     {
+        _currentProcess.Refresh();
         this.RaisePropertyChanged(nameof(GCTotalMemory));
         this.RaisePropertyChanged(nameof(NonpagedSystemMemorySize64));
         this.RaisePropertyChanged(nameof(PagedMemorySize64));
