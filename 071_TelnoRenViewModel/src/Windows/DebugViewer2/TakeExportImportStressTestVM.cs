@@ -42,8 +42,12 @@ namespace TelnoRen.ViewModel.Windows.DebugViewer2
 
 		private async Task ExportImportAsync()
 		{
-			// With no selection this returns at once, so the outer loop spins without waiting.
-			if (_stackVM.SelectedTake == null) return;
+			// With no selection this waits briefly and returns, so the outer loop polls for a selection.
+			if (_stackVM.SelectedTake == null)
+			{
+				await Task.Delay(TimeSpan.FromMilliseconds(150));
+				return;
+			}
 
 			var take = _stackVM.SelectedTake as StackTakeVM;
 
