@@ -72,6 +72,8 @@ public class FileDownloadServiceHttpClientWin32
                                                    HttpCompletionOption.ResponseHeadersRead,
                                                    cancellationToken);
 
+        response.EnsureSuccessStatusCode();
+
         using var httpStream = await response.Content.ReadAsStreamAsync(cancellationToken);
 
         // Without a Content-Length header the expected total stays at Int64.MaxValue, so consumers
