@@ -37,9 +37,10 @@ public static class GlobalBufferMemoryTracker
     /// <returns>True if allocation succeeded, false if exceeded global limit.</returns>
     public static bool TryAllocate(long bytes)
     {
-        // With no limit the request succeeds and the running total is left unchanged.
+        // With no limit the request succeeds and is added to the running total.
         if (_maxBytes <= 0) // unlimited
         {
+            Interlocked.Add(ref _totalAllocatedBytes, bytes);
             return true;
         }
 
