@@ -41,7 +41,21 @@ namespace MelraLin.Job.BaseJob
 
 				// The factory falls back to the current scheduler when taskScheduler is null;
 				// Unwrap yields the inner task instead of the Task of Task.
-				var result = await RunOnScheduler(new TaskFactory(CancellationTokenSource.Token, TaskCreationOptions.DenyChildAttach, TaskContinuationOptions.None, taskScheduler), StartInternal).ConfigureAwait(false);
+				TResult result;
+
+				try
+				{
+					result = await RunOnScheduler(new TaskFactory(CancellationTokenSource.Token, TaskCreationOptions.DenyChildAttach, TaskContinuationOptions.None, taskScheduler), StartInternal).ConfigureAwait(false);
+				}
+				catch (OperationCanceledException) when (!_tcs.Task.IsCompleted)
+				{
+					// The factory skipped StartInternal because the token was already cancelled.
+					_tcs.TrySetCanceled();
+
+					State = JobState.Done;
+
+					throw;
+				}
 
 				return result;
 			}
