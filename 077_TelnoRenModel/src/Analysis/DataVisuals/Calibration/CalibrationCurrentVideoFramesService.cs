@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reactive.Disposables;
 using System.Threading.Tasks;
 
 using DynamicData;
@@ -32,7 +33,6 @@ public sealed class CalibrationCurrentVideoFramesService : ICalibrationCurrentVi
 {
     private readonly ICaptureModel _captureModel;
     private readonly IPlaybackModel _playbackModel;
-    private IVideoStreamDecoder? _decoder;
 
     public CalibrationCurrentVideoFramesService(
         IPlaybackModel     playbackModel,
@@ -73,6 +73,7 @@ public sealed class CalibrationCurrentVideoFramesService : ICalibrationCurrentVi
 
                 var frames = new List<Ref<IVideoFrame>>();
                 var skippedFrames = 0;
+                IVideoStreamDecoder? cameraDecoder = null;
 
                 var frameCollectionItem = new CalibrationVideoFrames(viewId, default, frames);
 
@@ -92,10 +93,9 @@ public sealed class CalibrationCurrentVideoFramesService : ICalibrationCurrentVi
                         }
                         else
                         {
-                            // The shared _decoder is recreated when the media type changes, so
-                            // cameras with different media types can replace each other's decoder
-                            // between callbacks.
-                            if (DecodeFrameIfNecessary(frame, ref _decoder) is { } decodedFrame)
+                            // Each camera has its own decoder, recreated when its media type
+                            // changes.
+                            if (DecodeFrameIfNecessary(frame, ref cameraDecoder) is { } decodedFrame)
                             {
                                 frames.Add(decodedFrame);
                             }
@@ -114,6 +114,9 @@ public sealed class CalibrationCurrentVideoFramesService : ICalibrationCurrentVi
                 {
                     disposable.Add(disposableVideoSink);
                 }
+
+                // Added after the sink, so the decoder is released once no callback can use it.
+                disposable.Add(Disposable.Create(() => cameraDecoder?.Dispose()));
 
                 // A closure is stored rather than the number, because skippedFrames keeps changing
                 // in the callback until the sinks are disposed.
@@ -226,6 +229,7 @@ public sealed class CalibrationCurrentVideoFramesService : ICalibrationCurrentVi
                     var frames = new List<Ref<IVideoFrame>>();
 
                     var filePath = videoClip.VideoFilePathAbsolute;
+                    IVideoStreamDecoder? clipDecoder = null;
 
                     // Special CCxT case of no video clips
                     if (!string.IsNullOrWhiteSpace(filePath))
@@ -246,12 +250,14 @@ public sealed class CalibrationCurrentVideoFramesService : ICalibrationCurrentVi
                             }
 
                             // If a frame is returned, it needs decoding
-                            if (DecodeFrameIfNecessary(frame, ref _decoder) is { } decodedFrame)
+                            if (DecodeFrameIfNecessary(frame, ref clipDecoder) is { } decodedFrame)
                             {
                                 // And add it to the frames collection
                                 frames.Add(decodedFrame);
                             }
                         }
+
+                        clipDecoder?.Dispose();
                     }
 
                     // Identify the video file by its path
