@@ -64,10 +64,13 @@ public sealed class MotionCaptureLiveModel : IMotionCaptureLiveModel
             .Select(service => service.IsLoading)
             .Switch();
 
-        // Emits a loading value only after it has held for 10 seconds with no change, so short
-        // loads never show as long.
+        // Emits true only after loading has held for 10 seconds with no change, and false at once,
+        // so short loads never show as long.
         IsLongLoading = IsLoading
-            .Throttle(TimeSpan.FromSeconds(10));
+            .Select(isLoading => isLoading
+                ? Observable.Return(true).Delay(TimeSpan.FromSeconds(10))
+                : Observable.Return(false))
+            .Switch();
 
         IsPersonDetected = motionCaptureLiveService
             .Select(service => service.IsPersonDetected)
