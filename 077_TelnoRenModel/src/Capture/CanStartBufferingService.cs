@@ -159,7 +159,16 @@ public sealed class CanStartBufferingService : ICanStartBufferingService
     private async void CheckStudentCoMAndFootLength()
     {
         string text = string.Empty;
-        DateTime lastDate = await _unitOfWork.DoReadOnlyAsync((IScDbContext db) => db.GetLatestSessionDateForStudent(_activeStudentService.ActiveStudent.Id));
+        DateTime lastDate;
+        try
+        {
+            lastDate = await _unitOfWork.DoReadOnlyAsync((IScDbContext db) => db.GetLatestSessionDateForStudent(_activeStudentService.ActiveStudent.Id));
+        }
+        catch (Exception ex)
+        {
+            Log.Model.Error(ex, (StringIfNotFormattableStringAdapter)"Reading the latest session date for the student failed");
+            return;
+        }
         // TimeSpan.Days counts whole days only, so 7 days and 23 hours is still 7 and gives no
         // reminder; the gap must reach 8 full days.
         if ((DateTime.Now - lastDate).Days > 7)
