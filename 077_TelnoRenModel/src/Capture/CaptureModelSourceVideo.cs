@@ -478,7 +478,20 @@ public sealed class CaptureModelSourceVideo: ReactiveObject, ICaptureModelSource
             {
                 // A caller that joined an in-flight start awaits the same task and gets the same
                 // scope instance as the caller that created it.
-                var scope = await taskToWaitFor;
+                IVideoDeviceStartScope? scope;
+                try
+                {
+                    scope = await taskToWaitFor;
+                }
+                catch
+                {
+                    // A failed start is forgotten so the next call starts the device again.
+                    using (_syncRoot.EnterScope())
+                    {
+                        if (ReferenceEquals(_startScopeTask, taskToWaitFor)) _startScopeTask = null;
+                    }
+                    throw;
+                }
                 bool adopted;
                 using (_syncRoot.EnterScope())
                 {
@@ -487,6 +500,8 @@ public sealed class CaptureModelSourceVideo: ReactiveObject, ICaptureModelSource
                     // release it.
                     adopted = !_isDisposed;
                     if (adopted) _startScope = scope;
+                    // A start that produced no scope is forgotten so the next call tries again.
+                    if (scope is null && ReferenceEquals(_startScopeTask, taskToWaitFor)) _startScopeTask = null;
                 }
                 // Only the caller that created the task disposes an orphaned scope, so callers
                 // that joined the same task do not dispose it twice.
