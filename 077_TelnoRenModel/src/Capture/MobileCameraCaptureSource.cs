@@ -279,8 +279,14 @@ public sealed class MobileCameraCaptureSource :
             _sinksEncoding.Add(sink);
         }
 
-        // Unlike the buffering removal, this removal runs without `_syncRoot`.
-        return Disposable.Create((_sinksEncoding, sink), static v => v._sinksEncoding.Remove(v.sink));
+        // Like the buffering removal, this removal runs under `_syncRoot`.
+        return Disposable.Create((source: this, sink), static v =>
+        {
+            using (v.source._syncRoot.EnterScope())
+            {
+                v.source._sinksEncoding.Remove(v.sink);
+            }
+        });
     }
 
     /// <summary>
@@ -690,12 +696,15 @@ public sealed class MobileCameraCaptureSource :
             // Close the start gate and cancel every in-flight start, so none of them
             // issues device IO on a disposed source.
             CancellationTokenSource[] startsInFlight;
+            AwaitableDisposable<IDisposable> acquireLock;
             using (_syncRoot.EnterScope())
             {
                 _startsClosed = true;
                 startsInFlight = _startsInFlight.ToArray();
+                acquireLock = _bufferingLock.LockAsync();
             }
             CancelStarts(startsInFlight);
+            _ = StopOnDisposeAsync(acquireLock);
         }
         finally
         {
@@ -708,5 +717,21 @@ public sealed class MobileCameraCaptureSource :
     public override string ToString()
     {
         return $"MobileCameraCaptureSource({_device.DeviceName})";
+    }
+
+    private async Task StopOnDisposeAsync(AwaitableDisposable<IDisposable> acquireLock)
+    {
+        try
+        {
+            using (await acquireLock)
+            {
+                await StopDeviceAsync();
+            }
+        }
+        catch (Exception e)
+        {
+            Log.Video.Error(e,
+                $"MobileCameraCaptureSource: Failed to stop {_device.DeviceName} on dispose");
+        }
     }
 }
