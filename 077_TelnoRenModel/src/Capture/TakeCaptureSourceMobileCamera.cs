@@ -150,6 +150,8 @@ public sealed partial class TakeCaptureSourceMobileCamera : ITakeDataCaptureSour
 
                 // A cancelled token ends the loop early, keeping whatever frames were already
                 // collected.
+                try
+                {
                 while (remaining > TimeSpan.Zero && !cancellationToken.IsCancellationRequested)
                 {
                     // Each pull asks for at most 500 ms. A 6 s window needs at least 12 pulls, and
@@ -180,6 +182,14 @@ public sealed partial class TakeCaptureSourceMobileCamera : ITakeDataCaptureSour
                     // drain that returns early therefore leads to another pull, and a slow one
                     // uses up the window sooner.
                     remaining -= drainElapsed;
+                }
+                }
+                catch
+                {
+                    foreach (var frame in frames)
+                        frame.Dispose();
+                    UnsubscribeFileTransfer();
+                    throw;
                 }
 
                 if (frames.Count > 0)
