@@ -217,6 +217,7 @@ internal sealed class TakeCaptureSourceVideo : TakeCaptureSourceBase
             // The timestamps file sits next to the clip under the same base name. For example, a
             // clip at "C:\v\clip.mp4" gets "C:\v\clip-timestamps.txt".
             var timestampsPath = WithFileNameSuffix(newFilePath.FullName, "-timestamps", ".txt");
+            newFilePath.Directory.Create();
             await System.IO.File.WriteAllTextAsync(timestampsPath, data.TimeStampsFileData, ct);
         }
 
