@@ -149,12 +149,22 @@ namespace TelnoRen.Model.Collect
 
 			public string? Warning { get; set; }
 
-			public bool Initialized { get; set; }
+			private bool _initialized;
+
+			public bool Initialized
+			{
+				get => _initialized;
+				set => this.RaiseAndSetIfChanged(ref _initialized, value);
+			}
 
 			/// <summary>
-			/// Reports success without doing any work.
+			/// Marks the initializer as initialized and reports success without other work.
 			/// </summary>
-			public bool Initialize() => true;
+			public bool Initialize()
+			{
+				Initialized = true;
+				return true;
+			}
 		}
 	}
 }
