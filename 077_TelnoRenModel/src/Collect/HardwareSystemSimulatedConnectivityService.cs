@@ -488,9 +488,11 @@ public sealed partial class HardwareSystemSimulatedConnectivityService : IHardwa
                 try
                 {
                     // Stored virtual force plates hold only a version number; restore looks up the
-                    // force plate of the sensor plate version with that number and assigns a new
+                    // first known force plate version with that number and assigns a new
                     // counter.
-                    var startupVersion = SensorPlateVersions.TryGetFromVersionNumber(entry.ForcePlateVersionNumber)?.ForcePlate;
+                    var startupVersion = SensorPlateVersions.AllKnownVersions
+                        .FirstOrDefault(v => v.ForcePlate?.Version == entry.ForcePlateVersionNumber)
+                        ?.ForcePlate;
                     if (startupVersion == null)
                     {
                         Log.Model.Warn($"Skipping virtual force plate restore: unknown version {entry.ForcePlateVersionNumber}");
