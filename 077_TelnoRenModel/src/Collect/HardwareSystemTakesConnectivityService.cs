@@ -6,6 +6,8 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Reactive.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading.Tasks;
 using TelnoRen.Collect.HardwareVersions;
 using DynamicData;
@@ -264,14 +266,15 @@ public sealed class HardwareSystemTakesConnectivityService :
                 .Where(x => x != null);
 #pragma warning restore IDE0305
 
-        // The pressure list is replaced through a diff against the new entries, so identifiers
-        // present in both takes are kept rather than removed and re-added.
+        // The pressure list is replaced as a whole in one edit, so entries always refer to the
+        // currently loaded take.
         _pressurePadDevicesEntry = ObservableChangeSet.Create<DeviceEntry<PressurePadIdentifier>>(list =>
             pressurePadsInTakeObs.Subscribe(v =>
             {
-                list.Edit(_ =>
+                list.Edit(l =>
                 {
-                    list.EditDiff(v);
+                    l.Clear();
+                    l.AddRange(v);
                 });
             })).AddKey(v => v.ID).AsObservableCache();
 
@@ -300,22 +303,24 @@ public sealed class HardwareSystemTakesConnectivityService :
                         return items;
 
                     // Each archived entry whose name ends with a take video's file name is
-                    // extracted to the temp folder. For N entries and M videos this is N×M name
-                    // checks.
+                    // extracted to a folder for this archive under the temp folder. For N entries
+                    // and M videos this is N×M name checks.
                     using var archive = ZipFile.OpenRead(v.TestTakeInfo.TakeFilepath.FullName);
+                    var takeTempDir = Directory.CreateDirectory(Path.Combine(applicationPaths.TempDir.FullName,
+                        Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(v.TestTakeInfo.TakeFilepath.FullName)))));
                     foreach (var entry in archive.Entries)
                     {
                         foreach (var video in v.TakeWithData.Entity.Data.Videos)
                         {
-                            var dstFilePath = Path.Combine(applicationPaths.TempDir.FullName,
+                            var dstFilePath = Path.Combine(takeTempDir.FullName,
                                 new FileInfo(video.VideoFilePathAbsolute).Name);
 
                             if (!entry.FullName.EndsWith(new FileInfo(video.VideoFilePathAbsolute).Name,
                                 StringComparison.Ordinal)) continue;
 
-                            // An existing file of the same name in the temp folder is reused, not
-                            // overwritten. Two takes whose videos share a file name therefore
-                            // resolve to the first one extracted.
+                            // An existing file of the same name in this archive's folder is reused,
+                            // not overwritten. Each archive has its own folder, so takes whose
+                            // videos share a file name do not collide.
                             if (!File.Exists(dstFilePath))
                                 entry.ExtractToFile(dstFilePath);
 
@@ -722,7 +727,7 @@ public sealed class HardwareSystemTakesConnectivityService :
 
     /// <summary>
     /// Equality and hashing use only the identifier, so entries from different loads of the same
-    /// device compare equal. This is what lets the pressure list diff keep them.
+    /// device compare equal.
     /// </summary>
     private readonly struct DeviceEntry<T>(T id, ITakeWithData take) : IEquatable<DeviceEntry<T>>
     {
