@@ -327,10 +327,19 @@ public sealed class SimDeviceInventory : ISimDeviceInventory
             return;
         }
 
-        // Entries are taken as stored; a bad kind string makes SimDeviceKind.Parse throw a
-        // FormatException, which this method does not catch.
-        _forcePlates = dto.ForcePlates.Select(FromJson).ToList();
-        _pressurePads = dto.PressurePads.Select(FromJson).ToList();
+        // Entries are taken as stored; a bad kind string or a missing list moves the file aside
+        // like any other unreadable file.
+        try
+        {
+            var forcePlates = dto.ForcePlates.Select(FromJson).ToList();
+            var pressurePads = dto.PressurePads.Select(FromJson).ToList();
+            _forcePlates = forcePlates;
+            _pressurePads = pressurePads;
+        }
+        catch (Exception ex) when (ex is FormatException or ArgumentException)
+        {
+            BackupAndReset("Sim device inventory file has unreadable entries; backed up and starting fresh");
+        }
     }
 
     private void BackupAndReset(string logMessage)
