@@ -119,9 +119,9 @@ namespace TelnoRen.Model.Collect
                 long firstT = 0L;
                 long lastT = 0L;
                 var rawSamples = pp.Data.Samples;
-                // Any difference in the whole plate version triggers this branch, including
-                // force-plate-only changes; the recorded version must then have a pressure pad.
-                if (!activeSensorPlateVersion.Equals(takesFileSensorPlateVersion))
+                // Only a difference in the pressure pad version triggers this branch, and only when
+                // the recorded version has a pressure pad.
+                if (takesFileSensorPlateVersion.PressurePad != null && !activeSensorPlateVersion.PressurePad.Equals(takesFileSensorPlateVersion.PressurePad))
                 {
                     // If we have changed the data version of the pressure pad then we need to specify some optional settings
                     var filterConfiguration = takesFileSensorPlateVersion.PressurePad.DefaultFilterConfig;
