@@ -213,8 +213,11 @@ public sealed class AutoImportService : IAutoImportService, IDisposable
                 Interlocked.Increment(ref _stopCount);
             }
 
-            // Cancel any pending operations
-            _cts?.Cancel();
+            // Cancel any pending operations only on a real stop; a restart keeps queued imports running
+            if (skipWaitingImports)
+            {
+                _cts?.Cancel();
+            }
 
             // Dispose the watcher
             if (_watcher != null)
@@ -722,8 +725,9 @@ public sealed class AutoImportService : IAutoImportService, IDisposable
             var destinationPath = FileNameUtils.GetUniqueFilePath(importedFolder, fileInfo.Name);
 
             // The destination is inside the watched folder. With subfolders included, the watcher
-            // reports this move as a rename that ends in .take, so the moved file is queued for
-            // import again.
+            // reports this move as a rename that ends in .take, so the destination is tracked as
+            // imported before the move and the queued import skips it.
+            _importedFiles.TryAdd(destinationPath, 0);
             File.Move(fileInfo.FullName, destinationPath);
             Log.Model.Debug($"Moved imported file to: {destinationPath}");
         }
