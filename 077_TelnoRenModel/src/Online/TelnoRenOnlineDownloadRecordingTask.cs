@@ -168,6 +168,7 @@ public sealed class TelnoRenOnlineDownloadRecordingTask : ITask, IDisposable
     public Task RetryAsync()
     {
         TaskRetrying?.Invoke();
+        HasIssue = false;
         return CreateAndStartAsync();
     }
 
@@ -258,7 +259,8 @@ public sealed class TelnoRenOnlineDownloadRecordingTask : ITask, IDisposable
             IsIndeterminate = false;
             await fileDownloadService.DownloadFileAsync(new Uri(url), new FileInfo(downloadFilePath),
                 new Dictionary<string, string>(),
-                FileMode.Create, progressReporter);
+                FileMode.Create, progressReporter, _cancellationTokenSource.Token);
+            _cancellationTokenSource.Token.ThrowIfCancellationRequested();
 
             // The category is compared by its integer value, so the two enums must keep matching
             // numbers for live lessons to be filed as lessons rather than takes.
