@@ -212,6 +212,7 @@ public sealed class TelnoRenOnlineDownloadTakeTask : ITask
     /// </summary>
     public Task RetryAsync()
     {
+        HasIssue = false;
         TaskRetrying?.Invoke();
         return CreateAndStartAsync();
     }
@@ -369,9 +370,11 @@ public sealed class TelnoRenOnlineDownloadTakeTask : ITask
                 // catch blocks below then clean up every temp file, including the ones that
                 // finished.
                 downloadTasks.AddRange(downloadInfos.Select(downloadInfo => client.DownloadFileAsync(downloadInfo.Url,
-                    downloadInfo.File, [], FileMode.Create, downloadInfo.Progress)));
+                    downloadInfo.File, [], FileMode.Create, downloadInfo.Progress,
+                    _cancellationTokenSource.Token)));
 
                 await Task.WhenAll(downloadTasks);
+                _cancellationTokenSource.Token.ThrowIfCancellationRequested();
 
                 // Check for mp4 in case not sent back correctly in send mode
                 foreach (var kvp in downloadedFilePaths.ToDictionary(e => e.Key, e => e.Value))
