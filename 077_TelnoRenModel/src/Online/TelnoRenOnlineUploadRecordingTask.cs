@@ -306,6 +306,8 @@ public sealed class TelnoRenOnlineUploadRecordingTask : ITask
                 _applicationPaths.TempDir.FullName,
                 Path.GetRandomFileName() + ".png"));
 
+        try
+        {
         var postRecordingDto = GetPostRecordingDto();
         // This fills postRecordingDto.VideoClips, so it has to run after the DTO is built and
         // before the upload job receives it.
@@ -313,7 +315,7 @@ public sealed class TelnoRenOnlineUploadRecordingTask : ITask
 
         var progress = new Progress<IDataSendProgress>();
         var progressObservable = progress.CreateTransferEstimationObservable();
-        // The subscription is disposed when this method returns, so progress reports stop after
+        // The subscription is disposed when the try block ends, so progress reports stop after
         // the upload and sharing finish or fail.
         using var subscription = progressObservable.Subscribe(
             transferEstimationData =>
@@ -345,8 +347,6 @@ public sealed class TelnoRenOnlineUploadRecordingTask : ITask
             _dataFiles,
             _cancellationTokenSource.Token);
 
-        try
-        {
             var uploadJobResult = await recordingUploadJob.RunAsync();
 
             await ShareUploadedRecordingAsync(uploadJobResult.CreateRecordingResult.RecordingId);
@@ -474,9 +474,9 @@ public sealed class TelnoRenOnlineUploadRecordingTask : ITask
                     videoClip.SizeWidth = mainStream.Width;
                     videoClip.SizeHeight = mainStream.Height;
                     videoClip.Duration = mainStream.Duration;
-                    // Time per frame, e.g. a 2 s stream at 50 fps gives 2 s / 50 = 40 ms; the
+                    // Time per frame, e.g. a stream at 50 fps gives 1 s / 50 = 20 ms; the
                     // frame rate is cast to double so the division keeps the fraction.
-                    videoClip.Resolution = TimeSpan.FromTicks((long)(mainStream.Duration.Ticks / (double)mainStream.FrameRate));
+                    videoClip.Resolution = TimeSpan.FromTicks((long)(TimeSpan.TicksPerSecond / (double)mainStream.FrameRate));
                     videoClip.FrameRate = (double)mainStream.FrameRate;
                     // Frame count from duration times rate, truncated toward zero, e.g. 2.5 s at
                     // 30 fps gives 75 frames.
