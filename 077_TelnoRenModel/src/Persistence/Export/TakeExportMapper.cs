@@ -305,11 +305,11 @@ internal static partial class TakeExportMapper
                     clip.SizeWidth = videoStream.Width;
                     clip.SizeHeight = videoStream.Height;
                     clip.DurationTicks = videoStream.Duration.Ticks;
-                    // Frame duration is total duration divided by the frame rate; for example, a 2
-                    // s clip at 240 fps gives 20,000,000 / 240 ≈ 83,333 ticks per frame. A frame
+                    // Frame duration is one second divided by the frame rate; for example, 240
+                    // fps gives 10,000,000 / 240 ≈ 41,666 ticks per frame. A frame
                     // rate of zero makes the double division yield infinity or NaN, and the cast
                     // to long then gives an undefined value rather than throwing.
-                    clip.ResolutionTicks = (long)(videoStream.Duration.Ticks / (double)videoStream.FrameRate);
+                    clip.ResolutionTicks = (long)(TimeSpan.TicksPerSecond / (double)videoStream.FrameRate);
                     clip.FrameRate = (double)videoStream.FrameRate;
                     // The frame count is truncated, not rounded. For example, 1.999 s at 240 fps
                     // gives 479.76 and is stored as 479.
