@@ -843,7 +843,7 @@ namespace TelnoRen.Model.Persistence.Export
                 var handicap = SelectData(studentDataNode, "Handicap");
                 var info = SelectData(studentDataNode, "Info");
                 // Only the exact text "True" counts; this flag sets left-handedness in Import.
-                var links = SelectData(studentDataNode, "Links").Equals("True");
+                var links = string.Equals(SelectData(studentDataNode, "Links"), "True");
                 var student = new StudentData
                 {
                     Firstname = firstname,
@@ -1518,8 +1518,8 @@ namespace TelnoRen.Model.Persistence.Export
                 if(trackmanData.LaunchMonitorType == LaunchMonitorTypeEnum.GaldaRio && takeExportVersion <= 5)
                 {
                     // the trajectory file path was not set on legacy formats
-                    var traj = _filesService.TryGetBallTrajectory(trackmanData.BallTrajectoryFilePath);
-                    if (traj.Any())
+                    var traj = TryParseBallTrajectoryFromXml(launchMonitorDataNode);
+                    if (traj != null && traj.Any())
                     {
                         // traj[^1] is the last point; Any() above guarantees the list is not
                         // empty.
