@@ -140,7 +140,7 @@ public sealed class VideoClipImporter
             videoClip.SizeWidth = videoProbeResult.Width;
             videoClip.SizeHeight = videoProbeResult.Height;
             videoClip.Duration = videoProbeResult.Duration;
-            videoClip.Resolution = TimeSpan.FromTicks((long)(videoProbeResult.Duration.Ticks / videoProbeResult.FrameRate));
+            videoClip.Resolution = TimeSpan.FromTicks((long)(TimeSpan.TicksPerSecond / videoProbeResult.FrameRate));
             videoClip.FrameRate = videoProbeResult.FrameRate;
             videoClip.TotalFrames = (int)(videoProbeResult.Duration.TotalSeconds * videoProbeResult.FrameRate);
         }
