@@ -201,7 +201,9 @@ public sealed class Office365EmailProvider : IEmailProvider, IDisposable
 
                 try {
                     // Create a temporary file to convert stream to FileStream
-                    var tempFile = Path.Combine(Path.GetTempPath(),
+                    var tempDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+                    Directory.CreateDirectory(tempDir);
+                    var tempFile = Path.Combine(tempDir,
                         string.IsNullOrEmpty(attachment.Name) ? $"attachment_{Guid.NewGuid():N}" : attachment.Name);
 
                     // The writing stream must be closed before the file is reopened for reading,
@@ -233,6 +235,7 @@ public sealed class Office365EmailProvider : IEmailProvider, IDisposable
                             try
                             {
                                 File.Delete(tempFile);
+                                Directory.Delete(tempDir);
                             }
                             catch { /* ignore deletion errors */ }
                         }
@@ -409,9 +412,10 @@ public sealed class Office365EmailProvider : IEmailProvider, IDisposable
                 );
 
                 // Track progress for the upload
+                var totalLength = fileStream.Length;
                 var progress = new Progress<long>(bytesUploaded =>
                 {
-                    Log.General.Debug($"Upload progress for {fileName}: {(double)bytesUploaded / fileStream.Length:P2}");
+                    Log.General.Debug($"Upload progress for {fileName}: {(double)bytesUploaded / totalLength:P2}");
                 });
 
                 // Seek to the beginning of the stream before uploading
