@@ -131,7 +131,8 @@ public static class SystemModelConfiguration
             .Register(c => new StationDeviceFilter(
                 c.ResolveNamed<DevicesToCaptureModel>("inner"),
                 c.Resolve<IStationModel>()))
-            .As<DevicesToCaptureModel>();
+            .As<DevicesToCaptureModel>()
+            .SingleInstance();
 
         // Register system components manager
         builder
