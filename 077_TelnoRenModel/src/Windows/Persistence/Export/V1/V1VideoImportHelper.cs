@@ -185,7 +185,7 @@ public sealed class V1VideoImportHelper : BaseMDBParser
                LaunchAngle = GetDouble(dbRecordReader, "LaunchAngle") ?? default,
                ApproachAngle = (V1ApproachAngle)(GetDouble(dbRecordReader, "ApproachAngle") ?? default),
                HCurving = GetDouble(dbRecordReader, "HCurving") ?? default,
-               VCurving = GetDouble(dbRecordReader, "HCurving") ?? default,
+               VCurving = GetDouble(dbRecordReader, "VCurving") ?? default,
                Trajectory = GetDouble(dbRecordReader, "Trajectory") ?? default,
                TabDate = GetDateTime(dbRecordReader, "TabDate") ?? default
            };
