@@ -192,11 +192,16 @@ public sealed class AxioForceClockSync : IDisposable
         if (_method != ClockSyncMethod.NtpSync)
             return null;
 
-        _strategy ??= ClockSyncStrategyFactory.Create(
-            _method,
-            _systemClock,
-            _sdkSyncFunc
-        );
+        if (_strategy == null)
+        {
+            var created = ClockSyncStrategyFactory.Create(
+                _method,
+                _systemClock,
+                _sdkSyncFunc
+            );
+            if (created != null && Interlocked.CompareExchange(ref _strategy, created, null) != null)
+                created.Dispose();
+        }
         return _strategy as NtpClockSyncStrategy;
     }
 
