@@ -187,8 +187,8 @@ public sealed class AxioForceNativeWrapper : IDisposable
             _pollingThread.Start();
 
             // _isInitialized is set only after the poll thread starts. Clock sync creation below
-            // happens after this, so a failure there goes to the catch and shuts the wrapper down
-            // while _isInitialized stays true.
+            // happens after this, so a failure there goes to the catch, which stops the poll
+            // thread, clears _isInitialized and shuts the wrapper down.
             _isInitialized = true;
 
             if (_clockFactory != null && _clockSyncMethod != ClockSyncMethod.None)
@@ -228,7 +228,13 @@ public sealed class AxioForceNativeWrapper : IDisposable
         catch (Exception ex)
         {
             if (initializedWrapper)
+            {
+                _pollingCts?.Cancel();
+                try { _pollingThread?.Join(TimeSpan.FromSeconds(2)); }
+                catch { /* ignore */ }
+                _isInitialized = false;
                 AxioForceWrapperApi.wrapper_shutdown();
+            }
             Log.Collect.Error(ex, "Failed to initialize AxioForce native wrapper.");
             return false;
         }
