@@ -74,7 +74,7 @@ namespace MelraLin.Win32.Time;
 
     private long GetTime()
     {
-      return Now.Ticks;
+      return UtcNow.Ticks - new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc).Ticks;
     }
 
     public ClockEpoch Epoch => ClockEpoch.C2000Epoch;
