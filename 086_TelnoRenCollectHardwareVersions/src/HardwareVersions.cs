@@ -209,8 +209,9 @@ namespace TelnoRen.Collect.HardwareVersions
             // Each row runs across both pads, so 16 columns per pad gives 32 columns in all.
             Columns = 2 * internalPadColumns;
 
-            // The overall width is two pad widths only; leftRightPadGap is not added to it.
-            Size = new SIDistance2D(2 * InternalPadSize.X, InternalPadSize.Y);
+            // The overall width runs from the origin to the right edge of the right pad, so it
+            // includes leftRightPadGap.
+            Size = new SIDistance2D(RightPadBounds.Right, InternalPadSize.Y);
 
             // Spans from the bottom-left of the left sensitive area to the top-right of the right
             // one, so it includes the gap between the two sensitive areas.

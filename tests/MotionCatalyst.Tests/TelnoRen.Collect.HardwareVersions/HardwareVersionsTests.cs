@@ -92,8 +92,8 @@ namespace MotionCatalyst.Tests.TelnoRenCollectHardwareVersions
             Assert.Equal(430, layout.RightPadSensitiveBounds.Left.Millimeters, 9);
             Assert.Equal(4, layout.Rows);
             Assert.Equal(4, layout.Columns);
-            // The overall size is two pad widths; the gap is not added.
-            Assert.Equal(800, layout.Size.X.Millimeters, 9);
+            // The overall size runs to the right pad's right edge, so it includes the gap.
+            Assert.Equal(810, layout.Size.X.Millimeters, 9);
         }
 
         [Fact]
