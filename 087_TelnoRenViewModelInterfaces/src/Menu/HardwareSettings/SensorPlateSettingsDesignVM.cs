@@ -52,5 +52,7 @@ namespace TelnoRen.ViewModel.Interfaces.Menu.HardwareSettings
 
         public ObservableCollection<SensorPlateLayout> SensorPlateLayouts { get; private set; }
         public SensorPlateLayout SelectedSensorPlateLayout { get; set; }
+
+        public void Dispose() { }
     }
 }
