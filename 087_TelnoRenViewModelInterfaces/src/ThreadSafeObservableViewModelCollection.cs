@@ -156,14 +156,14 @@ namespace TelnoRen.ViewModel.Interfaces
 
                     goto case System.Collections.Specialized.NotifyCollectionChangedAction.Add;
 
-                // After clearing, the view models are rebuilt from the event's new item list.
+                // After clearing, the view models are rebuilt from the source collection.
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Reset:
                     Clear();
 
                     // Now Re-add them all
-                    for (int i = 0; i < e.NewItems.Count; i++)
+                    foreach (TModel model in _source)
                     {
-                        Add(CreateViewModel((TModel)e.NewItems[i]));
+                        Add(CreateViewModel(model));
                     }
                     break;
             }
