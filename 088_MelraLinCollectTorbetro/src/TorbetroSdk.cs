@@ -23,9 +23,10 @@ namespace MelraLin.Collect.Torbetro
 
             try
             {
-                // The loader's return value is ignored, so a false result (such as no AVX2) still
-                // leaves _initialized set to true; only a thrown exception marks failure.
-                TorbetroDllLoader.Instance.Initialize();
+                // A false result from the loader (such as no AVX2) marks failure, as does a
+                // thrown exception.
+                if (!TorbetroDllLoader.Instance.Initialize())
+                    throw new InvalidOperationException("Torbetro SDK DLLs could not be loaded.");
                 // Touching a type from TelroDex makes the managed assembly resolve here,
                 // inside the try, rather than later.
                 var e = default(StatusErrors);
