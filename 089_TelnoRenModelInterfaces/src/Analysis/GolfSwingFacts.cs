@@ -91,9 +91,8 @@ namespace TelnoRen.Model.Interfaces.Analysis
 
                 AddressPhase = addressPhaseInterval;
 
-                // Uses the TakeAway key, so the take-away interval below replaces it when the top
-                // of swing also exists.
-                Intervals[SwingPhases.TakeAway] = addressPhaseInterval;
+                // Stored under the Address key.
+                Intervals[SwingPhases.Address] = addressPhaseInterval;
             }
             if (startOfTakeAway != null && topOfSwing != null)
             {
