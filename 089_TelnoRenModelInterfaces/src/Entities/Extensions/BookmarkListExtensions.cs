@@ -72,15 +72,14 @@ public static class BookmarkListExtensions
         var existingBookmarks = existingTake.Bookmarks;
         var pairs = new List<(Bookmark existing, Bookmark incoming)>();
         var toAdd = new List<Bookmark>();
-        // This copy shrinks as matches are found, while the tracked collection is still searched
-        // in full.
+        // This copy shrinks as matches are found, and only it is searched for matches.
         var remainingExisting = new List<Bookmark>(existingBookmarks);
 
         foreach (var incoming in newBookmarks)
         {
-            // All existing bookmarks are searched, so two incoming bookmarks of one type pair with
-            // the same stored one, and the later values win.
-            var match = existingBookmarks.FirstOrDefault(e => BookmarkTypeAndTakeIdComparer.Equals(e, incoming));
+            // Only unmatched existing bookmarks are searched, so each stored one pairs with at most
+            // one incoming bookmark.
+            var match = remainingExisting.FirstOrDefault(e => BookmarkTypeAndTakeIdComparer.Equals(e, incoming));
             if (match != null)
             {
                 pairs.Add((match, incoming));
