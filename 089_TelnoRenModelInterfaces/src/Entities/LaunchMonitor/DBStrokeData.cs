@@ -36,7 +36,7 @@ public class DBStrokeData : EntityBaseClass
         LandingTotal = new DBLandingData(data.LandingTotal);
     }
 
-    [PrimaryKey(PrimaryKeyType.Identity, "LaunchMonitorDataID")]
+    [PrimaryKey(PrimaryKeyType.Foreign, "LaunchMonitorDataID")]
     public override int id { get; set; }
 
     [Nested(MapType = typeof(DBLandingData), ColumnPrefix = "LandingFlatImpact")]
