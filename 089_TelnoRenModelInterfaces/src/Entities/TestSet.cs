@@ -44,7 +44,7 @@ namespace TelnoRen.Model.Interfaces.Entities
         /// </summary>
         [HasMany(typeof(TestSetActivity), ColumnKey = "TestSetID", RelationType = RelationType.Set, Cascade = ManyRelationCascadeEnum.AllDeleteOrphan,
             Lazy = true, BatchSize = 10, Inverse = true)]
-        public virtual ICollection<TestSetActivity> Activities { get; set; } = new List<TestSetActivity>();
+        public virtual ICollection<TestSetActivity> Activities { get; set; } = new HashSet<TestSetActivity>();
 
         /// <summary>
         ///     Unique ID.
