@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using DynamicData;
@@ -21,12 +22,12 @@ namespace TelnoRen.ViewModel.Design
             // through the change stream. The subscriptions are not kept, which is acceptable for a
             // designer-only object.
             var capture = new SourceList<IViewPortWindowCaptureVM>();
-            capture.Connect().Bind(out _captureWindowVMs);
+            capture.Connect().Bind(out _captureWindowVMs).Subscribe();
             capture.Add(new ViewPortWindowCaptureDesignVM());
             capture.Add(new ViewPortWindowCaptureDesignVM());
 
             var playback = new SourceList<IViewPortWindowVM>();
-            playback.Connect().Bind(out _playbackWindowVMs);
+            playback.Connect().Bind(out _playbackWindowVMs).Subscribe();
             playback.Add(new ViewPortWindowPlaybackDesignVM());
             playback.Add(new ViewPortWindowPlaybackDesignVM());
             
