@@ -262,7 +262,10 @@ namespace TelnoRen.Model.Export
 				{
 					var rowList = node.SelectNodes("Row");
 
-					int[,] nData = new int[rowList.Count, rowList.Count];
+					int maxColumns = 0;
+					foreach (XmlNode r in rowList)
+						maxColumns = Math.Max(maxColumns, r.SelectNodes("Data").Count);
+					int[,] nData = new int[rowList.Count, maxColumns];
 
 					int rowCount = 0;
 					foreach (XmlNode rowNode in rowList)
@@ -502,7 +505,8 @@ namespace TelnoRen.Model.Export
 						}
 						var stream = File.Open(thumbnailFile, FileMode.Open);
 						var img = Image.FromStream(stream);
-						clip.Thumbnail = img;
+						clip.Thumbnail = new Bitmap(img);
+						img.Dispose();
 						stream.Close();
 					}
 					catch (Exception)
