@@ -96,12 +96,14 @@ namespace MelraLin.ObvaNex.Client.Jobs
                         CreateDataFileDtos = createDataFileDtos
                     }, cancellationToken);
 
-                // Created entries are matched back to local files by original file name. With two
-                // files of the same name, both entries map to the first one, and an unmatched name
-                // yields a default tuple with a null file.
+                // Created entries are matched back to local files by original file name. Each local
+                // file is matched at most once, so files of the same name are taken in order, and an
+                // unmatched name yields a default tuple with a null file.
+                var unmatchedDataFiles = _dataFiles.ToList();
                 foreach (var createdDataFileDto in createdDataFileResult.Data.CreatedDataFiles)
                 {
-                    var dataFileTuple = _dataFiles.FirstOrDefault(d => d.file.Name == createdDataFileDto.OriginalFileName);
+                    var dataFileTuple = unmatchedDataFiles.FirstOrDefault(d => d.file.Name == createdDataFileDto.OriginalFileName);
+                    unmatchedDataFiles.Remove(dataFileTuple);
 
                     var dataFileSendProgress = new Progress<IDataSendProgress>();
 
