@@ -138,9 +138,18 @@ public abstract class BaseTimeSeriesCalculation : IMetricCalculation
         out IPointOfInterest start,
         out IPointOfInterest end)
     {
-        // The selector here takes just the quantity, so any sample without a value adds a null to
+        // The selector here takes just the quantity, so samples without a value are dropped from
         // the array.
-        return GetRangeData(locations, timeSeries, out unit, out start, out end, static sample => sample.Value);
+        IQuantity[] values = GetRangeData(locations, timeSeries, out unit, out start, out end, static sample => sample.Value)
+            .OfType<IQuantity>()
+            .ToArray();
+
+        if (values.Length == 0)
+        {
+            throw new MetricCalculationException("No values found within the specified range.");
+        }
+
+        return values;
     }
 
     private static IMetricTimeSample?[] GetSamplesWithinRange(
