@@ -180,11 +180,18 @@ public record RawForceSample : ITimeSample<RawForceSample>, IValidate
     {
         if (other is null) return false;
         if (ReferenceEquals(this, other)) return true;
-        // Compares contents, unlike GetHashCode, which hashes the list and array by reference.
+        // Compares contents, as GetHashCode hashes them.
         return (ReferenceEquals(_indices, other._indices) || _indices.SequenceEqual(other._indices))
                && _values.AsSpan().SequenceEqual(other._values)
                && Time.Equals(other.Time);
     }
 
-    public override int GetHashCode() => HashCode.Combine(_indices, _values, Time);
+    public override int GetHashCode()
+    {
+        var hash = new HashCode();
+        foreach (var index in _indices) hash.Add(index);
+        foreach (var value in _values) hash.Add(value);
+        hash.Add(Time);
+        return hash.ToHashCode();
+    }
 }
