@@ -72,8 +72,18 @@ namespace MelraLin.MotionCatalyst.DomainModel.Protocol
         {
             unchecked
             {
-                return (Live.GetHashCode() * 397) ^ Playback.GetHashCode();
+                return (SetHash(Live) * 397) ^ SetHash(Playback);
             }
+        }
+
+        private static int SetHash(ISet<Type> set)
+        {
+            int hash = 0;
+            foreach (var type in set)
+            {
+                hash ^= type?.GetHashCode() ?? 0;
+            }
+            return hash;
         }
     }
 }
