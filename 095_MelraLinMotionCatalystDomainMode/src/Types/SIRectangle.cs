@@ -28,10 +28,10 @@ public readonly struct SIRectangle
 	public Length2d Center => BottomLeft + ((TopRight - BottomLeft) / 2);
 
 	public Length2d TopLeft => BottomLeft + new Length2d(Length.Zero, Height);
-	public Length2d TopCenter => BottomLeft + new Length2d(Width / 2, Height);
+	public Length2d TopCenter => TopRight + new Length2d(Width / 2, Length.Zero);
 
 	public Length2d BottomRight => TopRight - new Length2d(Length.Zero, Height);
-	public Length2d BottomCenter => BottomLeft + new Length2d(Width / 2, Length.Zero);
+	public Length2d BottomCenter => BottomLeft - new Length2d(Width / 2, Length.Zero);
 
 	public static SIRectangle Zero => default;
 
