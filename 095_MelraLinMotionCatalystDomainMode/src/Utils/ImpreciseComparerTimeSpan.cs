@@ -29,7 +29,7 @@ public sealed class ImpreciseComparerTimeSpan : IComparer<TimeSpan>, IEqualityCo
     {
         var ticks = _tolerance == 0
             ? obj.Ticks
-            : obj.Ticks - (obj.Ticks % _tolerance);
+            : 0L;
 
         return (int)ticks ^ (int)(ticks >> 32);
     }
