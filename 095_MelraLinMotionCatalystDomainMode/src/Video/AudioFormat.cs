@@ -47,10 +47,23 @@ public sealed class AudioFormat : IEquatable<AudioFormat>
     {
         unchecked
         {
-            // Hashes the three collection references, multiplying by 397 between terms. Overflow
-            // wraps because of unchecked.
-            return ((SampleFormats?.GetHashCode() ?? 0) * 397 ^ (SampleRates?.GetHashCode() ?? 0)) * 397
-                 ^ (ChannelLayouts?.GetHashCode() ?? 0);
+            // Hashes the elements of the three collections in order, multiplying by 397 between
+            // terms. Overflow wraps because of unchecked.
+            return (SequenceHash(SampleFormats) * 397 ^ SequenceHash(SampleRates)) * 397
+                 ^ SequenceHash(ChannelLayouts);
+        }
+    }
+
+    private static int SequenceHash<T>(IEnumerable<T> items)
+    {
+        if (items is null)
+            return 0;
+        unchecked
+        {
+            var hash = 17;
+            foreach (var item in items)
+                hash = hash * 31 + EqualityComparer<T>.Default.GetHashCode(item);
+            return hash;
         }
     }
 }
