@@ -53,10 +53,13 @@ public sealed class PressurePadStreamerZebris : PressurePadStreamerBase
 
     public override void Dispose()
     {
-        // Disposal does nothing unless initialization fully succeeded, so a failed or cancelled
-        // setup leaves the synchronizer and subscriptions in place.
+        // When initialization did not fully succeed, only the synchronizer and subscriptions are
+        // released.
         if (_initialized == false || _device == null)
         {
+            _deviceManager = null;
+            _subs.Dispose();
+            _synchronizer.Dispose();
             return;
         }
 
@@ -220,7 +223,13 @@ public sealed class PressurePadStreamerZebris : PressurePadStreamerBase
             Measuring = true;
             State = PPDeviceState.Measuring;
             // Disposing the returned handle stops the measurement.
-            return Disposable.Create(Stop);
+            return Disposable.Create(() =>
+            {
+                if (_initialized)
+                {
+                    Stop();
+                }
+            });
         }
         catch (Exception e)
         {
