@@ -285,7 +285,7 @@ public sealed class ConnectivityService : IHardwareSystemConnectivityService<Lau
         {
             // Syncs the cache to the reported list, treating entries with the same box name as the
             // same device.
-            _devices.EditDiff(devices, (a,b) => DeviceToIdentifier(a).Equals(DeviceToIdentifier(b)));
+            _devices.EditDiff(devices, (a,b) => DeviceToIdentifier(a).Equals(DeviceToIdentifier(b)) && Equals(a.boxIP, b.boxIP));
 
             if (devices.Count > 0)
             {
