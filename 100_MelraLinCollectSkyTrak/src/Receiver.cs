@@ -203,7 +203,7 @@ public sealed class Receiver : ILaunchMonitorReceiver, IHardwareWithLicenseState
         try
         {
             // Any handedness other than Left maps to right-handed.
-            _sdk.BoxSetHandedness(obj.Handedness == Handedness.Left
+            _sdk.BoxSetHandedness(obj?.Handedness == Handedness.Left
                 ? RIPEBoxHandednessStateType.eRIPEBoxStateLeftHanded
                 : RIPEBoxHandednessStateType.eRIPEBoxStateRightHanded
             );
