@@ -34,8 +34,6 @@ namespace DBTool
                 // ordered deepest-first per branch rather than alphabetically by full path.
                 foreach (string d in Directory.GetDirectories(sDir))
                 {
-                    foreach (string f in Directory.GetFiles(d, filter))
-                        list.Add(new FileInfo(f));
                     // Recursion has no depth guard; a reparse point that loops back would recurse
                     // until the stack overflows.
                     DirSearch(d, list, filter);
