@@ -8,8 +8,7 @@ namespace DBTool
     public sealed class ImportDatabaseFileCommand : ConsoleCommand
     {
         /// <summary>
-        /// If s is omitted this placeholder stays, and its FullName resolves against the current
-        /// directory.
+        /// This placeholder is replaced by the required s option.
         /// </summary>
         FileInfo SourceDatabaseFile { get; set; } = new FileInfo("will_be_replaced");
 
@@ -23,7 +22,7 @@ namespace DBTool
             // Another optional description, e.g. for help output.
             HasLongDescription("Imports takes of one database file into another.");
             HasRequiredOption("d|dest=", "Path to database file to import into.",path => DestinationDatabaseFile = new FileInfo(path));
-            HasOption("s|source=", "Path to database file to import from.", x => SourceDatabaseFile = new FileInfo(x));
+            HasRequiredOption("s|source=", "Path to database file to import from.", x => SourceDatabaseFile = new FileInfo(x));
         }
         public override int Run(string[] remainingArguments)
         {
