@@ -265,10 +265,17 @@ static class UEyeError {
 		IntPtr ptrErrorMsg = IntPtr.Zero;
 		// A null camera handle is used here; this gives a correct error msg for camera errors and errors in the .NET space, but on rare occasions it could give a wrong one
 		CameraHandle cameraOpenInstance = CameraHandle.NULL;
-		// A failed lookup is only logged, so building an exception message never throws a second
-		// exception.
-		if (api.is_GetError(cameraOpenInstance, ref errorCode, ptrErrorMsg) == (int)ErrorCodesEnum.IS_NO_SUCCESS) {
-			Log.Video.Error("UEyeError failed to get error str for: " + error);
+		IntPtr ptrErrorMsgSlot = Marshal.AllocHGlobal(IntPtr.Size);
+		try {
+			Marshal.WriteIntPtr(ptrErrorMsgSlot, IntPtr.Zero);
+			// A failed lookup is only logged, so building an exception message never throws a second
+			// exception.
+			if (api.is_GetError(cameraOpenInstance, ref errorCode, ptrErrorMsgSlot) == (int)ErrorCodesEnum.IS_NO_SUCCESS) {
+				Log.Video.Error("UEyeError failed to get error str for: " + error);
+			}
+			ptrErrorMsg = Marshal.ReadIntPtr(ptrErrorMsgSlot);
+		} finally {
+			Marshal.FreeHGlobal(ptrErrorMsgSlot);
 		}
 
 		// With no message pointer, the text falls back to DescribeCode, so callers always get a
@@ -287,8 +294,15 @@ static class UEyeError {
 		if (handle is null || handle.IsInvalid) {
 			return DescribeCode(error);
 		}
-		if (api.is_GetError(handle, ref errorCode, ptrErrorMsg) == (int)ErrorCodesEnum.IS_NO_SUCCESS) {
-			Log.Video.Error("UEyeError failed to get error str for: " + error);
+		IntPtr ptrErrorMsgSlot = Marshal.AllocHGlobal(IntPtr.Size);
+		try {
+			Marshal.WriteIntPtr(ptrErrorMsgSlot, IntPtr.Zero);
+			if (api.is_GetError(handle, ref errorCode, ptrErrorMsgSlot) == (int)ErrorCodesEnum.IS_NO_SUCCESS) {
+				Log.Video.Error("UEyeError failed to get error str for: " + error);
+			}
+			ptrErrorMsg = Marshal.ReadIntPtr(ptrErrorMsgSlot);
+		} finally {
+			Marshal.FreeHGlobal(ptrErrorMsgSlot);
 		}
 
 		return ptrErrorMsg == IntPtr.Zero ? DescribeCode(error) : Marshal.PtrToStringAnsi(ptrErrorMsg);
