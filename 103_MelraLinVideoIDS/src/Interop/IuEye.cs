@@ -69,7 +69,7 @@ public interface IuEye
     unsafe int is_AllocImageMem(CameraHandle hCam, int width, int height, int bitspixel, sbyte** ppcImgMem, int* pid);
 
     [DllImport(CallingConvention = CallingConvention.Cdecl)]
-    int is_SetImageMem(CameraHandle hCam, StringBuilder pcMem, int id);
+    unsafe int is_SetImageMem(CameraHandle hCam, sbyte* pcMem, int id);
 
     [DllImport(CallingConvention = CallingConvention.Cdecl)]
     int is_FreeImageMem(CameraHandle hCam, SafeHandle pcMem, int id);
@@ -81,7 +81,7 @@ public interface IuEye
     unsafe int is_GetActiveImageMem(CameraHandle hCam, sbyte** ppcMem, int* pnID);
 
     [DllImport(CallingConvention = CallingConvention.Cdecl)]
-    unsafe int is_InquireImageMem(CameraHandle hCam, StringBuilder pcMem, int nID, int* pnX, int* pnY, int* pnBits, int* pnPitch);
+    unsafe int is_InquireImageMem(CameraHandle hCam, sbyte* pcMem, int nID, int* pnX, int* pnY, int* pnBits, int* pnPitch);
 
     [DllImport(CallingConvention = CallingConvention.Cdecl)]
     unsafe int is_GetImageMemPitch(CameraHandle hCam, int* pPitch);
@@ -94,7 +94,7 @@ public interface IuEye
     unsafe int is_SetAllocatedImageMem(CameraHandle hCam, int width, int height, int bitspixel, SafeHandle pcImgMem, int* pid);
 
     [DllImport(CallingConvention = CallingConvention.Cdecl)]
-    int is_CopyImageMem(CameraHandle hCam, StringBuilder pcSource, int nID, StringBuilder pcDest);
+    unsafe int is_CopyImageMem(CameraHandle hCam, sbyte* pcSource, int nID, sbyte* pcDest);
 
     [DllImport(CallingConvention = CallingConvention.Cdecl)]
     int is_CopyImageMemLines(CameraHandle hCam, StringBuilder pcSource, int nID, int nLines, StringBuilder pcDest);
