@@ -583,9 +583,9 @@ public sealed class ZoomPanViewportBehavior : Behavior<FrameworkElement>
 
     private void OnViewportPreviewMouseMove(object sender, MouseEventArgs e)
     {
-        // The cursor anchor is tracked on every move, whatever the gesture state is, and a zero
-        // scale is skipped to avoid dividing by it.
-        if (ZoomAndPanControl != null && ZoomAndPanControl.ContentScale > 0)
+        // The cursor anchor is tracked on every move off chrome, whatever the gesture state is, and
+        // a zero scale is skipped to avoid dividing by it.
+        if (ZoomAndPanControl != null && ZoomAndPanControl.ContentScale > 0 && !IsMouseOverChrome())
         {
             Point cursorInViewport = e.GetPosition(ZoomAndPanControl);
             _lastCursorContentPosition = new Point(
