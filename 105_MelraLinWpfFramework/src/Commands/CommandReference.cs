@@ -28,6 +28,8 @@ public class CommandReference : Freezable, ICommand
 
     public event EventHandler? CanExecuteChanged;
 
+    private void OnInnerCanExecuteChanged( object? sender, EventArgs e ) => CanExecuteChanged?.Invoke( this, e );
+
     /// <summary>
     /// Moves the CanExecuteChanged subscription from the old command to the new one when Command
     /// changes.
@@ -36,12 +38,12 @@ public class CommandReference : Freezable, ICommand
     {
         if( e.OldValue is not null )
         {
-            e.OldValue.CanExecuteChanged -= d.CanExecuteChanged;
+            e.OldValue.CanExecuteChanged -= d.OnInnerCanExecuteChanged;
         }
 
         if( e.NewValue is not null )
         {
-            e.NewValue.CanExecuteChanged += d.CanExecuteChanged;
+            e.NewValue.CanExecuteChanged += d.OnInnerCanExecuteChanged;
         }
     }
 
