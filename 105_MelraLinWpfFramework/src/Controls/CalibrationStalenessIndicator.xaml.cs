@@ -76,9 +76,10 @@ namespace MelraLin.WpfFramework.Controls
             if (string.IsNullOrEmpty(args.NewValue))
                 Log.Present.Warn("CalibrationStalenessIndicator.AccessibleName is required for accessibility. Set a localized label on every usage site.");
 
-            // Help text copies the new name only while empty; once it holds the previous name it
-            // no longer follows name changes.
-            if (string.IsNullOrEmpty(owner.AccessibleHelpText))
+            // Help text copies the new name while empty or while it still holds a copied name,
+            // so it keeps following name changes until explicitly overridden.
+            if (string.IsNullOrEmpty(owner.AccessibleHelpText)
+                || DependencyPropertyHelper.GetValueSource(owner, AccessibleHelpTextProperty).IsCurrent)
                 owner.SetCurrentValue(AccessibleHelpTextProperty, args.NewValue);
         }
     }
