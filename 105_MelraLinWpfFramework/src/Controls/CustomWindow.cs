@@ -356,7 +356,7 @@ public class CustomWindow : DpiAwareWindow
 
         // Centering on the owner is skipped when there is no owner or the owner is maximized,
         // because SetLocationCenterOwner throws for a maximized owner.
-        if ((WindowStartupLocation == WindowStartupLocation.CenterScreen) || owner == null || owner.WindowState == WindowState.Maximized)
+        if ((WindowStartupLocation == WindowStartupLocation.CenterScreen) || (WindowStartupLocation == WindowStartupLocation.CenterOwner && (owner == null || owner.WindowState == WindowState.Maximized)))
         {
             SetLocationCenterScreen(this, InteropWindow);
         }
