@@ -962,8 +962,16 @@ public abstract class DpiAwareWindow : HookedWindow, INotifyPropertyChanged
 
     private void UpdateTransforms( DpiInfo windowScaling, DpiInfo contentScaling )
     {
+        // The Window selector puts the user zoom on the window's own visual, so it is folded into
+        // the window transform, which is set last so the content call cannot replace or clear it.
+        if( DpiScalingSelector == ScalingSelectorEnum.Window )
+        {
+            windowScaling = new DpiInfo( (int)( windowScaling.PixelsPerInchX * contentScaling.PixelsPerInchXFactor ),
+                (int)( windowScaling.PixelsPerInchY * contentScaling.PixelsPerInchYFactor ) );
+        }
+
+        UpdateTargetScaling( ref _scalingTargetContent, contentScaling, DpiScalingSelector );
         UpdateTargetScaling( ref _scalingTargetWindow, windowScaling, ScalingSelectorEnum.Window );
-        UpdateTargetScaling( ref _scalingTargetContent, contentScaling, ScalingSelectorEnum.ContentRoot );
     }
 
     /// <summary>
