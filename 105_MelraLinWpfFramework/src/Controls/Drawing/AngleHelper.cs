@@ -159,7 +159,7 @@ static class AngleHelper
         
         var prob = Line1 / result;
 
-        if (prob == 1)
+        if (prob >= 1)
         {
             return 0;
         }
