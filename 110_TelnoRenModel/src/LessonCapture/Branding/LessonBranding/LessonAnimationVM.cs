@@ -31,7 +31,7 @@ namespace TelnoRen.Model.LessonCapture.Branding.LessonBranding
                     Image.BeginInit();
                     // DelayCreation with OnLoad reads the whole file when the image is first used
                     // and then closes it, so the file on disk is not held open.
-                    Image.CreateOptions = BitmapCreateOptions.DelayCreation;
+                    Image.CreateOptions = BitmapCreateOptions.DelayCreation | BitmapCreateOptions.IgnoreImageCache;
                     Image.CacheOption = BitmapCacheOption.OnLoad;
                     Image.UriSource = new Uri(filePath, UriKind.Absolute);
                     // After EndInit the image properties can no longer be changed.
