@@ -95,7 +95,10 @@ public abstract class VideoStreamerTypedBase<TVideoSource, TOpenScope, TAcquisit
             VideoSource = (TVideoSource)videoSource;
             // Opening again replaces the earlier scope, so it is disposed first rather than
             // leaked.
+            AcquisitionScope?.Dispose();
+            AcquisitionScope = default;
             OpenScope?.Dispose();
+            OpenScope = default;
             OpenScope = CreateOpenScope((TVideoSource)videoSource);
         }
 
