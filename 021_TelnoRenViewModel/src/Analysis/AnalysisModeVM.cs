@@ -318,13 +318,13 @@ namespace TelnoRen.ViewModel.Analysis
             {
                 if (startBuffering)
                 {
-                    // ConfigureAwait(false) means the catch blocks, including the Mode reset, may
-                    // run off the captured context.
-                    await _captureModel.StartBufferingAsync().ConfigureAwait(false);
+                    // ConfigureAwait(true) keeps the catch blocks, including the Mode reset, on
+                    // the captured context.
+                    await _captureModel.StartBufferingAsync().ConfigureAwait(true);
                 }
                 else
                 {
-                    await _captureModel.StopBufferingAsync().ConfigureAwait(false);
+                    await _captureModel.StopBufferingAsync().ConfigureAwait(true);
                 }
             }
             catch (CaptureModelExceptionType e1) when (e1.ExceptionType == CaptureModelExceptionTypeEnum.NoCameras)
