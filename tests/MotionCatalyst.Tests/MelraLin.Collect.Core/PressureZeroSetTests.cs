@@ -128,6 +128,24 @@ namespace MotionCatalyst.Tests.Collect.Core
         }
 
         [Fact]
+        public void Auto_capture_starts_over_after_an_unstable_window()
+        {
+            var processor = new PressureZeroSetProcessor(BaselineConfig.Auto(0.5, new BaselineCorrectionParameters(MinSamplesOverride: 10)));
+            processor.StartBaselineCapture();
+
+            // A load comes and goes for the first 0.6 s, so that window fails validation.
+            for (int i = 0; i < 60; i++)
+                processor.ApplyZeroSet(Raw(Frame(i % 2 == 0 ? 20 : 100), i * 0.01));
+            Assert.False(processor.IsBaselineCaptured);
+
+            for (int i = 60; i < 300 && !processor.IsBaselineCaptured; i++)
+                processor.ApplyZeroSet(Raw(Frame(20), i * 0.01));
+
+            Assert.True(processor.IsBaselineCaptured);
+            Assert.Equal(Frame(0), processor.ApplyZeroSet(Raw(Frame(20), 4)).Data);
+        }
+
+        [Fact]
         public void Capture_needs_a_capture_mode()
         {
             var processor = new PressureZeroSetProcessor(BaselineConfig.None);
