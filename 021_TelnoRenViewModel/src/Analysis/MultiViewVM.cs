@@ -303,10 +303,10 @@ namespace TelnoRen.ViewModel.Analysis
                 RefreshDataBoxesVisible();
             }).AddTo(_subscriptions);
 
-            // Runs on schedulers.Default. It records the mode for the current system state, sets
+            // Runs on the UI dispatcher. It records the mode for the current system state, sets
             // view port visibility and opacity, then updates interaction, linking, margins and
             // angle count, and finally saves the mode to the analysis view mode model.
-            this.WhenAnyValue(a => a.AnalysisViewMode).ObserveOn(schedulers.Default).Subscribe(viewModeEntryVM =>
+            this.WhenAnyValue(a => a.AnalysisViewMode).ObserveOn(schedulers.UiDispatcher).Subscribe(viewModeEntryVM =>
             {
                 RefreshDataBoxesVisible();
 
@@ -366,7 +366,7 @@ namespace TelnoRen.ViewModel.Analysis
             // Margins are also recomputed when only the system state changes.
             // SystemStateObservable has no start value, so this does not run until the first state
             // change.
-            this.WhenAnyValue(a => a.AnalysisViewMode).CombineLatest(_systemStateModel.SystemStateObservable, (analysisViewMode, systemState) => (analysisViewMode, systemState)).ObserveOn(schedulers.Default).Subscribe(res =>
+            this.WhenAnyValue(a => a.AnalysisViewMode).CombineLatest(_systemStateModel.SystemStateObservable, (analysisViewMode, systemState) => (analysisViewMode, systemState)).ObserveOn(schedulers.UiDispatcher).Subscribe(res =>
             {
                 UpdateMargins(res.analysisViewMode.ViewMode, res.systemState);
             }
