@@ -59,8 +59,8 @@ public sealed class QuickEmailVM : ViewModelDialogBase, IQuickEmailVM, IDataErro
 
         EmailTo = emailTo;
         
-        // Loading runs after construction. A stored recent To replaces the emailTo passed in here
-        // once the file has been read.
+        // Loading runs after construction. A stored recent To replaces an empty emailTo passed in
+        // here once the file has been read.
         TaskUtils.RethrowExceptions(InitAsync());
     }
 
@@ -110,7 +110,7 @@ public sealed class QuickEmailVM : ViewModelDialogBase, IQuickEmailVM, IDataErro
             });
 
             // The file is positional: the first line is To and the second is Cc.
-            if (recentEmails.Length != 0 && !string.IsNullOrWhiteSpace(recentEmails[0]))
+            if (recentEmails.Length != 0 && !string.IsNullOrWhiteSpace(recentEmails[0]) && string.IsNullOrWhiteSpace(EmailTo))
             {
                 EmailTo = recentEmails[0];
             }
