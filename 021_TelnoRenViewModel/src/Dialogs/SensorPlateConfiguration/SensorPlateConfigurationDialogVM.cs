@@ -156,10 +156,12 @@ namespace TelnoRen.ViewModel.Dialogs.SensorPlateConfiguration
             });
 
 
-            // This source list is never filled from outside, so it only ever emits an empty list.
-            // StartWith provides a value immediately, so CombineLatest can emit before the list
-            // does.
-            var devicesErrors = new SourceList<IHardwareDeviceStatusVM>()
+            // The source list holds the dialog's device statuses. StartWith provides a value
+            // immediately, so CombineLatest can emit before the list does.
+            var devicesStatus = new SourceList<IHardwareDeviceStatusVM>();
+            devicesStatus.AddRange(DevicesStatus);
+            _cd.Add(devicesStatus);
+            var devicesErrors = devicesStatus
                 .Connect()
                 .AutoRefresh(v =>  v.ErrorMessage)
                 .Transform(v => v.ErrorMessage)
