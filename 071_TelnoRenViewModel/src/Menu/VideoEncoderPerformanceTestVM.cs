@@ -202,8 +202,7 @@ namespace TelnoRen.ViewModel.Menu
 						foreach (var entry in entryByCategory)
 						{
 							// A failure in one entry is logged and stored as an error result and
-							// the loop moves on; cancellation throws here too, so remaining
-							// entries are each recorded as failed.
+							// the loop moves on; cancellation is not caught here, so the loop stops.
 							try
 							{
 								ct.ThrowIfCancellationRequested();
@@ -212,7 +211,7 @@ namespace TelnoRen.ViewModel.Menu
 								_testResults.Add(result);
 								UpdatePlotModel(entryByCategory);
 							}
-							catch (Exception ex)
+							catch (Exception ex) when (ex is not OperationCanceledException || !ct.IsCancellationRequested)
 							{
 								Log.VM.Warn(ex, $"Failed to test encoder profile {entry.Profile.Name}");
 								var errorResult = new VideoEncodingBenchmarkResult(entry.Category, entry.Profile, ex);
