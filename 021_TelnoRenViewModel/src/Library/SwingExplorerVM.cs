@@ -359,7 +359,7 @@ public class SwingExplorerVM : ViewModelDialogReactiveBase, ISwingExplorerVM, IM
 		}
 		else
 		{
-			_selectedTakes.Clear();
+			ClearAllSelections();
 		}
 	});
 
