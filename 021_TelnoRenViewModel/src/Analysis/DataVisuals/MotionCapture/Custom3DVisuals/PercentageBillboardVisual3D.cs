@@ -86,9 +86,11 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.MotionCapture.Custom3DVisuals
         public PercentageBillboardVisual3D(int initialValue)
             : base(new BillboardVisualCache(MinPercentage, MaxPercentage))
         {
-            // Setting 0 here does not change the property, so no callback fires and no material is
-            // built until some later change.
+            // Setting 0 here does not change the property and fires no callback, so the render is
+            // forced explicitly as well.
+            ForceUpdate = true;
             Value = initialValue;
+            UpdateVisual();
         }
 
         /// <summary>
