@@ -196,6 +196,7 @@ namespace TelnoRen.ViewModel.Settings.Camera
                     .SwitchIf(
                         () => Observable.Timer(delayTime, intervalTime)
                     )
+                    .ObserveOn(RxSchedulers.MainThreadScheduler)
                     . Subscribe(_ =>
                         {
                             Update();
