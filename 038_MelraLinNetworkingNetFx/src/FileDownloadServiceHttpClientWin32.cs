@@ -66,6 +66,8 @@ namespace MelraLin.Networking.NetFx
                     // Start reading response body as a stream as soon as headers are received
                     using (var responseMessage = await httpClient.GetAsync(downloadUrl, HttpCompletionOption.ResponseHeadersRead, cancellationToken))
                     {
+                        responseMessage.EnsureSuccessStatusCode();
+
                         using (var httpStream = await responseMessage.Content.ReadAsStreamAsync())
                         {
                             // Int64.MaxValue stands in when the server sends no Content-Length, so
