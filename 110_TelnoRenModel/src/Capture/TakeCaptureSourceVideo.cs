@@ -149,6 +149,7 @@ namespace TelnoRen.Model.Capture
 			{
 				// The timestamps file sits beside the clip, e.g. "clip.mp4" gives
 				// "clip-timestamps.txt".
+				newFilePath.Directory!.Create();
 				await File.WriteAllTextAsync(AppendToFileName(newFilePath.FullName, "-timestamps", ".txt"), data.TimeStampsFileData, ct);
 			}
 
