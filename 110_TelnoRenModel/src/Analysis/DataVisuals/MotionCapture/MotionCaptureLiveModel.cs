@@ -66,9 +66,13 @@ public sealed class MotionCaptureLiveModel : IMotionCaptureLiveModel
         // Replay(1).RefCount shares one service among these subscribers; Switch follows only the
         // newest service's stream.
         IsLoading = service.Select(service => service.IsLoading).Switch();
-        // Throttle emits a loading value only after it has stayed unchanged for 10 seconds, so
+        // True is emitted only after loading has stayed on for 10 seconds, and false at once, so
         // only long loads show up here.
-        IsLongLoading = IsLoading.Throttle(TimeSpan.FromSeconds(10));
+        IsLongLoading = IsLoading
+            .Select(isLoading => isLoading
+                ? Observable.Return(true).Delay(TimeSpan.FromSeconds(10))
+                : Observable.Return(false))
+            .Switch();
         IsPersonDetected = service.Select(service => service.IsPersonDetected).Switch();
         InitializationError = service.Select(service => service.InitializationError).Switch();
         CurrentFramePose = service.Select(service => service.CurrentFramePose).Switch();
