@@ -178,7 +178,10 @@ public sealed class CalibrationModel : ICalibrationModel
         }
 
         _calibrationStatusObs.OnNext(CalibrationStatusEnum.Automatic);
-        _autoCalibrationTask = AutoCalibrateInternal();
+        var placeholder = Task.CompletedTask;
+        _autoCalibrationTask = placeholder;
+        var task = AutoCalibrateInternal();
+        Interlocked.CompareExchange(ref _autoCalibrationTask, task, placeholder);
     }
 
     private async Task AutoCalibrateInternal()
