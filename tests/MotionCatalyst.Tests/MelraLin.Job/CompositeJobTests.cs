@@ -124,6 +124,17 @@ namespace MotionCatalyst.Tests.MelraLinJob
             Assert.Equal(JobState.Done, job.State);
         }
 
+        [Fact]
+        public async Task A_job_cancelled_before_start_ends_cancelled()
+        {
+            var job = new StepJob(1, new ConcurrentQueue<int>());
+            job.CancellationTokenSource.Cancel();
+
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => job.Start());
+            Assert.True(job.WaitTask.IsCanceled);
+            Assert.Equal(JobState.Done, job.State);
+        }
+
         private sealed class CancellingJob : BaseJob<int>
         {
             protected override Task<int> DoWork(CancellationToken cancellationToken = default)
