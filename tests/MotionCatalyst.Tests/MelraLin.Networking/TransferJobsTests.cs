@@ -188,6 +188,19 @@ namespace MotionCatalyst.Tests.MelraLinNetworking
         }
 
         [Fact]
+        public async Task Http_download_of_an_error_status_throws_and_keeps_the_file()
+        {
+            using var server = new LoopbackHttpServer(_ => (404, "text/plain", Encoding.UTF8.GetBytes("not found")));
+            using var dir = new TempDir();
+            var target = new FileInfo(dir.File("out.bin", new byte[] { 1, 2, 3 }));
+
+            await Assert.ThrowsAsync<HttpRequestException>(() =>
+                new FileDownloadServiceHttpClientWin32().DownloadFileAsync(new Uri(server.BaseUrl + "f.bin"), target, null));
+
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(target.FullName));
+        }
+
+        [Fact]
         public async Task Download_job_from_the_factory_saves_to_the_IFile_path()
         {
             var content = Encoding.UTF8.GetBytes("hello download");
