@@ -262,10 +262,17 @@ public sealed class HardwareSystemTakes : IHardwareSystemForcePlate, IHardwareSy
     {
         public string? Error { get; set; }
         public string? Warning { get; set; }
-        public bool Initialized { get; set; } = false;
+        private bool _initialized;
+
+        public bool Initialized
+        {
+            get => _initialized;
+            set => this.RaiseAndSetIfChanged(ref _initialized, value);
+        }
 
         public bool Initialize()
         {
+            Initialized = true;
             return true;
         }
     }
