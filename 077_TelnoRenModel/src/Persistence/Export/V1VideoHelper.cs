@@ -42,10 +42,10 @@ namespace TelnoRen.Model.Persistence.Export
                     videoClip.SizeWidth = firstVideoStream.Width;
                     videoClip.SizeHeight = firstVideoStream.Height;
                     videoClip.Duration = firstVideoStream.Duration;
-                    // Resolution is duration divided by frame rate; a zero frame rate from the
+                    // Resolution is one second divided by frame rate; a zero frame rate from the
                     // probe would make this divide by zero.
                     videoClip.Resolution =
-                        TimeSpan.FromTicks((long)(firstVideoStream.Duration.Ticks / (double)firstVideoStream.FrameRate));
+                        TimeSpan.FromTicks((long)(TimeSpan.TicksPerSecond / (double)firstVideoStream.FrameRate));
                     videoClip.FrameRate = (float)firstVideoStream.FrameRate;
                     videoClip.TotalFrames = (int)(firstVideoStream.Duration.TotalSeconds * (double)firstVideoStream.FrameRate);
                 }
