@@ -195,7 +195,7 @@ namespace TelnoRen.Model.Persistence.Export.V1
                 LaunchAngle = this.GetDouble(dbRecordReader, "LaunchAngle") ?? 0,
                 ApproachAngle = (V1ApproachAngle)(int)(this.GetDouble(dbRecordReader, "ApproachAngle") ?? 0),
                 HCurving = this.GetDouble(dbRecordReader, "HCurving") ?? 0,
-                VCurving = this.GetDouble(dbRecordReader, "HCurving") ?? 0,
+                VCurving = this.GetDouble(dbRecordReader, "VCurving") ?? 0,
                 Trajectory = this.GetDouble(dbRecordReader, "Trajectory") ?? 0,
                 TabDate = this.GetDateTime(dbRecordReader, "TabDate") ?? DateTime.MinValue
             };
