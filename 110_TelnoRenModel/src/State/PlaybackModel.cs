@@ -502,7 +502,7 @@ namespace TelnoRen.Model.State
                     videoClip.SizeWidth = videoStream.Width;
                     videoClip.SizeHeight = videoStream.Height;
                     videoClip.Duration = videoStream.Duration;
-                    videoClip.Resolution = videoStream.Duration / (double)videoStream.FrameRate;
+                    videoClip.Resolution = TimeSpan.FromSeconds(1.0 / (double)videoStream.FrameRate);
                     videoClip.FrameRate = (double)videoStream.FrameRate;
                     // Frames are truncated, e.g. 2.5 s at 60 fps gives 150.
                     videoClip.TotalFrames = (int)(videoStream.Duration.TotalSeconds * (double)videoStream.FrameRate);
