@@ -186,10 +186,9 @@ public sealed class TelnoRenOnlineUploadRecordingTask : ITask, IDisposable
                     videoClip.SizeWidth = stream.Width;
                     videoClip.SizeHeight = stream.Height;
                     videoClip.DurationTicks = stream.Duration.Ticks;
-                    // This is the duration of one frame in ticks. It is the total duration divided
-                    // by the frame rate and then by the frame count, e.g. 30 fps gives 333333
-                    // ticks.
-                    videoClip.ResolutionTicks = (long)(stream.Duration.Ticks / (double)stream.FrameRate);
+                    // This is the duration of one frame in ticks: one second divided by the frame
+                    // rate, e.g. 30 fps gives 333333 ticks.
+                    videoClip.ResolutionTicks = (long)(TimeSpan.TicksPerSecond / (double)stream.FrameRate);
                     videoClip.FrameRate = (float)stream.FrameRate;
                     // This is the whole number of frames, truncated, e.g. 2.5 s at 30 fps gives
                     // 75.
