@@ -42,8 +42,8 @@ namespace TelnoRen.Model.Persistence.Export
                     videoClip.SizeWidth = videoFileAudioStream.Width;
                     videoClip.SizeHeight = videoFileAudioStream.Height;
                     videoClip.DurationTicks = ((TimeSpan)videoFileAudioStream.Duration).Ticks;
-                    // Ticks per frame: a 2 s clip at 30 fps gives 20,000,000 / 30 = 666,666 ticks.
-                    videoClip.ResolutionTicks = (long)(((TimeSpan)videoFileAudioStream.Duration).Ticks / (double)videoFileAudioStream.FrameRate);
+                    // Ticks per frame: 30 fps gives 10,000,000 / 30 = 333,333 ticks.
+                    videoClip.ResolutionTicks = (long)(TimeSpan.TicksPerSecond / (double)videoFileAudioStream.FrameRate);
                     videoClip.FrameRate = (double)videoFileAudioStream.FrameRate;
                     // Truncates toward zero, so 2.99 s at 30 fps gives 89 frames, not 90.
                     videoClip.TotalFrames = (int)(((TimeSpan)videoFileAudioStream.Duration).TotalSeconds * (double)videoFileAudioStream.FrameRate);
