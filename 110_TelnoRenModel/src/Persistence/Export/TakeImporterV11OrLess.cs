@@ -811,7 +811,7 @@ public sealed class TakeImporterV11OrLess
             string handicap = SelectData(studentDataNode, "Handicap")!;
             string info = SelectData(studentDataNode, "Info")!;
             // Links is true only for the exact text "True".
-            bool links = SelectData(studentDataNode, "Links")!.Equals("True");
+            bool links = string.Equals(SelectData(studentDataNode, "Links"), "True");
 
             var student = new StudentData()
             {
