@@ -39,9 +39,9 @@ public sealed class Office365TokenService : ITokenRefreshService
         {
             // Try to use cached token first
             var accounts = await _authService.GetClientApplication().GetAccountsAsync();
-            // Username match is exact and case-sensitive; a stored email that differs only in case
-            // finds no account and the refresh returns false.
-            var account = accounts?.FirstOrDefault(a => a.Username.Equals(_mailSettings.Email));
+            // Username match ignores case, so a stored email that differs only in case still finds
+            // the account.
+            var account = accounts?.FirstOrDefault(a => a.Username.Equals(_mailSettings.Email, StringComparison.OrdinalIgnoreCase));
             
             if (account == null)
             {
