@@ -209,8 +209,10 @@ public sealed class Office365EmailProvider : IEmailProvider, IDisposable
                 try
                 {
                     // Create a temporary file for the stream if it's not already a FileStream
+                    var tempDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+                    System.IO.Directory.CreateDirectory(tempDir);
                     var tempFile = System.IO.Path.Combine(
-                        System.IO.Path.GetTempPath(), 
+                        tempDir, 
                         string.IsNullOrEmpty(attachment.Name) ? $"attachment_{Guid.NewGuid():N}" : attachment.Name);
                             
                     await using (var tempFileStream = new System.IO.FileStream(
@@ -238,7 +240,7 @@ public sealed class Office365EmailProvider : IEmailProvider, IDisposable
                                 : AddSmallAttachmentAsync(draftMessage, fileStream, cancellationToken));
                         } finally {
                             await fileStream.DisposeAsync();
-                            try { System.IO.File.Delete(tempFile); } catch { /* Ignore deletion errors */ }
+                            try { System.IO.File.Delete(tempFile); System.IO.Directory.Delete(tempDir); } catch { /* Ignore deletion errors */ }
                         }
                     }, cancellationToken));
                             
@@ -425,9 +427,10 @@ public sealed class Office365EmailProvider : IEmailProvider, IDisposable
                     fileStream,
                     327680);
                 
+                var totalLength = fileStream.Length;
                 var progress = new Progress<long>(bytesUploaded =>
                 {
-                    Log.General.Debug($"Upload progress for {fileName}: {(double)bytesUploaded / fileStream.Length:P2}");
+                    Log.General.Debug($"Upload progress for {fileName}: {(double)bytesUploaded / totalLength:P2}");
                 });
 
                 // Make sure we're at the beginning of the file when starting the upload
