@@ -15,6 +15,7 @@ using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using MotionCatalyst.Logging;
 using TelnoRen.Installation.Info;
+using TelnoRen.Model.Interfaces.Entities.Extensions;
 using Xunit;
 
 namespace MotionCatalyst.Tests.Contexts
@@ -293,6 +294,30 @@ namespace MotionCatalyst.Tests.Contexts
             Assert.Equal(0L, (long)db.ExecuteScalar("SELECT COUNT(*) FROM HardwareData"));
             Assert.Equal(0L, (long)db.ExecuteScalar("SELECT COUNT(*) FROM Bookmark"));
             Assert.Equal(new[] { "to delete" }, deleted);
+        }
+
+        [Fact]
+        public async Task Updating_a_takes_bookmarks_keeps_both_bookmarks_of_one_type()
+        {
+            await InitializeAsync();
+            var typeId = Guid.NewGuid();
+            var takeId = await NewUnitOfWork().DoAsync(ctx =>
+            {
+                var take = new Take { Comment = "two marks" };
+                take.Bookmarks.Add(new Bookmark { Name = "A", Time = TimeSpan.FromSeconds(1), TypeID = typeId });
+                take.Bookmarks.Add(new Bookmark { Name = "B", Time = TimeSpan.FromSeconds(2), TypeID = typeId });
+                return ctx.Takes.AddAndSaveChanges(take).Entity.Id;
+            });
+
+            await NewUnitOfWork().DoAsync(ctx => ctx.UpdateBookmarksForTake(takeId, new[]
+            {
+                new Bookmark { Name = "A", Time = TimeSpan.FromSeconds(1.5), TypeID = typeId },
+                new Bookmark { Name = "B", Time = TimeSpan.FromSeconds(2.5), TypeID = typeId },
+            }));
+
+            var times = NewUnitOfWork().DoReadOnly(ctx => ctx.Takes.Include(t => t.Bookmarks).Single(t => t.Id == takeId)
+                                                             .Bookmarks.Select(b => b.Time.TotalSeconds).OrderBy(t => t).ToArray());
+            Assert.Equal(new[] { 1.5, 2.5 }, times);
         }
     }
 }
