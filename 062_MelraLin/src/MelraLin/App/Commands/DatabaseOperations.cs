@@ -47,13 +47,6 @@ namespace MelraLin.App.Commands
 			{
 				foreach (string d in Directory.GetDirectories(sDir))
 				{
-					foreach (string f in Directory.GetFiles(d, filter))
-					{
-						list.Add(new FileInfo(f));
-					}
-					// Files directly in d are added here and again by this recursive call, because
-					// the call's final loop adds sDir's own files. So every file below the top
-					// level appears twice.
 					DirSearch(d, list, filter);
 				}
 
