@@ -97,7 +97,7 @@ public interface IuEye
     unsafe int is_CopyImageMem(CameraHandle hCam, sbyte* pcSource, int nID, sbyte* pcDest);
 
     [DllImport(CallingConvention = CallingConvention.Cdecl)]
-    int is_CopyImageMemLines(CameraHandle hCam, StringBuilder pcSource, int nID, int nLines, StringBuilder pcDest);
+    unsafe int is_CopyImageMemLines(CameraHandle hCam, sbyte* pcSource, int nID, int nLines, sbyte* pcDest);
 
     [DllImport(CallingConvention = CallingConvention.Cdecl)]
     int is_AddToSequence(CameraHandle hCam, SafeHandle pcMem, int nID);
