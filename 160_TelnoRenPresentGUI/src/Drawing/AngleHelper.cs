@@ -134,7 +134,7 @@ namespace TelnoRen.Present.GUI.Drawing
                 double area = (aa * ca + ba * da) / (Math.Sqrt(aa * aa + ba * ba) * Math.Sqrt(ca * ca + da * da));
 
                 // Exactly parallel vectors report 0 without calling Acos.
-                if (area == 1)
+                if (area >= 1)
                     return 0;
 
                 area = Math.Acos(area);
@@ -343,7 +343,7 @@ namespace TelnoRen.Present.GUI.Drawing
             {
                 double area = (aa * ca + ba * da) / (Math.Sqrt(aa * aa + ba * ba) * Math.Sqrt(ca * ca + da * da));
 
-                if (area == 1)
+                if (area >= 1)
                     return 0;
 
                 area = Math.Acos(area);
@@ -390,7 +390,7 @@ namespace TelnoRen.Present.GUI.Drawing
             {
                 double area = (aa * ca + ba * da) / (Math.Sqrt(aa * aa + ba * ba) * Math.Sqrt(ca * ca + da * da));
 
-                if (area == 1)
+                if (area >= 1)
                     return 0;
 
                 area = Math.Sin(area);
@@ -434,7 +434,7 @@ namespace TelnoRen.Present.GUI.Drawing
             {
                 double area = (aa * ca + ba * da) / (Math.Sqrt(aa * aa + ba * ba) * Math.Sqrt(ca * ca + da * da));
 
-                if (area == 1)
+                if (area >= 1)
                     return 0;
 
                 area = Math.Acos(area);

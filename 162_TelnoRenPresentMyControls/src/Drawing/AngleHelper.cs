@@ -93,7 +93,7 @@ namespace TelnoRen.Present.MyControls.Drawing
             {
             double angle = (a*b + a1*b1) / ( Math.Sqrt(a * a + a1 * a1) * Math.Sqrt(b * b + b1 * b1) );
             // Exactly parallel arms short-circuit to 0 without calling Acos.
-            if (angle == 1)
+            if (angle >= 1)
                 return 0;
 
             angle = Math.Acos( angle ) * 180 / Math.PI;
@@ -250,7 +250,7 @@ namespace TelnoRen.Present.MyControls.Drawing
             if ( Math.Sqrt(a * a + a1 * a1) * Math.Sqrt(b * b + b1 * b1) != 0)
             {
                 double angle = (a*b + a1*b1) / ( Math.Sqrt(a * a + a1 * a1) * Math.Sqrt(b * b + b1 * b1) );
-            if (angle == 1)
+            if (angle >= 1)
                 return 0;
 
             angle = Math.Acos( angle ) * 180 / Math.PI;
@@ -282,7 +282,7 @@ namespace TelnoRen.Present.MyControls.Drawing
             if ( (a+b) * (a1+b1)!= 0)
             {
                 double angle = (a * b + a1 * b1) / (Math.Sqrt(a * a + a1 * a1) * Math.Sqrt(b * b + b1 * b1));
-                if (angle == 1)
+                if (angle >= 1)
                     return 0;
 
                 angle = Math.Sin(angle) * 180 / Math.PI;
@@ -314,7 +314,7 @@ namespace TelnoRen.Present.MyControls.Drawing
             if (Math.Sqrt(a * a + a1 * a1) * Math.Sqrt(b * b + b1 * b1) != 0)
             {
                 double angle = (a * b + a1 * b1) / (Math.Sqrt(a * a + a1 * a1) * Math.Sqrt(b * b + b1 * b1));
-                if (angle == 1)
+                if (angle >= 1)
                     return 0;
 
                 angle = Math.Acos(angle) * 180 / Math.PI;
