@@ -16,9 +16,9 @@ namespace TelnoRen.Model.Analysis
 		}
 		public bool Equals( TimeSpan x, TimeSpan y ) { return Compare( x, y ) == 0; }
 		public int GetHashCode( TimeSpan obj ) {
-			// Hash buckets by tolerance, so two values within tolerance but across a bucket edge
-			// can hash differently. A zero tolerance makes the modulo throw.
-			var i = obj.Ticks - obj.Ticks % _tolerance;
+			// Times within tolerance chain across any bucket edge, so only an exact comparer can
+			// hash by value; otherwise every time gets the same hash.
+			var i = _tolerance == 0 ? obj.Ticks : 0L;
 			return (int) i ^ (int) ( i >> 32 );
 		}
 	}
