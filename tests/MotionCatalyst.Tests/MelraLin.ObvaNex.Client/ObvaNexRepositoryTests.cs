@@ -4,6 +4,7 @@ using MelraLin.Networking.Jobs;
 using MelraLin.ObvaNex.Client;
 using MelraLin.ObvaNex.Client.Api;
 using MelraLin.ObvaNex.Client.Extensions;
+using MelraLin.ObvaNex.Client.Jobs;
 using MelraLin.ObvaNex.Client.NetFx;
 using MelraLin.ObvaNex.Client.Repository;
 using MelraLin.ObvaNex.Dto;
@@ -188,6 +189,33 @@ namespace MotionCatalyst.Tests.MelraLinObvaNexClient
             Assert.Equal(new byte[] { 137, 80, 78, 71 }, upload.Body);
             Assert.Equal("BlockBlob", upload.Headers["x-ms-blob-type"]);
             Assert.Contains("\"ProfilePictureUrl\":\"" + server.BaseUrl + "blob/u9.png\"", server.Requests[2].BodyText);
+        }
+
+        [Fact]
+        public async Task Recording_upload_sends_each_of_two_same_named_data_files_to_its_own_entry()
+        {
+            string body = null;
+            using var server = new LoopbackHttpServer(r =>
+                r.RawUrl.StartsWith("/blob/") ? (201, null, null) : (200, "application/json", Json(body)));
+            body = "{\"RecordingId\":5,\"VideoClipUploadInfos\":[],\"CreatedDataFiles\":["
+                   + "{\"DataFileId\":1,\"OriginalFileName\":\"force.tsv\",\"UploadUrl\":\"" + server.BaseUrl + "blob/1\"},"
+                   + "{\"DataFileId\":2,\"OriginalFileName\":\"force.tsv\",\"UploadUrl\":\"" + server.BaseUrl + "blob/2\"}]}";
+            var (repository, _) = Create(server);
+            using var dir = new TempDir();
+            Directory.CreateDirectory(dir.File("a"));
+            Directory.CreateDirectory(dir.File("b"));
+            var files = new List<(DataFileType, MelraLin.FileSystem.IFile)>
+            {
+                (DataFileType.ForcePlate, new DiskFile(dir.File("a/force.tsv", new byte[] { 1 }))),
+                (DataFileType.ForcePlate, new DiskFile(dir.File("b/force.tsv", new byte[] { 2 }))),
+            };
+            var clips = new List<VideoClipDtoHelper> { new(null, 1, new VideoClipInfoDto()) };
+
+            await new ObvaNexJobFactory(repository).CreateUploadPublishRecordingJob(
+                new PostRecordingDto(), null, clips, new ListProgress<IDataSendProgress>(), files).Start();
+
+            Assert.Equal(new byte[] { 1 }, server.Requests.Single(r => r.RawUrl == "/blob/1").Body);
+            Assert.Equal(new byte[] { 2 }, server.Requests.Single(r => r.RawUrl == "/blob/2").Body);
         }
 
         [Theory]
