@@ -581,13 +581,21 @@ public sealed class ExplorerMenuVM : ReactiveObject, IExplorerMenuVM, IDisposabl
         int takeCount = 0;
 
         // The recording count is read before the dialog is built so the question can show it. A
-        // selection without a GroupID shows 0. This dereference throws if nothing is selected, and
-        // because the method is async void the exception is not caught here.
-        if (SwingExplorerVM.SelectedStudentOrGroup.GroupID.HasValue)
+        // selection without a GroupID shows 0. The method is async void, so a failure here (no
+        // selection, or the count query) is logged and no dialog is shown.
+        try
         {
-            takeCount = await _unitOfWork.DoReadOnlyAsync(ctx
-                                                              => ctx.GetTakesCountForGroup(SwingExplorerVM
-                                                                      .SelectedStudentOrGroup.GroupID!.Value));
+            if (SwingExplorerVM.SelectedStudentOrGroup.GroupID.HasValue)
+            {
+                takeCount = await _unitOfWork.DoReadOnlyAsync(ctx
+                                                                  => ctx.GetTakesCountForGroup(SwingExplorerVM
+                                                                          .SelectedStudentOrGroup.GroupID!.Value));
+            }
+        }
+        catch (Exception e)
+        {
+            Log.VM.Error(e, "Failed to read the group's recording count");
+            return;
         }
 
         string message
