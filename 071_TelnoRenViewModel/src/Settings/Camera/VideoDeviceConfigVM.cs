@@ -260,6 +260,7 @@ public sealed class VideoDeviceConfigVM : ViewModelDialogReactiveBase, IVideoDev
         case VideoSourceTypeEnum.FlyCapture2:
           return this.GenICamVM;
         case VideoSourceTypeEnum.None:
+        case VideoSourceTypeEnum.MobileCamera:
           return null;
         default: throw new ArgumentOutOfRangeException();
       }
