@@ -136,14 +136,16 @@ namespace TelnoRen.ViewModel.Users
         {
             _id = null;
             Name = string.Empty;
-            _selectedStudents.Clear();
+            // Each row is released through RemoveStudent, so a reused row from the available list
+            // is unselected and wired to AddStudent again.
+            _selectedStudents.Items.ToList().ForEach(RemoveStudent);
         }
 
         private void StartEditMode(int id, string name)
         {
             _id = id;
             Name = name;
-            _selectedStudents.Clear();
+            _selectedStudents.Items.ToList().ForEach(RemoveStudent);
 
             // Edit mode loads current members from the database as fresh view models and selects
             // them. These are separate instances from the rows in the available list, and the
