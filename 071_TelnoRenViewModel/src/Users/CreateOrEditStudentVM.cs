@@ -530,6 +530,14 @@ public sealed partial class CreateOrEditStudentVM : ViewModelDialogReactiveBase,
             CurrentStudent.FirstName = CurrentStudent.FirstName?.Trim() ?? string.Empty;
             CurrentStudent.LastName = CurrentStudent.LastName?.Trim() ?? string.Empty;
 
+            // Both names are required. Email and phone are not checked here: imported students
+            // may hold them in other forms, and their edits must still save.
+            if (CurrentStudent.FirstName.Length == 0 || CurrentStudent.LastName.Length == 0)
+            {
+                _toastVM.ShowToast("Please enter a first and last name");
+                return;
+            }
+
             // The duplicate check runs before the weight check, so a duplicate name is reported
             // first.
             if (!ValidateExisting())
