@@ -186,7 +186,7 @@ public sealed class ForcePlateDebugVM : DeviceStatusDebugViewForcePlateVM, IForc
             var lastTime = newSubset.Last().Time;
             return existingVisibleFrames
                 .Concat(newSubset)
-                .SkipUntil(f => lastTime - f.Time <= TimeSpan.FromSeconds(5))
+                .SkipWhile(f => lastTime - f.Time > TimeSpan.FromSeconds(5))
                 .ToList();
         }
 
@@ -242,8 +242,9 @@ public sealed class ForcePlateDebugVM : DeviceStatusDebugViewForcePlateVM, IForc
         var fpdBuffer = new ForcePlateDataRingBuffer(20.s(), plateSettings, plateVersion);
 
         // Null means another caller already owns buffering; when capture later takes the plate,
-        // the callback drops the scope so Stop does not end capture's run.
-        _startScope = _device.TryStartYielding(fpdBuffer, OnPlateTakenByCapture);
+        // the callback drops the scope so Stop does not end capture's run. A second Start while
+        // this view holds the plate keeps the scope, so Stop can still release it.
+        _startScope ??= _device.TryStartYielding(fpdBuffer, OnPlateTakenByCapture);
         if (_startScope is null)
         {
             Log.VM.Debug($"{_device.Identifier}: already buffering for another caller; Debug Viewer Start is a no-op");
