@@ -94,6 +94,15 @@ public sealed class CreateOrEditStudentVMTests : IDisposable
     }
 
     [Fact]
+    public void UserWithABlankLastName_IsNotSaved()
+    {
+        CreateStudent("Ada", " ");
+
+        Assert.Equal(0, _db.UnitOfWork.DoReadOnly(ctx => ctx.Students.Count(s => s.FirstName == "Ada")));
+        Assert.Equal(0, _postSaves);
+    }
+
+    [Fact]
     public void FailedDatabaseWrite_KeepsTheDialogOpenWithAnError()
     {
         var failingDb = Fake.Of<IUnitOfWork>(("Do", (Func<object?[], object?>)(_ => throw new InvalidOperationException("database is locked"))));
