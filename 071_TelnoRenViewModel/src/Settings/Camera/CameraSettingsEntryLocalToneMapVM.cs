@@ -362,7 +362,7 @@ namespace TelnoRen.ViewModel.Settings.Camera
             // that ValueChanged produces after dividing by 100.
             _videoSource.SettingsCommon.LocalToneMapFilterSettings.LocalVsGlobalBalance = filter.LocalVsGlobalBalance;
 
-            // Filling the sliders above marks the setup as custom, so the chosen preset is set back.
+            // Filling the sliders marks the setup as custom, so the chosen preset is set back.
             _preset = preset;
             _videoSource.SettingsCommon.LocalToneMapFilterSettings.Preset = preset;
             this.RaisePropertyChanged(nameof(Preset));

@@ -213,7 +213,8 @@ public sealed class AutoImportService : IAutoImportService, IDisposable
                 Interlocked.Increment(ref _stopCount);
             }
 
-            // Cancel any pending operations only on a real stop; a restart keeps queued imports running
+            // Pending operations are cancelled only on a real stop; a restart lets queued imports
+            // finish.
             if (skipWaitingImports)
             {
                 _cts?.Cancel();

@@ -119,8 +119,8 @@ public sealed partial class SkeletonDataVisualsVM
             motionCaptureJointTrajectoryLiveModel.RemoveTrajectory(joint);
         }
 
-        // Nothing to dispose if AddJointTrace skipped this joint, for example when it was unmapped or its
-        // visual was null, or when the joint was already removed.
+        // Nothing to dispose if AddJointTrace skipped this joint, for example when it was unmapped
+        // or its visual was null, or when the joint was already removed.
         if (_jointTraceTrajectoryObservables.TryGetValue(joint, out var disposable))
         {
             disposable.Dispose();
