@@ -152,37 +152,37 @@ public sealed partial class TakeCaptureSourceMobileCamera : ITakeDataCaptureSour
                 // collected.
                 try
                 {
-                while (remaining > TimeSpan.Zero && !cancellationToken.IsCancellationRequested)
-                {
-                    // Each pull asks for at most 500 ms. A 6 s window needs at least 12 pulls, and
-                    // a final remainder below 500 ms is requested as it is.
-                    var chunkDuration = remaining.TotalMilliseconds > 500 ? TimeSpan.FromMilliseconds(500) : remaining;
-
-                    var drainStart = DateTime.UtcNow;
-                    var capturedFrames = await start.BufferPool.GetFramesFromLastPullAsync(
-                        chunkDuration,
-                        cancellationToken);
-
-                    var drainEnd = DateTime.UtcNow;
-                    var drainElapsed = drainEnd - drainStart;
-
-                    if (drainElapsed > maxFrameDrainTime)
+                    while (remaining > TimeSpan.Zero && !cancellationToken.IsCancellationRequested)
                     {
-                        Log.Video.Warn($"Frame drain took {drainElapsed.TotalMilliseconds:F1}ms (expected ~{chunkDuration.TotalMilliseconds:F1}ms) - mobile device may lag behind due to network latency");
-                    }
+                        // Each pull asks for at most 500 ms. A 6 s window needs at least 12 pulls,
+                        // and a final remainder below 500 ms is requested as it is.
+                        var chunkDuration = remaining.TotalMilliseconds > 500 ? TimeSpan.FromMilliseconds(500) : remaining;
 
-                    if (capturedFrames != null && capturedFrames.VideoFrames.Count > 0)
-                    {
-                        // Each frame is shared so the list holds its own reference, independent of
-                        // the batch returned by the pool.
-                        frames.AddRange(capturedFrames.VideoFrames.Select(f => f.Share()));
-                    }
+                        var drainStart = DateTime.UtcNow;
+                        var capturedFrames = await start.BufferPool.GetFramesFromLastPullAsync(
+                            chunkDuration,
+                            cancellationToken);
 
-                    // The window shrinks by measured wall time, not by the requested chunk. A
-                    // drain that returns early therefore leads to another pull, and a slow one
-                    // uses up the window sooner.
-                    remaining -= drainElapsed;
-                }
+                        var drainEnd = DateTime.UtcNow;
+                        var drainElapsed = drainEnd - drainStart;
+
+                        if (drainElapsed > maxFrameDrainTime)
+                        {
+                            Log.Video.Warn($"Frame drain took {drainElapsed.TotalMilliseconds:F1}ms (expected ~{chunkDuration.TotalMilliseconds:F1}ms) - mobile device may lag behind due to network latency");
+                        }
+
+                        if (capturedFrames != null && capturedFrames.VideoFrames.Count > 0)
+                        {
+                            // Each frame is shared so the list holds its own reference, independent
+                            // of the batch returned by the pool.
+                            frames.AddRange(capturedFrames.VideoFrames.Select(f => f.Share()));
+                        }
+
+                        // The window shrinks by measured wall time, not by the requested chunk. A
+                        // drain that returns early therefore leads to another pull, and a slow one
+                        // uses up the window sooner.
+                        remaining -= drainElapsed;
+                    }
                 }
                 catch
                 {

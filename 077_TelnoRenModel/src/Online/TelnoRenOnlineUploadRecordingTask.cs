@@ -308,44 +308,44 @@ public sealed class TelnoRenOnlineUploadRecordingTask : ITask
 
         try
         {
-        var postRecordingDto = GetPostRecordingDto();
-        // This fills postRecordingDto.VideoClips, so it has to run after the DTO is built and
-        // before the upload job receives it.
-        var takeVideoClipHelpers = await SetupVideoClipsForUploadAsync(postRecordingDto);
+            var postRecordingDto = GetPostRecordingDto();
+            // This fills postRecordingDto.VideoClips, so it has to run after the DTO is built and
+            // before the upload job receives it.
+            var takeVideoClipHelpers = await SetupVideoClipsForUploadAsync(postRecordingDto);
 
-        var progress = new Progress<IDataSendProgress>();
-        var progressObservable = progress.CreateTransferEstimationObservable();
-        // The subscription is disposed when the try block ends, so progress reports stop after
-        // the upload and sharing finish or fail.
-        using var subscription = progressObservable.Subscribe(
-            transferEstimationData =>
-            {
-                // Progress still holds the previous report here, so the bar turns determinate only
-                // from the first report after a nonzero value.
-                if (Progress > 0 && IsIndeterminate)
+            var progress = new Progress<IDataSendProgress>();
+            var progressObservable = progress.CreateTransferEstimationObservable();
+            // The subscription is disposed when the try block ends, so progress reports stop after
+            // the upload and sharing finish or fail.
+            using var subscription = progressObservable.Subscribe(
+                transferEstimationData =>
                 {
-                    IsIndeterminate = false;
-                }
+                    // Progress still holds the previous report here, so the bar turns determinate
+                    // only from the first report after a nonzero value.
+                    if (Progress > 0 && IsIndeterminate)
+                    {
+                        IsIndeterminate = false;
+                    }
 
-                // Progress() is scaled to a percentage and truncated, e.g. 0.456 gives 45.
-                Progress = (int)(transferEstimationData.LastProgress.Progress() * 100);
-                var timeLeftEstimation = transferEstimationData.TimeLeftEstimation;
-                // Days are dropped, so an estimate of one day and two hours shows as two hours.
-                RemainingTime = new TimeSpan(timeLeftEstimation.Hours, timeLeftEstimation.Minutes, timeLeftEstimation.Seconds);
-            });
+                    // Progress() is scaled to a percentage and truncated, e.g. 0.456 gives 45.
+                    Progress = (int)(transferEstimationData.LastProgress.Progress() * 100);
+                    var timeLeftEstimation = transferEstimationData.TimeLeftEstimation;
+                    // Days are dropped, so an estimate of one day and two hours shows as two hours.
+                    RemainingTime = new TimeSpan(timeLeftEstimation.Hours, timeLeftEstimation.Minutes, timeLeftEstimation.Seconds);
+                });
 
-        // The thumbnail is written to a random file under the temp directory, so repeated or
-        // concurrent uploads do not share a path.
-        var thumbnailFileInfo = await GetRecordingThumbnailFileAsync(thumbnailTempFile);
+            // The thumbnail is written to a random file under the temp directory, so repeated or
+            // concurrent uploads do not share a path.
+            var thumbnailFileInfo = await GetRecordingThumbnailFileAsync(thumbnailTempFile);
 
-        var recordingUploadJob = new RecordingUploadJob(
-            _obvaNexRepository,
-            postRecordingDto,
-            thumbnailFileInfo,
-            takeVideoClipHelpers,
-            progress,
-            _dataFiles,
-            _cancellationTokenSource.Token);
+            var recordingUploadJob = new RecordingUploadJob(
+                _obvaNexRepository,
+                postRecordingDto,
+                thumbnailFileInfo,
+                takeVideoClipHelpers,
+                progress,
+                _dataFiles,
+                _cancellationTokenSource.Token);
 
             var uploadJobResult = await recordingUploadJob.RunAsync();
 

@@ -687,9 +687,9 @@ namespace TelnoRen.Model.State
                     videoClip.SizeWidth = (int)videoStream.Width;
                     videoClip.SizeHeight = (int)videoStream.Height;
                     videoClip.Duration = videoStream.Duration;
-                    // The resolution stored is one frame interval, and
-                    // TotalFrames is the duration times the rate, truncated. For example, 2 s at
-                    // 240 fps gives 480 frames.
+                    // The resolution stored is one frame interval, and TotalFrames is the
+                    // duration times the rate, truncated. For example, 2 s at 240 fps gives 480
+                    // frames.
                     videoClip.Resolution = TimeSpan.FromSeconds(1.0 / (double)videoStream.FrameRate);
                     videoClip.FrameRate = (double)videoStream.FrameRate;
                     videoClip.TotalFrames = (int)(videoStream.Duration.TotalSeconds * (double)videoStream.FrameRate);

@@ -261,16 +261,35 @@ static class UEyeError {
 	/// Looks up the message without a camera handle. Used by the overloads that have no handle.
 	/// </summary>
 	public static string GetErrorText(this IuEye api, int error) {
-		int errorCode = error;
-		IntPtr ptrErrorMsg = IntPtr.Zero;
 		// A null camera handle is used here; this gives a correct error msg for camera errors and errors in the .NET space, but on rare occasions it could give a wrong one
 		CameraHandle cameraOpenInstance = CameraHandle.NULL;
+		return QueryErrorText(api, cameraOpenInstance, error);
+	}
+
+	/// <summary>
+	/// Prefer this overload when a handle is open, so the driver can report the message for that
+	/// camera.
+	/// </summary>
+	public static string GetErrorText(this IuEye api, CameraHandle handle, int error) {
+		//Note, can not pass null here otherwise this becomes a invalid call
+		if (handle is null || handle.IsInvalid) {
+			return DescribeCode(error);
+		}
+		return QueryErrorText(api, handle, error);
+	}
+
+	/// <summary>
+	/// The driver writes the message pointer into a slot that is passed by address.
+	/// </summary>
+	private static string QueryErrorText(IuEye api, CameraHandle handle, int error) {
+		int errorCode = error;
+		IntPtr ptrErrorMsg = IntPtr.Zero;
 		IntPtr ptrErrorMsgSlot = Marshal.AllocHGlobal(IntPtr.Size);
 		try {
 			Marshal.WriteIntPtr(ptrErrorMsgSlot, IntPtr.Zero);
 			// A failed lookup is only logged, so building an exception message never throws a second
 			// exception.
-			if (api.is_GetError(cameraOpenInstance, ref errorCode, ptrErrorMsgSlot) == (int)ErrorCodesEnum.IS_NO_SUCCESS) {
+			if (api.is_GetError(handle, ref errorCode, ptrErrorMsgSlot) == (int)ErrorCodesEnum.IS_NO_SUCCESS) {
 				Log.Video.Error("UEyeError failed to get error str for: " + error);
 			}
 			ptrErrorMsg = Marshal.ReadIntPtr(ptrErrorMsgSlot);
@@ -280,31 +299,6 @@ static class UEyeError {
 
 		// With no message pointer, the text falls back to DescribeCode, so callers always get a
 		// non-null string.
-		return ptrErrorMsg == IntPtr.Zero ? DescribeCode(error) : Marshal.PtrToStringAnsi(ptrErrorMsg);
-	}
-
-	/// <summary>
-	/// Prefer this overload when a handle is open, so the driver can report the message for that
-	/// camera.
-	/// </summary>
-	public static string GetErrorText(this IuEye api, CameraHandle handle, int error) {
-		int errorCode = error;
-		IntPtr ptrErrorMsg = IntPtr.Zero;
-		//Note, can not pass null here otherwise this becomes a invalid call
-		if (handle is null || handle.IsInvalid) {
-			return DescribeCode(error);
-		}
-		IntPtr ptrErrorMsgSlot = Marshal.AllocHGlobal(IntPtr.Size);
-		try {
-			Marshal.WriteIntPtr(ptrErrorMsgSlot, IntPtr.Zero);
-			if (api.is_GetError(handle, ref errorCode, ptrErrorMsgSlot) == (int)ErrorCodesEnum.IS_NO_SUCCESS) {
-				Log.Video.Error("UEyeError failed to get error str for: " + error);
-			}
-			ptrErrorMsg = Marshal.ReadIntPtr(ptrErrorMsgSlot);
-		} finally {
-			Marshal.FreeHGlobal(ptrErrorMsgSlot);
-		}
-
 		return ptrErrorMsg == IntPtr.Zero ? DescribeCode(error) : Marshal.PtrToStringAnsi(ptrErrorMsg);
 	}
 
