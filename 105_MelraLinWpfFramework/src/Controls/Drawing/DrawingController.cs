@@ -208,6 +208,8 @@ public sealed class DrawingController
         switch (this._tool) {
             case DrawingTool.Sway:
                 this.AddSway(e.GetPosition(this.DrawingArea).X, e.GetPosition(this.DrawingArea).Y);
+                this.mouseDownPos = e.GetPosition((IInputElement)sender);
+                this.originalShapePos = this.mouseDownPos;
                 break;
             case DrawingTool.Text:
                 // A click inside an existing visible text box does not add another box.
