@@ -40,12 +40,12 @@ namespace MelraLin.WpfFramework.Controls
 
         public override void OnApplyTemplate()
         {
-            // A newly applied template always starts in NotComplete; only later changes to
+            // A newly applied template starts in the state matching IsComplete; later changes to
             // IsComplete move it through IsCompleteChanged.
             base.OnApplyTemplate();
 
             // initial state
-            VisualStateManager.GoToState(this, NotCompleteState, true);
+            VisualStateManager.GoToState(this, IsComplete ? CompleteState : NotCompleteState, true);
         }
     }
 }
