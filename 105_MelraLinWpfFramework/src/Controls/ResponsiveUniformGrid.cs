@@ -20,6 +20,7 @@ namespace MelraLin.WpfFramework.Controls
         protected override Size MeasureOverride(Size constraint)
         {
             double num = 0.0;
+            _maxDesiredHeight = 0.0;
             if (base.Children.Count > 0)
             {
                 // Children are measured with unlimited space so each reports its natural size. The
