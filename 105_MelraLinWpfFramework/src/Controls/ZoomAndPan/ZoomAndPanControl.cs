@@ -326,12 +326,12 @@ namespace MelraLin.WpfFramework.Controls.ZoomAndPan
 
         public static void XOffsetPropertyChanged(ZoomAndPanControl control, DependencyPropertyChangedEventArgs<double> zoom)
         {
-            control.UpdateContentScaleFromZoom(zoom.NewValue, control.VideoZoomMode);
+            control.ContentOffsetX = zoom.NewValue;
         }
 
         public static void YOffsetPropertyChanged(ZoomAndPanControl control, DependencyPropertyChangedEventArgs<double> zoom)
         {
-            control.UpdateContentScaleFromZoom(zoom.NewValue, control.VideoZoomMode);
+            control.ContentOffsetY = zoom.NewValue;
         }
 
         static void ContentViewportWidth_PropertyChanged(ZoomAndPanControl control, DependencyPropertyChangedEventArgs<double> d)
@@ -634,12 +634,12 @@ namespace MelraLin.WpfFramework.Controls.ZoomAndPan
 
         static double XOffset_Coerce(ZoomAndPanControl d, double baseValue)
         {
-            return MathHelper.Clamp(baseValue, 0.5, 10);
+            return baseValue;
         }
 
         static double YOffset_Coerce(ZoomAndPanControl d, double baseValue)
         {
-            return MathHelper.Clamp(baseValue, 0.5, 10);
+            return baseValue;
         }
 
 
