@@ -32,8 +32,8 @@ public class NegateValueConverter : IValueConverter
         }
         else if (targetType == typeof(short))
         {
-            // Unary minus on short yields an int, so a short target receives a boxed int.
-            return -(short)value;
+            // Unary minus on short yields an int, so the result is cast back to short.
+            return (short)-(short)value;
         }
         else
         {
