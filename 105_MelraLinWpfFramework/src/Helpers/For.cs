@@ -50,7 +50,7 @@ public static class For<TOwner> where TOwner : DependencyObject
             new FrameworkPropertyMetadata(
                 defaultValue,
                 (o, args) => callback((TOwner)o, new DependencyPropertyChangedEventArgs<TProperty>(args)),
-                (o, args) => coerce((TOwner)o, (TProperty)args)));
+                coerce == null ? null : new CoerceValueCallback((o, args) => coerce((TOwner)o, (TProperty)args))));
 
     /// <summary>
     /// Registers a dependency property with the specified property name, property type, ownerType, typed 
@@ -71,7 +71,7 @@ public static class For<TOwner> where TOwner : DependencyObject
                 defaultValue,
                 flags,
                 new PropertyChangedCallback((o, args) => callback((TOwner)o, new DependencyPropertyChangedEventArgs<TProperty>(args))),
-                new CoerceValueCallback((o, args) => coerce((TOwner)o, (TProperty)args))));
+                coerce == null ? null : new CoerceValueCallback((o, args) => coerce((TOwner)o, (TProperty)args))));
 
     /// <summary>
     /// Registers a dependency property with the specified property name, property type, ownerType, typed 
