@@ -54,8 +54,8 @@ public sealed class GlyphRunTextDrawer
             {
                 char c = text[i];
                 // Each char maps on its own, so surrogate pairs become two lookups; an unmapped
-                // char throws KeyNotFoundException.
-                ushort glyphIndex = characterToGlyphMap[c];
+                // char falls back to glyph 0, the font's missing-glyph shape.
+                characterToGlyphMap.TryGetValue(c, out ushort glyphIndex);
                 // Advance widths are in em units; multiplying by font size gives
                 // device-independent units, e.g. 0.5 em at 12 gives 6.
                 double advanceWidth = advanceWidths[glyphIndex] * _fontSize;
@@ -120,7 +120,7 @@ public sealed class GlyphRunTextDrawer
             for (int i = 0; i < text.Length; i++)
             {
                 char c = text[i];
-                ushort glyphIndex = characterToGlyphMap[c];
+                characterToGlyphMap.TryGetValue(c, out ushort glyphIndex);
                 double advanceWidth = advanceWidths[glyphIndex] * _fontSize;
 
                 glyphIndicesBuffer[i] = glyphIndex;
