@@ -448,10 +448,18 @@ namespace MelraLin.WpfFramework.Localization
             if (exactMatch != null)
                 return exactMatch;
 
+            // Parent chain match (e.g., "zh-TW" system -> "zh-Hant" app)
+            for (var parent = systemCulture.Parent; !string.IsNullOrEmpty(parent.Name); parent = parent.Parent)
+            {
+                var parentMatch = availableCultures.FirstOrDefault(c =>
+                    c.Name.Equals(parent.Name, StringComparison.OrdinalIgnoreCase));
+                if (parentMatch != null)
+                    return parentMatch;
+            }
+
             // Strategy 2: Language-only match (e.g., "zh-CN" system -> "zh" app)
             var twoLetterCode = systemCulture.TwoLetterISOLanguageName;
-            // The first listed culture with the same two-letter code wins: zh-TW maps to zh-Hans
-            // because it is listed before zh-Hant.
+            // The first listed culture with the same two-letter code wins.
             var languageMatch = availableCultures.FirstOrDefault(c => 
                 c.TwoLetterISOLanguageName.Equals(twoLetterCode, StringComparison.OrdinalIgnoreCase));
             // For example de-AT matches "de" and pt-BR matches "pt".
