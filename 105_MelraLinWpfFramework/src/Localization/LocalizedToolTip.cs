@@ -82,6 +82,29 @@ public static class LocalizedToolTip
         // Add throws if the element already has an entry; the Remove above guarantees it doesn't.
         s_handlers.Add(element, new HandlerBox(handler));
         LocalizationService.Instance.CultureChanged += handler;
+
+        // Leave the singleton event while unloaded and rejoin it when loaded again.
+        element.Loaded -= OnElementLoaded;
+        element.Loaded += OnElementLoaded;
+        element.Unloaded -= OnElementUnloaded;
+        element.Unloaded += OnElementUnloaded;
+    }
+
+    private static void OnElementUnloaded(object sender, RoutedEventArgs e)
+    {
+        if (sender is FrameworkElement element && s_handlers.TryGetValue(element, out var box))
+            LocalizationService.Instance.CultureChanged -= box.Handler;
+    }
+
+    private static void OnElementLoaded(object sender, RoutedEventArgs e)
+    {
+        if (sender is not FrameworkElement element || !s_handlers.TryGetValue(element, out var box))
+            return;
+
+        LocalizationService.Instance.CultureChanged -= box.Handler;
+        LocalizationService.Instance.CultureChanged += box.Handler;
+        // The culture may have changed while the element was unloaded.
+        box.Handler(element, CultureInfo.CurrentUICulture);
     }
 
     /// <summary>
