@@ -66,7 +66,16 @@ public sealed class WindowDataContextHelper<TWindow, TDataContext>
     {
         // A null new value only unbinds, because InternalBind returns after clearing the current
         // VM.
-        InternalBind((TDataContext)args.NewValue);
+        // Detached while binding so the DataContext writes in InternalBind do not re-enter here.
+        _window.DataContextChanged -= HandleDataContextChanged;
+        try
+        {
+            InternalBind((TDataContext)args.NewValue);
+        }
+        finally
+        {
+            _window.DataContextChanged += HandleDataContextChanged;
+        }
     }
 
     public TDataContext? ViewModel { get; private set; }
