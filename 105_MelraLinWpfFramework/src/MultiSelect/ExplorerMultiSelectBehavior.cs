@@ -168,8 +168,8 @@ namespace MelraLin.WpfFramework.MultiSelect
             if (newValue != null)
             {
                 newValue.CollectionChanged += OnGlobalSelectionChanged;
-                // Before the behavior is attached, AssociatedObject is null, so this call assumes
-                // the collection is set after attachment.
+                // Before the behavior is attached, AssociatedObject is null and this call does
+                // nothing.
                 UpdateListBoxSelection();
             }
         }
@@ -492,8 +492,8 @@ namespace MelraLin.WpfFramework.MultiSelect
                 return false;
 
             // Expand expander if collapsed
-            var expander = FindChild<Expander>(targetSessionContainer)!;
-                if (!expander.IsExpanded)
+            var expander = FindChild<Expander>(targetSessionContainer);
+                if (expander != null && !expander.IsExpanded)
                     expander.IsExpanded = true;
 
             // Focus the appropriate take in the target session
@@ -895,13 +895,15 @@ namespace MelraLin.WpfFramework.MultiSelect
             Dispatcher.Invoke(UpdateListBoxSelection);
         }
 
+        private bool _isUpdatingListBoxSelection;
+
         /// <summary>
         /// Only items present in this ListBox count, so one shared collection can drive several
         /// lists that each show their own subset.
         /// </summary>
         private void UpdateListBoxSelection()
         {
-            if (SelectedItems is not IEnumerable enumerable)
+            if (AssociatedObject == null || SelectedItems is not IEnumerable enumerable)
                 return;
 
             var globalItems = enumerable.Cast<object>()
@@ -918,11 +920,19 @@ namespace MelraLin.WpfFramework.MultiSelect
             if (toAdd.Count == 0 && toRemove.Count == 0)
                 return;
 
-            foreach (var item in toRemove)
-                AssociatedObject.SelectedItems.Remove(item);
+            _isUpdatingListBoxSelection = true;
+            try
+            {
+                foreach (var item in toRemove)
+                    AssociatedObject.SelectedItems.Remove(item);
 
-            foreach (var item in toAdd)
-                AssociatedObject.SelectedItems.Add(item);
+                foreach (var item in toAdd)
+                    AssociatedObject.SelectedItems.Add(item);
+            }
+            finally
+            {
+                _isUpdatingListBoxSelection = false;
+            }
         }
 
         /// <summary>
@@ -997,6 +1007,8 @@ namespace MelraLin.WpfFramework.MultiSelect
             e.Handled = true;
         }
 
+        private int? _lastDoubleClickTimestamp;
+
         /// <summary>
         /// Shared by ListBox and per-container double-click events. The command is executed with
         /// null, so it must act on the current selection, not on the clicked item.
@@ -1015,6 +1027,13 @@ namespace MelraLin.WpfFramework.MultiSelect
             if (container == null || container == DependencyProperty.UnsetValue)
                 return;
 
+            if (e.Timestamp == _lastDoubleClickTimestamp)
+            {
+                e.Handled = true;
+                return;
+            }
+            _lastDoubleClickTimestamp = e.Timestamp;
+
             var item = listBox.ItemContainerGenerator.ItemFromContainer(container);
             if (item != null && DoubleClickItemCommand?.CanExecute(null) == true)
                 DoubleClickItemCommand.Execute(null);
@@ -1029,6 +1048,9 @@ namespace MelraLin.WpfFramework.MultiSelect
         /// </summary>
         private void OnSelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
+            if (_isUpdatingListBoxSelection)
+                return;
+
             if (SelectedItems is not IEnumerable enumerable)
                 return;
 
