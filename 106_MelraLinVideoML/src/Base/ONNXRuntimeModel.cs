@@ -464,11 +464,29 @@ public sealed class OnnxRuntimeModel : IDisposable
             Log.Model.Debug($"Created ORT session for model: {inferenceOptions.ModelDefinition.Name}, EP: {inferenceOptions.ExecutionProviderConfig}, Batch Size: {inferenceOptions.BatchSize}");
             // The SessionOptions are tied to the session's lifetime. The zero-reference callback
             // removes the cache entry once the last share is released.
+            var ownedOptions = sessionOptions;
             return session.OwnWith(sessionOptions).OnZeroReferences(() =>
             {
+                DirectMLContext? dmlContextToDispose = null;
                 lock (_syncRoot)
                 {
-                    _inferenceSessions.Remove(inferenceOptions);
+                    if (_inferenceSessions.TryGetValue(inferenceOptions, out var entry) && ReferenceEquals(entry.sessionOptions, ownedOptions))
+                    {
+                        _inferenceSessions.Remove(inferenceOptions);
+                        InferenceSessionSynchronizer.RemoveSessionLock(session);
+                        if (entry.dmlContext != null)
+                        {
+                            dmlContextToDispose = entry.dmlContext;
+                            _dmlDevice?.ReleaseSessionBudget(inferenceOptions.ModelDefinition.ModelDetailName);
+                        }
+                    }
+                }
+                if (dmlContextToDispose != null)
+                {
+                    // This runs before the last release frees the session, and the context must
+                    // outlive the session, so the session is freed first (a repeat is a no-op).
+                    session.Dispose();
+                    dmlContextToDispose.Dispose();
                 }
             });
         }
