@@ -346,11 +346,18 @@ public sealed class CudaD3D11InteropAsync : IDisposable
             return true; // Caller guarantees D3D11 writes are complete
         }
 
-        // Without a fence, Flush only submits D3D11 work and does not wait for it; stream sync
-        // waits for CUDA work only.
+        // Without a fence, an event query makes the CPU wait for the flushed D3D11 work; stream
+        // sync waits for CUDA work only.
         if (_useFlushFallback)
         {
-            _d3d11Context.Flush();
+            using (var device = _d3d11Context.Device)
+            using (var query = new SharpDX.Direct3D11.Query(device, new SharpDX.Direct3D11.QueryDescription { Type = SharpDX.Direct3D11.QueryType.Event }))
+            {
+                _d3d11Context.End(query);
+                _d3d11Context.Flush();
+                while (!_d3d11Context.IsDataAvailable(query))
+                    Thread.Yield();
+            }
             CudaApi.CuStreamSynchronize(_cudaStream);
         }
         else
