@@ -45,6 +45,7 @@ public sealed class MotionCaptureService : IMotionCaptureService, IDisposable
         PersonPoseDetectConfig personPoseDetectConfig,
         CancellationToken ct = default)
     {
+        using var ownedFrames = videoFrames;
         // The loading flag is cleared even when model initialization fails, so observers never
         // stay stuck in the loading state.
         try
@@ -57,11 +58,10 @@ public sealed class MotionCaptureService : IMotionCaptureService, IDisposable
         }
 
         // Detection runs on the thread pool so the caller is not blocked; the frames array is
-        // released inside the task whether it succeeds or throws.
+        // released when the method leaves, whether the task succeeds, throws or never starts.
         return await Task.Run(
             async () =>
             {
-                using var _ = videoFrames;
                 if (videoFrames.Length == 0)
                 {
                     // An empty take has no first frame to take size, media type or start time
