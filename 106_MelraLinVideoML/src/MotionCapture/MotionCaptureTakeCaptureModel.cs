@@ -130,13 +130,16 @@ public sealed class MotionCaptureTakeCaptureModel : IMotionCaptureTakeCaptureMod
                 // written.
                 ctsToken.ThrowIfCancellationRequested();
 
+                var newCaptures = new List<MotionCaptureViz>();
                 foreach (var path in resultsArr.Where(path => path != null))
                 {
-                    takeToProcess.Entity.Data.MotionCaptures.Add(new MotionCaptureViz
+                    var capture = new MotionCaptureViz
                     {
                         DataFilePathAbsolute = path!,
                         HardwareData = takeToProcess.Entity.Data
-                    });
+                    };
+                    newCaptures.Add(capture);
+                    takeToProcess.Entity.Data.MotionCaptures.Add(capture);
                 }
 
                 await _unitOfWork.DoAsync(
@@ -163,10 +166,10 @@ public sealed class MotionCaptureTakeCaptureModel : IMotionCaptureTakeCaptureMod
                         foreach (var existing in hw.MotionCaptures.ToList())
                             hw.MotionCaptures.Remove(existing);
 
-                        foreach (var path in takeToProcess.Entity.Data.MotionCaptures)
+                        foreach (var path in newCaptures)
                         {
-                            // Records already in the database have a nonzero Id; only the ones
-                            // added above, which have no Id yet, are copied onto the tracked take.
+                            // Only the records added above in this run, which have no Id yet, are
+                            // copied onto the tracked take.
                             // Because of the removal above, earlier records are not kept.
                             if (path.Id == 0)
                                 hw.MotionCaptures.Add(new MotionCaptureViz
