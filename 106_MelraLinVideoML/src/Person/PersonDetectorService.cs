@@ -474,7 +474,17 @@ public sealed class PersonDetectorService : IPersonDetectorService, IDisposable
 
         // No session rebuild and retry here: after a failure the batch is lost and the error is
         // rethrown, and the next call builds the new session.
-        var session = GetInferenceSession();
+        IInferenceSessionWrapper session;
+        try
+        {
+            session = GetInferenceSession();
+        }
+        catch
+        {
+            // Release the pending tensor so the next batch pairs with its own metadata.
+            pipelined.EndPreprocess().Dispose();
+            throw;
+        }
 
         // Dispose the preprocessed tensor after Run
         try
