@@ -85,6 +85,7 @@ namespace MelraLin.Video.ML.Plate
             // The service takes ownership of the image references and releases them when this call
             // returns.
             using (images)
+            lock (_output)
             {
                 var sw = new Stopwatch();
                 var inferenceSession = GetInferenceSession();
