@@ -142,6 +142,8 @@ public sealed class PlateMaskDetectorService : IPlateMaskDetectorService, IDispo
         // Disposing the reference at the end of the call releases this method's hold on the image;
         // the preprocessor gets its own shared reference.
         using var @lock = image;
+        // Calls share the tensors in _inputOutput, so only one call runs at a time.
+        using var detectScope = MelraLin.Utils.Lock.Take(_inputOutput);
         
         var encoderDurationStopWatch = new Stopwatch();
         var decoderDurationStopWatch = new Stopwatch();
@@ -225,6 +227,7 @@ public sealed class PlateMaskDetectorService : IPlateMaskDetectorService, IDispo
         SAMDetectConfiguration detectConfiguration)
     {
         using var @lock = image;
+        using var detectScope = MelraLin.Utils.Lock.Take(_inputOutput);
         
         var encoderDurationStopWatch = new Stopwatch();
         var decoderDurationStopWatch = new Stopwatch();
@@ -706,30 +709,40 @@ public sealed class PlateMaskDetectorService : IPlateMaskDetectorService, IDispo
     };
 
     /// <summary>
-    /// True only when all three listed box corners lie within the threshold of the fixed candidate
-    /// corners BottomLeft, TopLeft and TopRight.
+    /// True only when all three listed box corners lie within the threshold of the candidate
+    /// corners at the same positions.
     /// </summary>
     private static bool CheckFractionalLength(PlateCornerResults cornerResults, Corner corner)
     {
         var (oppositeCornerA, oppositeCornerB, oppositeCornerC) = GetOppositeCorners(cornerResults, corner);
+        var (candidateA, candidateB, candidateC) = GetOtherCandidateCorners(cornerResults, corner);
         
-        // Check opposite corner A to candidate bottom left corner
-        bool isLengthValidA = Math.Abs(oppositeCornerA.X - cornerResults.CandidateCorners.BottomLeft.X) + 
-                              Math.Abs(oppositeCornerA.Y - cornerResults.CandidateCorners.BottomLeft.Y) < 
+        // Check opposite corner A to the matching candidate corner
+        bool isLengthValidA = Math.Abs(oppositeCornerA.X - candidateA.X) + 
+                              Math.Abs(oppositeCornerA.Y - candidateA.Y) < 
                               cornerResults.FractionLength;
 
-        // Check opposite corner B to candidate top left corner
-        bool isLengthValidB = Math.Abs(oppositeCornerB.X - cornerResults.CandidateCorners.TopLeft.X) + 
-                              Math.Abs(oppositeCornerB.Y - cornerResults.CandidateCorners.TopLeft.Y) < 
+        // Check opposite corner B to the matching candidate corner
+        bool isLengthValidB = Math.Abs(oppositeCornerB.X - candidateB.X) + 
+                              Math.Abs(oppositeCornerB.Y - candidateB.Y) < 
                               cornerResults.FractionLength;
 
-        // Check opposite corner C to candidate top right corner
-        bool isLengthValidC = Math.Abs(oppositeCornerC.X - cornerResults.CandidateCorners.TopRight.X) + 
-                              Math.Abs(oppositeCornerC.Y - cornerResults.CandidateCorners.TopRight.Y) < 
+        // Check opposite corner C to the matching candidate corner
+        bool isLengthValidC = Math.Abs(oppositeCornerC.X - candidateC.X) + 
+                              Math.Abs(oppositeCornerC.Y - candidateC.Y) < 
                               cornerResults.FractionLength;
 
         return isLengthValidA && isLengthValidB && isLengthValidC;
     }
+
+    private static (Point A, Point B, Point C) GetOtherCandidateCorners(PlateCornerResults cornerResults, Corner corner) => corner switch
+    {
+        Corner.BottomLeft => (cornerResults.CandidateCorners.TopLeft, cornerResults.CandidateCorners.BottomRight, cornerResults.CandidateCorners.TopRight),
+        Corner.TopLeft => (cornerResults.CandidateCorners.BottomLeft, cornerResults.CandidateCorners.BottomRight, cornerResults.CandidateCorners.TopRight),
+        Corner.BottomRight => (cornerResults.CandidateCorners.BottomLeft, cornerResults.CandidateCorners.TopLeft, cornerResults.CandidateCorners.TopRight),
+        Corner.TopRight => (cornerResults.CandidateCorners.BottomLeft, cornerResults.CandidateCorners.TopLeft, cornerResults.CandidateCorners.BottomRight),
+        _ => throw new ArgumentOutOfRangeException(nameof(corner), corner, null)
+    };
 
     /// <summary>
     /// For each corner these are the other three box corners, built from the stored min and max
@@ -902,9 +915,10 @@ public sealed class PlateMaskDetectorService : IPlateMaskDetectorService, IDispo
         /// <param name="orgImageSize">Original size of the image.</param>
         public void EnsureCorrectOutputSize(Size orgImageSize)
         {
-            // Only the element count is compared, so a frame with the same pixel count keeps the
+            // Element count and width are compared, so only a frame of the same size keeps the
             // existing tensor.
-            if (DecoderOutputMaskTensor.Length == orgImageSize.Width * orgImageSize.Height)
+            if (DecoderOutputMaskTensor.Length == orgImageSize.Width * orgImageSize.Height
+                && DecoderOutputMaskTensor.Shape[3] == orgImageSize.Width)
             {
                 return;
             }
