@@ -471,8 +471,8 @@ public sealed class PoseDetectorService : IPoseDetectorService
         // Postprocess only the actual batch size (ignore padding)
         var actualBboxes = bboxesPadded.Take(actualBatchSize).ToArray();
         var resultsFull = _output.Postprocess(actualBboxes);
-        // Postprocess sizes results by the tensor batch, and entries past actualBboxes would index
-        // out of range, so actualBatchSize must not exceed the boxes passed to Begin.
+        // Postprocess returns one result per box in actualBboxes, up to the tensor batch, so the
+        // Take below keeps at most actualBatchSize results.
         return resultsFull.Take(actualBatchSize).ToArray();
     }
 
@@ -525,7 +525,7 @@ public sealed class PoseDetectorService : IPoseDetectorService
 
         public override PoseDetectionResult[] Postprocess(RectangleF[] bboxes)
         {
-            var batch = (int)SimccX.Shape[0];
+            var batch = Math.Min((int)SimccX.Shape[0], bboxes.Length);
             var result = new PoseDetectionResult[batch];
 
             for (int i = 0; i < batch; i++)
