@@ -180,7 +180,16 @@ public sealed class PipelinedPreprocessorZeroCopyCuda : IPreprocessorPipelined, 
 
             // Share gives the preprocessor its own reference; the using above disposes the
             // caller's.
-            var result = _preprocessors[bufferIndex].PreprocessAndConvertToOrtValue(images.Share(), imageProcessingTransforms);
+            Ref<OrtValue> result;
+            try
+            {
+                result = _preprocessors[bufferIndex].PreprocessAndConvertToOrtValue(images.Share(), imageProcessingTransforms);
+            }
+            catch
+            {
+                _bufferAvailable[bufferIndex].Release();
+                throw;
+            }
 
             var work = new CompletedCudaPreprocessWork(result, bufferIndex);
 
@@ -263,20 +272,21 @@ public sealed class PipelinedPreprocessorZeroCopyCuda : IPreprocessorPipelined, 
         try
         {
             // Drain any pending completed work
-            for (int i = 0; i < BufferCount; i++)
-            {
-                // Takes every buffer's semaphore, returning only once each buffer's consumer has
-                // released it.
-                _bufferAvailable[i].Wait(); // blocks if batch still in flight
-            }
-
             lock (_lock)
             {
                 while (_completedWork.Count > 0)
                 {
                     var pending = _completedWork.Dequeue();
                     pending.Dispose();
+                    _bufferAvailable[pending.BufferIndex].Release();
                 }
+            }
+
+            for (int i = 0; i < BufferCount; i++)
+            {
+                // Takes every buffer's semaphore, returning only once each buffer's consumer has
+                // released it.
+                _bufferAvailable[i].Wait(); // blocks if batch still in flight
             }
 
             // Preprocessors are disposed before the stream they use is destroyed.
