@@ -117,7 +117,16 @@ public sealed class PipelinedPreprocessorZeroCopyGpu : IPreprocessorPipelined, I
         _bufferAvailable[bufferIndex].Wait();
 
         var preprocessor = _preprocessors[bufferIndex];
-        var ortValueRef = preprocessor.PreprocessAndConvertToOrtValue(images.Share(), imageProcessingTransforms);
+        Ref<OrtValue> ortValueRef;
+        try
+        {
+            ortValueRef = preprocessor.PreprocessAndConvertToOrtValue(images.Share(), imageProcessingTransforms);
+        }
+        catch
+        {
+            _bufferAvailable[bufferIndex].Release();
+            throw;
+        }
         // Work runs to completion inside the call, so a zero fence skips the wait in EndPreprocess
         // and Dispose.
         var fenceValue = 0L; // Synchronous path
