@@ -56,7 +56,7 @@ public static class AudioDeviceExtensions
                         // are both ids parsed as GUIDs, which ignores case and braces. Any
                         // exception from parsing or binding is wrapped with this device's waveInId
                         // and dsGuid, and it ends the search.
-                        if ((id.Identifier.Equals(dsGuid)) || (new Guid(id.Identifier).Equals(new Guid(coreAudioGuidStr))))
+                        if ((id.Identifier.Equals(dsGuid)) || (Guid.TryParse(coreAudioGuidStr, out var coreAudioGuid) && new Guid(id.Identifier).Equals(coreAudioGuid)))
                         {
                             var source = (IBaseFilter?)Marshal.BindToMoniker(device.MonikerString);
                             return source;
@@ -157,7 +157,7 @@ public static class AudioDeviceExtensions
             {
                 Marshal.ThrowExceptionForHR(hr);
             }
-            string? ret = returnValue as string;
+            string? ret = returnValue?.ToString();
             if (ret == null || ret.Length < 1)
             {
                 return string.Empty;
