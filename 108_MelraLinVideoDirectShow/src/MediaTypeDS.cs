@@ -287,7 +287,7 @@ public sealed class MediaTypeDS : IDisposable
             }
         }
         // For uncompressed (0) and bitfield (3) RGB, the format follows from bit depth alone. Any
-        // other depth ends as Unknown.
+        // other depth, or 16-bit bitfields, ends as Unknown so the subtype decides.
         if (bitmapInfoHeader.Compression == 0U || bitmapInfoHeader.Compression == 3U)
         {
             switch (bitmapInfoHeader.BitCount)
@@ -301,7 +301,7 @@ public sealed class MediaTypeDS : IDisposable
                 case 8:
                     dsImagePixelFormat = DSImagePixelFormatEnum.RGB8;
                     return true;
-                case 16:
+                case 16 when bitmapInfoHeader.Compression == 0U:
                     dsImagePixelFormat = DSImagePixelFormatEnum.RGB16_555;
                     return true;
                 case 24:
