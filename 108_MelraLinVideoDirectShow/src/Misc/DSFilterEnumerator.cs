@@ -20,7 +20,7 @@ public sealed class DSFilterEnumerator : IDSFilterEnumerator
     /// Update assigns a new list instead of clearing this one, so a list handed out earlier by
     /// Filters is not modified.
     /// </summary>
-    private List<IDSFilter> _filters = new();
+    private volatile List<IDSFilter> _filters = new();
 
     public DSFilterEnumerator(Guid category)
     {
@@ -33,9 +33,9 @@ public sealed class DSFilterEnumerator : IDSFilterEnumerator
     {
         using var scope = _syncRoot.EnterScope();
 
-        // Replaced before enumerating, so an early return or a thrown HRESULT leaves the list
-        // empty rather than stale.
-        _filters = new List<IDSFilter>();
+        // Published when Update leaves, so an early return or a thrown HRESULT leaves the list
+        // empty rather than stale, and readers keep the previous list until then.
+        var filters = new List<IDSFilter>();
 
         var enumDevices = (DirectShowLib.ICreateDevEnum)new DirectShowLib.CreateDevEnum();
         try
@@ -61,7 +61,7 @@ public sealed class DSFilterEnumerator : IDSFilterEnumerator
                     var moniker = mk[0];
                     try
                     {
-                        _filters.Add(new DSFilter(moniker));
+                        filters.Add(new DSFilter(moniker));
                     }
                     finally
                     {
@@ -78,6 +78,7 @@ public sealed class DSFilterEnumerator : IDSFilterEnumerator
         }
         finally
         {
+            _filters = filters;
             Marshal.ReleaseComObject(enumDevices);
         }
     }
