@@ -806,7 +806,7 @@ public static class DSUtilities
 
                 ComUtils.ReleaseComObject(ref tmpPinArr[0]);
 
-                if (hr == 0)
+                if ((hr == 0) && (pinNumOut == 0))
                 {
                     break;
                 }
