@@ -20,6 +20,9 @@ public sealed partial class CameraSettingsDebugUserControl : UserControl
 
 		// Cleanup on unload
 		this.Unloaded += OnUnloaded;
+
+		// Re-attach when loaded again after an unload
+		this.Loaded += OnLoaded;
 	}
 
 	private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -38,6 +41,16 @@ public sealed partial class CameraSettingsDebugUserControl : UserControl
 			// The view model raises this event and reads SelectedPath back from the args once the
 			// handler returns, so the dialog is shown from here rather than from the view model.
 			newVM.SelectFolderRequested += HandleSelectFolderRequested;
+		}
+	}
+
+	private void OnLoaded(object sender, RoutedEventArgs e)
+	{
+		if (this.DataContext is ICameraSettingsEntryDebugVM vm)
+		{
+			// Remove first so the handler is never attached twice.
+			vm.SelectFolderRequested -= HandleSelectFolderRequested;
+			vm.SelectFolderRequested += HandleSelectFolderRequested;
 		}
 	}
 
