@@ -109,7 +109,8 @@ public sealed partial class SwingExplorerUserControl : UserControl, IBindUserCon
         {
           // Runs later; the selection read here is the one current at that time, and if the
           // control has been unbound by then _vm is null.
-          StudentListBox.ScrollIntoView(_vm!.SelectedStudentOrGroup);
+          if (_vm != null)
+              StudentListBox.ScrollIntoView(_vm.SelectedStudentOrGroup);
         }));
     }
 
