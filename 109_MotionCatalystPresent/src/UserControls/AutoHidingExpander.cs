@@ -58,8 +58,9 @@ public sealed class AutoHidingExpander : Expander
 		foreach (var child in _contentPanel.Children)
 		{
 			// A child counts only if it is Visible and has a non-zero height or width. A Visible
-			// child measured at 0x0 is treated as hidden.
-			if (child is not FrameworkElement { Visibility: Visibility.Visible } element || !(element.ActualHeight > 0 || element.ActualWidth > 0))
+			// child measured at 0x0 is treated as hidden. A Visible child that is not laid out
+			// because this expander hides it cannot be measured, so it counts.
+			if (child is not FrameworkElement { Visibility: Visibility.Visible } element || !(element.ActualHeight > 0 || element.ActualWidth > 0 || !element.IsVisible))
 			{	continue;	}
 
 			hasVisibleChild = true;
