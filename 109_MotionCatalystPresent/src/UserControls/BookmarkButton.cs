@@ -80,7 +80,7 @@ public sealed class BookmarkButton : Button
 	    _currentState = state;
 
 	    // Without a "border" element the state is still recorded but nothing visual changes.
-	    if (Template.FindName("border", button) is Border border)
+	    if (Template?.FindName("border", button) is Border border)
 	    {
 		    VisualStateManager.GoToElementState(border, state.ToString(), false);
 	    }
