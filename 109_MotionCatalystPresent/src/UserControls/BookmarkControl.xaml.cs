@@ -217,7 +217,7 @@ namespace MotionCatalyst.Present.UserControls
 				{
 					IsDragging = true;
 					HandleDragging(e);
-					IsDragging = false;
+					IsDragging = _isDragging;
 				}
 			}
 		}
