@@ -589,8 +589,8 @@ internal sealed class CenterOfPressureTraceRenderer
         var delta = endPoint - startPoint;
         var angleRadians = Math.Atan2(delta.Y, delta.X);
         // Rounding to whole degrees limits the cache to at most 361 angles per colour pair.
-        // Brushes use absolute start and end points, so a cached brush keeps the first trail's
-        // position for that angle.
+        // Brushes use absolute start and end points, so a cached brush is reused only when its
+        // points match the trail's.
         var angleDegrees = (int)Math.Round(angleRadians * (180.0 / Math.PI)); // Round to reduce cache keys
 
         // Create cache key
@@ -600,7 +600,8 @@ internal sealed class CenterOfPressureTraceRenderer
         lock (_gradientBrushCacheLock)
         {
             // Try to get from cache first
-            if (_gradientBrushCache.TryGetValue(cacheKey, out var cachedBrush))
+            if (_gradientBrushCache.TryGetValue(cacheKey, out var cachedBrush) &&
+                cachedBrush.StartPoint == startPoint && cachedBrush.EndPoint == endPoint)
             {
                 return cachedBrush;
             }
