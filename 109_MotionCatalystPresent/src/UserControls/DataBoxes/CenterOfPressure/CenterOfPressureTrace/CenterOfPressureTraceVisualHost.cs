@@ -89,6 +89,7 @@ public sealed class CenterOfPressureTraceVisualHost : FrameworkElement
         // Full pre-generates every frame after a reset, while Partial builds frames on demand.
         var preGenerate = CenterOfPressureTraceData?.CacheMode == PreCacheMode.Full;
         _cacheLoader.Reset(preGenerate);
+        _liveRenderer = null;
         InvalidateVisual();
     }
 
@@ -337,8 +338,8 @@ public sealed class CenterOfPressureTraceVisualHost : FrameworkElement
     {
         try
         {
-            // The live renderer is created once with the size at first use and is not rebuilt when
-            // the size changes.
+            // The live renderer is created with the size at first use and is rebuilt after the
+            // size changes.
             _liveRenderer ??= new CenterOfPressureTraceRenderer(this, RenderSize);
             var trail = CenterOfPressureTraceData!.TrailSamples;
             // A trail needs at least two samples to form a line; otherwise the frame is drawn
