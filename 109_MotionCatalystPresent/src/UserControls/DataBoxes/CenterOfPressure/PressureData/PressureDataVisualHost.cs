@@ -60,7 +60,13 @@ public sealed class PressureDataVisualHost : FrameworkElement
     public static readonly DependencyProperty InterframeDataProperty =
         For<PressureDataVisualHost>.Register(v => v.InterframeData, (PressureDataVisualInterframeData?)null,
             flags: FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.AffectsMeasure,
-            changedCallback: (d, _) => d?.ResetCache());
+            changedCallback: (d, _) =>
+            {
+                d?.ResetCache();
+                // The live renderer keeps the interframe data it was built with, so it is built
+                // anew; a new live sample alone keeps it and its cell geometry.
+                if (d is not null) d._liveRenderer = null;
+            });
 
     public static readonly DependencyProperty PositionProperty =
         For<PressureDataVisualHost>.Register(v => v.Position, TimeSpan.Zero,
