@@ -141,9 +141,11 @@ namespace MotionCatalyst.Present.UserControls.DataBoxes.Graph
         private void UpdatePointStrokePen()
         {
             _pointStrokePen = new Pen(PointStrokeBrush, IndicatorCircleStrokeThickness);
-            // Freeze is called with no CanFreeze check here, unlike the graph pens, so
-            // PointStrokeBrush must be freezable or null.
-            _pointStrokePen.Freeze();
+            // As with the graph pens, a pen whose brush cannot be frozen stays unfrozen.
+            if (_pointStrokePen.CanFreeze)
+            {
+                _pointStrokePen.Freeze();
+            }
         }
 
         [Category("Appearance")]
