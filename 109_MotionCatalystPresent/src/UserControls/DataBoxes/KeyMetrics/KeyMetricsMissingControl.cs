@@ -29,7 +29,7 @@ public sealed partial class KeyMetricsMissingControl : UserControl, IBindUserCon
     }
 
     /// <summary>
-    /// Throws when a different view model is passed. The stored reference is kept as it is.
+    /// Throws when a different view model is passed. Otherwise the stored reference is cleared.
     /// </summary>
     public void Unbind(IKeyMetricsMissingVM viewModel)
     {
@@ -37,5 +37,6 @@ public sealed partial class KeyMetricsMissingControl : UserControl, IBindUserCon
         {
             throw new ArgumentException("viewModel argument is not same as already bound _viewModel");
         }
+        _viewModel = null;
     }
 }
