@@ -12,7 +12,7 @@ public sealed partial class KeyMetricCardsUserControl : UserControl
 
   /// <summary>
   /// Each of these callbacks only invalidates rendering. The CLR properties below are
-  /// auto-properties and are not backed by these dependency properties.
+  /// wrappers backed by these dependency properties.
   /// </summary>
   public static readonly DependencyProperty ItemsSourceProperty =
       For<KeyMetricCardsUserControl>.Register(x => x.ItemsSource, null,
@@ -38,11 +38,23 @@ public sealed partial class KeyMetricCardsUserControl : UserControl
 
   #region Properties
 
-  public IEnumerable<IKeyMetricCardItemVM> ItemsSource { get; set; }
+  public IEnumerable<IKeyMetricCardItemVM> ItemsSource
+  {
+    get => (IEnumerable<IKeyMetricCardItemVM>)GetValue(ItemsSourceProperty);
+    set => SetValue(ItemsSourceProperty, value);
+  }
 
-  public int Rows { get; set; }
+  public int Rows
+  {
+    get => (int)GetValue(RowsProperty);
+    set => SetValue(RowsProperty, value);
+  }
 
-  public int Columns { get; set; }
+  public int Columns
+  {
+    get => (int)GetValue(ColumnsProperty);
+    set => SetValue(ColumnsProperty, value);
+  }
 
   #endregion Properties
 }
