@@ -26,7 +26,7 @@ namespace MotionCatalyst.Present.Utilities
 
         private static void AttachClickHandlersToLinks(InlineCollection inlines, RoutedEventHandler linkClicked)
         {
-            if(inlines.Count <= 1)
+            if(inlines.Count < 1)
                 return;
 
             foreach (var inline in inlines)
