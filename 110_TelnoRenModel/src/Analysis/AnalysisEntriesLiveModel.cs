@@ -60,9 +60,14 @@ namespace TelnoRen.Model.Analysis
                         }
                         else
                         {
-                            // Each non-null emission adds a further entry and does not replace the
-                            // existing one, so repeated emissions can leave more than one entry in
-                            // the list.
+                            // Each non-null emission replaces the existing entry, so the list holds
+                            // at most one pressure-and-stance entry.
+                            var existing = s.Items.FirstOrDefault(f => f.AnalysisEntry is AnalysisEntryPressureAndStanceLive);
+                            if (existing != null)
+                            {
+                                s.Remove(existing);
+                            }
+
                             s.Add(new AnalysisEntryWithToken(
                                 new AnalysisEntryPressureAndStanceLive(
                                 v.sensorPlateVersion,
