@@ -98,6 +98,21 @@ namespace TelnoRen.Model.Analysis
             if (Interlocked.CompareExchange(ref _isRunning, 1, 0) != 0)
                 return;
 
+            try
+            {
+                StartAnalysis(sources);
+            }
+            catch
+            {
+                // A Start that throws clears the flag again, so a later Start is not skipped and
+                // disposes the views this one left behind.
+                Interlocked.Exchange(ref _isRunning, 0);
+                throw;
+            }
+        }
+
+        private void StartAnalysis(IReadOnlyCollection<IAnalysisLiveSource> sources)
+        {
             var deviceLayout = _activeSensorPlateLayoutModel.ActiveLayout.Latest();
 
             // Validation runs before any teardown, so a layout mismatch throws while the previous
@@ -111,6 +126,8 @@ namespace TelnoRen.Model.Analysis
             _stanceAnalyser?.Dispose();
             _filteredPressureData?.Dispose();
             _filteredPressureData = null;
+            _livePersonWeightView?.Dispose();
+            _livePersonWeightView = null;
 
             if (_filteredForceData.Count > 0)
             {
@@ -207,8 +224,7 @@ namespace TelnoRen.Model.Analysis
                         throw new ArgumentNullException("activeLayout");
 
                     // With a dual force version but fewer than two force plate sources there is no
-                    // synchronised data, and Start fails here after the flag is already set to
-                    // running.
+                    // synchronised data, and Start fails here; Start then clears the running flag.
                     if (synchronizedForceData == null)
                         throw new ArgumentNullException(nameof(synchronizedForceData));
 
