@@ -42,6 +42,7 @@ public sealed class AnalysisPlaybackModel : IAnalysisPlaybackModel
     private readonly DisposableGroup _cds = new();
     private readonly Lock _syncRoot = new();
     private readonly Dictionary<int, long> _cachedBuildSequence = [];
+    private readonly Dictionary<int, double?> _cachedSensorPlateGap = [];
     private bool _isDisposed;
     private long _cacheGeneration;
     private long _buildSequence;
@@ -121,6 +122,7 @@ public sealed class AnalysisPlaybackModel : IAnalysisPlaybackModel
         // the old generation skips the cache when it finishes.
         _cacheGeneration++;
         _cachedBuildSequence.Clear();
+        _cachedSensorPlateGap.Clear();
         _analyses.Clear();
     }
 
@@ -152,17 +154,19 @@ public sealed class AnalysisPlaybackModel : IAnalysisPlaybackModel
             // A cache size of 0 or less turns off both lookup and insertion, so every call builds
             // a new analysis.
             var cachingEnabled = _settings.Debug.TakeAnalysisCacheSize > 0;
+            var sensorPlateGap = take.Entity?.Data.SensorPlate?.Gap;
             long generation;
             long registrationSequence;
             using (_syncRoot.EnterScope())
             {
                 if (cachingEnabled)
                 {
-                    // The lookup key combines the take ID with the sensor plate gap. A null entity
-                    // or plate contributes null to the hash.
-                    var getKey = HashCode.Combine(take.Id, take.Entity?.Data.SensorPlate?.Gap);
-                    var optional = _analyses.Lookup(getKey);
-                    if (optional.HasValue) return optional.Value.Object;
+                    // The lookup key is the take ID, the same key that entries are stored under. An
+                    // entry built for another sensor plate gap is not reused, so a changed gap
+                    // rebuilds the analysis.
+                    var optional = _analyses.Lookup(take.Id);
+                    if (optional.HasValue && _cachedSensorPlateGap.TryGetValue(take.Id, out var cachedGap) &&
+                        cachedGap == sensorPlateGap) return optional.Value.Object;
                 }
 
                 generation = _cacheGeneration;
@@ -209,6 +213,7 @@ public sealed class AnalysisPlaybackModel : IAnalysisPlaybackModel
 
                 _analyses.Add(analysis.TakeId, new LockOnDispose<ITakeAnalysis>(analysis));
                 _cachedBuildSequence[analysis.TakeId] = registrationSequence;
+                _cachedSensorPlateGap[analysis.TakeId] = sensorPlateGap;
                 RemoveExcessiveCache();
                 return analysis;
             }
@@ -326,6 +331,7 @@ public sealed class AnalysisPlaybackModel : IAnalysisPlaybackModel
                 // The sequence map is pruned along with the cache. This keeps a stale sequence
                 // from being compared against a later entry with the same take ID.
                 _cachedBuildSequence.Remove(key);
+                _cachedSensorPlateGap.Remove(key);
             }
 
             Log.Model.Debug($"Removed {keys.Count} cached analyses.");
