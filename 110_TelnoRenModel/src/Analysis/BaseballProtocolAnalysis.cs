@@ -135,6 +135,7 @@ namespace TelnoRen.Model.Analysis
                 {
                     previous = factor;
                     lockPrevious = false;
+                    i = 0;
 
                     continue;
                 }
