@@ -232,11 +232,10 @@ namespace TelnoRen.Model.Analysis.Bookmarks
                     // and the saved one before it, e.g. neighbours at 1.0 s and 1.4 s give 1.2 s.
                     // With no earlier saved bookmark it goes to half the time of the first, e.g.
                     // 0.8 s becomes 0.4 s.
-                    newBookmark.Time = lastB != null
+                    movedBookmark = CopyWithNewtime(newBookmark, lastB != null
                         ? filteredBookmark.Time - (filteredBookmark.Time - lastB.Time) / 2
-                        : filteredBookmark.Time / 2;
-                    newBookmark.IsDefault = true; // we moved this one, it doesn't have its original time anymore
-                    movedBookmark = newBookmark;
+                        : filteredBookmark.Time / 2);
+                    movedBookmark.IsDefault = true; // we moved this one, it doesn't have its original time anymore
                     return true;
                 }
                 lastB = filteredBookmark;
@@ -258,11 +257,10 @@ namespace TelnoRen.Model.Analysis.Bookmarks
                     // bookmark just after the match. With none after it, the new bookmark sits 10
                     // ms past the match. Otherwise it goes to the midpoint, e.g. 1.0 s and 1.6 s
                     // give 1.3 s.
-                    newBookmark.Time = lastB == null
+                    movedBookmark = CopyWithNewtime(newBookmark, lastB == null
                         ? filteredBookmark.Time + TimeSpan.FromMilliseconds(10)
-                        : filteredBookmark.Time + (lastB.Time - filteredBookmark.Time) / 2;
-                    newBookmark.IsDefault = true; // we moved this one, it doesn't have its original time anymore
-                    movedBookmark = newBookmark;
+                        : filteredBookmark.Time + (lastB.Time - filteredBookmark.Time) / 2);
+                    movedBookmark.IsDefault = true; // we moved this one, it doesn't have its original time anymore
                     return true;
                 }
                 lastB = filteredBookmark;
