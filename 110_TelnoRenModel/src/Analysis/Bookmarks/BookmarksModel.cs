@@ -55,13 +55,15 @@ namespace TelnoRen.Model.Analysis.Bookmarks
             _bookmarks = takeEntity
                 .CombineLatest(
                     analysedBookmarks,
-                    (takeEntity, analysisBasedBookmarks) => GetOrCreateBookmarksForTake(takeEntity, analysisBasedBookmarks))
+                    (takeEntity, analysisBasedBookmarks) => (takeEntity, analysisBasedBookmarks))
                 .DistinctUntilChanged()
+                .SelectMany(item => Observable.Return(item)
+                .Select(p => GetOrCreateBookmarksForTake(p.takeEntity, p.analysisBasedBookmarks))
                 .Select(v =>
                 {
-                    // Throws InvalidOperationException when times do not rise with index; the
-                    // Catch below logs it and completes the stream, so no later list is published
-                    // until it is subscribed anew.
+                    // Throws InvalidOperationException when times do not rise with index, here or
+                    // while the list is built; the Catch below logs it and drops only that list, so
+                    // later changes are still published.
                     v.Item2.EnforceTimeOrderMatchesIndices();
                     // A null take, or a computed list equal by type and time to the stored one,
                     // needs no write; only a differing list is saved.
@@ -80,7 +82,7 @@ namespace TelnoRen.Model.Analysis.Bookmarks
                     {
                         Log.Model.Error(e, "Bookmarks indices have invalid time order");
                         return Observable.Empty<Interfaces.Analysis.Bookmarks.BookmarkList>();
-                    })
+                    }))
                 .Replay(1)
                 .RefCount();
         }
