@@ -48,9 +48,17 @@ namespace TelnoRen.Model.Analysis.Bookmarks
         {
             if (activityEnum == MelraLin.DomainModel.Core.ActivityEnum.Jump)
             {
-                // Single() throws unless ForceWithLayout holds exactly one element, and the Catch
-                // in the constructor handles that.
-                return new BookmarksAnalysisSkiJump(_dataView.ForceWithLayout.Single(), _personWeightAnalysis, _schedulers);
+                // Single() throws unless ForceWithLayout holds exactly one element; that is logged
+                // here and gives None, so later activity changes still yield bookmarks.
+                try
+                {
+                    return new BookmarksAnalysisSkiJump(_dataView.ForceWithLayout.Single(), _personWeightAnalysis, _schedulers);
+                }
+                catch (Exception e)
+                {
+                    Log.Model.Warn(e, "Exception when creating bookmarks");
+                    return Optional.None<IBookmarksAnalysis>();
+                }
             }
 
             return Optional.None<IBookmarksAnalysis>();
