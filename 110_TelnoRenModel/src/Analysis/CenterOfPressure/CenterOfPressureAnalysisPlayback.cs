@@ -53,6 +53,11 @@ public sealed class CenterOfPressureAnalysisPlayback : ICenterOfPressureAnalysis
                     _isBusySubject.OnNext(true);
                     return Analyze(bs.ValueOrDefault(), stanceAnalysis, dataView, viewFactory);
                 }
+                catch (Exception e)
+                {
+                    Log.Model.Warn(e, "Failed to create CenterOfPressureView");
+                    return Optional<ICenterOfPressureView>.None;
+                }
                 finally
                 {
                     _isBusySubject.OnNext(false);
