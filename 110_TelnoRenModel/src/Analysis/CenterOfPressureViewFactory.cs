@@ -62,7 +62,7 @@ namespace TelnoRen.Model.Analysis
                 return FromMotionPlate(rotatedSensorPlateVersion,
                     fpViewOpt.Value,
                     baseStanceOpt.ValueOrDefault(),
-                    ppViewOpt.Value.Samples.Select(v => v.Stance).ToList());
+                    ppViewOpt.Value.Samples.Where(v => v.Stance != null).Select(v => v.Stance).ToList());
             }
             else if (ppViewOpt.HasValue)
             {
