@@ -170,9 +170,9 @@ public static class AngularMomentumViewFactory
                 var com = InterpolateLength3(comIpol, s);
                 var cop = new Length3(Length.FromMeters(copIpol.X.Interpolate(s)), Length.FromMeters(copIpol.Y.Interpolate(s)), Length.Zero);
                 // The squared distance is zero when the centre of mass coincides with the centre
-                // of pressure. The division below then produces a non-finite value, which Sanitize
-                // is applied to.
-                inertia[i] = personWeightKgf / TorqueArmSquared(com, cop);
+                // of pressure. The inertia is then zero, and the later division by it produces a
+                // non-finite value, which Sanitize is applied to.
+                inertia[i] = personWeightKgf * TorqueArmSquared(com, cop);
             }
 
             var angVelXSamples = new double[n];
