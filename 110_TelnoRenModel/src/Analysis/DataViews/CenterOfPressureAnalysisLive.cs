@@ -194,10 +194,13 @@ namespace TelnoRen.Model.Analysis.DataViews
 
             try
             {
-                // The subject is disposed before the subscriptions; the finally block marks the
+                // The subscriptions are disposed before the subject; the finally block marks the
                 // instance disposed even if either call throws.
-                _copView.Dispose();
                 _cd.Dispose();
+                lock (_syncRoot)
+                {
+                    _copView.Dispose();
+                }
             }
             finally
             {
@@ -213,6 +216,7 @@ namespace TelnoRen.Model.Analysis.DataViews
         {
             lock (_syncRoot)
             {
+                if (_copView.IsDisposed) return;
                 _copView.OnNext(copView);
             }
         }
