@@ -411,8 +411,8 @@ public sealed class FrontalPlaneTorqueView : IFrontalPlaneTorqueView
         // COP provided by canonical helper; falls back to the plate origin when unavailable.
         var cop = force.CalculateCOP(Length.Zero) ?? new Length2d(Length.Zero, Length.Zero);
 
-        // The Z sign is negated here, while the moment arm below keeps com.Z unnegated.
-        var comHeight = -com.Z;
+        // The Z sign is kept here, matching the moment arm below.
+        var comHeight = com.Z;
 
         var comHorizDist = com.X - cop.X; // Horizontal distance from COP to COM (X-axis)
         // Force components are mapped as written: Fx is treated as the vertical force and Fz as
