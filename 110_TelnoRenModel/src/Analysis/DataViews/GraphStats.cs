@@ -117,7 +117,12 @@ public sealed class GraphStats
    private List<TimeSample<double>> CalcRatesOfChange()
    {
       // The rates are slopes of a cubic spline through every sample, taken at each sample time,
-      // rather than differences between neighbours.
+      // rather than differences between neighbours. A single sample has a rate of zero.
+      if (_timeSeconds.Length < 2)
+      {
+         return new List<TimeSample<double>> { new TimeSample<double>(TimeSpan.FromSeconds(_timeSeconds[0]), 0.0) };
+      }
+
       var spline = MathNet.Numerics.Interpolate.CubicSpline(_timeSeconds, _values);
 
       var t = new List<TimeSample<double>>(_timeSeconds.Length);
