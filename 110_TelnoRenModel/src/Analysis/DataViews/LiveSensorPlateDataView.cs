@@ -175,6 +175,7 @@ namespace TelnoRen.Model.Analysis.DataViews {
                         var layoutIds = forcePlates.Where(p => p.Item1.LayoutDeviceId != Guid.Empty)
                             .Select(p => p.Item1)
                             .Select(g => g.ToString())
+                            .DefaultIfEmpty(string.Empty)
                             .Aggregate((working, next) => working + ", " + next);
                         Log.Analysis.Error($"Could not identify either the front or back plate. Received Layout Device IDs are {layoutIds}");
                     }
