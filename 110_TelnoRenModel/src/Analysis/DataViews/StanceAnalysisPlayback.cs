@@ -49,13 +49,14 @@ namespace TelnoRen.Model.Analysis.DataViews
 
                 {
                     var torbetroForceData = torbetroForceAnalysis.Results.Value;
-                    // AsParallel comes after Select, so ToList may return samples in a different
-                    // order than the input frames.
+                    // AsParallel comes after Select; AsOrdered keeps ToList in the same order as
+                    // the input frames.
                     Samples = torbetroForceData
                         .Select(r =>
                             CenterOfPressureAnalysisTorbetro.StanceFromTorbetroBaseballFrontBackForce(r,
                                 baseballSensorPlateVersion, deviceLayout, isLeftHanded))
                         .AsParallel()
+                        .AsOrdered()
                         .ToList();
                 }
             }
@@ -90,6 +91,7 @@ namespace TelnoRen.Model.Analysis.DataViews
                         .Select(s => CenterOfPressureAnalysisDualForce.StanceFromDualForceSample(s,
                             dualForcePlateVersion, deviceLayout, isLeftHanded))
                         .AsParallel()
+                        .AsOrdered()
                         .ToList();
                 }
             }
@@ -103,6 +105,7 @@ namespace TelnoRen.Model.Analysis.DataViews
                         AccumulatedFootPrintMaker.Create(s, ppView.DeviceVersion, ppView.DeviceVersion.GetCellBounds(),
                             isLeftHanded))
                     .AsParallel()
+                    .AsOrdered()
                     .ToList();
 
                 Samples = data;
