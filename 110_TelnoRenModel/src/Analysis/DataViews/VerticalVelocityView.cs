@@ -128,17 +128,13 @@ public sealed class VerticalVelocityView : IVerticalVelocityView
         for ( int i = 0; i < n; i++ )
             velocities[i] = function.Integrate(times[i]);
 
-        // This interpolation is used only to find where the curve is cut. The returned speeds come
-        // from the velocities array.
-        var velocityFunction = AnalysisTools.Interpolate(interpolation, times, velocities);
-
-        // Find the earliest minimum of the integrated velocity. This is the last point we are interested in -> impulse. Afterwards it is flight. We remove all values after
+        // Find the earliest minimum of the velocity. This is the last point we are interested in -> impulse. Afterwards it is flight. We remove all values after
         // that to avoid interpolation issues with the flight.
         int minIndex = 0;
-        double minVelocity = velocityFunction.Integrate(times[0]);
+        double minVelocity = velocities[0];
         for ( int i = 1; i < n; i++ )
         {
-            double velValue = velocityFunction.Integrate(times[i]);
+            double velValue = velocities[i];
             // The comparison is strict, so a later value equal to the current minimum does not
             // move minIndex. The earliest minimum is kept.
             if ( velValue < minVelocity )
