@@ -31,6 +31,7 @@ namespace TelnoRen.Model.Analysis.DataVisuals.Calibration
         private readonly ICaptureModel _captureModel;
         private readonly IPlaybackModel _playbackModel;
         private IVideoStreamDecoder? _decoder;
+        private readonly object _decoderLock = new();
 
         public CalibrationCurrentVideoFramesService(IPlaybackModel playbackModel, ICaptureModel captureModel)
         {
@@ -48,6 +49,8 @@ namespace TelnoRen.Model.Analysis.DataVisuals.Calibration
         /// </summary>
         private Ref<IVideoFrame> DecodeFrameIfNecessary(Ref<IVideoFrame> frameRef)
         {
+            lock (_decoderLock)
+            {
             // Do a decode if necessary, since we may have a compressed format
             using var _ = frameRef;
             // Creates the decoder lazily from the first frame's media type and keeps it in the
@@ -74,6 +77,7 @@ namespace TelnoRen.Model.Analysis.DataVisuals.Calibration
             // If the decoder has no frame ready yet, the raw compressed frame is returned instead
             // of a decoded one.
             return frameRef.Share();
+            }
         }
 
         private async Task<List<CalibrationVideoFrames>> CollectImagesFromCaptureAsync()
@@ -112,7 +116,7 @@ namespace TelnoRen.Model.Analysis.DataVisuals.Calibration
                     // check below.
                     if (frames.Count <= 2)
                     {
-                        frames.Add(DecodeFrameIfNecessary(vf.Share()));
+                        frames.Add(DecodeFrameIfNecessary(vf));
                     }
                     else
                     {
