@@ -118,15 +118,15 @@ public static class CalibrationHelper
             switch (parameters.CameraAngle)
             {
                 case CameraAngleEnum.Left3dRear:
-                    // The anchor is in metres but is added to a pixel coordinate without scaling
-                    // by pixelsPerMeter.
-                    platePositionBasedOnPlateCorner = (float)(rectCalibration.LeftSide.X + frontForcePlateSettings.Anchor.X.Meters);
+                    // The anchor is in metres, so it is scaled by pixelsPerMeter before being
+                    // added to a pixel coordinate.
+                    platePositionBasedOnPlateCorner = (float)(rectCalibration.LeftSide.X + frontForcePlateSettings.Anchor.X.Meters * pixelsPerMeter);
                     break;
                 case CameraAngleEnum.Right3dRear:
-                    platePositionBasedOnPlateCorner = (float)(rectCalibration.RightSide.X - frontForcePlateSettings.Anchor.X.Meters);
+                    platePositionBasedOnPlateCorner = (float)(rectCalibration.RightSide.X - frontForcePlateSettings.Anchor.X.Meters * pixelsPerMeter);
                     break;
                 case CameraAngleEnum.Rear:
-                    platePositionBasedOnPlateCorner = (float)(rectCalibration.TopSide.Y + frontForcePlateSettings.Anchor.Y.Meters);
+                    platePositionBasedOnPlateCorner = (float)(rectCalibration.TopSide.Y + frontForcePlateSettings.Anchor.Y.Meters * pixelsPerMeter);
                     break;
 
                 default:
@@ -174,13 +174,13 @@ public static class CalibrationHelper
             switch (parameters.CameraAngle)
             {
                 case CameraAngleEnum.Left3dRear:
-                    platePositionBasedOnPlateCorner = (float)(rectCalibration.RightSide.X - backForcePlateSettings.Anchor.X.Meters);
+                    platePositionBasedOnPlateCorner = (float)(rectCalibration.RightSide.X - backForcePlateSettings.Anchor.X.Meters * pixelsPerMeter);
                     break;
                 case CameraAngleEnum.Right3dRear:
-                    platePositionBasedOnPlateCorner = (float)(rectCalibration.LeftSide.X + backForcePlateSettings.Anchor.X.Meters);
+                    platePositionBasedOnPlateCorner = (float)(rectCalibration.LeftSide.X + backForcePlateSettings.Anchor.X.Meters * pixelsPerMeter);
                     break;
                 case CameraAngleEnum.Rear:
-                    platePositionBasedOnPlateCorner = (float)(rectCalibration.BottomSide.Y - backForcePlateSettings.Anchor.Y.Meters);
+                    platePositionBasedOnPlateCorner = (float)(rectCalibration.BottomSide.Y - backForcePlateSettings.Anchor.Y.Meters * pixelsPerMeter);
                     break;
 
                 default:
