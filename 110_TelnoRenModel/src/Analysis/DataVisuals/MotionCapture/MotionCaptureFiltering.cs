@@ -276,7 +276,7 @@ internal static class MotionCaptureFiltering
             var cutoffFrequency = avgGradient * 0.5;
 
             // Bounds
-            cutoffFrequency = Math.Min(Math.Max(cutoffFrequency, 4), 30);
+            cutoffFrequency = Math.Min(Math.Min(Math.Max(cutoffFrequency, 4), 30), fps / 2);
 
             // Windows too short for the filter order, such as in very short series, leave the raw
             // sample unfiltered.
