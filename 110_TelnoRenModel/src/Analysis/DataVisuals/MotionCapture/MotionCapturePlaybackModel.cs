@@ -87,7 +87,8 @@ public sealed partial class MotionCapturePlaybackModel : IMotionCapturePlaybackM
         var isMotionCaptureEnabled = _playbackModel.ActivePlaybackTakes
             .Select(_ => _playbackModel.GetVideoSources((TelnoRen.Model.Interfaces.ViewPort)identifier.ViewPort).Values.FirstOrDefault(v => v.Identifier.Equals(identifier.VideoSourceIdentifier)))
             .Where(v => v != null)
-            .SelectMany(v => v!.WhenAnyValue(source => source.IsMotionCaptureEnabled))
+            .Select(v => v!.WhenAnyValue(source => source.IsMotionCaptureEnabled))
+            .Switch()
             .DistinctUntilChanged();
 
         var positionData = GetPositionData(identifier);
