@@ -67,11 +67,12 @@ public sealed class PressureDistributionSettingsModel : IPressureDistributionSet
 
         // Subscribe to playback data availability changes
         systemStateModel.SystemStateObservable
-            .Where(state => state == SystemStateEnum.Playback)
             .CombineLatest(
                 playbackModel.ActivePlaybackTakeA,
                 playbackModel.ActivePlaybackTakeB,
-                (_, takeA, takeB) => IsDataAvailablePlayback(takeA, takeB))
+                (state, takeA, takeB) => (state, takeA, takeB))
+            .Where(v => v.state == SystemStateEnum.Playback)
+            .Select(v => IsDataAvailablePlayback(v.takeA, v.takeB))
             .Subscribe(v => _isDataAvailable.Value = v)
             .AddTo(_cds);
     }
