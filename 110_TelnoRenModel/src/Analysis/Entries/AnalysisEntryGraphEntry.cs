@@ -31,7 +31,9 @@ public sealed class AnalysisEntryGraphEntry : IAnalysisEntryGraphEntry
         if (graphValues != null)
         {
             graphValues
-                .SelectOpt(x => SupportsTwoPlots = x.First().SupportsTwoPlots);
+                .SelectOpt(x => SupportsTwoPlots = x.First().SupportsTwoPlots)
+                // Errors are left to the consumers of GraphValues, which log them.
+                .Subscribe(_ => { }, _ => { });
         }
     }
 
