@@ -166,9 +166,8 @@ namespace TelnoRen.Model.Analysis.Entries
             var personWeightValue = personWeight.ValueOrDefault();
 
             var rangeData = forceAnalysis.Results.HasValue ? forceAnalysis.Results.Value.Select(f => new TimeSample<double>(f.Time,  factor * f.TorqueTotal.Z.NewtonMeters / personWeightValue.Kilograms)).ToList() : new List<TimeSample<double>>();
-            // Unlike the plate-view path, this multiplies by body mass instead of leaving torque
-            // raw.
-            var horizData = forceAnalysis.Results.HasValue ? forceAnalysis.Results.Value.Select(f => new TimeSample<double>(f.Time,  factor * f.TorqueTotal.Z.NewtonMeters * personWeightValue.Kilograms)).ToList() : new List<TimeSample<double>>();
+            // As in the plate-view path, horizontal data is raw torque.
+            var horizData = forceAnalysis.Results.HasValue ? forceAnalysis.Results.Value.Select(f => new TimeSample<double>(f.Time,  factor * f.TorqueTotal.Z.NewtonMeters)).ToList() : new List<TimeSample<double>>();
 
             var range = 1.51.PlusMinus(0.34);
 
