@@ -81,6 +81,7 @@ public class
 
         try
         {
+            Metrics.Dispose();
         }
         finally
         {
