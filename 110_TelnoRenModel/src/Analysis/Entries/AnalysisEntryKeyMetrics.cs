@@ -125,6 +125,7 @@ public sealed class AnalysisEntryKeyMetrics : AnalysisEntryBase, IAnalysisEntryK
 
         try
         {
+            Metrics.Dispose();
         }
         finally
         {
