@@ -170,7 +170,7 @@ namespace TelnoRen.Model.Analysis.ForceVectors
         case CameraAngleEnum.Front:
           return new Point3D( 0, centerY, -centerX );
         case CameraAngleEnum.Rear:
-          return new Point3D( -centerX, 0, -centerY );
+          return new Point3D( 0, centerY, -centerX );
         case CameraAngleEnum.Left:
           return new Point3D( centerX, centerY, 0 );
         case CameraAngleEnum.Right:
