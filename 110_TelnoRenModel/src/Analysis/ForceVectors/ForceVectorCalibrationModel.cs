@@ -51,9 +51,10 @@ namespace TelnoRen.Model.Analysis.ForceVectors
                 .Sort(SortExpressionComparer<ForceVectorCalibrationProgress>.Ascending(static t => t.SortIndex))
                 .AsObservableList().AddTo(_cds);
             CalibrationProgressViewPortB = _calibrationProgressList.Connect()
-                 .Filter(f => f.Identifier.ViewPort is ViewPort.B && systemStateModel.SystemState is SystemStateEnum.Playback)
+                 .Filter(f => f.Identifier.ViewPort is ViewPort.B)
                  .FilterOnObservableCopy((_) => analysisViewModeModel.AnalysisViewMode
-                     .Select(viewMode => viewMode == ViewMode.TwoAngle))
+                     .CombineLatest(systemStateModel.SystemStateObservable,
+                         (viewMode, state) => viewMode == ViewMode.TwoAngle && state is SystemStateEnum.Playback))
                  .Sort(SortExpressionComparer<ForceVectorCalibrationProgress>.Ascending(static t => t.SortIndex))
                  .AsObservableList().AddTo(_cds);
             // Saving is allowed once any single entry, in any view port or state, has exactly the
