@@ -123,17 +123,19 @@ namespace TelnoRen.Model.Analysis.ForceVectors
             // Both this and the playback subscription below write IsEnabled. Whichever system
             // state arrived last decides the value.
             systemStateModel.SystemStateObservable
-                .Where(state => state == SystemStateEnum.Idle || state == SystemStateEnum.Live)
                 .CombineLatest(productModel.Features.Analysis.IsForceVectorsEnabled, captureSources.Sources.Connect().ToCollection(),
-                    (_, enabledInSettings, sources) => IsEnabledCapture(enabledInSettings, sources))
+                    (state, enabledInSettings, sources) => (state, enabledInSettings, sources))
+                .Where(v => v.state == SystemStateEnum.Idle || v.state == SystemStateEnum.Live)
+                .Select(v => IsEnabledCapture(v.enabledInSettings, v.sources))
                 .Subscribe(v => _isEnabled.Value = v)
                 .AddTo(_subscriptions);
 
             systemStateModel.SystemStateObservable
-                .Where(state => state == SystemStateEnum.Playback)
                 .CombineLatest(productModel.Features.Analysis.IsForceVectorsEnabled, playbackModel.ActivePlaybackTakeA,
                     playbackModel.ActivePlaybackTakeB,
-                    (_, enabledInSettings, takeA, takeB) => IsEnabledPlayback(enabledInSettings, takeA, takeB))
+                    (state, enabledInSettings, takeA, takeB) => (state, enabledInSettings, takeA, takeB))
+                .Where(v => v.state == SystemStateEnum.Playback)
+                .Select(v => IsEnabledPlayback(v.enabledInSettings, v.takeA, v.takeB))
                 .Subscribe(v => _isEnabled.Value = v)
                 .AddTo(_subscriptions);
 
