@@ -29,11 +29,11 @@ public sealed class KeyMetricsModel : IKeyMetricsModel
 				.Or()
 				.AsObservableCache();
 
-		// Reports busy only while every source is busy, and emits nothing until each source has
+		// Reports busy while any source is busy, and emits nothing until each source has
 		// produced a value.
 		IsBusy = keyMetricAnalysisSources
 			.Select(v => v.IsBusy)
-			.CombineLatest(values => values.All(value => value));
+			.CombineLatest(values => values.Any(value => value));
 	}
 
 	public IObservableCache<IBaseStatistic, AnalysisResultTypeEnum>? KeyMetricsCombined
