@@ -29,6 +29,7 @@ public sealed class MetricsModel : IMetricsModel, IDisposable
     private readonly IMetricRegistryModel _metricRegistryModel;
     private readonly ISchedulers _schedulers;
     private volatile bool _isDisposed;
+    private (ActivityEnum, BookmarkList)? _lastInputs;
 
     private readonly Dictionary<MetricCategoryEnum, SourceCache<IBaseStatistic, string>> _metricsForCategory = new();
     private readonly SourceCache<IMetricProvider, string> _providers = new(p => p.ProviderId);
@@ -106,6 +107,15 @@ public sealed class MetricsModel : IMetricsModel, IDisposable
                         break;
                 }
             }
+
+            // CombineLatest replays only the last changeset, so a change in activity or bookmarks
+            // recomputes every registered provider.
+            if (_lastInputs is { } last && !Equals(last, (activity, bookmarks)))
+            {
+                foreach (var registered in _providers.Items)
+                    InitializeMetricsForProvider(activity, bookmarks, registered);
+            }
+            _lastInputs = (activity, bookmarks);
         }
         catch (Exception ex)
         {
@@ -253,6 +263,15 @@ public sealed class MetricsModel : IMetricsModel, IDisposable
         if (_providerSubs.TryRemove(provider.ProviderId, out var oldSub))
         {
             oldSub.Dispose();
+        }
+
+        // Drop entries of this provider's metrics that do not apply to the current activity
+        foreach (var metric in _metricRegistryModel.GetDefinitionsByProvider(provider.ProviderId)
+                                                   .Where(metric => metric.ApplicableActivities.Count != 0 && !metric.ApplicableActivities.Contains(activity))
+                                                   .ToList())
+        {
+            foreach (var category in metric.Categories)
+                _metricsForCategory[category].Edit(list => list.Remove(metric.Id));
         }
 
         var newSub = new DisposableGroup();
