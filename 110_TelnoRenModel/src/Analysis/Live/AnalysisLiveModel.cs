@@ -141,6 +141,7 @@ public sealed class AnalysisLiveModel : IAnalysisLiveModel
         {
             // Publish _isRunning true only after the pipeline finished assembling, otherwise the capture port's
             // IsRunning gate can read true while _forceDataObs is still null.
+            _layoutObs?.Dispose();
             _layoutObs = _activeSensorPlateLayoutModel.SensorPlateVersionWithLayoutLive
                 .DistinctUntilChanged()
                 .Subscribe(versionWithDeviceLayout =>
