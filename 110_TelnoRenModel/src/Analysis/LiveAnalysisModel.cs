@@ -144,7 +144,10 @@ namespace TelnoRen.Model.Analysis
                 var frontPlateCollectorData = frontPlate.plateData;
 
                 if (backPlateInfo == null || frontPlateInfo == null)
+                {
+                    Interlocked.Exchange(ref _isRunning, 0);
                     throw new LiveAnalysisException(LiveAnalysisFailureEnum.DeviceLayoutNotConfigured);
+                }
 
                 // Back is added before front, so the filtered plate list and the person weight
                 // view see the plates in that order.
@@ -234,7 +237,7 @@ namespace TelnoRen.Model.Analysis
             {
                 // ReSharper disable once PossibleMultipleEnumeration
                 liveSensorPlateDataView = new LiveSensorPlateDataView(_settingsModel.General, _settingsModel.Hardware, _activeStudentService, _stanceAnalysisPressure, _productModel, _activeStudentService,
-                                                                      specificPressurePad == null || (_filteredPressureData != null && specificPressurePad.Value.padInfoId == null)
+                                                                      specificPressurePad == null || _filteredPressureData == null || specificPressurePad.Value.padInfoId == null
                                                                           ? Enumerable.Empty<(PressurePadInfo, PressureDataBufferFiltered)>()
                                                                           : new[] { (specificPressurePad.Value.padInfoId, _filteredPressureData) }, 
                                                                       _filteredForceData, deviceLayoutSetting1, sensorPlateVersion);
