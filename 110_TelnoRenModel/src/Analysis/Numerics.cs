@@ -201,7 +201,7 @@ namespace TelnoRen.Model.Analysis
 		public static IList<AnalyzeInfo1D> FindTops( IList<AnalyzeInfo1D> analysis, double min, TimeSpan start, TimeSpan end ) {
 			var results = new List<AnalyzeInfo1D>();
 
-			for ( var item = FindLocalTopAfter( analysis, start ); item != null; item = FindLocalTopAfter( analysis, item.Time ) ) {
+			for ( var item = FindLocalTopAfter( analysis, start ); item != null && item.Time <= end; item = FindLocalTopAfter( analysis, item.Time ) ) {
 				if ( item.Element >= min )
 					results.Add( item );
 			}
