@@ -62,7 +62,7 @@ namespace TelnoRen.Model.Analysis
 
             var standStillSamples = GetStandStillSamples(forceData, bookmarks);
 
-            if (standStillSamples == null)
+            if (standStillSamples == null || standStillSamples.Length == 0)
                 return null;
             
             // The mean force and moment over the standstill window serve as the baseline vector.
