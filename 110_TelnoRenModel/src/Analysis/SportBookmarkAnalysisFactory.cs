@@ -46,20 +46,24 @@ namespace TelnoRen.Model.Analysis
                 dataView.Sport
                         .CombineLatest(
                              personWeightAnalysis.PersonWeight,
-                             this.CreateAnalysisForSport
+                             (sport, weight) => Observable.Defer(() => Observable.Return(this.CreateAnalysisForSport(sport, weight)))
                          )
                         .Publish()
                         .RefCount()
                         .ObserveOn(schedulers.Default)
-                        .SelectOpt(
-                             v => v.RunAnalysis()
-                         )
-                        .Catch<Optional<IReadOnlyCollection<AnalysedBookmark>>, Exception>(e =>
-                         {
-                             Log.Model.Warn(e, "Exception when creating bookmarks");
+                        .Select(
+                             analysis => analysis
+                                        .SelectOpt(
+                                             v => v.RunAnalysis()
+                                         )
+                                        .Catch<Optional<IReadOnlyCollection<AnalysedBookmark>>, Exception>(e =>
+                                         {
+                                             Log.Model.Warn(e, "Exception when creating bookmarks");
 
-                             return Observable.Empty<Optional<IReadOnlyCollection<AnalysedBookmark>>>();
-                         })
+                                             return Observable.Empty<Optional<IReadOnlyCollection<AnalysedBookmark>>>();
+                                         })
+                         )
+                        .Switch()
                         .StartWith(Optional<IReadOnlyCollection<AnalysedBookmark>>.None)
                         .CastToNonBlocking();
         }
