@@ -43,14 +43,22 @@ namespace TelnoRen.Model.Analysis.Stance
                                                       (b, activity, footLength) =>
                                                           {
                                                               // The stanceAnalysis argument is not null-checked; a
-                                                              // null here throws inside the projection and reaches
-                                                              // the Catch below.
-                                                              return CreateStance(b,
-                                                                                  stanceAnalysis,
-                                                                                  dataView.SensorPlateVersion,
-                                                                                  activity,
-                                                                                  footLength,
-                                                                                  dataView.IsLeftHanded);
+                                                              // null here throws inside the projection and is caught
+                                                              // below as a logged warning and a None stance.
+                                                              try
+                                                              {
+                                                                  return CreateStance(b,
+                                                                                      stanceAnalysis,
+                                                                                      dataView.SensorPlateVersion,
+                                                                                      activity,
+                                                                                      footLength,
+                                                                                      dataView.IsLeftHanded);
+                                                              }
+                                                              catch (Exception e)
+                                                              {
+                                                                  Log.Model.Warn(e, "Failed to create StanceInfo");
+                                                                  return Optional<IStanceInfo>.None();
+                                                              }
                                                           })
                                        .DistinctUntilChanged()
                                        .Catch<Optional<IStanceInfo>, Exception>(e =>
