@@ -91,7 +91,7 @@ public sealed class CurrentStanceForceAnalysisLive : ICurrentStanceAnalysisLive
 
         // Starts with the current student so that a value exists straight away, then follows
         // change events; with no student the foot length is zero.
-        IObservable<Length> footLengthObs = Observable.Return(activeStudentService.ActiveStudent)
+        IObservable<Length> footLengthObs = Observable.Defer(() => Observable.Return(activeStudentService.ActiveStudent))
         .Concat(Observable.FromEvent<Student>(
             h => activeStudentService.ActiveStudentChanged += h,
             h => activeStudentService.ActiveStudentChanged -= h))
@@ -99,7 +99,7 @@ public sealed class CurrentStanceForceAnalysisLive : ICurrentStanceAnalysisLive
 
         // A second, separate subscription to the same event. Handedness is false when there is no
         // student.
-        IObservable<bool> isLeftHandedObs = Observable.Return(activeStudentService.ActiveStudent)
+        IObservable<bool> isLeftHandedObs = Observable.Defer(() => Observable.Return(activeStudentService.ActiveStudent))
             .Concat(Observable.FromEvent<Student>(
                 h => activeStudentService.ActiveStudentChanged += h,
                 h => activeStudentService.ActiveStudentChanged -= h))
