@@ -124,7 +124,7 @@ public sealed class PhaseStanceAnalysisPlayback : IPhaseStanceAnalysisPlayback
             Log.Analysis.Info($"Using override stance {overrideStance} for all {bookmarks.Count} bookmarks");
             
             // All bookmarks get the same static footprint
-            var overrideDict = bookmarks.ToDictionary(
+            var overrideDict = bookmarks.DistinctBy(b => b.TypeID).ToDictionary(
                 b => b.TypeID, 
                 b => overrideStance);
             
