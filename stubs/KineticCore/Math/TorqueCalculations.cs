@@ -13,5 +13,6 @@ namespace KineticCore.Math
     public class TorqueDualCalculations : TorqueCalculations
     {
         public float[] RearCOPX { get; init; } = System.Array.Empty<float>();
+        public float[] RearCOPY { get; init; } = System.Array.Empty<float>();
     }
 }

@@ -68,8 +68,8 @@ public abstract class KcsResultsProvider : IKcsResultsProvider
 
 	protected static BaseStatistic ExtractCopBack(TorqueDualCalculations torque, List<TimeSpan> timestamps)
 	{
-		// The back centre of pressure pairs the rear X series with the front Y series.
-		return new BaseStatistic(torque.RearCOPX.ToDictionaryLength2d(((TorqueCalculations)torque).FrontCOPY, timestamps), AnalysisResultTypeEnum.CopBack);
+		// The back centre of pressure pairs the rear X series with the rear Y series.
+		return new BaseStatistic(torque.RearCOPX.ToDictionaryLength2d(torque.RearCOPY, timestamps), AnalysisResultTypeEnum.CopBack);
 	}
 
 	protected static BaseStatistic ExtractCopTotal(TorqueCalculations torque, List<TimeSpan> timestamps)
