@@ -174,7 +174,6 @@ namespace TelnoRen.Model.Analysis
                     forceAnalysisResult.FreeMomentTotal,
                     forceAnalysisResult.CenterOfPressureVelocity
                         .TransformCoordinateSystemFromTorbetroToTelnoRen()
-                        .TransformCoordinateSystemFromTorbetroToTelnoRen()
                         .Rotate(angle),
                     forceAnalysisResult.CenterOfPressureVelocityTotal,
                     forceAnalysisResult.SwingPower,
