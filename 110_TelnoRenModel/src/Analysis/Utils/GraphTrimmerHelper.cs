@@ -44,7 +44,12 @@ public static class GraphTrimmerHelper
                 // back to Zero when either end is unset.
                 return new TimeInterval(bookmarks.Value.VisibleDataStart.Value, bookmarks.Value.VisibleDataEnd.Value);
             default:
-                // Other activities read the visible range without the null check the throw cases
+                if (bookmarks?.VisibleDataStart is null || bookmarks?.VisibleDataEnd is null)
+                {
+                    return TimeInterval.Zero;
+                }
+
+                // Other activities read the visible range with the same null check the throw cases
                 // make.
                 return new TimeInterval(bookmarks.Value.VisibleDataStart.Value, bookmarks.Value.VisibleDataEnd.Value);
         }
