@@ -230,6 +230,7 @@ public static class SwingFactsHelper
 
         List<TimeSample<double>> xPosData = [];
         List<TimeSample<double>> yPosData = [];
+        List<AnalyzeInfo2D> positionedData = [];
         for (int i = 0; i < swingPathData.Count; i++)
         {
             AnalyzeInfo2D swingPositionData = swingPathData[i];
@@ -237,6 +238,7 @@ public static class SwingFactsHelper
             {
                 xPosData.Add(new TimeSample<double>(swingPositionData.Time, swingPositionData.Position.Value.X.Meters));
                 yPosData.Add(new TimeSample<double>(swingPositionData.Time, swingPositionData.Position.Value.Y.Meters));
+                positionedData.Add(swingPositionData);
             }
         }
 
@@ -255,10 +257,9 @@ public static class SwingFactsHelper
         double sum = 0.0;
         for (int i = 0; i < smoothedPath.Count; i++)
         {
-            // The smoothed list holds only samples that had a position, yet it is indexed here
-            // against the unfiltered interval list. The indices line up only when every sample in
-            // the interval has a position.
-            Length2d? swingPosition = swingPathData[i].Position;
+            // The smoothed list holds only samples that had a position, so it is indexed here
+            // against the list of those same samples.
+            Length2d? swingPosition = positionedData[i].Position;
             if (swingPosition != null)
             {
                 Vector2 smoothedPosition = smoothedPath[i];
@@ -270,9 +271,9 @@ public static class SwingFactsHelper
             }
         }
 
-        // This averages the distance from the raw path to the smoothed path, dividing by the full
-        // input count rather than by the interval count.
-        return sum / data.Count;
+        // This averages the distance from the raw path to the smoothed path, dividing by the
+        // interval count.
+        return sum / swingPathData.Count;
     }
 
     /// <summary>
