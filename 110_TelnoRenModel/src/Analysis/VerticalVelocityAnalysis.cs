@@ -20,7 +20,7 @@ internal sealed class VerticalVelocityAnalysis : IVerticalVelocityAnalysis
         // Re-emits whenever either bookmarks or sport changes. Replay(1) with RefCount hands late
         // subscribers the last view and shares one upstream subscription while anyone listens.
         VerticalVelocityView = bookmarks.Bookmarks
-            .CombineLatest(dataView.Sport, (b, sport) => CreateVerticalVelocityView(dataView, b, sport))
+            .CombineLatest(dataView.Sport, (b, sport) => TryCreateVerticalVelocityView(dataView, b, sport))
             .Catch<Optional<IVerticalVelocityView>, Exception>(e =>
             {
                 Log.Model.Warn(e, "Failed to create VerticalVelocityView");
@@ -42,6 +42,19 @@ internal sealed class VerticalVelocityAnalysis : IVerticalVelocityAnalysis
         finally
         {
             _isDisposed = true;
+        }
+    }
+
+    private static Optional<IVerticalVelocityView> TryCreateVerticalVelocityView(ITakeDataView dataView, BookmarkList bookmarks, SportEnum sport)
+    {
+        try
+        {
+            return CreateVerticalVelocityView(dataView, bookmarks, sport);
+        }
+        catch (Exception e)
+        {
+            Log.Model.Warn(e, "Failed to create VerticalVelocityView");
+            return Optional<IVerticalVelocityView>.None;
         }
     }
 
