@@ -372,8 +372,8 @@ public sealed class ApplicationModel : IApplicationModel
     /// </summary>
     private IReadOnlyList<ApplicationExitResponse> GetBlockingExitHandlers()
     {
-        // A handler throwing while approving is logged and treated as no blocker, so the exit goes
-        // ahead.
+        // A handler throwing while approving is logged and treated as no blocker; the other
+        // handlers are still asked.
         List<IApplicationExitRequestHandler>? handlers = _exitRequestHandlers;
 
         if (handlers == null)
@@ -381,22 +381,27 @@ public sealed class ApplicationModel : IApplicationModel
             return [];
         }
 
-        try
-        {
-            // Every handler is asked; ToList makes sure all run before the result is returned.
-            return handlers
-                .Select(handler
-                    => handler.ApproveApplicationExitRequest())
-                .Where(response
-                    => response.IsApproved == false)
-                .ToList();
-        }
-        catch (Exception ex)
-        {
-            Log.App.Error(ex);
+        // Every handler is asked; all run before the result is returned.
+        List<ApplicationExitResponse> blocking = [];
 
-            return [];
+        foreach (IApplicationExitRequestHandler handler in handlers)
+        {
+            try
+            {
+                ApplicationExitResponse response = handler.ApproveApplicationExitRequest();
+
+                if (response.IsApproved == false)
+                {
+                    blocking.Add(response);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.App.Error(ex);
+            }
         }
+
+        return blocking;
     }
 
     private void RaiseRequestsCloseMainWindow()
