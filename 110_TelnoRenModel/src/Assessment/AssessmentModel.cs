@@ -46,14 +46,15 @@ public sealed class AssessmentModel : IAssessmentModel
         // Each new active capture switches to that job's state stream. A null capture maps to an
         // empty stream, so the previous job's states stop being observed.
         var captureJobStateObs = activeCaptureModel.LatestActiveCapture.Select(takeCaptureJob => takeCaptureJob?.TakeCaptureStateModel.State ?? Observable.Empty<TakeCaptureModelStateEnum>());
-        // Only Shoot and Countdown emissions pass. Each one re-runs the handler below with the
-        // latest capture state.
-        var recordingModeIsReady =
-            _recordingModeObs.Where(mode => mode == RecordingModeEnum.Shoot || mode == RecordingModeEnum.Countdown);
+        // The handler below runs only on new capture states, and only while the current mode is
+        // Shoot or Countdown.
         //Increment the take count on capture success.
         //Only increment if already in shooting mode to prevent double execution of Start because of multiple sources.
         _cds.Add(
-            captureJobStateObs.Switch().CombineLatest(recordingModeIsReady).Subscribe(current =>
+            captureJobStateObs.Switch()
+                .WithLatestFrom(_recordingModeObs, (state, mode) => (state, mode))
+                .Where(current => current.Item2 == RecordingModeEnum.Shoot || current.Item2 == RecordingModeEnum.Countdown)
+                .Subscribe(current =>
             {
                 // A successful take is counted, then the mode moves to Redo, or to Complete when
                 // there is no next entry.
