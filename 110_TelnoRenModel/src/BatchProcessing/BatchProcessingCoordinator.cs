@@ -251,6 +251,8 @@ public sealed class BatchProcessingCoordinator : IBatchProcessingCoordinator
         int totalBatches = (items.Length + batchSize - 1) / batchSize;
         double progressPerBatch = 1.0 / totalBatches;
         double currentProgress = 0.0;
+        int startedBatches = 0;
+        int endedBatches = 0;
 
         await processingLock.WaitAsync(cancellationToken);
         try
@@ -261,6 +263,7 @@ public sealed class BatchProcessingCoordinator : IBatchProcessingCoordinator
                 // The first batch is started before the loop so that each iteration can start the
                 // following batch before finishing the current one.
                 beginPreprocessFunc(firstBatch.Share());
+                startedBatches++;
             }
 
             for (int batchIndex = 0; batchIndex < totalBatches; batchIndex++)
@@ -280,6 +283,7 @@ public sealed class BatchProcessingCoordinator : IBatchProcessingCoordinator
                 {
                     using var nextBatch = CreateBatch(items, nextBatchStart, batchSize);
                     beginPreprocessFunc(nextBatch.Share());
+                    startedBatches++;
                 }
 
                 // End preprocessing for the current batch and run inference
@@ -287,6 +291,7 @@ public sealed class BatchProcessingCoordinator : IBatchProcessingCoordinator
                 {
                     // Only the real count is passed; the callee pairs this call with the earliest
                     // started batch, which the begin/end order keeps as the current one.
+                    endedBatches++;
                     TResult[] batchResults = endPreprocessAndInferFunc(currentBatchSize);
 
                     for (int i = 0; i < currentBatchSize; i++)
@@ -312,6 +317,22 @@ public sealed class BatchProcessingCoordinator : IBatchProcessingCoordinator
         }
         finally
         {
+            // End any batches whose preprocessing was started but not ended, so the callee's
+            // begin/end pairing stays aligned for the next run.
+            while (endedBatches < startedBatches)
+            {
+                int pendingStart = endedBatches * batchSize;
+                int pendingCount = Math.Min(batchSize, items.Length - pendingStart);
+                endedBatches++;
+                try
+                {
+                    endPreprocessAndInferFunc(pendingCount);
+                }
+                catch (Exception ex)
+                {
+                    Log.Model.Warn($"Ending an unfinished pipelined batch failed: {ex.Message}");
+                }
+            }
             processingLock.Release();
         }
 
