@@ -29,6 +29,11 @@ public sealed class CameraCalibrationModel : ICameraCalibrationModel
     private readonly BehaviorSubject<double?> _currentCalibrationReprojectionError = new BehaviorSubject<double?>(default);
     private readonly BehaviorSubject<double> _currentCoverage = new BehaviorSubject<double>(default);
     private readonly BehaviorSubject<bool> _isCalibrating = new BehaviorSubject<bool>(false);
+    /// <summary>
+    /// The lens correction state before StartCalibration turned it off; null when no calibration
+    /// was started since the last stop.
+    /// </summary>
+    private bool? _lensCorrectionWasEnabled;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="CameraCalibrationModel"/> class.
@@ -93,6 +98,7 @@ public sealed class CameraCalibrationModel : ICameraCalibrationModel
         _videoSource.SettingsCommon.DetectArucoFilterSettings.DrawCalibrationPoints = true;
 
         _videoSource.SettingsCommon.LensIntrinsicsCorrectFilterSettings.ShowGrid = false;
+        _lensCorrectionWasEnabled ??= _videoSource.SettingsCommon.LensIntrinsicsCorrectFilterSettings.Enabled;
         _videoSource.SettingsCommon.LensIntrinsicsCorrectFilterSettings.Enabled = false;
 
         // The new filter settings take effect only after the transforms are rebuilt; saving
@@ -114,11 +120,17 @@ public sealed class CameraCalibrationModel : ICameraCalibrationModel
 
         _isCalibrating.OnNext(false);
         DoReset = true;
+        bool? lensCorrectionWasEnabled = _lensCorrectionWasEnabled;
+        _lensCorrectionWasEnabled = null;
 
-        // With no result, detection is only switched off and the existing lens correction is kept
-        // unchanged.
+        // With no result, detection is switched off and the lens correction that the start turned
+        // off is set back; a stop without a start leaves it as it is.
         if (_lastCalibrationResult is null)
         {
+            if (lensCorrectionWasEnabled is bool wasEnabled)
+            {
+                _videoSource.SettingsCommon.LensIntrinsicsCorrectFilterSettings.Enabled = wasEnabled;
+            }
             _videoSource.UpdateProcessingTransforms();
             _videoCaptureSettings.Save();
             return;
