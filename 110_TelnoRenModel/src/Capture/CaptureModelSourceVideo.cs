@@ -388,6 +388,7 @@ public sealed class CaptureModelSourceVideo : ReactiveObject,
             return;
         }
 
+        Task<IVideoDeviceStartScope>? startTask;
         using (_syncRoot.EnterScope())
         {
             // Only the first call while idle starts the device. Later calls await the same pending
@@ -406,11 +407,29 @@ public sealed class CaptureModelSourceVideo : ReactiveObject,
                     _sinksBuffering
                 );
             }
+
+            startTask = _startScopeTask;
         }
 
-        if (_startScopeTask is not null)
+        if (startTask is not null)
         {
-            _startScope = await _startScopeTask;
+            IVideoDeviceStartScope? startedScope = null;
+            try
+            {
+                startedScope = await startTask;
+            }
+            finally
+            {
+                using (_syncRoot.EnterScope())
+                {
+                    // A stop that took the pending start owns its scope, so it is not stored here.
+                    if (_startScopeTask == startTask)
+                    {
+                        _startScope = startedScope;
+                        _startScopeTask = null;
+                    }
+                }
+            }
         }
     }
 
@@ -426,9 +445,22 @@ public sealed class CaptureModelSourceVideo : ReactiveObject,
         }
 
         // The scope is taken atomically so a concurrent take or stop cannot get it too. The device
-        // is stopped first, and the scope is disposed only after StopAsync finishes. When there is
-        // no scope, StopAsync is not called.
-        IVideoDeviceStartScope? scope = Interlocked.Exchange(ref _startScope, null);
+        // is stopped first, and the scope is disposed only after StopAsync finishes. A start still
+        // pending is taken over and awaited. When there is no scope, StopAsync is not called.
+        IVideoDeviceStartScope? scope;
+        Task<IVideoDeviceStartScope>? pendingStart;
+        using (_syncRoot.EnterScope())
+        {
+            scope = Interlocked.Exchange(ref _startScope, null);
+            pendingStart = scope is null ? _startScopeTask : null;
+            _startScopeTask = null;
+        }
+
+        if (pendingStart is not null)
+        {
+            scope = await pendingStart;
+        }
+
         using (scope ?? Disposable.Empty)
         {
             if (scope is not null)
