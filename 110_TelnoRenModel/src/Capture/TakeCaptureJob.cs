@@ -81,8 +81,11 @@ namespace TelnoRen.Model.Capture
 
                 // The flag is set before the call, so if CaptureFinishedAsync throws, the general
                 // catch does not attempt a second restart.
-                _bufferingRestartRequested = true;
-                await _activeCaptureModel.CaptureFinishedAsync();
+                if (!_bufferingRestartRequested)
+                {
+                    _bufferingRestartRequested = true;
+                    await _activeCaptureModel.CaptureFinishedAsync();
+                }
 
                 // Analytics are started but not awaited, so a slow or failing collector never
                 // delays the result or turns a completed capture into a failure.
