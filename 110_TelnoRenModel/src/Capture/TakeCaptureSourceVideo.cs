@@ -91,7 +91,7 @@ namespace TelnoRen.Model.Capture
 			using var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
 			// The start scope is single use: it is taken and cleared here, so a second call finds
 			// no scope and the finally block is the only owner that disposes it.
-			var videoStartScopeRef = _startScope.Value;
+			var videoStartScopeRef = _startScope?.Value;
 			_startScope = null;
 
 			try
@@ -259,7 +259,8 @@ namespace TelnoRen.Model.Capture
 
 				// Only the first sink is encoded; taking a shared reference keeps the frames alive
 				// while encoding runs.
-				var videoSource = takeCaptureDataVideo.Frames.Share().Resource.Sinks[0];
+				using var sharedFrames = takeCaptureDataVideo.Frames.Share();
+				var videoSource = sharedFrames.Resource.Sinks[0];
 
 				var extension = _takeDataFiles.GetVideoFileExtension(_source.VideoDevice.VideoSource);
 				// A new GUID name keeps takes in the same temp folder from overwriting each other.
