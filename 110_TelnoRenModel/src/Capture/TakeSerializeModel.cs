@@ -228,8 +228,12 @@ namespace TelnoRen.Model.Capture
             finally
             {
                 // Cleared in finally so a later SaveAsync is not rejected by the "Already
-                // capturing" check.
-                _cancellationTokenSource = null;
+                // capturing" check and does not inherit this save's cancel request.
+                using (_disposeLock.EnterScope())
+                {
+                    _cancellationTokenSource = null;
+                    _cancelRequested = false;
+                }
                 cancellationTokenSource.Dispose();
             }
 
