@@ -166,6 +166,7 @@ public sealed class CopDistributionShiftTriggerModel : CopDistributionSampleTrig
         // Only checked after stand still has been found; the stand-still phase itself has no
         // timeout.
         ResetAnalysisIfNeeded();
+        if (!_standStillDetermined) return;
         if (!_negativeCopDistributionShiftDetermined)
         {
             NegativeCopShiftAnalysis();
