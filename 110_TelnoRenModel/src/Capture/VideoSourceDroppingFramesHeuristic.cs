@@ -37,7 +37,7 @@ public sealed class VideoSourceDroppingFramesHeuristic : CaptureSourceProblemHeu
 				.Select(v => (receivedInterval: v.Item2.Item1 - v.Item1.Item1, droppedInterval: v.Item2.Item2 - v.Item1.Item2));
 
 		// With no frames received the percentage reads 100%.
-		var totalDroppedFramesPercent = frames.Select(v => v.received != 0 ? v.dropped / ((double)v.received) / 2: 1.0);
+		var totalDroppedFramesPercent = frames.Select(v => v.received != 0 ? v.dropped / ((double)v.received) : 1.0);
 
 
 		// Shared so the count and percentage projections use one window subscription.
@@ -49,7 +49,7 @@ public sealed class VideoSourceDroppingFramesHeuristic : CaptureSourceProblemHeu
 			var t = v.Sum(x => x.Value.Item1);
 			var d = v.Sum(x => x.Value.Item2);
 
-			return t != 0 ? d / ((double)t) / 2 : 1.0;
+			return t != 0 ? d / ((double)t) : 1.0;
 		});
 
 		var intervalFramesInfo = droppedFramesLast10Seconds.CombineLatest(droppedFramesPercent, (v, p) => (v, p));
