@@ -241,8 +241,7 @@ internal sealed class HardwareDeviceCalibration
         CancellationTokenSource cts,
         bool skipNotificationEvents)
     {
-        var notifyUser = !skipNotificationEvents;
-        var calibrateTask = _calibrationTaskFactory.CalibrateZeroLevelAsync(notifyUser, cts.Token);
+        var calibrateTask = _calibrationTaskFactory.CalibrateZeroLevelAsync(forced: false, cts.Token);
 
         if (!skipNotificationEvents)
         {
