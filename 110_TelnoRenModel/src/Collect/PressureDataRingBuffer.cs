@@ -69,6 +69,7 @@ public sealed class PressureDataRingBuffer : IPressureDataBuffer, IBufferingData
         }
 
         PressureSample[] samples = null;
+        bool handedToBuffer = false;
 
         try
         {
@@ -85,6 +86,7 @@ public sealed class PressureDataRingBuffer : IPressureDataBuffer, IBufferingData
                 samples.ApplyPressurePadMultipliers(_pressurePadLayout, _pressurePadMultiplierSettings);
             }
 
+            handedToBuffer = true;
             _ringBuffer.Enqueue(samples);
 
             var lastSample = samples[^1];
@@ -97,10 +99,10 @@ public sealed class PressureDataRingBuffer : IPressureDataBuffer, IBufferingData
         catch (Exception ex)
         {
             Log.Model.Error(ex, "Error processing pressure data samples");
-            if (samples != null)
+            if (samples != null && !handedToBuffer)
             {
-                // On failure the converted samples are given back to the pool; the buffer may
-                // already hold some of them if Enqueue failed partway.
+                // On failure before Enqueue the converted samples are given back to the pool; once
+                // handed to the buffer they stay there and are not returned here.
                 PressureSamplePool.ReturnAll(samples);
             }
 
