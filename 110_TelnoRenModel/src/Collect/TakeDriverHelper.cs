@@ -34,19 +34,19 @@ namespace TelnoRen.Model.Collect
       var nowSystemTime = clock.GetTimeSpan();
       var frames = _framesFunc.Invoke().ToList();
 
-      // On the first read there is no previous window, so every frame at or after the current take
+      // On the first read there is no previous window, so every frame at or before the current take
       // time is returned.
       if (_lastReadTakeTime == null)
       {
         _lastReadTakeTime = nowTakeTime;
-        return frames.Where(f => f.Time >= nowTakeTime).ToList();
+        return frames.Where(f => f.Time <= nowTakeTime).ToList();
       }
       else
       {
         // Frame times are shifted from system time into take time, then kept within the window.
-        // Example: last 10s, system 100s, take 12s, frame at 99s becomes 10+99-100+12 = 21s.
+        // Example: last 10s, system 100s, take 12s, frame at 99s becomes 99-100+12 = 11s.
         var result = frames
-          .Select(f => f.WithTime(_lastReadTakeTime.Value + f.Time - nowSystemTime + nowTakeTime))
+          .Select(f => f.WithTime(f.Time - nowSystemTime + nowTakeTime))
           .Where(f => f.Time >= _lastReadTakeTime && f.Time <= nowTakeTime)
           .OrderBy(f => f.Time)
           .ToList();
