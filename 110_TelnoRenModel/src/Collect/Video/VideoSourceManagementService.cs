@@ -82,7 +82,7 @@ namespace TelnoRen.Model.Collect.Video
             IObservable<int> cameras = productModel?.Features.Hardware.NumberOfVideoCameras;
             _updateSubscription =
                 Observable.Concat(
-                        videoSources.CombineLatest(cameras ?? Observable.Empty<int>(), (devices, _) => devices)
+                        videoSources.CombineLatest(cameras ?? Observable.Return(0), (devices, _) => devices)
                             .ObserveOn(schedulers.Default).ToCollection().Select(v => Observable.Defer(() =>
                                 UpdateVideoSourcesAsync(v).ToObservable())))
                     .SubCatchLog(Log.Video);
