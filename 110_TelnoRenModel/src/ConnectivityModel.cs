@@ -197,7 +197,10 @@ namespace TelnoRen.Model
                 }
 
                 // We know we have conflicts. If this device isn't one, then we don't care about it.
-                _conflictedDevices.Remove(model);
+                if (!_conflictedDevices.Remove(model))
+                {
+                    return;
+                }
 
                 // Now we report whether any conflicts remain.
                 didClear = !CheckAnyConflictedDevices(_conflictedDevices);
