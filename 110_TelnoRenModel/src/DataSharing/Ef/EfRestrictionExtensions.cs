@@ -120,8 +120,8 @@ public static class EfRestrictionExtensions
                 // The comparisons here are against true, so null IsDefault values behave
                 // differently than they do in HasNonDefaultBookmarks.
                 query = jVal.GetBoolean()
-                    ? query.Where(e => e.Bookmarks.All(b => b.IsDefault != true))
-                    : query.Where(e => e.Bookmarks.Any(b => b.IsDefault == true));
+                    ? query.Where(e => e.Bookmarks.All(b => b.IsDefault == true))
+                    : query.Where(e => e.Bookmarks.Any(b => b.IsDefault != true));
                 break;
 
             case CriteriaItemEnum.HasClub:
@@ -131,11 +131,10 @@ public static class EfRestrictionExtensions
                 break;
 
             case CriteriaItemEnum.HasComment:
-                // A null Comment satisfies neither equality with "" in SQL, so takes with a null
-                // comment drop out of both branches.
+                // A null Comment counts as no comment, the same as an empty one.
                 query = jVal.GetBoolean()
-                    ? query.Where(e => e.Comment != "")
-                    : query.Where(e => e.Comment == "");
+                    ? query.Where(e => e.Comment != null && e.Comment != "")
+                    : query.Where(e => e.Comment == null || e.Comment == "");
                 break;
 
             case CriteriaItemEnum.HasLeftHandedGolfer:
