@@ -76,7 +76,7 @@ public static class EfSortExtensions
                     CriteriaItemEnum.BookmarksSystem => take => take.Bookmarks.Any(),
                     CriteriaItemEnum.HasNotes => take => !string.IsNullOrEmpty(take.Comment),
                     CriteriaItemEnum.BookmarksCustom => take => take.Bookmarks.Any(b => !b.IsDefault),
-                    CriteriaItemEnum.BookmarksDefault => take => !take.Bookmarks.Any(b => b.IsDefault),
+                    CriteriaItemEnum.BookmarksDefault => take => take.Bookmarks.Any(b => b.IsDefault),
                     CriteriaItemEnum.ClubFilter => take => take.Club != null,
                     CriteriaItemEnum.Favorite => take => take.Favorite,
                     CriteriaItemEnum.IsLeftHanded => take => take.Data.IsLeftHanded,
