@@ -96,7 +96,7 @@ namespace TelnoRen.Model.DataSharing.Hql
                     new BooleanCriteriaHandler("(EXISTS (FROM Bookmark b WHERE b.Take = e AND b.IsDefault = false))"),
 
                 CriteriaItemEnum.TakeHasOnlyOneDefaultBookmark =>
-                    new BooleanCriteriaHandler("(NOT EXISTS (FROM Bookmark b WHERE b.Take = e AND b.IsDefault = true))"),
+                    new BooleanCriteriaHandler("(EXISTS (FROM Bookmark b WHERE b.Take = e AND b.IsDefault = true AND (SELECT COUNT(b2) FROM Bookmark b2 WHERE b2.Take = e AND b2.IsDefault = true) = 1))"),
 
                 CriteriaItemEnum.TakeHasClub =>
                     new BooleanCriteriaHandler("(e.Club IS NOT NULL)"),
