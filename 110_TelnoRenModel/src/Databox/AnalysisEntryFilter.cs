@@ -63,6 +63,7 @@ public static class AnalysisEntryFilter
             if (entry.AllowedForcePlates.Length == 0 && entry.AllowedPressurePads.Length == 0)
             {
                 yield return entry;
+                continue;
             }
 
             // A device matches by the exact runtime type of its version object. An empty
@@ -110,7 +111,7 @@ public static class AnalysisEntryFilter
 
         if (hasForceData)
         {
-            filteredDataboxes = filteredDataboxes.Concat(forceOnlyDataboxes);
+            filteredDataboxes = filteredDataboxes.Union(forceOnlyDataboxes);
         }
         else
         {
@@ -119,7 +120,7 @@ public static class AnalysisEntryFilter
 
         if (hasPressureData)
         {
-            filteredDataboxes = filteredDataboxes.Concat(pressureOnlyDataboxes);
+            filteredDataboxes = filteredDataboxes.Union(pressureOnlyDataboxes);
         }
         else
         {
@@ -129,7 +130,7 @@ public static class AnalysisEntryFilter
         // Entries that can use either data kind are retained when at least one kind is present.
         if (hasPressureData || hasForceData)
         {
-            filteredDataboxes = filteredDataboxes.Concat(forceOrPressureDataboxes);
+            filteredDataboxes = filteredDataboxes.Union(forceOrPressureDataboxes);
         }
         else
         {
