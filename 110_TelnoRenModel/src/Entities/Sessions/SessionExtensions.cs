@@ -359,6 +359,7 @@ public static partial class SessionExtensions
     {
         var allFilePaths = GetHardwareDataFilePathsForTake(srcTake);
         var copiedFiles = new List<string>();
+        var skippedFiles = new List<string>();
 
         // A take with no file paths at all is treated as an error rather than as nothing to copy.
         if (allFilePaths.Count == 0)
@@ -397,6 +398,7 @@ public static partial class SessionExtensions
                 if (File.Exists(destPath))
                 {
                     Log.Model.Info($"{destPath} already exists at destination. Skipping...");
+                    skippedFiles.Add(fp);
                     continue;
                 }
 
@@ -432,9 +434,10 @@ public static partial class SessionExtensions
             throw; // rethrow to notify the caller
         }
 
-        // Source files are marked for deletion only after every copy succeeded. Together with the
-        // caller's DeletePendingFilesAndDirectories this turns the copy into a move.
-        foreach (var file in allFilePaths)
+        // Source files are marked for deletion only after every copy succeeded, and skipped files
+        // keep their source. Together with the caller's DeletePendingFilesAndDirectories this
+        // turns the copy into a move.
+        foreach (var file in allFilePaths.Except(skippedFiles))
         {
             fileDeleteHelper.MarkFileForDeletion(new FileInfo(file));
         }
