@@ -283,11 +283,11 @@ public static class StudentExtensions
         foreach (string w in words)
         {
             string lowerW = w.ToLowerInvariant();
-            queryable = queryable.Where(s => s.FirstName.StartsWith(lowerW, StringComparison.InvariantCultureIgnoreCase)
-                                             || s.LastName.StartsWith(lowerW, StringComparison.InvariantCultureIgnoreCase));
+            queryable = queryable.Where(s => s.FirstName.ToLower().StartsWith(lowerW)
+                                             || s.LastName.ToLower().StartsWith(lowerW));
         }
 
-        queryable = queryable.OrderBy(s => s.LastName.ToLowerInvariant()); // also ignore case
+        queryable = queryable.OrderBy(s => s.LastName.ToLower()); // also ignore case
 
         return queryable.ToList();
     }
