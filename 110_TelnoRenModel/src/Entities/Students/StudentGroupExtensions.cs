@@ -142,7 +142,7 @@ public static class StudentGroupExtensions
         var query = context.StudentGroups.AsQueryable();
         // Without the flag, names are compared ignoring case, and a null name is searched as an
         // empty string. The first match is returned when several groups share a name.
-        query = caseSensitive ? query.Where(sg => sg.Name == groupName) : query.Where(sg => sg.Name.Equals(groupName, StringComparison.InvariantCultureIgnoreCase));
+        query = caseSensitive ? query.Where(sg => sg.Name == groupName) : query.Where(sg => sg.Name.ToLower() == groupName.ToLower());
         return query.FirstOrDefault();
     } //TryGetGroupByName
 
