@@ -56,7 +56,7 @@ public sealed record AnalysisEntryAndPreferences(
         /// </summary>
         public int GetHashCode(AnalysisEntryAndPreferences obj)
         {
-            return HashCode.Combine(obj.AnalysisEntry, obj.SubView, obj.MetricsCardsLayout, obj.Metrics);
+            return HashCode.Combine(obj.AnalysisEntry, obj.SubView, obj.MetricsCardsLayout, obj.Metrics?.Count);
         }
     }
         
