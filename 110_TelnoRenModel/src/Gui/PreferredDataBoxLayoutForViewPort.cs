@@ -144,14 +144,14 @@ public sealed class PreferredDataBoxLayoutForViewPort : IPreferredDataBoxLayoutF
 
       var viewModeObs = _analysisViewModeModel.AnalysisViewMode.DistinctUntilChanged();
 
-      // Replay has no defaults, so its unsaved slots show Empty; any other state throws inside the
-      // pipeline.
+      // Replay has no defaults, so its unsaved slots show Empty; any other state is treated like
+      // Replay, matching GetDataBoxMode.
       var defaultDataBoxesObs = systemStateObs.Select(v => v switch
       {
          SystemStateEnum.Replay => Array.Empty<DataBoxType>(),
          SystemStateEnum.Pinned => DefaultDataBoxLists.ForPlaybackState,
          SystemStateEnum.Live => DefaultDataBoxLists.ForLiveState,
-         _ => throw new ArgumentOutOfRangeException(nameof(v), v, null)
+         _ => Array.Empty<DataBoxType>()
       }).DistinctUntilChanged(new EnumerableSequenceEqualsComparer<IReadOnlyList<DataBoxType>, DataBoxType>());
 
 
