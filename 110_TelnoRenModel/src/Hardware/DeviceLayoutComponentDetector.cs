@@ -113,7 +113,7 @@ public sealed class DeviceLayoutComponentDetector : IDeviceLayoutComponentDetect
         }
 
         // Same count >= 2 — detect each pressure pad
-        if (layoutPadCount >= 2 && devicePadCount >= 2)
+        if (layoutPadCount >= 2 && devicePadCount == layoutPadCount)
             return DeviceLayout.PressurePads.Select(pp => pp.LayoutDeviceId);
 
         // Mismatch — skip PP detection, force plates still run
