@@ -226,7 +226,7 @@ public static class DeviceLayoutSettingFactory {
         if (sensorPlateVersion is ISensorPlateWithPressure sensorPlateWithPressure) {
             layoutSetting.PressurePads = CreatePressurePad(sensorPlateWithPressure, layoutInfo.OrientationPressure,
                 Length2d.Zero);
-            layoutSetting.PressurePadLayout = PressurePadLayoutFactory.Create(sensorPlateVersion.PressurePad);
+            layoutSetting.PressurePadLayout = PressurePadLayoutFactory.Create(sensorPlateVersion.PressurePad, customGap);
         }
 
         return layoutSetting;
