@@ -85,7 +85,7 @@ namespace TelnoRen.Model.Hardware
 			b.AppendLine($"Factor: {Factor}");
 			// TimeSpan.Milliseconds is only the millisecond part, from 0 to 999, not the total.
 			// For 1.25 s it prints 250.
-			b.AppendLine($"Last frame, timespan: {LastFrame.Time.Milliseconds} ms");
+			b.AppendLine($"Last frame, timespan: {LastFrame?.Time.Milliseconds} ms");
 			b.AppendLine($"Last frame, data: {LastFrame}");
 			return b.ToString();
 		}
