@@ -113,9 +113,9 @@ namespace TelnoRen.Model.Hardware.Tactilus
 		#region Private Properties
 
 		/// <summary>
-		/// Throws if no active student is set, so every notify path needs one.
+		/// With no active student the player counts as right-handed.
 		/// </summary>
-		private bool IsCurrentUserLeftHanded => _workModel.ActiveStudent.IsLinks;
+		private bool IsCurrentUserLeftHanded => _workModel.ActiveStudent != null && _workModel.ActiveStudent.IsLinks;
 
 		#region Base Stance
 
