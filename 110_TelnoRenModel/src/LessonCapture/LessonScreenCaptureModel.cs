@@ -149,6 +149,9 @@ public sealed class LessonScreenCaptureModel : IDisposable {
             // then settles back to Stopped.
             _state.Value = LessonCaptureStateEnum.Canceled;
             _lessonBrandingTokenSource?.Cancel();
+            _ = _screenCaptureModel.StopAsync();
+            _lessonTask?.Dispose();
+            _lessonTask = null;
             _state.Value = LessonCaptureStateEnum.Stopped;
         }
     }
@@ -168,10 +171,14 @@ public sealed class LessonScreenCaptureModel : IDisposable {
         if (State.Value == LessonCaptureStateEnum.Started) return;
         Log.Model.Info("");
 
-        // A save still running from an earlier lesson is cancelled first. It would otherwise
-        // delete or move temp files while the new recording starts.
-        if (_lessonBrandingTask != null && _lessonBrandingTokenSource != null)
-            await _lessonBrandingTokenSource.CancelAsync();
+        // A save still running from an earlier lesson is cancelled and awaited first. It would
+        // otherwise delete or move temp files while the new recording starts.
+        var pendingBrandingTask = _lessonBrandingTask;
+        var pendingBrandingTokenSource = _lessonBrandingTokenSource;
+        if (pendingBrandingTask != null && pendingBrandingTokenSource != null) {
+            await pendingBrandingTokenSource.CancelAsync();
+            await pendingBrandingTask;
+        }
         // Guards against a second start while the underlying capture is still starting or running,
         // even if the public state has not caught up.
         if (_screenCaptureModel.State.Value is ScreenCaptureState.Staring or ScreenCaptureState.Started) return;
@@ -243,11 +250,11 @@ public sealed class LessonScreenCaptureModel : IDisposable {
         Log.Model.Info("Starting branding");
         // This call is not awaited, so saving runs after the lock is released and CancelSaving or
         // StartAsync can cancel it.
+        // The state becomes Saving before the task starts, so a fast failure sets its terminal
+        // state after this line.
+        _state.Value = LessonCaptureStateEnum.Saving;
         _lessonBrandingTask = AddIntroOutroInternalAsync(brandedLessonFile);
 
-        // The state becomes Saving only after the task has started. A fast failure could set
-        // SavingFailed first and then be overwritten by this line.
-        _state.Value = LessonCaptureStateEnum.Saving;
         return _lessonBrandingTask;
     }
 
