@@ -28,6 +28,7 @@ public sealed class CalibrationNotificationForcePlate : IDisposable
 
     public void Dispose()
     {
+        Unbind();
         CloseAll();
     }
 
