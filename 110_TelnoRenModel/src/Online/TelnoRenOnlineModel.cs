@@ -493,7 +493,7 @@ namespace TelnoRen.Model.Online
                 case ClubTypeEnum.SandWedge:
                     return ClubType.SandWedge;
                 case ClubTypeEnum.Putter:
-                    return ClubType.Hybrid500;
+                    return ClubType.Unknown;
                 case ClubTypeEnum.Unknown:
                     return ClubType.Unknown;
                 default:
