@@ -187,7 +187,7 @@ public sealed class TelnoRenOnlineShareTask : ITask
                 catch (Exception)
                 {
                     failedToShare.Add(userProfileDto);
-                    HasIssue = false;
+                    HasIssue = true;
                 }
             }
 
