@@ -165,7 +165,8 @@ public sealed class OnlineCacheModel : IDisposable {
                                                                                            list.Clear();
                                                                                            list.AddRange(recordingDtos);
                                                                                        });
-                                               }));
+                                               },
+                                               ex => Log.Model.Error(ex, $"Unable to remove recording with id: {recordingID} from cache")));
         }
         catch(Exception ex){
             Log.Model.Error(ex, $"Unable to remove recording with id: {recordingID} from cache");
