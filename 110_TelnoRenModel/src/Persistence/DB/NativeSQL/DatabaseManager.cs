@@ -23,6 +23,6 @@ public static class SqliteCustomFunctions
         // Registered per connection, so SQL using unicodelower works only on connections where
         // this ran; invariant culture keeps results the same regardless of machine locale.
         connection.CreateFunction("unicodelower", 
-            (string arg) => arg.ToLower(System.Globalization.CultureInfo.InvariantCulture));
+            (string arg) => arg?.ToLower(System.Globalization.CultureInfo.InvariantCulture));
     }
 }
