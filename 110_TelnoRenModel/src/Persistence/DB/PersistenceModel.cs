@@ -425,9 +425,16 @@ public sealed class PersistenceModel : IDisposable
         {
             try
             {
-                ImportTakeToDatabase(defaultInstructor.id, file);
+                Take? imported = ImportTakeToDatabase(defaultInstructor.id, file);
 
-                _fileDeleteHelper.MarkFileForDeletion(file);
+                if (imported != null)
+                {
+                    _fileDeleteHelper.MarkFileForDeletion(file);
+                }
+                else
+                {
+                    Logging.Log.Model.Error($"No take could be imported from file {file.FullName}");
+                }
             }
             catch (Exception ex)
             {
