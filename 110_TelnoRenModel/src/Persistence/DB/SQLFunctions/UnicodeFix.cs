@@ -20,7 +20,7 @@ namespace TelnoRen.Model.Persistence.DB.SQLFunctions
 			{
 				return ((string)args[0]).ToLower();
 			}
-			return 0;
+			return args[0];
 		}
 	}
 }
