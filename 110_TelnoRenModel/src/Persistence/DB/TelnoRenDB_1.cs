@@ -99,9 +99,9 @@ namespace TelnoRen.Model.Persistence.DB
 
             if (value == null)
             {
-                // A null interval is written as a null parameter value, and NullSafeGet turns a
+                // A null interval is written as a database null, and NullSafeGet turns a
                 // database null back into null.
-                parameter.Value = null;
+                parameter.Value = DBNull.Value;
                 return;
             }
 
