@@ -48,8 +48,8 @@ namespace TelnoRen.Model.Persistence.Export
         {
             options ??= new TakeExporterOptions();
 
-            // Returns null only when the user declines to overwrite; with OverwriteAutomatically
-            // no dialog is shown.
+            // Returns null when the user declines to overwrite or writing the archive fails; with
+            // OverwriteAutomatically no overwrite dialog is shown.
             if (File.Exists(destinationFile.FullName))
             {
                 if (!options.OverwriteAutomatically &&
@@ -106,6 +106,7 @@ namespace TelnoRen.Model.Persistence.Export
                     "Insufficient free disk space in the selected export location, " +
                     "please free up some space and try again"
                 );
+                return null;
             }
 
             return destinationFile;
