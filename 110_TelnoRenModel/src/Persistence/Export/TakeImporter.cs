@@ -229,6 +229,7 @@ public class TakeImporter
 			string backupDestPath = destFilePath.Replace(".take", $"{new Random().Next()}.take");
 			File.Move(destFilePath, backupDestPath);
 			Log.Model.Debug($"Successfully moved the {destFilePath} file to {backupDestPath}");
+			File.Move(srcFilePath, destFilePath);
 		}
 	}
 
