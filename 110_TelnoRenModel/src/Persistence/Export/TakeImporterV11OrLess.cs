@@ -1391,7 +1391,7 @@ public sealed class TakeImporterV11OrLess
             // just read from LandingTotal.
             if (launchData.LaunchMonitorType == LaunchMonitorTypeEnum.TrackmanV4Service && takeExportVersion <= 5) //For exports before version 5, the Time value was not set properly.
             {
-                var ballTrajectoryPoints = _filesService.TryGetBallTrajectory(launchData.BallTrajectoryFilePath);
+                var ballTrajectoryPoints = TryParseBallTrajectoryFromXml(launchMonitorDataNode);
                 if (ballTrajectoryPoints != null && ballTrajectoryPoints.Any())
                 {
                     launchData.LandingTotal.Time = ballTrajectoryPoints[ballTrajectoryPoints.Count - 1].Time;
