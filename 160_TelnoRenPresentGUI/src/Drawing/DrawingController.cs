@@ -415,6 +415,8 @@ namespace TelnoRen.Present.GUI.Drawing
 				if (_tool == Tool.Sway)
 				{
 					AddSway(e.GetPosition(DrawingArea).X, e.GetPosition(DrawingArea).Y);
+					mouseDownPos = e.GetPosition((IInputElement)sender);
+					originalShapePos = mouseDownPos;
 				}
 
 				if (_tool == Tool.Text)
@@ -424,6 +426,8 @@ namespace TelnoRen.Present.GUI.Drawing
 					if (!InTextBound(e.GetPosition(DrawingArea).X, e.GetPosition(DrawingArea).Y))
 					{
 						AddText("Text...", e.GetPosition(DrawingArea).X, e.GetPosition(DrawingArea).Y);
+						mouseDownPos = e.GetPosition((IInputElement)sender);
+						originalShapePos = mouseDownPos;
 					}
 				}
 				if (_tool == Tool.Move)

@@ -215,6 +215,8 @@ public sealed class DrawingController
                 // A click inside an existing visible text box does not add another box.
                 if (!this.InTextBound(e.GetPosition(this.DrawingArea).X, e.GetPosition(this.DrawingArea).Y)) {
                     this.AddText("Text...", e.GetPosition(this.DrawingArea).X, e.GetPosition(this.DrawingArea).Y);
+                    this.mouseDownPos = e.GetPosition((IInputElement)sender);
+                    this.originalShapePos = this.mouseDownPos;
                 }
                 break;
             case DrawingTool.Cursor: {
