@@ -456,7 +456,17 @@ public sealed class PoseDetectorService : IPoseDetectorService
 
         // Complete preprocessing and run inference; on failure the session is
         // dropped so the next call rebuilds it.
-        var session = GetInferenceSession();
+        IInferenceSessionWrapper session;
+        try
+        {
+            session = GetInferenceSession();
+        }
+        catch
+        {
+            // Release the pending tensor so the next batch pairs with its own boxes.
+            pipelinedPreprocessor.EndPreprocess().Dispose();
+            throw;
+        }
         try
         {
             using var inputTensor = pipelinedPreprocessor.EndPreprocess();
