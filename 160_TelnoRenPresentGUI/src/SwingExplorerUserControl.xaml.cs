@@ -88,7 +88,7 @@ namespace TelnoRen.Present.GUI
         {
             // Queued on the dispatcher; the VM's selection at the time the call runs is used, not
             // the argument.
-            Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() => StudentListBox.ScrollIntoView(_vm.SelectedItem)));
+            Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() => { if (_vm != null) StudentListBox.ScrollIntoView(_vm.SelectedItem); }));
         }
 
         private void LibraryVMUpdatingLibrary(bool obj)
