@@ -1,3 +1,4 @@
+using System.Runtime.InteropServices;
 using DirectShowLib;
 using MelraLin.Video.Core;
 using MelraLin.Video.DirectShow;
@@ -53,6 +54,25 @@ namespace MotionCatalyst.Tests.VideoDirectShow
         {
             Assert.Equal(expected, dsFormat.GetImagePixelFormatFromDSImagePixelFormatEnum(out var mustSwapUv));
             Assert.Equal(expectedSwapUv, mustSwapUv);
+        }
+
+        [Fact]
+        public void A16BitBitfieldHeader_LeavesTheFormatToTheSubtype()
+        {
+            // 5-6-5 pixels: 16 bits with BI_BITFIELDS (3); only the subtype tells 5-6-5 from 5-5-5.
+            var header = new VideoInfoHeader { BmiHeader = new BitmapInfoHeader { BitCount = 16, Compression = 3 } };
+            var formatPtr = Marshal.AllocHGlobal(Marshal.SizeOf<VideoInfoHeader>());
+            try
+            {
+                Marshal.StructureToPtr(header, formatPtr, false);
+                var mediaType = new AMMediaType { subType = MediaSubType.RGB565, formatType = FormatType.VideoInfo, formatPtr = formatPtr };
+
+                Assert.Equal(DSImagePixelFormatEnum.RGB16_565, MediaTypeDS.GetDSImagePixelFormatFromAmMediaType(mediaType));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(formatPtr);
+            }
         }
 
         [Fact]
