@@ -66,9 +66,9 @@ namespace TelnoRen.Present.GUI.UserControls
         {
             _currentState = state;
 
-            // Throws NullReferenceException if no template has been assigned yet.
+            // Without a template yet there is no border; OnApplyTemplate applies the state later.
             var border =
-                button.Template.FindName("border", button) as Border;
+                button.Template?.FindName("border", button) as Border;
 
             if (border != null)
             {
