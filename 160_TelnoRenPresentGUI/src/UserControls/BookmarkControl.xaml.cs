@@ -496,11 +496,11 @@ namespace TelnoRen.Present.GUI.UserControls
                         FindBookmarkType(_activeBookmark);
                     }
 
-                    // IsDragging is raised only for the duration of a single move. Bindings
-                    // observing it see it pulse rather than stay true for the whole drag.
+                    // IsDragging stays true while the drag goes on, so bindings observing it see
+                    // the whole drag.
                     IsDragging = true;
                     HandleDragging(e);
-                    IsDragging = false;
+                    IsDragging = _isDragging;
                 }
             }
         }
