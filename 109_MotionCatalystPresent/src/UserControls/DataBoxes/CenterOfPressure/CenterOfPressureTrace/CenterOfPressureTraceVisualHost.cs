@@ -572,6 +572,8 @@ public sealed class CenterOfPressureTraceVisualHost : FrameworkElement
     {
         var preGenerate = CenterOfPressureTraceData?.CacheMode == PreCacheMode.Full;
         _cacheLoader.Reset(preGenerate);
+        // The live renderer copies the data, brushes and trail length it was built with.
+        _liveRenderer = null;
     }
 
     private void ResetCachedPens()
