@@ -83,7 +83,7 @@ namespace TelnoRen.Model.Analysis
       // is returned.
       if (bkStartOfTakeAway != null)
       {
-        var stance = TryFindNearestValidStance(pressurePadView.Samples.Select(v => v.Stance),
+        var stance = TryFindNearestValidStance(pressurePadView.Samples.Where(v => v.Stance != null).Select(v => v.Stance),
           bkStartOfTakeAway.Time);
         // The search can return null when no sample is valid, and that null is still wrapped in
         // Some.
