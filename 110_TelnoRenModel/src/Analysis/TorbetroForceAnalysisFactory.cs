@@ -47,12 +47,11 @@ namespace TelnoRen.Model.Analysis
             }
             catch (InvalidOperationException)
             {
-                // Aggregate without a seed throws on an empty sequence, so with no views this
-                // throws InvalidOperationException from inside the catch instead of the layout
-                // exception.
+                // With no views the id list is empty, so the layout exception is still thrown.
                 string ids = forcePlateViews
                     .Select(view => view.LayoutDeviceId)
                     .Select(g => g.ToString())
+                    .DefaultIfEmpty(string.Empty)
                     .Aggregate((working, next) => working + ", " + next);
 
                 throw new DeviceLayoutMissingDeviceException().AddVar(() => ids);
