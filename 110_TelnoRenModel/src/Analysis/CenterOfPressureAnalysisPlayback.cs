@@ -33,20 +33,32 @@ namespace TelnoRen.Model.Analysis
         {
             // Each base stance change re-runs the whole analysis with the same take data.
             CenterOfPressure = baseStance.BaseStance
-                .Select(
-                    bs => Analyze(
-                        bs.ValueOrDefault(),
-                        stanceAnalysis,
-                        dataView.SensorPlateVersion,
-                        dataView.PressurePad,
-                        dataView.ForceWithLayout,
-                        forceAnalysisResult?.Results.ValueOrDefault(),
-                        dataView.DeviceLayout,
-                        dataView.IsLeftHanded))
+                .Select(bs =>
+                {
+                    // A failed analysis gives None for this base stance only, so later base
+                    // stance changes are still analysed.
+                    try
+                    {
+                        return Analyze(
+                            bs.ValueOrDefault(),
+                            stanceAnalysis,
+                            dataView.SensorPlateVersion,
+                            dataView.PressurePad,
+                            dataView.ForceWithLayout,
+                            forceAnalysisResult?.Results.ValueOrDefault(),
+                            dataView.DeviceLayout,
+                            dataView.IsLeftHanded);
+                    }
+                    catch (Exception e)
+                    {
+                        Log.Model.Warn(e, "Failed to create CenterOfPressureView");
+                        return Optional<ICenterOfPressureView>.None;
+                    }
+                })
                 .Catch<Optional<ICenterOfPressureView>, Exception>(e =>
                 {
-                    // The error ends the source sequence, so after this fallback no further base
-                    // stance changes are analysed.
+                    // An error of the base stance source ends the sequence, so after this fallback
+                    // no further base stance changes are analysed.
                     Log.Model.Warn(e, "Failed to create CenterOfPressureView");
                     return Observable.Return(Optional<ICenterOfPressureView>.None);
                 })
