@@ -1,5 +1,6 @@
 using MelraLin.DomainModel.Core;
 using MelraLin.MotionCatalyst.DomainModel;
+using MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate;
 using MelraLin.MotionCatalyst.Services.Files;
 using MelraLin.MotionCatalyst.Services.Files.FileStorage;
 using MotionCatalyst.Logging;
@@ -8,6 +9,7 @@ using MotionCatalyst.Tests.ProgramCli;
 using MotionCatalyst.Tests.TelnoRenViewModel;
 using TelnoRen.Model;
 using TelnoRen.Model.Analysis;
+using TelnoRen.Model.Analysis.DataViews;
 using TelnoRen.Model.Analysis.KeyMetrics;
 using TelnoRen.Model.Entities.Lessons;
 using TelnoRen.Model.Entities.Takes;
@@ -81,5 +83,26 @@ public sealed class KeyMetricsTests
         Assert.Equal("N", rows["Total ForceZ Max"][0]);
         Assert.Equal(23, double.Parse(rows["Total ForceZ Max"][1], System.Globalization.CultureInfo.InvariantCulture), 9);
         Assert.Equal(new[] { "ms", "-1" }, rows["Impact Total_Force_ForceZ_Max Timing"]);
+    }
+
+    [Fact]
+    public void The_vertical_velocity_of_a_jump_ends_at_take_off()
+    {
+        // A countermovement jump of a 70 kg person at 100 Hz: standing, unweighting to half the weight, pushing off
+        // with twice the weight, and from 0.8 s in the air (no force) until the top of the flight at about 1.1 s.
+        var weight = Force.FromKilogramsForce(70);
+        var samples = Enumerable.Range(0, 121).Select(i =>
+        {
+            var t = i / 100.0;
+            var fz = t < 0.2 ? weight : t < 0.4 ? weight / 2 : t < 0.8 ? weight * 2 : Force.Zero;
+            return new ForceSample(Force.Zero, Force.Zero, fz, Torque.Zero, Torque.Zero, Torque.Zero, TimeSpan.FromSeconds(t));
+        }).ToList();
+
+        var view = Assert.IsType<VerticalVelocityView>(VerticalVelocityView.TryCreate(samples, weight));
+
+        // The curve ends at take-off, where the upward speed is largest, not at the top of the flight.
+        var last = view.Samples[^1];
+        Assert.InRange(last.Time.TotalSeconds, 0.75, 0.85);
+        Assert.Equal(view.Samples.Min(s => s.Data.MetersPerSecond), last.Data.MetersPerSecond);
     }
 }
