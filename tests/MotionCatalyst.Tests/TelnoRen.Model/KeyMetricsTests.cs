@@ -1,14 +1,19 @@
+using DynamicData.Kernel;
 using MelraLin.DomainModel.Core;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate;
 using MelraLin.MotionCatalyst.Services.Files;
 using MelraLin.MotionCatalyst.Services.Files.FileStorage;
+using MelraLin.Utils.Extensions;
+using MelraLin.Utils.Rx;
 using MotionCatalyst.Logging;
 using MotionCatalyst.Settings;
 using MotionCatalyst.Tests.ProgramCli;
 using MotionCatalyst.Tests.TelnoRenViewModel;
+using System.Reactive.Subjects;
 using TelnoRen.Model;
 using TelnoRen.Model.Analysis;
+using TelnoRen.Model.Analysis.Bookmarks;
 using TelnoRen.Model.Analysis.DataViews;
 using TelnoRen.Model.Analysis.KeyMetrics;
 using TelnoRen.Model.Entities.Lessons;
@@ -104,5 +109,30 @@ public sealed class KeyMetricsTests
         var last = view.Samples[^1];
         Assert.InRange(last.Time.TotalSeconds, 0.75, 0.85);
         Assert.Equal(view.Samples.Min(s => s.Data.MetersPerSecond), last.Data.MetersPerSecond);
+    }
+
+    [Fact]
+    public void Bookmarks_found_out_of_time_order_do_not_stop_the_later_ones()
+    {
+        using var db = new TestDatabase();
+        var take = ProgramCliTests.MakeTakeEntity(Directory.CreateDirectory(Path.Combine(db.Paths.TempDir.FullName, "work")));
+        take.Activity = ActivityEnum.Golf;
+        db.UnitOfWork.Do(ctx => ctx.AddNewTakeAndCreateStudentAndSessionIfNotFound(ctx.GetDefaultInstructor().Id, take, int.MaxValue));
+        var found = new BehaviorSubject<Optional<IReadOnlyCollection<AnalysedBookmark>>>(Optional<IReadOnlyCollection<AnalysedBookmark>>.None);
+        using var model = new BookmarksModel(take.Id, AutoImportServiceTests.CallRecorder.Create<TelnoRen.Model.Interfaces.Analysis.ITakeDataView>([]), new FoundBookmarks(found), db.UnitOfWork);
+        var published = new List<BookmarkList>();
+        using var subscription = model.Bookmarks.Subscribe(published.Add);
+        var swing = BookmarkPresets.Golf.GolfSwing3PointsPreset;
+
+        // The analysis first finds the top of the swing before the take-away, which no bookmark list can hold.
+        found.OnNext(Optional.Some<IReadOnlyCollection<AnalysedBookmark>>([new(swing.StartOfTakeAway, TimeSpan.FromSeconds(2)), new(swing.TopOfSwing, TimeSpan.FromSeconds(1))]));
+        found.OnNext(Optional.Some<IReadOnlyCollection<AnalysedBookmark>>([new(swing.StartOfTakeAway, TimeSpan.FromSeconds(1)), new(swing.TopOfSwing, TimeSpan.FromSeconds(2)), new(swing.Impact, TimeSpan.FromSeconds(3))]));
+
+        Assert.Equal(new[] { 1.0, 2.0, 3.0 }, published[^1].Select(b => b.Time.TotalSeconds));
+    }
+
+    private sealed class FoundBookmarks(IObservable<Optional<IReadOnlyCollection<AnalysedBookmark>>> found) : ISportBookmarkAnalysisFactory
+    {
+        public INonBlockingObservable<Optional<IReadOnlyCollection<AnalysedBookmark>>> AnalysedBookmarks { get; } = found.CastToNonBlocking();
     }
 }
