@@ -470,6 +470,8 @@ public sealed partial class LessonScreenCaptureModel :
             // ends up ready for a new recording.
             PublishSaveTransitionStates(saveGeneration, LessonCaptureStateEnum.Canceled, LessonCaptureStateEnum.Stopped);
             _lessonBrandingTokenSource?.Cancel();
+            // The recording stops too; once capture ends the session block is released.
+            _ = _screenCaptureModel.StopAsync();
         }
     }
 
