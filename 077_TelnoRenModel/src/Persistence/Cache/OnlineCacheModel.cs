@@ -177,14 +177,14 @@ namespace TelnoRen.Model.Persistence.Cache
                         .Subscribe(_ =>
                         {
                             // The in-memory list changes only after the store write signals
-                            // success; a failed write reaches no OnError handler here and the
-                            // catch does not see it.
+                            // success; a failed write is logged by the error handler below.
                             _internalOnlineRecordingsCache.Edit(list =>
                             {
                                 list.Clear();
                                 list.AddRange(recordingDtos);
                             });
-                        })
+                        },
+                        ex => Log.Model.Error(ex, $"Unable to remove recording with id: {recordingID} from cache"))
                     );
 
                 }
