@@ -19,13 +19,12 @@ namespace TelnoRen.Model.Persistence.DB.SQLFunctions
 		public override object Invoke(object[] args)
 		{
 			object arg = args[0];
-			// Nulls and non-strings map to the integer 0, so all such rows sort together in their
-			// default order.
+			// Nulls and non-strings are returned unchanged, so they keep their default order.
 			if (arg == null || args[0].GetType() != typeof (string))
 			{
                 // Protect from non-strings or nulls.
 				// The default sorting should be just fine, just no unicode.
-				return 0;
+				return arg;
 			}
 			// Uses the current culture's lowercase rules, so the sort order can change with the
 			// machine's culture setting.
