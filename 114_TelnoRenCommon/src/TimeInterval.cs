@@ -227,7 +227,7 @@ namespace TelnoRen.Common
         {
             if (value == null)
             {
-                ((IDataParameter)cmd.Parameters[index]).Value = null;
+                ((IDataParameter)cmd.Parameters[index]).Value = DBNull.Value;
                 return;
             }
             // Duration is not stored; it is rebuilt from the two endpoints on read.

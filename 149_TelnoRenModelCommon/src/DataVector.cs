@@ -772,7 +772,7 @@ namespace TelnoRen.Model.Common
         public void NullSafeSet(IDbCommand cmd, object value, int index)
         {
             StringBuilder sb = new StringBuilder();
-            ((IDataParameter) cmd.Parameters[index]).Value = null;
+            ((IDataParameter) cmd.Parameters[index]).Value = DBNull.Value;
             if (value != null)
             {
                 DataVector vector = (DataVector) value;

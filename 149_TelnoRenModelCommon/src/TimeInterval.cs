@@ -327,7 +327,7 @@ namespace TelnoRen.Model.Common
             var parameter = (IDataParameter)cmd.Parameters[index];
 
             if (value == null) {
-                parameter.Value = null;
+                parameter.Value = DBNull.Value;
                 return;
             }
 
