@@ -15,6 +15,7 @@ using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using MotionCatalyst.Logging;
 using TelnoRen.Installation.Info;
+using TelnoRen.Model.Entities.Students;
 using TelnoRen.Model.Interfaces.Entities.Extensions;
 using Xunit;
 
@@ -271,6 +272,17 @@ namespace MotionCatalyst.Tests.Contexts
             await NewUnitOfWork().DoAsync(ctx => ctx.Students.UpsertAndSaveChanges(new Student { Id = studentId, FirstName = "New", LastName = "Name" }));
 
             Assert.Equal("New", NewUnitOfWork().DoReadOnly(ctx => ctx.Students.Single(s => s.Id == studentId).FirstName));
+        }
+
+        [Fact]
+        public async Task A_group_is_found_by_its_name_written_in_another_case()
+        {
+            await InitializeAsync();
+            await NewUnitOfWork().DoAsync(ctx => ctx.StudentGroups.AddAndSaveChanges(new StudentGroup("Juniors")));
+
+            var found = NewUnitOfWork().DoReadOnly(ctx => ctx.TryGetGroupByName("JUNIORS"));
+
+            Assert.Equal("Juniors", found?.Name);
         }
 
         [Fact]
