@@ -25,6 +25,7 @@ using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Rx;
 using MelraLin.Utils.Types;
 using MelraLin.Video.ML.Plate;
+using MotionCatalyst.Logging;
 
 namespace TelnoRen.Model.Analysis.DataVisuals.Calibration;
 
@@ -189,12 +190,13 @@ public sealed class CalibrationModel : ICalibrationModel
         List<CalibrationVideoFrames> framesCollection;
         bool isCalibrated;
         DateTime itemLastUpdate;
+        TimeLinePlayerStateCallbackType? originalState = null;
         try
         {
             isCalibrated = false;
 
             //Stop play while doing automatic calibration and set it back to play if it was playing before
-            var originalState = _playbackModel.State.Value.State;
+            originalState = _playbackModel.State.Value.State;
             _playbackModel.Player.Pause();
             // Both the progress list and the pending history are cleared first, so this pass
             // replaces the previous results instead of adding to them.
@@ -275,6 +277,15 @@ public sealed class CalibrationModel : ICalibrationModel
             _calibrationStatusObs.OnNext(CalibrationStatusEnum.Finished);
             if (isCalibrated)
                 SetForceVectorsAndPressureBars();
+        }
+        catch (Exception ex)
+        {
+            // A failed run is logged, resumes playback if it was playing and leaves the Automatic
+            // status.
+            Log.Model.Error(ex, "Automatic calibration failed");
+            if (originalState == TimeLinePlayerStateCallbackType.Playing)
+                _playbackModel.Player.Start();
+            _calibrationStatusObs.OnNext(CalibrationStatusEnum.None);
         }
         finally
         {
