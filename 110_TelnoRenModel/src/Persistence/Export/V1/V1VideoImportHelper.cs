@@ -54,6 +54,7 @@ namespace TelnoRen.Model.Persistence.Export.V1
             catch (Exception ex)
             {
                 Log.Model.Error(ex, "Failed to get students from V1 database");
+                return null;
             }
 
             try
@@ -133,6 +134,7 @@ namespace TelnoRen.Model.Persistence.Export.V1
                 PostalCode = this.GetString(studentsReader, "PostalCode"),
                 Country = this.GetString(studentsReader, "Country"),
                 Phone = this.GetString(studentsReader, "Phone"),
+                Email = this.GetString(studentsReader, "Email"),
                 SmartPhone = Convert.ToBoolean(studentsReader["SmartPhone"]),
                 BodyType = this.GetInt(studentsReader, "BodyType") ?? 0,
                 SmarterId = this.GetInt(studentsReader, "SmarterId") ?? 0,
