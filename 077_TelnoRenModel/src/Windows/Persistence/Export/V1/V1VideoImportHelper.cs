@@ -23,7 +23,7 @@ public sealed class V1VideoImportHelper : BaseMDBParser
         var students = new List<V1Student>();
         try
         {
-            // Failure here is only logged, so videos may still be read against a partial or empty
+            // A failure here ends the import, so no video is read against a partial or empty
             // student list.
             using var studentCommand = new OleDbCommand("SELECT * FROM Students", connection);
             using var studentReader = studentCommand.ExecuteReader();
@@ -39,6 +39,7 @@ public sealed class V1VideoImportHelper : BaseMDBParser
         catch (Exception ex)
         {
             Log.Model.Error(ex, "Failed to get students from V1 database");
+            return null;
         }
 
         try
@@ -117,6 +118,7 @@ public sealed class V1VideoImportHelper : BaseMDBParser
                           PostalCode = GetString(studentsReader, "PostalCode"),
                           Country = GetString(studentsReader, "Country"),
                           Phone = GetString(studentsReader, "Phone"),
+                          Email = GetString(studentsReader, "Email"),
                           SmartPhone = Convert.ToBoolean(studentsReader["SmartPhone"]),
                           BodyType = GetInt(studentsReader, "BodyType") ?? default,
                           SmarterId = GetInt(studentsReader, "SmarterId") ?? default,
@@ -125,8 +127,7 @@ public sealed class V1VideoImportHelper : BaseMDBParser
                           DefaultColor = Convert.ToBoolean(studentsReader["DefaultColor"]),
                           Broadband = Convert.ToBoolean(studentsReader["Broadband"])
                       };
-        // Email is never assigned above, so this check only acts on a value the V1Student type
-        // sets itself.
+        // The placeholder text "email" is cleared.
         if (student.Email == "email")
         {
             student.Email = "";
