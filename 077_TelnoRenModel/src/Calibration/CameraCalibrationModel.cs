@@ -36,6 +36,9 @@ public sealed class CameraCalibrationModel : ICameraCalibrationModel
     public bool DoReset { get; private set; }
     private readonly BehaviorSubject<bool> _isCalibrating = new(false);
     public System.IObservable<bool> IsCalibrating => _isCalibrating;
+    // The lens correction state before StartCalibration turned it off; null when no calibration
+    // was started since the last stop.
+    private bool? _lensCorrectionWasEnabled;
 
     public CameraCalibrationModel(
         VideoSource videoSource,
@@ -77,6 +80,7 @@ public sealed class CameraCalibrationModel : ICameraCalibrationModel
         _videoSource.SettingsCommon.DetectArucoFilterSettings.DrawCoverage = true;
         _videoSource.SettingsCommon.DetectArucoFilterSettings.DrawCalibrationPoints = true;
         _videoSource.SettingsCommon.LensIntrinsicsCorrectFilterSettings.ShowGrid = false;
+        _lensCorrectionWasEnabled ??= _videoSource.SettingsCommon.LensIntrinsicsCorrectFilterSettings.Enabled;
         _videoSource.SettingsCommon.LensIntrinsicsCorrectFilterSettings.Enabled = false;
         // The filter chain only picks up the changed settings after this call, and Save persists
         // them.
@@ -93,6 +97,8 @@ public sealed class CameraCalibrationModel : ICameraCalibrationModel
         _videoSource.SettingsCommon.DetectArucoFilterSettings.DrawMarkers = false;
         _isCalibrating.OnNext(false);
         DoReset = true;
+        bool? lensCorrectionWasEnabled = _lensCorrectionWasEnabled;
+        _lensCorrectionWasEnabled = null;
 
         // Apply the pending calibration result (if any).
         if (_lastCalibrationResult != null)
@@ -130,7 +136,11 @@ public sealed class CameraCalibrationModel : ICameraCalibrationModel
         else
         {
             // Even without a result, the detection filters switched off above still need applying
-            // and saving.
+            // and saving, and the lens correction that the start turned off is set back.
+            if (lensCorrectionWasEnabled is bool wasEnabled)
+            {
+                _videoSource.SettingsCommon.LensIntrinsicsCorrectFilterSettings.Enabled = wasEnabled;
+            }
             _videoSource.UpdateProcessingTransforms();
             _videoCaptureSettings.Save();
         }
