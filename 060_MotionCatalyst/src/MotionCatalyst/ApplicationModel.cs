@@ -166,8 +166,7 @@ public class ApplicationModel : IApplicationModel
     public bool ExitRequested { get; private set; }
 
     /// <summary>
-    /// Any handler throwing counts as approval of the whole request, because an empty list means no
-    /// blockers.
+    /// A handler throwing is logged and counts as no blocker; the other handlers are still asked.
     /// </summary>
     private List<ApplicationExitResponse> GetBlockingExitHandlers()
     {
@@ -175,20 +174,23 @@ public class ApplicationModel : IApplicationModel
 
         if( handlers == null ) return new List<ApplicationExitResponse>();
 
-        try
-        {
-            var responses = handlers
-                           .Select( handler => handler.ApproveApplicationExitRequest() )
-                           .Where( response => !response.IsApproved )
-                           .ToList();
+        var responses = new List<ApplicationExitResponse>();
 
-            return responses;
-        }
-        catch( Exception exception )
+        foreach( var handler in handlers )
         {
-            Log.App.Error( exception );
-            return new List<ApplicationExitResponse>();
+            try
+            {
+                var response = handler.ApproveApplicationExitRequest();
+
+                if( !response.IsApproved ) responses.Add( response );
+            }
+            catch( Exception exception )
+            {
+                Log.App.Error( exception );
+            }
         }
+
+        return responses;
     }
 
     private void RaiseRequestsCloseMainWindow( object sender )
