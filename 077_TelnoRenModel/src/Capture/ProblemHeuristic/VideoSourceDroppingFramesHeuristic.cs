@@ -36,7 +36,7 @@ public sealed class VideoSourceDroppingFramesHeuristic : CaptureSourceProblemHeu
         var intervalFrames = frames.PairWithPrevious().Select(v => (intervalFrames: v.current.received - v.previous.received, intervalDropped: v.current.dropped - v.previous.dropped));
         var totalDroppedFrames = videoDevice.FrameRate.FramesDropped;
 
-        var totalDroppedFramesDouble = frames.Select(v => (v.received != 0) ? (double)v.dropped / (double)v.received / 2 : 1);
+        var totalDroppedFramesDouble = frames.Select(v => (v.received != 0) ? (double)v.dropped / (double)v.received : 1);
 
         // Shared so the two window sums below use a single ten-second window subscription rather
         // than one each.
@@ -48,7 +48,7 @@ public sealed class VideoSourceDroppingFramesHeuristic : CaptureSourceProblemHeu
             // Guards against dividing by zero when the window received no frames.
             if (v.Item1 != 0)
             {
-                return (double)v.Item2 / (double)v.Item1 / 2;
+                return (double)v.Item2 / (double)v.Item1;
             }
             else
             {

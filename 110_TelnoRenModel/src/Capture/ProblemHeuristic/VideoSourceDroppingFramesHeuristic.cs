@@ -34,7 +34,7 @@ namespace TelnoRen.Model.Capture.ProblemHeuristic
 
 			var totalDropped = videoDevice.FrameRate.FramesDropped;
 			// When nothing has been received yet the ratio is reported as 1.0.
-			var totalDroppedPercent = frames.Select(v => v.Item1 == 0? 1.0 : v.Item2/(double)v.Item1 / 2);
+			var totalDroppedPercent = frames.Select(v => v.Item1 == 0? 1.0 : v.Item2/(double)v.Item1);
 
 			// Shared so both interval sums come from one window subscription.
 			var frameInfo = scanValues.SlidingTimeWindow2(_dropFramesCheckInterval)
@@ -42,7 +42,7 @@ namespace TelnoRen.Model.Capture.ProblemHeuristic
 				.RefCount();
 
 			var droppedFramesInInterval = frameInfo.Select(v => v.Sum(x => x.Value.Item2));
-			var intervalDroppedPercent = frameInfo.Select(v => (v.Sum(x => x.Value.Item1), v.Sum(x => x.Value.Item2))).Select(v => v.Item1 == 0? 1.0: v.Item2 / (double)v.Item1 / 2);
+			var intervalDroppedPercent = frameInfo.Select(v => (v.Sum(x => x.Value.Item1), v.Sum(x => x.Value.Item2))).Select(v => v.Item1 == 0? 1.0: v.Item2 / (double)v.Item1);
 
 			var droppingFramesWarning = droppedFramesInInterval
 				.CombineLatest(intervalDroppedPercent, 
