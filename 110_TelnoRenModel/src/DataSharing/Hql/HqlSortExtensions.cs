@@ -72,7 +72,7 @@ namespace TelnoRen.Model.DataSharing.Hql
                     CriteriaItemEnum.TakeHasUserBookmarks =>
                         "(CASE WHEN EXISTS (FROM Bookmark b WHERE b.Take = e AND b.IsDefault = false) THEN 1 ELSE 0 END)",
                     CriteriaItemEnum.TakeHasOnlyOneDefaultBookmark =>
-                        "(CASE WHEN NOT EXISTS (FROM Bookmark b WHERE b.Take = e AND b.IsDefault = true) THEN 1 ELSE 0 END)",
+                        "(CASE WHEN (SELECT COUNT(b) FROM Bookmark b WHERE b.Take = e AND b.IsDefault = true) = 1 THEN 1 ELSE 0 END)",
                     CriteriaItemEnum.TakeHasClub =>
                         "(CASE WHEN e.Club IS NOT NULL THEN 1 ELSE 0 END)",
                     CriteriaItemEnum.TakeWithComment =>
