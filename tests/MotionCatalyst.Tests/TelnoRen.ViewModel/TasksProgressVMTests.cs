@@ -1,3 +1,4 @@
+using TelnoRen.Model;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.State;
 using TelnoRen.ViewModel.General;
@@ -36,5 +37,26 @@ public sealed class TasksProgressVMTests
         Assert.True(failedEmail.OpenSettingsCommand.CanExecute(null));
         failedEmail.OpenSettingsCommand.Execute(null);
         Assert.Same(mailSettings, shown);
+    }
+
+    /// <summary>Keeping the pending tasks blocks the exit, also when another exit handler throws.</summary>
+    [Fact]
+    public void Keeping_the_pending_tasks_blocks_the_exit_even_when_another_exit_handler_throws()
+    {
+        VmTestEnvironment.Init();
+        var app = new ApplicationModel(null);
+        Func<object?[], object?> throws = _ => throw new InvalidOperationException("broken handler");
+        app.AddExitRequestHandler(Fake.Of<IApplicationExitRequestHandler>(("ApproveApplicationExitRequest", throws)));
+        var taskModel = new TaskModel();
+        // The dialog asking whether to cancel the pending tasks is answered with no OK.
+        using var vm = new TasksProgressVM(taskModel, Fake.Of<IMailSettingsVM>(), Fake.Of<IGoogleSettingsVM>(),
+                                           Fake.Of<IDialogsVM>(), app, Fake.Of<IToastVM>(), new ImmediateSchedulers());
+        taskModel.AddTask(Fake.Of<ITask>(("Type", TaskType.Email)));
+        var exited = false;
+
+        var blockers = app.RequestExit(this, () => exited = true);
+
+        Assert.False(exited);
+        Assert.False(Assert.Single(blockers).IsApproved);
     }
 }
