@@ -1,11 +1,15 @@
 using DynamicData;
 using MelraLin.Collect.Core.Calibration;
+using MelraLin.Collect.Core.ForcePlate;
 using MelraLin.Collect.Core.PressurePad;
 using MelraLin.Collect.SensorPlate;
 using MelraLin.MotionCatalyst.DomainModel.Collect;
 using MelraLin.MotionCatalyst.DomainModel.Collect.Calibration;
 using MotionCatalyst.Logging;
+using MotionCatalyst.Tests.TelnoRenViewModel;
 using TelnoRen.Collect.HardwareVersions;
+using TelnoRen.Model.Collect;
+using TelnoRen.Model.Interfaces;
 using Xunit;
 
 namespace MotionCatalyst.Tests.Collect
@@ -189,6 +193,27 @@ namespace MotionCatalyst.Tests.Collect
             var residual = new OnePadFactory();
             residual.Helper.Outcome = ZeroSetResultType.FailedTareResidualExceedsTolerance;
             await Assert.ThrowsAsync<TareResidualExceedsToleranceException>(() => residual.CalibrateZeroLevelAsync());
+        }
+
+        [Fact]
+        public async Task A_zero_set_the_user_starts_asks_before_zeroing_a_plate_whose_load_it_cannot_check()
+        {
+            var blocked = new OnePadFactory { Strategy = CalibrationStrategy.PerformAutoBlockedRetryWithForcedCalibration };
+            using var model = new HardwareDeviceCalibrationModel(Fake.Of<IHardwareDeviceCalibrate>(("CalibrationTaskFactory", blocked)),
+                Fake.Of<IControlCaptureStateService>(), null);
+            var asked = new List<ForcedCalibrationUserConsentType>();
+            model.RequestsToCalibrate += args =>
+            {
+                asked.Add(args.ConsentType);
+                args.DenyRequest(new RequestToCalibrateDenied("user", "something is on the plate"));
+                return Task.CompletedTask;
+            };
+
+            var result = await model.CalibrateAsync();
+
+            Assert.Equal([ForcedCalibrationUserConsentType.PlateNotEmpty], asked);
+            Assert.Equal(CalibrationEndedResult.DeniedByUser, result.Result);
+            Assert.Equal("", blocked.Helper.Initialized);
         }
 
         [Fact]
