@@ -2,9 +2,15 @@ using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using MelraLin.DomainModel.Core;
 using MelraLin.DomainModel.Session;
+using MelraLin.MotionCatalyst.DomainModel.Entities.Forces;
+using MelraLin.MotionCatalyst.DomainModel.Entities.Sessions;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Students;
+using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
+using MelraLin.MotionCatalyst.Services.Files;
+using MelraLin.MotionCatalyst.Services.Files.FileStorage;
 using MelraLin.Utils.Rx;
 using MotionCatalyst.Settings.Program;
+using TelnoRen.Model.Entities.Sessions;
 using TelnoRen.Model.Entities.Students;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.FeatureFlags;
@@ -133,5 +139,28 @@ public sealed class SelectStudentOrGroupVMTests : IDisposable
         Assert.Equal(accepted ? group : null, _activeStudent.ActiveStudentGroup?.Name);
         Assert.Equal(accepted, _closed);
         Assert.Equal(accepted ? 0 : 1, Fake.Of(_messages).Calls.Count(c => c.Name == "ShowInfoDialog"));
+    }
+
+    /// <summary>
+    /// Moving a recording to a user whose session folder already holds a file of the same name keeps the recording's own file.
+    /// </summary>
+    [Fact]
+    public void MovedRecording_KeepsItsFileWhenTheNewUsersSessionHoldsOneOfTheSameName()
+    {
+        var files = new FileStorageService(_db.Paths);
+        var date = new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc);
+        var (ada, grace) = _db.UnitOfWork.DoReadOnly(ctx => (ctx.Students.Single(s => s.FirstName == "Ada"),
+                                                             ctx.Students.Single(s => s.FirstName == "Grace")));
+        string SessionFile(Student s) => Path.Combine(files.GetAndCreateStudentSessionFolder(s.FullName, s.BirthYear, date).FullName, "take_forceplate_1.pbuf");
+        var (own, other) = (SessionFile(ada), SessionFile(grace));
+        File.WriteAllBytes(own, [1, 2, 3]);
+        File.WriteAllBytes(other, [9]);
+        var take = new Take { Session = new SessionStudent { Date = date, Student = ada } };
+        take.Data.ForcePlates.Add(new ForceData { FilePathAbsolute = own });
+
+        _db.UnitOfWork.Do(ctx => ctx.CopyStudentFilesForTake(files, FileDeleteHelper.CreateWithoutRetry(), take, grace.Id));
+
+        Assert.Equal([1, 2, 3], File.ReadAllBytes(own));
+        Assert.Equal([9], File.ReadAllBytes(other));
     }
 }
