@@ -124,12 +124,12 @@ public static class CalibrationHelper
         // placed half a plate in from the rectangle edge.
         if (!IsMultiPlateUniform(parameters.SensorPlateVersionWithLayout))
         {
-            // Meters are added to pixel coordinates here without conversion by pixelsPerMeter.
+            // The anchor is in metres, so it is scaled by pixelsPerMeter to pixel coordinates.
             return parameters.CameraAngle switch
             {
-                CameraAngleEnum.Left3dRear => (float)(rectCalibration.LeftSide.X + frontPlateLayout.Anchor.X.Meters),
-                CameraAngleEnum.Right3dRear => (float)(rectCalibration.RightSide.X - frontPlateLayout.Anchor.X.Meters),
-                CameraAngleEnum.Rear => (float)(rectCalibration.TopSide.Y + frontPlateLayout.Anchor.Y.Meters),
+                CameraAngleEnum.Left3dRear => (float)(rectCalibration.LeftSide.X + frontPlateLayout.Anchor.X.Meters * pixelsPerMeter),
+                CameraAngleEnum.Right3dRear => (float)(rectCalibration.RightSide.X - frontPlateLayout.Anchor.X.Meters * pixelsPerMeter),
+                CameraAngleEnum.Rear => (float)(rectCalibration.TopSide.Y + frontPlateLayout.Anchor.Y.Meters * pixelsPerMeter),
                 _ => throw new ArgumentOutOfRangeException(nameof(parameters.CameraAngle), parameters.CameraAngle, "Unexpected camera angle")
             };
         }
@@ -155,9 +155,9 @@ public static class CalibrationHelper
             // Mirror of the front-plate logic: measured inward from the opposite edge.
             return parameters.CameraAngle switch
             {
-                CameraAngleEnum.Left3dRear => (float)(rectCalibration.RightSide.X - backPlateLayout.Anchor.X.Meters),
-                CameraAngleEnum.Right3dRear => (float)(rectCalibration.LeftSide.X + backPlateLayout.Anchor.X.Meters),
-                CameraAngleEnum.Rear => (float)(rectCalibration.BottomSide.Y - backPlateLayout.Anchor.Y.Meters),
+                CameraAngleEnum.Left3dRear => (float)(rectCalibration.RightSide.X - backPlateLayout.Anchor.X.Meters * pixelsPerMeter),
+                CameraAngleEnum.Right3dRear => (float)(rectCalibration.LeftSide.X + backPlateLayout.Anchor.X.Meters * pixelsPerMeter),
+                CameraAngleEnum.Rear => (float)(rectCalibration.BottomSide.Y - backPlateLayout.Anchor.Y.Meters * pixelsPerMeter),
                 _ => throw new ArgumentOutOfRangeException(nameof(parameters.CameraAngle), parameters.CameraAngle, "Unexpected camera angle")
             };
         }
