@@ -100,17 +100,15 @@ namespace TelnoRen.Model.Analysis.DataVisuals.ForceVectors
                 .Subscribe(v => { _isDataAvailable.Value = v; })
                 .AddTo(_subscriptions);
 
-            // Playback availability is recomputed only while the state is Playback; CombineLatest
-            // emits nothing until the first Playback state and all three other sources have each
-            // produced a value. After that, take changes re-evaluate availability even when the
-            // state has moved away from Playback, because the filtered state value is held as its
-            // latest item.
+            // Playback availability is recomputed only while the state is Playback; the state is
+            // filtered after the combine, so take or flag changes in other states write nothing.
             systemStateModel.SystemStateObservable
-                .Where(state => state == SystemStateEnum.Playback)
                 .CombineLatest(productModel.Features.Analysis.IsForceVectorsEnabled,
                     playbackModel.ActivePlaybackTakeA,
                     playbackModel.ActivePlaybackTakeB,
-                    ((_, enabledInSettings, takeA, takeB) => IsEnabledPlayback(enabledInSettings, takeA, takeB)))
+                    (state, enabledInSettings, takeA, takeB) => (state, enabledInSettings, takeA, takeB))
+                .Where(v => v.state == SystemStateEnum.Playback)
+                .Select(v => IsEnabledPlayback(v.enabledInSettings, v.takeA, v.takeB))
                 .Subscribe(v => { _isDataAvailable.Value = v; })
                 .AddTo(_subscriptions);
 
