@@ -907,7 +907,7 @@ namespace TelnoRen.DALRETIX.Common
         }
 
         /// <summary>
-        /// Finds all top points between start and end time.  Top points must be higher than min parameter, but doesn't need to consider end time.
+        /// Finds all top points between start and end time.  Top points must be higher than min parameter.
         /// </summary>
         /// <param name="analysis">analysis data to search in</param>
         /// <param name="min">min value of local top</param>
@@ -919,8 +919,8 @@ namespace TelnoRen.DALRETIX.Common
             List<AnalyzeInfo1D> possiblePoints = new List<AnalyzeInfo1D>();
 
             // Each step searches strictly after the previous top's time, so the loop moves forward
-            // and ends when no further top exists. The end argument does not stop it.
-            for (AnalyzeInfo1D current = FindLocalTopAfter(analysis, start); current != null; current = FindLocalTopAfter(analysis, current.Time))
+            // and ends at the first top after end, or when no further top exists.
+            for (AnalyzeInfo1D current = FindLocalTopAfter(analysis, start); current != null && current.Time <= end; current = FindLocalTopAfter(analysis, current.Time))
             {
                 // Tops below min are skipped but still advance the search.
                 if (current.Element.Value >= min)

@@ -195,13 +195,14 @@ public static class Numerics
 
     /// <summary>
     /// Each search restarts after the previous top's time, so tops are found in time order without
-    /// repeats. Tops below min are skipped but still advance the search. end is not used.
+    /// repeats. Tops below min are skipped but still advance the search; tops after end are left
+    /// out.
     /// </summary>
     public static IList<AnalyzeInfo1D> FindTops(IList<AnalyzeInfo1D> analysis, double min, TimeSpan start, TimeSpan end)
     {
         var list = new List<AnalyzeInfo1D>();
-        // Ends when no further completed rise is found.
-        for (AnalyzeInfo1D? top = FindLocalTopAfter(analysis, start); top != null; top = FindLocalTopAfter(analysis, top.Time))
+        // Ends at the first top after end, or when no further completed rise is found.
+        for (AnalyzeInfo1D? top = FindLocalTopAfter(analysis, start); top != null && top.Time <= end; top = FindLocalTopAfter(analysis, top.Time))
         {
             if (top.Element >= min)
             {
