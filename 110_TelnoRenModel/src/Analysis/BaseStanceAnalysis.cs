@@ -33,8 +33,20 @@ namespace TelnoRen.Model.Analysis
       this.BaseStance =
         bookmarksModel.Bookmarks
           .CombineLatest(dataView.Sport, dataView.PersonFootLength,
-            (b, sport, footLength) => CreateStanceFromBookmarks(
-              b, dataView.PressurePad, sensorPlateVersion, sport, footLength))
+            (b, sport, footLength) =>
+            {
+              // A failed stance gives None for this emission only; later changes recompute it.
+              try
+              {
+                return CreateStanceFromBookmarks(
+                  b, dataView.PressurePad, sensorPlateVersion, sport, footLength);
+              }
+              catch (Exception e)
+              {
+                Log.Model.Warn(e, $"{nameof(TakeAnalysis)}.{nameof(TakeAnalysis)}(): Failed to create StanceInfo");
+                return Optional<IStanceInfo>.None;
+              }
+            })
           .Catch((Exception e) =>
           {
             Log.Model.Warn(e, $"{nameof(TakeAnalysis)}.{nameof(TakeAnalysis)}(): Failed to create StanceInfo");

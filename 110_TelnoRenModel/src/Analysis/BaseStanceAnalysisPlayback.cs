@@ -36,7 +36,19 @@ namespace TelnoRen.Model.Analysis
             // and do not trigger one themselves.
             BaseStance = bookmarksModel
                 .Bookmarks
-                .CombineLatest(dataView.Sport, dataView.PersonFootLength, (b, sport, footLength) => CreateStance(b, stanceAnalysis, dataView.SensorPlateVersion, sport, footLength, dataView.IsLeftHanded))
+                .CombineLatest(dataView.Sport, dataView.PersonFootLength, (b, sport, footLength) =>
+                {
+                    // A failed stance gives None for this emission only; later changes recompute it.
+                    try
+                    {
+                        return CreateStance(b, stanceAnalysis, dataView.SensorPlateVersion, sport, footLength, dataView.IsLeftHanded);
+                    }
+                    catch (Exception e)
+                    {
+                        Log.Model.Warn(e, $"Failed to create StanceInfo");
+                        return Optional<IStanceInfo>.None;
+                    }
+                })
                 .DistinctUntilChanged()
                 .Catch<Optional<IStanceInfo>, Exception>(e =>
                 {
