@@ -172,15 +172,15 @@ namespace TelnoRen.Model.Analysis
             var sportObs = productModel.Sport;
             // StartWith makes the current student count before any change event; with no student
             // the foot length is 0 mm.
-            var footLengthObs = Observable
+            var footLengthObs = Observable.Defer(() => Observable
                 .FromEvent<IStudentInfo>(h => activeStudentService.ActiveStudentChanged += h, h => activeStudentService.ActiveStudentChanged -= h)
-                .StartWith(activeStudentService.ActiveStudent)
+                .StartWith(activeStudentService.ActiveStudent))
                 .Select(v => Length.FromMillimeters(v?.FootLengthMm ?? 0));
 
             // A missing student counts as right-handed.
-            var isLeftHandedObs = Observable
+            var isLeftHandedObs = Observable.Defer(() => Observable
                 .FromEvent<IStudentInfo>(h => activeStudentService.ActiveStudentChanged += h, h => activeStudentService.ActiveStudentChanged -= h)
-                .StartWith(activeStudentService.ActiveStudent)
+                .StartWith(activeStudentService.ActiveStudent))
                 .Select(v => v?.IsLeftHanded ?? false);
 
             _currentStanceObs = sportObs
