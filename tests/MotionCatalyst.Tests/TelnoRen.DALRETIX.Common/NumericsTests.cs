@@ -138,6 +138,15 @@ namespace MotionCatalyst.Tests.DalretixCommon
         }
 
         [Fact]
+        public void Tops_after_the_end_of_the_window_are_left_out()
+        {
+            // Tops at 3 ms and 9 ms; a window that ends at 5 ms holds only the first.
+            var data = Analysis(0, 0, 2, 6, 5, 1, -2, 1, 2, 3, 2.5, 2);
+
+            Assert.Equal(new[] { Ms(3) }, Numerics.FindTops(data, 0, Ms(0), Ms(5)).Select(t => t.Time));
+        }
+
+        [Fact]
         public void First_positive_peak_skips_a_peak_whose_flanks_are_too_small()
         {
             // A small bump (top 1 at 3 ms) and then a big peak (top 8 at 9 ms), each between bottoms.
