@@ -1,6 +1,7 @@
 using DynamicData.Kernel;
 using MelraLin.DomainModel.Core;
 using MelraLin.MotionCatalyst.DomainModel;
+using MelraLin.MotionCatalyst.DomainModel.Analysis.KeyMetrics;
 using MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate;
 using MelraLin.MotionCatalyst.Services.Files;
 using MelraLin.MotionCatalyst.Services.Files.FileStorage;
@@ -10,6 +11,7 @@ using MotionCatalyst.Logging;
 using MotionCatalyst.Settings;
 using MotionCatalyst.Tests.ProgramCli;
 using MotionCatalyst.Tests.TelnoRenViewModel;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using TelnoRen.Model;
 using TelnoRen.Model.Analysis;
@@ -24,6 +26,7 @@ using TelnoRen.Model.Interfaces.Analysis.Bookmarks;
 using TelnoRen.Model.Wrappers;
 using UnitsNet;
 using Xunit;
+using ITakeDataView = TelnoRen.Model.Interfaces.Analysis.ITakeDataView;
 using LicenseProducts = TelnoRen.Licensing.Core.MotionCatalystLicense.LicenseProducts;
 
 namespace MotionCatalyst.Tests.TelnoRenModel;
@@ -88,6 +91,25 @@ public sealed class KeyMetricsTests
         Assert.Equal("N", rows["Total ForceZ Max"][0]);
         Assert.Equal(23, double.Parse(rows["Total ForceZ Max"][1], System.Globalization.CultureInfo.InvariantCulture), 9);
         Assert.Equal(new[] { "ms", "-1" }, rows["Impact Total_Force_ForceZ_Max Timing"]);
+    }
+
+    [Fact]
+    public async Task A_metric_of_the_old_activity_leaves_the_list_when_the_activity_changes()
+    {
+        // A golf-only metric whose data source no provider serves: it is listed with an error state.
+        var golfOnly = new MetricDefinition("Golf peak", [], [new() { Provider = "Force", DataSource = "ForceZ" }], "Max", null, null,
+            [MetricCategoryEnum.Force], null!, null!, applicableActivities: [ActivityEnum.Golf]);
+        var registry = Fake.Of<IMetricRegistryModel>(("GetDefinitionsByProvider", (Func<object?[], object?>)(_ => new[] { golfOnly })));
+        using var activity = new BehaviorSubject<ActivityEnum>(ActivityEnum.Golf);
+        var dataView = Fake.Of<ITakeDataView>(("Activity", activity.CastToNonBlocking()));
+        var bookmarks = Fake.Of<IBookmarksModel>(("Bookmarks", Observable.Return(new BookmarkList())));
+        using var metrics = new MetricsModel(registry, dataView, bookmarks, new ImmediateSchedulers());
+        metrics.RegisterProvider(Fake.Of<IMetricProvider>(("ProviderId", "Golf"), ("IsBusy", Observable.Return(false))));
+        await Wait.Until(() => metrics.MetricsCombined.Lookup(golfOnly.Id).HasValue);
+
+        activity.OnNext(ActivityEnum.Baseball);
+
+        await Wait.Until(() => !metrics.MetricsCombined.Lookup(golfOnly.Id).HasValue);
     }
 
     [Fact]
