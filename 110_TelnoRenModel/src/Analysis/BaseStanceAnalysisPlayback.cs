@@ -38,7 +38,8 @@ namespace TelnoRen.Model.Analysis
                 .Bookmarks
                 .CombineLatest(dataView.Sport, dataView.PersonFootLength, (b, sport, footLength) =>
                 {
-                    // A failed stance gives None for this emission only; later changes recompute it.
+                    // A failed stance gives None for this emission only; later changes recompute
+                    // it.
                     try
                     {
                         return CreateStance(b, stanceAnalysis, dataView.SensorPlateVersion, sport, footLength, dataView.IsLeftHanded);

@@ -57,8 +57,7 @@ namespace TelnoRen.Model.Analysis.Bookmarks
                     analysedBookmarks,
                     (takeEntity, analysisBasedBookmarks) => (takeEntity, analysisBasedBookmarks))
                 .DistinctUntilChanged()
-                .SelectMany(item => Observable.Return(item)
-                .Select(p => GetOrCreateBookmarksForTake(p.takeEntity, p.analysisBasedBookmarks))
+                .SelectMany(item => Observable.Return(item).Select(p => GetOrCreateBookmarksForTake(p.takeEntity, p.analysisBasedBookmarks))
                 .Select(v =>
                 {
                     // Throws InvalidOperationException when times do not rise with index, here or

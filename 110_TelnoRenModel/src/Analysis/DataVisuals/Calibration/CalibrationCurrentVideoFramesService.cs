@@ -51,32 +51,32 @@ namespace TelnoRen.Model.Analysis.DataVisuals.Calibration
         {
             lock (_decoderLock)
             {
-            // Do a decode if necessary, since we may have a compressed format
-            using var _ = frameRef;
-            // Creates the decoder lazily from the first frame's media type and keeps it in the
-            // field, so all calls share one decoder instance.
-            VideoFilterChain.CheckAndCreateDecoderIfNeeded(ref _decoder, frameRef.Value.MediaType);
-            if (_decoder is null)
-            {
-                // No decoder means the media type is already uncompressed, so the frame passes
-                // through as is.
+                // Do a decode if necessary, since we may have a compressed format
+                using var _ = frameRef;
+                // Creates the decoder lazily from the first frame's media type and keeps it in the
+                // field, so all calls share one decoder instance.
+                VideoFilterChain.CheckAndCreateDecoderIfNeeded(ref _decoder, frameRef.Value.MediaType);
+                if (_decoder is null)
+                {
+                    // No decoder means the media type is already uncompressed, so the frame passes
+                    // through as is.
+                    return frameRef.Share();
+                }
+
+                // Read before SendFrame so the receive call can match the decoded output to this
+                // frame's timestamp.
+                var time = frameRef.Value.MediaTimeStart;
+                _decoder.SendFrame(frameRef.Share());
+
+                if (_decoder.ReceiveVideoFrame(out var vfrRef, time) == MelraLin.Video.FFmpeg.Encoder.FFEncoderCodecContext.ReceivePacketResultEnum.FrameAvailable)
+                {
+                    using var __ = vfrRef;
+                    return vfrRef.Value.Share();
+                }
+
+                // If the decoder has no frame ready yet, the raw compressed frame is returned
+                // instead of a decoded one.
                 return frameRef.Share();
-            }
-
-            // Read before SendFrame so the receive call can match the decoded output to this
-            // frame's timestamp.
-            var time = frameRef.Value.MediaTimeStart;
-            _decoder.SendFrame(frameRef.Share());
-
-            if (_decoder.ReceiveVideoFrame(out var vfrRef, time) == MelraLin.Video.FFmpeg.Encoder.FFEncoderCodecContext.ReceivePacketResultEnum.FrameAvailable)
-            {
-                using var __ = vfrRef;
-                return vfrRef.Value.Share();
-            }
-
-            // If the decoder has no frame ready yet, the raw compressed frame is returned instead
-            // of a decoded one.
-            return frameRef.Share();
             }
         }
 
