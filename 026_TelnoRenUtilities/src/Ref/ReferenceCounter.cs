@@ -45,17 +45,7 @@ public class ReferenceCounter<T> : ReferenceCounterBase where T : class, IDispos
 
     public override bool TryUse()
     {
-        var count = Interlocked.Read(ref _counter);
-        while (count > 0L)
-        {
-            var prior = Interlocked.CompareExchange(ref _counter, count + 1L, count);
-            if (prior == count)
-            {
-                return true;
-            }
-            count = prior;
-        }
-        return false;
+        return TryIncrementIfPositive(ref _counter);
     }
 
     public override long Release()

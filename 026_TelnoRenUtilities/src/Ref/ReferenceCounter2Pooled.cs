@@ -74,15 +74,7 @@ public sealed class ReferenceCounter2Pooled<T0, T1>
     /// </summary>
     public override bool TryUse()
     {
-        long value;
-        do
-        {
-            value = Interlocked.Read(ref _counter);
-            if (value <= 0)
-                return false;
-        } while (Interlocked.CompareExchange(ref _counter, value + 1, value) != value);
-
-        return true;
+        return TryIncrementIfPositive(ref _counter);
     }
 
     public override long Release()

@@ -40,6 +40,24 @@ public abstract class ReferenceCounterBase
     public abstract long Counter { get; }
 
     /// <summary>
+    ///     Adds one to <paramref name="counter" /> only while it is above zero, the shared body of
+    ///     <see cref="TryUse()" />. Uses compare-and-swap instead of increment-and-undo, so a disposed
+    ///     counter is never briefly seen as 1 by other threads.
+    /// </summary>
+    protected static bool TryIncrementIfPositive(ref long counter)
+    {
+        long value;
+        do
+        {
+            value = Interlocked.Read(ref counter);
+            if (value <= 0)
+                return false;
+        } while (Interlocked.CompareExchange(ref counter, value + 1, value) != value);
+
+        return true;
+    }
+
+    /// <summary>
     /// Empty hook kept as a no-op for derived counters.
     /// </summary>
     protected void MarkDisposed()

@@ -46,17 +46,7 @@ public sealed class ReferenceCounterNonPoolingGeneric<TObject, TPool>(
 
     public override bool TryUse()
     {
-        long value;
-        // Uses compare-and-swap instead of increment-and-undo, so a disposed counter is never
-        // briefly seen as 1 by other threads.
-        do
-        {
-            value = Interlocked.Read(ref _counter);
-            if (value <= 0)
-                return false;
-        } while (Interlocked.CompareExchange(ref _counter, value + 1, value) != value);
-
-        return true;
+        return TryIncrementIfPositive(ref _counter);
     }
 
     public override long Release()

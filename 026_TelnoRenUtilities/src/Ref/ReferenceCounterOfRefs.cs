@@ -35,17 +35,7 @@ public sealed class ReferenceCounterRef<T0, T1> : ReferenceCounterBase
 
     public override bool TryUse()
     {
-        var count = Interlocked.Read(ref _counter);
-        while (count > 0L)
-        {
-            var prior = Interlocked.CompareExchange(ref _counter, count + 1L, count);
-            if (prior == count)
-            {
-                return true;
-            }
-            count = prior;
-        }
-        return false;
+        return TryIncrementIfPositive(ref _counter);
     }
 
     public override long Release()
@@ -102,17 +92,7 @@ public sealed class ReferenceCounter2<T0, T1> : ReferenceCounterBase
 
     public override bool TryUse()
     {
-        var count = Interlocked.Read(ref _counter);
-        while (count > 0L)
-        {
-            var prior = Interlocked.CompareExchange(ref _counter, count + 1L, count);
-            if (prior == count)
-            {
-                return true;
-            }
-            count = prior;
-        }
-        return false;
+        return TryIncrementIfPositive(ref _counter);
     }
 
     public override long Release()
