@@ -181,13 +181,7 @@ internal sealed class GuidedBase : IEffectCombined
             var old = _texI.Texture.Description;
             if (old.Width != desc.Width || old.Height != desc.Height || old.Format != desc.Format)
             {
-                _texI.Dispose();
-                _texI2?.Dispose();
-                _meanI?.Dispose();
-                _meanII?.Dispose();
-                _ab?.Dispose();
-                _meanAB?.Dispose();
-                _texI = _texI2 = _meanI = _meanII = _ab = _meanAB = null;
+                ReleaseScratch();
             }
         }
 
@@ -229,13 +223,8 @@ internal sealed class GuidedBase : IEffectCombined
         public override int GetHashCode() => HashCode.Combine(GuidedEpsilon, Luma);
     }
 
-    public void Dispose()
+    private void ReleaseScratch()
     {
-        using var _ = _syncRoot.EnterScope();
-        _blurMeanI?.Dispose();
-        _blurMeanII?.Dispose();
-        _blurMeanAB?.Dispose();
-        _blurMeanI = _blurMeanII = _blurMeanAB = null;
         _texI?.Dispose();
         _texI2?.Dispose();
         _meanI?.Dispose();
@@ -243,6 +232,16 @@ internal sealed class GuidedBase : IEffectCombined
         _ab?.Dispose();
         _meanAB?.Dispose();
         _texI = _texI2 = _meanI = _meanII = _ab = _meanAB = null;
+    }
+
+    public void Dispose()
+    {
+        using var _ = _syncRoot.EnterScope();
+        _blurMeanI?.Dispose();
+        _blurMeanII?.Dispose();
+        _blurMeanAB?.Dispose();
+        _blurMeanI = _blurMeanII = _blurMeanAB = null;
+        ReleaseScratch();
         _psBase.Dispose();
         _psCoeffs.Dispose();
         _psLumaSq.Dispose();
