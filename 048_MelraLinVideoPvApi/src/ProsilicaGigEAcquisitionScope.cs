@@ -402,16 +402,7 @@ public sealed partial class ProsilicaGigEAcquisitionScope : ICameraAcquisitionSc
         try
         {
             using var _ = _syncRoot.EnterScope();
-            if (_isDisposed)
-            {
-                foreach (var receivedFrame in receivedFrames)
-                {
-                    receivedFrame.Image.Dispose();
-                }
-                return;
-            }
-
-            if (_stoppingAcquisition)
+            if (_isDisposed || _stoppingAcquisition)
             {
                 foreach (var receivedFrame in receivedFrames)
                 {
