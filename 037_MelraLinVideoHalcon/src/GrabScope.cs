@@ -315,8 +315,8 @@ public sealed class GrabScope : IDisposable
         public uint? NewFramesDropped { get; internal set; }
 
         /// <summary>
-        ///     The grabbed image that owns BufPtr; the receiver disposes it once it is done with the
-        ///     buffer
+        ///     The grabbed image that owns BufPtr; the receiver disposes it once it is done with
+        ///     the buffer
         /// </summary>
         public HObject HalconImage { get; internal set; }
 

@@ -1,6 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
+using MelraLin.Utils.Extensions;
 using MelraLin.Video.Core;
 
 namespace MelraLin.Video.Filtering;
@@ -52,7 +52,7 @@ public struct FFmpegFilterGraphDescription : IEquatable<FFmpegFilterGraphDescrip
         {
             var hashCode = Transforms.GetHashCode();
             hashCode = (hashCode * 397) ^ (SrcMediaType?.GetHashCode() ?? 0);
-            hashCode = (hashCode * 397) ^ (DstVideoFormats?.Aggregate(0, (h, f) => (h * 397) ^ EqualityComparer<ImageFormat>.Default.GetHashCode(f)) ?? 0);
+            hashCode = (hashCode * 397) ^ (DstVideoFormats?.GetHashCodeAggregate() ?? 0);
             hashCode = (hashCode * 397) ^ ScaleToRemoveAspectRatio.GetHashCode();
             return hashCode;
         }

@@ -246,10 +246,12 @@ namespace MelraLin.Collect.PressurePad
                         return;
                     }
 
-                    // Do not block the data transfer. Any blocking should be done in the service layer level.
+                    // Do not block the data transfer. Any blocking should be done in the service
+                    // layer level.
                     _usageStatistics?.OnData(_streamer, sampleList);
 
-                    // The monitor gets the sample timestamps only, and it gets them after correction.
+                    // The monitor gets the sample timestamps only, and it gets them after
+                    // correction.
                     _dataMonitor.OnBatchReceived(sampleList.Select(s => s.Time).ToList());
                 }
 

@@ -366,7 +366,7 @@ public sealed unsafe partial class AVFrameWrapper : IDisposable
 			// The palette plane holds no rows and stays as it is; chroma planes 1 and 2 have fewer
 			// rows.
 			if (i == 1 && desc.IsPaletted()) { continue; }
-			var planeHeight = i is 1 or 2 ? -((-height) >> desc.log2_chroma_h) : height;
+			var planeHeight = i is 1 or 2 ? libavutil.AV_CEIL_RSHIFT(height, desc.log2_chroma_h) : height;
 			data[i] += linesize[i] * (planeHeight - 1);
 			linesize[i] = -linesize[i];
 		}

@@ -138,13 +138,14 @@ public abstract class WpfControlVideoRendererJob : BaseProgressJob<double>
             var totalFramesPublished = false;
             try
             {
-                // The render scale passed here is always 1.0; RenderOptions.RenderScale is not used.
+                // The render scale passed here is always 1.0; RenderOptions.RenderScale is not
+                // used.
                 var frameRenderer = new WpfStoryboardFrameRenderer(element, _storyboardName, _renderOptions.RenderSize, 1.0, _renderOptions.FrameRate, _renderMediaType);
                 frameRenderer.Initialize();
 
 
-                // Published before the first frame, otherwise the encoder would stay blocked and never
-                // drain the channel.
+                // Published before the first frame, otherwise the encoder would stay blocked and
+                // never drain the channel.
                 storyboardTotalFrames.SetValue(frameRenderer.TotalFrames);
                 totalFramesPublished = true;
 

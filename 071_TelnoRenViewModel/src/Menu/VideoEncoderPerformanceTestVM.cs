@@ -202,7 +202,8 @@ namespace TelnoRen.ViewModel.Menu
 						foreach (var entry in entryByCategory)
 						{
 							// A failure in one entry is logged and stored as an error result and
-							// the loop moves on; cancellation is not caught here, so the loop stops.
+							// the loop moves on; cancellation is not caught here, so the loop
+							// stops.
 							try
 							{
 								ct.ThrowIfCancellationRequested();

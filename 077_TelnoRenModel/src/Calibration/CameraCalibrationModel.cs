@@ -36,8 +36,10 @@ public sealed class CameraCalibrationModel : ICameraCalibrationModel
     public bool DoReset { get; private set; }
     private readonly BehaviorSubject<bool> _isCalibrating = new(false);
     public System.IObservable<bool> IsCalibrating => _isCalibrating;
-    // The lens correction state before StartCalibration turned it off; null when no calibration
-    // was started since the last stop.
+    /// <summary>
+    /// The lens correction state before StartCalibration turned it off; null when no calibration
+    /// was started since the last stop.
+    /// </summary>
     private bool? _lensCorrectionWasEnabled;
 
     public CameraCalibrationModel(

@@ -628,7 +628,7 @@ public sealed class MobileCameraCaptureSource :
 
     /// <summary>
     /// Stops the device, relying on the caller already holding `_bufferingLock`
-    /// (both call sites acquire it first).
+    /// (every call site acquires it first).
     /// </summary>
     private async Task StopDeviceAsync()
     {

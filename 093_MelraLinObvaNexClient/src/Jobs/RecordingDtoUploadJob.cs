@@ -96,9 +96,9 @@ namespace MelraLin.ObvaNex.Client.Jobs
                         CreateDataFileDtos = createDataFileDtos
                     }, cancellationToken);
 
-                // Created entries are matched back to local files by original file name. Each local
-                // file is matched at most once, so files of the same name are taken in order, and an
-                // unmatched name yields a default tuple with a null file.
+                // Created entries are matched back to local files by original file name. Each
+                // local file is matched at most once, so files of the same name are taken in order,
+                // and an unmatched name yields a default tuple with a null file.
                 var unmatchedDataFiles = _dataFiles.ToList();
                 foreach (var createdDataFileDto in createdDataFileResult.Data.CreatedDataFiles)
                 {

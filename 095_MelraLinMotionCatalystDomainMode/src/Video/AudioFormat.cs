@@ -1,3 +1,5 @@
+using MelraLin.Utils.Extensions;
+
 namespace MelraLin.MotionCatalyst.DomainModel.Video;
 
 /// <summary>
@@ -49,21 +51,9 @@ public sealed class AudioFormat : IEquatable<AudioFormat>
         {
             // Hashes the elements of the three collections in order, multiplying by 397 between
             // terms. Overflow wraps because of unchecked.
-            return (SequenceHash(SampleFormats) * 397 ^ SequenceHash(SampleRates)) * 397
-                 ^ SequenceHash(ChannelLayouts);
-        }
-    }
-
-    private static int SequenceHash<T>(IEnumerable<T> items)
-    {
-        if (items is null)
-            return 0;
-        unchecked
-        {
-            var hash = 17;
-            foreach (var item in items)
-                hash = hash * 31 + EqualityComparer<T>.Default.GetHashCode(item);
-            return hash;
+            return ((SampleFormats?.GetHashCodeAggregate() ?? 0) * 397
+                    ^ (SampleRates?.GetHashCodeAggregate() ?? 0)) * 397
+                 ^ (ChannelLayouts?.GetHashCodeAggregate() ?? 0);
         }
     }
 }

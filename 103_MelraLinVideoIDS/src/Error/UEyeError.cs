@@ -287,8 +287,8 @@ static class UEyeError {
 		IntPtr ptrErrorMsgSlot = Marshal.AllocHGlobal(IntPtr.Size);
 		try {
 			Marshal.WriteIntPtr(ptrErrorMsgSlot, IntPtr.Zero);
-			// A failed lookup is only logged, so building an exception message never throws a second
-			// exception.
+			// A failed lookup is only logged, so building an exception message never throws a
+			// second exception.
 			if (api.is_GetError(handle, ref errorCode, ptrErrorMsgSlot) == (int)ErrorCodesEnum.IS_NO_SUCCESS) {
 				Log.Video.Error("UEyeError failed to get error str for: " + error);
 			}

@@ -436,7 +436,8 @@ namespace MelraLin.WpfFramework.Localization
         
         /// <summary>
         /// Finds a matching culture from available cultures, using progressive fallback strategy.
-        /// Checks for exact match first, then falls back to language-only matches.
+        /// Checks for exact match first, then the parent culture chain, then falls back to
+        /// language-only matches.
         /// </summary>
         private static CultureInfo? FindMatchingCulture(CultureInfo systemCulture, IReadOnlyList<CultureInfo> availableCultures)
         {

@@ -6,7 +6,8 @@ namespace MelraLin.Video.ML.Interop;
 
 /// <summary>
 /// Async interop between CUDA and Direct3D 11 using D3D11 Fence + CUDA External Semaphore.
-/// Falls back to a context Flush plus CUDA stream synchronization when fences are unavailable.
+/// Falls back to a context Flush, a CPU wait on a D3D11 event query and CUDA stream
+/// synchronization when fences are unavailable.
 ///
 /// Architecture:
 /// - D3D11 Fence: Shared fence object, D3D11 signals when rendering complete

@@ -735,12 +735,29 @@ public sealed class PlateMaskDetectorService : IPlateMaskDetectorService, IDispo
         return isLengthValidA && isLengthValidB && isLengthValidC;
     }
 
-    private static (Point A, Point B, Point C) GetOtherCandidateCorners(PlateCornerResults cornerResults, Corner corner) => corner switch
+    private static (Point A, Point B, Point C)
+        GetOtherCandidateCorners(PlateCornerResults cornerResults, Corner corner) => corner switch
     {
-        Corner.BottomLeft => (cornerResults.CandidateCorners.TopLeft, cornerResults.CandidateCorners.BottomRight, cornerResults.CandidateCorners.TopRight),
-        Corner.TopLeft => (cornerResults.CandidateCorners.BottomLeft, cornerResults.CandidateCorners.BottomRight, cornerResults.CandidateCorners.TopRight),
-        Corner.BottomRight => (cornerResults.CandidateCorners.BottomLeft, cornerResults.CandidateCorners.TopLeft, cornerResults.CandidateCorners.TopRight),
-        Corner.TopRight => (cornerResults.CandidateCorners.BottomLeft, cornerResults.CandidateCorners.TopLeft, cornerResults.CandidateCorners.BottomRight),
+        Corner.BottomLeft => (
+            cornerResults.CandidateCorners.TopLeft,
+            cornerResults.CandidateCorners.BottomRight,
+            cornerResults.CandidateCorners.TopRight),
+
+        Corner.TopLeft => (
+            cornerResults.CandidateCorners.BottomLeft,
+            cornerResults.CandidateCorners.BottomRight,
+            cornerResults.CandidateCorners.TopRight),
+
+        Corner.BottomRight => (
+            cornerResults.CandidateCorners.BottomLeft,
+            cornerResults.CandidateCorners.TopLeft,
+            cornerResults.CandidateCorners.TopRight),
+
+        Corner.TopRight => (
+            cornerResults.CandidateCorners.BottomLeft,
+            cornerResults.CandidateCorners.TopLeft,
+            cornerResults.CandidateCorners.BottomRight),
+
         _ => throw new ArgumentOutOfRangeException(nameof(corner), corner, null)
     };
 

@@ -55,20 +55,20 @@ public sealed class AssessmentModel : IAssessmentModel
                 .WithLatestFrom(_recordingModeObs, (state, mode) => (state, mode))
                 .Where(current => current.Item2 == RecordingModeEnum.Shoot || current.Item2 == RecordingModeEnum.Countdown)
                 .Subscribe(current =>
-            {
-                // A successful take is counted, then the mode moves to Redo, or to Complete when
-                // there is no next entry.
-                if (current.Item1 == TakeCaptureModelStateEnum.Success)
                 {
-                    _currentTakeCountObs.OnNext(_currentTakeCountObs.Value + 1);
-                    _recordingModeObs.OnNext(RedoMode);
-                }
-                else if (current.Item1 == TakeCaptureModelStateEnum.Idle)
-                {
-                    // An Idle capture state changes the mode the same way but adds no take.
-                    _recordingModeObs.OnNext(RedoMode);
-                }
-            })
+                    // A successful take is counted, then the mode moves to Redo, or to Complete
+                    // when there is no next entry.
+                    if (current.Item1 == TakeCaptureModelStateEnum.Success)
+                    {
+                        _currentTakeCountObs.OnNext(_currentTakeCountObs.Value + 1);
+                        _recordingModeObs.OnNext(RedoMode);
+                    }
+                    else if (current.Item1 == TakeCaptureModelStateEnum.Idle)
+                    {
+                        // An Idle capture state changes the mode the same way but adds no take.
+                        _recordingModeObs.OnNext(RedoMode);
+                    }
+                })
         );
 
         // Every change to the active activities rebuilds the entry list and restarts the

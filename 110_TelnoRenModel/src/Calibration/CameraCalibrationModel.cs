@@ -29,6 +29,7 @@ public sealed class CameraCalibrationModel : ICameraCalibrationModel
     private readonly BehaviorSubject<double?> _currentCalibrationReprojectionError = new BehaviorSubject<double?>(default);
     private readonly BehaviorSubject<double> _currentCoverage = new BehaviorSubject<double>(default);
     private readonly BehaviorSubject<bool> _isCalibrating = new BehaviorSubject<bool>(false);
+
     /// <summary>
     /// The lens correction state before StartCalibration turned it off; null when no calibration
     /// was started since the last stop.

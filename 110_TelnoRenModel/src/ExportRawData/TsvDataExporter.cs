@@ -94,16 +94,18 @@ namespace TelnoRen.Model.ExportRawData
 		{
 			_writeTasks.Clear();
 			lock (_pleaseWaitJobs)
-			foreach (var job in _pleaseWaitJobs)
 			{
-				try
+				foreach (var job in _pleaseWaitJobs)
 				{
-					_pleaseWaitModel.Remove(job);
-				}
-				catch (Exception x)
-				{
-					Log.Model.Error(x, "Failure trying to clean pleaseWaitModel");
-					throw;
+					try
+					{
+						_pleaseWaitModel.Remove(job);
+					}
+					catch (Exception x)
+					{
+						Log.Model.Error(x, "Failure trying to clean pleaseWaitModel");
+						throw;
+					}
 				}
 			}
 		}

@@ -248,11 +248,11 @@ public sealed class LessonScreenCaptureModel : IDisposable {
 
         // Start entirely separate task for intro & outro addition
         Log.Model.Info("Starting branding");
-        // This call is not awaited, so saving runs after the lock is released and CancelSaving or
-        // StartAsync can cancel it.
         // The state becomes Saving before the task starts, so a fast failure sets its terminal
         // state after this line.
         _state.Value = LessonCaptureStateEnum.Saving;
+        // This call is not awaited, so saving runs after the lock is released and CancelSaving or
+        // StartAsync can cancel it.
         _lessonBrandingTask = AddIntroOutroInternalAsync(brandedLessonFile);
 
         return _lessonBrandingTask;

@@ -141,7 +141,8 @@ public sealed class KeyMetricsTests
         take.Activity = ActivityEnum.Golf;
         db.UnitOfWork.Do(ctx => ctx.AddNewTakeAndCreateStudentAndSessionIfNotFound(ctx.GetDefaultInstructor().Id, take, int.MaxValue));
         var found = new BehaviorSubject<Optional<IReadOnlyCollection<AnalysedBookmark>>>(Optional<IReadOnlyCollection<AnalysedBookmark>>.None);
-        using var model = new BookmarksModel(take.Id, AutoImportServiceTests.CallRecorder.Create<TelnoRen.Model.Interfaces.Analysis.ITakeDataView>([]), new FoundBookmarks(found), db.UnitOfWork);
+        using var model = new BookmarksModel(take.Id, Fake.Of<ITakeDataView>(),
+            Fake.Of<ISportBookmarkAnalysisFactory>(("AnalysedBookmarks", found.CastToNonBlocking())), db.UnitOfWork);
         var published = new List<BookmarkList>();
         using var subscription = model.Bookmarks.Subscribe(published.Add);
         var swing = BookmarkPresets.Golf.GolfSwing3PointsPreset;
@@ -151,10 +152,5 @@ public sealed class KeyMetricsTests
         found.OnNext(Optional.Some<IReadOnlyCollection<AnalysedBookmark>>([new(swing.StartOfTakeAway, TimeSpan.FromSeconds(1)), new(swing.TopOfSwing, TimeSpan.FromSeconds(2)), new(swing.Impact, TimeSpan.FromSeconds(3))]));
 
         Assert.Equal(new[] { 1.0, 2.0, 3.0 }, published[^1].Select(b => b.Time.TotalSeconds));
-    }
-
-    private sealed class FoundBookmarks(IObservable<Optional<IReadOnlyCollection<AnalysedBookmark>>> found) : ISportBookmarkAnalysisFactory
-    {
-        public INonBlockingObservable<Optional<IReadOnlyCollection<AnalysedBookmark>>> AnalysedBookmarks { get; } = found.CastToNonBlocking();
     }
 }

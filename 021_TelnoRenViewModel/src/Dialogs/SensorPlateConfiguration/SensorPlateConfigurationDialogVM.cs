@@ -351,9 +351,9 @@ namespace TelnoRen.ViewModel.Dialogs.SensorPlateConfiguration
 
                             if (dataDevice is IPressurePadDevice m)
                             {
-                                // This subscription is removed in StopPreviewInternalAsync and Dispose.
-                                // Starting twice without stopping attaches the handler a second
-                                // time.
+                                // This subscription is removed in StopPreviewInternalAsync and
+                                // Dispose. Starting twice without stopping attaches the handler a
+                                // second time.
                                 m.StateChanged += OnPressurePadDevice_OnStateChanged;
                             }
                         }

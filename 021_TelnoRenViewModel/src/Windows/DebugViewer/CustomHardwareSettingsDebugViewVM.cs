@@ -386,8 +386,8 @@ namespace TelnoRen.ViewModel.Windows.DebugViewer
 		
 		public int MaxDistanceCentimeters
 		{
-			// Reads AreaSizeMeters in centimetres rounded to a whole number, using the same rounding
-			// as T1.
+			// Reads AreaSizeMeters in centimetres rounded to a whole number, using the same
+			// rounding as T1.
 			get => Convert.ToInt32(_maxDistanceCentimeters.Value);
 			set
 			{

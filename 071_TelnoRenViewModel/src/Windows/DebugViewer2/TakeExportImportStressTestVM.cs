@@ -42,7 +42,8 @@ namespace TelnoRen.ViewModel.Windows.DebugViewer2
 
 		private async Task ExportImportAsync()
 		{
-			// With no selection this waits briefly and returns, so the outer loop polls for a selection.
+			// With no selection this waits briefly and returns, so the outer loop polls for a
+			// selection.
 			if (_stackVM.SelectedTake == null)
 			{
 				await Task.Delay(TimeSpan.FromMilliseconds(150));

@@ -241,7 +241,7 @@ public sealed class AutoImportService : IAutoImportService, IDisposable
                 try
                 {
                     // The result is ignored. Tasks that are still running after 5 seconds keep
-                    // running, and they see a cancelled token.
+                    // running; on a real stop they see a cancelled token.
                     Task.WaitAll(pendingTasks, TimeSpan.FromSeconds(5));
                 }
                 catch (AggregateException ex)

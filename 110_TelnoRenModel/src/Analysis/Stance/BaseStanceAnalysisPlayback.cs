@@ -43,8 +43,8 @@ namespace TelnoRen.Model.Analysis.Stance
                                                       (b, activity, footLength) =>
                                                           {
                                                               // The stanceAnalysis argument is not null-checked; a
-                                                              // null here throws inside the projection and is caught
-                                                              // below as a logged warning and a None stance.
+                                                              // null here throws inside the projection and is
+                                                              // caught below: a logged warning and a None stance.
                                                               try
                                                               {
                                                                   return CreateStance(b,

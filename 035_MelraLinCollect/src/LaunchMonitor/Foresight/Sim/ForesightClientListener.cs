@@ -51,12 +51,8 @@ namespace MelraLin.Collect.LaunchMonitor.Foresight.Sim
         public event Action<SpinData> ReceivedSpinData;
 
         public ForesightClientListener()
+            : this(".")
         {
-            Initialize(".");
-
-            _queueHandleMsgThread = new Thread(QueueHandleMsgThread);
-            _runQueueThread = true;
-            _queueHandleMsgThread.Start();
         }
 
         public ForesightClientListener(string serverName)

@@ -36,8 +36,8 @@ namespace TelnoRen.Model.Services.Email.Providers.Microsoft365
             try
             {
                 var accounts = await _authService.GetClientApplication().GetAccountsAsync();
-                // Uses ordinal, case-insensitive matching, so an Email whose casing differs from the
-                // MSAL username still finds the account. A null Username would throw here.
+                // Uses ordinal, case-insensitive matching, so an Email whose casing differs from
+                // the MSAL username still finds the account. A null Username would throw here.
                 var account = accounts?.FirstOrDefault(a => a.Username.Equals(_mailSettings.Email, StringComparison.OrdinalIgnoreCase));
 
                 if (account == null)

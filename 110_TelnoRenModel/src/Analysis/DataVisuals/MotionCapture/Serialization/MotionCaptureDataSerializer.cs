@@ -6,8 +6,9 @@ using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture;
 namespace TelnoRen.Model.Analysis.DataVisuals.MotionCapture.Serialization
 {
     /// <summary>
-    /// Protobuf-net helpers for motion capture data. A failed file write is logged and rethrown; every other
-    /// failure is logged and swallowed, so callers must check for empty or null results instead of catching.
+    /// Protobuf-net helpers for motion capture data. A failed file write is logged and rethrown;
+    /// every other failure is logged and swallowed, so callers must check for empty or null results
+    /// instead of catching.
     /// </summary>
     public static class MotionCaptureDataSerializer
     {
