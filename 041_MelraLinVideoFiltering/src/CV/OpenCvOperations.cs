@@ -11,6 +11,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Video;
+using MelraLin.Utils;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Types;
 using MelraLin.Video.Core;
@@ -170,10 +171,7 @@ public static class OpenCvOperations
             _ => throw new ArgumentOutOfRangeException(nameof(outputTensorFormat), outputTensorFormat, null)
         };
 
-        foreach (var imageNorm in imagesNorm)
-        {
-            imageNorm.Dispose();
-        }
+        DisposeUtils.DisposeItems(imagesNorm);
 
         return ret;
     }
