@@ -192,7 +192,7 @@ public sealed class FileStorageService : IFileStorageService
         // dash, leaving 17 id characters.
         var idPart = string.IsNullOrWhiteSpace(id) ? "" : "-" + id;
 
-        // The result is cleaned with SanitizePath, not SanitizeFileName like the other names.
-        return ($"{TruncateFullStudentName(studentFullName)} - {takeDateTime.ToString(DateTimeFormat)}-{dataType}{idPart.Truncate(18)}{DataFileExtension}").SanitizePath();
+        // The result is cleaned with SanitizeFileName, like the other names.
+        return ($"{TruncateFullStudentName(studentFullName)} - {takeDateTime.ToString(DateTimeFormat)}-{dataType}{idPart.Truncate(18)}{DataFileExtension}").SanitizeFileName();
     }
 }
