@@ -249,7 +249,7 @@ public static class PressureDataSerializer
             samples.Add(converter(sample));
         }
 
-        var filterConfig = new PressureFilterConfig(new PressureNoiseFilterConfig(loadData.FilterType, loadData.FilterParameters));
+        var filterConfig = new PressureFilterConfig(new PressureNoiseFilterConfig((PressureNoiseFilterTypeEnum)loadData.FilterType, loadData.FilterParameters));
         // Flip and mirror did not exist in the legacy format and load as false.
         return new PressureData(samples, filterConfig, false, false);
      }
