@@ -120,11 +120,16 @@ namespace TelnoRen.Model.Persistence
             
             // StartWith loads the lists for the current instructor at construction. Concat runs
             // the reloads one at a time and in order, so a slow load cannot overwrite the lists of
-            // a later instructor change. SubCatchLog logs a failing reload instead of throwing it
-            // here.
+            // a later instructor change. A failing reload is logged and later instructor changes
+            // still reload the lists.
             _cds.Add(Observable.FromEvent<int>(h => _activeStudentService.ActiveInstructorChanged += h, h => _activeStudentService.ActiveInstructorChanged -= h)
                 .StartWith(_activeStudentService.ActiveInstructorId)
-                .Select(i => Observable.FromAsync(() => UpdateListsAsync(i)))
+                .Select(i => Observable.FromAsync(() => UpdateListsAsync(i))
+                    .Catch<System.Reactive.Unit, Exception>(e =>
+                    {
+                        Log.Model.Warn(e, "Failed to reload students and groups");
+                        return Observable.Empty<System.Reactive.Unit>();
+                    }))
                 .Concat()
                 .SubCatchLog());
         }
