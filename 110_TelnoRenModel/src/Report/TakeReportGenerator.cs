@@ -135,8 +135,13 @@ public static class TakeReportGenerator
 
             AddImage(jetlessSheet, $"lmbox{dataSetIndex}", rowIndex, 24, data.LmImage, 0.295);
 
-            // If a swing had no weight values, PopulateDataRow added no names for it, so these
-            // lookups find nothing.
+            // If a swing had no weight values, PopulateDataRow added no names for it, so no chart
+            // is added for it.
+            if (!dataSheet.Names.ContainsKey($"cogdata-times{dataSetIndex}"))
+            {
+                continue;
+            }
+
             ExcelNamedRange rangeX = dataSheet.Names[$"cogdata-times{dataSetIndex}"];
             ExcelNamedRange rangeY = dataSheet.Names[$"cogdata-values{dataSetIndex}"];
 
@@ -150,7 +155,7 @@ public static class TakeReportGenerator
     private static void PopulateDataRow(TakeReportData data, int index, ExcelWorksheet ws)
     {
         // Swings with no weight values get no data rows and no named ranges.
-        if (!data.WeightDistributionValues.Any())
+        if (data.WeightDistributionValues == null || !data.WeightDistributionValues.Any())
         {
             return;
         }
