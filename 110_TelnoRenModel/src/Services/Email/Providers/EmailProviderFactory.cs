@@ -58,12 +58,12 @@ public class EmailProviderFactory : IEmailProviderFactory
     }
 
     /// <summary>
-    /// Builds an SMTP provider from the given settings, but the guard still checks the stored
-    /// settings, not the ones passed in.
+    /// Builds an SMTP provider from the given settings, and the guard checks the settings passed
+    /// in.
     /// </summary>
     public IEmailProvider Create(Program.MailSettings mailSettings)
     {
-        if (!_settingsModel.Mail.IsValid &&
+        if (!mailSettings.IsValid &&
             string.IsNullOrWhiteSpace(_settingsModel.General.YouTubeAccessToken))
         {
             throw new MailException(MailError.MailSettingsIncomplete);
