@@ -98,11 +98,12 @@ public sealed class DeviceSetups : IDeviceSetups, IDisposable
         // An unknown id leaves the current setup and the saved active layout unchanged.
         if (newCurrent == null)
             return;
-        // The old property is disposed before a new one is made. Anyone holding the object
-        // returned by Current before this call keeps the disposed instance and gets no later
-        // updates.
-        _current?.Dispose();
-        _current = new(newCurrent);
+        // The existing property is updated in place, so anyone holding the object returned by
+        // Current before this call gets the new setup.
+        if (_current == null)
+            _current = new(newCurrent);
+        else
+            _current.Value = newCurrent;
 
         _currentDeviceLayout.UpdateAndSaveIfNeeded(
             v => v.ActiveLayoutId,
