@@ -43,9 +43,9 @@ public sealed class SystemStateModel(IPlaybackModel playbackModel)
     /// Each subscriber first receives the state at subscription time, then every later change.
     /// </summary>
     public IObservable<SystemStateEnum> SystemStateObservable =>
-        Observable
+        Observable.Defer(() => Observable
             .FromEvent<SystemStateEnum>(h => SystemStateChanged += h, h => SystemStateChanged -= h)
-            .StartWith(_systemState);
+            .StartWith(_systemState));
     #endregion
 
     #region IDisposable implementation
