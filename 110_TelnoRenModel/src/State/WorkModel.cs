@@ -569,13 +569,14 @@ public sealed class WorkModel : IWorkModel
 
         // The check and the snapshot are taken under separate locks, so tasks may complete in
         // between. An empty snapshot still lets the operation go ahead.
-        List<ISystemStateBlockingTask> blockingTasks = GetBlockingTasks().ToList();
+        List<ISystemStateBlockingTask> blockingTasks = GetBlockingTasks()
+            .Where(task => task.StateChangeOperation.HasFlag(stateChangeOperation)).ToList();
 
         if (blockingTasks.Count == 0)
             return true;
 
-        // Every registered task is handled here, including ones whose flags do not cover this
-        // operation. The first task that refuses stops the loop.
+        // Only tasks whose flags cover this operation are handled here. The first task that
+        // refuses stops the loop.
         foreach (ISystemStateBlockingTask task in blockingTasks)
         {
             bool shouldProceed = await HandleBlockedTask(task);
