@@ -1353,11 +1353,11 @@ public sealed class PlateDistributionService
             var alreadyCount = ppAssignments.TryGetValue(s.StationId, out var existing) ? existing.Count : 0;
             var remaining = Math.Max(0, effectiveCap - alreadyCount);
 
-            // The station's own pad positions are offered from the first one, limited to the
-            // remaining cap, and carry a shape.
+            // The station's own pad positions are offered after those already taken, limited to
+            // the remaining cap, and carry a shape.
             if (s.PpPositions.Count > 0)
             {
-                return s.PpPositions.Take(remaining).Select(pos =>
+                return s.PpPositions.Skip(alreadyCount).Take(remaining).Select(pos =>
                     (StationId: s.StationId, PosId: (Guid?)pos.LayoutDeviceId, PosName: pos.Name, Shape: (Length2d?)pos.Size.Size));
             }
 
