@@ -112,10 +112,10 @@ public sealed partial class StationModel : IStationModel, IStationDirectory, ISt
 
             foreach (var setting in stationSettings)
             {
-                // The stations created here are new objects, and _active is only replaced when no
-                // settings were given, so it can still point to a station that is no longer in the
-                // list.
+                // The stations created here are new objects, so _active is moved to the first
+                // loaded station.
                 var station = new Station(setting.Label, id: setting.Id);
+                if (e.Count == 0) _active = station;
                 e.Add(station);
             }
 
@@ -140,13 +140,15 @@ public sealed partial class StationModel : IStationModel, IStationDirectory, ISt
         // Re-selecting the current station does nothing and emits no change.
         if (_active?.Id == stationId) return;
 
+        var hadAssignments = (_active?.FpPlateAssignments.Items.Any() ?? false) || (_active?.PpPlateAssignments.Items.Any() ?? false);
+
         // An id not in the list leaves _active null; the null-conditional checks below and a later
         // selection must allow for that.
         _active = _stations.Items.FirstOrDefault(s => s.Id == stationId);
 
-        // Signals only when the new station has at least one force-plate or pressure-pad
-        // assignment; switching to a station with none emits nothing.
-        if ((_active?.FpPlateAssignments.Items.Any() ?? false) || (_active?.PpPlateAssignments.Items.Any() ?? false))
+        // Signals when the previous or the new station has at least one force-plate or
+        // pressure-pad assignment; switching between stations with none emits nothing.
+        if (hadAssignments || (_active?.FpPlateAssignments.Items.Any() ?? false) || (_active?.PpPlateAssignments.Items.Any() ?? false))
         {
             _plateAssignmentsChanged.OnNext(Unit.Default);
         }
