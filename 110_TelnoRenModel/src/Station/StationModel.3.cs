@@ -348,7 +348,7 @@ namespace TelnoRen.Model.Station
 						.ToHashSet();
 					// A single connected plate from the target's list is enough to keep the
 					// switch; the transition is aborted only when none of them remain.
-					if (target.ForcePlateIdentifiers.Any(id => connected.Contains(id)))
+					if (target.ForcePlateIdentifiers.Count == 0 || target.ForcePlateIdentifiers.Any(id => connected.Contains(id)))
 						return;
 					Log.Model.Warn("Hardware drop during switch transition — aborting");
 					AbortSwitchTransition();
