@@ -109,7 +109,8 @@ public sealed partial class StationModel : IStationModel, IStationDirectory, ISt
                 var ppCapacity = ppVersion?.NumPressurePads ?? 1;
 
                 // Evict existing pressure pads (fallback path only - do NOT evict in the position path).
-                while (station.PressurePadIdentifiers.Count >= ppCapacity && ppCapacity > 0)
+                while (station.PressurePadIdentifiers.Count >= ppCapacity && ppCapacity > 0
+                    && !station.PressurePadIdentifiers.Contains(deviceIdentifier))
                 {
                     // The oldest entry goes first. The loop runs until one place is free: with
                     // capacity 2 and two pads, one is evicted; with capacity 2 and three pads, two
@@ -180,7 +181,8 @@ public sealed partial class StationModel : IStationModel, IStationDirectory, ISt
                 var capacity = version?.NumForcePlates ?? 1;
 
                 // Evict existing devices (fallback path only - do NOT evict in the position path).
-                while (station.ForcePlateIdentifiers.Count >= capacity && capacity > 0)
+                while (station.ForcePlateIdentifiers.Count >= capacity && capacity > 0
+                    && !station.ForcePlateIdentifiers.Contains(deviceIdentifier))
                 {
                     // The oldest entry goes first. The loop runs until one place is free: with
                     // capacity 4 and four plates, one is evicted.
