@@ -41,6 +41,7 @@ public sealed partial class StationModel : IStationModel, IStationDirectory, ISt
         }
 
         var assignmentsMutated = false;
+        var rebuiltStations = new HashSet<Guid>();
 
         foreach (var (stationId, assignment) in result.StationAssignments)
         {
@@ -57,6 +58,7 @@ public sealed partial class StationModel : IStationModel, IStationDirectory, ISt
 
             if (forceCoversAllResult)
             {
+                rebuiltStations.Add(stationId);
                 if (assignment.Slots.Length > 0)
                 {
                     var coveredPositions = assignment.Slots
@@ -98,7 +100,7 @@ public sealed partial class StationModel : IStationModel, IStationDirectory, ISt
 
                     // Preserve manual (ad-hoc) PP assignments that don't conflict with slot-based ones.
                     var manualPps = station.PressurePadSlots
-                        .Where(s => !coveredPpPositions.Contains(s.LayoutPositionId!.Value))
+                        .Where(s => !s.LayoutPositionId.HasValue || !coveredPpPositions.Contains(s.LayoutPositionId.Value))
                         .ToList();
 
                     var manualPpDevices = new HashSet<string>(
@@ -119,6 +121,32 @@ public sealed partial class StationModel : IStationModel, IStationDirectory, ISt
 
                     assignmentsMutated = true;
                 }
+            }
+        }
+
+        // Devices placed on a rebuilt station are removed from every other station that still
+        // lists them.
+        foreach (var other in _stations.Items)
+        {
+            bool OwnedElsewhere(string id) =>
+                deviceOwnersInResult.TryGetValue(id, out var owner) && owner != other.Id && rebuiltStations.Contains(owner);
+
+            if (other.ForcePlateSlots.Any(s => OwnedElsewhere(s.DeviceIdentifier)))
+            {
+                var keptFp = other.ForcePlateSlots.Where(s => !OwnedElsewhere(s.DeviceIdentifier)).ToList();
+                other.ClearForcePlateSlots();
+                foreach (var slot in keptFp)
+                    other.AssignForcePlateToSlot(slot);
+                assignmentsMutated = true;
+            }
+
+            if (other.PressurePadSlots.Any(s => OwnedElsewhere(s.DeviceIdentifier)))
+            {
+                var keptPp = other.PressurePadSlots.Where(s => !OwnedElsewhere(s.DeviceIdentifier)).ToList();
+                other.ClearPressurePadSlots();
+                foreach (var slot in keptPp)
+                    other.AssignPressurePadToSlot(slot);
+                assignmentsMutated = true;
             }
         }
 
