@@ -137,10 +137,10 @@ public sealed class StationSelectors : IStationSelectors
             // With no pressure pads expected, the pad side is always complete, whatever is
             // assigned.
             bool ppCountComplete = ppExpected == 0 || ppActual >= ppExpected;
-            // Only the force-plate resolution gates completeness; the pressure-pad resolution is
-            // passed through but never checked.
+            // Both the force-plate and the pressure-pad resolutions gate completeness.
             bool resolutionsHealthy =
-                state.FpResolution is SlotPositionResolution.Resolved or SlotPositionResolution.NotApplicable;
+                state.FpResolution is SlotPositionResolution.Resolved or SlotPositionResolution.NotApplicable &&
+                state.PpResolution is SlotPositionResolution.Resolved or SlotPositionResolution.NotApplicable;
 
             // NOTE: sensor-plate routing presence is intentionally NOT part
             // of this composite — it's surfaced via the separate
