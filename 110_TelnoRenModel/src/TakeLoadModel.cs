@@ -176,7 +176,7 @@ public sealed class TakeLoadModel : ITakeLoadModel
             throw new ArgumentException("File paths cannot be null or empty", nameof(filePaths));
         }
 
-        using var worker = new DatabaseImportWorker(
+        var worker = new DatabaseImportWorker(
             _persistenceModel,
             _dbRepository,
             _activeStudentService.ActiveInstructorId,
