@@ -58,12 +58,13 @@ public sealed class DownloadableComponentTask(DownloadableComponentItem item, IA
             }
             else
             {
-                if (File.Exists(_item.DestinationPath))
+                var destinationFile = System.IO.Path.Combine(destinationDir, System.IO.Path.GetFileName(_item.BlobName));
+                if (File.Exists(destinationFile))
                 {
-                    File.Delete(_item.DestinationPath);
+                    File.Delete(destinationFile);
                 }
-                File.Move(DownloadFilePath, _item.DestinationPath);
-                Log.Model.Info($"Installed component {_item.Title} to {_item.DestinationPath}");
+                File.Move(DownloadFilePath, destinationFile);
+                Log.Model.Info($"Installed component {_item.Title} to {destinationFile}");
             }
 
             ChangeStatus("Component installed");
