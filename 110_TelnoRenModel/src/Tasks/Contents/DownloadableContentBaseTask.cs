@@ -269,6 +269,7 @@ namespace TelnoRen.Model.Tasks.Contents
 				_downloadedBytes = 0;
 				_isPaused = false;
 				_isCancelled = false;
+				HasIssue = false;
 				CanCancel = true;
 				CanPause = true;
 
@@ -312,9 +313,9 @@ namespace TelnoRen.Model.Tasks.Contents
 					ProgressHandler = progressHandler
 				};
 
-				// OpenWrite does not truncate an existing file, so a shorter download can leave
-				// old bytes at the end of the file.
-				await using (var fileStream = File.OpenWrite(DownloadFilePath))
+				// Create truncates an existing file, so no old bytes are left at the end of the
+				// file.
+				await using (var fileStream = File.Create(DownloadFilePath))
 				{
 					stopwatch.Start();
 					ChangeStatus("Downloading");
