@@ -210,8 +210,12 @@ namespace TelnoRen.Model.TelnoRenTask
                 // ReSharper disable once MethodSupportsCancellation
                 TaskUtils.RethrowExceptions(SendNotificationMailAsync());
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                HasIssue = true;
+                IsIndeterminate = false;
+                TaskFailed?.Invoke(this, string.Empty, string.Empty);
+                Log.Model.Error(ex);
                 CanCancel = true;
             }
         }
