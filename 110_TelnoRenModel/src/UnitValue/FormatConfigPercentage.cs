@@ -20,11 +20,12 @@ public sealed class FormatConfigPercentage
             (v, _) => v,
             (v, c) =>
             {
-                // Blanks the percent sign on the culture so the "%" unit label is not printed
-                // twice.
-                c.NumberFormat.PercentSymbol = "";
+                // Blanks the percent sign on a copy of the culture's number format so the "%" unit
+                // label is not printed twice.
+                var nf = (NumberFormatInfo)c.NumberFormat.Clone();
+                nf.PercentSymbol = "";
 
-                return v?.ToString("P0", c);
+                return v?.ToString("P0", nf);
             },
             culture);
     }
