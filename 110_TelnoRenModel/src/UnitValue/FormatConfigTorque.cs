@@ -26,8 +26,8 @@ public sealed class FormatConfigTorque
     {
         return units switch
         {
-            UnitSystemType.Metric => TorqueUnit.PoundForceFoot,
-            UnitSystemType.Us => TorqueUnit.NewtonMeter,
+            UnitSystemType.Metric => TorqueUnit.NewtonMeter,
+            UnitSystemType.Us => TorqueUnit.PoundForceFoot,
             _ => throw new ArgumentOutOfRangeException(nameof(units), units, null)
         };
     }
@@ -54,10 +54,12 @@ public sealed class FormatConfigTorque
             (v, _) => v,
             (v, c) =>
             {
-                // Clears the culture's percent sign so only the "FF" label marks the value.
-                c.NumberFormat.PercentSymbol = "";
+                // Clears the percent sign on a copy of the culture's number format so only the "FF"
+                // label marks the value.
+                var nf = (NumberFormatInfo)c.NumberFormat.Clone();
+                nf.PercentSymbol = "";
 
-                return v?.ToString("P0", c);
+                return v?.ToString("P0", nf);
             },
             culture);
     }
