@@ -13,8 +13,8 @@ public static class MassUnitExtensions
     {
         return unitSystemType switch
         {
-            UnitSystemType.Metric => MassUnit.Pound,
-            UnitSystemType.Us => MassUnit.Kilogram,
+            UnitSystemType.Metric => MassUnit.Kilogram,
+            UnitSystemType.Us => MassUnit.Pound,
             _ => throw new ArgumentOutOfRangeException(nameof(unitSystemType))
         };
     }
