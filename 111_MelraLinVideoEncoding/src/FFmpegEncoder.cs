@@ -299,10 +299,11 @@ public sealed partial class FFmpegEncoder : IVideoEncoder, IDisposable {
                 System.Runtime.InteropServices.Marshal.AddRef(dxDeviceContext.NativePointer);
                 d3D11DeviceContext->device_context = (ID3D11DeviceContext*)dxDeviceContext.NativePointer;
 
-                // The same pointer is stored in a second field, and each field is released
-                // separately, so each one gets its own reference.
-                System.Runtime.InteropServices.Marshal.AddRef(dxDeviceContext.NativePointer);
-                d3D11DeviceContext->video_context = (ID3D11VideoContext*)dxDeviceContext.NativePointer;
+                // The context's video interface is stored in a second field, and each field is
+                // released separately; QueryInterface gives that one its own reference.
+                Guid videoContextIid = typeof(SharpDX.Direct3D11.VideoContext).GUID;
+                if (System.Runtime.InteropServices.Marshal.QueryInterface(dxDeviceContext.NativePointer, videoContextIid, out IntPtr videoContextPtr) >= 0)
+                    d3D11DeviceContext->video_context = (ID3D11VideoContext*)videoContextPtr;
             }
 
             hwDeviceContext->type = AVHWDeviceType.AV_HWDEVICE_TYPE_D3D11VA;
