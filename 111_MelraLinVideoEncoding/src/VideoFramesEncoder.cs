@@ -178,25 +178,28 @@ public sealed class VideoFramesEncoder : IDisposable
         var taskFactory = TaskFactoryWithConcurrencyLimitCache
             .GetTaskFactory(_encoderOptions);
         
-        // StartNew with an async lambda returns a Task of Task. The outer await only waits for the
-        // first await point, the inner await waits for the whole encode. From the first await
-        // onward the lambda may continue off the encoder threads.
-        return await await taskFactory.StartNew(
-            async () =>
+        // The lambda reads the channel synchronously, so the whole encode keeps its encoder thread
+        // and the concurrency limit covers every open encoder.
+        return await taskFactory.StartNew(
+            () =>
             {
                 using var encode = RunningEncodes.Default.Begin(_encoderOptions.VideoAvCodecName, ct);
                 var timeStampChecker = new MelraLin.Utils.Utils.MonotonicCheckerIncreasingStrictLong();
                 using var encoder = StartEncoding(ct);
 
                 int numInputFrames = 0;
-                await foreach (var videoFrame in videoFrames.Reader.ReadAllAsync(ct))
+                var reader = videoFrames.Reader;
+                while (reader.WaitToReadAsync(ct).AsTask().GetAwaiter().GetResult())
                 {
-                    using var _ = videoFrame;
-                    timeStampChecker.AssertMonotonicNext(videoFrame.Value.MediaTimeStart.Ticks);
-                    encoder.EncodeVideoFrame(videoFrame.Share(), -startTime, progress);
-                    numInputFrames++;
-                    // The frame that was just read is encoded before cancellation is checked.
-                    ct.ThrowIfCancellationRequested();
+                    while (reader.TryRead(out var videoFrame))
+                    {
+                        using var _ = videoFrame;
+                        timeStampChecker.AssertMonotonicNext(videoFrame.Value.MediaTimeStart.Ticks);
+                        encoder.EncodeVideoFrame(videoFrame.Share(), -startTime, progress);
+                        numInputFrames++;
+                        // The frame that was just read is encoded before cancellation is checked.
+                        ct.ThrowIfCancellationRequested();
+                    }
                 }
 
                 ThrowIfNoFrameWasEncoded(numInputFrames, encoder.NumEncodedVideoFrames, ct);
