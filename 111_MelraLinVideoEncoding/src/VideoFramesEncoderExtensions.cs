@@ -15,7 +15,7 @@ public static class VideoFramesEncoderExtensions
         return await t.StartNew(() =>
         {
             using var encoder = videoFramesEncoder.StartEncoding(ct);
-            foreach (var frameR in videoFrames.GetConsumingEnumerable(ct))
+            foreach (var frameR in videoFrames.GetConsumingEnumerable())
             {
                 // Each frame reference is disposed even when skipped, so cancelling still drains
                 // and releases every queued frame.
