@@ -318,12 +318,19 @@ public sealed class TimeLineGroup : ITimeLineGroup, IDisposable
     
     public void Dispose()
     {
-        // A second call is a no-op; child event handlers stay subscribed after disposal.
+        // A second call is a no-op; child event handlers are unsubscribed on disposal.
         if(_isDisposed)
             return;
 
         try
         {
+            foreach (var timeLine in _timeLinesDict.Value.Keys)
+            {
+                timeLine.DurationChanged -= UpdateDurationForTimeLine;
+                timeLine.ResolutionChanged -= UpdateResolutionForTimeLine;
+                if (timeLine is ITimeLineGroup childGroup)
+                    childGroup.ChildrenChanged -= HandleChildrenChanged;
+            }
             _timeLinesDict.Dispose();
             _lock.Dispose();
         }
