@@ -152,7 +152,9 @@ public static class TimeLineGroupExtensions
         this ITimeLineGroup timeLineGroup,
         Dictionary<ITimeLine, RootTime> syncPoints)
     {
-        // Throws on an empty dictionary because Min needs at least one element.
+        // An empty dictionary leaves every offset as it is, since Min needs at least one element.
+        if (syncPoints.Count == 0)
+            return;
         TimeSpan actualEarliest = syncPoints.Min(v => v.Value.Time);
         
         foreach (var (te, marks) in syncPoints)
