@@ -127,20 +127,20 @@ public sealed class TimeLineStateObserver2: ITimeLineStateObserver2
                                                                                             clampLocal, clampGlobal).Time;
 
                 bool inStart = timeLineRootPos <= start;
-                bool notInStart = timeLineRootPos > start;
+                bool notInStart = timeLineRootPos > start && timeLineRootPos < done - notifyBeforeTimeForRate;
                 bool triggerBeforeStart = timeLineRootPos >= start - notifyBeforeTimeForRate;
 
-                // Any root position past start reports Start; at or before start it reports Start
-                // once inside the lead time.
+                // A root position past start and before the lead time of done reports Start; at or
+                // before start it reports Start once inside the lead time.
                 if (notInStart || (inStart && triggerBeforeStart))
                     return new TimeLineState(selfPos.Time, TimeLinePlayerStateCallbackType.Start);
 
-                bool inDone = timeLineRootPos > done;
+                bool inDone = timeLineRootPos >= done;
                 bool notInDone = timeLineRootPos < done;
                 bool triggerBeforeDone = timeLineRootPos >= done - notifyBeforeTimeForRate;
 
-                // Reached only at or before start, outside the lead time; these comparisons with
-                // done can be true only when done lies at or before start.
+                // Reached at or after the lead time of done, or at or before start outside its
+                // lead time; at or past done, or inside the lead time of done, reports Stop.
                 if (inDone || (notInDone && triggerBeforeDone))
                     return new TimeLineState(selfPos.Time, TimeLinePlayerStateCallbackType.Stop);
 
