@@ -26,11 +26,11 @@ public static class TimeLineCalculations
         }
 
         // Each step takes outTime from the previous group step; the order follows the path from
-        // index 0 to the end.
+        // the parent of the last entry back to index 0.
         var outTime = inTime.Time;
 
         // everthing between root(not root THE root) to self is a group
-        for (var i = 0; i < pathFromRootToTimeLine.Count - 1; i++)
+        for (var i = pathFromRootToTimeLine.Count - 2; i >= 0; i--)
         {
             // Every entry except the last must be a group, or the cast throws
             // InvalidCastException.
@@ -57,9 +57,9 @@ public static class TimeLineCalculations
         var parentTimeLine = (ITimeLineGroup) pathFromRootToTimeLine[pathFromRootToTimeLine.Count - 2];
         var childTimeLine = pathFromRootToTimeLine[pathFromRootToTimeLine.Count - 1];
 
-        // The self time is passed to GetSelfTime retyped as a root time, so the parent group does
+        // The self time is passed to GetRootTime, so the parent group does
         // the single-level mapping.
-        return new ParentTime(parentTimeLine.GetSelfTime(inTime.Time.AsRootTime(), childTimeLine, clampLocal, clampGlobal).Time);
+        return new ParentTime(parentTimeLine.GetRootTime(inTime, childTimeLine, clampLocal, clampGlobal).Time);
     }
 
     /// <summary>
