@@ -1027,9 +1027,16 @@ namespace TelnoRen.Common
         public int GetHashCode(object x)
         {
             // x must be a DataVector: any other type makes the cast throw InvalidCastException,
-            // and a null x throws NullReferenceException. The int sum is unchecked and wraps on
-            // overflow.
-            return x.GetHashCode() + ((DataVector)x).Items.GetHashCode();
+            // and a null x throws NullReferenceException. The hash is built from the count and
+            // the element hashes in order, unchecked, and wraps on overflow.
+            var vector = (DataVector)x;
+            var hash = vector.Count;
+            foreach (var item in vector.Items)
+            {
+                hash = unchecked(hash * 31 + item.GetHashCode());
+            }
+
+            return hash;
         }
     }
 }
