@@ -148,6 +148,7 @@ namespace TelnoRen.Common
 
             try
             {
+                pendingDeletionListFile.Refresh();
                 if (!pendingDeletionListFile.Exists)
                 {
                     return;
