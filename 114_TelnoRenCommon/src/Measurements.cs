@@ -196,7 +196,7 @@ namespace TelnoRen.Common
         }
         public override string ToString()
         {
-            return string.Format(_culture, "{0},{1}", X.Meters, Y.Meters);
+            return string.Format(_culture, "{0},{1},{2}", X.Meters, Y.Meters, Z.Meters);
         }
         /// <summary>
         /// Expects exactly three comma-separated fields read with the "en-us" culture, e.g.
@@ -207,11 +207,11 @@ namespace TelnoRen.Common
             string[] sPoint = text.Split(',');
             if (sPoint.Length != 3) throw new ArgumentException();
             double x;
-            double.TryParse(sPoint[0], _numberStyle, _culture, out x);
+            x = double.Parse(sPoint[0], _numberStyle, _culture);
             double y;
-            double.TryParse(sPoint[1], _numberStyle, _culture, out y);
+            y = double.Parse(sPoint[1], _numberStyle, _culture);
             double z;
-            double.TryParse(sPoint[2], _numberStyle, _culture, out z);
+            z = double.Parse(sPoint[2], _numberStyle, _culture);
             return new SIDistance3D(x, y, z);
         }
         public Length DistanceTo(SIDistance3D other)
