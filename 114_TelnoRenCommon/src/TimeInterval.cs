@@ -232,8 +232,9 @@ namespace TelnoRen.Common
             }
             // Duration is not stored; it is rebuilt from the two endpoints on read.
             var pInt = (TimeInterval)value;
-            ((IDataParameter)cmd.Parameters[index]).Value = pInt._startTime.TotalMilliseconds + "," +
-                                                            pInt._endTime.TotalMilliseconds;
+            ((IDataParameter)cmd.Parameters[index]).Value =
+                (pInt._startTime.Ticks / TimeSpan.TicksPerMillisecond).ToString(System.Globalization.CultureInfo.InvariantCulture) + "," +
+                (pInt._endTime.Ticks / TimeSpan.TicksPerMillisecond).ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public object DeepCopy(object value)
