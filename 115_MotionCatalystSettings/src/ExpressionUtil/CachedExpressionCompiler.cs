@@ -94,12 +94,10 @@ namespace MotionCatalyst.Settings.ExpressionUtil
             private static Func<TIn, TOut> CompileFromInstanceMemberAccess(Expression<Func<TIn, TOut>> expr)
             {
                 var body = expr.Body;
-                // Convert, ConvertChecked and TypeAs wrappers are peeled off, so m => (object)m.A
+                // A single plain Convert wrapper is peeled off, so m => (object)m.A
                 // keys on the same member path as m.A.
-                while (body is UnaryExpression unary &&
-                       (unary.NodeType == ExpressionType.Convert ||
-                        unary.NodeType == ExpressionType.ConvertChecked ||
-                        unary.NodeType == ExpressionType.TypeAs))
+                if (body is UnaryExpression unary &&
+                    unary.NodeType == ExpressionType.Convert)
                 {
                     body = unary.Operand;
                 }
@@ -125,7 +123,9 @@ namespace MotionCatalyst.Settings.ExpressionUtil
                 // Passing true makes closure instances and non-value reference constants holes, so
                 // lambdas that capture different closure objects yield equal chains.
                 var fp = FingerprintingExpressionVisitor.GetFingerprintChain(expr.Body, true, out var parameters);
-                if (fp != null)
+                // A tree that holds a closure is built anew with each call, so it gets new keys
+                // every time; it is compiled the slow way and nothing of it is kept.
+                if (fp != null && !HasClosureConstant(fp))
                 {
                     // The shared compiled delegate takes the model plus the hoisted constants
                     // list. Under contention GetOrAdd may run the factory more than once, but only
@@ -162,6 +162,12 @@ namespace MotionCatalyst.Settings.ExpressionUtil
                     return SimpleMemberAccessDict.GetOrAdd(staticMember.Member, _ => expr.Compile());
                 }
                 return null;
+            }
+
+            private static bool HasClosureConstant(ExpressionFingerprintChain fp)
+            {
+                return fp.Elements.Any(e => e != null && e.NodeType == ExpressionType.Constant &&
+                    e.Type.IsDefined(typeof(CompilerGeneratedAttribute), false));
             }
 
             private static Func<TIn, TOut> CompileSlow(Expression<Func<TIn, TOut>> expr)
@@ -358,10 +364,8 @@ namespace MotionCatalyst.Settings.ExpressionUtil
             private Func<TIn, TOut> CompileFromInstanceMemberAccess(Expression<Func<TIn, TOut>> expr)
             {
                 var body = expr.Body;
-                while (body is UnaryExpression unary &&
-                       (unary.NodeType == ExpressionType.Convert ||
-                        unary.NodeType == ExpressionType.ConvertChecked ||
-                        unary.NodeType == ExpressionType.TypeAs))
+                if (body is UnaryExpression unary &&
+                    unary.NodeType == ExpressionType.Convert)
                 {
                     body = unary.Operand;
                 }
@@ -384,7 +388,7 @@ namespace MotionCatalyst.Settings.ExpressionUtil
                 var (hoistedExpr, runtimeConstants) = HoistingExpressionVisitor<TIn, TOut>.Hoist(expr);
 
                 var fp = FingerprintingExpressionVisitor.GetFingerprintChain(expr.Body, true, out var parameters);
-                if (fp != null)
+                if (fp != null && !HasClosureConstant(fp))
                 {
                     // Same sharing rules as the static compiler: one compiled delegate per chain,
                     // one wrapper per chain and constant values.
@@ -418,6 +422,12 @@ namespace MotionCatalyst.Settings.ExpressionUtil
                     return _simpleMemberAccessDict.GetOrAdd(staticMember.Member, _ => expr.Compile());
                 }
                 return null;
+            }
+
+            private static bool HasClosureConstant(ExpressionFingerprintChain fp)
+            {
+                return fp.Elements.Any(e => e != null && e.NodeType == ExpressionType.Constant &&
+                    e.Type.IsDefined(typeof(CompilerGeneratedAttribute), false));
             }
 
             private Func<TIn, TOut> CompileSlow(Expression<Func<TIn, TOut>> expr)
