@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 
@@ -166,6 +167,8 @@ namespace MotionCatalyst.Settings.ExpressionUtil
             if (ReferenceEquals(m1, m2)) return true;
             // One null member and one non-null member never match.
             if (m1 == null || m2 == null) return false;
+            // Types (type-test operands) match only when they are the same type.
+            if (m1 is Type || m2 is Type) return false;
 
             // Compare MemberType and Name for basic identity
             if (m1.MemberType != m2.MemberType || m1.Name != m2.Name)
@@ -186,8 +189,10 @@ namespace MotionCatalyst.Settings.ExpressionUtil
             }
 
             // For methods, check parameter types for overloading
-            if (m1 is MethodInfo mi1 && m2 is MethodInfo mi2)
+            if (m1 is MethodBase mi1 && m2 is MethodBase mi2)
             {
+                if (mi1.IsGenericMethod != mi2.IsGenericMethod) return false;
+                if (mi1.IsGenericMethod && !mi1.GetGenericArguments().SequenceEqual(mi2.GetGenericArguments())) return false;
                 // Same name and member kind still leaves overloads, so parameter types are
                 // compared position by position.
                 var params1 = mi1.GetParameters();
