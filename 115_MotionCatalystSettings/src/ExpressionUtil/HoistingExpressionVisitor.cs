@@ -54,9 +54,11 @@ namespace MotionCatalyst.Settings.ExpressionUtil
             // Check if we have already mapped this specific ConstantExpression instance
             if (_constantToParameterMap.TryGetValue(node, out var existing))
             {
-                // Reusing the mapped parameter keeps one list slot per ConstantExpression
-                // instance. Equal values held in separate nodes still get separate slots.
-                return existing;
+                // Reading the slot already filled for this node keeps one list slot per
+                // ConstantExpression instance. Equal values held in separate nodes still get
+                // separate slots.
+                var existingIndex = _capturedConstants.FindIndex(v => ReferenceEquals(v, node.Value));
+                return Expression.Convert(Expression.Property(_closureParameter, "Item", Expression.Constant(existingIndex)), node.Type);
             }
 
             if (IsSafeToHoist(node))
