@@ -188,7 +188,8 @@ namespace MotionCatalyst.Settings
 
 			// Direct access on the parameter, as in m => m.X, is handled without building an
 			// assignment over the original lambda.
-			if (ctxParameterExpression == instanceExpression)
+			if (ctxParameterExpression == instanceExpression
+				&& memberExpression.Type == typeof(TValue))
 			{
 				switch (memberExpression.Member.MemberType)
 				{
@@ -235,7 +236,11 @@ namespace MotionCatalyst.Settings
 			var inputParameter = Expression.Parameter(typeof(TValue), "val");
 
 			var outputLambda = Expression.Lambda<Action<T, TValue>>(
-				Expression.Assign(memberExpression, inputParameter),
+				Expression.Assign(
+					memberExpression,
+					memberExpression.Type == typeof(TValue)
+						? (Expression)inputParameter
+						: Expression.Convert(inputParameter, memberExpression.Type)),
 				ctxParameterExpression, inputParameter);
 
 			return outputLambda.Compile();
