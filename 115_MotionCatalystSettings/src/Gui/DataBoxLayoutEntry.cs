@@ -5,7 +5,7 @@ namespace MotionCatalyst.Settings.Gui;
 
 /// <summary>
 /// One databox placement. The parameterless constructor leaves Preferences null, and in that case
-/// Equals throws when comparing against another entry.
+/// Equals compares Preferences null-safely.
 /// </summary>
 public sealed class DataBoxLayoutEntry : IEquatable<DataBoxLayoutEntry>
 {
@@ -78,7 +78,7 @@ public sealed class DataBoxLayoutEntry : IEquatable<DataBoxLayoutEntry>
 
         return DataBoxIndex == other.DataBoxIndex && DataBoxMode == other.DataBoxMode &&
                 DataBoxType == other.DataBoxType && ViewMode == other.ViewMode &&
-                ViewportIndex == other.ViewportIndex && SelectedSubView == other.SelectedSubView && Preferences.Equals(other.Preferences);
+                ViewportIndex == other.ViewportIndex && SelectedSubView == other.SelectedSubView && object.Equals(Preferences, other.Preferences);
     }
 
     public override bool Equals(object obj)
