@@ -45,8 +45,17 @@ public sealed class DataBoxLayoutMetricsEntry : IEquatable<DataBoxLayoutMetricsE
 
     public override int GetHashCode()
     {
-        // Hashes the list reference, not its contents, so entries that are equal by content
-        // usually hash differently.
-        return HashCode.Combine(Activity, Metrics);
+        // Hashes the list contents without regard to order, so entries that are equal by content
+        // hash the same.
+        int metricsHash = 0;
+        if (Metrics != null)
+        {
+            foreach (var metric in Metrics)
+            {
+                metricsHash += metric?.GetHashCode() ?? 0;
+            }
+        }
+
+        return HashCode.Combine(Activity, metricsHash);
     }
 }
