@@ -61,8 +61,7 @@ public sealed class DataBoxLayoutPreferencesEntry : IEquatable<DataBoxLayoutPref
 
     public override int GetHashCode()
     {
-        // The list members hash by reference, so equal-content preferences normally have different
-        // hash codes.
-        return HashCode.Combine(SelectedSubView, SelectedMetricsCardsLayout, SelectedMetrics, SelectedFilters);
+        // The list members are left out, so preferences with equal list contents share a hash code.
+        return HashCode.Combine(SelectedSubView, SelectedMetricsCardsLayout);
     }
 }
