@@ -19,7 +19,7 @@ internal sealed class DataboxLayoutEntryComparer : IEqualityComparer<DataBoxLayo
         return x.DataBoxIndex == y.DataBoxIndex && x.DataBoxMode == y.DataBoxMode &&
                x.DataBoxType == y.DataBoxType && x.ViewMode == y.ViewMode &&
                x.ViewportIndex == y.ViewportIndex && x.SelectedSubView == y.SelectedSubView &&
-               x.Preferences.Equals(y.Preferences);
+               object.Equals(x.Preferences, y.Preferences);
     }
 
     public int GetHashCode(DataBoxLayoutEntry obj)
