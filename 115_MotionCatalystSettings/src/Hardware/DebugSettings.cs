@@ -55,21 +55,12 @@ public class DebugSettings : SettingsFile<DebugSettings>
         // Keeps at most five take analyzers cached by default; larger values hold more takes in
         // memory.
         TakeAnalysisCacheSize = 5;
-        // Three simulated force plates by default, matching the left, right and back slots used by
-        // GetSimulatedForcePlateSettings.
-        SimulatedForcePlates = new List<SimulatedForcePlateSettings>
-        {
-            new SimulatedForcePlateSettings(),
-            new SimulatedForcePlateSettings(),
-            new SimulatedForcePlateSettings(),
-        };
-        // Two simulated pressure pads by default, matching the left and right slots used by
-        // GetSimulatedPressurePadSettings.
-        SimulatedPressurePads = new List<SimulatedPressurePadSettings>
-        {
-            new SimulatedPressurePadSettings(),
-            new SimulatedPressurePadSettings(),
-        };
+        // Simulated force plates start empty so loaded entries are not appended after defaults;
+        // GetSimulatedForcePlateSettings fills the left, right and back slots on demand.
+        SimulatedForcePlates = new List<SimulatedForcePlateSettings>();
+        // Simulated pressure pads start empty for the same reason; GetSimulatedPressurePadSettings
+        // fills the left and right slots on demand.
+        SimulatedPressurePads = new List<SimulatedPressurePadSettings>();
         // Virtual device lists start empty so callers can add to them without a null check.
         VirtualForcePlates = new List<SerializedVirtualForcePlate>();
         VirtualPressurePads = new List<SerializedVirtualPressurePad>();
