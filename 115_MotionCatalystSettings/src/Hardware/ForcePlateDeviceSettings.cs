@@ -25,11 +25,8 @@ public sealed class ForcePlateDeviceSettings : IEquatable<ForcePlateIdentifier>
     /// </summary>
     public ForcePlateDeviceSettings()
     {
-        // Subscribing here copies the current SettingsChanged delegate, which is always null
-        // inside the constructor, so this line attaches no handler. Later subscribers to this
-        // class are not forwarded to NI9237.
+        // The NI9237 setter forwards NI9237 changes through this object's SettingsChanged event.
         NI9237 = new NIDeviceSettings();
-        NI9237.SettingsChanged += SettingsChanged;
 
         // Defaults below apply to new plates and to any value missing from the XML file.
         ConstantDelayToSubtract = TimeSpan.FromMilliseconds(70);
@@ -75,7 +72,29 @@ public sealed class ForcePlateDeviceSettings : IEquatable<ForcePlateIdentifier>
     /// <summary>
     /// Defines an instance of the <see cref="NIDeviceSettings"/>.
     /// </summary>
-    public NIDeviceSettings NI9237 { get; set; }
+    public NIDeviceSettings NI9237
+    {
+        get => _ni9237;
+        set
+        {
+            // Loading a file assigns a new instance, so the forwarding moves with the property
+            // and reaches subscribers that attach later.
+            if (_ni9237 != null)
+            {
+                _ni9237.SettingsChanged -= OnNI9237SettingsChanged;
+            }
+
+            _ni9237 = value;
+            if (_ni9237 != null)
+            {
+                _ni9237.SettingsChanged += OnNI9237SettingsChanged;
+            }
+        }
+    }
+
+    private NIDeviceSettings _ni9237;
+
+    private void OnNI9237SettingsChanged() => SettingsChanged?.Invoke();
 
     /// <summary>
     /// Whether or not the device should be read at all.
