@@ -361,10 +361,10 @@ public class WindowSettings : SettingsFile<WindowSettings>
     public bool StudentScreenEnabled { get; set; }
     public WindowUserScalingEnum WindowUserScalingMode { get; set; } = WindowUserScalingEnum.Normal;
     /// <summary>
-    /// The field starts at 0.0 because it is assigned directly and the setter is skipped; a file
-    /// with no WindowUserScaling element therefore yields 0, not 1.0.
+    /// The field starts at 1.0, so new settings and a file with no WindowUserScaling element,
+    /// where the setter never runs, yield 1.0.
     /// </summary>
-    private double _windowUserScaling;
+    private double _windowUserScaling = 1.0;
     /// <summary>
     /// Any NaN, infinite, zero or negative value is stored as 1.0, so a bad or missing setting
     /// falls back to unscaled instead of collapsing the window; e.g. 0 or -1.5 becomes 1.0, 1.25
