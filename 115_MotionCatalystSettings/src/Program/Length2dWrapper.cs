@@ -37,9 +37,8 @@ public readonly struct Length2dWrapper
 
     public void GetObjectData(SerializationInfo info, StreamingContext context)
     {
-        // Unlike LengthWrapper this adds the Length2d itself, while the constructor above reads it
-        // back as a string.
-        info.AddValue(nameof(Value), Value);
+        // Stored as the "x;y" text that the constructor above reads back as a string.
+        info.AddValue(nameof(Value), ToString(Value));
     }
 
     #endregion SerializationInfo Based
@@ -47,10 +46,9 @@ public readonly struct Length2dWrapper
     #region XML Based
 
     /// <summary>
-    /// Interpolation uses the current culture, so a comma-decimal locale writes text the invariant
-    /// parse below may reject.
+    /// Interpolation uses the invariant culture, matching the invariant parse below.
     /// </summary>
-    private static string ToString(Length2d v) => $"{v.X.Meters};{v.Y.Meters}";
+    private static string ToString(Length2d v) => FormattableString.Invariant($"{v.X.Meters};{v.Y.Meters}");
 
     private static bool TryParseString(string? value, out Length2d v)
     {
