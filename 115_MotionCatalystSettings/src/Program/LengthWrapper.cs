@@ -46,10 +46,9 @@ public readonly struct LengthWrapper
     #region XML Based
 
     /// <summary>
-    /// Interpolation uses the current culture while parsing uses invariant culture, so a
-    /// comma-decimal locale can produce text that does not read back.
+    /// Formats with invariant culture, matching the culture used when parsing.
     /// </summary>
-    private static string ToString(Length v) => $"{v.Meters}";
+    private static string ToString(Length v) => v.Meters.ToString(CultureInfo.InvariantCulture);
 
     private static bool TryParseString(string? value, out Length v)
     {
