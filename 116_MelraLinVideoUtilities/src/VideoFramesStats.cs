@@ -186,7 +186,7 @@ public sealed class VideoFramesStats : IVideoFramesStats
         }
 
         // N timestamps give N-1 intervals; negative values appear if timestamps go backwards.
-        var retval = new List<TimeSpan>(timestamps.Count - 1);
+        var retval = new List<TimeSpan>(Math.Max(0, timestamps.Count - 1));
         for (int i = 1; i < timestamps.Count; i++)
         {
             var val = TimeSpan.FromTicks(timestamps[i].Ticks - timestamps[i - 1].Ticks);
