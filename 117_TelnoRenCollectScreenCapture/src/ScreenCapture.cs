@@ -250,9 +250,10 @@ namespace TelnoRen.Collect.ScreenCapture
 
 		public void StopCapture()
 		{
-			VideoScreenCaptureService screenCapture = _videoScreenCapture;
+			VideoScreenCaptureService screenCapture;
 			lock (_syncroot)
 			{
+				screenCapture = _videoScreenCapture;
 				if (_videoScreenCapture == null)
 					return;
 				_videoScreenCapture.Wrapped.StopCapture();
@@ -267,7 +268,7 @@ namespace TelnoRen.Collect.ScreenCapture
 
 				_videoScreenCapture = null;
 			} //could take some time to complete
-			// Disposed outside the lock using the copy taken before locking, so a slow teardown
+			// Disposed outside the lock using the copy taken under the lock, so a slow teardown
 			// does not block StartCapture; the field is already null, so no other path can reach
 			// this instance.
 			DisposeUtils.Dispose(ref screenCapture);
