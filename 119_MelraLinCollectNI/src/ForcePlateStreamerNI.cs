@@ -283,6 +283,8 @@ public sealed class ForcePlateStreamerNI : ForcePlate.IForcePlateStreamer, Syste
         lock (_dataLock)
         {
             _muxer.Clear();
+            _frameBuffer.DequeueAll();
+            _latestReadFrame = null;
         }
     }
 
@@ -371,9 +373,10 @@ public sealed class ForcePlateStreamerNI : ForcePlate.IForcePlateStreamer, Syste
         try
         {
             // The timer is stopped while reading, so a slow read cannot start a second overlapping
-            // poll; finally always restarts it, even after an error and even after Stop ran inside
-            // the read.
+            // poll; finally restarts it while measuring, even after an error, but not once Stop
+            // has run.
             _readSamplesTimer.Stop();
+            if (!Measuring) return;
             if (_clock is null) _clock = _clockFactory.CreateClock(true);
 
             var verticalSamples = ReadSamples(_verticalReader);
@@ -410,7 +413,7 @@ public sealed class ForcePlateStreamerNI : ForcePlate.IForcePlateStreamer, Syste
         }
         finally
         {
-            _readSamplesTimer.Start();
+            if (Measuring) _readSamplesTimer.Start();
         }
     }
 
