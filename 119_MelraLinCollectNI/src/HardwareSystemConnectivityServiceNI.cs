@@ -44,6 +44,20 @@ public sealed class HardwareSystemConnectivityServiceNI : HardwareSystemConnecti
             .Delay(5.s())   // NI sample device takes a while to be picoed up by window device model.
             .OnItemAdded(_ =>
             {
+                // The resolver must be registered before any DAQmx call below.
+                NISDK.InitializeSDK();
+                try
+                {
+                    if (!NISDK.IsAvailable())
+                    {
+                        return;
+                    }
+                }
+                catch (FileNotFoundException)
+                {
+                    return;
+                }
+
                 // Rebuilt from the SDK on every Windows device addition, so the list holds at most
                 // one identifier for the whole pair.
                 _devices.Edit(l =>
