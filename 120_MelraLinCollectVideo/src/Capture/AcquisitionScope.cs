@@ -330,7 +330,7 @@ public sealed partial class AcquisitionScope : IVideoDeviceStartScope
                 throw new InvalidOperationException("StopWhenIntervalFullAsync: reentrant call");
 
             //shift capure timerange according the sync correction
-            captureInterval = captureInterval.Shift(-_syncCorrection);
+            captureInterval = captureInterval.Shift(+_syncCorrection);
 
             global::MotionCatalyst.Logging.Log.Video.Debug($"{this._instanceNumber} {this._videoSource.Name} Video trigger start/end: {captureInterval.Start} {captureInterval.End} duration: {captureInterval.Duration}");
 
@@ -368,7 +368,7 @@ public sealed partial class AcquisitionScope : IVideoDeviceStartScope
                         // before the stop.
                         if (timeToEndTrigger > videoBufferLength)
                             throw new ArgumentException("Trigger interval is much bigger than buffering duration").AddData(timeToEndTrigger).AddData(videoBufferLength);
-                        var absoluteCaptureInterval = captureInterval.Shift(+this._syncCorrection);
+                        var absoluteCaptureInterval = captureInterval;
                         // The deadline is the time until the interval end plus 500 ms for the last
                         // frame to arrive. An end 2 s ahead gives a 2.5 s stop deadline.
                         var stopTimeout = timeToEndTrigger + 500.ms();
@@ -410,7 +410,7 @@ public sealed partial class AcquisitionScope : IVideoDeviceStartScope
                         {
                             // Recorded only when cancellation follows a passed stop deadline, so a
                             // plain caller cancel is never reported as a missed frame.
-                            var stopDeadlineFailure = BuildStopDeadlineFailure(videoBufferPoolRef.Value, captureInterval, bufferIntervalBeforeWait, stopTimeout);
+                            var stopDeadlineFailure = BuildStopDeadlineFailure(videoBufferPoolRef.Value, captureInterval.Shift(-this._syncCorrection), bufferIntervalBeforeWait, stopTimeout);
                             // Recorded for the waiting client, the settle task runs past it and the catch there reads the field later.
                             using (var @lock = this._syncRoot.EnterScope())
                             {
