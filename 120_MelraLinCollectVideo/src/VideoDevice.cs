@@ -78,10 +78,14 @@ public class VideoDevice : ReactiveObject, IDisposable, IVideoDevice {
         _subscriptions.Add(
             VideoSource.WhenAnyValue(v => v.CanBeEnabled)
                 .Subscribe(async v => {
-                    // Stops only while buffering; stop failures inside this async void handler are
-                    // not observed by a caller.
+                    // Stops only while buffering; stop failures are logged here, because no caller
+                    // observes this async void handler.
                     if (!v && IsBuffering) {
-                        await StopAsync();
+                        try {
+                            await StopAsync();
+                        } catch (Exception e) {
+                            _logger.Warn(e, "Failed to stop after source can no longer be enabled");
+                        }
                     }
                 })
         );
