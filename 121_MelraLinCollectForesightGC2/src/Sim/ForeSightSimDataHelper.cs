@@ -201,11 +201,10 @@ public sealed class ForeSightSimDataHelper
                 _cultureInfo,
                 out var maxHeightBall);
 
-            // No increment here: the last read reuses the previous column, so index 11 feeds both
-            // maxHeightBall and maxHeightClub and 12 columns are enough; fewer throw and are
-            // caught below.
+            // The last read takes index 12, so the row needs at least 13 columns; fewer throw and
+            // are caught below.
             double.TryParse(
-                splitData[localIndex],
+                splitData[localIndex += 1],
                 NumberStyles.Number,
                 _cultureInfo,
                 out var maxHeightClub);
@@ -380,8 +379,8 @@ public sealed class ForeSightSimDataHelper
                 NumberStyles.Number,
                 _cultureInfo);
 
-            // Like the V1 parser, the last read reuses the previous index, so columns 20 feeds
-            // both elevation and max aggregate speed; the row needs at least 21 columns.
+            // The last read reuses the previous index, so column 21 feeds both elevation and max
+            // aggregate speed; the row needs at least 22 columns, as the current file has.
             var maxAggregateSpeedMphOrNull = NullableDouble.TryParse(
                 splitData[localIndex],
                 NumberStyles.Number,
