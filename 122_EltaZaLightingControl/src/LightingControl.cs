@@ -17,6 +17,7 @@ namespace EltaZa.LightingControl
 
     private bool _isConnected = false;
     private DateTime? _lastCommandTime = null;
+    private SerialPort _probePort = null;
 
     // 20 milliseconds is way too fast.  Must have at least 50
     private TimeSpan CommandMinimumTimePeriod = TimeSpan.FromMilliseconds(50);
@@ -187,9 +188,12 @@ namespace EltaZa.LightingControl
     /// </summary>
     public void UpdateIsConnectedAsync()
     {
+      SerialPort port = null;
       try
       {
-        var port = CreateSerialPort(this.ComPort);
+        this.ReleaseProbePort();
+        port = CreateSerialPort(this.ComPort);
+        this._probePort = port;
 
         port.Open();
         port.DataReceived += TestConnectionDataReceived;
@@ -200,7 +204,22 @@ namespace EltaZa.LightingControl
       catch (Exception)
       {
         // A port that fails to open sets IsConnected false here without raising Error.
+        if (port != null)
+        {
+          port.DataReceived -= TestConnectionDataReceived;
+          port.Dispose();
+        }
         this.IsConnected = false;
+      }
+    }
+
+    private void ReleaseProbePort()
+    {
+      var probePort = Interlocked.Exchange(ref this._probePort, null);
+      if (probePort != null)
+      {
+        probePort.DataReceived -= TestConnectionDataReceived;
+        probePort.Dispose();
       }
     }
 
@@ -279,14 +298,15 @@ namespace EltaZa.LightingControl
       {
         // Each send opens a new port and closes it again. True means the write completed, not that
         // the device acknowledged it.
+        this.ReleaseProbePort();
         var port = CreateSerialPort(this.ComPort);
 
         port.Open();
         port.Write(data);
         port.Close();
-        // Records the attempt time from before any sleep, and only after a successful write, so
+        // Records the time after the write, and only after a successful write, so
         // failed sends do not reset the spacing.
-        _lastCommandTime = sendAttemptDate;
+        _lastCommandTime = DateTime.Now;
         return true;
       }
       catch (Exception ex)
