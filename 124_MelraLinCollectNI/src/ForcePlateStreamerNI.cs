@@ -365,13 +365,17 @@ namespace MelraLin.Collect.NI
 
 		/// <summary>
 		/// Stops the timer on entry, so a slow read cannot overlap the next tick of this
-		/// pooled-thread timer. The finally block restarts it, even after an error.
+		/// pooled-thread timer. The finally block restarts it while measuring, even after an error.
 		/// </summary>
 		private void ReadSamplesTimerElapsed(object sender, ElapsedEventArgs elapsedEventArgs)
 		{
 			try
 			{
 				_readSamplesTimer.Stop();
+				if (!Measuring)
+				{
+					return;
+				}
 
 				if (_clock == null)
 				{
@@ -415,7 +419,10 @@ namespace MelraLin.Collect.NI
 			}
 			finally
 			{
-				_readSamplesTimer.Start();
+				if (Measuring)
+				{
+					_readSamplesTimer.Start();
+				}
 			}
 		}
 
@@ -476,12 +483,12 @@ namespace MelraLin.Collect.NI
 			{
 				return (IDisposable)_synchronizer.Invoke(new Func<IDisposable>(Start));
 			}
+			if (Measuring)
+			{
+				throw new InvalidOperationException("Already streaming");
+			}
 			try
 			{
-				if (Measuring)
-				{
-					throw new InvalidOperationException("Already streaming");
-				}
 				Clear();
 				_horizontalTask.Stop();
 				_verticalTask.Stop();
