@@ -80,8 +80,8 @@ namespace MelraLin.Utils
 
         public void Dispose()
         {
-            // After disposal the inner field is null, so the forwarding members below throw
-            // NullReferenceException; repeated Dispose calls are ignored.
+            // After disposal the inner field is null, so the forwarding members below, except
+            // IsDisposed, throw NullReferenceException; repeated Dispose calls are ignored.
             _innerCompositeDisposable?.Dispose();
             _innerCompositeDisposable = null;
         }
@@ -90,7 +90,7 @@ namespace MelraLin.Utils
         // They're mostly just copies from the source of CompositeDisposable class.
         // https://github.com/dotnet/reactive/blob/master/Rx.NET/Source/src/System.Reactive/Disposables/CompositeDisposable.cs
 
-        public bool IsDisposed => _innerCompositeDisposable.IsDisposed;
+        public bool IsDisposed => _innerCompositeDisposable?.IsDisposed ?? true;
 
         public int Count => _innerCompositeDisposable.Count;
 
