@@ -33,7 +33,8 @@ namespace MelraLin.Utils
             notifyPropertyChanged?.Invoke();
             // Disposal comes last so bound controls have switched to the new value before the old
             // one is torn down; a null old value is skipped.
-            oldValue?.Dispose();
+            if (!ReferenceEquals(oldValue, newValue))
+                oldValue?.Dispose();
         }
     }
 }
