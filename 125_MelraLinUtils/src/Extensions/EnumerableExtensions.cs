@@ -51,9 +51,11 @@ namespace MelraLin.Utils.Extensions {
 				throw new ArgumentNullException(nameof(source));
 			}
 
-			var knownKeys = new HashSet<TKey>();
-			return source.Where(element => {
-				return knownKeys.Add(keySelector(element));
+			return Enumerable.Repeat(source, 1).SelectMany(seq => {
+				var knownKeys = new HashSet<TKey>();
+				return seq.Where(element => {
+					return knownKeys.Add(keySelector(element));
+				});
 			});
 		}
 
@@ -68,7 +70,7 @@ namespace MelraLin.Utils.Extensions {
 			}
 
 			comp = comp ?? EqualityComparer<T>.Default;
-			return a.Concat(b).Except(a.Intersect(b, comp));
+			return a.Concat(b).Except(a.Intersect(b, comp), comp);
 		}
 
 		/// <summary>
@@ -129,7 +131,7 @@ namespace MelraLin.Utils.Extensions {
 
 			int index = 0;
 			foreach(var item in sequence) {
-				if(Equals(item, default(TElement))) {
+				if(item == null) {
 					index++;
 					continue;
 				}
