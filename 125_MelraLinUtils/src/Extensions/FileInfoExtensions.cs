@@ -131,7 +131,7 @@ namespace MelraLin.Utils.Extensions
 		{
 			if (file == null) throw new ArgumentNullException(nameof(file));
 			if (dir == null) throw new ArgumentNullException(nameof(dir));
-			return file.ToString().RelativeToDir(dir);
+			return file.FullName.RelativeToDir(dir);
 		}
 	}
 }
