@@ -58,10 +58,10 @@ namespace MelraLin.Utils.Extensions {
             // disposal done under the same lock.
             return source.TransformMany(manySelector: v => {
                 lock (lockObjectFunc?.Invoke(v) ?? v) {
-                    // An item that is an ICancelable and already disposed yields null instead of
-                    // being passed to manyselector.
+                    // An item that is an ICancelable and already disposed yields no items instead
+                    // of being passed to manyselector.
                     if ((v as ICancelable)?.IsDisposed ?? false) {
-                        return null;
+                        return new TDestination[0];
                     }
 
                     return manyselector(v);
