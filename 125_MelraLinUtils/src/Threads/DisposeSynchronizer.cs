@@ -59,13 +59,18 @@ public class DisposeSynchronizer : IDisposable
     public bool Wait(TimeSpan? timeout = null)
     {
         timeout ??= DefaultWaitTime;
-        // The lock is held for the whole wait, so Add and RegisterCompleted from other threads
-        // block until Wait returns.
+        // The lock is held only while the signals are copied, so Add and RegisterCompleted from
+        // other threads are not blocked during the wait.
+        Dictionary<ManualResetEventSlim, Tuple<Guid, string>> signals;
         lock (_syncObject)
+        {
+            signals = new Dictionary<ManualResetEventSlim, Tuple<Guid, string>>(_signals);
+        }
+
         {
             // Returns true without waiting when there are no signals at all, as well as when none
             // is unset.
-            if (!_signals.Keys.Select(r => !r.IsSet).Any())
+            if (!signals.Keys.Select(r => !r.IsSet).Any())
             {
                 return true;
             }
@@ -73,14 +78,14 @@ public class DisposeSynchronizer : IDisposable
             var ts = timeout.Value;
             var tsStart = DateTimeOffset.UtcNow;
 
-            foreach (var signal in _signals)
+            foreach (var signal in signals)
             {
                 // On the first signal that misses the remaining budget, its description and those
                 // of all other unset signals are appended.
                 if (!signal.Key.Wait(ts))
                 {
                     _errorDescriptions.AppendLine(signal.Value.Item2);
-                    foreach (var k in _signals.Where(signalInstance =>
+                    foreach (var k in signals.Where(signalInstance =>
                         !signalInstance.Key.IsSet
                         && signalInstance.Value.Item1 != signal.Value.Item1
                     ))
@@ -97,14 +102,14 @@ public class DisposeSynchronizer : IDisposable
                     ts = (timeout - (DateTimeOffset.UtcNow - tsStart)).Value;
                     if (ts < TimeSpan.Zero)
                     {
-                        foreach (var k in _signals.Where(signalInstance => !signalInstance.Key.IsSet))
+                        foreach (var k in signals.Where(signalInstance => !signalInstance.Key.IsSet))
                         {
                             _errorDescriptions.AppendLine(k.Value.Item2);
                         }
 
                         var stringBuilder = _errorDescriptions;
                         stringBuilder.AppendLine(
-                            $"Overall timeout of {timeout?.TotalMilliseconds} ms kicked in while waiting for {_signals.Count} disposable objects to complete execution"
+                            $"Overall timeout of {timeout?.TotalMilliseconds} ms kicked in while waiting for {signals.Count} disposable objects to complete execution"
                         );
                         return false;
                     }
