@@ -121,7 +121,10 @@ internal sealed class ArraySerializer : XmlSerializerBase
         {
             builder.Append(obj2.ToString() + ';');
         }
-        builder.Remove(builder.Length - 1, 1);
+        if (builder.Length > 0)
+        {
+            builder.Remove(builder.Length - 1, 1);
+        }
         this.writer.WriteElementString("ArrayData", builder.ToString());
     }
 
@@ -137,6 +140,10 @@ internal sealed class ArraySerializer : XmlSerializerBase
     private void PrimitiveArrayReader(Array array, int[] dims)
     {
         string data = this.reader.ReadElementString("ArrayData");
+        if (array.Length == 0)
+        {
+            return;
+        }
         int[] indices = new int[array.Rank];
         int num = 0;
         string[] values = data.Split(new char[] { ';' });
