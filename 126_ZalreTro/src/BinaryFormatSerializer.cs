@@ -2,6 +2,7 @@ using ZalreTro;
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters;
 using System.Runtime.Serialization.Formatters.Binary;
 
@@ -10,6 +11,8 @@ internal class BinaryFormatSerializer : StreamHolder
     protected Type valueType;
 
     protected SerializedType serializedType;
+
+    private string valueAssemblyName;
 
     internal BinaryFormatSerializer(Stream stream, SerializedType type)
         : base(stream)
@@ -33,13 +36,40 @@ internal class BinaryFormatSerializer : StreamHolder
     protected override object ReadObject()
     {
         BinaryFormatter formatter = new BinaryFormatter();
+        formatter.Binder = new RestrictedBinder(valueType, valueAssemblyName);
         return formatter.Deserialize(BaseStream);
+    }
+
+    private sealed class RestrictedBinder : SerializationBinder
+    {
+        private readonly Type allowed;
+
+        private readonly string allowedAssemblyName;
+
+        internal RestrictedBinder(Type allowed, string allowedAssemblyName)
+        {
+            this.allowed = allowed;
+            this.allowedAssemblyName = allowedAssemblyName;
+        }
+
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            string name = new AssemblyName(assemblyName).Name;
+            if (name == "mscorlib" || name == typeof(object).Assembly.GetName().Name
+                || name == allowedAssemblyName
+                || (allowed != null && name == allowed.Assembly.GetName().Name))
+            {
+                return null;
+            }
+            throw new SerializationException(typeName);
+        }
     }
 
     protected override void OnInitialize()
     {
         string typeName = mw();
         string assemblyName = mw();
+        valueAssemblyName = assemblyName;
         valueType = SerializationHelper.FindTypeByName(typeName, assemblyName);
     }
 }
