@@ -820,7 +820,7 @@ internal class PixelFrame : IDataFrame, IMxSerializable
     {
         if (null == mask)
         {
-            return this.GetMax();
+            return this.GetMinMax()[0];
         }
         ushort minimum = ushort.MaxValue;
         for (int column = 0; column < this.width; column++)
@@ -1064,7 +1064,7 @@ internal class PixelFrame : IDataFrame, IMxSerializable
         {
             for (int column = 0; column < columns; column++)
             {
-                frame.Pixels[((row * columns) + column)] = ((ushort) (((double.Parse(fields[((row * columns) + column) + 5]) * frameScale) + 0.5)));
+                frame.Pixels[((row * columns) + column)] = ((ushort) (((double.Parse(fields[((row * columns) + column) + 7]) * frameScale) + 0.5)));
             }
         }
         return frame;
