@@ -103,11 +103,13 @@ internal sealed class PressureCalibration : IBrisaVoCalibration, IMxSerializable
 		if (info.ContainsName(ResourceStrings.LookupString(1965464711)))
 		{
 			this.SetBoxCalibration((BoxCalibration)info.GetValue(ResourceStrings.LookupString(1965464711)));
-			// Unlike the public constructor, every stored frame goes through the box calibration
-			// here, whatever its units.
+			// As in the public constructor, only raw stored frames go through the box calibration.
 			foreach (ScaledDataFrame frame in this.frames)
 			{
-				this.GetBoxCalibration().calibrate(frame);
+				if (frame.Units == BrisaVoDataUnits.RAW)
+				{
+					this.GetBoxCalibration().calibrate(frame);
+				}
 			}
 		}
 		this.BuildLookupTables();
@@ -562,7 +564,7 @@ internal sealed class PressureCalibration : IBrisaVoCalibration, IMxSerializable
 		{
 			for (int j = 0; j < this.clearMaskFrame.Height; j++)
 			{
-				this.clearMaskFrame.setData(i, j, this.clearMask.GetPixel(i, j) ? (ushort)1 : (ushort)0);
+				this.clearMaskFrame.setData(i, j, this.clearMask.GetPixel(i, j) ? (ushort)0 : (ushort)1);
 			}
 		}
 	}
@@ -636,10 +638,11 @@ internal sealed class PressureCalibration : IBrisaVoCalibration, IMxSerializable
 					throw new IncompatibleCalibrationException(ResourceStrings.LookupString(1965464714));
 				}
 				this.clearMaskFrame = frame;
-				this.SetClearMask(new BoolFrame(frame));
 				// The stored frame holds the inverse of what GetClearMask returns, so it is
-				// inverted after loading.
-				this.GetClearMask().Invert();
+				// inverted before it is set.
+				BoolFrame storedMask = new BoolFrame(frame);
+				storedMask.Invert();
+				this.SetClearMask(storedMask);
 			}
 			else if (frame.GetFrameType() == FrameType.SaturationMask)
 			{
@@ -837,10 +840,10 @@ internal sealed class PressureCalibration : IBrisaVoCalibration, IMxSerializable
 	internal ushort MergeCodes(int x, int y, ushort raw)
 	{
 		int index = y * this.Size.Width + x;
-		// Both tables must exist, so initialize must have run with both curves present.
-		ushort[] negativeRow = this.negativeCodes[index];
-		ushort[] positiveRow = this.PositiveCodes[index];
-		if (negativeRow == null && this.PositiveCodes[index] == null)
+		// A missing table gives a null row, so initialize must have run.
+		ushort[] negativeRow = this.negativeCodes == null ? null : this.negativeCodes[index];
+		ushort[] positiveRow = this.PositiveCodes == null ? null : this.PositiveCodes[index];
+		if (negativeRow == null && positiveRow == null)
 		{
 			return 0;
 		}
