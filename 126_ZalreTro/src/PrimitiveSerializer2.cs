@@ -118,6 +118,20 @@ internal sealed class PrimitiveSerializer2 : StreamHolder
         throw new ArgumentException(ResourceStrings.LookupString(1965463433), ResourceStrings.LookupString(1965459521));
     }
 
+    private static void ReadFully(Stream stream, byte[] buffer, int count)
+    {
+        int offset = 0;
+        while (offset < count)
+        {
+            int read = stream.Read(buffer, offset, count - offset);
+            if (read <= 0)
+            {
+                throw new EndOfStreamException();
+            }
+            offset += read;
+        }
+    }
+
     internal static object ReadPrimitive(Stream stream, SerializedType type)
     {
         byte[] buffer = new byte[8];
@@ -125,31 +139,31 @@ internal sealed class PrimitiveSerializer2 : StreamHolder
         {
 			case SerializedType.Boolean:
 				{
-					stream.Read(buffer, 0, 1);
+					ReadFully(stream, buffer, 1);
 					return BitConverter.ToBoolean(buffer, 0);
 				}
 
 			case SerializedType.Char:
 				{
-					stream.Read(buffer, 0, 2);
+					ReadFully(stream, buffer, 2);
 					return BitConverter.ToChar(buffer, 0);
 				}
 
 			case SerializedType.DateTime:
 				{
-					stream.Read(buffer, 0, 8);
+					ReadFully(stream, buffer, 8);
 					return new DateTime(BitConverter.ToInt64(buffer, 0));
 				}
 
 			case SerializedType.Double:
 				{
-					stream.Read(buffer, 0, 8);
+					ReadFully(stream, buffer, 8);
 					return BitConverter.ToDouble(buffer, 0);
 				}
 
 			case SerializedType.Single:
 				{
-					stream.Read(buffer, 0, 4);
+					ReadFully(stream, buffer, 4);
 					return BitConverter.ToSingle(buffer, 0);
 				}
 
@@ -165,43 +179,43 @@ internal sealed class PrimitiveSerializer2 : StreamHolder
 
 			case SerializedType.Int16:
 				{
-					stream.Read(buffer, 0, 2);
+					ReadFully(stream, buffer, 2);
 					return BitConverter.ToInt16(buffer, 0);
 				}
 
 			case SerializedType.UInt16:
 				{
-					stream.Read(buffer, 0, 2);
+					ReadFully(stream, buffer, 2);
 					return BitConverter.ToUInt16(buffer, 0);
 				}
 
 			case SerializedType.Int32:
 				{
-					stream.Read(buffer, 0, 4);
+					ReadFully(stream, buffer, 4);
 					return BitConverter.ToInt32(buffer, 0);
 				}
 
 			case SerializedType.UInt32:
 				{
-					stream.Read(buffer, 0, 4);
+					ReadFully(stream, buffer, 4);
 					return BitConverter.ToUInt32(buffer, 0);
 				}
 
 			case SerializedType.Int64:
 				{
-					stream.Read(buffer, 0, 8);
+					ReadFully(stream, buffer, 8);
 					return BitConverter.ToInt64(buffer, 0);
 				}
 
 			case SerializedType.UInt64:
 				{
-					stream.Read(buffer, 0, 8);
+					ReadFully(stream, buffer, 8);
 					return BitConverter.ToUInt64(buffer, 0);
 				}
 
 			case SerializedType.TimeSpan:
 				{
-					stream.Read(buffer, 0, 8);
+					ReadFully(stream, buffer, 8);
 					return new TimeSpan(BitConverter.ToInt64(buffer, 0));
 				}
 
