@@ -11,7 +11,6 @@ internal sealed class RangeTypeConverter : ExpandableObjectConverter
 
     public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
     {
-        MessageBox.Show(destinationType.ToString());
         if (destinationType == typeof(ZalreTro.Range))
         {
             return true;
