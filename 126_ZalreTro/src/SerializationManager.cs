@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using System.Xml;
 using System.IO;
+using System.Globalization;
 using ZalreTro;
 
 #region Value Serializer
@@ -39,9 +40,9 @@ internal sealed class PrimitiveSerializer : XmlSerializerBase
 		}
 		else if(value is double)
 		{
-			// double and float use the format string from the resource table. Every other
-			// primitive uses plain ToString(), which follows the current culture, as the Parse
-			// calls in ParsePrimitive do.
+			// double and float use the format string from the resource table, and decimal uses
+			// the invariant culture. Every other primitive uses plain ToString(), which follows
+			// the current culture, as the Parse calls in ParsePrimitive do.
 			writer.WriteAttributeString(ResourceStrings.LookupString(1965459521), ((double)value).ToString(ResourceStrings.LookupString(1965463152)));
 		}
 		else if(value is float)
@@ -50,7 +51,7 @@ internal sealed class PrimitiveSerializer : XmlSerializerBase
 		}
 		else
 		{
-			writer.WriteAttributeString(ResourceStrings.LookupString(1965459521), value.ToString());
+			writer.WriteAttributeString(ResourceStrings.LookupString(1965459521), value is decimal ? ((decimal)value).ToString(CultureInfo.InvariantCulture) : value.ToString());
 		}
 	}
 	protected override void WriteMetadata(object value)
@@ -83,6 +84,11 @@ internal sealed class PrimitiveSerializer : XmlSerializerBase
 			case SerializedType.DateTime:
 				return new DateTime(long.Parse(text));
 			case SerializedType.Decimal:
+				decimal number;
+				if(Decimal.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+				{
+					return number;
+				}
 				return Decimal.Parse(text);
 			case SerializedType.Double:
 				return Double.Parse(text);
