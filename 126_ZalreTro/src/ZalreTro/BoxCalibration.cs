@@ -502,9 +502,8 @@ namespace ZalreTro
 
 			info.AddValue(ResourceStrings.LookupString(1965464169), delayIdx);
 			info.AddValue(ResourceStrings.LookupString(1965464191), gainIdx);
-			// The key used here is not the one the constructor reads delta values under, so after
-			// a round trip those delta values come from the static defaults.
-			info.AddValue(ResourceStrings.LookupString(1965464356), deltaUSIdx);
+			// The key used here is the one the constructor reads delta values under.
+			info.AddValue(ResourceStrings.LookupString(1965464140), deltaUSIdx);
 
             // Packing into a rectangular array assumes all tables share the dimensions of the one
             // at [0, 0].
