@@ -580,9 +580,9 @@ namespace ZalreTro
                 su1 = new ushort[sze.Height * sze.Width];
                 for (int rows = 0; rows < sze.Height; rows++)
                 {
-                    // With two bytes per sensel, the high nibble of the second byte of each row
-                    // start is cleared before decoding. This byte is the high byte of the row's
-                    // first little-endian sample.
+                    // With two bytes per sensel, the high nibble of the frame's second byte is
+                    // cleared before decoding. This byte is the high byte of the frame's first
+                    // little-endian sample, which carries the start-of-frame mark.
                     if (this.getRunSettings().BytesPerSensel == 2)
                         response[consumed + 1] &= 0x0F;
                     for (int cols = 0; cols < sze.Width; cols++)
@@ -730,6 +730,13 @@ namespace ZalreTro
                 if (bufferedProperly)
                 {
                     //discard and continue
+                    this.clearBuffers();
+                    if (!this.writeCaptureByteCommand())
+                    {
+                        this._deviceState = AcquisitionDeviceState.Uninitialized;
+                        this._lastError = new DeviceNotReadyException();
+                        this.closePort();
+                    }
                 }
                 else
                     if (this.getRunSettings().ReadingMode == MexReadingMode.Batch)
