@@ -73,8 +73,9 @@ namespace ZalreTro
             this.DeviceSize = deviceSize;
             this.FrameSize = deviceSize;
             // BytesPerSensel and DeviceSize are changed here after ReadBufferSize was already
-            // computed in this(), so ReadBufferSize still reflects the default sizes.
+            // computed in this(), so FramesPerRequest is reassigned to recompute ReadBufferSize.
             this.BytesPerSensel = bytesPerSensel;
+            this.FramesPerRequest = this.framesPerRequest;
             this.portName = portName;
             this.TimeControl = MexTimeControl.Standard;
         }
