@@ -154,16 +154,14 @@ namespace ZalreTro
         /// <returns>A new calibration object representing the current behavior of the calibration</returns>
         public Calibration addCalibration(IBrisaVoCalibration cal, Point p)
         {
-            // Throws only when the component overflows in both height and width; overflow in one
-            // dimension alone is not rejected.
-            if (p.Y + cal.Size.Height > Size.Height)
-                if (p.X + cal.Size.Width > Size.Width)
-                    throw new IncompatibleCalibrationException(
+            // Throws when the component overflows in height or width.
+            if (p.Y + cal.Size.Height > Size.Height || p.X + cal.Size.Width > Size.Width)
+                throw new IncompatibleCalibrationException(
 						String.Format(ResourceStrings.LookupString(1965464570),
 							cal.Size.Width, cal.Size.Height, p.X, p.Y));
 
-            // The check runs only once two or more components exist.
-            if (m_subCals.Count > 1 && m_subCals[0].CalibratedUnits != cal.CalibratedUnits)
+            // The check runs once at least one component exists.
+            if (m_subCals.Count > 0 && m_subCals[0].CalibratedUnits != cal.CalibratedUnits)
                 throw new IncompatibleCalibrationException(ResourceStrings.LookupString(1965464459));
             
             // The result is a deep copy of this calibration plus the new components; this object
@@ -486,12 +484,12 @@ namespace ZalreTro
 
             ushort[] thisStore = m_calStore_psi[y * Size.Width + x] == null ? m_calStore_uS[y * Size.Width + x] : m_calStore_psi[y * Size.Width + x];
 
-            // The row is scanned for the first pair stepping down across psi, and the index is
-            // returned as the code; with no match the last index is returned.
+            // The row is scanned for the first pair stepping across psi, down or up, and the index
+            // is returned as the code; with no match the last index is returned.
             for (int i = 0; i < thisStore.Length-1; i++)
             {
 
-                if (thisStore[i]>=psi && thisStore[i + 1]<=psi)
+                if ((thisStore[i]>=psi && thisStore[i + 1]<=psi) || (thisStore[i]<=psi && thisStore[i + 1]>=psi))
                 {
                     return (ushort)i;
                 }
