@@ -108,6 +108,7 @@ namespace ZalreTro {
             scale = info.GetInt32("scale");
             // "Name" is absent in older serialized data, so it stays null there.
             name = info.ContainsName("Name") ? info.GetString("Name") : null;
+            description = info.ContainsName("Description") ? info.GetString("Description") : null;
 
             try { 
                 CalibrationFrame[] cfs = (CalibrationFrame[])info.GetValue("calibrationFrames");
@@ -246,7 +247,7 @@ namespace ZalreTro {
                 // below with the other direction's top frame, so both tables reach the same
                 // maximum. Example: up to 30 psi and down to 25 psi gives the down array its own
                 // frames plus the 30-psi up frame. Equal tops add no slot.
-                upLookupFrames = new CalibrationFrame[(activeUpTo > activeDownTo) ? upFrames.Count : upFrames.Count + 1];
+                upLookupFrames = new CalibrationFrame[(activeUpTo < activeDownTo) ? upFrames.Count + 1 : upFrames.Count];
                 upFrames.Values.CopyTo(upLookupFrames, 0);
             }
 
