@@ -39,6 +39,13 @@ namespace ZalreTro {
             this.Scale = scale;
         }
 
+        private CalibrationFrame(int width, int height, ushort[] data, double scale, CalibrationFrameType type, double psi, int gain, int delay, DateTime time)
+            : base(width, height, data, time, gain, delay) {
+            this.type = type;
+            this.psi = psi;
+            this.Scale = scale;
+        }
+
         /// <summary>
         /// Main constructor for deserialization.
         /// </summary>
@@ -200,7 +207,7 @@ namespace ZalreTro {
             }
 
             // cols is the width and rows the height.
-            CalibrationFrame f = new CalibrationFrame(cols, rows, data, scale, type, psi, gain, delay);
+            CalibrationFrame f = new CalibrationFrame(cols, rows, data, scale, type, psi, gain, delay, dt);
             return f;
         }
 
@@ -242,7 +249,7 @@ namespace ZalreTro {
         public override string getHeaderWithoutSensels(string delimiter) {
             StringBuilder sb = new StringBuilder();
 
-            sb.Append("Scale").Append(delimiter);
+            sb.Append("Frame Type").Append(delimiter);
             sb.Append("PSI").Append(delimiter);
             sb.Append(base.getHeaderWithoutSensels(delimiter));
             return sb.ToString();
