@@ -254,21 +254,21 @@ namespace ZalreTro {
                 for (int j = 0; j < Width; j++) {
                     if (!fm.getMask(j, i)) continue;
 
-                    data[i * width + j] = 0;
+                    int sum = 0;
                     int neighbourCount = 0;
                     for (int y = i - 1; y <= i + 1; y++)
                         for (int x = j - 1; x <= j + 1; x++) {
                             // Masked neighbours are skipped, including cells already healed, so a
                             // repaired value never feeds into another repair.
                             if (y < 0 || x < 0 || y >= height || x >= width || fm.getMask(x, y)) continue;
-                            // The running sum is kept in a ushort cell and can wrap when the
-                            // neighbours are large.
-                            data[i * width + j] += data[y * width + x];
+                            // The running sum is kept in an int so that large neighbours do
+                            // not wrap.
+                            sum += data[y * width + x];
                             neighbourCount++;
                         }
                     // When every neighbour is masked, neighbourCount is zero; the division then
                     // gives NaN, and its cast to ushort is not defined by the language.
-                    data[i * width + j] = (ushort)(data[i * width + j] / (double)neighbourCount + 0.5);
+                    data[i * width + j] = (ushort)(sum / (double)neighbourCount + 0.5);
                 }
         }
 
@@ -360,10 +360,9 @@ namespace ZalreTro {
             int delay = int.Parse(split[6]);
             Frame frm = new Frame(width, height, date, gain, delay);
             frm.Scale = scale;
-            // The cell values start at field 5, which is the same field already read as scale;
-            // fields 5 and 6 are also read as gain and delay. Each value is converted to raw form
-            // by multiplying by scale and rounding half up.
-            for (int i = 0, count = 5; i < height; i++)
+            // The cell values start at field 7, after the fields read as gain and delay. Each
+            // value is converted to raw form by multiplying by scale and rounding half up.
+            for (int i = 0, count = 7; i < height; i++)
                 for (int j = 0; j < width; j++) {
                     frm.data[i * width + j] = (ushort)(double.Parse(split[count]) * scale + 0.5);
                     count++;
@@ -649,7 +648,7 @@ namespace ZalreTro {
             // copy.
             if (location.X == 0 && location.Y == 0 && size.Width == Width && size.Height == Height) return this;
             if (location.Y < 0 || location.Y + size.Height > Height ||
-                location.Y < 0 || location.X + size.Width > Width)
+                location.X < 0 || location.X + size.Width > Width)
                 throw new MxWrongFrameSizeException(string.Format("Invalid size:{0}x{1} x={2} y={3} Height:Width={4}:{5}",
                     size.Height, size.Width, location.X, location.Y, this.Height, this.Width), null);
 
