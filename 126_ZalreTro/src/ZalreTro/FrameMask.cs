@@ -84,10 +84,12 @@ namespace ZalreTro {
             return true;
         }
         public void setEqualTo(FrameMask fm) {
-            // Width and height are never updated here, so this only behaves correctly when the
-            // sizes already match.
+            // Width and height are taken from fm when the sizes differ, so the mask takes on
+            // its size.
             if (Height != fm.Height || Width != fm.Width) {
                 data = new bool[fm.Height * fm.Width];
+                width = fm.Width;
+                height = fm.Height;
             }
             Array.Copy(fm.data, data, Height * Width);
         }
@@ -132,7 +134,7 @@ namespace ZalreTro {
             // When the cut covers the whole mask, this mask itself is returned and not a copy.
             if (location.X == 0 && location.Y == 0 && size.Width == Width && size.Height == Height) return this;
             if (location.Y < 0 || location.Y + size.Height > Height ||
-                location.Y < 0 || location.X + size.Width > Width)
+                location.X < 0 || location.X + size.Width > Width)
                 throw new MxWrongFrameSizeException(String.Format("Invalid size:{0}x{1} x={2} y={3} Height:Width={4}:{5}",
                     size.Height, size.Width, location.X, location.Y, this.Height, this.Width), null);
 
