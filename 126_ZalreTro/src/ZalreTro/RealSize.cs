@@ -122,10 +122,10 @@ namespace ZalreTro
                 {
                     string str = value as string;
                     // Only the first two parts are used, so "10, 20, 30" gives 10 by 20; parsing
-                    // follows the current thread culture, not the culture argument.
+                    // uses the invariant culture, not the culture argument.
                     string[] strData = str.Split(new char[]{','});
-                    double width = double.Parse(strData[0]);
-                    double height = double.Parse(strData[1]);
+                    double width = double.Parse(strData[0], System.Globalization.CultureInfo.InvariantCulture);
+                    double height = double.Parse(strData[1], System.Globalization.CultureInfo.InvariantCulture);
                     result = new RealSize(width, height);
                 }
                 catch 
@@ -145,7 +145,6 @@ namespace ZalreTro
 
         public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
         {
-            System.Windows.Forms.MessageBox.Show(destinationType.ToString());
             if( destinationType == typeof(RealSize) )
             {
                 return true;
@@ -160,9 +159,8 @@ namespace ZalreTro
             {
                 RealSize size=(RealSize)value;
 
-                // The result goes through the current culture, so a comma decimal separator yields
-                // text that ConvertFrom splits wrongly.
-                return size.Width+", "+size.Height;
+                // The result uses the invariant culture, so ConvertFrom can read it back.
+                return size.Width.ToString(System.Globalization.CultureInfo.InvariantCulture)+", "+size.Height.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
 
             return base.ConvertTo(context, culture, value, destinationType);
