@@ -360,17 +360,22 @@ namespace ZalreTro
         /// </summary>
         public IDataFrame applyReverse(IDataFrame f)
         {
-            // Writes each frame pixel to the source point its mask entry names, so invalid (-1,-1)
-            // entries give negative coordinates.
+            // Writes each frame pixel to the source point its mask entry names; invalid (-1,-1)
+            // entries and pixels outside the mask are skipped.
             PixelFrame df = new PixelFrame(f.Width, f.Height, f.TimeStamp, f.Gain, f.Delay);
 
-            for (int x = 0; x < df.Width; ++x)
+            for (int x = 0; x < df.Width && x < DestSize.Width; ++x)
             {
                 Point pt;
 
-                for (int y = 0; y < df.Height; ++y)
+                for (int y = 0; y < df.Height && y < DestSize.Height; ++y)
                 {
                     pt = transformationMask[y * DestSize.Width + x];
+
+                    if (pt.Equals(invalidPoint))
+                    {
+                        continue;
+                    }
 
                     df.setData(pt.X, pt.Y, f.getData(x,y));
                 }
