@@ -108,7 +108,7 @@ namespace ZalreTro
                 return;
             }
 
-            if (_sourceNum > _sources.Length)
+            if (_sourceNum < 0 || _sourceNum >= _sources.Length)
             {
                 _sourceNum = 0;
             }
