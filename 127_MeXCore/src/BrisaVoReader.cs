@@ -24,6 +24,7 @@ namespace MeXCore {
     private int frameCount;
     private int frameIndex;
     private DateTime lastReadTime;
+    [NonSerialized]
     private Thread clearThread;
 
   public BrisaVoReader(string name, BrisaVoSettings settings)
@@ -121,7 +122,9 @@ namespace MeXCore {
       }
 
       while (true) {
-        rb += port.Read(buf, 0, buf.Length);
+        if (port.BytesToRead > 0) {
+          rb += port.Read(buf, 0, buf.Length);
+        }
 
         Thread.Sleep(15);
 
@@ -141,7 +144,7 @@ namespace MeXCore {
 
     // Uses whole seconds, at least 1. For example, 100 frames in 2.7 s gives 100 / 2 = 50.
     int seconds = Math.Max(1, (int)(end - start).TotalSeconds);
-    return framesToRead / seconds;
+    return lastReceivedFrames / seconds;
   }
 
   protected override void shutdown() {
@@ -195,8 +198,8 @@ namespace MeXCore {
 	* (Settings.FrameLocation.Y * Settings.FrameSize.Width + Settings.FrameLocation.X);
 
     {
-      var s = Settings.DeviceSize;
-      return new Frame(s.Height, Settings.DeviceSize.Width, readBuffer, framePosition,
+      var s = Settings.FrameSize;
+      return new Frame(s.Height, Settings.FrameSize.Width, readBuffer, framePosition,
     Settings.BytesPerSensor, true);
     }
   }
