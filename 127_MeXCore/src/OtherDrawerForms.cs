@@ -102,11 +102,14 @@ namespace MeXCore
                         // A trailing '%' is added when missing, so typing "150" and "150%" both
                         // work. The digits before that last character are read as an integer
                         // percentage and divided by 100, so "150%" becomes 1.5.
-                        if (this.zoomPctComboBox.Text[this.zoomPctComboBox.Text.Length-1] != '%')
+                        if (this.zoomPctComboBox.Text.Length == 0 || this.zoomPctComboBox.Text[this.zoomPctComboBox.Text.Length-1] != '%')
                         {
                             this.zoomPctComboBox.Text += '%';
                         }
-                        double pct = int.Parse(this.zoomPctComboBox.Text.Substring(0, this.zoomPctComboBox.Text.Length - 1)) / 100.0;
+                        int typedPct;
+                        if (!int.TryParse(this.zoomPctComboBox.Text.Substring(0, this.zoomPctComboBox.Text.Length - 1), out typedPct))
+                            return;
+                        double pct = typedPct / 100.0;
                         // The box is rewritten from the factor zoomByValue returns, not from what
                         // was typed, so it shows the zoom the painter actually applied.
                         this.zoomPctComboBox.Text = ((int)(p.zoomByValue(pct) * 100)).ToString() + '%';
