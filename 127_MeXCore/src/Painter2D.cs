@@ -337,6 +337,7 @@ namespace MeXCore
         private void resize()
         {
             ++callRedraw;
+            int newWidth, newHeight;
             // Shares the lock with drawFrame and drawOnSurface, so buffer dimensions never change
             // halfway through rendering or copying.
             lock (obj)
@@ -360,9 +361,11 @@ namespace MeXCore
                     unitDrawWidth = w0 / frameHeight;
                     unitDrawHeight = h0 / frameWidth;
                 }
-                changeControlClientSize(w0, h0);
+                newWidth = w0;
+                newHeight = h0;
                 adjustFontSize(unitDrawWidth, unitDrawHeight);
             }
+            changeControlClientSize(newWidth, newHeight);
             --callRedraw;
         }
         /// <summary>
@@ -445,7 +448,7 @@ namespace MeXCore
                 if (asyncResult != null)
                 {
                     try { output.EndInvoke(asyncResult); }
-                    catch (ThreadInterruptedException e)
+                    catch (Exception e)
                     {
                         // Releases the gate before rethrowing, so later callers do not block
                         // forever.
@@ -1097,9 +1100,9 @@ namespace MeXCore
                 val = 100 - val;
             }
 
-            drawText(buf8, w1, h1, w1 - (PERCENTAGE_MAX * 5 / 2), h1 - PERCENTAGE_MAX, PERCENTAGE_MAX,
+            drawText(buf8, w0, h0, w0 - (PERCENTAGE_MAX * 5 / 2), h0 - PERCENTAGE_MAX, PERCENTAGE_MAX,
                 (100 - val).ToString() + "%");
-            drawText(buf8, w1, h1, PERCENTAGE_MAX / 3, h1 - PERCENTAGE_MAX, PERCENTAGE_MAX,
+            drawText(buf8, w0, h0, PERCENTAGE_MAX / 3, h0 - PERCENTAGE_MAX, PERCENTAGE_MAX,
                 val.ToString() + "%");
             perc = backup;
         }
