@@ -251,7 +251,7 @@ namespace MeXCore
             }
         }
 
-        private void device_DeviceLost(object sender, EventArgs e)
+        private void DisposeBuffers()
         {
             if (this.vertexBuffer != null)
                 this.vertexBuffer.Dispose();
@@ -259,6 +259,11 @@ namespace MeXCore
                 this.idx_buf.Dispose();
             if (this.idx_buf2 != null)
                 this.idx_buf2.Dispose();
+        }
+
+        private void device_DeviceLost(object sender, EventArgs e)
+        {
+            this.DisposeBuffers();
 
             lost = true;
         }
@@ -346,11 +351,12 @@ namespace MeXCore
                 // actually we go thorugh y-1 column
                 for (int j = 0; j < frm.Width + 2; j++)
                 {
-                    // Row i and row i+1 alternate, so one strip zig-zags down the rows; the jump
-                    // between row pairs produces degenerate triangles rather than a separate draw
-                    // call.
-                    verIndex[index] = i * (frm.Width + 2) + j;
-                    verIndex[index + 1] = (i + 1) * (frm.Width + 2) + j;
+                    // Row i and row i+1 alternate, and each row pair runs opposite to the one
+                    // before, so one strip zig-zags down the rows; the jump between row pairs
+                    // produces degenerate triangles rather than a separate draw call.
+                    int col = (i % 2 == 0) ? j : frm.Width + 1 - j;
+                    verIndex[index] = i * (frm.Width + 2) + col;
+                    verIndex[index + 1] = (i + 1) * (frm.Width + 2) + col;
                     index += 2;
                 }
             }
@@ -418,6 +424,8 @@ namespace MeXCore
 
                 return;
             }
+
+            this.DisposeBuffers();
 
             // Pool.Default resources are released in device_DeviceLost, so this must run again
             // after every reset before drawing.
@@ -673,8 +681,16 @@ namespace MeXCore
                         catch (DeviceLostException)
                         {
                             // If Present reports a lost device, a reset is tried at once; if that
-                            // also fails, the exception leaves this method.
-                            device.Reset(this.ppData);
+                            // also fails, the device is marked lost and later draws retry the
+                            // reset.
+                            try
+                            {
+                                device.Reset(this.ppData);
+                            }
+                            catch (DeviceLostException)
+                            {
+                                lost = true;
+                            }
                         }
                     }
                 }
