@@ -102,6 +102,10 @@ namespace MeXCore
                 {
                     // exceptions are not considered as available port
                 }
+                catch (UnauthorizedAccessException)
+                {
+                    // ports held open elsewhere are not considered as available port
+                }
 
                 testPortNum++;
             }
