@@ -52,9 +52,10 @@ namespace MeXCore
             // 500 with a base of 480 gives 20.
             this.stat.FramesCount = this.parentPlayer.getSession().FramesCount - this.frmCtBase;
             TimeSpan delta = new TimeSpan(DateTime.Now.Ticks - this.t0.Ticks);
-            // Only whole minutes and seconds of the elapsed time are used, and fractions are
-            // dropped. For example, 30 draws over 2.7 s gives 30 / 2 = 15.
-            this.stat.DrawsPerSec = (double)this.stat.DrawsQt / (delta.Minutes * 60 + delta.Seconds);
+            // The whole elapsed time is used, fractions of a second included. For example,
+            // 30 draws over 2.5 s gives 30 / 2.5 = 12. With no elapsed time the rate is 0.
+            double elapsedSec = delta.TotalSeconds;
+            this.stat.DrawsPerSec = elapsedSec > 0 ? (double)this.stat.DrawsQt / elapsedSec : 0;
         }
 
 
