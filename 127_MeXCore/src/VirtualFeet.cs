@@ -57,6 +57,7 @@ namespace MeXCore
   protected override Frame readFrameFromDevice(out DateTime timestamp)
   {
    Thread.Sleep(settings.ReadPeriod);
+   if (sessionData == null) return readStaticFrameFromDevice(out timestamp);
    timestamp = DateTime.Now;
    if (firstframe >= sessionData.FramesCount) return null;
    return sessionData.getFrame(firstframe++).cloneFrame();
