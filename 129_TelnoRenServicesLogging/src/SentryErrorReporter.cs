@@ -207,6 +207,7 @@ namespace TelnoRen.Services.Logging
                 {
                     Username = license.Owner
                 };
+                scope.UnsetTag("Throttling");
                 scope.SetTags(tags);
             } );
         }
