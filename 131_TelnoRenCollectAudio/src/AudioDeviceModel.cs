@@ -148,7 +148,7 @@ namespace TelnoRen.Collect.Audio
             if (numSamples > 0)
             {
                 // Read as shorts, one signed 16-bit sample per element.
-                samples = this._audioBuffer.Read(this._lastReadPos, typeof(short), LockFlag.FromWriteCursor, numSamples);
+                samples = this._audioBuffer.Read(this._lastReadPos, typeof(short), LockFlag.None, numSamples);
 
                 //mark last read position
                 this._lastReadPos = capPos;
