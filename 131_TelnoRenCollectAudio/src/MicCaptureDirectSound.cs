@@ -114,6 +114,9 @@ namespace TelnoRen.Collect.Audio
             // Start again does not rebuild the device.
             _synchronizer.Invoke(new Action(Create), null);
 
+            if (!_created)
+                throw new InvalidOperationException("MicCaptureDirectSound: microphone device could not be created");
+
             if (Running)
             {
                 Log.Collect.Warn("MicCaptureDirectSound: tried to start when already running");
@@ -212,6 +215,7 @@ namespace TelnoRen.Collect.Audio
                 // equality operator.
                 var deviceName = (object)_audioDevice != null ? _audioDevice.Name : "(null)";
                 Log.Collect.ErrorFormat("MicCaptureDirectSound.Create failed for device '{0}': {1}", deviceName, ex);
+                Destroy();
             }
         }
 
