@@ -169,6 +169,10 @@ namespace TelnoRen.Collect.Audio
               
                 // Buffer starts before the timer so the first tick finds capture active.
                 this._audioBuffer.Start(true);
+                int startPlayPos;
+                int startCapPos;
+                this._audioBuffer.GetCurrentPosition(out startPlayPos, out startCapPos);
+                this._lastReadPos = startCapPos;
                 this._audioTimer.Start();
                 this._running = true;
             }
@@ -259,7 +263,7 @@ namespace TelnoRen.Collect.Audio
             if (numSamples > 0)
             {
                 // Requested as shorts so each element is one signed 16-bit PCM sample.
-                samples = this._audioBuffer.Read(this._lastReadPos, typeof(short), LockFlag.FromWriteCursor, numSamples);
+                samples = this._audioBuffer.Read(this._lastReadPos, typeof(short), LockFlag.None, numSamples);
 
                 //mark last read position
                 this._lastReadPos = capPos;
