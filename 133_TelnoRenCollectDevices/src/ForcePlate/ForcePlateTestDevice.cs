@@ -23,6 +23,7 @@ namespace TelnoRen.Collect.Devices.ForcePlate
         private Random _rand;
 
         private bool _isDeviceConnected = true;
+        private volatile bool _sampling;
         private SIMass[] _zeroSetData;
 
         #region Events
@@ -55,7 +56,13 @@ namespace TelnoRen.Collect.Devices.ForcePlate
 
         public void Dispose()
         {
-            //nothing to release resource
+            //release the sample timer and the data wait handle
+            if (_sampleTimer != null)
+            {
+                Stop();
+                _sampleTimer.Dispose();
+            }
+            _dataMonitor.Close();
         }
 
         /// <summary>
@@ -115,24 +122,29 @@ namespace TelnoRen.Collect.Devices.ForcePlate
             // Initialize already attached MyTimerElapsed, so each Start adds another subscription
             // and the handler runs once more per tick for every call.
             _sampleTimer.Elapsed += MyTimerElapsed;
+            _sampling = true;
             _sampleTimer.Start();
         }
 
         public void Stop()
         {
-            _sampleTimer.Stop();
+            lock (DataLock)
+            {
+                _sampling = false;
+                _sampleTimer.Stop();
+            }
         }
 
         public IDataVector[] Read(TimeSpan timeout)
         {
+            //Make sure we have some data available before proceeding...
+            if (!_dataMonitor.WaitOne(timeout))
+            {
+                return null;
+            }
+
             lock (DataLock)
             {
-                //Make sure we have some data available before proceeding...
-                if (!_dataMonitor.WaitOne(timeout))
-                {
-                    return null;
-                }
-
                 DataVector[] ret = new DataVector[_buffer.Length];
 
                 for (int i = 0; i < _buffer.Length; i++)
@@ -231,9 +243,12 @@ namespace TelnoRen.Collect.Devices.ForcePlate
                 LoadIntoBuffer(_buffer);
             }
 
-            if (t != null)
+            lock (DataLock)
             {
-                t.Start();
+                if (t != null && _sampling)
+                {
+                    t.Start();
+                }
             }
         }
 
