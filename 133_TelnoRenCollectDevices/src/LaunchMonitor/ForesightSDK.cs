@@ -416,9 +416,9 @@ namespace TelnoRen.Collect.Devices.LaunchMonitor
 
 
         /// <summary>
-        /// Every overlay starts at offset 4, right after the 4-byte event id, so ShotData, SpinData
-        /// and ScreenImpactData share memory. Only the member whose id matches EventID holds
-        /// meaningful data.
+        /// Every overlay starts at offset 0, where its own event id lines up with EventID, so
+        /// ShotData, SpinData and ScreenImpactData share memory. Only the member whose id matches
+        /// EventID holds meaningful data.
         /// </summary>
         [StructLayout(LayoutKind.Explicit, Pack = 1)]
         public struct SimulatorEventInfo
@@ -427,14 +427,14 @@ namespace TelnoRen.Collect.Devices.LaunchMonitor
             public SimulatorEventId EventID;
             /// <summary>
             /// ShotData itself begins with its own EventID field, so reading Shot through this
-            /// overlay shifts every field by four bytes compared with ParseShotReceived, which
-            /// reads the struct from the start of the event buffer.
+            /// overlay gives the same fields as ParseShotReceived, which reads the struct from the
+            /// start of the event buffer.
             /// </summary>
-            [FieldOffset(4)]
+            [FieldOffset(0)]
             public ShotData Shot;
-            [FieldOffset(4)]
+            [FieldOffset(0)]
             public SpinData ShotSpin;
-            [FieldOffset(4)]
+            [FieldOffset(0)]
             public ScreenImpactData ScreenImpact;
         }
 
