@@ -100,7 +100,7 @@ namespace TelnoRen.Collect.Devices.LaunchMonitor {
 
         public LandingData ParseLandingData(string message) {
             var doc = new XPathDocument(new StringReader(message));
-            return ParseLandingData(doc.CreateNavigator());
+            return ParseLandingData(doc.CreateNavigator().SelectSingleNode("*"));
         }
 
         /// <summary>
