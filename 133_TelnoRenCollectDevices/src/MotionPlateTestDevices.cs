@@ -34,6 +34,7 @@ namespace TelnoRen.Collect.Devices
         public MotionPlateTestDevices(HardwareSettings hwSettings)
         {
             _hwSettings = hwSettings;
+            _takeInfoToDriver = new Dictionary<TestTakeInfo, TakePlaybackDriver>();
         }
 
         public TestTakeInfo[] Takes
@@ -83,7 +84,7 @@ namespace TelnoRen.Collect.Devices
             try
             {
                 // Asking for the index that is already selected does nothing and raises no event.
-                if (index == SelectedTakeIndex) return;
+                if (index == SelectedTakeIndex && SelectedTake != null) return;
                 var take = _takes[index];
                 Log.Collect.DebugFormat("MotionPlate4TestDevices.SetTake(): Setting test take ({0}) with path ({1}).", take.Name, take.TakeFilepath );
                 TakePlaybackDriver takePlaybackDriver;
