@@ -609,7 +609,7 @@ namespace TelnoRen.Collect.Devices.PressurePad.BrisaVo
 
         public void Clear()
         {
-            lock (y)
+            lock (_syncState)
             {
                 if (_session == null)
                 {
