@@ -372,6 +372,7 @@ namespace TelnoRen.Collect.Devices.PressurePad.BrisaVo
                 // The pad version is captured once per start and then used for mapping and cell
                 // spacing in every frame until the next start.
                 _currentPressurePadVersion = GetCurrentPressurePadVersion();
+                SetDeviceSizeSettings(_currentPressurePadVersion);
 
                 try
                 {
@@ -543,10 +544,10 @@ namespace TelnoRen.Collect.Devices.PressurePad.BrisaVo
                 lastSampleTime = now - TimeSpan.FromTicks(framesCount * duration.Ticks);
             }
             // Frames are spread over framesCount+1 points between the previous stamp and now, with
-            // index 0 at the previous stamp. For example, with 4 frames from 0 to 50 ms the frames
-            // get 0, 12.5, 25 and 37.5 ms.
+            // point 0 at the previous stamp and the last frame at now. For example, with 4 frames
+            // from 0 to 50 ms the frames get 12.5, 25, 37.5 and 50 ms.
             var numSamples = framesCount + 1;
-            var sampleTime = MathUtils.Lerp(i, 0, numSamples - 1, lastSampleTime.Value.Ticks, now.Ticks);
+            var sampleTime = MathUtils.Lerp(i + 1, 0, numSamples - 1, lastSampleTime.Value.Ticks, now.Ticks);
             var result = TimeSpan.FromTicks(Convert.ToInt64(sampleTime));
             return result;
         }
