@@ -45,8 +45,8 @@ namespace TelnoRen.Collect.Devices.PressurePad
     /// </summary>
     public double[] FilterParameters
     {
-      get { return _filter.Parameters; }
-      set { _filter.Parameters = value; }
+      get { return _filter != null ? _filter.Parameters : null; }
+      set { if (_filter != null) _filter.Parameters = value; }
     }
 
     public PressureDataFilterType FilterType { get; private set; }
