@@ -330,7 +330,7 @@ namespace TelnoRen.Collect.Devices.PressurePad
             // columns give 24.
             var minimumPadDimension = Math.Min(genericSpecification.InternalPadRows, genericSpecification.InternalPadColumns) / 2;
 
-            var cNeutral = genericSpecification.InternalPadColumns / 2;
+            var cNeutral = genericSpecification.InternalPadRows / 2;
 
             foreach (var sample in samples)
             {
@@ -347,14 +347,14 @@ namespace TelnoRen.Collect.Devices.PressurePad
                         {
                             case InternalPadLayoutType.FullPadOneHardware:
                                 isLeftPadOrSinglePad = true;
-                                rN = genericSpecification.Rows / 2;
+                                rN = genericSpecification.Columns / 2;
                                 break;
                             case InternalPadLayoutType.HalfPads:
                                 // With half pads, the first half of the columns (integer division)
                                 // belongs to the left pad and the rest to the right pad.
                                 isLeftPadOrSinglePad = c < (sample.Columns / 2);
                                 rN = isLeftPadOrSinglePad
-                                    ? genericSpecification.InternalPadRows / 2
+                                    ? genericSpecification.InternalPadColumns / 2
                                     : Convert.ToInt16(1.5 * genericSpecification.InternalPadColumns);
                                 break;
                             default:
@@ -704,9 +704,8 @@ namespace TelnoRen.Collect.Devices.PressurePad
         {
             Log.Collect.Debug("PressurePadModel.Stop().");
 
-            // Stop is a no-op when there is no device or no measurement is running, so repeated
-            // calls are harmless.
-            if (_pressurePadDevice == null || !_isMeasuring)
+            // Stop is a no-op when no measurement is running, so repeated calls are harmless.
+            if (!_isMeasuring)
             {
                 return;
             }
