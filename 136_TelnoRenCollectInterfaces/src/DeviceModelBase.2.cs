@@ -38,9 +38,10 @@ namespace TelnoRen.Collect.Interfaces
             // constructor body.
             Log.Collect.Info("Creating device model for " + DeviceTypeName);
 
-            // The timer is started here even though PollConnectivity is still false.
+            // The timer is created here and only runs once PollConnectivity is set.
             _connectivityPollTimer = new TimerThread(DeviceTypeName + " model timer", _pollPeriod, ConnectivityPollTimerElapsed);
-            _connectivityPollTimer.Start();
+            if (_pollConnectivity)
+                _connectivityPollTimer.Start();
         }
 
         public string DeviceTypeName
