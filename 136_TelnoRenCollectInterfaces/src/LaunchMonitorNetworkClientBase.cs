@@ -73,11 +73,11 @@ namespace TelnoRen.Collect.Interfaces
             if (_stream != null) _stream.Close();
             if (_tcpClient != null) _tcpClient.Close();
 
-            // When the data thread calls Dispose on itself, this waits on or aborts its own
+            // When the data thread calls Dispose on itself, it does not wait on or abort its own
             // thread.
             if (_dataThread != null)
             {
-                ThreadHelper.TryWaitThenAbortThread(_dataThread);
+                if (_dataThread != Thread.CurrentThread) ThreadHelper.TryWaitThenAbortThread(_dataThread);
                 _dataThread = null;
             }
 
@@ -273,6 +273,7 @@ namespace TelnoRen.Collect.Interfaces
                     // Sleep a short while to save CPU cycles.
                     Thread.Sleep(SleepTimedOut);
                 }
+                if (_running) Dispose();
             }
             catch (ThreadAbortException)
             {
