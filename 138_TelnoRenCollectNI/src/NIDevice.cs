@@ -183,7 +183,8 @@ namespace TelnoRen.Collect.NI
             }
             finally
             {
-                _readSamplesTimer.Start();
+                if (Measuring)
+                    _readSamplesTimer.Start();
             }
         }
 
@@ -1210,11 +1211,12 @@ namespace TelnoRen.Collect.NI
                     bool waitResult = false;
                     while (!waitResult)
                     {
-                        // Waits again after a timeout while still measuring, so Read only returns
-                        // after a pulse. It returns null only when measuring stops or the state
-                        // turns to Error.
+                        // Returns null when the wait times out, when measuring stops or when the
+                        // state turns to Error.
                         waitResult = Monitor.Wait(DataLock, timeout);
                         if (!Measuring || State == ForcePlateDeviceState.Error)
+                            return null;
+                        if (!waitResult)
                             return null;
                     }
 
