@@ -53,6 +53,9 @@ namespace TelnoRen.Collect.PressurePad
             // Binding after the enabled state is applied means the "!_initialized" check in Bind
             // triggers the first zero set.
             Bind(_ppSpecs.MeasurementDeviceType);
+            _watchDogTimer = new Timer(_deviceTimeOut.TotalMilliseconds);
+            _watchDogTimer.Elapsed += WatchDogTimerElapsed;
+            _watchDogTimer.Start();
         }
 
         void Settings_EnabledChanged(bool doEnable)
@@ -73,6 +76,8 @@ namespace TelnoRen.Collect.PressurePad
 
             if (Device != null)
             {
+                // The device's life signs come back through Kick, which the watchdog timer checks.
+                Device.RegisterWatchdog(this);
                 Device.Initialize();
                 // Zeroing happens only once per model. Later rebinds from the watchdog keep
                 // _initialized true and skip the zero set.
@@ -130,6 +135,7 @@ namespace TelnoRen.Collect.PressurePad
 
         public override void Dispose()
         {
+            _watchDogTimer.Stop();
             if (Device != null)
             {
                 Device.Dispose();
