@@ -23,8 +23,8 @@ namespace TelnoRen.Collect.PressurePad
             // A null device is accepted, and then no handlers or watchdog are attached.
             if (_device != null)
             {
-                _device.StateChanged += StateChanged;
-                _device.Error += Error;
+                // StateChanged and Error subscribers are attached to the device by the event
+                // accessors.
                 // Watchdog kicks from the device come back through Kick and are forwarded to the
                 // watchdog registered here.
                 _device.RegisterWatchdog(this);
@@ -36,8 +36,17 @@ namespace TelnoRen.Collect.PressurePad
             Dispose();
         }
 
-        public event PressurePadStateHandler StateChanged;
-        public event Action<PressurePadError> Error;
+        public event PressurePadStateHandler StateChanged
+        {
+            add { if (_device != null) _device.StateChanged += value; }
+            remove { if (_device != null) _device.StateChanged -= value; }
+        }
+
+        public event Action<PressurePadError> Error
+        {
+            add { if (_device != null) _device.Error += value; }
+            remove { if (_device != null) _device.Error -= value; }
+        }
 
         // ReSharper disable once UnusedMember.Global
         public void Kick()
