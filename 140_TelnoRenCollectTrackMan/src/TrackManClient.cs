@@ -55,6 +55,7 @@ namespace TelnoRen.Collect.TrackMan
             // when no such process exists.
             var processes = Process.GetProcessesByName(PartOfTrackManUSBDeviceName);
             var isLaunched = processes.Count() > 0;
+            if (_oemServiceController != null) _oemServiceController.Refresh();
             var isOemLaunched = _oemServiceController != null && _oemServiceController.Status == ServiceControllerStatus.Running;
             processes = null;
 
