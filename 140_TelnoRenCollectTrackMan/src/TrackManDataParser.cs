@@ -122,7 +122,7 @@ namespace TelnoRen.Collect.TrackMan
         public LandingData ParseLandingData(string message)
         {
             var xdoc = new XPathDocument(new StringReader(message));
-            return ParseLandingData(xdoc.CreateNavigator());
+            return ParseLandingData(xdoc.CreateNavigator().SelectSingleNode("/*"));
         }
 
         /// <summary>
