@@ -373,11 +373,17 @@ namespace TelnoRen.Collect.Video
         #region Event Handlers
 
         /// <summary>
-        /// Unlike the other handlers this shows its dialog on whatever thread raised the event; it
-        /// does not hop to the dispatcher.
+        /// Like the other handlers this hops to the dispatcher before showing its dialog.
         /// </summary>
         private void HandleDeviceFoundAgain(VideoSource obj)
         {
+            if (!System.Windows.Application.Current.Dispatcher.CheckAccess())
+            {
+                System.Windows.Application.Current.Dispatcher.BeginInvoke(
+                    new Action<VideoSource>(HandleDeviceFoundAgain), obj);
+                return;
+            }
+
             string message;
             if (obj != null)
             {
