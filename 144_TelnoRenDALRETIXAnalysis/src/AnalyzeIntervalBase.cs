@@ -75,7 +75,8 @@ namespace TelnoRen.DALRETIX.Analysis
         /// Scans the samples once. A run of valid values starts an interval, and the latest end
         /// that passed the checks is kept. When the run breaks, that interval becomes a candidate.
         /// For example, if samples 1 to 3 are valid and sample 4 is not, the candidate spans
-        /// Time[1] to Time[3]. A run still open at the last sample is never added as a candidate.
+        /// Time[1] to Time[3]. A run still open at the last sample is added as a candidate when the
+        /// scan ends.
         /// </summary>
         protected TimeInterval? FindInterval(AnalyzeIntervalBase constraint)
         {
@@ -124,6 +125,12 @@ namespace TelnoRen.DALRETIX.Analysis
                         ForgetInterval();
                     }
                 }
+            }
+
+            if (IsBuildingInterval && RemembersInterval)
+            {
+                AddPotentialInterval(GetRememberedInterval());
+                ForgetInterval();
             }
 
             return GetBestInterval();
