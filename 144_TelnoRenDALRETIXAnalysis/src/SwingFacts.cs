@@ -13,13 +13,14 @@ namespace TelnoRen.DALRETIX.Analysis
         public Double this[SwingFactType factType] {
             get {
                 var field = typeof(SwingFacts).GetField(Enum.GetName(typeof(SwingFactType), factType));
-                // Converts to double, so int Tempo is also read this way. The setter stores a
-                // double and fails for Tempo and for the TimeSpan field.
-                return Convert.ToDouble(field.GetValue(this));
+                // Converts to double, so int Tempo is also read this way. The TimeSpan field is
+                // read and written in milliseconds; the setter converts to the field's type.
+                var fieldValue = field.GetValue(this);
+                return fieldValue is TimeSpan ? ((TimeSpan)fieldValue).TotalMilliseconds : Convert.ToDouble(fieldValue);
                 }
             set {
                 var field = typeof(SwingFacts).GetField(Enum.GetName(typeof(SwingFactType), factType));
-                field.SetValue(this, value);
+                field.SetValue(this, field.FieldType == typeof(TimeSpan) ? (object)TimeSpan.FromMilliseconds(value) : Convert.ChangeType(value, field.FieldType));
                 }
             }
 
