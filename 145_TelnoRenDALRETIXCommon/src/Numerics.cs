@@ -34,9 +34,10 @@ namespace TelnoRen.DALRETIX.Common
             if (data == null || data.Count == 0)
                 throw new ArgumentException("Can't be null or empty.", "data");
             TimeSpan start = data[0].Time;
-            // If no local top exists at all this is null, and PositivePeakIsValid dereferences
-            // peakTop.Time, so the data must contain at least one rising-then-falling stretch.
+            // If no local top exists at all this is null, and no positive peak is reported.
             AnalyzeInfo1D peakTop = FindLocalTopAfter(data, start);
+            if (peakTop == null)
+                return null;
 
             // Each failed candidate moves the search to the next local top strictly after it, so
             // the loop always ends: either a top qualifies or FindLocalTopAfter runs out of data
@@ -70,9 +71,10 @@ namespace TelnoRen.DALRETIX.Common
             // The search for a negative peak starts at a fixed 1800 ms, not at the first sample,
             // so any bottom at or before that time is never considered, whatever the data holds.
             TimeSpan start = TimeSpan.FromMilliseconds(1800);
-            // As with the positive search, a null bottom here reaches NegativePeakIsValid and is
-            // dereferenced there.
+            // As with the positive search, a null bottom here means no negative peak is reported.
             AnalyzeInfo1D peakBottom = FindLocalBottomAfter(data, start);
+            if (peakBottom == null)
+                return null;
 
             // Candidates are tried in time order, so the first bottom that satisfies duration and
             // amplitude wins even if a deeper one follows.
@@ -797,14 +799,15 @@ namespace TelnoRen.DALRETIX.Common
             //Still seeking up
             while(index < data.Count)
             {
-                // The top is the last rising sample before speed turns zero or negative. Index 0
-                // can only occur here if the first sample rose and the second did not.
+                // The top is the higher of the last rising sample and the sample where speed turns
+                // zero or negative. Index 0 can only occur here if the first sample rose and the
+                // second did not.
                 if (data[index].Speed <= 0)
                 {
                     if (index == 0)
                         return data[0]; // Unable to see the point before index for slope reference, return top of line
                     else
-                        return data[index - 1]; //Found local top after time
+                        return data[index].Element.Value > data[index - 1].Element.Value ? data[index] : data[index - 1]; //Found local top after time
                 }
 
                 index++;
