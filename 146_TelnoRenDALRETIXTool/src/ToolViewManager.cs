@@ -298,7 +298,10 @@ namespace TelnoRen.DALRETIX.Tool
 
 				// Every refresh rebuilds the markers and intervals, so clearing first keeps them
 				// from piling up on each chart.
-				ClearCharts();
+				foreach (var chartToClear in _charts)
+				{
+					chartToClear.Clear();
+				}
 				foreach (var chart in _charts)
 				{
 					// For example "ChartFx" becomes "Fx"; a name without "Chart", such as
@@ -362,9 +365,9 @@ namespace TelnoRen.DALRETIX.Tool
 
 		public override void Clear()
 		{
-			// The data map and _take are kept, so a later refresh still shows the previous charts'
-			// series.
+			// _take is kept, so a later refresh still shows the previous take's label.
 			_analysis = null;
+			_chartToData.Clear();
 			ClearCharts();
 		}
 
