@@ -34,6 +34,7 @@ namespace TelnoRen.Logic
     private readonly HardwareDeviceModel _hardwareDeviceModel;
     
     private bool _audioIsTriggered;
+    private volatile bool _captureWorkerActive;
     private CaptureProgressManager _captureInProgressManager;
     private DateTime _lastTriggerTime;
     private bool _listening;
@@ -312,14 +313,15 @@ namespace TelnoRen.Logic
 
     /// <summary>
     /// Readiness is checked under the lock, but IsCapturing only becomes true once the take reports
-    /// Started. Two triggers close together can therefore both pass this check.
+    /// Started, so a worker flag also blocks triggers until the worker has started its take.
     /// </summary>
     private void HandleSwingTriggered(TimeSpan triggerTime)
     {
       lock (this)
       {
-        if (IsReadyToCapture)
+        if (IsReadyToCapture && !_captureWorkerActive)
         {
+          _captureWorkerActive = true;
           var workerThread = new Thread(CaptureWorker) { Name = "AutoSwingCapture worker" };
           workerThread.Start(triggerTime);
           _workModel.TriggerBallHit();
@@ -364,6 +366,9 @@ namespace TelnoRen.Logic
       {
         _hardwareDeviceModel.VideoCapture.CaptureFromBuffer(interval);
       }
+
+      // From here IsCapturing blocks further triggers until the take completes or is cancelled.
+      _captureWorkerActive = false;
     }
 
     /// <summary>
