@@ -107,7 +107,7 @@ namespace TelnoRen.Logic
       lock (SyncRoot)
       {
         // After Cancel, every later report from the same take is ignored, including Completed.
-        if (DiscardCurrentTake)
+        if (DiscardCurrentTake && progress != TakeProgression.Started)
         {
           return;
         }
@@ -115,6 +115,7 @@ namespace TelnoRen.Logic
         switch (progress)
         {
           case TakeProgression.Started:
+            DiscardCurrentTake = false;
             IsCompleted = false;
             // Started clears the results of the previous take before marking the capture as
             // running.
