@@ -113,14 +113,31 @@ namespace TelnoRen.Logic
                                 throw new Exception("Device " + device + " is not implemented.");
                         }
                     }
-                    // Once the flag clears, only a later StopWaitingForDevice call can find an
-                    // empty wait list and build the take.
+                    // Once the flag clears, an empty wait list builds the take here; otherwise a
+                    // later StopWaitingForDevice call does.
                     _isSettingUpWaitForDeviceList = false;
+                    if (_deviceToWaiting.Count == 0)
+                    {
+                        _timeOutTimer.Stop();
+                        PrepareTake();
+                    }
                 }
             }
             catch (Exception ex)
             {
                 Log.Model.Error("Error starting TakeFactoryWorker. " + ex);
+                if (_deviceToWaiting != null)
+                {
+                    ForceClose();
+                }
+                else
+                {
+                    _timeOutTimer.Stop();
+                }
+                if (_takeProgressCallback != null)
+                {
+                    _takeProgressCallback(TakeProgression.Error, null, null);
+                }
             }
             finally
             {
