@@ -288,6 +288,11 @@ namespace TelnoRen.Model.Common
             lock (SyncRoot)
             {
                 ChannelData.Remove(channel);
+                Count = 0;
+                foreach (TelnoRen.Common.RingDataVector vector in ChannelData.Values)
+                {
+                    Count = Math.Min(Math.Max(Count, vector.Count), Capacity);
+                }
             }
         }
 
@@ -299,6 +304,7 @@ namespace TelnoRen.Model.Common
             lock (SyncRoot)
             {
                 ChannelData.Clear();
+                Count = 0;
             }
         }
 
