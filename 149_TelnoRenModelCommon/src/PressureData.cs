@@ -126,8 +126,11 @@ namespace TelnoRen.Model.Common
         
         public void Clear()
         {
-            // Clears without taking DataLock, so this is not serialized with AddData.
-            Samples.Clear();
+            // Clears under DataLock, so this is serialized with AddData.
+            lock (DataLock)
+            {
+                Samples.Clear();
+            }
         }
 
         /// <summary>
