@@ -36,8 +36,7 @@ namespace TelnoRen.Model.Common
         {
             get
             {
-                // PeekAll gives back the queued samples as a list; Clear and Clone both depend on
-                // this list.
+                // PeekAll gives back the queued samples as a list; Clone depends on this list.
                 return _ringBuffer.PeekAll();
             }
         }
@@ -60,10 +59,7 @@ namespace TelnoRen.Model.Common
 
         public void Clear()
         {
-            if (Samples != null)
-            {
-                Samples.Clear();
-            }
+            _ringBuffer.DequeueAll();
         }
 
         public void AddData(IPressureSample sample)
