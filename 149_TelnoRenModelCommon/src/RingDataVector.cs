@@ -143,7 +143,9 @@ namespace TelnoRen.Model.Common
 			{
 				// Once more than Capacity elements have been added, only the last Capacity of them
 				// remain.
-				foreach (DataInfo element in otherVector.Elements)
+				var otherRing = otherVector as RingDataVector;
+				IEnumerable<DataInfo> source = otherRing != null ? otherRing.Elements : otherVector.Elements;
+				foreach (DataInfo element in source)
 					Add(element);
 			}
 		}
