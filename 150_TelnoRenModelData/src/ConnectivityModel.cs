@@ -273,11 +273,12 @@ namespace TelnoRen.Model.Data
             lock (_syncRoot)
             {
                 // Only conflicted devices are switched off; each disabled device should then raise
-                // EnabledChanged and move to the resolved list through Model_StateChanged, so the
-                // list is indexed rather than enumerated.
-                for (int i = 0; i < _conflictedDevices.Count; i++)
+                // EnabledChanged and move to the resolved list through Model_StateChanged, so a
+                // copy of the list is indexed rather than the list itself.
+                var conflictedDevices = new List<IDataDeviceModel>(_conflictedDevices);
+                for (int i = 0; i < conflictedDevices.Count; i++)
                 {
-                    IDataDeviceModel device = _conflictedDevices[i];
+                    IDataDeviceModel device = conflictedDevices[i];
                     device.IsEnabled = false;
                 }
             }
@@ -294,6 +295,10 @@ namespace TelnoRen.Model.Data
                 {
                     SetDeviceResolved(model);
                 }
+
+                State = IsConflicted
+                    ? ConnectivityState.Conflicted
+                    : ConnectivityState.Resolved;
             }
         }
 
