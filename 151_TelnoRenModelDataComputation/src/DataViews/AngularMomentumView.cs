@@ -205,15 +205,15 @@ namespace TelnoRen.Model.DataComputation.DataViews
                     if (ForcePlateHelper.IsInverted(ForcePlateHelper.Channels.MiddleY))
                         horizMiddleY = -horizMiddleY;
 
-                var horizFrontXValue = polarity * horizFrontX.Newtons;
-                var horizBackXValue = polarity * horizBackX.Newtons;
-                var horizMiddleYValue = polarity * horizMiddleY.Newtons;
+                var horizFrontXValue = horizFrontX.Newtons;
+                var horizBackXValue = horizBackX.Newtons;
+                var horizMiddleYValue = horizMiddleY.Newtons;
                 
                     
                 
                     // Each sample is added to every series in the same iteration, so all series
                     // share one length and one time base.
-                    center.AddCentreOfPressureSample(isLinks, fpVersion, measuredTime, backRightValue, frontLeftValue, frontRightValue, backLeftValue);
+                    center.AddCentreOfPressureSample(isLinks, fpVersion, measuredTime, frontLeftValue, frontRightValue, backLeftValue, backRightValue);
                     center.AddForceXSample(measuredTime, horizFrontXValue, horizBackXValue);
                     center.AddForceYSample(measuredTime, horizMiddleYValue);
                     center.AddForceZSample(measuredTime, fpData.PersonWeight, frontLeftValue, frontRightValue, backLeftValue, backRightValue);
