@@ -202,8 +202,10 @@ namespace TelnoRen.Model.DataComputation.DataViews
             {
                 IClubTrajectoryPoint point = points[i];
                 // Returns -1 when no later point has a greater time, so a run of equal times at
-                // the end of the list is never merged.
+                // the end of the list then reaches to the last point.
                 int lastIndexWithTime = GetLastIndexWithTime(points, i, point.Time);
+                if (lastIndexWithTime == -1)
+                    lastIndexWithTime = points.Count - 1;
 
                 if (lastIndexWithTime > i)
                 {
