@@ -225,7 +225,7 @@ namespace TelnoRen.Model.DataComputation.DataViews
 
                 // The centre of pressure needs pressure pad samples. When force plate data is also
                 // present it is combined with them. Otherwise it comes from the pad alone.
-                if (pressurePadOK)
+                if (pressurePadView != null)
                 {
                     if (forcePlateOK)
                     {
