@@ -37,6 +37,8 @@ namespace TelnoRen.Model.DataComputation.Stance
                     var cellBounds = mpSpecs.PressurePad.GetCellBounds(false);
                     var pressureStats = GetPressureStats(indexedSamples, cellBounds);
                     var footIslands = GetFootIslands(mpSpecs, indexedSamples);
+                    if (prevAccumulatedFootprintIslands != null)
+                        footIslands = footIslands == null ? prevAccumulatedFootprintIslands : GetAccumulatedFootIslands(footIslands, prevAccumulatedFootprintIslands);
                     var footPrints = CreateFootprints(mpSpecs, footIslands);
                     var stanceInfo = CreateStance(frame, footPrints, pressureStats);
 
@@ -100,8 +102,11 @@ namespace TelnoRen.Model.DataComputation.Stance
         {
             using (ProfilingHelper.Create("Union of two pressure islands m²", Profiling))
             {
+                if (a == null) return b;
+                if (b == null) return a;
                 var comparer = new ValueComparer<CellSample>(cell => cell.Row, cell => cell.Column);
-                var union = a.Samples.Union(b.Samples, comparer).ToList();
+                var union = a.Samples.Union(b.Samples, comparer)
+                    .OrderBy(cell => cell.Row).ThenBy(cell => cell.Column).ToList();
                 return new PressureIsland(union);
             }
         }
