@@ -258,6 +258,7 @@ namespace TelnoRen.Model.Persistence.DB.Entities.ForcePlate
             lock (SyncRoot)
             {
                 ChannelData.Clear();
+                Count = 0;
             }
         }
 
