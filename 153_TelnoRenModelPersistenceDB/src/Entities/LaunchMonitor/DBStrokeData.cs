@@ -31,11 +31,11 @@ namespace TelnoRen.Model.Persistence.DB.Entities.LaunchMonitor
         /// </summary>
         public DBStrokeData()
         {
-            LandingFlatImpact = new LandingData();
-            LandingLastMeasured = new LandingData();
-            LandingTotal = new LandingData();
+            LandingFlatImpact = new DBLandingData();
+            LandingLastMeasured = new DBLandingData();
+            LandingTotal = new DBLandingData();
             
-            LaunchData = new LaunchData();
+            LaunchData = new DBLaunchData();
         }
 
         /// <summary>
