@@ -87,9 +87,9 @@ namespace TelnoRen.Model.Persistence.DB.Entities.LaunchMonitor
 
         public virtual void Clear()
         {
-            if (StrokeData is LaunchMonitorData)
+            if (StrokeData is DBStrokeData)
             {
-                (StrokeData as LaunchMonitorData).Clear();
+                (StrokeData as DBStrokeData).Clear();
             }
             if (StrokeConditions is DBStrokeConditions)
             {
