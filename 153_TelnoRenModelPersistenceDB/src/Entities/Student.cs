@@ -68,10 +68,9 @@ namespace TelnoRen.Model.Persistence.DB.Entities
         public virtual int id { get; set; }
 
         /// <summary>
-        /// Cascade delete on BelongsTo means deleting a student also deletes the referenced
-        /// Instructor.
+        /// Deleting a student leaves the referenced Instructor in place.
         /// </summary>
-        [BelongsTo("InstructorID", Cascade = CascadeEnum.Delete, Type = typeof(Instructor))]
+        [BelongsTo("InstructorID", Cascade = CascadeEnum.None, Type = typeof(Instructor))]
         public virtual IInstructor Instructor { get; set; }
 
         [Property]
@@ -108,10 +107,10 @@ namespace TelnoRen.Model.Persistence.DB.Entities
         }
 
         /// <summary>
-        /// Cascade Delete on the many-to-many deletes the StudentGroup entities themselves, not
-        /// just the join rows.
+        /// Deleting a student removes only the join rows, not the StudentGroup entities
+        /// themselves.
         /// </summary>
-        [HasAndBelongsToMany(typeof(StudentGroup), ColumnKey = "StudentID", Table = "StudentGroup_Student", ColumnRef = "GroupID", RelationType = RelationType.Bag, Cascade = ManyRelationCascadeEnum.Delete, CollectionType = typeof(ListCollectionFactory<IStudentGroup>), Lazy = true, Inverse = false)]
+        [HasAndBelongsToMany(typeof(StudentGroup), ColumnKey = "StudentID", Table = "StudentGroup_Student", ColumnRef = "GroupID", RelationType = RelationType.Bag, Cascade = ManyRelationCascadeEnum.None, CollectionType = typeof(ListCollectionFactory<IStudentGroup>), Lazy = true, Inverse = false)]
         public virtual IList<IStudentGroup> Groups
         {
             get { return _groups; }
@@ -150,9 +149,8 @@ namespace TelnoRen.Model.Persistence.DB.Entities
         {
             get
             {
-                // The query selects Sessions while typed as Take, so executing it fails on the
-                // type and the property yields null.
-                var query = new SimpleQuery<Take>("select s from Session s, Take t where t.Session = s and t.Session.Student = ? and t.TakeType = " + (int)TakeType.Imported, this);
+                // The query selects Takes, matching the type it is declared with.
+                var query = new SimpleQuery<Take>("select t from Session s, Take t where t.Session = s and t.Session.Student = ? and t.TakeType = " + (int)TakeType.Imported, this);
 
                 Take[] takes = null;
                 try
@@ -175,9 +173,8 @@ namespace TelnoRen.Model.Persistence.DB.Entities
         {
             get
             {
-                // This matches imported takes of other students. The same Session-as-Take typing
-                // issue applies.
-                var query = new SimpleQuery<Take>("select s from Session s, Take t where t.Session = s and t.Session.Student != ? and t.TakeType = " + (int)TakeType.Imported, this);
+                // This matches takes of this student that are not imported, selected as Takes.
+                var query = new SimpleQuery<Take>("select t from Session s, Take t where t.Session = s and t.Session.Student = ? and t.TakeType != " + (int)TakeType.Imported, this);
 
                 Take[] takes = null;
                 try
