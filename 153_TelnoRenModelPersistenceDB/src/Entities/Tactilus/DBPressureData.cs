@@ -80,7 +80,7 @@ namespace TelnoRen.Model.Persistence.DB.Entities.Tactilus
             Clear();
             foreach (var d in data.GetSamples())
             {
-                Samples.Add(d);
+                AddData(new DBPressureSample(d));
             }
         }
 
