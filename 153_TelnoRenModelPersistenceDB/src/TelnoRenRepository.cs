@@ -890,7 +890,7 @@ namespace TelnoRen.Model.Persistence.DB
                                     }
                                 }
 
-                                if (take.Session != null)
+                                if (take.Session != null && session.Type == SessionType.Individual)
                                 {
                                     take.Session.Takes.Remove(take);
 
@@ -1476,8 +1476,8 @@ namespace TelnoRen.Model.Persistence.DB
                 // access throws.
                 foreach (Student theStudent in instructor.Students)
                 {
-                    if (take.Session.Student != null && theStudent.FirstName != null && theStudent.FirstName.Equals(take.Session.Student.FirstName, StringComparison.OrdinalIgnoreCase)
-                        && theStudent.LastName != null && theStudent.LastName.Equals(take.Session.Student.LastName, StringComparison.OrdinalIgnoreCase))
+                    if (theStudent.FirstName != null && theStudent.FirstName.Equals(take.Session.Student != null ? take.Session.Student.FirstName : "Default", StringComparison.OrdinalIgnoreCase)
+                        && theStudent.LastName != null && theStudent.LastName.Equals(take.Session.Student != null ? take.Session.Student.LastName : "Student", StringComparison.OrdinalIgnoreCase))
                     {
                         studentToUse = theStudent;
                         foundStudent = true;
@@ -1646,11 +1646,9 @@ namespace TelnoRen.Model.Persistence.DB
                 return;
             }
 
-            // The difference is signed. Any session dated up to one minute before the take
-            // matches, and so does every session dated after it. For example, take 10:00 and
-            // session 10:30 gives -30 minutes, which is less than 1 minute, so they match. The
-            // first match in collection order wins.
-            Session thisSession = student.Sessions.Cast<Session>().FirstOrDefault(sess => take.Session.Date - sess.Date < TimeSpan.FromMinutes(1));
+            // The difference is taken in either direction, so any session dated less than one
+            // minute before or after the take matches. The first match in collection order wins.
+            Session thisSession = student.Sessions.Cast<Session>().FirstOrDefault(sess => (take.Session.Date - sess.Date).Duration() < TimeSpan.FromMinutes(1));
 
             if (thisSession == null)
             {
