@@ -121,8 +121,8 @@ namespace TelnoRen.Model.Persistence.FileStorage
             string directory = GetAndCreateStudentReportFolder(student, session);
             PathHelper.EnsureDirectoryExists(directory);
 
-            var reportName = directory + "SessionReport" + DateTime.Now.Ticks + ".pdf";
-            return PathHelper.EnsureDirectoryExists(reportName);
+            var reportName = Path.Combine(directory, "SessionReport" + DateTime.Now.Ticks + ".pdf");
+            return reportName;
         }
 
         /// <summary>
