@@ -200,6 +200,11 @@ namespace TelnoRen.Model.Persistence.FileStorage.ForcePlate
         /// </summary>
         public void SaveDataToDisk(string filepath)
         {
+            TrySaveDataToDisk(filepath);
+        }
+
+        private bool TrySaveDataToDisk(string filepath)
+        {
             try
             {
                 Log.Info("Serializing force plate data to file " + filepath);
@@ -213,10 +218,12 @@ namespace TelnoRen.Model.Persistence.FileStorage.ForcePlate
                         formatter.Serialize(stream, this);
                     }
                 }
+                return true;
             }
             catch (Exception ex)
             {
-                Log.Debug("Serializing of forceplatedata failed: " + ex);
+                Log.Error("Serializing of forceplatedata failed: " + ex);
+                return false;
             }
         }
 
@@ -228,8 +235,7 @@ namespace TelnoRen.Model.Persistence.FileStorage.ForcePlate
             if (student != null && session != null)
             {
                 string fpDataPath = FileStorage.GetAndCreateForcePlateDataPath(student, session, takeDateTime);
-                SaveDataToDisk(fpDataPath);
-                return fpDataPath;
+                return TrySaveDataToDisk(fpDataPath) ? fpDataPath : null;
             }
 
             return null;
