@@ -285,6 +285,7 @@ namespace TelnoRen.Model.Persistence.FileStorage.ForcePlate
             lock (SyncRoot)
             {
                 ChannelData.Clear();                
+                Count = 0;
             }            
         }
 
