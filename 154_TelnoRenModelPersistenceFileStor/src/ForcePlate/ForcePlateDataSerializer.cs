@@ -47,6 +47,7 @@ namespace TelnoRen.Model.Persistence.FileStorage.ForcePlate
 			catch (Exception ex)
 			{
 				Log.Model.Warn("ForcePlateDataSerializer.SaveDataToDisk: Serializing of forceplatedata failed: " + ex);
+				throw;
 			}
 		}
 
