@@ -201,13 +201,17 @@ namespace TelnoRen.Model.Persistence.FileStorage.PressurePad
             if (student != null && session != null)
             {
                 string filepath = FileStorage.GetAndCreatePressureDataPath(student, session, takeDateTime);
-                SaveDataToDisk(filepath);
-                return filepath;
+                return TrySaveDataToDisk(filepath) ? filepath : null;
             }
             return null;
         }
 
         public void SaveDataToDisk(string filepath)
+        {
+            TrySaveDataToDisk(filepath);
+        }
+
+        private bool TrySaveDataToDisk(string filepath)
         {
             try
             {
@@ -221,10 +225,12 @@ namespace TelnoRen.Model.Persistence.FileStorage.PressurePad
                         formatter.Serialize(stream, this);
                     }
                 }
+                return true;
             }
             catch (Exception e)
             {
-                Log.Debug("Serializing of pressure data failed: " + e);
+                Log.Error("Serializing of pressure data failed: " + e);
+                return false;
             }
         }
 
