@@ -10,10 +10,12 @@ namespace TelnoRen.Model.Persistence.FileStorage.PressurePad
 {
     public class PressureDataRingBuffer : IPressureData
     {
-        private readonly RingQueue<IPressureSample> _ringBuffer;
+        private RingQueue<IPressureSample> _ringBuffer;
+        private readonly int _ringBufferLength;
 
         public PressureDataRingBuffer(int ringBufferLength)
         {
+            _ringBufferLength = ringBufferLength;
             _ringBuffer = new RingQueue<IPressureSample>(ringBufferLength);
             MotionPlateVersion version = MotionPlateSpecifications.GetFromVersionNumber(SettingsModel.Instance.Hardware.MotionPlateVersion);
             var pressurePadSettings = SettingsModel.Instance.Hardware.PressurePad;
@@ -56,10 +58,7 @@ namespace TelnoRen.Model.Persistence.FileStorage.PressurePad
 
         public void Clear()
         {
-            if (Samples != null)
-            {
-                Samples.Clear();
-            }
+            _ringBuffer = new RingQueue<IPressureSample>(_ringBufferLength);
         }
         public void AddData(IPressureSample sample)
         {
