@@ -35,7 +35,7 @@ namespace TelnoRen.Model.Persistence.FileStorage.PressurePad
                     {
                         Log.Model.Warn("PressureDataSerializer.SaveDataToDisk: saving data to a file that does not have .pbuf extension");
                     }
-                    using (var fs = fi.OpenWrite())
+                    using (var fs = fi.Open(FileMode.Create))
                     {
                         SaveDataToStream(fpData, fs);
                     }
