@@ -16,9 +16,8 @@ namespace TelnoRen.Model.ProgramSettings.Hardware {
         public event Action SettingsChanged;
 
         public ForcePlateDeviceSettings() {
+            // The NI9237 setter forwards NI9237 changes through this object's SettingsChanged event.
             NI9237 = new NIDeviceSettings();
-            // Forwards NI9237 changes through this object's SettingsChanged event.
-            NI9237.SettingsChanged += () => SettingsChanged?.Invoke();
             // Defaults are a 20 s ring buffer and 70 ms subtracted. Zero-set accepts weight up to
             // 80, variation up to 1 and at least 10 samples.
             RingBufferTime = TimeSpan.FromSeconds(20);
@@ -57,7 +56,16 @@ namespace TelnoRen.Model.ProgramSettings.Hardware {
 
         /// <summary> Gets or sets the NI 9237 settings. </summary>
         /// <value> The NI 9237 settings. </value>
-        public NIDeviceSettings NI9237 { get; set; }
+        public NIDeviceSettings NI9237 {
+            get => _ni9237; set {
+                if (_ni9237 != null) { _ni9237.SettingsChanged -= OnNI9237SettingsChanged; }
+                _ni9237 = value;
+                if (_ni9237 != null) { _ni9237.SettingsChanged += OnNI9237SettingsChanged; }
+            }
+        }
+        private NIDeviceSettings _ni9237;
+
+        private void OnNI9237SettingsChanged() => SettingsChanged?.Invoke();
 
         /// <summary> True if this force plate is enabled. </summary>
         /// <value> The is enabled. </value>
