@@ -149,9 +149,14 @@ namespace TelnoRen.Model.ProgramSettings.Hardware
         public ForcePlateSettings()
         {
             NI9237 = new NIDeviceSettings();
-            // Subscribes the current delegate, which is null at this point, so later
-            // SettingsChanged handlers are not reached from NI9237.
-            NI9237.SettingsChanged += SettingsChanged;
+            // Forwards NI9237 changes to whichever SettingsChanged handlers are attached at the time.
+            NI9237.SettingsChanged += () =>
+            {
+                if (SettingsChanged != null)
+                {
+                    SettingsChanged();
+                }
+            };
             
             // Durations are kept as TimeSpan but written through the string properties below, e.g.
             // 20 seconds becomes "PT20S".
