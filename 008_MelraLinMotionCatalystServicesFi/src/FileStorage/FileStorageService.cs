@@ -233,7 +233,7 @@ public sealed class FileStorageService : IFileStorageService
         // including that dash.
         var idPart = string.IsNullOrWhiteSpace(id) ? "" : $"-{id}";
         // Example result: "Jane Doe - 2024-05-01 134502-pressure-PAD1.pbuf".
-        return PathHelper.SanitizePath(
+        return PathHelper.SanitizeFileName(
             $"{TruncateFullStudentName(studentFullName)} - {takeDateTime.ToString(DateTimeFormat)}-{dataType}{idPart.Truncate(18, "…")}{DataFileExtension}");
     }
 }
