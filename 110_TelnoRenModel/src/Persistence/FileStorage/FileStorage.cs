@@ -167,7 +167,7 @@ namespace TelnoRen.Model.Persistence.FileStorage
             // that several pads or plates of one student still get distinct, short names.
             var finalId = string.IsNullOrWhiteSpace(id) ? "" : "-" + id;
 
-            return PathHelper.SanitizePath(string.Format("{0} - {1:yyyy} {2:MM} {3:dd} {4:HH}{5:mm}{6:ss}-{7}{8}{9}",
+            return PathHelper.SanitizeFileName(string.Format("{0} - {1:yyyy} {2:MM} {3:dd} {4:HH}{5:mm}{6:ss}-{7}{8}{9}",
                 TruncateFullStudentName(studentFullName), takeDateTime, takeDateTime, takeDateTime, takeDateTime, takeDateTime, takeDateTime, dataType, finalId.Truncate(18, "…"), DataFileExtension),
                 "_");
         }
