@@ -113,6 +113,13 @@ namespace MotionCatalyst.Tests.Services.Files
         }
 
         [Fact]
+        public void Data_file_names_keep_no_directory_separator_of_the_student_name()
+        {
+            Assert.Equal("ACDC - 2024-05-01 134502-forceplate-FP1.pbuf",
+                FileStorageService.GetForceDataFileName(new ForcePlateIdentifier("FP1", ForcePlateDeviceType.NI9237), "AC/DC", SessionDate));
+        }
+
+        [Fact]
         public void Take_and_clip_file_names_fall_back_to_placeholders()
         {
             var take = new Take { Id = 42, Date = new DateTime(2024, 5, 1, 13, 45, 2) };
