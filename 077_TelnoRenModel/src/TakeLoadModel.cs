@@ -168,26 +168,24 @@ public sealed class TakeLoadModel : ITakeLoadModel
             throw new ArgumentException("File paths cannot be null or empty", nameof(filePaths));
         }
 
-        // The using disposes the worker as soon as this method returns, even though the same
-        // instance is returned and sent for processing.
-        using (var worker = new DatabaseImportWorker(_persistenceModel, _unitOfWork,
-            _activeStudentService.ActiveInstructorId, student, _sportActivityModel.Sport.Value, filePaths))
+        // The worker is returned and sent for processing, so it is not disposed here.
+        var worker = new DatabaseImportWorker(_persistenceModel, _unitOfWork,
+            _activeStudentService.ActiveInstructorId, student, _sportActivityModel.Sport.Value, filePaths);
+
+        worker.ItemComplete += (completedItemCount, itemCount, take, progress) =>
         {
-            worker.ItemComplete += (completedItemCount, itemCount, take, progress) =>
-            {
-	            _stackModel.Add(take.Id);
-	            if (progress.Percent.Equals(100.0 ))
-	            {
-		            // Video takes remain in library but shouldn't active
-		            if (take.Type != TakeTypeEnum.Video)
-			            actionAfterLoadOrImport?.Invoke(take, take.Session?.Student);
-	            }
-            };
+	        _stackModel.Add(take.Id);
+	        if (progress.Percent.Equals(100.0 ))
+	        {
+		        // Video takes remain in library but shouldn't active
+		        if (take.Type != TakeTypeEnum.Video)
+			        actionAfterLoadOrImport?.Invoke(take, take.Session?.Student);
+	        }
+        };
 
-            Messenger.Default.Send(new ProcessImportRecordingsMessage(worker));
+        Messenger.Default.Send(new ProcessImportRecordingsMessage(worker));
 
-            return worker;
-        }
+        return worker;
     }
 
     public bool ValidateAllFilesTakeExtension(string[] filePaths)
