@@ -231,11 +231,11 @@ public sealed class YouTubeTask : ITask, IDisposable
 
         using var dump = videoObservable.Subscribe(ClientUploadProgressChanged);
 
-        _job = _service.UploadVideo(new FileInfo(_mediaPath.FullName), _lessonName, _description,
-            _videoPrivacy, YouTubeService.VideoCategorySports, YouTubeService.TelnoRenGolfTags,
-            progress, _videoCts?.Token ?? default);
         try
         {
+            _job = _service.UploadVideo(new FileInfo(_mediaPath.FullName), _lessonName, _description,
+                _videoPrivacy, YouTubeService.VideoCategorySports, YouTubeService.TelnoRenGolfTags,
+                progress, _videoCts?.Token ?? default);
             var result = await _job.Start();
             _uploadedVideoLink = result.Uri;
             _uploadWasSuccessfull = true;
