@@ -211,9 +211,11 @@ public sealed class Office365EmailProvider : IEmailProvider, IDisposable
                     // Create a temporary file for the stream if it's not already a FileStream
                     var tempDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"));
                     System.IO.Directory.CreateDirectory(tempDir);
+                    // Only the name's last part is used, so the copy stays inside tempDir.
+                    var tempName = System.IO.Path.GetFileName(attachment.Name);
                     var tempFile = System.IO.Path.Combine(
                         tempDir, 
-                        string.IsNullOrEmpty(attachment.Name) ? $"attachment_{Guid.NewGuid():N}" : attachment.Name);
+                        string.IsNullOrEmpty(tempName) ? $"attachment_{Guid.NewGuid():N}" : tempName);
                             
                     await using (var tempFileStream = new System.IO.FileStream(
                         tempFile, 
