@@ -203,8 +203,10 @@ public sealed class Office365EmailProvider : IEmailProvider, IDisposable
                     // Create a temporary file to convert stream to FileStream
                     var tempDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
                     Directory.CreateDirectory(tempDir);
+                    // Only the name's last part is used, so the copy stays inside tempDir.
+                    var tempName = Path.GetFileName(attachment.Name);
                     var tempFile = Path.Combine(tempDir,
-                        string.IsNullOrEmpty(attachment.Name) ? $"attachment_{Guid.NewGuid():N}" : attachment.Name);
+                        string.IsNullOrEmpty(tempName) ? $"attachment_{Guid.NewGuid():N}" : tempName);
 
                     // The writing stream must be closed before the file is reopened for reading,
                     // otherwise the copied bytes might not be flushed.
