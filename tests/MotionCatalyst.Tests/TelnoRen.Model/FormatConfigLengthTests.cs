@@ -1,4 +1,5 @@
 using System.Globalization;
+using MelraLin.MotionCatalyst.DomainModel;
 using MotionCatalyst.Settings.Program;
 using TelnoRen.Model.UnitValue;
 using UnitsNet;
@@ -21,5 +22,13 @@ public sealed class FormatConfigLengthTests
             .GetDistanceFormatConfig(LengthUnit.Yard, CultureInfo.InvariantCulture, unitSuffix);
 
         Assert.Equal(expected, config.FormatValue(Length.FromYards(12.5), true));
+    }
+
+    [Theory]
+    [InlineData(UnitSystemType.Metric, MassUnit.Kilogram)]
+    [InlineData(UnitSystemType.Us, MassUnit.Pound)]
+    public void MassUnitFollowsTheUnitSystem(UnitSystemType units, MassUnit expected)
+    {
+        Assert.Equal(expected, units.GetMassUnit());
     }
 }
