@@ -745,7 +745,11 @@ namespace TelnoRen.Model.Common
         /// </summary>
         public int GetHashCode(object x)
         {
-            return x.GetHashCode() + ((DataVector)x).Items.GetHashCode();
+            DataVector vector = (DataVector) x;
+            int hash = vector.Count;
+            foreach (DataInfo info in vector.Items)
+                hash = unchecked(hash * 31 + info.GetHashCode());
+            return hash;
         }
 
         /// <summary>
