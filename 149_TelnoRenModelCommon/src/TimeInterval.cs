@@ -333,10 +333,10 @@ namespace TelnoRen.Model.Common
 
             TimeInterval interval = (TimeInterval)value;
 
-            // The duration is not stored; it is recomputed on read. Values round-trip through
-            // NullSafeGet only for whole-millisecond times, because each part is read back as a
-            // long.
-            parameter.Value = interval._startTime.TotalMilliseconds + "," + interval._endTime.TotalMilliseconds;
+            // The duration is not stored; it is recomputed on read. Each part is written as whole
+            // invariant milliseconds, because NullSafeGet reads it back as a long.
+            parameter.Value = (interval._startTime.Ticks / TimeSpan.TicksPerMillisecond).ToString(System.Globalization.CultureInfo.InvariantCulture) + "," +
+                              (interval._endTime.Ticks / TimeSpan.TicksPerMillisecond).ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public object DeepCopy(object value)
