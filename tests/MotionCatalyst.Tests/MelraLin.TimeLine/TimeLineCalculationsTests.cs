@@ -31,6 +31,21 @@ namespace MotionCatalyst.Tests.TimeLine
             Assert.Equal(TimeSpan.FromSeconds(expectedRootSeconds), root.Time);
         }
 
+        [Fact]
+        public void A_clip_time_in_a_nested_group_is_clamped_to_the_clip_before_the_group_offset()
+        {
+            var root = new TimeLineGroup("root");
+            var group = new TimeLineGroup("group");
+            var clip = new MelraLin.TimeLine.TimeLine("clip") { Duration = TimeSpan.FromSeconds(2) };
+            group.Add(clip);
+            root.Add(group);
+            root.SetTimeLineOffset(group, TimeSpan.FromSeconds(5));
+
+            var rootTime = TimeLineCalculations.CalcPosForNestedTimelineRelativeToRoot(root.GetPathTo(clip).ToList(), new SelfTime(TimeSpan.FromSeconds(1)), Clamp.Untrimmed, Clamp.None);
+
+            Assert.Equal(TimeSpan.FromSeconds(6), rootTime.Time);
+        }
+
         [Theory]
         [InlineData(7, Clamp.None, 5)]
         [InlineData(1, Clamp.None, -1)]
