@@ -86,7 +86,7 @@ namespace TelnoRen.Model.ProgramSettings.Program {
         public override string ToString() => Value.ToString();
 
         public void GetObjectData(SerializationInfo info, StreamingContext context) {
-            info.AddValue(nameof(Value), Value);
+            info.AddValue(nameof(Value), ToString(Value));
         }
 
         /// <summary>
