@@ -168,7 +168,7 @@ namespace TelnoRen.Video.Utilities
             if (timestamps.Count() == 1)
                 return timestamps;
 
-            var result = new List<TimeSpan>( timestamps.Count() - 1 );
+            var result = new List<TimeSpan>( Math.Max(0, timestamps.Count() - 1) );
             for ( int i = 1; i < timestamps.Count(); i++ )
             {
                 var thisTime = timestamps[ i ];
