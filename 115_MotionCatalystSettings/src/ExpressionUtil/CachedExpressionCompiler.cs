@@ -147,10 +147,8 @@ namespace MotionCatalyst.Settings.ExpressionUtil
             private static Func<TIn, TOut> CompileFromStaticMemberAccess(Expression<Func<TIn, TOut>> expr)
             {
                 var body = expr.Body;
-                while (body is UnaryExpression unary &&
-                       (unary.NodeType == ExpressionType.Convert ||
-                        unary.NodeType == ExpressionType.ConvertChecked ||
-                        unary.NodeType == ExpressionType.TypeAs))
+                if (body is UnaryExpression unary &&
+                    unary.NodeType == ExpressionType.Convert)
                 {
                     body = unary.Operand;
                 }
@@ -407,10 +405,8 @@ namespace MotionCatalyst.Settings.ExpressionUtil
             private Func<TIn, TOut> CompileFromStaticMemberAccess(Expression<Func<TIn, TOut>> expr)
             {
                 var body = expr.Body;
-                while (body is UnaryExpression unary &&
-                       (unary.NodeType == ExpressionType.Convert ||
-                        unary.NodeType == ExpressionType.ConvertChecked ||
-                        unary.NodeType == ExpressionType.TypeAs))
+                if (body is UnaryExpression unary &&
+                    unary.NodeType == ExpressionType.Convert)
                 {
                     body = unary.Operand;
                 }
