@@ -1,4 +1,7 @@
+using System.Globalization;
+using System.Xml.Serialization;
 using MotionCatalyst.Settings;
+using MotionCatalyst.Settings.Hardware;
 using MotionCatalyst.Settings.Program;
 using MotionCatalyst.Settings.Gui;
 using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.Calibration;
@@ -116,6 +119,41 @@ namespace MotionCatalyst.Tests.Settings
             Assert.True(settings.UpdateAndSaveIfNeeded(g => g.ForceVectors.ShowForceVectorsLive, false));
             Assert.Equal(1, saves);
             Assert.False(GeneralSettings.Load(path, throwOnFailure: true).ForceVectors.ShowForceVectorsLive);
+        }
+
+        [Fact]
+        public void A_change_to_the_NI_settings_of_a_loaded_force_plate_is_saved()
+        {
+            var path = _dir.PathOf("HardwareSettings.xml");
+            var hardware = HardwareSettings.Load(path);
+            hardware.ForcePlates.Add(new ForcePlateDeviceSettings());
+            hardware.Save();
+
+            var loaded = HardwareSettings.Load(path, throwOnFailure: true);
+            loaded.SetAutoSave();
+            loaded.ForcePlates[0].NI9237.SampleRate = 500;
+
+            Assert.Equal(500, HardwareSettings.Load(path, throwOnFailure: true).ForcePlates[0].NI9237.SampleRate);
+        }
+
+        [Fact]
+        public void A_fractional_gap_written_under_a_comma_decimal_culture_reads_back_unchanged()
+        {
+            var serializer = new XmlSerializer(typeof(DeviceLayoutSetting));
+            var text = new StringWriter();
+            var previous = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                serializer.Serialize(text, new DeviceLayoutSetting { Gap = UnitsNet.Length.FromMeters(0.015) });
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = previous;
+            }
+
+            var loaded = (DeviceLayoutSetting)serializer.Deserialize(new StringReader(text.ToString()));
+            Assert.Equal(0.015, loaded.Gap.Value.Meters, 9);
         }
 
         [Theory]
