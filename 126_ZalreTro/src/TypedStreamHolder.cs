@@ -90,10 +90,7 @@ internal sealed class TypedStreamHolder : StreamHolder
 	private byte[] ReadBytes(int count)
 	{
 		byte[] buffer = new byte[count];
-		if (BaseStream.Read(buffer, 0, count) != count)
-		{
-			throw new EndOfStreamException();
-		}
+		BaseStream.ReadExactly(buffer, 0, count);
 		return buffer;
 	}
 }
