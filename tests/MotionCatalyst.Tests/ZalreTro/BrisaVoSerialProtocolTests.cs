@@ -71,6 +71,24 @@ namespace MotionCatalyst.Tests.ZalreTro
             Assert.Equal(0x0200 + 16 * 2 + 1, frame.getData(1, 2));
         }
 
+        [Fact]
+        public void Acquisition_requests_again_after_a_short_reply()
+        {
+            // HI 1 is initialize's test capture; the reply to HI 2, the first of the acquisition, is cut short.
+            using var pad = new SimulatedPad("BrisaVo Ver 3 Rev A #SN: 01230\r\n", 4, 3) { ShortReplyTo = 2 };
+            var device = new BrisaVoDevice(new BrisaVoSettings(pad.PortName, new Size(4, 3), 2) { ReadingMode = MexReadingMode.SingleFrame, FramesPerRequest = 2 });
+            Assert.Equal(0, device.initialize());
+
+            device.start();
+            for (int i = 0; i < 100 && device.bufferCount() == 0; i++)
+                Thread.Sleep(20);
+            int buffered = device.bufferCount();
+            device.stop();
+            device.disconnect();
+
+            Assert.Equal(1, buffered);
+        }
+
         /// <summary>
         /// The pad side of a Linux pseudo-terminal; the device opens the slave as its port.
         /// </summary>
@@ -85,6 +103,7 @@ namespace MotionCatalyst.Tests.ZalreTro
             private readonly StringBuilder _pending = new StringBuilder();
             private int _framesPerRequest = 1;
             private readonly List<string> _commands = new List<string>();
+            private int _captures;
 
             public SimulatedPad(string versionReply, int width, int height)
             {
@@ -100,6 +119,9 @@ namespace MotionCatalyst.Tests.ZalreTro
             }
 
             public string PortName { get; }
+
+            /// <summary>The HI request (counted from 1) answered with only half its frames' bytes.</summary>
+            public int ShortReplyTo { get; set; }
 
             public string[] Commands
             {
@@ -139,7 +161,8 @@ namespace MotionCatalyst.Tests.ZalreTro
                     else if (text.StartsWith("HI"))
                     {
                         Consume("HI", 2);
-                        Write(Frames());
+                        byte[] frames = Frames();
+                        Write(++_captures == ShortReplyTo ? frames[..(frames.Length / 2)] : frames);
                     }
                     else if (text.Contains('\n'))
                     {
