@@ -35,14 +35,14 @@ namespace TelnoRen.Services.Logging
                     _prefix += " ";
                 }
 
-                // Inner events are re-raised through this wrapper's handlers; OnWarn is not
-                // forwarded here, so warnings from the inner logger never reach OnWarn subscribers
-                // of the wrapper.
-                _logger.OnDebug += OnDebug;
-                _logger.OnError += OnError;
-                _logger.OnFatal += OnFatal;
-                _logger.OnInfo += OnInfo;
-                _logger.OnTrace += OnTrace;
+                // Inner events are re-raised through this wrapper's handlers, read at raise time,
+                // so handlers subscribed to the wrapper later are reached too.
+                _logger.OnDebug += (message, e) => OnDebug?.Invoke(message, e);
+                _logger.OnError += (message, e) => OnError?.Invoke(message, e);
+                _logger.OnFatal += (message, e) => OnFatal?.Invoke(message, e);
+                _logger.OnInfo += (message, e) => OnInfo?.Invoke(message, e);
+                _logger.OnTrace += (message, e) => OnTrace?.Invoke(message, e);
+                _logger.OnWarn += (message, e) => OnWarn?.Invoke(message, e);
             }
 
             public event OnLogEventHandler OnDebug;
