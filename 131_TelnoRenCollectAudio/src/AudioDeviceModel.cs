@@ -376,6 +376,10 @@ namespace TelnoRen.Collect.Audio
             {
                 // The buffer is capturing before the first timer tick reads from it.
                 this._audioBuffer.Start(true);
+                int startPlayPos;
+                int startCapPos;
+                this._audioBuffer.GetCurrentPosition(out startPlayPos, out startCapPos);
+                this._lastReadPos = startCapPos;
                 this._audioTimer.Start();
                 this._running = true;
             }
