@@ -512,10 +512,9 @@ namespace TelnoRen.Collect.Devices.PressurePad.BrisaVo
             }
 
             var actualNumOfFrames = framesCount + 1;
-            // The denominator is framesCount rather than framesCount - 1, so the last frame lands
-            // one step short of "now". Example: 4 frames, last = 0 ms, now = 100 ms gives 0, 25,
-            // 50 and 75 ms. Frame 0 lands on the previous batch's final timestamp.
-            var lerp = MathUtils.Lerp(i, 0, actualNumOfFrames - 1, lastSampleTime.Value.Ticks, now.Ticks);
+            // Point 0 is the previous batch's final timestamp and the last frame lands on "now".
+            // Example: 4 frames, last = 0 ms, now = 100 ms gives 25, 50, 75 and 100 ms.
+            var lerp = MathUtils.Lerp(i + 1, 0, actualNumOfFrames - 1, lastSampleTime.Value.Ticks, now.Ticks);
 
             return TimeSpan.FromTicks(Convert.ToInt64(lerp));
         }
