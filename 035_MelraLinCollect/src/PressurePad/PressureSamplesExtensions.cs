@@ -40,7 +40,7 @@ public static class PressureSamplesExtensions
         // columns.
         int   innerCircleRadius          = Math.Min(pressurePadLayout.InternalPadRows, pressurePadLayout.InternalPadColumns) / 2;
         int   outerCircleRadius          = centerCircleRadiusInPadCells;
-        int   centerRowCell              = pressurePadLayout.InternalPadColumns / 2;
+        int   centerRowCell              = pressurePadLayout.InternalPadRows / 2;
 
         foreach (PressureSample sample in samples)
         {
@@ -55,14 +55,14 @@ public static class PressureSamplesExtensions
                     {
                         case InternalPadLayoutType.SinglePad:
                             isCoveredByLeftOrSingleCenterPattern = true;
-                            rightCenterCircleEdgeCell            = pressurePadLayout.Rows / 2;
+                            rightCenterCircleEdgeCell            = pressurePadLayout.Columns / 2;
                             break;
                         case InternalPadLayoutType.DualSideBySidePads:
                             // With two pads, the left half of the columns uses the left or single
                             // pad multipliers and the right half uses the right pad multipliers.
                             isCoveredByLeftOrSingleCenterPattern = columnCell < sample.Columns / 2;
                             rightCenterCircleEdgeCell = isCoveredByLeftOrSingleCenterPattern
-                                                            ? pressurePadLayout.InternalPadRows / 2
+                                                            ? pressurePadLayout.InternalPadColumns / 2
                                                             : Convert.ToInt16(1.5 * pressurePadLayout.InternalPadColumns);
                             break;
                         // Any layout not handled above throws, and it does so for every cell, so
