@@ -258,8 +258,8 @@ namespace TelnoRen.Collect.Devices.LaunchMonitor
           BackSpinRpm = spinData.BackSpinRpm,
           SideSpinRpm = spinData.SideSpinRpm
       };
-      spinData.BackSpinRpm = temp.BackSpinRpm;
-      spinData.SideSpinRpm = temp.SideSpinRpm;
+      _ballStart.BackSpinRpm = temp.BackSpinRpm;
+      _ballStart.SideSpinRpm = temp.SideSpinRpm;
 
       // In wait for spin mode the spin event starts the flight calculation, using the launch
       // values stored by the last shot event.
@@ -429,8 +429,8 @@ namespace TelnoRen.Collect.Devices.LaunchMonitor
             break;
           }
 
-          // This iterates over the whole array, whatever count was returned in numSeg.
-          foreach (var pos in fsLibBallPositions)
+          // This iterates over only the count that was returned in numSeg.
+          foreach (var pos in fsLibBallPositions.Take(numSeg))
           {
             if (pos.Y < 0.0f)
             {
