@@ -292,6 +292,8 @@ namespace MelraLin.Collect.NI
 			lock (_dataLock)
 			{
 				_muxer.Clear();
+				_frameBuffer.DequeueAll();
+				_latestReadFrame = null;
 			}
 		}
 
