@@ -469,9 +469,9 @@ public sealed class ForcePlateStreamerNI : ForcePlate.IForcePlateStreamer, Syste
         // Every public entry point is marshalled onto the synchronizer thread, so task and state
         // changes run on one thread.
         if (_synchronizer.InvokeRequired) return _synchronizer.Invoke(Start) as System.IDisposable;
+        if (Measuring) throw new System.InvalidOperationException("Already streaming");
         try
         {
-            if (Measuring) throw new System.InvalidOperationException("Already streaming");
             Clear();
 
             // Stop & restart is done to make sure buffers are set to initial condition
