@@ -41,6 +41,18 @@ public sealed class HardwareSystemConnectivityServiceNI
             .Delay(5.s())
             .OnItemAdded(v =>
             {
+                // The resolver must be registered before any DAQmx call below.
+                NISDK.InitializeSDK();
+                try
+                {
+                    if (!NISDK.IsAvailable())
+                        return;
+                }
+                catch (System.IO.FileNotFoundException)
+                {
+                    return;
+                }
+
                 _devices.Edit(l =>
                 {
                     // Sorting makes the joined identifier the same whatever order the SDK lists
