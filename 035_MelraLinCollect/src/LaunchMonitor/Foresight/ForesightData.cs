@@ -37,8 +37,7 @@ namespace MelraLin.Collect.LaunchMonitor.Foresight
         public double BackSpinRpm;
         public double ElevationDegrees;
         /// <summary>
-        /// Despite its name, this holds the SDK's SecondsSinceContact divided by 1000; for example,
-        /// 2.5 becomes 0.0025.
+        /// The SDK's SecondsSinceContact multiplied by 1000; for example, 2.5 becomes 2500.
         /// </summary>
         public double MsSinceContact;
         public double SideSpinRpm;
@@ -67,7 +66,7 @@ namespace MelraLin.Collect.LaunchMonitor.Foresight
             BackSpinRpm = shotData.BackSpinRpm;
             SideSpinRpm = shotData.SideSpinRpm;
             TotalSpinRpm = shotData.TotalSpinRpm;
-            MsSinceContact = shotData.SecondsSinceContact/1000.0;
+            MsSinceContact = shotData.SecondsSinceContact*1000.0;
             
         }
 
