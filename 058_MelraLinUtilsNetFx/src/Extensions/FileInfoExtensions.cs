@@ -160,9 +160,8 @@ namespace MelraLin.Utils.NetFx.Extensions
                 throw new ArgumentNullException(nameof(dir));
             }
 
-            // FileInfo.ToString returns the path it was built with, which must be absolute to pass
-            // the check above.
-            return RelativeToDir(file.ToString(), dir);
+            // FullName is absolute even for a FileInfo built from a relative path.
+            return RelativeToDir(file.FullName, dir);
         }
     }
 }
