@@ -65,20 +65,19 @@ namespace MelraLin.Collect.ForesightGC2.Sim
         private bool _isDisposed;
 
 
+        // assume local simulator on this windows machine.
         public ForesightClientListener()
+            : this(".")
         {
-
-            // assume local simulator on this windows machine.
-            Initialize(".");
-
-            _queueHandleMsgThread = new Thread(QueueHandleMsgThread);
-            _runQueueThread = true;
-            _queueHandleMsgThread.Start();
         }
 
         public ForesightClientListener(string serverName)
         {
             Initialize(serverName);
+
+            _queueHandleMsgThread = new Thread(QueueHandleMsgThread);
+            _runQueueThread = true;
+            _queueHandleMsgThread.Start();
         }
 
 
@@ -101,8 +100,13 @@ namespace MelraLin.Collect.ForesightGC2.Sim
                 // singal queue thread to stop running., then set handle so it realizes this.
                 _runQueueThread = false;
                 // The Set wakes the queue thread so it rechecks _runQueueThread and leaves its
-                // loop.
+                // loop; the event is disposed only once that thread has ended, unless Dispose runs
+                // on it from an event handler, which returns to the loop check and ends too.
                 _queueEvent.Set();
+                if (Thread.CurrentThread != _queueHandleMsgThread)
+                {
+                    _queueHandleMsgThread.Join();
+                }
                 lock (_queueLock)
                 {
                     _isDisposed = true;
