@@ -77,6 +77,12 @@ namespace MelraLin.Collect.LaunchMonitor.Foresight.Sim
                 // loop instead of waiting again.
                 _runQueueThread = false;
                 _queueEvent.Set();
+                // The event is disposed only once the queue thread has ended, so it never waits on
+                // a disposed event; not when Dispose runs on that thread from an event handler.
+                if (Thread.CurrentThread != _queueHandleMsgThread)
+                {
+                    _queueHandleMsgThread.Join();
+                }
 
                 lock (_queueLock)
                 {
