@@ -81,6 +81,12 @@ namespace MotionCatalyst.Tests.MelraLinUtils
         }
 
         [Fact]
+        public void FirstIndexBy_also_tests_a_zero_item()
+        {
+            Assert.Equal(1, new[] { -1, 0, 1 }.FirstIndexBy(v => v >= 0));
+        }
+
+        [Fact]
         public void Lerp_maps_and_clamps_between_intervals()
         {
             var source = new Interval<double>(0, 10);
