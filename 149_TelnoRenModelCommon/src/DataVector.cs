@@ -793,7 +793,7 @@ namespace TelnoRen.Model.Common
                         string stringValue = info.Time.TotalMilliseconds + "\t" + info.GetValueString(new CultureInfo("en-US"));
                         sb.AppendLine(stringValue);
                     }
-                    ((IDataParameter) cmd.Parameters[index]).Value = sb;
+                    ((IDataParameter) cmd.Parameters[index]).Value = sb.ToString();
                 }
             }
         }
