@@ -115,7 +115,8 @@ namespace TelnoRen.Common
             {
                 // Every element goes through Add, so when the source is longer than Capacity only
                 // the last Capacity elements are kept.
-                foreach (var element in otherVector.Elements)
+                var source = otherVector is RingDataVector otherRing ? otherRing.Elements : otherVector.Elements;
+                foreach (var element in source)
                 {
                     Add(element);
                 }
