@@ -247,9 +247,12 @@ namespace TelnoRen.Model.Persistence.DB.Entities.ForcePlate
         {
             lock (SyncRoot)
             {
-                // Count is not reduced when channels are removed, so it can exceed the actual data
-                // length.
                 ChannelData.Remove(channel);
+                Count = 0;
+                foreach (RingDataVector fdv in ChannelData.Values)
+                {
+                    Count = Math.Min(Math.Max(Count, fdv.Count), Capacity);
+                }
             }
         }
 
