@@ -275,6 +275,11 @@ namespace TelnoRen.Model.Persistence.FileStorage.ForcePlate
             lock (SyncRoot)
             {
                 ChannelData.Remove(channel);                
+                Count = 0;
+                foreach (RingDataVector vector in ChannelData.Values)
+                {
+                    Count = Math.Min(Math.Max(Count, vector.Count), Capacity);
+                }
             }            
         }
         /// <summary>
