@@ -142,6 +142,8 @@ namespace TelnoRen.Model
             {
                 ClearDeviceConflict(device);
             }
+
+            State = IsConflicted ? ConnectivityState.Conflicted : ConnectivityState.Connected;
         }
 
         /// <summary>
