@@ -158,5 +158,15 @@ namespace MotionCatalyst.Tests.DalretixCommon
             Assert.Null(Numerics.FindFirstPositivePeak(data, Ms(1), Ms(20), 30, 40));
             Assert.Throws<ArgumentException>(() => Numerics.FindFirstPositivePeak(new List<AnalyzeInfo1D>(), Ms(1), Ms(2), 0, 1));
         }
+
+        [Fact]
+        public void First_positive_peak_is_the_top_of_a_symmetric_peak_and_null_without_a_top()
+        {
+            // Top 4 at 4 ms between bottoms at 1 and 7 ms; its central slope is zero.
+            var peak = Numerics.FindFirstPositivePeak(Analysis(0, 0, 0, 1, 4, 1, 0, 0, 0), Ms(1), Ms(20), 3, 20);
+
+            Assert.Equal(Ms(4), peak.Time);
+            Assert.Null(Numerics.FindFirstPositivePeak(Analysis(0, 1, 2, 3, 4), Ms(1), Ms(20), 3, 20));
+        }
     }
 }
