@@ -113,6 +113,22 @@ namespace MotionCatalyst.Tests.ProgramSettings
         }
 
         [Fact]
+        public void A_loaded_force_plate_saves_a_changed_ni_sample_rate_once_auto_save_is_on()
+        {
+            var path = PathOf("HardwareSettings.xml");
+            var plateId = new ForcePlateIdentifier("FP-1", ForcePlateDeviceType.NI9237);
+            var settings = HardwareSettings.Load(path);
+            settings.GetOrCreateForcePlateSettings(plateId);
+            settings.Save();
+
+            var loaded = HardwareSettings.Load(path);
+            loaded.SetAutoSave();
+            loaded.GetForcePlateSettings(plateId).NI9237.SampleRate = 250;
+
+            Assert.Equal(250, HardwareSettings.Load(path).GetForcePlateSettings(plateId).NI9237.SampleRate);
+        }
+
+        [Fact]
         public void A_device_layout_keeps_plate_positions_in_meters_and_the_active_layout_is_found_again()
         {
             var path = PathOf("DeviceLayoutSettings.xml");
