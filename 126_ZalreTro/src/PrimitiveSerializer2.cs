@@ -118,20 +118,6 @@ internal sealed class PrimitiveSerializer2 : StreamHolder
         throw new ArgumentException(ResourceStrings.LookupString(1965463433), ResourceStrings.LookupString(1965459521));
     }
 
-    private static void ReadFully(Stream stream, byte[] buffer, int count)
-    {
-        int offset = 0;
-        while (offset < count)
-        {
-            int read = stream.Read(buffer, offset, count - offset);
-            if (read <= 0)
-            {
-                throw new EndOfStreamException();
-            }
-            offset += read;
-        }
-    }
-
     internal static object ReadPrimitive(Stream stream, SerializedType type)
     {
         byte[] buffer = new byte[8];
@@ -139,31 +125,31 @@ internal sealed class PrimitiveSerializer2 : StreamHolder
         {
 			case SerializedType.Boolean:
 				{
-					ReadFully(stream, buffer, 1);
+					stream.ReadExactly(buffer, 0, 1);
 					return BitConverter.ToBoolean(buffer, 0);
 				}
 
 			case SerializedType.Char:
 				{
-					ReadFully(stream, buffer, 2);
+					stream.ReadExactly(buffer, 0, 2);
 					return BitConverter.ToChar(buffer, 0);
 				}
 
 			case SerializedType.DateTime:
 				{
-					ReadFully(stream, buffer, 8);
+					stream.ReadExactly(buffer, 0, 8);
 					return new DateTime(BitConverter.ToInt64(buffer, 0));
 				}
 
 			case SerializedType.Double:
 				{
-					ReadFully(stream, buffer, 8);
+					stream.ReadExactly(buffer, 0, 8);
 					return BitConverter.ToDouble(buffer, 0);
 				}
 
 			case SerializedType.Single:
 				{
-					ReadFully(stream, buffer, 4);
+					stream.ReadExactly(buffer, 0, 4);
 					return BitConverter.ToSingle(buffer, 0);
 				}
 
@@ -179,43 +165,43 @@ internal sealed class PrimitiveSerializer2 : StreamHolder
 
 			case SerializedType.Int16:
 				{
-					ReadFully(stream, buffer, 2);
+					stream.ReadExactly(buffer, 0, 2);
 					return BitConverter.ToInt16(buffer, 0);
 				}
 
 			case SerializedType.UInt16:
 				{
-					ReadFully(stream, buffer, 2);
+					stream.ReadExactly(buffer, 0, 2);
 					return BitConverter.ToUInt16(buffer, 0);
 				}
 
 			case SerializedType.Int32:
 				{
-					ReadFully(stream, buffer, 4);
+					stream.ReadExactly(buffer, 0, 4);
 					return BitConverter.ToInt32(buffer, 0);
 				}
 
 			case SerializedType.UInt32:
 				{
-					ReadFully(stream, buffer, 4);
+					stream.ReadExactly(buffer, 0, 4);
 					return BitConverter.ToUInt32(buffer, 0);
 				}
 
 			case SerializedType.Int64:
 				{
-					ReadFully(stream, buffer, 8);
+					stream.ReadExactly(buffer, 0, 8);
 					return BitConverter.ToInt64(buffer, 0);
 				}
 
 			case SerializedType.UInt64:
 				{
-					ReadFully(stream, buffer, 8);
+					stream.ReadExactly(buffer, 0, 8);
 					return BitConverter.ToUInt64(buffer, 0);
 				}
 
 			case SerializedType.TimeSpan:
 				{
-					ReadFully(stream, buffer, 8);
+					stream.ReadExactly(buffer, 0, 8);
 					return new TimeSpan(BitConverter.ToInt64(buffer, 0));
 				}
 
