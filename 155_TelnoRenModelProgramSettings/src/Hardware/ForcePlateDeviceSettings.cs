@@ -16,7 +16,8 @@ namespace TelnoRen.Model.ProgramSettings.Hardware {
         public event Action SettingsChanged;
 
         public ForcePlateDeviceSettings() {
-            // The NI9237 setter forwards NI9237 changes through this object's SettingsChanged event.
+            // The NI9237 setter forwards NI9237 changes through this object's SettingsChanged
+            // event.
             NI9237 = new NIDeviceSettings();
             // Defaults are a 20 s ring buffer and 70 ms subtracted. Zero-set accepts weight up to
             // 80, variation up to 1 and at least 10 samples.

@@ -149,7 +149,8 @@ namespace TelnoRen.Model.ProgramSettings.Hardware
         public ForcePlateSettings()
         {
             NI9237 = new NIDeviceSettings();
-            // Forwards NI9237 changes to whichever SettingsChanged handlers are attached at the time.
+            // Forwards NI9237 changes to whichever SettingsChanged handlers are attached at the
+            // time.
             NI9237.SettingsChanged += () =>
             {
                 if (SettingsChanged != null)
