@@ -31,12 +31,9 @@ namespace ZalreTro {
         /// <param name="gain">Default frame properties - sensor gain used to record this frame</param>
         /// <param name="delay">Default frame properties - sensor delay used to record this frame</param>
         public CalibrationFrame(int width, int height, ushort[] data, double scale, CalibrationFrameType type, double psi,  int gain, int delay)
-            : base(width, height, data, DateTime.Now, gain, delay) {
+            : this(width, height, data, scale, type, psi, gain, delay, DateTime.Now) {
 
-            // The time stamp passed to the base is DateTime.Now, so it is the construction time.
-            this.type = type;
-            this.psi = psi;
-            this.Scale = scale;
+            // The time stamp passed on is DateTime.Now, so it is the construction time.
         }
 
         private CalibrationFrame(int width, int height, ushort[] data, double scale, CalibrationFrameType type, double psi, int gain, int delay, DateTime time)
