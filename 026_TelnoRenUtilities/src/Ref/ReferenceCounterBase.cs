@@ -41,8 +41,8 @@ public abstract class ReferenceCounterBase
 
     /// <summary>
     ///     Adds one to <paramref name="counter" /> only while it is above zero, the shared body of
-    ///     <see cref="TryUse()" />. Uses compare-and-swap instead of increment-and-undo, so a disposed
-    ///     counter is never briefly seen as 1 by other threads.
+    ///     <see cref="TryUse()" />. Uses compare-and-swap instead of increment-and-undo, so a
+    ///     disposed counter is never briefly seen as 1 by other threads.
     /// </summary>
     protected static bool TryIncrementIfPositive(ref long counter)
     {
