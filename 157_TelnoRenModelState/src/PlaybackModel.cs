@@ -601,10 +601,15 @@ namespace TelnoRen.Model.State
 
         /// <summary>
         /// Only drops the service reference. Stop and ForceGuiUpdate return early afterwards. Event
-        /// subscriptions made in the constructor are not removed here.
+        /// subscriptions made in the constructor are removed when disposing.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
+            if (disposing && _videoPlaybackService != null)
+            {
+                _videoPlaybackService.PlaybackUpdate -= HandleVideoEvent;
+                _videoPlaybackService.Error -= HandleVideoError;
+            }
             _videoPlaybackService = null;
         }
 
