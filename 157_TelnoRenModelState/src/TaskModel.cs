@@ -107,6 +107,7 @@ namespace TelnoRen.Model.State
                 // TaskCancelled again without changing the count.
                 _tasks.Remove(task);
             }
+            SetUnresolvedIssueState();
             if (TaskCancelled != null)
             {
                 TaskCancelled(task);
