@@ -271,13 +271,13 @@ namespace TelnoRen.Model.State
             get { return _activeStudent; }
             set
             {
-                // Setting null when a student is already active throws on FullName in the log line
-                // after the field is updated, so ActiveStudentChanged is not raised.
+                // Setting null when a student is already active logs no name, and
+                // ActiveStudentChanged is raised with null.
                 if (_activeStudent == value)
                     return;
 
                 _activeStudent = value;
-                TelnoRen.Common.Log.Debug("Active student changed to: " + _activeStudent.FullName);
+                TelnoRen.Common.Log.Debug("Active student changed to: " + (_activeStudent != null ? _activeStudent.FullName : "none"));
                 if (ActiveStudentChanged != null)
                     ActiveStudentChanged(_activeStudent);
             }
