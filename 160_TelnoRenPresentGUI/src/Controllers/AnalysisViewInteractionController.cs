@@ -172,7 +172,7 @@ namespace TelnoRen.Present.GUI.Controllers
 
             // EVENT HANDLERS FOR REPORT SWING
             this.m_AnalysisView.SingleSwingView.ViewportControl.ReportButton.Click += this.ReportButton_Click;
-            this.m_AnalysisView.SingleSwingView.ViewportControl.ReportButton.Click += this.ReportButton_Click;
+            this.m_AnalysisView.TwoSwingView.ViewportControlA.ReportButton.Click += this.ReportButton_Click;
 
             this.m_AnalysisView.VideoControlControl.LockToggleButton.Click += this.LockToggleButton_Click;
 
@@ -283,7 +283,7 @@ namespace TelnoRen.Present.GUI.Controllers
             // Any mode other than SingleSwing selects the two swing tab.
             if (mode == ViewMode.SingleSwing)
             {
-                m_AnalysisView.AnalysisTab.SelectedItem = m_AnalysisView.AnalysisTab;
+                m_AnalysisView.AnalysisTab.SelectedIndex = 0;
             }
             else
             {
