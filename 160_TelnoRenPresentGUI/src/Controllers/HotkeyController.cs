@@ -112,6 +112,7 @@ namespace TelnoRen.Present.GUI.Controllers
                         {
                             mainGui.AnalysisView.InteractionController.PlayBackController.Pause();
                         }
+                        e.Handled = true;
                         break;
                     case Key.Right:
                         // Shift has to be the only modifier. With Ctrl+Shift held, the key steps a
@@ -124,6 +125,7 @@ namespace TelnoRen.Present.GUI.Controllers
                         {
                             mainGui.AnalysisView.InteractionController.PlayBackController.StepFrames(1);
                         }
+                        e.Handled = true;
                         break;
                     case Key.Left:
                         if (Keyboard.Modifiers == ModifierKeys.Shift)
@@ -134,6 +136,7 @@ namespace TelnoRen.Present.GUI.Controllers
                         {
                             mainGui.AnalysisView.InteractionController.PlayBackController.StepFrames(-1);
                         }
+                        e.Handled = true;
                         break;
                     case Key.A:
                         break;
