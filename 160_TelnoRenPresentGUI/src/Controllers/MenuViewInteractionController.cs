@@ -141,9 +141,8 @@ namespace TelnoRen.Present.GUI.Controllers
 
         public List<MenuElement> MenuElements
         {
-            // Each get replaces the stored list with a new empty one, so reading this property
-            // drops the elements the handlers loop over.
-            get { return menuElements = new List<MenuElement>(); }
+            // Returns the stored list of elements the handlers loop over.
+            get { return menuElements; }
         }
 
         private void FacilityButton_Click(object sender, RoutedEventArgs e)
