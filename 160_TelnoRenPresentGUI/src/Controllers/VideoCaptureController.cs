@@ -140,7 +140,8 @@ namespace TelnoRen.Present.GUI.Controllers
 
         ~VideoCaptureController()
         {
-            Unload();
+            if (_loaded)
+                _ownerWindow.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(Unload));
         }
         bool _loaded  =  false;
         VideoControlControl _videoControlControl;
@@ -195,8 +196,9 @@ namespace TelnoRen.Present.GUI.Controllers
                 {
                     LoadAutoSwingCapture();
 
-                    // StartBuffering can run more than once, and each run adds another
-                    // subscription here, while Unload removes only one.
+                    // StartBuffering can run more than once, so any earlier subscription is
+                    // removed before subscribing again, leaving only one for Unload to remove.
+                    _autoSwing.AutoSwingCaptureEvents -= new AutoSwingCaptureEventDelegate(autoSwing_AutoSwingCaptureEvents);
                     _autoSwing.AutoSwingCaptureEvents += new AutoSwingCaptureEventDelegate(autoSwing_AutoSwingCaptureEvents);
 
                     _autoSwing.StartBuffering();
