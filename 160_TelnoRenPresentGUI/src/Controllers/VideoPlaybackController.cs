@@ -69,12 +69,11 @@ namespace TelnoRen.Present.GUI.Controllers
         }
 
         /// <summary>
-        /// The finalizer unloads so that the playback service is disposed even if Unload was never
-        /// called.
+        /// The finalizer disposes the playback service even if Unload was never called.
         /// </summary>
         ~VideoPlaybackController()
         {
-            Unload();
+            DisposeUtils.Dispose(ref _videoPlayback);
         }
 
         public void LockVideoBookmarks()
@@ -416,7 +415,7 @@ namespace TelnoRen.Present.GUI.Controllers
                                 _twoSwingView.VideoB.Sync.SyncSliderValue = _videoPlayback.GraphPlaybackControl.GetClipTempPosition(4 /*B, clip 0*/);
                                 _twoSwingView.VideoB.Sync.SyncSliderMax = _videoPlayback.GraphPlaybackControl.GetDurationForClip(4 /*B, clip 0*/);
                                 _twoSwingView.VideoB.Sync.SyncSliderTickFrequency = _videoPlayback.GraphPlaybackControl.GetFrameTimeForClip(4 /*B, clip 0*/);
-                                StateModel.Instance.Workspace.TotalDurationTakeA = _videoPlayback.GraphPlaybackControl.GetDurationForClip(4 /*B, clip 0*/);
+                                StateModel.Instance.Workspace.TotalDurationTakeB = _videoPlayback.GraphPlaybackControl.GetDurationForClip(4 /*B, clip 0*/);
 
                                 _videoSliderControl.SyncTimeA = _videoPlayback.GraphPlaybackControl.GetClipSyncPosition(0);
                                 _videoSliderControl.SyncTimeB = _videoPlayback.GraphPlaybackControl.GetClipSyncPosition(4);
@@ -542,8 +541,9 @@ namespace TelnoRen.Present.GUI.Controllers
         {
             if (_wasPlaying)
             {
-                _videoPlayback.GraphPlaybackControl.Pause();
+                _videoPlayback.GraphPlaybackControl.Play();
             }
+            _wasPlaying = false;
         }
 
         private void VideoSliderControl_BookMarkStartDrag()
