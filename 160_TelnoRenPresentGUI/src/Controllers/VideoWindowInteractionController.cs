@@ -489,8 +489,11 @@ namespace TelnoRen.Present.GUI.Controllers
                 this.DrawingTool = DrawingController.Tool.Text;
             }
 
-            _dragSeekingEnabled = false;
-            this.SyncTool = false;
+            if (button != this._toolsGroupBox.ClearButton)
+            {
+                _dragSeekingEnabled = false;
+                this.SyncTool = false;
+            }
             this._toolsGroupBox.DeToggleAllButtonsExcept(button);
 
             // if we are un-checking a button, deselect current tool
