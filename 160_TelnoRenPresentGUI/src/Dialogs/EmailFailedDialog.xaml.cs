@@ -16,7 +16,7 @@ namespace TelnoRen.Present.GUI.Dialogs
             // Insert code required on object creation below this point.
             Loaded += EmailFailedDialogLoaded;
             DataContextChanged += EmailFailedDialogDataContextChanged;
-            DragMove();
+            MouseLeftButtonDown += (s, e) => DragMove();
         }
 
         private void EmailFailedDialogDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
