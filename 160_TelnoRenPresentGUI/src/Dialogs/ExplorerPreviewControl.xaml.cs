@@ -57,6 +57,10 @@ namespace TelnoRen.Present.GUI.Dialogs
 
         private void HandleDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            // While unloaded nothing is bound; HandleLoaded binds the current DataContext.
+            if (_vm == null && !IsLoaded)
+                return;
+
             Unbind(e.OldValue);
 
             Bind(e.NewValue);
@@ -249,6 +253,8 @@ namespace TelnoRen.Present.GUI.Dialogs
         private void HandleLoaded(object sender, RoutedEventArgs e)
         {
             // Rebuilds on load so the box reflects whichever VM and take are bound by then.
+            if (_vm == null)
+                Bind(DataContext);
             UpdateComments();
         }
     }
