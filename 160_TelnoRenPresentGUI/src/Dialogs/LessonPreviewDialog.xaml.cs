@@ -39,7 +39,7 @@ namespace TelnoRen.Present.GUI.Dialogs
 
             // Closed and Dispose both pass the currently bound view model, so Unbind's check holds
             // and a second call sees null and does nothing.
-            Closed += (o, args) => Unbind(_vm);
+            Closed += (o, args) => { timer.Stop(); Unbind(_vm); };
 
             // Covers a DataContext already present at construction; later changes arrive through
             // HandleDataContextChanged. With no view model here, Bind returns without subscribing.
@@ -50,6 +50,7 @@ namespace TelnoRen.Present.GUI.Dialogs
 
         public void Dispose()
         {
+            timer.Stop();
             Unbind(_vm);
         }
 
