@@ -72,7 +72,7 @@ namespace TelnoRen.Present.GUI.Dialogs
                     
                     break;
                 // The ViewPort cases persist a new session holding the open take before reporting,
-                // but leave student and instructor null, so no report is produced for them.
+                // and report it for the active student and instructor.
                 case ReportType.ViewPortA:
                     
                     
@@ -81,6 +81,8 @@ namespace TelnoRen.Present.GUI.Dialogs
                         session = new Session();
                         db.Repository.AddSessionToStudent(state.ActiveStudent, session);
                         db.Repository.AddTakeToSession(session, state.ActivePlaybackTakeA);
+                        student = state.ActiveStudent;
+                        instructor = state.ActiveInstructor;
                         // Flushes so the new session and its take link are written before the
                         // analysis is read.
                         db.Repository.FlushScope();
@@ -99,6 +101,8 @@ namespace TelnoRen.Present.GUI.Dialogs
                         session = new Session();
                         db.Repository.AddSessionToStudent(state.ActiveStudent, session);
                         db.Repository.AddTakeToSession(session, state.ActivePlaybackTakeB);
+                        student = state.ActiveStudent;
+                        instructor = state.ActiveInstructor;
                         db.Repository.FlushScope();
                         analysis.Add(AnalysisModel.Instance.GetAnalysis(state.ActivePlaybackTakeB));
                     }
