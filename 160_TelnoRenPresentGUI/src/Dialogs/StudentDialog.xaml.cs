@@ -104,8 +104,8 @@ namespace TelnoRen.Present.GUI.Dialogs
         {
             ShowDialog();
             // Returns the Student of the item passed in, not one read back from the view model; it
-            // throws InvalidCastException if that item is a group.
-            return _studentOrGroup == null ? null : ((IStudentVM)_studentOrGroup).Student;
+            // returns null if that item is a group.
+            return _studentOrGroup == null || !_studentOrGroup.IsStudent ? null : ((IStudentVM)_studentOrGroup).Student;
         }
 
     }
