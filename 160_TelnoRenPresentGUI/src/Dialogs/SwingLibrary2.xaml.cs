@@ -77,6 +77,13 @@ namespace TelnoRen.Present.GUI.Dialogs
 			// Closing stops playback first, then releases the preview service; the field is passed
 			// by ref so it ends up cleared.
 			DisposeUtils.Dispose(ref _videoPreview);
+			if (_libraryVM != null)
+			{
+				_libraryVM.CloseLibrary -= VMCloseLibrary;
+				_libraryVM.ScrollIntoView -= LibraryVM_ScrollIntoView;
+				_libraryVM.SelectedTakeChanged -= LibraryVMSelectedTakeChanged;
+				_libraryVM.UpdatingLibrary -= LibraryVMUpdatingLibrary;
+			}
 		}
 
 		void SwingLibrary2DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -170,7 +177,8 @@ namespace TelnoRen.Present.GUI.Dialogs
 		private void VMCloseLibrary()
 		{
 			ExplorerPreviewControl.TakeMediaElement.Close();
-			// Only this subscription is removed here; the other view-model events stay attached.
+			// Only this subscription is removed here; the other view-model events are removed when
+			// the window closes.
 			_libraryVM.UpdatingLibrary -= LibraryVMUpdatingLibrary;
 			// A null cursor clears any cursor override left by a drag before the window closes.
 			Mouse.SetCursor(null);
