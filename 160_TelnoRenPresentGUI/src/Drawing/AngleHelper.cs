@@ -103,7 +103,7 @@ namespace TelnoRen.Present.GUI.Drawing
             // Line 1 end points.
             Point a = MountPoint(l1, l2),
                     b = new Point((int)l1.X1, (int)l1.Y1).Equals(a) ? new Point((int)l1.X2, (int)l1.Y2) : new Point((int)l1.X1, (int)l1.Y1),
-                    c = new Point((int)l2.X1, (int)l2.Y1).Equals(a) ? new Point((int)l2.X2, (int)l2.Y2) : new Point((int)l2.X1, (int)l2.Y1);
+                    c = IsInMount(new Point((int)l2.X1, (int)l2.Y1), a) ? new Point((int)l2.X2, (int)l2.Y2) : new Point((int)l2.X1, (int)l2.Y1);
 
             // vector 1
             double a1 = b.X;
@@ -384,16 +384,16 @@ namespace TelnoRen.Present.GUI.Drawing
             double da = d2 - d1;
 
 
-            // This guard checks summed components rather than vector lengths, so it differs from
-            // the zero-length check in the other angle methods.
-            if ((aa + ca) * (ba + da) != 0)
+            // A zero-length vector makes the angle undefined, so 0 is returned, as in the other
+            // angle methods.
+            if (Math.Sqrt(aa * aa + ba * ba) * Math.Sqrt(ca * ca + da * da) != 0)
             {
                 double area = (aa * ca + ba * da) / (Math.Sqrt(aa * aa + ba * ba) * Math.Sqrt(ca * ca + da * da));
 
                 if (area >= 1)
                     return 0;
 
-                area = Math.Sin(area);
+                area = Math.Acos(area);
 
                 area = area * 180 / Math.PI;
                 return (int)area;
