@@ -50,8 +50,10 @@ namespace TelnoRen.Present.GUI.Drawing
 
         private void OnDrawControlChanged(object sender, SizeChangedEventArgs e)
         {
-            // The first layout pass has a previous size of 0, which makes these ratios infinite;
-            // the child and stroke values would then scale by infinity.
+            // The first layout pass has a previous size of 0, which would make these ratios
+            // infinite, so that pass is skipped and the child and stroke values are left unscaled.
+            if (e.PreviousSize.Width <= 0 || e.PreviousSize.Height <= 0)
+                return;
             double scaleWidth = e.NewSize.Width/e.PreviousSize.Width,
                    scaleHeight = e.NewSize.Height/e.PreviousSize.Height;
 
