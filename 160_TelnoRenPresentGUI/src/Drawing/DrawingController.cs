@@ -433,6 +433,10 @@ namespace TelnoRen.Present.GUI.Drawing
 				if (_tool == Tool.Move)
 				{
 					_elementToDrag = e.Source as FrameworkElement;
+					if (ReferenceEquals(_elementToDrag, DrawingArea))
+					{
+						_elementToDrag = null;
+					}
 					var strokes = DrawingArea.Strokes;
 					_strokeToDrag = FindSelectedStroke(strokes, oldX, oldY);
 					if (_elementToDrag != null)
