@@ -42,8 +42,10 @@ namespace TelnoRen.Present.GUI.Helpers
             // Always writes into the list currently attached, so earlier handlers fill the newest
             // list rather than an old one.
             IList selectedItems = GetSelectedItems(listBox);
+            if (selectedItems == null)
+                return;
 
-            // Clearing first keeps the bound list an exact copy; a null or fixed-size list throws
+            // Clearing first keeps the bound list an exact copy; a fixed-size list throws
             // here.
             selectedItems.Clear();
 
