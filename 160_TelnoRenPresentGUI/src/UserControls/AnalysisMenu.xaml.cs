@@ -140,13 +140,18 @@ namespace TelnoRen.Present.GUI.UserControls
                 if (_lessonRecordingVM != null)
                 {
                     _lessonRecordingVM.ShowLessonDialog += HandleShowLessonDialog;
+                    _isHookedUp = true;
                 }
             }
-            _isHookedUp = true;
         }
 
         private void LessonToolbarDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (_isHookedUp && _lessonRecordingVM != null)
+            {
+                _lessonRecordingVM.ShowLessonDialog -= HandleShowLessonDialog;
+                _isHookedUp = false;
+            }
             _lessonRecordingVM = LessonToolbar.DataContext as IAnalysisLessonRecordingVM;
             if (_lessonRecordingVM != null)
             {
