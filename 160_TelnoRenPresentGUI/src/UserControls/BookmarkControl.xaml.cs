@@ -444,7 +444,7 @@ namespace TelnoRen.Present.GUI.UserControls
                 // The mouse capture taken on button down is released, so other controls get input
                 // again.
                 Mouse.Capture(_activeBookmark, CaptureMode.None);
-                IsDragging = true;
+                IsDragging = false;
 
                 if (_vm != null && _activeBookmark != null)
                 {
