@@ -238,8 +238,11 @@ namespace TelnoRen.Present.GUI.UserControls.DataBoxes.COG.COGPathVisual
 			}
 
 			// Samples build up across renders, so the trail can reach back past the current batch.
-			// ResetCache is the only thing that clears them.
-			_liveTrailSamples.AddRange(copSamples);
+			// ResetCache is the only thing that clears them. Only samples newer than the trail's
+			// last sample are appended, so a re-render of the same batch adds nothing.
+			bool hasTrail = _liveTrailSamples.Count > 0;
+			TimeSpan lastTrailTimestamp = hasTrail ? _liveTrailSamples.Last().Timestamp : TimeSpan.Zero;
+			_liveTrailSamples.AddRange(copSamples.Where(s => !hasTrail || s.Timestamp > lastTrailTimestamp));
 
 			TrimTrailToMaxDuration(_liveTrailSamples, MaxTrailDuration);
 
@@ -271,8 +274,8 @@ namespace TelnoRen.Present.GUI.UserControls.DataBoxes.COG.COGPathVisual
 		{
 			while (true)
 			{
-				// This needs a non-empty list. The only caller has just appended at least one
-				// sample. A single sample gives a span of zero, so the loop always ends.
+				// This needs a non-empty list. The only caller leaves at least one sample in the
+				// list. A single sample gives a span of zero, so the loop always ends.
 				TimeSpan now = liveTrail.Last().Timestamp;
 				TimeSpan then = liveTrail.First().Timestamp;
 
