@@ -796,13 +796,14 @@ namespace TelnoRen.Present.GUI.UserControls.DataBoxes
 
             DataInfo currentCOGDataY = cogData.COGDistanceY.GetFirstAfter(currentTimestamp);
             // Outside the drawn window the marker is held at the window's first or last sample, so
-            // it stays on the path.
-            if (currentTimestamp < _startOfCogData)
+            // it stays on the path. In the Live state it always follows the given sample.
+            bool isLive = StateModel.Instance.Workspace.SystemState == SystemStateEnum.Live;
+            if (!isLive && currentTimestamp < _startOfCogData)
             {
               currentCOGDataX = cogData.COGDistanceX.GetFirstAfter(_startOfCogData);
               currentCOGDataY = cogData.COGDistanceY.GetFirstAfter(_startOfCogData);
             }
-            if (currentTimestamp > _endOfCogData)
+            if (!isLive && currentTimestamp > _endOfCogData)
             {
               currentCOGDataX = cogData.COGDistanceX.GetFirstAfter(_endOfCogData);
               currentCOGDataY = cogData.COGDistanceY.GetFirstAfter(_endOfCogData);
