@@ -68,6 +68,7 @@ namespace TelnoRen.Present.GUI.UserControls.DataBoxes
                               };
 
             EnabledCheckBox.Checked += EnabledCheckBox_Checked;
+            EnabledCheckBox.Unchecked += EnabledCheckBox_Checked;
             ZeroSetButton.Click += ZeroSetButton_Click;
         }
 
@@ -77,11 +78,13 @@ namespace TelnoRen.Present.GUI.UserControls.DataBoxes
         }
 
         /// <summary>
-        /// Only the Checked event is hooked, and it also records the state for PrepareLive.
+        /// Both Checked and Unchecked are hooked; while the box is enabled it also records the
+        /// state for PrepareLive.
         /// </summary>
         private void EnabledCheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            m_EnabledCheckBox_LastChecked = EnabledCheckBox.IsChecked;
+            if (EnabledCheckBox.IsEnabled)
+                m_EnabledCheckBox_LastChecked = EnabledCheckBox.IsChecked;
             if (EnabledCheckBox.IsChecked.GetValueOrDefault())
             {
                 WeightLabel.Foreground = Brushes.White;
