@@ -70,7 +70,7 @@ namespace TelnoRen.Present.GUI.UserControls.DataBoxes
 
                     // Club and Ball
                     SpinAxisHLabel.ValueLabel.Content = launchData.SpinAxisHorizontal.GetValueOrDefault() + " rpm";
-                    SpinAxisVLabel.ValueLabel.Content = launchData.SwingPlaneVertical.GetValueOrDefault() + " rpm";
+                    SpinAxisVLabel.ValueLabel.Content = launchData.SpinAxisVertical.GetValueOrDefault() + " rpm";
                     // Club path, swing plane and dynamic loft are shown as raw numbers, not
                     // converted to the chosen angle unit.
                     ClubPathLabel.ValueLabel.Content = launchData.ClubPath.GetValueOrDefault().ToString();
