@@ -231,6 +231,7 @@ namespace TelnoRen.Present.GUI.UserControls.DataBoxes
         public void PrepareLive(MotionPlateVersion liveMP)
         {
             _mode = DataBoxPresentationMode.Live;
+            _currentlyShownValues = null;
 
             _currentMP = liveMP;
             PressurePadVersion ppSpecs = liveMP.PressurePad;
@@ -244,6 +245,7 @@ namespace TelnoRen.Present.GUI.UserControls.DataBoxes
             // The mode must be set before caching, because CachePlaybackData does nothing outside
             // playback.
             _mode = DataBoxPresentationMode.Playback;
+            _currentlyShownValues = null;
 
             if (ppData != null)
             {
@@ -542,7 +544,7 @@ namespace TelnoRen.Present.GUI.UserControls.DataBoxes
                 // Pressure Data
                 int idxMax = _grayscalePalette.Count - 1;
                 int presRange = _pressureRangeMax - _pressureRangeMin;
-                double mapScale = idxMax / (double)presRange;
+                double mapScale = presRange > 0 ? idxMax / (double)presRange : 0;
 
                 DrawingVisual v = new DrawingVisual();
                 using (DrawingContext dc = v.RenderOpen())
