@@ -177,7 +177,7 @@ namespace TelnoRen.Present.GUI.UserControls.DataBoxes
             ChangeElementVisibility(Visibility.Visible);
 
             // The loop stops one element short of the end, so the last sample is never considered
-            // for either peak. _peakAbsoluteValue is not cleared by Reset, so it carries over
+            // for either peak. _peakAbsoluteValue is cleared by Reset, so it does not carry over
             // between takes.
             for (int i = 0; i < (torque.Elements.Count - 1); i++) {
                 if (Math.Abs(torque.Elements[i].Value) > _peakAbsoluteValue)
@@ -286,6 +286,7 @@ namespace TelnoRen.Present.GUI.UserControls.DataBoxes
         {
             _peakForceTiming = TimeSpan.Zero;
             _peakForce = 0;
+            _peakAbsoluteValue = 0;
             _forceFactor = 0;
 
             ChangeElementVisibility(Visibility.Hidden);
