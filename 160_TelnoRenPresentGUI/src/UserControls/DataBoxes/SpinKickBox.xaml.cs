@@ -155,7 +155,7 @@ namespace TelnoRen.Present.GUI.UserControls.DataBoxes
         }
 
         private readonly TimeSpan SpinKickIntervalEnd = TimeSpan.FromMilliseconds(5000);
-        private readonly TimeSpan SpinKickIntervalStart = TimeSpan.FromMilliseconds(5000);
+        private readonly TimeSpan SpinKickIntervalStart = TimeSpan.Zero;
 
         private static double GetLinear(double start, double end, double progress) {
             // The progress is clamped to 0..1, so the angle never leaves the start-to-end range.
