@@ -159,18 +159,29 @@ namespace TelnoRen.Present.GUI.UserControls
         public static readonly DependencyProperty CurrentViewProperty = DependencyProperty.Register("CurrentView",
                                                                                                     typeof (View),
                                                                                                     typeof (MultiVideoWindowControl),
-                                                                                                    new PropertyMetadata(View.Single));
+                                                                                                    new PropertyMetadata(View.Single, OnCurrentViewChanged));
+
+        private static void OnCurrentViewChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var control = (MultiVideoWindowControl) d;
+            control._currentView = (View) e.NewValue;
+            control.UpdatePanning(control._currentView);
+        }
 
         public View CurrentView
         {
              get
                 {
-                    return _currentView;
+                    return (View) GetValue(CurrentViewProperty);
                 }
                 set
                 {
-                    _currentView = value;
-                    UpdatePanning(value);
+                    // Setting the same view raises no change callback, so its layout and pans are
+                    // reapplied here.
+                    if (CurrentView == value)
+                        UpdatePanning(value);
+                    else
+                        SetValue(CurrentViewProperty, value);
                 } 
         }
 
