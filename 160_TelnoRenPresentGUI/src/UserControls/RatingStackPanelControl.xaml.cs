@@ -97,18 +97,22 @@ namespace TelnoRen.Present.GUI.UserControls
         }
 
         /// <summary>
-        /// Sets IsChecked directly, so no Click and no RatingChanged is raised. Lower ratings only
-        /// add checks and never clear higher stars. Any value other than One, Two or Three clears
-        /// all stars.
+        /// Sets IsChecked directly, so no Click and no RatingChanged is raised. One and Two clear
+        /// the higher stars. Any value other than One, Two or Three clears all stars.
         /// </summary>
         public void ShowRating(ITake take)
         {
             if (take.Rating == RatingEnum.One)
+            {
                 OneStar.IsChecked = true;
+                TwoStars.IsChecked = false;
+                ThreeStars.IsChecked = false;
+            }
             else if (take.Rating == RatingEnum.Two)
             {
                 OneStar.IsChecked = true;
                 TwoStars.IsChecked = true;
+                ThreeStars.IsChecked = false;
             }
             else if (take.Rating == RatingEnum.Three)
             {
