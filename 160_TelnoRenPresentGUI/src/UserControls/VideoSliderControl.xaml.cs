@@ -29,9 +29,9 @@ namespace TelnoRen.Present.GUI.UserControls
         /// </summary>
         public static readonly DependencyProperty PlaybackPositionProperty =
             DependencyProperty.Register(
-            "PlaybackPositionA",
+            "PlaybackPosition",
             typeof(double),
-            typeof(VideoControlControl));
+            typeof(VideoSliderControl));
 
         /// <summary>
         /// Gets or sets the PlaybackPosition DependencyProperty.
@@ -48,6 +48,7 @@ namespace TelnoRen.Present.GUI.UserControls
         private readonly LinkedList<Button> _bookmarksB;
         private readonly Panel _parent;
         private Button _activeBookmark;
+        private Point _dragStartPoint;
         private TimeSpan _duration;
         private double _impactPosition;
         private bool _isDragging;
@@ -555,8 +556,9 @@ namespace TelnoRen.Present.GUI.UserControls
                 }
 
                 // if delta is enough, initiate drag
-                if (Math.Abs(point.X) > SystemParameters.MinimumHorizontalDragDistance ||
-                    Math.Abs(point.Y) > SystemParameters.MinimumVerticalDragDistance)
+                if (_isDragging ||
+                    Math.Abs(point.X - _dragStartPoint.X) > SystemParameters.MinimumHorizontalDragDistance ||
+                    Math.Abs(point.Y - _dragStartPoint.Y) > SystemParameters.MinimumVerticalDragDistance)
                 {
                     if (BookMarkStartDrag != null)
                     {
@@ -870,6 +872,7 @@ namespace TelnoRen.Present.GUI.UserControls
 
                 if (_activeBookmark != null)
                 {
+                    _dragStartPoint = e.GetPosition(_parent);
                     double centreX = _activeBookmark.ActualWidth;
                     // This is the marker's centre in pixels. It is turned into a slider value for
                     // the click event.
