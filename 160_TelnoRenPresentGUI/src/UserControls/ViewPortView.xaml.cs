@@ -201,6 +201,7 @@ namespace TelnoRen.Present.GUI.UserControls
             // Named elements exist only after InitializeComponent, so the list is built
             // afterwards.
             _radioButtonLists = new List<ComboBox> {RadioButtonList1, RadioButtonList2, RadioButtonList3, RadioButtonList4};            
+            ContentDataContexts = new ObservableCollection<IViewPortWindowVM>();
         }
 
         public ViewAnglesEnum CurrentViewAngles
