@@ -24,13 +24,14 @@ namespace TelnoRen.Present.GUI.UserControls.Views
         }
 
         /// <summary>
-        /// The new data context must be an IQuickStartPanelVM, because it is cast and subscribed to
-        /// straight away.
+        /// The new data context must be an IQuickStartPanelVM or null, because it is cast and, when
+        /// set, subscribed to straight away.
         /// </summary>
         private void QuickStartPanelDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             _vm = (IQuickStartPanelVM)e.NewValue;
-            _vm.ShowFileBrowserDialog += ShowFileBrowserDialog;
+            if (_vm != null)
+                _vm.ShowFileBrowserDialog += ShowFileBrowserDialog;
         }
 
         private void ShowFileBrowserDialog()
@@ -44,7 +45,8 @@ namespace TelnoRen.Present.GUI.UserControls.Views
                                  Multiselect = true
                              };
 
-            dialog.ShowDialog();
+            if (dialog.ShowDialog() != true)
+                return;
 
             IStudent studentToImportTo = null;
 
