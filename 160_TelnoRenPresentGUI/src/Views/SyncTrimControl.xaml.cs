@@ -211,9 +211,9 @@ namespace TelnoRen.Present.GUI.Views
                 parentCanvasActualWidth / (parentCanvasActualWidth - videoSliderThumbActualWidth)
                 * (mouseX - (videoSliderThumbActualWidth / 2))));
 
-            // Treats Minimum as zero and the slider as wide as the canvas. For 111.1 px of 200
-            // with Maximum 1000, the value is ≈ 555.6 ms.
-            var p2 = (pxPos / SyncSlider.ActualWidth) * SyncSlider.Maximum;
+            // Maps onto Minimum..Maximum and treats the slider as wide as the canvas. For 111.1 px
+            // of 200 with Minimum 0 and Maximum 1000, the value is ≈ 555.6 ms.
+            var p2 = SyncSlider.Minimum + (pxPos / SyncSlider.ActualWidth) * (SyncSlider.Maximum - SyncSlider.Minimum);
 
             var NEWt = TimeSpan.FromMilliseconds(p2);
 
