@@ -285,7 +285,7 @@ namespace TelnoRen.Present.MyControls.Drawing
                 if (angle >= 1)
                     return 0;
 
-                angle = Math.Sin(angle) * 180 / Math.PI;
+                angle = Math.Acos(angle) * 180 / Math.PI;
                 return (int)angle;
             }
             return 0;
@@ -339,7 +339,7 @@ namespace TelnoRen.Present.MyControls.Drawing
         public List<Point> RemovePoint(List<Point> _angles, Point point1)
         {
             List<Point> newAngles = _angles;
-            for (int i = 0; i < _angles.Count; i++)
+            for (int i = _angles.Count - 1; i >= 0; i--)
             {
                 if ((_angles[i].X == point1.X) && (_angles[i].Y == point1.Y))
                     newAngles.Remove(newAngles[i]);
