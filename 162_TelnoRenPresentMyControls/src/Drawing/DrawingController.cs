@@ -143,6 +143,7 @@ namespace TelnoRen.Present.MyControls.Drawing
             // Mouse events raised from stylus input carry a StylusDevice. Skipping them keeps a
             // pen stroke from being recorded twice.
             if (e.StylusDevice != null) return;
+            Mouse.Capture(this);
             stylusPoints = new StylusPointCollection();
             Point p = e.GetPosition(this);
             stylusPoints.Add(new StylusPoint(p.X, p.Y));
@@ -168,6 +169,7 @@ namespace TelnoRen.Present.MyControls.Drawing
             s.DrawingAttributes = dr.DrawingAttributes;
             ip.Strokes.Add(s);
             stylusPoints = null;
+            Mouse.Capture(null);
         }
     }
 }
