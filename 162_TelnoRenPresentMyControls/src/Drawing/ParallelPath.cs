@@ -61,6 +61,14 @@ namespace TelnoRen.Present.MyControls.Drawing
             InvalidateMeasure();
         }
 
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            // The spacing of the copies depends on StrokeThickness.
+            if (e.Property == StrokeThicknessProperty)
+                DestinationPropertyChanged();
+        }
+
         private static bool ValidateTolerance(object value) { return ((double)value > 0); }
         private static bool ValidateNumber(object value) { return ((int)value > 0); }
         private static bool ValidateGap(object value) { return ((double)value > 0); }
