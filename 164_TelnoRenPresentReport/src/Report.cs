@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 
 using TelnoRen.Model;
 using TelnoRen.Model.Interfaces;
@@ -44,10 +45,10 @@ namespace TelnoRen.Present.Report {
             inst.HomePage = "www.jane-sample.example";
             Instructor = inst;
             Session = sess;
-            // Both images load from paths relative to the working directory, so the constructor
-            // throws if the process starts elsewhere.
-            SSImage = XImage.FromFile("..\\..\\..\\sessionsummary.bmp");
-            SCLogo = XImage.FromFile("..\\..\\..\\sessionLogo.bmp");
+            // Both images load from the application folder when present there, otherwise from
+            // paths relative to the working directory.
+            SSImage = XImage.FromFile(ImagePath("sessionsummary.bmp"));
+            SCLogo = XImage.FromFile(ImagePath("sessionLogo.bmp"));
             Copyright = "Copyright 2008: Example Company AS www.example-company.example";
             if (sess != null) {
                 FileName = FileStorage.GetAndCreateReportFile(sess, stud);
@@ -56,6 +57,11 @@ namespace TelnoRen.Present.Report {
                 FileName = FileStorage.GetAndCreateReportFile(new Session(), stud);
             }
             DataBoxes = new List<ReportData.DataBoxes>();
+        }
+
+        internal static string ImagePath(string name) {
+            string local = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
+            return File.Exists(local) ? local : "..\\..\\..\\" + name;
         }
 
 
