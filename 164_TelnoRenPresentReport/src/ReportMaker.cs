@@ -48,6 +48,8 @@ namespace TelnoRen.Present.Report
             int current = 60;
             // Page number shown in the footer; starts at 1 and goes up by one for each page added.
             int we = 1;
+            // Number of data boxes drawn so far.
+            int drawn = 0;
             
             // Boxes are drawn in the order they appear in DataBoxes. If the list is empty, the
             // report has one page with only a header and a footer.
@@ -56,12 +58,13 @@ namespace TelnoRen.Present.Report
                 gfx.DrawImage(CreateDataBox(doc, v), XUnit.FromMillimeter(20), XUnit.FromMillimeter(current));
 
                 current += 63;
+                drawn++;
                    
                     // Each box takes 63 mm (61 mm form plus a 2 mm gap), starting at 60 mm below
                     // the 40 mm header. Boxes land at 60, 123 and 186; after the third, current
-                    // reaches 249 and the page is closed, so each page holds three boxes and the
-                    // last ends at 247 mm, above the footer at 260 mm.
-                    if (current >= 249) {
+                    // reaches 249 and the page is closed if more boxes remain, so each page holds
+                    // three boxes and the last ends at 247 mm, above the footer at 260 mm.
+                    if (current >= 249 && drawn < report.DataBoxes.Count()) {
                     // Add Page Number
                         gfx.DrawImage(CreateFooter(doc,we), XUnit.FromMillimeter(20), XUnit.FromMillimeter(260));
                         
