@@ -64,7 +64,6 @@ namespace TelnoRen.Present.Report.XForms {
                 }
                 else {
                     Session tempSession = new Session();
-                    persistenceModel.Database.Repository.AddSessionToStudent(student, tempSession);
                     foreach (ITake currTake in student.Takes) {
                         tempSession.Takes.Add(currTake);
                     }
