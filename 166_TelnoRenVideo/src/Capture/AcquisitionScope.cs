@@ -159,10 +159,10 @@ namespace TelnoRen.Video.Capture
                         );
                     }
 
-                    // Converted to camera time here; the internal method shifts back by
-                    // +syncCorrection before querying the pool, so the logged and timeout-compared
-                    // values are in this shifted frame.
-                    captureInterval = captureInterval.Shift(-_syncCorrection);
+                    // Converted to camera time here; the internal method queries the pool, computes
+                    // the timeout and checks history in this frame, and the logged values are in it
+                    // too.
+                    captureInterval = captureInterval.Shift(+_syncCorrection);
                     Log.Video.Debug(
                         $"{_instanceNumber} {_videoSource.Name} Video trigger start/end: {captureInterval.Start} {captureInterval.End} duration: {captureInterval.Duration}"
                     );
@@ -213,7 +213,7 @@ namespace TelnoRen.Video.Capture
                     }
 
                     //buffer is just LiveSourceOffset behind the camera at max
-                    var doF = captureInterval.Shift(+_syncCorrection);
+                    var doF = captureInterval;
                     try
                     {
                         try
@@ -244,8 +244,7 @@ namespace TelnoRen.Video.Capture
                         }
                         catch (TimeoutException ex)
                         {
-                            var bufferInterval = videoSinkPool.Value.GetRingBufferTimeInterval()
-                                .Shift(-_syncCorrection);
+                            var bufferInterval = videoSinkPool.Value.GetRingBufferTimeInterval();
                             // On timeout, a requested start older than the buffer start means
                             // history was already overwritten, reported with the missing duration;
                             // otherwise frames simply did not arrive in time.
