@@ -135,27 +135,38 @@ namespace TelnoRen.Video.Capture {
         public void AddVideoWindow(IVideoEndpoint videoEndpoint, ImageProcessingTransforms imageProcessingTransforms) {
             var ptr = videoEndpoint as IVideoEndpointFramePtr;
             if (ptr != null) {
-                _videoWindows[ptr] = ptr.GetVideoRendererFramePtr(imageProcessingTransforms);
+                var renderer = ptr.GetVideoRendererFramePtr(imageProcessingTransforms);
+                lock (_videoWindows) {
+                    _videoWindows[ptr] = renderer;
+                }
             }
         }
 
         public void RemoveVideoWindow(IVideoEndpoint videoEndpoint) {
             if (videoEndpoint is IVideoEndpointFramePtr) {
-                _videoWindows.Remove(videoEndpoint as IVideoEndpointFramePtr);
+                lock (_videoWindows) {
+                    _videoWindows.Remove(videoEndpoint as IVideoEndpointFramePtr);
+                }
             }
         }
 
         public void RemoveAllVideoWindows() {
-            _videoWindows.Clear();
+            lock (_videoWindows) {
+                _videoWindows.Clear();
+            }
         }
 
         /// <summary>
-        /// Runs on whatever thread the collector raises NewFrame on, so adding or removing windows
-        /// at the same time can break the enumeration.
+        /// Runs on whatever thread the collector raises NewFrame on, so the windows are copied
+        /// under the lock and frames are delivered from that copy.
         /// </summary>
         private void HandleNewFrame(MediaSample obj) {
-            foreach (var window in _videoWindows) {
-                window.Value.NewFrame(obj);
+            System.Collections.Generic.List<IVideoRendererFramePtr> windows;
+            lock (_videoWindows) {
+                windows = new System.Collections.Generic.List<IVideoRendererFramePtr>(_videoWindows.Values);
+            }
+            foreach (var window in windows) {
+                window.NewFrame(obj);
             }
         }
         #endregion
