@@ -258,6 +258,7 @@ namespace TelnoRen.Video.Capture
                     {
                         _logger.Error("VideoCaptureX.StopBuffering failed: " + e);
 
+                        IsBuffering = false;
                         _owner.FireError(new VideoError(e));
                         Destroy();
                     }
