@@ -185,7 +185,9 @@ namespace TelnoRen.Video.Preview
 
             // Adding the same endpoint again replaces its renderer rather than adding a second
             // one.
-            _videoWindows[videoEndpoint] = dvp.GetVideoRendererFramePtr(imageProcessingTransforms);
+            var renderer = dvp.GetVideoRendererFramePtr(imageProcessingTransforms);
+            lock (_videoWindows)
+                _videoWindows[videoEndpoint] = renderer;
         }
 
         public void RemoveVideoWindow(IVideoEndpoint videoEndpoint)
@@ -195,7 +197,8 @@ namespace TelnoRen.Video.Preview
                 throw new ArgumentException("videoEndpoint is not IVideoEndpointFramePtr");
 
             // Removing an endpoint that is not registered does nothing.
-            _videoWindows.Remove(dvp);
+            lock (_videoWindows)
+                _videoWindows.Remove(dvp);
         }
 
         public void RemoveAllVideoWindows()
