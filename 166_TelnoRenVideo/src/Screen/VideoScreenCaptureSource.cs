@@ -22,8 +22,8 @@ namespace TelnoRen.Video.Screen
 
         public void Capture()
         {
-            // A device context for the whole screen; BitBlt copies from its origin, so the copied
-            // area starts at the screen's top-left corner, not the monitor's own origin.
+            // A device context for the whole screen; BitBlt copies from the monitor's own origin
+            // within it.
             var hdcSrc =
                                   User32.GetDC(IntPtr.Zero);
 
@@ -42,7 +42,7 @@ namespace TelnoRen.Video.Screen
                         0, 0,
                         bmp.Width, bmp.Height,
                         hdcSrc,
-                        0, 0,
+                        _monitor.FullArea.X, _monitor.FullArea.Y,
                         SrcCopy);
 
                     // The screen device context is released inside the using block, so an
