@@ -469,8 +469,8 @@ namespace TelnoRen.Video
 						// single "not ready" is passed on at once.
 						if (_captureReady.Count >= _captureList.Count)
 						{
-							// Nothing here sets this back to false, so a later "not ready" does
-							// not block StartCapture.
+							// A later "not ready" sets this back to false, which blocks
+							// StartCapture.
 							_readyToCapture = true;
 							_captureReady.Clear();
 
@@ -479,6 +479,7 @@ namespace TelnoRen.Video
 					}
 					else
 					{
+						_readyToCapture = false;
 						this.ReadyToCaptureChanged(value);
 					}
 				}
