@@ -271,7 +271,7 @@ namespace TelnoRen.Video
                 case StreamerState.BufferingStarting:
                     IsBusy = true;
                     IsBuffering = false;
-                    IsOpen = false;
+                    IsOpen = true;
                     break;
                 case StreamerState.Closed:
                     IsBusy = false;
