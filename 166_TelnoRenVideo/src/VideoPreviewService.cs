@@ -566,9 +566,16 @@ namespace TelnoRen.Video
                     _previewList.TryGetValue(videoSource, out element);
                     if (element != null)
                     {
-                        // The preview is stopped and unlisted but not closed or disposed here; its
-                        // event handlers stay attached.
+                        // The preview is stopped, unlisted and disposed here.
                         _previewList.Remove(videoSource);
+                        try
+                        {
+                            element.Dispose();
+                        }
+                        catch
+                        {
+                            TelnoRen.Services.Logging.Log.Video.DebugFormat("Failed to dispose {0}", element);
+                        }
                     }
                 }
             }
