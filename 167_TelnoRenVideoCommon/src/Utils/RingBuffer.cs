@@ -119,9 +119,9 @@ namespace TelnoRen.Video.Common.Utils
                 }
                 // The queue is rebuilt from the unmatched frames so they keep their original
                 // order.
-                Queue<T> newQueue = new Queue<T>(notMatchedFrames);
                 _queue.Clear();
-                _queue = newQueue;
+                foreach ( T frame in notMatchedFrames )
+                    _queue.Enqueue( frame );
                 // Matched frames are recorded as externally used under the queue lock, so no
                 // moment exists where a frame is in neither place.
                 lock(_externalUseFrames)
