@@ -496,7 +496,7 @@ namespace TelnoRen.Video.Common
                     // begins. A disabled track uses the position it had when it was disabled.
                     return timeLinePosition - startPosition;
                 }
-                return stopPosition;
+                return stopPosition - startPosition;
             }
             if (this.Position < startPosition)
             {
@@ -592,7 +592,7 @@ namespace TelnoRen.Video.Common
                 }
                 
                 if (timeLineEnd >= TimeSpan.Zero &&
-                    timeLineEnd < TimeSpan.Zero &&
+                    timeLineEnd < timeLineStartBuffer &&
                     !timeLine.StopFired)
                 {
                     timeLine.FireStop(eventTime, TimeLineStop);
