@@ -537,13 +537,35 @@ namespace TelnoRen.Video.DirectShow.ControlClasses
           }
 
 
-          // Ready is raised after every release, including one that did nothing. It is not raised
-          // when an exception reached the catch below.
+          // Ready is raised after every release, including one that did nothing. The catch below
+          // raises it too, after reporting the error.
           _owner._readyToCapture(_owner);
+        }
+        catch (ThreadAbortException)
+        {
+          throw;
         }
         catch (Exception e)
         {
           Log.Debug("Failed to release frames from buffer: {0}", e);
+          _owner.FireError(VideoError.ParseException(e));
+          lock (_releaseThreadLock)
+          {
+            if (!_disposing)
+            {
+              try
+              {
+                _gmfController.BridgeGraphs(null, null);
+                DestroyRenderGraph();
+              }
+              catch (Exception ex)
+              {
+                Log.Debug("Failed to unbridge graphs after release failure: {0}", ex);
+              }
+            }
+          }
+          _capturing = false;
+          _owner._readyToCapture(_owner);
         }
       }
 
