@@ -50,8 +50,8 @@ namespace TelnoRen.Video.DirectShow.ControlClasses
         //Destruction
         ~DSGraphDVTapeControl()
         {
-            // The finalizer passes true, so it still goes through the queued Dispose path.
-            Dispose(true);
+            // The finalizer passes false, so it does not go through the queued Dispose path.
+            Dispose(false);
         }
 
         protected virtual void Dispose(bool disposing)
@@ -202,7 +202,7 @@ namespace TelnoRen.Video.DirectShow.ControlClasses
                     _videoSource.Run();
                 }
 
-                _videoSource.DVPlayFastRewind();
+                _videoSource.DVPlayFastForward();
                 ControlStatus = GraphStateEnum.Run;
             }
 
