@@ -24,7 +24,7 @@ namespace TelnoRen.Video.DirectShow.ControlClasses
 
     ~DSGraphEncodeFramesControl()
     {
-      Dispose(true);
+      Dispose(false);
     }
 
     protected virtual void Dispose(bool disposing)
