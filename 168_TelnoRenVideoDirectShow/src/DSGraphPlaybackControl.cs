@@ -265,13 +265,13 @@ namespace TelnoRen.Video.DirectShow
 
                         foreach (KeyValuePair<int, DSGraphPlaybackFile> playback in this.videoPlaybackList)
                         {
-                            // Each clip's length is reduced by its delay, so the reference is the
+                            // Each clip's length is extended by its delay, so the reference is the
                             // clip that runs longest on the shared timeline, not the longest file.
                             // Every key in the playback list must also have an entry in the delay
                             // list, or this lookup throws.
-                            if (playback.Value.Duration - this.videoPlaybackDelayList[playback.Key] > maxDuration)
+                            if (playback.Value.Duration + this.videoPlaybackDelayList[playback.Key] > maxDuration)
                             {
-                                maxDuration = playback.Value.Duration - this.videoPlaybackDelayList[playback.Key];
+                                maxDuration = playback.Value.Duration + this.videoPlaybackDelayList[playback.Key];
                                 retClip = playback.Value;
                             }
                         }
