@@ -326,7 +326,7 @@ namespace TelnoRen.Video.DirectShow
         {
             // DV devices prefer Description as their display name and fall back to Name when it is
             // empty.
-            if (DVCamerasWhiteList.Any(a => filter.Name.Contains(a)))
+            if (DVCamerasWhiteList.Any(a => filter.Name != null && filter.Name.Contains(a)))
             {
                 return VideoSourceDirectShow.CreateDV(filter.MonikerString, (string.IsNullOrEmpty(filter.Description)) ? filter.Name : filter.Description);
             }
