@@ -34,7 +34,7 @@ namespace TelnoRen.Video.DirectShow.Definitions.FFDShow.Interfaces
         [PreserveSig()] 
         int resetEnum();
         [PreserveSig()] 
-        int nextEnum(TffdshowParamInfo paramInfo);    
+        int nextEnum(ref TffdshowParamInfo paramInfo);    
     }
 
     /// <summary>
