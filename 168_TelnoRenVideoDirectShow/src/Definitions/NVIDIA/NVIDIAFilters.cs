@@ -13,7 +13,8 @@ namespace TelnoRen.Video.DirectShow.Definitions.NVIDIA
         /// </summary>
         [
         ComImport, 
-        Guid("4597F768-0F60-4E5B-B697-67EB2614DCB5")
+        Guid("4597F768-0F60-4E5B-B697-67EB2614DCB5"),
+        InterfaceType(ComInterfaceType.InterfaceIsIUnknown)
         ]
         public interface INVVESetting
         {
