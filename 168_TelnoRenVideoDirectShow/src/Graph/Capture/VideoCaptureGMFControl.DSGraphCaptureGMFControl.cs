@@ -51,6 +51,7 @@ namespace TelnoRen.Video.DirectShow.Graph.Capture
             private bool _cameraLost;
             private readonly ISCLogger _logger;
             private bool _canAbortCapture;
+            private bool _generatedFileName;
 
             private TimeSpan SyncCorrection { get; set; }
 
@@ -263,6 +264,7 @@ namespace TelnoRen.Video.DirectShow.Graph.Capture
                     _owner.ReadyToCaptureChanged(_owner, false);
 
                     // generate a filename if the user didn't provide one
+                    _generatedFileName = DestinationFileName == null;
                     if (DestinationFileName == null)
                     {
                         // Path.GetTempFileName creates an empty file under that name, which the
@@ -693,10 +695,7 @@ namespace TelnoRen.Video.DirectShow.Graph.Capture
                     _logger.Info("VideoCaptureGMFControl.Destroy");
                     StopBuffering();
 
-                    lock (_threadAlertLock)
-                    {
-                        _runAlertThread = false;
-                    }
+                    _runAlertThread = false;
                     ThreadHelper.TryWaitThenAbortThread(_readyToCaptureAlertThread);
 
                     StopBuffering();
@@ -771,6 +770,11 @@ namespace TelnoRen.Video.DirectShow.Graph.Capture
                     {
                         DestinationFileName = DestinationFileName
                     };
+                if (_generatedFileName)
+                {
+                    _generatedFileName = false;
+                    DestinationFileName = null;
+                }
                 if (_videoWindowCapture != null)
                 {
                     _gmfGraphEncoder.AddVideoWindow(_videoWindowCapture);
