@@ -75,6 +75,7 @@ namespace TelnoRen.Video.DirectShow.Graph
 		                                                                                         {DirectShowLib.PhysicalConnectorType.AudioIEEE1394, "Audio Firewire"},
 		                                                                                         {DirectShowLib.PhysicalConnectorType.AudioUSB, "Audio USB"},
                                                                                                 {DirectShowLib.PhysicalConnectorType.AudioDecoder, "Audio Decoder"},
+                                                                                                {DirectShowLib.PhysicalConnectorType.Video_Black, "Video Black"},
                                                                                              };
 
         /// <summary>
@@ -1329,6 +1330,7 @@ namespace TelnoRen.Video.DirectShow.Graph
 								mediaType.formatPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof (DirectShowLib.VideoInfoHeader)));
 								mediaType.majorType = DirectShowLib.MediaType.Video;
 								mediaType.subType = DirectShowLib.MediaSubType.RGB24; // Hmm, what if we want to use something else
+								mediaType.formatType = DirectShowLib.FormatType.VideoInfo;
 								// The header is copied into unmanaged memory because SetFormat
 								// reads the format block through formatPtr.
 								Marshal.StructureToPtr(videoHeader, mediaType.formatPtr, true);
