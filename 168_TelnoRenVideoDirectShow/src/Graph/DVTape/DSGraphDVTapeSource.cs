@@ -137,11 +137,6 @@ namespace TelnoRen.Video.DirectShow.Graph.DVTape
             int m = pos.Minutes;
             int s = pos.Seconds;
 
-            // Just hard code it for now
-            h = 0;
-            m = 40;
-            s = 2;
-
             ulong t = (ulong)((((h * 3600) + (m * 60) + s) * 25 + MaxFrameRate) * 36);
             seek[4] = (byte)(t & 0xFF);
             seek[5] = (byte)((t & 0xFF00) >> 8);
@@ -161,6 +156,7 @@ namespace TelnoRen.Video.DirectShow.Graph.DVTape
                 catch (Exception e)
                 {
                     Log.Video.Debug("DVSeek failed. " + e);
+                    return (false);
                 }
             }
 
