@@ -147,22 +147,21 @@ namespace TelnoRen.Video.DirectShow.Graph.Encoding
                     droppedFrames += droppedFramesInInterval;
                     for (int d = 0; d < droppedFramesInInterval; d++)
                     {
-                        // The clone comes from the frame before the current one, clamped to index
-                        // 0 for the first gap.
-                        int listIndex = MathUtils.Clamp(0, i - 1, videoFrames.Count - 1);
+                        // The clone comes from the current frame, the one before the gap.
+                        int listIndex = i;
                         var referenceFrame = videoFrames[listIndex];
                         var newVideoFrame = referenceFrame.Clone();
-                        // Every clone in a gap is shifted by one average interval from the same
-                        // reference frame, so several clones in one gap share a timestamp.
-                        // Delivery restamps all samples by index, so only their count matters.
-                        newVideoFrame.MediaTimeStart += vframeStats.AverageTimeBetweenFramesWithoutGaps;
-                        newVideoFrame.MediaTimeEnd += vframeStats.AverageTimeBetweenFramesWithoutGaps;
+                        // Each clone in a gap is shifted by one more average interval than the
+                        // previous one, so the clones keep their order after sorting.
+                        var shift = TimeSpan.FromTicks(vframeStats.AverageTimeBetweenFramesWithoutGaps.Ticks * (d + 1));
+                        newVideoFrame.MediaTimeStart += shift;
+                        newVideoFrame.MediaTimeEnd += shift;
                         newVideoFrames.Add(newVideoFrame);
                     }
                 }
             }
-            // The frame after the last gap is never added to the new list. Item2 counts padding
-            // frames only.
+            // The frame after the last gap is added last. Item2 counts padding frames only.
+            newVideoFrames.Add(videoFrames[videoFrames.Count - 1]);
             return Tuple.Create(newVideoFrames, droppedFrames);
         }
 
@@ -313,6 +312,7 @@ namespace TelnoRen.Video.DirectShow.Graph.Encoding
 				// The abort flag is cleared under _syncRoot before the graph starts, so a Stop
 				// from a previous run cannot make the new run's callbacks refuse samples.
 				_abort = false;
+				_videoFramesDelivered = 0;
 				_logger.InfoFormat("DSGraphEncodeFrames: Starting encoding, {0} frames at {1:0.00} fps", VideoFrames.Count, FramesPerSecond); 
 				if (_onEncodingProgress != null)
 				{
