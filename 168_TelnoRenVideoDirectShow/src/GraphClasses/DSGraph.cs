@@ -452,7 +452,10 @@ namespace TelnoRen.Video.DirectShow.GraphClasses
                     return true;
                 }
 
-                renderGraph();
+                if (!renderGraph())
+                {
+                    return false;
+                }
 
                 IMediaFilter poMF = _cGraphBuilder as IMediaFilter;
 
@@ -760,6 +763,7 @@ namespace TelnoRen.Video.DirectShow.GraphClasses
                 if (_createdOwnClock)
                 {
                     ReleaseComObject(ref _cGraphClock);
+                    _createdOwnClock = false;
                 }
 
                 ReleaseComObject(ref _cGraphBuilder);
