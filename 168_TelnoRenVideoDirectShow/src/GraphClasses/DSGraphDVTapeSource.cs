@@ -183,9 +183,7 @@ namespace TelnoRen.Video.DirectShow.GraphClasses
             int hours = pos.Hours;
             int minutes = pos.Minutes;
             int seconds = pos.Seconds;
-            hours = 0;
-            minutes = 40;
-            seconds = 2;
+
             // Frame count is seconds times 25, plus FrameRate, times 36; for 0:40:02 at 25 fps
             // that is (2402 * 25 + 25) * 36 = 2162700.
             UInt64 ui64TimeCode = (UInt64)((((hours * 3600) + (minutes * 60) + seconds) * 25/*fps*/ + FrameRate) * 36/*R2*/);
@@ -204,8 +202,8 @@ namespace TelnoRen.Video.DirectShow.GraphClasses
                     int size = 8;
                     int hr = _transport.GetTransportBasicParameters(
                         RawExtDevCmd, ref size, ref buffer);
-                    // Any failure, whether an error HRESULT or an exception, is only logged; the
-                    // method still returns true.
+                    // Any failure, whether an error HRESULT or an exception, is logged and the
+                    // method returns false.
                     Log.Debug("DVSeek failed: " + DsError.GetErrorText(hr));
                     Marshal.ThrowExceptionForHR(hr);
                     DsError.ThrowExceptionForHR(hr);
@@ -213,6 +211,7 @@ namespace TelnoRen.Video.DirectShow.GraphClasses
                 catch (Exception e)
                 {
                     Log.Debug("DVSeek failed. " + e);
+                    return false;
                 }
             }
             return true;
@@ -298,6 +297,10 @@ namespace TelnoRen.Video.DirectShow.GraphClasses
             TimeCodeSample t = new TimeCodeSample();
             t.timecode.dwFrames = 0;
             t.dwFlags = 4121;
+            if (_timecode == null)
+            {
+                return TimeSpan.Zero;
+            }
             int hr = _timecode.GetTimecode(out t);
             try
             {
