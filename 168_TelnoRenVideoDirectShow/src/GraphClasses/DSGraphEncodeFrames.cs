@@ -73,6 +73,7 @@ namespace TelnoRen.Video.DirectShow.GraphClasses
 
     public bool StartEncoding()
     {
+      _videoFramesDelivered = 0;
       return VideoFrames != null && VideoFrames.Count > 0 && Run();
     }
 
@@ -147,11 +148,13 @@ namespace TelnoRen.Video.DirectShow.GraphClasses
           hr = 1; // S_FALSE;
         }
       }
-      catch
+      catch (Exception ex)
       {
-        // Any failure while filling a sample also returns S_FALSE, ending the stream rather than
-        // raising an error in the streaming thread.
-        hr = 1; // S_FALSE;
+        // Any failure while filling a sample returns its failure HRESULT, so the stream aborts with
+        // an error rather than raising an exception in the streaming thread.
+        hr = Marshal.GetHRForException(ex);
+        if (hr >= 0)
+          hr = unchecked((int)0x80004005); // E_FAIL
       }
       finally
       {
