@@ -98,7 +98,7 @@ namespace TelnoRen.Video.DirectShow.Misc
                     {
                         ComUtils.ReleaseComObject(ref CFilterMapper2);
                     }
-                    if (crossbarGuids != null && crossbarGuids.Count() > 1)
+                    if (crossbarGuids != null && crossbarGuids.Count() > 0)
                     {
                         // Only the first CLSID returned is instantiated.
                         Type CType = Type.GetTypeFromCLSID(crossbarGuids.First());
