@@ -55,9 +55,9 @@ namespace TelnoRen.Video.DirectShow.Misc
                 try
                 {
                     playbackControl.GraphPlaybackControl.SetVideoFile(0, file);
-                    // Seconds to 100 ns units, truncating fractions first: t = 2.7 gives 2 * 1000
-                    // * 10000 = 20,000,000.
-                    playbackControl.CurrentPosition = ((long) t)*1000*10000; // in 100-nanosecond units
+                    // Seconds to 100 ns units, keeping fractions: t = 2.7 gives 2.7 * 1000
+                    // * 10000 = 27,000,000.
+                    playbackControl.CurrentPosition = (long) (t*1000*10000); // in 100-nanosecond units
                     playbackControl.Pause();
 
                     // Wait for Bitmap to appear
