@@ -335,6 +335,14 @@ namespace TelnoRen.Video.DirectShow.Misc
             int width = videoInfoHeader.SrcRect.right;
             int height = videoInfoHeader.SrcRect.bottom;
 
+            // An empty source rectangle means the whole image, so take the size from the bitmap
+            // header.
+            if ( width <= 0 || height <= 0 )
+            {
+                width = videoInfoHeader.BmiHeader.Width;
+                height = Math.Abs( videoInfoHeader.BmiHeader.Height );
+            }
+
             if ( width <= 0 || height <= 0 )
             {
                 throw new Exception( "Video file header had width of " + width + " and height of " + height );
@@ -355,9 +363,15 @@ namespace TelnoRen.Video.DirectShow.Misc
 
             int tempFrameSize = (int) lFrameSize;
             //buffer to store the current sample into
-            _sampleGrabConf.GetCurrentBuffer( ref tempFrameSize, videoFrameData.Scan0 );
+            int hr = _sampleGrabConf.GetCurrentBuffer( ref tempFrameSize, videoFrameData.Scan0 );
 
             videoFrame.UnlockBits( videoFrameData );
+            // No frame was copied, e.g. none had arrived yet, so there is no thumbnail to return.
+            if ( hr < 0 )
+            {
+                videoFrame.Dispose();
+                return null;
+            }
             // RGB samples arrive bottom-up. Rotating 180 and flipping X together amounts to a
             // vertical flip.
             videoFrame.RotateFlip( RotateFlipType.Rotate180FlipX );
