@@ -68,7 +68,8 @@ namespace TelnoRen.Video.DirectShow.Utilities
                             break;
                         }
                     }
-                    Marshal.ReleaseComObject(pin[0]);
+                    if (pin[0] != null)
+                        Marshal.ReleaseComObject(pin[0]);
 
                 } while (hr == 0 && pinNum > 0);
                 Marshal.ReleaseComObject(pinEnum);
@@ -147,7 +148,8 @@ namespace TelnoRen.Video.DirectShow.Utilities
                             hr = graphBuilder.Connect(pinOut, pIn[0]);
                         }
                     }
-                    Marshal.ReleaseComObject(pIn[0]);
+                    if (pIn[0] != null)
+                        Marshal.ReleaseComObject(pIn[0]);
                 } while (hr == 0 && pinNumIn > 0);
                 Marshal.ReleaseComObject(pinEnum);
                 pinEnum = null;                
@@ -177,7 +179,8 @@ namespace TelnoRen.Video.DirectShow.Utilities
                             hr = ConnectFilterToPin(graphBuilder, pOut[0], filterIn, pinNumIn);
                         }
                     }
-                    Marshal.ReleaseComObject(pOut[0]);
+                    if (pOut[0] != null)
+                        Marshal.ReleaseComObject(pOut[0]);
                 } while (hr == 0 && pinNumOut > 0);
                 Marshal.ReleaseComObject(pinEnum);
                 pinEnum = null;
