@@ -15,7 +15,15 @@ namespace TelnoRen.Video.DirectShow.VideoAllocators.EVRPresenter
             IMFGetService pService = null;
             try
             {
-                pService = (IMFGetService)punkObject;
+                IntPtr pUnk = Marshal.GetIUnknownForObject(punkObject);
+                try
+                {
+                    pService = (IMFGetService)Marshal.GetUniqueObjectForIUnknown(pUnk);
+                }
+                finally
+                {
+                    Marshal.Release(pUnk);
+                }
                 return pService.GetService(guidService, riid, out ppvObject);
             }
             finally
