@@ -241,9 +241,15 @@ namespace TelnoRen.Video.DirectShow
             AMMediaType ammt = new AMMediaType();
             _sampleGrabConf.GetConnectedMediaType(ammt);
             videoinfoheader = (VideoInfoHeader) Marshal.PtrToStructure(ammt.formatPtr, typeof (VideoInfoHeader));
-            // Size comes from the source rectangle, which is assumed to start at 0,0.
+            // Size comes from the source rectangle, which is assumed to start at 0,0, or from the
+            // bitmap header when that rectangle is empty.
             int videowidth = videoinfoheader.SrcRect.right;
             int videoheight = videoinfoheader.SrcRect.bottom;
+            if (videowidth <= 0 || videoheight <= 0)
+            {
+                videowidth = videoinfoheader.BmiHeader.Width;
+                videoheight = Math.Abs(videoinfoheader.BmiHeader.Height);
+            }
             DsUtils.FreeAMMediaType(ammt);
 
             Bitmap tempBmp = new Bitmap(videowidth, videoheight, PixelFormat.Format24bppRgb);
