@@ -67,7 +67,7 @@ namespace TelnoRen.Video.DirectShow.VideoRenderers
                     var vi = new VideoInfoHeader();
                     Marshal.PtrToStructure(DsGraph.VideoSourceAMMediaType.formatPtr, vi);
                     // Height comes from the bitmap header and may be negative for top-down images;
-                    // the cast to uint below does not check its sign.
+                    // its magnitude is used for the frame height below.
                     _pixelwidth = vi.BmiHeader.Width;
                     _pixelheight = vi.BmiHeader.Height;
                     vi = null;
@@ -87,7 +87,7 @@ namespace TelnoRen.Video.DirectShow.VideoRenderers
                                       {
                                           ImageBuffer = pBuffer,
                                           ImageBufferSize = (uint) bufferLen,
-                                          Height = (uint) _pixelheight,
+                                          Height = (uint) Math.Abs(_pixelheight),
                                           Width = (uint) _pixelwidth,
                                           PixelFormat = VideoPixelFormat.FromGuid(_videoFormat),
                                       };
@@ -237,6 +237,7 @@ namespace TelnoRen.Video.DirectShow.VideoRenderers
                 VideoElement.UpdateFrame(null);
                 RemoveFilter(graphBuilder, ref _nullRenderer);
                 RemoveFilter(graphBuilder, ref _videoFilter);
+                InGraph = false;
             }
         }
 
