@@ -23,7 +23,7 @@ namespace TelnoRen.Video.DirectShow.VideoRenderers
 
         protected bool isFullScreen = false;
 
-        public IVideoElement VideoElement { get; private set; }
+        public IVideoElement VideoElement { get; protected set; }
         public IBaseFilter VideoFilter { get; private set; }
 
         protected VideoRendererBase(ISynchronizeInvoke owner, IVideoElement element)

@@ -31,8 +31,8 @@ namespace TelnoRen.Video.DirectShow.VideoRenderers
             get { return base.VideoElement as GUI.WPF.VideoElementD3DImage; }
             set
             {
-                // Assigns to itself, so setting this recurses without end.
-                this.VideoElement = value;
+                // Stores the element in the base renderer.
+                base.VideoElement = value;
             }
         }
 
