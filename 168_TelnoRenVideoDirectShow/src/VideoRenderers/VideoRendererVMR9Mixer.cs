@@ -101,7 +101,10 @@ namespace TelnoRen.Video.DirectShow.VideoRenderers
         /// <param name="bitmap">The bitmap.</param>
         private void bitmapUpdated(Bitmap bitmap)
         {
-            setBitmap(bitmap);
+            if (_surface != null)
+            {
+                setBitmap(bitmap);
+            }
         }
 
         #endregion
@@ -118,9 +121,9 @@ namespace TelnoRen.Video.DirectShow.VideoRenderers
 
             if (_mixerEnabled)
             {
+                mixerBitmap     = _videoFilter as IVMRMixerBitmap9;
                 SetMixerSettings();
 
-                mixerBitmap     = _videoFilter as IVMRMixerBitmap9;
                 var bmp         = VideoElement.MixerBitmap;
                 
                 presentParams                               = new Microsoft.DirectX.Direct3D.PresentParameters();
@@ -135,8 +138,11 @@ namespace TelnoRen.Video.DirectShow.VideoRenderers
                 // The surface is sized from the mixer bitmap at this point. Later bitmaps are
                 // written at their own size as 4-byte-per-pixel data. They must fit inside this
                 // surface, and its format must be 4 bytes per texel, or FastSurfaceLoader throws.
-                _surface                                    = new Surface(_device, bmp, Pool.SystemMemory);
-                _unmanagedSurface                           = _surface.GetObjectByValue(DXMAGICNUMBER);
+                if (bmp != null)
+                {
+                    _surface                                = new Surface(_device, bmp, Pool.SystemMemory);
+                    _unmanagedSurface                       = _surface.GetObjectByValue(DXMAGICNUMBER);
+                }
             }
         }
 
@@ -197,7 +203,7 @@ namespace TelnoRen.Video.DirectShow.VideoRenderers
                 // EntireDDS makes the whole surface at _unmanagedSurface the overlay source.
                 alphaBmp.dwFlags        = VMR9AlphaBitmapFlags.EntireDDS;
                 alphaBmp.pDDS           = _unmanagedSurface;
-                alphaBmp.rDest          = new NormalizedRect(1, 1, 0, 0); 
+                alphaBmp.rDest          = new NormalizedRect(0, 0, 1, 1); 
                 // An alpha of 0.70 makes the overlay 70% opaque, so the video stays visible
                 // underneath.
                 alphaBmp.fAlpha         = 0.70f;
@@ -267,7 +273,10 @@ namespace TelnoRen.Video.DirectShow.VideoRenderers
                 // Enables or disables the overlay now that the filter is connected, then pushes
                 // the current picture.
                 SetMixerSettings();
-                setBitmap(VideoElement.MixerBitmap);
+                if (VideoElement.MixerBitmap != null)
+                {
+                    setBitmap(VideoElement.MixerBitmap);
+                }
             }            
         }
 
