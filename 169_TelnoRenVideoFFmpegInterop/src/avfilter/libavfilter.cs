@@ -195,7 +195,7 @@ namespace TelnoRen.Video.FFmpeg.Interop.avfilter
 		/// with avfilter_inout_free.
 		/// </summary>
 		public struct AVFilterInOut {
-			public char* name;
+			public sbyte* name;
 			public AVFilterContext* filter_ctx;
 			public int pad_idx;
 			public AVFilterInOut* next;
