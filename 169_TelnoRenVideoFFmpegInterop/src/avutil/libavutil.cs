@@ -110,8 +110,8 @@ namespace TelnoRen.Video.FFmpeg.Interop.avutil
         /// refers to are not expanded on the managed side.
         /// </summary>
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)] public delegate void av_log_callback_delegate([In] IntPtr parameter1, [In] int parameter2, [In] string fmt, [In] IntPtr va_list);
-        public delegate void av_fif_generic_read_func(void* a, void* b, int c);
-        public delegate int av_fif_generic_write_func(void* a, void* b, int c);
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)] public delegate void av_fif_generic_read_func(void* a, void* b, int c);
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)] public delegate int av_fif_generic_write_func(void* a, void* b, int c);
         #endregion
 
         #region Enums
@@ -836,7 +836,7 @@ namespace TelnoRen.Video.FFmpeg.Interop.avutil
 
         public static uint MKBETAG(sbyte a, sbyte b, sbyte c, sbyte d)
         {
-            return (uint)((((a | (b << 8)) | (c << 0x10)) | (((byte)d) << 0x18)));
+            return ((((uint)(byte)d | ((uint)(byte)c << 8)) | ((uint)(byte)b << 0x10)) | ((uint)(byte)a << 0x18));
         }
 
         /// <summary>
