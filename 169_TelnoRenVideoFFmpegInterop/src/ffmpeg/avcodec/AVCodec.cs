@@ -1347,7 +1347,7 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avcodec
             public System.IntPtr mbskip_table;
 
             /// int16_t*[2]
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
             public System.IntPtr[] motion_val;
 
             /// uint32_t*
