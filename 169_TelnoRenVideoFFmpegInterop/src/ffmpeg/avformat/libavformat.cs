@@ -119,7 +119,7 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avformat
             public AVRational time_base;
             public int width;
             public int height;
-            public int FF_ASPECT_EXTENDED;
+            public static int FF_ASPECT_EXTENDED;
             public int gop_size;
             public int pix_fmt;
             
@@ -649,23 +649,23 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avformat
             public int packet_size;
             public int preload;
             public int max_delay;
-            public int AVFMT_NOOUTPUTLOOP;
-            public int AVFMT_INFINITEOUTPUTLOOP;
+            public static int AVFMT_NOOUTPUTLOOP;
+            public static int AVFMT_INFINITEOUTPUTLOOP;
             public int loop_output;
             public int flags;
-            public int AVFMT_FLAG_GENPTS;
-            public int AVFMT_FLAG_IGNIDX;
-            public int AVFMT_FLAG_NONBLOCK;
-            public int AVFMT_FLAG_IGNDTS;
-            public int AVFMT_FLAG_NOFILLIN;
-            public int AVFMT_FLAG_NOPARSE;
-            public int AVFMT_FLAG_RTP_HINT;
-            public int AVFMT_FLAG_CUSTOM_IO;
-            public int AVFMT_FLAG_DISCARD_CORRUPT;
-            public int AVFMT_FLAG_MP4A_LATM;
-            public int AVFMT_FLAG_SORT_DTS;
-            public int AVFMT_FLAG_PRIV_OPT;
-            public int AVFMT_FLAG_KEEP_SIDE_DATA;
+            public static int AVFMT_FLAG_GENPTS;
+            public static int AVFMT_FLAG_IGNIDX;
+            public static int AVFMT_FLAG_NONBLOCK;
+            public static int AVFMT_FLAG_IGNDTS;
+            public static int AVFMT_FLAG_NOFILLIN;
+            public static int AVFMT_FLAG_NOPARSE;
+            public static int AVFMT_FLAG_RTP_HINT;
+            public static int AVFMT_FLAG_CUSTOM_IO;
+            public static int AVFMT_FLAG_DISCARD_CORRUPT;
+            public static int AVFMT_FLAG_MP4A_LATM;
+            public static int AVFMT_FLAG_SORT_DTS;
+            public static int AVFMT_FLAG_PRIV_OPT;
+            public static int AVFMT_FLAG_KEEP_SIDE_DATA;
             public int loop_input;
             public int probesize;
             public int max_analyze_duration;
@@ -814,7 +814,7 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avformat
         {
             public long pos;
             public long timestamp;
-            public int AVINDEX_KEYFRAME;
+            public static int AVINDEX_KEYFRAME;
             public int flags;
             public int min_distance;
         }
@@ -987,7 +987,7 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avformat
             public long nb_frames;
             public int disposition;
             public AVProbeData probe_data;
-            public int MAX_REORDER_DELAY;
+            public static int MAX_REORDER_DELAY;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 17)]
             public long[] pts_buffer;
             public AVRational sample_aspect_ratio;
@@ -996,13 +996,13 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avformat
             public int cur_len;
             public AVPacket cur_pkt;
             public long reference_dts;
-            public int MAX_PROBE_PACKETS;
+            public static int MAX_PROBE_PACKETS;
             public int probe_packets;
             public IntPtr last_in_packet_buffer;
             public AVRational avg_frame_rate;
             public int codec_info_nb_frames;
             public int stream_identifier;
-            public int MAX_STD_TIMEBASES;
+            public static int MAX_STD_TIMEBASES;
             public IntPtr info;
             public int request_probe;
         }
