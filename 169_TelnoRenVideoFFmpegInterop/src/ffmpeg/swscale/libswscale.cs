@@ -726,7 +726,7 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.swscale
 
         [DllImport("swscale-2.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, EntryPoint = "sws_alloc_context", ExactSpelling = true)]
         [SuppressUnmanagedCodeSecurity]
-        public static extern SwsContext sws_alloc_context();
+        public unsafe static extern SwsContext* sws_alloc_context();
 
         /// <summary>
         /// Pass IntPtr.Zero for either filter when none is wanted. A negative result means failure.
@@ -745,7 +745,7 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.swscale
         /// </summary>
         [DllImport("swscale-2.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, EntryPoint = "sws_getContext", ExactSpelling = true)]
         [SuppressUnmanagedCodeSecurity]
-        public static extern SwsContext sws_getContext([In] int srcW, [In] int srcH, [In] libavutil.PixelFormat srcFormat, [In] int dstW, [In] int dstH, [In] libavutil.PixelFormat dstFormat, [In] libswscale.Flags flags, [In] IntPtr srcFilter, [In] IntPtr dstFilter, [In] IntPtr param);
+        public unsafe static extern SwsContext* sws_getContext([In] int srcW, [In] int srcH, [In] libavutil.PixelFormat srcFormat, [In] int dstW, [In] int dstH, [In] libavutil.PixelFormat dstFormat, [In] libswscale.Flags flags, [In] IntPtr srcFilter, [In] IntPtr dstFilter, [In] IntPtr param);
 
         /// <summary>
         /// Each array holds one entry per plane, and strides are bytes per row. For a 640x480
