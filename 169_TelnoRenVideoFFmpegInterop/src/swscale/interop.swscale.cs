@@ -193,7 +193,7 @@ namespace TelnoRen.Video.FFmpeg.Interop.swscale
              CharSet = CharSet.Ansi, ExactSpelling = true)]
         [SuppressUnmanagedCodeSecurity]
         public static extern unsafe int sws_scale(SwsContext* context, interophelpers.BytePtrArray4* srcSlice, 
-            int* srcStride, int srcSliceY, int srcSliceH, interophelpers.BytePtrArray4 dst, int* dstStride);
+            int* srcStride, int srcSliceY, int srcSliceH, interophelpers.BytePtrArray4* dst, int* dstStride);
         
         /* PIXEL FORMAT CONVERSION */
         [DllImport(
@@ -201,14 +201,14 @@ namespace TelnoRen.Video.FFmpeg.Interop.swscale
              CallingConvention = CallingConvention.Cdecl,
              CharSet = CharSet.Ansi, ExactSpelling = true)]
         [SuppressUnmanagedCodeSecurity]
-        public static extern unsafe int sws_getColorspaceDetails(SwsContext* c, IntPtr inv_table, int srcRange, IntPtr table, int dstRange, int brightness, int contrast, int saturation);
+        public static extern unsafe int sws_getColorspaceDetails(SwsContext* c, int** inv_table, int* srcRange, int** table, int* dstRange, int* brightness, int* contrast, int* saturation);
         
         [DllImport(
              SWSCALE_DLL_NAME,
              CallingConvention = CallingConvention.Cdecl,
              CharSet = CharSet.Ansi, ExactSpelling = true)]
         [SuppressUnmanagedCodeSecurity]
-        public static extern unsafe int sws_setColorspaceDetails(SwsContext* c, int** inv_table, int* srcRange, int** table, int* dstRange, int* brightness, int* contrast, int* saturation);
+        public static extern unsafe int sws_setColorspaceDetails(SwsContext* c, IntPtr inv_table, int srcRange, IntPtr table, int dstRange, int brightness, int contrast, int saturation);
 
         /* PIXEL OPERATIONS */
         [DllImport(
