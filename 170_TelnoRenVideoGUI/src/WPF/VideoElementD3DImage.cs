@@ -23,7 +23,7 @@ namespace TelnoRen.Video.GUI.WPF
 		{
 	        // The D3DImage is created in a later dispatcher pass, so _d3DImage can still be null
 	        // here. SourceInvalidate and SetBackBuffer create it synchronously in that case.
-	        Dispatcher.BeginInvoke(new Action(InitializeD3DVideo));
+	        Dispatcher.BeginInvoke(new Action(() => { if (_d3DImage == null) InitializeD3DVideo(); }));
 		}
 
         #region MediaVideoElement Implementation
