@@ -227,6 +227,8 @@ namespace TelnoRen.Video.GUI.WPF
 
             // The buffer is rebuilt before validation so _internalBufferSample and the map match
             // the new frame size.
+            lock (LockObj)
+            {
             if (RecreateBuffer)
                 RecreateBitmapSource();
 
@@ -272,6 +274,7 @@ namespace TelnoRen.Video.GUI.WPF
                 // Errors are logged but not rethrown. The bitmap is still invalidated and shows
                 // whatever the map holds.
                 Log.Video.Error("VideoElementInterop.SourceInvalidate failed: " + e);
+            }
             }
             
             InternalInvalidate();
