@@ -53,9 +53,9 @@ namespace TelnoRen.Video.GUI.WPF
         private int _pixelWidth;
 
         /// <summary>
-        /// Starts true, so the image is shown flipped vertically unless Flip is set to false.
+        /// Starts false, so the image is shown unflipped until Flip is set to true.
         /// </summary>
-        private bool _flip = true;
+        private bool _flip = false;
 
         /// <summary>
         /// Starts true so the first InvalidateVideo with a frame builds the bitmap; any change of
