@@ -78,8 +78,7 @@ namespace TelnoRen.Video.GUI.WPF
                 _videoFrame.BufferSize > 0 &&
                 PixelWidth > 0 &&
                 PixelHeight > 0 &&
-                _videoFrame.BufferSize <= 
-                (PixelWidth * PixelHeight) * InternalPixelFormat.BitsPerPixel / 8;
+                _videoFrame.BufferSize >= _wbmpBufferSize;
         }
 
         public void UpdateFrame(Interfaces.IVideoFrame videoFrame)
@@ -91,6 +90,7 @@ namespace TelnoRen.Video.GUI.WPF
 
 				if (_videoFrame != null)
 				{
+					var previousPixelFormat = InternalPixelFormat;
 				    DoConvert = _videoFrame.MediaType.PixelFormat != InternalPixelFormat;
 					if(DoConvert)
 					{
@@ -108,8 +108,9 @@ namespace TelnoRen.Video.GUI.WPF
 						}
 					}
 
-					// Only a change in frame size triggers a new bitmap.
-					if (PixelWidth != _videoFrame.MediaType.Width || PixelHeight != _videoFrame.MediaType.Height)
+					// A change in frame size or pixel format triggers a new bitmap.
+					if (PixelWidth != _videoFrame.MediaType.Width || PixelHeight != _videoFrame.MediaType.Height ||
+						InternalPixelFormat != previousPixelFormat)
 						RecreateBuffer = true;
 
 					PixelWidth = (uint) _videoFrame.MediaType.Width;
