@@ -15,14 +15,16 @@ namespace TelnoRen.Video.IDS.Error
         {
             var errCodeOut = error;
 
-            IntPtr err = default(IntPtr);
+            IntPtr err = System.Runtime.InteropServices.Marshal.AllocHGlobal(IntPtr.Size);
+            System.Runtime.InteropServices.Marshal.WriteIntPtr(err, IntPtr.Zero);
 
             // If the text lookup fails, the code is still logged. The exception is then thrown
             // with whatever text could be read.
             if (uEye.is_GetError(camera.Handle, ref errCodeOut, err) == -1)
                 TelnoRen.Services.Logging.Log.Video.Error("UEyeError failed to get error str for: " + error);
 
-            var strOut = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(err);
+            var strOut = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(System.Runtime.InteropServices.Marshal.ReadIntPtr(err));
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(err);
 
             return strOut;
         }
