@@ -139,10 +139,9 @@ namespace TelnoRen.Video.IDS
                     .Where(r => (_autoInfo.AutoAbility & (uint) r) != 0).ToList();
 
 
-                // Aggregate without a seed needs at least one element. If the camera reports no
-                // auto features, this line throws and the open fails before the settings are
-                // loaded.
-                Log.Video.Info("UEyeCamera.Open: autosupport: " + supported.Select(a => a.ToString()).Aggregate((s1, s2) => s1 + "," + s2));
+                // The list is empty when the camera reports no auto features, and the log line
+                // then shows nothing after the colon.
+                Log.Video.Info("UEyeCamera.Open: autosupport: " + string.Join(",", supported.Select(a => a.ToString()).ToArray()));
 
                 // Settings are applied last, because LoadSettings depends on _sensorInfo,
                 // _autoInfo and a valid Handle.
@@ -2222,14 +2221,17 @@ namespace TelnoRen.Video.IDS
                             break;
 
                         case UEyeDoubleSettingValue.ExposureAutoMax:
-                            // Setting the auto-exposure maximum forces the frame rate mode to
-                            // Manual. It also turns auto shutter off while writing and then
+                            // Setting the auto-exposure maximum switches the frame rate mode to
+                            // Manual while writing and then restores the previous frame rate
+                            // mode. It also turns auto shutter off while writing and then
                             // restores the previous auto shutter state.
+                            var frameRateMode = GetModeValue(UEyeModeValueSetting.FrameRateMode);
                             SetModeValue(UEyeModeValueSetting.FrameRateMode, "Manual");
                             var b = UseAutoShutter;
                             UseAutoShutter = false;
                             AutoShutterMax = value;
                             UseAutoShutter = b;
+                            SetModeValue(UEyeModeValueSetting.FrameRateMode, frameRateMode);
                             break;
 
                         default:
@@ -2419,7 +2421,7 @@ namespace TelnoRen.Video.IDS
                         // Only the Max setting is written. AutoWhiteBalanceGainMin falls through
                         // to the default and is logged as out of range.
                         case UEyeIntValueSetting.AutoWhiteBalanceGainMax:
-                            this.AutoGainMax = value;
+                            this.AutoWhiteBalanceGainRange = new MinMaxValue<int>(AutoWhiteBalanceGainRange.Min, value);
                             break;
 
                         case UEyeIntValueSetting.AutoReference:
