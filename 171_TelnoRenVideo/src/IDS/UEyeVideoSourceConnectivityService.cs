@@ -62,9 +62,12 @@ namespace TelnoRen.Video.IDS
 
         public void Dispose()
         {
-            // Destroy runs even if Create never did. It disables messages and clears the list
-            // regardless.
-            _comOwner.Invoke(new Action(Destroy), null);
+            // Destroy runs only when the SDK initialised, as Create does. It disables messages
+            // and clears the list.
+            if (UEyeInitialize.Initialize())
+            {
+                _comOwner.Invoke(new Action(Destroy), null);
+            }
         }
 
         public void Create()
