@@ -499,6 +499,8 @@ namespace TelnoRen.Video.IDS
                    catch (Exception)
                    {
                        
+                       // A partial start leaves resources held; mark it started so teardown runs.
+                       IsStarted = true;
                        StopAquisition();
                        throw;
                    }
