@@ -107,12 +107,14 @@ namespace TelnoRen.Video.Prosilica.GigE {
 
         public void Open(tImageFormat pixelFormat) {
             lock (this) {
+                var cameraOpened = false;
                 try {
                     GetInfo();
                     tErr result = Pv.CameraOpen(Info.UniqueId, tAccessFlags.Master, out Handle);
                     if (result != tErr.Success) {
                         throw new VideoExceptionGigE(result, "CameraOpen failed");
                     }
+                    cameraOpened = true;
 
                     FrameSize = GetIntAttribute("TotalBytesPerFrame");
                     TimeStampFrequency = GetIntAttribute("TimeStampFrequency");
@@ -123,18 +125,21 @@ namespace TelnoRen.Video.Prosilica.GigE {
                     
                     
                     // Width and Height are set before the config file loads, so values from that
-                    // file can replace them on the camera while the cached fields keep 640 and
-                    // 480.
+                    // file can replace them on the camera; the cached fields are cleared after the
+                    // load so they are read back from the camera.
                     Width = 640;
                     Height = 480;
 
                     SetEnumAttribute("ConfigFileIndex", "1");
                     RunCommand("ConfigFileLoad");
+                    _width = null;
+                    _height = null;
 
                     // The caller's format is applied after ConfigFileLoad so the saved settings do
                     // not overwrite it. IsOpen is still false at this point, so the setter only
-                    // records the value and does not send it to the camera.
+                    // records the value; it is sent to the camera on the next line.
                     PixelFormat = pixelFormat;
+                    SetEnumAttribute("PixelFormat", PixelFormatHelper.GetName(pixelFormat));
 
                     SetUIntAttribute("PacketSize", 8228);
                     SetFloatAttribute("FrameRate", MaxFps);
@@ -171,6 +176,7 @@ namespace TelnoRen.Video.Prosilica.GigE {
                     SystemTimeCameraClockStart = TimeSpan.FromTicks((long)((systemTimePreReset + systemTimePostReset).Ticks*.5));
 
                 } catch (Exception vex) {
+                    if (cameraOpened) { Pv.CameraClose(Handle); }
                     IsOpen = false;
                     throw new VideoExceptionGigE("GigECamera: Failed to open camera " + this, vex);
                 }
