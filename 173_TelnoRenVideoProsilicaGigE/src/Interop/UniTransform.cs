@@ -204,20 +204,16 @@ namespace TelnoRen.Video.Prosilica.GigE.Interop
         }
 
         /// <summary>
-        /// Sequential, ANSI layout. Each field marshals as a pointer to a narrow-character string,
-        /// in the order red, green, blue, Y.
+        /// Sequential, ANSI layout. Each field is a raw pointer to one image plane, in the order
+        /// red, green, blue, Y.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
         public struct ImageAsMultiPlanes
         {
-            [MarshalAs(UnmanagedType.LPStr)]
-            public string pImageRed;
-            [MarshalAs(UnmanagedType.LPStr)]
-            public string pImageGreen;
-            [MarshalAs(UnmanagedType.LPStr)]
-            public string pImageBlue;
-            [MarshalAs(UnmanagedType.LPStr)]
-            public string pImageY;
+            public IntPtr pImageRed;
+            public IntPtr pImageGreen;
+            public IntPtr pImageBlue;
+            public IntPtr pImageY;
         }
 
         /// <summary>
