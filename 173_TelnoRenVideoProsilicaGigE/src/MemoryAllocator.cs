@@ -53,9 +53,13 @@ namespace TelnoRen.Video.Prosilica.GigE
                             return buffer; // zero buffer
                         }
                     }
-                    // Allocate logs failures and returns IntPtr.Zero, so that pointer can be
-                    // stored in the pool and counted in the total.
+                    // Allocate logs failures and returns IntPtr.Zero; the zero buffer is then
+                    // returned and nothing is pooled or counted.
                     var ptrBuffer = Allocate(bytes);
+                    if (ptrBuffer == IntPtr.Zero)
+                    {
+                        return Buffer.ZeroBuffer;
+                    }
                     buffer = new Buffer { Ptr = ptrBuffer, Size = bytes };
                     _allocatedBytesTotal += bytes;
                     _allocatedBuffers.Add(buffer, AllocateStateEnum.Allocated);
