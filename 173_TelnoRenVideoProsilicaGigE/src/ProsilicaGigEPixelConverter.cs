@@ -13,7 +13,7 @@ namespace TelnoRen.Video.Prosilica.GigE
             if (!ProsilicaGigEInitialize.Initialize())
                 throw new Exception("ProsilicaGigEInitialize.Initialize");
 
-            uint rightBytesPerImageLine = (uint)(videoFrame.MediaType.Width * toFormat.BitsPerPixel);
+            uint rightBytesPerImageLine = (uint)(videoFrame.MediaType.Width * (toFormat.BitsPerPixel / 8));
             // Rounds the line length up to the next multiple of 4 and keeps only the difference,
             // e.g. 10 gives 12, so padding is 2.
             uint rightLinePaddingBytes = ((rightBytesPerImageLine + 3) & (~(uint)3)) - rightBytesPerImageLine;
