@@ -339,11 +339,12 @@ namespace TelnoRen.Video.Prosilica.GigE
                     try
                     {
                         // If acquisition fails partway, StopAquisition releases whatever was
-                        // queued; it returns at once when IsStarted was never set.
+                        // queued; IsStarted is set first so it does not return at once.
                         StartAquisition();
                     }
                     catch (Exception)
                     {
+                        IsStarted = true;
                         StopAquisition();
                         throw;
                     }
@@ -622,20 +623,23 @@ namespace TelnoRen.Video.Prosilica.GigE
                 lock (_syncRoot)
                 {
                     // The early returns inside this lock come before the finally below, so those
-                    // samples are not given back to the ring buffer here.
+                    // samples are given back to the ring buffer before returning.
                     if (_disposing)
                     {
                         // We are shutting down so any and all frames should be discarded
+                        _videoFrameCollector.DirectRingBufferEnqueueBuffer(mediaSample);
                         return;
                     }
                     if (!IsStarted)
                     {
                         // not running
+                        _videoFrameCollector.DirectRingBufferEnqueueBuffer(mediaSample);
                         return;
                     }
 
                     if (!Camera.IsOpen)
                     {
+                        _videoFrameCollector.DirectRingBufferEnqueueBuffer(mediaSample);
                         return;
                     }
 
@@ -651,8 +655,8 @@ namespace TelnoRen.Video.Prosilica.GigE
                             case tErr.eErrDataLost:
                             case tErr.eErrDataMissing:
 
-                                // The queue is refilled only for frames the camera completed or
-                                // partly completed; other statuses leave it below FramesToEnqueue.
+                                // The queue is refilled for frames of every status, so it is kept
+                                // topped up to FramesToEnqueue.
                                 for (var i = QueueSize; i < FramesToEnqueue; ++i)
                                 {
                                     EnqueueBuffer();
@@ -664,6 +668,10 @@ namespace TelnoRen.Video.Prosilica.GigE
                                 // we just fill up the queue again and LOG the error, we may still get
                                 // these but keep going. timeout, cancelled and other edge cases 
                                 // handled below
+                                for (var i = QueueSize; i < FramesToEnqueue; ++i)
+                                {
+                                    EnqueueBuffer();
+                                }
                                 break;
                         }
                     }
