@@ -73,9 +73,9 @@ namespace TelnoRen.Video.Prosilica.GigE
                 if (buffer == Buffer.ZeroBuffer)
                     throw new Exception(string.Format("Memory allocator can not allocate {0} bytes", size));
 
-                // Every allocation is tracked so that Dispose can free it even after frames are
-                // dropped.
-                _createdBuffers.Add(buffer);
+                // Every allocation is tracked until it is released, so that Dispose frees only
+                // the memory still held.
+                lock (_createdBuffers) { _createdBuffers.Add(buffer); }
                 return buffer;
             }
         }
@@ -92,7 +92,9 @@ namespace TelnoRen.Video.Prosilica.GigE
                     var oldFrame = _queue.Dequeue();
                     // An evicted frame's buffer is returned to the allocator, so a full queue
                     // keeps memory use at about one buffer per slot.
-                    Allocator.ReleaseBuffer(GetFrameBuffer(oldFrame));
+                    var oldBuffer = GetFrameBuffer(oldFrame);
+                    Allocator.ReleaseBuffer(oldBuffer);
+                    lock (_createdBuffers) { _createdBuffers.Remove(oldBuffer); }
                 }
                 _queue.Enqueue(frame);
             }
@@ -113,9 +115,9 @@ namespace TelnoRen.Video.Prosilica.GigE
                 }
                 // Rebuilt from the unmatched frames, keeping their order; the matched frames leave
                 // the queue and become owned by the caller.
-                var placeHolder = new Queue<T>(_notRes);
                 _queue.Clear();
-                _queue = placeHolder;
+                foreach (var item in _notRes)
+                    _queue.Enqueue(item);
                 lock (_externalUseFrames)
                 {
                     _externalUseFrames.AddRange(res);
@@ -143,9 +145,12 @@ namespace TelnoRen.Video.Prosilica.GigE
                 }
             }
             
-            foreach (var buffer in _createdBuffers)
+            lock (_createdBuffers)
             {
-                Allocator.ReleaseBuffer(buffer);
+                foreach (var buffer in _createdBuffers)
+                {
+                    Allocator.ReleaseBuffer(buffer);
+                }
             }
 
             _queue.Clear();
@@ -159,7 +164,9 @@ namespace TelnoRen.Video.Prosilica.GigE
             lock (_externalUseFrames)
             {
                 _externalUseFrames.Remove(frame);
-                Allocator.ReleaseBuffer(GetFrameBuffer(frame));
+                var buffer = GetFrameBuffer(frame);
+                Allocator.ReleaseBuffer(buffer);
+                lock (_createdBuffers) { _createdBuffers.Remove(buffer); }
             }
         }        
 
@@ -205,7 +212,9 @@ namespace TelnoRen.Video.Prosilica.GigE
                     foreach (var frame in frames)
                     {
                         _externalUseFrames.Remove(frame);
-                        Allocator.ReleaseBuffer(GetFrameBuffer(frame));
+                        var buffer = GetFrameBuffer(frame);
+                        Allocator.ReleaseBuffer(buffer);
+                        lock (_createdBuffers) { _createdBuffers.Remove(buffer); }
                     }
                 }
             }
