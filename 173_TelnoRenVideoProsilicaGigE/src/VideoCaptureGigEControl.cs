@@ -153,6 +153,8 @@ namespace TelnoRen.Video.Prosilica.GigE
 
       private IVideoRendererFramePtr _videoRendererBuffering;
 
+      private bool _bufferingFrameHandlerAdded;
+
       private int _readyToCaptureAlertTimerCookie;
 
       public VideoCaptureGigEInternal(VideoCaptureGigEControl owner, IPrecisionClock clock)
@@ -374,6 +376,7 @@ namespace TelnoRen.Video.Prosilica.GigE
         // The streamer receives the owner dispatcher so its work and events are marshalled onto
         // the same thread.
         this._gigeStreamer = new GigEStreamer(TimeSpan.FromSeconds(7), logger, this._owner, videoSource, this._clock);
+        this._bufferingFrameHandlerAdded = false;
         this._gigeStreamer.DeviceLost += this.HandleGigEStreamerDeviceLost;
         this._gigeStreamer.DeviceFoundAgain += this.HandleGigEStreamerDeviceFoundAgain;
         this._created = true;
@@ -440,11 +443,12 @@ namespace TelnoRen.Video.Prosilica.GigE
 
         this._videoRendererBuffering = videoEndPointFramePtr.GetVideoRendererFramePtr();
 
-        if (this._videoRendererBuffering != null)
+        if (this._videoRendererBuffering != null && !this._bufferingFrameHandlerAdded)
         {
-          // Each call adds another handler; frames are re-queued onto the dispatcher so the
-          // renderer is fed on that thread.
+          // One handler is added per streamer and feeds the current renderer; frames are re-queued
+          // onto the dispatcher so the renderer is fed on that thread.
           this._gigeStreamer.NewFrame += f => this._owner.BeginInvoke(new Action(() => this._videoRendererBuffering.NewFrame(f)));
+          this._bufferingFrameHandlerAdded = true;
         }
       }
 
