@@ -721,10 +721,10 @@ namespace TelnoRen.Video.Ximea.Interop {
 
 		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] unsafe public static extern int mmRetrieveFrameBayerEx([In] IntPtr hDevice, [In, Out] MMGETFRAMEEX* lpGF);
 		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] unsafe public static extern int mmRetrieveFramePlaneEx([In] IntPtr hDevice, [In, Out] MMGETFRAMEEX* lpGF, [In] uint plane);
-		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] unsafe public static extern int mmSetupFilter([In] IntPtr hDevice, [In] MMGETFRAME* lpFlt);
+		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] unsafe public static extern int mmSetupFilter([In] IntPtr hDevice, [In] MMFILTER* lpFlt);
 		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] public static extern int mmApplyDefaultColorCorrectionMatrix([In] IntPtr hDevice);
 		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] public static extern int mmApplyDefaultWhiteBalance([In] IntPtr hDevice);
-		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] unsafe public static extern int mmGetFilter([In] IntPtr hDevice, [In] MMGETFRAME* lpFlt);
+		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] unsafe public static extern int mmGetFilter([In] IntPtr hDevice, [In] MMFILTER* lpFlt);
 		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] public static extern int mmSetupCE([In] IntPtr hDevice, [In] uint dwLow, [In] uint dwHigh);
 		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] public static extern int mmSetBitmapFormat([In] IntPtr hDevice, [In] BITMAP_FORMAT bmpf);
 		/// <summary>
@@ -749,7 +749,7 @@ namespace TelnoRen.Video.Ximea.Interop {
 		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] public static extern int mmSetTrigger([In] IntPtr hDevice, [In] uint dwMode, [In] bool bNegative);
 		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] unsafe public static extern int mmSetTriggerEx([In] IntPtr hDevice, [In] SETTRIGGER* trigger);
 		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-		unsafe public static extern int mmGetTrigger([In] IntPtr hDevice, [Out] uint* lpdwMode, [Out] bool* lpbNegative);
+		unsafe public static extern int mmGetTrigger([In] IntPtr hDevice, [Out] uint* lpdwMode, [Out] uint* lpbNegative);
 		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] public static extern int mmResetCamera([In] IntPtr hDevice);
 		/// <summary>
 		/// lpMMS is [In, Out]. The driver fills lpSub and lpMul through it, so the struct must stay
@@ -781,13 +781,13 @@ namespace TelnoRen.Video.Ximea.Interop {
 		/// </summary>
 		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] unsafe public static extern int mmSetSrcData(ushort* input, uint width, uint height, uint bpp, void** output, uint* data_size);
 		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] unsafe public static extern int mmSetRawData(void* input);
-		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] unsafe public static extern int mmSetupFilterRaw([In] MMGETFRAME* lpFlt);
+		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] unsafe public static extern int mmSetupFilterRaw([In] MMFILTER* lpFlt);
 		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] public static extern int mmSetupCERaw([In] uint dwLow, [In] uint dwHigh);
 		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] unsafe public static extern int mmRetrieveRawFrameEx([In, Out] MMGETFRAMEEX* lpGF);
 		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] public static extern int mmProcessRawFrame();
 		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] unsafe public static extern int mmRetrieveBitmapAdvRaw([In, Out] MMGETBITMAP* lpGB, [In, Out] MMGETBITMAPOPT* lpGBopt);
 		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] unsafe public static extern int mmRetrieveBitmapDnRaw([In, Out] MMGETBITMAP* lpGB, [In, Out] MMGETBITMAPOPT* lpGBopt, [In] NOISE_PARAMS* noise);
-		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] unsafe public static extern int mmGetFilterRaw([In] MMGETFRAME* lpFlt);
+		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] unsafe public static extern int mmGetFilterRaw([In] MMFILTER* lpFlt);
 		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] unsafe public static extern int mmReleaseRaw(void* output, uint data_size);
 		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] unsafe public static extern int mmFreeBitmapRaw([In, Out] MMGETBITMAP* lpGB);
 		[DllImport("m3Api.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)] unsafe public static extern int mmGetRawMeans([In] uint dwX0, [In] uint dwY0, [In] uint dwCX, [In] uint dwCY, [In, Out] float* fMeans);
