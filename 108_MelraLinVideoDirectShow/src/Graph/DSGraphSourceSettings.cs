@@ -98,6 +98,7 @@ public static class DSGraphSourceSettings
         { PhysicalConnectorType.Video_VideoDecoder, "Video Decoder" },
         { PhysicalConnectorType.Video_VideoEncoder, "Video Encoder" },
         { PhysicalConnectorType.Video_SCART, "Video SCART" },
+        { PhysicalConnectorType.Video_Black, "Video Black" },
         { PhysicalConnectorType.Audio_Tuner, "Audio Tuner" },
         { PhysicalConnectorType.Audio_Line, "Audio Line In" },
         { PhysicalConnectorType.Audio_Mic, "Audio Mic" },
