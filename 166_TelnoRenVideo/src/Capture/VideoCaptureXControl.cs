@@ -119,6 +119,7 @@ namespace TelnoRen.Video.Capture
             private IVideoEndPoint _encodingElement;
             private IList<MediaSampleDS> _encodingFrames;
             private bool _hasFiredReadyToCapture;
+            private bool _generatedFileName;
             private readonly object _threadAlertLock = new object();
             
             private Thread _releaseThread;
@@ -289,8 +290,8 @@ namespace TelnoRen.Video.Capture
 
                     IsReadyToCapture = false;
 
-                    // With no destination set, a temp file name is used and kept for later
-                    // captures as well.
+                    // With no destination set, a temp file name is used for this capture only.
+                    _generatedFileName = DestinationFileName == null;
                     if (DestinationFileName == null)
                     {
                         DestinationFileName = System.IO.Path.GetTempFileName();
@@ -706,6 +707,11 @@ namespace TelnoRen.Video.Capture
                         // IsCapturing is cleared in every case, so a later StartCapture is not
                         // refused, even after a failure.
                         IsCapturing = false;
+                        if (_generatedFileName)
+                        {
+                            _generatedFileName = false;
+                            DestinationFileName = null;
+                        }
                     }
 
                     _canAbortCapture = false;
