@@ -18,6 +18,7 @@ namespace TelnoRen.Present.GUI.Views
         private bool _locked;
 
         private bool _isDragging;
+        private Point _dragStartPoint;
         private Thumb _videoSliderThumb;
 
         #endregion
@@ -170,7 +171,10 @@ namespace TelnoRen.Present.GUI.Views
         {
             // capture the mouse
             if (!_isDragging)
+            {
+                _dragStartPoint = e.GetPosition(SyncPointCanvas);
                 Mouse.Capture(SyncPointButton);
+            }
         }
 
         private void PreviewMouseMove(object sender, MouseEventArgs e)
@@ -178,9 +182,11 @@ namespace TelnoRen.Present.GUI.Views
             // are we dragging? 
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                // Distances are measured from the canvas origin rather than from the press point.
-                if (Math.Abs((e.GetPosition(SyncPointCanvas).X)) > SystemParameters.MinimumHorizontalDragDistance ||
-                    Math.Abs((e.GetPosition(SyncPointCanvas).Y)) > SystemParameters.MinimumVerticalDragDistance)
+                // Distances are measured from the press point; once a drag has started, every move
+                // counts.
+                if (_isDragging ||
+                    Math.Abs(e.GetPosition(SyncPointCanvas).X - _dragStartPoint.X) > SystemParameters.MinimumHorizontalDragDistance ||
+                    Math.Abs(e.GetPosition(SyncPointCanvas).Y - _dragStartPoint.Y) > SystemParameters.MinimumVerticalDragDistance)
                 {
                     StartDrag(e);
                 }
