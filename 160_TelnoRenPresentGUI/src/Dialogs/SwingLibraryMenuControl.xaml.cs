@@ -131,7 +131,8 @@ namespace TelnoRen.Present.GUI.Dialogs
                 Title = "Import swings",
                 Multiselect = true,
             };
-            dialog.ShowDialog(null);
+            if (dialog.ShowDialog(null) != true)
+                return;
             IStudent student = null;
 
             // Only the first non-.take file opens the student prompt, and the break after it
