@@ -363,7 +363,7 @@ namespace TelnoRen.Present.GUI.Drawing
                  b = new Point((int)l1.X1, (int)l1.Y1).Equals(a) ? new Point((int)l1.X2, (int)l1.Y2) : new Point((int)l1.X1, (int)l1.Y1),
 
             // non-mounted line's one end point;
-                 c = new Point((int)l2.X1, (int)l2.Y1).Equals(a) ? new Point((int)l2.X2, (int)l2.Y2) : new Point((int)l2.X1, (int)l2.Y1);
+                 c = IsInMount(new Point((int)l2.X1, (int)l2.Y1), a) ? new Point((int)l2.X2, (int)l2.Y2) : new Point((int)l2.X1, (int)l2.Y1);
 
             // vector 1
             double a1 = b.X;
