@@ -65,14 +65,14 @@ namespace TelnoRen.Present.MyControls.Drawing
 
         /// <summary>
         /// Returns the angle in whole degrees between the two lines at their shared end, 0 to 180.
-        /// The far end of each line is the one not equal to the mount point.
+        /// The far end of each line is the one away from the mount point.
         /// </summary>
         public int CalculateAngle(Line l1, Line l2)
         {
             // If the lines do not meet, this is (0,0) and the angle is measured from the origin.
             Point mountPoint = MountPoint(l1, l2);
             Point p1 = ( ( new Point( (int) l1.X1, (int) l1.Y1 )).Equals( mountPoint ) ) ? new Point((int)l1.X2, (int)l1.Y2) : new Point((int)l1.X1, (int)l1.Y1);
-            Point p2 = ( (new Point( (int)l2.X1, (int)l2.Y1 )).Equals( mountPoint ) ) ? new Point((int)l2.X2, (int)l2.Y2) : new Point((int)l2.X1, (int)l2.Y1);
+            Point p2 = IsInMount(new Point( (int)l2.X1, (int)l2.Y1 ), mountPoint) ? new Point((int)l2.X2, (int)l2.Y2) : new Point((int)l2.X1, (int)l2.Y1);
 
             double A = p1.X ;
             double B = mountPoint.X ;
@@ -263,7 +263,7 @@ namespace TelnoRen.Present.MyControls.Drawing
         {
             Point mountPoint = MountPoint(l1, l2);
             Point p1 = ((new Point((int)l1.X1, (int)l1.Y1)).Equals(mountPoint)) ? new Point((int)l1.X2, (int)l1.Y2) : new Point((int)l1.X1, (int)l1.Y1);
-            Point p2 = ((new Point((int)l2.X1, (int)l2.Y1)).Equals(mountPoint)) ? new Point((int)l2.X2, (int)l2.Y2) : new Point((int)l2.X1, (int)l2.Y1);
+            Point p2 = IsInMount(new Point((int)l2.X1, (int)l2.Y1), mountPoint) ? new Point((int)l2.X2, (int)l2.Y2) : new Point((int)l2.X1, (int)l2.Y1);
 
             double A = p1.X;
             double B = mountPoint.X;
@@ -279,7 +279,7 @@ namespace TelnoRen.Present.MyControls.Drawing
             double a1 = B1 - A1;
             double b = D - C;
             double b1 = D1 - C1;
-            if ( (a+b) * (a1+b1)!= 0)
+            if (Math.Sqrt(a * a + a1 * a1) * Math.Sqrt(b * b + b1 * b1) != 0)
             {
                 double angle = (a * b + a1 * b1) / (Math.Sqrt(a * a + a1 * a1) * Math.Sqrt(b * b + b1 * b1));
                 if (angle >= 1)
