@@ -383,6 +383,7 @@ namespace TelnoRen.Present.MyControls.Drawing
                 if (_tool == Tool.Move)
                 {
                     _elementToDrag= e.Source as FrameworkElement;
+                    if (ReferenceEquals(_elementToDrag, DrawingArea)) _elementToDrag = null;
                     var strokes = DrawingArea.Strokes;
                     _strokeToDrag = FindSelectedStroke(strokes, _oldX, _oldY);
                     if (_elementToDrag != null)
