@@ -210,6 +210,7 @@ namespace TelnoRen.Video.DirectShow.Graph.Capture
                     catch (Exception e)
                     {
                         _logger.Error("VideoCaptureGMFControl.StopBuffering failed: " + e);
+                        IsBuffering = false;
                         _owner.FireError(new VideoError(e));
                         Destroy();
                     }
