@@ -1224,7 +1224,7 @@ namespace MelraLin.Video.IDS
                         HardwareGainBlue = value;
                         break;
                     case UEyeIntValueSetting.AutoWhiteBalanceGainMax:
-                        AutoGainMax = value;
+                        AutoWhiteBalanceGainRange = new MinMaxValue<int>(AutoWhiteBalanceGainRange.Min, value);
                         break;
                     case UEyeIntValueSetting.BrightnessAutoReference:
                         AutoBrightnessReference = value;
