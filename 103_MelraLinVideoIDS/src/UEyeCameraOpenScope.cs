@@ -1032,15 +1032,16 @@ namespace MelraLin.Video.IDS
                             ExposureTime = value;
                         break;
                     case UEyeDoubleSettingValue.ExposureAutoMax:
-                        // Writing the auto shutter maximum first forces frame-rate mode to Manual.
-                        // It then switches auto shutter off for the write and restores its earlier
-                        // state, so afterwards auto shutter is as before and auto frame rate is
-                        // off.
+                        // Writing the auto shutter maximum switches frame-rate mode to Manual
+                        // and auto shutter off for the write, then restores both, so afterwards
+                        // auto shutter and the frame-rate mode are as before.
+                        var frameRateMode = GetModeValue(UEyeModeValueSetting.FrameRateMode);
                         SetModeValue(UEyeModeValueSetting.FrameRateMode, "Manual");
                         var AutoShutterEnabled = UseAutoShutter;
                         UseAutoShutter = false;
                         AutoShutterMax = value;
                         UseAutoShutter = AutoShutterEnabled;
+                        SetModeValue(UEyeModeValueSetting.FrameRateMode, frameRateMode);
                         break;
                     default:
                         throw new ArgumentOutOfRangeException(nameof(setting));
