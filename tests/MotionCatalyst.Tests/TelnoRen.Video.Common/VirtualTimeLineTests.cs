@@ -35,6 +35,18 @@ namespace MotionCatalyst.Tests.TelnoRenVideoCommon
         }
 
         [Fact]
+        public void Past_the_end_of_a_later_track_its_position_is_its_length()
+        {
+            using var line = new VirtualTimeLine();
+            line.AddTimeLine(new VirtualTimeLineEntry(1, S(10), S(2)));
+            line.AddTimeLine(new VirtualTimeLineEntry(2, S(4), S(5)));
+
+            // The second track runs from 3 s to 7 s on the line.
+            line.Position = S(8);
+            Assert.Equal(S(4), line.GetPositionForTimeLine(2));
+        }
+
+        [Fact]
         public void Stopping_a_sync_lines_up_the_chosen_sync_points()
         {
             using var line = new VirtualTimeLine();
