@@ -71,6 +71,7 @@ namespace TelnoRen.Present.GUI.Drawing
             if (e.StylusDevice != null)
                 return;
 
+            Mouse.Capture(this);
             stylusPoints = new StylusPointCollection();
 
             var p = e.GetPosition(this);
@@ -110,6 +111,7 @@ namespace TelnoRen.Present.GUI.Drawing
             ip.Strokes.Add(stroke);
 
             stylusPoints = null;
+            Mouse.Capture(null);
         }
 
     }
