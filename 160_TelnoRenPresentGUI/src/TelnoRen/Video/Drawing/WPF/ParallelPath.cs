@@ -52,6 +52,14 @@ namespace TelnoRen.Video.Drawing.WPF
             this.InvalidateMeasure();
         }
 
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            // The spacing of the copies depends on StrokeThickness.
+            if (e.Property == StrokeThicknessProperty)
+                this.DestinationPropertyChanged();
+        }
+
         public static readonly DependencyProperty DataProperty =
             Path.DataProperty.AddOwner(typeof(ParallelPath), new FrameworkPropertyMetadata(null, SourcePropertyChanged));
 
