@@ -42,9 +42,9 @@ namespace TelnoRen.Present.Report.XForms {
 
 
         public XForm Create(List<SwingAnalysis> analysis, PdfDocument doc, ISession session, IStudent student, IInstructor instructor, AnalysisModel analysisModel, PersistenceModel persistenceModel) {
-            // The logo is loaded again on every call from a path relative to the working
-            // directory.
-            XImage SCLogo = XImage.FromFile("..\\..\\..\\sessionLogo.bmp");
+            // The logo is loaded again on every call, from the application folder when present
+            // there.
+            XImage SCLogo = XImage.FromFile(Report.ImagePath("sessionLogo.bmp"));
 
             XForm form = new XForm(doc, XUnit.FromMillimeter(WIDTH), XUnit.FromMillimeter(HEIGHT));
             XGraphics gfx = XGraphics.FromForm(form);
