@@ -51,13 +51,13 @@ namespace TelnoRen.Present.Report.XForms
 
             if (session != null)            // Is this a session report...
             {
-                // The path is relative to the working directory, so the image file must sit three
-                // levels above it.
-                image = XImage.FromFile(@"..\..\..\sessionsummary.bmp");     
+                // The image loads from the application folder when present there, otherwise from
+                // three levels above the working directory.
+                image = XImage.FromFile(Report.ImagePath("sessionsummary.bmp"));     
             }
             else                            // Is this a student report...
             {
-                image = XImage.FromFile(@"..\..\..\studentsummary.bmp");
+                image = XImage.FromFile(Report.ImagePath("studentsummary.bmp"));
             }
 
             XForm form = new XForm(doc, XUnit.FromMillimeter(WIDTH), XUnit.FromMillimeter(HEIGHT));
