@@ -467,7 +467,7 @@ namespace TelnoRen.Present.GUI.Drawing
         public System.Collections.Generic.List<System.Windows.Point> RemovePoint(System.Collections.Generic.List<System.Windows.Point> _angles, System.Windows.Point point1)
         {
             System.Collections.Generic.List<System.Windows.Point> tempList = _angles;
-            for (int j = 0; j < _angles.Count; j++)
+            for (int j = _angles.Count - 1; j >= 0; j--)
             {
                 double x1, y1, x2, y2;
                 x1 = _angles[j].X;
@@ -476,8 +476,6 @@ namespace TelnoRen.Present.GUI.Drawing
                 y2 = point1.Y;
                 if (x1 == x2 && y1 == y2)
                 {
-                    // Removing while moving forward skips the entry that slides into slot j, so
-                    // adjacent duplicates can survive.
                     tempList.Remove(tempList[j]);
                 }
             }
