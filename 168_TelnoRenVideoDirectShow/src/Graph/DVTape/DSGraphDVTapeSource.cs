@@ -233,8 +233,8 @@ namespace TelnoRen.Video.DirectShow.Graph.DVTape
         }
 
         /// <summary>
-        /// Returns the tape timecode as a TimeSpan, or TimeSpan.Zero if the reader reports a
-        /// failure HRESULT or the decode throws.
+        /// Returns the tape timecode as a TimeSpan, or TimeSpan.Zero if the source filter has no
+        /// timecode reader, the reader reports a failure HRESULT or the decode throws.
         /// </summary>
         public TimeSpan DVGetTime()
         {
@@ -242,6 +242,10 @@ namespace TelnoRen.Video.DirectShow.Graph.DVTape
             tc.timecode.dwFrames = 0;
 
             tc.dwFlags = TIMECODE_SAMPLE_FLAGS;
+            if (_timecode == null)
+            {
+                return (TimeSpan.Zero);
+            }
             int hr = _timecode.GetTimecode(out tc);
             try
             {
@@ -276,7 +280,7 @@ namespace TelnoRen.Video.DirectShow.Graph.DVTape
 
         /// <summary>
         /// The "as" casts give null when the source filter lacks an interface. The transport and
-        /// mode members check for that, but DVGetTime and State do not.
+        /// mode members and DVGetTime check for that, but State does not.
         /// </summary>
         protected override void CustomGraphCreation()
         {
