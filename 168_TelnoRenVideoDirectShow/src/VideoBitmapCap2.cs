@@ -269,8 +269,13 @@ namespace TelnoRen.Video.DirectShow
             int bufsize = (int) size;
             // Copies straight into the locked bitmap; its rows must match the grabber's rows in
             // stride for the image to line up.
-            _sampleGrabConf.GetCurrentBuffer(ref bufsize, originalData.Scan0);
+            int hr = _sampleGrabConf.GetCurrentBuffer(ref bufsize, originalData.Scan0);
             tempBmp.UnlockBits(originalData);
+            if (hr < 0)
+            {
+                tempBmp.Dispose();
+                return null;
+            }
             // The grabber gives rows bottom-up; this turns the image upright without mirroring it.
             tempBmp.RotateFlip(RotateFlipType.Rotate180FlipX);
             int thumnailwidth = videowidth/80;
