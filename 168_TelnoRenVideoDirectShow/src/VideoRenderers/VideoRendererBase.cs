@@ -68,7 +68,7 @@ namespace TelnoRen.Video.DirectShow.VideoRenderers
 
         public virtual void Add(IGraphBuilder graphBuilder)
         {
-            // InGraph keeps the filter from being added twice; nothing here resets it.
+            // InGraph keeps the filter from being added twice; Remove resets it.
             if (!InGraph)
             {
                 // The filter is named after the concrete renderer type.
@@ -96,6 +96,7 @@ namespace TelnoRen.Video.DirectShow.VideoRenderers
         public virtual void Remove(IGraphBuilder graphBuilder)
         {
             RemoveFilter(graphBuilder, ref _videoFilter);
+            InGraph = false;
         }
 
         /// <summary>
