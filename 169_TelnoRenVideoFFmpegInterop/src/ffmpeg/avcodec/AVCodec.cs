@@ -88,7 +88,7 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avcodec
             public int height;
 
             /// int
-            public int FF_ASPECT_EXTENDED;
+            public static int FF_ASPECT_EXTENDED;
 
             /// int
             public int gop_size;
@@ -144,7 +144,7 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avcodec
             public int rc_strategy;
 
             /// int
-            public int FF_RC_STRATEGY_XVID;
+            public static int FF_RC_STRATEGY_XVID;
 
             /// int
             public int b_frame_strategy;
@@ -210,52 +210,52 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avcodec
             public int workaround_bugs;
 
             /// int
-            public int FF_BUG_AUTODETECT;
+            public static int FF_BUG_AUTODETECT;
 
             /// int
-            public int FF_BUG_OLD_MSMPEG4;
+            public static int FF_BUG_OLD_MSMPEG4;
 
             /// int
-            public int FF_BUG_XVID_ILACE;
+            public static int FF_BUG_XVID_ILACE;
 
             /// int
-            public int FF_BUG_UMP4;
+            public static int FF_BUG_UMP4;
 
             /// int
-            public int FF_BUG_NO_PADDING;
+            public static int FF_BUG_NO_PADDING;
 
             /// int
-            public int FF_BUG_AMV;
+            public static int FF_BUG_AMV;
 
             /// int
-            public int FF_BUG_AC_VLC;
+            public static int FF_BUG_AC_VLC;
 
             /// int
-            public int FF_BUG_QPEL_CHROMA;
+            public static int FF_BUG_QPEL_CHROMA;
 
             /// int
-            public int FF_BUG_STD_QPEL;
+            public static int FF_BUG_STD_QPEL;
 
             /// int
-            public int FF_BUG_QPEL_CHROMA2;
+            public static int FF_BUG_QPEL_CHROMA2;
 
             /// int
-            public int FF_BUG_DIRECT_BLOCKSIZE;
+            public static int FF_BUG_DIRECT_BLOCKSIZE;
 
             /// int
-            public int FF_BUG_EDGE;
+            public static int FF_BUG_EDGE;
 
             /// int
-            public int FF_BUG_HPEL_CHROMA;
+            public static int FF_BUG_HPEL_CHROMA;
 
             /// int
-            public int FF_BUG_DC_CLIP;
+            public static int FF_BUG_DC_CLIP;
 
             /// int
-            public int FF_BUG_MS;
+            public static int FF_BUG_MS;
 
             /// int
-            public int FF_BUG_TRUNCATED;
+            public static int FF_BUG_TRUNCATED;
 
             /// int
             public int luma_elim_threshold;
@@ -267,19 +267,19 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avcodec
             public int strict_std_compliance;
 
             /// int
-            public int FF_COMPLIANCE_VERY_STRICT;
+            public static int FF_COMPLIANCE_VERY_STRICT;
 
             /// int
-            public int FF_COMPLIANCE_STRICT;
+            public static int FF_COMPLIANCE_STRICT;
 
             /// int
-            public int FF_COMPLIANCE_NORMAL;
+            public static int FF_COMPLIANCE_NORMAL;
 
             /// int
-            public int FF_COMPLIANCE_UNOFFICIAL;
+            public static int FF_COMPLIANCE_UNOFFICIAL;
 
             /// int
-            public int FF_COMPLIANCE_EXPERIMENTAL;
+            public static int FF_COMPLIANCE_EXPERIMENTAL;
 
             /// float
             public float b_quant_offset;
@@ -288,19 +288,19 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avcodec
             public int error_recognition;
 
             /// int
-            public int FF_ER_CAREFUL;
+            public static int FF_ER_CAREFUL;
 
             /// int
-            public int FF_ER_COMPLIANT;
+            public static int FF_ER_COMPLIANT;
 
             /// int
-            public int FF_ER_AGGRESSIVE;
+            public static int FF_ER_AGGRESSIVE;
 
             /// int
-            public int FF_ER_VERY_AGGRESSIVE;
+            public static int FF_ER_VERY_AGGRESSIVE;
 
             /// int
-            public int FF_ER_EXPLODE;
+            public static int FF_ER_EXPLODE;
 
             /// int (*)(struct AVCodecContext*, AVFrame*)
             public System.IntPtr get_buffer;
@@ -369,25 +369,25 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avcodec
             public int dct_algo;
 
             /// int
-            public int FF_DCT_AUTO;
+            public static int FF_DCT_AUTO;
 
             /// int
-            public int FF_DCT_FASTINT;
+            public static int FF_DCT_FASTINT;
 
             /// int
-            public int FF_DCT_INT;
+            public static int FF_DCT_INT;
 
             /// int
-            public int FF_DCT_MMX;
+            public static int FF_DCT_MMX;
 
             /// int
-            public int FF_DCT_MLIB;
+            public static int FF_DCT_MLIB;
 
             /// int
-            public int FF_DCT_ALTIVEC;
+            public static int FF_DCT_ALTIVEC;
 
             /// int
-            public int FF_DCT_FAAN;
+            public static int FF_DCT_FAAN;
 
             /// float
             public float lumi_masking;
@@ -408,79 +408,79 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avcodec
             public int idct_algo;
 
             /// int
-            public int FF_IDCT_AUTO;
+            public static int FF_IDCT_AUTO;
 
             /// int
-            public int FF_IDCT_INT;
+            public static int FF_IDCT_INT;
 
             /// int
-            public int FF_IDCT_SIMPLE;
+            public static int FF_IDCT_SIMPLE;
 
             /// int
-            public int FF_IDCT_SIMPLEMMX;
+            public static int FF_IDCT_SIMPLEMMX;
 
             /// int
-            public int FF_IDCT_LIBMPEG2MMX;
+            public static int FF_IDCT_LIBMPEG2MMX;
 
             /// int
-            public int FF_IDCT_PS2;
+            public static int FF_IDCT_PS2;
 
             /// int
-            public int FF_IDCT_MLIB;
+            public static int FF_IDCT_MLIB;
 
             /// int
-            public int FF_IDCT_ARM;
+            public static int FF_IDCT_ARM;
 
             /// int
-            public int FF_IDCT_ALTIVEC;
+            public static int FF_IDCT_ALTIVEC;
 
             /// int
-            public int FF_IDCT_SH4;
+            public static int FF_IDCT_SH4;
 
             /// int
-            public int FF_IDCT_SIMPLEARM;
+            public static int FF_IDCT_SIMPLEARM;
 
             /// int
-            public int FF_IDCT_H264;
+            public static int FF_IDCT_H264;
 
             /// int
-            public int FF_IDCT_VP3;
+            public static int FF_IDCT_VP3;
 
             /// int
-            public int FF_IDCT_IPP;
+            public static int FF_IDCT_IPP;
 
             /// int
-            public int FF_IDCT_XVIDMMX;
+            public static int FF_IDCT_XVIDMMX;
 
             /// int
-            public int FF_IDCT_CAVS;
+            public static int FF_IDCT_CAVS;
 
             /// int
-            public int FF_IDCT_SIMPLEARMV5TE;
+            public static int FF_IDCT_SIMPLEARMV5TE;
 
             /// int
-            public int FF_IDCT_SIMPLEARMV6;
+            public static int FF_IDCT_SIMPLEARMV6;
 
             /// int
-            public int FF_IDCT_SIMPLEVIS;
+            public static int FF_IDCT_SIMPLEVIS;
 
             /// int
-            public int FF_IDCT_WMV2;
+            public static int FF_IDCT_WMV2;
 
             /// int
-            public int FF_IDCT_FAAN;
+            public static int FF_IDCT_FAAN;
 
             /// int
-            public int FF_IDCT_EA;
+            public static int FF_IDCT_EA;
 
             /// int
-            public int FF_IDCT_SIMPLENEON;
+            public static int FF_IDCT_SIMPLENEON;
 
             /// int
-            public int FF_IDCT_SIMPLEALPHA;
+            public static int FF_IDCT_SIMPLEALPHA;
 
             /// int
-            public int FF_IDCT_BINK;
+            public static int FF_IDCT_BINK;
 
             /// int
             public int slice_count;
@@ -492,10 +492,10 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avcodec
             public int error_concealment;
 
             /// int
-            public int FF_EC_GUESS_MVS;
+            public static int FF_EC_GUESS_MVS;
 
             /// int
-            public int FF_EC_DEBLOCK;
+            public static int FF_EC_DEBLOCK;
 
             /// unsigned int
             public int dsp_mask;
@@ -507,13 +507,13 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avcodec
             public int prediction_method;
 
             /// int
-            public int FF_PRED_LEFT;
+            public static int FF_PRED_LEFT;
 
             /// int
-            public int FF_PRED_PLANE;
+            public static int FF_PRED_PLANE;
 
             /// int
-            public int FF_PRED_MEDIAN;
+            public static int FF_PRED_MEDIAN;
 
             /// AVRational
             public AVCodec_.AVRational sample_aspect_ratio;
@@ -525,67 +525,67 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avcodec
             public int debug;
 
             /// int
-            public int FF_DEBUG_PICT_INFO;
+            public static int FF_DEBUG_PICT_INFO;
 
             /// int
-            public int FF_DEBUG_RC;
+            public static int FF_DEBUG_RC;
 
             /// int
-            public int FF_DEBUG_BITSTREAM;
+            public static int FF_DEBUG_BITSTREAM;
 
             /// int
-            public int FF_DEBUG_MB_TYPE;
+            public static int FF_DEBUG_MB_TYPE;
 
             /// int
-            public int FF_DEBUG_QP;
+            public static int FF_DEBUG_QP;
 
             /// int
-            public int FF_DEBUG_MV;
+            public static int FF_DEBUG_MV;
 
             /// int
-            public int FF_DEBUG_DCT_COEFF;
+            public static int FF_DEBUG_DCT_COEFF;
 
             /// int
-            public int FF_DEBUG_SKIP;
+            public static int FF_DEBUG_SKIP;
 
             /// int
-            public int FF_DEBUG_STARTCODE;
+            public static int FF_DEBUG_STARTCODE;
 
             /// int
-            public int FF_DEBUG_PTS;
+            public static int FF_DEBUG_PTS;
 
             /// int
-            public int FF_DEBUG_ER;
+            public static int FF_DEBUG_ER;
 
             /// int
-            public int FF_DEBUG_MMCO;
+            public static int FF_DEBUG_MMCO;
 
             /// int
-            public int FF_DEBUG_BUGS;
+            public static int FF_DEBUG_BUGS;
 
             /// int
-            public int FF_DEBUG_VIS_QP;
+            public static int FF_DEBUG_VIS_QP;
 
             /// int
-            public int FF_DEBUG_VIS_MB_TYPE;
+            public static int FF_DEBUG_VIS_MB_TYPE;
 
             /// int
-            public int FF_DEBUG_BUFFERS;
+            public static int FF_DEBUG_BUFFERS;
 
             /// int
-            public int FF_DEBUG_THREADS;
+            public static int FF_DEBUG_THREADS;
 
             /// int
             public int debug_mv;
 
             /// int
-            public int FF_DEBUG_VIS_MV_P_FOR;
+            public static int FF_DEBUG_VIS_MV_P_FOR;
 
             /// int
-            public int FF_DEBUG_VIS_MV_B_FOR;
+            public static int FF_DEBUG_VIS_MV_B_FOR;
 
             /// int
-            public int FF_DEBUG_VIS_MV_B_BACK;
+            public static int FF_DEBUG_VIS_MV_B_BACK;
 
             /// int64_t[4]
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
@@ -604,52 +604,52 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avcodec
             public int ildct_cmp;
 
             /// int
-            public int FF_CMP_SAD;
+            public static int FF_CMP_SAD;
 
             /// int
-            public int FF_CMP_SSE;
+            public static int FF_CMP_SSE;
 
             /// int
-            public int FF_CMP_SATD;
+            public static int FF_CMP_SATD;
 
             /// int
-            public int FF_CMP_DCT;
+            public static int FF_CMP_DCT;
 
             /// int
-            public int FF_CMP_PSNR;
+            public static int FF_CMP_PSNR;
 
             /// int
-            public int FF_CMP_BIT;
+            public static int FF_CMP_BIT;
 
             /// int
-            public int FF_CMP_RD;
+            public static int FF_CMP_RD;
 
             /// int
-            public int FF_CMP_ZERO;
+            public static int FF_CMP_ZERO;
 
             /// int
-            public int FF_CMP_VSAD;
+            public static int FF_CMP_VSAD;
 
             /// int
-            public int FF_CMP_VSSE;
+            public static int FF_CMP_VSSE;
 
             /// int
-            public int FF_CMP_NSSE;
+            public static int FF_CMP_NSSE;
 
             /// int
-            public int FF_CMP_W53;
+            public static int FF_CMP_W53;
 
             /// int
-            public int FF_CMP_W97;
+            public static int FF_CMP_W97;
 
             /// int
-            public int FF_CMP_DCTMAX;
+            public static int FF_CMP_DCTMAX;
 
             /// int
-            public int FF_CMP_DCT264;
+            public static int FF_CMP_DCT264;
 
             /// int
-            public int FF_CMP_CHROMA;
+            public static int FF_CMP_CHROMA;
 
             /// int
             public int dia_size;
@@ -676,25 +676,25 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avcodec
             public int dtg_active_format;
 
             /// int
-            public int FF_DTG_AFD_SAME;
+            public static int FF_DTG_AFD_SAME;
 
             /// int
-            public int FF_DTG_AFD_4_3;
+            public static int FF_DTG_AFD_4_3;
 
             /// int
-            public int FF_DTG_AFD_16_9;
+            public static int FF_DTG_AFD_16_9;
 
             /// int
-            public int FF_DTG_AFD_14_9;
+            public static int FF_DTG_AFD_14_9;
 
             /// int
-            public int FF_DTG_AFD_4_3_SP_14_9;
+            public static int FF_DTG_AFD_4_3_SP_14_9;
 
             /// int
-            public int FF_DTG_AFD_16_9_SP_14_9;
+            public static int FF_DTG_AFD_16_9_SP_14_9;
 
             /// int
-            public int FF_DTG_AFD_SP_4_3;
+            public static int FF_DTG_AFD_SP_4_3;
 
             /// int
             public int me_range;
@@ -703,7 +703,7 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avcodec
             public int intra_quant_bias;
 
             /// int
-            public int FF_DEFAULT_QUANT_BIAS;
+            public static int FF_DEFAULT_QUANT_BIAS;
 
             /// int
             public int inter_quant_bias;
@@ -721,19 +721,19 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avcodec
             public int global_quality;
 
             /// int
-            public int FF_CODER_TYPE_VLC;
+            public static int FF_CODER_TYPE_VLC;
 
             /// int
-            public int FF_CODER_TYPE_AC;
+            public static int FF_CODER_TYPE_AC;
 
             /// int
-            public int FF_CODER_TYPE_RAW;
+            public static int FF_CODER_TYPE_RAW;
 
             /// int
-            public int FF_CODER_TYPE_RLE;
+            public static int FF_CODER_TYPE_RLE;
 
             /// int
-            public int FF_CODER_TYPE_DEFLATE;
+            public static int FF_CODER_TYPE_DEFLATE;
 
             /// int
             public int coder_type;
@@ -745,13 +745,13 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avcodec
             public int slice_flags;
 
             /// int
-            public int SLICE_FLAG_CODED_ORDER;
+            public static int SLICE_FLAG_CODED_ORDER;
 
             /// int
-            public int SLICE_FLAG_ALLOW_FIELD;
+            public static int SLICE_FLAG_ALLOW_FIELD;
 
             /// int
-            public int SLICE_FLAG_ALLOW_PLANE;
+            public static int SLICE_FLAG_ALLOW_PLANE;
 
             /// int
             public int xvmc_acceleration;
@@ -760,13 +760,13 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avcodec
             public int mb_decision;
 
             /// int
-            public int FF_MB_DECISION_SIMPLE;
+            public static int FF_MB_DECISION_SIMPLE;
 
             /// int
-            public int FF_MB_DECISION_BITS;
+            public static int FF_MB_DECISION_BITS;
 
             /// int
-            public int FF_MB_DECISION_RD;
+            public static int FF_MB_DECISION_RD;
 
             /// uint16_t*
             public System.IntPtr intra_matrix;
@@ -811,16 +811,16 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avcodec
             public int antialias_algo;
 
             /// int
-            public int FF_AA_AUTO;
+            public static int FF_AA_AUTO;
 
             /// int
-            public int FF_AA_FASTINT;
+            public static int FF_AA_FASTINT;
 
             /// int
-            public int FF_AA_INT;
+            public static int FF_AA_INT;
 
             /// int
-            public int FF_AA_FLOAT;
+            public static int FF_AA_FLOAT;
 
             /// int
             public int quantizer_noise_shaping;
@@ -856,166 +856,166 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avcodec
             public int profile;
 
             /// int
-            public int FF_PROFILE_UNKNOWN;
+            public static int FF_PROFILE_UNKNOWN;
 
             /// int
-            public int FF_PROFILE_RESERVED;
+            public static int FF_PROFILE_RESERVED;
 
             /// int
-            public int FF_PROFILE_AAC_MAIN;
+            public static int FF_PROFILE_AAC_MAIN;
 
             /// int
-            public int FF_PROFILE_AAC_LOW;
+            public static int FF_PROFILE_AAC_LOW;
 
             /// int
-            public int FF_PROFILE_AAC_SSR;
+            public static int FF_PROFILE_AAC_SSR;
 
             /// int
-            public int FF_PROFILE_AAC_LTP;
+            public static int FF_PROFILE_AAC_LTP;
 
             /// int
-            public int FF_PROFILE_DTS;
+            public static int FF_PROFILE_DTS;
 
             /// int
-            public int FF_PROFILE_DTS_ES;
+            public static int FF_PROFILE_DTS_ES;
 
             /// int
-            public int FF_PROFILE_DTS_96_24;
+            public static int FF_PROFILE_DTS_96_24;
 
             /// int
-            public int FF_PROFILE_DTS_HD_HRA;
+            public static int FF_PROFILE_DTS_HD_HRA;
 
             /// int
-            public int FF_PROFILE_DTS_HD_MA;
+            public static int FF_PROFILE_DTS_HD_MA;
 
             /// int
-            public int FF_PROFILE_MPEG2_422;
+            public static int FF_PROFILE_MPEG2_422;
 
             /// int
-            public int FF_PROFILE_MPEG2_HIGH;
+            public static int FF_PROFILE_MPEG2_HIGH;
 
             /// int
-            public int FF_PROFILE_MPEG2_SS;
+            public static int FF_PROFILE_MPEG2_SS;
 
             /// int
-            public int FF_PROFILE_MPEG2_SNR_SCALABLE;
+            public static int FF_PROFILE_MPEG2_SNR_SCALABLE;
 
             /// int
-            public int FF_PROFILE_MPEG2_MAIN;
+            public static int FF_PROFILE_MPEG2_MAIN;
 
             /// int
-            public int FF_PROFILE_MPEG2_SIMPLE;
+            public static int FF_PROFILE_MPEG2_SIMPLE;
 
             /// int
-            public int FF_PROFILE_H264_CONSTRAINED;
+            public static int FF_PROFILE_H264_CONSTRAINED;
 
             /// int
-            public int FF_PROFILE_H264_INTRA;
+            public static int FF_PROFILE_H264_INTRA;
 
             /// int
-            public int FF_PROFILE_H264_BASELINE;
+            public static int FF_PROFILE_H264_BASELINE;
 
             /// int
-            public int FF_PROFILE_H264_CONSTRAINED_BASELINE;
+            public static int FF_PROFILE_H264_CONSTRAINED_BASELINE;
 
             /// int
-            public int FF_PROFILE_H264_MAIN;
+            public static int FF_PROFILE_H264_MAIN;
 
             /// int
-            public int FF_PROFILE_H264_EXTENDED;
+            public static int FF_PROFILE_H264_EXTENDED;
 
             /// int
-            public int FF_PROFILE_H264_HIGH;
+            public static int FF_PROFILE_H264_HIGH;
 
             /// int
-            public int FF_PROFILE_H264_HIGH_10;
+            public static int FF_PROFILE_H264_HIGH_10;
 
             /// int
-            public int FF_PROFILE_H264_HIGH_10_INTRA;
+            public static int FF_PROFILE_H264_HIGH_10_INTRA;
 
             /// int
-            public int FF_PROFILE_H264_HIGH_422;
+            public static int FF_PROFILE_H264_HIGH_422;
 
             /// int
-            public int FF_PROFILE_H264_HIGH_422_INTRA;
+            public static int FF_PROFILE_H264_HIGH_422_INTRA;
 
             /// int
-            public int FF_PROFILE_H264_HIGH_444;
+            public static int FF_PROFILE_H264_HIGH_444;
 
             /// int
-            public int FF_PROFILE_H264_HIGH_444_PREDICTIVE;
+            public static int FF_PROFILE_H264_HIGH_444_PREDICTIVE;
 
             /// int
-            public int FF_PROFILE_H264_HIGH_444_INTRA;
+            public static int FF_PROFILE_H264_HIGH_444_INTRA;
 
             /// int
-            public int FF_PROFILE_H264_CAVLC_444;
+            public static int FF_PROFILE_H264_CAVLC_444;
 
             /// int
-            public int FF_PROFILE_VC1_SIMPLE;
+            public static int FF_PROFILE_VC1_SIMPLE;
 
             /// int
-            public int FF_PROFILE_VC1_MAIN;
+            public static int FF_PROFILE_VC1_MAIN;
 
             /// int
-            public int FF_PROFILE_VC1_COMPLEX;
+            public static int FF_PROFILE_VC1_COMPLEX;
 
             /// int
-            public int FF_PROFILE_VC1_ADVANCED;
+            public static int FF_PROFILE_VC1_ADVANCED;
 
             /// int
-            public int FF_PROFILE_MPEG4_SIMPLE;
+            public static int FF_PROFILE_MPEG4_SIMPLE;
 
             /// int
-            public int FF_PROFILE_MPEG4_SIMPLE_SCALABLE;
+            public static int FF_PROFILE_MPEG4_SIMPLE_SCALABLE;
 
             /// int
-            public int FF_PROFILE_MPEG4_CORE;
+            public static int FF_PROFILE_MPEG4_CORE;
 
             /// int
-            public int FF_PROFILE_MPEG4_MAIN;
+            public static int FF_PROFILE_MPEG4_MAIN;
 
             /// int
-            public int FF_PROFILE_MPEG4_N_BIT;
+            public static int FF_PROFILE_MPEG4_N_BIT;
 
             /// int
-            public int FF_PROFILE_MPEG4_SCALABLE_TEXTURE;
+            public static int FF_PROFILE_MPEG4_SCALABLE_TEXTURE;
 
             /// int
-            public int FF_PROFILE_MPEG4_SIMPLE_FACE_ANIMATION;
+            public static int FF_PROFILE_MPEG4_SIMPLE_FACE_ANIMATION;
 
             /// int
-            public int FF_PROFILE_MPEG4_BASIC_ANIMATED_TEXTURE;
+            public static int FF_PROFILE_MPEG4_BASIC_ANIMATED_TEXTURE;
 
             /// int
-            public int FF_PROFILE_MPEG4_HYBRID;
+            public static int FF_PROFILE_MPEG4_HYBRID;
 
             /// int
-            public int FF_PROFILE_MPEG4_ADVANCED_REAL_TIME;
+            public static int FF_PROFILE_MPEG4_ADVANCED_REAL_TIME;
 
             /// int
-            public int FF_PROFILE_MPEG4_CORE_SCALABLE;
+            public static int FF_PROFILE_MPEG4_CORE_SCALABLE;
 
             /// int
-            public int FF_PROFILE_MPEG4_ADVANCED_CODING;
+            public static int FF_PROFILE_MPEG4_ADVANCED_CODING;
 
             /// int
-            public int FF_PROFILE_MPEG4_ADVANCED_CORE;
+            public static int FF_PROFILE_MPEG4_ADVANCED_CORE;
 
             /// int
-            public int FF_PROFILE_MPEG4_ADVANCED_SCALABLE_TEXTURE;
+            public static int FF_PROFILE_MPEG4_ADVANCED_SCALABLE_TEXTURE;
 
             /// int
-            public int FF_PROFILE_MPEG4_SIMPLE_STUDIO;
+            public static int FF_PROFILE_MPEG4_SIMPLE_STUDIO;
 
             /// int
-            public int FF_PROFILE_MPEG4_ADVANCED_SIMPLE;
+            public static int FF_PROFILE_MPEG4_ADVANCED_SIMPLE;
 
             /// int
             public int level;
 
             /// int
-            public int FF_LEVEL_UNKNOWN;
+            public static int FF_LEVEL_UNKNOWN;
 
             /// int
             public int lowres;
@@ -1099,19 +1099,19 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avcodec
             public int partitions;
 
             /// int
-            public int X264_PART_I4X4;
+            public static int X264_PART_I4X4;
 
             /// int
-            public int X264_PART_I8X8;
+            public static int X264_PART_I8X8;
 
             /// int
-            public int X264_PART_P8X8;
+            public static int X264_PART_P8X8;
 
             /// int
-            public int X264_PART_P4X4;
+            public static int X264_PART_P4X4;
 
             /// int
-            public int X264_PART_B8X8;
+            public static int X264_PART_B8X8;
 
             /// int
             public int directpred;
@@ -1132,7 +1132,7 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avcodec
             public int compression_level;
 
             /// int
-            public int FF_COMPRESSION_DEFAULT;
+            public static int FF_COMPRESSION_DEFAULT;
 
             /// int
             public int min_prediction_order;
@@ -1256,10 +1256,10 @@ namespace TelnoRen.Video.FFmpeg.Interop.ffmpeg.avcodec
             public int thread_type;
 
             /// int
-            public int FF_THREAD_FRAME;
+            public static int FF_THREAD_FRAME;
 
             /// int
-            public int FF_THREAD_SLICE;
+            public static int FF_THREAD_SLICE;
 
             /// int
             public int active_thread_type;
