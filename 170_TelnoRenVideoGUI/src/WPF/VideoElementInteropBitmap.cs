@@ -229,52 +229,52 @@ namespace TelnoRen.Video.GUI.WPF
             // the new frame size.
             lock (LockObj)
             {
-            if (RecreateBuffer)
-                RecreateBitmapSource();
+                if (RecreateBuffer)
+                    RecreateBitmapSource();
 
-            if (!IsValidBuffer())
-            {
-                ClearFrame();
-                InternalInvalidate();
-				return;
-            }
-            try
-            {
-                if (DoConvert)
+                if (!IsValidBuffer())
                 {
-                    _pixelFormatVideoConverter.Convert(_videoFrame, _internalBufferSample, false);
+                    ClearFrame();
+                    InternalInvalidate();
+    				return;
                 }
-                else
+                try
                 {
-                    if (_mapSize < _videoFrame.BufferSize)
-                        throw new Exception("_mapSize is smaller _videoFrame.ImageBufferSize");
-                    if (_videoFrame != null)
+                    if (DoConvert)
                     {
-                        // A direct row copy needs equal row lengths. The absolute value accepts
-                        // bottom-up frames, and rows are still walked with the signed stride, so
-                        // orientation is preserved.
-                        if (_mapStride != Math.Abs(_videoFrame.Stride))
-                            throw new Exception("internal buffer stride is different from video frame stride");
-
-                        for (int i = 0; i < _videoFrame.MediaType.Height; i++)
+                        _pixelFormatVideoConverter.Convert(_videoFrame, _internalBufferSample, false);
+                    }
+                    else
+                    {
+                        if (_mapSize < _videoFrame.BufferSize)
+                            throw new Exception("_mapSize is smaller _videoFrame.ImageBufferSize");
+                        if (_videoFrame != null)
                         {
-                            IntPtr srcPtr = _videoFrame.Scan0 + i * _videoFrame.Stride;
-                            IntPtr dstPtr = _internalBufferSample.Scan0 + i * _internalBufferSample.Stride;
-                            // Each row is bounds-checked against the end of the mapping before
-                            // copying.
-                            if ((dstPtr + _mapStride).ToInt64() > (_map + (int) _mapSize).ToInt64())
-                                throw new Exception("copy would overflow buffer");
-                            Kernel32.CopyMemory(dstPtr, srcPtr, _mapStride);
+                            // A direct row copy needs equal row lengths. The absolute value accepts
+                            // bottom-up frames, and rows are still walked with the signed stride,
+                            // so orientation is preserved.
+                            if (_mapStride != Math.Abs(_videoFrame.Stride))
+                                throw new Exception("internal buffer stride is different from video frame stride");
+
+                            for (int i = 0; i < _videoFrame.MediaType.Height; i++)
+                            {
+                                IntPtr srcPtr = _videoFrame.Scan0 + i * _videoFrame.Stride;
+                                IntPtr dstPtr = _internalBufferSample.Scan0 + i * _internalBufferSample.Stride;
+                                // Each row is bounds-checked against the end of the mapping before
+                                // copying.
+                                if ((dstPtr + _mapStride).ToInt64() > (_map + (int) _mapSize).ToInt64())
+                                    throw new Exception("copy would overflow buffer");
+                                Kernel32.CopyMemory(dstPtr, srcPtr, _mapStride);
+                            }
                         }
                     }
                 }
-            }
-            catch (Exception e)
-            {
-                // Errors are logged but not rethrown. The bitmap is still invalidated and shows
-                // whatever the map holds.
-                Log.Video.Error("VideoElementInterop.SourceInvalidate failed: " + e);
-            }
+                catch (Exception e)
+                {
+                    // Errors are logged but not rethrown. The bitmap is still invalidated and shows
+                    // whatever the map holds.
+                    Log.Video.Error("VideoElementInterop.SourceInvalidate failed: " + e);
+                }
             }
             
             InternalInvalidate();
