@@ -11,8 +11,8 @@ using TelnoRen.ViewModel.Interfaces;
 namespace TelnoRen.ViewModel.General;
 
 /// <summary>
-/// One entry of the task progress dialog: mirrors a TaskModel task's progress, speed and state, and cancels,
-/// pauses/resumes or retries it. An entry made for a task the model no longer holds starts
+/// One entry of the task progress dialog: mirrors a TaskModel task's progress, speed and state, and
+/// cancels, pauses/resumes or retries it. An entry made for a task the model no longer holds starts
 /// finished. OpenSettingsCommand runs the owner's openSettings (the settings that fix the task's
 /// issue); without one it cannot execute.
 /// </summary>

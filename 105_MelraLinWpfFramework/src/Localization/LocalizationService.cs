@@ -449,7 +449,7 @@ namespace MelraLin.WpfFramework.Localization
             if (exactMatch != null)
                 return exactMatch;
 
-            // Parent chain match (e.g., "zh-TW" system -> "zh-Hant" app)
+            // Strategy 2: Parent chain match (e.g., "zh-TW" system -> "zh-Hant" app)
             for (var parent = systemCulture.Parent; !string.IsNullOrEmpty(parent.Name); parent = parent.Parent)
             {
                 var parentMatch = availableCultures.FirstOrDefault(c =>
@@ -458,7 +458,7 @@ namespace MelraLin.WpfFramework.Localization
                     return parentMatch;
             }
 
-            // Strategy 2: Language-only match (e.g., "zh-CN" system -> "zh" app)
+            // Strategy 3: Language-only match (e.g., "zh-CN" system -> "zh" app)
             var twoLetterCode = systemCulture.TwoLetterISOLanguageName;
             // The first listed culture with the same two-letter code wins.
             var languageMatch = availableCultures.FirstOrDefault(c => 

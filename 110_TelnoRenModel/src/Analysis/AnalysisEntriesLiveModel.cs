@@ -48,26 +48,16 @@ namespace TelnoRen.Model.Analysis
                         sensorPlateVersion
                     }).Subscribe(v =>
                     {
-                        // A null centre-of-pressure view removes only the first
-                        // pressure-and-stance entry.
-                        if (v.mpView == null)
+                        // Each emission removes the existing pressure-and-stance entry, and a
+                        // non-null centre-of-pressure view adds its replacement, so the list holds
+                        // at most one such entry.
+                        var toRemove = s.Items.FirstOrDefault(f => f.AnalysisEntry is AnalysisEntryPressureAndStanceLive);
+                        if (toRemove != null)
                         {
-                            var toRemove = s.Items.FirstOrDefault(f => f.AnalysisEntry is AnalysisEntryPressureAndStanceLive);
-                            if (toRemove != null)
-                            {
-                                s.Remove(toRemove);
-                            }
+                            s.Remove(toRemove);
                         }
-                        else
+                        if (v.mpView != null)
                         {
-                            // Each non-null emission replaces the existing entry, so the list holds
-                            // at most one pressure-and-stance entry.
-                            var existing = s.Items.FirstOrDefault(f => f.AnalysisEntry is AnalysisEntryPressureAndStanceLive);
-                            if (existing != null)
-                            {
-                                s.Remove(existing);
-                            }
-
                             s.Add(new AnalysisEntryWithToken(
                                 new AnalysisEntryPressureAndStanceLive(
                                 v.sensorPlateVersion,

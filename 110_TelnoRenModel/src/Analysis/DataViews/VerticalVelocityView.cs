@@ -128,8 +128,9 @@ public sealed class VerticalVelocityView : IVerticalVelocityView
         for ( int i = 0; i < n; i++ )
             velocities[i] = function.Integrate(times[i]);
 
-        // Find the earliest minimum of the velocity. This is the last point we are interested in -> impulse. Afterwards it is flight. We remove all values after
-        // that to avoid interpolation issues with the flight.
+        // Find the earliest minimum of the velocity. This is the last point we are interested in ->
+        // impulse. Afterwards it is flight. We remove all values after that to avoid interpolation
+        // issues with the flight.
         int minIndex = 0;
         double minVelocity = velocities[0];
         for ( int i = 1; i < n; i++ )

@@ -86,10 +86,7 @@ public sealed class CenterOfPressureTraceVisualHost : FrameworkElement
     protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
     {
         base.OnRenderSizeChanged(sizeInfo);
-        // Full pre-generates every frame after a reset, while Partial builds frames on demand.
-        var preGenerate = CenterOfPressureTraceData?.CacheMode == PreCacheMode.Full;
-        _cacheLoader.Reset(preGenerate);
-        _liveRenderer = null;
+        ResetCache();
         InvalidateVisual();
     }
 
@@ -570,6 +567,7 @@ public sealed class CenterOfPressureTraceVisualHost : FrameworkElement
     protected override AutomationPeer OnCreateAutomationPeer() => new FrameworkElementDisableAutomationPeer(this);
     private void ResetCache()
     {
+        // Full pre-generates every frame after a reset, while Partial builds frames on demand.
         var preGenerate = CenterOfPressureTraceData?.CacheMode == PreCacheMode.Full;
         _cacheLoader.Reset(preGenerate);
         // The live renderer copies the data, brushes and trail length it was built with.
