@@ -840,7 +840,7 @@ internal sealed class PressureCalibration : IBrisaVoCalibration, IMxSerializable
 	internal ushort MergeCodes(int x, int y, ushort raw)
 	{
 		int index = y * this.Size.Width + x;
-		// A missing table gives a null row, so initialize must have run.
+		// A missing table gives a null row; with both rows null the code is 0.
 		ushort[] negativeRow = this.negativeCodes == null ? null : this.negativeCodes[index];
 		ushort[] positiveRow = this.PositiveCodes == null ? null : this.PositiveCodes[index];
 		if (negativeRow == null && positiveRow == null)

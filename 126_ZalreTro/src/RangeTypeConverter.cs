@@ -1,7 +1,6 @@
 using ZalreTro;
 using System;
 using System.ComponentModel;
-using System.Windows.Forms;
 
 internal sealed class RangeTypeConverter : ExpandableObjectConverter
 {

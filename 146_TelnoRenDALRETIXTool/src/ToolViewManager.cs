@@ -298,10 +298,7 @@ namespace TelnoRen.DALRETIX.Tool
 
 				// Every refresh rebuilds the markers and intervals, so clearing first keeps them
 				// from piling up on each chart.
-				foreach (var chartToClear in _charts)
-				{
-					chartToClear.Clear();
-				}
+				ClearCharts();
 				foreach (var chart in _charts)
 				{
 					// For example "ChartFx" becomes "Fx"; a name without "Chart", such as
@@ -360,7 +357,6 @@ namespace TelnoRen.DALRETIX.Tool
 			{
 				chart.Clear();
 			}
-			_chartPoints.Clear();
 		}
 
 		public override void Clear()
@@ -369,6 +365,7 @@ namespace TelnoRen.DALRETIX.Tool
 			_analysis = null;
 			_chartToData.Clear();
 			ClearCharts();
+			_chartPoints.Clear();
 		}
 
 		public bool ShowOriginal

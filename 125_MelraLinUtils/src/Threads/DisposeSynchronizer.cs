@@ -67,57 +67,55 @@ public class DisposeSynchronizer : IDisposable
             signals = new Dictionary<ManualResetEventSlim, Tuple<Guid, string>>(_signals);
         }
 
+        // Returns true without waiting when there are no signals at all, as well as when none
+        // is unset.
+        if (!signals.Keys.Select(r => !r.IsSet).Any())
         {
-            // Returns true without waiting when there are no signals at all, as well as when none
-            // is unset.
-            if (!signals.Keys.Select(r => !r.IsSet).Any())
-            {
-                return true;
-            }
+            return true;
+        }
 
-            var ts = timeout.Value;
-            var tsStart = DateTimeOffset.UtcNow;
+        var ts = timeout.Value;
+        var tsStart = DateTimeOffset.UtcNow;
 
-            foreach (var signal in signals)
+        foreach (var signal in signals)
+        {
+            // On the first signal that misses the remaining budget, its description and those
+            // of all other unset signals are appended.
+            if (!signal.Key.Wait(ts))
             {
-                // On the first signal that misses the remaining budget, its description and those
-                // of all other unset signals are appended.
-                if (!signal.Key.Wait(ts))
+                _errorDescriptions.AppendLine(signal.Value.Item2);
+                foreach (var k in signals.Where(signalInstance =>
+                    !signalInstance.Key.IsSet
+                    && signalInstance.Value.Item1 != signal.Value.Item1
+                ))
                 {
-                    _errorDescriptions.AppendLine(signal.Value.Item2);
-                    foreach (var k in signals.Where(signalInstance =>
-                        !signalInstance.Key.IsSet
-                        && signalInstance.Value.Item1 != signal.Value.Item1
-                    ))
+                    _errorDescriptions.AppendLine(k.Value.Item2);
+                }
+
+                return false;
+            }
+            else
+            {
+                // Remaining budget shrinks by the elapsed time; with 100 ms total and 60 ms
+                // spent, the next signal gets 40 ms.
+                ts = (timeout - (DateTimeOffset.UtcNow - tsStart)).Value;
+                if (ts < TimeSpan.Zero)
+                {
+                    foreach (var k in signals.Where(signalInstance => !signalInstance.Key.IsSet))
                     {
                         _errorDescriptions.AppendLine(k.Value.Item2);
                     }
 
+                    var stringBuilder = _errorDescriptions;
+                    stringBuilder.AppendLine(
+                        $"Overall timeout of {timeout?.TotalMilliseconds} ms kicked in while waiting for {signals.Count} disposable objects to complete execution"
+                    );
                     return false;
                 }
-                else
-                {
-                    // Remaining budget shrinks by the elapsed time; with 100 ms total and 60 ms
-                    // spent, the next signal gets 40 ms.
-                    ts = (timeout - (DateTimeOffset.UtcNow - tsStart)).Value;
-                    if (ts < TimeSpan.Zero)
-                    {
-                        foreach (var k in signals.Where(signalInstance => !signalInstance.Key.IsSet))
-                        {
-                            _errorDescriptions.AppendLine(k.Value.Item2);
-                        }
-
-                        var stringBuilder = _errorDescriptions;
-                        stringBuilder.AppendLine(
-                            $"Overall timeout of {timeout?.TotalMilliseconds} ms kicked in while waiting for {signals.Count} disposable objects to complete execution"
-                        );
-                        return false;
-                    }
-                }
             }
-
-            return true;
         }
+
+        return true;
     }
 
     public void Dispose()

@@ -41,8 +41,6 @@ namespace TelnoRen.Present.GUI.UserControls
         private TranslateTransform _panning3;
         private TranslateTransform _panning4;
 
-        private View _currentView;
-
         // dictionaries for accessing elements from ui controls by numeric index and not by explicit naming
         private Dictionary<int, DrawControl> _drawingControls;
         private View _lastView; // used for updating the video rendering transformation after 
@@ -164,8 +162,7 @@ namespace TelnoRen.Present.GUI.UserControls
         private static void OnCurrentViewChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var control = (MultiVideoWindowControl) d;
-            control._currentView = (View) e.NewValue;
-            control.UpdatePanning(control._currentView);
+            control.UpdatePanning((View) e.NewValue);
         }
 
         public View CurrentView

@@ -187,7 +187,9 @@ namespace TelnoRen.Video.Preview
             // one.
             var renderer = dvp.GetVideoRendererFramePtr(imageProcessingTransforms);
             lock (_videoWindows)
+            {
                 _videoWindows[videoEndpoint] = renderer;
+            }
         }
 
         public void RemoveVideoWindow(IVideoEndpoint videoEndpoint)
@@ -198,7 +200,9 @@ namespace TelnoRen.Video.Preview
 
             // Removing an endpoint that is not registered does nothing.
             lock (_videoWindows)
+            {
                 _videoWindows.Remove(dvp);
+            }
         }
 
         public void RemoveAllVideoWindows()
