@@ -654,6 +654,11 @@ namespace TelnoRen.Video.Prosilica.GigE
                             case tErr.eErrSuccess:
                             case tErr.eErrDataLost:
                             case tErr.eErrDataMissing:
+                            // no in frame callback for drop errors
+                            // we just fill up the queue again and LOG the error, we may still get
+                            // these but keep going. timeout, cancelled and other edge cases 
+                            // handled below
+                            default:
 
                                 // The queue is refilled for frames of every status, so it is kept
                                 // topped up to FramesToEnqueue.
@@ -662,16 +667,6 @@ namespace TelnoRen.Video.Prosilica.GigE
                                     EnqueueBuffer();
                                 }
 
-                                break;
-                            default:
-                                // no in frame callback for drop errors
-                                // we just fill up the queue again and LOG the error, we may still get
-                                // these but keep going. timeout, cancelled and other edge cases 
-                                // handled below
-                                for (var i = QueueSize; i < FramesToEnqueue; ++i)
-                                {
-                                    EnqueueBuffer();
-                                }
                                 break;
                         }
                     }

@@ -75,7 +75,10 @@ namespace TelnoRen.Video.Prosilica.GigE
 
                 // Every allocation is tracked until it is released, so that Dispose frees only
                 // the memory still held.
-                lock (_createdBuffers) { _createdBuffers.Add(buffer); }
+                lock (_createdBuffers)
+                {
+                    _createdBuffers.Add(buffer);
+                }
                 return buffer;
             }
         }
@@ -92,9 +95,7 @@ namespace TelnoRen.Video.Prosilica.GigE
                     var oldFrame = _queue.Dequeue();
                     // An evicted frame's buffer is returned to the allocator, so a full queue
                     // keeps memory use at about one buffer per slot.
-                    var oldBuffer = GetFrameBuffer(oldFrame);
-                    Allocator.ReleaseBuffer(oldBuffer);
-                    lock (_createdBuffers) { _createdBuffers.Remove(oldBuffer); }
+                    ReleaseFrameBuffer(oldFrame);
                 }
                 _queue.Enqueue(frame);
             }
@@ -164,11 +165,21 @@ namespace TelnoRen.Video.Prosilica.GigE
             lock (_externalUseFrames)
             {
                 _externalUseFrames.Remove(frame);
-                var buffer = GetFrameBuffer(frame);
-                Allocator.ReleaseBuffer(buffer);
-                lock (_createdBuffers) { _createdBuffers.Remove(buffer); }
+                ReleaseFrameBuffer(frame);
             }
         }        
+
+        // The buffer goes back to the allocator and leaves the tracked list, so Dispose does not
+        // release it again.
+        private void ReleaseFrameBuffer(T frame)
+        {
+            var buffer = GetFrameBuffer(frame);
+            Allocator.ReleaseBuffer(buffer);
+            lock (_createdBuffers)
+            {
+                _createdBuffers.Remove(buffer);
+            }
+        }
 
         public void Resize(int newSize)
         {
@@ -212,9 +223,7 @@ namespace TelnoRen.Video.Prosilica.GigE
                     foreach (var frame in frames)
                     {
                         _externalUseFrames.Remove(frame);
-                        var buffer = GetFrameBuffer(frame);
-                        Allocator.ReleaseBuffer(buffer);
-                        lock (_createdBuffers) { _createdBuffers.Remove(buffer); }
+                        ReleaseFrameBuffer(frame);
                     }
                 }
             }

@@ -137,12 +137,8 @@ namespace TelnoRen.Video.FFmpeg.Interop.avfilter
 		/// <param name="graph"></param>
 		/// <param name="name"></param>
 		/// <returns></returns>
-		public static AVFilterContext* avfilter_graph_get_filter(AVFilterGraph* graph, char* name)
-		{
-			return avfilter_graph_get_filter_ansi(graph, name == null ? null : new string(name));
-		}
 		[DllImport(AVFILTER_DLL_NAME, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, EntryPoint = "avfilter_graph_get_filter", ExactSpelling = true), SuppressUnmanagedCodeSecurity()]
-		private extern static AVFilterContext* avfilter_graph_get_filter_ansi(AVFilterGraph* graph, string name);
+		public extern static AVFilterContext* avfilter_graph_get_filter(AVFilterGraph* graph, string name);
 		/// <summary>
 		/// Add an existing filter instance to a filter graph.
 		/// </summary>

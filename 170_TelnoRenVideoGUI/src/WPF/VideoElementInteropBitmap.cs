@@ -236,7 +236,7 @@ namespace TelnoRen.Video.GUI.WPF
                 {
                     ClearFrame();
                     InternalInvalidate();
-    				return;
+                    return;
                 }
                 try
                 {
