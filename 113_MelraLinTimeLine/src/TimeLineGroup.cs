@@ -189,10 +189,7 @@ public sealed class TimeLineGroup : ITimeLineGroup, IDisposable
                 throw new ArgumentException("Unknown timeline", nameof(timeLine));
             }
 
-            timeLine.DurationChanged -= UpdateDurationForTimeLine;
-            timeLine.ResolutionChanged -= UpdateResolutionForTimeLine;
-            if (timeLine is ITimeLineGroup childGroup)
-                childGroup.ChildrenChanged -= HandleChildrenChanged;
+            Unsubscribe(timeLine);
             _timeLinesDict.OnNext(timeLinesDict.Remove(timeLine));
             _timeLinesList.Remove(timeLine);
             duration = _duration = CalcDuration();
@@ -202,6 +199,14 @@ public sealed class TimeLineGroup : ITimeLineGroup, IDisposable
         DurationChanged?.Invoke(this, duration);
         ResolutionChanged?.Invoke(this, resolution);
         ChildrenChanged?.Invoke(this);
+    }
+
+    private void Unsubscribe(ITimeLine timeLine)
+    {
+        timeLine.DurationChanged -= UpdateDurationForTimeLine;
+        timeLine.ResolutionChanged -= UpdateResolutionForTimeLine;
+        if (timeLine is ITimeLineGroup childGroup)
+            childGroup.ChildrenChanged -= HandleChildrenChanged;
     }
 
     public void SetTimeLineOffset(ITimeLine vt, TimeSpan offset)
@@ -326,10 +331,7 @@ public sealed class TimeLineGroup : ITimeLineGroup, IDisposable
         {
             foreach (var timeLine in _timeLinesDict.Value.Keys)
             {
-                timeLine.DurationChanged -= UpdateDurationForTimeLine;
-                timeLine.ResolutionChanged -= UpdateResolutionForTimeLine;
-                if (timeLine is ITimeLineGroup childGroup)
-                    childGroup.ChildrenChanged -= HandleChildrenChanged;
+                Unsubscribe(timeLine);
             }
             _timeLinesDict.Dispose();
             _lock.Dispose();

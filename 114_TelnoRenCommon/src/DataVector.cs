@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
+using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Types;
 using TelnoRen.Services.Logging;
 
@@ -1030,13 +1031,7 @@ namespace TelnoRen.Common
             // and a null x throws NullReferenceException. The hash is built from the count and
             // the element hashes in order, unchecked, and wraps on overflow.
             var vector = (DataVector)x;
-            var hash = vector.Count;
-            foreach (var item in vector.Items)
-            {
-                hash = unchecked(hash * 31 + item.GetHashCode());
-            }
-
-            return hash;
+            return vector.Items.GetHashCodeAggregate(vector.Count);
         }
     }
 }

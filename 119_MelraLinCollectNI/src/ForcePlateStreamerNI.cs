@@ -283,8 +283,7 @@ public sealed class ForcePlateStreamerNI : ForcePlate.IForcePlateStreamer, Syste
         lock (_dataLock)
         {
             _muxer.Clear();
-            _frameBuffer.DequeueAll();
-            _latestReadFrame = null;
+            ResetInternalMembers();
         }
     }
 

@@ -44,16 +44,8 @@ public sealed class HardwareSystemConnectivityServiceNI : HardwareSystemConnecti
             .Delay(5.s())   // NI sample device takes a while to be picoed up by window device model.
             .OnItemAdded(_ =>
             {
-                // The resolver must be registered before any DAQmx call below.
-                NISDK.InitializeSDK();
-                try
-                {
-                    if (!NISDK.IsAvailable())
-                    {
-                        return;
-                    }
-                }
-                catch (FileNotFoundException)
+                // The SDK check registers the resolver before any DAQmx call below.
+                if (!IsSdkAvailable())
                 {
                     return;
                 }
@@ -155,6 +147,26 @@ public sealed class HardwareSystemConnectivityServiceNI : HardwareSystemConnecti
     private ForcePlateIdentifier ToIdentifier(string arg) => new(arg, Type);
 
     /// <summary>
+    /// Registers the SDK's assembly resolver, then reports whether the SDK can be used; false when
+    /// it is not available or its assemblies cannot be found.
+    /// </summary>
+    private static bool IsSdkAvailable()
+    {
+        // The resolver must be registered before any DAQmx call below, so the driver assemblies
+        // can be found.
+        NISDK.InitializeSDK();
+
+        try
+        {
+            return NISDK.IsAvailable();
+        }
+        catch (FileNotFoundException)
+        {
+            return false;
+        }
+    }
+
+    /// <summary>
     /// Returns null rather than throwing when the SDK cannot load or the identifier's devices are
     /// not all present.
     /// </summary>
@@ -167,19 +179,8 @@ public sealed class HardwareSystemConnectivityServiceNI : HardwareSystemConnecti
                 .AddData(identifier, nameof(identifier));
         }
         
-        // The resolver must be registered before any DAQmx call below, so the driver assemblies
-        // can be found.
-        NISDK.InitializeSDK();
-        
         //only get devices if SDK is loaded
-        try
-        {
-            if (!NISDK.IsAvailable())
-            {
-                return null;
-            }
-        }
-        catch (FileNotFoundException)
+        if (!IsSdkAvailable())
         {
             return null;
         }

@@ -88,8 +88,8 @@ public sealed class ShotData : ForesightData
 		BackSpinRpm = shotData.BackSpinRpm.Sanitize().GetValueOrDefault();
 		SideSpinRpm = shotData.SideSpinRpm.Sanitize().GetValueOrDefault();
 		TotalSpinRpm = shotData.TotalSpinRpm.Sanitize().GetValueOrDefault();
-		// The device field holds seconds and is multiplied by 1000, then stored in a field named for
-		// milliseconds.
+		// The device field holds seconds and is multiplied by 1000, then stored in a field named
+		// for milliseconds.
 		MsSinceContact = (shotData.SecondsSinceContact * 1000d).Sanitize().GetValueOrDefault();
 	}
 

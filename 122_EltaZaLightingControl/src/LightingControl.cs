@@ -204,22 +204,22 @@ namespace EltaZa.LightingControl
       catch (Exception)
       {
         // A port that fails to open sets IsConnected false here without raising Error.
-        if (port != null)
-        {
-          port.DataReceived -= TestConnectionDataReceived;
-          port.Dispose();
-        }
+        this.ReleasePort(port);
         this.IsConnected = false;
       }
     }
 
     private void ReleaseProbePort()
     {
-      var probePort = Interlocked.Exchange(ref this._probePort, null);
-      if (probePort != null)
+      this.ReleasePort(Interlocked.Exchange(ref this._probePort, null));
+    }
+
+    private void ReleasePort(SerialPort port)
+    {
+      if (port != null)
       {
-        probePort.DataReceived -= TestConnectionDataReceived;
-        probePort.Dispose();
+        port.DataReceived -= TestConnectionDataReceived;
+        port.Dispose();
       }
     }
 

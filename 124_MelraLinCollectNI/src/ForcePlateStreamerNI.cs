@@ -292,8 +292,7 @@ namespace MelraLin.Collect.NI
 			lock (_dataLock)
 			{
 				_muxer.Clear();
-				_frameBuffer.DequeueAll();
-				_latestReadFrame = null;
+				ResetInternalMembers();
 			}
 		}
 

@@ -41,17 +41,9 @@ public sealed class HardwareSystemConnectivityServiceNI
             .Delay(5.s())
             .OnItemAdded(v =>
             {
-                // The resolver must be registered before any DAQmx call below.
-                NISDK.InitializeSDK();
-                try
-                {
-                    if (!NISDK.IsAvailable())
-                        return;
-                }
-                catch (System.IO.FileNotFoundException)
-                {
+                // The SDK check registers the resolver before any DAQmx call below.
+                if (!IsSdkAvailable())
                     return;
-                }
 
                 _devices.Edit(l =>
                 {
@@ -138,6 +130,28 @@ public sealed class HardwareSystemConnectivityServiceNI
         return new ForcePlateIdentifier(arg, Type);
     }
 
+    /// <summary>
+    /// Registers the SDK's assembly resolver, then reports whether the SDK can be used; false when
+    /// it is not available or the NI runtime is not installed.
+    /// </summary>
+    private static bool IsSdkAvailable()
+    {
+        // The assembly resolver must be registered before any DAQmx type is touched, or loading
+        // the runtime libraries can fail.
+        NISDK.InitializeSDK();
+
+        try
+        {
+            return NISDK.IsAvailable();
+        }
+        catch (System.IO.FileNotFoundException)
+        {
+            // If the NI runtime isn't installed, DAQ queries can throw early.
+            // Treat this as "device not available" rather than a hard failure.
+            return false;
+        }
+    }
+
     public ForcePlateAddress? TryGetAddress(ForcePlateIdentifier identifier)
     {
         // A null identifier is a caller error and throws, while every other mismatch returns null.
@@ -147,21 +161,8 @@ public sealed class HardwareSystemConnectivityServiceNI
                 nameof(identifier)
             ).AddVar(() => identifier);
 
-        // The assembly resolver must be registered before any DAQmx type is touched, or loading
-        // the runtime libraries can fail.
-        NISDK.InitializeSDK();
-
-        try
-        {
-            if (!NISDK.IsAvailable())
-                return null;
-        }
-        catch (System.IO.FileNotFoundException)
-        {
-            // If the NI runtime isn't installed, DAQ queries can throw early.
-            // Treat this as "device not available" rather than a hard failure.
+        if (!IsSdkAvailable())
             return null;
-        }
 
         var serialNumbers = GetAvailableDeviceSerialNumbers();
         var identifiers = identifier.Identifier.Split(',');

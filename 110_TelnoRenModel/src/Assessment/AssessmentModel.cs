@@ -53,17 +53,17 @@ public sealed class AssessmentModel : IAssessmentModel
         _cds.Add(
             captureJobStateObs.Switch()
                 .WithLatestFrom(_recordingModeObs, (state, mode) => (state, mode))
-                .Where(current => current.Item2 == RecordingModeEnum.Shoot || current.Item2 == RecordingModeEnum.Countdown)
+                .Where(current => current.mode == RecordingModeEnum.Shoot || current.mode == RecordingModeEnum.Countdown)
                 .Subscribe(current =>
                 {
                     // A successful take is counted, then the mode moves to Redo, or to Complete
                     // when there is no next entry.
-                    if (current.Item1 == TakeCaptureModelStateEnum.Success)
+                    if (current.state == TakeCaptureModelStateEnum.Success)
                     {
                         _currentTakeCountObs.OnNext(_currentTakeCountObs.Value + 1);
                         _recordingModeObs.OnNext(RedoMode);
                     }
-                    else if (current.Item1 == TakeCaptureModelStateEnum.Idle)
+                    else if (current.state == TakeCaptureModelStateEnum.Idle)
                     {
                         // An Idle capture state changes the mode the same way but adds no take.
                         _recordingModeObs.OnNext(RedoMode);

@@ -197,7 +197,10 @@ namespace TelnoRen.Model.ExportRawData
 			// The job is recorded only after its task completes, so a faulted or cancelled export
 			// is never added to the list that Clear removes.
 			await job.Task.ConfigureAwait(false);
-			lock (_pleaseWaitJobs) _pleaseWaitJobs.Add(job);
+			lock (_pleaseWaitJobs)
+			{
+				_pleaseWaitJobs.Add(job);
+			}
 		}
 
 		private async Task ExportTakeAsync(DirectoryInfo directory, int takeId, TsvDataTypeEnum typesToExport, CancellationToken ct = default)
@@ -224,7 +227,10 @@ namespace TelnoRen.Model.ExportRawData
 			IPleaseWaitJob job = _pleaseWaitModel.Add($"Export raw data", note, HandleExportAsync(takeId, exportProcessGuid, progressReporter, directory, typesToExport, cts, ct), progress, cts);
 			
 			await job.Task.ConfigureAwait(false);
-			lock (_pleaseWaitJobs) _pleaseWaitJobs.Add(job);
+			lock (_pleaseWaitJobs)
+			{
+				_pleaseWaitJobs.Add(job);
+			}
 		}
 		/// <summary>
 		/// Produces "student - yyyy-MM-dd - id", and falls back to "(no student)" when the take has

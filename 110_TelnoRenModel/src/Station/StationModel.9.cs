@@ -150,7 +150,8 @@ public sealed partial class StationModel : IStationModel, IStationDirectory, ISt
             }
         }
 
-        // Settings are written only when at least one station's slots were rebuilt.
+        // Settings are written only when slots were rebuilt or devices were evicted from another
+        // station.
         if (assignmentsMutated)
             SaveStations();
 

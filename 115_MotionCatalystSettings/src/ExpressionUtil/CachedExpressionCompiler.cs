@@ -28,6 +28,15 @@ namespace MotionCatalyst.Settings.ExpressionUtil
         }
 
         /// <summary>
+        /// Shared by both compilers; it does not depend on their type arguments.
+        /// </summary>
+        internal static bool HasClosureConstant(ExpressionFingerprintChain fp)
+        {
+            return fp.Elements.Any(e => e != null && e.NodeType == ExpressionType.Constant &&
+                e.Type.IsDefined(typeof(CompilerGeneratedAttribute), false));
+        }
+
+        /// <summary>
         /// Static per-type-pair variant of the same strategy chain; its TryGetMemberAccessPath is
         /// also used by ExpressionCompilerCache.
         /// </summary>
@@ -160,12 +169,6 @@ namespace MotionCatalyst.Settings.ExpressionUtil
                     return SimpleMemberAccessDict.GetOrAdd(staticMember.Member, _ => expr.Compile());
                 }
                 return null;
-            }
-
-            private static bool HasClosureConstant(ExpressionFingerprintChain fp)
-            {
-                return fp.Elements.Any(e => e != null && e.NodeType == ExpressionType.Constant &&
-                    e.Type.IsDefined(typeof(CompilerGeneratedAttribute), false));
             }
 
             private static Func<TIn, TOut> CompileSlow(Expression<Func<TIn, TOut>> expr)
@@ -386,7 +389,7 @@ namespace MotionCatalyst.Settings.ExpressionUtil
                 var (hoistedExpr, runtimeConstants) = HoistingExpressionVisitor<TIn, TOut>.Hoist(expr);
 
                 var fp = FingerprintingExpressionVisitor.GetFingerprintChain(expr.Body, true, out var parameters);
-                if (fp != null && !HasClosureConstant(fp))
+                if (fp != null && !CachedExpressionCompiler.HasClosureConstant(fp))
                 {
                     // Same sharing rules as the static compiler: one compiled delegate per chain,
                     // one wrapper per chain and constant values.
@@ -418,12 +421,6 @@ namespace MotionCatalyst.Settings.ExpressionUtil
                     return _simpleMemberAccessDict.GetOrAdd(staticMember.Member, _ => expr.Compile());
                 }
                 return null;
-            }
-
-            private static bool HasClosureConstant(ExpressionFingerprintChain fp)
-            {
-                return fp.Elements.Any(e => e != null && e.NodeType == ExpressionType.Constant &&
-                    e.Type.IsDefined(typeof(CompilerGeneratedAttribute), false));
             }
 
             private Func<TIn, TOut> CompileSlow(Expression<Func<TIn, TOut>> expr)

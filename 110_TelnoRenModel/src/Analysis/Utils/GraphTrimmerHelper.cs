@@ -35,22 +35,14 @@ public static class GraphTrimmerHelper
             case ActivityEnum.Birdwatching_Throw1:
             case ActivityEnum.Birdwatching_Throw2:
             case ActivityEnum.Birdwatching_Throw3:
-                if (bookmarks?.VisibleDataStart is null || bookmarks?.VisibleDataEnd is null)
-                {
-                    return TimeInterval.Zero;
-                }
-
-                // Throws use the bookmarked visible range rather than the bookmark times, and fall
-                // back to Zero when either end is unset.
-                return new TimeInterval(bookmarks.Value.VisibleDataStart.Value, bookmarks.Value.VisibleDataEnd.Value);
             default:
                 if (bookmarks?.VisibleDataStart is null || bookmarks?.VisibleDataEnd is null)
                 {
                     return TimeInterval.Zero;
                 }
 
-                // Other activities read the visible range with the same null check the throw cases
-                // make.
+                // Throws and all other activities use the bookmarked visible range rather than the
+                // bookmark times, and fall back to Zero when either end is unset.
                 return new TimeInterval(bookmarks.Value.VisibleDataStart.Value, bookmarks.Value.VisibleDataEnd.Value);
         }
     }
