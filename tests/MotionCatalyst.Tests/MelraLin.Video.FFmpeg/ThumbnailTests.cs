@@ -6,7 +6,7 @@ using Xunit;
 namespace MotionCatalyst.Tests.VideoFFmpeg
 {
     /// <summary>
-    /// Thumbnails of imported videos (import-videos, C10): one frame from the middle of the clip, scaled by width,
+    /// Thumbnails of imported videos (import-videos): one frame from the middle of the clip, scaled by width,
     /// written by the ffmpeg program that the thumbnail service expects beside its assembly.
     /// </summary>
     public class ThumbnailTests

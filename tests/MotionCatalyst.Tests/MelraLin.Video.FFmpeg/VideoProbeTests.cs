@@ -8,7 +8,7 @@ using Xunit;
 namespace MotionCatalyst.Tests.VideoFFmpeg
 {
     /// <summary>
-    /// Video probing (import-videos, C10): ffprobe's JSON is read into the container, stream and frame details,
+    /// Video probing (import-videos): ffprobe's JSON is read into the container, stream and frame details,
     /// and WindowsVideoProbeService reports the first video stream of a real file.
     /// </summary>
     public class VideoProbeTests

@@ -17,9 +17,9 @@ using Xunit;
 namespace MotionCatalyst.Tests.TelnoRenModel;
 
 /// <summary>
-/// B5 auto-export of a new take, raw-data half: which takes/settings lead to an export, which data types are asked
+/// Auto-export of a new take, raw-data half: which takes/settings lead to an export, which data types are asked
 /// for, where the files go, and what the export history records. The take-file half goes through TakeExporter
-/// (C4, tested with the .take export/import) and is switched off here.
+/// (tested with the .take export/import) and is switched off here.
 /// </summary>
 public sealed class AutoExportServiceTests : IDisposable
 {

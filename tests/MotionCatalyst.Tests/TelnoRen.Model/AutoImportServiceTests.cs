@@ -11,7 +11,7 @@ using Xunit;
 namespace MotionCatalyst.Tests.TelnoRenModel;
 
 /// <summary>
-/// B4 auto-import of a dropped file: which files in the watched folder qualify (.take only, subfolders only when asked)
+/// Auto-import of a dropped file: which files in the watched folder qualify (.take only, subfolders only when asked)
 /// and what happens to a dropped file that is not a take (failure reported and recorded, nothing written to the
 /// database, the file left where it is). The services the importer is handed are fakes that record any call.
 /// </summary>

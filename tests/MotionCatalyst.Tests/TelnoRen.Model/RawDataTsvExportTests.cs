@@ -17,7 +17,7 @@ using Xunit;
 namespace MotionCatalyst.Tests.TelnoRenModel;
 
 /// <summary>
-/// C3/G12 raw-data TSV export: the file writers of 110 Export/RawData on data built here, the written files read back
+/// Raw-data TSV export: the file writers of 110 Export/RawData on data built here, the written files read back
 /// (tab-separated, invariant culture, one file per kind, never overwriting an earlier export).
 /// </summary>
 public sealed class RawDataTsvExportTests : IDisposable

@@ -14,7 +14,7 @@ using Xunit;
 namespace MotionCatalyst.Tests.TelnoRenModel;
 
 /// <summary>
-/// Jobs C4/C7: a take is exported to a .take file (TakeExporter) and imported again by the importer the program
+/// A take is exported to a .take file (TakeExporter) and imported again by the importer the program
 /// builds (TakeImporterFactory.Create: TakeMigrator with the default steps, TakeExportMapper.ToEntity).
 /// </summary>
 public sealed class TakeExportImportTests : IDisposable
