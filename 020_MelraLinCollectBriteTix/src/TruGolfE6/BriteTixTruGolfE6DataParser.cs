@@ -51,42 +51,29 @@ public sealed class BriteTixTruGolfE6DataParser
         source.BallHorizontalAngle = new double?(this.ToInvariantDouble(xpathNavigator.SelectSingleNode("LaunchDirection")));
         source.BallVerticalAngle = new double?(this.ToInvariantDouble(xpathNavigator.SelectSingleNode("LaunchAngle")));
         source.ClubSpeed = new double?(Speed.FromMilesPerHour(this.ToInvariantDouble(xpathNavigator.SelectSingleNode("ClubHeadSpeed"))).MetersPerSecond);
-        double? clubSpeed = source.ClubSpeed;
-        double metersPerSecond = Speed.FromMilesPerHour(1000.0).MetersPerSecond;
+        double maxClubSpeed = Speed.FromMilesPerHour(1000.0).MetersPerSecond;
         // Club speeds above 1000 mph are treated as invalid and cleared.
-        if (clubSpeed.GetValueOrDefault() > metersPerSecond & clubSpeed.HasValue)
+        if (source.ClubSpeed > maxClubSpeed)
           source.ClubSpeed = new double?();
         source.ClubPath = new double?(this.ToInvariantDouble(xpathNavigator.SelectSingleNode("ClubPathAngle")));
-        clubSpeed = source.ClubPath;
-        double num1 = 360.0;
         // Path and face angles above 360 are cleared. Negative values are kept.
-        if (clubSpeed.GetValueOrDefault() > num1 & clubSpeed.HasValue)
+        if (source.ClubPath > 360.0)
           source.ClubPath = new double?();
         source.FaceAngle = new double?(this.ToInvariantDouble(xpathNavigator.SelectSingleNode("ClubFaceAngle")));
-        clubSpeed = source.FaceAngle;
-        double num2 = 360.0;
-        if (clubSpeed.GetValueOrDefault() > num2 & clubSpeed.HasValue)
+        if (source.FaceAngle > 360.0)
           source.FaceAngle = new double?();
-        LaunchData launchData = source;
-        double? clubSpeed1 = source.ClubSpeed;
-        double num3 = 0.0;
-        double? nullable1;
+        double? smashFactor;
         // Smash factor is 0 when club speed is missing or not positive, which avoids dividing by
         // zero. For example, 67 m/s ball speed over 45 m/s club speed gives about 1.49.
-        if (!(clubSpeed1.GetValueOrDefault() > num3 & clubSpeed1.HasValue))
+        if (!(source.ClubSpeed > 0.0))
         {
-          nullable1 = new double?(0.0);
+          smashFactor = new double?(0.0);
         }
         else
         {
-          clubSpeed1 = source.BallSpeed;
-          double? clubSpeed2 = source.ClubSpeed;
-          if (!(clubSpeed1.HasValue & clubSpeed2.HasValue))
-            nullable1 = new double?();
-          else
-            nullable1 = new double?(clubSpeed1.GetValueOrDefault() / clubSpeed2.GetValueOrDefault());
+          smashFactor = source.BallSpeed / source.ClubSpeed;
         }
-        launchData.SmashFactor = nullable1;
+        source.SmashFactor = smashFactor;
         return source;
       }
       catch (Exception ex)
