@@ -23,17 +23,17 @@ namespace Xceed.Wpf.ListBox.Themes.Office2007
 
     private void AssignSource()
     {
-      string str = "Xceed.Wpf.ListBox.Themes.Office2007";
+      string assemblyNamePrefix = "Xceed.Wpf.ListBox.Themes.Office2007";
       // The assembly name carries a ".NET5" suffix; the pack path breaks if it differs from the
       // built assembly name.
-      string text = str + ".NET5";
+      string assemblyName = assemblyNamePrefix + ".NET5";
       if( this.StyleUsageMode == StyleUsageMode.Implicit )
       {
-        this.Source = new Uri( "/" + text + ";component/Office2007BlackTheme/Office2007BlackThemeImplicitStyles.xaml" , UriKind.Relative );
+        this.Source = new Uri( "/" + assemblyName + ";component/Office2007BlackTheme/Office2007BlackThemeImplicitStyles.xaml" , UriKind.Relative );
       }
       else
       {
-        this.Source = new Uri( "/" + text + ";component/Office2007BlackTheme/Office2007BlackThemeExplicitStyles.xaml" , UriKind.Relative );
+        this.Source = new Uri( "/" + assemblyName + ";component/Office2007BlackTheme/Office2007BlackThemeExplicitStyles.xaml" , UriKind.Relative );
       }
     }
   }
