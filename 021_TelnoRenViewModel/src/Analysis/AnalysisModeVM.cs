@@ -327,33 +327,33 @@ namespace TelnoRen.ViewModel.Analysis
                     await _captureModel.StopBufferingAsync().ConfigureAwait(true);
                 }
             }
-            catch (CaptureModelExceptionType e1) when (e1.ExceptionType == CaptureModelExceptionTypeEnum.NoCameras)
+            catch (CaptureModelExceptionType e) when (e.ExceptionType == CaptureModelExceptionTypeEnum.NoCameras)
             {
                 // Leaving CaptureFull runs the setter again, which stops buffering; a failure
                 // there re-enters this method.
                 Mode = AnalysisModeEnum.Lesson;
                 _systemStateModel.StopCapture();
-                Log.VM.Warn(e1, "Failed to start/stop buffering");
+                Log.VM.Warn(e, "Failed to start/stop buffering");
                 // Only the no-cameras case tells the user; the other failures are only logged.
                 Messenger.Default.Send(new TelnoRenDialogMessage("No capture sources enabled", "You do not have any capture sources enabled.\nPlease go to Settings - Hardware or Settings - Cameras to enable capture sources."));
             }
-            catch (CaptureModelExceptionType e2)
+            catch (CaptureModelExceptionType e)
             {
                 Mode = AnalysisModeEnum.Lesson;
                 _systemStateModel.StopCapture();
-                Log.VM.Warn(e2, "Failed to start/stop buffering");
+                Log.VM.Warn(e, "Failed to start/stop buffering");
             }
-            catch (VideoException e3) when (e3.ErrorType is VideoExceptionTypeEnum.NoReadCapabilities or VideoExceptionTypeEnum.NoWriteCapabilities)
+            catch (VideoException e) when (e.ErrorType is VideoExceptionTypeEnum.NoReadCapabilities or VideoExceptionTypeEnum.NoWriteCapabilities)
             {
                 Mode = AnalysisModeEnum.Lesson;
                 _systemStateModel.StopCapture();
-                Log.VM.Warn(e3, "Failed to start/stop buffering");
+                Log.VM.Warn(e, "Failed to start/stop buffering");
             }
-            catch (Exception e4)
+            catch (Exception e)
             {
                 Mode = AnalysisModeEnum.Lesson;
                 _systemStateModel.StopCapture();
-                Log.VM.Error(e4, "Unknown error when trying to start/stop buffering");
+                Log.VM.Error(e, "Unknown error when trying to start/stop buffering");
             }
         }
     }

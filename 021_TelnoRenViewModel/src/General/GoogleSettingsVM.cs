@@ -71,9 +71,9 @@ namespace TelnoRen.ViewModel.General
                 {
                     File.Delete(_settings.YouTubeProfileImagePath);
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
-                    Log.VM.Warn(ex1, "Unable to delete youtube profile image");
+                    Log.VM.Warn(ex, "Unable to delete youtube profile image");
                 }
             }
             // The cleared tokens and names are stored along with this path change;
@@ -158,9 +158,9 @@ namespace TelnoRen.ViewModel.General
                 _settings.Save();
                 return true;
             }
-            catch (Exception e1)
+            catch (Exception e)
             {
-                Log.VM.Error(e1);
+                Log.VM.Error(e);
             }
             return false;
         }
@@ -184,9 +184,9 @@ namespace TelnoRen.ViewModel.General
                     }
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                Log.VM.Error(ex1);
+                Log.VM.Error(ex);
             }
             return null;
         }

@@ -42,8 +42,8 @@ public sealed class CenterOfPressureDotsPlaybackVM : CenterOfPressureDotsBaseVM,
     {
         this.ZIndex = zIndex;
 
-        var  data1       = analysis.CoPView;
-        var  buildEfficientLookupObs = data1.SelectOpt(CreateEfficientLookup);
+        var  copView     = analysis.CoPView;
+        var  buildEfficientLookupObs = copView.SelectOpt(CreateEfficientLookup);
         IObservable<CopPerFootData?> observable = stateObs.CombineLatest(
             buildEfficientLookupObs,
             analysis.Bookmarks,
@@ -52,7 +52,7 @@ public sealed class CenterOfPressureDotsPlaybackVM : CenterOfPressureDotsBaseVM,
             
         _dataProp = observable.ToProperty(this, vm => vm.Data);
 
-        _boundsProp = data1.SelectOpt(x => x.AreaRect)
+        _boundsProp = copView.SelectOpt(x => x.AreaRect)
                            .Select(v => v.ValueOrDefault())
                            .Catch<RectWithUnits, Exception>(e =>
                             {

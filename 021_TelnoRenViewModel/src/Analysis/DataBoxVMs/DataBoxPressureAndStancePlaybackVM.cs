@@ -83,17 +83,17 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
 			// entry has a pressure pad view.
 			foreach (RectWithUnits rectGlobal in analysisEntry.Value.ActiveLayout.GetRectsGlobalAllDevices(analysisEntry.Value.SensorPlateVersion, true))
 			{
-				PlateOverlayVM item = new PlateOverlayVM(rectGlobal, 10);
-				LayoutEntriesSource.Add(item);
+				PlateOverlayVM plateOverlayVM = new PlateOverlayVM(rectGlobal, 10);
+				LayoutEntriesSource.Add(plateOverlayVM);
 			}
 			if (analysisEntry.Value.PressurePadView != null)
 			{
-				PressureMapPlaybackVM item2 = new PressureMapPlaybackVM(_guiSettings, analysisEntry.Value.State, analysisEntry.Value.PressurePadView, 20);
-				LayoutEntriesSource.Add(item2);
-				foreach (RectWithUnits rectGlobal2 in analysisEntry.Value.ActiveLayout.GetRectsGlobalAllDevices(analysisEntry.Value.SensorPlateVersion, false))
+				PressureMapPlaybackVM pressureMapVM = new PressureMapPlaybackVM(_guiSettings, analysisEntry.Value.State, analysisEntry.Value.PressurePadView, 20);
+				LayoutEntriesSource.Add(pressureMapVM);
+				foreach (RectWithUnits outlineRect in analysisEntry.Value.ActiveLayout.GetRectsGlobalAllDevices(analysisEntry.Value.SensorPlateVersion, false))
 				{
-					PlateOutlineVM item3 = new PlateOutlineVM(rectGlobal2, 30);
-					LayoutEntriesSource.Add(item3);
+					PlateOutlineVM outlineVM = new PlateOutlineVM(outlineRect, 30);
+					LayoutEntriesSource.Add(outlineVM);
 				}
 			}
 			_phaseStance = new PhaseStanceVM(analysisEntry.Value, _guiSettings, 40);
@@ -112,8 +112,8 @@ namespace TelnoRen.ViewModel.Analysis.DataBoxVMs
 				LayoutEntriesSource.Add(leftFootTrace);
 				LayoutEntriesSource.Add(rightFootTrace);
 			}
-			CenterOfPressureDotsPlaybackVM item4 = new CenterOfPressureDotsPlaybackVM(_guiSettings, analysisEntry.Value.State, analysisEntry.Value, 100);
-			LayoutEntriesSource.Add(item4);
+			CenterOfPressureDotsPlaybackVM copDotsVM = new CenterOfPressureDotsPlaybackVM(_guiSettings, analysisEntry.Value.State, analysisEntry.Value, 100);
+			LayoutEntriesSource.Add(copDotsVM);
 			// Every trace is built up front, whatever the current settings say, so these handlers
 			// can add and remove the same instances later. The Contains checks stop a trace from
 			// being added twice, even if this handler fires with a value that is already applied.
