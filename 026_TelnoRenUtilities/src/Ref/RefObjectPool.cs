@@ -90,25 +90,19 @@ public sealed class RefObjectPool<TObject, TObjectParameter>
 
         if (RefPoolingConfiguration.IsEnabled)
         {
-            TObject obj = resource;
-            TObject capture = resource;
-            Ref<ObjectPool<TObject, Allocator, TObjectParameter>> capturedPool = pool;
             // With pooling on, the counter comes from the thread-local pool and carries a
             // generation that rejects releases from older Refs.
-            return new Ref<TObject>(obj, ReferenceCounterPoolGeneric<TObject, 
+            return new Ref<TObject>(resource, ReferenceCounterPoolGeneric<TObject, 
                 ObjectPool<TObject, Allocator, TObjectParameter>>.Create(
-                capture, 
-                capturedPool.Value, 
+                resource, 
+                pool.Value, 
                 (o, p) => p.ReleaseObject(o)), takeRef: false);
         }
 
-        TObject obj2 = resource;
-        TObject capture2 = resource;
-        Ref<ObjectPool<TObject, Allocator, TObjectParameter>> capturedPool2 = pool;
         // Uses the same release path without pooling, so the counter is a fresh allocation on each
         // call.
-        return new Ref<TObject>(obj2, 
+        return new Ref<TObject>(resource, 
             ReferenceCounterNonPoolingGeneric.Create<TObject, 
-            ObjectPool<TObject, Allocator, TObjectParameter>>(capture2, capturedPool2.Value, (o, p) => p.ReleaseObject(o)), takeRef: false);
+            ObjectPool<TObject, Allocator, TObjectParameter>>(resource, pool.Value, (o, p) => p.ReleaseObject(o)), takeRef: false);
     }
 }
