@@ -403,7 +403,7 @@ namespace TelnoRen.Utilities.Time
                 try
                 {
                     var beforeSystemClock = systemClock();
-                    var cameraClock2 = cameraClock();
+                    var cameraTime = cameraClock();
                     var afterSystemClock = systemClock();
 
                     var latency = afterSystemClock - beforeSystemClock;
@@ -415,7 +415,7 @@ namespace TelnoRen.Utilities.Time
                         continue;
                     }
 
-                    var diff = TimeSpan.FromTicks(beforeSystemClock.Ticks + (afterSystemClock.Ticks - beforeSystemClock.Ticks) / 2) - cameraClock2;
+                    var diff = TimeSpan.FromTicks(beforeSystemClock.Ticks + (afterSystemClock.Ticks - beforeSystemClock.Ticks) / 2) - cameraTime;
                     timings.Add((diff, latency));
                 }
                 catch (Exception ex)
