@@ -610,14 +610,14 @@ public sealed partial class AcquisitionScope : ICameraAcquisitionScope, IDisposa
             // have returned a value at or below the old one.
             _lastFrameNum = realFrameNum;
             
-            var frame2 = new VideoFrame(nativeImage.Own<NativeImage>(),
+            var videoFrame = new VideoFrame(nativeImage.Own<NativeImage>(),
                 frameTime,
                 frameTime,
                 _videoSource.ImageSettingsTransforms,
                 default(InterlaceOptions));
 
             // Auto-tracked since frame handed over — VideoFrame.Dispose all the way down.
-            _videoBufferPoolRef.Value.FrameReceived(frame2.Own<IVideoFrame>(), true);
+            _videoBufferPoolRef.Value.FrameReceived(videoFrame.Own<IVideoFrame>(), true);
         }
         catch (VideoBufferPoolClosedException)
         {
