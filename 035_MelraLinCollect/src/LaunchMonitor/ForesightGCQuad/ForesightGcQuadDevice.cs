@@ -292,11 +292,11 @@ namespace MelraLin.Collect.LaunchMonitor.ForesightGCQuad
             // released.
             lock (_syncRoot)
             {
-                var device2 = sender as SS.Device;
-                if (device2 != null)
+                var device = sender as SS.Device;
+                if (device != null)
                 {
-                    Log.Collect.Debug($"Disconnected from {device2.Serial}, unhooking events");
-                    UnhookDevice(device2);
+                    Log.Collect.Debug($"Disconnected from {device.Serial}, unhooking events");
+                    UnhookDevice(device);
                 }
                 IsDeviceConnected = false;
             }
