@@ -62,13 +62,12 @@ public sealed class HOpenScopeGeneric : HOpenScopeBase
         // The function pointer does not keep the delegate alive. The caller must keep
         // callbackDelegate referenced until the returned disposable runs.
         nint pointerForDelegate = Marshal.GetFunctionPointerForDelegate(callbackDelegate);
-        HCallbackTypes hCallbackTypes = callback;
 
         using (mutex.CreateDisposableLock())
         {
             // The callback type name is passed as the user-context argument. The mutex is held so
             // registration does not overlap a running callback.
-            HOperatorSet.SetFramegrabberCallback(acqHandle, callback.ToString(), pointerForDelegate, hCallbackTypes.ToString());
+            HOperatorSet.SetFramegrabberCallback(acqHandle, callback.ToString(), pointerForDelegate, callback.ToString());
         }
         
         IDisposable disposable = Disposable.Create(() =>

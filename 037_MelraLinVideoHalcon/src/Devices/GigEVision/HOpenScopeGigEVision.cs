@@ -100,14 +100,12 @@ public sealed class HOpenScopeGigEVision : HOpenScopeBase, IHalconBufferIncomple
         // Only the function pointer reaches HALCON. The caller must keep callbackDelegate
         // referenced for as long as the callback is registered. Otherwise the garbage collector
         // may collect the delegate while native code still calls it.
-        HCallbackTypes hCallback = callback;
-
         using( mutex.CreateDisposableLock()  )
         {
             // The enum's integer value is passed as the user context, so the native callback can
             // tell which event type fired. The mutex is held only around this native call, not
             // around the event setup above.
-            HOperatorSet.SetFramegrabberCallback( acqHandle, callback.ToString(), functionPtrPart, ( int )hCallback );
+            HOperatorSet.SetFramegrabberCallback( acqHandle, callback.ToString(), functionPtrPart, ( int )callback );
         }
         // The returned IDisposable is the only way given to remove the registration. Disposing it
         // twice repeats the unregister call under the mutex.
