@@ -62,13 +62,13 @@ public sealed class LogSenderService : IDisposable
         {
             NotifyFailure(LogSaveStatus.LogsDirectoryNotFound, ex);
         }
-        catch (FileNotFoundException ex2)
+        catch (FileNotFoundException ex)
         {
-            NotifyFailure(LogSaveStatus.LogFilesNotFound, ex2);
+            NotifyFailure(LogSaveStatus.LogFilesNotFound, ex);
         }
-        catch (Exception ex3)
+        catch (Exception ex)
         {
-            NotifyFailure(LogSaveStatus.UnknownError, ex3);
+            NotifyFailure(LogSaveStatus.UnknownError, ex);
         }
 
         return null;
