@@ -198,11 +198,10 @@ namespace MelraLin.Video.Filtering.DirectX.Convert
             }
             format = mediaType.VideoFormat;
             VideoPixelFormatEnum pixelFormat = format.PixelFormat;
-            ColorSpace colorSpace1 = colorSpace;
             format = mediaType.VideoFormat;
             // One matrix is computed once and shared by all three passes, so every plane uses the
             // same colour space and range.
-            Matrix rgbToYuvCoeffs = YuvColorMatrix.CalculateRgbToYuvMatrix(pixelFormat, colorSpace1, format.ColorRange, 1f, 0f);
+            Matrix rgbToYuvCoeffs = YuvColorMatrix.CalculateRgbToYuvMatrix(pixelFormat, colorSpace, format.ColorRange, 1f, 0f);
 
             // Passes are added in channel order 0, 1, 2: brightness first, then the two colour
             // planes. The Passes array keeps this order.
