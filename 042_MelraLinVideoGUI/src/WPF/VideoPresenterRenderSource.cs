@@ -252,8 +252,8 @@ public sealed class VideoPresenterRenderSource : VideoPresenterWPF, IVideoPresen
                 // until the decoder returns nonzero, and each decoded frame is disposed after use.
                 while (_decoder.ReceiveVideoFrame(out frame) == 0)
                 {
-                    using var frame2 = frame;
-                    _renderSourceFactory.ProcessVideoFrame(frame2.Value.Share(), _imageFilterTransforms);
+                    using var decodedFrame = frame;
+                    _renderSourceFactory.ProcessVideoFrame(decodedFrame.Value.Share(), _imageFilterTransforms);
                 }
             }
             else

@@ -158,8 +158,8 @@ internal sealed class RenderSourceFilteringD3DImage : ReactiveObject, IRenderSou
                 }
                 else
                 {
-                    var videoFrame2 = videoFrame.Value;
-                    var realVideoFrame = videoFrame2.Value;
+                    var frameRef = videoFrame.Value;
+                    var realVideoFrame = frameRef.Value;
                     renderOutput = _videoEffectsRendererGpu!.Render(realVideoFrame.ShareImage(), imageFilterTransforms, _videoFilterProcessingStateModel);
                 }
 
@@ -512,8 +512,8 @@ internal sealed class RenderSourceFilteringD3DImage : ReactiveObject, IRenderSou
                 }
                 else
                 {
-                    var videoFrame2 = videoFrame.Value;
-                    var realVideoFrame = videoFrame2.Value;
+                    var frameRef = videoFrame.Value;
+                    var realVideoFrame = frameRef.Value;
                     // Per-frame field parity: the static transform only knows the model level, so set the target slot here.
                     var frameTransforms = imageFilterTransforms;
                     // A null transform, or one without a deinterlace filter, passes through
