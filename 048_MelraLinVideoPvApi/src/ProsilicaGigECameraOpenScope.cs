@@ -588,14 +588,14 @@ public sealed class ProsilicaGigECameraOpenScope : IProsilicaGigEConfigurator, I
 		// Never throws: an empty value, an unknown name or a failed read all give null.
 		try
 		{
-			var str = PixelFormat.Value;
-			if (string.IsNullOrEmpty(str))
+			var pixelFormatName = PixelFormat.Value;
+			if (string.IsNullOrEmpty(pixelFormatName))
 				return null;
 			// Camera names such as "Bayer8" match tImageFormat members only with the "eFmt"
 			// prefix, as in eFmtBayer8.
-			if (!Enum.TryParse<tImageFormat>("eFmt" + str, out var result))
+			if (!Enum.TryParse<tImageFormat>("eFmt" + pixelFormatName, out var result))
 			{
-				Log.Video.Warn($"Unknown pixel format: {str}");
+				Log.Video.Warn($"Unknown pixel format: {pixelFormatName}");
 				return null;
 			}
 			return ProsilicaGigEPixelFormatHelper.GetImagePixelFormatApproximate(result);
@@ -751,7 +751,7 @@ public sealed class ProsilicaGigECameraOpenScope : IProsilicaGigEConfigurator, I
 	{
 		using var _ = _syncRoot.EnterScope();
 
-		var status = Pv.AttrRangeFloat32(Handle, key, out float num, out float num2);
+		var status = Pv.AttrRangeFloat32(Handle, key, out float min, out float max);
 		if (status != 0)
 		{
 			throw new VideoExceptionProsilicaGigE(VideoErrorEnum.CameraApiPropertyError, status,
@@ -759,10 +759,10 @@ public sealed class ProsilicaGigECameraOpenScope : IProsilicaGigEConfigurator, I
 		}
 		if (Handle.LogProperties)
 		{
-			Log.Video.Info($"{key} - {num} - {num2}");
+			Log.Video.Info($"{key} - {min} - {max}");
 		}
 
-		return new MinMaxValue<float>(num, num2);
+		return new MinMaxValue<float>(min, max);
 	}
 
 	public void StartAcquisition()
@@ -894,28 +894,28 @@ public sealed class ProsilicaGigECameraOpenScope : IProsilicaGigEConfigurator, I
 		{
 			if (_settings.UseCustomGigePacketSize)
 			{
-				var pvStatus2 = Pv.CaptureAdjustPacketSize(Handle, _settings.CustomGigePacketSize);
-				if (pvStatus2 != 0)
+				var pvStatus = Pv.CaptureAdjustPacketSize(Handle, _settings.CustomGigePacketSize);
+				if (pvStatus != 0)
 				{
-					throw new VideoExceptionProsilicaGigE(VideoErrorEnum.FailedStartAcquisition, pvStatus2, "CaptureAdjustPacketSize failed");
+					throw new VideoExceptionProsilicaGigE(VideoErrorEnum.FailedStartAcquisition, pvStatus, "CaptureAdjustPacketSize failed");
 				}
-				var uintAttribute = Handle.GetUIntAttribute("PacketSize");
-				Log.Video.Info("Did CaptureAdjustPacketSize, set to " + uintAttribute.ToString());
+				var packetSize = Handle.GetUIntAttribute("PacketSize");
+				Log.Video.Info("Did CaptureAdjustPacketSize, set to " + packetSize.ToString());
 			}
 			else if (!_settings.SkipAutoAdjustPacketSize)
 			{
-				var pvStatus3 = Pv.CaptureAdjustPacketSize(Handle, 8228u);
-				if (pvStatus3 != 0)
+				var pvStatus = Pv.CaptureAdjustPacketSize(Handle, 8228u);
+				if (pvStatus != 0)
 				{
-					throw new VideoExceptionProsilicaGigE(VideoErrorEnum.FailedStartAcquisition, pvStatus3, "CaptureAdjustPacketSize failed");
+					throw new VideoExceptionProsilicaGigE(VideoErrorEnum.FailedStartAcquisition, pvStatus, "CaptureAdjustPacketSize failed");
 				}
-				var uintAttribute2 = Handle.GetUIntAttribute("PacketSize");
-				Log.Video.Info("Did CaptureAdjustPacketSize, set to " + uintAttribute2.ToString());
+				var packetSize = Handle.GetUIntAttribute("PacketSize");
+				Log.Video.Info("Did CaptureAdjustPacketSize, set to " + packetSize.ToString());
 			}
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			Log.Video.Warn(ex2, "failed CaptureAdjustPacketSize");
+			Log.Video.Warn(ex, "failed CaptureAdjustPacketSize");
 		}
 	}
 
