@@ -38,10 +38,10 @@ public static class PointGreyNativeLibLoader
                     NativeLibLoader.LoadFromStandardPath(@"PointGrey\FlyCapture2_v140.dll", "dependencies");
                     NativeLibLoader.LoadFromStandardPath(@"PointGrey\FlyCapture2_C_v140.dll", "dependencies");
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
                     _failed = true;
-                    throw new Core.VideoException("Failed to load native dlls", ex1);
+                    throw new Core.VideoException("Failed to load native dlls", ex);
                 }
 
                 try
@@ -53,10 +53,10 @@ public static class PointGreyNativeLibLoader
                     NativeLibLoader.LoadFromStandardPath(@"PointGrey\FlyCapture2GUI_C_v140.dll", "dependencies");
                     CanUseGUIAPI = true;
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
                     CanUseGUIAPI = false;
-                    Log.Video.Warn(ex2, "Failed to load native GUI dlls");
+                    Log.Video.Warn(ex, "Failed to load native GUI dlls");
                 }
 
 
