@@ -687,7 +687,7 @@ public sealed unsafe class NativeImageAllocator
 
         for(int i = 0; i < maxPlanes; i++)
         {
-            int height2 = height;
+            int planeHeight = height;
             int bWidth = ImageGetLineSize(pixFmt, width, i);
 
             if(bWidth < 0)
@@ -700,10 +700,10 @@ public sealed unsafe class NativeImageAllocator
             // As in allocation, planes 1 and 2 use the chroma-reduced height, rounded up.
             if(i == 1 || i == 2)
             {
-                height2 = libavutil.AV_CEIL_RSHIFT(height, desc->log2_chroma_h);
+                planeHeight = libavutil.AV_CEIL_RSHIFT(height, desc->log2_chroma_h);
             }
 
-            CopyPlane((byte*)(void*)dstImage[i], dstImage.GetLineSize(i), (byte*)(void*)srcImage[i], srcImage.GetLineSize(i), bWidth, height2, isFlipped);
+            CopyPlane((byte*)(void*)dstImage[i], dstImage.GetLineSize(i), (byte*)(void*)srcImage[i], srcImage.GetLineSize(i), bWidth, planeHeight, isFlipped);
         }
     }
 
