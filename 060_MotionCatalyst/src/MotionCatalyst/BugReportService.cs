@@ -95,9 +95,9 @@ namespace MotionCatalyst {
       private static TemporaryFile GetBugreportTempZipFilePath() {
          // The counter keeps folder names distinct when two reports start in the same second, e.g.
          // "-1" and "-2".
-         int num = Interlocked.Increment(ref _numZipFilesGenerated);
+         int zipFileNumber = Interlocked.Increment(ref _numZipFilesGenerated);
 
-         return TemporaryFile.WithSpecificName("files.zip", FilePlacementEnum.ProgramSpecific, true, "TelnoRen", "Bugreporter", $"{DateTime.Now:yyyy-MM-dd HHmmss}-{num}");
+         return TemporaryFile.WithSpecificName("files.zip", FilePlacementEnum.ProgramSpecific, true, "TelnoRen", "Bugreporter", $"{DateTime.Now:yyyy-MM-dd HHmmss}-{zipFileNumber}");
       }
    }
 }
