@@ -93,9 +93,9 @@ public sealed class MobileCameraService : IDisposable
     public MobileCameraService(
         Connectivity connectivity,
         IPrecisionClockFactory clockFactory,
-        int port = 8765,
+        int port = DefaultPort,
         string? outputDirectory = null,
-        ushort usbPort = 8766,
+        ushort usbPort = ConnectivityService.DefaultUsbPort,
         TimeProvider? timeProvider = null)
     {
         _connectivity = connectivity ?? throw new ArgumentNullException(nameof(connectivity));

@@ -99,7 +99,7 @@ public sealed class ConnectivityService : IDisposable
     /// Directory where video files from mobile devices are saved.
     /// If <c>null</c> or empty, a default storage location is used.
     /// </param>
-    public ConnectivityService(Connectivity connectivity, IPrecisionClockFactory clockFactory, int port = 8765, ushort usbPort = 8766, string? outputDirectory = null)
+    public ConnectivityService(Connectivity connectivity, IPrecisionClockFactory clockFactory, int port = 8765, ushort usbPort = DefaultUsbPort, string? outputDirectory = null)
     {
         _connectivity = connectivity ?? throw new ArgumentNullException(nameof(connectivity));
         ArgumentNullException.ThrowIfNull(clockFactory);
