@@ -31,9 +31,9 @@ namespace MelraLin.Video.Core.Extensions
 
         public static void ParseFourCC(int fourCC, out char ch0, out char ch1, out char ch2, out char ch3)
         {
-            ch0 = (char)(fourCC & (int)0xFF);
-            ch1 = (char)((fourCC & (int)0xFF00) >> 8);
-            ch2 = (char)((fourCC & (int)0xFF0000) >> 16);
+            ch0 = (char)(fourCC & 0xFF);
+            ch1 = (char)((fourCC & 0xFF00) >> 8);
+            ch2 = (char)((fourCC & 0xFF0000) >> 16);
             // The 64-bit mask keeps this from being a negative int constant. The shift of the
             // widened value then leaves the top byte as 0–255 even when fourCC is negative.
             ch3 = (char)((fourCC & 0xFF000000L) >> 24);
