@@ -175,7 +175,7 @@ public sealed class AnalysisVM : ReactiveObject, IAnalysisVM, IDisposable
         // Buffering means not capturing while the capture model is Buffering or ReadyToCapture. For
         // example, ReadyToCapture with no active capture gives true, and with an active capture
         // gives false.
-        var isCapturingSource2 = isCapturingSource
+        var isBufferingSource = isCapturingSource
             .CombineLatest(captureModel.CurrentState, (a, b) => new { CaptureState = b, IsCapturing = a })
             .Select(v => !v.IsCapturing && (v.CaptureState == CaptureModelState.Buffering || v.CaptureState == CaptureModelState.ReadyToCapture))
             .Catch((Exception e) =>
@@ -183,11 +183,11 @@ public sealed class AnalysisVM : ReactiveObject, IAnalysisVM, IDisposable
                 Log.VM.Error(e, "Error when determining whether we are buffering or not");
                 return Observable.Empty<bool>();
             });
-        _isBufferingProp = isCapturingSource2.ToProperty(this, v => v.IsBuffering);
+        _isBufferingProp = isBufferingSource.ToProperty(this, v => v.IsBuffering);
 
         // Playing is derived as neither buffering nor capturing, so these three flags never report
         // true together once all sources have produced a value.
-        var isPlayingProp = isCapturingSource2.CombineLatest(isCapturingSource, (a, b) => !a && !b)
+        var isPlayingProp = isBufferingSource.CombineLatest(isCapturingSource, (a, b) => !a && !b)
             .Catch((Exception e) =>
             {
                 Log.VM.Error(e, "Error when determining whether we are playing or not");

@@ -192,19 +192,19 @@ public sealed class QuickEmailVM : ViewModelDialogBase, IQuickEmailVM, IDialogVM
 
 	/// <summary>
 	/// Stable partition: matches keep their relative order at the front. Moving item i to position
-	/// num, where num &lt;= i, shifts only items before i, so i and count stay valid. For example,
-	/// matches at 2 and 4 end up at 0 and 1.
+	/// insertAt, where insertAt &lt;= i, shifts only items before i, so i and count stay
+	/// valid. For example, matches at 2 and 4 end up at 0 and 1.
 	/// </summary>
 	private void MoveMatchingEmailsToTop(string value)
 	{
-		var num = 0;
-		var i = num;
+		var insertAt = 0;
+		var i = 0;
 
         for (var count = EmailSuggestions.Count; i < count; i++)
 		{
 			if (EmailSuggestions[i].Matches(value))
 			{
-				EmailSuggestions.Move(i, num++);
+				EmailSuggestions.Move(i, insertAt++);
 			}
 		}
 	}

@@ -290,10 +290,10 @@ namespace TelnoRen.ViewModel.Settings
                 // The old value is kept so the factor is saved and applied to
                 // DpiAwareWindow.UserScalingFactorDefault only on a real change; setting 1.0 twice
                 // writes once.
-                var v2 = _windowUserScaling;
+                var previousScaling = _windowUserScaling;
                 this.RaiseAndSetIfChanged(ref _windowUserScaling, value);
 
-                if (!object.Equals(v2, _windowUserScaling))
+                if (!object.Equals(previousScaling, _windowUserScaling))
                 {
                     _settingsModel.Windows.UpdateAndSaveIfNeeded(v => v.WindowUserScaling, value);
                     DpiAwareWindow.UserScalingFactorDefault = value;
