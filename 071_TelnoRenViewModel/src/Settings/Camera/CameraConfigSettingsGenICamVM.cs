@@ -450,7 +450,7 @@ public sealed class CameraConfigSettingsGenICamVM : ReactiveObject, ICameraSetti
     {
         if (!IsGuruMode)
         {
-            return Math.Min(hardwareMax, 10000.0);
+            return Math.Min(hardwareMax, SafeExposureLimitUs);
         }
         return hardwareMax;
     }

@@ -65,14 +65,14 @@ public sealed class PercentageBillboardVisual3D : NumericBillboardVisual3D {
     /// <summary>
     /// The cache is given the range 0..100, matching the coerced Value range.
     /// </summary>
-    public PercentageBillboardVisual3D() : base(new BillboardVisualCache(0, 100)) {
+    public PercentageBillboardVisual3D() : base(new BillboardVisualCache(MinPercentage, MaxPercentage)) {
         // The default value 0 equals LastValue 0, so ForceUpdate keeps this first render from
         // returning early.
         ForceUpdate = true;
         UpdateVisual();
     }
 
-    public PercentageBillboardVisual3D(int initialValue) : base(new BillboardVisualCache(0, 100)) {
+    public PercentageBillboardVisual3D(int initialValue) : base(new BillboardVisualCache(MinPercentage, MaxPercentage)) {
         // Setting Value triggers the change callback, which renders; an initial value of 0 equals
         // the default and raises no change, so the render is forced explicitly as well.
         ForceUpdate = true;
