@@ -177,8 +177,8 @@ public sealed class CanStartBufferingService : ICanStartBufferingService
             if (centerOfMass != null && centerOfMass.Z.HasValue)
             {
                 UnitsNet.Length value = _activeStudentService.ActiveStudent.CenterOfMass.Z.Value;
-                string text2 = ((_settingsModel.General.Units == UnitSystemType.Metric) ? (value.Centimeters.ToString("0.##") + " cm.") : (value.Inches.ToString("0.##") + " \""));
-                text = text + "It’s been a over week since you last did a take with this user, please verify that Center of Mass is correct.\n\nCurrent Center of Mass is " + text2 + "\n\n";
+                string centerOfMassText = ((_settingsModel.General.Units == UnitSystemType.Metric) ? (value.Centimeters.ToString("0.##") + " cm.") : (value.Inches.ToString("0.##") + " \""));
+                text = text + "It’s been a over week since you last did a take with this user, please verify that Center of Mass is correct.\n\nCurrent Center of Mass is " + centerOfMassText + "\n\n";
             }
         }
 

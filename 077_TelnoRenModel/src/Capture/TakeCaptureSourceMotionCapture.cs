@@ -233,7 +233,7 @@ internal sealed class TakeCaptureSourceMotionCapture : TakeCaptureSourceBase
 
             var outputFile = tempDataFile.File;
 
-            var outputFile2 = _takeDataFiles.GetMotionCaptureDataFilePath(session.Date, student, captureDate, _source.VideoDevice.VideoSource);
+            var destinationFile = _takeDataFiles.GetMotionCaptureDataFilePath(session.Date, student, captureDate, _source.VideoDevice.VideoSource);
 
             // Track the files as soon as they exist, so a failure later in the batch
             // can remove the files already saved instead of stranding them.
@@ -243,16 +243,16 @@ internal sealed class TakeCaptureSourceMotionCapture : TakeCaptureSourceBase
             {
                 // The session folder may not exist yet; it must be created before the move can
                 // target it.
-                outputFile2.Directory!.Create();
-                movedFiles.Add(outputFile2);
-                outputFile.MoveToWithData(outputFile2);
+                destinationFile.Directory!.Create();
+                movedFiles.Add(destinationFile);
+                outputFile.MoveToWithData(destinationFile);
 
                 // The write scope is taken only after the file is in place and is held just long
                 // enough to add the entry. A failure inside it still removes the moved file.
                 using var hardwareData = dataHolderWriteScope();
                 var motionCaptureData = new MelraLin.MotionCatalyst.DomainModel.Entities.DataVisuals.MotionCapture
                 {
-                    DataFilePathAbsolute = outputFile2.FullName,
+                    DataFilePathAbsolute = destinationFile.FullName,
                     HardwareData = hardwareData.Resource,
                 };
                 hardwareData.Resource.MotionCaptures.Add(motionCaptureData);

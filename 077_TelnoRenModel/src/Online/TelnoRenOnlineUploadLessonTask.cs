@@ -258,9 +258,9 @@ public sealed class TelnoRenOnlineUploadLessonTask : ITask, IDisposable
         {
             var data = new FileInfo(thumbNailFile.FullName);
             var uploadJob = new RecordingUploadJob(_obvaNexRepository, recordingInfo, data, new List<VideoClipDtoHelper>() { (file) }, progres, null, _cancellationTokenSource.Token);
-            var result0 = await uploadJob.RunAsync();
+            var uploadResult = await uploadJob.RunAsync();
 
-            var recordingId = result0.CreateRecordingResult.RecordingId;
+            var recordingId = uploadResult.CreateRecordingResult.RecordingId;
             var i = 0;
             var failedUsers = new List<UserProfileDto>();
             // A failing share, even a cancellation, is recorded and the loop moves on to the next

@@ -586,8 +586,8 @@ namespace TelnoRen.Model.State
                 Player.Pause();
                 // The sync point of A is mapped through the new offsets, after leading dead time
                 // has been removed, to find its root time.
-                var local = _groupRootGroup.GetRootTime(syncInfo.SyncPointA.AsSelfTime(), _playbackServiceA.PlaybackService.RootGroup, Clamp.None, Clamp.None);
-                Player.Seek(local.Time);
+                var syncPointRootTime = _groupRootGroup.GetRootTime(syncInfo.SyncPointA.AsSelfTime(), _playbackServiceA.PlaybackService.RootGroup, Clamp.None, Clamp.None);
+                Player.Seek(syncPointRootTime.Time);
             }
 
             // The event is raised outside the lock, so handlers can call back into the model.

@@ -90,8 +90,8 @@ public sealed class VideoSourceDroppingFramesHeuristic : CaptureSourceProblemHeu
         // warning.
         if (droppedFramesLastInterval > 10)
         {
-            string str = $"Dropped frames: {droppedFramesLastInterval} ({intervalDroppedPercent.ToString("P0")}) last 10 seconds, Total: {totalDroppedFrames} ({totalDroppedPercent.ToString("P0")})";
-            return ("Frames dropping", str);
+            string technicalDetails = $"Dropped frames: {droppedFramesLastInterval} ({intervalDroppedPercent.ToString("P0")}) last 10 seconds, Total: {totalDroppedFrames} ({totalDroppedPercent.ToString("P0")})";
+            return ("Frames dropping", technicalDetails);
         }else
         {
             return (string.Empty, string.Empty);

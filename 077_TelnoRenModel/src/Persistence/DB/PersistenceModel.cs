@@ -238,9 +238,9 @@ public sealed class PersistenceModel : IDisposable
             // The innermost exception decides the outcome. Only a DatabaseWorkerException is
             // rewrapped with the file path, and everything else is rethrown with its original
             // stack.
-            var ex2 = ex.GetInnerExceptions().Last();
-            if (ex2 is not DatabaseWorkerException) throw;
-            throw new TakeImportException(ex2.Message, filepath.ToString());
+            var innermostException = ex.GetInnerExceptions().Last();
+            if (innermostException is not DatabaseWorkerException) throw;
+            throw new TakeImportException(innermostException.Message, filepath.ToString());
         }
     }
 

@@ -109,8 +109,8 @@ public abstract class BaseMDBParser
 
     private OleDbConnection? Connect(string filepath, string provider)
     {
-        var str = $"Provider={provider};Mode=Read" + $";Data Source={filepath}";
-        var connection = new OleDbConnection(str);
+        var connectionString = $"Provider={provider};Mode=Read" + $";Data Source={filepath}";
+        var connection = new OleDbConnection(connectionString);
         connection.Open();
         // The flag is set by whichever provider last opened a connection, and is never reset to
         // false.
