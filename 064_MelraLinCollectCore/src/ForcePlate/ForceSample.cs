@@ -1,106 +1,157 @@
-using MelraLin.MotionCatalyst.DomainModel.Collect;
-using MelraLin.MotionCatalyst.DomainModel.Collect.ForcePlate;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
+using DynamicData;
+using MelraLin.MotionCatalyst.DomainModel;
 
 namespace MelraLin.Collect.Core.ForcePlate
 {
-  /// <summary>
-  /// Builds raw samples that always carry every V1 channel, reserved ones included.
-  /// </summary>
-  public static class ForceSampleFactory
-  {
-    /// <summary>
-    /// V1 data channels followed by V1 reserved channels, built once per process.
-    /// </summary>
-    static readonly int[] AllChannels = BuildAllChannels();
+	public class ForceSample : IEnumerable<KeyValuePair<int, double>>,
+		MelraLin.MotionCatalyst.DomainModel.Types.ITimeSample<ForceSample>, IValidate
+	{
+		private readonly IReadOnlyList<int> _indices;
+		private readonly IReadOnlyList<double> _values;
 
-    static int[] BuildAllChannels()
-    {
-      var v1 = ForcePlateDataChannels.V1Indices.AllChannels;
-      var v1R = ForcePlateDataChannels.V1Indices.ReservedChannels;
-      var combined = new int[v1.Count + v1R.Count];
-      for (int i = 0; i < v1.Count; i++) combined[i] = v1[i];
-      for (int i = 0; i < v1R.Count; i++) combined[v1.Count + i] = v1R[i];
-      return combined;
-    }
+		/// <summary>
+		/// The lists are kept as given, not copied, and must pair up position by position.
+		/// </summary>
+		public ForceSample(IReadOnlyList<int> channelIndices, IReadOnlyList<double> values, TimeSpan time)
+		{
+			if (channelIndices == null)
+				throw new ArgumentNullException(nameof(channelIndices));
+			if (values == null)
+				throw new ArgumentNullException(nameof(values));
+			
+			if (channelIndices.Count != values.Count)
+				throw new ArgumentException("channelIndices and values parameter must have same length", nameof(values));
 
-    public static RawForceSample Create(Dictionary<int, float> values, TimeSpan time)
-    {
-      // Zero time is refused, so a sample built here is never stamped at time zero.
-      if (time == TimeSpan.Zero)
-      {
-        throw new ArgumentOutOfRangeException(nameof(time), $"{nameof(TimeSpan)}.{nameof(TimeSpan.Zero)} is not a valid timespan for a {nameof(ForceSample)}");
-      }
+			_indices = channelIndices;
+			_values = values;
+			Time = time;
+		}
 
-      // Copies the input so the caller's dictionary is not padded with added channels.
-      var filled = new Dictionary<int, float>(values);
+		/// <summary>
+		/// Existing arrays are reused as they are; only other list types are copied into new
+		/// arrays.
+		/// </summary>
+		public ForceSample(ForceSample forceSample)
+		{
+			if (forceSample == null)
+				throw new ArgumentNullException(nameof(forceSample));
+			Time = forceSample.Time;
+			_indices = forceSample.ChannelIndices as int[] ?? forceSample.ChannelIndices.ToArray();
+			_values = forceSample.Values as double[] ?? forceSample.Values.ToArray();
+		}
 
-      for (int i = 0; i < AllChannels.Length; i++)
-      {
-        var channel = AllChannels[i];
-        // Channels the caller supplied keep their values; only absent channels are filled with 0.
-        if (!filled.ContainsKey(channel))
-        {
-          filled.Add(channel, 0.0f);
-        }
-      }
 
-      int n = filled.Count;
-      int[] channels = new int[n];
-      float[] data = new float[n];
+		/// <summary>
+		/// No channels and Time zero, so it fails both Validate checks.
+		/// </summary>
+		public static ForceSample Empty { get; } = new ForceSample(Enumerable.Empty<int>().ToArray(),
+			Enumerable.Empty<double>().ToArray(), TimeSpan.Zero);
 
-      int k = 0;
-      // Channel and value arrays are filled in one pass, so index k pairs each channel with its
-      // own value.
-      foreach (var kvp in filled)
-      {
-        channels[k] = kvp.Key;
-        data[k] = kvp.Value;
-        k++;
-      }
+		public IReadOnlyList<int> ChannelIndices => _indices;
 
-      return new RawForceSample(channels, data, time);
-    }
-  }
+		public IReadOnlyList<double> Values => _values;
 
-  /// <summary>
-  /// Immutable list of processed samples together with the zero sample that goes with them.
-  /// </summary>
-  public class ForceSampleList
-  {
-    public static ForceSampleList Empty { get; } =
-      new ForceSampleList(Array.Empty<ForceSample>(), ForceSample.Empty);
+		public TimeSpan Time { get; }
 
-    public ForceSampleList(IReadOnlyList<ForceSample> frames, ForceSample zero)
-    {
-      Samples = frames ?? throw new ArgumentNullException(nameof(frames));
-      Zero = zero ?? throw new ArgumentNullException(nameof(zero));
-    }
+		/// <summary>
+		/// Only channels in the frame are subtracted; others pass through, and Time is kept. For
+		/// example, {0: 10, 2: 5} minus {2: 1} gives {0: 10, 2: 4}.
+		/// </summary>
+		public ForceSample Subtract(ForceSample avgOrZeroFrame)
+		{
+			var copyOfValuesArray = Values.ToArray();
+			foreach (var channel in avgOrZeroFrame.ChannelIndices)
+			{
+				if (!ContainsKey(channel))
+				{
+					throw new InvalidOperationException("Cannot subtract channels absent in the original force sample");
+				}
+				
+				copyOfValuesArray[ChannelIndices.IndexOf(channel)] -= avgOrZeroFrame[channel];
+			}
+			return new ForceSample(ChannelIndices, copyOfValuesArray, Time);
+		}
+		
+		/// <summary>
+		/// Uses the first position of the channel; a channel that is not present throws.
+		/// </summary>
+		public double this[int channel] => _values[_indices.IndexOf(channel)];
+		private bool ContainsKey(int channel) => _indices.Contains(channel);
 
-    /// <summary>
-    /// Reuses the input when it is already a read-only list; otherwise it is materialised once.
-    /// </summary>
-    public ForceSampleList(IEnumerable<ForceSample> frames, ForceSample zero)
-      : this(frames as IReadOnlyList<ForceSample> ?? frames.ToList().AsReadOnly(), zero)
-    {
-    }
+		
+		/// <summary>
+		/// The new sample shares this sample's lists.
+		/// </summary>
+		public ForceSample WithTime(TimeSpan time)
+		{
+			return new ForceSample(_indices, _values, time);
+		}
 
-    /// <summary>
-    /// A null predicate keeps every sample; the zero sample is carried over unchanged.
-    /// </summary>
-    public ForceSampleList Copy(Func<ForceSample, bool> predicate = null)
-    {
-      static bool All(ForceSample s) => true;
-      return new ForceSampleList(Samples.Where(predicate ?? All), Zero);
-    }
+		public IEnumerator<KeyValuePair<int, double>> GetEnumerator()
+		{
+			return _indices.Zip(_values, (k, v) => new KeyValuePair<int, double>(k, v)).GetEnumerator();
+		}
+		public override string ToString()
+		{
+			return string.Join(", ", this.Select(pair => $"[{pair.Key}: {pair.Value}]"));
+		}
 
-    public int Count => Samples.Count;
+		IEnumerator IEnumerable.GetEnumerator()
+		{
+			return GetEnumerator();
+		}
 
-    public IReadOnlyList<ForceSample> Samples { get; }
-    public ForceSample Zero { get; }
 
-    public ForceSample this[int index] => Samples[index];
-  }
+		public void Validate()
+		{
+			Validate(true);
+		}
+
+		/// <summary>
+		/// All failures are gathered and thrown together in one ValidationException.
+		/// </summary>
+		public void Validate(bool validateNumberOfChannels)
+		{
+			var sb = new StringBuilder();
+
+			if (Time == TimeSpan.Zero)
+			{
+				sb.AppendLine("The Time property is equal to TimeSpan.Zero");
+			}
+
+			if (Time == TimeSpan.MinValue)
+			{
+				sb.AppendLine("The Time property is equal to TimeSpan.MinValue");
+			}
+
+			if (Time == TimeSpan.MaxValue)
+			{
+				sb.AppendLine("The Time property is equal to TimeSpan.MaxValue");
+			}
+
+			if (validateNumberOfChannels)
+			{
+				// Only the count is checked against the number of V2 names, not which channels are
+				// present.
+				int numberOfExpectedChannels = Enum.GetNames(typeof(ForcePlateDataChannels.V2)).Length;
+				if (_indices.Count < numberOfExpectedChannels)
+				{
+					sb.AppendLine(string.Format(
+						"There are not values specified in this ForceSample, only {0} values are supplied but it must be at least {1}",
+						_indices.Count, numberOfExpectedChannels));
+				}
+			}
+
+
+			if (sb.ToString().Length > 0)
+			{
+				throw new ValidationException(sb.ToString());
+			}
+		}
+	}
 }
