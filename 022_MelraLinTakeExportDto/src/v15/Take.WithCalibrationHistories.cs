@@ -9,7 +9,7 @@ using System;
 
 namespace MelraLin.Take.Export.Dto.v15
 {
-#if TAKE2_V15_REPEATS // repeats of the v15 DTOs built from their own files (see README "Left out of the build"); Take and DataVisualsCalibrationHistory/ies below are built
+#if TAKE_V15_REPEATS // repeats of the v15 DTOs built from their own files (see README "Left out of the build"); Take and DataVisualsCalibrationHistory/ies below are built
     /// <summary>
     /// Serialized shape of the shaft fitting figures. Nullable measurements are left out of the XML
     /// when null, so a reader must treat a missing element as "not measured" rather than zero.
