@@ -89,11 +89,11 @@ internal sealed class ArraySerializer : XmlSerializerBase
     protected override void ReadHeader()
     {
         this.reader.ReadStartElement("Object");
-        int num = int.Parse(this.reader.ReadElementString("RankCount"));
-        int[] numArray = new int[num];
-        for (int i = 0; i < num; i++)
+        int rankCount = int.Parse(this.reader.ReadElementString("RankCount"));
+        int[] dimensions = new int[rankCount];
+        for (int i = 0; i < rankCount; i++)
         {
-            numArray[i] = int.Parse(this.reader.ReadElementString("Dimension" + i));
+            dimensions[i] = int.Parse(this.reader.ReadElementString("Dimension" + i));
         }
         this.readableEnumType_ = this.ReadElementType();
         if (this.readableEnumType_ == SerializedType.SerializableGuidObject2)
@@ -111,15 +111,15 @@ internal sealed class ArraySerializer : XmlSerializerBase
         {
             this.readableType_ = SerializationHelper.ToClrType(this.readableEnumType_);
         }
-        this.readableDimensions_ = numArray;
+        this.readableDimensions_ = dimensions;
     }
 
     private void PrimitiveArrayWriter(Array array)
     {
         StringBuilder builder = new StringBuilder();
-        foreach (object obj2 in array)
+        foreach (object element in array)
         {
-            builder.Append(obj2.ToString() + ';');
+            builder.Append(element.ToString() + ';');
         }
         if (builder.Length > 0)
         {
@@ -130,10 +130,10 @@ internal sealed class ArraySerializer : XmlSerializerBase
 
     private void ObjectArrayWriter(Array array)
     {
-        foreach (object obj2 in array)
+        foreach (object element in array)
         {
-            IValueStore serializer = SerializerFactory.CreateSerializer(obj2, this.writer);
-            serializer.Store(obj2);
+            IValueStore serializer = SerializerFactory.CreateSerializer(element, this.writer);
+            serializer.Store(element);
         }
     }
 
@@ -145,12 +145,12 @@ internal sealed class ArraySerializer : XmlSerializerBase
             return;
         }
         int[] indices = new int[array.Rank];
-        int num = 0;
+        int index = 0;
         string[] values = data.Split(new char[] { ';' });
         foreach (string s in values)
         {
             array.SetValue(PrimitiveSerializer.ParsePrimitive(s, this.readableEnumType_), indices);
-            this.ComputeDimensionIndices(indices, dims, ++num);
+            this.ComputeDimensionIndices(indices, dims, ++index);
         }
     }
 

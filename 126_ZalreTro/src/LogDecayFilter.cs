@@ -162,7 +162,7 @@ internal sealed class LogDecayFilter : IFrameProcessor, IMxSerializable
 
     public void ProcessAt(IDataFrame iframe, Point offset)
     {
-        double num;
+        double elapsedSeconds;
         if (!this.IsModifying)
         {
             throw new InvalidOperationException("An initial threshold must be set using the initialize() routine.");
@@ -183,16 +183,16 @@ internal sealed class LogDecayFilter : IFrameProcessor, IMxSerializable
                         {
                             this._Timestamps[(j * this._Width) + i] = iframe.TimeStamp;
                         }
-                        num = iframe.TimeStamp.Subtract(this._Timestamps[(j * this._Width) + i]).TotalSeconds;
-                        if (num > 1.0)
+                        elapsedSeconds = iframe.TimeStamp.Subtract(this._Timestamps[(j * this._Width) + i]).TotalSeconds;
+                        if (elapsedSeconds > 1.0)
                         {
-                            if (num < LogTable.Length)
+                            if (elapsedSeconds < LogTable.Length)
                             {
-                                iframe.setData(i + offset.X, j + offset.Y, (ushort) Math.Min(65535.0, Math.Max((iframe.getData(i + offset.X, j + offset.Y) - (this.GetDecayRate() * LogTable[Math.Min((int) num, LogTable.Length - 1)])) + 0.5, 0.0)));
+                                iframe.setData(i + offset.X, j + offset.Y, (ushort) Math.Min(65535.0, Math.Max((iframe.getData(i + offset.X, j + offset.Y) - (this.GetDecayRate() * LogTable[Math.Min((int) elapsedSeconds, LogTable.Length - 1)])) + 0.5, 0.0)));
                             }
                             else
                             {
-                                iframe.setData(i + offset.X, j + offset.Y, (ushort) Math.Min(65535.0, Math.Max((iframe.getData(i + offset.X, j + offset.Y) - (this.GetDecayRate() * Math.Log(num))) + 0.5, 0.0)));
+                                iframe.setData(i + offset.X, j + offset.Y, (ushort) Math.Min(65535.0, Math.Max((iframe.getData(i + offset.X, j + offset.Y) - (this.GetDecayRate() * Math.Log(elapsedSeconds))) + 0.5, 0.0)));
                             }
                         }
                     }
@@ -403,10 +403,10 @@ internal sealed class BinaryObjectSerializer : XmlSerializerBase
 
     protected override object ReadBody()
     {
-        int num = int.Parse(this.reader.GetAttribute("bytecount"));
+        int byteCount = int.Parse(this.reader.GetAttribute("bytecount"));
         this.reader.ReadStartElement("Data");
-        byte[] buffer = new byte[num + 1];
-        this.reader.ReadContentAsBinHex(buffer, 0, num + 1);
+        byte[] buffer = new byte[byteCount + 1];
+        this.reader.ReadContentAsBinHex(buffer, 0, byteCount + 1);
         this.reader.ReadEndElement();
         this.reader.ReadEndElement();
         MemoryStream serializationStream = new MemoryStream(buffer);

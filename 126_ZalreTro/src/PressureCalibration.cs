@@ -153,41 +153,41 @@ internal sealed class PressureCalibration : IBrisaVoCalibration, IMxSerializable
 	/// </summary>
 	public static PressureCalibration ParseCsv(TextReader reader)
 	{
-		List<ScaledDataFrame> list = new List<ScaledDataFrame>();
+		List<ScaledDataFrame> frames = new List<ScaledDataFrame>();
 		reader.ReadLine();
 		string description = reader.ReadLine().Split(new char[]
 		{
 			','
 		})[1];
 		reader.ReadLine();
-		string text = reader.ReadLine();
-		Dictionary<string, int> dictionary = new Dictionary<string, int>();
-		string[] array = text.Split(new char[]
+		string headerLine = reader.ReadLine();
+		Dictionary<string, int> columns = new Dictionary<string, int>();
+		string[] headers = headerLine.Split(new char[]
 		{
 			','
 		});
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < headers.Length; i++)
 		{
-			if (array[i].Length > 0)
+			if (headers[i].Length > 0)
 			{
-				dictionary.Add(array[i].ToUpper().Trim(), i);
+				columns.Add(headers[i].ToUpper().Trim(), i);
 			}
 		}
 		reader.ReadLine();
-		string text2;
-		while ((text2 = reader.ReadLine()) != null)
+		string line;
+		while ((line = reader.ReadLine()) != null)
 		{
-			if (text2.Length > 0)
+			if (line.Length > 0)
 			{
 				// A line with this prefix ends the frame list; anything after it is not read.
-				if (text2.StartsWith(ResourceStrings.LookupString(1965465002)))
+				if (line.StartsWith(ResourceStrings.LookupString(1965465002)))
 				{
 					break;
 				}
-				list.Add(ScaledDataFrame.Parse(text2, dictionary));
+				frames.Add(ScaledDataFrame.Parse(line, columns));
 			}
 		}
-		PressureCalibration calibration = new PressureCalibration(list.ToArray());
+		PressureCalibration calibration = new PressureCalibration(frames.ToArray());
 		calibration.SetName(description);
 		return calibration;
 	}
@@ -198,36 +198,36 @@ internal sealed class PressureCalibration : IBrisaVoCalibration, IMxSerializable
 	/// </summary>
 	public static PressureCalibration LoadFromCsvFile(string path)
 	{
-		List<ScaledDataFrame> list = new List<ScaledDataFrame>();
+		List<ScaledDataFrame> frames = new List<ScaledDataFrame>();
 		FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 		TextReader textReader = new StreamReader(fileStream);
 		PressureCalibration result;
 		try
 		{
 			textReader.ReadLine();
-			string text = textReader.ReadLine();
-			Dictionary<string, int> dictionary = new Dictionary<string, int>();
-			string[] array = text.Split(new char[]
+			string headerLine = textReader.ReadLine();
+			Dictionary<string, int> columns = new Dictionary<string, int>();
+			string[] headers = headerLine.Split(new char[]
 			{
 				','
 			});
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < headers.Length; i++)
 			{
-				if (array[i].Length > 0)
+				if (headers[i].Length > 0)
 				{
-					dictionary.Add(array[i].ToUpper().Trim(), i);
+					columns.Add(headers[i].ToUpper().Trim(), i);
 				}
 			}
 			textReader.ReadLine();
-			string text2;
-			while ((text2 = textReader.ReadLine()) != null)
+			string line;
+			while ((line = textReader.ReadLine()) != null)
 			{
-				if (text2.Length > 0)
+				if (line.Length > 0)
 				{
-					list.Add(ScaledDataFrame.Parse(text2, dictionary));
+					frames.Add(ScaledDataFrame.Parse(line, columns));
 				}
 			}
-			PressureCalibration calibration = new PressureCalibration(list.ToArray());
+			PressureCalibration calibration = new PressureCalibration(frames.ToArray());
 			calibration.SetName(Path.GetFileNameWithoutExtension(path));
 			result = calibration;
 		}

@@ -101,8 +101,8 @@ internal class StreamHolder : IValueStore
 
 	protected string ReadBase64(Encoding encoding)
 	{
-		string text = mw();
-		return text == null ? null : encoding.GetString(Convert.FromBase64String(text));
+		string base64 = mw();
+		return base64 == null ? null : encoding.GetString(Convert.FromBase64String(base64));
 	}
 
 	protected void SerializeAssemblyObjectType(Guid typeGuid)
