@@ -212,14 +212,12 @@ internal sealed class ScaledDataFrame : PixelFrame
     public override string ToString()
     {
         string format = ResourceStrings.LookupString(1965465428);
-        string text;
         object[] args = new object[4];
         args[0] = FrameTypeToString(this.GetFrameType());
         args[1] = Gain;
         args[2] = Delay;
         args[3] = scale;
-        text = String.Format(format, args);
-        return text;
+        return String.Format(format, args);
     }
 
     public override string BuildHeader(string separator)
