@@ -192,25 +192,25 @@ namespace TelnoRen.Video.DirectShow.Graph.Encoding
 				// Lock-free add: it retries the compare-exchange until no other thread has
 				// replaced the delegate in between. The three events below follow the same
 				// pattern.
-				Action action2 = _onEncodingFinished;
-				Action action;
+				Action current = _onEncodingFinished;
+				Action old;
 				do
 				{
-					action = action2;
-					Action value2 = (Action)Delegate.Combine(action, value);
-					action2 = Interlocked.CompareExchange(ref _onEncodingFinished, value2, action);
-				} while (action2 != action);
+					old = current;
+					Action newValue = (Action)Delegate.Combine(old, value);
+					current = Interlocked.CompareExchange(ref _onEncodingFinished, newValue, old);
+				} while (current != old);
 			}
 			remove
 			{
-				Action action2 = _onEncodingFinished;
-				Action action;
+				Action current = _onEncodingFinished;
+				Action old;
 				do
 				{
-					action = action2;
-					Action value2 = (Action)Delegate.Remove(action, value);
-					action2 = Interlocked.CompareExchange(ref _onEncodingFinished, value2, action);
-				} while (action2 != action);
+					old = current;
+					Action newValue = (Action)Delegate.Remove(old, value);
+					current = Interlocked.CompareExchange(ref _onEncodingFinished, newValue, old);
+				} while (current != old);
 			}
 		}
 
@@ -218,25 +218,25 @@ namespace TelnoRen.Video.DirectShow.Graph.Encoding
 		{
 			add
 			{
-				Action action2 = _onEncodingAborted;
-				Action action;
+				Action current = _onEncodingAborted;
+				Action old;
 				do
 				{
-					action = action2;
-					Action value2 = (Action)Delegate.Combine(action, value);
-					action2 = Interlocked.CompareExchange(ref _onEncodingAborted, value2, action);
-				} while (action2 != action);
+					old = current;
+					Action newValue = (Action)Delegate.Combine(old, value);
+					current = Interlocked.CompareExchange(ref _onEncodingAborted, newValue, old);
+				} while (current != old);
 			}
 			remove
 			{
-				Action action2 = _onEncodingAborted;
-				Action action;
+				Action current = _onEncodingAborted;
+				Action old;
 				do
 				{
-					action = action2;
-					Action value2 = (Action)Delegate.Remove(action, value);
-					action2 = Interlocked.CompareExchange(ref _onEncodingAborted, value2, action);
-				} while (action2 != action);
+					old = current;
+					Action newValue = (Action)Delegate.Remove(old, value);
+					current = Interlocked.CompareExchange(ref _onEncodingAborted, newValue, old);
+				} while (current != old);
 			}
 		}
 
@@ -247,25 +247,25 @@ namespace TelnoRen.Video.DirectShow.Graph.Encoding
 		{
 			add
 			{
-				Action<double> action2 = _onEncodingProgress;
-				Action<double> action;
+				Action<double> current = _onEncodingProgress;
+				Action<double> old;
 				do
 				{
-					action = action2;
-					Action<double> value2 = (Action<double>)Delegate.Combine(action, value);
-					action2 = Interlocked.CompareExchange(ref _onEncodingProgress, value2, action);
-				} while (action2 != action);
+					old = current;
+					Action<double> newValue = (Action<double>)Delegate.Combine(old, value);
+					current = Interlocked.CompareExchange(ref _onEncodingProgress, newValue, old);
+				} while (current != old);
 			}
 			remove
 			{
-				Action <double> action2 = _onEncodingProgress;
-				Action<double> action;
+				Action <double> current = _onEncodingProgress;
+				Action<double> old;
 				do
 				{
-					action = action2;
-					Action<double> value2 = (Action<double>)Delegate.Remove(action, value);
-					action2 = Interlocked.CompareExchange(ref _onEncodingProgress, value2, action);
-				} while (action2 != action);
+					old = current;
+					Action<double> newValue = (Action<double>)Delegate.Remove(old, value);
+					current = Interlocked.CompareExchange(ref _onEncodingProgress, newValue, old);
+				} while (current != old);
 			}
 		}
 
@@ -276,35 +276,35 @@ namespace TelnoRen.Video.DirectShow.Graph.Encoding
 		{
 			add
 			{
-				Action<IVideoFrame> action2 = _onEncodingFrame;
-				Action<IVideoFrame> action;
+				Action<IVideoFrame> current = _onEncodingFrame;
+				Action<IVideoFrame> old;
 				do
 				{
-					action = action2;
-					Action<IVideoFrame> value2 = (Action<IVideoFrame>)Delegate.Combine(action, value);
-					action2 = Interlocked.CompareExchange(ref _onEncodingFrame, value2, action);
-				} while (action2 != action);
+					old = current;
+					Action<IVideoFrame> newValue = (Action<IVideoFrame>)Delegate.Combine(old, value);
+					current = Interlocked.CompareExchange(ref _onEncodingFrame, newValue, old);
+				} while (current != old);
 			}
 			remove
 			{
-				Action<IVideoFrame> action2 = _onEncodingFrame;
-				Action<IVideoFrame> action;
+				Action<IVideoFrame> current = _onEncodingFrame;
+				Action<IVideoFrame> old;
 				do
 				{
-					action = action2;
-					Action<IVideoFrame> value2 = (Action<IVideoFrame>)Delegate.Remove(action, value);
-					action2 = Interlocked.CompareExchange(ref _onEncodingFrame, value2, action);
-				} while (action2 != action);
+					old = current;
+					Action<IVideoFrame> newValue = (Action<IVideoFrame>)Delegate.Remove(old, value);
+					current = Interlocked.CompareExchange(ref _onEncodingFrame, newValue, old);
+				} while (current != old);
 			}
 		}
 		#endregion
 		#region PUBLIC METHODS
 		public override bool Run()
 		{
-			bool flag = false;
+			bool lockTaken = false;
 			try
 			{
-				Monitor.Enter(_syncRoot, ref flag);
+				Monitor.Enter(_syncRoot, ref lockTaken);
                 if (VideoFrames == null || VideoFrames.Count == 0)
 				{
 					throw new Exception("No video frames to encode");
@@ -324,7 +324,7 @@ namespace TelnoRen.Video.DirectShow.Graph.Encoding
 			}
 			finally
 			{
-				if (flag)
+				if (lockTaken)
 				{
 					Monitor.Exit(_syncRoot);
 				}
@@ -334,17 +334,17 @@ namespace TelnoRen.Video.DirectShow.Graph.Encoding
 
         public override bool Stop()
         {
-            bool flag = false;
+            bool lockTaken = false;
             try
             {
-                Monitor.Enter(_syncRoot, ref flag);
+                Monitor.Enter(_syncRoot, ref lockTaken);
                 // The flag is raised before the graph stops, so a callback that is still running
                 // returns 1 instead of filling another sample.
                 _abort = true;
             }
             finally
             {
-                if (flag)
+                if (lockTaken)
                 {
                     Monitor.Exit(_syncRoot);
                 }
