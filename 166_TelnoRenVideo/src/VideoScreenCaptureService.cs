@@ -25,28 +25,28 @@ namespace TelnoRen.Video
         {
             // Lock-free add: retry until no other thread replaced _error between the read and the
             // swap, so concurrent subscriptions are never lost.
-            Action<object, IVideoError> a = _error;
-            Action<object, IVideoError> a2;
+            Action<object, IVideoError> current = _error;
+            Action<object, IVideoError> old;
             do
             {
-                a2 = a;
-                Action<object, IVideoError> value2 = (Action<object, IVideoError>)Delegate.Combine(a2, value);
-                a = Interlocked.CompareExchange<Action<object, IVideoError>>(ref _error, value2, a2);
+                old = current;
+                Action<object, IVideoError> newValue = (Action<object, IVideoError>)Delegate.Combine(old, value);
+                current = Interlocked.CompareExchange<Action<object, IVideoError>>(ref _error, newValue, old);
             }
-            while (a != a2);
+            while (current != old);
         } remove
         {
             // Same compare-and-swap retry as add; removing a handler that is not subscribed leaves
             // the list unchanged.
-            Action<object, IVideoError> a = _error;
-            Action<object, IVideoError> a2;
+            Action<object, IVideoError> current = _error;
+            Action<object, IVideoError> old;
             do
             {
-                a2 = a;
-                Action<object, IVideoError> value2 = (Action<object, IVideoError>)Delegate.Remove(a2, value);
-                a = Interlocked.CompareExchange<Action<object, IVideoError>>(ref _error, value2, a2);
+                old = current;
+                Action<object, IVideoError> newValue = (Action<object, IVideoError>)Delegate.Remove(old, value);
+                current = Interlocked.CompareExchange<Action<object, IVideoError>>(ref _error, newValue, old);
             }
-            while (a != a2);
+            while (current != old);
         } }
 
         private Action<object, IVideoError> _error;
