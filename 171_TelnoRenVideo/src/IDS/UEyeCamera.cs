@@ -1893,63 +1893,63 @@ namespace TelnoRen.Video.IDS
                 switch (setting)
                 {
                     case UEyeModeValueSetting.ExposureMode:
-                        List<string> list1 = new List<string>();
+                        List<string> exposureModes = new List<string>();
                         if (CanUseAutoShutter)
                         {
-                            list1.Add("Auto");
+                            exposureModes.Add("Auto");
                         }
                         if (CanUseAutoShutterSensor)
                         {
-                            list1.Add("Auto(sensor)");
+                            exposureModes.Add("Auto(sensor)");
                         }
-                        list1.Add("Manual");
+                        exposureModes.Add("Manual");
 
-                        return list1.AsReadOnly();
+                        return exposureModes.AsReadOnly();
 
                     case UEyeModeValueSetting.FrameRateMode:
-                        List<string> list2 = new List<string>();
+                        List<string> frameRateModes = new List<string>();
                         if (CanUseAutoFrameRate)
                         {
-                            list2.Add("Auto");
+                            frameRateModes.Add("Auto");
                         }
                         
                         if (CanUseAutoFrameRateSensor)
                         {
-                            list2.Add("Auto(sensor)");
+                            frameRateModes.Add("Auto(sensor)");
                         }
 
 
-                        list2.Add("Manual");
+                        frameRateModes.Add("Manual");
 
-                        return list2.AsReadOnly();
+                        return frameRateModes.AsReadOnly();
 
                     case UEyeModeValueSetting.MasterGainMode:
-                        List<string> list3 = new List<string>();
+                        List<string> gainModes = new List<string>();
                         if (CanUseAutoGain)
                         {
-                            list3.Add("Auto");
+                            gainModes.Add("Auto");
                         }
                         if (CanUseAutoGainSensor)
                         {
-                            list3.Add("Auto(sensor)");
+                            gainModes.Add("Auto(sensor)");
                         }
-                        list3.Add("Manual");
-                        return list3.AsReadOnly();
+                        gainModes.Add("Manual");
+                        return gainModes.AsReadOnly();
 
                     case UEyeModeValueSetting.WhiteBalanceMode:
-                        List<string> list4 = new List<string>();
+                        List<string> whiteBalanceModes = new List<string>();
                         if (CanUseAutoWhiteBalance)
                         {
-                            list4.Add("Auto");
+                            whiteBalanceModes.Add("Auto");
                         }
 
                         if (CanUseAutoWhiteBalanceSensor)
                         {
-                            list4.Add("Auto(sensor)");
+                            whiteBalanceModes.Add("Auto(sensor)");
                         }
 
-                        list4.Add("Manual");
-                        return list4.AsReadOnly();
+                        whiteBalanceModes.Add("Manual");
+                        return whiteBalanceModes.AsReadOnly();
 
                     default:
                         throw new ArgumentOutOfRangeException("setting");
