@@ -86,20 +86,20 @@ public sealed partial class PreprocessorZeroCopyCuda : IPreprocessorZeroCopy, Me
 		}
 		else
 		{
-			int num = cudaDeviceId;
+			int resolvedDeviceId = cudaDeviceId;
 			// A return value of zero means success; the CUDA device matching the D3D11 adapter
 			// overrides the passed id so ONNX Runtime reads memory on the same GPU.
-			int num2 = CuD3D11GetDevice(out var device, _nvAdapter.NativePointer);
-			if (num2 == 0)
+			int result = CuD3D11GetDevice(out var device, _nvAdapter.NativePointer);
+			if (result == 0)
 			{
-				num = device;
-				Log.Video.Debug($"Resolved CUDA device {num} from NVIDIA adapter");
+				resolvedDeviceId = device;
+				Log.Video.Debug($"Resolved CUDA device {resolvedDeviceId} from NVIDIA adapter");
 			}
 			else
 			{
-				Log.Video.Debug($"cuD3D11GetDevice failed (error {num2}), using cudaDeviceId={cudaDeviceId}");
+				Log.Video.Debug($"cuD3D11GetDevice failed (error {result}), using cudaDeviceId={cudaDeviceId}");
 			}
-			_cudaDeviceId = num;
+			_cudaDeviceId = resolvedDeviceId;
 		}
 		// The device is single-threaded, so every use of its immediate context must be serialized
 		// under the device lock.
