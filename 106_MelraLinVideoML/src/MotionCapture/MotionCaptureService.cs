@@ -337,11 +337,10 @@ public sealed class MotionCaptureService : IMotionCaptureService, IDisposable
             context.MotionCaptureData.PersonDetections.Add(personDetection);
         }
 
-        foreach (var (key, value1) in jointDictionary)
+        foreach (var (key, detected) in jointDictionary)
         {
-            var value = value1;
-            value.TimestampTicks = value.TimestampTicks - context.FirstFrameTimeTicks;
-            var position = value;
+            var position = detected;
+            position.TimestampTicks = position.TimestampTicks - context.FirstFrameTimeTicks;
 
             // Linear search per joint; a keypoint entry is created the first time its id appears
             // and later detections are appended in arrival order.
