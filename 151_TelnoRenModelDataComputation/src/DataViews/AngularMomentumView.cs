@@ -270,10 +270,10 @@ namespace TelnoRen.Model.DataComputation.DataViews
             FZ.Add(valueInfo);
             // Adds the body weight times GRAVITY, which is negative. For example, 800 N measured
             // with 80 kg gives 800 - 784.8 = 15.2 N of net vertical force.
-            var value2 = value + (personWeight * GRAVITY);
-            var valueInfo2 = new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.Newtons), value2, measuredTime);
-            FZTotal.Add(valueInfo2);
-            _fztBuffer.Add(valueInfo2);
+            var netForce = value + (personWeight * GRAVITY);
+            var netForceInfo = new DataInfo(SIUnits.GetAbbreviation(SIUnitTypes.Newtons), netForce, measuredTime);
+            FZTotal.Add(netForceInfo);
+            _fztBuffer.Add(netForceInfo);
         }
 
         /// <summary>

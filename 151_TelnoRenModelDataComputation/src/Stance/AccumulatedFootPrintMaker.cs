@@ -587,17 +587,17 @@ namespace TelnoRen.Model.DataComputation.Stance
                         // If distance is below threshold => merge
                         if (deltaCol <= colDist && deltaRow <= rowDist)
                         {
-                            List<IPressureIsland> list1;
-                            if (!result.TryGetValue(island, out list1))
-                                list1 = result[island] = new List<IPressureIsland>();
-                            List<IPressureIsland> list2;
-                            if (!result.TryGetValue(otherIsland, out list2))
-                                list2 = result[otherIsland] = new List<IPressureIsland>();
+                            List<IPressureIsland> neighbours;
+                            if (!result.TryGetValue(island, out neighbours))
+                                neighbours = result[island] = new List<IPressureIsland>();
+                            List<IPressureIsland> otherNeighbours;
+                            if (!result.TryGetValue(otherIsland, out otherNeighbours))
+                                otherNeighbours = result[otherIsland] = new List<IPressureIsland>();
                             // Neighbours are recorded in both directions and every ordered pair is
                             // visited, so each pair is added twice to each list. The mergedIslands
                             // check in the recursion skips these duplicates.
-                            list1.Add(otherIsland);
-                            list2.Add(island);
+                            neighbours.Add(otherIsland);
+                            otherNeighbours.Add(island);
                         }
                     }
                 }
