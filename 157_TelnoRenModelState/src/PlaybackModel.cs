@@ -691,9 +691,9 @@ namespace TelnoRen.Model.State
             return shouldbeEnabled;
         }
 
-        public void SetViewPortVisible(ViewPort viewport, bool flag)
+        public void SetViewPortVisible(ViewPort viewport, bool visible)
         {
-            _viewPortVisible[viewport] = flag;
+            _viewPortVisible[viewport] = visible;
             UpdateVideoClipEnabled();
         }
 

@@ -60,7 +60,7 @@ public interface IPlaybackModel : IPlaybackService, IDisposable
     void SetSinks(int index, IReadOnlyList<IVideoSink> sink);
     void ReleaseSinks(int index, IReadOnlyList<IVideoSink> sinks);
     void SetVideoClipEnabled(int index, bool visible);
-    void SetViewPortVisible(ViewPort viewport, bool flag);
+    void SetViewPortVisible(ViewPort viewport, bool visible);
     void Sync(SyncInfo syncInfo);
     PlaybackModelTakeEntry? TryGetTakeFromViewPort(ViewPort viewPort);
 }

@@ -368,10 +368,10 @@ namespace TelnoRen.Model.State
             svc.SetSourceEnabled(index, visible);
         }
 
-        public void SetViewPortVisible(ViewPort viewport, bool flag)
+        public void SetViewPortVisible(ViewPort viewport, bool visible)
         {
             using var _ = _syncRoot.EnterScope();
-            _viewPortVisible[viewport] = flag;
+            _viewPortVisible[viewport] = visible;
             UpdateViewPortEnabled(this.IsViewPortPlaybackLinked.Value);
         }
         /// <summary>
