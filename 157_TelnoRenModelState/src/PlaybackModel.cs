@@ -134,11 +134,11 @@ namespace TelnoRen.Model.State
                     }
                     TimeSpan timeLineBDuration = TimeSpan.FromSeconds(0.0);
                     // Take B's duration is the longest of timelines 4, 5 and 6.
-                    for (int num = 4; num < 7; ++num)
+                    for (int index = 4; index < 7; ++index)
                     {
-                        TimeSpan lineDurationTimeLine2 = _videoPlaybackService.GraphPlaybackControl.VirtualTimeLine.GetDurationOfTimeLine(num);
-                        if (lineDurationTimeLine2 > timeLineBDuration)
-                            timeLineBDuration = lineDurationTimeLine2;
+                        TimeSpan lineDurationTimeLine = _videoPlaybackService.GraphPlaybackControl.VirtualTimeLine.GetDurationOfTimeLine(index);
+                        if (lineDurationTimeLine > timeLineBDuration)
+                            timeLineBDuration = lineDurationTimeLine;
                     }
                     TotalDurationTakeA = timeLineADuration;
                     TotalDurationTakeB = timeLineBDuration;
@@ -181,9 +181,7 @@ namespace TelnoRen.Model.State
         /// </summary>
         private void UpdatePosition(TimeSpan? positionSnapped, bool forceUpdateGui, bool updateSlider = true)
         {
-            TimeSpan? nullable = positionSnapped;
-            TimeSpan? currentVideoPosition = _currentVideoPosition;
-            if (nullable.HasValue == currentVideoPosition.HasValue && (!nullable.HasValue || nullable.GetValueOrDefault() == currentVideoPosition.GetValueOrDefault()) && !forceUpdateGui)
+            if (positionSnapped == _currentVideoPosition && !forceUpdateGui)
                 return;
 
             _currentVideoPosition = positionSnapped;
@@ -343,9 +341,7 @@ namespace TelnoRen.Model.State
         /// </summary>
         private void UpdateRate(double? playbackRate, bool forceUpdateGui, bool updateSlider = true)
         {
-            double? nullable1 = playbackRate;
-            double? nullable2 = _currentVideoRate;
-            if ((nullable1.GetValueOrDefault() == nullable2.GetValueOrDefault()) & (nullable1.HasValue == nullable2.HasValue) && !forceUpdateGui)
+            if (playbackRate == _currentVideoRate && !forceUpdateGui)
                 return;
             _currentVideoRate = playbackRate;
             if (forceUpdateGui && updateSlider && TempoSliderValueChanged != null)
