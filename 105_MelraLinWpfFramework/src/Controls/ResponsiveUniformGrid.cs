@@ -19,7 +19,7 @@ namespace MelraLin.WpfFramework.Controls
 
         protected override Size MeasureOverride(Size constraint)
         {
-            double num = 0.0;
+            double maxDesiredWidth = 0.0;
             _maxDesiredHeight = 0.0;
             if (base.Children.Count > 0)
             {
@@ -30,9 +30,9 @@ namespace MelraLin.WpfFramework.Controls
                 {
                     child.Measure(availableSize);
                     Size desiredSize = child.DesiredSize;
-                    if (num < desiredSize.Width)
+                    if (maxDesiredWidth < desiredSize.Width)
                     {
-                        num = desiredSize.Width;
+                        maxDesiredWidth = desiredSize.Width;
                     }
 
                     if (_maxDesiredHeight < desiredSize.Height)
@@ -46,7 +46,7 @@ namespace MelraLin.WpfFramework.Controls
                     // Columns are as many widest-child widths as fit: width 500 with a widest
                     // child of 120 gives 4. When the width is unbounded, the previous column count
                     // is kept.
-                    _columns = (int)Math.Truncate(constraint.Width / num);
+                    _columns = (int)Math.Truncate(constraint.Width / maxDesiredWidth);
                 }
 
                 // A width narrower than one child still yields a single column.
@@ -63,7 +63,7 @@ namespace MelraLin.WpfFramework.Controls
                 }
             }
 
-            return new Size(num * (double)_columns, _maxDesiredHeight * (double)_rows);
+            return new Size(maxDesiredWidth * (double)_columns, _maxDesiredHeight * (double)_rows);
         }
 
         protected override Size ArrangeOverride(Size finalSize)
@@ -73,7 +73,7 @@ namespace MelraLin.WpfFramework.Controls
             double width = finalRect.Width;
             // Wrapping one unit early absorbs rounding in the summed cell widths, so the row still
             // breaks after its last column.
-            double num = finalSize.Width - 1.0;
+            double wrapX = finalSize.Width - 1.0;
             foreach (UIElement child in base.Children)
             {
                 child.Arrange(finalRect);
@@ -81,7 +81,7 @@ namespace MelraLin.WpfFramework.Controls
                 if (child.Visibility != Visibility.Collapsed)
                 {
                     finalRect.X += width;
-                    if (finalRect.X >= num)
+                    if (finalRect.X >= wrapX)
                     {
                         finalRect.Y += finalRect.Height;
                         finalRect.X = 0.0;
