@@ -56,20 +56,20 @@ namespace MelraLin.WpfFramework.Controls
                 }
 
                 // Rows round up: 10 children in 4 columns need 3 rows.
-                _rows = (int)Math.Truncate((double)base.Children.Count / (double)_columns);
+                _rows = (int)Math.Truncate((double)base.Children.Count / _columns);
                 if (base.Children.Count > _rows * _columns)
                 {
                     _rows++;
                 }
             }
 
-            return new Size(maxDesiredWidth * (double)_columns, _maxDesiredHeight * (double)_rows);
+            return new Size(maxDesiredWidth * _columns, _maxDesiredHeight * _rows);
         }
 
         protected override Size ArrangeOverride(Size finalSize)
         {
             // Cells stretch to share the final width equally, so they can be wider than measured.
-            Rect finalRect = new Rect(0.0, 0.0, finalSize.Width / (double)_columns, _maxDesiredHeight);
+            Rect finalRect = new Rect(0.0, 0.0, finalSize.Width / _columns, _maxDesiredHeight);
             double width = finalRect.Width;
             // Wrapping one unit early absorbs rounding in the summed cell widths, so the row still
             // breaks after its last column.
