@@ -210,20 +210,20 @@ public sealed partial class UEyeCameraAcquisitionScope : ICameraAcquisitionScope
     }
 
     {
-      int num = 0;
+      int bufferNumber = 0;
       sbyte* writeBufPtr;
       sbyte* lastBufPtr;
-      int nRet = _api.is_GetActSeqBuf(_cameraOpenScope.Handle, &num, &writeBufPtr, &lastBufPtr);
+      int nRet = _api.is_GetActSeqBuf(_cameraOpenScope.Handle, &bufferNumber, &writeBufPtr, &lastBufPtr);
       UEyeError.ThrowExceptionForError(_api, _cameraOpenScope.Handle, nameof(_api.is_GetActSeqBuf), nRet);
-      // num is 1-based, and zero means no buffer has been reported.
-      if (num == 0)
+      // bufferNumber is 1-based, and zero means no buffer has been reported.
+      if (bufferNumber == 0)
       {
         Log.Video.Debug("pnNum == 0");
         return;
       }
 
       List<EnqueuedBuffer> frames = new();
-      int newLastFrameIndex = (int)(num - 1);
+      int newLastFrameIndex = (int)(bufferNumber - 1);
 
       lock (_enqueuedBuffers)
       {
