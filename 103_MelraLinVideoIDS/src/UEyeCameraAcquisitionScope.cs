@@ -223,7 +223,7 @@ public sealed partial class UEyeCameraAcquisitionScope : ICameraAcquisitionScope
       }
 
       List<EnqueuedBuffer> frames = new();
-      int newLastFrameIndex = (int)(bufferNumber - 1);
+      int newLastFrameIndex = bufferNumber - 1;
 
       lock (_enqueuedBuffers)
       {
