@@ -1115,10 +1115,10 @@ namespace TelnoRen.Video.Prosilica.GigE
 
         public float GetFloatAttribute(string key)
         {
-            float num = 0.0f;
+            float value = 0.0f;
             lock (this)
             {
-                var result = Pv.AttrFloat32Get(Handle, key, ref num);
+                var result = Pv.AttrFloat32Get(Handle, key, ref value);
                 if (result != tErr.eErrSuccess)
                 {
                     throw new VideoExceptionProsilicaGigE(result, string.Format("ProsilicaGigECamera.GetFloatAttribute: could not get value of {0}", key));
@@ -1126,9 +1126,9 @@ namespace TelnoRen.Video.Prosilica.GigE
             }
             if (LogProperties)
             {
-                _logger.InfoFormat("ProsilicaGigECamera.GetFloatAttribute: {0} - {1}", key, num);
+                _logger.InfoFormat("ProsilicaGigECamera.GetFloatAttribute: {0} - {1}", key, value);
             }
-            return num;
+            return value;
         }
 
         public MinMaxValue<float> GetFloatAttributeRange(string key)
@@ -1153,10 +1153,10 @@ namespace TelnoRen.Video.Prosilica.GigE
 
         public uint GetUIntAttribute(string key)
         {
-            uint num = 0U;
+            uint value = 0U;
             lock (this)
             {
-                var result = Pv.AttrUint32Get(Handle,key, ref num);
+                var result = Pv.AttrUint32Get(Handle,key, ref value);
                 if (result != tErr.eErrSuccess)
                 {
                     throw new VideoExceptionProsilicaGigE(result, string.Format("ProsilicaGigECamera.GetUIntAttribute: could not get value of {0}", key));
@@ -1164,9 +1164,9 @@ namespace TelnoRen.Video.Prosilica.GigE
             }
             if (LogProperties)
             {
-                _logger.InfoFormat("ProsilicaGigECamera.GetUIntAttribute: {0} - {1}", key, num);
+                _logger.InfoFormat("ProsilicaGigECamera.GetUIntAttribute: {0} - {1}", key, value);
             }
-            return num;
+            return value;
         }
 
         public MinMaxValue<uint> GetUIntAttributeRange(string key)
@@ -1191,20 +1191,20 @@ namespace TelnoRen.Video.Prosilica.GigE
 
         private bool GetBoolAttribute(string key)
         {
-            bool flag = false;
+            bool value = false;
             lock (this)
             {
-                var result = Pv.AttrBooleanGet(Handle, key, ref flag);
+                var result = Pv.AttrBooleanGet(Handle, key, ref value);
                 if (result != tErr.eErrSuccess)
                 {
                     throw new VideoExceptionProsilicaGigE(result, string.Format("ProsilicaGigECamera.GetBoolAttribute: could not get value of {0}", key));
                 }
                 if (LogProperties)
                 {
-                    _logger.InfoFormat("ProsilicaGigECamera.GetBoolAttribute: {0} - {1}", key, flag);
+                    _logger.InfoFormat("ProsilicaGigECamera.GetBoolAttribute: {0} - {1}", key, value);
                 }
 
-                return flag;
+                return value;
             }
         }
 
