@@ -177,9 +177,9 @@ namespace MelraLin.Utils.Extensions {
                     // Each emitted value is fed back through sub with a delay; the next source
                     // value can only pass once that delayed echo arrives, so the first value goes
                     // out at once and later ones at most once per delay.
-                    var flag = sub.Delay(delay, scheduler ?? Scheduler.Default)
+                    var echo = sub.Delay(delay, scheduler ?? Scheduler.Default)
                             .StartWith(default(T));
-                    var d = src.CombineVeryLatest(flag, (x, flag2) => x).Subscribe(sub);
+                    var d = src.CombineVeryLatest(echo, (x, _) => x).Subscribe(sub);
                     // Disposing the output tears down the internal feedback subscription as well.
                     return sub.Finally(d.Dispose);
                 });
