@@ -134,29 +134,29 @@ public class TorbetroForceAnalysisResult
   {
     System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
     stringBuilder.AppendLine(" --- TorbetroForceAnalysisResult object ---");
-    stringBuilder.AppendLine(string.Format("Center of Pressure - Front: {0}", (object) this.CenterOfPressureFront));
-    stringBuilder.AppendLine(string.Format("Center of Pressure - Back: {0}", (object) this.CenterOfPressureBack));
-    stringBuilder.AppendLine(string.Format("Center of Pressure - Total: {0}", (object) this.CenterOfPressureTotal));
-    stringBuilder.AppendLine(string.Format("Forces - Front: {0}", (object) this.ForcesFront));
-    stringBuilder.AppendLine(string.Format("Forces - Back: {0}", (object) this.ForcesBack));
-    stringBuilder.AppendLine(string.Format("Forces - Aggregated: {0}", (object) this.ForcesAggregated));
-    stringBuilder.AppendLine(string.Format("Torque - Total: {0}", (object) this.TorqueTotal));
-    stringBuilder.AppendLine(string.Format("Rate of Force Development - Front: {0}", (object) this.RateOfForceDevelopmentFront));
-    stringBuilder.AppendLine(string.Format("Rate of Force Development - Back: {0}", (object) this.RateOfForceDevelopmentBack));
-    stringBuilder.AppendLine(string.Format("Rate of Force Development - Total: {0}", (object) this.RateOfForceDevelopmentTotal));
-    stringBuilder.AppendLine(string.Format("Stride Distance: {0}", (object) this.StrideDistance));
-    stringBuilder.AppendLine(string.Format("Stride Width: {0}", (object) this.StrideWidth));
-    stringBuilder.AppendLine(string.Format("Open Distance: {0}", (object) this.OpenDistance));
-    stringBuilder.AppendLine(string.Format("Stance Angle: {0}", (object) this.StanceAngle));
-    stringBuilder.AppendLine(string.Format("Free Moment - Front: {0}", (object) this.FreeMomentFront));
+    stringBuilder.AppendLine(string.Format("Center of Pressure - Front: {0}", this.CenterOfPressureFront));
+    stringBuilder.AppendLine(string.Format("Center of Pressure - Back: {0}", this.CenterOfPressureBack));
+    stringBuilder.AppendLine(string.Format("Center of Pressure - Total: {0}", this.CenterOfPressureTotal));
+    stringBuilder.AppendLine(string.Format("Forces - Front: {0}", this.ForcesFront));
+    stringBuilder.AppendLine(string.Format("Forces - Back: {0}", this.ForcesBack));
+    stringBuilder.AppendLine(string.Format("Forces - Aggregated: {0}", this.ForcesAggregated));
+    stringBuilder.AppendLine(string.Format("Torque - Total: {0}", this.TorqueTotal));
+    stringBuilder.AppendLine(string.Format("Rate of Force Development - Front: {0}", this.RateOfForceDevelopmentFront));
+    stringBuilder.AppendLine(string.Format("Rate of Force Development - Back: {0}", this.RateOfForceDevelopmentBack));
+    stringBuilder.AppendLine(string.Format("Rate of Force Development - Total: {0}", this.RateOfForceDevelopmentTotal));
+    stringBuilder.AppendLine(string.Format("Stride Distance: {0}", this.StrideDistance));
+    stringBuilder.AppendLine(string.Format("Stride Width: {0}", this.StrideWidth));
+    stringBuilder.AppendLine(string.Format("Open Distance: {0}", this.OpenDistance));
+    stringBuilder.AppendLine(string.Format("Stance Angle: {0}", this.StanceAngle));
+    stringBuilder.AppendLine(string.Format("Free Moment - Front: {0}", this.FreeMomentFront));
     // Label uses lowercase "back", unlike the other lines, so anything matching this text must
     // expect that casing.
-    stringBuilder.AppendLine(string.Format("Free Moment - back: {0}", (object) this.FreeMomentBack));
-    stringBuilder.AppendLine(string.Format("Free Moment - Total: {0}", (object) this.FreeMomentTotal));
-    stringBuilder.AppendLine(string.Format("Center of Pressure Velocity: {0}", (object) this.CenterOfPressureVelocity));
-    stringBuilder.AppendLine(string.Format("Center of Pressure Velocity - Total: {0}", (object) this.CenterOfPressureVelocityTotal));
-    stringBuilder.AppendLine(string.Format("Swing Power: {0}", (object) this.SwingPower));
-    stringBuilder.AppendLine(string.Format("Timestamp: {0}", (object) this.Time));
+    stringBuilder.AppendLine(string.Format("Free Moment - back: {0}", this.FreeMomentBack));
+    stringBuilder.AppendLine(string.Format("Free Moment - Total: {0}", this.FreeMomentTotal));
+    stringBuilder.AppendLine(string.Format("Center of Pressure Velocity: {0}", this.CenterOfPressureVelocity));
+    stringBuilder.AppendLine(string.Format("Center of Pressure Velocity - Total: {0}", this.CenterOfPressureVelocityTotal));
+    stringBuilder.AppendLine(string.Format("Swing Power: {0}", this.SwingPower));
+    stringBuilder.AppendLine(string.Format("Timestamp: {0}", this.Time));
     return stringBuilder.ToString();
   }
 }
