@@ -35,9 +35,9 @@ namespace TelnoRen.Services.Logging.log4net
             get => this._remotePort;
             set
             {
-                if (value < 0 || value > (int)ushort.MaxValue)
+                if (value < 0 || value > ushort.MaxValue)
                 {
-                    throw new ArgumentOutOfRangeException(nameof(value), (object)value, "The value specified is less than " + 0.ToString((IFormatProvider)NumberFormatInfo.InvariantInfo) + " or greater than " + ((int)ushort.MaxValue).ToString((IFormatProvider)NumberFormatInfo.InvariantInfo) + ".");
+                    throw new ArgumentOutOfRangeException(nameof(value), value, "The value specified is less than " + 0.ToString(NumberFormatInfo.InvariantInfo) + " or greater than " + ((int)ushort.MaxValue).ToString(NumberFormatInfo.InvariantInfo) + ".");
                 }
                 else
                     this._remotePort = value;
@@ -59,9 +59,9 @@ namespace TelnoRen.Services.Logging.log4net
 
             // Checked again here because the setter only runs when a port is configured, which
             // leaves the -1 default unchecked.
-            if (this.RemotePort < 0 || this.RemotePort > (int)ushort.MaxValue)
+            if (this.RemotePort < 0 || this.RemotePort > ushort.MaxValue)
             {
-                throw new InvalidOperationException($"The RemotePort {(object)this.RemotePort} is less than " + 0.ToString((IFormatProvider)NumberFormatInfo.InvariantInfo) + " or greater than " + ((int)ushort.MaxValue).ToString((IFormatProvider)NumberFormatInfo.InvariantInfo) + ".");
+                throw new InvalidOperationException($"The RemotePort {this.RemotePort} is less than " + 0.ToString(NumberFormatInfo.InvariantInfo) + " or greater than " + ((int)ushort.MaxValue).ToString(NumberFormatInfo.InvariantInfo) + ".");
             }
 
 
