@@ -433,27 +433,27 @@ namespace TelnoRen.Model.Hardware
             _connectivity.Bind(deviceModel);
             deviceModel.EnabledChanged += (sender, e) =>
             {
-                var deviceModel2 = sender as IDataAgnosticDeviceModel;
+                var changedDevice = sender as IDataAgnosticDeviceModel;
 
                 // Copies the device's new enabled state into the matching setting, then rebuilds
                 // EnabledDevices so the list and the settings agree. Any other device type throws
                 // NotSupportedException.
-                switch (deviceModel2.DeviceType)
+                switch (changedDevice.DeviceType)
                 {
                     case DeviceType.ForcePlate:                        
-                        _settings.Hardware.ForcePlate.IsEnabled = deviceModel2.IsEnabled;
+                        _settings.Hardware.ForcePlate.IsEnabled = changedDevice.IsEnabled;
                         break;
                     case DeviceType.LaunchMonitor:
-                        _settings.Hardware.LaunchMonitor.IsEnabled = deviceModel2.IsEnabled;
+                        _settings.Hardware.LaunchMonitor.IsEnabled = changedDevice.IsEnabled;
                         break;
                     case DeviceType.PressurePad:
-                        _settings.Hardware.PressurePad.IsEnabled = deviceModel2.IsEnabled;
+                        _settings.Hardware.PressurePad.IsEnabled = changedDevice.IsEnabled;
                         break;
                     case DeviceType.VideoCapture:
-                        _settings.Video.IsEnabled = deviceModel2.IsEnabled;
+                        _settings.Video.IsEnabled = changedDevice.IsEnabled;
                         break;
                     case DeviceType.AudioTrigger:
-                        _settings.Hardware.AudioTriggerDevice.IsEnabled = deviceModel2.IsEnabled;
+                        _settings.Hardware.AudioTriggerDevice.IsEnabled = changedDevice.IsEnabled;
                         break;
                     default:
                         throw new NotSupportedException();

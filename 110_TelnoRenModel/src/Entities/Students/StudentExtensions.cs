@@ -234,30 +234,30 @@ public static class StudentExtensions
 
         // An id with no row, including zero for a new student, makes this an insert of the passed
         // object; otherwise the listed fields are copied onto the tracked entity.
-        var student1 = context.Students.Find(student.Id);
+        var existing = context.Students.Find(student.Id);
 
-        if (student1 == null)
+        if (existing == null)
         {
             context.Students.Add(student);
         }
         else
         {
-            student1.Gender = student.Gender;
-            student1.Address = student.Address;
-            student1.Address2 = student.Address2;
-            student1.Address3 = student.Address3;
-            student1.BirthYear = student.BirthYear;
-            student1.Email = student.Email;
-            student1.FirstName = student.FirstName;
-            student1.Handicap = student.Handicap;
-            student1.Handedness = student.Handedness;
-            student1.LastName = student.LastName;
-            student1.Phone = student.Phone;
-            student1.FootLength = student.FootLength;
-            student1.UserWeight = student.UserWeight;
-            student1.CenterOfMass = student.CenterOfMass;
+            existing.Gender = student.Gender;
+            existing.Address = student.Address;
+            existing.Address2 = student.Address2;
+            existing.Address3 = student.Address3;
+            existing.BirthYear = student.BirthYear;
+            existing.Email = student.Email;
+            existing.FirstName = student.FirstName;
+            existing.Handicap = student.Handicap;
+            existing.Handedness = student.Handedness;
+            existing.LastName = student.LastName;
+            existing.Phone = student.Phone;
+            existing.FootLength = student.FootLength;
+            existing.UserWeight = student.UserWeight;
+            existing.CenterOfMass = student.CenterOfMass;
 
-            context.Students.Update(student1);
+            context.Students.Update(existing);
         }
     }
 
