@@ -846,11 +846,7 @@ namespace TelnoRen.Video.Prosilica.GigE
                 throw new VideoExceptionProsilicaGigE(result, string.Format("ProsilicaGigECamera.GetCameraTime failed"));
             }
 
-            var lo2 = (long)lo;
-            var hi2 = (long)hi;
-            var val = (hi2 << 32) + lo2;
-          
-            return val;
+            return ((long)hi << 32) + lo;
         }
        public void RunCommand(string command)
         {
