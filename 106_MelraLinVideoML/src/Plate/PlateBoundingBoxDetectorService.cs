@@ -27,7 +27,7 @@ namespace MelraLin.Video.ML.Plate
         /// </summary>
         private readonly static ImageProcessingTransforms _imageProcessingTransforms = ImageProcessingTransforms.Default with
         {
-            ResizeFilter = new VideoResizeFilter(new MelraLin.Utils.Types.Size(416, 416), false, false),
+            ResizeFilter = new VideoResizeFilter(new MelraLin.Utils.Types.Size(YOLOV4TinyOutput.YOLOImageWidth, YOLOV4TinyOutput.YOLOImageHeight), false, false),
         };
         private readonly PlateBoundingBoxModelDefinition _modelDefinition;
         private readonly OnnxRuntimeModel _onnxRuntimeModel;
@@ -64,7 +64,7 @@ namespace MelraLin.Video.ML.Plate
             // may never run.
             _preprocessorLazy = new Lazy<IPreprocessor>(() =>
             {
-                return preprocessorFactory.Create(VideoNormalizationFilter.Default, _outputFormat, new MelraLin.Utils.Types.Size(416, 416), _output.InputShape, typeof(float));
+                return preprocessorFactory.Create(VideoNormalizationFilter.Default, _outputFormat, new MelraLin.Utils.Types.Size(YOLOV4TinyOutput.YOLOImageWidth, YOLOV4TinyOutput.YOLOImageHeight), _output.InputShape, typeof(float));
             });
 
             // One transform entry per batch slot, matching the batch dimension of the input shape.

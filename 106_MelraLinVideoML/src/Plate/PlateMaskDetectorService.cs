@@ -54,7 +54,7 @@ public sealed class PlateMaskDetectorService : IPlateMaskDetectorService, IDispo
 
     private readonly ImageProcessingTransforms _imageProcessingTransforms = ImageProcessingTransforms.Default with 
     { 
-        ResizeFilter = new VideoResizeFilter(new Size(1024, 1024), false, true, ResizeAlgorithmEnum.LinearDownAndUp),
+        ResizeFilter = new VideoResizeFilter(new Size(InputResolution, InputResolution), false, true, ResizeAlgorithmEnum.LinearDownAndUp),
         NormalizationFilter = VideoNormalizationFilter.ImageNet
     };
 
