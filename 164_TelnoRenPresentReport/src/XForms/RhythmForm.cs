@@ -171,10 +171,10 @@ namespace TelnoRen.Present.Report.XForms {
         /// </summary>
         private static List<double> Convert(IEnumerable<double> swings) {
             List<double> retList = new List<double>();
-            double deltaBound = MaxBound(swings) / 45;
+            double deltaBound = MaxBound(swings) / GRAPH_HEIGHT;
 
             foreach (double value in swings) {
-                retList.Add(45 - value / deltaBound);
+                retList.Add(GRAPH_HEIGHT - value / deltaBound);
             }
             return retList;
         }
