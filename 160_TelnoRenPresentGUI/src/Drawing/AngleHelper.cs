@@ -602,7 +602,7 @@ namespace TelnoRen.Present.GUI.Drawing
             Point pt = new Point((int)point.X, (int)point.Y),
                   line1pts = new Point((int)l1.X1, (int)l1.Y1).Equals(pt) ? new Point((int)l1.X2, (int)l1.Y2) : new Point((int)l1.X1, (int)l1.Y1),
                   line2pts = new Point((int)l2.X1, (int)l2.Y1).Equals(pt) ? new Point((int)l2.X2, (int)l2.Y2) : new Point((int)l2.X1, (int)l2.Y1);
-            if (point.X > 20 && pt.Y > POINT_RADIUS)
+            if (point.X > POINT_RADIUS && pt.Y > POINT_RADIUS)
             {
                 if (line1pts.Y > pt.Y && line2pts.Y > pt.Y)
                     return new System.Windows.Point(point.X, (point.Y - POINT_RADIUS + 5));
