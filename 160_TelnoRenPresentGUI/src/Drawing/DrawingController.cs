@@ -1827,11 +1827,11 @@ namespace TelnoRen.Present.GUI.Drawing
 		{
 			var line = s as Line;
 			var path = s as Path;
-			var text = s as RichTextBox;
-            if (text != null)
+			var richTextBox = s as RichTextBox;
+            if (richTextBox != null)
             {
-                var rect5 = new Rect((double)s.GetValue(InkCanvas.LeftProperty), (double)s.GetValue(InkCanvas.TopProperty), ElementWidth(s), ElementHeight(s));
-                return RectInBound(rect5, x, y);
+                var rect = new Rect((double)s.GetValue(InkCanvas.LeftProperty), (double)s.GetValue(InkCanvas.TopProperty), ElementWidth(s), ElementHeight(s));
+                return RectInBound(rect, x, y);
             }
 			if (line == null)
 			{
