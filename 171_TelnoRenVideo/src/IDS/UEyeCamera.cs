@@ -1285,9 +1285,9 @@ namespace TelnoRen.Video.IDS
         {
             get
             {
-                // 0x8000 asks for the current master gain instead of setting it. In the setters,
-                // -1 is passed for the channels left unchanged.
-                var hval = uEye.is_SetHardwareGain(Handle, 0x8000, -1, -1, -1);
+                // GAIN_MASTER asks for the current master gain instead of setting it. In the
+                // setters, -1 is passed for the channels left unchanged.
+                var hval = uEye.is_SetHardwareGain(Handle, uEye.GAIN_MASTER, -1, -1, -1);
                 return hval;
             }
             set
