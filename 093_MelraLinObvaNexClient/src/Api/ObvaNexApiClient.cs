@@ -664,8 +664,7 @@ namespace MelraLin.ObvaNex.Client.Api
                     {"includePurchases", "true"}
                 }
             };
-            var result = RestApiService.GetAsync<TourSwingsResponseDto>(request, cancellationToken);
-            return result;
+            return RestApiService.GetAsync<TourSwingsResponseDto>(request, cancellationToken);
         }
 
         public Task<ApiResponse<StoreProductDto>> GetStoreTourSwingProductsById(int id, CancellationToken cancellationToken)
