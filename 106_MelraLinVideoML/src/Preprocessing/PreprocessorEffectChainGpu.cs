@@ -206,8 +206,7 @@ public sealed class PreprocessorEffectChainGpu : IPreprocessor
 			using var nativeImage = _copyBack.Copy(_deviceWithPools.Value.Device.ImmediateContext, effectTextures);
 
 			// Convert NativeImage to OrtValue
-			var result = nativeImage.ToOrtValue(_tensorType, _tensorShape);
-			return result;
+			return nativeImage.ToOrtValue(_tensorType, _tensorShape);
 		}
     }
 
