@@ -244,8 +244,7 @@ public sealed class AnalysisEntryGraphFrontalPlaneTorque : AnalysisEntryGraphFor
             // This blocks the calling thread until the stream yields its first value. If the
             // stream completes empty or errors, Wait throws, and the catch below turns that into
             // None.
-            var result = frontalPlaneTorqueView.Samples.Take(1).Wait();
-            return result;
+            return frontalPlaneTorqueView.Samples.Take(1).Wait();
         }
         catch (Exception ex)
         {
