@@ -68,8 +68,7 @@ internal class XmlSerializerBase : IValueStore
 
     protected Type GetTypeHint()
     {
-        Type type = null;
-        return type;
+        return null;
     }
 
     private SerializedType WriteTypeAttributes(string name, object obj)

@@ -318,8 +318,7 @@ namespace ZalreTro
 
             if (val is Calibration)
             {
-                Calibration cal = (Calibration)val;
-                return cal;
+                return (Calibration)val;
             }
             else if(val is PressureCalibration)
             {

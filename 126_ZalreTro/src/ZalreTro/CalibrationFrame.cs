@@ -204,8 +204,7 @@ namespace ZalreTro {
             }
 
             // cols is the width and rows the height.
-            CalibrationFrame f = new CalibrationFrame(cols, rows, data, scale, type, psi, gain, delay, dt);
-            return f;
+            return new CalibrationFrame(cols, rows, data, scale, type, psi, gain, delay, dt);
         }
 
         /// <summary>
