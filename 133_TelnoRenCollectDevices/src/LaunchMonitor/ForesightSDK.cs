@@ -66,8 +66,7 @@ namespace TelnoRen.Collect.Devices.LaunchMonitor
         public static int Initialize(string configDir, uint flags)
         {
             var sb = new StringBuilder(configDir);
-            var retVal = FS_Initialize(sb, flags);
-            return retVal;
+            return FS_Initialize(sb, flags);
         }
 
         [DllImport("ForesightAccessDLL.dll", CharSet = CharSet.Unicode)]
@@ -82,8 +81,7 @@ namespace TelnoRen.Collect.Devices.LaunchMonitor
         public static int InitConfigurationFile(string configFile)
         {
             var sb = new StringBuilder(configFile);
-            var retVal = FS_InitConfiguration(sb);
-            return retVal;
+            return FS_InitConfiguration(sb);
         }
 
         public delegate int FsEventCallack(IntPtr pEventInfo, IntPtr pContext);
