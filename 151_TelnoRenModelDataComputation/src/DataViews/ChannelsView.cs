@@ -167,8 +167,7 @@ namespace TelnoRen.Model.DataComputation.DataViews
         {
             // Copies the sample list but shares the sample objects, whose fields are public and
             // mutable.
-            var retrun = new ChannelsView(Samples.ToList(), CalibratedWeight);
-            return retrun;
+            return new ChannelsView(Samples.ToList(), CalibratedWeight);
         }
     }
 
