@@ -821,11 +821,11 @@ namespace TelnoRen.Video.Prosilica.GigE.Interop
                     throw new Exception("Failed to load native dlls", reason);
                 }
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
                 // The exception is joined into the format string, and the argument array is empty.
                 // Braces in the exception text therefore become format placeholders.
-                Log.Video.ErrorFormat("UniTransform.Initialize: failed to initialize\n" + exception2, new object[0]);
+                Log.Video.ErrorFormat("UniTransform.Initialize: failed to initialize\n" + exception, new object[0]);
             }
             return _initialized;
         }
