@@ -232,11 +232,11 @@ public sealed partial class UEyeCameraAcquisitionScope : ICameraAcquisitionScope
         // 10 buffers, last read 8 and new last 2, this gives 10 - 8 + 2 = 4 slots: 8, 9, 0 and 1.
         if (newLastFrameIndex >= _lastFrameIndexRead)
         {
-          newFramesCount = (int)newLastFrameIndex - (int)_lastFrameIndexRead;
+          newFramesCount = newLastFrameIndex - _lastFrameIndexRead;
         }
         else
         {
-          newFramesCount = _enqueuedBuffers.Count - (int)_lastFrameIndexRead + (int)newLastFrameIndex;
+          newFramesCount = _enqueuedBuffers.Count - _lastFrameIndexRead + newLastFrameIndex;
         }
 
         // Fewer than three pending frames wait for a later event. The read index is not advanced,
@@ -249,7 +249,7 @@ public sealed partial class UEyeCameraAcquisitionScope : ICameraAcquisitionScope
         {
           for (int i = 0; i < newFramesCount; i++)
           {
-            int ringbufferIndex = ((int)_lastFrameIndexRead + i) % _enqueuedBuffers.Count;
+            int ringbufferIndex = (_lastFrameIndexRead + i) % _enqueuedBuffers.Count;
             // Looked up by ring index rather than by list position.
             EnqueuedBuffer enqueuedBuffer = _enqueuedBuffers.First(a => a.RingBufferIndex == ringbufferIndex);
             frames.Add(enqueuedBuffer);
