@@ -410,12 +410,12 @@ namespace TelnoRen.Video.DirectShow.GraphClasses
                     }
                 }
 
-                bool bAlreadyLocked = false;
+                bool lockTaken = false;
                 try
                 {
                     // Renderers are created and added under the same lock that
                     // customGraphDerendering uses for cleanup.
-                    Monitor.Enter(_videoRenderers.renderers, ref bAlreadyLocked);
+                    Monitor.Enter(_videoRenderers.renderers, ref lockTaken);
 
                     _videoRenderers.CreateAll();
 
@@ -445,10 +445,10 @@ namespace TelnoRen.Video.DirectShow.GraphClasses
         {
             bool bSuccess = base.customGraphDerendering();
 
-            bool bAlreadyLocked = false;
+            bool lockTaken = false;
             try
             {
-                Monitor.Enter(_videoRenderers.renderers, ref bAlreadyLocked);
+                Monitor.Enter(_videoRenderers.renderers, ref lockTaken);
 
                 _videoRenderers.Cleanup();
             }
