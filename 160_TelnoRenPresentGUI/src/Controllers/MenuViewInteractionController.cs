@@ -365,13 +365,13 @@ namespace TelnoRen.Present.GUI.Controllers
 		{
 			if (e.AddedItems == null || e.AddedItems.Count <= 0) return;
 
-			FrameworkElement temmp1 = m_MenuView.SearchGrid;
+			FrameworkElement searchGrid = m_MenuView.SearchGrid;
 
-			if (temmp1 != null)
+			if (searchGrid != null)
 			{
-				var temp2 = temmp1.Tag as MenuElement;
+				var element = searchGrid.Tag as MenuElement;
 
-				if (temp2 != null)
+				if (element != null)
 				{
 					// The slide runs only from the second panel; on the third panel a new
 					// selection just updates the header and element.
@@ -382,9 +382,9 @@ namespace TelnoRen.Present.GUI.Controllers
 
 					lastLevel = 2;
 
-					lastActiveMenuElement = temp2;
-					m_MenuView.Header3Label.Content = temp2.Header;
-					temp2.Active = true;
+					lastActiveMenuElement = element;
+					m_MenuView.Header3Label.Content = element.Header;
+					element.Active = true;
 				}
 			}
 		}
@@ -409,41 +409,41 @@ namespace TelnoRen.Present.GUI.Controllers
 
 		private void MenuButton_Click(object sender, RoutedEventArgs e)
 		{
-			ToggleButton temp1 = sender as ToggleButton;
+			ToggleButton button = sender as ToggleButton;
 
-			if (temp1 != null)
+			if (button != null)
 			{
-				var temp2 = temp1.Tag as MenuElement;
+				var element = button.Tag as MenuElement;
 				// Only elements with children open a panel; leaf buttons fall through to the
 				// selection reset at the end.
-				if (temp2 != null && temp2.Children.Count > 0)
+				if (element != null && element.Children.Count > 0)
 				{
-					lastActiveMenuElement = temp2;
-					if (temp1.IsChecked.Value)
+					lastActiveMenuElement = element;
+					if (button.IsChecked.Value)
 					{
 						// If the clicked element's level matches the panel showing, the menu can
 						// slide forward at once; otherwise it first slides back, and
 						// storyboard_Completed finishes the move.
-						if (lastLevel == temp2.Level)
+						if (lastLevel == element.Level)
 						{
-							switch (temp2.Level)
+							switch (element.Level)
 							{
 								case 0:
 									FindAndPlayStoryboard("SlideToSecondBase");
-									m_MenuView.Header2Label.Content = temp2.Header;
+									m_MenuView.Header2Label.Content = element.Header;
 									break;
 								case 1:
 									FindAndPlayStoryboard("SlideToThirdBase");
-									m_MenuView.Header3Label.Content = temp2.Header;
+									m_MenuView.Header3Label.Content = element.Header;
 									// Flag is read in tempStoryboard_Completed so the camera view
 									// starts only after the slide ends.
-									if (temp2 == _selectCameras)
+									if (element == _selectCameras)
 									{
 										_isCameraLoaded = true;
 									}
 									break;
 							}
-							temp2.Active = true;
+							element.Active = true;
 						}
 						else
 						{
@@ -451,15 +451,15 @@ namespace TelnoRen.Present.GUI.Controllers
 						}
 						// Example: clicking a level-0 element with children gives lastLevel 1, the
 						// second panel.
-						lastLevel = temp2.Level + 1;
+						lastLevel = element.Level + 1;
 					}
 					else
 					{
 						// Unchecking closes the panel the element opened; for level 0 the slide
 						// back depends on whether the third panel is open.
-						if (lastLevel >= temp2.Level)
+						if (lastLevel >= element.Level)
 						{
-							switch (temp2.Level)
+							switch (element.Level)
 							{
 								case 1:
 									PlayStoryboardAndSetActive("SlideFromThirdToSecondBase");
@@ -476,7 +476,7 @@ namespace TelnoRen.Present.GUI.Controllers
 									break;
 							}
 						}
-						lastLevel = temp2.Level;
+						lastLevel = element.Level;
 					}
 				}
 			}
