@@ -559,11 +559,11 @@ namespace TelnoRen.Model.State
             }
         }
 
-        public void SetViewPortVisible(ViewPort viewport, bool flag)
+        public void SetViewPortVisible(ViewPort viewport, bool visible)
         {
             using (_syncRoot.EnterScope())
             {
-                _viewPortVisible[viewport] = flag;
+                _viewPortVisible[viewport] = visible;
                 UpdateViewPortEnabled(IsViewPortPlaybackLinked.Value);
             }
         }
