@@ -1,7 +1,10 @@
 using System.Windows;
-using TelnoRen.ViewModel;
-using TelnoRen.ViewModel.Videos;
+using System.Windows.Controls;
 using TelnoRen.ViewModel.Wizards.ImportDV;
+using TelnoRen.ViewModel;
+using TelnoRen.ViewModel.Dialogs;
+using TelnoRen.Present.Dialogs;
+using TelnoRen.ViewModel.Wizards.Report;
 
 namespace TelnoRen.Present.Views.Wizards.ImportDV
 {
@@ -10,12 +13,20 @@ namespace TelnoRen.Present.Views.Wizards.ImportDV
         public ImportDVWizard()
         {
             InitializeComponent();
-            // The view model closes this window by raising CloseWizard. If it is null, the window
-            // still opens, but without a data context.
-            ImportDVWizardVM wiz = ViewModelLocator.ViewModel.Analysis.ImportDV;
-            DataContext = wiz;
-            if(wiz != null)
-                wiz.CloseWizard += new System.Action(Close);
-        }
+
+            // The view model comes from the shared locator, so every wizard window shares the same
+            // instance.
+            var importDvWizardVM = ViewModelLocator.ViewModel.Analysis.ImportDV;
+            DataContext = importDvWizardVM;
+
+            if (importDvWizardVM != null)
+            {
+                // Each new window adds its own handler to CloseWizard; the handler is never
+                // removed here.
+                importDvWizardVM.CloseWizard +=  Close;                
+            }
+        }    
+        
     }
+
 }

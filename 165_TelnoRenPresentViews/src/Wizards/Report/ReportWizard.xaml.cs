@@ -1,24 +1,23 @@
 using System.Windows;
 using System.Windows.Controls;
-using TelnoRen.ViewModel;
-using TelnoRen.ViewModel.Wizards.ImportDV;
+using TelnoRen;
+
 
 namespace TelnoRen.Present.Views.Wizards.Report
 {
-    public partial class ReportWizard : Window
+    public partial class ReportWizard: Window 
     {
-        public ReportWizard()
-        {
+        public ReportWizard() {
             InitializeComponent();
+            
         }
-
         /// <summary>
-        /// Routed event handler that closes the window directly, without going through a view
-        /// model.
+        /// Wired to the Close button in the markup.
         /// </summary>
-        private void CloseDialog(object sender, RoutedEventArgs e)
+        void CloseDialog(object sender, RoutedEventArgs e) 
         {
-            Close();
+            this.Close();
         }
     }
+
 }

@@ -1,14 +1,13 @@
 using System.Windows;
 using System.Windows.Controls;
-using TelnoRen.ViewModel;
-using TelnoRen.ViewModel.Wizards.Report;
-using System;
+using TelnoRen.ViewModel.Interfaces;
 
 namespace TelnoRen.Present.Views.Wizards.Report
 {
     public partial class ReportWizardStep2 : UserControl
     {
-        ReportWizardStep2VM vm;
+        private IReportWizardStep2VM vm;
+
         public ReportWizardStep2()
         {
             InitializeComponent();
@@ -16,30 +15,23 @@ namespace TelnoRen.Present.Views.Wizards.Report
 
         private void RadioButtonChecked(object sender, RoutedEventArgs e)
         {
-            // The view model is fetched again on every event, so it follows any DataContext
-            // change.
-            vm = this.DataContext as ReportWizardStep2VM;
-
-            if (vm != null)
+            // DataContext is read on every event, so a view model set or replaced after
+            // construction is still the one updated.
+            vm = DataContext as IReportWizardStep2VM;
+            var radioButton = sender as RadioButton;
+            if (radioButton != null && vm != null)
             {
-                var radioButton = sender as RadioButton;
-
-                if (radioButton != null)
+                // Both buttons share this handler, so the sender tells which one was checked.
+                // Unchecking raises no Checked event, so only true is written.
+                if (radioButton.Equals(RadioButton1))
                 {
-                    // Each button sets only its own flag to true. Other senders, or a missing view
-                    // model, change nothing.
-                    if (radioButton.Equals(RadioButton1))
-                    {
-                        vm.RadioButton1Checked = true;
-                    }
-
-                    if (radioButton.Equals(RadioButton2))
-                    {
-                        vm.RadioButton2Checked = true;
-                    }
+                    vm.RadioButton1Checked = true;
+                }
+                else if (radioButton.Equals(RadioButton2))
+                {
+                    vm.RadioButton2Checked = true;
                 }
             }
         }
-
     }
 }

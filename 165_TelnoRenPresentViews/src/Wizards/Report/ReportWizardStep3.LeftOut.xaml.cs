@@ -1,19 +1,17 @@
 using System.Windows;
 using System.Windows.Controls;
+using TelnoRen.ViewModel;
 
 namespace TelnoRen.Present.Views.Wizards.Report
 {
-
     public partial class ReportWizardStep3 : UserControl
     {
         /// <summary>
-        /// Step view with no code-behind logic; its content comes from markup.
+        /// Layout and bindings live in the XAML; this class adds no behaviour of its own.
         /// </summary>
         public ReportWizardStep3()
-        {    
-            InitializeComponent();            
+        {
+            InitializeComponent();
         }
-      
     }
-
 }

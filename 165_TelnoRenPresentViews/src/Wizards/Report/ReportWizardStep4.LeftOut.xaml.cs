@@ -1,12 +1,14 @@
 using System.Windows.Controls;
+using TelnoRen.ViewModel;
+using TelnoRen.ViewModel.Wizards.Report;
+using TelnoRen.Present.Common.Helpers;
 
 namespace TelnoRen.Present.Views.Wizards.Report
 {
-
     public partial class ReportWizardStep4 : UserControl
     {
         /// <summary>
-        /// Step view with no code-behind logic; its content comes from markup.
+        /// Layout and bindings live in the XAML; this class adds no behaviour of its own.
         /// </summary>
         public ReportWizardStep4()
         {
