@@ -59,8 +59,8 @@ public class DisposeSynchronizer : IDisposable
     public bool Wait(TimeSpan? timeout = null)
     {
         timeout ??= DefaultWaitTime;
-        // The lock is held only while the signals are copied, so Add and RegisterCompleted from
-        // other threads are not blocked during the wait.
+        // The lock is held only while the signals are copied and the error descriptions written,
+        // so Add and RegisterCompleted from other threads are not blocked during the wait.
         Dictionary<ManualResetEventSlim, Tuple<Guid, string>> signals;
         lock (_syncObject)
         {
@@ -83,13 +83,16 @@ public class DisposeSynchronizer : IDisposable
             // of all other unset signals are appended.
             if (!signal.Key.Wait(ts))
             {
-                _errorDescriptions.AppendLine(signal.Value.Item2);
-                foreach (var k in signals.Where(signalInstance =>
-                    !signalInstance.Key.IsSet
-                    && signalInstance.Value.Item1 != signal.Value.Item1
-                ))
+                lock (_syncObject)
                 {
-                    _errorDescriptions.AppendLine(k.Value.Item2);
+                    _errorDescriptions.AppendLine(signal.Value.Item2);
+                    foreach (var k in signals.Where(signalInstance =>
+                        !signalInstance.Key.IsSet
+                        && signalInstance.Value.Item1 != signal.Value.Item1
+                    ))
+                    {
+                        _errorDescriptions.AppendLine(k.Value.Item2);
+                    }
                 }
 
                 return false;
@@ -101,15 +104,18 @@ public class DisposeSynchronizer : IDisposable
                 ts = (timeout - (DateTimeOffset.UtcNow - tsStart)).Value;
                 if (ts < TimeSpan.Zero)
                 {
-                    foreach (var k in signals.Where(signalInstance => !signalInstance.Key.IsSet))
+                    lock (_syncObject)
                     {
-                        _errorDescriptions.AppendLine(k.Value.Item2);
-                    }
+                        foreach (var k in signals.Where(signalInstance => !signalInstance.Key.IsSet))
+                        {
+                            _errorDescriptions.AppendLine(k.Value.Item2);
+                        }
 
-                    var stringBuilder = _errorDescriptions;
-                    stringBuilder.AppendLine(
-                        $"Overall timeout of {timeout?.TotalMilliseconds} ms kicked in while waiting for {signals.Count} disposable objects to complete execution"
-                    );
+                        var stringBuilder = _errorDescriptions;
+                        stringBuilder.AppendLine(
+                            $"Overall timeout of {timeout?.TotalMilliseconds} ms kicked in while waiting for {signals.Count} disposable objects to complete execution"
+                        );
+                    }
                     return false;
                 }
             }
