@@ -479,9 +479,9 @@ public sealed class ForcePlateStreamerNI : ForcePlate.IForcePlateStreamer, Syste
 
             _horizontalTask!.Start();
             _verticalTask!.Start();
-            _readSamplesTimer.Start();
-
             Measuring = true;
+
+            _readSamplesTimer.Start();
             State = ForcePlate.ForcePlateDeviceState.Measuring;
             // Disposing the returned handle stops the measurement.
             return System.Reactive.Disposables.Disposable.Create(Stop);

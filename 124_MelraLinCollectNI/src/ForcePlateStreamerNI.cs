@@ -495,8 +495,8 @@ namespace MelraLin.Collect.NI
 				_verticalTask.Stop();
 				_horizontalTask.Start();
 				_verticalTask.Start();
-				_readSamplesTimer.Start();
 				Measuring = true;
+				_readSamplesTimer.Start();
 				State = ForcePlateDeviceState.Measuring;
 				return Disposable.Create(Stop);
 			}

@@ -1146,8 +1146,8 @@ namespace TelnoRen.Collect.NI
                 _verticalTask.Stop();
                 _horizontalTask.Start();
                 _verticalTask.Start();
-                _readSamplesTimer.Start();
                 Measuring = true;
+                _readSamplesTimer.Start();
                 State = ForcePlateDeviceState.Measuring;
             }
             catch (Exception e)
