@@ -57,8 +57,7 @@ public static class TimeLineCalculations
         var parentTimeLine = (ITimeLineGroup) pathFromRootToTimeLine[pathFromRootToTimeLine.Count - 2];
         var childTimeLine = pathFromRootToTimeLine[pathFromRootToTimeLine.Count - 1];
 
-        // The self time is passed to GetRootTime, so the parent group does
-        // the single-level mapping.
+        // The self time is passed to GetRootTime, so the parent group does the single-level mapping.
         return new ParentTime(parentTimeLine.GetRootTime(inTime, childTimeLine, clampLocal, clampGlobal).Time);
     }
 

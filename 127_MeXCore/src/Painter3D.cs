@@ -251,7 +251,7 @@ namespace MeXCore
             }
         }
 
-        private void DisposeBuffers()
+        private void disposeBuffers()
         {
             if (this.vertexBuffer != null)
                 this.vertexBuffer.Dispose();
@@ -263,7 +263,7 @@ namespace MeXCore
 
         private void device_DeviceLost(object sender, EventArgs e)
         {
-            this.DisposeBuffers();
+            this.disposeBuffers();
 
             lost = true;
         }
@@ -425,7 +425,7 @@ namespace MeXCore
                 return;
             }
 
-            this.DisposeBuffers();
+            this.disposeBuffers();
 
             // Pool.Default resources are released in device_DeviceLost, so this must run again
             // after every reset before drawing.

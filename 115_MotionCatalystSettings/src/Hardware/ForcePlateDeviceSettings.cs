@@ -14,6 +14,7 @@ namespace MotionCatalyst.Settings.Hardware;
 public sealed class ForcePlateDeviceSettings : IEquatable<ForcePlateIdentifier>
 {
     private bool _isEnabled = true;
+    private NIDeviceSettings _ni9237;
 
     /// <summary>
     /// Fires when settings are changed for serialization purposes.
@@ -91,8 +92,6 @@ public sealed class ForcePlateDeviceSettings : IEquatable<ForcePlateIdentifier>
             }
         }
     }
-
-    private NIDeviceSettings _ni9237;
 
     private void OnNI9237SettingsChanged() => SettingsChanged?.Invoke();
 

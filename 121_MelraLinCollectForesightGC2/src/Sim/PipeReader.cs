@@ -65,7 +65,8 @@ public sealed class PipeReader : BackgroundWorker
 			catch 
 			{
 				// There is a bad race condition on shutdown where this can fire even when the pipe is closed;
-				// then the loop just ends; other failures go to the worker's RunWorkerCompleted error.
+				// then the loop just ends; other failures go to the worker's RunWorkerCompleted
+				// error.
 				if (m_ShutdownThread)
 					break;
 				throw;

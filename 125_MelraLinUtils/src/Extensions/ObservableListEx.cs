@@ -61,7 +61,7 @@ namespace MelraLin.Utils.Extensions {
                     // An item that is an ICancelable and already disposed yields no items instead
                     // of being passed to manyselector.
                     if ((v as ICancelable)?.IsDisposed ?? false) {
-                        return new TDestination[0];
+                        return Array.Empty<TDestination>();
                     }
 
                     return manyselector(v);

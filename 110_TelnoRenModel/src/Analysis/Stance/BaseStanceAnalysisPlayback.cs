@@ -42,9 +42,11 @@ namespace TelnoRen.Model.Analysis.Stance
                                        .CombineLatest(dataView.Activity, dataView.PersonFootLength,
                                                       (b, activity, footLength) =>
                                                           {
-                                                              // The stanceAnalysis argument is not null-checked; a
-                                                              // null here throws inside the projection and is
-                                                              // caught below: a logged warning and a None stance.
+                                                              // The stanceAnalysis argument is
+                                                              // not null-checked; a null here
+                                                              // throws inside the projection
+                                                              // and is caught below: a logged
+                                                              // warning and a None stance.
                                                               try
                                                               {
                                                                   return CreateStance(b,
