@@ -138,7 +138,7 @@ internal class StreamHolder : IValueStore
 		return type;
 	}
 
-	private byte[] ReadExactly(int count)
+	protected byte[] ReadExactly(int count)
 	{
 		byte[] buffer = new byte[count];
 		int total = 0;

@@ -89,8 +89,6 @@ internal sealed class TypedStreamHolder : StreamHolder
 
 	private byte[] ReadBytes(int count)
 	{
-		byte[] buffer = new byte[count];
-		BaseStream.ReadExactly(buffer, 0, count);
-		return buffer;
+		return ReadExactly(count);
 	}
 }
