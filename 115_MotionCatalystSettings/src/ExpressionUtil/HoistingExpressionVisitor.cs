@@ -52,7 +52,7 @@ namespace MotionCatalyst.Settings.ExpressionUtil
         protected override Expression VisitConstant(ConstantExpression node)
         {
             // Check if we have already mapped this specific ConstantExpression instance
-            if (_constantToParameterMap.TryGetValue(node, out var existing))
+            if (_constantToParameterMap.TryGetValue(node, out _))
             {
                 // Reading the slot already filled for this node keeps one list slot per
                 // ConstantExpression instance. Equal values held in separate nodes still get
