@@ -368,7 +368,6 @@ public sealed partial class AcquisitionScope : IVideoDeviceStartScope
                         // before the stop.
                         if (timeToEndTrigger > videoBufferLength)
                             throw new ArgumentException("Trigger interval is much bigger than buffering duration").AddData(timeToEndTrigger).AddData(videoBufferLength);
-                        var absoluteCaptureInterval = captureInterval;
                         // The deadline is the time until the interval end plus 500 ms for the last
                         // frame to arrive. An end 2 s ahead gives a 2.5 s stop deadline.
                         var stopTimeout = timeToEndTrigger + 500.ms();
@@ -379,7 +378,7 @@ public sealed partial class AcquisitionScope : IVideoDeviceStartScope
                         try
                         {
                             //Stop when exceeding video end capture time
-                            var config = new StopConfigurationFromInterval(absoluteCaptureInterval, gatherProgressDuration, gatherProgress);
+                            var config = new StopConfigurationFromInterval(captureInterval, gatherProgressDuration, gatherProgress);
                             using var stopResult = await this.WaitForStopAsync(
                                 videoBufferPoolRef.Value.Stop(config, stopCts.Token),
                                 stopTimeout, () => stopDeadlinePassed = true, stopCts.Token);
