@@ -51,12 +51,7 @@ namespace MelraLin.Utils.Extensions {
 				throw new ArgumentNullException(nameof(source));
 			}
 
-			return Enumerable.Repeat(source, 1).SelectMany(seq => {
-				var knownKeys = new HashSet<TKey>();
-				return seq.Where(element => {
-					return knownKeys.Add(keySelector(element));
-				});
-			});
+			return Enumerable.DistinctBy(source, keySelector);
 		}
 
 		/// <summary>Concatenates the old sequence, but without the intersection of both sequences.</summary>
