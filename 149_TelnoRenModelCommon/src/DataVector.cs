@@ -6,6 +6,8 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 
+using MelraLin.Utils.Extensions;
+
 using NHibernate;
 using NHibernate.UserTypes;
 
@@ -746,10 +748,7 @@ namespace TelnoRen.Model.Common
         public int GetHashCode(object x)
         {
             DataVector vector = (DataVector) x;
-            int hash = vector.Count;
-            foreach (DataInfo info in vector.Items)
-                hash = unchecked(hash * 31 + info.GetHashCode());
-            return hash;
+            return vector.Items.GetHashCodeAggregate(vector.Count);
         }
 
         /// <summary>
