@@ -596,8 +596,8 @@ namespace TelnoRen.Model.State
         #region IDisposable
 
         /// <summary>
-        /// Only drops the service reference. Stop and ForceGuiUpdate return early afterwards. Event
-        /// subscriptions made in the constructor are removed when disposing.
+        /// Drops the service reference; when disposing it also removes the event subscriptions made
+        /// in the constructor. Stop and ForceGuiUpdate return early afterwards.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {

@@ -74,7 +74,8 @@ namespace MotionCatalyst.Tests.ZalreTro
         [Fact]
         public void Acquisition_requests_again_after_a_short_reply()
         {
-            // HI 1 is initialize's test capture; the reply to HI 2, the first of the acquisition, is cut short.
+            // HI 1 is initialize's test capture; the reply to HI 2, the first of the acquisition, is
+            // cut short.
             using var pad = new SimulatedPad("BrisaVo Ver 3 Rev A #SN: 01230\r\n", 4, 3) { ShortReplyTo = 2 };
             var device = new BrisaVoDevice(new BrisaVoSettings(pad.PortName, new Size(4, 3), 2) { ReadingMode = MexReadingMode.SingleFrame, FramesPerRequest = 2 });
             Assert.Equal(0, device.initialize());
@@ -120,7 +121,9 @@ namespace MotionCatalyst.Tests.ZalreTro
 
             public string PortName { get; }
 
-            /// <summary>The HI request (counted from 1) answered with only half its frames' bytes.</summary>
+            /// <summary>
+            /// The HI request (counted from 1) answered with only half its frames' bytes.
+            /// </summary>
             public int ShortReplyTo { get; set; }
 
             public string[] Commands

@@ -7,8 +7,8 @@ namespace TelnoRen.Video.DirectShow.VideoAllocators.EVRPresenter
     public static class MFReplacements
     {
         /// <summary>
-        /// Casts punkObject straight to IMFGetService, so an object without it throws
-        /// InvalidCastException. A failed lookup comes back as an HRESULT instead.
+        /// Gets IMFGetService through punkObject's IUnknown and releases that wrapper afterwards; an
+        /// object without it throws InvalidCastException. A failed lookup comes back as an HRESULT.
         /// </summary>
         public static int MyGetService(object punkObject, Guid guidService, Guid riid, out object ppvObject)
         {
