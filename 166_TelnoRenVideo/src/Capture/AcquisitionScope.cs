@@ -213,14 +213,13 @@ namespace TelnoRen.Video.Capture
                     }
 
                     //buffer is just LiveSourceOffset behind the camera at max
-                    var doF = captureInterval;
                     try
                     {
                         try
                         {
                             // Waits until the trigger end plus 500ms of slack. Example: 0.3s to
                             // the end gives a 0.8s timeout; a past end still allows 0.5s.
-                            var doResult = await videoSinkPool.Value.StopWhenHasInterval(doF, cts.Token)
+                            var doResult = await videoSinkPool.Value.StopWhenHasInterval(captureInterval, cts.Token)
                                 .WithTimeout(timeToEndTrigger + 500.ms(), cts);
 
                             if (!doResult.Any())

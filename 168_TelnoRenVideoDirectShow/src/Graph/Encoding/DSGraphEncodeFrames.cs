@@ -148,8 +148,7 @@ namespace TelnoRen.Video.DirectShow.Graph.Encoding
                     for (int d = 0; d < droppedFramesInInterval; d++)
                     {
                         // The clone comes from the current frame, the one before the gap.
-                        int listIndex = i;
-                        var referenceFrame = videoFrames[listIndex];
+                        var referenceFrame = videoFrames[i];
                         var newVideoFrame = referenceFrame.Clone();
                         // Each clone in a gap is shifted by one more average interval than the
                         // previous one, so the clones keep their order after sorting.
