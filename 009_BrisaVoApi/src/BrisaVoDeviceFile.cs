@@ -82,7 +82,7 @@ namespace BrisaVo.Api
         public void Save(Stream stream, IBrisaVoDevice device)
         {
             // The stream is left open; the caller owns and disposes it.
-            _serializer.Serialize(stream, device);
+            _serializer.Serialize(stream, ((BrisaVoDevice)device).Origin);
         }
 
         #endregion
