@@ -38,10 +38,10 @@ namespace Xceed.Wpf.ListBox
 
       while( parent != null )
       {
-        parent = parent.Parent as FrameworkElement;
-
         if( parent.Parent == null )
           break;
+
+        parent = parent.Parent as FrameworkElement;
       }
 
       if( parent == null )
