@@ -44,10 +44,12 @@ public static class NativeBufferExtensions
         var buffer = image[ 0 ];
         var lineSize = image.GetLineSize(0);
 
-        // For Bayer formats, use Bayer line size instead of regular line size
+        // For Bayer and gray formats, use their line size; other formats take as many whole bytes
+        // per pixel as the line size holds, as its padding is shorter than the width (e.g. 3 for
+        // 24-bit colour)
         var bufferLineSize = pixelFormat.IsBayerFormat() 
             ? pixelFormat.GetBayerLineSize( width )
-            : width;
+            : pixelFormat.IsGrayFormat() ? pixelFormat.GetGrayLineSize( width ) : lineSize / width * width;
 
         using var outputStream = new FileStream( outputPath, FileMode.Create, FileAccess.Write );
 
