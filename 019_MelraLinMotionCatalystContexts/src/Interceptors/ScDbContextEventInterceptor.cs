@@ -275,7 +275,8 @@ public sealed class ScDbContextEventInterceptor : SaveChangesInterceptor
     {
         // While an explicit or ambient transaction is open, promoted changes stay in Committed.
         // They build up across saves until a caller that owns the transaction calls
-        // PublishCommittedChanges after commit, or discards them.
+        // PublishCommittedChanges after commit, or discards them. What neither settles is dropped
+        // by the next save outside a transaction (see CaptureChanges).
         if (IsInsideATransaction(dbContext))
         {
             return;
@@ -330,8 +331,16 @@ public sealed class ScDbContextEventInterceptor : SaveChangesInterceptor
             // GetOrCreateValue creates per-context state the first time a context saves. Later
             // calls reuse it for the context's lifetime.
             var state = _contextPendingChanges.GetOrCreateValue(dbContext);
+            var outsideATransaction = !IsInsideATransaction(dbContext);
             lock (state.Lock)
             {
+                // Outside a transaction, changes still in Committed were left by one whose owner
+                // neither published nor discarded them, and it may have rolled back: they are
+                // dropped, not announced with this save. Changes queued inside a drain stay.
+                if (outsideATransaction && !state.IsDraining)
+                {
+                    state.Committed.Clear();
+                }
                 // A new capture replaces any earlier one that was never promoted or dropped, so
                 // only the latest SavingChanges for a context is kept.
                 state.Capturing = capture;

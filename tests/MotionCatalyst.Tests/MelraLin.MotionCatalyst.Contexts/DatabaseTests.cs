@@ -247,6 +247,30 @@ namespace MotionCatalyst.Tests.Contexts
         }
 
         [Fact]
+        public async Task A_save_in_a_rolled_back_transaction_is_not_announced_by_a_later_save()
+        {
+            await InitializeAsync();
+            var builder = new DbContextOptionsBuilder<ScDbContext>();
+            builder.UseSqlite(ConnectionString);
+            var eventInterceptor = new ScDbContextEventInterceptor();
+            builder.AddInterceptors(eventInterceptor);
+            var addedStudents = new List<string>();
+            eventInterceptor.AddedStudent += (student, _) => addedStudents.Add(student.LastName);
+            using var ctx = new ScDbContext(builder.Options, _paths.DatabaseDir);
+
+            using (ctx.Database.BeginTransaction())
+            {
+                ctx.Students.Add(new Student { FirstName = "Rolled", LastName = "Back" });
+                ctx.SaveChanges();
+            }
+            ctx.ChangeTracker.Clear();
+            ctx.Students.Add(new Student { FirstName = "Saved", LastName = "Later" });
+            ctx.SaveChanges();
+
+            Assert.Equal(new[] { "Later" }, addedStudents);
+        }
+
+        [Fact]
         public async Task A_media_path_outside_the_database_folder_is_kept_on_save()
         {
             await InitializeAsync();
