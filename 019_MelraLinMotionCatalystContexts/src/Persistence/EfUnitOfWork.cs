@@ -763,6 +763,9 @@ public sealed class EfUnitOfWork : IUnitOfWork
             {
                 Log.Model.Error($"Not publishing {abandoned} committed change(s) on {context.GetType().Name}: a transaction the persistence layer did not open is still open around this operation, so those events are lost.");
             }
+            // Dropped as the log says, so a later operation on this context cannot announce them
+            // after that transaction rolled back.
+            interceptor?.DiscardBufferedChanges(dbContext);
             return;
         }
 
