@@ -241,8 +241,8 @@ public sealed partial class ChangeStudentViewPortStatusPanelVM : ReactiveObject,
         }
 
         // Save is enabled only for a switch from one student to a different student. A group on
-        // either side never enables it.
-        if (SelectedItem.IsStudent && CurrentStudentOrGroup.IsStudent)
+        // either side, or no owner yet, never enables it.
+        if (SelectedItem.IsStudent && CurrentStudentOrGroup?.IsStudent == true)
         {
             return SelectedItem.StudentID != CurrentStudentOrGroup.StudentID;
         }
