@@ -227,15 +227,15 @@ public sealed partial class CombinedLinesVisual3D : ModelVisual3D, IVisual3DTool
             var bottomLeft  = ring2Start + j;
             var bottomRight = ring2Start + j1;
 
-            // The winding order, with bottom-left before top-right, sets which side of each face
-            // counts as the front, and so affects lighting and culling.
+            // The winding order, with top-right before bottom-left, is counter-clockwise seen from
+            // outside the tube, so each face's front points out for lighting and culling.
             indices.Add( topLeft );
-            indices.Add( bottomLeft );
             indices.Add( topRight );
+            indices.Add( bottomLeft );
 
             indices.Add( topRight );
-            indices.Add( bottomLeft );
             indices.Add( bottomRight );
+            indices.Add( bottomLeft );
          }
       }
 
