@@ -349,11 +349,11 @@ public sealed partial class CombinedLinesVisual3D : ModelVisual3D,
                 indices.Add(i0);
                 // Both triangles use the same winding, so the whole surface faces one way and
                 // back-face culling treats it consistently.
-                indices.Add(i2); // THIS group is next ring
-                indices.Add(i1);
                 indices.Add(i1);
                 indices.Add(i2); // THIS group is next ring
+                indices.Add(i1);
                 indices.Add(i3);
+                indices.Add(i2); // THIS group is next ring
             }
         }
 
