@@ -55,8 +55,11 @@ public sealed class ExplorerTakeVM : TakeVM, IExplorerTakeVM
 
         ValuesForFiltering = valuesForFiltering;
 
-        // Both open commands are enabled only while this recording is in the explorer's selection.
-        var canOpenCommand = this.WhenAnyValue(x => x.IsTakeSelected);
+        // Both open commands are enabled only while this recording is in the explorer's selection;
+        // IsTakeSelected raises no notification, so it is read again on each selection change.
+        var canOpenCommand = Observable.FromEventPattern<System.Collections.Specialized.NotifyCollectionChangedEventHandler, System.Collections.Specialized.NotifyCollectionChangedEventArgs>(
+                h => _swingExplorerVM.SelectionChanged += h, h => _swingExplorerVM.SelectionChanged -= h)
+            .Select(_ => IsTakeSelected).StartWith(IsTakeSelected);
         _openLeftCommand = ReactiveCommand.CreateFromTask<System.Reactive.Unit>(_ => OpenLeftAsync(), canOpenCommand);
         _openRightCommand = ReactiveCommand.CreateFromTask<System.Reactive.Unit>(_ => OpenRightAsync(), canOpenCommand);
     }
