@@ -99,12 +99,10 @@ namespace TelnoRen.ViewModel.Analysis.Menu
         {
             switch (lessonCaptureStateEnum)
             {
-                // The dialog closes as soon as saving moves past the cancellable stage, so cancel
-                // is only offered before BufferSaving is reached.
+                // The saving stages keep the dialog open, so their progress and cancel stay shown.
                 case LessonCaptureStateEnum.BufferSaving:
                 case LessonCaptureStateEnum.WritingToDisk:
                 case LessonCaptureStateEnum.WritingToDb:
-                    RaiseCloseDialog();
                         break;
                 case LessonCaptureStateEnum.Finished:
                     // LastFinishedLessonId is expected to be set by the time Finished is
