@@ -391,6 +391,8 @@ namespace TelnoRen.ViewModel.Analysis
 				case TakeCaptureModelStateEnum.Gathering:
 				case TakeCaptureModelStateEnum.GatheringStaticPhases:
 				case TakeCaptureModelStateEnum.Cancelled:
+				// A data source starting is part of a normal capture: nothing failed.
+				case TakeCaptureModelStateEnum.DataSourceStarted:
 					IsFailed = false;
 					break;
 				case TakeCaptureModelStateEnum.SaveScoFinished:
@@ -426,9 +428,6 @@ namespace TelnoRen.ViewModel.Analysis
 				case TakeCaptureModelStateEnum.SavingFailed:
 				case TakeCaptureModelStateEnum.SaveScoFailed:
 				case TakeCaptureModelStateEnum.GatherFailed:
-				// DataSourceStarted is handled as a failure here, and CanPlayback treats it as
-				// false.
-				case TakeCaptureModelStateEnum.DataSourceStarted:
 					State = "Failed";
 					IsFailed = true;
 					break;
