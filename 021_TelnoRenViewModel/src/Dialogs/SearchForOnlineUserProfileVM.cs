@@ -6,6 +6,7 @@ using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using MelraLin.Utils.Types.Extensions;
+using MelraLin.WPF.Dialogs;
 using MelraLin.WPF.VM;
 using MotionCatalyst.Logging;
 using TelnoRen.Model.Online;
@@ -135,6 +136,10 @@ internal sealed class SearchForOnlineUserProfileVM : ViewModelDialogBase, ISearc
         catch (OperationCanceledException) { }
         catch (Exception ex) {
             Log.VM.Error(ex, "Failed");
+            IsSearching = false;
+            // The results of the earlier search no longer match the search string.
+            SearchResults = null;
+            MessageDialog.Current.ShowErrorDialog("Search failed", "Searching for online users failed due to an unknown error.");
         }
     }
 }
