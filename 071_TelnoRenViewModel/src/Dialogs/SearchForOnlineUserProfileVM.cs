@@ -2,15 +2,18 @@ using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
+using GalaSoft.MvvmLight.Messaging;
 using MelraLin.ObvaNex.Dto;
 using MelraLin.Utils.Types.Extensions;
 using MelraLin.WpfFramework.VM;
 using MotionCatalyst.Logging;
 using ReactiveUI;
+using TelnoRen.Model.Interfaces.Messages;
 using TelnoRen.Model.Online;
 using TelnoRen.Utilities;
 using TelnoRen.ViewModel.Extensions;
 using TelnoRen.ViewModel.Interfaces;
+using TelnoRenDialogsEnum = MelraLin.MotionCatalyst.DomainModel.TelnoRenDialogsEnum;
 
 namespace TelnoRen.ViewModel.Dialogs;
 
@@ -176,6 +179,10 @@ internal sealed class SearchForOnlineUserProfileVM : ViewModelDialogBase, ISearc
         catch (Exception ex)
         {
             Log.VM.Error(ex, $"Failed");
+            // The results of the earlier search no longer match the search string.
+            SearchResults = null;
+            Messenger.Default.Send(new TelnoRenDialogMessage("Search failed",
+                "Searching for online users failed due to an unknown error.", TelnoRenDialogsEnum.ErrorMessage));
         }
         finally
         {
