@@ -7,6 +7,7 @@ using System.Diagnostics;
 using TelnoRen.Collect.HardwareVersions;
 using TelnoRen.Model.Common;
 using TelnoRen.Model.Interfaces;
+using TelnoRen.Model.Persistence.FileStorage.LegacyDeserializers.Helpers;
 using TelnoRen.Services.Logging;
 using TelnoRen.Utilities;
 
@@ -250,7 +251,8 @@ namespace TelnoRen.Model.Persistence.FileStorage.ForcePlate
                     FileInfo ffp = new FileInfo(filepath);
                     using (FileStream fs = ffp.OpenRead())
                     {
-                        BinaryFormatter bf = new BinaryFormatter();
+                        // The binder refuses types from libraries the file was not written with.
+                        BinaryFormatter bf = new BinaryFormatter { Binder = new RedirectSerializationBinder() };
                         return (ForcePlateData)bf.Deserialize(fs);
                     }
                 }
