@@ -9,6 +9,7 @@ using TelnoRen.Collect.Interfaces;
 using TelnoRen.Installation;
 using TelnoRen.Model.Common;
 using TelnoRen.Model.Interfaces;
+using TelnoRen.Model.Persistence.FileStorage.LegacyDeserializers.Helpers;
 using TelnoRen.Model.ProgramSettings;
 using TelnoRen.Services.Logging;
 using TelnoRen.Utilities;
@@ -245,7 +246,8 @@ namespace TelnoRen.Model.Persistence.FileStorage.PressurePad
                         System.IO.FileInfo file = new FileInfo(filepath);
                         using (var stream = file.OpenRead())
                         {
-                            BinaryFormatter formatter = new BinaryFormatter();
+                            // The binder refuses types from libraries the file was not written with.
+                            BinaryFormatter formatter = new BinaryFormatter { Binder = new RedirectSerializationBinder() };
                             PressureData pressureData = (PressureData)formatter.Deserialize(stream);
                             return pressureData;
                         }
