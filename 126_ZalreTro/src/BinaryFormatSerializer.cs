@@ -40,7 +40,7 @@ internal class BinaryFormatSerializer : StreamHolder
         return formatter.Deserialize(BaseStream);
     }
 
-    private sealed class RestrictedBinder : SerializationBinder
+    internal sealed class RestrictedBinder : SerializationBinder
     {
         private readonly Type allowed;
 

@@ -371,6 +371,8 @@ internal sealed class TickTimer : IStateHandler
 
 internal sealed class BinaryObjectSerializer : XmlSerializerBase
 {
+    private string valueAssemblyName;
+
     internal BinaryObjectSerializer(XmlReader rdr) : base(rdr)
     {
     }
@@ -411,6 +413,7 @@ internal sealed class BinaryObjectSerializer : XmlSerializerBase
         this.reader.ReadEndElement();
         MemoryStream serializationStream = new MemoryStream(buffer);
         BinaryFormatter formatter = new BinaryFormatter();
+        formatter.Binder = new BinaryFormatSerializer.RestrictedBinder(null, valueAssemblyName);
         return formatter.Deserialize(serializationStream);
     }
 
@@ -418,6 +421,6 @@ internal sealed class BinaryObjectSerializer : XmlSerializerBase
     {
         this.reader.ReadStartElement("Object");
         this.reader.ReadElementString("ClassName");
-        this.reader.ReadElementString("AssemblyName");
+        valueAssemblyName = this.reader.ReadElementString("AssemblyName");
     }
 }
