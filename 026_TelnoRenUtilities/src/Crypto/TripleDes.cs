@@ -22,12 +22,13 @@ namespace TelnoRen.Utilities.Crypto
             var tdes = new TripleDESCryptoServiceProvider
                 {
                     Key = keyArray,
-                    Mode = CipherMode.ECB,
+                    Mode = CipherMode.CBC,
                     Padding = PaddingMode.PKCS7
                 };
 
             var cTransform = tdes.CreateEncryptor();
-            var resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+            // The random IV of this call goes in front of the cipher text, where Decrypt reads it.
+            byte[] resultArray = [.. tdes.IV, .. cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length)];
             
             return Convert.ToBase64String(resultArray, 0, resultArray.Length);
         }
@@ -48,12 +49,13 @@ namespace TelnoRen.Utilities.Crypto
             var tdes = new TripleDESCryptoServiceProvider
                 {
                     Key = keyArray,
-                    Mode = CipherMode.ECB,
+                    IV = toEncryptArray[..8],
+                    Mode = CipherMode.CBC,
                     Padding = PaddingMode.PKCS7
                 };
 
             var cTransform = tdes.CreateDecryptor();
-            var resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+            var resultArray = cTransform.TransformFinalBlock(toEncryptArray, 8, toEncryptArray.Length - 8);
 
             return Encoding.UTF8.GetString(resultArray);
         }
