@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
@@ -57,7 +58,7 @@ public sealed class ExplorerTakeVM : TakeVM, IExplorerTakeVM
 
         // Both open commands are enabled only while this recording is in the explorer's selection;
         // IsTakeSelected raises no notification, so it is read again on each selection change.
-        var canOpenCommand = Observable.FromEventPattern<System.Collections.Specialized.NotifyCollectionChangedEventHandler, System.Collections.Specialized.NotifyCollectionChangedEventArgs>(
+        var canOpenCommand = Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
                 h => _swingExplorerVM.SelectionChanged += h, h => _swingExplorerVM.SelectionChanged -= h)
             .Select(_ => IsTakeSelected).StartWith(IsTakeSelected);
         _openLeftCommand = ReactiveCommand.CreateFromTask<System.Reactive.Unit>(_ => OpenLeftAsync(), canOpenCommand);

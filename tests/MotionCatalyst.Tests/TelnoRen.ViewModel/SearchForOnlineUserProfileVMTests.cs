@@ -32,7 +32,7 @@ public sealed class SearchForOnlineUserProfileVMTests
     }
 
     [Fact]
-    public async Task A_failed_search_clears_the_earlier_results_and_tells_the_user()
+    public async Task FailedSearch_ClearsTheEarlierResults_AndTellsTheUser()
     {
         VmTestEnvironment.Init();
         // "anna" finds one user; the search for "bob" fails on the server.
@@ -50,11 +50,11 @@ public sealed class SearchForOnlineUserProfileVMTests
         try
         {
             vm.SearchString = "anna";
-            await WaitUntil(() => vm.SearchResults != null);
+            await Wait.Until(() => vm.SearchResults != null);
             Assert.Single(vm.SearchResults!);
 
             vm.SearchString = "bob";
-            await WaitUntil(() => server.Requests.Count == 2 && !vm.IsSearching);
+            await Wait.Until(() => server.Requests.Count == 2 && !vm.IsSearching);
 
             Assert.Null(vm.SearchResults);
             lock (shown) Assert.Contains(shown, m => m.DialogType == TelnoRenDialogsEnum.ErrorMessage);
@@ -63,11 +63,5 @@ public sealed class SearchForOnlineUserProfileVMTests
         {
             Messenger.Default.Unregister(this);
         }
-    }
-
-    private static async Task WaitUntil(Func<bool> condition)
-    {
-        for (var i = 0; i < 200 && !condition(); i++) await Task.Delay(25);
-        Assert.True(condition());
     }
 }
