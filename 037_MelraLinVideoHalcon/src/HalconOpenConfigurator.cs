@@ -84,9 +84,9 @@ public sealed class HalconOpenConfigurator : IDisposable
     /// </summary>
     public ValuedCompositeDisposable<FrozenSettings> Freeze()
     {
+        _frozen?.Dispose();
         var frozenSetting = FreezeInternal();
 
-        _frozen?.Dispose();
         _frozen = new ValuedCompositeDisposable<FrozenSettings>(frozenSetting,
             [Disposable.Create(UnfreezeInternal)]);
 

@@ -4,6 +4,8 @@ using MelraLin.DomainModel.Video;
 using MelraLin.Video.Core;
 using MelraLin.Video.GenICam.PFNC;
 using MelraLin.Video.Halcon;
+using MelraLin.Video.Halcon.Devices;
+using MelraLin.Video.Halcon.Devices.GigEVision;
 using MelraLin.Video.Halcon.Extensions;
 using MelraLin.Video.Halcon.Settings;
 using MotionCatalyst.Logging;
@@ -85,6 +87,16 @@ namespace MotionCatalyst.Tests.Video.Halcon
         {
             Assert.Equal(SFNC_PixelFormat.BGRA8Packed, SFNCHelper.ToSFNC(ImagePixelFormatEnum.BGRA32));
             Assert.Null(SFNCHelper.ToSFNC(ImagePixelFormatEnum.NV12));
+        }
+
+        [Fact]
+        public void Second_freeze_keeps_the_settings_locked()
+        {
+            using var configurator = new HalconOpenConfigurator(new HalconFrameGrabberGigEVision(HFrameGrabberInterfaceType.GigEVision), []);
+            configurator.Freeze();
+            configurator.Freeze();
+
+            Assert.Throws<InvalidOperationException>(() => configurator.Settings.Items.First().Value.Value = 640L);
         }
 
         [Fact]
