@@ -133,7 +133,7 @@ public abstract class HalconFrameGrabberBase : IDisposable
 
     /// <summary>
     /// Offers an 8-bit raw format only when the interface reports both 8 bits per channel and the
-    /// "raw" colour space; "rgb" maps to a 32-bit format. An interface reporting neither yields no
+    /// "raw" colour space; "rgb" maps to 8 bits per channel. An interface reporting neither yields no
     /// formats.
     /// </summary>
     public virtual IEnumerable<HImageFormat> GetImageFormats()
@@ -142,7 +142,7 @@ public abstract class HalconFrameGrabberBase : IDisposable
             && AvailableColorSpace.Contains("raw")) yield
             return new HImageFormat(8, HColorSpace.raw);
 
-        if(AvailableColorSpace.Contains("rgb")) yield return new HImageFormat(32, HColorSpace.rgb);
+        if(AvailableColorSpace.Contains("rgb")) yield return new HImageFormat(8, HColorSpace.rgb);
     }
 
     /// <summary>

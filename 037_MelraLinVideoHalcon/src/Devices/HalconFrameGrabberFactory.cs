@@ -114,7 +114,7 @@ public sealed class HalconFrameGrabberGeneric : HalconFrameGrabberBase
 }
 
 /// <summary>
-/// ColorBits is the total format depth, not always per channel: raw uses 8, rgb uses 32.
+/// ColorBits is opened as the bits per channel: raw and rgb both use 8.
 /// </summary>
 public struct HImageFormat
 {
