@@ -59,8 +59,8 @@ internal sealed class DitherF16ToU8 : EffectSinglePassDxShader, IEffectSimple
 
         SamplerState = new SamplerState(device.Value, _samplerStateDescription);
         
-        _inputFormat = new ImageFormat(ImagePixelFormatEnum.P016, MotionCatalyst.DomainModel.Video.ColorRange.Full, MotionCatalyst.DomainModel.Video.ColorSpace.Bt709);
-        _outputFormat = new ImageFormat(ImagePixelFormatEnum.P010, MotionCatalyst.DomainModel.Video.ColorRange.Full, MotionCatalyst.DomainModel.Video.ColorSpace.Bt709);
+        _inputFormat = new ImageFormat(ImagePixelFormatEnum.RGBA_F16, MotionCatalyst.DomainModel.Video.ColorRange.Full, MotionCatalyst.DomainModel.Video.ColorSpace.Bt709);
+        _outputFormat = new ImageFormat(ImagePixelFormatEnum.PREMUL_RGBA_F16, MotionCatalyst.DomainModel.Video.ColorRange.Full, MotionCatalyst.DomainModel.Video.ColorSpace.Bt709);
     }
 
     public override IShaderBuffer[] PixelShaderConstantBuffers { get; }
