@@ -54,13 +54,16 @@ public sealed class GpuCopyBackBGR : IGpuCopyBack
 
     public Ref<NativeImage> Copy(DeviceContext deviceContext, IEffectTexture effectTexture)
     {
-        _gpuToCpu.SetInput(effectTexture);
-
         // All passes render before any copy, so each pass output holds its result when it is
-        // copied.
-        foreach (var pass in _gpuToCpu.Passes)
+        // copied. They render under the same context lock as the copies.
+        lock (deviceContext)
         {
-            pass.RenderPass(deviceContext);
+            _gpuToCpu.SetInput(effectTexture);
+
+            foreach (var pass in _gpuToCpu.Passes)
+            {
+                pass.RenderPass(deviceContext);
+            }
         }
         {
             var producedTextures = new RefList<Texture2D>();

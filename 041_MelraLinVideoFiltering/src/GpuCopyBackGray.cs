@@ -61,13 +61,15 @@ public sealed class GpuCopyBackGray : IGpuCopyBack
     
     public Ref<NativeImage> Copy(DeviceContext deviceContext, IEffectTexture effectTexture)
     {
-        _gpuToCpu.SetInput(effectTexture);
-
-        // Rendering happens outside the lock, so it relies on the passes taking the context lock
-        // themselves.
-        foreach (var pass in _gpuToCpu.Passes)
+        // The passes render under the same context lock as the copies below.
+        lock (deviceContext)
         {
-            pass.RenderPass(deviceContext);
+            _gpuToCpu.SetInput(effectTexture);
+
+            foreach (var pass in _gpuToCpu.Passes)
+            {
+                pass.RenderPass(deviceContext);
+            }
         }
         var texturesWithRefs = new RefList<Texture2D>();
         try

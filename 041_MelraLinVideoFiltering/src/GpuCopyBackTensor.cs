@@ -71,9 +71,13 @@ public sealed class GpuCopyBackTensor : IGpuCopyBack
     
     public Ref<NativeImage> Copy(DeviceContext deviceContext, IEffectTexture effectTexture)
     {
-        _gpuToCpu.SetInput(effectTexture);
+        // The passes render under the same context lock as the copies below.
+        lock (deviceContext)
+        {
+            _gpuToCpu.SetInput(effectTexture);
 
-        _gpuToCpu.Render(deviceContext, effectTexture);
+            _gpuToCpu.Render(deviceContext, effectTexture);
+        }
         var texturesWithRefs = new RefList<Texture2D>();
 
         // Every staging copy is issued under one lock so other threads cannot interleave commands

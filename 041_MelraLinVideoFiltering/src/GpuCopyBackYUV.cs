@@ -87,11 +87,14 @@ internal sealed class GpuCopyBackYUV : IGpuCopyBack
     public Ref<NativeImage> Copy(DeviceContext deviceContext, IEffectTexture effectTexture)
     {
         // Every pass renders before any readback starts. The staging copies below read the outputs
-        // of these passes.
-        _gpuToCpuYuv.SetInput(effectTexture);
+        // of these passes. The passes render under the same context lock as the copies.
+        lock (deviceContext)
+        {
+            _gpuToCpuYuv.SetInput(effectTexture);
 
-        foreach (var pass in _gpuToCpuYuv.Passes)
-            pass.RenderPass(deviceContext);
+            foreach (var pass in _gpuToCpuYuv.Passes)
+                pass.RenderPass(deviceContext);
+        }
 
         const ResourceUsage finalTextureUsage = ResourceUsage.Staging;
         const BindFlags finalTextureBind = 0;
