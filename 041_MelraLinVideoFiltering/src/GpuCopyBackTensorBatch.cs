@@ -127,9 +127,13 @@ public sealed class GpuCopyBackTensorBatch : IDisposable, IGpuCopyBack
             ArgumentOutOfRangeException.ThrowIfNotEqual(t.Size, InputMediaType.Size);
         }
 
-        _compute.SetInput(effectTextures);
+        // The compute pass renders under the same context lock as the copy below.
+        lock (deviceContext)
+        {
+            _compute.SetInput(effectTextures);
 
-        _compute.Render(deviceContext);
+            _compute.Render(deviceContext);
+        }
         
         var bufferDescription = new BufferDescription
         {
@@ -153,17 +157,20 @@ public sealed class GpuCopyBackTensorBatch : IDisposable, IGpuCopyBack
             back: 1
         );
 
-        // This copy is not taken under the device-context lock, unlike the texture paths.
-        deviceContext.CopySubresourceRegion(
-            source: _compute.OutputBuffer,
-            sourceSubresource: 0,
-            sourceRegion: region,
-            destination: bufferRef.Value,
-            0,
-            dstX: 0,
-            dstY: 0,
-            dstZ: 0
-        );
+        // This copy is taken under the device-context lock, as in the texture paths.
+        lock (deviceContext)
+        {
+            deviceContext.CopySubresourceRegion(
+                source: _compute.OutputBuffer,
+                sourceSubresource: 0,
+                sourceRegion: region,
+                destination: bufferRef.Value,
+                0,
+                dstX: 0,
+                dstY: 0,
+                dstZ: 0
+            );
+        }
 
         // Mapping uses the immediate context, and the returned reference also holds the device
         // pools so the staging buffer's pool outlives the image.

@@ -456,8 +456,13 @@ namespace MelraLin.Video.Filtering
 		public Ref<NativeImage> ProcessToCpu(DeviceContext deviceContext, IEffectTexture[] effectTextures)
 		{
 			ArgumentOutOfRangeException.ThrowIfNotEqual(effectTextures.Length, BatchSize, "effectTextures.Length");
-			_compute.SetInput(effectTextures);
-			_compute.Render(deviceContext);
+			// The compute pass and the copy below run under the device-context lock, as in the
+			// copy-back classes.
+			lock (deviceContext)
+			{
+				_compute.SetInput(effectTextures);
+				_compute.Render(deviceContext);
+			}
 
 			var description = new BufferDescription
 			{
@@ -470,7 +475,10 @@ namespace MelraLin.Video.Filtering
 			// The staging buffer comes from a pool and is handed to the returned image, which also
 			// holds a reference to the device.
 			Ref<Buffer> stagingBuffer = _deviceWithPools.Value.StagingBufferPool.GetObject(description);
-			deviceContext.CopySubresourceRegion(_compute.OutputBuffer, 0, new ResourceRegion(0, 0, 0, _compute.OutputBuffer.Description.SizeInBytes, 1, 1), stagingBuffer.Value, 0);
+			lock (deviceContext)
+			{
+				deviceContext.CopySubresourceRegion(_compute.OutputBuffer, 0, new ResourceRegion(0, 0, 0, _compute.OutputBuffer.Description.SizeInBytes, 1, 1), stagingBuffer.Value, 0);
+			}
 
 			Ref<NativeImage> image = ((NativeImage)new DxBufferNativeImage(OutputMediaType, _deviceWithPools.Value.Device.ImmediateContext, _compute.OutputImageSize, OutputMediaType.ImageFormat.PixelFormat, stagingBuffer)).OwnWithDep(_deviceWithPools);
 			return image;
