@@ -271,9 +271,9 @@ public sealed class VideoSinkElementWPF : ItemsControl, IMediaSinkConsumer
                     UpdateBinding(this._primaryChild, slave);
                 }
             }
-        });
 
-        InvalidateMeasure();
+            InvalidateMeasure();
+        });
 
         if (child is not null)
         {
