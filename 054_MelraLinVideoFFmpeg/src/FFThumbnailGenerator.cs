@@ -4,8 +4,8 @@ using MelraLin.Video.MediaInfo;
 namespace MelraLin.Video.FFmpeg;
 
 /// <summary>
-/// Writes one frame from the middle of the video to an image file using the external ffmpeg
-/// process.
+/// Writes one frame from the middle of the video (or at seekFraction of its duration) to an image
+/// file using the external ffmpeg process.
 /// </summary>
 public sealed class FFThumbnailGenerator : IDisposable
 {
@@ -25,7 +25,7 @@ public sealed class FFThumbnailGenerator : IDisposable
     /// of 1 are not applied.
     /// </summary>
     public async Task CreateThumbnailAsync(FileInfo inputVideoFile, FileInfo outputImageFile, double scale = 1.0d,
-        CancellationToken cancellationToken = default)
+        CancellationToken cancellationToken = default, double seekFraction = 0.5d)
     {
         ArgumentNullException.ThrowIfNull(inputVideoFile);
         ArgumentNullException.ThrowIfNull(outputImageFile);
@@ -42,8 +42,8 @@ public sealed class FFThumbnailGenerator : IDisposable
         }
 
         var duration = mediaInfoVideoStreams.Duration;
-        // Seeking to half the duration: a 10 s clip gives 00:00:05.000.
-        var halfDuration = TimeSpan.FromTicks(duration.Ticks / 2);
+        // Seeking to seekFraction of the duration: 0.5 of a 10 s clip gives 00:00:05.000.
+        var seekTime = TimeSpan.FromTicks((long)(duration.Ticks * seekFraction));
 
         // Build video filters
         double normalizedRotation = rotation % 360;
@@ -75,7 +75,7 @@ public sealed class FFThumbnailGenerator : IDisposable
 
         // -ss comes before -i, so ffmpeg seeks the input before decoding.
         var args =
-            $"-hide_banner -ss {halfDuration:hh':'mm':'ss'.'fff} -i \"{inputVideoFile.FullName}\" -metadata:s:v:0 rotate=0 {filters} -f image2 -frames:v 1 \"{outputImageFile.FullName}\"";
+            $"-hide_banner -ss {seekTime:hh':'mm':'ss'.'fff} -i \"{inputVideoFile.FullName}\" -metadata:s:v:0 rotate=0 {filters} -f image2 -frames:v 1 \"{outputImageFile.FullName}\"";
 
         var job = _encodingService.CreateJob(args, null, cancellationToken);
 

@@ -16,6 +16,6 @@ public sealed class WindowsThumbnailService : IThumbnailService
         // A fresh generator is made per call and disposed only after the await completes, so
         // concurrent calls share no decoder state.
         using var generator = new FFThumbnailGenerator();
-        await generator.CreateThumbnailAsync(videoFile, outputFile, scale, ct).ConfigureAwait(false);
+        await generator.CreateThumbnailAsync(videoFile, outputFile, scale, ct, seekFraction).ConfigureAwait(false);
     }
 }
