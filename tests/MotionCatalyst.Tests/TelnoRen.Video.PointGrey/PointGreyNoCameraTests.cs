@@ -1,10 +1,12 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using TelnoRen.Model.ProgramSettings.Program;
 using TelnoRen.Services.Logging;
 using TelnoRen.Video.Common;
 using TelnoRen.Video.Interfaces;
 using TelnoRen.Video.PointGrey;
+using TelnoRen.Video.PointGrey.Interop;
 using Xunit;
 using VideoException = MelraLin.Video.Common.VideoException;
 
@@ -44,6 +46,26 @@ namespace MotionCatalyst.Tests.TelnoRenVideoPointGrey
 
             Assert.Equal("Failed to convert from " + VideoPixelFormat.Bayer8_RGGB + " to " + VideoPixelFormat.Bgr24, ex.Message);
             Assert.Equal("PointGreyInitialize.Initialize", ex.InnerException.Message);
+        }
+
+        [Fact]
+        public void A_camera_ip_address_with_a_zero_octet_keeps_all_four_octets_when_read_and_written_back()
+        {
+            var native = Marshal.AllocHGlobal(4);
+            try
+            {
+                Marshal.Copy(new byte[] { 10, 0, 0, 1 }, 0, native, 4);
+                var address = Marshal.PtrToStructure<fc2IPAddress>(native);
+                Marshal.Copy(new byte[4], 0, native, 4);
+                Marshal.StructureToPtr(address, native, false);
+                var written = new byte[4];
+                Marshal.Copy(native, written, 0, 4);
+                Assert.Equal(new byte[] { 10, 0, 0, 1 }, written);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(native);
+            }
         }
     }
 }
