@@ -75,9 +75,9 @@ namespace TelnoRen.ViewModel.Settings.Hardware
             // new length unit re-expresses the same gap in that unit.
             sensorPlateLayoutSettingsModel
                 .GetCustomPlaybackGap((TelnoRen.Model.Interfaces.ViewPort)analysisEntryPressureAndStance.ViewPort)
+                .DistinctUntilChanged()
                 .CombineLatest(settingsModel.General.GetSavedObservable(), (customGap, _) => customGap)
                 .ObserveOn(schedulers.UiDispatcher)
-                .DistinctUntilChanged()
                 .Subscribe(
                     v =>
                     {
