@@ -63,6 +63,8 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.Calibration
             CameraHeading = camHeading;
             CameraAttitude = camAttitude;
 
+            _sensorPlateVersionWithLayout = GetSensorPlateVersionWithLayout();
+
             (_identifier.ViewPort == ViewPortEnum.A ? _calibrationModel.CalibrationProgressViewPortA : _calibrationModel.CalibrationProgressViewPortB)
                 .Connect()
                 .ObserveOn(schedulers.UiDispatcher)
@@ -71,8 +73,6 @@ namespace TelnoRen.ViewModel.Analysis.DataVisuals.Calibration
                 .CombineLatest(calibrationModel.CalibrationStatus, (progress, status) => (progress, status))
                 .Subscribe(res => HandleProgress(res.progress, res.status))
                 .AddTo(_subscriptions);
-
-            _sensorPlateVersionWithLayout = GetSensorPlateVersionWithLayout();
 
             _cornerMarkers.Connect().ObserveOn(schedulers.UiDispatcher).Bind(out _markers).SubCatchLog().AddTo(_subscriptions);
             _calibrationInProgress = _calibrationModel.CalibrationStatus

@@ -64,6 +64,10 @@ public sealed class CalibrationViewPortVM : ReactiveObject, ICalibrationViewPort
         CameraHeading = cameraHeading;
         CameraAttitude = cameraAttitude;
 
+        // This must be assigned before any progress can reach HandleCalibration, which reads the
+        // latest plate layout.
+        _sensorPlateVersionWithLayout = GetSensorPlateVersionWithLayout();
+
         // i'm doing the following subscriptions manually because DynamicData does not retain the order of
         // points which is incredibly important for calculating the correct calibration. Issue can be reproduced
         // by moving the correct points around a lot and seeing if the calibration ends up finishing with all
@@ -79,10 +83,6 @@ public sealed class CalibrationViewPortVM : ReactiveObject, ICalibrationViewPort
             .CombineLatest(calibrationModel.CalibrationStatus, (progress, status) => (progress, status)))
             .Subscribe(res => HandleProgress(res.progress, res.status))
             .AddTo(_subscriptions);
-
-        // This must be assigned before any progress can reach HandleCalibration, which reads the
-        // latest plate layout.
-        _sensorPlateVersionWithLayout = GetSensorPlateVersionWithLayout();
 
         _cornerMarkers.Connect()
             .ObserveOn(schedulers.UiDispatcher)
