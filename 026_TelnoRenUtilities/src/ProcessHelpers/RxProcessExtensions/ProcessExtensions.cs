@@ -50,11 +50,9 @@ namespace TelnoRen.Utilities.ProcessHelpers.RxProcessExtensions
             // Connect; the process must not already be started.
             return Observable.Using(() =>
                     {
-                        // Redirecting streams requires UseShellExecute to be false, and
-                        // EnableRaisingEvents is needed for the Exited event used below.
+                        // Redirecting streams requires UseShellExecute to be false.
                         process.StartInfo.CreateNoWindow = true;
                         process.StartInfo.UseShellExecute = false;
-                        process.EnableRaisingEvents = true;
                         // Redirect requested standard streams
                         process.StartInfo.RedirectStandardError = true;
                         process.StartInfo.RedirectStandardOutput = true;
@@ -147,14 +145,13 @@ namespace TelnoRen.Utilities.ProcessHelpers.RxProcessExtensions
 
                             if (started)
                             {
-                                process.Refresh();
-                                // Reading is begun only if the process is still running after the
-                                // refresh.
-                                if (!process.HasExited)
-                                {
-                                    process_.BeginOutputReadLine();
-                                    process_.BeginErrorReadLine();
-                                }
+                                // Reading is begun even if the process has already exited, as its
+                                // output stays buffered in the pipes.
+                                process_.BeginOutputReadLine();
+                                process_.BeginErrorReadLine();
+                                // Raised only now, so the wait in the Exited handler above also waits
+                                // for the readers; an exit before this still raises Exited.
+                                process_.EnableRaisingEvents = true;
                             }
 
                             return subscriptions;
