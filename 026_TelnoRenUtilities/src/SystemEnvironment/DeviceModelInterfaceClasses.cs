@@ -75,16 +75,12 @@ namespace TelnoRen.Utilities.SystemEnvironment
             }
         }
 
-        /// <summary>
-        /// Unlike the other groups, this one tests the Net setup class GUID against the device's
-        /// interface GUIDs, so it matches only devices whose interface list contains that value.
-        /// </summary>
         public ReadOnlyCollection<DeviceInfo> NetworkAdapters
         {
             get
             {
                 return
-                    _devices.Where(d => d.DeviceInterfaceGuids.Contains(DeviceSetupClasses.Net.Guid)).ToList()
+                    _devices.Where(d => d.DeviceInterfaceGuids.Contains(DeviceInterfaceClasses.Net.Guid)).ToList()
                         .AsReadOnly();
             }
         }
