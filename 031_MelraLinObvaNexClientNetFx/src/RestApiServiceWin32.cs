@@ -134,8 +134,8 @@ namespace MelraLin.ObvaNex.Client.NetFx
                 {
                     IRestResponse response = await client.ExecuteTaskAsync(request, cancellationToken);
 
-                    // Deserialization failures thrown here are not ApiResponseException-filtered,
-                    // so the general catch below wraps them in a second ApiResponseException.
+                    // Deserialization failures arrive as an ApiResponseException carrying the
+                    // response, which is passed on unwrapped.
                     return GetApiResponse<T>(client, response, request);
                 }
             }
@@ -149,6 +149,11 @@ namespace MelraLin.ObvaNex.Client.NetFx
             {
                 // This may hide the real cancellation exception, making it difficult to determine if it was cancel or not
                 if (ex.InnerException is OperationCanceledException) { throw ex.InnerException; }
+                throw;
+            }
+            catch (ApiResponseException ex)
+            {
+                _logger.Error(ex, "RequestAsync<T>(): Failed");
                 throw;
             }
             catch (Exception ex)
