@@ -113,11 +113,22 @@ namespace MotionCatalyst.Hive
 		#endregion
 
 		/// <summary>
-		/// Runs after every SetValue or DeleteValue on any of the values. It writes out the whole
-		/// DTO that was loaded at construction.
+		/// Runs after every SetValue or DeleteValue on any of the values. It copies the current
+		/// values into the DTO and writes the whole DTO out.
 		/// </summary>
 		private void OnValueChanged()
 		{
+			this._dto.ApplicationPath = this._applicationPath.GetValue();
+			this._dto.DatabaseFilePathRedirect = this._databaseFilePathRedirect.GetValue();
+			this._dto.DatabasePath = this._databasePath.GetValue();
+			this._dto.DataPath = this._dataPath.GetValue();
+			this._dto.Install = this._install.GetValue();
+			this._dto.LastVerifiedTime = this._lastVerifiedTime.GetValue();
+			this._dto.ManufacturerName = this._manufacturerName.GetValue();
+			this._dto.Path = this._path.GetValue();
+			this._dto.SourceDir = this._sourceDir.GetValue();
+			this._dto.TempDirRedirect = this._tempDirRedirect.GetValue();
+			this._dto.Version = this._version.GetValue();
 			this.Save(this._dto);
 		}
 
