@@ -11,7 +11,7 @@ namespace MotionCatalyst.Tests.Utilities
         private static async Task<bool> EchoReportsItsOutput()
         {
             var source = new Process { StartInfo = new ProcessStartInfo("/bin/echo", "out") }.CreateConnectableObservable();
-            var lines = source.Synchronize().Select(o => o.Data).ToList().ToTask();
+            var lines = source.Select(o => o.Data).ToList().ToTask();
             source.Connect();
             return (await lines).Contains("out");
         }

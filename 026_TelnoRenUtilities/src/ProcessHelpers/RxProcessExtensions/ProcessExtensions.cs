@@ -65,6 +65,9 @@ namespace TelnoRen.Utilities.ProcessHelpers.RxProcessExtensions
                     }, process_ =>
                         Observable.Create<ProcessOutputItem>(observer =>
                         {
+                            // Output and error lines arrive on two reader threads; the observer
+                            // gets them one at a time.
+                            observer = Observer.Synchronize(observer);
                             var subscriptions = new CompositeDisposable();
                             // Create standard output observable
                             var output_ = process_.CreateStandardOutputObservable();
