@@ -357,12 +357,17 @@ public sealed class StationDeviceListVM : ReactiveObject, IStationDeviceListVM
                                   || vm.DescAndDevices.Devices.OfType<IPressurePadDevice>()
                                          .Any(pp => s.PressurePadIdentifiers.Contains(pp.Identifier.ToStringId())))
                         .ToList();
-                    var detectedIds = detected.SelectMany(vm => vm.DescAndDevices.Devices.OfType<IForcePlateDevice>().Select(fp => fp.Identifier.ToStringId())
-                        .Concat(vm.DescAndDevices.Devices.OfType<IPressurePadDevice>().Select(pp => pp.Identifier.ToStringId()))).ToHashSet();
+                    var detectedIds = detected
+                        .SelectMany(vm => vm.DescAndDevices.Devices.OfType<IForcePlateDevice>()
+                                              .Select(fp => fp.Identifier.ToStringId())
+                                              .Concat(vm.DescAndDevices.Devices.OfType<IPressurePadDevice>()
+                                                          .Select(pp => pp.Identifier.ToStringId())))
+                        .ToHashSet();
                     // A station with any assigned device undetected is not ready, even though it
                     // has assignments.
-                    return detected.Count > 0 && s.ForcePlateIdentifiers.Concat(s.PressurePadIdentifiers).All(detectedIds.Contains)
-                        && detected.All(vm => vm.IsCalibrated == ThreeState.Success);
+                    return detected.Count > 0
+                           && s.ForcePlateIdentifiers.Concat(s.PressurePadIdentifiers).All(detectedIds.Contains)
+                           && detected.All(vm => vm.IsCalibrated == ThreeState.Success);
                 });
                 IsAllStationsReady = any;
             })
