@@ -57,13 +57,13 @@ namespace MelraLin.Video.IDS
 
                 Log.Video.Info($"Initialized uEye SDK, Version: {version}");
 
-                // An outdated driver only sets Error and logs. The unconditional assignment below
-                // still reports it as initialized.
+                // An outdated driver sets Error, logs and reports the loader as not initialized.
                 if (new Version(major, minor, build) < UEyeHelpers.MinimumSupportedVersion)
                 {
                     _initialized = false;
                     _error.Value = "Please install a newer version of the IDS uEye driver, download the latest version from https://vendor.example/drivers";
                     Log.Video.Warn(_error.Value);
+                    return false;
                 }
 
                 _initialized = true;
