@@ -25,10 +25,6 @@ public sealed class CustomRatingControl : Rating
     private void HandleUnloaded(object sender, RoutedEventArgs e)
     {
         PreviewMouseDown -= Rating_OnMouseDownEvent;
-        Loaded -= HandleLoaded;
-        // After the first unload it never subscribes again, so re-adding the control to the tree
-        // leaves the reset-to-zero click disabled.
-        Unloaded -= HandleUnloaded;
     }
 
     private void Rating_OnMouseDownEvent(object sender, MouseButtonEventArgs args)
