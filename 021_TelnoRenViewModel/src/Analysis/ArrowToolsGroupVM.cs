@@ -40,9 +40,12 @@ namespace TelnoRen.ViewModel.Analysis
             get => _selectedTool;
             set
             {
+                // A null value (a combo box clears its selection) is ignored, so a tool stays
+                // selected.
+                if (value is null)
+                    return;
                 SetValue(ref _selectedTool, value);
-                // Raised on every assignment, even when the value is unchanged; assigning null
-                // throws here.
+                // Raised on every assignment, even when the value is unchanged.
                 SelectedToolChanged(_selectedTool!.Tool);
             }
         }

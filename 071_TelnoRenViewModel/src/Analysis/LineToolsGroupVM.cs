@@ -37,9 +37,12 @@ namespace TelnoRen.ViewModel.Analysis
             get => _selectedTool;
             set
             {
+                // A null value (a combo box clears its selection) is ignored, so a tool stays
+                // selected.
+                if (value is null)
+                    return;
                 this.RaiseAndSetIfChanged(ref _selectedTool, value);
-                // Raised on every set, even when the value is unchanged, and fails if the value
-                // set is null.
+                // Raised on every set, even when the value is unchanged.
                 SelectedToolChanged(_selectedTool.Tool);
             }
         }
