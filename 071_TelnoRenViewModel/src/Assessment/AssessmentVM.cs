@@ -186,17 +186,17 @@ public class AssessmentVM : ReactiveObject, IAssessmentVM, IDisposable
     {
         switch (currentState)
         {
-        // Leaving non-replay analysis for buffering records the current view mode so it can be
-        // restored later.
-        case SystemStateEnum.Buffering:
+        // Starting capture (buffering) from non-replay analysis records the current view mode so
+        // it can be restored later.
+        case SystemStateEnum.Capture:
             if (_analysisModeVM.Mode == AnalysisModeEnum.Playback)
             {
                 MultiView.PreviousPlaybackMode = MultiView.AnalysisViewMode;
             }
             _analysisModeVM.Mode = AnalysisModeEnum.Buffering;
             break;
-        // Entering capture stops it immediately, and analysis is disabled.
-        case SystemStateEnum.Capture:
+        // Ending the session stops any capture, and analysis is disabled.
+        case SystemStateEnum.Initialized:
             _systemStateModel.StopCapture();
             _analysisModeVM.Mode = AnalysisModeEnum.Neutral;
             break;
@@ -303,11 +303,15 @@ public class AssessmentVM : ReactiveObject, IAssessmentVM, IDisposable
                 _workModel.StartWorkSession(SessionModeEnum.Assessment);
             });
         });
+        _workModel.TakeOpened += HandleWorkspaceTakeOpened;
+        _workModel.TakeClosed += HandleWorkspaceTakeClosed;
+        _systemStateModel.SystemStateChanged += HandleWorkspaceSystemStateChanged;
+        _workModel.WorkSessionEnding += HandleWorkspaceWorkSessionEnding;
     }
 
     /// <summary>
-    /// The derived properties and the child view-models that implement IDisposable are released,
-    /// once only.
+    /// The workspace handlers are detached, and the derived properties and the child view-models
+    /// that implement IDisposable are released, once only.
     /// </summary>
     public void Dispose()
     {
@@ -316,6 +320,10 @@ public class AssessmentVM : ReactiveObject, IAssessmentVM, IDisposable
             return;
         }
         _isDisposed = true;
+        _workModel.TakeOpened -= HandleWorkspaceTakeOpened;
+        _workModel.TakeClosed -= HandleWorkspaceTakeClosed;
+        _systemStateModel.SystemStateChanged -= HandleWorkspaceSystemStateChanged;
+        _workModel.WorkSessionEnding -= HandleWorkspaceWorkSessionEnding;
         ((IDisposable)_isCapturingProp).Dispose();
         ((IDisposable)_isBufferingProp).Dispose();
         ((IDisposable)_isPlayingProp).Dispose();
