@@ -53,6 +53,12 @@ public class BookmarkPresetTests
         Assert.NotSame(BookmarkPresets.Baseball.BaseballBatting3PointsPreset, BookmarkPresets.Softball.SoftballBatting3PointsPreset);
     }
 
+    [Fact]
+    public void GolfDrill_IsNotNamedAsTheDynamicBalancePreset()
+    {
+        Assert.NotEqual(BookmarkPresets.Fitness.DynamicBalance.Name, BookmarkPresets.Golf.GolfDrillPreset.Name);
+    }
+
     public static TheoryData<BookmarksPreset> AllPresets => new()
     {
         BookmarkPresets.Generic.Generic3PointsPreset,

@@ -7,10 +7,9 @@ namespace TelnoRen.Model.Interfaces.Analysis.Bookmarks.Presets;
 public sealed class GolfDrillPreset : BookmarksPreset
 {
     /// <summary>
-    /// This preset carries the name "Dynamic Balance", the same as DynamicBalancePreset, so Name
-    /// alone does not tell the two apart; only the type IDs differ.
+    /// The same two-point window as DynamicBalancePreset, under its own name and type IDs.
     /// </summary>
-    internal GolfDrillPreset() : base("Dynamic Balance", new[] { StartOfDrillStatic, EndOfDrillStatic }, new[] { TotalStatic })
+    internal GolfDrillPreset() : base("Golf Drill", new[] { StartOfDrillStatic, EndOfDrillStatic }, new[] { TotalStatic })
     {
     }
 
