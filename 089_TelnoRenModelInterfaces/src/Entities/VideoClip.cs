@@ -118,7 +118,7 @@ public class VideoClip : EntityBaseClass, IVideoClipInfo
 
     public virtual string ThumbnailFilePath { get; set; }
     /// <summary>
-    /// Column value: a path under BaseDir is stored relative, any other path is stored as null.
+    /// Column value: a path under BaseDir is stored relative, any other path is stored absolute.
     /// Reading back, a relative value is resolved against BaseDir and a rooted one kept as is.
     /// </summary>
     [Property(@"ThumbnailFilePath")]
@@ -126,7 +126,7 @@ public class VideoClip : EntityBaseClass, IVideoClipInfo
     {
         get => ThumbnailFilePath?.IsSubPathOf(BaseDir.FullName) is true
             ? ThumbnailFilePath.RelativeToDir(BaseDir)
-            : null;
+            : ThumbnailFilePath;
 
         set => ThumbnailFilePath = value is null || Path.IsPathRooted(value)
             ? value
@@ -135,14 +135,14 @@ public class VideoClip : EntityBaseClass, IVideoClipInfo
 
     public virtual string VideoFilePath { get; set; }
     /// <summary>
-    /// Same rule as the thumbnail: paths outside BaseDir are not persisted.
+    /// Same rule as the thumbnail: paths outside BaseDir are persisted absolute.
     /// </summary>
     [Property(@"VideoFilePath")]
     public virtual string VideoFilePathRaw
     {
         get => VideoFilePath?.IsSubPathOf(BaseDir.FullName) is true
             ? VideoFilePath.RelativeToDir(BaseDir)
-            : null;
+            : VideoFilePath;
 
         set => VideoFilePath = value is null || Path.IsPathRooted(value)
             ? value

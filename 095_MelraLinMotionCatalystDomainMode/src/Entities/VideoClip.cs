@@ -102,11 +102,11 @@ namespace MelraLin.MotionCatalyst.DomainModel.Entities
         [Property(nameof(ThumbnailFilePath))]
         public virtual string ThumbnailFilePathRaw
         {
-            // Only paths under BaseDir are written, as relative paths; any other path, including
-            // an absolute path outside BaseDir, is stored as null.
+            // Paths under BaseDir are written as relative paths; any other path is stored as it
+            // is, absolute.
             get => ThumbnailFilePath?.IsSubPathOf(BaseDir.FullName) == true
                 ? ThumbnailFilePath.RelativeToDir(BaseDir)
-                : null;
+                : ThumbnailFilePath;
 
             // Relative values read back are resolved against BaseDir; rooted values and null pass
             // through unchanged.
@@ -124,11 +124,11 @@ namespace MelraLin.MotionCatalyst.DomainModel.Entities
         [Property(nameof(VideoFilePath))]
         public virtual string VideoFilePathRaw
         {
-            // A video path outside BaseDir is stored as null, so the clip loses its path after a
+            // A video path outside BaseDir is stored absolute, so the clip keeps its path after a
             // round trip.
             get => VideoFilePath?.IsSubPathOf(BaseDir.FullName) == true
                 ? VideoFilePath.RelativeToDir(BaseDir)
-                : null;
+                : VideoFilePath;
 
             // A relative stored value such as "a/b.mp4" becomes BaseDir plus "a/b.mp4".
             set => VideoFilePath = value == null || IsPathRooted(value)

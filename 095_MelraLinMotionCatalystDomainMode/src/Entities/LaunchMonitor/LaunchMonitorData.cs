@@ -77,8 +77,7 @@ namespace MelraLin.MotionCatalyst.DomainModel.Entities.LaunchMonitor
         [Property(nameof(BallTrajectoryFilePath))]
         public virtual string BallTrajectoryFilePathRaw
         {
-            // As with video paths, only files under BaseDir are stored, as relative paths, and
-            // others become null.
+            // Only files under BaseDir are stored, as relative paths, and others become null.
             get => BallTrajectoryFilePath?.IsSubPathOf(BaseDir.FullName) == true
                 ? BallTrajectoryFilePath.RelativeToDir(BaseDir)
                 : null;
