@@ -16,9 +16,8 @@ public static class Length2dExtensions
 
     public static Length2d RotateAround(this Length2d pointToRotate, Length2d centerPoint, Angle angleCCW)
     {
-        // The rotation applies angleCCW plus 180°. Example: 0° around the origin maps (1,0) to
-        // (-1,0).
-        var angleRad = (angleCCW + Angle.FromDegrees(180)).Radians;
+        // Example: 90° around (1,1) maps (2,1) to (1,2).
+        var angleRad = angleCCW.Radians;
         var cosTheta = Math.Cos(angleRad);
         var sinTheta = Math.Sin(angleRad);
         var relative = pointToRotate - centerPoint;

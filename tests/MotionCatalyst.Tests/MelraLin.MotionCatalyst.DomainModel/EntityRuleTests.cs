@@ -1,6 +1,7 @@
 using MelraLin.MotionCatalyst.DomainModel.Entities.Bookmarks;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
 using MelraLin.MotionCatalyst.DomainModel.Protocol;
+using MelraLin.MotionCatalyst.DomainModel.Types;
 using Xunit;
 
 namespace MotionCatalyst.Tests.DomainModel;
@@ -39,5 +40,20 @@ public class TakeEntityRuleTests
     {
         var text = new ApplicationVersion { Record = "5.1", Export = "5.2" }.ToString();
         Assert.Equal($"Application version:{Environment.NewLine} - Record: 5.1{Environment.NewLine} - Export: 5.2{Environment.NewLine}", text);
+    }
+}
+
+/// <summary>
+/// Turning a point in the plane about a centre.
+/// </summary>
+public class Length2dRotationTests
+{
+    [Fact]
+    public void RotateAround_TurnsTheOffsetFromTheCentreByTheAngle()
+    {
+        var rotated = Length2d.FromMeters(2, 1).RotateAround(Length2d.FromMeters(1, 1), UnitsNet.Angle.FromDegrees(90));
+
+        Assert.Equal(1, rotated.X.Meters, 9);
+        Assert.Equal(2, rotated.Y.Meters, 9);
     }
 }
