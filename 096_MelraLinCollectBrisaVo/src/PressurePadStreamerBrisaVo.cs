@@ -597,7 +597,7 @@ public sealed class PressurePadStreamerBrisaVo : PressurePadStreamerBase
                 // The batch is stamped at the midpoint of the two clock reads, e.g. reads at 100
                 // ms and 104 ms give 102 ms.
                 var batchAroundReadTimeStamp = TimeSpan.FromTicks((read1 + read2).Ticks / 2);
-                if (batchListCopy == null || batchListCopy.Length == 0)
+                if (batchListCopy == null || batchListCopy.Length == 0 || batchListCopy[0] == null)
                 {
                     // An empty read still lets an ongoing run of dropped batches reach its grace
                     // period and be reported.
@@ -605,7 +605,9 @@ public sealed class PressurePadStreamerBrisaVo : PressurePadStreamerBase
                     return Array.Empty<RawPressureSample>();
                 }
 
-                var batchListCopyCount = batchListCopy.Length;
+                // It's a null-terminated list: a device that has stopped ends its batch with null,
+                // which is no frame.
+                var batchListCopyCount = batchListCopy[^1] == null ? batchListCopy.Length - 1 : batchListCopy.Length;
                 // The device answers again.
                 _restartsWithoutData = 0;
                 var lastFrame = batchListCopy[batchListCopyCount - 1];

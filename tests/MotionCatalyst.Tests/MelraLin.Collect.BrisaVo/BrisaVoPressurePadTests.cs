@@ -164,6 +164,19 @@ namespace MotionCatalyst.Tests.Collect.BrisaVo
             Assert.Equal(2, streamer.Read().Count);
         }
 
+        [Fact]
+        public void A_batch_ended_by_the_null_of_a_stopped_device_gives_its_frames_without_an_error()
+        {
+            var pad = new ScriptedPad();
+            pad.Batches.Enqueue([.. Batch(0, 10), null]);
+            using var streamer = Measuring(pad, Pad(), 100, 104);
+            var errors = new List<PressurePadErrorType>();
+            streamer.Error += (_, args) => errors.Add(args.Error.Error);
+
+            Assert.Equal(new double[] { 92, 102 }, streamer.Read().Select(s => s.Time.TotalMilliseconds));
+            Assert.Empty(errors);
+        }
+
         public static TheoryData<string, Exception[], Type, PPDeviceState, PressurePadErrorType?> ConnectOutcomes => new()
         {
             { "answers", [], null, PPDeviceState.Idle, null },
