@@ -42,9 +42,9 @@ namespace TelnoRen.Communication.Versioning
                 Log.General.Info("Checking for newer TelnoRen version.");
                 using (ProfilingHelper.Create(null, "CheckForNewVersionAsync send request"))
                 {
-                    // The download starts on a pool task, so exceptions thrown by
-                    // DownloadStringAsync there are not caught by this try block.
-                    Task.Factory.StartNew(() => _web.DownloadStringAsync(new Uri(CurrentVersionFileURL, UriKind.Absolute)));
+                    // Started on the calling thread, so the completion (and the dialog it may
+                    // show) comes back on that thread's context, e.g. the UI thread.
+                    _web.DownloadStringAsync(new Uri(CurrentVersionFileURL, UriKind.Absolute));
                 }
             }
             catch (System.Exception ex)
