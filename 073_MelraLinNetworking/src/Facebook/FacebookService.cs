@@ -32,16 +32,15 @@ namespace MelraLin.Networking.Facebook
                 throw new ArgumentNullException(nameof(scopes));
             }
 
-            // The verbatim literal keeps the line breaks and indentation inside the URI text.
+            // The auth code is exchanged for the user's access token at the Graph API token endpoint.
             using (var client = new HttpClient()) {
-                var uri = @"https://www.facebook.com/dialog/oauth?
-            client_id=" + credentialsApp.ClientID + @"
-            &redirect_uri=" + redirectPath +
-                        @"
-            &response_type=code";
+                var uri = "https://graph.facebook.com/oauth/access_token?client_id=" + Uri.EscapeDataString(credentialsApp.ClientID) +
+                          "&redirect_uri=" + Uri.EscapeDataString(redirectPath) +
+                          "&client_secret=" + Uri.EscapeDataString(credentialsApp.ClientSecret) +
+                          "&code=" + Uri.EscapeDataString(authCode);
 
 
-                // authCode and scopes are checked or accepted but not placed in the request.
+                // scopes are accepted but not placed in the request: they were asked for at the login dialog.
                 using (var response = await client.GetAsync(uri, cancellationToken))
                 {
                     if (response.IsSuccessStatusCode)
