@@ -48,10 +48,9 @@ namespace MelraLin.Networking.Facebook
                         var responsePayload = await response.Content.ReadAsStringAsync();
                         var parsed = JsonConvert.DeserializeObject<FacebookConfirmIdentityResponse>(responsePayload);
 
-                        // Adds ExpiresIn seconds to now, then subtracts the current time of day.
-                        // Now at 14:00 with 3600 seconds gives 15:00 minus 14:00, so 01:00 of the
-                        // same date.
-                        var expires = DateTime.Now.AddSeconds(parsed.ExpiresIn).Subtract(DateTime.Now.TimeOfDay);
+                        // The token expires ExpiresIn seconds from now: at 14:00 with 3600 seconds,
+                        // at 15:00.
+                        var expires = DateTime.Now.AddSeconds(parsed.ExpiresIn);
 
                         // TokenType is passed as the scope of the returned credentials.
                         return new FacebookCredentialsUser(parsed.AccessToken, expires, parsed.TokenType);
