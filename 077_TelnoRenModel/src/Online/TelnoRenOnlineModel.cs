@@ -393,7 +393,7 @@ namespace TelnoRen.Model.Online
                 case MelraLin.DomainModel.Core.ClubTypeEnum.SwedgeLobLob:
                     return ClubType.SandWedge;
                 case MelraLin.DomainModel.Core.ClubTypeEnum.Wedge:
-                    return ClubType.Other; // Hybrid3: 052's ClubType has no hybrid
+                    return ClubType.PitchWedge;
                 default:
                     return ClubType.Unknown; // LocalOnly: 052's ClubType has no such member
             }
