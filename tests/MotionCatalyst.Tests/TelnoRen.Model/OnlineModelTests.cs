@@ -1,9 +1,13 @@
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using System.Reflection;
 using MelraLin.DomainModel.Core;
 using MelraLin.MotionCatalyst.Contexts.Interfaces.Persistence;
+using MelraLin.MotionCatalyst.DomainModel;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Golf;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
 using MelraLin.MotionCatalyst.Services.Files.Interfaces;
+using MelraLin.ObvaNex.Dto;
 using MelraLin.ObvaNex.Dto.Enums;
 using MotionCatalyst.Settings.Program;
 using MotionCatalyst.Tests.TelnoRenViewModel;
@@ -12,13 +16,14 @@ using TelnoRen.Model.Interfaces.Analytics;
 using TelnoRen.Model.Interfaces.FeatureFlags.Categories;
 using TelnoRen.Model.Interfaces.State;
 using TelnoRen.Model.Online;
+using TelnoRen.Model.Persistence.Cache;
 using TelnoRen.Model.State;
 using Xunit;
 
 namespace MotionCatalyst.Tests.TelnoRenModel;
 
 /// <summary>
-/// The online model, with no service reached.
+/// The online model (no service reached) and the online cache that follows its sign-in.
 /// </summary>
 public sealed class OnlineModelTests
 {
@@ -34,5 +39,21 @@ public sealed class OnlineModelTests
         var clubType = getClubType.Invoke(NewOnlineModel(), [new Take { Club = new Club { Name = "Wedge", Type = ClubTypeEnum.Wedge } }]);
 
         Assert.Equal(ClubType.PitchWedge, clubType);
+    }
+
+    [Fact]
+    public void A_cache_read_that_ends_after_sign_out_leaves_the_recordings_empty()
+    {
+        var pendingRead = new Subject<List<RecordingDto>>();
+        var store = Fake.Of<IKeyValueStore>(("GetObject", (Func<object?[], object?>)(a =>
+            ((string)a[0]!).EndsWith("Recordings") ? pendingRead : Observable.Never<List<CacheableInboxMessage>>())));
+        var online = NewOnlineModel();
+        using var cache = new OnlineCacheModel(online, store);
+
+        typeof(ObvaNexLoginModel).GetProperty(nameof(ObvaNexLoginModel.UserProfile))!.SetValue(online.LoginModel, new UserProfileDto { UserId = 7 });
+        online.LoginModel.LogOut(clearCredentials: false);
+        pendingRead.OnNext([new RecordingDto { Id = 1 }]);
+
+        Assert.Empty(cache.OnlineRecordingsCache.Items);
     }
 }

@@ -38,14 +38,15 @@ namespace TelnoRen.Model.Persistence.Cache
                     {
                         _currentOnlineUserID = dto.UserId;
                         // Each sign-in adds new subscriptions to _cd that are only released on
-                        // Dispose; a late read for an earlier user can still overwrite the lists.
+                        // Dispose; a late read for an earlier user is dropped when it arrives.
                         GetCacheForOnlineRecordings(dto.UserId);
                         GetCacheForInboxMessages(dto.UserId);
                     }
                     else
                     {
                         // Sign-out empties only the in-memory lists; the stored per-user entries
-                        // stay for the next sign-in.
+                        // stay for the next sign-in. No user is current, so a pending read is dropped.
+                        _currentOnlineUserID = 0;
                         _internalOnlineRecordingsCache.Clear();
                         _internalInboxMessagesCache.Clear();
                     }
@@ -69,6 +70,7 @@ namespace TelnoRen.Model.Persistence.Cache
                 .Catch(Observable.Return(new List<RecordingDto>()))
                 .Subscribe(dtos =>
                     {
+                        if (onlineUserID != _currentOnlineUserID) return;
                         // Clear and AddRange run in one Edit so subscribers see a single
                         // replacement instead of an empty list followed by the reloaded items.
                         _internalOnlineRecordingsCache.Edit(list =>
@@ -114,6 +116,7 @@ namespace TelnoRen.Model.Persistence.Cache
                 .Catch(Observable.Return(new List<CacheableInboxMessage>()))
                 .Subscribe(dtos =>
                 {
+                    if (onlineUserID != _currentOnlineUserID) return;
                     _internalInboxMessagesCache.Edit(list =>
                     {
                         list.Clear();
@@ -171,8 +174,7 @@ namespace TelnoRen.Model.Persistence.Cache
                     // Materialised with ToList so the list written to the store and the one placed
                     // in memory are the same snapshot, taken before the asynchronous write.
                     IEnumerable<RecordingDto> recordingDtos = _internalOnlineRecordingsCache.Items.Where(r => r.Id != recordingID).ToList();
-                    // Uses the user from the last sign-in, which after sign-out is still the
-                    // previous user's ID.
+                    // Uses the signed-in user's ID, which sign-out resets to 0.
                     _cd.Add(_store.InsertObject(GetRecordingsCacheKeyFromUserID(_currentOnlineUserID), recordingDtos)
                         .Subscribe(_ =>
                         {

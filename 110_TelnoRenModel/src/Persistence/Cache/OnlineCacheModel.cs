@@ -47,13 +47,14 @@ public sealed class OnlineCacheModel : IDisposable {
                .Subscribe(dto => {
                               // A null profile means logout. Only the in-memory lists are cleared;
                               // the blob entries remain, so the next login of the same user
-                              // restores them. _currentOnlineUserID keeps the last user's id.
+                              // restores them. _currentOnlineUserID goes to 0, so a pending read is dropped.
                               if (dto != null) {
                                   _currentOnlineUserID = dto.UserId;
                                   GetCacheForOnlineRecordings(dto.UserId);
                                   GetCacheForInboxMessages(dto.UserId);
                               }
                               else {
+                                  _currentOnlineUserID = 0;
                                   _internalOnlineRecordingsCache.Clear();
                                   _internalInboxMessagesCache.Clear();
                               }
@@ -71,6 +72,7 @@ public sealed class OnlineCacheModel : IDisposable {
             _cd.Add(_blobPersistence.BlobCache.GetObject<List<RecordingDto>>(key)
                                     .Catch(Observable.Return(new List<RecordingDto>()))
                                     .Subscribe(dtos => {
+                                                   if (onlineUserID != _currentOnlineUserID) return;
                                                    _internalOnlineRecordingsCache.Edit(list => {
                                                                                            list.Clear();
                                                                                            list.AddRange(dtos);
@@ -107,6 +109,7 @@ public sealed class OnlineCacheModel : IDisposable {
             _cd.Add(_blobPersistence.BlobCache.GetObject<List<CacheableInboxMessage>>(key)
                                     .Catch(Observable.Return(new List<CacheableInboxMessage>()))
                                     .Subscribe(dtos => {
+                                                   if (onlineUserID != _currentOnlineUserID) return;
                                                    _internalInboxMessagesCache.Edit(list => {
                                                                                         list.Clear();
                                                                                         list.AddRange(dtos);
@@ -156,7 +159,7 @@ public sealed class OnlineCacheModel : IDisposable {
             // are the same items.
             IEnumerable<RecordingDto> recordingDtos =
                 _internalOnlineRecordingsCache.Items.Where(r => r.Id != recordingID).ToList();
-            // The key uses the user of the most recent login. The view is updated only when the
+            // The key uses the signed-in user (0 after logout). The view is updated only when the
             // write completes. The surrounding catch covers only errors thrown while setting up
             // the write.
             _cd.Add(_blobPersistence.BlobCache.InsertObject(GetRecordingsCacheKeyFromUserID(_currentOnlineUserID), recordingDtos)
