@@ -27,8 +27,8 @@ public sealed partial class IdentifierWindow
         // Without a FadeOut resource the window never closes on its own.
         if (FindResource("FadeOut") is Storyboard fadeOut)
         {
-            fadeOut.Begin(this);
             fadeOut.Completed += FadeOutCompleted;
+            fadeOut.Begin(this);
         }
     }
 

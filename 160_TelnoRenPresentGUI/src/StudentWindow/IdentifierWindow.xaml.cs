@@ -33,10 +33,10 @@ namespace TelnoRen.Present.GUI.StudentWindow
             var fadeOut = FindResource("FadeOut") as Storyboard;
             if(fadeOut != null)
             {
-                fadeOut.Begin(this);
-                // Attached after Begin, which still works because Completed only fires once the
-                // 3-second timeline ends.
+                // Attached before Begin: the clock that Begin creates takes only the handlers
+                // present at that moment.
                 fadeOut.Completed += FadeOutCompleted;
+                fadeOut.Begin(this);
             }
         }
 
