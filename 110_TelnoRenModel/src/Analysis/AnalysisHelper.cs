@@ -12,8 +12,8 @@ namespace TelnoRen.Model.Analysis
             var analyzeData = new List<AnalyzeInfo1D>();
 
             // Each interior sample is built from its neighbours, so a series of n samples yields
-            // n-2 trios here; fewer than three samples leaves the list empty and the indexing
-            // below throws.
+            // n-2 trios here; fewer than three samples leaves the list empty, and it is returned
+            // as it is.
             for(var x = 1; x < data.Count - 1; x++)
             {
                 TimeSample<double> prevFrame = data[x-1];
@@ -23,6 +23,7 @@ namespace TelnoRen.Model.Analysis
                 var trioSample = new AnalyzeInfo1D(currFrame, prevFrame, nextFrame);
                 analyzeData.Add(trioSample);
             }
+            if(analyzeData.Count == 0) return analyzeData;
 
             var firstSample = analyzeData[0].Clone();
             var lastSample = analyzeData[analyzeData.Count - 1].Clone();

@@ -7,7 +7,7 @@ namespace TelnoRen.Model.Analysis.Utils;
 public static class AnalysisHelper
 {
     /// <summary>
-    /// Needs at least three samples: with fewer the loop adds nothing and list[0] throws.
+    /// With fewer than three samples the loop adds nothing and the empty list is returned.
     /// </summary>
     public static IList<AnalyzeInfo1D> CalculateAnalysisData(IList<TimeSample<double>> data)
     {
@@ -20,6 +20,7 @@ public static class AnalysisHelper
             var item = new AnalyzeInfo1D(current, previous, next);
             list.Add(item);
         }
+        if (list.Count == 0) return list;
 
         // The end samples have no neighbour on one side, so they copy their inner neighbour's
         // derived data and only take their own element and time. Output length equals input
