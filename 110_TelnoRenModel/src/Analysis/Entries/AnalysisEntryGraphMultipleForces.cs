@@ -183,7 +183,8 @@ namespace TelnoRen.Model.Analysis.Entries
             _graphs.Add(new AnalysisEntryGraphEntry(
                 TitleStatic,
                 graphParamsObs,
-                bookmarksModel.Bookmarks));
+                bookmarksModel.Bookmarks,
+                valueObs));
         }
 
         public override DynamicData.IObservableList<IAnalysisEntryGraphEntry> Graphs => _graphs;
