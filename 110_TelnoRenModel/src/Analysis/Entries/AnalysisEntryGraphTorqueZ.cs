@@ -135,9 +135,10 @@ namespace TelnoRen.Model.Analysis.Entries
                 factor = 1;
             }
 
-            // With no weight, ValueOrDefault yields the default Mass, so the division below works
-            // against a zero kilogram value.
-            var personWeightValue = personWeight.ValueOrDefault();
+            // Without a weight no per-kilogram curve can be built, so no graph is produced.
+            if (!personWeight.HasValue)
+                return Optional<GraphParams>.None;
+            var personWeightValue = personWeight.Value;
 
             // Range data is torque per kilogram, while horizontal data is raw torque.
             var rangeData = forcePlateView.Data.Select(f => new TimeSample<double>(f.Time,  factor * f.Mz.NewtonMeters / personWeightValue.Kilograms)).ToList();
@@ -163,7 +164,9 @@ namespace TelnoRen.Model.Analysis.Entries
                 factor = -1;
             }
 
-            var personWeightValue = personWeight.ValueOrDefault();
+            if (!personWeight.HasValue)
+                return Optional<GraphParams>.None;
+            var personWeightValue = personWeight.Value;
 
             var rangeData = forceAnalysis.Results.HasValue ? forceAnalysis.Results.Value.Select(f => new TimeSample<double>(f.Time,  factor * f.TorqueTotal.Z.NewtonMeters / personWeightValue.Kilograms)).ToList() : new List<TimeSample<double>>();
             // As in the plate-view path, horizontal data is raw torque.
