@@ -1,4 +1,5 @@
 using System;
+using MelraLin.WpfFramework.Dialogs;
 using TelnoRen.Common;
 using TelnoRen.Common.Commands;
 using TelnoRen.Common.Logging;
@@ -160,12 +161,13 @@ namespace TelnoRen.ViewModel.Analysis
 			}
 			catch(Exception)
 			{
-				// Failures are only logged at debug level; the user sees no message and the toggle
-				// is not reset here.
+				// The user is shown the message and the toggle is reset, as the system stays unarmed.
 				const string mssg = "Error enabling auto capture mode." + 
 									"\nVideo cameras connected to the system can not have the same name. " +
 									"Please go 'Main Menu' > 'Settings' > 'Cameras' and make sure that all cameras have different names.";
 				Log.Debug(mssg);
+				MessageDialog.Current.ShowErrorDialog("Auto capture failed", mssg);
+				ArmChecked = false;
 			}
 		}
 
