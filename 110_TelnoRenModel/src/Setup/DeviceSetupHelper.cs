@@ -44,14 +44,13 @@ internal static class DeviceSetupHelper
         {
             foreach (var pp in deviceLayout.PressurePads)
             {
-                // Unlike force plates, the pad's center position is always zeroed and the layout's
-                // center is not carried over.
+                // As for force plates, the layout's center position is carried over.
                 pressurePads.Add(
                     new PressurePadInfo(
                         pp,
                         pp.Address,
                         version.PressurePad,
-                        Length2d.Zero,
+                        pp.CenterPosition,
                         pp.Anchor,
                         Angle.Zero,
                         pp.Orientation,

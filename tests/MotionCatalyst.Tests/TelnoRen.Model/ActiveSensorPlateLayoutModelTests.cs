@@ -11,6 +11,8 @@ using TelnoRen.Model.Hardware;
 using TelnoRen.Model.Interfaces;
 using TelnoRen.Model.Interfaces.Station;
 using TelnoRen.Model.Station;
+using MelraLin.MotionCatalyst.DomainModel.Types;
+using TelnoRen.Model.Setup;
 using Xunit;
 
 namespace MotionCatalyst.Tests.TelnoRenModel;
@@ -69,5 +71,22 @@ public sealed class ActiveSensorPlateLayoutModelTests
         activeStation.OnNext(first);
         Assert.Equal(layout.DeviceLayoutId, model.ActiveLayoutId.Latest());
         Assert.Equal(layout.DeviceLayoutId, model.ActiveLayout.Latest()!.DeviceLayoutId);
+    }
+
+    [Fact]
+    public void A_device_setup_keeps_the_pressure_pad_position_of_the_layout()
+    {
+        var version = SensorPlateVersions.AllKnownVersions.First(v => v.PressurePad is not null && !v.Obsolete);
+        var layout = DeviceLayoutSettingFactory.Create(version);
+        layout.PressurePads[0].CenterPosition = Length2d.FromMeters(0.3, -0.2);
+        var versionSubject = new BehaviorSubject<ISensorPlateVersion>(version).CastToNonBlocking();
+        var versionModel = Fake.Of<ISensorPlateVersionModel>(("SensorPlateVersion", versionSubject), ("SelectedSensorPlateVersion", versionSubject));
+        var layoutModel = Fake.Of<IActiveSensorPlateLayoutModel>(("ActiveLayout", new BehaviorSubject<DeviceLayoutSetting>(layout).CastToNonBlocking()));
+
+        using var model = new TelnoRen.Model.Capture.BusinessLogic.DeviceSetupFromSettingsModel(versionModel, layoutModel);
+
+        DeviceSetup? setup = null;
+        using var sub = model.Setup.Subscribe(s => setup = s);
+        Assert.Equal(Length2d.FromMeters(0.3, -0.2), setup!.PressurePads.Single().CenterPosition);
     }
 }
