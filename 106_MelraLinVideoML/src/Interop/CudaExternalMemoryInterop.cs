@@ -122,7 +122,7 @@ public sealed class CudaExternalMemoryInterop : IDisposable
             }
 
             // The primary context is popped but its retain is kept for the device pointer's
-            // lifetime; Dispose destroys the external memory only.
+            // lifetime; Dispose frees the mapped buffer and destroys the external memory.
             CudaApi.CuCtxPopCurrent(out _);
             pushedOnOurContext = false;
 
@@ -159,6 +159,9 @@ public sealed class CudaExternalMemoryInterop : IDisposable
         {
             if (_externalMemory != nint.Zero)
             {
+                // The mapped buffer is freed before the external memory it maps is destroyed.
+                if (_devicePointer != nint.Zero)
+                    CudaApi.CuMemFree(_devicePointer);
                 CudaApi.CuDestroyExternalMemory(_externalMemory);
                 _externalMemory = nint.Zero;
             }
