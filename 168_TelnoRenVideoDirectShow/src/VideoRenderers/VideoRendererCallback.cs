@@ -210,13 +210,14 @@ namespace TelnoRen.Video.DirectShow.VideoRenderers
 
         /// <summary>
         /// Clearing the frame under the lock stops the element from keeping the last buffer
-        /// pointer.
+        /// pointer; the base class then breaks the pin connections.
         /// </summary>
         public override void Disconnect()
         {
             lock (_lockObj)
             {
                 VideoElement.UpdateFrame(null);
+                base.Disconnect();
             }
         }
 
