@@ -333,7 +333,7 @@ namespace TelnoRen.Video.IDS
             var range = new[] {dblMinExp, dblMaxExp, dblInterExp};
             fixed (double* r = range)
             {
-                nRet = uEye.is_Exposure(Handle, (uint) uEye.Command.EXPOSURE_CMD_GET_EXPOSURE_RANGE_MIN, r,
+                nRet = uEye.is_Exposure(Handle, (uint) uEye.Command.EXPOSURE_CMD_GET_EXPOSURE_RANGE, r,
                               (uint) (3*Marshal.SizeOf(dblMinExp)));
 
                 if (nRet != (int) uEye.Status.SUCCESS)
