@@ -13,25 +13,25 @@ namespace TelnoRen.Video.Ximea.Interop
         #region Constants
         // Return values
         public const int XI_OK = 0; // success, no error according to XI_RETURN
-        public const int XI_UNKNOWN_PARAM = 0; // Unknown parameter value (not supported or spelling error)
-        public const int XI_WRONG_PARAM_VALUE = 1; // Wrong parameter value	
+        public const int XI_UNKNOWN_PARAM = 100; // Unknown parameter value (not supported or spelling error)
+        public const int XI_WRONG_PARAM_VALUE = 101; // Wrong parameter value	
 
         // Wrong parameter type for xiSet/Get Param	
-        public const int XI_WRONG_PARAM_TYPE = 3;
+        public const int XI_WRONG_PARAM_TYPE = 103;
         // Wrong parameter size	
-        public const int XI_WRONG_PARAM_SIZE = 4;
+        public const int XI_WRONG_PARAM_SIZE = 104;
         // Input buffer too small
-        public const int XI_BUFFER_TOO_SMALL = 5;
+        public const int XI_BUFFER_TOO_SMALL = 105;
         // Parameter not supported
-        public const int XI_NOT_SUPPORTED_PARAM = 6;
+        public const int XI_NOT_SUPPORTED_PARAM = 106;
         // Parameter info not supported
-        public const int XI_NOT_SUPPORTED_PARAM_INFO = 7;
+        public const int XI_NOT_SUPPORTED_PARAM_INFO = 107;
         // Data format not supported
-        public const int XI_NOT_SUPPORTED_DATA_FORMAT = 8;
+        public const int XI_NOT_SUPPORTED_DATA_FORMAT = 108;
         // Read only parameter
-        public const int XI_READ_ONLY_PARAM = 9;
+        public const int XI_READ_ONLY_PARAM = 109;
         // No devices found
-        public const int XI_NO_DEVICES_FOUND = 0;
+        public const int XI_NO_DEVICES_FOUND = 56;
 
         // Image v1.0, see XI_IMG
         public const int SIZE_XI_IMG_V1 = 8;
