@@ -33,6 +33,7 @@ namespace MotionCatalyst.Settings.Capture
             UseCopDistributionShiftTrigger = false;
             ShowCopDistributionShiftOption = false;
             CountdownTriggerDuration = 10.s();
+            FreeMovementCaptureDuration = TimeSpan.FromSeconds(10);
         }
 
         public TimeSpan DurationBeforeTrigger { get; set; }

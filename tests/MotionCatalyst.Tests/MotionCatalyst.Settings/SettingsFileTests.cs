@@ -156,6 +156,12 @@ namespace MotionCatalyst.Tests.Settings
             Assert.Equal(0.015, loaded.Gap.Value.Meters, 9);
         }
 
+        [Fact]
+        public void The_stress_capture_settings_give_a_free_movement_capture_of_ten_seconds()
+        {
+            Assert.Equal(TimeSpan.FromSeconds(10), new MotionCatalyst.Settings.Capture.CaptureSettingsStress().FreeMovementCaptureDuration);
+        }
+
         [Theory]
         [InlineData(1.25, 1.25)]
         [InlineData(0, 1.0)]
