@@ -32,8 +32,8 @@ public abstract class CaptureSourceProblemHeuristicBase : ReactiveObject, ICaptu
 		// Only transitions into the detected state are logged, so a problem that stays detected
 		// across many Update calls logs once until it clears and returns.
 		_logWarningSub = this.WhenAnyValue(v => v.IsProblemDetected)
-			.Where(v => v)
 			.DistinctUntilChanged()
+			.Where(v => v)
 			.Subscribe(_ =>
 			{
 				global::MotionCatalyst.Logging.Log.Model.Warn(

@@ -53,6 +53,34 @@ public sealed class VideoDevicesModelTests
         Assert.Same(first.VideoSource, again.VideoSource);
     }
 
+    [Fact]
+    public void A_device_that_disconnects_again_after_reconnecting_logs_its_problem_again()
+    {
+        var connected = false;
+        var name = $"cam-{Guid.NewGuid()}";
+        var source = Fake.Of<TelnoRen.Model.Interfaces.ICaptureModelSourceWithConnection>(("Name", name), ("IsEnabled", true),
+            ("IsConnected", (Func<object?[], object?>)(_ => connected)));
+        var warnings = 0;
+        OnLogEventHandler onWarn = (message, _) => { if (message.Contains(name)) Interlocked.Increment(ref warnings); };
+        Log.OnWarn += onWarn;
+        try
+        {
+            using var heuristic = new TelnoRen.Model.Capture.ProblemHeuristic.NotConnectedHeuristic(source);
+            foreach (var (isConnected, second) in new[] { (false, 0), (true, 10), (false, 20) })
+            {
+                connected = isConnected;
+                heuristic.Update(default, TimeSpan.FromSeconds(second));
+            }
+        }
+        finally
+        {
+            Log.OnWarn -= onWarn;
+        }
+
+        // Each of the two disconnections is logged.
+        Assert.Equal(2, warnings);
+    }
+
     private sealed class Connectivity : IVideoDeviceConnectivityModel
     {
         public SourceList<VideoSourceIdentifier> Devices { get; } = new();

@@ -132,8 +132,8 @@ namespace TelnoRen.Model.Capture.ProblemHeuristic
 
             // Logs once per transition to detected; repeated true values do not log again.
             _logWarningSub = this.WhenAnyValue(v => v.IsProblemDetected)
-                .Where(v => v)
                 .DistinctUntilChanged()
+                .Where(v => v)
                 .Subscribe(_ =>
                 {
                     Log.Model.Warn($"{SourceName}: Problem detected, Severity: {Severity}, Description: {Description}");
