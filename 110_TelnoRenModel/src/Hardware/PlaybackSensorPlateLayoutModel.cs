@@ -94,10 +94,10 @@ namespace TelnoRen.Model.Hardware
 
             try
             {
-                // Subjects are disposed before the subscriptions that feed them.
+                // The subscriptions that feed the subjects are disposed before the subjects.
+                _subscriptions.Dispose();
                 _sensorPlateVersionWithLayoutA?.Dispose();
                 _sensorPlateVersionWithLayoutB?.Dispose();
-                _subscriptions.Dispose();
             }
             finally
             {

@@ -1,5 +1,8 @@
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using DynamicData;
+using DynamicData.Kernel;
 using MelraLin.Collect.Core.SensorPlate.Versions;
 using MelraLin.Utils.Extensions;
 using MelraLin.Utils.Rx;
@@ -9,6 +12,7 @@ using MotionCatalyst.Settings.Program;
 using MotionCatalyst.Tests.TelnoRenViewModel;
 using TelnoRen.Model.Hardware;
 using TelnoRen.Model.Interfaces;
+using TelnoRen.Model.Interfaces.Analysis;
 using TelnoRen.Model.Interfaces.Station;
 using TelnoRen.Model.Station;
 using MelraLin.MotionCatalyst.DomainModel.Types;
@@ -88,5 +92,23 @@ public sealed class ActiveSensorPlateLayoutModelTests
         DeviceSetup? setup = null;
         using var sub = model.Setup.Subscribe(s => setup = s);
         Assert.Equal(Length2d.FromMeters(0.3, -0.2), setup!.PressurePads.Single().CenterPosition);
+    }
+
+    [Fact]
+    public void A_take_update_queued_when_the_playback_layout_model_is_disposed_does_not_throw()
+    {
+        var scheduler = new HistoricalScheduler();
+        var activeAnalysisB = new Subject<Optional<ITakeAnalysis>>();
+        // Releasing viewport A's feed runs the queued viewport B update, as the default scheduler's thread may
+        // while Dispose is under way.
+        var playback = Fake.Of<IAnalysisPlaybackModel>(
+            ("ActiveAnalysisA", Observable.Create<Optional<ITakeAnalysis>>(_ => () => scheduler.Start())),
+            ("ActiveAnalysisB", activeAnalysisB));
+        var model = new PlaybackSensorPlateLayoutModel(new Lazy<IAnalysisPlaybackModel>(() => playback), Fake.Of<ISchedulers>(("Default", scheduler)));
+        var view = Fake.Of<ITakeDataView>(("SensorPlateVersion", SensorPlateVersions.AllKnownVersions.First()), ("DeviceLayout", new DeviceLayoutSetting()));
+
+        activeAnalysisB.OnNext(Optional.Some(Fake.Of<ITakeAnalysis>(("DataView", view))));
+
+        Assert.Null(Record.Exception(model.Dispose));
     }
 }
