@@ -1,3 +1,5 @@
+using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture;
+using MelraLin.MotionCatalyst.DomainModel.Analysis.DataVisuals.MotionCapture.Components;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Bookmarks;
 using MelraLin.MotionCatalyst.DomainModel.Entities.Takes;
 using MelraLin.MotionCatalyst.DomainModel.Protocol;
@@ -55,5 +57,27 @@ public class Length2dRotationTests
 
         Assert.Equal(1, rotated.X.Meters, 9);
         Assert.Equal(2, rotated.Y.Meters, 9);
+    }
+}
+
+/// <summary>
+/// The live joint trajectory that keeps its points in a memory cache for a fixed time.
+/// </summary>
+public class JointTrajectoryWithCacheTests
+{
+    [Fact]
+    public void Disposing_through_the_base_trajectory_disposes_the_point_cache()
+    {
+        var cached = new JointTrajectoryWithCache(TimeSpan.FromMinutes(1));
+        var published = new List<Line[]>();
+        using var subscription = cached.GetTrajectoryObservable().Subscribe(published.Add);
+        cached.AddPoint(new Point3D(1, 2, 3));
+        Assert.Single(published.Last().Single().Points);
+
+        JointTrajectory trajectory = cached;
+        trajectory.Dispose();
+
+        // Disposing the cache drops its point, so the line published last is empty.
+        Assert.Empty(published.Last().Single().Points);
     }
 }

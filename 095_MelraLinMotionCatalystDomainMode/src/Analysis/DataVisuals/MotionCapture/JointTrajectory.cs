@@ -27,7 +27,7 @@ public record JointTrajectory : IDisposable
         _subject.OnNext([]);
     }
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         _subject?.Dispose();
     }

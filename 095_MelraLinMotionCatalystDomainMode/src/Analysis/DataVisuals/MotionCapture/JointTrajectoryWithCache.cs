@@ -45,7 +45,7 @@ public sealed record JointTrajectoryWithCache : JointTrajectory, IDisposable
         }
     }
 
-    public new void Dispose()
+    public override void Dispose()
     {
         using (_updateLock.EnterScope())
         {
