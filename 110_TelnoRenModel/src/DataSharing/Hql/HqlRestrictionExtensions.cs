@@ -114,8 +114,9 @@ namespace TelnoRen.Model.DataSharing.Hql
                 CriteriaItemEnum.TakeClubName =>
                     new StringCriteriaHandler("e.Club.Name"),
 
+                // A take matches if any one of its clips' angles matches.
                 CriteriaItemEnum.TakeCameraAngle =>
-                    new StringCriteriaHandler("(SELECT v.Angle FROM VideoClip v WHERE v.HardwareData.Take = e)"),
+                    new StringCriteriaHandler("(EXISTS (FROM VideoClip v WHERE v.HardwareData.Take = e AND v.Angle {0}))"),
 
                 // Enums
                 CriteriaItemEnum.TakeRating =>
