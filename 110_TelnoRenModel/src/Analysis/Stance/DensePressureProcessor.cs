@@ -69,9 +69,8 @@ public static class DensePressureProcessor
             // Return islands to pool
             if (Islands.Count > 0)
             {
-                // Islands from the previous frame go back to the pool here. Any footprint that
-                // still refers to them must already be finished with before the next frame is
-                // processed on this thread.
+                // Islands from the previous frame go back to the pool here. Footprints keep their
+                // own copies of the cells, so earlier results are not changed by the reuse.
                 PressureIslandPool.ReturnAll(Islands);
                 Islands.Clear();
             }
@@ -951,7 +950,9 @@ public static class DensePressureProcessor
         // Create back footprint if available
         if (backFoot != null)
         {
-            feet.Back.PressureData = backFoot;
+            // The island is pooled and refilled when this thread processes its next frame, so
+            // the footprint keeps its own copy of the cells.
+            feet.Back.PressureData = new PressureIsland(new List<CellSample>(backFoot.Samples)) { Id = backFoot.Id };
             
             var stats = CalculatePressureStatsDirectly(backFoot);
             feet.Back.OutlineAnalysis = GetFootPrintAnalysis(pressurePadLayout, backFoot, stats.CenterOfPressure, isLeftFootAngle: true);
@@ -967,7 +968,7 @@ public static class DensePressureProcessor
         // Create front footprint if available
         if (frontFoot != null)
         {
-            feet.Front.PressureData = frontFoot;
+            feet.Front.PressureData = new PressureIsland(new List<CellSample>(frontFoot.Samples)) { Id = frontFoot.Id };
             
             var stats = CalculatePressureStatsDirectly(frontFoot);
             feet.Front.OutlineAnalysis = GetFootPrintAnalysis(pressurePadLayout, frontFoot, stats.CenterOfPressure, isLeftFootAngle: false);
