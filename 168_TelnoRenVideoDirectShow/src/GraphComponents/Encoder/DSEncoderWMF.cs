@@ -180,7 +180,6 @@ namespace TelnoRen.Video.DirectShow.GraphComponents.Encoder
                     var profileMgr2 = (IWMProfileManager2)profileMgr;
                     // Profile data is interpreted against the Windows Media 9 system profile set.
                     profileMgr2.SetSystemProfileVersion(WMVersion.V9_0);
-                    ModifyProfile(enableVideo, enableAudio);
                     var configAsfWriter = (IConfigAsfWriter)_cWMFFilter;
                     // Fallback to a built-in system profile only when the profile string is empty.
                     if (String.IsNullOrEmpty(Profile))
@@ -194,6 +193,7 @@ namespace TelnoRen.Video.DirectShow.GraphComponents.Encoder
                         IWMProfile profile = null;
                         try
                         {
+                            ModifyProfile(enableVideo, enableAudio);
                             profileMgr2.LoadProfileByData(Profile, out profile);
                             configAsfWriter.ConfigureFilterUsingProfile(profile);
                         }
