@@ -11,14 +11,14 @@ namespace MelraLin.Video.Encoding;
 public sealed class RunningEncodes
 {
     /// <summary>
-    /// The process wide encode tracker.
-    /// </summary>
-    public static RunningEncodes Default { get; } = new(TimeProvider.System, DefaultHangGrace);
-
-    /// <summary>
     /// A cancelled encode that has not returned after this long is logged as hung.
     /// </summary>
     internal static readonly TimeSpan DefaultHangGrace = TimeSpan.FromSeconds(30);
+
+    /// <summary>
+    /// The process wide encode tracker.
+    /// </summary>
+    public static RunningEncodes Default { get; } = new(TimeProvider.System, DefaultHangGrace);
 
     private readonly TimeProvider _clock;
     private readonly TimeSpan _hangGrace;

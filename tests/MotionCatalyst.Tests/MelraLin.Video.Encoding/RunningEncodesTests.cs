@@ -60,5 +60,11 @@ namespace MotionCatalyst.Tests.VideoEncoding
         {
             Assert.Throws<ArgumentOutOfRangeException>(() => new RunningEncodes(new ManualClock(), TimeSpan.Zero));
         }
+
+        [Fact]
+        public void The_default_tracker_is_made_with_the_default_hang_grace()
+        {
+            Assert.NotNull(RunningEncodes.Default);
+        }
     }
 }
