@@ -283,6 +283,11 @@ public sealed class TimeLinePlayer2: IDisposable {
         if (_isDisposed)
             return;
 
+        // With reset, Paused is entered first so the tick subscription is gone before the position
+        // goes to zero; from Stopped this hops to Paused and back, so the call always ends Stopped.
+        if (resetPosition)
+            _stateMachine.Fire(PlayerTrigger.Pause);
+
         _stateMachine.Fire(_stopTrigger, resetPosition);
     }
 
@@ -456,11 +461,6 @@ public sealed class TimeLinePlayer2: IDisposable {
     private void HandleStopping(bool resetPosition) {
         if (_isDisposed)
             return;
-
-        // With reset, Stopped is immediately left for Paused, so the position goes to zero and
-        // playback is paused at zero rather than stopped.
-        if (resetPosition)
-            _stateMachine.Fire(PlayerTrigger.Pause);
 
         int generation;
 

@@ -133,7 +133,7 @@ namespace MotionCatalyst.Tests.TimeLine
         }
 
         [Fact]
-        public void Stop_with_reset_leaves_the_player_paused_at_zero_and_without_reset_stopped_where_it_was()
+        public void Stop_with_reset_leaves_the_player_stopped_at_zero_and_without_reset_stopped_where_it_was()
         {
             using var player = CreatePlayer();
             player.Start();
@@ -146,7 +146,7 @@ namespace MotionCatalyst.Tests.TimeLine
 
             player.Start();
             player.Stop();
-            Assert.Equal(TimeLinePlayerState.Paused, player.State.Value);
+            Assert.Equal(TimeLinePlayerState.Stopped, player.State.Value);
             Assert.Equal(TimeSpan.Zero, player.Position.Value);
         }
 
