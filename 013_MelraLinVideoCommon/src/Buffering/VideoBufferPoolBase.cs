@@ -192,8 +192,8 @@ public abstract class VideoBufferPoolBase : IVideoBufferPool, IDisposable
                         throw new ArgumentOutOfRangeException();
                 }
             } catch (Exception) {
-                FramesDropped(1);
                 videoFrame.Dispose();
+                FramesDropped(1);
                 throw;
             }
 

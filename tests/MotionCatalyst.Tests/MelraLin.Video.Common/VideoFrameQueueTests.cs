@@ -167,5 +167,16 @@ namespace MotionCatalyst.Tests.Video.Common
             Assert.True(strategy.IsEmpty());
             Assert.DoesNotContain(false, Released());
         }
+
+        [Fact]
+        public void A_frame_given_to_a_disposed_pool_is_released()
+        {
+            var pool = new VideoBufferPoolZeroCopy(MotionCatalyst.Tests.TelnoRenViewModel.Fake.Of<INativeImageAllocator>(), "test",
+                MotionCatalyst.Tests.TelnoRenViewModel.Fake.Of<MelraLin.Utils.Rx.ISchedulers>(("Default", System.Reactive.Concurrency.TaskPoolScheduler.Default)));
+            pool.Dispose();
+
+            Assert.Throws<ObjectDisposedException>(() => pool.FrameReceived(Frame(0)));
+            Assert.DoesNotContain(false, Released());
+        }
     }
 }
