@@ -32,7 +32,8 @@ namespace MelraLin.Networking.Facebook
                 throw new ArgumentNullException(nameof(scopes));
             }
 
-            // The auth code is exchanged for the user's access token at the Graph API token endpoint.
+            // The auth code is exchanged for the user's access token at the Graph API token
+            // endpoint.
             using (var client = new HttpClient()) {
                 var uri = "https://graph.facebook.com/oauth/access_token?client_id=" + Uri.EscapeDataString(credentialsApp.ClientID) +
                           "&redirect_uri=" + Uri.EscapeDataString(redirectPath) +
@@ -40,7 +41,8 @@ namespace MelraLin.Networking.Facebook
                           "&code=" + Uri.EscapeDataString(authCode);
 
 
-                // scopes are accepted but not placed in the request: they were asked for at the login dialog.
+                // scopes are accepted but not placed in the request: they were asked for at the
+                // login dialog.
                 using (var response = await client.GetAsync(uri, cancellationToken))
                 {
                     if (response.IsSuccessStatusCode)

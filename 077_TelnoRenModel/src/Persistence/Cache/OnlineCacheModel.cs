@@ -45,7 +45,8 @@ namespace TelnoRen.Model.Persistence.Cache
                     else
                     {
                         // Sign-out empties only the in-memory lists; the stored per-user entries
-                        // stay for the next sign-in. No user is current, so a pending read is dropped.
+                        // stay for the next sign-in. No user is current, so a pending read is
+                        // dropped.
                         _currentOnlineUserID = 0;
                         _internalOnlineRecordingsCache.Clear();
                         _internalInboxMessagesCache.Clear();

@@ -31,7 +31,9 @@ namespace TelnoRen.Model.DataSharing.Criteria
 
             // A field holding {0} takes the comparison at that place, e.g. inside an EXISTS over a
             // to-many relation; any other field is compared as a whole.
-            return bdi.Contains("{0}") ? bdi.Replace("{0}", $"{hqlOperator} :{ParamName}") : $"{bdi} {hqlOperator} :{ParamName}";
+            return bdi.Contains("{0}")
+                ? bdi.Replace("{0}", $"{hqlOperator} :{ParamName}")
+                : $"{bdi} {hqlOperator} :{ParamName}";
         }
     }
 }

@@ -47,7 +47,8 @@ public sealed class OnlineCacheModel : IDisposable {
                .Subscribe(dto => {
                               // A null profile means logout. Only the in-memory lists are cleared;
                               // the blob entries remain, so the next login of the same user
-                              // restores them. _currentOnlineUserID goes to 0, so a pending read is dropped.
+                              // restores them. _currentOnlineUserID goes to 0, so a pending read
+                              // is dropped.
                               if (dto != null) {
                                   _currentOnlineUserID = dto.UserId;
                                   GetCacheForOnlineRecordings(dto.UserId);
